@@ -1,0 +1,16 @@
+using Mimerex.Rest.Api.Models.Common;
+using Mimerex.Rest.Api.Models.SD;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Mimerex.Rest.Api.Repositories.SD
+{
+    public interface IServicePermissionRepository
+    {
+        /// <summary>
+        /// The userId limits the permissions returned.
+        /// </summary>
+        Task<IEnumerable<QueryResult<ServicePermission>>> GetByParamsAsync(ODataQueryParams queryParams, CancellationToken cancellationToken, int userId);
+    }
+}

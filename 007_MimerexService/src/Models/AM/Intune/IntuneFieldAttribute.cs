@@ -1,0 +1,10 @@
+namespace Mimerex.Service.Models.AM.Intune
+{
+    /// <summary>
+    /// Označuje vlastnost načítanou z Intune
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class IntuneFieldAttribute : Attribute
+    {
+    }
+}

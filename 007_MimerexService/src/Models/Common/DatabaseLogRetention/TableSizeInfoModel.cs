@@ -1,0 +1,39 @@
+using Mimerex.API;
+
+namespace Mimerex.Service.Models.Common.DatabaseLogRetention;
+
+/// <summary>
+/// Model pro result dotazu sp_MSforeachtable
+/// </summary>
+public class TableSizeInfoModel
+{
+    /// <summary>
+    /// Jméno tabulky
+    /// </summary>
+    public string? Name { get; set; }
+
+    /// <summary>
+    /// Zabráno místa v KB pro data
+    /// </summary>
+    public required string Data { get; set; }
+
+    /// <summary>
+    /// Rezervováno místa pro tabulku v KB
+    /// </summary>
+    public string? Reserved { get; set; }
+
+    /// <summary>
+    /// Zabráno místa v KB indexem
+    /// </summary>
+    public string? Index_size { get; set; }
+
+    /// <summary>
+    /// Nevyužíto místa v KB
+    /// </summary>
+    public string? Unused { get; set; }
+
+    /// <summary>
+    /// Počet záznamů v tabulce
+    /// </summary>
+    public required string Rows { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace Mimerex.Service.Providers.Interfaces
+{
+  public interface IVersionProvider
+  {
+    /// <summary>
+    /// Version string of the running service assembly.
+    /// </summary>
+    string GetExecutingAssemblyVersion();
+  }
+}

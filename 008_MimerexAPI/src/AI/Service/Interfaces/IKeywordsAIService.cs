@@ -1,0 +1,19 @@
+using Mimerex.API.AI.Constants;
+using Mimerex.API.AI.Infrastructure.Interfaces;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Mimerex.API.AI.Service.Interfaces
+{
+    /// <summary>
+    /// Builds keywords from a ticket summary.
+    /// </summary>
+    internal interface IKeywordsAIService
+    {
+        /// <summary>
+        /// updateVectors tells the caller whether the keywords changed enough to rebuild the
+        /// vectors.
+        /// </summary>
+        Task<(string keywords, bool updateVectors)> ComputeKeywordsAsync(string summary, int ticketId, string entityName, CancellationToken cancellationToken);
+    }
+}

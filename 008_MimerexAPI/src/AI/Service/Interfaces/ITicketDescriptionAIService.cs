@@ -1,0 +1,15 @@
+using Mimerex.API.AI.Model;
+using Mimerex.API.Setting.TicketDescription.Interfaces;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Mimerex.API.AI.Service.Interfaces
+{
+    /// <summary>
+    /// Writes a ticket description and solution from the ticket's data.
+    /// </summary>
+    internal interface ITicketDescriptionAIService
+    {
+        Task<string> CalculateDescriptionAndSolutionAsync(TicketAssistantDataModel dataModel, CancellationToken cancellationToken);
+    }
+}

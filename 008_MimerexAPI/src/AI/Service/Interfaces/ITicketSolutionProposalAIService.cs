@@ -1,0 +1,16 @@
+using Mimerex.API.AI.Model;
+using Mimerex.API.AI.Service.Interfaces;
+using Mimerex.API.Setting.TicketSolutionProposal.Interfaces;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Mimerex.API.AI.Service.Interfaces
+{
+    /// <summary>
+    /// Proposes a solution; force asks for a new proposal even when one already exists.
+    /// </summary>
+    internal interface ITicketSolutionProposalAIService
+    {
+        Task<string> UpdateSolutionProposalAsync(TicketAssistantDataModel dataModel, string message, bool force, CancellationToken cancellationToken);
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+
+namespace Mimerex.API.AM.Model
+{
+    /// <summary>
+    /// Codes of asset property kinds and their data types.
+    /// </summary>
+    public static class Kind
+    {
+        /// <summary>
+        /// Represents an enumeration of kind codes.
+        /// </summary>
+        public enum KindCode
+        {
+            /// <summary>
+            /// -1 stands for no kind; 0 is a real kind, Name.
+            /// </summary>
+            Null = -1,
+            /// <summary>
+            /// The numbers are stored ids with gaps; never renumber them or fill the gaps.
+            /// </summary>
+            Name = 0,
+            HostName = 3,
+            Note = 6,
+            Place = 7,
+            TypeDesignation = 10,
+            InventoryNo = 11,
+            SerialNo = 12,
+            PackingSlipNo = 13,
+            Port = 14,
+            Manufacturer = 16,
+            Type = 17,
+            Frequency = 18,
+            RefreshMax = 19,
+            Version = 23,
+            Supplier = 38,
+            PurchaseDate = 40,
+            Warranty = 41,
+            PcDescription = 42,
+            Email = 46,
+            OrganizationName = 48,
+            Size = 50,
+            LoginName = 54,
+            VideoRam = 55,
+            Centre = 57,
+            MACAddress = 61,
+            IPAddress = 62,
+            DnsDomain = 63,
+            Interface = 68,
+            UserPersonalId = 74,
+            ComputerKind = 78,
+            BIOS_SN = 87,
+            RAMSlots = 93,
+            Model = 96,
+            ChassisType = 98,
+            PartOfDomain = 99,
+            Quantity = 100,
+            Category = 101,
+            AssetNo = 102,
+            LastFoundAssetCheck = 103,
+            WarrantyUntil = 106,
+            IMEI = 122,
+            VmHostName = 137,
+            LastLoggedUser = 139,
+            NumberOfLogicalProcessors = 140,
+            PersonResponsibleForAsset = 145,
+            RAMCapacityInGB = 147,
+            TotalStorageSpaceInGB = 148,
+            HdQuantity = 149,
+            Procesor = 150,
+            ProcesorQuantity = 151,
+            OperatingSystem = 152,
+            MACAddresses = 153,
+            IPAddresses = 154,
+            GraphicCard = 155,
+            NumberOfCores = 156,
+            IntuneDeviceId = 166,
+            UserUpn = 167,
+            IntuneLastCheckIn = 168,
+            MimerexAgentDeviceId = 177,
+            StatusAssetCheck = 178,
+            ReasonForNotBeingFoundAssetCheck = 179,
+            NoteForAdministratorAssetCheck = 180,
+            JamfDeviceId = 182,
+            JamfLastCheckIn = 183,
+            LansweeperDeviceId = 184,
+            LansweeperLastCheckIn = 185,
+            LansweeperSiteId = 186,
+            ZabbixDeviceId = 187,
+            ZabbixLastCheckIn = 188,
+            MsSccmDeviceId = 189,
+            MimerexAgentLastCheckIn = 190,
+            StatusAssetAssignment = 191,
+            CommentForRecipientAssetAssignment = 192,
+            SupportServices = 193,
+            Availability = 194,
+            Confidentiality = 195,
+            Integrity = 196,
+            TotalAssetValue = 197,
+            RiskLevel = 198,
+            AssetCyberSecurityCategory = 199,
+            Ownership = 200,
+            MonitorComputerLastScan = 201,
+            LastScanDate = 202,
+            CiscoMerakiDeviceId = 203,
+            CiscoMerakiLastCheckIn = 204,
+            SplashtopDeviceId = 205,
+            TeamViewerGuid = 206,
+            TeamViewerDeviceId = 207,
+            TeamViewerLastCheckIn = 208,
+            AdDomain = 209,
+            PRTGDeviceId = 210,
+            PRTGLastCheckIn = 211,
+        }
+
+        /// <summary>
+        /// The value type a property kind holds.
+        /// </summary>
+        public enum DataType
+        {
+            KindNone = 0,
+            KindText = 1,
+            KindDate = 2,
+            KindFloat = 3,
+            KindUser = 4,
+        }
+    }
+}

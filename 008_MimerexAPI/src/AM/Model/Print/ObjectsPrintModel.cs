@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using Mimerex.Context;
+using AL = Mimerex.Context.MimerexEntities;
+using Mimerex.Context.Resources;
+using Mimerex.Global.TaskProcessing;
+using Render = Mimerex.Global.TaskProcessing.Render;
+
+namespace Mimerex.API.AM.Model.Print
+{
+    public class ObjectsPrintModel
+    {
+        /// <summary>
+        /// The values are distinct bits, although FlagList stores them one by one.
+        /// </summary>
+        public enum Flag
+        {
+            Notice = 1,
+            History = 2,
+            OwnProp = 4,
+            InheritedProp = 8,
+            Children = 0x10,
+            OwnInfo = 0x20,
+            InheritedInfo = 0x40,
+            SpecialInfo = 0x80,
+            ObjectNameInfo = 0x100,
+            Responsibility = 0x200
+        }
+
+        /// <summary>
+        /// Distinct bit values 1, 2 and 4.
+        /// </summary>
+        public enum TransferConfirmType
+        {
+            Paper = 1,
+            Web = 2,
+            ElectronicPen = 4
+        }
+
+        public enum AssetCodeType
+        {
+            QrCode = 1,
+            Barcode = 2
+        }
+
+        public enum PrintTemplateRootNodeType
+        {
+            None = 0,
+            Report = 1,
+            Device = 2
+        }
+
+        public enum AssetRelationship
+        {
+            AssetEntrustedForUse = 1, // Pripomoček predan v uporabo
+            OtherEntrustedAsset = 2
+        }
+
+        public enum CheckRequiredResult
+        {
+            AllPresent = 0,
+            AllMissing = 1,
+            SomeMissing = 2,
+            AllDiscardedOrBinned = 3,
+            SomeDiscardedOrBinned = 4
+        }
+
+        public enum PrintTemplateType
+        {
+            Null = 0,
+            General = 1,
+            TransferInner = 2,
+            TransferInnerSummary = 3,
+            TransferOuter = 4,
+            ReturnInner = 5,
+            AssetLabel = 6
+        }
+      
+        public int PrintReportTemplateId { get; set; }
+
+        public DateTime IssueDate { get; set; }
+
+        public DateTime TransferDate { get; set; }
+
+        public string PrintReportTemplateName { get; set; }
+
+        public ObjectsPrintModel.PrintTemplateType PrintReportTemplateType { get; set; }
+
+        public string DocumentNumber { get; set; }
+
+        public int PersonId { get; set; }
+
+        public string PersonName { get; set; }
+
+        public string Text { get; set; }
+
+        public List<Flag> FlagList { get; set; }
+
+        public string NodeIds { get; set; }
+
+        public PrintTemplateTransferObject HandingOverUser { get; set; }
+
+        public PrintTemplateTransferObject RecipientUser { get; set; }
+
+        public PrintTemplateTransferObject HandingOverOrganization { get; set; }
+
+        public PrintTemplateTransferObject RecipientOrganization { get; set; }
+
+        public PrintTemplateTransferObject OriginalUser { get; set; }
+
+        public byte? AssetLabelCodeTypeId { get; set; } // Tip kode
+
+        public int? BarcodeSourcePropertyKindId { get; set; }
+
+        public bool OverwriteLabels { get; set; } // Nadomestni izpis, ali se opozorilo o že zapisanih etiketah ignorira
+
+        public bool WithoutChildrenNodes { get; set; }  // brez potomcev
+
+        /// <summary>
+        /// The keys are the placeholder names read by ReplaceVariables for "Model". Adding a
+        /// duplicate key would throw. Dates use the current culture's short date format.
+        /// RecipientUser and HandingOverUser must be non-null. The signature keys are absent
+        /// because those placeholders are left unchanged.
+        /// </summary>
+        public Dictionary<string, string> GetData()
+        {
+            return new Dictionary<string, string>() {
+                {"DocumentNumber",DocumentNumber},
+                {"TransferDate",TransferDate.ToString("d")},
+                {"IssueDate",IssueDate.ToString("d")},
+                {"Text",Text},
+                {"CreatedByPerson",PersonName},
+                {"Receiver.Name",RecipientUser.Name},
+                {"Receiver.PersonalNumber",RecipientUser.PersonalNumber},
+                {"Receiver.Location",RecipientUser.Location},
+                {"Originator.Name",HandingOverUser.Name},
+                {"Originator.PersonalNumber",HandingOverUser.PersonalNumber},
+                {"Originator.Location",HandingOverUser.Location},
+            };
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Linq;
+using Mimerex.API.AM.Model;
+using Mimerex.API.Common.Service.Implementation;
+using Mimerex.API.Common.Repository;
+using Newtonsoft.Json;
+
+namespace Mimerex.API.AM.Service.Implementation;
+
+internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
+{
+    private readonly IPropertyRepository propertyRepository;
+    private readonly IDeviceScopeService deviceScopeService;
+
+    public IntuneSoftwareService(IPropertyRepository propertyRepository, IDeviceScopeService deviceScopeService)
+    {
+        this.propertyRepository = propertyRepository;
+        this.deviceScopeService = deviceScopeService;
+    }
+
+    /// <summary>
+    /// Detection is on when at least one configured scope asks for software detection. With no
+    /// scopes configured it is off.
+    /// </summary>
+    public bool IsSoftwareDetectionEnabled()
+    {
+        Log.Trace("");
+
+        return GetDeviceScopes().Any(deviceScopeService.ShouldDetectSoftware);
+    }
+
+    /// <summary>
+    /// A JSON value of "null" deserializes to null, so an empty list is used instead and no scope
+    /// is enabled.
+    /// </summary>
+    private IEnumerable<DeviceScope> GetDeviceScopes() =>
+        JsonConvert.DeserializeObject<IEnumerable<DeviceScope>>(
+            propertyRepository.IntuneProvisioningScope.Value)
+        ?? [];
+}

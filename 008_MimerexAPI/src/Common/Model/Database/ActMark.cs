@@ -1,0 +1,23 @@
+using Dapper.Contrib.Extensions;
+using System.CodeDom.Compiler;
+
+namespace Mimerex.API.Common.Model.Database;
+
+[Table("dbo.ActMark")]
+[GeneratedCode("ModelGenerator", "")]
+public partial class ActMark
+{
+    [Dapper.Contrib.Extensions.Key]
+    public virtual byte id { get; set; }
+
+    public virtual string Name { get; set; }
+}
+
+public partial class ActMark
+{
+    public enum ActMarkId
+    {
+        RequestSpecification = 1,
+        RequestSolution = 2
+    }
+}

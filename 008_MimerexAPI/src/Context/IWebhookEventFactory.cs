@@ -1,0 +1,12 @@
+using Mimerex.API.Common.Context;
+using Mimerex.API.Context.DatabaseContext;
+
+namespace Mimerex.API.Context;
+
+/// <summary>
+/// Creates the webhook event collector bound to its parent webhook context.
+/// </summary>
+internal interface IWebhookEventFactory
+{
+	IWebhookEvent CreateWebhookEventContext(IWebhookContext parentContext);
+}

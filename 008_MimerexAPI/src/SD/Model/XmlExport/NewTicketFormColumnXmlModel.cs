@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace Mimerex.API.SD.Model.XmlExport
+{
+    /// <summary>
+    /// One column placed on the new ticket form in the export file.
+    /// </summary>
+    public class NewTicketFormColumnXmlModel
+    {
+        public int ColumnId { get; set; }
+        public int Order { get; set; }
+        public bool Required { get; set; }
+        public int? Column { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mimerex.API.SD.Service.Interfaces;
+
+/// <summary>
+/// Creates ticket service instances on demand.
+/// </summary>
+interface ITicketServiceFactory
+{
+    ITicketService Create();
+}

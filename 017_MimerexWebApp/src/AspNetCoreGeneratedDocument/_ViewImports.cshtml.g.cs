@@ -1,0 +1,35 @@
+#pragma warning disable 1591
+
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_SharedPersonDetails), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/SharedPersonDetails.cshtml")]
+namespace AspNetCoreGeneratedDocument
+{
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Threading.Tasks;
+    using global::Microsoft.AspNetCore.Builder;
+    using global::Microsoft.AspNetCore.Hosting;
+    using global::Microsoft.AspNetCore.Http;
+    using global::Microsoft.AspNetCore.Routing;
+    using global::Microsoft.AspNetCore.Mvc;
+    using global::Microsoft.AspNetCore.Mvc.Abstractions;
+    using global::Microsoft.AspNetCore.Mvc.Diagnostics;
+    using global::Microsoft.AspNetCore.Mvc.Rendering;
+    using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
+using Microsoft.AspNetCore.Mvc.TagHelpers;
+using Mimerex.WebApp;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.HomeViewModels;
+using Mimerex.WebApp.Models.ReportViewModels;
+using Mimerex.WebApp.Models.AccountViewModels;
+using Mimerex.WebApp.Resources;
+using Mimerex.WebApp.Helpers;
+#nullable restore
+#line (1,2)-(1,34) "Views/_ViewImports.cshtml"
+using Microsoft.AspNetCore.Mvc.TagHelpers;
+
+#line default
+#line hidden
+#nullable disable
+}
+#pragma warning restore 1591

@@ -1,0 +1,52 @@
+using Mimerex.Context.Objects.Hardware;
+using AK = Mimerex.Context.Kernel;
+using Mimerex.WebApp.Extensions;
+using Mimerex.WebApp.Infrastructure.Attribute;
+using Mimerex.WebApp.Infrastructure.Extensions;
+using Mimerex.WebApp.Infrastructure.TagHelpers;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.ViewModels.Common.Filter;
+using Mimerex.WebApp.ViewModels.Common.Icon;
+using Mimerex.WebApp.ViewModels.Hw;
+using Mimerex.WebApp.ViewModels.Hw.HwCatalog;
+using Mimerex.WebApp.ViewModels.Hw.HwCatalogProperty;
+using Mimerex.WebApp.ViewModels.Hw.HwCatalogTemplate;
+using Mimerex.WebApp.ViewModels.Hw.HwRequests;
+using Mimerex.WebApp.ViewModels.Hw.HwRequestTemplates;
+using Mimerex.WebApp.ViewModels.Hw.ProgressForm;
+using Mimerex.WebApp.ViewModels.Hw.Requests;
+using Mimerex.WebApp.ViewModels.Sd.Hw.HwRequester;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.CodeAnalysis;
+using Microsoft.Extensions.Logging;
+using Microsoft.Graph.Models;
+using Microsoft.Graph.Models.TermStore;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Security.Cryptography;
+
+namespace Mimerex.WebApp.Controllers.SD
+{
+    /// <summary>
+    /// Paths and lists read for the hardware request form; all three fields are null until set.
+    /// </summary>
+    public struct HwFormConfig
+    {
+        public string RequestForHwCatalogPath;
+        public string RequestForHwCategories;
+        public string RequestForHwCurrency;
+    }
+
+    /// <summary>
+    /// A folder node with its id, name and the child nodes offered in a select list; the list is
+    /// null unless assigned.
+    /// </summary>
+    public struct NodeFolderBaseHW
+    {
+        public int nodeId;
+        public string nodeName;
+        public List<HwNode> subNodesSelectList;
+    }
+}

@@ -1,0 +1,5 @@
+namespace Mimerex.WebApp.Controllers.SD;
+
+public partial class TicketController
+{
+}

@@ -1,0 +1,223 @@
+using Mimerex.WebApp.Infrastructure.Attributes;
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Commands;
+using Mimerex.WebApp.Models.Community;
+using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.Detail;
+using Mimerex.WebApp.Models.Grid;
+using Mimerex.WebApp.Models.Parameters.UserDefinedAttributes;
+using Mimerex.WebApp.Models.Parameters;
+using Mimerex.WebApp.Models.SD.Ticket.Detail;
+using Mimerex.WebApp.Models.Settings;
+using Mimerex.WebApp.Models.Tree;
+using Mimerex.WebApp.Providers;
+using Mimerex.WebApp.Report;
+using Mimerex.WebApp.Resources;
+using Mimerex.WebApp.Service.AM;
+using Mimerex.WebApp.Service.Reports.Implementation;
+using Mimerex.WebApp.Service.Reports;
+using Mimerex.WebApp.Service.SD.Implementation;
+using Mimerex.WebApp.Service.SD;
+using Mimerex.WebApp.Service.Validations;
+using AutoMapper;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.SemanticKernel.ChatCompletion;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Web;
+using Tools;
+using static Mimerex.API.Common.Tools.Enumerations;
+
+namespace Mimerex.WebApp.Controllers.SD
+{
+    [AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
+    public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
+    {
+        private readonly ITicketService ticketService = new TicketService();
+        private readonly ITicketTemplateService ticketTemplateService = new TicketTemplateService();
+        private readonly IObjectService objectService;
+
+        public TicketController(IObjectService objectService) : base("tickets", AppIds.SD)
+        {
+            this.objectService = objectService;
+        }
+
+        // GET: Ticket
+        public ActionResult Index(int? id, string tab, int useCustomWorkflow = 1, DetailTabMode tabMode = DetailTabMode.Communication)
+        {
+            TicketDetailModel model = null;
+            try
+            {
+                model = new TicketDetailModel(id, tab, tabMode);
+            }
+            catch (InvalidOperationException)
+            {
+                int newTicketId = tHdTicket.GetMergedId(id.Value);
+                if (newTicketId != 0)
+                {
+                    return RedirectToAction("Index", "Ticket", new { id = newTicketId });
+                }
+                throw new CustomHttpException(HttpStatusCode.NotFound, String.Format(Localization.TicketDoesntExistsText, id));
+            }
+
+            if (id != null && !Mimerex.API.Common.PersonRights.CanReadTicket(PersonPrincipal.CurrentPersonId, id.Value))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, String.Format(Localization.AccessDeniedText, id.Value));
+            }
+
+            // help
+            ViewBag.HelpUrl = Mimerex.WebApp.Infrastructure.Help.GetUrl("ui/requests/request");
+
+            // RESET ACTIVE TAB
+            if (String.IsNullOrEmpty(tab))
+            {
+                tab = String.IsNullOrEmpty(ViewBag.Tab) ? "communication" : ViewBag.Tab;
+            }
+            ViewBag.Tab = tab;
+
+            if (id != null)
+            {
+                TicketDetailsModel ticket = TicketDetailsModel.Get(id.Value);
+                if (useCustomWorkflow == 1 && !string.IsNullOrEmpty(ticket.Section.sHdSectionHdTicketCustomWorkflowUrl))
+                {
+                    string url = "";
+                    if (this.HttpContext.GetParam("DisplayMode") != null)
+                    {
+                        url = Mimerex.WebApp.Infrastructure.UrlHelper.Content(ticket.Section.sHdSectionHdTicketCustomWorkflowUrl, new { DisplayMode = this.HttpContext.GetParam("DisplayMode") });
+                    }
+                    else
+                    {
+                        url = this.Url.Content(ticket.Section.sHdSectionHdTicketCustomWorkflowUrl);
+                    }
+
+                    return new RedirectResult(string.Format(url, id));
+                }
+            }
+
+            if (IsAjaxRequest)
+            {
+                return PartialView("~/Views/Shared/Detail/_Detail.cshtml", model);
+            }
+            else
+            {
+                return View("~/Views/Shared/Detail/Index.cshtml", model);
+            }
+        }
+
+        [HttpPost]
+        public ActionResult Index(int id, bool modal = false, DetailTabMode tabMode = DetailTabMode.Communication, string query = null)
+        {
+            //verify acces rigts
+            if (!Mimerex.API.Common.PersonRights.CanReadTicket(PersonPrincipal.CurrentPersonId, id))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, String.Format(Localization.AccessDeniedText, id));
+            }
+
+            // help
+            ViewBag.HelpUrl = Mimerex.WebApp.Infrastructure.Help.GetUrl("ui/requests/request");
+
+            TicketDetailsModel ticket = TicketDetailsModel.Get(id);
+            if (ticket == null)
+            {
+                throw new CustomHttpException(HttpStatusCode.NotFound, String.Format(Localization.TicketDoesntExistsText, id));
+            }
+
+            ticket.TabMode = tabMode;
+            ViewBag.Tab = "logCommunication";
+            ViewBag.OnlyAnyRequesterRole = PersonPrincipal.CurrentPerson.IsOnlyTicketAnyRequesterRole(ticket.iHdTicketId);
+
+            TicketLogModel logModel = new TicketLogModel(ticket, query); // createing history log list
+            return PartialView("_TicketLogList", logModel);  // return load history partial view
+        }
+
+        [OverrideAuthorization]
+        [AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.None)]
+        [HttpPost]
+        public ActionResult GetCommands(string type, string param1 = "", string param2 = "", string param3 = "")
+        {
+            if (String.IsNullOrEmpty(type))
+            {
+                return PartialView("~/Views/Shared/Commands/_Commands.cshtml", CommandsWrapper.SetCommands(CommandsForPage.Empty, param1, param2, param3));
+            }
+
+            return PartialView("~/Views/Shared/Commands/_Commands.cshtml", CommandsWrapper.SetCommands(
+                                                (CommandsForPage)Enum.Parse(typeof(CommandsForPage), type), param1, param2, param3));
+        }
+
+        [OverrideAuthorization]
+        [AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.None)]
+        [HttpPost]
+        public ActionResult GetDetailCommands(string commands = "", Dictionary<string, string> additionalParameters = null)
+        {
+            if (String.IsNullOrEmpty(commands))
+            {
+                return PartialView("~/Views/Shared/Commands/_DetailCommands.cshtml", new CommandsWrapper());
+            }
+
+            var model = JsonConvert.DeserializeObject<CommandsWrapper>(SecureHelper.UnprotectString(commands),
+                      new JsonSerializerSettings
+                      {
+                          TypeNameHandling = TypeNameHandling.Objects
+                      });
+            model.AdditionalParameters = additionalParameters;
+
+            return PartialView("~/Views/Shared/Commands/_DetailCommands.cshtml", model);
+        }
+
+        [OverrideAuthorization]
+        [AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.None)]
+        [HttpPost]
+        public ActionResult GetCommand(string type, string param1 = "", string param2 = "")
+        {
+            if (String.IsNullOrEmpty(type))
+            {
+                return PartialView("~/Views/Shared/Commands/_Commands.cshtml", CommandsWrapper.EmptyButtonGroup());
+            }
+
+            return PartialView("~/Views/Shared/Commands/_NormalGroup.cshtml", CommandsWrapper.SetCommand(
+                                        (CommandGroupPredefined)Enum.Parse(typeof(CommandGroupPredefined), type), param1, param2));
+        }
+
+        [HttpGet]
+        public ActionResult GetDetailCommands(int ticketId, string tab, bool openInPopup)
+        {
+            var ticketModel = ticketService.GetTicketDetailCached(ticketId, PersonPrincipal.CurrentPerson);
+            if (!ticketService.CanPersonReadTicketCached(ticketId, PersonPrincipal.CurrentPersonId))
+            {
+                return new StatusCodeResult((int)HttpStatusCode.Forbidden);
+            }
+
+            var ticketHeaderDetailModel = new TicketHeaderDetailModel();
+            ticketHeaderDetailModel.LoadHeader(ticketModel, tab);
+            tab = ticketHeaderDetailModel.ActiveTab;
+
+            if (String.IsNullOrEmpty(tab))
+            {
+                tab = String.IsNullOrEmpty(ViewBag.Tab) ? "communication" : ViewBag.Tab;
+            }
+
+            CommandsWrapper commands;
+            if (tab == "relations")
+            {
+                commands = CommandsWrapper.SetCommands(CommandsForPage.TicketIndexRelationsTab, ticketId, new TicketIndexHelper(openInPopup));
+            }
+            else if (tab == "objects")
+            {
+                commands = CommandsWrapper.SetCommands(CommandsForPage.TicketsIndexObjectsTab, ticketId, new TicketIndexHelper(openInPopup));
+            }
+            else if (tab == "approvals")
+            {
+                commands = CommandsWrapper.SetCommands(CommandsForPage.TicketsIndexApprovalsTab, ticketId, new TicketIndexHelper(openInPopup));
+            }
+            else
+            {
+                commands = CommandsWrapper.SetCommands(CommandsForPage.TicketIndex, ticketModel, openInPopup);
+            }
+
+            return PartialView("~/Views/Shared/Commands/_Commands.cshtml", commands);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Mimerex.Language.Extensions;
+using Mimerex.WebApp.Views.Shared.Widgets;
+
+namespace Mimerex.WebApp.Models.AM.Objects
+{
+    /// <summary>
+    /// Print by report template or by asset label template.
+    /// </summary>
+    public enum PrintOption
+    {
+        ReportTemplate,
+        AssetLabelTemplate
+    }
+}

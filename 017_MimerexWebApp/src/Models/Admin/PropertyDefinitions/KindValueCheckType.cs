@@ -1,0 +1,20 @@
+using Mimerex.Context.AssetsManagement.Property;
+using Mimerex.Extensions;
+using Mimerex.Language.Extensions;
+using Mimerex.WebApp.Infrastructure.Attribute;
+using Mimerex.WebApp.Infrastructure.TagHelpers;
+using Mimerex.WebApp.Views.Shared.Widgets;
+using System.ComponentModel.DataAnnotations;
+
+namespace Mimerex.WebApp.Models.Admin.PropertyDefinitions
+{
+    /// <summary>
+    /// Optional is 0 and so the default.
+    /// </summary>
+    public enum KindValueCheckType
+    {
+        Optional = 0,
+        AllRequired = 1,
+        SomeRequired = 2,
+    }
+}

@@ -1,0 +1,31 @@
+using Mimerex.Context.Kernel.Scripts;
+using Mimerex.Global;
+using Mimerex.Language.Extensions;
+using Mimerex.WebApp.Infrastructure.Extensions;
+using Mimerex.WebApp.Infrastructure.TagHelpers;
+using Mimerex.WebApp.Views.Shared.Widgets;
+using System.Security.Cryptography.Xml;
+using System.Web;
+
+namespace Mimerex.WebApp.Models.Admin.Scripts
+{
+    /// <summary>
+    /// Template kinds for new scripts; the values are implicit, so inserting a member renumbers the
+    /// rest.
+    /// </summary>
+    public enum ScriptTemplateType
+    {
+        Empty,
+        LibCode,
+        ICommand,
+        IGeneralCommand,
+        ITicketAutoAction,
+        IActAutoAction,
+        ITicketApprovalAutoAction,
+        IMailMessageAutoAction,
+        IPeriodicAction,
+        IView,
+        IObjectPropertyAutoAction,
+        IObjectMoveAutoAction
+    }
+}

@@ -1,0 +1,20 @@
+namespace Mimerex.WebApp.Models.Commands;
+
+/// <summary>
+/// Icon data given either as an image URL or as a named Fabric icon, plus CSS class and colour.
+/// </summary>
+public class CommandIcon
+{
+    public string IconUrl { get; set; }
+    public string FabricIconName { get; set; }
+    public string IconClass { get; set; }
+    public string IconColor { get; set; }
+
+    public CommandIcon(string iconUrl, string fabricIconName = null, string iconClass = "", string iconColor = "")
+    {
+        IconUrl = iconUrl;
+        FabricIconName = fabricIconName;
+        IconClass = iconClass;
+        IconColor = iconColor;
+    }
+}

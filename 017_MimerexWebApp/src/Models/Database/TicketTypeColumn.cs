@@ -1,0 +1,26 @@
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Infrastructure.Data;
+using Mimerex.WebApp.Models.Database;
+using Dapper;
+using Dapper.Contrib.Extensions;
+
+
+namespace Mimerex.WebApp.Models.Database
+{
+    /// <summary>
+    /// This is the link row that HaveColumn and Columns join on ColumnId.
+    /// </summary>
+    [Table("dbo.TicketTypeColumn")]
+    public class TicketTypeColumn
+	{
+		public virtual int ColumnId { get; set; }
+
+		/// <summary>
+		/// The database generates the id.
+		/// </summary>
+		[Key]
+		public virtual int id { get; set; }
+
+		public virtual int TicketTypeId { get; set; }
+	}
+}

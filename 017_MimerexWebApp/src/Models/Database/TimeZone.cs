@@ -1,0 +1,25 @@
+using System;
+
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Infrastructure.Data;
+using Mimerex.WebApp.Models.Database;
+using Dapper;
+using Dapper.Contrib.Extensions;
+
+
+namespace Mimerex.WebApp.Models.Database
+{
+    [Table("dbo.TimeZone")]
+    public class TimeZone
+	{
+		public virtual string DisplayName { get; set; }
+
+		/// <summary>
+		/// The database generates the id.
+		/// </summary>
+		[Key]
+		public virtual int id { get; set; }
+
+		public virtual string uid { get; set; }
+	}
+}

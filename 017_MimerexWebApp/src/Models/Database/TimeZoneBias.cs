@@ -1,0 +1,31 @@
+using System;
+
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Infrastructure.Data;
+using Mimerex.WebApp.Models.Database;
+using Dapper;
+using Dapper.Contrib.Extensions;
+
+
+namespace Mimerex.WebApp.Models.Database
+{
+    [Table("dbo.TimeZoneBias")]
+    public class TimeZoneBias
+	{
+		public virtual int Bias { get; set; }
+
+		/// <summary>
+		/// Either date may be null.
+		/// </summary>
+		public virtual DateTime? FromDate { get; set; }
+
+		/// <summary>
+		/// Only TimeZoneId is the key, so FromDate and ToDate do not identify a row for
+		/// Dapper.Contrib updates or deletes.
+		/// </summary>
+		[ExplicitKey]
+		public virtual int TimeZoneId { get; set; }
+
+		public virtual DateTime? ToDate { get; set; }
+	}
+}

@@ -1,0 +1,20 @@
+namespace Mimerex.WebApp.Models.Database
+{
+    using AutoMapper;
+    using Admin.Users.GroupDetail;
+    using ViewModels.Admin;
+
+    /// <summary>
+    /// AutoMapper maps for the web app models; the document folder maps work both ways.
+    /// </summary>
+    public class WAModelsAutoMapperProfile : Profile
+    {
+        public WAModelsAutoMapperProfile()
+        {
+            CreateMap<SccmConnection, Models.Admin.SettingsAM.SccmConnectionModel>();
+
+            CreateMap<DocumentFolder, EditDocumentFolderViewModel>().ReverseMap();
+            CreateMap<DocumentFolderRight, EditDocumentFolderRightViewModel>().ReverseMap();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Mimerex.API.Utils;
+using AspNetCore;
+using AK.MIMEREX.Contexts;
+using AK.MIMEREX.Globalization;
+using AK.MIMEREX.RightService;
+using AK.MIMEREX.Service.MongoAK;
+using Dapper;
+using Dapper.Contrib.Extensions;
+using System;
+namespace Mimerex.WebApp.Models.Database
+{
+    [Table("dbo.tDb")]
+    public class tDb
+    {
+        
+        
+		public virtual string MimerexVersion { get; set; } 
+        
+		public virtual int iDbLocaleId { get; set; } 
+        
+		/// <summary>
+		/// This is an explicit key, so Dapper.Contrib looks rows up by this value and sends it on
+		/// insert instead of reading back an identity.
+		/// </summary>
+		[ExplicitKey]
+		public virtual int? iDbVersion { get; set; } 
+        
+		public virtual string sDb { get; set; } 
+        
+		public virtual string sDbActivation { get; set; } 
+        
+		public virtual string Version { get; set; } 
+	}
+}

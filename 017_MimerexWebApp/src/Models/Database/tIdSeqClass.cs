@@ -1,0 +1,24 @@
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Infrastructure.Data;
+using Mimerex.WebApp.Models.Database;
+using Dapper;
+using Dapper.Contrib.Extensions;
+
+
+namespace Mimerex.WebApp.Models.Database
+{
+    [Table("dbo.tIdSeqClass")]
+    public class tIdSeqClass
+	{
+		/// <summary>
+		/// This may be null.
+		/// </summary>
+		public virtual int? liClassId { get; set; }
+
+		/// <summary>
+		/// ExplicitKey: the caller supplies the id; it is not generated.
+		/// </summary>
+		[ExplicitKey]
+		public virtual int liIdSeqId { get; set; }
+	}
+}

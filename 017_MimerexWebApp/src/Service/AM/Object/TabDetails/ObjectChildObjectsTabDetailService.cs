@@ -1,0 +1,21 @@
+using Mimerex.WebApp.Models.AM.Object;
+using Mimerex.WebApp.Models.Detail;
+using Mimerex.WebApp.Service.AM.Object.TabDetails.Interfaces;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Mimerex.WebApp.Service.AM.Object.TabDetails
+{
+    public class ObjectChildObjectsTabDetailService : IObjectTabDetailService
+    {
+        public string TabName => "childObjects";
+
+        public async Task<DetailBaseTabDetailModel> CreateTabDetailAsync(ObjectDetailContentModel model, CancellationToken cancellationToken)
+        {
+            ObjectDetailChildObjectsTabModel result = new ObjectDetailChildObjectsTabModel(model.Id);
+            cancellationToken.ThrowIfCancellationRequested();
+            DetailBaseTabDetailModel detailBaseTabDetailModel = await Task.FromResult(result);
+            return detailBaseTabDetailModel;
+        }
+    }
+}

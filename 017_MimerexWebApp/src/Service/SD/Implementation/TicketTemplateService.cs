@@ -1,0 +1,58 @@
+using Mimerex.WebApp.Repository.SD;
+using Mimerex.WebApp.Repository.SD.Implementation;
+
+namespace Mimerex.WebApp.Service.SD.Implementation
+{
+    using System.Collections.Generic;
+    using Mimerex.WebApp.Models.Detail;
+    using Mimerex.WebApp.Models.Search;
+    using Models;
+    using Models.Menu;
+    using Models.Database;
+    using Models.Database.AM;
+    using Models.Database.SD;
+    using Models.Device;
+    using Models.Paging;
+    using Models.SD;
+    using Models.SD.Ticket;
+    using Models.ScopeHistory;
+    using Mimerex.API.Common;
+    using Infrastructure;
+    using Models.ColumnsControl;
+    using Models.Dialog;
+    using Resources;
+    using ViewModels;
+    using ViewModels.AM;
+    using ViewModels.Grids;
+    using ViewModels.SD;
+    using ViewModels.SD.Ticket;
+
+    /// <summary>
+    /// Returns ticket template data limited to the current columns of tHdTicket.
+    /// </summary>
+    public class TicketTemplateService : ITicketTemplateService
+    {
+        public ITicketTemplateRepository ticketTemplateRepository = new TicketTemplateRepository();
+
+        public object GetTicketTemplateColumns(int ticketTemplateId)
+        {
+            // Builds a bracketed, comma-separated column list, e.g. "[a],[b]". An empty column set
+            // gives an empty string.
+            string columns = "";
+            IEnumerable<string> columnNames = ticketTemplateRepository.GetColumnNamesForTable("tHdTicket");
+
+            foreach (var columnName in columnNames)
+            {
+                if (columns == "")
+                {
+                    columns += "[" + columnName + "]";
+                }
+                else
+                {
+                    columns += ",[" + columnName + "]";
+                }
+            }
+            return ticketTemplateRepository.GetTicketTemplateColumns(ticketTemplateId, columns);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Models.AM.Object;
+using Mimerex.WebApp.Models.SaveModels.AM;
+using Mimerex.WebApp.ViewModels.AM.Filters;
+
+namespace Mimerex.WebApp.ViewModels.AM
+{
+    /// <summary>
+    /// Form data for adding a link to the object ObjectId.
+    /// </summary>
+    public class AddLinkViewModel
+    {
+        public AddLinkViewModel()
+        {
+        }
+
+        public AddLinkViewModel(int objectId)
+        {
+            ObjectId = objectId;
+        }
+
+        public int ObjectId { get; set; }
+        
+        public string Url { get; set; }       
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mimerex.WebApp.ViewModels.AM
+{
+    /// <summary>
+    /// Carries no members.
+    /// </summary>
+    public class ProductViewModel
+    {
+    }
+}

@@ -1,0 +1,67 @@
+using Mimerex.WebApp.Models.Admin.DocumentFolders;
+
+namespace Mimerex.WebApp.ViewModels.Admin
+{
+    /// <summary>
+    /// List page of document folders; the grid is created with the model.
+    /// </summary>
+    public class DocumentFolderViewModel
+    {
+        public DocumentFolderViewModel()
+        {
+            Grid = new DocumentFoldersGrid();
+        }
+
+        public DocumentFoldersGrid Grid { get; set; }
+    }
+
+    /// <summary>
+    /// The three flags select which kinds of records the folder applies to: objects, software
+    /// licences and stocktakings.
+    /// </summary>
+    public class EditDocumentFolderViewModel
+    {
+        public int id { get; set; }
+        public string Name { get; set; }
+        public bool Objects { get; set; }
+        public bool SwLicenses { get; set; }
+        public bool Stocktakings { get; set; }
+    }
+
+    /// <summary>
+    /// Rights list for one folder. DocumentFolderName is not set here and must be filled by the
+    /// caller.
+    /// </summary>
+    public class DocumentFolderRightViewModel
+    {
+        public DocumentFolderRightViewModel(int documentFolderId)
+        {
+            Grid = new DocumentFolderRightsGrid(documentFolderId);
+            DocumentFolderId = documentFolderId;
+        }
+
+        public DocumentFolderRightsGrid Grid { get; set; }
+
+        public int DocumentFolderId { get; set; }
+
+        public string DocumentFolderName { get; set; }
+    }
+
+    /// <summary>
+    /// A right belongs to either a person or a role, so PersonId and RoleId are nullable. The bool?
+    /// rights distinguish an unset value from false.
+    /// </summary>
+    public class EditDocumentFolderRightViewModel
+    {
+        public int id { get; set; }
+        public int DocumentFolderId { get; set; }
+        public int? PersonId { get; set; }
+        public int? RoleId { get; set; }
+        public bool? CanRead { get; set; }
+        public bool? CanModify { get; set; }
+        public bool? CanDelete { get; set; }
+        public int MemberId { get; set; }
+        public bool IsPerson { get; set; }
+        public string FolderName { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Mimerex.WebApp.Models.Admin.License;
+using Mimerex.WebApp.Models.Admin.License.LicenseChange;
+
+namespace Mimerex.WebApp.ViewModels.Admin.License.LicenseChange
+{
+    /// <summary>
+    /// Data for the licence change request page.
+    /// </summary>
+    public class LicenseChangeViewModel
+    {
+        public string Organization { get; init; }
+
+        /// <summary>
+        /// Null when no request has been sent yet.
+        /// </summary>
+        public DateTime? LastRequestSent { get; set; }        
+    }
+}

@@ -1,0 +1,7 @@
+namespace Mimerex.RestApi.Repositories.AM.Interfaces
+{
+    public interface IAssetAssignmentRepository
+    {
+        bool IsReceptionConfirmationRequired();
+    }
+}

@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Mimerex.API.Addins.Model;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.SD.Model;
+using Mimerex.RestApi.Exceptions;
+using Mimerex.RestApi.Models;
+using Mimerex.RestApi.Models.Common;
+using Mimerex.RestApi.Models.SD;
+using Mimerex.RestApi.Options;
+using Mimerex.RestApi.Services.Addins.Interfaces;
+using Microsoft.Graph;
+using Microsoft.Graph.Me.Messages.Item.Attachments.Item;
+using Microsoft.Graph.Me.Messages.Item.Move;
+using Microsoft.Graph.Models;
+using Microsoft.Graph.Users.Item.SendMail;
+using Microsoft.Kiota.Abstractions;
+using MimeKit;
+using MimeKit.Cryptography;
+using NLog;
+using Newtonsoft.Json;
+using Provider = Mimerex.RestApi.Services.Common;
+using static Mimerex.RestApi.Helpers.StringExtension;
+using Mimerex.RestApi.Infrastructure;
+using SD = Mimerex.RestApi.Services.SD;
+using Microsoft.Graph.Models.ODataErrors;
+using Microsoft.Graph.Me.Messages.Item;
+using Mimerex.RestApi.Helpers;
+
+namespace Mimerex.RestApi.Services.Addins
+{
+  internal partial class OutlookAddinService : Provider.BaseService, IOutlookAddinService
+  {
+    /// <summary>
+    /// Swaps the first and last byte pairs of the six-digit hex value and keeps the middle pair, so
+    /// 0x00B6730A becomes "B6730A" and then "0A73B6". A null tile color falls back to that default.
+    /// </summary>
+    private string GetTileColorHexaString(int? tileColor)
+    {
+      var encoded = (tileColor ?? 0x00B6730A).ToString("X6");
+      while (encoded.Length < 6) encoded = "0" + encoded;
+
+      var hexaColor = "";
+      hexaColor += encoded[4];
+      hexaColor += encoded[5];
+      hexaColor += encoded[2];
+      hexaColor += encoded[3];
+      hexaColor += encoded[0];
+      hexaColor += encoded[1];
+
+      return hexaColor;
+    }
+
+    private CultureInfo GetPersonCultureInfo(tPerson person, int? preferredLocaleId)
+    {
+      if (preferredLocaleId.HasValue)
+      {
+        // The preferred locale id is an LCID. When it is set, it takes precedence over the
+        // person's own culture.
+        return CultureInfo.GetCultureInfo(preferredLocaleId.Value);
+      }
+
+      return personService.GetPersonCultureInfoOrDefault(person);
+    }
+
+    private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
+
+    public async Task<CreateAct> GetCreateActByGraphMessageIdAsync(string messageId)
+    {
+      var createAct = new CreateAct();
+      try
+      {
+        var graphClient = await CreateGraphApiClientAsync();
+
+        var graphMessage = await graphClient.Me.Messages[messageId]
+          .GetAsync();
+
+        List<Mimerex.RestApi.Models.Common.Attachment> attachments = new();
+        string? htmlBodyContent = null;
+        string? plainBodyContent = null;
+
+        var graphAttachments = await graphClient.Me.Messages[messageId].Attachments.GetAsync();
+
+        // This check runs after the attachments request, so that request has already been made for
+        // the id.
+        if (graphMessage == null)
+          throw new BadRequestException($"Message with ID: {messageId} was not found.");
+
+        if (graphMessage.Body?.ContentType == BodyType.Html)
+        {
+          htmlBodyContent = graphMessage.Body.Content;
+        }
+        else
+        {
+          plainBodyContent = graphMessage.Body?.Content;
+        }
+
+        // Attachments are only collected when the body is non-empty HTML. A plain-text message
+        // yields an act with no attachments.
+        if (!string.IsNullOrEmpty(htmlBodyContent) && graphAttachments?.Value != null)
+        {
+          (attachments, htmlBodyContent) = await PrepareGraphAttachmentsAsync(graphAttachments.Value, graphClient, messageId, htmlBodyContent!);
+        }
+
+
+        createAct.Subject = graphMessage.Subject;
+        createAct.ContentPlain = plainBodyContent;
+        createAct.ContentHtml = htmlBodyContent;
+        createAct.FromPerson = PrepareActAuthor(graphMessage.Sender);
+        createAct.EmailTo = PrepareGraphRecipients(graphMessage.ToRecipients);
+        createAct.EmailCc = PrepareGraphRecipients(graphMessage.CcRecipients);
+        createAct.Kind = ActBase.KindEnum.Email;
+        createAct.ShowToRequester = false;
+        // The internet message id is passed through TruncateString254 before being stored.
+        createAct.ActMessageId = graphMessage.InternetMessageId != null ? TruncateString254(graphMessage.InternetMessageId) : null;
+        // The act date is the latest of the sent, received and created times.
+        createAct.Created = MaxDateTime(graphMessage.SentDateTime, graphMessage.ReceivedDateTime, graphMessage.CreatedDateTime);
+        createAct.Attachments = attachments;
+        createAct.IgnoreRights = true;
+
+        // When the message has neither To nor Cc recipients, the current person's address is used
+        // so the act still has a recipient.
+        if (string.IsNullOrEmpty(createAct.EmailTo) && string.IsNullOrEmpty(createAct.EmailCc))
+        {
+          createAct.EmailTo = PersonPrincipal.CurrentPerson?.sPersonEmail;
+        }
+
+        createAct = await ProcessMailHeadersAsync(graphClient, messageId, createAct);
+      }
+      catch (Exception exc) when (exc is Microsoft.Graph.ServiceException || exc is ODataError)
+      {
+        // Only Graph service and OData errors are handled here. Any other exception propagates to
+        // the caller.
+        ProcessGraphApiEx(exc);
+      }
+
+      return createAct;
+    }
+
+    private async Task<(List<Mimerex.RestApi.Models.Common.Attachment> attachments, string? htmlBodyContent)> PrepareGraphAttachmentsAsync(List<Microsoft.Graph.Models.Attachment>? attachments, GraphServiceClient graphClient, string messageId, string htmlBody)
+    {
+      List<Mimerex.RestApi.Models.Common.Attachment> actAttachments = new();
+      string? htmlBodyContent = null;
+
+      if (attachments?.Count > 0)
+      {
+        // Reference attachments are skipped because they are links and carry no content to
+        // download.
+        foreach (var attachment in attachments.FindAll(a => a.OdataType != "#microsoft.graph.referenceAttachment"))
+        {
+          byte[] bytes = null;
+          string fileName = null;
+
+          try
+          {
+            var graphAttachment = await graphClient.Me.Messages[messageId].Attachments[attachment.Id]
+             .GetAsync((requestConfiguration) =>
+             {
+               // Expands the embedded item so item attachments come back with their contents.
+               requestConfiguration.QueryParameters.Expand = new string[] { "microsoft.graph.itemattachment/item" };
+             });
+
+            fileName = graphAttachment?.Name;
+
+            if (graphAttachment is Microsoft.Graph.Models.FileAttachment fileAttachment && fileAttachment.ContentBytes != null)
+            {
+              bytes = fileAttachment.ContentBytes;
+
+              if (fileAttachment.ContentId != null)
+              {
+                // The content id is replaced with "%3Ac" plus the index the attachment will get in
+                // actAttachments. The attachment is added only after this line, so Count equals
+                // its future position.
+                htmlBody = htmlBody.Replace("cid:" + fileAttachment.ContentId + "", "%3Ac" + actAttachments.Count);
+
+                if (htmlBody.Contains("alt=3D\"\" />"))
+                {
+                  htmlBodyContent = htmlBody.Replace("alt=3D\"\" />", "alt=3D\"\" />" + $"<p><i>{(string.IsNullOrEmpty(fileName) ? Translate("310300", "Attachment not specified") : System.Net.WebUtility.HtmlEncode(fileName))}</i></p><br/>");
+                }
+              }
+            }
+            else if (graphAttachment is Microsoft.Graph.Models.ItemAttachment itemAttachment)
+            {
+              var itemStream = await graphClient.Me.Messages[messageId].Attachments[attachment.Id].Item.Content.GetAsync();
+
+              using var memoryStream = new MemoryStream();
+
+              if (itemStream != null)
+              {
+                // Rewinds the returned stream before copying. This requires the stream to be
+                // seekable.
+                itemStream.Position = 0;
+                await itemStream.CopyToAsync(memoryStream);
+
+                bytes = memoryStream.ToArray();
+
+                try
+                {
+                  var attachmentsEntity = await ExtractAttachmentsFromP7mAsync(bytes);
+
+                  // Keeps attachments and images but drops the detached signature part.
+                  foreach (var attch in attachmentsEntity.FindAll(a =>
+                    (a.IsAttachment ||
+                    a.ContentType.MediaType.Equals("image")) &&
+                    !a.ContentType.MimeType.Equals("application/pkcs7-signature")))
+                  {
+                    fileName = attch.ContentDisposition.FileName;
+
+                    using var attachmentMemoryStream = new MemoryStream();
+
+                    if (attch is MimePart part)
+                    {
+                      part.Content.DecodeTo(attachmentMemoryStream);
+                      var attachmentContent = attachmentMemoryStream.ToArray();
+
+                      if (!string.IsNullOrEmpty(attch.ContentId))
+                      {
+                        // Uses the same index scheme as the file attachment branch. Count is read
+                        // before the Add below, so the marker matches this part's position.
+                        htmlBody = htmlBody.Replace("cid:" + attch.ContentId + "", "%3Ac" + actAttachments.Count);
+                      }
+
+                      actAttachments.Add(new Mimerex.RestApi.Models.Common.Attachment
+                      {
+                        FileName = fileName,
+                        BinaryContent = attachmentContent
+                      });
+                    }
+                  }
+
+                  // The item parsed as MIME and its parts were added one by one. Skipping here
+                  // keeps the whole raw item from also being added as a separate attachment.
+                  continue;
+                }
+                catch
+                {
+                  // The item could not be parsed as MIME. Its raw bytes are kept and added below
+                  // under the item name with ".eml" appended.
+                  fileName += ".eml";
+                }
+              }
+            }
+
+            actAttachments.Add(new Mimerex.RestApi.Models.Common.Attachment
+            {
+              FileName = fileName,
+              BinaryContent = bytes
+            });
+
+          }
+          catch (Exception exc)
+          {
+            // A failure on one attachment is logged and that attachment is dropped. The remaining
+            // attachments are still processed.
+            Logger.Error(exc.ToLogString());
+          }
+        }
+      }
+
+      // htmlBodyContent is set only when the "alt=3D" marker was found. Otherwise the body with
+      // cid replacements is returned.
+      return (actAttachments, htmlBodyContent ?? htmlBody);
+    }
+
+    public async Task<List<MimeEntity>> ExtractAttachmentsFromP7mAsync(byte[] p7mData)
+    {
+      List<MimeEntity> attachments = new List<MimeEntity>();
+
+      using MemoryStream stream = new MemoryStream(p7mData);
+      // The whole byte array is parsed as a single MIME entity.
+      MimeParser parser = new MimeParser(stream, MimeFormat.Default);
+
+      var mimeEntity = await parser.ParseEntityAsync();
+
+      if (mimeEntity is Multipart multipart)
+      {
+        foreach (var part in multipart)
+        {
+          if (part is MimePart mimePart)
+          {
+            attachments.Add(mimePart);
+          }
+          else if (part is Multipart nestedMultipart)
+          {
+            attachments.AddRange(ExtractAttachmentsFromMultipart(nestedMultipart));
+          }
+        }
+      }
+      else if (mimeEntity is MultipartSigned multipartSigned)
+      {
+        // Verification uses a temporary context, so no certificates are kept between calls.
+        TemporarySecureMimeContext ctx = new TemporarySecureMimeContext();
+
+        var result = await multipartSigned.VerifyAsync(ctx);
+        foreach (var signature in result)
+        {
+          if (signature is MimePart mimePart)
+          {
+            attachments.Add(mimePart);
+          }
+          else if (signature is Multipart multipats)
+          {
+            foreach (var part in multipats)
+            {
+              if (part is MimePart mimePart2)
+              {
+                attachments.Add(mimePart2);
+              }
+            }
+          }
+        }
+      }
+      else if (mimeEntity is ApplicationPkcs7Mime applicationPkcs7Mime)
+      {
+        // Only MIME parts directly under the decrypted multipart are collected. Nested multiparts
+        // are not descended into here.
+        var decrypted = await applicationPkcs7Mime.DecryptAsync();
+
+        if (decrypted is Multipart multipart1)
+        {
+          foreach (var part in multipart1)
+          {
+            if (part is MimePart mimePart)
+            {
+              attachments.Add(mimePart);
+            }
+          }
+        }
+      }
+
+      return attachments;
+    }
+
+    /// <summary>
+    /// Walks nested multiparts depth-first and returns the leaf parts in document order.
+    /// </summary>
+    private List<MimeEntity> ExtractAttachmentsFromMultipart(Multipart multipart)
+    {
+      List<MimeEntity> attachments = new List<MimeEntity>();
+
+      foreach (var part in multipart)
+      {
+        if (part is MimePart mimePart)
+        {
+          attachments.Add(mimePart);
+        }
+        else if (part is Multipart nestedMultipart)
+        {
+          attachments.AddRange(ExtractAttachmentsFromMultipart(nestedMultipart));
+        }
+      }
+
+      return attachments;
+    }
+  }
+}

@@ -1,0 +1,21 @@
+using System.Security.Cryptography;
+using Mimerex.API.Common;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.Common.PersonRights;
+using Mimerex.API.SD.Service;
+using Mimerex.RestApi.Models.Common;
+using Mimerex.RestApi.Repositories.SD;
+
+namespace Mimerex.RestApi.Services.Common.Implementation
+{
+    /// <summary>
+    /// Common base of the service classes; it holds no state.
+    /// </summary>
+    public class BaseService
+    {
+        public BaseService()
+        {
+
+        }
+    }
+}

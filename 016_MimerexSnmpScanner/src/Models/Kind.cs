@@ -99,7 +99,12 @@ namespace Mimerex.Snmp.Scanner.Models
             /// it.
             /// </summary>
             SnmpScan = 170,
-            SnmpLastScan = 171
+            SnmpLastScan = 171,
+            /// <summary>
+            /// Whether a network element is manageable. No source names its id: 172 is the first
+            /// id after the scanner's own kinds, and unused in the kind list of the API (008).
+            /// </summary>
+            ManageableType = 172
         }
     }
 }

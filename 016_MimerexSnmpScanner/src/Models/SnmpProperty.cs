@@ -1,5 +1,5 @@
 using Mimerex.Snmp.Scanner.Models.Options;
-using Kind;
+using static Mimerex.Snmp.Scanner.Models.Kind;
 using Lextm.SharpSnmpLib;
 
 namespace Mimerex.Snmp.Scanner.Models

@@ -1,6 +1,6 @@
 using Mimerex.Snmp.Scanner.Models.Options;
 using Mimerex.Snmp.Scanner.Services;
-using Kind;
+using static Mimerex.Snmp.Scanner.Models.Kind;
 using Lextm.SharpSnmpLib;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -54,7 +54,7 @@ namespace Mimerex.Snmp.Scanner.Models.SnmpDevices
             {
                 var propCodes = new List<int>()
                 {
-                    (int)KindCode.TotalStorageCapacity,
+                    (int)KindCode.TotalStorageSpaceInGB,
                     (int)KindCode.OperatingSystem,
                 };
                 // The kinds of the simple and table-count lists are added here too, so a new entry
@@ -86,7 +86,7 @@ namespace Mimerex.Snmp.Scanner.Models.SnmpDevices
 
             // Capacity is compared as text from double.ToString, so its format follows the current
             // culture.
-            AddPropertyIfChanged(updateProperties, o, KindCode.TotalStorageCapacity, TotalStorageCapacityGB?.ToString(), logChange: true, isUnique: false);
+            AddPropertyIfChanged(updateProperties, o, KindCode.TotalStorageSpaceInGB, TotalStorageCapacityGB?.ToString(), logChange: true, isUnique: false);
             AddPropertyIfChanged(updateProperties, o, KindCode.OperatingSystem, OperatingSystem, logChange: true, isUnique: false);
 
             foreach (var p in SnmpSimpleProperties)
@@ -106,7 +106,7 @@ namespace Mimerex.Snmp.Scanner.Models.SnmpDevices
         {
             var props = base.GetPropertiesWithValue(propertyKinds);
 
-            AddPropertyIfValue(props, propertyKinds, KindCode.TotalStorageCapacity, TotalStorageCapacityGB?.ToString());
+            AddPropertyIfValue(props, propertyKinds, KindCode.TotalStorageSpaceInGB, TotalStorageCapacityGB?.ToString());
             AddPropertyIfValue(props, propertyKinds, KindCode.OperatingSystem, OperatingSystem);
 
             foreach (var p in SnmpSimpleProperties)

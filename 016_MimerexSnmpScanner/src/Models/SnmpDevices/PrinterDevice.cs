@@ -1,6 +1,6 @@
 using Mimerex.Snmp.Scanner.Models.Options;
 using Mimerex.Snmp.Scanner.Services;
-using Kind;
+using static Mimerex.Snmp.Scanner.Models.Kind;
 using Lextm.SharpSnmpLib;
 using System.Net;
 

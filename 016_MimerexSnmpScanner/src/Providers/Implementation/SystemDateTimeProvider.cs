@@ -1,4 +1,3 @@
-using Mimerex.Snmp.Scanner.Providers.Abstraction;
 
 namespace Mimerex.Snmp.Scanner.Providers.Implementation;
 

@@ -1,4 +1,3 @@
-using Mimerex.Snmp.Scanner.Providers.Abstraction;
 using Mimerex.Snmp.Scanner.Services;
 using Microsoft.Extensions.Logging;
 using System.Reflection;

@@ -37,13 +37,15 @@ namespace Mimerex.Snmp.Scanner.Services.Implementation
         private readonly IPingFactory pingFactory;
         private readonly IDateTimeProvider dateTimeProvider;
         private readonly SnmpOptions snmpOptions;
+        private readonly RestApiOptions restApiOptions;
 
         public ScanService(ILogger<ScanService> logger,
                            ISnmpService snmpService,
                            IRestApiClient restApiClient,
                            IPingFactory pingFactory,
                            IDateTimeProvider dateTimeProvider,
-                           IOptions<SnmpOptions> snmpOptions)
+                           IOptions<SnmpOptions> snmpOptions,
+                           IOptions<RestApiOptions> restApiOptions)
             : base(logger)
         {
             this.snmpService = snmpService;
@@ -51,6 +53,7 @@ namespace Mimerex.Snmp.Scanner.Services.Implementation
             this.pingFactory = pingFactory;
             this.dateTimeProvider = dateTimeProvider;
             this.snmpOptions = snmpOptions.Value;
+            this.restApiOptions = restApiOptions.Value;
         }
 
         public async Task RunScan(IpRangeOptions options, CancellationToken cancellationToken)
@@ -194,11 +197,11 @@ namespace Mimerex.Snmp.Scanner.Services.Implementation
             var objectType = FindObjectType(description, data.SnmpObjectTypes, data.ObjectTypes);
             var device = snmpService.GetDeviceData(endpoint, credentials, objectType);
             logger.LogInformation("Device {IPAddress} read as {DeviceClass} (object type {ObjectType}): host name {HostName}, MAC addresses {MacAddresses}.",
-                device.IPAddress, device.GetType().Name, objectType?.Name, device.HostName, string.Join(";", device.MacAddresses));
+                device.IPAddress, device.GetType().Name, objectType?.Name ?? "unknown", device.HostName, string.Join(";", device.MacAddresses));
 
             if (data.ObjectTypes == null || data.SnmpObjectTypes == null || data.PropertyKinds == null)
             {
-                logger.LogError("Device {IPAddress} is not saved: object types or property kinds could not be loaded from the REST API.", device.IPAddress);
+                logger.LogError("Device {IPAddress} is not saved: object types or property kinds could not be loaded from the REST API at {Url}.", device.IPAddress, restApiOptions.Url);
                 return;
             }
 

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using Lextm.SharpSnmpLib;
+using Lextm.SharpSnmpLib.Messaging;
 using Xunit;
 
 namespace Mimerex.Snmp.Tests;
@@ -34,6 +36,11 @@ public class ScanTests(SnmpdFixture snmpd)
         Assert.Equal("127.0.0.1", api.Value(id, 62));
         Assert.Equal("Linux", api.Value(id, 152));
         Assert.True(double.Parse(api.Value(id, 147)!) >= 0);
+        // One logical processor per row (distinct index) of hrProcessorTable.
+        var processorTable = new List<Variable>();
+        Messenger.Walk(VersionCode.V2, new IPEndPoint(IPAddress.Loopback, SnmpdFixture.Port), new OctetString("public"),
+            new ObjectIdentifier("1.3.6.1.2.1.25.3.3"), processorTable, 1000, WalkMode.WithinSubtree);
+        Assert.Equal(processorTable.Select(v => v.Id.ToNumerical().Last()).Distinct().Count().ToString(), api.Value(id, 140));
         Assert.Equal("Yes", api.Value(id, 170));
         Assert.True(scanner.Range.NextRun > DateTime.Now);
     }

@@ -37,12 +37,12 @@ namespace Mimerex.Snmp.Scanner.Models.SnmpDevices
         };
 
         /// <summary>
-        /// hrProcessorTable. The count returned by its walk is stored as the number of logical
-        /// processors.
+        /// hrProcessorFrwID, the first column of hrProcessorTable (one row per processor). The count
+        /// returned by its walk is stored as the number of logical processors.
         /// </summary>
         private readonly List<SnmpTable> SnmpTableCountProperties = new()
         {
-            new SnmpTable(new ObjectIdentifier("1.3.6.1.2.1.25.3.3"), KindCode.NumberOfLogicalProcessors),
+            new SnmpTable(new ObjectIdentifier("1.3.6.1.2.1.25.3.3.1.1"), KindCode.NumberOfLogicalProcessors),
         };
 
 

@@ -169,12 +169,21 @@ namespace Lextm.SharpSnmpLib.Messaging
             while (true)
             {
                 var left = deadline - Environment.TickCount64;
-                if (left <= 0 || !socket.Poll(TimeSpan.FromMilliseconds(left), SelectMode.SelectRead))
+                if (left <= 0)
                 {
                     throw new TimeoutException($"Request timed out after {timeout} ms ({receiver}).");
                 }
 
-                var received = socket.Receive(buffer);
+                int received;
+                socket.ReceiveTimeout = (int)left;
+                try
+                {
+                    received = socket.Receive(buffer);
+                }
+                catch (SocketException exception) when (exception.SocketErrorCode is SocketError.TimedOut or SocketError.WouldBlock)
+                {
+                    throw new TimeoutException($"Request timed out after {timeout} ms ({receiver}).");
+                }
                 var position = 0;
                 var (_, content) = Ber.Read(buffer.AsSpan(0, received).ToArray(), ref position);
                 var parts = Ber.Children(content);

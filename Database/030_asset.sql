@@ -1,0 +1,1259 @@
+-- Asset management: objects (tblNode), classes, properties (tblKind), software library, detection, licences, relations.
+-- Written from the columns the code's SQL and table classes use. Apply in file order.
+
+CREATE TABLE [dbo].[AssetAssignmentSettings] (
+    [id] tinyint NOT NULL,
+    [ConfirmationPrintReportTemplateId] int NULL,
+    [GeneratePdfByConfirmation] bit NOT NULL DEFAULT 0,
+    [NotificationOfReturnedAssetPrintReportTemplateId] int NULL,
+    [NotificationOfReturnedAssetSubject] nvarchar(400) NULL,
+    [NotificationOfReturnedAssetText] nvarchar(max) NULL,
+    [ReceptionConfirmationSubject] nvarchar(400) NULL,
+    [ReceptionConfirmationText] nvarchar(max) NULL,
+    [RequireReceptionConfirmation] bit NOT NULL DEFAULT 0,
+    [SendNotificationOfReturnedAsset] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_AssetAssignmentSettings] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[AssetCheckSettings] (
+    [id] tinyint NOT NULL,
+    [AssetConfirmationByResponsibleUsers] bit NOT NULL DEFAULT 0,
+    [ConfirmationNotificationSubject] nvarchar(400) NULL,
+    [ConfirmationNotificationText] nvarchar(max) NULL,
+    [SendNotificationForConfirmation] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_AssetCheckSettings] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[AutomaticMonitorCreation] (
+    [Id] tinyint NOT NULL,
+    [CreateAnywhere] bit NOT NULL DEFAULT 0,
+    [IsEnabled] bit NOT NULL DEFAULT 0,
+    [PlaceAlongside] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_AutomaticMonitorCreation] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[AutomaticMonitorCreationException] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [ClassId] int NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_AutomaticMonitorCreationException] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[AutomaticMonitorCreationScope] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [ParentNodeId] int NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_AutomaticMonitorCreationScope] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[ClassKind] (
+    [KindId] int NULL,
+    [ClassId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[DetRegUninstall] (
+    [DetectId] int NULL,
+    [RegUninstallId] int NULL,
+    [InstallDate] nvarchar(400) NULL,
+    [ProductID] nvarchar(400) NULL,
+    [CD_KEY] nvarchar(400) NULL,
+    [DigitalProductId] int NULL,
+    [InstallLocation] nvarchar(400) NULL,
+    [InstallSource] nvarchar(400) NULL,
+    [ModifyPath] nvarchar(max) NULL,
+    [EstimatedSize] int NULL,
+    [NoRepair] bit NOT NULL DEFAULT 0,
+    [NoModify] bit NOT NULL DEFAULT 0,
+    [NoRemove] bit NOT NULL DEFAULT 0,
+    [Readme] nvarchar(400) NULL,
+    [UninstallString] nvarchar(400) NULL,
+    [ALC_ProductPath] nvarchar(max) NULL
+);
+GO
+
+CREATE TABLE [dbo].[DetectMethod] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Name] nvarchar(400) NULL,
+    [BehaviorId] int NULL,
+    CONSTRAINT [PK_DetectMethod] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[DetectProfile] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [DefaultProfile] bit NOT NULL DEFAULT 0,
+    [ProfileName] nvarchar(400) NULL,
+    [DetectPeriod] int NULL,
+    [SwMethodId] int NULL,
+    [SwIsFull] bit NOT NULL DEFAULT 0,
+    [HwMethodId] int NULL,
+    CONSTRAINT [PK_DetectProfile] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[KindDataType] (
+    [KindDataTypeId] int IDENTITY(1,1) NOT NULL,
+    [DataTypeName] nvarchar(400) NULL,
+    CONSTRAINT [PK_KindDataType] PRIMARY KEY ([KindDataTypeId])
+);
+GO
+
+CREATE TABLE [dbo].[KindRight] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [KindId] int NULL,
+    [ClassId] int NULL,
+    [CanRead] bit NOT NULL DEFAULT 0,
+    [RoleId] int NULL,
+    [CanModify] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_KindRight] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[LibraryIcon] (
+    [Name] nvarchar(400) NULL,
+    [SystemIcon] bit NOT NULL DEFAULT 0
+);
+GO
+
+CREATE TABLE [dbo].[LicDowngrade] (
+    [Desc] nvarchar(400) NULL,
+    [ProductId] int NULL,
+    [LicHistId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[LicHistCust] (
+    [LicHistId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[LicHistDocument] (
+    [AMDocumentId] int NULL,
+    [LicHistId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[LicHistItemAssign] (
+    [LicHistItemId] int NULL,
+    [LicInfo] nvarchar(400) NULL,
+    [ItemInfo] nvarchar(400) NULL,
+    [DestNodeId] int NULL,
+    [SrcNodeId] int NULL,
+    [AssignedDate] datetime NULL,
+    [LicHistId] int NULL,
+    [AssignedPersonId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[LicHistLogKind] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [MsgTemplate] nvarchar(max) NULL,
+    CONSTRAINT [PK_LicHistLogKind] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[LicHistRelation] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [LicHistRelationTypeId] int NULL,
+    [BeginLicHistId] int NULL,
+    [EndLicHistId] int NULL,
+    [ModifiedDate] datetimeoffset NULL,
+    [ModifiedByPersonId] int NULL,
+    CONSTRAINT [PK_LicHistRelation] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[LicHistRelationType] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [RelationName] nvarchar(400) NULL,
+    [RelationTypeId] int NULL,
+    CONSTRAINT [PK_LicHistRelationType] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[LicKind] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    CONSTRAINT [PK_LicKind] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[LicProductCoverage] (
+    [ProductPackId] int NULL,
+    [ProductId] int NULL,
+    [LicHistId] int NULL,
+    [ComputerId] int NULL,
+    [intLicHistItemId] int NULL,
+    [LicProductId] int NULL,
+    [txtMemo] nvarchar(400) NULL,
+    [intLicHistId] int NULL,
+    [LicensesCount] int NULL,
+    [NodeId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[LicRight] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [CanModify] tinyint NULL,
+    [CanRead] tinyint NULL,
+    [NodeId] int NULL,
+    [PersonId] int NULL,
+    [RoleId] int NULL,
+    CONSTRAINT [PK_LicRight] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[LicType] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    CONSTRAINT [PK_LicType] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[MediaLend] (
+    [MediaId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeColumnInheritance] (
+    [NodeId] int NULL,
+    [KindId] int NULL,
+    [InheritedFromNodeId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeCust] (
+    [NodeId] int NULL,
+    [PersonResponsibleForAsset] nvarchar(400) NULL,
+    [Hostname] nvarchar(400) NULL,
+    [SerialNumber] nvarchar(400) NULL,
+    [StatusAssetAssignment] nvarchar(400) NULL,
+    [StatusAssetCheck] nvarchar(400) NULL,
+    [OrganizationName] nvarchar(400) NULL,
+    [InventoryNumber] nvarchar(400) NULL,
+    [AssetNumber] nvarchar(400) NULL,
+    [AdGuid] nvarchar(400) NULL,
+    [User] nvarchar(400) NULL,
+    [PersonalNumber] nvarchar(400) NULL,
+    [BiosSerialNumber] nvarchar(400) NULL,
+    [Email] nvarchar(400) NULL,
+    [Name] nvarchar(400) NULL,
+    [IntuneLastCheckIn] datetime NULL,
+    [Location] nvarchar(400) NULL,
+    [IntuneDeviceId] nvarchar(400) NULL,
+    [AccountIsDisabled] bit NOT NULL DEFAULT 0,
+    [Order] int NULL,
+    [CommentForRecipientAssetAssignment] nvarchar(400) NULL,
+    [UserName] nvarchar(400) NULL,
+    [TotalAssetValue] nvarchar(max) NULL,
+    [Availability] nvarchar(400) NULL,
+    [Confidentiality] nvarchar(400) NULL,
+    [Integrity] nvarchar(400) NULL,
+    [Address] nvarchar(400) NULL,
+    [NoteForAdministratorAssetCheck] nvarchar(400) NULL,
+    [ReasonForNotBeingFoundAssetCheck] nvarchar(400) NULL,
+    [LastImportedFromAd] nvarchar(400) NULL,
+    [MimerexAgentDeviceId] nvarchar(400) NULL,
+    [Ownership] nvarchar(400) NULL,
+    [RiskLevel] int NULL,
+    [CostCenter] nvarchar(400) NULL,
+    [Street] nvarchar(400) NULL,
+    [City] nvarchar(400) NULL,
+    [StateOrProvince] nvarchar(400) NULL,
+    [Country] nvarchar(400) NULL,
+    [Currency] nvarchar(400) NULL,
+    [Manufacturer] nvarchar(400) NULL,
+    [Model] nvarchar(400) NULL,
+    [MacAddresses] nvarchar(400) NULL,
+    [CiscoMerakiDeviceId] nvarchar(400) NULL,
+    [AssetCheckDate] datetimeoffset NULL,
+    [Price] nvarchar(400) NULL,
+    [PartNumber] nvarchar(400) NULL,
+    [Phone] nvarchar(400) NULL,
+    [Website] nvarchar(400) NULL,
+    [UserUpn] nvarchar(400) NULL,
+    [DnsDomain] nvarchar(400) NULL,
+    [AssetCyberSecurityCategory] nvarchar(400) NULL,
+    [HiddenProperties] nvarchar(400) NULL,
+    [UserGroups] nvarchar(400) NULL,
+    [Department] nvarchar(400) NULL,
+    [Position] int NULL,
+    [Office] nvarchar(400) NULL,
+    [Company] nvarchar(400) NULL,
+    [NumberOfPhysicalCpuCores] nvarchar(400) NULL,
+    [Main] bit NOT NULL DEFAULT 0,
+    [OperatingSystem] nvarchar(400) NULL,
+    [PropName] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeDocument] (
+    [lintNodeId] int NULL,
+    [RemovedDate] datetimeoffset NULL,
+    [AMDocumentId] int NULL,
+    [RemovedByPersonId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeHealthStatus] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Description] nvarchar(max) NULL,
+    CONSTRAINT [PK_NodeHealthStatus] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[NodeHealthStatusLoc] (
+    [Description] nvarchar(max) NULL,
+    [NodeHealthStatusId] int NULL,
+    [LocaleId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeRelation] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [EndNodeId] int NULL,
+    [BeginNodeId] int NULL,
+    [NodeRelationTypeId] int NULL,
+    [RemovedDate] datetimeoffset NULL,
+    [CreatedDate] datetimeoffset NULL,
+    [CreatedByPersonId] int NULL,
+    [RemovedByPersonId] int NULL,
+    [RequiredRelationFieldAlert] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_NodeRelation] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[NodeRelationCust] (
+    [NodeRelationId] int NULL,
+    [ThreatOccurrenceLikelihood] nvarchar(400) NULL,
+    [ProbabilityOfVulnerabilityBeingExploited] nvarchar(400) NULL,
+    [RiskLevel] int NULL,
+    [Separator] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeRelationCustChange] (
+    [ChangeDate] datetime NULL,
+    [PersonId] int NULL,
+    [ColumnId] int NULL,
+    [NodeRelationId] int NULL,
+    [ValueOldNvarchar] nvarchar(400) NULL,
+    [ValueOldInt] nvarchar(400) NULL,
+    [ValueOldFloat] nvarchar(400) NULL,
+    [ValueOldDate] datetime NULL,
+    [ValueOldDateTime] datetime NULL,
+    [ValueOldBit] nvarchar(400) NULL,
+    [ValueNewNvarchar] nvarchar(400) NULL,
+    [ValueNewInt] nvarchar(400) NULL,
+    [ValueNewFloat] nvarchar(400) NULL,
+    [ValueNewDate] datetime NULL,
+    [ValueNewDateTime] datetime NULL,
+    [ValueNewBit] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[NodeRelationType] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [BeginName] nvarchar(400) NULL,
+    [EndName] nvarchar(400) NULL,
+    [NodeRelationTypeBehaviorId] int NULL,
+    [Directional] bit NOT NULL DEFAULT 0,
+    [DeterminesParametersOfCybersecurity] bit NOT NULL DEFAULT 0,
+    [LineStyle] nvarchar(400) NULL,
+    [LineColor] nvarchar(400) NULL,
+    [AffectsNodeHealth] bit NOT NULL DEFAULT 0,
+    [RelationName] nvarchar(400) NULL,
+    [OneToMany] bit NOT NULL DEFAULT 0,
+    [RelationTypeId] int NULL,
+    CONSTRAINT [PK_NodeRelationType] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[NodeRelationTypeBehavior] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    CONSTRAINT [PK_NodeRelationTypeBehavior] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[NodeRelationTypeColumn] (
+    [ColumnId] int NULL,
+    [IsMandatory] bit NOT NULL DEFAULT 0
+);
+GO
+
+CREATE TABLE [dbo].[ObjectEmbedding] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [DescriptionVector] nvarchar(max) NULL,
+    [EmbeddingModelId] int NULL,
+    [DescriptionTime] datetime NULL,
+    CONSTRAINT [PK_ObjectEmbedding] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[ObjectRule] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Order] int NULL,
+    [IsEnabled] bit NOT NULL DEFAULT 0,
+    [MimerexModuleId] int NULL,
+    [ToObjectId] int NULL,
+    [ToObjectTypeId] int NULL,
+    [Removed] datetime NULL,
+    [Name] nvarchar(400) NULL,
+    [Error] nvarchar(400) NULL,
+    [Condition] nvarchar(400) NULL,
+    [Description] nvarchar(max) NULL,
+    CONSTRAINT [PK_ObjectRule] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[ObjectRuleMapping] (
+    [ObjectRuleId] int NULL,
+    [FromObjectId] int NULL,
+    [FromObjectTypeId] int NULL,
+    [ObjectsOfTypeId] int NULL,
+    [ObjectsOfAllTypes] nvarchar(400) NULL,
+    [FromAllObjects] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[ProductCust] (
+    [ProductId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[ProductState] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    CONSTRAINT [PK_ProductState] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[ProfileValue] (
+    [IntValue] int NULL,
+    [PersonId] int NULL,
+    [ValueName] nvarchar(400) NULL,
+    [StringValue] nvarchar(max) NULL,
+    [Backup] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[PropertyRight] (
+    [ClassId] int NULL,
+    [KindId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[RequiredClassKind] (
+    [ClassId] int NULL,
+    [KindId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[ReturnedAsset] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [AuthorPersonId] int NULL,
+    [ChangeDate] datetime NULL,
+    [NodeId] int NULL,
+    [FromPersonId] int NULL,
+    CONSTRAINT [PK_ReturnedAsset] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[SamAlert] (
+    [ProductId] int NULL,
+    [SentDate] datetimeoffset NULL,
+    [ComputerId] int NULL,
+    [SamAlertRuleId] int NULL,
+    [ResolvedDate] datetimeoffset NULL,
+    [SequenceNum] nvarchar(400) NULL,
+    [Recipients] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[SamAlertConfig] (
+    [RepeatLastAlertAfterDays] nvarchar(400) NULL,
+    [MaxDetectAgeDays] nvarchar(400) NULL,
+    [CheckingDetectPeriod] nvarchar(400) NULL,
+    [SendTimeHour] bit NOT NULL DEFAULT 0
+);
+GO
+
+CREATE TABLE [dbo].[SamAlertRule] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [AlertAfterDays] nvarchar(400) NULL,
+    [AlertSwManager] nvarchar(400) NULL,
+    [AlertSuperior] nvarchar(400) NULL,
+    [AlertRoleId] int NULL,
+    CONSTRAINT [PK_SamAlertRule] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[SamType] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Name] nvarchar(400) NULL,
+    CONSTRAINT [PK_SamType] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[ScannerPropertyLockout] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [LockingKindId] int NULL,
+    [ClassId] int NULL,
+    [LockedKindId] int NULL,
+    [ScannerId] int NULL,
+    CONSTRAINT [PK_ScannerPropertyLockout] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[ServiceEmbedding] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [PresentFlag] int NULL,
+    [EmbeddingModelId] int NULL,
+    [DescriptionVector] nvarchar(max) NULL,
+    [CommunicationTime] datetime NULL,
+    [DescriptionTime] datetime NULL,
+    CONSTRAINT [PK_ServiceEmbedding] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[SnmpDeviceTypeMap] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Total] int NULL,
+    [ClassId] int NULL,
+    CONSTRAINT [PK_SnmpDeviceTypeMap] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[SwItemKind] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Kind] nvarchar(400) NULL,
+    [sInstalledPerson] nvarchar(400) NULL,
+    [sLicenseStatus] nvarchar(400) NULL,
+    [sProfileStatus] nvarchar(400) NULL,
+    [bError] bit NOT NULL DEFAULT 0,
+    [sErrorMsg] nvarchar(400) NULL,
+    [sLicenceNote] nvarchar(max) NULL,
+    CONSTRAINT [PK_SwItemKind] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[TransferConfirmAlertConfig] (
+    [SendTimeHour] bit NOT NULL DEFAULT 0,
+    [RepeatTeamAlertAfterDays] nvarchar(400) NULL,
+    [RequireUserAuthentication] bit NOT NULL DEFAULT 0
+);
+GO
+
+CREATE TABLE [dbo].[TransferConfirmAlertRule] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    CONSTRAINT [PK_TransferConfirmAlertRule] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[TransferConfirmType] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Name] nvarchar(400) NULL,
+    CONSTRAINT [PK_TransferConfirmType] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[tNodeProduct] (
+    [liNodeId] int NOT NULL,
+    [liProductId] int NULL,
+    [liSwPresenceId] int NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_tNodeProduct] PRIMARY KEY ([liNodeId])
+);
+GO
+
+CREATE TABLE [dbo].[tSwLibAddUnknown] (
+    [iSwLibAddUnknownId] int IDENTITY(1,1) NOT NULL,
+    [liProductId] int NULL,
+    [dCreated] datetime NULL,
+    [liCreatedPersonId] int NULL,
+    [bInform] bit NOT NULL DEFAULT 0,
+    [dNextTry] datetime NULL,
+    CONSTRAINT [PK_tSwLibAddUnknown] PRIMARY KEY ([iSwLibAddUnknownId])
+);
+GO
+
+CREATE TABLE [dbo].[tSwPresence] (
+    [iSwPresenceId] int NOT NULL,
+    [sSwPresence] nvarchar(400) NULL,
+    CONSTRAINT [PK_tSwPresence] PRIMARY KEY ([iSwPresenceId])
+);
+GO
+
+CREATE TABLE [dbo].[tSwProfile] (
+    [iSwProfileId] int IDENTITY(1,1) NOT NULL,
+    [bMemberSwProfile] bit NOT NULL DEFAULT 0,
+    [mDescription] nvarchar(max) NULL,
+    [mNotes] nvarchar(max) NULL,
+    [sSwProfile] nvarchar(400) NULL,
+    [sIcon] nvarchar(400) NULL,
+    CONSTRAINT [PK_tSwProfile] PRIMARY KEY ([iSwProfileId])
+);
+GO
+
+CREATE TABLE [dbo].[tSwProfileProduct] (
+    [liProductId] int NOT NULL,
+    [liSwProfileId] int NOT NULL,
+    [liMemberSwProfileId] int NULL,
+    [liSwPresenceId] int NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_tSwProfileProduct] PRIMARY KEY ([liProductId], [liSwProfileId])
+);
+GO
+
+CREATE TABLE [dbo].[tSwProfileSwProfile] (
+    [liSwProfileId] int NOT NULL,
+    [liMemberSwProfileId] int NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_tSwProfileSwProfile] PRIMARY KEY ([liSwProfileId])
+);
+GO
+
+CREATE TABLE [dbo].[tblADMap] (
+    [txtADAttr] nvarchar(400) NULL,
+    [bolKey] bit NOT NULL DEFAULT 0,
+    [lintKindId] int NULL,
+    [lintClassId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblClass] (
+    [intClassId] int NOT NULL,
+    [bComputer] bit NOT NULL DEFAULT 0,
+    [DefaultObjectTemplateNodeId] int NULL,
+    [ObjectNameTemplate] nvarchar(max) NULL,
+    CONSTRAINT [PK_tblClass] PRIMARY KEY ([intClassId])
+);
+GO
+
+CREATE TABLE [dbo].[tblComputerIdClass] (
+    [lintClassId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblCsNode] (
+    [intCsNodeId] int IDENTITY(1,1) NOT NULL,
+    [intCsNodePersonId] int NULL,
+    CONSTRAINT [PK_tblCsNode] PRIMARY KEY ([intCsNodeId])
+);
+GO
+
+CREATE TABLE [dbo].[tblDetFile] (
+    [lintFileId] int NULL,
+    [lintDetectId] int NULL,
+    [txtFolderPath] nvarchar(max) NULL,
+    [intAttribs] int NULL,
+    [dteCreated] datetime NULL,
+    [dteModified] datetime NULL,
+    [dteAccessed] datetime NULL,
+    [LastRun] datetime NULL,
+    [RunCount] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblDetect] (
+    [intDetectId] int IDENTITY(1,1) NOT NULL,
+    [lintComputerNodeId] int NULL,
+    [dteImported] datetime NULL,
+    [dteCreated] datetime NULL,
+    [lintDetectStatusId] int NULL,
+    [lintDetectKindId] int NULL,
+    [DetectSourceMethod] nvarchar(400) NULL,
+    [dUpdated] datetime NULL,
+    [ManualRq] nvarchar(400) NULL,
+    [dteRqCreated] datetime NULL,
+    [liRqCreatedPersonId] int NULL,
+    CONSTRAINT [PK_tblDetect] PRIMARY KEY ([intDetectId])
+);
+GO
+
+CREATE TABLE [dbo].[tblDetectAction] (
+    [intDetectActionId] int IDENTITY(1,1) NOT NULL,
+    [lintDetectId] int NULL,
+    [ManualRq] nvarchar(400) NULL,
+    [lintDetectActionKindId] int NULL,
+    CONSTRAINT [PK_tblDetectAction] PRIMARY KEY ([intDetectActionId])
+);
+GO
+
+CREATE TABLE [dbo].[tblDetectOpts] (
+    [lintDetectMethodId] int NULL,
+    [lintDetectId] int NULL,
+    [lintDetectKindId] int NULL,
+    [lintComputerNodeId] int NULL,
+    [bolSwFull] bit NOT NULL DEFAULT 0,
+    [txtSwInclude] nvarchar(400) NULL,
+    [txtSwExclude] nvarchar(400) NULL,
+    [intDetectPeriod] int NULL,
+    [bolUpdate] bit NOT NULL DEFAULT 0
+);
+GO
+
+CREATE TABLE [dbo].[tblDict] (
+    [txtText] nvarchar(max) NULL,
+    [lintClassId] int NULL,
+    [lintDocumentKindId] int NULL,
+    [lintProductTypeId] int NULL,
+    [lintNameLangId] int NULL,
+    [lintMediaTypeId] int NULL,
+    [lintAllClassObjId] int NULL,
+    [lintDiaryKindId] int NULL,
+    [iLicErrMsgId] int NULL,
+    [iSwProfErrMsgId] int NULL,
+    [iLicenseStatusId] int NULL,
+    [liSwPresenceId] int NULL,
+    [lintPropEditMsgId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblDocument] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [CreatedDate] datetime NOT NULL DEFAULT GETUTCDATE(),
+    [DocumentFolderId] int NOT NULL DEFAULT 0,
+    [dteRemoved] datetime NULL,
+    [GiverFlags] int NULL,
+    [HtmlText] nvarchar(max) NULL,
+    [IdNumber] nvarchar(400) NULL,
+    [IssuedDate] datetime NULL,
+    [liCreatedPersonId] int NULL,
+    [lintDestNodeId] int NULL,
+    [lintDocumentKindId] int NOT NULL DEFAULT 0,
+    [lintResellerCompanyId] int NULL,
+    [lintSrcNodeId] int NULL,
+    [liRemovedPersonId] int NULL,
+    [Name] nvarchar(400) NULL,
+    [ReceiverFlags] int NULL,
+    [SignComputer] nvarchar(400) NULL,
+    [SignDate] datetime NULL,
+    [SignedBy] nvarchar(400) NULL,
+    [SignPersonId] int NULL,
+    [SummaryProtocol] bit NOT NULL DEFAULT 0,
+    [TransferConfirmTypeId] int NOT NULL DEFAULT 0,
+    [txtIdNumber2] nvarchar(max) NULL,
+    [txtMemo] nvarchar(max) NULL,
+    CONSTRAINT [PK_tblDocument] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[tblFile] (
+    [intFileId] int IDENTITY(1,1) NOT NULL,
+    [ProductId] int NULL,
+    [FileImageId] int NULL,
+    [OriginalProductId] int NULL,
+    [EvalSwLibDate] datetime NULL,
+    [Hash] varbinary(max) NULL,
+    [txtName] nvarchar(400) NULL,
+    [txtExt] nvarchar(400) NULL,
+    [intSize] int NULL,
+    CONSTRAINT [PK_tblFile] PRIMARY KEY ([intFileId])
+);
+GO
+
+CREATE TABLE [dbo].[tblFileImage] (
+    [intFileImageId] int IDENTITY(1,1) NOT NULL,
+    [bolValid] bit NOT NULL DEFAULT 0,
+    [lintProductId] int NULL,
+    [bolProductKey] bit NOT NULL DEFAULT 0,
+    [dteTimeStamp] datetime NULL,
+    [txtCertifiedBy] nvarchar(400) NULL,
+    [txtName] nvarchar(400) NULL,
+    [txtExt] nvarchar(400) NULL,
+    [intSize] int NULL,
+    [intLanguage] int NULL,
+    [intCodePage] int NULL,
+    [txtComments] nvarchar(max) NULL,
+    [txtCompanyName] nvarchar(400) NULL,
+    [txtFileDescription] nvarchar(max) NULL,
+    [txtFileVersion] nvarchar(400) NULL,
+    [txtInternalName] nvarchar(400) NULL,
+    [txtLegalCopyright] nvarchar(400) NULL,
+    [txtLegalTrademarks] nvarchar(400) NULL,
+    [txtOriginalFilename] nvarchar(400) NULL,
+    [txtProductName] nvarchar(400) NULL,
+    [txtProductVersion] nvarchar(400) NULL,
+    [txtPrivateBuild] nvarchar(400) NULL,
+    [txtSpecialBuild] nvarchar(400) NULL,
+    [intOrder] int NULL,
+    [intFlags] int NULL,
+    [intFileImageUID] int NULL,
+    [intFileVersionMSLo] int NULL,
+    [intFileVersionMSHi] int NULL,
+    [intFileVersionLSLo] int NULL,
+    [intFileVersionLSHi] int NULL,
+    [intProductVersionMSLo] int NULL,
+    [intProductVersionMSHi] int NULL,
+    [intProductVersionLSLo] int NULL,
+    [intProductVersionLSHi] int NULL,
+    [ProductName] nvarchar(400) NULL,
+    [ProductVersion] nvarchar(400) NULL,
+    [FileDescription] nvarchar(max) NULL,
+    [Comments] nvarchar(max) NULL,
+    [FileVersion] nvarchar(400) NULL,
+    CONSTRAINT [PK_tblFileImage] PRIMARY KEY ([intFileImageId])
+);
+GO
+
+CREATE TABLE [dbo].[tblFileStringInfo] (
+    [lintFileId] int NULL,
+    [txtCompanyName] nvarchar(400) NULL,
+    [txtProductName] nvarchar(400) NULL,
+    [txtProductVersion] nvarchar(400) NULL,
+    [intLanguage] int NULL,
+    [txtFileDescription] nvarchar(max) NULL,
+    [txtComments] nvarchar(max) NULL,
+    [txtFileVersion] nvarchar(400) NULL,
+    [txtInternalName] nvarchar(400) NULL,
+    [txtOriginalFilename] nvarchar(400) NULL,
+    [txtLegalCopyright] nvarchar(400) NULL,
+    [txtLegalTrademarks] nvarchar(400) NULL,
+    [txtPrivateBuild] nvarchar(400) NULL,
+    [txtSpecialBuild] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblFileVerInfo] (
+    [lintFileId] int NULL,
+    [intFileVersionLS] int NULL,
+    [intFileVersionMS] int NULL,
+    [intProductVersionLS] int NULL,
+    [intProductVersionMS] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblHistory] (
+    [intFlags] int NULL,
+    [dteDateTime] datetime NULL,
+    [lintNodeId] int NULL,
+    [lintOpNodeId] int NULL,
+    [lintOp2NodeId] int NULL,
+    [txtOpNodeName] nvarchar(400) NULL,
+    [txtOp2NodeName] nvarchar(400) NULL,
+    [lintDetectId] int NULL,
+    [liPersonId] int NULL,
+    [RemovedDate] datetimeoffset NULL,
+    [RemovedByPersonId] int NULL,
+    [ObjectRuleId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblIcon] (
+    [intIconId] int IDENTITY(1,1) NOT NULL,
+    [uid] nvarchar(400) NULL,
+    [txtDesc] nvarchar(400) NULL,
+    CONSTRAINT [PK_tblIcon] PRIMARY KEY ([intIconId])
+);
+GO
+
+CREATE TABLE [dbo].[tblInstHist] (
+    [intInstHistId] int IDENTITY(1,1) NOT NULL,
+    [lintProductId] int NULL,
+    [lintComputerNodeId] int NULL,
+    [Uninstalled] datetimeoffset NULL,
+    [dteInstallDetected] datetime NULL,
+    [liInstalledPersonId] int NULL,
+    [dteUninstalled] datetime NULL,
+    [dteUninstallDetected] datetime NULL,
+    [lintUnistallDetectId] int NULL,
+    [txtDetProductName] nvarchar(400) NULL,
+    [txtDetProductVersion] nvarchar(400) NULL,
+    [intDetLanguage] int NULL,
+    [txtDetProductId] nvarchar(400) NULL,
+    [txtDetCDKey] nvarchar(400) NULL,
+    [txtDetInstallDate] nvarchar(400) NULL,
+    [txtDetRecognizedBy] nvarchar(400) NULL,
+    [liUninstalledPersonId] int NULL,
+    [dteInstalled] datetime NULL,
+    [txtMemo] nvarchar(400) NULL,
+    [Installed] datetimeoffset NULL,
+    CONSTRAINT [PK_tblInstHist] PRIMARY KEY ([intInstHistId])
+);
+GO
+
+CREATE TABLE [dbo].[tblInstTrial] (
+    [lintProductId] int NULL,
+    [ValidUntil] datetime NULL,
+    [txtDesc] nvarchar(400) NULL,
+    [lintComputerNodeId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblKind] (
+    [intKindId] int IDENTITY(1,1) NOT NULL,
+    [LocalizedName] nvarchar(400) NULL,
+    [CanReadAll] bit NOT NULL DEFAULT 0,
+    [CannotReadAll] bit NOT NULL DEFAULT 0,
+    [bolGlobalScope] bit NOT NULL DEFAULT 0,
+    [bolUnique] bit NOT NULL DEFAULT 0,
+    [bSelectOnly] bit NOT NULL DEFAULT 0,
+    [Category] nvarchar(400) NULL,
+    [CleanValueByCopying] bit NOT NULL DEFAULT 0,
+    [ColumnName] nvarchar(400) NULL,
+    [DbType] int NULL,
+    [intFlags] int NULL,
+    [intKindCode] int NULL,
+    [intOrder] int NULL,
+    [KindDataTypeId] int NOT NULL DEFAULT 0,
+    [lintValueKindId] int NULL,
+    [Precision] int NULL,
+    [RequiredForAllClasses] bit NOT NULL DEFAULT 0,
+    [txtName] nvarchar(max) NULL,
+    [ClassId] int NULL,
+    CONSTRAINT [PK_tblKind] PRIMARY KEY ([intKindId])
+);
+GO
+
+CREATE TABLE [dbo].[tblKindValue] (
+    [lintKindId] int NULL,
+    [KindValueBehaviorId] int NULL,
+    [txtValue] nvarchar(max) NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblLicHist] (
+    [intLicHistId] int IDENTITY(1,1) NOT NULL,
+    [lintProductId] int NULL,
+    [LicTypeId] int NULL,
+    [IsValid] bit NOT NULL DEFAULT 0,
+    [LicKindId] int NULL,
+    [LicenseCount] int NULL,
+    [CoverPackPartsWithoutPackageInstalled] nvarchar(400) NULL,
+    [OrganizationNodeId] int NULL,
+    [NoProductInstallation] bit NOT NULL DEFAULT 0,
+    [AutoAssignFilter] nvarchar(max) NULL,
+    [txtLicName] nvarchar(400) NULL,
+    [txtDepartment] nvarchar(400) NULL,
+    [AutoAssign] nvarchar(400) NULL,
+    [InvalidatedDate] datetime NULL,
+    [txtActivationKey] nvarchar(400) NULL,
+    [InvalidatedByPersonId] int NULL,
+    [AutoAssignNow] nvarchar(400) NULL,
+    [dteDate] datetime NULL,
+    [txtMemo] nvarchar(400) NULL,
+    [UId] int NULL,
+    [ValidLicCnt] nvarchar(400) NULL,
+    [dteDateExpire] datetime NULL,
+    [txtInventoryNum] nvarchar(400) NULL,
+    [ProductNotes] nvarchar(max) NULL,
+    [CreatedPersonId] int NULL,
+    [MultiAssign] nvarchar(400) NULL,
+    [CreatedDate] datetimeoffset NULL,
+    [dteUpgradeTo] datetime NULL,
+    CONSTRAINT [PK_tblLicHist] PRIMARY KEY ([intLicHistId])
+);
+GO
+
+CREATE TABLE [dbo].[tblLicHistItem] (
+    [intLicHistItemId] int IDENTITY(1,1) NOT NULL,
+    [NodeId] int NULL,
+    [lintLicHistId] int NULL,
+    [LicensesCount] int NULL,
+    [txtDepartment] nvarchar(400) NULL,
+    [AutoAssigned] nvarchar(400) NULL,
+    [ActivationKey] nvarchar(400) NULL,
+    [txtMemo] nvarchar(400) NULL,
+    [ExternalObjectId] nvarchar(400) NULL,
+    [txtInventoryNum] nvarchar(400) NULL,
+    [txtRequest] nvarchar(max) NULL,
+    [AllItmCnt] nvarchar(400) NULL,
+    CONSTRAINT [PK_tblLicHistItem] PRIMARY KEY ([intLicHistItemId])
+);
+GO
+
+CREATE TABLE [dbo].[tblLicTrans] (
+    [lintProductId] int NULL,
+    [LicNodeId] int NULL,
+    [txtDesc] nvarchar(400) NULL,
+    [NodeId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblMedia] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [IdNumber] nvarchar(400) NULL,
+    [lintMediaTypeId] int NULL,
+    CONSTRAINT [PK_tblMedia] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[tblNode] (
+    [intNodeId] int IDENTITY(1,1) NOT NULL,
+    [lintClassId] int NULL,
+    [txtName] nvarchar(400) NULL,
+    [lintIconId] int NULL,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [lintParentId] int NULL,
+    [txtPath] nvarchar(max) NULL,
+    [IsTemplate] bit NOT NULL DEFAULT 0,
+    [IsDiscarded] bit NOT NULL DEFAULT 0,
+    [IsHidden] bit NOT NULL DEFAULT 0,
+    [IsRemoved] bit NOT NULL DEFAULT 0,
+    [PathLen] int NULL,
+    [bSwAllAllowed] bit NOT NULL DEFAULT 0,
+    [intState] int NULL,
+    [DetectProfileId] int NULL,
+    [liSwProfileId] int NULL,
+    [Created] datetime NULL,
+    [AssetLabelHtml] nvarchar(max) NULL,
+    [LastAgentWSContact] datetime NULL,
+    [ImportDuplicateAlert] bit NOT NULL DEFAULT 0,
+    [IsSample] bit NOT NULL DEFAULT 0,
+    [AssetLabelCreatedDate] datetime NULL,
+    [RequiredPropertyAlert] bit NOT NULL DEFAULT 0,
+    [UniqueId] uniqueidentifier NULL,
+    [bComputer] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_tblNode] PRIMARY KEY ([intNodeId])
+);
+GO
+
+CREATE TABLE [dbo].[tblNodeParent] (
+    [lintNodeId] int NULL,
+    [lintParentNodeId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblNotice] (
+    [intNoticeId] int IDENTITY(1,1) NOT NULL,
+    [RemovedDate] datetimeoffset NULL,
+    [lintNodeId] int NULL,
+    [RemovedByPersonId] int NULL,
+    [dteDateTime] datetime NULL,
+    [txtSubject] nvarchar(400) NULL,
+    CONSTRAINT [PK_tblNotice] PRIMARY KEY ([intNoticeId])
+);
+GO
+
+CREATE TABLE [dbo].[tblOsVersionInfo] (
+    [intMajorVersion] int NULL,
+    [intMinorVersion] int NULL,
+    [intBuildNumber] int NULL,
+    [intPlatformId] int NULL,
+    [txtCSDVersion] nvarchar(400) NULL,
+    [intServicePackMajor] int NULL,
+    [intServicePackMinor] int NULL,
+    [intSuiteMask] int NULL,
+    [intProductType] int NULL,
+    [lintDetectId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblProduct] (
+    [intProductId] int IDENTITY(1,1) NOT NULL,
+    [ProductStateId] int NULL,
+    [lintProductTypeId] int NULL,
+    [bolValid] bit NOT NULL DEFAULT 0,
+    [FullName] nvarchar(400) NULL,
+    [lintProductCategoryId] int NULL,
+    [lintProducerCompanyId] int NULL,
+    [intProductUID] int NULL,
+    [txtName] nvarchar(400) NULL,
+    [txtVersion] nvarchar(400) NULL,
+    [lintLangId] int NULL,
+    [txtEdition] nvarchar(400) NULL,
+    [txtDescription] nvarchar(max) NULL,
+    [txtCertifiedBy] nvarchar(400) NULL,
+    [dteTimeStamp] datetime NULL,
+    [SamTypeId] int NULL,
+    [txtPlatform] nvarchar(400) NULL,
+    [nPrice] float NULL,
+    [intFlags] int NULL,
+    [AlternateApprovedProduct] nvarchar(400) NULL,
+    [ProductStateModifiedPersonId] int NULL,
+    [ProductCpe] nvarchar(400) NULL,
+    [ProductRejectedFrom] nvarchar(400) NULL,
+    [SupportedVersion] nvarchar(400) NULL,
+    [ProductStateModifiedDate] datetime NULL,
+    CONSTRAINT [PK_tblProduct] PRIMARY KEY ([intProductId])
+);
+GO
+
+CREATE TABLE [dbo].[tblProductPack] (
+    [bolValid] bit NOT NULL DEFAULT 0,
+    [lintProductPackId] int NULL,
+    [lintProductId] int NULL,
+    [dteTimeStamp] datetime NULL,
+    [txtCertifiedBy] nvarchar(400) NULL,
+    [intFlags] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblProperty] (
+    [intPropertyId] int IDENTITY(1,1) NOT NULL,
+    [lintNodeId] int NULL,
+    [lintKindId] int NULL,
+    [txtValue] nvarchar(max) NULL,
+    [ParentNodeId] int NULL,
+    [intNameOrder] int NULL,
+    CONSTRAINT [PK_tblProperty] PRIMARY KEY ([intPropertyId])
+);
+GO
+
+CREATE TABLE [dbo].[tblRegImage] (
+    [intRegImageId] int IDENTITY(1,1) NOT NULL,
+    [bolValid] bit NOT NULL DEFAULT 0,
+    [lintProductId] int NULL,
+    [bolProductKey] bit NOT NULL DEFAULT 0,
+    [dteTimeStamp] datetime NULL,
+    [intRegImageUID] int NULL,
+    [txtCertifiedBy] nvarchar(400) NULL,
+    [txtDisplayName] nvarchar(400) NULL,
+    [txtDisplayVersion] nvarchar(400) NULL,
+    [intVersionMajorLo] int NULL,
+    [intVersionMajorHi] int NULL,
+    [intVersionMinorLo] int NULL,
+    [intVersionMinorHi] int NULL,
+    [intLanguage] int NULL,
+    [txtPublisher] nvarchar(400) NULL,
+    [txtComments] nvarchar(max) NULL,
+    [txtPath] nvarchar(max) NULL,
+    [intOrder] int NULL,
+    [intFlags] int NULL,
+    CONSTRAINT [PK_tblRegImage] PRIMARY KEY ([intRegImageId])
+);
+GO
+
+CREATE TABLE [dbo].[tblRegUninstall] (
+    [intRegUninstallId] int IDENTITY(1,1) NOT NULL,
+    [lintProductId] int NULL,
+    [lintRegImageId] int NULL,
+    [txtDisplayName] nvarchar(400) NULL,
+    [txtDisplayVersion] nvarchar(400) NULL,
+    [intLanguage] int NULL,
+    [lintOriginalProductId] int NULL,
+    [txtPath] nvarchar(max) NULL,
+    [EvalSwLibDate] datetime NULL,
+    [txtPublisher] nvarchar(400) NULL,
+    [txtComments] nvarchar(max) NULL,
+    [FullName] nvarchar(400) NULL,
+    [intVersionMajor] int NULL,
+    [intVersionMinor] int NULL,
+    [lintRootRegKeyId] int NULL,
+    [intVersion] int NULL,
+    [txtContact] nvarchar(400) NULL,
+    [txtHelpLink] nvarchar(400) NULL,
+    [txtHelpTelephone] nvarchar(400) NULL,
+    [txtSize] nvarchar(400) NULL,
+    [txtURLInfoAbout] nvarchar(400) NULL,
+    [txtURLUpdateInfo] nvarchar(400) NULL,
+    [intSystemComponent] int NULL,
+    [intWindowsInstaller] int NULL,
+    [Hash] varbinary(max) NULL,
+    [CsvSignature] nvarchar(max) NULL,
+    CONSTRAINT [PK_tblRegUninstall] PRIMARY KEY ([intRegUninstallId])
+);
+GO
+
+CREATE TABLE [dbo].[tblRegValue] (
+    [txtName] nvarchar(400) NULL,
+    [txtValue] nvarchar(max) NULL,
+    [lintDetectId] int NULL,
+    [lintRootRegKeyId] int NULL,
+    [txtPath] nvarchar(max) NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblTransferConfirmationAlertRule] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [Active] bit NOT NULL DEFAULT 0,
+    [AfterDays] int NOT NULL DEFAULT 0,
+    [Team] int NULL,
+    [RepeatUntilAccepted] bit NULL,
+    [RepeatAfterDays] int NULL,
+    CONSTRAINT [PK_tblTransferConfirmationAlertRule] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[tblUserNodeRight] (
+    [lintNodeId] int NULL,
+    [lintClassId] int NULL,
+    [liPersonId] int NULL,
+    [liRoleId] int NULL,
+    [bolRecursive] bit NOT NULL DEFAULT 0,
+    [bolRead] bit NOT NULL DEFAULT 0,
+    [bolWrite] bit NOT NULL DEFAULT 0,
+    [bolMove] bit NOT NULL DEFAULT 0,
+    [CreateObj] nvarchar(400) NULL,
+    [bolDelete] bit NOT NULL DEFAULT 0
+);
+GO
+
+CREATE TABLE [dbo].[tblWbemClassDesc] (
+    [ClassName] nvarchar(400) NULL,
+    [PropName] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[tblWbemObject] (
+    [intWbemObjectId] int IDENTITY(1,1) NOT NULL,
+    [__CLASS] nvarchar(400) NULL,
+    [lintDetectId] int NULL,
+    [PNPDeviceID] nvarchar(400) NULL,
+    [Manufacturer] nvarchar(400) NULL,
+    [MACAddress] nvarchar(400) NULL,
+    [bolVirtualObject] bit NOT NULL DEFAULT 0,
+    [ServiceName] nvarchar(400) NULL,
+    [DeviceID] nvarchar(400) NULL,
+    [MaxHorizontalImageSize] nvarchar(400) NULL,
+    [MaxVerticalImageSize] nvarchar(400) NULL,
+    [IPEnabled] bit NOT NULL DEFAULT 0,
+    [Description] nvarchar(max) NULL,
+    [SerialNumber] nvarchar(400) NULL,
+    [Caption] nvarchar(400) NULL,
+    [TypeDetail] nvarchar(400) NULL,
+    [PartOfDomain] nvarchar(400) NULL,
+    [txtWakeUpTypeDesc] nvarchar(400) NULL,
+    [Model] nvarchar(400) NULL,
+    [Prop_Domain] nvarchar(400) NULL,
+    [UserName] nvarchar(400) NULL,
+    [NumberOfLogicalProcessors] nvarchar(400) NULL,
+    [IPAddress] nvarchar(400) NULL,
+    [MimerexVirtualMachineHostname] nvarchar(400) NULL,
+    [DriveType] int NULL,
+    [MonitorManufacturer] nvarchar(400) NULL,
+    [DnsDomain] nvarchar(400) NULL,
+    [Hostname] nvarchar(400) NULL,
+    CONSTRAINT [PK_tblWbemObject] PRIMARY KEY ([intWbemObjectId])
+);
+GO
+
+CREATE TABLE [dbo].[tblWbemObjectRel] (
+    [lintWbemObjectId1] int NULL,
+    [lintWbemObjectId2] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[wDocument] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [DocumentFolderId] int NOT NULL DEFAULT 0,
+    [IdNumber] nvarchar(400) NULL,
+    [intDocumentKindId] int NOT NULL DEFAULT 0,
+    [lintDocumentKindId] int NOT NULL DEFAULT 0,
+    [Name] nvarchar(400) NULL,
+    [sCreatedPersonName] nvarchar(400) NULL,
+    [SignComputer] nvarchar(400) NULL,
+    [SignedBy] nvarchar(400) NULL,
+    [sRemovedPersonName] nvarchar(400) NULL,
+    [SummaryProtocol] bit NOT NULL DEFAULT 0,
+    [TransferConfirmTypeId] int NOT NULL DEFAULT 0,
+    [txtDestNodeName] nvarchar(max) NULL,
+    [txtDocumentKind] nvarchar(max) NULL,
+    [txtIdNumber2] nvarchar(max) NULL,
+    [txtMemo] nvarchar(max) NULL,
+    [txtResellerCompany] nvarchar(max) NULL,
+    [txtSrcNodeName] nvarchar(max) NULL,
+    [lintDestNodeId] int NULL,
+    [SignPersonId] int NULL,
+    [dteRemoved] datetime NULL,
+    CONSTRAINT [PK_wDocument] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[wIdSeq] (
+    [intIdSeqId] int NULL,
+    [liKindId] int NULL,
+    [bUse] bit NOT NULL DEFAULT 0,
+    [sName] nvarchar(400) NULL,
+    [sKindName] nvarchar(400) NULL
+);
+GO

@@ -1,0 +1,151 @@
+-- Knowledge base, news, embeddings and AI models.
+-- Written from the columns the code's SQL and table classes use. Apply in file order.
+
+CREATE TABLE [dbo].[ArticleChunk] (
+    [ArticleId] int NOT NULL,
+    [ChunkId] int NOT NULL,
+    [EmbeddingModelId] int NOT NULL,
+    [Content] nvarchar(max) NULL,
+    [ContentVector] nvarchar(max) NULL,
+    [Time] datetime NULL,
+    [EntityId] int NULL,
+    [Similarity] float NULL,
+    CONSTRAINT [PK_ArticleChunk] PRIMARY KEY ([ArticleId], [ChunkId], [EmbeddingModelId])
+);
+GO
+
+CREATE TABLE [dbo].[ArticleHdSection] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [ArticleId] int NULL,
+    [SectionId] int NULL,
+    CONSTRAINT [PK_ArticleHdSection] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[ArticleLoc] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [Annotation] nvarchar(400) NULL,
+    [ArticleId] int NOT NULL DEFAULT 0,
+    [HtmlText] nvarchar(max) NULL,
+    [LocaleId] int NOT NULL DEFAULT 0,
+    [Name] nvarchar(400) NULL,
+    [Text] nvarchar(max) NULL,
+    CONSTRAINT [PK_ArticleLoc] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[ChatModel] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [IsEnabled] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_ChatModel] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[ChatModelPrompt] (
+    [ChatModelId] int NULL,
+    [PromptId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[EmbeddingModel] (
+    [Status] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[ExternalArticle] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    CONSTRAINT [PK_ExternalArticle] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[ExternalArticleChunk] (
+    [ExternalArticleId] int NULL,
+    [ChunkId] int NULL,
+    [EmbeddingModelId] int NULL,
+    [Content] nvarchar(max) NULL,
+    [ContentVector] nvarchar(max) NULL
+);
+GO
+
+CREATE TABLE [dbo].[KnowledgeFeedback] (
+    [KnowledgeId] int NULL,
+    [Rating] bit NOT NULL DEFAULT 0,
+    [PersonId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[News] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [ShowEndDate] bit NOT NULL DEFAULT 0,
+    [Subject] nvarchar(400) NULL,
+    [LocaleId] int NULL,
+    [ShowToRequesters] bit NOT NULL DEFAULT 0,
+    [CreatedDate] datetimeoffset NULL,
+    [Order] int NULL,
+    [HtmlText] nvarchar(max) NULL,
+    [CreatedByPersonId] int NULL,
+    [PublishToTenants] bit NOT NULL DEFAULT 0,
+    [Important] bit NOT NULL DEFAULT 0,
+    [SentDate] datetimeoffset NULL,
+    [NewsId] int NULL,
+    CONSTRAINT [PK_News] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[NewsChunk] (
+    [NewsId] int NULL,
+    [ChunkId] int NULL,
+    [EmbeddingModelId] int NULL,
+    [Content] nvarchar(max) NULL,
+    [ContentVector] nvarchar(max) NULL,
+    [Time] datetime NULL
+);
+GO
+
+CREATE TABLE [dbo].[NewsHdSection] (
+    [HdSectionId] int NULL,
+    [NewsId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[NewsLoc] (
+    [NewsId] int NULL,
+    [Subject] nvarchar(400) NULL,
+    [LocaleId] int NULL,
+    [HtmlText] nvarchar(max) NULL,
+    [sPerson] nvarchar(400) NULL
+);
+GO
+
+CREATE TABLE [dbo].[NewsRead] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [NewsId] int NULL,
+    [PersonId] int NULL,
+    [FirstDisplayed] nvarchar(400) NULL,
+    CONSTRAINT [PK_NewsRead] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[tArticle] (
+    [iArticleId] int IDENTITY(1,1) NOT NULL,
+    [Removed] datetime NULL,
+    [LocaleId] int NULL,
+    [sArticle] nvarchar(400) NULL,
+    [mArticleAnnotation] nvarchar(max) NULL,
+    [ModifierPersonId] int NULL,
+    [Order] int NULL,
+    [Published] datetime NULL,
+    [dArticleCreated] datetime NULL,
+    [dArticleModified] datetime NULL,
+    [liArticleAuthorPersonId] int NULL,
+    [HtmlArticleBinary] nvarchar(400) NULL,
+    [mArticle] nvarchar(max) NULL,
+    [HtmlArticle] nvarchar(400) NULL,
+    CONSTRAINT [PK_tArticle] PRIMARY KEY ([iArticleId])
+);
+GO
+
+CREATE TABLE [dbo].[tArticleKbSection] (
+    [liArticleKbSectionArticleId] int NULL
+);
+GO

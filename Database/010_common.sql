@@ -31,21 +31,25 @@ CREATE TABLE [Apps].[App] (
 GO
 
 CREATE TABLE [Apps].[Script] (
-    [AppId] int NULL,
-    [Codesign] nvarchar(400) NULL,
+    [id] int IDENTITY(1,1) NOT NULL,
+    [Code] nvarchar(max) NULL,
+    [Name] nvarchar(400) NULL,
     [IsLibCode] bit NOT NULL DEFAULT 0,
+    [Codesign] nvarchar(400) NULL,
+    [AppId] int NULL,
     [IsCompilable] bit NOT NULL DEFAULT 0,
     [Warning] nvarchar(400) NULL,
-    [LastChanged] datetime NULL
+    [LastChanged] datetime NULL,
+    CONSTRAINT [PK_Script] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [dbo].[AzureAdTenant] (
     [id] int IDENTITY(1,1) NOT NULL,
+    [AzureTenantId] nvarchar(400) NULL,
     [Name] nvarchar(400) NULL,
     [ScimSecretTokenHash] nvarchar(max) NULL,
     [ScimSecretTokenHashLastGenerated] datetime NULL,
-    [AzureTenantId] nvarchar(400) NULL,
     CONSTRAINT [PK_AzureAdTenant] PRIMARY KEY ([id])
 );
 GO
@@ -60,7 +64,8 @@ CREATE TABLE [dbo].[ColumnValueLoc] (
 GO
 
 CREATE TABLE [dbo].[CustomThemeProperty] (
-    [Value] nvarchar(max) NULL
+    [Value] nvarchar(max) NULL,
+    [Name] nvarchar(400) NULL
 );
 GO
 
@@ -90,12 +95,12 @@ GO
 
 CREATE TABLE [dbo].[DocumentFolderRight] (
     [id] int IDENTITY(1,1) NOT NULL,
+    [CanDelete] bit NOT NULL DEFAULT 0,
+    [CanModify] bit NOT NULL DEFAULT 0,
     [DocumentFolderId] int NULL,
     [RoleId] int NULL,
     [PersonId] int NULL,
     [CanRead] bit NOT NULL DEFAULT 0,
-    [CanModify] bit NOT NULL DEFAULT 0,
-    [CanDelete] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_DocumentFolderRight] PRIMARY KEY ([id])
 );
 GO
@@ -122,8 +127,8 @@ GO
 CREATE TABLE [dbo].[FormScriptExtension] (
     [id] int IDENTITY(1,1) NOT NULL,
     [Javascript] nvarchar(400) NULL,
-    [StatusId] int NULL,
     [SectionId] int NULL,
+    [StatusId] int NULL,
     CONSTRAINT [PK_FormScriptExtension] PRIMARY KEY ([id])
 );
 GO
@@ -135,14 +140,27 @@ CREATE TABLE [dbo].[IdSeqType] (
 );
 GO
 
+CREATE TABLE [dbo].[IntegratedAuthIpRange] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [UseOneAddress] bit NOT NULL DEFAULT 0,
+    [FromIPAddress] nvarchar(100) NULL,
+    [ToIPAddress] nvarchar(100) NULL,
+    CONSTRAINT [PK_IntegratedAuthIpRange] PRIMARY KEY ([id])
+);
+GO
+
 CREATE TABLE [dbo].[PeriodicAlert] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [ErrorMessage] nvarchar(max) NULL,
-    [IsEnabled] bit NOT NULL DEFAULT 0,
-    [PeriodicAlertPeriodId] int NULL,
     [Name] nvarchar(400) NULL,
     [Description] nvarchar(max) NULL,
+    [SqlQuery] nvarchar(max) NULL,
+    [RunOverAnalyticalDatabase] nvarchar(400) NULL,
+    [AttachCSV] nvarchar(400) NULL,
     [StartDate] datetime NULL,
+    [IsEnabled] bit NOT NULL DEFAULT 0,
+    [PeriodicAlertPeriodId] int NULL,
+    [LastModified] datetime NULL,
+    [ErrorMessage] nvarchar(max) NULL,
     [LastSent] datetime NULL,
     CONSTRAINT [PK_PeriodicAlert] PRIMARY KEY ([id])
 );
@@ -159,6 +177,15 @@ CREATE TABLE [dbo].[PersonEventDisplay] (
     [PersonId] int NULL,
     [ActId] int NULL,
     [TicketApprovalItemId] int NULL
+);
+GO
+
+CREATE TABLE [dbo].[PersonGridView] (
+    [PersonId] int NULL,
+    [GridName] nvarchar(400) NULL,
+    [ViewName] nvarchar(400) NULL,
+    [UnreadTicketsCount] int NULL,
+    [Updated] datetime NULL
 );
 GO
 
@@ -186,11 +213,12 @@ GO
 
 CREATE TABLE [dbo].[PrintReportTemplate] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [LastModifiedByPersonId] int NULL,
     [PrintReportTemplateTypeId] int NULL,
     [Name] nvarchar(400) NULL,
-    [Description] nvarchar(max) NULL,
     [LastModified] datetime NULL,
+    [LastModifiedByPersonId] int NULL,
+    [AssetCodeTypeId] int NULL,
+    [Description] nvarchar(max) NULL,
     CONSTRAINT [PK_PrintReportTemplate] PRIMARY KEY ([id])
 );
 GO
@@ -217,7 +245,7 @@ CREATE TABLE [dbo].[SharedViewRecipient] (
 GO
 
 CREATE TABLE [dbo].[StringLoc] (
-    [String] nvarchar(400) NULL,
+    [String] nvarchar(max) NULL,
     [StringId] int NULL,
     [LocaleId] int NULL
 );
@@ -225,7 +253,9 @@ GO
 
 CREATE TABLE [dbo].[Subscriber] (
     [PersonId] int NULL,
-    [TicketId] int NULL
+    [SinceDate] datetime NULL,
+    [TicketId] int NULL,
+    [SubscribedByPerson] nvarchar(400) NULL
 );
 GO
 
@@ -280,11 +310,12 @@ GO
 CREATE TABLE [dbo].[tAccount] (
     [iAccountId] int IDENTITY(1,1) NOT NULL,
     [sAccount] nvarchar(400) NULL,
+    [dCreated] datetime NULL,
+    [dModified] datetime NULL,
+    [liCreatedPersonId] int NULL,
     [dRemoved] datetime NULL,
     [AddressId] int NULL,
     [Address2Id] int NULL,
-    [liCreatedPersonId] int NULL,
-    [dCreated] datetime NULL,
     [liModifiedPersonId] int NULL,
     [liRemovedPersonId] int NULL,
     CONSTRAINT [PK_tAccount] PRIMARY KEY ([iAccountId])
@@ -298,10 +329,10 @@ GO
 
 CREATE TABLE [dbo].[tAddress] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [Street] nvarchar(400) NULL,
-    [ZIP] nvarchar(400) NULL,
     [City] nvarchar(400) NULL,
     [Country] nvarchar(400) NULL,
+    [Street] nvarchar(400) NULL,
+    [ZIP] nvarchar(400) NULL,
     CONSTRAINT [PK_tAddress] PRIMARY KEY ([id])
 );
 GO
@@ -357,6 +388,8 @@ CREATE TABLE [dbo].[tColumnValue] (
     [nOrder] float NOT NULL DEFAULT 0,
     [ParentValue] int NULL,
     [sExtra1] nvarchar(400) NULL,
+    [LocalizedColumnValue] nvarchar(max) NULL,
+    [LocalizedColumnValueShort] nvarchar(400) NULL,
     [ColumnValueId] int NULL,
     CONSTRAINT [PK_tColumnValue] PRIMARY KEY ([iColumnValueId])
 );
@@ -460,12 +493,6 @@ CREATE TABLE [dbo].[tLocalization] (
     [NeedsUpdate] bit NOT NULL DEFAULT 0,
     [sAttribute] nvarchar(400) NULL,
     [sTable] nvarchar(400) NULL,
-    [LocaleId] int NULL,
-    [TextHtml] nvarchar(max) NULL,
-    [ColumnValueId] int NULL,
-    [ColumnValueShort] nvarchar(400) NULL,
-    [TicketTypeId] int NULL,
-    [TicketType] nvarchar(400) NULL,
     CONSTRAINT [PK_tLocalization] PRIMARY KEY ([iLocalizationId])
 );
 GO
@@ -500,32 +527,34 @@ GO
 CREATE TABLE [dbo].[tPerson] (
     [iPersonId] int IDENTITY(1,1) NOT NULL,
     [sPerson] nvarchar(400) NULL,
-    [dPersonRemoved] datetime NULL,
+    [sPersonLogin] nvarchar(400) NULL,
     [sPersonEmail] nvarchar(400) NULL,
-    [liAccountId] int NULL,
-    [bPersonAccountDisabled] bit NOT NULL DEFAULT 0,
-    [Email2] nvarchar(400) NULL,
-    [PersonPortraitHash] nvarchar(400) NULL,
+    [sPersonPhone] nvarchar(400) NULL,
+    [sPersonPersonalNumber] nvarchar(400) NULL,
+    [AzureAdObjectId] nvarchar(400) NULL,
+    [AzureAdTenantId] int NULL,
     [bHidden] bit NOT NULL DEFAULT 0,
+    [bPersonShared] bit NOT NULL DEFAULT 0,
+    [liAccountId] int NULL,
+    [mPersonContact] nvarchar(max) NULL,
+    [sPersonMobile] nvarchar(400) NULL,
+    [sPersonOffice] nvarchar(400) NULL,
+    [sPersonDepartment] nvarchar(400) NULL,
+    [sPersonWorkPosition] nvarchar(400) NULL,
+    [Email2] nvarchar(400) NULL,
+    [Phone2] nvarchar(400) NULL,
+    [sPersonCompany] nvarchar(400) NULL,
+    [PersonPortraitHash] nvarchar(400) NULL,
+    [iPersonLocaleId] int NULL,
+    [dPersonRemoved] datetime NULL,
+    [bPersonAccountDisabled] bit NOT NULL DEFAULT 0,
     [liPersonManagerPersonId] int NULL,
     [bPersonGuest] bit NOT NULL DEFAULT 0,
-    [sPersonMobile] nvarchar(400) NULL,
-    [sPersonPhone] nvarchar(400) NULL,
-    [sPersonDepartment] nvarchar(400) NULL,
-    [iPersonLocaleId] int NULL,
-    [sPersonWorkPosition] nvarchar(400) NULL,
-    [sPersonOffice] nvarchar(400) NULL,
-    [Phone2] nvarchar(400) NULL,
     [PersonBehaviorId] int NULL,
-    [sPersonPersonalNumber] nvarchar(400) NULL,
-    [sPersonLogin] nvarchar(400) NULL,
-    [mPersonContact] nvarchar(max) NULL,
     [SamAccountName] nvarchar(400) NULL,
     [bPersonSystem] bit NOT NULL DEFAULT 0,
     [TimeZone] nvarchar(400) NULL,
     [liPersonDelegatePersonId] int NULL,
-    [AzureAdTenantId] int NULL,
-    [AzureAdObjectId] nvarchar(400) NULL,
     [sPersonAdGuid] nvarchar(400) NULL,
     [App] bit NOT NULL DEFAULT 0,
     [sPersonAdPath] nvarchar(max) NULL,
@@ -550,7 +579,6 @@ CREATE TABLE [dbo].[tPerson] (
     [PersonPortraitETag] nvarchar(400) NULL,
     [IsSample] bit NOT NULL DEFAULT 0,
     [sPersonAD] nvarchar(400) NULL,
-    [bPersonShared] bit NOT NULL DEFAULT 0,
     [dPersonCreated] datetime NULL,
     [sPersonName] nvarchar(400) NULL,
     [sPersonLastName] nvarchar(400) NULL,
@@ -695,7 +723,6 @@ CREATE TABLE [dbo].[tblCompany] (
     [VendorCpe] nvarchar(400) NULL,
     [intCompanyUID] int NULL,
     [dteTimeStamp] datetime NULL,
-    [txtCertifiedBy] nvarchar(400) NULL,
     [txtAddress1] nvarchar(400) NULL,
     [txtAddress2] nvarchar(400) NULL,
     [txtCity] nvarchar(400) NULL,
@@ -708,6 +735,8 @@ CREATE TABLE [dbo].[tblCompany] (
     [bolPrint] bit NOT NULL DEFAULT 0,
     [intFlags] int NULL,
     [txtDescription] nvarchar(max) NULL,
+    [txtCertifiedBy] nvarchar(400) NULL,
+    [IsVendorCpeManual] bit NOT NULL DEFAULT 0,
     [Certified] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_tblCompany] PRIMARY KEY ([intCompanyId])
 );
@@ -716,8 +745,12 @@ GO
 CREATE TABLE [dbo].[tblIdSeq] (
     [intIdSeqId] int IDENTITY(1,1) NOT NULL,
     [bUse] bit NOT NULL DEFAULT 0,
-    [liKindId] int NULL,
     [sName] nvarchar(400) NULL,
+    [txtPrefix] nvarchar(400) NULL,
+    [txtSuffix] nvarchar(400) NULL,
+    [NextNumber] nvarchar(400) NULL,
+    [liKindId] int NULL,
+    [IdSeqTypeId] int NULL,
     CONSTRAINT [PK_tblIdSeq] PRIMARY KEY ([intIdSeqId])
 );
 GO

@@ -15,6 +15,7 @@ CREATE TABLE [dbo].[EmailSignatureHdSection] (
 GO
 
 CREATE TABLE [dbo].[FeedbackForm] (
+    [Guid] nvarchar(400) NULL,
     [FromDate] datetime NULL,
     [ToDate] datetime NULL,
     [UrlPattern] nvarchar(400) NULL,
@@ -27,8 +28,7 @@ CREATE TABLE [dbo].[FeedbackForm] (
     [SubmitButtonText] nvarchar(max) NULL,
     [CancelButtonText] nvarchar(max) NULL,
     [FieldsJson] nvarchar(max) NULL,
-    [FromMimerexVersion] nvarchar(400) NULL,
-    [Guid] nvarchar(400) NULL
+    [FromMimerexVersion] nvarchar(400) NULL
 );
 GO
 
@@ -53,7 +53,11 @@ GO
 CREATE TABLE [dbo].[HdSectionLoc] (
     [HdSection] nvarchar(400) NULL,
     [HdSectionId] int NULL,
-    [LocaleId] int NULL
+    [LocaleId] int NULL,
+    [HdSectionShort] nvarchar(400) NULL,
+    [HdSectionDesc] nvarchar(max) NULL,
+    [DescriptionHtml] nvarchar(max) NULL,
+    [HdSectionKeywords] nvarchar(max) NULL
 );
 GO
 
@@ -131,11 +135,11 @@ GO
 
 CREATE TABLE [dbo].[NewTicketFormTextBlock] (
     [id] int IDENTITY(1,1) NOT NULL,
+    [SectionId] int NULL,
     [Order] int NULL,
     [ColSpan] int NULL,
     [Column] int NULL,
     [TextHtml] nvarchar(max) NULL,
-    [SectionId] int NULL,
     CONSTRAINT [PK_NewTicketFormTextBlock] PRIMARY KEY ([id])
 );
 GO
@@ -180,7 +184,8 @@ GO
 CREATE TABLE [dbo].[SlaLoc] (
     [Sla] nvarchar(400) NULL,
     [SlaId] int NULL,
-    [LocaleId] int NULL
+    [LocaleId] int NULL,
+    [SlaDesc] nvarchar(max) NULL
 );
 GO
 
@@ -230,7 +235,10 @@ GO
 
 CREATE TABLE [dbo].[TicketChange] (
     [id] int IDENTITY(1,1) NOT NULL,
+    [PersonId] int NULL,
+    [ChangeDate] datetime NULL,
     [TicketId] int NULL,
+    [ColumnId] int NULL,
     [ValueOldInt] nvarchar(400) NULL,
     [ValueNewInt] nvarchar(400) NULL,
     CONSTRAINT [PK_TicketChange] PRIMARY KEY ([id])
@@ -268,10 +276,10 @@ GO
 CREATE TABLE [dbo].[TicketRelation] (
     [BeginHdTicketId] int NULL,
     [EndHdTicketId] int NULL,
-    [Removed] datetime NULL,
-    [RemovedByPersonId] int NULL,
     [TicketRelationTypeId] int NULL,
     [CreatedByPersonId] int NULL,
+    [Removed] datetime NULL,
+    [RemovedByPersonId] int NULL,
     [Created] datetimeoffset NULL
 );
 GO
@@ -369,7 +377,11 @@ GO
 CREATE TABLE [dbo].[TicketStateLoc] (
     [TicketState] nvarchar(400) NULL,
     [TicketStateId] int NULL,
-    [LocaleId] int NULL
+    [LocaleId] int NULL,
+    [Description] nvarchar(max) NULL,
+    [SolverInstructions] nvarchar(max) NULL,
+    [CustomMessageForApproverTemplate] nvarchar(max) NULL,
+    [CustomNotificationForRequesterTemplate] nvarchar(max) NULL
 );
 GO
 
@@ -542,25 +554,28 @@ GO
 
 CREATE TABLE [dbo].[tAct] (
     [iActId] int IDENTITY(1,1) NOT NULL,
-    [liActHdTicketId] int NULL,
-    [sActTo] nvarchar(400) NULL,
-    [sActCc] nvarchar(400) NULL,
-    [sActFrom] nvarchar(400) NULL,
     [dAct] datetime NULL,
-    [liActFromPersonId] int NULL,
-    [sActFromEmail] nvarchar(400) NULL,
-    [dActRemoved] datetime NULL,
-    [sActToEmail] nvarchar(400) NULL,
+    [liActHdTicketId] int NULL,
+    [liActKindId] int NULL,
+    [sAct] nvarchar(400) NULL,
     [mActNotice] nvarchar(max) NULL,
     [ActHtml] nvarchar(max) NULL,
+    [sActTo] nvarchar(400) NULL,
+    [sActToEmail] nvarchar(400) NULL,
+    [bNoCharge] bit NOT NULL DEFAULT 0,
+    [liActFromPersonId] int NULL,
+    [sActMessageId] nvarchar(400) NULL,
     [liActToPersonId] int NULL,
+    [UserRead] bit NOT NULL DEFAULT 0,
+    [sActAutoSubmitted] nvarchar(400) NULL,
+    [sActFrom] nvarchar(400) NULL,
+    [dRecordCreated] datetime NULL,
+    [sActCc] nvarchar(400) NULL,
+    [sActFromEmail] nvarchar(400) NULL,
+    [dActRemoved] datetime NULL,
     [bWaitingForUser] bit NOT NULL DEFAULT 0,
     [ActOperationId] int NULL,
-    [liActKindId] int NULL,
-    [sActMessageId] nvarchar(400) NULL,
     [ActMarkId] int NULL,
-    [UserRead] bit NOT NULL DEFAULT 0,
-    [sAct] nvarchar(400) NULL,
     [CreatedByPersonId] int NULL,
     [nActWorkHours] float NULL,
     [nActTravelHours] float NULL,
@@ -698,6 +713,7 @@ CREATE TABLE [dbo].[tHdSectionCust] (
 GO
 
 CREATE TABLE [dbo].[tHdSectionPerson] (
+    [liHdSectionPersonHdSectionId] int NULL,
     [bHdSectionPersonNotifySolverOnHdTicketCreated] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifySolverOnHdTicketOpen] bit NOT NULL DEFAULT 0,
@@ -708,24 +724,23 @@ CREATE TABLE [dbo].[tHdSectionPerson] (
     [bHdSectionPersonNotifyUserOnHdTicketDeadlineChanged] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifyUserOnHdTicketResolved] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifyUserOnHdTicketSolverOpen] bit NOT NULL DEFAULT 0,
-    [liHdSectionPersonHdSectionId] int NULL,
     [liHdSectionPersonPersonId] int NULL
 );
 GO
 
 CREATE TABLE [dbo].[tHdSectionRights] (
     [iHdSectionRightsId] int IDENTITY(1,1) NOT NULL,
-    [liHdSectionRightsRoleId] int NULL,
     [liHdSectionRightsHdSectionId] int NULL,
+    [liHdSectionRightsRoleId] int NULL,
+    [MainSolver] bit NOT NULL DEFAULT 0,
+    [Solver] nvarchar(400) NULL,
+    [Manager] bit NOT NULL DEFAULT 0,
+    [Reader] bit NOT NULL DEFAULT 0,
+    [ExceptionalSolver] bit NOT NULL DEFAULT 0,
+    [TicketReporter] bit NOT NULL DEFAULT 0,
     [SolverGroup] nvarchar(400) NULL,
     [RequesterRoleId] int NULL,
-    [Solver] nvarchar(400) NULL,
-    [MainSolver] bit NOT NULL DEFAULT 0,
-    [Manager] bit NOT NULL DEFAULT 0,
-    [ExceptionalSolver] bit NOT NULL DEFAULT 0,
     [liHdSectionRightsPersonId] int NULL,
-    [Reader] bit NOT NULL DEFAULT 0,
-    [TicketReporter] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_tHdSectionRights] PRIMARY KEY ([iHdSectionRightsId])
 );
 GO
@@ -840,14 +855,14 @@ CREATE TABLE [dbo].[tHdTicketApprovalItem] (
     [iHdTicketApprovalItemId] int IDENTITY(1,1) NOT NULL,
     [liHdTicketApprovalItemHdTicketApprovalId] int NULL,
     [liHdTicketApprovalItemHdTicketApprovalItemResultId] int NULL,
+    [liHdTicketApprovalItemPersonId] int NULL,
     [liHdTicketApprovalItemApprovalSchemaItemId] int NULL,
     [MessageForApproverActId] int NULL,
-    [liHdTicketApprovalItemPersonId] int NULL,
+    [Started] nvarchar(400) NULL,
     [dHdTicketApprovalItem] datetime NULL,
     [dExpiration] datetime NULL,
     [ApprovalItemNotesHtml] nvarchar(max) NULL,
     [mHdTicketApprovalItemNotes] nvarchar(max) NULL,
-    [Started] nvarchar(400) NULL,
     [DeputyApproverPersonId] int NULL,
     CONSTRAINT [PK_tHdTicketApprovalItem] PRIMARY KEY ([iHdTicketApprovalItemId])
 );
@@ -894,7 +909,9 @@ GO
 
 CREATE TABLE [dbo].[tSlaAlert] (
     [liHdTicketId] int NULL,
-    [liSlaAlertRuleId] int NULL
+    [liSlaAlertRuleId] int NULL,
+    [dSent] datetime NULL,
+    [sTo] nvarchar(400) NULL
 );
 GO
 
@@ -919,10 +936,10 @@ GO
 CREATE TABLE [dbo].[tSlaRights] (
     [iSlaRightsId] int IDENTITY(1,1) NOT NULL,
     [liSlaRightsSlaId] int NULL,
-    [liHdSectionId] int NULL,
     [liSlaRightsRoleId] int NULL,
-    [liSlaRightsPersonId] int NULL,
     [bSlaRightsDefault] bit NOT NULL DEFAULT 0,
+    [liHdSectionId] int NULL,
+    [liSlaRightsPersonId] int NULL,
     [sHdSection] nvarchar(400) NULL,
     [iHdSectionId] int NULL,
     CONSTRAINT [PK_tSlaRights] PRIMARY KEY ([iSlaRightsId])

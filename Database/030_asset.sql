@@ -91,6 +91,10 @@ CREATE TABLE [dbo].[DetectProfile] (
     [SwMethodId] int NULL,
     [SwIsFull] bit NOT NULL DEFAULT 0,
     [HwMethodId] int NULL,
+    [IsHwAndSwSettingsCommon] bit NOT NULL DEFAULT 0,
+    [CommonMethodId] int NULL,
+    [DetectHw] bit NOT NULL DEFAULT 0,
+    [DetectSw] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_DetectProfile] PRIMARY KEY ([id])
 );
 GO
@@ -115,6 +119,7 @@ GO
 
 CREATE TABLE [dbo].[LibraryIcon] (
     [Name] nvarchar(400) NULL,
+    [Content] nvarchar(max) NULL,
     [SystemIcon] bit NOT NULL DEFAULT 0
 );
 GO
@@ -313,13 +318,13 @@ GO
 
 CREATE TABLE [dbo].[NodeRelation] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [EndNodeId] int NULL,
     [BeginNodeId] int NULL,
-    [NodeRelationTypeId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
-    [CreatedDate] datetimeoffset NULL,
+    [EndNodeId] int NULL,
     [CreatedByPersonId] int NULL,
+    [CreatedDate] datetimeoffset NULL,
+    [NodeRelationTypeId] int NULL,
     [RemovedByPersonId] int NULL,
+    [RemovedDate] datetimeoffset NULL,
     [RequiredRelationFieldAlert] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_NodeRelation] PRIMARY KEY ([id])
 );
@@ -335,10 +340,10 @@ CREATE TABLE [dbo].[NodeRelationCust] (
 GO
 
 CREATE TABLE [dbo].[NodeRelationCustChange] (
-    [ChangeDate] datetime NULL,
     [PersonId] int NULL,
-    [ColumnId] int NULL,
+    [ChangeDate] datetime NULL,
     [NodeRelationId] int NULL,
+    [ColumnId] int NULL,
     [ValueOldNvarchar] nvarchar(400) NULL,
     [ValueOldInt] nvarchar(400) NULL,
     [ValueOldFloat] nvarchar(400) NULL,
@@ -379,7 +384,8 @@ GO
 
 CREATE TABLE [dbo].[NodeRelationTypeColumn] (
     [ColumnId] int NULL,
-    [IsMandatory] bit NOT NULL DEFAULT 0
+    [IsMandatory] bit NOT NULL DEFAULT 0,
+    [NodeRelationTypeId] int NULL
 );
 GO
 
@@ -394,27 +400,27 @@ GO
 
 CREATE TABLE [dbo].[ObjectRule] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [Order] int NULL,
-    [IsEnabled] bit NOT NULL DEFAULT 0,
-    [MimerexModuleId] int NULL,
-    [ToObjectId] int NULL,
-    [ToObjectTypeId] int NULL,
-    [Removed] datetime NULL,
     [Name] nvarchar(400) NULL,
-    [Error] nvarchar(400) NULL,
-    [Condition] nvarchar(400) NULL,
     [Description] nvarchar(max) NULL,
+    [Condition] nvarchar(400) NULL,
+    [ToObjectTypeId] int NULL,
+    [ToObjectId] int NULL,
+    [IsEnabled] bit NOT NULL DEFAULT 0,
+    [Order] int NULL,
+    [MimerexModuleId] int NULL,
+    [Removed] datetime NULL,
+    [Error] nvarchar(400) NULL,
     CONSTRAINT [PK_ObjectRule] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [dbo].[ObjectRuleMapping] (
     [ObjectRuleId] int NULL,
+    [FromAllObjects] nvarchar(400) NULL,
+    [ObjectsOfAllTypes] nvarchar(400) NULL,
     [FromObjectId] int NULL,
     [FromObjectTypeId] int NULL,
-    [ObjectsOfTypeId] int NULL,
-    [ObjectsOfAllTypes] nvarchar(400) NULL,
-    [FromAllObjects] nvarchar(400) NULL
+    [ObjectsOfTypeId] int NULL
 );
 GO
 
@@ -430,10 +436,10 @@ CREATE TABLE [dbo].[ProductState] (
 GO
 
 CREATE TABLE [dbo].[ProfileValue] (
+    [StringValue] nvarchar(max) NULL,
     [IntValue] int NULL,
     [PersonId] int NULL,
     [ValueName] nvarchar(400) NULL,
-    [StringValue] nvarchar(max) NULL,
     [Backup] nvarchar(400) NULL
 );
 GO
@@ -462,12 +468,12 @@ GO
 
 CREATE TABLE [dbo].[SamAlert] (
     [ProductId] int NULL,
-    [SentDate] datetimeoffset NULL,
     [ComputerId] int NULL,
+    [SentDate] datetimeoffset NULL,
     [SamAlertRuleId] int NULL,
-    [ResolvedDate] datetimeoffset NULL,
     [SequenceNum] nvarchar(400) NULL,
-    [Recipients] nvarchar(400) NULL
+    [Recipients] nvarchar(400) NULL,
+    [ResolvedDate] datetimeoffset NULL
 );
 GO
 
@@ -538,6 +544,16 @@ CREATE TABLE [dbo].[SwItemKind] (
 );
 GO
 
+CREATE TABLE [dbo].[TransferConfirmAlert] (
+    [id] int IDENTITY(1,1) NOT NULL,
+    [DocumentId] int NULL,
+    [RuleId] int NULL,
+    [PersonId] int NULL,
+    [SentDate] datetime NULL,
+    CONSTRAINT [PK_TransferConfirmAlert] PRIMARY KEY ([id])
+);
+GO
+
 CREATE TABLE [dbo].[TransferConfirmAlertConfig] (
     [SendTimeHour] bit NOT NULL DEFAULT 0,
     [RepeatTeamAlertAfterDays] nvarchar(400) NULL,
@@ -547,6 +563,14 @@ GO
 
 CREATE TABLE [dbo].[TransferConfirmAlertRule] (
     [id] int IDENTITY(1,1) NOT NULL,
+    [Id] int NULL,
+    [Active] bit NOT NULL DEFAULT 0,
+    [AfterDays] int NULL,
+    [Team] int NULL,
+    [RepeatUntilAccepted] bit NOT NULL DEFAULT 0,
+    [RepeatAfterDays] int NULL,
+    [Subject] nvarchar(400) NULL,
+    [Text] nvarchar(400) NULL,
     CONSTRAINT [PK_TransferConfirmAlertRule] PRIMARY KEY ([id])
 );
 GO
@@ -568,10 +592,15 @@ GO
 
 CREATE TABLE [dbo].[tSwLibAddUnknown] (
     [iSwLibAddUnknownId] int IDENTITY(1,1) NOT NULL,
-    [liProductId] int NULL,
     [dCreated] datetime NULL,
     [liCreatedPersonId] int NULL,
     [bInform] bit NOT NULL DEFAULT 0,
+    [oAttachment] varbinary(max) NULL,
+    [sAttachmentName] nvarchar(400) NULL,
+    [sEmail] nvarchar(400) NULL,
+    [Comments] nvarchar(max) NULL,
+    [IsSwScanIssue] bit NOT NULL DEFAULT 0,
+    [liProductId] int NULL,
     [dNextTry] datetime NULL,
     CONSTRAINT [PK_tSwLibAddUnknown] PRIMARY KEY ([iSwLibAddUnknownId])
 );
@@ -641,13 +670,13 @@ CREATE TABLE [dbo].[tblCsNode] (
 GO
 
 CREATE TABLE [dbo].[tblDetFile] (
-    [lintFileId] int NULL,
     [lintDetectId] int NULL,
+    [lintFileId] int NULL,
     [txtFolderPath] nvarchar(max) NULL,
-    [intAttribs] int NULL,
     [dteCreated] datetime NULL,
-    [dteModified] datetime NULL,
     [dteAccessed] datetime NULL,
+    [dteModified] datetime NULL,
+    [intAttribs] int NULL,
     [LastRun] datetime NULL,
     [RunCount] int NULL
 );
@@ -656,15 +685,15 @@ GO
 CREATE TABLE [dbo].[tblDetect] (
     [intDetectId] int IDENTITY(1,1) NOT NULL,
     [lintComputerNodeId] int NULL,
-    [dteImported] datetime NULL,
-    [dteCreated] datetime NULL,
-    [lintDetectStatusId] int NULL,
     [lintDetectKindId] int NULL,
-    [DetectSourceMethod] nvarchar(400) NULL,
-    [dUpdated] datetime NULL,
-    [ManualRq] nvarchar(400) NULL,
+    [lintDetectStatusId] int NULL,
     [dteRqCreated] datetime NULL,
     [liRqCreatedPersonId] int NULL,
+    [dteCreated] datetime NULL,
+    [dteImported] datetime NULL,
+    [DetectSourceMethod] nvarchar(400) NULL,
+    [ManualRq] nvarchar(400) NULL,
+    [dUpdated] datetime NULL,
     CONSTRAINT [PK_tblDetect] PRIMARY KEY ([intDetectId])
 );
 GO
@@ -679,19 +708,20 @@ CREATE TABLE [dbo].[tblDetectAction] (
 GO
 
 CREATE TABLE [dbo].[tblDetectOpts] (
-    [lintDetectMethodId] int NULL,
+    [bolUpdate] bit NOT NULL DEFAULT 0,
     [lintDetectId] int NULL,
-    [lintDetectKindId] int NULL,
     [lintComputerNodeId] int NULL,
+    [lintDetectMethodId] int NULL,
+    [lintDetectKindId] int NULL,
     [bolSwFull] bit NOT NULL DEFAULT 0,
     [txtSwInclude] nvarchar(400) NULL,
     [txtSwExclude] nvarchar(400) NULL,
-    [intDetectPeriod] int NULL,
-    [bolUpdate] bit NOT NULL DEFAULT 0
+    [intDetectPeriod] int NULL
 );
 GO
 
 CREATE TABLE [dbo].[tblDict] (
+    [intDictId] int IDENTITY(1,1) NOT NULL,
     [txtText] nvarchar(max) NULL,
     [lintClassId] int NULL,
     [lintDocumentKindId] int NULL,
@@ -704,7 +734,8 @@ CREATE TABLE [dbo].[tblDict] (
     [iSwProfErrMsgId] int NULL,
     [iLicenseStatusId] int NULL,
     [liSwPresenceId] int NULL,
-    [lintPropEditMsgId] int NULL
+    [lintPropEditMsgId] int NULL,
+    CONSTRAINT [PK_tblDict] PRIMARY KEY ([intDictId])
 );
 GO
 
@@ -739,14 +770,14 @@ GO
 
 CREATE TABLE [dbo].[tblFile] (
     [intFileId] int IDENTITY(1,1) NOT NULL,
+    [txtName] nvarchar(400) NULL,
+    [txtExt] nvarchar(400) NULL,
+    [intSize] int NULL,
+    [Hash] varbinary(max) NULL,
     [ProductId] int NULL,
     [FileImageId] int NULL,
     [OriginalProductId] int NULL,
     [EvalSwLibDate] datetime NULL,
-    [Hash] varbinary(max) NULL,
-    [txtName] nvarchar(400) NULL,
-    [txtExt] nvarchar(400) NULL,
-    [intSize] int NULL,
     CONSTRAINT [PK_tblFile] PRIMARY KEY ([intFileId])
 );
 GO
@@ -797,28 +828,36 @@ GO
 
 CREATE TABLE [dbo].[tblFileStringInfo] (
     [lintFileId] int NULL,
-    [txtCompanyName] nvarchar(400) NULL,
-    [txtProductName] nvarchar(400) NULL,
-    [txtProductVersion] nvarchar(400) NULL,
     [intLanguage] int NULL,
-    [txtFileDescription] nvarchar(max) NULL,
+    [intCodePage] int NULL,
     [txtComments] nvarchar(max) NULL,
+    [txtCompanyName] nvarchar(400) NULL,
+    [txtFileDescription] nvarchar(max) NULL,
     [txtFileVersion] nvarchar(400) NULL,
     [txtInternalName] nvarchar(400) NULL,
-    [txtOriginalFilename] nvarchar(400) NULL,
     [txtLegalCopyright] nvarchar(400) NULL,
     [txtLegalTrademarks] nvarchar(400) NULL,
+    [txtOriginalFilename] nvarchar(400) NULL,
     [txtPrivateBuild] nvarchar(400) NULL,
+    [txtProductName] nvarchar(400) NULL,
+    [txtProductVersion] nvarchar(400) NULL,
     [txtSpecialBuild] nvarchar(400) NULL
 );
 GO
 
 CREATE TABLE [dbo].[tblFileVerInfo] (
     [lintFileId] int NULL,
-    [intFileVersionLS] int NULL,
     [intFileVersionMS] int NULL,
+    [intFileVersionLS] int NULL,
+    [intProductVersionMS] int NULL,
     [intProductVersionLS] int NULL,
-    [intProductVersionMS] int NULL
+    [intFileFlagsMask] int NULL,
+    [intFileFlags] int NULL,
+    [intFileOS] int NULL,
+    [intFileType] int NULL,
+    [intFileSubtype] int NULL,
+    [intFileDateMS] int NULL,
+    [intFileDateLS] int NULL
 );
 GO
 
@@ -840,8 +879,9 @@ GO
 
 CREATE TABLE [dbo].[tblIcon] (
     [intIconId] int IDENTITY(1,1) NOT NULL,
-    [uid] nvarchar(400) NULL,
+    [Svg] varbinary(max) NULL,
     [txtDesc] nvarchar(400) NULL,
+    [uid] nvarchar(400) NULL,
     CONSTRAINT [PK_tblIcon] PRIMARY KEY ([intIconId])
 );
 GO
@@ -865,6 +905,7 @@ CREATE TABLE [dbo].[tblInstHist] (
     [txtDetRecognizedBy] nvarchar(400) NULL,
     [liUninstalledPersonId] int NULL,
     [dteInstalled] datetime NULL,
+    [lintInstallDetectId] int NULL,
     [txtMemo] nvarchar(400) NULL,
     [Installed] datetimeoffset NULL,
     CONSTRAINT [PK_tblInstHist] PRIMARY KEY ([intInstHistId])
@@ -873,9 +914,9 @@ GO
 
 CREATE TABLE [dbo].[tblInstTrial] (
     [lintProductId] int NULL,
-    [ValidUntil] datetime NULL,
+    [lintComputerNodeId] int NULL,
     [txtDesc] nvarchar(400) NULL,
-    [lintComputerNodeId] int NULL
+    [ValidUntil] datetime NULL
 );
 GO
 
@@ -913,32 +954,32 @@ GO
 
 CREATE TABLE [dbo].[tblLicHist] (
     [intLicHistId] int IDENTITY(1,1) NOT NULL,
+    [txtLicName] nvarchar(400) NULL,
     [lintProductId] int NULL,
-    [LicTypeId] int NULL,
-    [IsValid] bit NOT NULL DEFAULT 0,
+    [dteDate] datetime NULL,
+    [CreatedDate] datetimeoffset NULL,
     [LicKindId] int NULL,
-    [LicenseCount] int NULL,
+    [LicTypeId] int NULL,
+    [AutoAssign] nvarchar(400) NULL,
+    [UId] int NULL,
     [CoverPackPartsWithoutPackageInstalled] nvarchar(400) NULL,
+    [IsValid] bit NOT NULL DEFAULT 0,
+    [LicenseCount] int NULL,
     [OrganizationNodeId] int NULL,
     [NoProductInstallation] bit NOT NULL DEFAULT 0,
     [AutoAssignFilter] nvarchar(max) NULL,
-    [txtLicName] nvarchar(400) NULL,
     [txtDepartment] nvarchar(400) NULL,
-    [AutoAssign] nvarchar(400) NULL,
     [InvalidatedDate] datetime NULL,
     [txtActivationKey] nvarchar(400) NULL,
     [InvalidatedByPersonId] int NULL,
     [AutoAssignNow] nvarchar(400) NULL,
-    [dteDate] datetime NULL,
     [txtMemo] nvarchar(400) NULL,
-    [UId] int NULL,
     [ValidLicCnt] nvarchar(400) NULL,
     [dteDateExpire] datetime NULL,
     [txtInventoryNum] nvarchar(400) NULL,
     [ProductNotes] nvarchar(max) NULL,
     [CreatedPersonId] int NULL,
     [MultiAssign] nvarchar(400) NULL,
-    [CreatedDate] datetimeoffset NULL,
     [dteUpgradeTo] datetime NULL,
     CONSTRAINT [PK_tblLicHist] PRIMARY KEY ([intLicHistId])
 );
@@ -947,13 +988,13 @@ GO
 CREATE TABLE [dbo].[tblLicHistItem] (
     [intLicHistItemId] int IDENTITY(1,1) NOT NULL,
     [NodeId] int NULL,
+    [ExternalObjectId] nvarchar(400) NULL,
     [lintLicHistId] int NULL,
+    [AutoAssigned] nvarchar(400) NULL,
     [LicensesCount] int NULL,
     [txtDepartment] nvarchar(400) NULL,
-    [AutoAssigned] nvarchar(400) NULL,
     [ActivationKey] nvarchar(400) NULL,
     [txtMemo] nvarchar(400) NULL,
-    [ExternalObjectId] nvarchar(400) NULL,
     [txtInventoryNum] nvarchar(400) NULL,
     [txtRequest] nvarchar(max) NULL,
     [AllItmCnt] nvarchar(400) NULL,
@@ -987,11 +1028,11 @@ CREATE TABLE [dbo].[tblNode] (
     [txtPath] nvarchar(max) NULL,
     [IsTemplate] bit NOT NULL DEFAULT 0,
     [IsDiscarded] bit NOT NULL DEFAULT 0,
+    [intState] int NULL,
     [IsHidden] bit NOT NULL DEFAULT 0,
     [IsRemoved] bit NOT NULL DEFAULT 0,
     [PathLen] int NULL,
     [bSwAllAllowed] bit NOT NULL DEFAULT 0,
-    [intState] int NULL,
     [DetectProfileId] int NULL,
     [liSwProfileId] int NULL,
     [Created] datetime NULL,
@@ -1002,6 +1043,8 @@ CREATE TABLE [dbo].[tblNode] (
     [AssetLabelCreatedDate] datetime NULL,
     [RequiredPropertyAlert] bit NOT NULL DEFAULT 0,
     [UniqueId] uniqueidentifier NULL,
+    [bolAutoUpdate] bit NOT NULL DEFAULT 0,
+    [bolIgnoreDifferences] bit NOT NULL DEFAULT 0,
     [bComputer] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_tblNode] PRIMARY KEY ([intNodeId])
 );
@@ -1015,11 +1058,13 @@ GO
 
 CREATE TABLE [dbo].[tblNotice] (
     [intNoticeId] int IDENTITY(1,1) NOT NULL,
-    [RemovedDate] datetimeoffset NULL,
     [lintNodeId] int NULL,
-    [RemovedByPersonId] int NULL,
-    [dteDateTime] datetime NULL,
+    [liPersonId] int NULL,
     [txtSubject] nvarchar(400) NULL,
+    [txtDesc] nvarchar(400) NULL,
+    [dteDateTime] datetime NULL,
+    [RemovedDate] datetimeoffset NULL,
+    [RemovedByPersonId] int NULL,
     CONSTRAINT [PK_tblNotice] PRIMARY KEY ([intNoticeId])
 );
 GO
@@ -1040,39 +1085,40 @@ GO
 
 CREATE TABLE [dbo].[tblProduct] (
     [intProductId] int IDENTITY(1,1) NOT NULL,
-    [ProductStateId] int NULL,
-    [lintProductTypeId] int NULL,
-    [bolValid] bit NOT NULL DEFAULT 0,
-    [FullName] nvarchar(400) NULL,
-    [lintProductCategoryId] int NULL,
-    [lintProducerCompanyId] int NULL,
-    [intProductUID] int NULL,
     [txtName] nvarchar(400) NULL,
+    [lintProducerCompanyId] int NULL,
+    [lintProductTypeId] int NULL,
+    [SamTypeId] int NULL,
+    [ProductStateId] int NULL,
+    [bolValid] bit NOT NULL DEFAULT 0,
+    [dteTimeStamp] datetime NULL,
+    [lintProductCategoryId] int NULL,
+    [FullName] nvarchar(400) NULL,
+    [intProductUID] int NULL,
     [txtVersion] nvarchar(400) NULL,
     [lintLangId] int NULL,
     [txtEdition] nvarchar(400) NULL,
     [txtDescription] nvarchar(max) NULL,
     [txtCertifiedBy] nvarchar(400) NULL,
-    [dteTimeStamp] datetime NULL,
-    [SamTypeId] int NULL,
     [txtPlatform] nvarchar(400) NULL,
-    [nPrice] float NULL,
     [intFlags] int NULL,
+    [ProductCpe] nvarchar(400) NULL,
+    [nPrice] float NULL,
     [AlternateApprovedProduct] nvarchar(400) NULL,
     [ProductStateModifiedPersonId] int NULL,
-    [ProductCpe] nvarchar(400) NULL,
     [ProductRejectedFrom] nvarchar(400) NULL,
     [SupportedVersion] nvarchar(400) NULL,
     [ProductStateModifiedDate] datetime NULL,
+    [IsProductCpeManual] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_tblProduct] PRIMARY KEY ([intProductId])
 );
 GO
 
 CREATE TABLE [dbo].[tblProductPack] (
-    [bolValid] bit NOT NULL DEFAULT 0,
     [lintProductPackId] int NULL,
     [lintProductId] int NULL,
     [dteTimeStamp] datetime NULL,
+    [bolValid] bit NOT NULL DEFAULT 0,
     [txtCertifiedBy] nvarchar(400) NULL,
     [intFlags] int NULL
 );
@@ -1115,20 +1161,21 @@ GO
 
 CREATE TABLE [dbo].[tblRegUninstall] (
     [intRegUninstallId] int IDENTITY(1,1) NOT NULL,
-    [lintProductId] int NULL,
-    [lintRegImageId] int NULL,
     [txtDisplayName] nvarchar(400) NULL,
     [txtDisplayVersion] nvarchar(400) NULL,
+    [txtPublisher] nvarchar(400) NULL,
+    [txtPath] nvarchar(max) NULL,
+    [Hash] varbinary(max) NULL,
+    [lintRootRegKeyId] int NULL,
+    [lintProductId] int NULL,
+    [lintRegImageId] int NULL,
     [intLanguage] int NULL,
     [lintOriginalProductId] int NULL,
-    [txtPath] nvarchar(max) NULL,
     [EvalSwLibDate] datetime NULL,
-    [txtPublisher] nvarchar(400) NULL,
     [txtComments] nvarchar(max) NULL,
     [FullName] nvarchar(400) NULL,
     [intVersionMajor] int NULL,
     [intVersionMinor] int NULL,
-    [lintRootRegKeyId] int NULL,
     [intVersion] int NULL,
     [txtContact] nvarchar(400) NULL,
     [txtHelpLink] nvarchar(400) NULL,
@@ -1138,7 +1185,6 @@ CREATE TABLE [dbo].[tblRegUninstall] (
     [txtURLUpdateInfo] nvarchar(400) NULL,
     [intSystemComponent] int NULL,
     [intWindowsInstaller] int NULL,
-    [Hash] varbinary(max) NULL,
     [CsvSignature] nvarchar(max) NULL,
     CONSTRAINT [PK_tblRegUninstall] PRIMARY KEY ([intRegUninstallId])
 );
@@ -1214,6 +1260,15 @@ CREATE TABLE [dbo].[tblWbemObject] (
     [DnsDomain] nvarchar(400) NULL,
     [Hostname] nvarchar(400) NULL,
     CONSTRAINT [PK_tblWbemObject] PRIMARY KEY ([intWbemObjectId])
+);
+GO
+
+CREATE TABLE [dbo].[tblWbemObjectProcess] (
+    [lintNodeId] int NULL,
+    [txtCLASS] nvarchar(400) NULL,
+    [txtPropName] nvarchar(400) NULL,
+    [txtPropValue] nvarchar(max) NULL,
+    [intInstance] int NULL
 );
 GO
 

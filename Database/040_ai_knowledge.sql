@@ -36,6 +36,8 @@ GO
 
 CREATE TABLE [dbo].[ChatModel] (
     [Id] int IDENTITY(1,1) NOT NULL,
+    [ModelName] nvarchar(400) NULL,
+    [DeploymentName] nvarchar(400) NULL,
     [IsEnabled] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_ChatModel] PRIMARY KEY ([Id])
 );
@@ -48,12 +50,22 @@ CREATE TABLE [dbo].[ChatModelPrompt] (
 GO
 
 CREATE TABLE [dbo].[EmbeddingModel] (
+    [ModelName] nvarchar(400) NULL,
+    [DeploymentName] nvarchar(400) NULL,
     [Status] nvarchar(400) NULL
 );
 GO
 
 CREATE TABLE [dbo].[ExternalArticle] (
     [Id] int IDENTITY(1,1) NOT NULL,
+    [Name] nvarchar(400) NULL,
+    [Annotation] nvarchar(400) NULL,
+    [Modified] datetime NULL,
+    [Url] nvarchar(400) NULL,
+    [FileId] nvarchar(400) NULL,
+    [FileName] nvarchar(400) NULL,
+    [ModifiedTime] datetimeoffset NULL,
+    [CTag] nvarchar(400) NULL,
     CONSTRAINT [PK_ExternalArticle] PRIMARY KEY ([Id])
 );
 GO
@@ -69,25 +81,27 @@ GO
 
 CREATE TABLE [dbo].[KnowledgeFeedback] (
     [KnowledgeId] int NULL,
-    [Rating] bit NOT NULL DEFAULT 0,
-    [PersonId] int NULL
+    [PersonId] int NULL,
+    [Rating] bit NOT NULL DEFAULT 0
 );
 GO
 
 CREATE TABLE [dbo].[News] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [ShowEndDate] bit NOT NULL DEFAULT 0,
-    [Subject] nvarchar(400) NULL,
-    [LocaleId] int NULL,
-    [ShowToRequesters] bit NOT NULL DEFAULT 0,
     [CreatedDate] datetimeoffset NULL,
-    [Order] int NULL,
-    [HtmlText] nvarchar(max) NULL,
-    [CreatedByPersonId] int NULL,
-    [PublishToTenants] bit NOT NULL DEFAULT 0,
+    [Subject] nvarchar(400) NULL,
     [Important] bit NOT NULL DEFAULT 0,
+    [PublishToTenants] bit NOT NULL DEFAULT 0,
+    [Order] int NULL,
+    [ShowToRequesters] bit NOT NULL DEFAULT 0,
+    [ShowEndDate] bit NOT NULL DEFAULT 0,
+    [CreatedByPersonId] int NULL,
+    [LocaleId] int NULL,
+    [HtmlText] nvarchar(max) NULL,
     [SentDate] datetimeoffset NULL,
     [NewsId] int NULL,
+    [ProviderId] int NULL,
+    [IsAutomaticallyTranslated] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_News] PRIMARY KEY ([id])
 );
 GO
@@ -95,8 +109,8 @@ GO
 CREATE TABLE [dbo].[NewsChunk] (
     [NewsId] int NULL,
     [ChunkId] int NULL,
-    [EmbeddingModelId] int NULL,
     [Content] nvarchar(max) NULL,
+    [EmbeddingModelId] int NULL,
     [ContentVector] nvarchar(max) NULL,
     [Time] datetime NULL
 );

@@ -21,6 +21,12 @@ CREATE TABLE [dbo].[CalendarEvent] (
 );
 GO
 
+CREATE TABLE [dbo].[DataPack] (
+    [id] nvarchar(400) NOT NULL,
+    CONSTRAINT [PK_DataPack] PRIMARY KEY ([id])
+);
+GO
+
 CREATE TABLE [dbo].[ExternalServiceMetric] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [Feature] nvarchar(400) NULL,
@@ -39,21 +45,35 @@ CREATE TABLE [dbo].[ExternalServiceMetricValue] (
 GO
 
 CREATE TABLE [dbo].[GraphMailInfo] (
+    [MessageId] nvarchar(400) NULL,
+    [DateCreated] datetime NULL,
     [DateProcessed] nvarchar(400) NULL,
     [ErrorCount] int NULL,
     [LastErrorMessage] nvarchar(max) NULL,
-    [MessageId] nvarchar(400) NULL
+    [GraphSubscriptionId] int NULL,
+    [Resource] nvarchar(400) NULL,
+    [TenantId] nvarchar(400) NULL
 );
 GO
 
 CREATE TABLE [dbo].[GraphSubscription] (
+    [SubscriptionId] int NULL,
+    [ChangeType] int NULL,
+    [ClientState] nvarchar(400) NULL,
+    [ExpirationDateTime] datetime NULL,
+    [NotificationUrl] nvarchar(max) NULL,
+    [LifecycleNotificationUrl] nvarchar(max) NULL,
+    [Resource] nvarchar(400) NULL,
+    [LastSupportedTlsVersion] nvarchar(400) NULL,
+    [NotificationQueryOptions] nvarchar(400) NULL,
     [GraphSubscriptionStatusId] int NULL,
     [LastStatusChangeDate] datetime NULL
 );
 GO
 
 CREATE TABLE [dbo].[GraphSubscriptionSectionSettings] (
-    [SectionId] int NULL
+    [SectionId] int NULL,
+    [ClientState] nvarchar(400) NULL
 );
 GO
 
@@ -65,15 +85,20 @@ CREATE TABLE [dbo].[GraphSubscriptionStatus] (
 GO
 
 CREATE TABLE [dbo].[Import] (
-    [Error] nvarchar(400) NULL,
-    [ImportFinished] nvarchar(400) NULL,
-    [ValidationFinished] nvarchar(400) NULL,
-    [Progress] nvarchar(400) NULL,
-    [Printout] nvarchar(400) NULL,
-    [UpdatedAmount] float NULL,
-    [CreatedAmount] float NULL,
-    [CreatedObjectId] nvarchar(400) NULL,
-    [JobId] int NULL
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [PersonId] int NULL,
+    [Source] nvarchar(400) NULL,
+    [StartedDate] datetime NULL,
+    [ValidationFinished] bit NULL,
+    [CreatedAmount] int NULL,
+    [ImportFinished] bit NULL,
+    [Printout] nvarchar(max) NULL,
+    [Progress] int NULL,
+    [UpdatedAmount] int NULL,
+    [Error] bit NULL,
+    [JobId] bigint NULL,
+    [CreatedObjectId] int NULL,
+    CONSTRAINT [PK_Import] PRIMARY KEY ([Id])
 );
 GO
 
@@ -90,8 +115,16 @@ CREATE TABLE [dbo].[LicHistLog] (
 GO
 
 CREATE TABLE [dbo].[MailMessage] (
-    [LastAttemptTime] datetime NULL,
+    [From] nvarchar(400) NULL,
+    [To] nvarchar(400) NULL,
+    [Subject] nvarchar(400) NULL,
+    [BodyHtml] nvarchar(max) NULL,
+    [DefaultCharset] nvarchar(400) NULL,
+    [BodyText] nvarchar(max) NULL,
     [SendAttempts] bit NOT NULL DEFAULT 0,
+    [EmlMail] nvarchar(400) NULL,
+    [Priority] nvarchar(400) NULL,
+    [LastAttemptTime] datetime NULL,
     [LastErrorMsg] nvarchar(400) NULL
 );
 GO
@@ -135,38 +168,50 @@ CREATE TABLE [dbo].[MimerexServiceSettings] (
 GO
 
 CREATE TABLE [dbo].[NodeRightLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [TimeStamp] datetimeoffset NULL,
-    [ModifiedBy] nvarchar(400) NULL,
-    [User] nvarchar(400) NULL,
-    [Group] nvarchar(400) NULL,
-    [Object] nvarchar(400) NULL,
-    [Recursive] bit NOT NULL DEFAULT 0,
     [Class] nvarchar(400) NULL,
-    [ReadOld] bit NOT NULL DEFAULT 0,
-    [WriteOld] bit NOT NULL DEFAULT 0,
-    [MoveOld] bit NOT NULL DEFAULT 0,
+    [Create] bit NOT NULL DEFAULT 0,
+    [Group] nvarchar(400) NULL,
+    [ModifiedBy] nvarchar(400) NULL,
+    [Move] bit NOT NULL DEFAULT 0,
+    [Object] nvarchar(400) NULL,
+    [Read] bit NOT NULL DEFAULT 0,
+    [Recursive] bit NOT NULL DEFAULT 0,
+    [Write] bit NOT NULL DEFAULT 0,
+    [Delete] bit NOT NULL DEFAULT 0,
+    [User] nvarchar(400) NULL,
+    [ClassOld] nvarchar(400) NULL,
     [CreateOld] bit NOT NULL DEFAULT 0,
-    [DeleteOld] bit NOT NULL DEFAULT 0
+    [MoveOld] bit NOT NULL DEFAULT 0,
+    [ObjectOld] nvarchar(400) NULL,
+    [ReadOld] bit NOT NULL DEFAULT 0,
+    [RecursiveOld] bit NOT NULL DEFAULT 0,
+    [WriteOld] bit NOT NULL DEFAULT 0,
+    [DeleteOld] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_NodeRightLog] PRIMARY KEY ([Id])
 );
 GO
 
 CREATE TABLE [dbo].[ObjectRuleLog] (
     [id] int IDENTITY(1,1) NOT NULL,
     [NodeId] int NULL,
-    [FromNodeId] int NULL,
-    [ObjectRuleId] int NULL,
     [NodeName] nvarchar(400) NULL,
+    [FromNodeId] int NULL,
     [FromNodeName] nvarchar(400) NULL,
+    [ObjectRuleId] int NULL,
     CONSTRAINT [PK_ObjectRuleLog] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [Perf].[AppOperationRecord] (
-    [AppOperationId] int NULL,
-    [OperationStart] datetime NULL,
+    [AppOperation] nvarchar(400) NULL,
     [ServerDurationSeconds] real NULL,
+    [OperationStart] datetime NULL,
     [ClientDurationSeconds] real NULL,
-    [UserPersonId] int NULL
+    [UserPersonId] int NULL,
+    [AppOperationData] nvarchar(max) NULL,
+    [AppOperationId] int NULL
 );
 GO
 
@@ -192,12 +237,16 @@ CREATE TABLE [dbo].[ReceivedMessageRule] (
 GO
 
 CREATE TABLE [dbo].[RoleMembershipLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [TimeStamp] datetimeoffset NULL,
     [MemberTypeId] int NULL,
     [Member] nvarchar(400) NULL,
     [OperationId] nvarchar(400) NULL,
     [Group] nvarchar(400) NULL,
-    [ModifiedBy] nvarchar(400) NULL
+    [ModifiedBy] nvarchar(400) NULL,
+    [MemberType] nvarchar(400) NULL,
+    [Operation] nvarchar(400) NULL,
+    CONSTRAINT [PK_RoleMembershipLog] PRIMARY KEY ([Id])
 );
 GO
 
@@ -219,9 +268,12 @@ CREATE TABLE [dbo].[SccmConnectionKind] (
 GO
 
 CREATE TABLE [dbo].[SearchLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [PersonId] int NULL,
     [TimeStamp] datetimeoffset NULL,
-    [Query] nvarchar(max) NULL,
-    [PersonId] int NULL
+    [Query] nvarchar(400) NULL,
+    [User] nvarchar(400) NULL,
+    CONSTRAINT [PK_SearchLog] PRIMARY KEY ([Id])
 );
 GO
 
@@ -256,23 +308,43 @@ CREATE TABLE [dbo].[TenantDiagnosticsLog] (
 );
 GO
 
+CREATE TABLE [dbo].[TenantSecurityChangeLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [LoggedDate] datetime NULL,
+    [PersonId] int NULL,
+    [Message] nvarchar(max) NULL,
+    CONSTRAINT [PK_TenantSecurityChangeLog] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[TenantSigninLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [LoggedDate] datetime NULL,
+    [PersonId] int NULL,
+    [Message] nvarchar(max) NULL,
+    CONSTRAINT [PK_TenantSigninLog] PRIMARY KEY ([Id])
+);
+GO
+
 CREATE TABLE [dbo].[Webhook] (
     [id] int IDENTITY(1,1) NOT NULL,
+    [Created] datetimeoffset NULL,
     [Enabled] bit NOT NULL DEFAULT 0,
-    [TopicId] int NULL,
-    [NodeClassId] int NULL,
-    [SectionId] int NULL,
+    [TicketStateId] int NULL,
     [TicketTypeId] int NULL,
+    [SectionId] int NULL,
+    [Url] nvarchar(max) NULL,
+    [TopicId] int NULL,
+    [Name] nvarchar(400) NULL,
+    [ColumnId] int NULL,
+    [NodeClassId] int NULL,
     [ParentNodeId] int NULL,
     [MovedFromNodeId] int NULL,
     [MovedToNodeId] int NULL,
+    [NodePropertyKindId] int NULL,
+    [NodePropertyNewValue] nvarchar(max) NULL,
     [ErrorMessage] nvarchar(max) NULL,
-    [ColumnId] int NULL,
-    [TicketStateId] int NULL,
-    [Name] nvarchar(400) NULL,
     [LastInvoked] nvarchar(400) NULL,
-    [Created] datetimeoffset NULL,
-    [Url] nvarchar(max) NULL,
     CONSTRAINT [PK_Webhook] PRIMARY KEY ([id])
 );
 GO
@@ -285,24 +357,24 @@ CREATE TABLE [dbo].[WebhookTopic] (
 GO
 
 CREATE TABLE [dbo].[tSmtp] (
+    [sSmtpAddress] nvarchar(400) NULL,
     [ClientId] nvarchar(400) NULL,
     [TenantId] nvarchar(400) NULL,
-    [SendEmailMethodTypeId] int NULL,
-    [sSmtpAddress] nvarchar(400) NULL,
-    [sSmtpLogin] nvarchar(400) NULL,
     [ClientSecret] nvarchar(400) NULL,
+    [SendEmailMethodTypeId] int NULL,
     [nSmtpPort] nvarchar(400) NULL,
     [bSmtpSsl] bit NOT NULL DEFAULT 0,
+    [sSmtpLogin] nvarchar(400) NULL,
     [sSmtpPswd] nvarchar(400) NULL
 );
 GO
 
 CREATE TABLE [dbo].[tblLog] (
     [intLogId] int IDENTITY(1,1) NOT NULL,
-    [dteLog] datetime NULL,
-    [txtLog] nvarchar(400) NULL,
     [lintNodeId] int NULL,
     [liLogPersonId] int NULL,
+    [dteLog] datetime NULL,
+    [txtLog] nvarchar(400) NULL,
     [lintLogKindId] int NULL,
     [KindId] int NULL,
     [lintDetectId] int NULL,
@@ -310,6 +382,14 @@ CREATE TABLE [dbo].[tblLog] (
     [RemovedDate] datetimeoffset NULL,
     [RemovedByPersonId] int NULL,
     CONSTRAINT [PK_tblLog] PRIMARY KEY ([intLogId])
+);
+GO
+
+CREATE TABLE [dbo].[tblSetting] (
+    [txtKey] nvarchar(400) NOT NULL,
+    [intValue] int NULL,
+    [txtValue] nvarchar(max) NULL,
+    CONSTRAINT [PK_tblSetting] PRIMARY KEY ([txtKey])
 );
 GO
 

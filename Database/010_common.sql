@@ -136,6 +136,7 @@ GO
 CREATE TABLE [dbo].[IdSeqType] (
     [id] int NOT NULL,
     [IdSeqType] nvarchar(400) NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_IdSeqType] PRIMARY KEY ([id])
 );
 GO
@@ -224,7 +225,8 @@ CREATE TABLE [dbo].[PrintReportTemplate] (
 GO
 
 CREATE TABLE [dbo].[RoleBehavior] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_RoleBehavior] PRIMARY KEY ([id])
 );
 GO
@@ -302,7 +304,7 @@ CREATE TABLE [dbo].[WorkOvertimeDisposal] (
     [Date] datetime NULL,
     [Notes] nvarchar(max) NULL,
     [CreatedByPersonId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     CONSTRAINT [PK_WorkOvertimeDisposal] PRIMARY KEY ([id])
 );
 GO
@@ -457,13 +459,15 @@ CREATE TABLE [dbo].[tEmailSignature] (
 GO
 
 CREATE TABLE [dbo].[tEmailTemplate] (
+    [iEmailTemplateId] int IDENTITY(1,1) NOT NULL,
     [mSubject] nvarchar(max) NULL,
     [mTextBody] nvarchar(max) NULL,
     [bActive] bit NOT NULL DEFAULT 0,
     [liHdSectionId] int NULL,
     [sNotificationKind] nvarchar(400) NULL,
     [SamAlertRuleId] int NULL,
-    [TransferConfirmAlertRuleId] int NULL
+    [TransferConfirmAlertRuleId] int NULL,
+    CONSTRAINT [PK_tEmailTemplate] PRIMARY KEY ([iEmailTemplateId])
 );
 GO
 

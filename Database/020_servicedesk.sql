@@ -126,10 +126,12 @@ CREATE TABLE [dbo].[NewTicketFormColumn] (
 GO
 
 CREATE TABLE [dbo].[NewTicketFormSection] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [SectionId] int NULL,
     [Name] nvarchar(400) NULL,
     [Order] int NULL,
-    [Expand] bit NOT NULL DEFAULT 0
+    [Expand] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_NewTicketFormSection] PRIMARY KEY ([id])
 );
 GO
 
@@ -267,7 +269,7 @@ CREATE TABLE [dbo].[TicketNode] (
     [NodeId] int NULL,
     [Removed] datetime NULL,
     [CreatedByPersonId] int NULL,
-    [Created] datetimeoffset NULL,
+    [Created] datetime NULL,
     [RemovedByPersonId] int NULL,
     CONSTRAINT [PK_TicketNode] PRIMARY KEY ([id])
 );
@@ -280,7 +282,7 @@ CREATE TABLE [dbo].[TicketRelation] (
     [CreatedByPersonId] int NULL,
     [Removed] datetime NULL,
     [RemovedByPersonId] int NULL,
-    [Created] datetimeoffset NULL
+    [Created] datetime NULL
 );
 GO
 
@@ -346,7 +348,6 @@ CREATE TABLE [dbo].[TicketState] (
     [SendNotificationForRequester] bit NOT NULL DEFAULT 0,
     [SolverGroupRoleId] int NULL,
     [SolverInstructions] nvarchar(max) NULL,
-    [TicketState] nvarchar(400) NULL,
     [TicketStateBehaviorId] int NOT NULL DEFAULT 0,
     [TicketTypeId] int NULL,
     [TransitToAllStates] bit NOT NULL DEFAULT 0,
@@ -354,6 +355,7 @@ CREATE TABLE [dbo].[TicketState] (
     [LocalizedDescription] nvarchar(max) NULL,
     [LocalizedInstructions] nvarchar(max) NULL,
     [ApprovalCommentForApproverEnabled] bit NOT NULL DEFAULT 0,
+    [TicketState] nvarchar(400) NULL,
     [EndTicketStateId] int NULL,
     [BeginTicketStateId] int NULL,
     [RelationType] int NULL,
@@ -479,7 +481,7 @@ GO
 CREATE TABLE [dbo].[TicketTemplate] (
     [id] int IDENTITY(1,1) NOT NULL,
     [HdSectionId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     [LastTicketId] int NULL,
     [SolverGroupId] int NULL,
     [SolverId] int NULL,
@@ -747,16 +749,6 @@ GO
 
 CREATE TABLE [dbo].[tHdTicket] (
     [iHdTicketId] int NOT NULL,
-    [Id] int NOT NULL DEFAULT 0,
-    [Name] nvarchar(400) NULL,
-    [ShortName] nvarchar(400) NULL,
-    [NameWithTag] nvarchar(400) NULL,
-    [Requester] nvarchar(400) NULL,
-    [Solver] nvarchar(400) NULL,
-    [Section] nvarchar(400) NULL,
-    [CustomWorkflow] bit NOT NULL DEFAULT 0,
-    [Approving] bit NOT NULL DEFAULT 0,
-    [AIDescription] nvarchar(max) NULL,
     [ApprovalId] int NULL,
     [ClosedByPersonId] int NULL,
     [ClosedDate] datetime NULL,
@@ -827,6 +819,7 @@ CREATE TABLE [dbo].[tHdTicket] (
     [Type] int NULL,
     [BackResolutionEnabled] bit NOT NULL DEFAULT 0,
     [SuggestResolveDate] datetime NOT NULL DEFAULT GETUTCDATE(),
+    [AIDescription] nvarchar(max) NULL,
     [liHdTicketRoomId] int NULL,
     [LanguageId] int NULL,
     [Order] int NULL,
@@ -895,11 +888,6 @@ CREATE TABLE [dbo].[tSla] (
     [Pause] bit NOT NULL DEFAULT 0,
     [sSla] nvarchar(400) NULL,
     [sSlaContract] nvarchar(400) NULL,
-    [FirstReaction] datetime NULL,
-    [DeadlineTill] datetime NULL,
-    [SlaPause] bit NOT NULL DEFAULT 0,
-    [ReactionHours] float NULL,
-    [DeadlineHours] float NULL,
     [LocalizedSla] nvarchar(400) NULL,
     [sSlaOld] nvarchar(400) NULL,
     [mSlaDescOld] nvarchar(max) NULL,

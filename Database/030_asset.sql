@@ -166,7 +166,7 @@ CREATE TABLE [dbo].[LicHistRelation] (
     [LicHistRelationTypeId] int NULL,
     [BeginLicHistId] int NULL,
     [EndLicHistId] int NULL,
-    [ModifiedDate] datetimeoffset NULL,
+    [ModifiedDate] datetime NULL,
     [ModifiedByPersonId] int NULL,
     CONSTRAINT [PK_LicHistRelation] PRIMARY KEY ([id])
 );
@@ -176,12 +176,14 @@ CREATE TABLE [dbo].[LicHistRelationType] (
     [id] int IDENTITY(1,1) NOT NULL,
     [RelationName] nvarchar(400) NULL,
     [RelationTypeId] int NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_LicHistRelationType] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [dbo].[LicKind] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_LicKind] PRIMARY KEY ([id])
 );
 GO
@@ -212,7 +214,8 @@ CREATE TABLE [dbo].[LicRight] (
 GO
 
 CREATE TABLE [dbo].[LicType] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_LicType] PRIMARY KEY ([id])
 );
 GO
@@ -273,7 +276,7 @@ CREATE TABLE [dbo].[NodeCust] (
     [Model] nvarchar(400) NULL,
     [MacAddresses] nvarchar(400) NULL,
     [CiscoMerakiDeviceId] nvarchar(400) NULL,
-    [AssetCheckDate] datetimeoffset NULL,
+    [AssetCheckDate] datetime NULL,
     [Price] nvarchar(400) NULL,
     [PartNumber] nvarchar(400) NULL,
     [Phone] nvarchar(400) NULL,
@@ -296,7 +299,7 @@ GO
 
 CREATE TABLE [dbo].[NodeDocument] (
     [lintNodeId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     [AMDocumentId] int NULL,
     [RemovedByPersonId] int NULL
 );
@@ -321,10 +324,10 @@ CREATE TABLE [dbo].[NodeRelation] (
     [BeginNodeId] int NULL,
     [EndNodeId] int NULL,
     [CreatedByPersonId] int NULL,
-    [CreatedDate] datetimeoffset NULL,
+    [CreatedDate] datetime NULL,
     [NodeRelationTypeId] int NULL,
     [RemovedByPersonId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     [RequiredRelationFieldAlert] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_NodeRelation] PRIMARY KEY ([id])
 );
@@ -430,7 +433,8 @@ CREATE TABLE [dbo].[ProductCust] (
 GO
 
 CREATE TABLE [dbo].[ProductState] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_ProductState] PRIMARY KEY ([id])
 );
 GO
@@ -469,11 +473,11 @@ GO
 CREATE TABLE [dbo].[SamAlert] (
     [ProductId] int NULL,
     [ComputerId] int NULL,
-    [SentDate] datetimeoffset NULL,
+    [SentDate] datetime NULL,
     [SamAlertRuleId] int NULL,
     [SequenceNum] nvarchar(400) NULL,
     [Recipients] nvarchar(400) NULL,
-    [ResolvedDate] datetimeoffset NULL
+    [ResolvedDate] datetime NULL
 );
 GO
 
@@ -871,7 +875,7 @@ CREATE TABLE [dbo].[tblHistory] (
     [txtOp2NodeName] nvarchar(400) NULL,
     [lintDetectId] int NULL,
     [liPersonId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     [RemovedByPersonId] int NULL,
     [ObjectRuleId] int NULL
 );
@@ -890,7 +894,7 @@ CREATE TABLE [dbo].[tblInstHist] (
     [intInstHistId] int IDENTITY(1,1) NOT NULL,
     [lintProductId] int NULL,
     [lintComputerNodeId] int NULL,
-    [Uninstalled] datetimeoffset NULL,
+    [Uninstalled] datetime NULL,
     [dteInstallDetected] datetime NULL,
     [liInstalledPersonId] int NULL,
     [dteUninstalled] datetime NULL,
@@ -907,7 +911,7 @@ CREATE TABLE [dbo].[tblInstHist] (
     [dteInstalled] datetime NULL,
     [lintInstallDetectId] int NULL,
     [txtMemo] nvarchar(400) NULL,
-    [Installed] datetimeoffset NULL,
+    [Installed] datetime NULL,
     CONSTRAINT [PK_tblInstHist] PRIMARY KEY ([intInstHistId])
 );
 GO
@@ -957,7 +961,7 @@ CREATE TABLE [dbo].[tblLicHist] (
     [txtLicName] nvarchar(400) NULL,
     [lintProductId] int NULL,
     [dteDate] datetime NULL,
-    [CreatedDate] datetimeoffset NULL,
+    [CreatedDate] datetime NULL,
     [LicKindId] int NULL,
     [LicTypeId] int NULL,
     [AutoAssign] nvarchar(400) NULL,
@@ -1063,7 +1067,7 @@ CREATE TABLE [dbo].[tblNotice] (
     [txtSubject] nvarchar(400) NULL,
     [txtDesc] nvarchar(400) NULL,
     [dteDateTime] datetime NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     [RemovedByPersonId] int NULL,
     CONSTRAINT [PK_tblNotice] PRIMARY KEY ([intNoticeId])
 );
@@ -1200,13 +1204,11 @@ CREATE TABLE [dbo].[tblRegValue] (
 GO
 
 CREATE TABLE [dbo].[tblTransferConfirmationAlertRule] (
-    [Id] int IDENTITY(1,1) NOT NULL,
     [Active] bit NOT NULL DEFAULT 0,
     [AfterDays] int NOT NULL DEFAULT 0,
     [Team] int NULL,
     [RepeatUntilAccepted] bit NULL,
-    [RepeatAfterDays] int NULL,
-    CONSTRAINT [PK_tblTransferConfirmationAlertRule] PRIMARY KEY ([Id])
+    [RepeatAfterDays] int NULL
 );
 GO
 
@@ -1259,6 +1261,7 @@ CREATE TABLE [dbo].[tblWbemObject] (
     [MonitorManufacturer] nvarchar(400) NULL,
     [DnsDomain] nvarchar(400) NULL,
     [Hostname] nvarchar(400) NULL,
+    [txtChassisTypesDesc] nvarchar(400) NULL,
     CONSTRAINT [PK_tblWbemObject] PRIMARY KEY ([intWbemObjectId])
 );
 GO
@@ -1275,40 +1278,5 @@ GO
 CREATE TABLE [dbo].[tblWbemObjectRel] (
     [lintWbemObjectId1] int NULL,
     [lintWbemObjectId2] int NULL
-);
-GO
-
-CREATE TABLE [dbo].[wDocument] (
-    [id] int IDENTITY(1,1) NOT NULL,
-    [DocumentFolderId] int NOT NULL DEFAULT 0,
-    [IdNumber] nvarchar(400) NULL,
-    [intDocumentKindId] int NOT NULL DEFAULT 0,
-    [lintDocumentKindId] int NOT NULL DEFAULT 0,
-    [Name] nvarchar(400) NULL,
-    [sCreatedPersonName] nvarchar(400) NULL,
-    [SignComputer] nvarchar(400) NULL,
-    [SignedBy] nvarchar(400) NULL,
-    [sRemovedPersonName] nvarchar(400) NULL,
-    [SummaryProtocol] bit NOT NULL DEFAULT 0,
-    [TransferConfirmTypeId] int NOT NULL DEFAULT 0,
-    [txtDestNodeName] nvarchar(max) NULL,
-    [txtDocumentKind] nvarchar(max) NULL,
-    [txtIdNumber2] nvarchar(max) NULL,
-    [txtMemo] nvarchar(max) NULL,
-    [txtResellerCompany] nvarchar(max) NULL,
-    [txtSrcNodeName] nvarchar(max) NULL,
-    [lintDestNodeId] int NULL,
-    [SignPersonId] int NULL,
-    [dteRemoved] datetime NULL,
-    CONSTRAINT [PK_wDocument] PRIMARY KEY ([id])
-);
-GO
-
-CREATE TABLE [dbo].[wIdSeq] (
-    [intIdSeqId] int NULL,
-    [liKindId] int NULL,
-    [bUse] bit NOT NULL DEFAULT 0,
-    [sName] nvarchar(400) NULL,
-    [sKindName] nvarchar(400) NULL
 );
 GO

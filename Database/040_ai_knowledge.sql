@@ -64,7 +64,7 @@ CREATE TABLE [dbo].[ExternalArticle] (
     [Url] nvarchar(400) NULL,
     [FileId] nvarchar(400) NULL,
     [FileName] nvarchar(400) NULL,
-    [ModifiedTime] datetimeoffset NULL,
+    [ModifiedTime] datetime NULL,
     [CTag] nvarchar(400) NULL,
     CONSTRAINT [PK_ExternalArticle] PRIMARY KEY ([Id])
 );
@@ -88,7 +88,7 @@ GO
 
 CREATE TABLE [dbo].[News] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [CreatedDate] datetimeoffset NULL,
+    [CreatedDate] datetime NULL,
     [Subject] nvarchar(400) NULL,
     [Important] bit NOT NULL DEFAULT 0,
     [PublishToTenants] bit NOT NULL DEFAULT 0,
@@ -98,7 +98,7 @@ CREATE TABLE [dbo].[News] (
     [CreatedByPersonId] int NULL,
     [LocaleId] int NULL,
     [HtmlText] nvarchar(max) NULL,
-    [SentDate] datetimeoffset NULL,
+    [SentDate] datetime NULL,
     [NewsId] int NULL,
     [ProviderId] int NULL,
     [IsAutomaticallyTranslated] bit NOT NULL DEFAULT 0,

@@ -110,7 +110,8 @@ CREATE TABLE [dbo].[LicHistLog] (
     [PropName] nvarchar(400) NULL,
     [OldVal] nvarchar(400) NULL,
     [NewVal] nvarchar(400) NULL,
-    [IsExternalObject] bit NOT NULL DEFAULT 0
+    [IsExternalObject] bit NOT NULL DEFAULT 0,
+    [LogDate] datetime NULL
 );
 GO
 
@@ -169,7 +170,7 @@ GO
 
 CREATE TABLE [dbo].[NodeRightLog] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [TimeStamp] datetimeoffset NULL,
+    [TimeStamp] datetime NULL,
     [Class] nvarchar(400) NULL,
     [Create] bit NOT NULL DEFAULT 0,
     [Group] nvarchar(400) NULL,
@@ -226,7 +227,7 @@ GO
 
 CREATE TABLE [dbo].[ReceivedMessage] (
     [EmlMail] nvarchar(400) NULL,
-    [Created] datetimeoffset NULL
+    [Created] datetime NULL
 );
 GO
 
@@ -238,7 +239,7 @@ GO
 
 CREATE TABLE [dbo].[RoleMembershipLog] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [TimeStamp] datetimeoffset NULL,
+    [TimeStamp] datetime NULL,
     [MemberTypeId] int NULL,
     [Member] nvarchar(400) NULL,
     [OperationId] nvarchar(400) NULL,
@@ -270,7 +271,7 @@ GO
 CREATE TABLE [dbo].[SearchLog] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [PersonId] int NULL,
-    [TimeStamp] datetimeoffset NULL,
+    [TimeStamp] datetime NULL,
     [Query] nvarchar(400) NULL,
     [User] nvarchar(400) NULL,
     CONSTRAINT [PK_SearchLog] PRIMARY KEY ([Id])
@@ -328,7 +329,7 @@ GO
 
 CREATE TABLE [dbo].[Webhook] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [Created] datetimeoffset NULL,
+    [Created] datetime NULL,
     [Enabled] bit NOT NULL DEFAULT 0,
     [TicketStateId] int NULL,
     [TicketTypeId] int NULL,
@@ -379,7 +380,7 @@ CREATE TABLE [dbo].[tblLog] (
     [KindId] int NULL,
     [lintDetectId] int NULL,
     [DetectKindId] int NULL,
-    [RemovedDate] datetimeoffset NULL,
+    [RemovedDate] datetime NULL,
     [RemovedByPersonId] int NULL,
     CONSTRAINT [PK_tblLog] PRIMARY KEY ([intLogId])
 );

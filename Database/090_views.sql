@@ -1,0 +1,840 @@
+-- Views, written from what their callers read. Localized views give one row per base row and locale (tLocale),
+-- each localized column from tLocalization (sTable, sAttribute = column name, iRecordId, iLocaleId) or the base value.
+
+CREATE VIEW dbo.vHdSectionLoc AS
+SELECT s.*,
+    loc.iLocaleId AS iHdSectionLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSection' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSection) AS LocalizedSection,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSectionShort' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSectionShort) AS LocalizedSectionShort,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'mHdSectionDesc' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.mHdSectionDesc) AS LocalizedSectionDesc,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'DescriptionHtml' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.DescriptionHtml) AS LocalizedSectionDescriptionHtml
+FROM dbo.tHdSection s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vTicketStateLoc AS
+SELECT s.id, s.ApprovalAutoStart, s.ApprovalExpirationHours, s.ApprovalPersonId, s.ApprovalSchemaId, s.CloseAfterSolution, s.CustomField1, s.CustomMessageForApproverTemplate, s.CustomNotificationForRequesterTemplate, s.Description, s.DisplayCommandAssignToSolver, s.DisplayCommandMoveObjects, s.DisplayCommandMoveToService, s.DisplayCommandNewObject, s.IsApprovalState, s.OnApprovalStateId, s.OnCanceledStateId, s.OnExpiredStateId, s.OnRejectedStateId, s.[Order], s.PauseSla, s.Removed, s.SendNotificationForRequester, s.SolverGroupRoleId, s.SolverInstructions, s.TicketState, s.TicketStateBehaviorId, s.TicketTypeId, s.TransitToAllStates, s.ApprovalCommentForApproverEnabled,
+    loc.iLocaleId AS TicketStateLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketState' AND l.sAttribute = N'TicketState' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.TicketState) AS LocalizedState,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketState' AND l.sAttribute = N'Description' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.Description) AS LocalizedDescription,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketState' AND l.sAttribute = N'SolverInstructions' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.SolverInstructions) AS LocalizedInstructions,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketState' AND l.sAttribute = N'CustomMessageForApproverTemplate' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.CustomMessageForApproverTemplate) AS LocalizedMessageForApproverTemplate,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketState' AND l.sAttribute = N'CustomNotificationForRequesterTemplate' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.CustomNotificationForRequesterTemplate) AS LocalizedNotificationForRequesterTemplate
+FROM dbo.TicketState s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vSlaLoc AS
+SELECT s.iSlaId, s.dSlaRemoved, s.liOpeningHoursId, s.mSlaDesc, s.mSlaNotes, s.nSlaDeadlineHours, s.nSlaQuality, s.nSlaReactionHours, s.Pause, s.sSla, s.sSlaContract,
+    loc.iLocaleId AS SlaLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tSla' AND l.sAttribute = N'sSla' AND l.iRecordId = s.iSlaId AND l.iLocaleId = loc.iLocaleId), s.sSla) AS LocalizedSla,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tSla' AND l.sAttribute = N'mSlaDesc' AND l.iRecordId = s.iSlaId AND l.iLocaleId = loc.iLocaleId), s.mSlaDesc) AS LocalizedSlaDesc
+FROM dbo.tSla s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vTicketTypeLoc AS
+SELECT s.*,
+    loc.iLocaleId AS TicketTypeLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketType' AND l.sAttribute = N'TicketType' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.TicketType) AS LocalizedType,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketType' AND l.sAttribute = N'Description' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.Description) AS LocalizedDescription
+FROM dbo.TicketType s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vColumnLoc AS
+SELECT s.iColumnId, s.bUseColumnValue, s.IncludeInIntegrations, s.Localize, s.MaxLength, s.mDescription, s.Multiline, s.nOrder, s.[Precision], s.Removed, s.RoleId, s.sColumn, s.sTable, s.sTitle, s.[Type], s.sType, s.ColSpan,
+    loc.iLocaleId AS ColumnLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tColumn' AND l.sAttribute = N'sTitle' AND l.iRecordId = s.iColumnId AND l.iLocaleId = loc.iLocaleId), s.sTitle) AS LocalizedTitle,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tColumn' AND l.sAttribute = N'mDescription' AND l.iRecordId = s.iColumnId AND l.iLocaleId = loc.iLocaleId), s.mDescription) AS LocalizedDescription
+FROM dbo.tColumn s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vColumnValueLoc AS
+SELECT s.iColumnValueId, s.ColumnValueShort, s.liColumnId, s.liHdSectionId, s.mColumnValue, s.nOrder, s.ParentValue, s.sExtra1,
+    loc.iLocaleId AS ColumnValueLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tColumnValue' AND l.sAttribute = N'mColumnValue' AND l.iRecordId = s.iColumnValueId AND l.iLocaleId = loc.iLocaleId), s.mColumnValue) AS LocalizedColumnValue,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tColumnValue' AND l.sAttribute = N'ColumnValueShort' AND l.iRecordId = s.iColumnValueId AND l.iLocaleId = loc.iLocaleId), s.ColumnValueShort) AS LocalizedColumnValueShort
+FROM dbo.tColumnValue s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vKindLoc AS
+SELECT s.intKindId, s.bolGlobalScope, s.bolUnique, s.bSelectOnly, s.Category, s.CleanValueByCopying, s.ColumnName, s.DbType, s.intFlags, s.intKindCode, s.intOrder, s.KindDataTypeId, s.lintValueKindId, s.[Precision], s.RequiredForAllClasses, s.txtName, s.CanReadAll, s.CannotReadAll,
+    loc.iLocaleId AS KindLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tblKind' AND l.sAttribute = N'txtName' AND l.iRecordId = s.intKindId AND l.iLocaleId = loc.iLocaleId), s.txtName) AS LocalizedName
+FROM dbo.tblKind s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vStringLoc AS
+SELECT s.iStringId, s.mString,
+    loc.iLocaleId AS StringLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tString' AND l.sAttribute = N'mString' AND l.iRecordId = s.iStringId AND l.iLocaleId = loc.iLocaleId), s.mString) AS LocalizedString
+FROM dbo.tString s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vTicketRelationTypeLoc AS
+SELECT s.id, s.BeginName, s.CustomField1, s.Cyclic, s.Directional, s.EndName, s.MenuOrder, s.OneToMany, s.TicketRelationTypeBehaviorId,
+    loc.iLocaleId AS RelationTypeLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketRelationType' AND l.sAttribute = N'BeginName' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.BeginName) AS LocalizedBeginName,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketRelationType' AND l.sAttribute = N'EndName' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.EndName) AS LocalizedEndName
+FROM dbo.TicketRelationType s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vEmailTemplateLoc AS
+SELECT s.*,
+    loc.iLocaleId AS EmailTemplateLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mSubject' AND l.iRecordId = s.iEmailTemplateId AND l.iLocaleId = loc.iLocaleId), s.mSubject) AS LocalizedSubject,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mTextBody' AND l.iRecordId = s.iEmailTemplateId AND l.iLocaleId = loc.iLocaleId), s.mTextBody) AS LocalizedTextBody
+FROM dbo.tEmailTemplate s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vNewTicketFormSectionLoc AS
+SELECT s.id, s.SectionId, s.Name, s.[Order], s.Expand,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'NewTicketFormSection' AND l.sAttribute = N'Name' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.Name) AS LocalizedName
+FROM dbo.NewTicketFormSection s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vNewTicketFormTextBlockLoc AS
+SELECT s.id, s.SectionId, s.[Order], s.ColSpan, s.[Column], s.TextHtml,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'NewTicketFormTextBlock' AND l.sAttribute = N'TextHtml' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.TextHtml) AS LocalizedTextHtml
+FROM dbo.NewTicketFormTextBlock s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vTicketStatusTransitionFormSectionLoc AS
+SELECT s.Id, s.StatusId, s.Name, s.Name AS Title, s.[Order], s.Expand,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketStatusTransitionFormSection' AND l.sAttribute = N'Name' AND l.iRecordId = s.Id AND l.iLocaleId = loc.iLocaleId), s.Name) AS LocalizedName
+FROM dbo.TicketStatusTransitionFormSection s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vTicketStatusTransitionFormTextBlockLoc AS
+SELECT s.Id, s.StatusId, s.[Order], s.ColSpan, s.[Column], s.TextHtml,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketStatusTransitionFormTextBlock' AND l.sAttribute = N'TextHtml' AND l.iRecordId = s.Id AND l.iLocaleId = loc.iLocaleId), s.TextHtml) AS LocalizedTextHtml
+FROM dbo.TicketStatusTransitionFormTextBlock s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vTicketTemplateColumnValueLoc AS
+SELECT s.id, s.TicketTemplateId, s.ColumnId, s.DefaultValue, s.DefaultValueHtml, c.[Type] AS DataType,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketTemplateColumnValue' AND l.sAttribute = N'DefaultValue' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.DefaultValue) AS LocalizedDefaultValue
+FROM dbo.TicketTemplateColumnValue s CROSS JOIN dbo.tLocale loc LEFT JOIN dbo.tColumn c ON c.iColumnId = s.ColumnId;
+GO
+
+CREATE VIEW dbo.vAssetAssignmentSettingsLoc AS
+SELECT s.*,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'ReceptionConfirmationSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ReceptionConfirmationSubject) AS LocalizedReceptionConfirmationSubject,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'ReceptionConfirmationText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ReceptionConfirmationText) AS LocalizedReceptionConfirmationText,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'NotificationOfReturnedAssetSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.NotificationOfReturnedAssetSubject) AS LocalizedNotificationOfReturnedAssetSubject,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'NotificationOfReturnedAssetText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.NotificationOfReturnedAssetText) AS LocalizedNotificationOfReturnedAssetText
+FROM dbo.AssetAssignmentSettings s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vAssetCheckSettingsLoc AS
+SELECT s.*,
+    loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetCheckSettings' AND l.sAttribute = N'ConfirmationNotificationSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ConfirmationNotificationSubject) AS LocalizedConfirmationNotificationSubject,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetCheckSettings' AND l.sAttribute = N'ConfirmationNotificationText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ConfirmationNotificationText) AS LocalizedConfirmationNotificationText
+FROM dbo.AssetCheckSettings s CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vHdTicketApprovalItemResultLoc AS
+SELECT s.*,
+    loc.iLocaleId AS ApprovalItemResultLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdTicketApprovalItemResult' AND l.sAttribute = N'sHdTicketApprovalItemResult' AND l.iRecordId = s.iHdTicketApprovalItemResultId AND l.iLocaleId = loc.iLocaleId), s.sHdTicketApprovalItemResult) AS LocalizedApprovalItemResult
+FROM dbo.tHdTicketApprovalItemResult s CROSS JOIN dbo.tLocale loc;
+GO
+
+-- Rights on sections: who may request (SLA access), operate, solve, manage and read.
+
+CREATE VIEW dbo.vSlaAccess AS
+SELECT DISTINCT rp.liRolePersonPersonId AS liSlaAccessPersonId,
+    sr.liHdSectionId AS liSlaAccessHdSectionId,
+    sr.liSlaRightsSlaId AS liSlaAccessSlaId,
+    sr.bSlaRightsDefault AS bSlaAccessDefault
+FROM dbo.tSlaRights sr
+JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = sr.liSlaRightsRoleId
+UNION
+SELECT sr.liSlaRightsPersonId, sr.liHdSectionId, sr.liSlaRightsSlaId, sr.bSlaRightsDefault
+FROM dbo.tSlaRights sr
+WHERE sr.liSlaRightsPersonId IS NOT NULL;
+GO
+
+CREATE VIEW dbo.vHdSectionOperator AS
+SELECT o.HdSectionId, o.PersonId, o.RequesterRoleId,
+    o.HdSectionId AS liHdSectionOperatorHdSectionId, o.PersonId AS liHdSectionOperatorPersonId
+FROM dbo.HdSectionOperator o;
+GO
+
+CREATE VIEW dbo.vHdSectionSolver AS
+SELECT s.HdSectionId AS liHdSectionSolverHdSectionId, s.PersonId AS liHdSectionSolverPersonId, s.RequesterRoleId
+FROM dbo.HdSectionSolver s;
+GO
+
+CREATE VIEW dbo.vHdSectionManager AS
+SELECT m.HdSectionId AS liHdSectionManagerHdSectionId, m.PersonId AS liHdSectionManagerPersonId, m.RequesterRoleId
+FROM dbo.HdSectionManager m;
+GO
+
+CREATE VIEW dbo.vHdSectionExceptionalSolver AS
+SELECT DISTINCT r.liHdSectionRightsHdSectionId AS SectionId, rp.liRolePersonPersonId AS PersonId, r.RequesterRoleId
+FROM dbo.tHdSectionRights r
+JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = r.liHdSectionRightsRoleId
+WHERE r.ExceptionalSolver = 1;
+GO
+
+CREATE VIEW dbo.vHdSectionIrregularOperator AS
+SELECT DISTINCT r.liHdSectionRightsHdSectionId AS SectionId, rp.liRolePersonPersonId AS PersonId, r.RequesterRoleId
+FROM dbo.tHdSectionRights r
+JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = r.liHdSectionRightsRoleId
+WHERE r.TicketReporter = 1;
+GO
+
+CREATE VIEW dbo.vHdSectionAllSolverGroup AS
+SELECT DISTINCT r.liHdSectionRightsHdSectionId AS SectionId, rp.liRolePersonPersonId AS PersonId, r.RequesterRoleId,
+    r.liHdSectionRightsRoleId AS RoleId
+FROM dbo.tHdSectionRights r
+JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = r.liHdSectionRightsRoleId
+WHERE r.SolverGroup = 1;
+GO
+
+CREATE VIEW dbo.vHdSectionPerson AS
+SELECT p.* FROM dbo.tHdSectionPerson p;
+GO
+
+CREATE VIEW dbo.vOnlyReader AS
+SELECT r.HdSectionId AS SectionId, r.PersonId
+FROM dbo.HdSectionReader r
+WHERE NOT EXISTS (SELECT 1 FROM dbo.HdSectionOperator o WHERE o.HdSectionId = r.HdSectionId AND o.PersonId = r.PersonId)
+  AND NOT EXISTS (SELECT 1 FROM dbo.HdSectionSolver s WHERE s.HdSectionId = r.HdSectionId AND s.PersonId = r.PersonId)
+  AND NOT EXISTS (SELECT 1 FROM dbo.HdSectionManager m WHERE m.HdSectionId = r.HdSectionId AND m.PersonId = r.PersonId);
+GO
+
+CREATE VIEW dbo.vHdSectionEffectiveShowInServiceCatalog AS
+SELECT s.iHdSectionId,
+    CAST(CASE WHEN s.ShowInServiceCatalog = 1 AND (p.iHdSectionId IS NULL OR p.ShowInServiceCatalog = 1) THEN 1 ELSE 0 END AS bit) AS EffectiveShowInServiceCatalog
+FROM dbo.tHdSection s
+LEFT JOIN dbo.tHdSection p ON p.iHdSectionId = s.liHdSectionParentHdSectionId;
+GO
+
+CREATE VIEW dbo.vSectionWithTreeOrder AS
+WITH tree AS (
+    SELECT s.iHdSectionId, CAST(RIGHT('0000000000' + CAST(CAST(ISNULL(s.nHdSectionOrder, 0) * 1000 AS bigint) AS nvarchar(20)), 10) + RIGHT('0000000000' + CAST(s.iHdSectionId AS nvarchar(10)), 10) AS nvarchar(4000)) AS TreeSorting
+    FROM dbo.tHdSection s WHERE s.liHdSectionParentHdSectionId IS NULL
+    UNION ALL
+    SELECT c.iHdSectionId, CAST(t.TreeSorting + RIGHT('0000000000' + CAST(CAST(ISNULL(c.nHdSectionOrder, 0) * 1000 AS bigint) AS nvarchar(20)), 10) + RIGHT('0000000000' + CAST(c.iHdSectionId AS nvarchar(10)), 10) AS nvarchar(4000))
+    FROM dbo.tHdSection c JOIN tree t ON c.liHdSectionParentHdSectionId = t.iHdSectionId
+)
+SELECT iHdSectionId, TreeSorting FROM tree;
+GO
+
+-- Tickets
+
+CREATE VIEW dbo.vHdTicket AS
+SELECT t.iHdTicketId AS liHdTicketId,
+    CAST(ISNULL(ts.PauseSla, 0) AS bit) AS SlaPause,
+    CAST(CASE WHEN t.CurrentSlaPauseStart IS NOT NULL THEN 1 ELSE 0 END AS bit) AS IsSlaPaused,
+    CAST(CASE WHEN t.InternalTargetDeadline IS NOT NULL AND (t.NextActionDeadline IS NULL OR t.InternalTargetDeadline <= t.NextActionDeadline) THEN 1 ELSE 0 END AS bit) AS IsNextActionInternalTarget,
+    CAST(CASE WHEN EXISTS (SELECT 1 FROM dbo.TicketTask k WHERE k.TicketId = t.iHdTicketId AND k.IsCurrent = 1 AND k.RemovedDate IS NULL AND k.CompletedDate IS NULL) THEN 1 ELSE 0 END AS bit) AS IsNextActionCurrentTask,
+    CASE WHEN t.dHdTicketResolved IS NOT NULL THEN NULL
+         WHEN t.FirstReactionActId IS NULL AND t.FirstReactionDeadline IS NOT NULL THEN 2
+         WHEN t.dHdTicketDeadline IS NOT NULL THEN 1 END AS NextActionStringId,
+    CASE WHEN t.dHdTicketResolved IS NOT NULL THEN NULL ELSE COALESCE(t.NextActionDeadline, t.dHdTicketDeadline) END AS NextActionDeadline,
+    t.WaitedForUserHours AS nWaitingForUserHours,
+    t.SlaPausedHours
+FROM dbo.tHdTicket t
+LEFT JOIN dbo.TicketState ts ON ts.id = t.TicketStateId;
+GO
+
+CREATE VIEW dbo.vHdTicketCalc AS
+SELECT t.iHdTicketId,
+    CAST(CASE WHEN t.dHdTicketResolved IS NOT NULL AND s.nHdSectionUserReopenDays IS NOT NULL
+              AND DATEADD(MINUTE, CAST(s.nHdSectionUserReopenDays * 1440 AS int), t.dHdTicketResolved) < GETUTCDATE() THEN 1 ELSE 0 END AS bit) AS bHdTicketUserOpenProtected
+FROM dbo.tHdTicket t
+LEFT JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId;
+GO
+
+-- Who may read a ticket, and in which capacity.
+CREATE VIEW dbo.vHdTicketPersonRead AS
+SELECT x.liHdTicketId, x.liPersonId,
+    CAST(MAX(x.Operator) AS bit) AS Operator,
+    CAST(MAX(x.Solver) AS bit) AS Solver,
+    CAST(MAX(x.SolverTeam) AS bit) AS SolverTeam,
+    CAST(CASE WHEN MAX(x.Operator) = 0 AND MAX(x.Solver) = 0 AND MAX(x.SolverTeam) = 0 AND MAX(x.Other) = 0 THEN 1 ELSE 0 END AS bit) AS OnlyRequester
+FROM (
+    SELECT t.iHdTicketId AS liHdTicketId, t.liHdTicketUserPersonId AS liPersonId, 0 AS Operator, 0 AS Solver, 0 AS SolverTeam, 0 AS Other
+    FROM dbo.tHdTicket t WHERE t.liHdTicketUserPersonId IS NOT NULL
+    UNION ALL
+    SELECT t.iHdTicketId, t.RequestedForPersonId, 0, 0, 0, 0 FROM dbo.tHdTicket t WHERE t.RequestedForPersonId IS NOT NULL
+    UNION ALL
+    SELECT p.TicketId, p.PersonId, 0, 0, 0, 0 FROM dbo.TicketRequestParticipant p
+    UNION ALL
+    SELECT t.iHdTicketId, t.liHdTicketSolverPersonId, 0, 1, 0, 0 FROM dbo.tHdTicket t WHERE t.liHdTicketSolverPersonId IS NOT NULL
+    UNION ALL
+    SELECT t.iHdTicketId, rp.liRolePersonPersonId, 0, 0, 1, 0
+    FROM dbo.tHdTicket t JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = t.SolverGroupRoleId
+    UNION ALL
+    SELECT t.iHdTicketId, o.PersonId, 1, 0, 0, 0
+    FROM dbo.tHdTicket t JOIN dbo.HdSectionOperator o ON o.HdSectionId = t.liHdTicketHdSectionId
+    UNION ALL
+    SELECT t.iHdTicketId, s.PersonId, 0, 1, 0, 0
+    FROM dbo.tHdTicket t JOIN dbo.HdSectionSolver s ON s.HdSectionId = t.liHdTicketHdSectionId
+    UNION ALL
+    SELECT t.iHdTicketId, m.PersonId, 0, 0, 0, 1
+    FROM dbo.tHdTicket t JOIN dbo.HdSectionManager m ON m.HdSectionId = t.liHdTicketHdSectionId
+    UNION ALL
+    SELECT t.iHdTicketId, r.PersonId, 0, 0, 0, 1
+    FROM dbo.tHdTicket t JOIN dbo.HdSectionReader r ON r.HdSectionId = t.liHdTicketHdSectionId
+    UNION ALL
+    SELECT a.liApprovalAuthorityHdTicketId, a.liApprovalAuthorityPersonId, 0, 0, 0, 1 FROM dbo.vApprovalAuthority a
+) x
+GROUP BY x.liHdTicketId, x.liPersonId;
+GO
+
+-- Customisation point: extra readers as requester (empty in a new database).
+CREATE VIEW dbo.vHdTicketPersonRead_Custom AS
+SELECT CAST(NULL AS int) AS liHdTicketId, CAST(NULL AS int) AS liPersonId WHERE 1 = 0;
+GO
+
+CREATE VIEW dbo.vChildTicketPersonRead AS
+SELECT r.EndHdTicketId AS ChildTicketId, r.BeginHdTicketId AS ParentTicketId, pr.liPersonId AS PersonId
+FROM dbo.TicketRelation r
+JOIN dbo.vHdTicketPersonRead pr ON pr.liHdTicketId = r.BeginHdTicketId
+WHERE r.Removed IS NULL;
+GO
+
+CREATE VIEW dbo.vRequestParticipant AS
+SELECT p.TicketId, COUNT(*) AS ParticipantCount, MIN(p.PersonId) AS FirstParticipantPersonId
+FROM dbo.TicketRequestParticipant p
+GROUP BY p.TicketId;
+GO
+
+CREATE VIEW dbo.vTicketRelation AS
+SELECT r.BeginHdTicketId, r.EndHdTicketId, r.TicketRelationTypeId, rt.id, rt.BeginName AS Relation, r.BeginHdTicketId AS TrId, r.EndHdTicketId AS TrTicketId, r.Created, r.CreatedByPersonId
+FROM dbo.TicketRelation r
+JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
+WHERE r.Removed IS NULL
+UNION ALL
+SELECT r.EndHdTicketId, r.BeginHdTicketId, r.TicketRelationTypeId, rt.id, rt.EndName, r.EndHdTicketId, r.BeginHdTicketId, r.Created, r.CreatedByPersonId
+FROM dbo.TicketRelation r
+JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
+WHERE r.Removed IS NULL;
+GO
+
+CREATE VIEW dbo.vAct AS
+SELECT a.* FROM dbo.tAct a WHERE a.dActRemoved IS NULL;
+GO
+
+-- Approvers of a ticket: persons of the open approval items of the ticket's approvals.
+CREATE VIEW dbo.vApprovalAuthority AS
+SELECT DISTINCT i.liHdTicketApprovalItemPersonId AS liApprovalAuthorityPersonId, a.liHdTicketApprovalHdTicketId AS liApprovalAuthorityHdTicketId
+FROM dbo.tHdTicketApprovalItem i
+JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
+WHERE i.liHdTicketApprovalItemPersonId IS NOT NULL
+UNION
+SELECT i.DeputyApproverPersonId, a.liHdTicketApprovalHdTicketId
+FROM dbo.tHdTicketApprovalItem i
+JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
+WHERE i.DeputyApproverPersonId IS NOT NULL;
+GO
+
+-- SLA alerts due: one row per rule and ticket whose target has passed.
+CREATE VIEW dbo.vSlaAlertDeadline AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
+FROM dbo.tSlaAlertRule r
+JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+WHERE r.fDeadlineExpireHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND t.dHdTicketDeadline IS NOT NULL AND DATEADD(MINUTE, CAST(r.fDeadlineExpireHours * 60 AS int), t.dHdTicketDeadline) < GETUTCDATE();
+GO
+
+CREATE VIEW dbo.vSlaAlertFirstReaction AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
+FROM dbo.tSlaAlertRule r
+JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+WHERE r.FirstReactionExpireHours IS NOT NULL AND t.FirstReactionActId IS NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND t.FirstReactionDeadline IS NOT NULL AND DATEADD(MINUTE, CAST(r.FirstReactionExpireHours * 60 AS int), t.FirstReactionDeadline) < GETUTCDATE();
+GO
+
+CREATE VIEW dbo.vSlaAlertInternalTarget AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId,
+    ISNULL(k.Title, t.InternalTarget) AS Title, ISNULL(k.DueDate, t.InternalTargetDeadline) AS DueDate,
+    CAST(CASE WHEN k.id IS NULL THEN 0 ELSE 1 END AS bit) AS IsCurrentTask
+FROM dbo.tSlaAlertRule r
+JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+LEFT JOIN dbo.TicketTask k ON k.TicketId = t.iHdTicketId AND k.IsCurrent = 1 AND k.RemovedDate IS NULL AND k.CompletedDate IS NULL
+WHERE r.InternalTargetExpireHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND ISNULL(k.DueDate, t.InternalTargetDeadline) IS NOT NULL
+  AND DATEADD(MINUTE, CAST(r.InternalTargetExpireHours * 60 AS int), ISNULL(k.DueDate, t.InternalTargetDeadline)) < GETUTCDATE();
+GO
+
+-- Inactivity alerts: tickets of the rule's SLA with no act for the rule's hours, by whom the rule watches.
+CREATE VIEW dbo.vSlaAlertInactiveRequesters AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, t.liHdTicketUserPersonId AS PersonId
+FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND NOT EXISTS (SELECT 1 FROM dbo.tAct a WHERE a.liActHdTicketId = t.iHdTicketId AND a.liActFromPersonId = t.liHdTicketUserPersonId AND a.dActRemoved IS NULL AND a.dAct > DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE()));
+GO
+
+CREATE VIEW dbo.vSlaAlertInactiveSolvers AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, t.liHdTicketSolverPersonId AS PersonId
+FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL AND t.liHdTicketSolverPersonId IS NOT NULL
+  AND NOT EXISTS (SELECT 1 FROM dbo.tAct a WHERE a.liActHdTicketId = t.iHdTicketId AND a.liActFromPersonId = t.liHdTicketSolverPersonId AND a.dActRemoved IS NULL AND a.dAct > DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE()));
+GO
+
+CREATE VIEW dbo.vSlaAlertInactiveSolverGroups AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, t.SolverGroupRoleId AS RoleId
+FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND t.SolverGroupRoleId IS NOT NULL AND t.liHdTicketSolverPersonId IS NULL
+  AND ISNULL(t.LastActionDate, t.dHdTicket) < DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE());
+GO
+
+CREATE VIEW dbo.vSlaAlertInactiveOperators AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId
+FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND t.liHdTicketSolverPersonId IS NULL AND t.SolverGroupRoleId IS NULL
+  AND ISNULL(t.LastActionDate, t.dHdTicket) < DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE());
+GO
+
+CREATE VIEW dbo.vSlaAlertInactiveApprovers AS
+SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, i.liHdTicketApprovalItemPersonId AS PersonId
+FROM dbo.tSlaAlertRule r
+JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
+JOIN dbo.tHdTicketApproval a ON a.liHdTicketApprovalHdTicketId = t.iHdTicketId
+JOIN dbo.tHdTicketApprovalItem i ON i.liHdTicketApprovalItemHdTicketApprovalId = a.iHdTicketApprovalId
+WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+  AND i.liHdTicketApprovalItemHdTicketApprovalItemResultId IS NULL AND i.Started IS NOT NULL
+  AND i.Started < DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE());
+GO
+
+-- Persons
+
+CREATE VIEW dbo.Managers AS
+SELECT pm.EmployeePersonId AS JuniorId, pm.ManagerPersonId AS SeniorId, pm.Distance AS [Level]
+FROM dbo.PersonManager pm;
+GO
+
+CREATE VIEW dbo.RoleMembers AS
+SELECT rr.liRoleRoleRoleId AS RoleId, rr.liRoleRoleMemberRoleId AS MemberRoleId
+FROM dbo.tRoleRole rr;
+GO
+
+CREATE VIEW dbo.vUserLicence AS
+SELECT p.iPersonId AS PersonId,
+    CASE WHEN EXISTS (SELECT 1 FROM dbo.HdSectionSolver s WHERE s.PersonId = p.iPersonId)
+           OR EXISTS (SELECT 1 FROM dbo.HdSectionOperator o WHERE o.PersonId = p.iPersonId)
+           OR EXISTS (SELECT 1 FROM dbo.HdSectionManager m WHERE m.PersonId = p.iPersonId) THEN 2 ELSE 1 END AS LicenceType
+FROM dbo.tPerson p
+WHERE p.dPersonRemoved IS NULL;
+GO
+
+CREATE VIEW dbo.vSectionUserLicence AS
+SELECT sa.liSlaAccessHdSectionId AS SectionId, 1 AS LicenceType, COUNT(DISTINCT sa.liSlaAccessPersonId) AS PersonCount
+FROM dbo.vSlaAccess sa
+GROUP BY sa.liSlaAccessHdSectionId;
+GO
+
+CREATE VIEW dbo.vSectionSolverLicence AS
+SELECT x.SectionId, 2 AS LicenceType, COUNT(DISTINCT x.PersonId) AS PersonCount
+FROM (
+    SELECT HdSectionId AS SectionId, PersonId FROM dbo.HdSectionSolver
+    UNION SELECT HdSectionId, PersonId FROM dbo.HdSectionOperator
+    UNION SELECT HdSectionId, PersonId FROM dbo.HdSectionManager
+) x
+GROUP BY x.SectionId;
+GO
+
+CREATE VIEW dbo.vLang AS
+SELECT l.iLocaleId, l.sLocale, l.iLocaleId AS intNameLangId, l.sLocale AS txtLang
+FROM dbo.tLocale l;
+GO
+
+CREATE VIEW dbo.vPropertyLoc AS
+SELECT p.sProperty, loc.iLocaleId AS LocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tProperty' AND l.sAttribute = p.sProperty AND l.iLocaleId = loc.iLocaleId), p.sPropertyValue) AS LocalizedStringValue
+FROM dbo.tProperty p CROSS JOIN dbo.tLocale loc;
+GO
+
+-- Knowledge
+
+CREATE VIEW dbo.vKnowledgeRead AS
+SELECT DISTINCT ah.ArticleId, sa.liSlaAccessPersonId AS PersonId, ah.SectionId
+FROM dbo.ArticleHdSection ah
+JOIN dbo.vSlaAccess sa ON sa.liSlaAccessHdSectionId = ah.SectionId
+UNION
+SELECT ah.ArticleId, o.PersonId, ah.SectionId
+FROM dbo.ArticleHdSection ah
+JOIN dbo.HdSectionOperator o ON o.HdSectionId = ah.SectionId
+UNION
+SELECT ah.ArticleId, s.PersonId, ah.SectionId
+FROM dbo.ArticleHdSection ah
+JOIN dbo.HdSectionSolver s ON s.HdSectionId = ah.SectionId;
+GO
+
+CREATE VIEW dbo.vArticleRead AS
+SELECT a.iArticleId AS ArticleId, r.PersonId, r.SectionId
+FROM dbo.tArticle a
+JOIN dbo.vKnowledgeRead r ON r.ArticleId = a.iArticleId
+WHERE a.Removed IS NULL;
+GO
+
+-- Objects (asset management)
+
+CREATE VIEW dbo.vClass AS
+SELECT c.intClassId, d.txtText AS txtClass, c.bComputer, c.DefaultObjectTemplateNodeId, c.ObjectNameTemplate
+FROM dbo.tblClass c
+OUTER APPLY (SELECT TOP 1 x.txtText FROM dbo.tblDict x WHERE x.lintClassId = c.intClassId ORDER BY x.intDictId) d;
+GO
+
+CREATE VIEW dbo.vClassLoc AS
+SELECT c.intClassId AS lintClassId, c.intClassId, c.bComputer, c.DefaultObjectTemplateNodeId, c.ObjectNameTemplate,
+    loc.iLocaleId AS ClassLocaleId,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tblClass' AND l.sAttribute = N'txtName' AND l.iRecordId = c.intClassId AND l.iLocaleId = loc.iLocaleId), c.txtClass) AS LocalizedText
+FROM dbo.vClass c CROSS JOIN dbo.tLocale loc;
+GO
+
+CREATE VIEW dbo.vNodeClass AS
+SELECT n.intNodeId, n.lintClassId, n.txtName, n.lintIconId, n.IsActive, n.lintParentId, n.txtPath, n.IsTemplate, n.IsDiscarded,
+    n.intState, n.IsHidden, n.IsRemoved, n.IsSample, n.Created, c.txtClass, c.bComputer, nc.AdGuid
+FROM dbo.tblNode n
+JOIN dbo.vClass c ON c.intClassId = n.lintClassId
+LEFT JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId;
+GO
+
+CREATE VIEW dbo.vComputer AS
+SELECT n.*
+FROM dbo.tblNode n
+JOIN dbo.tblClass c ON c.intClassId = n.lintClassId AND c.bComputer = 1
+WHERE n.IsTemplate = 0 AND n.IsRemoved = 0;
+GO
+
+CREATE VIEW dbo.vNodeDisposed AS
+SELECT n.intNodeId AS NodeId
+FROM dbo.tblNode n
+WHERE n.IsDiscarded = 1;
+GO
+
+CREATE VIEW dbo.vInventoriedAsset AS
+SELECT n.intNodeId
+FROM dbo.tblNode n
+WHERE n.IsActive = 1 AND n.IsTemplate = 0 AND n.IsRemoved = 0 AND n.IsSample = 0;
+GO
+
+-- Property values of a node, own or inherited.
+CREATE VIEW dbo.vNodeProperty AS
+SELECT p.lintNodeId AS NodeId, p.lintKindId AS KindId, CAST(NULL AS int) AS InheritedFromNodeId, k.intKindCode AS KindCode,
+    CAST(CASE WHEN k.intFlags & 1 = 1 THEN 1 ELSE 0 END AS bit) AS Inheritable, k.ColumnName AS PropName, p.txtValue AS TextValue
+FROM dbo.tblProperty p
+JOIN dbo.tblKind k ON k.intKindId = p.lintKindId
+UNION ALL
+SELECT ci.NodeId, ci.KindId, ci.InheritedFromNodeId, k.intKindCode, CAST(1 AS bit), k.ColumnName, p.txtValue
+FROM dbo.NodeColumnInheritance ci
+JOIN dbo.tblKind k ON k.intKindId = ci.KindId
+JOIN dbo.tblProperty p ON p.lintNodeId = ci.InheritedFromNodeId AND p.lintKindId = ci.KindId;
+GO
+
+CREATE VIEW dbo.vProperty AS
+SELECT p.intPropertyId, p.lintNodeId, p.lintKindId, p.txtValue, p.ParentNodeId, p.intNameOrder
+FROM dbo.tblProperty p;
+GO
+
+CREATE VIEW dbo.vPropertyKind AS
+SELECT p.intPropertyId, p.lintNodeId, p.lintKindId, p.txtValue, k.txtName AS txtKind, k.intKindCode
+FROM dbo.tblProperty p
+JOIN dbo.tblKind k ON k.intKindId = p.lintKindId;
+GO
+
+CREATE VIEW dbo.vPropertyKindInherited AS
+SELECT p.intPropertyId, np.lintNodeId, p.lintKindId, p.txtValue, k.intKindCode, p.lintNodeId AS InheritedFromNodeId
+FROM dbo.tblNodeParent np
+JOIN dbo.tblProperty p ON p.lintNodeId = np.lintParentNodeId
+JOIN dbo.tblKind k ON k.intKindId = p.lintKindId;
+GO
+
+CREATE VIEW dbo.vPropertyKind_ComputerName AS
+SELECT p.lintNodeId, p.txtValue FROM dbo.tblProperty p JOIN dbo.tblKind k ON k.intKindId = p.lintKindId WHERE k.ColumnName = N'Hostname';
+GO
+
+CREATE VIEW dbo.vPropertyKind_SerialNumber AS
+SELECT p.lintNodeId, p.txtValue FROM dbo.tblProperty p JOIN dbo.tblKind k ON k.intKindId = p.lintKindId WHERE k.ColumnName = N'SerialNumber';
+GO
+
+CREATE VIEW dbo.vPropertyKind_BIOSSerialNumber AS
+SELECT p.lintNodeId, p.txtValue FROM dbo.tblProperty p JOIN dbo.tblKind k ON k.intKindId = p.lintKindId WHERE k.ColumnName = N'BiosSerialNumber';
+GO
+
+CREATE VIEW dbo.vPropertyKind_MACAddress AS
+SELECT p.lintNodeId, p.txtValue FROM dbo.tblProperty p JOIN dbo.tblKind k ON k.intKindId = p.lintKindId WHERE k.ColumnName = N'MacAddresses';
+GO
+
+CREATE VIEW dbo.vPropertyKind_Department AS
+SELECT p.lintNodeId, p.txtValue FROM dbo.tblProperty p JOIN dbo.tblKind k ON k.intKindId = p.lintKindId WHERE k.ColumnName = N'Department';
+GO
+
+CREATE VIEW dbo.vPropertyKind_Asset AS
+SELECT DISTINCT p.lintNodeId AS intNodeId, p.txtValue FROM dbo.tblProperty p JOIN dbo.tblKind k ON k.intKindId = p.lintKindId WHERE k.ColumnName IN (N'AssetNumber', N'InventoryNumber');
+GO
+
+-- Properties whose value came from Active Directory (import map) and may not be edited by hand.
+CREATE VIEW dbo.vPropertyFromAD AS
+SELECT p.intPropertyId, p.lintNodeId AS intNodeId, p.lintKindId AS KindId,
+    CAST(CASE WHEN m.lintKindId IS NULL THEN 0 ELSE 1 END AS bit) AS bFromAD,
+    CAST(CASE WHEN m.lintKindId IS NULL THEN 1 ELSE 0 END AS bit) AS bCanModify
+FROM dbo.tblProperty p
+LEFT JOIN (SELECT DISTINCT lintKindId FROM dbo.tblADMap) m ON m.lintKindId = p.lintKindId;
+GO
+
+-- The person node of a user object, and the tPerson it stands for.
+CREATE VIEW dbo.vAssetUserPerson AS
+SELECT n.intNodeId AS NodeId, p.iPersonId AS PersonId
+FROM dbo.tblNode n
+JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId
+JOIN dbo.tPerson p ON (p.sPersonAdGuid IS NOT NULL AND p.sPersonAdGuid = nc.AdGuid)
+                   OR (nc.AdGuid IS NULL AND p.sPersonEmail IS NOT NULL AND p.sPersonEmail = nc.Email)
+WHERE n.lintClassId = 7 AND n.IsRemoved = 0 AND p.dPersonRemoved IS NULL;
+GO
+
+CREATE VIEW dbo.vAssetUser AS
+SELECT n.intNodeId, n.txtName AS [User], nc.PersonalNumber AS PersonalNum, nc.AdGuid, nc.UserName AS [Login], nc.Email
+FROM dbo.tblNode n
+LEFT JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId
+WHERE n.lintClassId = 7;
+GO
+
+CREATE VIEW dbo.vPersonalMonitors AS
+SELECT n.intNodeId AS NodeId
+FROM dbo.tblNode n
+JOIN dbo.tblNode pc ON pc.intNodeId = n.lintParentId
+JOIN dbo.tblClass c ON c.intClassId = pc.lintClassId AND c.bComputer = 1
+WHERE n.lintClassId = 14;
+GO
+
+CREATE VIEW dbo.vNodeCostCentre AS
+SELECT nc.NodeId, nc.CostCenter, nc.Department
+FROM dbo.NodeCust nc
+WHERE nc.CostCenter IS NOT NULL OR nc.Department IS NOT NULL;
+GO
+
+-- Health of an object: the worst impact among open tickets attached to it.
+CREATE VIEW dbo.vNodeHealth AS
+SELECT tn.NodeId, MAX(tt.TicketTypeNodeHealthImpactId) AS NodeHealthStatusId
+FROM dbo.TicketNode tn
+JOIN dbo.tHdTicket t ON t.iHdTicketId = tn.TicketId AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
+JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId
+JOIN dbo.TicketType tt ON tt.id = s.TicketTypeId
+WHERE tn.Removed IS NULL AND tt.TicketTypeNodeHealthImpactId IS NOT NULL
+GROUP BY tn.NodeId;
+GO
+
+-- Rights on objects: a person's rights on each node, from own and role grants (recursive grants cover descendants).
+CREATE VIEW dbo.vPersonNodeRight AS
+SELECT x.liNodeId, x.liPersonId,
+    CAST(MAX(CAST(x.bRead AS int)) AS bit) AS bRead, CAST(MAX(CAST(x.bWrite AS int)) AS bit) AS bWrite,
+    CAST(MAX(CAST(x.bMove AS int)) AS bit) AS bMove, CAST(MAX(CAST(x.bDelete AS int)) AS bit) AS bDelete,
+    CAST(MAX(CAST(x.bCreate AS int)) AS bit) AS bCreate
+FROM (
+    SELECT np.lintNodeId AS liNodeId, ISNULL(r.liPersonId, rp.liRolePersonPersonId) AS liPersonId,
+        r.bolRead AS bRead, r.bolWrite AS bWrite, r.bolMove AS bMove, r.bolDelete AS bDelete, r.CreateObj AS bCreate
+    FROM dbo.tblUserNodeRight r
+    LEFT JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = r.liRoleId
+    JOIN dbo.tblNodeParent np ON np.lintParentNodeId = r.lintNodeId AND (r.bolRecursive = 1 OR np.lintNodeId = np.lintParentNodeId)
+) x
+WHERE x.liPersonId IS NOT NULL
+GROUP BY x.liNodeId, x.liPersonId;
+GO
+
+CREATE VIEW dbo.vPersonNodeRight_Read AS
+SELECT liNodeId, liPersonId FROM dbo.vPersonNodeRight WHERE bRead = 1;
+GO
+
+CREATE VIEW dbo.vPersonNodeRight_Delete AS
+SELECT liNodeId, liPersonId FROM dbo.vPersonNodeRight WHERE bDelete = 1;
+GO
+
+-- Licence rights: per organisation node (NULL = licences without organisation).
+CREATE VIEW dbo.vLicRight_Read AS
+SELECT lr.NodeId, ISNULL(lr.PersonId, rp.liRolePersonPersonId) AS PersonId
+FROM dbo.LicRight lr
+LEFT JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = lr.RoleId
+WHERE lr.CanRead = 1 OR lr.CanModify = 1;
+GO
+
+CREATE VIEW dbo.vLicRight_Modify AS
+SELECT lr.NodeId, ISNULL(lr.PersonId, rp.liRolePersonPersonId) AS PersonId
+FROM dbo.LicRight lr
+LEFT JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = lr.RoleId
+WHERE lr.CanModify = 1;
+GO
+
+-- Products, software and licences
+
+CREATE VIEW dbo.vProduct AS
+SELECT p.intProductId, p.txtName AS txtProductName, p.lintProductTypeId, p.lintProductCategoryId, p.lintProducerCompanyId, p.lintLangId,
+    p.SamTypeId, p.ProductStateId, p.ProductStateModifiedPersonId, p.ProductStateModifiedDate, p.bolValid, p.txtVersion, p.txtEdition,
+    p.FullName, c.txtName AS txtProducerName
+FROM dbo.tblProduct p
+LEFT JOIN dbo.tblCompany c ON c.intCompanyId = p.lintProducerCompanyId;
+GO
+
+CREATE VIEW dbo.vProductType AS
+SELECT d.lintProductTypeId AS intProductTypeId, d.txtText AS txtProductType
+FROM dbo.tblDict d WHERE d.lintProductTypeId IS NOT NULL;
+GO
+
+CREATE VIEW dbo.vProductCategory AS
+SELECT v.id AS intProductCategoryId, v.Name AS txtProductCategory
+FROM (VALUES (1, N'Operating system'), (2, N'Application'), (3, N'Component')) v(id, Name);
+GO
+
+CREATE VIEW dbo.vDetectKind AS
+SELECT v.id AS intDetectKindId, v.Name AS txtDetectKind
+FROM (VALUES (1, N'Hardware'), (2, N'Software'), (3, N'Hardware and software')) v(id, Name);
+GO
+
+CREATE VIEW dbo.vSwInst AS
+SELECT h.* FROM dbo.tblInstHist h WHERE h.Uninstalled IS NULL;
+GO
+
+CREATE VIEW dbo.vSwInst_ProductComputer AS
+SELECT h.intInstHistId, h.lintComputerNodeId, h.lintProductId, h.txtDetCDKey, h.txtDetProductVersion, h.txtDetProductName, h.dteInstallDetected
+FROM dbo.tblInstHist h WHERE h.Uninstalled IS NULL;
+GO
+
+CREATE VIEW dbo.vSwInst_ProductComputerDetect AS
+SELECT h.intInstHistId, h.lintComputerNodeId, h.lintProductId, h.lintInstallDetectId AS intDetectId, h.txtDetProductName, h.txtDetProductVersion
+FROM dbo.tblInstHist h WHERE h.Uninstalled IS NULL;
+GO
+
+CREATE VIEW dbo.vInstDetect AS
+SELECT d.intDetectId, d.lintComputerNodeId, d.lintDetectKindId, d.dteCreated, d.dteImported, d.lintDetectStatusId
+FROM dbo.tblDetect d;
+GO
+
+CREATE VIEW dbo.vComputerDetectLast AS
+SELECT d.lintComputerNodeId, d.lintDetectKindId, MAX(d.intDetectId) AS lintDetectId
+FROM dbo.tblDetect d WHERE d.dteImported IS NOT NULL
+GROUP BY d.lintComputerNodeId, d.lintDetectKindId;
+GO
+
+CREATE VIEW dbo.vLastEvaluatedSwDetect AS
+SELECT d.lintComputerNodeId, MAX(d.intDetectId) AS intDetectId, MAX(d.dteCreated) AS dteCreated
+FROM dbo.tblDetect d WHERE d.dteImported IS NOT NULL
+GROUP BY d.lintComputerNodeId;
+GO
+
+CREATE VIEW dbo.vLog_DetectLast AS
+SELECT l.lintDetectId, MAX(l.intLogId) AS lintMaxLogId
+FROM dbo.tblLog l WHERE l.lintDetectId IS NOT NULL
+GROUP BY l.lintDetectId;
+GO
+
+CREATE VIEW dbo.vDetFiles AS
+SELECT df.lintDetectId, df.txtFolderPath, f.txtName AS txtFileName, f.txtExt, f.ProductId AS lintProductId,
+    si.txtProductName, si.txtProductVersion, si.intLanguage
+FROM dbo.tblDetFile df
+JOIN dbo.tblFile f ON f.intFileId = df.lintFileId
+LEFT JOIN dbo.tblFileStringInfo si ON si.lintFileId = f.intFileId;
+GO
+
+CREATE VIEW dbo.vInstTrial AS
+SELECT t.lintProductId, t.lintComputerNodeId, t.txtDesc, t.ValidUntil FROM dbo.tblInstTrial t;
+GO
+
+CREATE VIEW dbo.vLicTrans AS
+SELECT t.lintProductId, t.NodeId, t.LicNodeId, t.txtDesc FROM dbo.tblLicTrans t;
+GO
+
+CREATE VIEW dbo.vSwLic_ProductComputer AS
+SELECT i.NodeId, h.lintProductId, h.intLicHistId
+FROM dbo.tblLicHistItem i
+JOIN dbo.tblLicHist h ON h.intLicHistId = i.lintLicHistId
+WHERE h.IsValid = 1 AND i.NodeId IS NOT NULL;
+GO
+
+CREATE VIEW dbo.vSwLic_UserComputer AS
+SELECT c.LicHistId, c.ProductId, c.ComputerId, CAST(NULL AS int) AS UserId, c.LicProductId
+FROM dbo.LicProductCoverage c;
+GO
+
+CREATE VIEW dbo.vLicProductCoveredOnComputer AS
+SELECT DISTINCT c.ProductId, c.ComputerId, CAST(NULL AS int) AS UserId, c.LicHistId
+FROM dbo.LicProductCoverage c;
+GO
+
+CREATE VIEW dbo.vLicHist_InvoiceDocumentLast AS
+SELECT d.LicHistId, MAX(d.AMDocumentId) AS AMDocumentId
+FROM dbo.LicHistDocument d
+GROUP BY d.LicHistId;
+GO
+
+CREATE VIEW dbo.vLicHistLog AS
+SELECT l.LicHistId, l.LogDate, k.MsgTemplate AS LogKind, l.Message, p.sPerson AS Author,
+    CASE WHEN l.IsExternalObject = 1 THEN N'External object' ELSE N'Object' END AS ObjKind, l.PropName AS ObjName
+FROM dbo.LicHistLog l
+LEFT JOIN dbo.LicHistLogKind k ON k.id = l.LicHistLogKindId
+LEFT JOIN dbo.tPerson p ON p.iPersonId = l.PersonId;
+GO
+
+-- Software profiles: the presence rule each node gets for each product.
+CREATE VIEW dbo.vSwProfileProduct_Node AS
+SELECT n.intNodeId AS liNodeId, pp.liProductId, pp.liSwPresenceId
+FROM dbo.tblNode n
+JOIN dbo.tSwProfileProduct pp ON pp.liSwProfileId = n.liSwProfileId
+UNION
+SELECT np.liNodeId, np.liProductId, np.liSwPresenceId
+FROM dbo.tNodeProduct np;
+GO
+
+CREATE VIEW dbo.vSamAlertLast AS
+SELECT a.*
+FROM dbo.SamAlert a
+WHERE a.SequenceNum = (SELECT MAX(b.SequenceNum) FROM dbo.SamAlert b WHERE b.SamAlertRuleId = a.SamAlertRuleId AND b.ComputerId = a.ComputerId AND b.ProductId = a.ProductId);
+GO
+
+CREATE VIEW dbo.vTransferConfirmAlertLast AS
+SELECT a.DocumentId, a.RuleId, MAX(a.SentDate) AS SentDate
+FROM dbo.TransferConfirmAlert a
+GROUP BY a.DocumentId, a.RuleId;
+GO
+
+CREATE VIEW dbo.vDocument AS
+SELECT d.id, d.IdNumber, c.txtName AS txtResellerCompany, CAST(NULL AS nvarchar(400)) AS txtLink, d.lintDocumentKindId, d.IssuedDate, d.Name
+FROM dbo.tblDocument d
+LEFT JOIN dbo.tblCompany c ON c.intCompanyId = d.lintResellerCompanyId
+WHERE d.dteRemoved IS NULL;
+GO
+
+-- WMI data of a detection (one row per object of a class).
+CREATE VIEW dbo.vWbemObject_BIOS AS
+SELECT o.lintDetectId, o.intWbemObjectId, o.SerialNumber, o.Manufacturer
+FROM dbo.tblWbemObject o WHERE o.[__CLASS] = N'Win32_BIOS';
+GO
+
+CREATE VIEW dbo.vWbemObject_SystemEnclosure AS
+SELECT o.lintDetectId, o.intWbemObjectId, o.SerialNumber, o.txtChassisTypesDesc
+FROM dbo.tblWbemObject o WHERE o.[__CLASS] = N'Win32_SystemEnclosure';
+GO
+
+CREATE VIEW dbo.vWbemObjectPhysicalMedia AS
+SELECT r.lintWbemObjectId1, r.lintWbemObjectId2, o.SerialNumber, o.Model
+FROM dbo.tblWbemObjectRel r
+JOIN dbo.tblWbemObject o ON o.intWbemObjectId = r.lintWbemObjectId2 AND o.[__CLASS] = N'Win32_PhysicalMedia';
+GO
+
+-- Handover documents with their source and destination names.
+CREATE VIEW dbo.wDocument AS
+SELECT d.*, s.txtName AS txtSrcNodeName, t.txtName AS txtDestNodeName
+FROM dbo.tblDocument d
+LEFT JOIN dbo.tblNode s ON s.intNodeId = d.lintSrcNodeId
+LEFT JOIN dbo.tblNode t ON t.intNodeId = d.lintDestNodeId;
+GO
+
+-- Numeric sequences with their kind names.
+CREATE VIEW dbo.wIdSeq AS
+SELECT s.intIdSeqId, s.bUse, s.sName, s.txtPrefix, s.NextNumber, s.txtSuffix, s.liKindId, s.IdSeqTypeId,
+    t.IdSeqType, k.txtName AS sKindName
+FROM dbo.tblIdSeq s
+LEFT JOIN dbo.IdSeqType t ON t.id = s.IdSeqTypeId
+LEFT JOIN dbo.tblKind k ON k.intKindId = s.liKindId;
+GO

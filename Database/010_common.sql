@@ -205,10 +205,12 @@ CREATE TABLE [dbo].[PersonPasswordHistory] (
 GO
 
 CREATE TABLE [dbo].[PersonTicketDisplay] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [EventsNotDisplayed] int NULL,
     [PersonId] int NULL,
     [LastDisplayed] datetime NULL,
-    [TicketId] int NULL
+    [TicketId] int NULL,
+    CONSTRAINT [PK_PersonTicketDisplay] PRIMARY KEY ([Id])
 );
 GO
 
@@ -370,6 +372,7 @@ CREATE TABLE [dbo].[tColumn] (
     [sTitle] nvarchar(400) NULL,
     [Type] nvarchar(400) NULL,
     [ColumnId] int NULL,
+    [Id] int NULL,
     [Title] nvarchar(400) NULL,
     [IsNameShown] bit NOT NULL DEFAULT 0,
     [TableName] nvarchar(400) NULL,
@@ -441,6 +444,8 @@ CREATE TABLE [dbo].[tDocument] (
     [Url] nvarchar(max) NULL,
     [UniqueGUID] uniqueidentifier NULL,
     [IsAssetLabel] bit NOT NULL DEFAULT 0,
+    [Name] nvarchar(400) NULL,
+    [Id] int NULL,
     [ApprovalItemId] int NULL,
     [ActId] int NULL,
     [mHdTicketNotice] nvarchar(max) NULL,
@@ -484,7 +489,9 @@ CREATE TABLE [dbo].[tLocale] (
     [CultureCode] nvarchar(max) NULL,
     [sLangAbbr] nvarchar(400) NULL,
     [sLocale] nvarchar(400) NULL,
+    [Id] int NULL,
     [Abbr] nvarchar(400) NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_tLocale] PRIMARY KEY ([iLocaleId])
 );
 GO
@@ -497,6 +504,7 @@ CREATE TABLE [dbo].[tLocalization] (
     [NeedsUpdate] bit NOT NULL DEFAULT 0,
     [sAttribute] nvarchar(400) NULL,
     [sTable] nvarchar(400) NULL,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_tLocalization] PRIMARY KEY ([iLocalizationId])
 );
 GO
@@ -741,6 +749,7 @@ CREATE TABLE [dbo].[tblCompany] (
     [txtDescription] nvarchar(max) NULL,
     [txtCertifiedBy] nvarchar(400) NULL,
     [IsVendorCpeManual] bit NOT NULL DEFAULT 0,
+    [Name] nvarchar(400) NULL,
     [Certified] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_tblCompany] PRIMARY KEY ([intCompanyId])
 );

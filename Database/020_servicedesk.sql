@@ -33,10 +33,12 @@ CREATE TABLE [dbo].[FeedbackForm] (
 GO
 
 CREATE TABLE [dbo].[FeedbackResponse] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [FormGuid] uniqueidentifier NULL,
     [PersonId] int NULL,
     [SubmittedDate] datetime NULL,
-    [AnswersJson] nvarchar(max) NULL
+    [AnswersJson] nvarchar(max) NULL,
+    CONSTRAINT [PK_FeedbackResponse] PRIMARY KEY ([Id])
 );
 GO
 
@@ -251,13 +253,13 @@ CREATE TABLE [dbo].[TicketEmbedding] (
     [EmbeddingModelId] int NOT NULL,
     [Id] int NOT NULL,
     [CommunicationTime] datetime NULL,
-    [CommunicationVector] nvarchar(max) NULL,
+    [CommunicationVector] vector(1536) NULL,
     [DescriptionTime] datetime NULL,
-    [DescriptionVector] nvarchar(max) NULL,
+    [DescriptionVector] vector(1536) NULL,
     [FieldsTime] datetime NULL,
-    [FieldsVector] nvarchar(max) NULL,
+    [FieldsVector] vector(1536) NULL,
     [ObjectsTime] datetime NULL,
-    [ObjectsVector] nvarchar(max) NULL,
+    [ObjectsVector] vector(1536) NULL,
     [PresentFlag] int NOT NULL DEFAULT 0,
     CONSTRAINT [PK_TicketEmbedding] PRIMARY KEY ([EmbeddingModelId], [Id])
 );
@@ -697,6 +699,7 @@ CREATE TABLE [dbo].[tHdSection] (
     [LocalizedSectionDescriptionHtml] nvarchar(max) NULL,
     [SectionId] int NULL,
     [SectionName] nvarchar(400) NULL,
+    [Id] int NULL,
     CONSTRAINT [PK_tHdSection] PRIMARY KEY ([iHdSectionId])
 );
 GO

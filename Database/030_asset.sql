@@ -118,9 +118,11 @@ CREATE TABLE [dbo].[KindRight] (
 GO
 
 CREATE TABLE [dbo].[LibraryIcon] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(400) NULL,
     [Content] nvarchar(max) NULL,
-    [SystemIcon] bit NOT NULL DEFAULT 0
+    [SystemIcon] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_LibraryIcon] PRIMARY KEY ([Id])
 );
 GO
 
@@ -394,7 +396,7 @@ GO
 
 CREATE TABLE [dbo].[ObjectEmbedding] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [DescriptionVector] nvarchar(max) NULL,
+    [DescriptionVector] vector(1536) NULL,
     [EmbeddingModelId] int NULL,
     [DescriptionTime] datetime NULL,
     CONSTRAINT [PK_ObjectEmbedding] PRIMARY KEY ([Id])
@@ -520,7 +522,7 @@ CREATE TABLE [dbo].[ServiceEmbedding] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [PresentFlag] int NULL,
     [EmbeddingModelId] int NULL,
-    [DescriptionVector] nvarchar(max) NULL,
+    [DescriptionVector] vector(1536) NULL,
     [CommunicationTime] datetime NULL,
     [DescriptionTime] datetime NULL,
     CONSTRAINT [PK_ServiceEmbedding] PRIMARY KEY ([Id])
@@ -1050,6 +1052,7 @@ CREATE TABLE [dbo].[tblNode] (
     [bolAutoUpdate] bit NOT NULL DEFAULT 0,
     [bolIgnoreDifferences] bit NOT NULL DEFAULT 0,
     [bComputer] bit NOT NULL DEFAULT 0,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_tblNode] PRIMARY KEY ([intNodeId])
 );
 GO
@@ -1114,6 +1117,7 @@ CREATE TABLE [dbo].[tblProduct] (
     [SupportedVersion] nvarchar(400) NULL,
     [ProductStateModifiedDate] datetime NULL,
     [IsProductCpeManual] bit NOT NULL DEFAULT 0,
+    [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_tblProduct] PRIMARY KEY ([intProductId])
 );
 GO
@@ -1189,6 +1193,7 @@ CREATE TABLE [dbo].[tblRegUninstall] (
     [txtURLUpdateInfo] nvarchar(400) NULL,
     [intSystemComponent] int NULL,
     [intWindowsInstaller] int NULL,
+    [Id] int NULL,
     [CsvSignature] nvarchar(max) NULL,
     CONSTRAINT [PK_tblRegUninstall] PRIMARY KEY ([intRegUninstallId])
 );

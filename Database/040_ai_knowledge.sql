@@ -6,7 +6,7 @@ CREATE TABLE [dbo].[ArticleChunk] (
     [ChunkId] int NOT NULL,
     [EmbeddingModelId] int NOT NULL,
     [Content] nvarchar(max) NULL,
-    [ContentVector] nvarchar(max) NULL,
+    [ContentVector] vector(1536) NULL,
     [Time] datetime NULL,
     [EntityId] int NULL,
     [Similarity] float NULL,
@@ -50,9 +50,11 @@ CREATE TABLE [dbo].[ChatModelPrompt] (
 GO
 
 CREATE TABLE [dbo].[EmbeddingModel] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [ModelName] nvarchar(400) NULL,
     [DeploymentName] nvarchar(400) NULL,
-    [Status] nvarchar(400) NULL
+    [Status] int NULL,
+    CONSTRAINT [PK_EmbeddingModel] PRIMARY KEY ([Id])
 );
 GO
 
@@ -75,7 +77,7 @@ CREATE TABLE [dbo].[ExternalArticleChunk] (
     [ChunkId] int NULL,
     [EmbeddingModelId] int NULL,
     [Content] nvarchar(max) NULL,
-    [ContentVector] nvarchar(max) NULL
+    [ContentVector] vector(1536) NULL
 );
 GO
 
@@ -111,7 +113,7 @@ CREATE TABLE [dbo].[NewsChunk] (
     [ChunkId] int NULL,
     [Content] nvarchar(max) NULL,
     [EmbeddingModelId] int NULL,
-    [ContentVector] nvarchar(max) NULL,
+    [ContentVector] vector(1536) NULL,
     [Time] datetime NULL
 );
 GO

@@ -57,6 +57,7 @@ CREATE TABLE [dbo].[GraphMailInfo] (
 GO
 
 CREATE TABLE [dbo].[GraphSubscription] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [SubscriptionId] int NULL,
     [ChangeType] int NULL,
     [ClientState] nvarchar(400) NULL,
@@ -67,13 +68,16 @@ CREATE TABLE [dbo].[GraphSubscription] (
     [LastSupportedTlsVersion] nvarchar(400) NULL,
     [NotificationQueryOptions] nvarchar(400) NULL,
     [GraphSubscriptionStatusId] int NULL,
-    [LastStatusChangeDate] datetime NULL
+    [LastStatusChangeDate] datetime NULL,
+    CONSTRAINT [PK_GraphSubscription] PRIMARY KEY ([Id])
 );
 GO
 
 CREATE TABLE [dbo].[GraphSubscriptionSectionSettings] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [SectionId] int NULL,
-    [ClientState] nvarchar(400) NULL
+    [ClientState] nvarchar(400) NULL,
+    CONSTRAINT [PK_GraphSubscriptionSectionSettings] PRIMARY KEY ([Id])
 );
 GO
 

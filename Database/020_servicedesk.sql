@@ -278,13 +278,15 @@ CREATE TABLE [dbo].[TicketNode] (
 GO
 
 CREATE TABLE [dbo].[TicketRelation] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [BeginHdTicketId] int NULL,
     [EndHdTicketId] int NULL,
     [TicketRelationTypeId] int NULL,
     [CreatedByPersonId] int NULL,
     [Removed] datetime NULL,
     [RemovedByPersonId] int NULL,
-    [Created] datetime NULL
+    [Created] datetime NULL,
+    CONSTRAINT [PK_TicketRelation] PRIMARY KEY ([id])
 );
 GO
 

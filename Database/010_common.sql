@@ -174,6 +174,14 @@ CREATE TABLE [dbo].[PeriodicAlertPeriod] (
 );
 GO
 
+CREATE TABLE [dbo].[PersonEmailUsage] (
+    [PersonId] int NULL,
+    [Email] nvarchar(400) NULL,
+    [UsageCount] int NULL,
+    [LastUsed] datetime NULL
+);
+GO
+
 CREATE TABLE [dbo].[PersonEventDisplay] (
     [PersonId] int NULL,
     [ActId] int NULL,
@@ -327,7 +335,8 @@ CREATE TABLE [dbo].[tAccount] (
 GO
 
 CREATE TABLE [dbo].[tAccountCust] (
-    [liAccountId] int NULL
+    [liAccountId] int NOT NULL,
+    CONSTRAINT [PK_tAccountCust] PRIMARY KEY ([liAccountId])
 );
 GO
 
@@ -532,6 +541,7 @@ CREATE TABLE [dbo].[tOpeningHoursException] (
     [dTo] datetime NULL,
     [bOpen] bit NOT NULL DEFAULT 0,
     [mNotes] nvarchar(max) NULL,
+    [liOpeningHoursId] int NULL,
     CONSTRAINT [PK_tOpeningHoursException] PRIMARY KEY ([iOpeningHoursExceptionId])
 );
 GO
@@ -602,7 +612,8 @@ CREATE TABLE [dbo].[tPerson] (
 GO
 
 CREATE TABLE [dbo].[tPersonCust] (
-    [liPersonId] int NULL
+    [liPersonId] int NOT NULL,
+    CONSTRAINT [PK_tPersonCust] PRIMARY KEY ([liPersonId])
 );
 GO
 
@@ -697,6 +708,7 @@ CREATE TABLE [dbo].[tWeekOpeningHours] (
     [bThursday] bit NOT NULL DEFAULT 0,
     [bFriday] bit NOT NULL DEFAULT 0,
     [bSaturday] bit NOT NULL DEFAULT 0,
+    [liOpeningHoursId] int NULL,
     CONSTRAINT [PK_tWeekOpeningHours] PRIMARY KEY ([iWeekOpeningHoursId])
 );
 GO

@@ -376,7 +376,8 @@ CREATE TABLE [dbo].[TicketStateBehavior] (
 GO
 
 CREATE TABLE [dbo].[TicketStateCust] (
-    [TicketStateId] int NULL
+    [TicketStateId] int NOT NULL,
+    CONSTRAINT [PK_TicketStateCust] PRIMARY KEY ([TicketStateId])
 );
 GO
 
@@ -707,7 +708,7 @@ CREATE TABLE [dbo].[tHdSection] (
 GO
 
 CREATE TABLE [dbo].[tHdSectionCust] (
-    [liHdSectionId] int NULL,
+    [liHdSectionId] int NOT NULL,
     [LastVectorTicketId] int NULL,
     [MajorIncidentScore] float NULL,
     [AssistantDetectMajorIncident] nvarchar(400) NULL,
@@ -715,7 +716,8 @@ CREATE TABLE [dbo].[tHdSectionCust] (
     [AssistantFindTicketsSolution] nvarchar(400) NULL,
     [AssistantRecommendServicesForTickets] nvarchar(400) NULL,
     [AssistantShowSummary] nvarchar(max) NULL,
-    [AssistantShowSolutionProposal] nvarchar(400) NULL
+    [AssistantShowSolutionProposal] nvarchar(400) NULL,
+    CONSTRAINT [PK_tHdSectionCust] PRIMARY KEY ([liHdSectionId])
 );
 GO
 
@@ -874,10 +876,11 @@ CREATE TABLE [dbo].[tHdTicketApprovalItemResult] (
 GO
 
 CREATE TABLE [dbo].[tHdTicketCust] (
-    [liHdTicketId] int NULL,
+    [liHdTicketId] int NOT NULL,
     [Summary] nvarchar(max) NULL,
     [SolutionProposal] nvarchar(400) NULL,
-    [MajorIncidentScore] float NULL
+    [MajorIncidentScore] float NULL,
+    CONSTRAINT [PK_tHdTicketCust] PRIMARY KEY ([liHdTicketId])
 );
 GO
 
@@ -923,6 +926,12 @@ CREATE TABLE [dbo].[tSlaAlertRule] (
     [fSummarySendHour] float NULL,
     [dSummaryLastSent] datetime NULL,
     CONSTRAINT [PK_tSlaAlertRule] PRIMARY KEY ([id])
+);
+GO
+
+CREATE TABLE [dbo].[tSlaCust] (
+    [liSlaId] int NOT NULL,
+    CONSTRAINT [PK_tSlaCust] PRIMARY KEY ([liSlaId])
 );
 GO
 

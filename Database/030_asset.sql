@@ -134,7 +134,8 @@ CREATE TABLE [dbo].[LicDowngrade] (
 GO
 
 CREATE TABLE [dbo].[LicHistCust] (
-    [LicHistId] int NULL
+    [LicHistId] int NOT NULL,
+    CONSTRAINT [PK_LicHistCust] PRIMARY KEY ([LicHistId])
 );
 GO
 
@@ -235,7 +236,7 @@ CREATE TABLE [dbo].[NodeColumnInheritance] (
 GO
 
 CREATE TABLE [dbo].[NodeCust] (
-    [NodeId] int NULL,
+    [NodeId] int NOT NULL,
     [PersonResponsibleForAsset] nvarchar(400) NULL,
     [Hostname] nvarchar(400) NULL,
     [SerialNumber] nvarchar(400) NULL,
@@ -295,7 +296,8 @@ CREATE TABLE [dbo].[NodeCust] (
     [NumberOfPhysicalCpuCores] nvarchar(400) NULL,
     [Main] bit NOT NULL DEFAULT 0,
     [OperatingSystem] nvarchar(400) NULL,
-    [PropName] nvarchar(400) NULL
+    [PropName] nvarchar(400) NULL,
+    CONSTRAINT [PK_NodeCust] PRIMARY KEY ([NodeId])
 );
 GO
 
@@ -336,11 +338,12 @@ CREATE TABLE [dbo].[NodeRelation] (
 GO
 
 CREATE TABLE [dbo].[NodeRelationCust] (
-    [NodeRelationId] int NULL,
+    [NodeRelationId] int NOT NULL,
     [ThreatOccurrenceLikelihood] nvarchar(400) NULL,
     [ProbabilityOfVulnerabilityBeingExploited] nvarchar(400) NULL,
     [RiskLevel] int NULL,
-    [Separator] nvarchar(400) NULL
+    [Separator] nvarchar(400) NULL,
+    CONSTRAINT [PK_NodeRelationCust] PRIMARY KEY ([NodeRelationId])
 );
 GO
 
@@ -430,7 +433,8 @@ CREATE TABLE [dbo].[ObjectRuleMapping] (
 GO
 
 CREATE TABLE [dbo].[ProductCust] (
-    [ProductId] int NULL
+    [ProductId] int NOT NULL,
+    CONSTRAINT [PK_ProductCust] PRIMARY KEY ([ProductId])
 );
 GO
 

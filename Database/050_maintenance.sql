@@ -210,22 +210,26 @@ CREATE TABLE [dbo].[ObjectRuleLog] (
 GO
 
 CREATE TABLE [Perf].[AppOperationRecord] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [AppOperation] nvarchar(400) NULL,
     [ServerDurationSeconds] real NULL,
     [OperationStart] datetime NULL,
     [ClientDurationSeconds] real NULL,
     [UserPersonId] int NULL,
     [AppOperationData] nvarchar(max) NULL,
-    [AppOperationId] int NULL
+    [AppOperationId] int NULL,
+    CONSTRAINT [PK_AppOperationRecord] PRIMARY KEY ([Id])
 );
 GO
 
 CREATE TABLE [Perf].[AppOperationRecordData] (
+    [Id] int IDENTITY(1,1) NOT NULL,
     [AppOperationRecordId] int NULL,
     [DataName] nvarchar(400) NULL,
     [TextDataValue] nvarchar(max) NULL,
     [IntDataValue] int NULL,
-    [FloatDataValue] real NULL
+    [FloatDataValue] real NULL,
+    CONSTRAINT [PK_AppOperationRecordData] PRIMARY KEY ([Id])
 );
 GO
 

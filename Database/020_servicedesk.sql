@@ -588,6 +588,8 @@ CREATE TABLE [dbo].[tAct] (
     [nActTravelHours] float NULL,
     [nActTravelKm] nvarchar(400) NULL,
     [sRecordCreatedByMachine] nvarchar(400) NULL,
+    [liActHdTicketApprovalItemId] int NULL,
+    [RelationId] int NULL,
     CONSTRAINT [PK_tAct] PRIMARY KEY ([iActId])
 );
 GO

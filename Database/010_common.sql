@@ -75,6 +75,9 @@ CREATE TABLE [dbo].[DataQuery] (
     [Name] nvarchar(400) NULL,
     [SqlQuery] nvarchar(max) NULL,
     [ErrorMessage] nvarchar(max) NULL,
+    [Description] nvarchar(400) NULL,
+    [Hidden] bit NOT NULL DEFAULT 0,
+    [ShowItemsInTotal] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_DataQuery] PRIMARY KEY ([id])
 );
 GO
@@ -89,6 +92,8 @@ GO
 CREATE TABLE [dbo].[DocumentFolder] (
     [id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(400) NULL,
+    [Objects] bit NOT NULL DEFAULT 0,
+    [SwLicenses] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_DocumentFolder] PRIMARY KEY ([id])
 );
 GO
@@ -206,9 +211,11 @@ CREATE TABLE [dbo].[PersonManager] (
 GO
 
 CREATE TABLE [dbo].[PersonPasswordHistory] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [SinceDate] datetime NULL,
     [PersonId] int NULL,
-    [Password] nvarchar(400) NULL
+    [Password] nvarchar(400) NULL,
+    CONSTRAINT [PK_PersonPasswordHistory] PRIMARY KEY ([id])
 );
 GO
 
@@ -230,6 +237,15 @@ CREATE TABLE [dbo].[PrintReportTemplate] (
     [LastModifiedByPersonId] int NULL,
     [AssetCodeTypeId] int NULL,
     [Description] nvarchar(max) NULL,
+    [BarcodeSourcePropKindId] int NULL,
+    [HeightMm] nvarchar(400) NULL,
+    [MarginBottomMm] nvarchar(400) NULL,
+    [MarginLeftMm] nvarchar(400) NULL,
+    [MarginRightMm] nvarchar(400) NULL,
+    [MarginTopMm] nvarchar(400) NULL,
+    [PageOrientation] bit NOT NULL DEFAULT 0,
+    [ShowPageNumbers] bit NOT NULL DEFAULT 0,
+    [WidthMm] nvarchar(400) NULL,
     CONSTRAINT [PK_PrintReportTemplate] PRIMARY KEY ([id])
 );
 GO
@@ -330,6 +346,14 @@ CREATE TABLE [dbo].[tAccount] (
     [Address2Id] int NULL,
     [liModifiedPersonId] int NULL,
     [liRemovedPersonId] int NULL,
+    [Email] nvarchar(400) NULL,
+    [Email2] nvarchar(400) NULL,
+    [Fax] nvarchar(400) NULL,
+    [IdentificationNumber] nvarchar(400) NULL,
+    [Phone] nvarchar(400) NULL,
+    [Phone2] nvarchar(400) NULL,
+    [TaxIdentificationNumber] nvarchar(400) NULL,
+    [Web] nvarchar(400) NULL,
     CONSTRAINT [PK_tAccount] PRIMARY KEY ([iAccountId])
 );
 GO
@@ -607,6 +631,13 @@ CREATE TABLE [dbo].[tPerson] (
     [sPersonUrgentEmail] nvarchar(400) NULL,
     [AadAppClientId] nvarchar(400) NULL,
     [AadAppTenantId] nvarchar(400) NULL,
+    [CsNodeId] int NULL,
+    [IsFromAad] bit NOT NULL DEFAULT 0,
+    [LoginUpnOrSan] nvarchar(400) NULL,
+    [mPersonNotes] nvarchar(400) NULL,
+    [RefreshToken] nvarchar(400) NULL,
+    [TeamsConversationId] nvarchar(400) NULL,
+    [TimeZoneWithFallback] nvarchar(400) NULL,
     CONSTRAINT [PK_tPerson] PRIMARY KEY ([iPersonId])
 );
 GO
@@ -694,6 +725,13 @@ CREATE TABLE [dbo].[tTimeOff] (
     [dModified] datetime NULL,
     [liModifiedPersonId] int NULL,
     CONSTRAINT [PK_tTimeOff] PRIMARY KEY ([iTimeOffId])
+);
+GO
+
+CREATE TABLE [dbo].[tTimeOffKind] (
+    [iTimeOffKindId] int IDENTITY(1,1) NOT NULL,
+    [sTimeOffKind] nvarchar(400) NULL,
+    CONSTRAINT [PK_tTimeOffKind] PRIMARY KEY ([iTimeOffKindId])
 );
 GO
 

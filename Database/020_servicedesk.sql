@@ -133,6 +133,7 @@ CREATE TABLE [dbo].[NewTicketFormSection] (
     [Name] nvarchar(400) NULL,
     [Order] int NULL,
     [Expand] bit NOT NULL DEFAULT 0,
+    [StaticColumns] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_NewTicketFormSection] PRIMARY KEY ([id])
 );
 GO
@@ -161,6 +162,12 @@ CREATE TABLE [dbo].[RelatedTicketRule] (
     [InDirection] bit NOT NULL DEFAULT 0,
     [SqlCondition] nvarchar(400) NULL,
     [TicketRelationTypeId] int NULL,
+    [RelatedTicketRuleRequesterModeId] tinyint NULL,
+    [RequesterColumnId] int NULL,
+    [RequesterPersonId] int NULL,
+    [SourceTicketTemplateId] int NULL,
+    [TicketDescriptionTemplate] nvarchar(400) NULL,
+    [TicketNameTemplate] nvarchar(400) NULL,
     CONSTRAINT [PK_RelatedTicketRule] PRIMARY KEY ([id])
 );
 GO
@@ -245,6 +252,16 @@ CREATE TABLE [dbo].[TicketChange] (
     [ColumnId] int NULL,
     [ValueOldInt] nvarchar(400) NULL,
     [ValueNewInt] nvarchar(400) NULL,
+    [ValueNewBit] bit NOT NULL DEFAULT 0,
+    [ValueNewDate] datetime NULL,
+    [ValueNewDatetime] datetime NULL,
+    [ValueNewFloat] float NULL,
+    [ValueNewNvarchar] nvarchar(400) NULL,
+    [ValueOldBit] bit NOT NULL DEFAULT 0,
+    [ValueOldDate] datetime NULL,
+    [ValueOldDatetime] datetime NULL,
+    [ValueOldFloat] float NULL,
+    [ValueOldNvarchar] nvarchar(400) NULL,
     CONSTRAINT [PK_TicketChange] PRIMARY KEY ([id])
 );
 GO
@@ -494,6 +511,39 @@ CREATE TABLE [dbo].[TicketTemplate] (
     [LastTicketCreationDate] datetime NULL,
     [TicketCreatedCount] int NULL,
     [Name] nvarchar(400) NULL,
+    [Daily] nvarchar(400) NULL,
+    [DailyAfterClosing] nvarchar(400) NULL,
+    [DailyEveryWeekday] nvarchar(400) NULL,
+    [DailyEveryXDays] nvarchar(400) NULL,
+    [Description] nvarchar(400) NULL,
+    [EndAfter] nvarchar(400) NULL,
+    [EndDate] datetime NULL,
+    [Monthly] nvarchar(400) NULL,
+    [MonthlyAfterClosing] nvarchar(400) NULL,
+    [MonthlyDayInMonth] nvarchar(400) NULL,
+    [MonthlyDayInMonthEveryXMonths] nvarchar(400) NULL,
+    [MonthlyDayInWeek] nvarchar(400) NULL,
+    [MonthlyDayInWeekEveryXMonths] nvarchar(400) NULL,
+    [MonthlyEveryXDayInWeek] nvarchar(400) NULL,
+    [Planning] bit NOT NULL DEFAULT 0,
+    [StartDate] datetime NULL,
+    [Weekly] nvarchar(400) NULL,
+    [WeeklyAfterClosing] nvarchar(400) NULL,
+    [WeeklyEveryXDays] nvarchar(400) NULL,
+    [WeeklyFriday] nvarchar(400) NULL,
+    [WeeklyMonday] nvarchar(400) NULL,
+    [WeeklySaturday] nvarchar(400) NULL,
+    [WeeklySunday] nvarchar(400) NULL,
+    [WeeklyThursday] nvarchar(400) NULL,
+    [WeeklyTuesday] nvarchar(400) NULL,
+    [WeeklyWednesday] nvarchar(400) NULL,
+    [Yearly] nvarchar(400) NULL,
+    [YearlyAfterClosing] nvarchar(400) NULL,
+    [YearlyDayInMonth] nvarchar(400) NULL,
+    [YearlyDayInMonthOnMonth] nvarchar(400) NULL,
+    [YearlyDayInWeek] nvarchar(400) NULL,
+    [YearlyDayInWeekOnMonth] nvarchar(400) NULL,
+    [YearlyEveryXDayInWeek] nvarchar(400) NULL,
     CONSTRAINT [PK_TicketTemplate] PRIMARY KEY ([id])
 );
 GO
@@ -590,6 +640,14 @@ CREATE TABLE [dbo].[tAct] (
     [sRecordCreatedByMachine] nvarchar(400) NULL,
     [liActHdTicketApprovalItemId] int NULL,
     [RelationId] int NULL,
+    [mActFromContact] nvarchar(400) NULL,
+    [sActFromCompany] nvarchar(400) NULL,
+    [sActFromDepartment] nvarchar(400) NULL,
+    [sActFromMobile] nvarchar(400) NULL,
+    [sActFromOffice] nvarchar(400) NULL,
+    [sActFromPhone] nvarchar(400) NULL,
+    [sActFromWorkPosition] nvarchar(400) NULL,
+    [WaitForUser] nvarchar(400) NULL,
     CONSTRAINT [PK_tAct] PRIMARY KEY ([iActId])
 );
 GO
@@ -611,6 +669,7 @@ CREATE TABLE [dbo].[tApprovalSchema] (
     [dApprovalSchemaRemoved] datetime NULL,
     [AutoApproveStepsSameApprover] nvarchar(400) NULL,
     [sApprovalSchema] nvarchar(400) NULL,
+    [dApprovalSchemaCreated] datetime NULL,
     CONSTRAINT [PK_tApprovalSchema] PRIMARY KEY ([iApprovalSchemaId])
 );
 GO
@@ -628,6 +687,9 @@ CREATE TABLE [dbo].[tApprovalSchemaItem] (
     [AutoApproveByRequester] nvarchar(400) NULL,
     [sCustom] nvarchar(400) NULL,
     [sApprovalSchemaItemCustomUrl] nvarchar(max) NULL,
+    [ApprovalItemType] nvarchar(400) NULL,
+    [IsCustomItem] bit NOT NULL DEFAULT 0,
+    [IsGroupItem] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_tApprovalSchemaItem] PRIMARY KEY ([iApprovalSchemaItemId])
 );
 GO
@@ -724,6 +786,7 @@ CREATE TABLE [dbo].[tHdSectionCust] (
 GO
 
 CREATE TABLE [dbo].[tHdSectionPerson] (
+    [iHdSectionPersonId] int IDENTITY(1,1) NOT NULL,
     [liHdSectionPersonHdSectionId] int NULL,
     [bHdSectionPersonNotifySolverOnHdTicketCreated] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged] bit NOT NULL DEFAULT 0,
@@ -735,7 +798,8 @@ CREATE TABLE [dbo].[tHdSectionPerson] (
     [bHdSectionPersonNotifyUserOnHdTicketDeadlineChanged] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifyUserOnHdTicketResolved] bit NOT NULL DEFAULT 0,
     [bHdSectionPersonNotifyUserOnHdTicketSolverOpen] bit NOT NULL DEFAULT 0,
-    [liHdSectionPersonPersonId] int NULL
+    [liHdSectionPersonPersonId] int NULL,
+    CONSTRAINT [PK_tHdSectionPerson] PRIMARY KEY ([iHdSectionPersonId])
 );
 GO
 
@@ -832,6 +896,16 @@ CREATE TABLE [dbo].[tHdTicket] (
     [liHdTicketRoomId] int NULL,
     [LanguageId] int NULL,
     [Order] int NULL,
+    [FirstActText] nvarchar(400) NULL,
+    [liHdTicketHdCsNodeId] int NULL,
+    [SectionName] nvarchar(400) NULL,
+    [sHdTicketRef] nvarchar(400) NULL,
+    [SLAname] nvarchar(400) NULL,
+    [SolverEmail] nvarchar(400) NULL,
+    [SolverName] nvarchar(400) NULL,
+    [StateName] nvarchar(400) NULL,
+    [TableId] int NULL,
+    [TicketPriority] nvarchar(400) NULL,
     CONSTRAINT [PK_tHdTicket] PRIMARY KEY ([iHdTicketId])
 );
 GO
@@ -849,6 +923,8 @@ CREATE TABLE [dbo].[tHdTicketApproval] (
     [liHdTicketApprovalHdTicketId] int NULL,
     [TicketStateId] int NULL,
     [liHdTicketApprovalApprovalSchemaId] int NULL,
+    [CanceledPersonId] int NULL,
+    [dHdTicketApprovalStarted] datetime NULL,
     CONSTRAINT [PK_tHdTicketApproval] PRIMARY KEY ([iHdTicketApprovalId])
 );
 GO
@@ -909,7 +985,11 @@ CREATE TABLE [dbo].[tSlaAlert] (
     [liHdTicketId] int NULL,
     [liSlaAlertRuleId] int NULL,
     [dSent] datetime NULL,
-    [sTo] nvarchar(400) NULL
+    [sTo] nvarchar(400) NULL,
+    [dHdTicketDeadline] datetime NULL,
+    [FirstReactionDeadline] datetime NULL,
+    [InternalTargetDeadline] datetime NULL,
+    [sError] nvarchar(400) NULL
 );
 GO
 

@@ -113,6 +113,42 @@ CREATE TABLE [dbo].[KindRight] (
     [CanRead] bit NOT NULL DEFAULT 0,
     [RoleId] int NULL,
     [CanModify] bit NOT NULL DEFAULT 0,
+    [ADGroupName] nvarchar(400) NULL,
+    [bolApproveReserveResolve] bit NOT NULL DEFAULT 0,
+    [bolMyRequestsWithPriorityCanSelect] bit NOT NULL DEFAULT 0,
+    [intWorkGroupType] int NULL,
+    [KindDataType] nvarchar(400) NULL,
+    [KindRightId] int NULL,
+    [Order] nvarchar(400) NULL,
+    [PrecisionOrEditorHeight] nvarchar(400) NULL,
+    [ReadOnlyInForm] nvarchar(400) NULL,
+    [RequiredGlobalRole] nvarchar(400) NULL,
+    [RequiredGlobalRoleId] int NULL,
+    [RequiredGlobalRoleName] nvarchar(400) NULL,
+    [RequiredKind] nvarchar(400) NULL,
+    [RequiredKindId] int NULL,
+    [RequiredKindName] nvarchar(400) NULL,
+    [RequiredRoleClass] nvarchar(400) NULL,
+    [RequiredRoleClassId] int NULL,
+    [RequiredRoleClassName] nvarchar(400) NULL,
+    [RequiredRoleInClass] nvarchar(400) NULL,
+    [RequiredRoleInClassId] int NULL,
+    [RequiredRoleInClassName] nvarchar(400) NULL,
+    [RequiredRoleOption] nvarchar(400) NULL,
+    [RoleAccessLevel] nvarchar(400) NULL,
+    [RoleType] nvarchar(400) NULL,
+    [RuleActionLog] nvarchar(400) NULL,
+    [RuleApplyFrom] nvarchar(400) NULL,
+    [RuleDescription] nvarchar(400) NULL,
+    [RuleId] int NULL,
+    [SelectOnly] nvarchar(400) NULL,
+    [SortText] nvarchar(400) NULL,
+    [SystemCodeIdentifier] nvarchar(400) NULL,
+    [TextTypeSearchOperatorId] int NULL,
+    [txtRoleName] nvarchar(400) NULL,
+    [TypeSearchCountChars] nvarchar(400) NULL,
+    [ValueKindIdMimerexWorkGroup] nvarchar(400) NULL,
+    [ValueList] nvarchar(400) NULL,
     CONSTRAINT [PK_KindRight] PRIMARY KEY ([id])
 );
 GO
@@ -380,6 +416,17 @@ CREATE TABLE [dbo].[NodeRelationType] (
     [RelationName] nvarchar(400) NULL,
     [OneToMany] bit NOT NULL DEFAULT 0,
     [RelationTypeId] int NULL,
+    [CreatedByPersonId] int NULL,
+    [CreatedOnDateTime] datetime NULL,
+    [InterfaceOrder] nvarchar(400) NULL,
+    [ModifiedByPersonId] int NULL,
+    [ModifiedOnDateTime] datetime NULL,
+    [NodeRelationTypeBehavior] nvarchar(400) NULL,
+    [NodeRelationTypeSensor] nvarchar(400) NULL,
+    [ValidForClasses] nvarchar(400) NULL,
+    [Validon] nvarchar(400) NULL,
+    [ValidOnAlertMessage] nvarchar(400) NULL,
+    [Version] nvarchar(400) NULL,
     CONSTRAINT [PK_NodeRelationType] PRIMARY KEY ([id])
 );
 GO
@@ -483,7 +530,18 @@ CREATE TABLE [dbo].[SamAlert] (
     [SamAlertRuleId] int NULL,
     [SequenceNum] nvarchar(400) NULL,
     [Recipients] nvarchar(400) NULL,
-    [ResolvedDate] datetime NULL
+    [ResolvedDate] datetime NULL,
+    [A1SentDate] datetime NULL,
+    [A2SentDate] datetime NULL,
+    [A3SentDate] datetime NULL,
+    [AlertNum] nvarchar(400) NULL,
+    [AlternateApprovedProduct] nvarchar(400) NULL,
+    [Computer] nvarchar(400) NULL,
+    [PersonEmail] nvarchar(400) NULL,
+    [Product] nvarchar(400) NULL,
+    [SuperiorEmail] nvarchar(400) NULL,
+    [SwManager] nvarchar(400) NULL,
+    [User] nvarchar(400) NULL
 );
 GO
 
@@ -501,6 +559,7 @@ CREATE TABLE [dbo].[SamAlertRule] (
     [AlertSwManager] nvarchar(400) NULL,
     [AlertSuperior] nvarchar(400) NULL,
     [AlertRoleId] int NULL,
+    [Active] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_SamAlertRule] PRIMARY KEY ([id])
 );
 GO
@@ -581,6 +640,7 @@ CREATE TABLE [dbo].[TransferConfirmAlertRule] (
     [RepeatAfterDays] int NULL,
     [Subject] nvarchar(400) NULL,
     [Text] nvarchar(400) NULL,
+    [Rule] int NULL,
     CONSTRAINT [PK_TransferConfirmAlertRule] PRIMARY KEY ([id])
 );
 GO
@@ -612,6 +672,8 @@ CREATE TABLE [dbo].[tSwLibAddUnknown] (
     [IsSwScanIssue] bit NOT NULL DEFAULT 0,
     [liProductId] int NULL,
     [dNextTry] datetime NULL,
+    [iNewProductUID] int NULL,
+    [iRequestUID] int NULL,
     CONSTRAINT [PK_tSwLibAddUnknown] PRIMARY KEY ([iSwLibAddUnknownId])
 );
 GO
@@ -659,7 +721,7 @@ CREATE TABLE [dbo].[tblADMap] (
 GO
 
 CREATE TABLE [dbo].[tblClass] (
-    [intClassId] int NOT NULL,
+    [intClassId] int IDENTITY(1,1) NOT NULL,
     [bComputer] bit NOT NULL DEFAULT 0,
     [DefaultObjectTemplateNodeId] int NULL,
     [ObjectNameTemplate] nvarchar(max) NULL,
@@ -832,6 +894,21 @@ CREATE TABLE [dbo].[tblFileImage] (
     [FileDescription] nvarchar(max) NULL,
     [Comments] nvarchar(max) NULL,
     [FileVersion] nvarchar(400) NULL,
+    [bIgnore] bit NOT NULL DEFAULT 0,
+    [FileId] int NULL,
+    [intDays] int NULL,
+    [intFileImageId2] int NULL,
+    [intFilesCount] int NULL,
+    [lintSkippedId] int NULL,
+    [lintUseTypeId] int NULL,
+    [MD5] nvarchar(400) NULL,
+    [NidParentProduct] nvarchar(400) NULL,
+    [txtDeviceName] nvarchar(400) NULL,
+    [txtHostName] nvarchar(400) NULL,
+    [txtLastUser] nvarchar(400) NULL,
+    [txtNodeStatus] nvarchar(400) NULL,
+    [txtPath] nvarchar(400) NULL,
+    [txtSource] nvarchar(400) NULL,
     CONSTRAINT [PK_tblFileImage] PRIMARY KEY ([intFileImageId])
 );
 GO
@@ -991,6 +1068,19 @@ CREATE TABLE [dbo].[tblLicHist] (
     [CreatedPersonId] int NULL,
     [MultiAssign] nvarchar(400) NULL,
     [dteUpgradeTo] datetime NULL,
+    [Created] datetime NULL,
+    [dteDateCreated] datetime NULL,
+    [HasActivationKeys] bit NOT NULL DEFAULT 0,
+    [HasCostCenters] bit NOT NULL DEFAULT 0,
+    [HasInventoryNumbers] bit NOT NULL DEFAULT 0,
+    [HasMemos] bit NOT NULL DEFAULT 0,
+    [intGroupId] int NULL,
+    [intUserId] int NULL,
+    [Organization] nvarchar(400) NULL,
+    [OrganizationGroupId] int NULL,
+    [tblLicHistItems] nvarchar(400) NULL,
+    [txtKey] nvarchar(400) NULL,
+    [txtUserName] nvarchar(400) NULL,
     CONSTRAINT [PK_tblLicHist] PRIMARY KEY ([intLicHistId])
 );
 GO
@@ -1122,6 +1212,46 @@ CREATE TABLE [dbo].[tblProduct] (
     [ProductStateModifiedDate] datetime NULL,
     [IsProductCpeManual] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
+    [AddToSoftwareLibrary] nvarchar(400) NULL,
+    [BuyingPrice] nvarchar(400) NULL,
+    [cPriceTypeId] int NULL,
+    [dteImportedBegin] datetime NULL,
+    [dteImportedEnd] datetime NULL,
+    [EAsoftwareApproved] nvarchar(400) NULL,
+    [EAsoftwareLicenseGroup] nvarchar(400) NULL,
+    [EAsoftwareProducer] nvarchar(400) NULL,
+    [EAsoftwareSource] nvarchar(400) NULL,
+    [Hashtags] nvarchar(400) NULL,
+    [intAmountIT_HW] int NULL,
+    [intInUse] int NULL,
+    [intPcsAll] int NULL,
+    [intPcsBuy] int NULL,
+    [intStatusId] int NULL,
+    [IsCompliant] bit NOT NULL DEFAULT 0,
+    [IsIT] bit NOT NULL DEFAULT 0,
+    [lbActive] bit NOT NULL DEFAULT 0,
+    [lbSam] bit NOT NULL DEFAULT 0,
+    [lintProductKategorieId] int NULL,
+    [lintProductTypeId2] int NULL,
+    [MainProductOrGroup] nvarchar(400) NULL,
+    [MaxUsers] nvarchar(400) NULL,
+    [nStdot] int NULL,
+    [PcsLicenseCalculeted] nvarchar(400) NULL,
+    [Placement] nvarchar(400) NULL,
+    [Precedence] nvarchar(400) NULL,
+    [Precedence2] nvarchar(400) NULL,
+    [ProductGroupId] int NULL,
+    [tPriceTypeId] int NULL,
+    [tProducerCompanyId] int NULL,
+    [TransferId] int NULL,
+    [txtAreaOfActivity] nvarchar(400) NULL,
+    [txtDtEol] nvarchar(400) NULL,
+    [txtDtMain] nvarchar(400) NULL,
+    [txtEan] nvarchar(400) NULL,
+    [txtKnowledgeBase] nvarchar(400) NULL,
+    [txtPhoto] nvarchar(400) NULL,
+    [txtProductCategory] nvarchar(400) NULL,
+    [txtProductType] nvarchar(400) NULL,
     CONSTRAINT [PK_tblProduct] PRIMARY KEY ([intProductId])
 );
 GO
@@ -1167,6 +1297,16 @@ CREATE TABLE [dbo].[tblRegImage] (
     [txtPath] nvarchar(max) NULL,
     [intOrder] int NULL,
     [intFlags] int NULL,
+    [intDays] int NULL,
+    [lintRegKeyTypeId] int NULL,
+    [lintUseTypeId] int NULL,
+    [NidParentProduct] nvarchar(400) NULL,
+    [nOccurance] int NULL,
+    [txtDeviceName] nvarchar(400) NULL,
+    [txtHostName] nvarchar(400) NULL,
+    [txtLastUser] nvarchar(400) NULL,
+    [txtNodeStatus] nvarchar(400) NULL,
+    [txtSource] nvarchar(400) NULL,
     CONSTRAINT [PK_tblRegImage] PRIMARY KEY ([intRegImageId])
 );
 GO
@@ -1217,11 +1357,13 @@ CREATE TABLE [dbo].[tblTransferConfirmationAlertRule] (
     [AfterDays] int NOT NULL DEFAULT 0,
     [Team] int NULL,
     [RepeatUntilAccepted] bit NULL,
-    [RepeatAfterDays] int NULL
+    [RepeatAfterDays] int NULL,
+    [Rule] int NULL
 );
 GO
 
 CREATE TABLE [dbo].[tblUserNodeRight] (
+    [intUserNodeRightId] int IDENTITY(1,1) NOT NULL,
     [lintNodeId] int NULL,
     [lintClassId] int NULL,
     [liPersonId] int NULL,
@@ -1231,7 +1373,8 @@ CREATE TABLE [dbo].[tblUserNodeRight] (
     [bolWrite] bit NOT NULL DEFAULT 0,
     [bolMove] bit NOT NULL DEFAULT 0,
     [CreateObj] nvarchar(400) NULL,
-    [bolDelete] bit NOT NULL DEFAULT 0
+    [bolDelete] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_tblUserNodeRight] PRIMARY KEY ([intUserNodeRightId])
 );
 GO
 
@@ -1271,6 +1414,7 @@ CREATE TABLE [dbo].[tblWbemObject] (
     [DnsDomain] nvarchar(400) NULL,
     [Hostname] nvarchar(400) NULL,
     [txtChassisTypesDesc] nvarchar(400) NULL,
+    [UniqueId] nvarchar(400) NULL,
     CONSTRAINT [PK_tblWbemObject] PRIMARY KEY ([intWbemObjectId])
 );
 GO

@@ -104,6 +104,7 @@ CREATE TABLE [dbo].[News] (
     [NewsId] int NULL,
     [ProviderId] int NULL,
     [IsAutomaticallyTranslated] bit NOT NULL DEFAULT 0,
+    [Text] nvarchar(400) NULL,
     CONSTRAINT [PK_News] PRIMARY KEY ([id])
 );
 GO
@@ -129,7 +130,8 @@ CREATE TABLE [dbo].[NewsLoc] (
     [Subject] nvarchar(400) NULL,
     [LocaleId] int NULL,
     [HtmlText] nvarchar(max) NULL,
-    [sPerson] nvarchar(400) NULL
+    [sPerson] nvarchar(400) NULL,
+    [Text] nvarchar(400) NULL
 );
 GO
 

@@ -77,6 +77,7 @@ CREATE TABLE [dbo].[GraphSubscriptionSectionSettings] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [SectionId] int NULL,
     [ClientState] nvarchar(400) NULL,
+    [GraphSubscriptionId] int NULL,
     CONSTRAINT [PK_GraphSubscriptionSectionSettings] PRIMARY KEY ([Id])
 );
 GO
@@ -241,7 +242,8 @@ GO
 
 CREATE TABLE [dbo].[ReceivedMessageRule] (
     [MoveToSectionId] int NULL,
-    [ModifiedByPersonId] int NULL
+    [ModifiedByPersonId] int NULL,
+    [RuleName] nvarchar(400) NULL
 );
 GO
 
@@ -354,6 +356,7 @@ CREATE TABLE [dbo].[Webhook] (
     [NodePropertyNewValue] nvarchar(max) NULL,
     [ErrorMessage] nvarchar(max) NULL,
     [LastInvoked] nvarchar(400) NULL,
+    [ModifiedBy] nvarchar(400) NULL,
     CONSTRAINT [PK_Webhook] PRIMARY KEY ([id])
 );
 GO

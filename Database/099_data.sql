@@ -1,0 +1,80 @@
+-- The rows a new database holds before anyone signs in. No demo data.
+
+-- Database identity and version: Mimerex.Global's Db.CheckInstanceDbVersion reads the first tDb
+-- row and wants sDb = 'alc.hd' and version 264 (iDbVersion, or Version when iDbVersion = 100);
+-- GarteMex.CheckDbVersion wants the same "264". iDbLocaleId is the database's default language.
+INSERT dbo.tDb (iDbVersion, sDb, Version, MimerexVersion, iDbLocaleId, sDbActivation)
+VALUES (264, N'alc.hd', N'264', N'MIMEREX 26.4', 1033, NULL);
+GO
+
+-- Languages (ids are Windows LCIDs, as the code uses: 1033 English, 1029 Czech, 1031 German).
+INSERT dbo.tLocale (iLocaleId, sLocale, sLangAbbr, Abbr, CultureCode, bLocaleEnabled) VALUES
+    (1033, N'English', N'ENU', N'EN', N'en-US', 1),
+    (1029, N'Čeština', N'CSY', N'CS', N'cs-CZ', 0),
+    (1031, N'Deutsch', N'DEU', N'DE', N'de-DE', 0);
+GO
+
+-- Time zone used when neither the person nor a setting names one.
+SET IDENTITY_INSERT dbo.TimeZone ON;
+INSERT dbo.TimeZone (id, uid, DisplayName) VALUES (1, N'UTC', N'(UTC) Coordinated Universal Time');
+SET IDENTITY_INSERT dbo.TimeZone OFF;
+GO
+
+-- Settings the programs read at start and on the first requests.
+INSERT dbo.tProperty (sProperty, iPropertyValue, sPropertyValue) VALUES
+    (N'DefaultLanguageId', 1033, NULL),
+    (N'DefaultTimeZone', NULL, N'UTC'),
+    (N'WebAppURL', NULL, N'http://127.0.0.1:5000/'),
+    (N'UnreportedTimeTolerance', 0, NULL);
+GO
+
+-- The built-in system person (ImportUtil and the service act as it: "bPersonSystem = 1").
+INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+VALUES (N'System', N'system', 1, 1, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE());
+GO
+
+-- Role behaviours (004's RoleBehavior enum) and the built-in roles looked up by RoleBehaviorId.
+INSERT dbo.RoleBehavior (id, Name) VALUES
+    (1, N'Custom'), (2, N'PersonWorking'), (3, N'Administrators'), (4, N'ApplicationAdmins'), (5, N'SoftwareAdmins'), (6, N'TeamManagers');
+INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
+    (N'Everyone', N'All persons', 2, 1, GETUTCDATE(), 0, 0),
+    (N'Administrators', N'Administrators of the application', 3, 0, GETUTCDATE(), 0, 0),
+    (N'Application administrators', N'Administrators of custom applications', 4, 0, GETUTCDATE(), 0, 0),
+    (N'Software administrators', N'Administrators of the software library', 5, 0, GETUTCDATE(), 0, 0),
+    (N'Team managers', N'Managers of solver teams', 6, 0, GETUTCDATE(), 0, 0);
+GO
+
+-- Number sequences of tickets and sections (fnGetNextTicketId / fnGetNextSectionId read them,
+-- the callers move them on).
+INSERT dbo.TicketSequence (NextTicketId) VALUES (1);
+INSERT dbo.SectionSequence (NextSectionId) VALUES (1);
+GO
+
+-- Ticket state behaviours (004's TicketState enum: 1 new, 2 solver assigned, 3 resolved, 4 open,
+-- 6 removed, 7 recovered, 9 expired).
+INSERT dbo.TicketStateBehavior (id, TicketStateBehavior) VALUES
+    (1, N'New'), (2, N'SolverAssigned'), (3, N'Resolved'), (4, N'Open'), (6, N'Removed'), (7, N'Recovered'), (9, N'Expired');
+GO
+
+-- Data types of object properties (tblKind.KindDataTypeId: 2 date, 3 number, 4 object, as the code converts them).
+INSERT dbo.KindDataType (KindDataTypeId, DataTypeName) VALUES (1, N'Text'), (2, N'Date'), (3, N'Number'), (4, N'Object');
+GO
+
+-- Software presence rules of profiles (2 required, 3 forbidden, as the profile checks read them).
+INSERT dbo.tSwPresence (iSwPresenceId, sSwPresence) VALUES (1, N'Allowed'), (2, N'Required'), (3, N'Forbidden');
+GO
+
+-- Object classes the code names by id (2 computer set, 3 folder, 7 user, 14 monitor; 1 computer).
+INSERT dbo.tblClass (intClassId, bComputer) VALUES (1, 1), (2, 0), (3, 0), (7, 0), (14, 0);
+INSERT dbo.tblDict (lintClassId, txtText) VALUES (1, N'Computer'), (2, N'Computer set'), (3, N'Folder'), (7, N'User'), (14, N'Monitor');
+GO
+
+-- Single-row settings read by id 1.
+INSERT dbo.AssetAssignmentSettings (id, RequireReceptionConfirmation, GeneratePdfByConfirmation, SendNotificationOfReturnedAsset) VALUES (1, 0, 0, 0);
+INSERT dbo.AssetCheckSettings (id, AssetConfirmationByResponsibleUsers, SendNotificationForConfirmation) VALUES (1, 0, 0);
+INSERT dbo.AutomaticMonitorCreation (Id, IsEnabled, CreateAnywhere, PlaceAlongside) VALUES (1, 0, 0, 0);
+GO
+
+-- The default scan profile.
+INSERT dbo.DetectProfile (DefaultProfile, ProfileName, DetectHw, DetectSw, IsHwAndSwSettingsCommon) VALUES (1, N'Default', 1, 1, 1);
+GO

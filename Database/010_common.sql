@@ -94,6 +94,7 @@ CREATE TABLE [dbo].[DocumentFolder] (
     [Name] nvarchar(400) NULL,
     [Objects] bit NOT NULL DEFAULT 0,
     [SwLicenses] bit NOT NULL DEFAULT 0,
+    [Stocktakings] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_DocumentFolder] PRIMARY KEY ([id])
 );
 GO
@@ -151,6 +152,8 @@ CREATE TABLE [dbo].[IntegratedAuthIpRange] (
     [UseOneAddress] bit NOT NULL DEFAULT 0,
     [FromIPAddress] nvarchar(100) NULL,
     [ToIPAddress] nvarchar(100) NULL,
+    [FromIP] nvarchar(100) NULL,
+    [ToIP] nvarchar(100) NULL,
     CONSTRAINT [PK_IntegratedAuthIpRange] PRIMARY KEY ([id])
 );
 GO
@@ -497,7 +500,7 @@ CREATE TABLE [dbo].[tEmailSignature] (
 GO
 
 CREATE TABLE [dbo].[tEmailTemplate] (
-    [iEmailTemplateId] int IDENTITY(1,1) NOT NULL,
+    [id] int IDENTITY(1,1) NOT NULL,
     [mSubject] nvarchar(max) NULL,
     [mTextBody] nvarchar(max) NULL,
     [bActive] bit NOT NULL DEFAULT 0,
@@ -505,7 +508,7 @@ CREATE TABLE [dbo].[tEmailTemplate] (
     [sNotificationKind] nvarchar(400) NULL,
     [SamAlertRuleId] int NULL,
     [TransferConfirmAlertRuleId] int NULL,
-    CONSTRAINT [PK_tEmailTemplate] PRIMARY KEY ([iEmailTemplateId])
+    CONSTRAINT [PK_tEmailTemplate] PRIMARY KEY ([id])
 );
 GO
 
@@ -548,6 +551,7 @@ CREATE TABLE [dbo].[tOpeningHours] (
     [sOpeningHours] nvarchar(400) NULL,
     [mDescription] nvarchar(max) NULL,
     [TimeZoneId] int NULL,
+    [mNotes] nvarchar(max) NULL,
     CONSTRAINT [PK_tOpeningHours] PRIMARY KEY ([iOpeningHoursId])
 );
 GO
@@ -613,6 +617,7 @@ CREATE TABLE [dbo].[tPerson] (
     [sPersonCity] nvarchar(400) NULL,
     [OutOfOfficeSince] datetime NULL,
     [OutOfOfficeUntil] datetime NULL,
+    [strPersonEmail] nvarchar(400) NULL,
     [sPersonPswd] nvarchar(400) NULL,
     [sPersonAdName] nvarchar(400) NULL,
     [iPersonCountryCode] int NULL,
@@ -632,9 +637,11 @@ CREATE TABLE [dbo].[tPerson] (
     [AadAppClientId] nvarchar(400) NULL,
     [AadAppTenantId] nvarchar(400) NULL,
     [CsNodeId] int NULL,
+    [intPersonId] int NULL,
     [IsFromAad] bit NOT NULL DEFAULT 0,
     [LoginUpnOrSan] nvarchar(400) NULL,
     [mPersonNotes] nvarchar(400) NULL,
+    [PersonEmail] nvarchar(400) NULL,
     [RefreshToken] nvarchar(400) NULL,
     [TeamsConversationId] nvarchar(400) NULL,
     [TimeZoneWithFallback] nvarchar(400) NULL,
@@ -649,15 +656,17 @@ CREATE TABLE [dbo].[tPersonCust] (
 GO
 
 CREATE TABLE [dbo].[tProperty] (
-    [sProperty] nvarchar(400) NOT NULL,
+    [id] int IDENTITY(1,1) NOT NULL,
     [iPropertyValue] int NULL,
+    [sProperty] nvarchar(400) NOT NULL,
     [sPropertyValue] nvarchar(max) NULL,
     [bPropertyValue] bit NULL,
     [dPropertyValue] datetime NULL,
     [nPropertyValue] float NULL,
     [mPropertyValue] nvarchar(max) NULL,
     [gPropertyValue] uniqueidentifier NULL,
-    CONSTRAINT [PK_tProperty] PRIMARY KEY ([sProperty])
+    CONSTRAINT [UQ_tProperty_sProperty] UNIQUE ([sProperty]),
+    CONSTRAINT [PK_tProperty] PRIMARY KEY ([id])
 );
 GO
 
@@ -747,6 +756,8 @@ CREATE TABLE [dbo].[tWeekOpeningHours] (
     [bFriday] bit NOT NULL DEFAULT 0,
     [bSaturday] bit NOT NULL DEFAULT 0,
     [liOpeningHoursId] int NULL,
+    [nOpeningHour] float NULL,
+    [nClosingHour] float NULL,
     CONSTRAINT [PK_tWeekOpeningHours] PRIMARY KEY ([iWeekOpeningHoursId])
 );
 GO

@@ -151,7 +151,8 @@ GO
 
 CREATE TABLE [dbo].[OperatorServiceUsage] (
     [HdSectionId] int NULL,
-    [PersonId] int NULL
+    [PersonId] int NULL,
+    [LastUsed] datetime NULL
 );
 GO
 
@@ -511,39 +512,42 @@ CREATE TABLE [dbo].[TicketTemplate] (
     [LastTicketCreationDate] datetime NULL,
     [TicketCreatedCount] int NULL,
     [Name] nvarchar(400) NULL,
-    [Daily] nvarchar(400) NULL,
-    [DailyAfterClosing] nvarchar(400) NULL,
-    [DailyEveryWeekday] nvarchar(400) NULL,
-    [DailyEveryXDays] nvarchar(400) NULL,
-    [Description] nvarchar(400) NULL,
-    [EndAfter] nvarchar(400) NULL,
+    [Daily] bit NULL,
+    [DailyAfterClosing] int NULL,
+    [DailyEveryWeekday] bit NULL,
+    [DailyEveryXDays] int NULL,
+    [Description] nvarchar(max) NULL,
+    [EndAfter] int NULL,
     [EndDate] datetime NULL,
-    [Monthly] nvarchar(400) NULL,
-    [MonthlyAfterClosing] nvarchar(400) NULL,
-    [MonthlyDayInMonth] nvarchar(400) NULL,
-    [MonthlyDayInMonthEveryXMonths] nvarchar(400) NULL,
-    [MonthlyDayInWeek] nvarchar(400) NULL,
-    [MonthlyDayInWeekEveryXMonths] nvarchar(400) NULL,
-    [MonthlyEveryXDayInWeek] nvarchar(400) NULL,
-    [Planning] bit NOT NULL DEFAULT 0,
+    [Monthly] bit NULL,
+    [MonthlyAfterClosing] int NULL,
+    [MonthlyDayInMonth] int NULL,
+    [MonthlyDayInMonthEveryXMonths] int NULL,
+    [MonthlyDayInWeek] int NULL,
+    [MonthlyDayInWeekEveryXMonths] int NULL,
+    [MonthlyEveryXDayInWeek] int NULL,
+    [Planning] bit NULL,
     [StartDate] datetime NULL,
-    [Weekly] nvarchar(400) NULL,
-    [WeeklyAfterClosing] nvarchar(400) NULL,
-    [WeeklyEveryXDays] nvarchar(400) NULL,
-    [WeeklyFriday] nvarchar(400) NULL,
-    [WeeklyMonday] nvarchar(400) NULL,
-    [WeeklySaturday] nvarchar(400) NULL,
-    [WeeklySunday] nvarchar(400) NULL,
-    [WeeklyThursday] nvarchar(400) NULL,
-    [WeeklyTuesday] nvarchar(400) NULL,
-    [WeeklyWednesday] nvarchar(400) NULL,
-    [Yearly] nvarchar(400) NULL,
-    [YearlyAfterClosing] nvarchar(400) NULL,
-    [YearlyDayInMonth] nvarchar(400) NULL,
-    [YearlyDayInMonthOnMonth] nvarchar(400) NULL,
-    [YearlyDayInWeek] nvarchar(400) NULL,
-    [YearlyDayInWeekOnMonth] nvarchar(400) NULL,
-    [YearlyEveryXDayInWeek] nvarchar(400) NULL,
+    [Weekly] bit NULL,
+    [WeeklyAfterClosing] int NULL,
+    [WeeklyEveryXDays] int NULL,
+    [WeeklyFriday] bit NULL,
+    [WeeklyMonday] bit NULL,
+    [WeeklySaturday] bit NULL,
+    [WeeklySunday] bit NULL,
+    [WeeklyThursday] bit NULL,
+    [WeeklyTuesday] bit NULL,
+    [WeeklyWednesday] bit NULL,
+    [Yearly] bit NULL,
+    [YearlyAfterClosing] int NULL,
+    [YearlyDayInMonth] int NULL,
+    [YearlyDayInMonthOnMonth] int NULL,
+    [YearlyDayInWeek] int NULL,
+    [YearlyDayInWeekOnMonth] int NULL,
+    [YearlyEveryXDayInWeek] int NULL,
+    [UserId] int NULL,
+    [RemovedByPersonId] int NULL,
+    [CreatedByPersonId] int NULL,
     CONSTRAINT [PK_TicketTemplate] PRIMARY KEY ([id])
 );
 GO
@@ -648,12 +652,14 @@ CREATE TABLE [dbo].[tAct] (
     [sActFromPhone] nvarchar(400) NULL,
     [sActFromWorkPosition] nvarchar(400) NULL,
     [WaitForUser] nvarchar(400) NULL,
+    [ActLocaleId] int NULL,
     CONSTRAINT [PK_tAct] PRIMARY KEY ([iActId])
 );
 GO
 
 CREATE TABLE [dbo].[tActHd] (
-    [bActHdUserRead] bit NOT NULL DEFAULT 0
+    [bActHdUserRead] bit NOT NULL DEFAULT 0,
+    [liActHdActId] int NULL
 );
 GO
 
@@ -670,6 +676,7 @@ CREATE TABLE [dbo].[tApprovalSchema] (
     [AutoApproveStepsSameApprover] nvarchar(400) NULL,
     [sApprovalSchema] nvarchar(400) NULL,
     [dApprovalSchemaCreated] datetime NULL,
+    [mApprovalSchemaDescription] nvarchar(max) NULL,
     CONSTRAINT [PK_tApprovalSchema] PRIMARY KEY ([iApprovalSchemaId])
 );
 GO
@@ -781,6 +788,10 @@ CREATE TABLE [dbo].[tHdSectionCust] (
     [AssistantRecommendServicesForTickets] nvarchar(400) NULL,
     [AssistantShowSummary] nvarchar(max) NULL,
     [AssistantShowSolutionProposal] nvarchar(400) NULL,
+    [ExtAppSettings] nvarchar(max) NULL,
+    [RequestForHwCatalogPath] nvarchar(max) NULL,
+    [RequestForHwCategories] nvarchar(max) NULL,
+    [RequestForHwCurrency] nvarchar(50) NULL,
     CONSTRAINT [PK_tHdSectionCust] PRIMARY KEY ([liHdSectionId])
 );
 GO
@@ -906,6 +917,8 @@ CREATE TABLE [dbo].[tHdTicket] (
     [StateName] nvarchar(400) NULL,
     [TableId] int NULL,
     [TicketPriority] nvarchar(400) NULL,
+    [sTenantId] nvarchar(400) NULL,
+    [sCustomerId] nvarchar(400) NULL,
     CONSTRAINT [PK_tHdTicket] PRIMARY KEY ([iHdTicketId])
 );
 GO
@@ -925,6 +938,7 @@ CREATE TABLE [dbo].[tHdTicketApproval] (
     [liHdTicketApprovalApprovalSchemaId] int NULL,
     [CanceledPersonId] int NULL,
     [dHdTicketApprovalStarted] datetime NULL,
+    [liHdTicketApprovalStartedPersonId] int NULL,
     CONSTRAINT [PK_tHdTicketApproval] PRIMARY KEY ([iHdTicketApprovalId])
 );
 GO
@@ -958,6 +972,7 @@ CREATE TABLE [dbo].[tHdTicketCust] (
     [Summary] nvarchar(max) NULL,
     [SolutionProposal] nvarchar(400) NULL,
     [MajorIncidentScore] float NULL,
+    [ExtAppTicketId] nvarchar(400) NULL,
     CONSTRAINT [PK_tHdTicketCust] PRIMARY KEY ([liHdTicketId])
 );
 GO

@@ -216,6 +216,10 @@ CREATE TABLE [dbo].[LicHistRelationType] (
     [RelationName] nvarchar(400) NULL,
     [RelationTypeId] int NULL,
     [Name] nvarchar(400) NULL,
+    [BeginName] nvarchar(400) NULL,
+    [EndName] nvarchar(400) NULL,
+    [Directional] bit NOT NULL DEFAULT 0,
+    [OneToMany] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_LicHistRelationType] PRIMARY KEY ([id])
 );
 GO
@@ -488,6 +492,7 @@ GO
 CREATE TABLE [dbo].[ProductState] (
     [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
+    [ProductState] nvarchar(400) NULL,
     CONSTRAINT [PK_ProductState] PRIMARY KEY ([id])
 );
 GO
@@ -632,15 +637,16 @@ GO
 
 CREATE TABLE [dbo].[TransferConfirmAlertRule] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [Id] int NULL,
     [Active] bit NOT NULL DEFAULT 0,
     [AfterDays] int NULL,
     [Team] int NULL,
     [RepeatUntilAccepted] bit NOT NULL DEFAULT 0,
     [RepeatAfterDays] int NULL,
-    [Subject] nvarchar(400) NULL,
-    [Text] nvarchar(400) NULL,
+    [Subject] nvarchar(max) NULL,
+    [Text] nvarchar(max) NULL,
     [Rule] int NULL,
+    [AlertAfterDays] int NULL,
+    [AlertRoleId] int NULL,
     CONSTRAINT [PK_TransferConfirmAlertRule] PRIMARY KEY ([id])
 );
 GO
@@ -949,6 +955,7 @@ CREATE TABLE [dbo].[tblFileVerInfo] (
 GO
 
 CREATE TABLE [dbo].[tblHistory] (
+    [intHistoryId] int IDENTITY(1,1) NOT NULL,
     [intFlags] int NULL,
     [dteDateTime] datetime NULL,
     [lintNodeId] int NULL,
@@ -960,7 +967,8 @@ CREATE TABLE [dbo].[tblHistory] (
     [liPersonId] int NULL,
     [RemovedDate] datetime NULL,
     [RemovedByPersonId] int NULL,
-    [ObjectRuleId] int NULL
+    [ObjectRuleId] int NULL,
+    CONSTRAINT [PK_tblHistory] PRIMARY KEY ([intHistoryId])
 );
 GO
 
@@ -1147,6 +1155,7 @@ CREATE TABLE [dbo].[tblNode] (
     [bolIgnoreDifferences] bit NOT NULL DEFAULT 0,
     [bComputer] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
+    [CsNodeId] int NULL,
     CONSTRAINT [PK_tblNode] PRIMARY KEY ([intNodeId])
 );
 GO
@@ -1380,7 +1389,10 @@ GO
 
 CREATE TABLE [dbo].[tblWbemClassDesc] (
     [ClassName] nvarchar(400) NULL,
-    [PropName] nvarchar(400) NULL
+    [PropName] nvarchar(400) NULL,
+    [txtCLASS] nvarchar(400) NULL,
+    [txtPropName] nvarchar(400) NULL,
+    [txtDesc] nvarchar(max) NULL
 );
 GO
 
@@ -1415,6 +1427,7 @@ CREATE TABLE [dbo].[tblWbemObject] (
     [Hostname] nvarchar(400) NULL,
     [txtChassisTypesDesc] nvarchar(400) NULL,
     [UniqueId] nvarchar(400) NULL,
+    [Prop_Name] nvarchar(400) NULL,
     CONSTRAINT [PK_tblWbemObject] PRIMARY KEY ([intWbemObjectId])
 );
 GO
@@ -1424,7 +1437,9 @@ CREATE TABLE [dbo].[tblWbemObjectProcess] (
     [txtCLASS] nvarchar(400) NULL,
     [txtPropName] nvarchar(400) NULL,
     [txtPropValue] nvarchar(max) NULL,
-    [intInstance] int NULL
+    [intInstance] int NULL,
+    [bolSetObjectAsVirtual] bit NOT NULL DEFAULT 0,
+    [bolClearObjectProp] bit NOT NULL DEFAULT 0
 );
 GO
 

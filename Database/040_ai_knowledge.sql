@@ -45,7 +45,8 @@ GO
 
 CREATE TABLE [dbo].[ChatModelPrompt] (
     [ChatModelId] int NULL,
-    [PromptId] int NULL
+    [PromptId] int NULL,
+    [Text] nvarchar(max) NULL
 );
 GO
 
@@ -140,6 +141,7 @@ CREATE TABLE [dbo].[NewsRead] (
     [NewsId] int NULL,
     [PersonId] int NULL,
     [FirstDisplayed] nvarchar(400) NULL,
+    [TenantId] int NULL,
     CONSTRAINT [PK_NewsRead] PRIMARY KEY ([id])
 );
 GO
@@ -164,6 +166,7 @@ CREATE TABLE [dbo].[tArticle] (
 GO
 
 CREATE TABLE [dbo].[tArticleKbSection] (
-    [liArticleKbSectionArticleId] int NULL
+    [liArticleKbSectionArticleId] int NULL,
+    [liArticleKbSectionKbSectionId] int NULL
 );
 GO

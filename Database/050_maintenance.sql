@@ -121,6 +121,7 @@ CREATE TABLE [dbo].[LicHistLog] (
 GO
 
 CREATE TABLE [dbo].[MailMessage] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [From] nvarchar(400) NULL,
     [To] nvarchar(400) NULL,
     [Subject] nvarchar(400) NULL,
@@ -131,7 +132,8 @@ CREATE TABLE [dbo].[MailMessage] (
     [EmlMail] nvarchar(400) NULL,
     [Priority] nvarchar(400) NULL,
     [LastAttemptTime] datetime NULL,
-    [LastErrorMsg] nvarchar(400) NULL
+    [LastErrorMsg] nvarchar(400) NULL,
+    CONSTRAINT [PK_MailMessage] PRIMARY KEY ([id])
 );
 GO
 
@@ -235,15 +237,31 @@ CREATE TABLE [Perf].[AppOperationRecordData] (
 GO
 
 CREATE TABLE [dbo].[ReceivedMessage] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [EmlMail] nvarchar(400) NULL,
-    [Created] datetime NULL
+    [Created] datetime NULL,
+    CONSTRAINT [PK_ReceivedMessage] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [dbo].[ReceivedMessageRule] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [MoveToSectionId] int NULL,
     [ModifiedByPersonId] int NULL,
-    [RuleName] nvarchar(400) NULL
+    [RuleName] nvarchar(400) NULL,
+    [OrderNum] int NULL,
+    [SubjectCondition] nvarchar(max) NULL,
+    [BodyCondition] nvarchar(max) NULL,
+    [SenderCondition] nvarchar(max) NULL,
+    [ReceiverCondition] nvarchar(max) NULL,
+    [SendMessage] bit NOT NULL DEFAULT 0,
+    [MailTo] nvarchar(max) NULL,
+    [MailSubject] nvarchar(max) NULL,
+    [MailText] nvarchar(max) NULL,
+    [MoveRequestToService] bit NOT NULL DEFAULT 0,
+    [ResolveRequest] bit NOT NULL DEFAULT 0,
+    [DeleteRequest] bit NOT NULL DEFAULT 0,
+    CONSTRAINT [PK_ReceivedMessageRule] PRIMARY KEY ([id])
 );
 GO
 
@@ -413,6 +431,7 @@ GO
 
 CREATE TABLE [dbo].[tblVersion] (
     [dteSwLib] datetime NULL,
-    [intVersion] int NULL
+    [intVersion] int NULL,
+    [intLangId] int NULL
 );
 GO

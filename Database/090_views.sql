@@ -79,8 +79,8 @@ GO
 CREATE VIEW dbo.vEmailTemplateLoc AS
 SELECT s.*,
     loc.iLocaleId AS EmailTemplateLocaleId,
-    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mSubject' AND l.iRecordId = s.iEmailTemplateId AND l.iLocaleId = loc.iLocaleId), s.mSubject) AS LocalizedSubject,
-    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mTextBody' AND l.iRecordId = s.iEmailTemplateId AND l.iLocaleId = loc.iLocaleId), s.mTextBody) AS LocalizedTextBody
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.mSubject) AS LocalizedSubject,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mTextBody' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.mTextBody) AS LocalizedTextBody
 FROM dbo.tEmailTemplate s CROSS JOIN dbo.tLocale loc;
 GO
 
@@ -121,7 +121,7 @@ GO
 
 CREATE VIEW dbo.vAssetAssignmentSettingsLoc AS
 SELECT s.*,
-    loc.iLocaleId AS LocaleId,
+    loc.iLocaleId AS AssetAsssignmentSettingsLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'ReceptionConfirmationSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ReceptionConfirmationSubject) AS LocalizedReceptionConfirmationSubject,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'ReceptionConfirmationText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ReceptionConfirmationText) AS LocalizedReceptionConfirmationText,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'NotificationOfReturnedAssetSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.NotificationOfReturnedAssetSubject) AS LocalizedNotificationOfReturnedAssetSubject,
@@ -131,7 +131,7 @@ GO
 
 CREATE VIEW dbo.vAssetCheckSettingsLoc AS
 SELECT s.*,
-    loc.iLocaleId AS LocaleId,
+    loc.iLocaleId AS AssetCheckSettingsLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetCheckSettings' AND l.sAttribute = N'ConfirmationNotificationSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ConfirmationNotificationSubject) AS LocalizedConfirmationNotificationSubject,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetCheckSettings' AND l.sAttribute = N'ConfirmationNotificationText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ConfirmationNotificationText) AS LocalizedConfirmationNotificationText
 FROM dbo.AssetCheckSettings s CROSS JOIN dbo.tLocale loc;
@@ -292,7 +292,9 @@ GO
 
 -- Customisation point: extra readers as requester (empty in a new database).
 CREATE VIEW dbo.vHdTicketPersonRead_Custom AS
-SELECT CAST(NULL AS int) AS liHdTicketId, CAST(NULL AS int) AS liPersonId WHERE 1 = 0;
+SELECT CAST(NULL AS int) AS liHdTicketId, CAST(NULL AS int) AS liPersonId, CAST(NULL AS int) AS TicketId, CAST(NULL AS int) AS PersonId,
+    CAST(0 AS bit) AS Requester
+WHERE 1 = 0;
 GO
 
 CREATE VIEW dbo.vChildTicketPersonRead AS
@@ -339,7 +341,7 @@ GO
 
 -- SLA alerts due: one row per rule and ticket whose target has passed.
 CREATE VIEW dbo.vSlaAlertDeadline AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
 FROM dbo.tSlaAlertRule r
 JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 WHERE r.fDeadlineExpireHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
@@ -347,7 +349,7 @@ WHERE r.fDeadlineExpireHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.d
 GO
 
 CREATE VIEW dbo.vSlaAlertFirstReaction AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
 FROM dbo.tSlaAlertRule r
 JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 WHERE r.FirstReactionExpireHours IS NOT NULL AND t.FirstReactionActId IS NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
@@ -355,7 +357,7 @@ WHERE r.FirstReactionExpireHours IS NOT NULL AND t.FirstReactionActId IS NULL AN
 GO
 
 CREATE VIEW dbo.vSlaAlertInternalTarget AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId,
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId,
     ISNULL(k.Title, t.InternalTarget) AS Title, ISNULL(k.DueDate, t.InternalTargetDeadline) AS DueDate,
     CAST(CASE WHEN k.id IS NULL THEN 0 ELSE 1 END AS bit) AS IsCurrentTask
 FROM dbo.tSlaAlertRule r
@@ -368,21 +370,21 @@ GO
 
 -- Inactivity alerts: tickets of the rule's SLA with no act for the rule's hours, by whom the rule watches.
 CREATE VIEW dbo.vSlaAlertInactiveRequesters AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, t.liHdTicketUserPersonId AS PersonId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId, t.liHdTicketUserPersonId AS PersonId
 FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
   AND NOT EXISTS (SELECT 1 FROM dbo.tAct a WHERE a.liActHdTicketId = t.iHdTicketId AND a.liActFromPersonId = t.liHdTicketUserPersonId AND a.dActRemoved IS NULL AND a.dAct > DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE()));
 GO
 
 CREATE VIEW dbo.vSlaAlertInactiveSolvers AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, t.liHdTicketSolverPersonId AS PersonId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId, t.liHdTicketSolverPersonId AS PersonId
 FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL AND t.liHdTicketSolverPersonId IS NOT NULL
   AND NOT EXISTS (SELECT 1 FROM dbo.tAct a WHERE a.liActHdTicketId = t.iHdTicketId AND a.liActFromPersonId = t.liHdTicketSolverPersonId AND a.dActRemoved IS NULL AND a.dAct > DATEADD(MINUTE, -CAST(r.fInactiveHours * 60 AS int), GETUTCDATE()));
 GO
 
 CREATE VIEW dbo.vSlaAlertInactiveSolverGroups AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, t.SolverGroupRoleId AS RoleId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId, t.SolverGroupRoleId AS RoleId
 FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
   AND t.SolverGroupRoleId IS NOT NULL AND t.liHdTicketSolverPersonId IS NULL
@@ -390,7 +392,7 @@ WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTick
 GO
 
 CREATE VIEW dbo.vSlaAlertInactiveOperators AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId
 FROM dbo.tSlaAlertRule r JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTicketRemoved IS NULL
   AND t.liHdTicketSolverPersonId IS NULL AND t.SolverGroupRoleId IS NULL
@@ -398,7 +400,7 @@ WHERE r.fInactiveHours IS NOT NULL AND t.dHdTicketResolved IS NULL AND t.dHdTick
 GO
 
 CREATE VIEW dbo.vSlaAlertInactiveApprovers AS
-SELECT r.id AS iSlaAlertRuleId, t.iHdTicketId AS TicketId, i.liHdTicketApprovalItemPersonId AS PersonId
+SELECT r.id AS iSlaAlertRuleId, r.id AS liSlaAlertRuleId, t.iHdTicketId AS liHdTicketId, t.iHdTicketId AS TicketId, i.liHdTicketApprovalItemPersonId AS PersonId
 FROM dbo.tSlaAlertRule r
 JOIN dbo.tHdTicket t ON t.liHdTicketSlaId = r.liSlaId
 JOIN dbo.tHdTicketApproval a ON a.liHdTicketApprovalHdTicketId = t.iHdTicketId
@@ -503,9 +505,10 @@ LEFT JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId;
 GO
 
 CREATE VIEW dbo.vComputer AS
-SELECT n.*
+SELECT n.*, n.txtName AS txtComputerName, ISNULL(nc.Hostname, n.txtName) AS txtFullComputerName
 FROM dbo.tblNode n
 JOIN dbo.tblClass c ON c.intClassId = n.lintClassId AND c.bComputer = 1
+LEFT JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId
 WHERE n.IsTemplate = 0 AND n.IsRemoved = 0;
 GO
 
@@ -587,7 +590,7 @@ GO
 
 -- The person node of a user object, and the tPerson it stands for.
 CREATE VIEW dbo.vAssetUserPerson AS
-SELECT n.intNodeId AS NodeId, p.iPersonId AS PersonId
+SELECT n.intNodeId AS NodeId, p.iPersonId AS PersonId, p.liPersonManagerPersonId AS PersonManagerId
 FROM dbo.tblNode n
 JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId
 JOIN dbo.tPerson p ON (p.sPersonAdGuid IS NOT NULL AND p.sPersonAdGuid = nc.AdGuid)
@@ -702,13 +705,20 @@ FROM dbo.tblInstHist h WHERE h.Uninstalled IS NULL;
 GO
 
 CREATE VIEW dbo.vSwInst_ProductComputerDetect AS
-SELECT h.intInstHistId, h.lintComputerNodeId, h.lintProductId, h.lintInstallDetectId AS intDetectId, h.txtDetProductName, h.txtDetProductVersion
-FROM dbo.tblInstHist h WHERE h.Uninstalled IS NULL;
+SELECT h.intInstHistId, h.lintComputerNodeId, h.lintProductId, d.intDetectId, h.txtDetProductName, h.txtDetProductVersion, h.txtDetCDKey
+FROM dbo.tblInstHist h
+JOIN dbo.tblDetect d ON d.lintComputerNodeId = h.lintComputerNodeId
+WHERE h.Uninstalled IS NULL;
 GO
 
+-- Products a scan found (through the uninstall entries it loaded and the library).
 CREATE VIEW dbo.vInstDetect AS
-SELECT d.intDetectId, d.lintComputerNodeId, d.lintDetectKindId, d.dteCreated, d.dteImported, d.lintDetectStatusId
-FROM dbo.tblDetect d;
+SELECT d.intDetectId, d.lintComputerNodeId, d.lintDetectKindId, d.dteCreated, d.dteImported, d.lintDetectStatusId,
+    ru.lintProductId, dr.CD_KEY AS txtDetCDKey, ru.txtDisplayVersion AS txtProductVersion, ru.txtDisplayName AS txtProductName, ru.intLanguage
+FROM dbo.tblDetect d
+JOIN dbo.DetRegUninstall dr ON dr.DetectId = d.intDetectId
+JOIN dbo.tblRegUninstall ru ON ru.intRegUninstallId = dr.RegUninstallId
+WHERE ru.lintProductId IS NOT NULL;
 GO
 
 CREATE VIEW dbo.vComputerDetectLast AS
@@ -824,10 +834,16 @@ GO
 
 -- Handover documents with their source and destination names.
 CREATE VIEW dbo.wDocument AS
-SELECT d.*, s.txtName AS txtSrcNodeName, t.txtName AS txtDestNodeName
+SELECT d.*, s.txtName AS txtSrcNodeName, t.txtName AS txtDestNodeName,
+    d.lintDocumentKindId AS intDocumentKindId, k.txtText AS txtDocumentKind, rc.txtName AS txtResellerCompany,
+    pc.sPerson AS sCreatedPersonName, pr.sPerson AS sRemovedPersonName, CAST(NULL AS nvarchar(400)) AS txtLink
 FROM dbo.tblDocument d
 LEFT JOIN dbo.tblNode s ON s.intNodeId = d.lintSrcNodeId
-LEFT JOIN dbo.tblNode t ON t.intNodeId = d.lintDestNodeId;
+LEFT JOIN dbo.tblNode t ON t.intNodeId = d.lintDestNodeId
+LEFT JOIN dbo.tblDict k ON k.lintDocumentKindId = d.lintDocumentKindId
+LEFT JOIN dbo.tblCompany rc ON rc.intCompanyId = d.lintResellerCompanyId
+LEFT JOIN dbo.tPerson pc ON pc.iPersonId = d.liCreatedPersonId
+LEFT JOIN dbo.tPerson pr ON pr.iPersonId = d.liRemovedPersonId;
 GO
 
 -- Numeric sequences with their kind names.

@@ -32,7 +32,7 @@ GO
 CREATE FUNCTION dbo.tfSplitString (@text nvarchar(max), @separator nvarchar(10))
 RETURNS TABLE
 AS RETURN
-    SELECT LTRIM(RTRIM(value)) AS Item
+    SELECT LTRIM(RTRIM(value)) AS word
     FROM STRING_SPLIT(ISNULL(@text, N''), LEFT(@separator, 1))
     WHERE LTRIM(RTRIM(value)) <> N'';
 GO
@@ -265,8 +265,9 @@ GO
 -- Which sections a person holds one of @roles in. Bits: 1 manager, 2 operator, 4 solver,
 -- 8 exceptional solver, 16 requester (SLA access), 32 reader, 64 irregular operator.
 -- @withPath = 1 adds the ancestors of those sections (so the tree can reach them).
+-- ParentSectionId and PathToRoot (the ids from the root down to the section, '/'-separated) come along.
 CREATE FUNCTION dbo.ftHdSectionAccess (@personId int, @roles int, @withPath bit)
-RETURNS @result TABLE (SectionId int PRIMARY KEY)
+RETURNS @result TABLE (SectionId int PRIMARY KEY, ParentSectionId int NULL, PathToRoot nvarchar(4000) NULL)
 AS
 BEGIN
     INSERT @result (SectionId)
@@ -292,6 +293,16 @@ BEGIN
               AND NOT EXISTS (SELECT 1 FROM @result r2 WHERE r2.SectionId = s.liHdSectionParentHdSectionId);
             SET @added = @@ROWCOUNT;
         END;
+    END;
+    UPDATE r SET ParentSectionId = s.liHdSectionParentHdSectionId FROM @result r JOIN dbo.tHdSection s ON s.iHdSectionId = r.SectionId;
+    UPDATE @result SET PathToRoot = CAST(SectionId AS nvarchar(20));
+    DECLARE @guard int = 0;
+    WHILE @guard < 50 AND EXISTS (SELECT 1 FROM @result r JOIN dbo.tHdSection s ON s.iHdSectionId = CAST(LEFT(r.PathToRoot, CHARINDEX(N'/', r.PathToRoot + N'/') - 1) AS int) WHERE s.liHdSectionParentHdSectionId IS NOT NULL)
+    BEGIN
+        UPDATE r SET PathToRoot = CAST(s.liHdSectionParentHdSectionId AS nvarchar(20)) + N'/' + r.PathToRoot
+        FROM @result r JOIN dbo.tHdSection s ON s.iHdSectionId = CAST(LEFT(r.PathToRoot, CHARINDEX(N'/', r.PathToRoot + N'/') - 1) AS int)
+        WHERE s.liHdSectionParentHdSectionId IS NOT NULL;
+        SET @guard = @guard + 1;
     END;
     RETURN;
 END;
@@ -435,25 +446,31 @@ END;
 GO
 
 -- Persons who may decide an approval item: its approver, else the members of the schema item's
--- authority role; a deputy is added.
+-- authority role; a deputy (and the delegate of an absent approver) is added with isDelegateApprover = 1.
 CREATE FUNCTION dbo.ftApprovers (@approvalItemId int)
 RETURNS TABLE
 AS RETURN
-    SELECT p.iPersonId, p.sPerson, p.sPersonEmail
+    SELECT p.iPersonId, p.sPerson, p.sPersonEmail, CAST(0 AS bit) AS isDelegateApprover
     FROM dbo.tHdTicketApprovalItem i
     JOIN dbo.tPerson p ON p.iPersonId = i.liHdTicketApprovalItemPersonId
     WHERE i.iHdTicketApprovalItemId = @approvalItemId
     UNION
-    SELECT p.iPersonId, p.sPerson, p.sPersonEmail
+    SELECT p.iPersonId, p.sPerson, p.sPersonEmail, CAST(0 AS bit)
     FROM dbo.tHdTicketApprovalItem i
     JOIN dbo.tApprovalSchemaItem si ON si.iApprovalSchemaItemId = i.liHdTicketApprovalItemApprovalSchemaItemId
     JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = si.liApprovalSchemaItemAuthorityRoleId
     JOIN dbo.tPerson p ON p.iPersonId = rp.liRolePersonPersonId
     WHERE i.iHdTicketApprovalItemId = @approvalItemId AND i.liHdTicketApprovalItemPersonId IS NULL
     UNION
-    SELECT p.iPersonId, p.sPerson, p.sPersonEmail
+    SELECT p.iPersonId, p.sPerson, p.sPersonEmail, CAST(1 AS bit)
     FROM dbo.tHdTicketApprovalItem i
     JOIN dbo.tPerson p ON p.iPersonId = i.DeputyApproverPersonId
+    WHERE i.iHdTicketApprovalItemId = @approvalItemId
+    UNION
+    SELECT d.iPersonId, d.sPerson, d.sPersonEmail, CAST(1 AS bit)
+    FROM dbo.tHdTicketApprovalItem i
+    JOIN dbo.tPerson p ON p.iPersonId = i.liHdTicketApprovalItemPersonId AND p.IsOutOfOffice = 1
+    JOIN dbo.tPerson d ON d.iPersonId = p.liPersonDelegatePersonId
     WHERE i.iHdTicketApprovalItemId = @approvalItemId;
 GO
 

@@ -259,7 +259,8 @@ CREATE PROCEDURE dbo.spPersonSearch
     @where nvarchar(max) = NULL,
     @top int = 100,
     @onlyCustomizableUsers bit = 0,
-    @rightLimitationPersonId int = NULL
+    @rightLimitationPersonId int = NULL,
+    @guest bit = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -270,13 +271,14 @@ BEGIN
     FROM dbo.tPerson p
     WHERE (@includeRemoved = 1 OR p.dPersonRemoved IS NULL)
       AND p.bPersonSystem = 0 AND p.bHidden = 0
+      AND (@guest IS NULL OR p.bPersonGuest = @guest)
       AND (@accountId IS NULL OR p.liAccountId = @accountId)
       AND (ISNULL(@sample, N'''') = N'''' OR p.sPerson LIKE N''%'' + @sample + N''%'' OR p.sPersonEmail LIKE N''%'' + @sample + N''%''
            OR p.sPersonLogin LIKE N''%'' + @sample + N''%'')
     ' + ISNULL(@where, N'') + N'
     ORDER BY p.sPerson';
-    EXEC sp_executesql @sql, N'@top int, @sample nvarchar(400), @accountId int, @includeRemoved bit, @personId int, @rightLimitationPersonId int',
-        @top = @top, @sample = @sample, @accountId = @accountId, @includeRemoved = @includeRemoved, @personId = @personId, @rightLimitationPersonId = @rightLimitationPersonId;
+    EXEC sp_executesql @sql, N'@top int, @sample nvarchar(400), @accountId int, @includeRemoved bit, @personId int, @rightLimitationPersonId int, @guest bit',
+        @top = @top, @sample = @sample, @accountId = @accountId, @includeRemoved = @includeRemoved, @personId = @personId, @rightLimitationPersonId = @rightLimitationPersonId, @guest = @guest;
 END;
 GO
 

@@ -118,12 +118,14 @@ CREATE TABLE [dbo].[HdSectionSolver] (
 GO
 
 CREATE TABLE [dbo].[NewTicketFormColumn] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [ColumnId] int NULL,
     [SectionId] int NULL,
     [Order] int NULL,
     [Required] bit NOT NULL DEFAULT 0,
     [Column] int NULL,
-    [iColumnId] int NULL
+    [iColumnId] int NULL,
+    CONSTRAINT [PK_NewTicketFormColumn] PRIMARY KEY ([id])
 );
 GO
 

@@ -475,7 +475,7 @@ JOIN dbo.HdSectionSolver s ON s.HdSectionId = ah.SectionId;
 GO
 
 CREATE VIEW dbo.vArticleRead AS
-SELECT a.iArticleId AS ArticleId, r.PersonId, r.SectionId
+SELECT a.iArticleId AS ArticleId, r.PersonId, r.SectionId, a.iArticleId AS liArticleReadArticleId, r.PersonId AS liArticleReadPersonId
 FROM dbo.tArticle a
 JOIN dbo.vKnowledgeRead r ON r.ArticleId = a.iArticleId
 WHERE a.Removed IS NULL;

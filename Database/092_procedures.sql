@@ -63,9 +63,9 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @n int;
-    UPDATE dbo.tblIdSeq SET @n = NextNumber = ISNULL(NextNumber, 0) + 1 WHERE intIdSeqId = @IdSeqId;
-    SELECT @actualNum = LEFT(ISNULL(txtPrefix, N'') + CAST(@n - 1 AS nvarchar(20)) + ISNULL(txtSuffix, N''), 50)
+    SELECT @n = ISNULL(NextNumber, 1), @actualNum = LEFT(ISNULL(txtPrefix, N'') + CAST(ISNULL(NextNumber, 1) AS nvarchar(20)) + ISNULL(txtSuffix, N''), 50)
     FROM dbo.tblIdSeq WHERE intIdSeqId = @IdSeqId;
+    UPDATE dbo.tblIdSeq SET NextNumber = @n + 1 WHERE intIdSeqId = @IdSeqId;
 END;
 GO
 
@@ -401,16 +401,16 @@ BEGIN
     IF @copyChildren = 1
     BEGIN
         DECLARE @child int, @newChild int;
-        DECLARE c CURSOR LOCAL FAST_FORWARD FOR
+        DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int);
+        INSERT @c_q (v1)
             SELECT iHdSectionId FROM dbo.tHdSection WHERE liHdSectionParentHdSectionId = @srcSectionId AND dHdSectionRemoved IS NULL;
-        OPEN c;
-        FETCH NEXT FROM c INTO @child;
-        WHILE @@FETCH_STATUS = 0
+        DECLARE @c_i int = 1, @c_cnt int = (SELECT COUNT(*) FROM @c_q);
+        WHILE @c_i <= @c_cnt
         BEGIN
+            SELECT @child = v1 FROM @c_q WHERE n = @c_i;
+            SET @c_i = @c_i + 1;
             EXEC dbo.spCopySection @child, @newSectionId, 1, @newChild OUTPUT;
-            FETCH NEXT FROM c INTO @child;
         END;
-        CLOSE c; DEALLOCATE c;
     END;
     EXEC dbo.spUpdateHdSectionRightsCache;
 END;
@@ -433,11 +433,14 @@ BEGIN
 
     DECLARE @map TABLE (oldId int, newId int);
     DECLARE @old int, @new int;
-    DECLARE c CURSOR LOCAL FAST_FORWARD FOR SELECT id FROM dbo.TicketState WHERE TicketTypeId = @processId AND Removed IS NULL;
-    OPEN c;
-    FETCH NEXT FROM c INTO @old;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int);
+    INSERT @c_q (v1)
+        SELECT id FROM dbo.TicketState WHERE TicketTypeId = @processId AND Removed IS NULL;
+    DECLARE @c_i int = 1, @c_cnt int = (SELECT COUNT(*) FROM @c_q);
+    WHILE @c_i <= @c_cnt
     BEGIN
+        SELECT @old = v1 FROM @c_q WHERE n = @c_i;
+        SET @c_i = @c_i + 1;
         INSERT dbo.TicketState (TicketState, Description, TicketStateBehaviorId, TicketTypeId, [Order], PauseSla, SendNotificationForRequester, SolverGroupRoleId,
             SolverInstructions, TransitToAllStates, CloseAfterSolution, IsApprovalState, ApprovalAutoStart, ApprovalExpirationHours, ApprovalPersonId, ApprovalSchemaId,
             DisplayCommandAssignToSolver, DisplayCommandMoveObjects, DisplayCommandMoveToService, DisplayCommandNewObject)
@@ -447,9 +450,7 @@ BEGIN
         FROM dbo.TicketState WHERE id = @old;
         SET @new = SCOPE_IDENTITY();
         INSERT @map VALUES (@old, @new);
-        FETCH NEXT FROM c INTO @old;
     END;
-    CLOSE c; DEALLOCATE c;
 
     INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId)
     SELECT b.newId, ISNULL(e.newId, r.EndTicketStateId)
@@ -489,14 +490,14 @@ BEGIN
     DELETE dbo.tOpeningHoursCache WHERE @openingHoursId IS NULL OR liOpeningHoursId = @openingHoursId;
 
     DECLARE @oh int, @tz nvarchar(128), @region int;
-    DECLARE c CURSOR LOCAL FAST_FORWARD FOR
-        SELECT o.iOpeningHoursId, z.uid, o.BankHolidayRegionId
-        FROM dbo.tOpeningHours o LEFT JOIN dbo.TimeZone z ON z.id = o.TimeZoneId
-        WHERE @openingHoursId IS NULL OR o.iOpeningHoursId = @openingHoursId;
-    OPEN c;
-    FETCH NEXT FROM c INTO @oh, @tz, @region;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 nvarchar(128), v3 int);
+    INSERT @c_q (v1, v2, v3)
+        SELECT o.iOpeningHoursId, z.uid, o.BankHolidayRegionId FROM dbo.tOpeningHours o LEFT JOIN dbo.TimeZone z ON z.id = o.TimeZoneId WHERE @openingHoursId IS NULL OR o.iOpeningHoursId = @openingHoursId;
+    DECLARE @c_i int = 1, @c_cnt int = (SELECT COUNT(*) FROM @c_q);
+    WHILE @c_i <= @c_cnt
     BEGIN
+        SELECT @oh = v1, @tz = v2, @region = v3 FROM @c_q WHERE n = @c_i;
+        SET @c_i = @c_i + 1;
         DECLARE @day date = CAST(GETUTCDATE() AS date), @last date = DATEADD(YEAR, 1, CAST(GETUTCDATE() AS date));
         WHILE @day < @last
         BEGIN
@@ -518,9 +519,7 @@ BEGIN
         WHERE c2.liOpeningHoursId = @oh;
         INSERT dbo.tOpeningHoursCache (liOpeningHoursId, dFrom, dTo)
         SELECT @oh, e.dFrom, e.dTo FROM dbo.tOpeningHoursException e WHERE e.liOpeningHoursId = @oh AND e.bOpen = 1 AND e.dTo > GETUTCDATE();
-        FETCH NEXT FROM c INTO @oh, @tz, @region;
     END;
-    CLOSE c; DEALLOCATE c;
 END;
 GO
 
@@ -987,17 +986,18 @@ BEGIN
     JOIN dbo.tblClass c ON c.intClassId = n.lintClassId
     WHERE ISNULL(c.ObjectNameTemplate, N'') <> N'' AND n.IsTemplate = 0;
     DECLARE @kind nvarchar(400), @kindId int;
-    DECLARE k CURSOR LOCAL FAST_FORWARD FOR SELECT intKindId, ColumnName FROM dbo.tblKind WHERE ColumnName IS NOT NULL;
-    OPEN k;
-    FETCH NEXT FROM k INTO @kindId, @kind;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @k_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 nvarchar(400));
+    INSERT @k_q (v1, v2)
+        SELECT intKindId, ColumnName FROM dbo.tblKind WHERE ColumnName IS NOT NULL;
+    DECLARE @k_i int = 1, @k_cnt int = (SELECT COUNT(*) FROM @k_q);
+    WHILE @k_i <= @k_cnt
     BEGIN
+        SELECT @kindId = v1, @kind = v2 FROM @k_q WHERE n = @k_i;
+        SET @k_i = @k_i + 1;
         UPDATE x SET name = REPLACE(x.name, N'{' + @kind + N'}', ISNULL(p.txtValue, N''))
         FROM @names x LEFT JOIN dbo.tblProperty p ON p.lintNodeId = x.id AND p.lintKindId = @kindId
         WHERE x.name LIKE N'%{' + @kind + N'}%';
-        FETCH NEXT FROM k INTO @kindId, @kind;
     END;
-    CLOSE k; DEALLOCATE k;
     UPDATE n SET txtName = LEFT(x.name, 400)
     FROM dbo.tblNode n JOIN @names x ON x.id = n.intNodeId
     WHERE ISNULL(n.txtName, N'') <> LEFT(x.name, 400) AND LTRIM(x.name) <> N'';
@@ -1072,21 +1072,20 @@ BEGIN
     WHERE NOT EXISTS (SELECT 1 FROM dbo.NodeCust c WHERE c.NodeId = i.id);
 
     DECLARE @kindId int, @col sysname, @type int, @sql nvarchar(max);
-    DECLARE k CURSOR LOCAL FAST_FORWARD FOR
-        SELECT k.intKindId, k.ColumnName, k.KindDataTypeId FROM dbo.tblKind k
-        WHERE k.ColumnName IS NOT NULL AND COL_LENGTH(N'dbo.NodeCust', k.ColumnName) IS NOT NULL;
-    OPEN k;
-    FETCH NEXT FROM k INTO @kindId, @col, @type;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @k_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 sysname, v3 int);
+    INSERT @k_q (v1, v2, v3)
+        SELECT k.intKindId, k.ColumnName, k.KindDataTypeId FROM dbo.tblKind k WHERE k.ColumnName IS NOT NULL AND COL_LENGTH(N'dbo.NodeCust', k.ColumnName) IS NOT NULL;
+    DECLARE @k_i int = 1, @k_cnt int = (SELECT COUNT(*) FROM @k_q);
+    WHILE @k_i <= @k_cnt
     BEGIN
+        SELECT @kindId = v1, @col = v2, @type = v3 FROM @k_q WHERE n = @k_i;
+        SET @k_i = @k_i + 1;
         SET @sql = N'UPDATE c SET ' + QUOTENAME(@col) + N' = '
             + CASE @type WHEN 2 THEN N'TRY_CAST(p.txtValue AS datetime)' WHEN 3 THEN N'TRY_CAST(p.txtValue AS float)' WHEN 4 THEN N'TRY_CAST(p.txtValue AS int)' ELSE N'p.txtValue' END
             + N' FROM dbo.NodeCust c JOIN dbo.ftCommaListToTableIds(@ids) i ON i.id = c.NodeId'
             + N' OUTER APPLY (SELECT TOP 1 v.TextValue AS txtValue FROM dbo.vNodeProperty v WHERE v.NodeId = c.NodeId AND v.KindId = @kindId ORDER BY CASE WHEN v.InheritedFromNodeId IS NULL THEN 0 ELSE 1 END) p';
         EXEC sp_executesql @sql, N'@ids nvarchar(max), @kindId int', @ids = @objectIds, @kindId = @kindId;
-        FETCH NEXT FROM k INTO @kindId, @col, @type;
     END;
-    CLOSE k; DEALLOCATE k;
 END;
 GO
 
@@ -1434,18 +1433,17 @@ BEGIN
     BEGIN
         -- kinds numbered from a sequence (tIdSeqClass) get their next number
         DECLARE @seq int, @kind int, @val nvarchar(50);
-        DECLARE s CURSOR LOCAL FAST_FORWARD FOR
-            SELECT q.intIdSeqId, q.liKindId FROM dbo.tIdSeqClass sc JOIN dbo.tblIdSeq q ON q.intIdSeqId = sc.liIdSeqId
-            WHERE sc.liClassId = @templateClass AND q.bUse = 1 AND q.liKindId IS NOT NULL;
-        OPEN s;
-        FETCH NEXT FROM s INTO @seq, @kind;
-        WHILE @@FETCH_STATUS = 0
+        DECLARE @s_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 nvarchar(400));
+        INSERT @s_q (v1, v2)
+            SELECT q.intIdSeqId, q.liKindId FROM dbo.tIdSeqClass sc JOIN dbo.tblIdSeq q ON q.intIdSeqId = sc.liIdSeqId WHERE sc.liClassId = @templateClass AND q.bUse = 1 AND q.liKindId IS NOT NULL;
+        DECLARE @s_i int = 1, @s_cnt int = (SELECT COUNT(*) FROM @s_q);
+        WHILE @s_i <= @s_cnt
         BEGIN
+            SELECT @seq = v1, @kind = v2 FROM @s_q WHERE n = @s_i;
+            SET @s_i = @s_i + 1;
             EXEC dbo.spGetNextNumFromIdSeq @seq, @val OUTPUT;
             EXEC dbo.spUpdatePropertyValue @nodeId, @kind, @val, NULL, NULL, NULL, @person, 0;
-            FETCH NEXT FROM s INTO @seq, @kind;
         END;
-        CLOSE s; DEALLOCATE s;
     END;
     EXEC dbo.spCalcNodeName @nodeId;
     RETURN @nodeId;
@@ -1512,16 +1510,17 @@ BEGIN
     SET NOCOUNT ON;
     SET @out = 0;
     DECLARE @id int, @r int;
-    DECLARE c CURSOR LOCAL FAST_FORWARD FOR SELECT DISTINCT id FROM dbo.ftCommaListToTableIds(@objectIds);
-    OPEN c;
-    FETCH NEXT FROM c INTO @id;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int);
+    INSERT @c_q (v1)
+        SELECT DISTINCT id FROM dbo.ftCommaListToTableIds(@objectIds);
+    DECLARE @c_i int = 1, @c_cnt int = (SELECT COUNT(*) FROM @c_q);
+    WHILE @c_i <= @c_cnt
     BEGIN
+        SELECT @id = v1 FROM @c_q WHERE n = @c_i;
+        SET @c_i = @c_i + 1;
         EXEC @r = dbo.spMoveNode @id, @destinationId, @personId;
         IF @r = 0 SET @out = @out + 1;
-        FETCH NEXT FROM c INTO @id;
     END;
-    CLOSE c; DEALLOCATE c;
 END;
 GO
 
@@ -1532,17 +1531,18 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @id int, @target int, @rule int;
-    DECLARE c CURSOR LOCAL FAST_FORWARD FOR SELECT NodeId, TargetId, RuleId FROM @objects WHERE ISNULL(IsAlreadyInTarget, 0) = 0 AND TargetId IS NOT NULL;
-    OPEN c;
-    FETCH NEXT FROM c INTO @id, @target, @rule;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 int, v3 int);
+    INSERT @c_q (v1, v2, v3)
+        SELECT NodeId, TargetId, RuleId FROM @objects WHERE ISNULL(IsAlreadyInTarget, 0) = 0 AND TargetId IS NOT NULL;
+    DECLARE @c_i int = 1, @c_cnt int = (SELECT COUNT(*) FROM @c_q);
+    WHILE @c_i <= @c_cnt
     BEGIN
+        SELECT @id = v1, @target = v2, @rule = v3 FROM @c_q WHERE n = @c_i;
+        SET @c_i = @c_i + 1;
         EXEC dbo.spMoveNode @id, @target, NULL;
         INSERT dbo.ObjectRuleLog (NodeId, NodeName, FromNodeId, FromNodeName, ObjectRuleId)
         SELECT n.intNodeId, n.txtName, NULL, NULL, @rule FROM dbo.tblNode n WHERE n.intNodeId = @id;
-        FETCH NEXT FROM c INTO @id, @target, @rule;
     END;
-    CLOSE c; DEALLOCATE c;
 END;
 GO
 
@@ -1858,19 +1858,20 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @id int;
-    DECLARE c CURSOR LOCAL FAST_FORWARD FOR SELECT DISTINCT id FROM dbo.ftCommaListToTableIds(@list);
-    OPEN c;
-    FETCH NEXT FROM c INTO @id;
-    WHILE @@FETCH_STATUS = 0
+    DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int);
+    INSERT @c_q (v1)
+        SELECT DISTINCT id FROM dbo.ftCommaListToTableIds(@list);
+    DECLARE @c_i int = 1, @c_cnt int = (SELECT COUNT(*) FROM @c_q);
+    WHILE @c_i <= @c_cnt
     BEGIN
+        SELECT @id = v1 FROM @c_q WHERE n = @c_i;
+        SET @c_i = @c_i + 1;
         EXEC dbo.spRemoveDetectResults @id;
         DELETE dbo.tblDetectAction WHERE lintDetectId = @id;
         DELETE dbo.tblDetectOpts WHERE lintDetectId = @id;
         DELETE dbo.tblLog WHERE lintDetectId = @id;
         DELETE dbo.tblDetect WHERE intDetectId = @id;
-        FETCH NEXT FROM c INTO @id;
     END;
-    CLOSE c; DEALLOCATE c;
 END;
 GO
 

@@ -227,6 +227,7 @@ GO
 CREATE TABLE [dbo].[LicKind] (
     [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
+    [LicKind] nvarchar(400) NULL,
     CONSTRAINT [PK_LicKind] PRIMARY KEY ([id])
 );
 GO
@@ -259,6 +260,7 @@ GO
 CREATE TABLE [dbo].[LicType] (
     [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
+    [LicType] nvarchar(400) NULL,
     CONSTRAINT [PK_LicType] PRIMARY KEY ([id])
 );
 GO
@@ -431,6 +433,7 @@ CREATE TABLE [dbo].[NodeRelationType] (
     [Validon] nvarchar(400) NULL,
     [ValidOnAlertMessage] nvarchar(400) NULL,
     [Version] nvarchar(400) NULL,
+    [Cyclic] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_NodeRelationType] PRIMARY KEY ([id])
 );
 GO

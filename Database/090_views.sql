@@ -140,7 +140,7 @@ GO
 CREATE VIEW dbo.vHdTicketApprovalItemResultLoc AS
 SELECT s.*,
     loc.iLocaleId AS ApprovalItemResultLocaleId,
-    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdTicketApprovalItemResult' AND l.sAttribute = N'sHdTicketApprovalItemResult' AND l.iRecordId = s.iHdTicketApprovalItemResultId AND l.iLocaleId = loc.iLocaleId), s.sHdTicketApprovalItemResult) AS LocalizedApprovalItemResult
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdTicketApprovalItemResult' AND l.sAttribute = N'sHdTicketApprovalItemResult' AND l.iRecordId = s.iHdTicketApprovalItemResultId AND l.iLocaleId = loc.iLocaleId), s.sHdTicketApprovalItemResult) AS LocalizedResult
 FROM dbo.tHdTicketApprovalItemResult s CROSS JOIN dbo.tLocale loc;
 GO
 

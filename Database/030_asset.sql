@@ -532,6 +532,7 @@ CREATE TABLE [dbo].[ReturnedAsset] (
 GO
 
 CREATE TABLE [dbo].[SamAlert] (
+    [id] int IDENTITY(1,1) NOT NULL,
     [ProductId] int NULL,
     [ComputerId] int NULL,
     [SentDate] datetime NULL,
@@ -549,7 +550,8 @@ CREATE TABLE [dbo].[SamAlert] (
     [Product] nvarchar(400) NULL,
     [SuperiorEmail] nvarchar(400) NULL,
     [SwManager] nvarchar(400) NULL,
-    [User] nvarchar(400) NULL
+    [User] nvarchar(400) NULL,
+    CONSTRAINT [PK_SamAlert] PRIMARY KEY ([id])
 );
 GO
 

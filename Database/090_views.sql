@@ -1,8 +1,9 @@
 -- Views, written from what their callers read. Localized views give one row per base row and locale (tLocale),
 -- each localized column from tLocalization (sTable, sAttribute = column name, iRecordId, iLocaleId) or the base value.
+-- Ordered so that each view follows the views it reads.
 
 CREATE VIEW dbo.vHdSectionLoc AS
-SELECT s.*,
+SELECT s.[iHdSectionId], s.[bHdSectionDefault], s.[bHdSectionFolder], s.[bHdSectionHdTicketUserRead], s.[bHdSectionImapSsl], s.[bHdSectionMessageMarkRead], s.[bHdSectionMessageReadOnlyUnread], s.[bHdSectionMessageRemove], s.[CreateNewFollowingRequest], s.[CreateNewFollowingRequestToSection], s.[CustomFeedbackUrl], s.[DefaultLanguageId], s.[DefaultTicketTemplateId], s.[DefaultTimeZone], s.[DescriptionFieldName], s.[DescriptionHtml], s.[dHdSectionRemoved], s.[EwsClientId], s.[EwsClientSecret], s.[EwsServerName], s.[EwsTenantId], s.[ForceUseSolverLicense], s.[GraphChangeNotificationEnabled], s.[GuestCanSeeTickets], s.[HomePage], s.[IconName], s.[ImapPort], s.[Keywords], s.[KnowledgeSharepointFolders], s.[LibraryIconId], s.[liHdSectionParentHdSectionId], s.[MailServerConnectionTypeId], s.[mHdSectionDesc], s.[nHdSectionOrder], s.[nHdSectionUserReopenDays], s.[ObjectsFieldName], s.[sHdSection], s.[sHdSectionEmail], s.[sHdSectionHdTicketCustomWorkflowUrl], s.[sHdSectionImapServer], s.[sHdSectionMailboxLogin], s.[sHdSectionMailboxPassword], s.[sHdSectionMessageFolder], s.[sHdSectionMessageTagPrefix], s.[sHdSectionMessageTagSuffix], s.[sHdSectionNewHdTicketUrl], s.[sHdSectionPhone], s.[sHdSectionShort], s.[sHdSectionUserShowFields], s.[ShowInServiceCatalog], s.[SlaRightsSectionId], s.[TargetHdSectionId], s.[TicketNameTemplate], s.[TicketTypeId], s.[TileColor], s.[TileType], s.[UseDescriptionFieldName], s.[UseFeedback], s.[UserManagerCanReadTickets], s.[HasChildSections], s.[Type], s.[sHdSectionNonLocalized], s.[TileColorHexaString], s.[sHdSectionShortShortend], s.[mHdSectionDescShortend], s.[SectionId], s.[SectionName], s.[Id],
     loc.iLocaleId AS iHdSectionLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSection' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSection) AS LocalizedSection,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSectionShort' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSectionShort) AS LocalizedSectionShort,
@@ -31,7 +32,7 @@ FROM dbo.tSla s CROSS JOIN dbo.tLocale loc;
 GO
 
 CREATE VIEW dbo.vTicketTypeLoc AS
-SELECT s.*,
+SELECT s.[id], s.[BackResolveDeadlineHours], s.[CustomField1], s.[Description], s.[TicketType], s.[TicketTypeBehaviorId], s.[TicketTypeNodeHealthImpactId],
     loc.iLocaleId AS TicketTypeLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketType' AND l.sAttribute = N'TicketType' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.TicketType) AS LocalizedType,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketType' AND l.sAttribute = N'Description' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.Description) AS LocalizedDescription
@@ -77,7 +78,7 @@ FROM dbo.TicketRelationType s CROSS JOIN dbo.tLocale loc;
 GO
 
 CREATE VIEW dbo.vEmailTemplateLoc AS
-SELECT s.*,
+SELECT s.[id], s.[mSubject], s.[mTextBody], s.[bActive], s.[liHdSectionId], s.[sNotificationKind], s.[SamAlertRuleId], s.[TransferConfirmAlertRuleId],
     loc.iLocaleId AS EmailTemplateLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.mSubject) AS LocalizedSubject,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tEmailTemplate' AND l.sAttribute = N'mTextBody' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.mTextBody) AS LocalizedTextBody
@@ -120,7 +121,7 @@ FROM dbo.TicketTemplateColumnValue s CROSS JOIN dbo.tLocale loc LEFT JOIN dbo.tC
 GO
 
 CREATE VIEW dbo.vAssetAssignmentSettingsLoc AS
-SELECT s.*,
+SELECT s.[id], s.[ConfirmationPrintReportTemplateId], s.[GeneratePdfByConfirmation], s.[NotificationOfReturnedAssetPrintReportTemplateId], s.[NotificationOfReturnedAssetSubject], s.[NotificationOfReturnedAssetText], s.[ReceptionConfirmationSubject], s.[ReceptionConfirmationText], s.[RequireReceptionConfirmation], s.[SendNotificationOfReturnedAsset],
     loc.iLocaleId AS AssetAsssignmentSettingsLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'ReceptionConfirmationSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ReceptionConfirmationSubject) AS LocalizedReceptionConfirmationSubject,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetAssignmentSettings' AND l.sAttribute = N'ReceptionConfirmationText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ReceptionConfirmationText) AS LocalizedReceptionConfirmationText,
@@ -130,7 +131,7 @@ FROM dbo.AssetAssignmentSettings s CROSS JOIN dbo.tLocale loc;
 GO
 
 CREATE VIEW dbo.vAssetCheckSettingsLoc AS
-SELECT s.*,
+SELECT s.[id], s.[AssetConfirmationByResponsibleUsers], s.[ConfirmationNotificationSubject], s.[ConfirmationNotificationText], s.[SendNotificationForConfirmation],
     loc.iLocaleId AS AssetCheckSettingsLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetCheckSettings' AND l.sAttribute = N'ConfirmationNotificationSubject' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ConfirmationNotificationSubject) AS LocalizedConfirmationNotificationSubject,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'AssetCheckSettings' AND l.sAttribute = N'ConfirmationNotificationText' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.ConfirmationNotificationText) AS LocalizedConfirmationNotificationText
@@ -138,7 +139,7 @@ FROM dbo.AssetCheckSettings s CROSS JOIN dbo.tLocale loc;
 GO
 
 CREATE VIEW dbo.vHdTicketApprovalItemResultLoc AS
-SELECT s.*,
+SELECT s.[iHdTicketApprovalItemResultId], s.[sHdTicketApprovalItemResult],
     loc.iLocaleId AS ApprovalItemResultLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdTicketApprovalItemResult' AND l.sAttribute = N'sHdTicketApprovalItemResult' AND l.iRecordId = s.iHdTicketApprovalItemResultId AND l.iLocaleId = loc.iLocaleId), s.sHdTicketApprovalItemResult) AS LocalizedResult
 FROM dbo.tHdTicketApprovalItemResult s CROSS JOIN dbo.tLocale loc;
@@ -253,6 +254,19 @@ FROM dbo.tHdTicket t
 LEFT JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId;
 GO
 
+-- Approvers of a ticket: persons of the open approval items of the ticket's approvals.
+CREATE VIEW dbo.vApprovalAuthority AS
+SELECT DISTINCT i.liHdTicketApprovalItemPersonId AS liApprovalAuthorityPersonId, a.liHdTicketApprovalHdTicketId AS liApprovalAuthorityHdTicketId
+FROM dbo.tHdTicketApprovalItem i
+JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
+WHERE i.liHdTicketApprovalItemPersonId IS NOT NULL
+UNION
+SELECT i.DeputyApproverPersonId, a.liHdTicketApprovalHdTicketId
+FROM dbo.tHdTicketApprovalItem i
+JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
+WHERE i.DeputyApproverPersonId IS NOT NULL;
+GO
+
 -- Who may read a ticket, and in which capacity.
 CREATE VIEW dbo.vHdTicketPersonRead AS
 SELECT x.liHdTicketId, x.liPersonId,
@@ -324,19 +338,6 @@ GO
 
 CREATE VIEW dbo.vAct AS
 SELECT a.* FROM dbo.tAct a WHERE a.dActRemoved IS NULL;
-GO
-
--- Approvers of a ticket: persons of the open approval items of the ticket's approvals.
-CREATE VIEW dbo.vApprovalAuthority AS
-SELECT DISTINCT i.liHdTicketApprovalItemPersonId AS liApprovalAuthorityPersonId, a.liHdTicketApprovalHdTicketId AS liApprovalAuthorityHdTicketId
-FROM dbo.tHdTicketApprovalItem i
-JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
-WHERE i.liHdTicketApprovalItemPersonId IS NOT NULL
-UNION
-SELECT i.DeputyApproverPersonId, a.liHdTicketApprovalHdTicketId
-FROM dbo.tHdTicketApprovalItem i
-JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
-WHERE i.DeputyApproverPersonId IS NOT NULL;
 GO
 
 -- SLA alerts due: one row per rule and ticket whose target has passed.

@@ -479,7 +479,8 @@ BEGIN
 END;
 GO
 
--- Opening hours: the cached open intervals (UTC) for the next year, from the week pattern, exceptions and bank holidays.
+-- Opening hours: the cached open intervals (UTC) for the next year, from the week pattern (opening and
+-- closing hour of each valid day), exceptions and bank holidays.
 CREATE PROCEDURE dbo.spOpeningHoursCache_Update
     @openingHoursId int = NULL,
     @id int = NULL
@@ -489,7 +490,7 @@ BEGIN
     SET @openingHoursId = COALESCE(@openingHoursId, @id);
     DELETE dbo.tOpeningHoursCache WHERE @openingHoursId IS NULL OR liOpeningHoursId = @openingHoursId;
 
-    DECLARE @oh int, @tz nvarchar(128), @region int;
+    DECLARE @oh int, @tz nvarchar(128), @region int, @day date, @last date;
     DECLARE @c_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 nvarchar(128), v3 int);
     INSERT @c_q (v1, v2, v3)
         SELECT o.iOpeningHoursId, z.uid, o.BankHolidayRegionId FROM dbo.tOpeningHours o LEFT JOIN dbo.TimeZone z ON z.id = o.TimeZoneId WHERE @openingHoursId IS NULL OR o.iOpeningHoursId = @openingHoursId;
@@ -498,16 +499,18 @@ BEGIN
     BEGIN
         SELECT @oh = v1, @tz = v2, @region = v3 FROM @c_q WHERE n = @c_i;
         SET @c_i = @c_i + 1;
-        DECLARE @day date = CAST(GETUTCDATE() AS date), @last date = DATEADD(YEAR, 1, CAST(GETUTCDATE() AS date));
+        SET @day = CAST(GETUTCDATE() AS date);
+        SET @last = DATEADD(YEAR, 1, @day);
         WHILE @day < @last
         BEGIN
-            IF NOT EXISTS (SELECT 1 FROM dbo.tBankHoliday b WHERE b.liBankHolidayRegionId = @region AND CAST(b.dBankHoliday AS date) = @day)
-                INSERT dbo.tOpeningHoursCache (liOpeningHoursId, dFrom, dTo)
+            INSERT dbo.tOpeningHoursCache (liOpeningHoursId, dFrom, dTo)
                 SELECT @oh,
-                    dbo.fnUtcTime(CAST(@day AS datetime) + CAST(CAST(w.dValidSince AS time) AS datetime), @tz),
-                    dbo.fnUtcTime(CAST(@day AS datetime) + CAST(CAST(w.dInvalidSince AS time) AS datetime), @tz)
+                    dbo.fnUtcTime(DATEADD(MINUTE, CAST(ISNULL(w.nOpeningHour, 0) * 60 AS int), CAST(@day AS datetime)), @tz),
+                    dbo.fnUtcTime(DATEADD(MINUTE, CAST(ISNULL(w.nClosingHour, 24) * 60 AS int), CAST(@day AS datetime)), @tz)
                 FROM dbo.tWeekOpeningHours w
                 WHERE w.liOpeningHoursId = @oh
+                  AND (w.dValidSince IS NULL OR w.dValidSince <= @day) AND (w.dInvalidSince IS NULL OR w.dInvalidSince > @day)
+                  AND NOT EXISTS (SELECT 1 FROM dbo.tBankHoliday b WHERE b.liBankHolidayRegionId = @region AND CAST(b.dBankHoliday AS date) = @day)
                   AND 1 = CASE DATEDIFF(DAY, '19000101', @day) % 7
                               WHEN 0 THEN w.bMonday WHEN 1 THEN w.bTuesday WHEN 2 THEN w.bWednesday WHEN 3 THEN w.bThursday
                               WHEN 4 THEN w.bFriday WHEN 5 THEN w.bSaturday ELSE w.bSunday END;

@@ -12,7 +12,7 @@ CREATE TABLE [dbo].[AdTrustedDomain] (
     [id] int IDENTITY(1,1) NOT NULL,
     [DomainName] nvarchar(400) NULL,
     [Hostname] nvarchar(400) NULL,
-    [Order] int NOT NULL DEFAULT 0,
+    [Order] int NULL DEFAULT 0,
     [Skip] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_AdTrustedDomain] PRIMARY KEY ([id])
 );
@@ -25,7 +25,7 @@ CREATE TABLE [Apps].[App] (
     [IsEnabled] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
     [UniqueId] uniqueidentifier NULL,
-    [Version] int NOT NULL DEFAULT 0,
+    [Version] int NULL DEFAULT 0,
     CONSTRAINT [PK_App] PRIMARY KEY ([id])
 );
 GO
@@ -300,7 +300,7 @@ GO
 
 CREATE TABLE [dbo].[TimeZoneBias] (
     [TimeZoneId] int NOT NULL,
-    [Bias] int NOT NULL DEFAULT 0,
+    [Bias] int NULL DEFAULT 0,
     [FromDate] datetime NULL,
     [ToDate] datetime NULL,
     CONSTRAINT [PK_TimeZoneBias] PRIMARY KEY ([TimeZoneId])
@@ -320,7 +320,7 @@ CREATE TABLE [dbo].[WebAppActiveSession] (
     [id] int IDENTITY(1,1) NOT NULL,
     [ClientAddress] nvarchar(400) NULL,
     [ExpireDate] datetime NOT NULL DEFAULT GETUTCDATE(),
-    [PersonId] int NOT NULL DEFAULT 0,
+    [PersonId] int NULL,
     [TicketGUID] uniqueidentifier NULL,
     CONSTRAINT [PK_WebAppActiveSession] PRIMARY KEY ([id])
 );
@@ -399,7 +399,7 @@ CREATE TABLE [dbo].[tColumn] (
     [MaxLength] int NULL,
     [mDescription] nvarchar(max) NULL,
     [Multiline] bit NOT NULL DEFAULT 0,
-    [nOrder] float NOT NULL DEFAULT 0,
+    [nOrder] float NULL DEFAULT 0,
     [Precision] int NULL,
     [Removed] datetime NULL,
     [RoleId] int NULL,
@@ -423,10 +423,10 @@ GO
 CREATE TABLE [dbo].[tColumnValue] (
     [iColumnValueId] int IDENTITY(1,1) NOT NULL,
     [ColumnValueShort] nvarchar(400) NULL,
-    [liColumnId] int NOT NULL DEFAULT 0,
+    [liColumnId] int NULL,
     [liHdSectionId] int NULL,
     [mColumnValue] nvarchar(max) NULL,
-    [nOrder] float NOT NULL DEFAULT 0,
+    [nOrder] float NULL DEFAULT 0,
     [ParentValue] int NULL,
     [sExtra1] nvarchar(400) NULL,
     [LocalizedColumnValue] nvarchar(max) NULL,
@@ -445,7 +445,7 @@ GO
 CREATE TABLE [dbo].[tDb] (
     [iDbVersion] int NOT NULL,
     [MimerexVersion] nvarchar(400) NULL,
-    [iDbLocaleId] int NOT NULL DEFAULT 0,
+    [iDbLocaleId] int NULL,
     [sDb] nvarchar(400) NULL,
     [sDbActivation] nvarchar(400) NULL,
     [Version] nvarchar(400) NULL,
@@ -534,8 +534,8 @@ GO
 
 CREATE TABLE [dbo].[tLocalization] (
     [iLocalizationId] int IDENTITY(1,1) NOT NULL,
-    [iLocaleId] int NOT NULL DEFAULT 0,
-    [iRecordId] int NOT NULL DEFAULT 0,
+    [iLocaleId] int NULL,
+    [iRecordId] int NULL,
     [mLocalization] nvarchar(max) NULL,
     [NeedsUpdate] bit NOT NULL DEFAULT 0,
     [sAttribute] nvarchar(400) NULL,
@@ -682,7 +682,7 @@ CREATE TABLE [dbo].[tRole] (
     [dRoleCreated] datetime NULL,
     [IsSample] bit NOT NULL DEFAULT 0,
     [LastImport] datetime NULL,
-    [RoleBehaviorId] int NOT NULL DEFAULT 0,
+    [RoleBehaviorId] int NULL,
     [sDesc] nvarchar(400) NULL,
     [sRole] nvarchar(400) NULL,
     [sRoleAdGuid] nvarchar(400) NULL,

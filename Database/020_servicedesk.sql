@@ -206,9 +206,9 @@ GO
 CREATE TABLE [dbo].[TicketAlert] (
     [id] int IDENTITY(1,1) NOT NULL,
     [Raised] datetime NOT NULL DEFAULT GETUTCDATE(),
-    [SeverityId] int NOT NULL DEFAULT 0,
-    [TicketAlertTypeId] int NOT NULL DEFAULT 0,
-    [TicketId] int NOT NULL DEFAULT 0,
+    [SeverityId] int NULL,
+    [TicketAlertTypeId] int NULL,
+    [TicketId] int NULL,
     [Param1] nvarchar(400) NULL,
     CONSTRAINT [PK_TicketAlert] PRIMARY KEY ([id])
 );
@@ -280,7 +280,7 @@ CREATE TABLE [dbo].[TicketEmbedding] (
     [FieldsVector] vector(1536) NULL,
     [ObjectsTime] datetime NULL,
     [ObjectsVector] vector(1536) NULL,
-    [PresentFlag] int NOT NULL DEFAULT 0,
+    [PresentFlag] int NULL DEFAULT 0,
     CONSTRAINT [PK_TicketEmbedding] PRIMARY KEY ([EmbeddingModelId], [Id])
 );
 GO
@@ -317,9 +317,9 @@ CREATE TABLE [dbo].[TicketRelationType] (
     [Cyclic] bit NOT NULL DEFAULT 0,
     [Directional] bit NOT NULL DEFAULT 0,
     [EndName] nvarchar(400) NULL,
-    [MenuOrder] int NOT NULL DEFAULT 0,
+    [MenuOrder] int NULL DEFAULT 0,
     [OneToMany] bit NOT NULL DEFAULT 0,
-    [TicketRelationTypeBehaviorId] int NOT NULL DEFAULT 0,
+    [TicketRelationTypeBehaviorId] int NULL,
     [LocalizedBeginName] nvarchar(400) NULL,
     [LocalizedEndName] nvarchar(400) NULL,
     [TicketRelationTypeId] int NULL,
@@ -342,7 +342,7 @@ CREATE TABLE [dbo].[TicketRequestParticipant] (
 GO
 
 CREATE TABLE [dbo].[TicketSequence] (
-    [NextTicketId] int NOT NULL DEFAULT 0
+    [NextTicketId] int NULL
 );
 GO
 
@@ -366,13 +366,13 @@ CREATE TABLE [dbo].[TicketState] (
     [OnCanceledStateId] int NULL,
     [OnExpiredStateId] int NULL,
     [OnRejectedStateId] int NULL,
-    [Order] int NOT NULL DEFAULT 0,
+    [Order] int NULL DEFAULT 0,
     [PauseSla] bit NOT NULL DEFAULT 0,
     [Removed] datetime NULL,
     [SendNotificationForRequester] bit NOT NULL DEFAULT 0,
     [SolverGroupRoleId] int NULL,
     [SolverInstructions] nvarchar(max) NULL,
-    [TicketStateBehaviorId] int NOT NULL DEFAULT 0,
+    [TicketStateBehaviorId] int NULL,
     [TicketTypeId] int NULL,
     [TransitToAllStates] bit NOT NULL DEFAULT 0,
     [LocalizedState] nvarchar(400) NULL,
@@ -414,16 +414,16 @@ GO
 
 CREATE TABLE [dbo].[TicketStateRelation] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [BeginTicketStateId] int NOT NULL DEFAULT 0,
-    [EndTicketStateId] int NOT NULL DEFAULT 0,
+    [BeginTicketStateId] int NULL,
+    [EndTicketStateId] int NULL,
     CONSTRAINT [PK_TicketStateRelation] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [dbo].[TicketStateRequiredColumn] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [ColumnId] int NOT NULL DEFAULT 0,
-    [TicketStateId] int NOT NULL DEFAULT 0,
+    [ColumnId] int NULL,
+    [TicketStateId] int NULL,
     CONSTRAINT [PK_TicketStateRequiredColumn] PRIMARY KEY ([id])
 );
 GO
@@ -431,10 +431,10 @@ GO
 CREATE TABLE [dbo].[TicketStatusTransitionFormColumn] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [Column] int NULL,
-    [ColumnId] int NOT NULL DEFAULT 0,
-    [Order] int NOT NULL DEFAULT 0,
+    [ColumnId] int NULL,
+    [Order] int NULL DEFAULT 0,
     [Required] bit NOT NULL DEFAULT 0,
-    [StatusId] int NOT NULL DEFAULT 0,
+    [StatusId] int NULL,
     CONSTRAINT [PK_TicketStatusTransitionFormColumn] PRIMARY KEY ([Id])
 );
 GO
@@ -443,8 +443,8 @@ CREATE TABLE [dbo].[TicketStatusTransitionFormSection] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [Expand] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
-    [Order] int NOT NULL DEFAULT 0,
-    [StatusId] int NOT NULL DEFAULT 0,
+    [Order] int NULL DEFAULT 0,
+    [StatusId] int NULL,
     CONSTRAINT [PK_TicketStatusTransitionFormSection] PRIMARY KEY ([Id])
 );
 GO
@@ -453,8 +453,8 @@ CREATE TABLE [dbo].[TicketStatusTransitionFormTextBlock] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [ColSpan] int NULL,
     [Column] int NULL,
-    [Order] int NOT NULL DEFAULT 0,
-    [StatusId] int NOT NULL DEFAULT 0,
+    [Order] int NULL DEFAULT 0,
+    [StatusId] int NULL,
     [TextHtml] nvarchar(max) NULL,
     CONSTRAINT [PK_TicketStatusTransitionFormTextBlock] PRIMARY KEY ([Id])
 );
@@ -462,9 +462,9 @@ GO
 
 CREATE TABLE [dbo].[TicketTag] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [PersonId] int NOT NULL DEFAULT 0,
-    [TicketId] int NOT NULL DEFAULT 0,
-    [TicketTagTypeId] int NOT NULL DEFAULT 0,
+    [PersonId] int NULL,
+    [TicketId] int NULL,
+    [TicketTagTypeId] int NULL,
     CONSTRAINT [PK_TicketTag] PRIMARY KEY ([id])
 );
 GO
@@ -489,7 +489,7 @@ CREATE TABLE [dbo].[TicketTask] (
     [id] int IDENTITY(1,1) NOT NULL,
     [CompletedByPersonId] int NULL,
     [CompletedDate] datetime NULL,
-    [CreatedByPersonId] int NOT NULL DEFAULT 0,
+    [CreatedByPersonId] int NULL,
     [CreatedDate] datetime NOT NULL DEFAULT GETUTCDATE(),
     [DisplayOrder] int NULL,
     [DueDate] datetime NULL,
@@ -497,7 +497,7 @@ CREATE TABLE [dbo].[TicketTask] (
     [RemovedByPersonId] int NULL,
     [RemovedDate] datetime NULL,
     [SolverPersonId] int NULL,
-    [TicketId] int NOT NULL DEFAULT 0,
+    [TicketId] int NULL,
     [Title] nvarchar(400) NULL,
     CONSTRAINT [PK_TicketTask] PRIMARY KEY ([id])
 );
@@ -556,18 +556,18 @@ GO
 
 CREATE TABLE [dbo].[TicketTemplateColumnValue] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [ColumnId] int NOT NULL DEFAULT 0,
+    [ColumnId] int NULL,
     [DefaultValue] nvarchar(max) NULL,
     [DefaultValueHtml] nvarchar(max) NULL,
-    [TicketTemplateId] int NOT NULL DEFAULT 0,
+    [TicketTemplateId] int NULL,
     CONSTRAINT [PK_TicketTemplateColumnValue] PRIMARY KEY ([id])
 );
 GO
 
 CREATE TABLE [dbo].[TicketTemplateNode] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [NodeId] int NOT NULL DEFAULT 0,
-    [TicketTemplateId] int NOT NULL DEFAULT 0,
+    [NodeId] int NULL,
+    [TicketTemplateId] int NULL,
     CONSTRAINT [PK_TicketTemplateNode] PRIMARY KEY ([id])
 );
 GO
@@ -578,8 +578,8 @@ CREATE TABLE [dbo].[TicketType] (
     [CustomField1] int NULL,
     [Description] nvarchar(max) NULL,
     [TicketType] nvarchar(400) NULL,
-    [TicketTypeBehaviorId] int NOT NULL DEFAULT 0,
-    [TicketTypeNodeHealthImpactId] int NOT NULL DEFAULT 0,
+    [TicketTypeBehaviorId] int NULL,
+    [TicketTypeNodeHealthImpactId] int NULL,
     CONSTRAINT [PK_TicketType] PRIMARY KEY ([id])
 );
 GO
@@ -593,8 +593,8 @@ GO
 
 CREATE TABLE [dbo].[TicketTypeColumn] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [ColumnId] int NOT NULL DEFAULT 0,
-    [TicketTypeId] int NOT NULL DEFAULT 0,
+    [ColumnId] int NULL,
+    [TicketTypeId] int NULL,
     CONSTRAINT [PK_TicketTypeColumn] PRIMARY KEY ([id])
 );
 GO
@@ -733,9 +733,9 @@ CREATE TABLE [dbo].[tHdSection] (
     [ImapPort] int NULL,
     [Keywords] nvarchar(400) NULL,
     [KnowledgeSharepointFolders] nvarchar(400) NULL,
-    [LibraryIconId] int NOT NULL DEFAULT 0,
+    [LibraryIconId] int NULL,
     [liHdSectionParentHdSectionId] int NULL,
-    [MailServerConnectionTypeId] int NOT NULL DEFAULT 0,
+    [MailServerConnectionTypeId] int NULL,
     [mHdSectionDesc] nvarchar(max) NULL,
     [nHdSectionOrder] float NULL,
     [nHdSectionUserReopenDays] float NULL,
@@ -754,12 +754,12 @@ CREATE TABLE [dbo].[tHdSection] (
     [sHdSectionShort] nvarchar(400) NULL,
     [sHdSectionUserShowFields] nvarchar(400) NULL,
     [ShowInServiceCatalog] bit NOT NULL DEFAULT 0,
-    [SlaRightsSectionId] int NOT NULL DEFAULT 0,
+    [SlaRightsSectionId] int NULL,
     [TargetHdSectionId] int NULL,
     [TicketNameTemplate] nvarchar(max) NULL,
-    [TicketTypeId] int NOT NULL DEFAULT 0,
+    [TicketTypeId] int NULL,
     [TileColor] int NULL,
-    [TileType] int NOT NULL DEFAULT 0,
+    [TileType] int NULL DEFAULT 0,
     [UseDescriptionFieldName] bit NOT NULL DEFAULT 0,
     [UseFeedback] bit NOT NULL DEFAULT 0,
     [UserManagerCanReadTickets] bit NOT NULL DEFAULT 0,
@@ -855,25 +855,25 @@ CREATE TABLE [dbo].[tHdTicket] (
     [FirstReactionTriggeredByActId] int NULL,
     [FullTextSearch] nvarchar(400) NULL,
     [iHdTicketSolverOrder] int NULL,
-    [Impact] int NOT NULL DEFAULT 0,
+    [Impact] int NULL DEFAULT 0,
     [InternalTarget] nvarchar(400) NULL,
     [InternalTargetDeadline] datetime NULL,
     [IsSample] bit NOT NULL DEFAULT 0,
     [Keywords] nvarchar(400) NULL,
     [LastActionDate] datetime NULL,
-    [liHdTicketHdSectionId] int NOT NULL DEFAULT 0,
+    [liHdTicketHdSectionId] int NULL,
     [liHdTicketResolvedPersonId] int NULL,
-    [liHdTicketSlaId] int NOT NULL DEFAULT 0,
+    [liHdTicketSlaId] int NULL,
     [liHdTicketSolverPersonId] int NULL,
     [liHdTicketStartingActId] int NULL,
-    [liHdTicketUserPersonId] int NOT NULL DEFAULT 0,
+    [liHdTicketUserPersonId] int NULL,
     [mHdTicketNotice] nvarchar(max) NULL,
     [mHdTicketUserContact] nvarchar(max) NULL,
     [NextActionDeadline] datetime NULL,
     [OriginalDeadline] datetime NULL,
     [Priority] int NULL,
     [RelatedAccountId] int NULL,
-    [RequestedForPersonId] int NOT NULL DEFAULT 0,
+    [RequestedForPersonId] int NULL,
     [sHdTicket] nvarchar(400) NULL,
     [sHdTicketDeviceCode] nvarchar(max) NULL,
     [sHdTicketGroup] nvarchar(400) NULL,
@@ -892,11 +892,11 @@ CREATE TABLE [dbo].[tHdTicket] (
     [SlaPausedHours] float NULL,
     [SolverGroupRoleId] int NULL,
     [SumOfAllOpeningHoursIntervalsToCurrentTarget] float NULL,
-    [TicketStateId] int NOT NULL DEFAULT 0,
+    [TicketStateId] int NULL,
     [TopTicketAlertId] int NULL,
     [TravelHours] float NULL,
     [TravelKm] float NULL,
-    [Urgency] int NOT NULL DEFAULT 0,
+    [Urgency] int NULL DEFAULT 0,
     [UserEmail2] nvarchar(400) NULL,
     [UserPhone2] nvarchar(400) NULL,
     [WaitedForUserHours] float NULL,
@@ -927,7 +927,7 @@ GO
 
 CREATE TABLE [dbo].[tHdTicketAltMessageTag] (
     [iHdTicketAltMessageTagId] int IDENTITY(1,1) NOT NULL,
-    [liHdTicketAltMessageTagHdTicketId] int NOT NULL DEFAULT 0,
+    [liHdTicketAltMessageTagHdTicketId] int NULL,
     [sHdTicketAltMessageTag] nvarchar(400) NULL,
     CONSTRAINT [PK_tHdTicketAltMessageTag] PRIMARY KEY ([iHdTicketAltMessageTagId])
 );

@@ -37,14 +37,14 @@ GO
 
 CREATE TABLE [dbo].[AutomaticMonitorCreationException] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [ClassId] int NOT NULL DEFAULT 0,
+    [ClassId] int NULL,
     CONSTRAINT [PK_AutomaticMonitorCreationException] PRIMARY KEY ([Id])
 );
 GO
 
 CREATE TABLE [dbo].[AutomaticMonitorCreationScope] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [ParentNodeId] int NOT NULL DEFAULT 0,
+    [ParentNodeId] int NULL,
     CONSTRAINT [PK_AutomaticMonitorCreationScope] PRIMARY KEY ([Id])
 );
 GO
@@ -666,7 +666,7 @@ GO
 CREATE TABLE [dbo].[tNodeProduct] (
     [liNodeId] int NOT NULL,
     [liProductId] int NULL,
-    [liSwPresenceId] int NOT NULL DEFAULT 0,
+    [liSwPresenceId] int NULL,
     CONSTRAINT [PK_tNodeProduct] PRIMARY KEY ([liNodeId])
 );
 GO
@@ -711,14 +711,14 @@ CREATE TABLE [dbo].[tSwProfileProduct] (
     [liProductId] int NOT NULL,
     [liSwProfileId] int NOT NULL,
     [liMemberSwProfileId] int NULL,
-    [liSwPresenceId] int NOT NULL DEFAULT 0,
+    [liSwPresenceId] int NULL,
     CONSTRAINT [PK_tSwProfileProduct] PRIMARY KEY ([liProductId], [liSwProfileId])
 );
 GO
 
 CREATE TABLE [dbo].[tSwProfileSwProfile] (
     [liSwProfileId] int NOT NULL,
-    [liMemberSwProfileId] int NOT NULL DEFAULT 0,
+    [liMemberSwProfileId] int NULL,
     CONSTRAINT [PK_tSwProfileSwProfile] PRIMARY KEY ([liSwProfileId])
 );
 GO
@@ -825,7 +825,7 @@ GO
 CREATE TABLE [dbo].[tblDocument] (
     [id] int IDENTITY(1,1) NOT NULL,
     [CreatedDate] datetime NOT NULL DEFAULT GETUTCDATE(),
-    [DocumentFolderId] int NOT NULL DEFAULT 0,
+    [DocumentFolderId] int NULL,
     [dteRemoved] datetime NULL,
     [GiverFlags] int NULL,
     [HtmlText] nvarchar(max) NULL,
@@ -833,7 +833,7 @@ CREATE TABLE [dbo].[tblDocument] (
     [IssuedDate] datetime NULL,
     [liCreatedPersonId] int NULL,
     [lintDestNodeId] int NULL,
-    [lintDocumentKindId] int NOT NULL DEFAULT 0,
+    [lintDocumentKindId] int NULL,
     [lintResellerCompanyId] int NULL,
     [lintSrcNodeId] int NULL,
     [liRemovedPersonId] int NULL,
@@ -844,7 +844,7 @@ CREATE TABLE [dbo].[tblDocument] (
     [SignedBy] nvarchar(400) NULL,
     [SignPersonId] int NULL,
     [SummaryProtocol] bit NOT NULL DEFAULT 0,
-    [TransferConfirmTypeId] int NOT NULL DEFAULT 0,
+    [TransferConfirmTypeId] int NULL,
     [txtIdNumber2] nvarchar(max) NULL,
     [txtMemo] nvarchar(max) NULL,
     CONSTRAINT [PK_tblDocument] PRIMARY KEY ([id])
@@ -1035,7 +1035,7 @@ CREATE TABLE [dbo].[tblKind] (
     [intFlags] int NULL,
     [intKindCode] int NULL,
     [intOrder] int NULL,
-    [KindDataTypeId] int NOT NULL DEFAULT 0,
+    [KindDataTypeId] int NULL,
     [lintValueKindId] int NULL,
     [Precision] int NULL,
     [RequiredForAllClasses] bit NOT NULL DEFAULT 0,
@@ -1368,7 +1368,7 @@ GO
 
 CREATE TABLE [dbo].[tblTransferConfirmationAlertRule] (
     [Active] bit NOT NULL DEFAULT 0,
-    [AfterDays] int NOT NULL DEFAULT 0,
+    [AfterDays] int NULL DEFAULT 0,
     [Team] int NULL,
     [RepeatUntilAccepted] bit NULL,
     [RepeatAfterDays] int NULL,

@@ -25,9 +25,9 @@ GO
 CREATE TABLE [dbo].[ArticleLoc] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [Annotation] nvarchar(400) NULL,
-    [ArticleId] int NOT NULL DEFAULT 0,
+    [ArticleId] int NULL,
     [HtmlText] nvarchar(max) NULL,
-    [LocaleId] int NOT NULL DEFAULT 0,
+    [LocaleId] int NULL,
     [Name] nvarchar(400) NULL,
     [Text] nvarchar(max) NULL,
     CONSTRAINT [PK_ArticleLoc] PRIMARY KEY ([Id])

@@ -10,12 +10,12 @@ GO
 
 CREATE TABLE [dbo].[CalendarEvent] (
     [Id] bigint IDENTITY(1,1) NOT NULL,
-    [CalendarId] int NOT NULL DEFAULT 0,
+    [CalendarId] int NULL,
     [End] datetime NOT NULL DEFAULT GETUTCDATE(),
     [GraphEventId] nvarchar(400) NULL,
     [GraphSeriesMasterId] nvarchar(400) NULL,
     [IsAllDay] bit NOT NULL DEFAULT 0,
-    [ShowAsId] tinyint NOT NULL DEFAULT 0,
+    [ShowAsId] tinyint NULL,
     [Start] datetime NOT NULL DEFAULT GETUTCDATE(),
     CONSTRAINT [PK_CalendarEvent] PRIMARY KEY ([Id])
 );
@@ -158,8 +158,8 @@ CREATE TABLE [dbo].[MimerexServiceSettings] (
     [AutoLoadDeleteOnSucc] bit NOT NULL DEFAULT 0,
     [AutoLoadFolder] nvarchar(400) NULL,
     [AutoLoadStorageConString] nvarchar(400) NULL,
-    [DetAfterErrorMinutes] int NOT NULL DEFAULT 0,
-    [DetAfterPcOffMinutes] int NOT NULL DEFAULT 0,
+    [DetAfterErrorMinutes] int NULL DEFAULT 0,
+    [DetAfterPcOffMinutes] int NULL DEFAULT 0,
     [SchedEvalActive] bit NOT NULL DEFAULT 0,
     [SchedEvalDayExc] int NULL,
     [SchedEvalTimeFrom] float NULL,
@@ -309,7 +309,7 @@ GO
 CREATE TABLE [dbo].[TeamsSchedule] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [LastUpdate] datetime NOT NULL DEFAULT GETUTCDATE(),
-    [PersonId] int NOT NULL DEFAULT 0,
+    [PersonId] int NULL,
     CONSTRAINT [PK_TeamsSchedule] PRIMARY KEY ([Id])
 );
 GO
@@ -319,7 +319,7 @@ CREATE TABLE [dbo].[TeamsShift] (
     [End] datetime NOT NULL DEFAULT GETUTCDATE(),
     [GraphShiftId] nvarchar(400) NULL,
     [Start] datetime NOT NULL DEFAULT GETUTCDATE(),
-    [TeamsScheduleId] int NOT NULL DEFAULT 0,
+    [TeamsScheduleId] int NULL,
     CONSTRAINT [PK_TeamsShift] PRIMARY KEY ([Id])
 );
 GO
@@ -329,8 +329,8 @@ CREATE TABLE [dbo].[TenantDiagnosticsLog] (
     [Application] nvarchar(400) NULL,
     [Callsite] nvarchar(400) NULL,
     [Exception] nvarchar(400) NULL,
-    [id] int NOT NULL DEFAULT 0,
-    [LogLevelId] int NOT NULL DEFAULT 0,
+    [id] int NULL DEFAULT 0,
+    [LogLevelId] int NULL,
     [Message] nvarchar(max) NULL,
     [Parameters] nvarchar(400) NULL,
     CONSTRAINT [PK_TenantDiagnosticsLog] PRIMARY KEY ([LoggedDate])

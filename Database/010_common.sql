@@ -176,7 +176,7 @@ CREATE TABLE [dbo].[PeriodicAlert] (
 GO
 
 CREATE TABLE [dbo].[PeriodicAlertPeriod] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_PeriodicAlertPeriod] PRIMARY KEY ([id])
 );

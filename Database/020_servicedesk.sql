@@ -666,7 +666,7 @@ CREATE TABLE [dbo].[tActHd] (
 GO
 
 CREATE TABLE [dbo].[tActKind] (
-    [iActKindId] int IDENTITY(1,1) NOT NULL,
+    [iActKindId] int NOT NULL,
     [sActKind] nvarchar(400) NULL,
     CONSTRAINT [PK_tActKind] PRIMARY KEY ([iActKindId])
 );

@@ -76,7 +76,7 @@ CREATE TABLE [dbo].[DetRegUninstall] (
 GO
 
 CREATE TABLE [dbo].[DetectMethod] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
     [BehaviorId] int NULL,
     CONSTRAINT [PK_DetectMethod] PRIMARY KEY ([id])
@@ -100,7 +100,7 @@ CREATE TABLE [dbo].[DetectProfile] (
 GO
 
 CREATE TABLE [dbo].[KindDataType] (
-    [KindDataTypeId] int IDENTITY(1,1) NOT NULL,
+    [KindDataTypeId] int NOT NULL,
     [DataTypeName] nvarchar(400) NULL,
     CONSTRAINT [PK_KindDataType] PRIMARY KEY ([KindDataTypeId])
 );
@@ -194,7 +194,7 @@ CREATE TABLE [dbo].[LicHistItemAssign] (
 GO
 
 CREATE TABLE [dbo].[LicHistLogKind] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [MsgTemplate] nvarchar(max) NULL,
     CONSTRAINT [PK_LicHistLogKind] PRIMARY KEY ([id])
 );
@@ -212,7 +212,7 @@ CREATE TABLE [dbo].[LicHistRelation] (
 GO
 
 CREATE TABLE [dbo].[LicHistRelationType] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [RelationName] nvarchar(400) NULL,
     [RelationTypeId] int NULL,
     [Name] nvarchar(400) NULL,
@@ -352,7 +352,7 @@ CREATE TABLE [dbo].[NodeDocument] (
 GO
 
 CREATE TABLE [dbo].[NodeHealthStatus] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Description] nvarchar(max) NULL,
     CONSTRAINT [PK_NodeHealthStatus] PRIMARY KEY ([id])
 );
@@ -439,7 +439,7 @@ CREATE TABLE [dbo].[NodeRelationType] (
 GO
 
 CREATE TABLE [dbo].[NodeRelationTypeBehavior] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     CONSTRAINT [PK_NodeRelationTypeBehavior] PRIMARY KEY ([id])
 );
 GO
@@ -575,7 +575,7 @@ CREATE TABLE [dbo].[SamAlertRule] (
 GO
 
 CREATE TABLE [dbo].[SamType] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_SamType] PRIMARY KEY ([id])
 );
@@ -611,7 +611,7 @@ CREATE TABLE [dbo].[SnmpDeviceTypeMap] (
 GO
 
 CREATE TABLE [dbo].[SwItemKind] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Kind] nvarchar(400) NULL,
     [sInstalledPerson] nvarchar(400) NULL,
     [sLicenseStatus] nvarchar(400) NULL,
@@ -657,7 +657,7 @@ CREATE TABLE [dbo].[TransferConfirmAlertRule] (
 GO
 
 CREATE TABLE [dbo].[TransferConfirmType] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_TransferConfirmType] PRIMARY KEY ([id])
 );
@@ -732,7 +732,7 @@ CREATE TABLE [dbo].[tblADMap] (
 GO
 
 CREATE TABLE [dbo].[tblClass] (
-    [intClassId] int IDENTITY(1,1) NOT NULL,
+    [intClassId] int NOT NULL,
     [bComputer] bit NOT NULL DEFAULT 0,
     [DefaultObjectTemplateNodeId] int NULL,
     [ObjectNameTemplate] nvarchar(max) NULL,

@@ -290,7 +290,7 @@ CREATE TABLE [dbo].[SccmConnection] (
 GO
 
 CREATE TABLE [dbo].[SccmConnectionKind] (
-    [id] int IDENTITY(1,1) NOT NULL,
+    [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
     CONSTRAINT [PK_SccmConnectionKind] PRIMARY KEY ([id])
 );

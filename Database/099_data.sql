@@ -78,3 +78,20 @@ GO
 -- The default scan profile.
 INSERT dbo.DetectProfile (DefaultProfile, ProfileName, DetectHw, DetectSw, IsHwAndSwSettingsCommon) VALUES (1, N'Default', 1, 1, 1);
 GO
+
+-- Lookup rows whose ids the code's enums name.
+-- MailServerConnectionType.MailServerConnectionTypeId
+INSERT dbo.MailServerConnectionType (Id, Name) VALUES
+    (1, N'None'), (2, N'MicrosoftGraphApi'), (3, N'ExchangeServerBasic'), (4, N'Imap'), (5, N'ExchangeOnlineOauth');
+-- GraphSubscriptionStatus.GraphSubscriptionStatusId
+INSERT dbo.GraphSubscriptionStatus (Id, Name) VALUES
+    (1, N'Active'), (2, N'NewlyActivated'), (3, N'ServiceConfigurationChanged'), (4, N'ReauthorizationRequired'), (5, N'SubscriptionRemoved'), (6, N'Missed'), (7, N'Expired');
+-- IdSeqType.IdSeqTypeId
+INSERT dbo.IdSeqType (id, IdSeqType, Name) VALUES (1, N'System', N'System'), (2, N'Properties', N'Properties'), (3, N'HandoverProtocols', N'HandoverProtocols');
+-- 004's ActKind
+INSERT dbo.tActKind (iActKindId, sActKind) VALUES
+    (1, N'Email'), (2, N'Telephone'), (3, N'Meeting'), (4, N'Letter'), (5, N'VoiceMessage'), (6, N'WrittenWord'),
+    (7, N'Form'), (8, N'Note'), (9, N'Process'), (10, N'Others'), (11, N'Notification');
+-- ObjectsPrintModel.TransferConfirmType
+INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen');
+GO

@@ -945,7 +945,7 @@ BEGIN
         UNION ALL
         SELECT a.lintNodeId, p.intNodeId, p.lintParentId, a.lvl + 1
         FROM anc a JOIN dbo.tblNode p ON p.intNodeId = a.nextId
-        WHERE a.lvl < 100
+        WHERE a.lvl < 90
     )
     INSERT dbo.tblNodeParent (lintNodeId, lintParentNodeId)
     SELECT DISTINCT lintNodeId, lintParentNodeId FROM anc;
@@ -965,7 +965,7 @@ BEGIN
         SELECT c.intNodeId, CAST(CASE WHEN p.txtPath = N'' THEN par.txtName ELSE p.txtPath + N'\' + par.txtName END AS nvarchar(max)), p.lvl + 1
         FROM p JOIN dbo.tblNode par ON par.intNodeId = p.intNodeId
         JOIN dbo.tblNode c ON c.lintParentId = par.intNodeId
-        WHERE p.lvl < 100
+        WHERE p.lvl < 90
     )
     UPDATE n SET txtPath = p.txtPath, PathLen = LEN(p.txtPath)
     FROM dbo.tblNode n JOIN p ON p.intNodeId = n.intNodeId

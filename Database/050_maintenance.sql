@@ -122,9 +122,9 @@ GO
 
 CREATE TABLE [dbo].[MailMessage] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [From] nvarchar(400) NULL,
-    [To] nvarchar(400) NULL,
-    [Subject] nvarchar(400) NULL,
+    [From] nvarchar(max) NULL,
+    [To] nvarchar(max) NULL,
+    [Subject] nvarchar(max) NULL,
     [BodyHtml] nvarchar(max) NULL,
     [DefaultCharset] nvarchar(400) NULL,
     [BodyText] nvarchar(max) NULL,

@@ -50,6 +50,16 @@ CREATE TABLE [dbo].[AzureAdTenant] (
     [Name] nvarchar(400) NULL,
     [ScimSecretTokenHash] nvarchar(max) NULL,
     [ScimSecretTokenHashLastGenerated] datetime NULL,
+    [AutomaticReplies] bit NOT NULL DEFAULT 0,
+    [Calendar] bit NOT NULL DEFAULT 0,
+    [ImportUserObjects] bit NOT NULL DEFAULT 0,
+    [Intune] bit NOT NULL DEFAULT 0,
+    [KnowledgeBaseSharepointIndex] bit NOT NULL DEFAULT 0,
+    [M365Licenses] bit NOT NULL DEFAULT 0,
+    [Shifts] bit NOT NULL DEFAULT 0,
+    [UseOrganizationStructure] bit NOT NULL DEFAULT 0,
+    [UserPortraits] bit NOT NULL DEFAULT 0,
+    [UserPresence] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_AzureAdTenant] PRIMARY KEY ([id])
 );
 GO
@@ -241,14 +251,14 @@ CREATE TABLE [dbo].[PrintReportTemplate] (
     [AssetCodeTypeId] int NULL,
     [Description] nvarchar(max) NULL,
     [BarcodeSourcePropKindId] int NULL,
-    [HeightMm] nvarchar(400) NULL,
-    [MarginBottomMm] nvarchar(400) NULL,
-    [MarginLeftMm] nvarchar(400) NULL,
-    [MarginRightMm] nvarchar(400) NULL,
-    [MarginTopMm] nvarchar(400) NULL,
+    [HeightMm] float NULL,
+    [MarginBottomMm] float NULL,
+    [MarginLeftMm] float NULL,
+    [MarginRightMm] float NULL,
+    [MarginTopMm] float NULL,
     [PageOrientation] bit NOT NULL DEFAULT 0,
     [ShowPageNumbers] bit NOT NULL DEFAULT 0,
-    [WidthMm] nvarchar(400) NULL,
+    [WidthMm] float NULL,
     CONSTRAINT [PK_PrintReportTemplate] PRIMARY KEY ([id])
 );
 GO
@@ -264,6 +274,7 @@ CREATE TABLE [dbo].[SharedView] (
     [id] int IDENTITY(1,1) NOT NULL,
     [Removed] datetime NULL,
     [OwnerPersonId] int NULL,
+    [GridName] nvarchar(400) NULL,
     CONSTRAINT [PK_SharedView] PRIMARY KEY ([id])
 );
 GO

@@ -59,7 +59,9 @@ CREATE TABLE [dbo].[HdSectionLoc] (
     [HdSectionShort] nvarchar(400) NULL,
     [HdSectionDesc] nvarchar(max) NULL,
     [DescriptionHtml] nvarchar(max) NULL,
-    [HdSectionKeywords] nvarchar(max) NULL
+    [HdSectionKeywords] nvarchar(max) NULL,
+    [DescriptionFieldName] nvarchar(400) NULL,
+    [ObjectsFieldName] nvarchar(400) NULL
 );
 GO
 
@@ -653,7 +655,7 @@ CREATE TABLE [dbo].[tAct] (
     [sActFromOffice] nvarchar(400) NULL,
     [sActFromPhone] nvarchar(400) NULL,
     [sActFromWorkPosition] nvarchar(400) NULL,
-    [WaitForUser] nvarchar(400) NULL,
+    [WaitForUser] bit NOT NULL DEFAULT 0,
     [ActLocaleId] int NULL,
     CONSTRAINT [PK_tAct] PRIMARY KEY ([iActId])
 );

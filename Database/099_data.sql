@@ -95,3 +95,17 @@ INSERT dbo.tActKind (iActKindId, sActKind) VALUES
 -- ObjectsPrintModel.TransferConfirmType
 INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen');
 GO
+
+-- The calendar of days the ticket planner picks dates from (2000-01-01 to 2099-12-31).
+INSERT dbo.tDay (dDay)
+SELECT DATEADD(DAY, d.n, CAST('20000101' AS datetime))
+FROM (
+    SELECT a.v + 10 * b.v + 100 * c.v + 1000 * e.v + 10000 * f.v AS n
+    FROM (VALUES (0),(1),(2),(3),(4),(5),(6),(7),(8),(9)) a(v)
+    CROSS JOIN (VALUES (0),(1),(2),(3),(4),(5),(6),(7),(8),(9)) b(v)
+    CROSS JOIN (VALUES (0),(1),(2),(3),(4),(5),(6),(7),(8),(9)) c(v)
+    CROSS JOIN (VALUES (0),(1),(2),(3),(4),(5),(6),(7),(8),(9)) e(v)
+    CROSS JOIN (VALUES (0),(1),(2),(3),(4)) f(v)
+) d
+WHERE d.n < DATEDIFF(DAY, CAST('20000101' AS datetime), CAST('21000101' AS datetime));
+GO

@@ -85,7 +85,7 @@ CREATE TABLE [dbo].[DataQuery] (
     [Name] nvarchar(400) NULL,
     [SqlQuery] nvarchar(max) NULL,
     [ErrorMessage] nvarchar(max) NULL,
-    [Description] nvarchar(400) NULL,
+    [Description] nvarchar(max) NULL,
     [Hidden] bit NOT NULL DEFAULT 0,
     [ShowItemsInTotal] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_DataQuery] PRIMARY KEY ([id])
@@ -651,9 +651,9 @@ CREATE TABLE [dbo].[tPerson] (
     [intPersonId] int NULL,
     [IsFromAad] bit NOT NULL DEFAULT 0,
     [LoginUpnOrSan] nvarchar(400) NULL,
-    [mPersonNotes] nvarchar(400) NULL,
+    [mPersonNotes] nvarchar(max) NULL,
     [PersonEmail] nvarchar(400) NULL,
-    [RefreshToken] nvarchar(400) NULL,
+    [RefreshToken] nvarchar(max) NULL,
     [TeamsConversationId] nvarchar(400) NULL,
     [TimeZoneWithFallback] nvarchar(400) NULL,
     CONSTRAINT [PK_tPerson] PRIMARY KEY ([iPersonId])

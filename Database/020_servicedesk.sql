@@ -171,8 +171,8 @@ CREATE TABLE [dbo].[RelatedTicketRule] (
     [RequesterColumnId] int NULL,
     [RequesterPersonId] int NULL,
     [SourceTicketTemplateId] int NULL,
-    [TicketDescriptionTemplate] nvarchar(400) NULL,
-    [TicketNameTemplate] nvarchar(400) NULL,
+    [TicketDescriptionTemplate] nvarchar(max) NULL,
+    [TicketNameTemplate] nvarchar(max) NULL,
     CONSTRAINT [PK_RelatedTicketRule] PRIMARY KEY ([id])
 );
 GO
@@ -648,7 +648,7 @@ CREATE TABLE [dbo].[tAct] (
     [sRecordCreatedByMachine] nvarchar(400) NULL,
     [liActHdTicketApprovalItemId] int NULL,
     [RelationId] int NULL,
-    [mActFromContact] nvarchar(400) NULL,
+    [mActFromContact] nvarchar(max) NULL,
     [sActFromCompany] nvarchar(400) NULL,
     [sActFromDepartment] nvarchar(400) NULL,
     [sActFromMobile] nvarchar(400) NULL,
@@ -911,7 +911,7 @@ CREATE TABLE [dbo].[tHdTicket] (
     [liHdTicketRoomId] int NULL,
     [LanguageId] int NULL,
     [Order] int NULL,
-    [FirstActText] nvarchar(400) NULL,
+    [FirstActText] nvarchar(max) NULL,
     [liHdTicketHdCsNodeId] int NULL,
     [SectionName] nvarchar(400) NULL,
     [sHdTicketRef] nvarchar(400) NULL,

@@ -139,13 +139,13 @@ CREATE TABLE [dbo].[KindRight] (
     [RoleType] nvarchar(400) NULL,
     [RuleActionLog] nvarchar(400) NULL,
     [RuleApplyFrom] nvarchar(400) NULL,
-    [RuleDescription] nvarchar(400) NULL,
+    [RuleDescription] nvarchar(max) NULL,
     [RuleId] int NULL,
     [SelectOnly] bit NOT NULL DEFAULT 0,
-    [SortText] nvarchar(400) NULL,
+    [SortText] nvarchar(max) NULL,
     [SystemCodeIdentifier] nvarchar(400) NULL,
     [TextTypeSearchOperatorId] int NULL,
-    [txtRoleName] nvarchar(400) NULL,
+    [txtRoleName] nvarchar(max) NULL,
     [TypeSearchCountChars] nvarchar(400) NULL,
     [ValueKindIdMimerexWorkGroup] nvarchar(400) NULL,
     [ValueList] nvarchar(400) NULL,
@@ -431,7 +431,7 @@ CREATE TABLE [dbo].[NodeRelationType] (
     [NodeRelationTypeSensor] nvarchar(400) NULL,
     [ValidForClasses] nvarchar(400) NULL,
     [Validon] datetime NULL,
-    [ValidOnAlertMessage] nvarchar(400) NULL,
+    [ValidOnAlertMessage] nvarchar(max) NULL,
     [Version] int NULL,
     [Cyclic] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_NodeRelationType] PRIMARY KEY ([id])
@@ -914,12 +914,12 @@ CREATE TABLE [dbo].[tblFileImage] (
     [lintUseTypeId] int NULL,
     [MD5] nvarchar(400) NULL,
     [NidParentProduct] nvarchar(400) NULL,
-    [txtDeviceName] nvarchar(400) NULL,
-    [txtHostName] nvarchar(400) NULL,
-    [txtLastUser] nvarchar(400) NULL,
-    [txtNodeStatus] nvarchar(400) NULL,
-    [txtPath] nvarchar(400) NULL,
-    [txtSource] nvarchar(400) NULL,
+    [txtDeviceName] nvarchar(max) NULL,
+    [txtHostName] nvarchar(max) NULL,
+    [txtLastUser] nvarchar(max) NULL,
+    [txtNodeStatus] nvarchar(max) NULL,
+    [txtPath] nvarchar(max) NULL,
+    [txtSource] nvarchar(max) NULL,
     CONSTRAINT [PK_tblFileImage] PRIMARY KEY ([intFileImageId])
 );
 GO
@@ -1092,8 +1092,8 @@ CREATE TABLE [dbo].[tblLicHist] (
     [Organization] nvarchar(400) NULL,
     [OrganizationGroupId] int NULL,
     [tblLicHistItems] nvarchar(400) NULL,
-    [txtKey] nvarchar(400) NULL,
-    [txtUserName] nvarchar(400) NULL,
+    [txtKey] nvarchar(max) NULL,
+    [txtUserName] nvarchar(max) NULL,
     CONSTRAINT [PK_tblLicHist] PRIMARY KEY ([intLicHistId])
 );
 GO
@@ -1258,14 +1258,14 @@ CREATE TABLE [dbo].[tblProduct] (
     [tPriceTypeId] int NULL,
     [tProducerCompanyId] int NULL,
     [TransferId] int NULL,
-    [txtAreaOfActivity] nvarchar(400) NULL,
-    [txtDtEol] nvarchar(400) NULL,
-    [txtDtMain] nvarchar(400) NULL,
-    [txtEan] nvarchar(400) NULL,
-    [txtKnowledgeBase] nvarchar(400) NULL,
-    [txtPhoto] nvarchar(400) NULL,
-    [txtProductCategory] nvarchar(400) NULL,
-    [txtProductType] nvarchar(400) NULL,
+    [txtAreaOfActivity] nvarchar(max) NULL,
+    [txtDtEol] nvarchar(max) NULL,
+    [txtDtMain] nvarchar(max) NULL,
+    [txtEan] nvarchar(max) NULL,
+    [txtKnowledgeBase] nvarchar(max) NULL,
+    [txtPhoto] nvarchar(max) NULL,
+    [txtProductCategory] nvarchar(max) NULL,
+    [txtProductType] nvarchar(max) NULL,
     CONSTRAINT [PK_tblProduct] PRIMARY KEY ([intProductId])
 );
 GO
@@ -1316,11 +1316,11 @@ CREATE TABLE [dbo].[tblRegImage] (
     [lintUseTypeId] int NULL,
     [NidParentProduct] nvarchar(400) NULL,
     [nOccurance] float NULL,
-    [txtDeviceName] nvarchar(400) NULL,
-    [txtHostName] nvarchar(400) NULL,
-    [txtLastUser] nvarchar(400) NULL,
-    [txtNodeStatus] nvarchar(400) NULL,
-    [txtSource] nvarchar(400) NULL,
+    [txtDeviceName] nvarchar(max) NULL,
+    [txtHostName] nvarchar(max) NULL,
+    [txtLastUser] nvarchar(max) NULL,
+    [txtNodeStatus] nvarchar(max) NULL,
+    [txtSource] nvarchar(max) NULL,
     CONSTRAINT [PK_tblRegImage] PRIMARY KEY ([intRegImageId])
 );
 GO

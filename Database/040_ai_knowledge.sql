@@ -105,7 +105,7 @@ CREATE TABLE [dbo].[News] (
     [NewsId] int NULL,
     [ProviderId] int NULL,
     [IsAutomaticallyTranslated] bit NOT NULL DEFAULT 0,
-    [Text] nvarchar(400) NULL,
+    [Text] nvarchar(max) NULL,
     CONSTRAINT [PK_News] PRIMARY KEY ([id])
 );
 GO
@@ -132,7 +132,7 @@ CREATE TABLE [dbo].[NewsLoc] (
     [LocaleId] int NULL,
     [HtmlText] nvarchar(max) NULL,
     [sPerson] nvarchar(400) NULL,
-    [Text] nvarchar(400) NULL
+    [Text] nvarchar(max) NULL
 );
 GO
 

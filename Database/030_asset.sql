@@ -339,6 +339,8 @@ CREATE TABLE [dbo].[NodeCust] (
     [Main] bit NOT NULL DEFAULT 0,
     [OperatingSystem] nvarchar(400) NULL,
     [PropName] nvarchar(400) NULL,
+    [DefaultIncidentService] int NULL,
+    [DefaultIncidentSla] int NULL,
     CONSTRAINT [PK_NodeCust] PRIMARY KEY ([NodeId])
 );
 GO
@@ -1161,6 +1163,7 @@ CREATE TABLE [dbo].[tblNode] (
     [bComputer] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
     [CsNodeId] int NULL,
+    [NotNullParentId] AS ISNULL([lintParentId], 0),
     CONSTRAINT [PK_tblNode] PRIMARY KEY ([intNodeId])
 );
 GO

@@ -475,7 +475,7 @@ BEGIN
     JOIN dbo.vSlaAccess sa ON sa.liSlaAccessHdSectionId = s.iHdSectionId AND sa.liSlaAccessPersonId = @requester
     WHERE s.dHdSectionRemoved IS NULL AND s.bHdSectionFolder = 0
       AND (ISNULL(@filter, N'') = N'' OR s.sHdSection LIKE N'%' + @filter + N'%' OR s.sHdSectionShort LIKE N'%' + @filter + N'%')
-    ORDER BY s.sHdSection;
+    ORDER BY Name;
 END;
 GO
 

@@ -37,6 +37,7 @@ namespace Rebex.Net
     {
         public GraphFolderId Id { get; set; }
         public string Name { get; set; }
+        public int ChildFolderCount { get; set; }
     }
 
     public class GraphMessageInfo

@@ -7,6 +7,7 @@ using System.Linq;
 using MailKit;
 using MailKit.Search;
 using Rebex.Mail;
+using Rebex.Mime;
 using Rebex.Mime.Headers;
 
 namespace Rebex.Net

@@ -18,6 +18,7 @@ namespace Rebex.Mail
         protected byte[] Data = Array.Empty<byte>();
 
         public ContentType ContentType { get; set; } = new("application/octet-stream");
+        public string MediaType => ContentType?.MediaType;
         public string ContentId { get; set; }
         public string FileName { get; set; }
         public MimeOptions Options { get; set; }

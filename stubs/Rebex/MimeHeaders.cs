@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Rebex.Mime;
 
 namespace Rebex.Mime.Headers
 {
@@ -100,6 +101,7 @@ namespace Rebex.Mime.Headers
         public int Count => items.Count;
         public bool IsReadOnly => false;
         public void Add(MailAddress item) => items.Add(item);
+        public void AddRange(IEnumerable<MailAddress> addresses) => items.AddRange(addresses);
         public void Clear() => items.Clear();
         public bool Contains(MailAddress item) => items.Contains(item);
         public void CopyTo(MailAddress[] array, int arrayIndex) => items.CopyTo(array, arrayIndex);
@@ -140,6 +142,11 @@ namespace Rebex.Mime.Headers
         public string Id { get; }
 
         public override string ToString() => string.IsNullOrEmpty(Id) ? "" : "<" + Id + ">";
+
+        public static implicit operator MessageId(string id) => id == null ? null : new MessageId(id);
+
+        /// <summary>The id without angle brackets (as a Content-ID is written).</summary>
+        public static implicit operator string(MessageId id) => id?.Id;
     }
 
     public class MessageIdCollection : List<MessageId>
@@ -195,7 +202,10 @@ namespace Rebex.Mime.Headers
         public override string ToString()
             => MediaType + string.Concat(Parameters.Select(p => "; " + p.Key + "=\"" + p.Value + "\""));
     }
+}
 
+namespace Rebex.Mime
+{
     /// <summary>One header of a message: its name, its value and its raw text.</summary>
     public class MimeHeader
     {
@@ -244,6 +254,10 @@ namespace Rebex.Mime.Headers
 
         public void Remove(string name) => items.RemoveAll(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase));
         public bool Contains(string name) => this[name] != null;
+
+        /// <summary>Every header of this name, in order.</summary>
+        public MimeHeader[] GetAllHeaders(string name)
+            => items.Where(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
         public void Clear() => items.Clear();
         public IEnumerator<MimeHeader> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
@@ -259,10 +273,7 @@ namespace Rebex.Mime.Headers
             return collection;
         }
     }
-}
 
-namespace Rebex.Mime
-{
     /// <summary>Thrown when a message or address cannot be read.</summary>
     public class MimeException : Exception
     {

@@ -2,6 +2,7 @@
 // a whole MIME message as read from a server (Imap.GetMimeMessage), held as a MimeKit message.
 using System.IO;
 using System.Linq;
+using Rebex.Mime;
 using Rebex.Mime.Headers;
 
 namespace Rebex.Mime

@@ -1,10 +1,11 @@
 // A stand-in for the HiQPdf.Next HTML-to-PDF converter, written for this project. It renders no
 // layout: it takes the HTML's text (block elements and <br> start new lines, table cells are
-// separated by spaces) and writes it as lines of Helvetica on pages of the set size, orientation and
+// separated by spaces) and writes it as lines of text on pages of the set size, orientation and
 // margins, with the footer's text at the bottom of every page, through PdfPig's document builder.
+// The font is DejaVu Sans where the system has it, else the standard Helvetica (ASCII only).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using HtmlAgilityPack;
@@ -87,6 +88,7 @@ namespace HiQPdf.Next
     {
         private const double FontSize = 10;
         private const double LineHeight = 13;
+        private const string SystemFont = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
 
         public PdfDocumentControl Document { get; } = new();
 
@@ -100,7 +102,24 @@ namespace HiQPdf.Next
             var m = doc.Margins ?? new PdfMargins(0);
 
             var builder = new PdfDocumentBuilder();
-            var font = builder.AddStandard14Font(Standard14Font.Helvetica);
+            var helvetica = builder.AddStandard14Font(Standard14Font.Helvetica);
+            var font = File.Exists(SystemFont) ? builder.AddTrueTypeFont(File.ReadAllBytes(SystemFont)) : helvetica;
+            void Write(PdfPageBuilder page, string line, double x, double y)
+            {
+                if (font != helvetica)
+                {
+                    try
+                    {
+                        page.AddText(line, FontSize, new PdfPoint(x, y), font);
+                        return;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // a character the font lacks: written in Helvetica below
+                    }
+                }
+                page.AddText(ToAscii(line), FontSize, new PdfPoint(x, y), helvetica);
+            }
 
             double usableWidth = Math.Max(FontSize * 4, width - m.Left - m.Right);
             // Helvetica averages about half an em per character.
@@ -120,20 +139,20 @@ namespace HiQPdf.Next
                 double y = height - m.Top - LineHeight;
                 foreach (var line in header)
                 {
-                    page.AddText(line, FontSize, new PdfPoint(m.Left, y), font);
+                    Write(page, line, m.Left, y);
                     y -= LineHeight;
                 }
                 y = top - LineHeight;
                 foreach (var line in lines.Skip(index).Take(perPage))
                 {
                     if (line.Length > 0)
-                        page.AddText(line, FontSize, new PdfPoint(m.Left, y), font);
+                        Write(page, line, m.Left, y);
                     y -= LineHeight;
                 }
                 y = m.Bottom + (footer.Count - 1) * LineHeight;
                 foreach (var line in footer)
                 {
-                    page.AddText(line, FontSize, new PdfPoint(m.Left, y), font);
+                    Write(page, line, m.Left, y);
                     y -= LineHeight;
                 }
                 index += perPage;
@@ -148,7 +167,7 @@ namespace HiQPdf.Next
             var result = new List<string>();
             foreach (var raw in lines)
             {
-                string line = ToWinAnsi(raw);
+                string line = raw.Replace("\t", "    ");
                 while (line.Length > maxChars)
                 {
                     int cut = line.LastIndexOf(' ', maxChars);
@@ -162,16 +181,16 @@ namespace HiQPdf.Next
             return result;
         }
 
-        // The standard Helvetica font has the Latin-1 characters only: accents outside it are
+        // The standard Helvetica font as PdfPig writes it has the ASCII characters only: accents are
         // dropped (č -> c) and anything else becomes '?'.
-        private static string ToWinAnsi(string text)
+        private static string ToAscii(string text)
         {
             var sb = new StringBuilder(text.Length);
             foreach (char c in text)
             {
                 if (c == '\t')
                     sb.Append("    ");
-                else if (c >= 0x20 && c <= 0x7E || c >= 0xA0 && c <= 0xFF)
+                else if (c >= 0x20 && c <= 0x7E)
                     sb.Append(c);
                 else if (c == '\u2013' || c == '\u2014')
                     sb.Append('-');
@@ -183,7 +202,7 @@ namespace HiQPdf.Next
                 {
                     string decomposed = c.ToString().Normalize(NormalizationForm.FormD);
                     char first = decomposed[0];
-                    sb.Append(first <= 0xFF && first >= 0x20 && CharUnicodeInfo.GetUnicodeCategory(first) != UnicodeCategory.NonSpacingMark ? first : '?');
+                    sb.Append(first >= 0x20 && first <= 0x7E ? first : c == '\u00A0' ? ' ' : '?');
                 }
             }
             return sb.ToString();

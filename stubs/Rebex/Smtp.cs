@@ -117,13 +117,13 @@ namespace Rebex.Net
         public void Send(MailMessage message)
         {
             var (mime, sender, recipients) = Prepare(message);
-            Wrap(() => client.Send(mime, sender, recipients));
+            Wrap(() => client.SendChecked(mime, sender, recipients));
         }
 
         public Task SendAsync(MailMessage message, object state = null)
         {
             var (mime, sender, recipients) = Prepare(message);
-            return WrapAsync(() => client.SendAsync(mime, sender, recipients));
+            return WrapAsync(() => client.SendCheckedAsync(mime, sender, recipients));
         }
 
         private static (MimeKit.MimeMessage, MimeKit.MailboxAddress, List<MimeKit.MailboxAddress>) Prepare(MailMessage message)
@@ -205,14 +205,14 @@ namespace Rebex.Net
                 expected = recipients;
             }
 
-            public new void Send(MimeKit.MimeMessage message, MimeKit.MailboxAddress sender, IEnumerable<MimeKit.MailboxAddress> recipients)
+            public void SendChecked(MimeKit.MimeMessage message, MimeKit.MailboxAddress sender, IEnumerable<MimeKit.MailboxAddress> recipients)
             {
                 var list = recipients.ToList();
                 Start(list.Count);
                 base.Send(message, sender, list);
             }
 
-            public new Task SendAsync(MimeKit.MimeMessage message, MimeKit.MailboxAddress sender, IEnumerable<MimeKit.MailboxAddress> recipients)
+            public Task SendCheckedAsync(MimeKit.MimeMessage message, MimeKit.MailboxAddress sender, IEnumerable<MimeKit.MailboxAddress> recipients)
             {
                 var list = recipients.ToList();
                 Start(list.Count);

@@ -1,0 +1,2 @@
+// The SCIM library's types (stubs/Scim) are named unqualified throughout this part.
+global using Microsoft.SCIM;

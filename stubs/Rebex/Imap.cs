@@ -79,13 +79,10 @@ namespace Rebex.Net
             return result;
         }
 
+        /// <summary>Messages with none of the flags (every message when no flag is given).</summary>
         public static ImapSearchParameter HasFlagsNoneOf(ImapMessageFlags flags)
-            => new(SearchQuery.NotFlags(ToMailKit(flags)));
+            => new(flags == ImapMessageFlags.None ? SearchQuery.All : SearchQuery.NotFlags(ToMailKit(flags)));
 
-        public static ImapSearchParameter HasFlagsAllOf(ImapMessageFlags flags)
-            => new(SearchQuery.HasFlags(ToMailKit(flags)));
-
-        public static ImapSearchParameter All => new(SearchQuery.All);
     }
 
     /// <summary>One part of a message as its structure lists it.</summary>

@@ -239,7 +239,17 @@ namespace Rebex.Mail
             Save(fs);
         }
 
-        public void Save(Stream output) => ToMimeKit().WriteTo(output);
+        /// <summary>Writes the message as MIME, lines ending in CRLF.</summary>
+        public void Save(Stream output) => ToMimeKit().WriteTo(Crlf, output);
+
+        internal static readonly MimeKit.FormatOptions Crlf = CreateCrlf();
+
+        private static MimeKit.FormatOptions CreateCrlf()
+        {
+            var options = MimeKit.FormatOptions.Default.Clone();
+            options.NewLineFormat = MimeKit.NewLineFormat.Dos;
+            return options;
+        }
 
         public void Save(Stream output, MailFormat format) => Save(output);
 

@@ -38,8 +38,8 @@ namespace Rebex.Mime
 
         public void Load(string path) => message = MimeKit.MimeMessage.Load(path);
 
-        public void Save(Stream output) => message.WriteTo(output);
+        public void Save(Stream output) => message.WriteTo(Rebex.Mail.MailMessage.Crlf, output);
 
-        public void Save(string path) => message.WriteTo(path);
+        public void Save(string path) => message.WriteTo(Rebex.Mail.MailMessage.Crlf, path);
     }
 }

@@ -1,4 +1,4 @@
-// A replacement for the Rebex mail libraries, written for this project: Rebex.Mail's MailMessage,
+// A replacement for the Rebex mail libraries, written for this project: Rebex.Mail's content types
 // Attachment, LinkedResource and AlternateView as the Mimerex code uses them. A message is read
 // (Load) and written (Save) as MIME through MimeKit; S/MIME signatures are checked through
 // MimeKit's S/MIME support.

@@ -1,0 +1,515 @@
+// Stand-in for SQL Server: rewrites parsed T-SQL fragments into SQLite's SQL.
+using System.Text;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+
+namespace SqlServerStandIn.Engine
+{
+	/// <summary>
+	/// Emits the tokens of a fragment, with the nodes SQLite reads differently (names, functions, TOP,
+	/// string concatenation, CAST/CONVERT, table hints) rewritten.
+	/// </summary>
+	public sealed class Rewriter
+	{
+		readonly Session S;
+		readonly IList<TSqlParserToken> Tokens;
+		readonly Dictionary<int, List<TSqlFragment>> Starts = new();
+
+		/// <summary>Result column type hints of the outermost query, by column name.</summary>
+		public readonly Dictionary<string, SqlType> Hints = new(StringComparer.OrdinalIgnoreCase);
+		public QuerySpecification TopQuery;
+		/// <summary>Pseudo tables (inserted/deleted) whose columns are emitted unqualified (RETURNING).</summary>
+		public HashSet<string> Pseudo;
+		/// <summary>Variables replaced by expressions (inline table-valued functions).</summary>
+		public Dictionary<string, string> VariableSubstitutes;
+		/// <summary>Column qualifier (alias) replacements, lower-case.</summary>
+		public Dictionary<string, string> QualifierMap;
+		/// <summary>Emit SET clause columns without qualifier.</summary>
+		int unnamed;
+
+		public Rewriter(Session session, TSqlFragment root)
+		{
+			S = session;
+			Tokens = root.ScriptTokenStream;
+			root.Accept(new Collector(this));
+		}
+
+		sealed class Collector : TSqlFragmentVisitor
+		{
+			readonly Rewriter R;
+			public Collector(Rewriter r) { R = r; }
+			public override void Visit(TSqlFragment node)
+			{
+				if (node.FirstTokenIndex < 0 || !IsSpecial(node)) return;
+				if (!R.Starts.TryGetValue(node.FirstTokenIndex, out var list)) R.Starts[node.FirstTokenIndex] = list = new List<TSqlFragment>();
+				list.Add(node);
+			}
+		}
+
+		static bool IsSpecial(TSqlFragment f) => f is Identifier || f is SchemaObjectName || f is NamedTableReference || f is VariableTableReference
+			|| f is FunctionCall || f is LeftFunctionCall || f is RightFunctionCall || f is CastCall || f is ConvertCall || f is TryCastCall || f is TryConvertCall
+			|| (f is BinaryExpression b && b.BinaryExpressionType == BinaryExpressionType.Add) || f is QuerySpecification || f is GlobalVariableExpression
+			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
+			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
+			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
+			|| f is IIfCall || f is BooleanNotExpression;
+
+		public string Emit(TSqlFragment f)
+		{
+			if (f == null || f.FirstTokenIndex < 0) return "";
+			if (IsSpecial(f)) return Special(f);
+			return EmitRange(f.FirstTokenIndex, f.LastTokenIndex, f);
+		}
+
+		string EmitDefault(TSqlFragment f) => EmitRange(f.FirstTokenIndex, f.LastTokenIndex, f);
+
+		public string EmitRange(int start, int end, TSqlFragment self)
+		{
+			var sb = new StringBuilder();
+			for (int i = start; i <= end; i++)
+			{
+				TSqlFragment best = null;
+				if (Starts.TryGetValue(i, out var list))
+				{
+					foreach (var f in list)
+					{
+						if (ReferenceEquals(f, self) || f.LastTokenIndex > end) continue;
+						if (best == null || f.LastTokenIndex > best.LastTokenIndex) best = f;
+					}
+				}
+				if (best != null)
+				{
+					sb.Append(' ').Append(Special(best)).Append(' ');
+					i = best.LastTokenIndex;
+					continue;
+				}
+				sb.Append(Token(Tokens[i]));
+			}
+			return sb.ToString();
+		}
+
+		string Token(TSqlParserToken t)
+		{
+			switch (t.TokenType)
+			{
+				case TSqlTokenType.WhiteSpace: case TSqlTokenType.SingleLineComment: case TSqlTokenType.MultilineComment: return " ";
+				case TSqlTokenType.Semicolon: return " ";
+				case TSqlTokenType.QuotedIdentifier: return Quote(Unquote(t.Text));
+				case TSqlTokenType.UnicodeStringLiteral: return t.Text.Substring(1);
+				case TSqlTokenType.HexLiteral: return "X'" + t.Text.Substring(2) + "'";
+				case TSqlTokenType.Variable: return Var(t.Text);
+				case TSqlTokenType.EndOfFile: return "";
+			}
+			return t.Text;
+		}
+
+		public static string Unquote(string s)
+		{
+			if (s.StartsWith("[") && s.EndsWith("]")) return s.Substring(1, s.Length - 2).Replace("]]", "]");
+			if (s.StartsWith("\"") && s.EndsWith("\"")) return s.Substring(1, s.Length - 2).Replace("\"\"", "\"");
+			return s;
+		}
+
+		public static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+
+		string Var(string name)
+		{
+			if (VariableSubstitutes != null && VariableSubstitutes.TryGetValue(name.ToLowerInvariant(), out var sub)) return "(" + sub + ")";
+			return name.ToLowerInvariant();
+		}
+
+		static string Lit(string s) => "'" + s.Replace("'", "''") + "'";
+
+		static NotSupported Unsupported(string what) => new NotSupported(what);
+
+		string Special(TSqlFragment f)
+		{
+			switch (f)
+			{
+				case Identifier id: return Quote(id.Value);
+				case SchemaObjectName son: return Quote(S.TableName(son));
+				case NamedTableReference nt: return NamedTable(nt);
+				case VariableTableReference vt:
+					return Quote(S.TableVariable(vt.Variable.Name)) + (vt.Alias != null ? " AS " + Quote(vt.Alias.Value) : " AS " + Quote(vt.Variable.Name));
+				case VariableReference v: return Var(v.Name);
+				case GlobalVariableExpression g: return S.GlobalParameter(g.Name);
+				case ParameterlessCall pc:
+					switch (pc.ParameterlessCallType)
+					{
+						case ParameterlessCallType.CurrentTimestamp: return "tsql_getdate()";
+						default: return "'sa'";
+					}
+				case ColumnReferenceExpression c: return Column(c);
+				case FunctionCall fc: return Function(fc);
+				case LeftFunctionCall lf: return "tsql_left(" + string.Join(", ", lf.Parameters.Select(Emit)) + ")";
+				case RightFunctionCall rf: return "tsql_right(" + string.Join(", ", rf.Parameters.Select(Emit)) + ")";
+				case CastCall cc: return $"tsql_cast({Emit(cc.Parameter)}, {Lit(TypeText(cc.DataType))}, NULL, 0)";
+				case TryCastCall tc: return $"tsql_cast({Emit(tc.Parameter)}, {Lit(TypeText(tc.DataType))}, NULL, 1)";
+				case ConvertCall cv: return $"tsql_cast({Emit(cv.Parameter)}, {Lit(TypeText(cv.DataType))}, {(cv.Style == null ? "NULL" : Emit(cv.Style))}, 0)";
+				case TryConvertCall tv: return $"tsql_cast({Emit(tv.Parameter)}, {Lit(TypeText(tv.DataType))}, {(tv.Style == null ? "NULL" : Emit(tv.Style))}, 1)";
+				case BinaryExpression be: return $"tsql_add({Emit(be.FirstExpression)}, {Emit(be.SecondExpression)})";
+				case IIfCall iif: return $"(CASE WHEN {Emit(iif.Predicate)} THEN {Emit(iif.ThenExpression)} ELSE {Emit(iif.ElseExpression)} END)";
+				case BooleanNotExpression bn: return $"NOT ({Emit(bn.Expression)})";
+				case QuerySpecification qs: return Query(qs);
+				case OffsetClause oc:
+					return "LIMIT " + (oc.FetchExpression != null ? Emit(oc.FetchExpression) : "-1") + " OFFSET " + Emit(oc.OffsetExpression);
+				case UnqualifiedJoin uj: return Join(uj);
+				case SchemaObjectFunctionTableReference sf: return TableFunction(sf.SchemaObject.BaseIdentifier.Value, sf.SchemaObject, sf.Parameters, sf.Alias);
+				case GlobalFunctionTableReference gf: return TableFunction(gf.Name.Value, null, gf.Parameters, gf.Alias);
+				case OpenJsonTableReference oj:
+					if (oj.SchemaDeclarationItems != null && oj.SchemaDeclarationItems.Count > 0) throw Unsupported("OPENJSON ... WITH (...)");
+					return $"(SELECT key AS \"key\", value AS \"value\", type AS \"type\" FROM json_each({Emit(oj.Variable)}{(oj.RowPattern != null ? ", " + Emit(oj.RowPattern) : "")}))" + (oj.Alias != null ? " AS " + Quote(oj.Alias.Value) : "");
+				case QueryDerivedTable qd:
+					{
+						var inner = Emit(qd.QueryExpression);
+						if (qd.Columns != null && qd.Columns.Count > 0)
+							inner = "WITH \"__d\"(" + string.Join(", ", qd.Columns.Select(c => Quote(c.Value))) + ") AS (" + inner + ") SELECT * FROM \"__d\"";
+						return "(" + inner + ")" + (qd.Alias != null ? " AS " + Quote(qd.Alias.Value) : "");
+					}
+				case InlineDerivedTable idt:
+					{
+						var rows = string.Join(", ", idt.RowValues.Select(r => "(" + string.Join(", ", r.ColumnValues.Select(Emit)) + ")"));
+						var cols = idt.Columns.Count > 0 ? "(" + string.Join(", ", idt.Columns.Select(c => Quote(c.Value))) + ")" : "";
+						return "(WITH \"__v\"" + cols + " AS (VALUES " + rows + ") SELECT * FROM \"__v\")" + (idt.Alias != null ? " AS " + Quote(idt.Alias.Value) : "");
+					}
+				case LikePredicate lp:
+					{
+						var s = $"{Emit(lp.FirstExpression)} {(lp.NotDefined ? "NOT " : "")}LIKE {Emit(lp.SecondExpression)}";
+						if (lp.EscapeExpression != null) s += " ESCAPE " + Emit(lp.EscapeExpression);
+						else if (lp.SecondExpression is StringLiteral sl && sl.Value.Contains('[')) s = $"tsql_like({Emit(lp.FirstExpression)}, {Emit(lp.SecondExpression)}) = {(lp.NotDefined ? 0 : 1)}";
+						return s;
+					}
+				case AtTimeZoneCall: throw Unsupported("AT TIME ZONE");
+				case ParseCall: throw Unsupported("PARSE");
+				case TryParseCall: throw Unsupported("TRY_PARSE");
+				case FullTextPredicate: throw Unsupported("CONTAINS/FREETEXT (full-text search)");
+				case NextValueForExpression: throw Unsupported("NEXT VALUE FOR (sequences)");
+			}
+			return EmitDefault(f);
+		}
+
+		public string TypeText(DataTypeReference dt) => EmitRaw(dt);
+
+		/// <summary>The plain T-SQL text of a fragment.</summary>
+		public string EmitRaw(TSqlFragment f)
+		{
+			var sb = new StringBuilder();
+			for (int i = f.FirstTokenIndex; i <= f.LastTokenIndex; i++)
+			{
+				var t = Tokens[i];
+				if (t.TokenType is TSqlTokenType.WhiteSpace or TSqlTokenType.SingleLineComment or TSqlTokenType.MultilineComment) { sb.Append(' '); continue; }
+				sb.Append(t.TokenType == TSqlTokenType.QuotedIdentifier ? Unquote(t.Text) : t.Text);
+			}
+			return sb.ToString().Trim();
+		}
+
+		string NamedTable(NamedTableReference nt)
+		{
+			var son = nt.SchemaObject;
+			var name = S.TableName(son);
+			var alias = nt.Alias?.Value;
+			if (alias == null && name != son.BaseIdentifier.Value) alias = son.BaseIdentifier.Value;
+			return Quote(name) + (alias != null ? " AS " + Quote(alias) : "");
+		}
+
+		string Column(ColumnReferenceExpression c)
+		{
+			if (c.ColumnType == ColumnType.Wildcard)
+			{
+				if (c.MultiPartIdentifier == null) return "*";
+				return Quote(Qualifier(c.MultiPartIdentifier.Identifiers[^1].Value)) + ".*";
+			}
+			if (c.ColumnType == ColumnType.IdentityCol) throw Unsupported("$IDENTITY");
+			if (c.MultiPartIdentifier == null) return EmitDefault(c);
+			var ids = c.MultiPartIdentifier.Identifiers;
+			if (ids.Count == 1) return Quote(ids[0].Value);
+			var q = ids[ids.Count - 2].Value;
+			if (Pseudo != null && Pseudo.Contains(q.ToLowerInvariant())) return Quote(ids[^1].Value);
+			return Quote(Qualifier(q)) + "." + Quote(ids[^1].Value);
+		}
+
+		string Qualifier(string q)
+		{
+			if (QualifierMap != null && QualifierMap.TryGetValue(q.ToLowerInvariant(), out var m)) return m;
+			return q;
+		}
+
+		public static readonly HashSet<string> DateParts = new(StringComparer.OrdinalIgnoreCase)
+		{
+			"year","yy","yyyy","quarter","qq","q","month","mm","m","dayofyear","dy","y","day","dd","d","week","wk","ww","weekday","dw","w",
+			"hour","hh","minute","mi","n","second","ss","s","millisecond","ms","microsecond","mcs","nanosecond","ns","iso_week","isowk","isoww","tzoffset","tz"
+		};
+
+		string Args(IList<ScalarExpression> ps) => string.Join(", ", ps.Select(Emit));
+
+		string Function(FunctionCall fc)
+		{
+			var name = fc.FunctionName.Value;
+			var upper = name.ToUpperInvariant();
+			var ps = fc.Parameters;
+			string over = fc.OverClause != null ? " " + EmitDefault(fc.OverClause) : "";
+			if (fc.CallTarget is ExpressionCallTarget ect)
+			{
+				if (upper == "VALUE") return $"tsql_xml_unescape({Emit(ect.Expression)})";
+				throw Unsupported("method call ." + name + "()");
+			}
+			if (fc.CallTarget is MultiPartIdentifierCallTarget mp)
+			{
+				var schema = mp.MultiPartIdentifier.Identifiers[^1].Value;
+				return $"tsql_udf({Lit(schema + "." + name)}{(ps.Count > 0 ? ", " : "")}{Args(ps)})";
+			}
+			string DatePart() => Lit(ps[0] is ColumnReferenceExpression cr ? cr.MultiPartIdentifier.Identifiers[^1].Value : ps[0] is StringLiteral sl ? sl.Value : EmitRaw(ps[0]));
+			string Rest(int from) => string.Join(", ", ps.Skip(from).Select(Emit));
+			switch (upper)
+			{
+				case "ISNULL": return $"ifnull({Args(ps)})";
+				case "GETDATE": case "SYSDATETIME": case "CURRENT_TIMESTAMP": return "tsql_getdate()";
+				case "GETUTCDATE": case "SYSUTCDATETIME": return "tsql_getutcdate()";
+				case "SYSDATETIMEOFFSET": return "tsql_getdate()";
+				case "DATEADD": return $"tsql_dateadd({DatePart()}, {Rest(1)})";
+				case "DATEDIFF": case "DATEDIFF_BIG": return $"tsql_datediff({DatePart()}, {Rest(1)})";
+				case "DATEPART": return $"tsql_datepart({DatePart()}, {Rest(1)})";
+				case "DATENAME": return $"tsql_datename({DatePart()}, {Rest(1)})";
+				case "DATETRUNC": return $"tsql_datetrunc({DatePart()}, {Rest(1)})";
+				case "YEAR": return $"tsql_datepart('year', {Args(ps)})";
+				case "MONTH": return $"tsql_datepart('month', {Args(ps)})";
+				case "DAY": return $"tsql_datepart('day', {Args(ps)})";
+				case "COUNT": case "COUNT_BIG":
+					if (ps.Count == 1 && ps[0] is ColumnReferenceExpression star && star.ColumnType == ColumnType.Wildcard) return "count(*)" + over;
+					return $"count({(fc.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "")}{Args(ps)})" + over;
+				case "SUM": case "MIN": case "MAX": case "AVG":
+					return $"{upper.ToLowerInvariant()}({(fc.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "")}{Args(ps)})" + over;
+				case "STRING_AGG":
+					{
+						var order = fc.WithinGroupClause != null ? " " + EmitDefault(fc.WithinGroupClause.OrderByClause) : "";
+						return $"group_concat(tsql_str({Emit(ps[0])}), {Emit(ps[1])}{order})" + over;
+					}
+				case "SUBSTRING": return $"substr({Args(ps)})";
+				case "LEN": return $"tsql_len({Args(ps)})";
+				case "DATALENGTH": return $"tsql_datalength({Args(ps)})";
+				case "UPPER": return $"tsql_upper({Args(ps)})";
+				case "LOWER": return $"tsql_lower({Args(ps)})";
+				case "LTRIM": case "RTRIM": case "TRIM": case "REPLACE": case "ABS": case "REVERSE": case "SIGN":
+					return $"tsql_{upper.ToLowerInvariant()}({Args(ps)})";
+				case "NEWID": case "NEWSEQUENTIALID": return "tsql_newid()";
+				case "SCOPE_IDENTITY": return S.GlobalParameter("SCOPE_IDENTITY");
+				case "ERROR_MESSAGE": case "ERROR_NUMBER": case "ERROR_SEVERITY": case "ERROR_STATE": case "ERROR_LINE": case "ERROR_PROCEDURE":
+					return S.GlobalParameter(upper);
+				case "XACT_STATE": return S.GlobalParameter(upper);
+				case "ROW_NUMBER": case "RANK": case "DENSE_RANK": case "NTILE": case "LAG": case "LEAD": case "FIRST_VALUE": case "LAST_VALUE": case "PERCENT_RANK": case "CUME_DIST":
+					return $"{upper.ToLowerInvariant()}({Args(ps)})" + over;
+				case "CHAR": case "NCHAR": return $"char({Args(ps)})";
+				case "ASCII": case "UNICODE": return $"unicode({Args(ps)})";
+				case "JSON_VALUE": return $"json_extract({Args(ps)})";
+				case "JSON_QUERY": return $"json_extract({Args(ps)})";
+				case "ISJSON": return $"json_valid({Args(ps)})";
+				case "NULLIF": return $"nullif({Args(ps)})";
+				case "COALESCE": return $"coalesce({Args(ps)})";
+				case "CHECKSUM": case "BINARY_CHECKSUM": return $"tsql_checksum({Args(ps)})";
+				case "HASHBYTES": return $"tsql_hashbytes({Args(ps)})";
+			}
+			if (Functions.Known.Contains(upper)) return $"tsql_{upper.ToLowerInvariant()}({Args(ps)})" + over;
+			throw new SqlError(195, $"'{name}' is not a recognized built-in function name.", 15);
+		}
+
+		string TableFunction(string name, SchemaObjectName son, IList<ScalarExpression> ps, Identifier alias)
+		{
+			var a = alias != null ? " AS " + Quote(alias.Value) : "";
+			if (name.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase))
+				return $"(SELECT value AS \"value\", key + 1 AS \"ordinal\" FROM json_each(tsql_split_json({Args(ps)})))" + a;
+			if (son != null && S.TryInlineFunction(son, ps, this, out var inner)) return "(" + inner + ")" + a;
+			throw Unsupported("table function " + name);
+		}
+
+		string Join(UnqualifiedJoin uj)
+		{
+			var first = Emit(uj.FirstTableReference);
+			switch (uj.UnqualifiedJoinType)
+			{
+				case UnqualifiedJoinType.CrossJoin: return first + " CROSS JOIN " + Emit(uj.SecondTableReference);
+				case UnqualifiedJoinType.CrossApply:
+				case UnqualifiedJoinType.OuterApply:
+					{
+						var second = uj.SecondTableReference;
+						bool outer = uj.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply;
+						if (second is SchemaObjectFunctionTableReference || second is GlobalFunctionTableReference || second is OpenJsonTableReference)
+							return first + (outer ? " LEFT JOIN " : " JOIN ") + Emit(second) + " ON 1";
+						if (second is QueryDerivedTable qd && qd.QueryExpression is QuerySpecification qs)
+							return first + ApplyJoin(qd, qs, outer);
+						throw Unsupported((outer ? "OUTER" : "CROSS") + " APPLY");
+					}
+			}
+			throw Unsupported(uj.UnqualifiedJoinType.ToString());
+		}
+
+		/// <summary>
+		/// CROSS/OUTER APPLY (SELECT [TOP n] cols FROM x WHERE x.k = outer.k ...) becomes a join on the rowids of
+		/// the inner FROM's first table chosen by a correlated subquery, which SQLite can run.
+		/// </summary>
+		string ApplyJoin(QueryDerivedTable qd, QuerySpecification qs, bool outer)
+		{
+			if (qs.FromClause == null || qs.GroupByClause != null || qs.FromClause.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference nt)
+			{
+				if (qs.FromClause == null)
+				{
+					// APPLY (SELECT expr AS a, ...) : a one-row derived table correlated to the outer row.
+					throw Unsupported("CROSS/OUTER APPLY of a query without FROM");
+				}
+				throw Unsupported("CROSS/OUTER APPLY of a grouped or joined query");
+			}
+			var alias = qd.Alias.Value;
+			var innerAlias = nt.Alias?.Value ?? nt.SchemaObject.BaseIdentifier.Value;
+			var table = Quote(S.TableName(nt.SchemaObject));
+			var where = qs.WhereClause != null ? " " + Emit(qs.WhereClause) : "";
+			var order = qs.OrderByClause != null ? " " + Emit(qs.OrderByClause) : "";
+			var limit = qs.TopRowFilter != null ? " LIMIT " + Emit(qs.TopRowFilter.Expression) : "";
+			var cols = new List<string>();
+			foreach (var e in qs.SelectElements)
+			{
+				if (e is SelectScalarExpression sse)
+				{
+					var n = sse.ColumnName?.Value ?? (sse.Expression as ColumnReferenceExpression)?.MultiPartIdentifier.Identifiers[^1].Value ?? "__c" + (unnamed++);
+					cols.Add(Emit(sse.Expression) + " AS " + Quote(n));
+				}
+				else if (e is SelectStarExpression) cols.Add(Quote(innerAlias) + ".*");
+				else throw Unsupported("APPLY select element");
+			}
+			var pick = $"SELECT {Quote(innerAlias)}.rowid FROM {table} AS {Quote(innerAlias)}{where}{order}{limit}";
+			var derived = $"(SELECT {Quote(innerAlias)}.rowid AS \"__rid\", {string.Join(", ", cols)} FROM {table} AS {Quote(innerAlias)})";
+			return (outer ? " LEFT JOIN " : " JOIN ") + derived + " AS " + Quote(alias) + $" ON {Quote(alias)}.\"__rid\" IN ({pick})";
+		}
+
+		/// <summary>Result column hint of a select element expression.</summary>
+		public SqlType Hint(ScalarExpression e)
+		{
+			switch (e)
+			{
+				case ParenthesisExpression p: return Hint(p.Expression);
+				case CastCall c: return SqlType.Parse(EmitRaw(c.DataType));
+				case ConvertCall c: return SqlType.Parse(EmitRaw(c.DataType));
+				case TryCastCall c: return SqlType.Parse(EmitRaw(c.DataType));
+				case TryConvertCall c: return SqlType.Parse(EmitRaw(c.DataType));
+				case VariableReference v: return S.VariableType(v.Name);
+				case IntegerLiteral: return SqlType.Int;
+				case StringLiteral: return new SqlType(TypeKind.NVarChar, 4000);
+				case ParameterlessCall: return SqlType.DateTime;
+				case SearchedCaseExpression sc: return sc.WhenClauses.Select(w => Hint(w.ThenExpression)).FirstOrDefault(t => t != null) ?? Hint(sc.ElseExpression);
+				case SimpleCaseExpression sc2: return sc2.WhenClauses.Select(w => Hint(w.ThenExpression)).FirstOrDefault(t => t != null) ?? Hint(sc2.ElseExpression);
+				case CoalesceExpression ce: return ce.Expressions.Select(Hint).FirstOrDefault(t => t != null);
+				case GlobalVariableExpression g: return g.Name.ToUpperInvariant() is "@@ROWCOUNT" or "@@ERROR" or "@@TRANCOUNT" ? SqlType.Int : null;
+				case FunctionCall f:
+					switch (f.FunctionName.Value.ToUpperInvariant())
+					{
+						case "GETDATE": case "GETUTCDATE": case "DATEADD": case "SYSDATETIME": case "SYSUTCDATETIME": return SqlType.DateTime;
+						case "COUNT": case "LEN": case "DATEDIFF": case "CHARINDEX": case "DATEPART": case "YEAR": case "MONTH": case "DAY": case "ROW_NUMBER": case "RANK": case "DENSE_RANK": return SqlType.Int;
+						case "COUNT_BIG": return SqlType.BigInt;
+						case "NEWID": return SqlType.Guid;
+						case "SCOPE_IDENTITY": return new SqlType(TypeKind.Decimal, 0, 38, 0);
+						case "ISNULL": return Hint(f.Parameters[0]) ?? Hint(f.Parameters[1]);
+						case "MAX": case "MIN": return f.Parameters.Count == 1 ? Hint(f.Parameters[0]) : null;
+					}
+					return null;
+			}
+			return null;
+		}
+
+		string Query(QuerySpecification qs)
+		{
+			bool top = ReferenceEquals(qs, TopQuery);
+			if (qs.ForClause is XmlForClause xml) return XmlPath(qs, xml);
+			if (qs.ForClause != null) throw Unsupported("FOR " + qs.ForClause.GetType().Name.Replace("ForClause", "").ToUpperInvariant());
+			var sb = new StringBuilder("SELECT ");
+			if (qs.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");
+			var elements = new List<string>();
+			int index = 0;
+			foreach (var e in qs.SelectElements)
+			{
+				switch (e)
+				{
+					case SelectScalarExpression sse:
+						{
+							string name = sse.ColumnName?.Value;
+							if (name == null && sse.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null) name = cr.MultiPartIdentifier.Identifiers[^1].Value;
+							if (name == null && sse.Expression is VariableReference) name = null;
+							var alias = name ?? "__col" + (unnamed++);
+							elements.Add(Emit(sse.Expression) + " AS " + Quote(alias));
+							if (top)
+							{
+								var h = Hint(sse.Expression);
+								if (h != null) Hints[alias] = h;
+							}
+							break;
+						}
+					case SelectStarExpression star:
+						elements.Add(star.Qualifier == null ? "*" : Quote(Qualifier(star.Qualifier.Identifiers[^1].Value)) + ".*");
+						break;
+					case SelectSetVariable sv:
+						{
+							var expr = Emit(sv.Expression);
+							if (sv.AssignmentKind == AssignmentKind.AddEquals) expr = $"tsql_add({Var(sv.Variable.Name)}, {expr})";
+							else if (sv.AssignmentKind != AssignmentKind.Equals) throw Unsupported("compound assignment " + sv.AssignmentKind);
+							elements.Add(expr + " AS " + Quote("__set" + index));
+							if (top)
+							{
+								var h = Hint(sv.Expression);
+								if (h != null) Hints["__set" + index] = h;
+							}
+							break;
+						}
+					default: throw Unsupported(e.GetType().Name);
+				}
+				index++;
+			}
+			sb.Append(string.Join(", ", elements));
+			if (qs.FromClause != null) sb.Append(' ').Append(Emit(qs.FromClause));
+			if (qs.WhereClause != null) sb.Append(' ').Append(Emit(qs.WhereClause));
+			if (qs.GroupByClause != null) sb.Append(' ').Append(Emit(qs.GroupByClause));
+			if (qs.HavingClause != null) sb.Append(' ').Append(Emit(qs.HavingClause));
+			if (qs.OrderByClause != null) sb.Append(' ').Append(Emit(qs.OrderByClause));
+			if (qs.TopRowFilter != null)
+			{
+				if (qs.TopRowFilter.Percent) throw Unsupported("TOP ... PERCENT");
+				sb.Append(" LIMIT ").Append(Emit(qs.TopRowFilter.Expression));
+				if (qs.OffsetClause != null) throw Unsupported("TOP with OFFSET");
+			}
+			else if (qs.OffsetClause != null) sb.Append(' ').Append(Special(qs.OffsetClause));
+			return sb.ToString();
+		}
+
+		string XmlPath(QuerySpecification qs, XmlForClause xml)
+		{
+			string path = null;
+			foreach (var o in xml.Options)
+			{
+				if (o.OptionKind == XmlForClauseOptions.Path) path = o.Value?.Value ?? "row";
+				else if (o.OptionKind == XmlForClauseOptions.Type) { }
+				else throw Unsupported("FOR XML option " + o.OptionKind);
+			}
+			if (path == null) throw Unsupported("FOR XML without PATH");
+			var parts = new List<string>();
+			foreach (var e in qs.SelectElements)
+			{
+				if (e is not SelectScalarExpression sse) throw Unsupported("FOR XML PATH with " + e.GetType().Name);
+				var name = sse.ColumnName?.Value;
+				if (name == null && sse.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null) name = cr.MultiPartIdentifier.Identifiers[^1].Value;
+				var v = $"tsql_xml_escape({Emit(sse.Expression)})";
+				if (name == null || name == "text()" || name == "*" || name == "data()") parts.Add($"ifnull({v}, '')");
+				else parts.Add($"CASE WHEN {v} IS NULL THEN '' ELSE '<{name}>' || {v} || '</{name}>' END");
+			}
+			var row = string.Join(" || ", parts);
+			if (path.Length > 0) row = $"'<{path}>' || {row} || '</{path}>'";
+			var sb = new StringBuilder("SELECT ").Append(row).Append(" AS \"__x\"");
+			if (qs.FromClause != null) sb.Append(' ').Append(Emit(qs.FromClause));
+			if (qs.WhereClause != null) sb.Append(' ').Append(Emit(qs.WhereClause));
+			if (qs.GroupByClause != null) sb.Append(' ').Append(Emit(qs.GroupByClause));
+			if (qs.HavingClause != null) sb.Append(' ').Append(Emit(qs.HavingClause));
+			if (qs.OrderByClause != null) sb.Append(' ').Append(Emit(qs.OrderByClause));
+			if (qs.TopRowFilter != null) sb.Append(" LIMIT ").Append(Emit(qs.TopRowFilter.Expression));
+			return "SELECT group_concat(\"__x\", '') FROM (" + sb + ")";
+		}
+	}
+
+	public sealed class NotSupported : SqlError
+	{
+		public NotSupported(string what) : base(40517, $"'{what}' is not supported by the SQL Server stand-in (SQLite).", 16) { }
+	}
+}

@@ -1,0 +1,866 @@
+// Stand-in for SQL Server: runs T-SQL statements (queries and DML rewritten for SQLite, the procedural part here).
+using System.Globalization;
+using System.Text;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+using SqlServerStandIn.Tds;
+
+namespace SqlServerStandIn.Engine
+{
+	public sealed class CallArgument
+	{
+		public string Name;
+		public object Value;
+		public bool Output;
+		public SqlType Type;
+		public VariableReference Target;
+	}
+
+	public sealed partial class Session
+	{
+		Flow RunList(StatementList list, IResultSink sink) => list == null ? Flow.Normal : RunList(list.Statements, sink);
+
+		Flow RunList(IList<TSqlStatement> statements, IResultSink sink)
+		{
+			foreach (var st in statements)
+			{
+				var flow = Run(st, sink);
+				if (flow != Flow.Normal) return flow;
+			}
+			return Flow.Normal;
+		}
+
+		Flow Run(TSqlStatement st, IResultSink sink)
+		{
+			try
+			{
+				var flow = RunStatement(st, sink);
+				if (st is not IfStatement && st is not BeginEndBlockStatement && st is not TryCatchStatement && st is not WhileStatement && st is not PrintStatement)
+					LastError = 0;
+				return flow;
+			}
+			catch (SqlError e)
+			{
+				if (e.LineNumber == 0) e.LineNumber = st.StartLine;
+				if (string.IsNullOrEmpty(e.Procedure)) e.Procedure = Frame.ProcName;
+				LastError = e.Number;
+				throw;
+			}
+		}
+
+		Flow RunStatement(TSqlStatement st, IResultSink sink)
+		{
+			switch (st)
+			{
+				case SelectStatement sel: Select(sel, sink); return Flow.Normal;
+				case InsertStatement ins: Insert(ins, sink); return Flow.Normal;
+				case UpdateStatement upd: Update(upd, sink); return Flow.Normal;
+				case DeleteStatement del: Delete(del, sink); return Flow.Normal;
+				case MergeStatement merge: Merge(merge, sink); return Flow.Normal;
+				case DeclareVariableStatement dv:
+					foreach (var d in dv.Declarations)
+					{
+						var rw = new Rewriter(this, d);
+						var type = SqlType.Parse(rw.EmitRaw(d.DataType)) ?? throw new NotSupported("data type " + rw.EmitRaw(d.DataType));
+						Frame.Vars[d.VariableName.Value] = new Variable { Type = type, Value = d.Value != null ? Values.Coerce(Scalar(d.Value), type) : null };
+					}
+					return Flow.Normal;
+				case DeclareTableVariableStatement dt:
+					{
+						var name = dt.Body.VariableName.Value;
+						var table = name + "#" + (++TableVarCounter);
+						CreateTable(dt.Body.Definition, table, true, new Rewriter(this, dt));
+						Frame.TableVars[name] = table;
+						return Flow.Normal;
+					}
+				case SetVariableStatement sv: SetVariable(sv); return Flow.Normal;
+				case PredicateSetStatement ps:
+					if ((ps.Options & SetOptions.NoCount) != 0) NoCount = ps.IsOn;
+					return Flow.Normal;
+				case SetOnOffStatement: case SetTransactionIsolationLevelStatement: case SetErrorLevelStatement:
+				case SetCommandStatement: case SetRowCountStatement: case SetTextSizeStatement:
+					return Flow.Normal;
+				case IfStatement ifs:
+					if (Predicate(ifs.Predicate)) return Run(ifs.ThenStatement, sink);
+					return ifs.ElseStatement != null ? Run(ifs.ElseStatement, sink) : Flow.Normal;
+				case WhileStatement ws:
+					while (Predicate(ws.Predicate))
+					{
+						var flow = Run(ws.Statement, sink);
+						if (flow == Flow.Break) break;
+						if (flow == Flow.Return) return flow;
+					}
+					return Flow.Normal;
+				case BreakStatement: return Flow.Break;
+				case ContinueStatement: return Flow.Continue;
+				case BeginEndBlockStatement be: return RunList(be.StatementList, sink);
+				case TryCatchStatement tc:
+					{
+						try
+						{
+							return RunList(tc.TryStatements, sink);
+						}
+						catch (SqlError e)
+						{
+							var saved = CaughtError;
+							CaughtError = e;
+							try { return RunList(tc.CatchStatements, sink); }
+							finally { CaughtError = saved; }
+						}
+					}
+				case ReturnStatement rs:
+					if (rs.Expression != null)
+					{
+						var v = Scalar(rs.Expression);
+						Frame.FunctionResult = v;
+						if (v is long l) Frame.ReturnValue = (int)l;
+						else if (v is double d) Frame.ReturnValue = (int)d;
+					}
+					return Flow.Return;
+				case RaiseErrorStatement re: RaiseError(re, sink); return Flow.Normal;
+				case ThrowStatement th:
+					if (th.ErrorNumber == null)
+					{
+						if (CaughtError == null) throw new SqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.", 15);
+						throw CaughtError;
+					}
+					throw new SqlError(Convert.ToInt32(Scalar(th.ErrorNumber)), Convert.ToString(Scalar(th.Message), CultureInfo.InvariantCulture), 16, (byte)Convert.ToInt32(Scalar(th.State)));
+				case PrintStatement pr: sink.Info(Convert.ToString(Values.Coerce(Scalar(pr.Expression), SqlType.NVarCharMax), CultureInfo.InvariantCulture) ?? ""); return Flow.Normal;
+				case ExecuteStatement ex: Execute(ex.ExecuteSpecification, sink); return Flow.Normal;
+				case BeginTransactionStatement: BeginTransaction(null, sink); return Flow.Normal;
+				case CommitTransactionStatement: CommitTransaction(sink); return Flow.Normal;
+				case RollbackTransactionStatement rb: RollbackTransaction(TransactionName(rb.Name), sink); return Flow.Normal;
+				case SaveTransactionStatement sv: SaveTransaction(TransactionName(sv.Name)); return Flow.Normal;
+				case WaitForStatement wf:
+					{
+						var v = Convert.ToString(Scalar(wf.Parameter), CultureInfo.InvariantCulture);
+						if (wf.WaitForOption == WaitForOption.Delay && TimeSpan.TryParse(v, CultureInfo.InvariantCulture, out var ts)) Thread.Sleep(ts > TimeSpan.FromSeconds(30) ? TimeSpan.FromSeconds(30) : ts);
+						return Flow.Normal;
+					}
+				case UseStatement use:
+					Open(use.DatabaseName.Value);
+					return Flow.Normal;
+				case GrantStatement: case DenyStatement: case RevokeStatement: case CreateUserStatement: case CreateLoginStatement: case CreateRoleStatement:
+				case AlterRoleStatement: case AlterDatabaseStatement: case AlterUserStatement: case CheckpointStatement: case DbccStatement:
+				case AlterAuthorizationStatement: case UpdateStatisticsStatement: case CreateStatisticsStatement: case AlterIndexStatement:
+					return Flow.Normal;
+				case CreateDatabaseStatement cd:
+					{
+						// A database is a file, made on first use.
+						var s = new Session(Server, cd.DatabaseName.Value, Spid);
+						s.Dispose();
+						return Flow.Normal;
+					}
+			}
+			if (RunDdl(st, sink)) return Flow.Normal;
+			throw new NotSupported(StatementName(st));
+		}
+
+		static string StatementName(TSqlStatement st)
+		{
+			var n = st.GetType().Name.Replace("Statement", "");
+			var sb = new StringBuilder();
+			foreach (var c in n)
+			{
+				if (char.IsUpper(c) && sb.Length > 0) sb.Append(' ');
+				sb.Append(char.ToUpperInvariant(c));
+			}
+			return sb.ToString();
+		}
+
+		string TransactionName(IdentifierOrValueExpression name)
+		{
+			if (name == null) return null;
+			if (name.ValueExpression is VariableReference vr) return Convert.ToString(ParameterValue(vr.Name, Frame));
+			return name.Value;
+		}
+
+		// ---------------------------------------------------------------- expressions
+
+		public object Scalar(ScalarExpression e)
+		{
+			if (e == null) return null;
+			var rw = new Rewriter(this, e);
+			var r = Query("SELECT " + rw.Emit(e), Frame);
+			return r.Rows.Count > 0 ? r.Rows[0][0] : null;
+		}
+
+		bool Predicate(BooleanExpression e)
+		{
+			var rw = new Rewriter(this, e);
+			var r = Query("SELECT CASE WHEN " + rw.Emit(e) + " THEN 1 ELSE 0 END", Frame);
+			return r.Rows.Count > 0 && r.Rows[0][0] is long l && l == 1;
+		}
+
+		void Assign(string name, object value)
+		{
+			if (!Frame.Vars.TryGetValue(name, out var v)) throw new SqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
+			v.Value = Values.Coerce(value, v.Type);
+		}
+
+		void SetVariable(SetVariableStatement sv)
+		{
+			if (sv.Expression == null) throw new NotSupported("SET @variable with cursor or method");
+			var name = sv.Variable.Name;
+			if (!Frame.Vars.ContainsKey(name)) throw new SqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
+			var rw = new Rewriter(this, sv.Expression);
+			var expr = rw.Emit(sv.Expression);
+			var v = name.ToLowerInvariant();
+			expr = sv.AssignmentKind switch
+			{
+				AssignmentKind.Equals => expr,
+				AssignmentKind.AddEquals => $"tsql_add({v}, {expr})",
+				AssignmentKind.SubtractEquals => $"({v}) - ({expr})",
+				AssignmentKind.MultiplyEquals => $"({v}) * ({expr})",
+				AssignmentKind.DivideEquals => $"({v}) / ({expr})",
+				AssignmentKind.ModEquals => $"({v}) % ({expr})",
+				AssignmentKind.BitwiseAndEquals => $"({v}) & ({expr})",
+				AssignmentKind.BitwiseOrEquals => $"({v}) | ({expr})",
+				_ => throw new NotSupported("assignment " + sv.AssignmentKind)
+			};
+			var r = Query("SELECT " + expr, Frame);
+			Assign(name, r.Rows[0][0]);
+		}
+
+		void RaiseError(RaiseErrorStatement re, IResultSink sink)
+		{
+			var first = Scalar(re.FirstParameter);
+			var severity = Convert.ToInt32(Scalar(re.SecondParameter));
+			var state = Convert.ToInt32(Scalar(re.ThirdParameter));
+			string message;
+			int number = 50000;
+			if (first is long id) { number = (int)id; message = $"Error {id}"; }
+			else message = Format(Convert.ToString(first, CultureInfo.InvariantCulture) ?? "", re.OptionalParameters.Select(Scalar).ToList());
+			if (severity <= 10) { sink.Info(message, number, (byte)severity); return; }
+			throw new SqlError(number, message, (byte)Math.Min(severity, 25), (byte)Math.Max(0, state));
+		}
+
+		/// <summary>printf-style formatting of RAISERROR and FORMATMESSAGE.</summary>
+		public static string Format(string format, IList<object> args)
+		{
+			var sb = new StringBuilder();
+			int a = 0;
+			for (int i = 0; i < format.Length; i++)
+			{
+				if (format[i] != '%' || i + 1 >= format.Length) { sb.Append(format[i]); continue; }
+				if (format[i + 1] == '%') { sb.Append('%'); i++; continue; }
+				int j = i + 1;
+				while (j < format.Length && "-+ #0123456789.*lhI".IndexOf(format[j]) >= 0) j++;
+				if (j >= format.Length) { sb.Append(format, i, format.Length - i); break; }
+				var arg = a < args.Count ? args[a++] : null;
+				sb.Append(arg == null ? "(null)" : Convert.ToString(arg, CultureInfo.InvariantCulture));
+				i = j;
+			}
+			return sb.ToString();
+		}
+
+		// ---------------------------------------------------------------- SELECT
+
+		static QuerySpecification FirstSpec(QueryExpression q) => q switch
+		{
+			QuerySpecification qs => qs,
+			BinaryQueryExpression b => FirstSpec(b.FirstQueryExpression),
+			QueryParenthesisExpression p => FirstSpec(p.QueryExpression),
+			_ => null
+		};
+
+		void Select(SelectStatement sel, IResultSink sink)
+		{
+			var rw = new Rewriter(this, sel);
+			var spec = FirstSpec(sel.QueryExpression);
+			rw.TopQuery = spec;
+			var sql = (sel.WithCtesAndXmlNamespaces != null ? rw.Emit(sel.WithCtesAndXmlNamespaces) + " " : "") + rw.Emit(sel.QueryExpression);
+			if (spec != null && spec.SelectElements.Any(e => e is SelectSetVariable))
+			{
+				if (sel.QueryExpression is not QuerySpecification) throw new NotSupported("SELECT @variable = ... with UNION");
+				AssignFromSelect(spec, sql, rw);
+				return;
+			}
+			if (sel.Into != null)
+			{
+				var r0 = Query(sql, Frame);
+				var cols = Describe(r0, rw);
+				var table = TableName(sel.Into);
+				bool temp = table.StartsWith("#");
+				var defs = cols.Select(c => Rewriter.Quote(c.Name) + " " + c.Type + (c.Type.IsNoCaseText ? " COLLATE NOCASE" : ""));
+				Query($"CREATE {(temp ? "TEMP " : "")}TABLE {Rewriter.Quote(table)} ({string.Join(", ", defs)})", Frame);
+				InsertRows(table, cols.Select(c => c.Name).ToList(), r0.Rows);
+				RowCount = r0.Rows.Count;
+				sink.Done(0xC1, NoCount ? null : r0.Rows.Count);
+				return;
+			}
+			var r = Query(sql, Frame);
+			SendRows(r, rw, sink);
+		}
+
+		void AssignFromSelect(QuerySpecification spec, string sql, Rewriter rw)
+		{
+			var sets = spec.SelectElements.Select((e, i) => (e, i)).Where(x => x.e is SelectSetVariable).Select(x => ((SelectSetVariable)x.e, x.i)).ToList();
+			bool selfReferencing = sets.Any(s => References(s.Item1.Expression, s.Item1.Variable.Name));
+			if (selfReferencing && spec.FromClause != null)
+			{
+				// SELECT @s = @s + x FROM ...: evaluated row by row, as SQL Server does.
+				AssignRowByRow(spec, sets);
+				return;
+			}
+			var r = Query(sql, Frame);
+			RowCount = r.Rows.Count;
+			if (r.Rows.Count == 0) return;
+			var last = r.Rows[^1];
+			foreach (var (sv, i) in sets) Assign(sv.Variable.Name, last[i]);
+		}
+
+		static bool References(TSqlFragment f, string variable)
+		{
+			var finder = new VariableFinder(variable);
+			f.Accept(finder);
+			return finder.Found;
+		}
+
+		sealed class VariableFinder : TSqlFragmentVisitor
+		{
+			readonly string Name;
+			public bool Found;
+			public VariableFinder(string name) { Name = name; }
+			public override void Visit(VariableReference node) { if (string.Equals(node.Name, Name, StringComparison.OrdinalIgnoreCase)) Found = true; }
+		}
+
+		void AssignRowByRow(QuerySpecification spec, List<(SelectSetVariable sv, int i)> sets)
+		{
+			// Fetch the rows with their rowids, then evaluate each assignment against one row at a time.
+			var rw = new Rewriter(this, spec);
+			var from = rw.Emit(spec.FromClause);
+			var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
+			var order = spec.OrderByClause != null ? " " + rw.Emit(spec.OrderByClause) : "";
+			var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
+			// Each row is numbered; assignments then run against "row n" through a window over the same query.
+			var count = Query($"SELECT count(*) FROM (SELECT 1 {from}{where}{limit})", Frame);
+			long n = (long)count.Rows[0][0];
+			RowCount = n;
+			for (long k = 0; k < n; k++)
+			{
+				foreach (var (sv, i) in sets)
+				{
+					var erw = new Rewriter(this, sv.Expression);
+					var expr = erw.Emit(sv.Expression);
+					if (sv.AssignmentKind == AssignmentKind.AddEquals) expr = $"tsql_add({sv.Variable.Name.ToLowerInvariant()}, {expr})";
+					var r = Query($"SELECT {expr} {from}{where}{order} LIMIT 1 OFFSET {k}", Frame);
+					if (r.Rows.Count > 0) Assign(sv.Variable.Name, r.Rows[0][0]);
+				}
+			}
+		}
+
+		// ---------------------------------------------------------------- DML
+
+		string TargetTable(TableReference t, out string alias)
+		{
+			alias = null;
+			switch (t)
+			{
+				case NamedTableReference nt:
+					alias = nt.Alias?.Value;
+					return TableName(nt.SchemaObject);
+				case VariableTableReference vt:
+					alias = vt.Alias?.Value;
+					return TableVariable(vt.Variable.Name);
+			}
+			throw new NotSupported("DML target " + t.GetType().Name);
+		}
+
+		/// <summary>Finds the FROM clause entry the DML target names (by alias or table name).</summary>
+		(string table, string refName) ResolveTarget(TableReference target, FromClause from)
+		{
+			string wanted = target switch
+			{
+				NamedTableReference nt => nt.SchemaObject.BaseIdentifier.Value,
+				VariableTableReference vt => vt.Variable.Name,
+				_ => null
+			};
+			foreach (var tr in Flatten(from.TableReferences))
+			{
+				if (tr is NamedTableReference nt2)
+				{
+					var alias = nt2.Alias?.Value;
+					if (string.Equals(alias, wanted, StringComparison.OrdinalIgnoreCase) || (alias == null && string.Equals(nt2.SchemaObject.BaseIdentifier.Value, wanted, StringComparison.OrdinalIgnoreCase)))
+						return (TableName(nt2.SchemaObject), alias ?? nt2.SchemaObject.BaseIdentifier.Value);
+				}
+				else if (tr is VariableTableReference vt2)
+				{
+					var alias = vt2.Alias?.Value ?? vt2.Variable.Name;
+					if (string.Equals(alias, wanted, StringComparison.OrdinalIgnoreCase) || string.Equals(vt2.Variable.Name, wanted, StringComparison.OrdinalIgnoreCase))
+						return (TableVariable(vt2.Variable.Name), alias);
+				}
+			}
+			// Not found in FROM: the target is a table of its own, FROM lists others.
+			var table = TargetTable(target, out var a);
+			return (table, null);
+		}
+
+		static IEnumerable<TableReference> Flatten(IEnumerable<TableReference> refs)
+		{
+			foreach (var r in refs)
+			{
+				if (r is JoinTableReference j)
+				{
+					foreach (var x in Flatten(new[] { j.FirstTableReference })) yield return x;
+					foreach (var x in Flatten(new[] { j.SecondTableReference })) yield return x;
+				}
+				else if (r is JoinParenthesisTableReference jp)
+				{
+					foreach (var x in Flatten(new[] { jp.Join })) yield return x;
+				}
+				else yield return r;
+			}
+		}
+
+		string Returning(OutputClause output, Rewriter rw, string pseudo, string table)
+		{
+			if (output == null) return "";
+			rw.Pseudo = new HashSet<string> { pseudo };
+			if (pseudo == "inserted" && References(output, "deleted")) throw new NotSupported("OUTPUT DELETED in UPDATE");
+			var cols = new List<string>();
+			var types = ColumnTypes(table);
+			foreach (var e in output.SelectColumns)
+			{
+				if (e is SelectStarExpression) { cols.Add("*"); continue; }
+				if (e is not SelectScalarExpression sse) throw new NotSupported("OUTPUT element " + e.GetType().Name);
+				var name = sse.ColumnName?.Value;
+				if (name == null && sse.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null) name = cr.MultiPartIdentifier.Identifiers[^1].Value;
+				if (sse.Expression is ColumnReferenceExpression cr2 && cr2.MultiPartIdentifier != null && types.TryGetValue(cr2.MultiPartIdentifier.Identifiers[^1].Value, out var t))
+					rw.Hints[name] = t;
+				else if (name != null && rw.Hint(sse.Expression) is SqlType h) rw.Hints[name] = h;
+				name ??= "__col" + cols.Count;
+				cols.Add(rw.Emit(sse.Expression) + " AS " + Rewriter.Quote(name));
+			}
+			if (cols.Contains("*")) foreach (var kv in types) rw.Hints[kv.Key] = kv.Value;
+			return " RETURNING " + string.Join(", ", cols);
+		}
+
+		/// <summary>The T-SQL column types of a table (identity columns with their real type).</summary>
+		Dictionary<string, SqlType> ColumnTypes(string table)
+		{
+			var result = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
+			var r = Query("SELECT name, type FROM pragma_table_info(@__g_arg0)", null, true, table);
+			if (r.Rows.Count == 0) r = Query("SELECT name, type FROM pragma_table_info(@__g_arg0, 'temp')", null, true, table);
+			foreach (var row in r.Rows)
+			{
+				var type = (string)row[1];
+				var t = type.Equals("INTEGER", StringComparison.OrdinalIgnoreCase) ? IdentityType(table, (string)row[0]) : SqlType.Parse(type);
+				if (t != null) result[(string)row[0]] = t;
+			}
+			return result;
+		}
+
+		void AfterDml(QueryResult r, Rewriter rw, OutputClause output, OutputIntoClause into, IResultSink sink, ushort cmd)
+		{
+			long count = output != null || into != null ? r.Rows.Count : r.Changes;
+			if (output != null)
+			{
+				var cols = Describe(r, rw);
+				sink.Rows(cols, r.Rows);
+			}
+			else if (into != null)
+			{
+				var target = TargetTable(into.IntoTable, out _);
+				var names = into.IntoTableColumns.Count > 0 ? into.IntoTableColumns.Select(c => c.MultiPartIdentifier.Identifiers[^1].Value).ToList() : null;
+				InsertRows(target, names, r.Rows);
+			}
+			RowCount = count;
+			sink.Done(cmd, NoCount ? null : count);
+		}
+
+		void InsertRows(string table, List<string> names, List<object[]> rows)
+		{
+			if (rows.Count == 0) return;
+			int n = rows[0].Length;
+			var cols = names != null ? "(" + string.Join(", ", names.Select(Rewriter.Quote)) + ")" : "";
+			var sql = $"INSERT INTO {Rewriter.Quote(table)} {cols} VALUES ({string.Join(", ", Enumerable.Range(0, n).Select(i => "@__g_arg" + i))})";
+			foreach (var row in rows) Query(sql, null, false, row);
+		}
+
+		bool HasIdentity(string table) => Query("SELECT 1 FROM __mx_identity WHERE tbl = @__g_arg0", null, true, table).Rows.Count > 0;
+
+		void Insert(InsertStatement ins, IResultSink sink)
+		{
+			var spec = ins.InsertSpecification;
+			var rw = new Rewriter(this, ins);
+			var table = TargetTable(spec.Target, out _);
+			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")" : "";
+			string source;
+			switch (spec.InsertSource)
+			{
+				case ValuesInsertSource v:
+					source = v.IsDefaultValues ? "DEFAULT VALUES" : "VALUES " + string.Join(", ", v.RowValues.Select(row => "(" + string.Join(", ", row.ColumnValues.Select(rw.Emit)) + ")"));
+					break;
+				case SelectInsertSource s:
+					source = rw.Emit(s.Select);
+					break;
+				case ExecuteInsertSource e:
+					{
+						var collect = new CollectingSink(sink);
+						Execute(e.Execute, collect);
+						var rows = collect.Sets.SelectMany(x => x.rows).ToList();
+						var names = spec.Columns.Count > 0 ? spec.Columns.Select(c => c.MultiPartIdentifier.Identifiers[^1].Value).ToList() : null;
+						InsertRows(table, names, rows);
+						RowCount = rows.Count;
+						sink.Done(0xC3, NoCount ? null : rows.Count);
+						return;
+					}
+				default: throw new NotSupported("INSERT source " + spec.InsertSource.GetType().Name);
+			}
+			if (spec.TopRowFilter != null) throw new NotSupported("INSERT TOP");
+			var with = ins.WithCtesAndXmlNamespaces != null ? rw.Emit(ins.WithCtesAndXmlNamespaces) + " " : "";
+			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "inserted", table);
+			var sql = $"{with}INSERT INTO {Rewriter.Quote(table)}{cols} {source}{returning}";
+			var r = Query(sql, Frame, true);
+			if (HasIdentity(table))
+			{
+				ScopeIdentity = LastIdentity = SQLitePCL.raw.sqlite3_last_insert_rowid(H);
+			}
+			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC3);
+		}
+
+		string SetClauses(IList<SetClause> clauses, Rewriter rw)
+		{
+			var parts = new List<string>();
+			foreach (var c in clauses)
+			{
+				if (c is not AssignmentSetClause a) throw new NotSupported("SET clause " + c.GetType().Name);
+				if (a.Column == null) throw new NotSupported("SET @variable = column = value");
+				if (a.Variable != null) throw new NotSupported("SET @variable = column = value");
+				var col = Rewriter.Quote(a.Column.MultiPartIdentifier.Identifiers[^1].Value);
+				var colRef = rw.Emit(a.Column);
+				var v = rw.Emit(a.NewValue);
+				v = a.AssignmentKind switch
+				{
+					AssignmentKind.Equals => v,
+					AssignmentKind.AddEquals => $"tsql_add({colRef}, {v})",
+					AssignmentKind.SubtractEquals => $"({colRef}) - ({v})",
+					AssignmentKind.MultiplyEquals => $"({colRef}) * ({v})",
+					AssignmentKind.DivideEquals => $"({colRef}) / ({v})",
+					_ => throw new NotSupported("assignment " + a.AssignmentKind)
+				};
+				parts.Add(col + " = " + v);
+			}
+			return string.Join(", ", parts);
+		}
+
+		void Update(UpdateStatement upd, IResultSink sink)
+		{
+			var spec = upd.UpdateSpecification;
+			var rw = new Rewriter(this, upd);
+			var with = upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + " " : "";
+			if (spec.WhereClause?.Cursor != null) throw new NotSupported("WHERE CURRENT OF");
+			string sql;
+			string table;
+			if (spec.FromClause == null)
+			{
+				table = TargetTable(spec.Target, out _);
+				var target = rw.Emit(spec.Target);
+				var sets = SetClauses(spec.SetClauses, rw);
+				var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
+				if (spec.TopRowFilter != null)
+					where = $" WHERE rowid IN (SELECT rowid FROM {target}{where} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})";
+				sql = $"{with}UPDATE {target} SET {sets}{where}";
+			}
+			else
+			{
+				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
+				table = real;
+				var sets = SetClauses(spec.SetClauses, rw);
+				var from = rw.Emit(spec.FromClause);
+				var cond = spec.WhereClause != null ? rw.Emit(spec.WhereClause.SearchCondition) : "1";
+				if (refName == null)
+				{
+					sql = $"{with}UPDATE {Rewriter.Quote(real)} SET {sets} {from} WHERE {cond}";
+				}
+				else
+				{
+					var limit = spec.TopRowFilter != null ? $" AND \"__upd\".rowid IN (SELECT {Rewriter.Quote(refName)}.rowid {from} WHERE {cond} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})" : "";
+					sql = $"{with}UPDATE {Rewriter.Quote(real)} AS \"__upd\" SET {sets} {from} WHERE \"__upd\".rowid = {Rewriter.Quote(refName)}.rowid AND ({cond}){limit}";
+				}
+			}
+			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "inserted", table);
+			var r = Query(sql + returning, Frame);
+			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC5);
+		}
+
+		void Delete(DeleteStatement del, IResultSink sink)
+		{
+			var spec = del.DeleteSpecification;
+			var rw = new Rewriter(this, del);
+			var with = del.WithCtesAndXmlNamespaces != null ? rw.Emit(del.WithCtesAndXmlNamespaces) + " " : "";
+			if (spec.WhereClause?.Cursor != null) throw new NotSupported("WHERE CURRENT OF");
+			string sql, table;
+			if (spec.FromClause == null)
+			{
+				table = TargetTable(spec.Target, out _);
+				var target = rw.Emit(spec.Target);
+				var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
+				if (spec.TopRowFilter != null)
+					where = $" WHERE rowid IN (SELECT rowid FROM {target}{where} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})";
+				sql = $"{with}DELETE FROM {target}{where}";
+			}
+			else
+			{
+				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
+				table = real;
+				var from = rw.Emit(spec.FromClause);
+				var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
+				var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
+				var pick = refName != null ? Rewriter.Quote(refName) + ".rowid" : Rewriter.Quote(real) + ".rowid";
+				sql = $"{with}DELETE FROM {Rewriter.Quote(real)} WHERE rowid IN (SELECT {pick} {from}{where}{limit})";
+			}
+			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "deleted", table);
+			var r = Query(sql + returning, Frame);
+			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC4);
+		}
+
+		void Merge(MergeStatement merge, IResultSink sink)
+		{
+			var spec = merge.MergeSpecification;
+			if (spec.OutputClause != null || spec.OutputIntoClause != null) throw new NotSupported("MERGE ... OUTPUT");
+			var rw = new Rewriter(this, merge);
+			var table = TargetTable(spec.Target, out var targetAlias);
+			targetAlias = spec.TableAlias?.Value ?? targetAlias ?? (spec.Target as NamedTableReference)?.SchemaObject.BaseIdentifier.Value;
+			var tq = Rewriter.Quote(table);
+			var ta = Rewriter.Quote(targetAlias);
+			string sourceAlias = spec.TableReference switch
+			{
+				NamedTableReference n => n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value,
+				QueryDerivedTable q => q.Alias?.Value,
+				InlineDerivedTable i => i.Alias?.Value,
+				VariableTableReference v => v.Alias?.Value ?? v.Variable.Name,
+				_ => throw new NotSupported("MERGE source " + spec.TableReference.GetType().Name)
+			};
+			var sa = Rewriter.Quote(sourceAlias);
+			var with = merge.WithCtesAndXmlNamespaces != null ? rw.Emit(merge.WithCtesAndXmlNamespaces) + " " : "";
+			var src = "__msrc" + (++TableVarCounter);
+			var notMatched = "__mnm" + TableVarCounter;
+			Query($"CREATE TEMP TABLE {Rewriter.Quote(src)} AS {with}SELECT {sa}.* FROM {rw.Emit(spec.TableReference)}", Frame);
+			long total = 0;
+			try
+			{
+				var on = rw.Emit(spec.SearchCondition);
+				Query($"CREATE TEMP TABLE {Rewriter.Quote(notMatched)} AS SELECT * FROM {Rewriter.Quote(src)} AS {sa} WHERE NOT EXISTS (SELECT 1 FROM {tq} AS {ta} WHERE {on})", Frame);
+				foreach (var clause in spec.ActionClauses)
+				{
+					var extra = clause.SearchCondition != null ? " AND (" + rw.Emit(clause.SearchCondition) + ")" : "";
+					switch (clause.Condition)
+					{
+						case MergeCondition.Matched:
+							if (clause.Action is UpdateMergeAction um)
+								total += Query($"UPDATE {tq} AS {ta} SET {SetClauses(um.SetClauses, rw)} FROM {Rewriter.Quote(src)} AS {sa} WHERE {on}{extra}", Frame).Changes;
+							else if (clause.Action is DeleteMergeAction)
+								total += Query($"DELETE FROM {tq} AS {ta} WHERE EXISTS (SELECT 1 FROM {Rewriter.Quote(src)} AS {sa} WHERE {on}{extra})", Frame).Changes;
+							else throw new NotSupported("MERGE WHEN MATCHED action");
+							break;
+						case MergeCondition.NotMatched:
+						case MergeCondition.NotMatchedByTarget:
+							{
+								if (clause.Action is not InsertMergeAction im) throw new NotSupported("MERGE WHEN NOT MATCHED action");
+								var cols = im.Columns.Count > 0 ? " (" + string.Join(", ", im.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")" : "";
+								string values;
+								if (im.Source is ValuesInsertSource vis && !vis.IsDefaultValues && vis.RowValues.Count == 1) values = string.Join(", ", vis.RowValues[0].ColumnValues.Select(rw.Emit));
+								else throw new NotSupported("MERGE INSERT source");
+								total += Query($"INSERT INTO {tq}{cols} SELECT {values} FROM {Rewriter.Quote(notMatched)} AS {sa} WHERE 1{extra}", Frame).Changes;
+								if (HasIdentity(table)) ScopeIdentity = LastIdentity = SQLitePCL.raw.sqlite3_last_insert_rowid(H);
+								break;
+							}
+						case MergeCondition.NotMatchedBySource:
+							if (clause.Action is DeleteMergeAction)
+								total += Query($"DELETE FROM {tq} AS {ta} WHERE NOT EXISTS (SELECT 1 FROM {Rewriter.Quote(src)} AS {sa} WHERE {on}){extra}", Frame).Changes;
+							else if (clause.Action is UpdateMergeAction um2)
+								total += Query($"UPDATE {tq} AS {ta} SET {SetClauses(um2.SetClauses, rw)} WHERE NOT EXISTS (SELECT 1 FROM {Rewriter.Quote(src)} AS {sa} WHERE {on}){extra}", Frame).Changes;
+							else throw new NotSupported("MERGE WHEN NOT MATCHED BY SOURCE action");
+							break;
+					}
+				}
+			}
+			finally
+			{
+				Query($"DROP TABLE IF EXISTS temp.{Rewriter.Quote(src)}", Frame);
+				Query($"DROP TABLE IF EXISTS temp.{Rewriter.Quote(notMatched)}", Frame);
+			}
+			RowCount = total;
+			sink.Done(0xC5, NoCount ? null : total);
+		}
+
+		// ---------------------------------------------------------------- EXEC and procedures
+
+		void Execute(ExecuteSpecification spec, IResultSink sink)
+		{
+			switch (spec.ExecutableEntity)
+			{
+				case ExecutableProcedureReference epr:
+					{
+						string schema, name;
+						if (epr.ProcedureReference.ProcedureVariable != null)
+							(schema, name) = ParseObjectName(Convert.ToString(ParameterValue(epr.ProcedureReference.ProcedureVariable.Name, Frame)));
+						else
+						{
+							var son = epr.ProcedureReference.ProcedureReference.Name;
+							schema = son.SchemaIdentifier?.Value ?? "dbo"; name = son.BaseIdentifier.Value;
+						}
+						var args = new List<CallArgument>();
+						foreach (var p in epr.Parameters)
+						{
+							var a = new CallArgument { Name = p.Variable?.Name, Output = p.IsOutput };
+							if (p.ParameterValue is ColumnReferenceExpression cr && cr.ColumnType == ColumnType.Regular && cr.MultiPartIdentifier?.Count == 1)
+								a.Value = cr.MultiPartIdentifier.Identifiers[0].Value; // EXEC p bareword: a string
+							else if (p.ParameterValue is IdentifierLiteral il) a.Value = il.Value;
+							else if (p.ParameterValue is DefaultLiteral) a.Value = DefaultMarker;
+							else a.Value = Scalar(p.ParameterValue);
+							if (p.IsOutput && p.ParameterValue is VariableReference vr) { a.Target = vr; a.Type = VariableType(vr.Name); }
+							args.Add(a);
+						}
+						int rc;
+						if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase)) rc = ExecuteSql(args, sink);
+						else rc = CallProcedure((schema, name), args, sink);
+						foreach (var a in args) if (a.Target != null) Assign(a.Target.Name, a.Value);
+						if (spec.Variable != null) Assign(spec.Variable.Name, (long)rc);
+						return;
+					}
+				case ExecutableStringList esl:
+					{
+						var sql = string.Concat(esl.Strings.Select(s => Convert.ToString(Scalar(s), CultureInfo.InvariantCulture)));
+						var script = Parse(sql);
+						var frame = new Frame { ProcName = Frame.ProcName };
+						var saved = Frame;
+						Frame = frame;
+						try
+						{
+							foreach (var batch in script.Batches) if (RunList(batch.Statements, sink) == Flow.Return) break;
+						}
+						finally { DropTableVariables(frame); Frame = saved; }
+						return;
+					}
+			}
+			throw new NotSupported("EXEC of " + spec.ExecutableEntity.GetType().Name);
+		}
+
+		static readonly object DefaultMarker = new object();
+
+		int ExecuteSql(List<CallArgument> args, IResultSink sink)
+		{
+			var sql = Convert.ToString(args[0].Value, CultureInfo.InvariantCulture) ?? "";
+			var declared = args.Count > 1 ? ParseParameterDeclarations(Convert.ToString(args[1].Value) ?? "") : new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
+			var frame = new Frame();
+			var names = declared.Keys.ToList();
+			int position = 0;
+			foreach (var a in args.Skip(2))
+			{
+				var name = a.Name ?? (position < names.Count ? names[position] : null);
+				position++;
+				if (name == null) continue;
+				var type = declared.TryGetValue(name, out var t) ? t : SqlType.NVarCharMax;
+				frame.Vars[name] = new Variable { Type = type, Value = Values.Coerce(a.Value, type) };
+				a.Name = name;
+			}
+			foreach (var n in names) if (!frame.Vars.ContainsKey(n)) frame.Vars[n] = new Variable { Type = declared[n] };
+			var script = Parse(sql);
+			var saved = Frame;
+			Frame = frame;
+			Depth++;
+			try
+			{
+				foreach (var batch in script.Batches) if (RunList(batch.Statements, sink) == Flow.Return) break;
+				foreach (var a in args.Skip(2)) if (a.Output && a.Name != null && frame.Vars.TryGetValue(a.Name, out var v)) a.Value = v.Value;
+			}
+			finally { Depth--; DropTableVariables(frame); Frame = saved; }
+			return 0;
+		}
+
+		public int CallProcedure((string schema, string name) proc, List<CallArgument> args, IResultSink sink)
+		{
+			var (schema, name) = proc;
+			switch (name.ToLowerInvariant())
+			{
+				case "sp_executesql": return ExecuteSql(args, sink);
+				case "sp_getapplock": case "sp_releaseapplock": case "sp_addextendedproperty": case "sp_updateextendedproperty":
+				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection":
+					return 0;
+				case "sp_rename": return Rename(args);
+			}
+			var def = RoutineDefinition(schema + "." + name);
+			if (def == null || def.Value.kind != "P")
+				throw new SqlError(2812, $"Could not find stored procedure '{(schema == "dbo" ? name : schema + "." + name)}'.");
+			var body = ParseRoutine(def.Value.definition) as ProcedureStatementBody ?? throw new SqlError(2812, $"Could not find stored procedure '{name}'.");
+			var frame = new Frame { ProcName = name };
+			var parms = body.Parameters;
+			for (int i = 0; i < parms.Count; i++)
+			{
+				var p = parms[i];
+				var pname = p.VariableName.Value;
+				var rw = new Rewriter(this, p);
+				var type = SqlType.Parse(rw.EmitRaw(p.DataType)) ?? throw new NotSupported("parameter type " + rw.EmitRaw(p.DataType));
+				var arg = args.FirstOrDefault(a => string.Equals(a.Name, pname, StringComparison.OrdinalIgnoreCase)) ?? (i < args.Count && args[i].Name == null ? args[i] : null);
+				object value;
+				if (arg == null || ReferenceEquals(arg.Value, DefaultMarker))
+				{
+					if (p.Value == null)
+						throw new SqlError(201, $"Procedure or function '{name}' expects parameter '{pname}', which was not supplied.");
+					value = Scalar(p.Value);
+				}
+				else value = arg.Value;
+				frame.Vars[pname] = new Variable { Type = type, Value = Values.Coerce(value, type) };
+				if (arg != null) arg.Name ??= pname;
+			}
+			foreach (var a in args)
+				if (a.Name != null && !frame.Vars.ContainsKey(a.Name))
+					throw new SqlError(8145, $"{a.Name} is not a parameter for procedure {name}.");
+			var saved = Frame;
+			Frame = frame;
+			Depth++;
+			if (Depth > 32) throw new SqlError(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
+			try
+			{
+				RunList(body.StatementList, sink);
+				foreach (var a in args)
+					if (a.Output && a.Name != null && frame.Vars.TryGetValue(a.Name, out var v)) a.Value = v.Value;
+				return frame.ReturnValue;
+			}
+			finally
+			{
+				Depth--;
+				DropTableVariables(frame);
+				Frame = saved;
+			}
+		}
+
+		int Rename(List<CallArgument> args)
+		{
+			var from = Convert.ToString(args[0].Value);
+			var to = Convert.ToString(args[1].Value);
+			var kind = args.Count > 2 ? Convert.ToString(args[2].Value)?.ToUpperInvariant() : null;
+			var parts = from.Split('.').Select(Rewriter.Unquote).ToList();
+			if (kind == "COLUMN")
+			{
+				var col = parts[^1];
+				var (schema, table) = parts.Count >= 3 ? (parts[^3], parts[^2]) : ("dbo", parts[^2]);
+				Query($"ALTER TABLE {Rewriter.Quote(TableName(schema, table))} RENAME COLUMN {Rewriter.Quote(col)} TO {Rewriter.Quote(to)}", Frame);
+				Query("UPDATE __mx_identity SET col = @__g_arg1 WHERE tbl = @__g_arg0 AND col = @__g_arg2", null, false, TableName(schema, table), to, col);
+				return 0;
+			}
+			{
+				var (schema, table) = parts.Count >= 2 ? (parts[^2], parts[^1]) : ("dbo", parts[^1]);
+				var newName = TableName(schema, to);
+				Query($"ALTER TABLE {Rewriter.Quote(TableName(schema, table))} RENAME TO {Rewriter.Quote(newName)}", Frame);
+				Query("UPDATE __mx_identity SET tbl = @__g_arg1 WHERE tbl = @__g_arg0", null, false, TableName(schema, table), newName);
+				return 0;
+			}
+		}
+	}
+
+	static class OutputExtensions
+	{
+		public static OutputClause ToOutputClause(this OutputIntoClause into)
+		{
+			var o = new OutputClause();
+			foreach (var c in into.SelectColumns) o.SelectColumns.Add(c);
+			o.FirstTokenIndex = into.FirstTokenIndex;
+			o.LastTokenIndex = into.LastTokenIndex;
+			o.ScriptTokenStream = into.ScriptTokenStream;
+			return o;
+		}
+	}
+}

@@ -339,7 +339,7 @@ namespace SqlServerStandIn.Engine
 			}
 			var table = key;
 			Query($"DROP TABLE IF EXISTS temp.{Q(table)}", null);
-			Query($"CREATE TEMP TABLE {Q(table)} ({ddl})", null);
+			Query($"CREATE TEMP TABLE {Q(table)} ({ddl.Replace("(max)", "(-1)")})", null);
 			if (rows.Count > 0)
 			{
 				var n = rows[0].Length;

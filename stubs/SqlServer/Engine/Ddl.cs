@@ -81,9 +81,31 @@ namespace SqlServerStandIn.Engine
 						StoreRoutine(fb, fb.Name, kind);
 						return true;
 					}
+				case CreateTypeTableStatement ctt:
+					{
+						var key = RoutineKey(ctt.Name);
+						if (RoutineDefinition(key) != null) throw new SqlError(219, $"The type '{ctt.Name.BaseIdentifier.Value}' already exists, or you do not have permission to create it.");
+						StoreRoutine(ctt, ctt.Name, "TT");
+						return true;
+					}
+				case DropTypeStatement dty:
+					Query("DELETE FROM __mx_routines WHERE name = @__g_arg0 AND kind = 'TT'", null, false, RoutineKey(dty.Name));
+					return true;
 				case CreateTriggerStatement: case AlterTriggerStatement: case CreateOrAlterTriggerStatement: throw new NotSupported("CREATE TRIGGER");
 			}
 			return false;
+		}
+
+		/// <summary>A temp table made from a user table type (CREATE TYPE ... AS TABLE) for a table variable or parameter.</summary>
+		public string CreateTableOfType(string typeName, string variable)
+		{
+			var (schema, name) = ParseObjectName(typeName);
+			var def = RoutineDefinition(schema + "." + name);
+			if (def == null || def.Value.kind != "TT") throw new SqlError(2715, $"Column, parameter, or variable {variable}: Cannot find data type {typeName}.");
+			var ctt = (CreateTypeTableStatement)ParseRoutine(def.Value.definition);
+			var table = variable + "#" + (++TableVarCounter);
+			CreateTable(ctt.Definition, table, true, new Rewriter(this, ctt));
+			return table;
 		}
 
 		bool TableExists(string t) =>
@@ -139,7 +161,7 @@ namespace SqlServerStandIn.Engine
 			if (ReferenceEquals(c, identity)) return $"{Q(name)} INTEGER PRIMARY KEY AUTOINCREMENT";
 			var typeText = rw.EmitRaw(c.DataType);
 			var t = SqlType.Parse(typeText) ?? throw new NotSupported("data type " + typeText);
-			var sb = new StringBuilder(Q(name)).Append(' ').Append(typeText.Replace(" ", ""));
+			var sb = new StringBuilder(Q(name)).Append(' ').Append(SqlType.DeclText(typeText));
 			if (t.IsNoCaseText) sb.Append(" COLLATE NOCASE");
 			foreach (var con in c.Constraints)
 			{
@@ -237,7 +259,7 @@ namespace SqlServerStandIn.Engine
 			var table = TableName(alt.SchemaObjectName);
 			var name = alt.ColumnIdentifier.Value;
 			if (alt.DataType == null) return;
-			var typeText = rw.EmitRaw(alt.DataType).Replace(" ", "");
+			var typeText = SqlType.DeclText(rw.EmitRaw(alt.DataType));
 			var t = SqlType.Parse(typeText) ?? throw new NotSupported("data type " + typeText);
 			bool? notNull = alt.AlterTableAlterColumnOption switch
 			{

@@ -18,7 +18,7 @@ namespace SqlServerStandIn.Engine
 			"IDENT_CURRENT", "SCHEMA_NAME", "SCHEMA_ID", "SERVERPROPERTY", "DATABASEPROPERTYEX", "TRANSLATE", "STRING_ESCAPE", "ORIGINAL_LOGIN",
 			"SUSER_ID", "USER_ID", "FORMATMESSAGE", "COLUMNPROPERTY", "OBJECTPROPERTY", "SYSTEM_USER", "CURRENT_USER", "IDENT_SEED", "IDENT_INCR",
 			"TODATETIMEOFFSET", "SWITCHOFFSET", "COMPRESS", "DECOMPRESS", "CRYPT_GEN_RANDOM", "GREATEST", "LEAST", "SESSION_CONTEXT", "IS_MEMBER",
-			"HAS_PERMS_BY_NAME", "TYPE_NAME", "TYPE_ID", "COL_NAME", "SOUNDEX", "DIFFERENCE", "SIN", "COS", "TAN", "ATAN", "ATN2", "ASIN", "ACOS", "RADIANS", "DEGREES",
+			"HAS_PERMS_BY_NAME", "TYPE_NAME", "TYPE_ID", "COL_NAME", "SOUNDEX", "DIFFERENCE", "VECTOR_DISTANCE", "VECTOR_NORM", "SIN", "COS", "TAN", "ATAN", "ATN2", "ASIN", "ACOS", "RADIANS", "DEGREES",
 		};
 
 		static object N(object v) => v is DBNull ? null : v;
@@ -246,8 +246,26 @@ namespace SqlServerStandIn.Engine
 			F(c, s, "schema_id", a => a.Length == 0 || a[0] == null ? 1L : Session.SchemaId(S(a[0])));
 			F(c, s, "type_name", a => Catalogs.TypeName(L(a[0])));
 			F(c, s, "type_id", a => Catalogs.TypeId(S(a[0])));
+			F(c, s, "vector_distance", a =>
+			{
+				var metric = S(a[0])?.ToLowerInvariant(); var x = Vector(a[1]); var y = Vector(a[2]);
+				if (x == null || y == null) return null;
+				if (x.Length != y.Length) throw new SqlError(42204, "The vector dimensions do not match.");
+				double dot = 0, nx = 0, ny = 0, diff = 0;
+				for (int i = 0; i < x.Length; i++) { dot += x[i] * y[i]; nx += x[i] * x[i]; ny += y[i] * y[i]; diff += (x[i] - y[i]) * (x[i] - y[i]); }
+				return metric switch
+				{
+					"cosine" => 1 - dot / (Math.Sqrt(nx) * Math.Sqrt(ny)),
+					"euclidean" => Math.Sqrt(diff),
+					"dot" => -dot,
+					_ => throw new SqlError(42201, $"The distance metric '{metric}' is not valid.")
+				};
+			}, true);
+			F(c, s, "vector_norm", a => Vector(a[0]) is double[] v ? Math.Sqrt(v.Sum(x => x * x)) : null, true);
 			F(c, s, "udf", a => s.CallScalarFunction(S(a[0]), a.Skip(1).ToArray()));
 		}
+
+		static double[] Vector(object v) => S(v) is string t ? System.Text.Json.JsonSerializer.Deserialize<double[]>(t) : null;
 
 		/// <summary>T-SQL "+": numbers add, strings concatenate, a date plus a number adds days.</summary>
 		static object Add(object a, object b)

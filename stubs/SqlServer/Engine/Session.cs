@@ -19,6 +19,7 @@ namespace SqlServerStandIn.Engine
 	{
 		public readonly Dictionary<string, Variable> Vars = new(StringComparer.OrdinalIgnoreCase);
 		public readonly Dictionary<string, string> TableVars = new(StringComparer.OrdinalIgnoreCase);
+		public readonly HashSet<string> Borrowed = new(StringComparer.OrdinalIgnoreCase);
 		public string ProcName = "";
 		public int ReturnValue;
 		public object FunctionResult;
@@ -234,6 +235,7 @@ namespace SqlServerStandIn.Engine
 			if ((m = Regex.Match(message, @"index (.+) already exists")).Success) return new SqlError(1913, $"The operation failed because an index or statistics with name '{m.Groups[1].Value}' already exists.");
 			if (message.Contains("database is locked") || message.Contains("database table is locked")) return new SqlError(1222, "Lock request time out period exceeded.");
 			if ((m = Regex.Match(message, @"near ""(.+?)"": syntax error")).Success) return new SqlError(102, $"Incorrect syntax near '{m.Groups[1].Value}'. (stand-in SQL: {sql})", 15);
+			if ((m = Regex.Match(message, @"duplicate column name: (.+)")).Success) return new SqlError(2705, $"Column names in each table must be unique. Column name '{m.Groups[1].Value}' is specified more than once.");
 			if (message.Contains("FOREIGN KEY")) return new SqlError(547, "The statement conflicted with a FOREIGN KEY constraint.");
 			return new SqlError(50000, "SQLite: " + message + " (stand-in SQL: " + sql + ")");
 		}
@@ -298,6 +300,7 @@ namespace SqlServerStandIn.Engine
 				var declared = parameters.Count > 1 ? ParseParameterDeclarations(Convert.ToString(parameters[1].Value) ?? "") : new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
 				foreach (var p in parameters.Skip(2))
 				{
+					if (p.Value is TableValue tv) { frame.TableVars[p.Name] = TableFromValue(tv, p.Name); continue; }
 					var type = declared.TryGetValue(p.Name, out var t) ? t : p.Type;
 					frame.Vars[p.Name] = new Variable { Type = type, Value = Values.Coerce(p.Value, type) };
 				}
@@ -320,11 +323,28 @@ namespace SqlServerStandIn.Engine
 				}
 				return 0;
 			}
-			var args = parameters.Select(p => new CallArgument { Name = p.Name, Value = p.Value, Output = p.Output, Type = p.Type }).ToList();
-			var result = CallProcedure(ParseObjectName(name), args, sink);
+			var args = parameters.Select(p => new CallArgument { Name = p.Name, Value = p.Value is TableValue tv ? new TableArgument { Table = TableFromValue(tv, p.Name) } : p.Value, Output = p.Output, Type = p.Type }).ToList();
+			int result;
+			try
+			{
+				result = CallProcedure(ParseObjectName(name), args, sink);
+			}
+			finally
+			{
+				foreach (var a in args) if (a.Value is TableArgument ta) Exec("DROP TABLE IF EXISTS temp." + Rewriter.Quote(ta.Table));
+			}
 			foreach (var (p, a) in parameters.Zip(args))
 				if (p.Output) p.Value = Values.Coerce(a.Value, p.Type);
 			return result;
+		}
+
+		/// <summary>A table-valued parameter becomes a temp table of its table type, filled with the rows sent.</summary>
+		string TableFromValue(TableValue tv, string name)
+		{
+			var table = CreateTableOfType(tv.TypeName, name);
+			var cols = Query("SELECT name FROM pragma_table_info(@__g_arg0, 'temp') ORDER BY cid", null, true, table).Rows.Select(r => (string)r[0]).Take(tv.ColumnCount).ToList();
+			InsertRows(table, cols, tv.Rows);
+			return table;
 		}
 
 		/// <summary>"@a int, @b nvarchar(10) OUTPUT" → names and types.</summary>
@@ -434,8 +454,9 @@ namespace SqlServerStandIn.Engine
 
 		void DropTableVariables(Frame frame)
 		{
-			foreach (var t in frame.TableVars.Values)
+			foreach (var (name, t) in frame.TableVars)
 			{
+				if (frame.Borrowed.Contains(name)) continue;
 				try { Exec("DROP TABLE IF EXISTS temp." + Rewriter.Quote(t)); } catch { }
 			}
 		}

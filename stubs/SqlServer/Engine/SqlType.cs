@@ -88,7 +88,7 @@ namespace SqlServerStandIn.Engine
 				case "datetimeoffset": return new SqlType(TypeKind.DateTimeOffset, 0, 0, (byte)(args == null ? 7 : a1));
 				case "uniqueidentifier": return new SqlType(TypeKind.Guid);
 				case "sql_variant": return new SqlType(TypeKind.Variant);
-				case "real_": return new SqlType(TypeKind.Real);
+				case "vector": return new SqlType(TypeKind.NVarChar, -1);
 			}
 			return null;
 		}
@@ -106,7 +106,12 @@ namespace SqlServerStandIn.Engine
 			}
 		}
 
-		/// <summary>The SQLite affinity the stand-in uses in CREATE TABLE for this type.</summary>
+		/// <summary>The type as declared in SQLite (which takes numbers only in parentheses: max is -1).</summary>
+		public string Decl() => ToString().Replace("(max)", "(-1)");
+
+		public static string DeclText(string typeText) => System.Text.RegularExpressions.Regex.Replace(typeText.Replace(" ", ""), @"\(\s*max\s*\)", "(-1)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+		/// <summary>Text types compare case-insensitively (NOCASE), as under SQL Server's default collation.</summary>
 		public bool IsNoCaseText => IsText || Kind == TypeKind.Guid;
 	}
 
@@ -272,6 +277,20 @@ namespace SqlServerStandIn.Engine
 			string s => s != "0" && s.Length > 0,
 			_ => true
 		};
+	}
+
+	/// <summary>A table-valued parameter's rows as the client sent them.</summary>
+	public sealed class TableValue
+	{
+		public string TypeName;
+		public List<object[]> Rows = new();
+		public int ColumnCount;
+	}
+
+	/// <summary>A table variable handed to a procedure (READONLY table-valued parameter).</summary>
+	public sealed class TableArgument
+	{
+		public string Table;
 	}
 
 	/// <summary>An error the stand-in reports to the client as a SQL Server error.</summary>

@@ -60,7 +60,12 @@ namespace SqlServerStandIn.Engine
 					foreach (var d in dv.Declarations)
 					{
 						var rw = new Rewriter(this, d);
-						var type = SqlType.Parse(rw.EmitRaw(d.DataType)) ?? throw new NotSupported("data type " + rw.EmitRaw(d.DataType));
+						var type = SqlType.Parse(rw.EmitRaw(d.DataType));
+						if (type == null)
+						{
+							Frame.TableVars[d.VariableName.Value] = CreateTableOfType(rw.EmitRaw(d.DataType), d.VariableName.Value);
+							continue;
+						}
 						Frame.Vars[d.VariableName.Value] = new Variable { Type = type, Value = d.Value != null ? Values.Coerce(Scalar(d.Value), type) : null };
 					}
 					return Flow.Normal;
@@ -281,7 +286,7 @@ namespace SqlServerStandIn.Engine
 				var cols = Describe(r0, rw);
 				var table = TableName(sel.Into);
 				bool temp = table.StartsWith("#");
-				var defs = cols.Select(c => Rewriter.Quote(c.Name) + " " + c.Type + (c.Type.IsNoCaseText ? " COLLATE NOCASE" : ""));
+				var defs = cols.Select(c => Rewriter.Quote(c.Name) + " " + c.Type.Decl() + (c.Type.IsNoCaseText ? " COLLATE NOCASE" : ""));
 				Query($"CREATE {(temp ? "TEMP " : "")}TABLE {Rewriter.Quote(table)} ({string.Join(", ", defs)})", Frame);
 				InsertRows(table, cols.Select(c => c.Name).ToList(), r0.Rows);
 				RowCount = r0.Rows.Count;
@@ -705,7 +710,9 @@ namespace SqlServerStandIn.Engine
 						foreach (var p in epr.Parameters)
 						{
 							var a = new CallArgument { Name = p.Variable?.Name, Output = p.IsOutput };
-							if (p.ParameterValue is ColumnReferenceExpression cr && cr.ColumnType == ColumnType.Regular && cr.MultiPartIdentifier?.Count == 1)
+							if (p.ParameterValue is VariableReference tvr && Frame.TableVars.TryGetValue(tvr.Name, out var tvTable))
+								a.Value = new TableArgument { Table = tvTable };
+							else if (p.ParameterValue is ColumnReferenceExpression cr && cr.ColumnType == ColumnType.Regular && cr.MultiPartIdentifier?.Count == 1)
 								a.Value = cr.MultiPartIdentifier.Identifiers[0].Value; // EXEC p bareword: a string
 							else if (p.ParameterValue is IdentifierLiteral il) a.Value = il.Value;
 							else if (p.ParameterValue is DefaultLiteral) a.Value = DefaultMarker;
@@ -752,6 +759,7 @@ namespace SqlServerStandIn.Engine
 				var name = a.Name ?? (position < names.Count ? names[position] : null);
 				position++;
 				if (name == null) continue;
+				if (a.Value is TableArgument ta) { frame.TableVars[name] = ta.Table; frame.Borrowed.Add(name); continue; }
 				var type = declared.TryGetValue(name, out var t) ? t : SqlType.NVarCharMax;
 				frame.Vars[name] = new Variable { Type = type, Value = Values.Coerce(a.Value, type) };
 				a.Name = name;
@@ -792,8 +800,16 @@ namespace SqlServerStandIn.Engine
 				var p = parms[i];
 				var pname = p.VariableName.Value;
 				var rw = new Rewriter(this, p);
-				var type = SqlType.Parse(rw.EmitRaw(p.DataType)) ?? throw new NotSupported("parameter type " + rw.EmitRaw(p.DataType));
+				var type = SqlType.Parse(rw.EmitRaw(p.DataType));
 				var arg = args.FirstOrDefault(a => string.Equals(a.Name, pname, StringComparison.OrdinalIgnoreCase)) ?? (i < args.Count && args[i].Name == null ? args[i] : null);
+				if (type == null)
+				{
+					// Table-valued parameter: the caller's table, read-only.
+					if (arg?.Value is TableArgument ta) { frame.TableVars[pname] = ta.Table; frame.Borrowed.Add(pname); }
+					else { frame.TableVars[pname] = CreateTableOfType(rw.EmitRaw(p.DataType), pname); }
+					if (arg != null) arg.Name ??= pname;
+					continue;
+				}
 				object value;
 				if (arg == null || ReferenceEquals(arg.Value, DefaultMarker))
 				{

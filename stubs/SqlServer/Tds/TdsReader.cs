@@ -74,6 +74,14 @@ namespace SqlServerStandIn.Tds
 						var kind = type switch { 0xA7 => TypeKind.VarChar, 0xAF => TypeKind.Char, 0xE7 => TypeKind.NVarChar, _ => TypeKind.NChar };
 						return new SqlType(kind, len == 0xFFFF ? -1 : wide ? len / 2 : len);
 					}
+				case 0xF3:
+					{
+						BVarChar();
+						var schema = BVarChar();
+						var name = BVarChar();
+						TvpTypeName = string.IsNullOrEmpty(schema) ? name : schema + "." + name;
+						return new SqlType(TypeKind.Variant, -1);
+					}
 				case 0xF1:
 					{
 						var schemaPresent = Byte();
@@ -84,11 +92,14 @@ namespace SqlServerStandIn.Tds
 			throw new SqlError(40517, $"Parameter type 0x{type:X2} is not supported by the stand-in.");
 		}
 
+		string TvpTypeName;
+
 		/// <summary>Reads one value of the given TYPE_INFO, in the engine's storage form.</summary>
 		public object Value(byte type, SqlType t)
 		{
 			switch (type)
 			{
+				case 0xF3: return TableValued();
 				case 0x1F: return null;
 				case 0x30: return (long)Byte();
 				case 0x32: return Byte() != 0 ? 1L : 0L;
@@ -161,6 +172,42 @@ namespace SqlServerStandIn.Tds
 					}
 			}
 			throw new SqlError(40517, $"Parameter type 0x{type:X2} is not supported by the stand-in.");
+		}
+
+		TableValue TableValued()
+		{
+			var tv = new TableValue { TypeName = TvpTypeName };
+			int count = UShort();
+			var columns = new List<(byte type, SqlType t)>();
+			if (count != 0xFFFF)
+			{
+				for (int i = 0; i < count; i++)
+				{
+					Int(); UShort();
+					var t = TypeInfo(out var tb);
+					BVarChar();
+					columns.Add((tb, t));
+				}
+			}
+			tv.ColumnCount = columns.Count;
+			while (true)
+			{
+				var token = Byte();
+				if (token == 0x10) { int n = UShort(); Pos += n * 3; continue; }
+				if (token == 0x11) { int n = UShort(); Pos += n * 2; continue; }
+				break;
+			}
+			Pos--;
+			while (true)
+			{
+				var token = Byte();
+				if (token == 0x00) break;
+				if (token != 0x01) throw new SqlError(40517, $"TVP token 0x{token:X2} is not supported by the stand-in.");
+				var row = new object[columns.Count];
+				for (int i = 0; i < columns.Count; i++) row[i] = Value(columns[i].type, columns[i].t);
+				tv.Rows.Add(row);
+			}
+			return tv;
 		}
 
 		static DateTime DateFrom3(byte[] b) => DateTime.MinValue.AddDays(b[0] | (b[1] << 8) | (b[2] << 16));

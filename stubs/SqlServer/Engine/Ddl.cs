@@ -414,6 +414,26 @@ namespace SqlServerStandIn.Engine
 			return script.Batches.SelectMany(b => b.Statements).FirstOrDefault();
 		}
 
+		public bool FunctionReturnsXml(string name)
+		{
+			var (schema, fname) = ParseObjectName(name);
+			var def = RoutineDefinition(schema + "." + fname);
+			if (def == null || def.Value.kind != "FN") return false;
+			var body = ParseRoutine(def.Value.definition) as FunctionStatementBody;
+			return body?.ReturnType is ScalarFunctionReturnType sr && sr.DataType is XmlDataTypeReference;
+		}
+
+		/// <summary>Output column names of a table-valued function.</summary>
+		public List<string> FunctionColumns(SchemaObjectName son)
+		{
+			var def = RoutineDefinition(RoutineKey(son));
+			if (def == null) throw new SqlError(208, $"Invalid object name '{son.BaseIdentifier.Value}'.");
+			var body = ParseRoutine(def.Value.definition) as FunctionStatementBody;
+			if (body?.ReturnType is SelectFunctionReturnType sfr) return Rewriter.ColumnNames(FirstSpec(sfr.SelectStatement.QueryExpression));
+			if (body?.ReturnType is TableValuedFunctionReturnType tvf) return tvf.DeclareTableVariableBody.Definition.ColumnDefinitions.Select(c => c.ColumnIdentifier.Value).ToList();
+			return null;
+		}
+
 		/// <summary>An inline table-valued function referenced in FROM: its query with the arguments in place of the parameters.</summary>
 		public bool TryInlineFunction(SchemaObjectName son, IList<ScalarExpression> args, Rewriter caller, out string sql)
 		{
@@ -473,6 +493,12 @@ namespace SqlServerStandIn.Engine
 				var p = body.Parameters[i];
 				var rw = new Rewriter(this, p);
 				var type = SqlType.Parse(rw.EmitRaw(p.DataType));
+				if (type == null && i < args.Length && args[i] is string tref && tref.StartsWith("\u0001"))
+				{
+					frame.TableVars[p.VariableName.Value] = tref.Substring(1);
+					frame.Borrowed.Add(p.VariableName.Value);
+					continue;
+				}
 				frame.Vars[p.VariableName.Value] = new Variable { Type = type, Value = Values.Coerce(i < args.Length ? args[i] : null, type) };
 			}
 			var saved = Frame;

@@ -223,6 +223,7 @@ namespace SqlServerStandIn.Engine
 			var ids = c.MultiPartIdentifier.Identifiers;
 			if (ids.Count == 1) return Quote(ids[0].Value);
 			var q = ids[ids.Count - 2].Value;
+			if (LateralAliases.ContainsKey(q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
 			if (Pseudo != null && Pseudo.Contains(q.ToLowerInvariant())) return Quote(ids[^1].Value);
 			return Quote(Qualifier(q)) + "." + Quote(ids[^1].Value);
 		}
@@ -255,7 +256,8 @@ namespace SqlServerStandIn.Engine
 			if (fc.CallTarget is MultiPartIdentifierCallTarget mp)
 			{
 				var schema = mp.MultiPartIdentifier.Identifiers[^1].Value;
-				return $"tsql_udf({Lit(schema + "." + name)}{(ps.Count > 0 ? ", " : "")}{Args(ps)})";
+				var udfArgs = ps.Select(a => a is VariableReference tv && S.TableVariableOrNull(tv.Name) is string table ? Lit("\u0001" + table) : Emit(a));
+				return $"tsql_udf({Lit(schema + "." + name)}{(ps.Count > 0 ? ", " : "")}{string.Join(", ", udfArgs)})";
 			}
 			string DatePart() => Lit(ps[0] is ColumnReferenceExpression cr ? cr.MultiPartIdentifier.Identifiers[^1].Value : ps[0] is StringLiteral sl ? sl.Value : EmitRaw(ps[0]));
 			string Rest(int from) => string.Join(", ", ps.Skip(from).Select(Emit));
@@ -331,51 +333,97 @@ namespace SqlServerStandIn.Engine
 					{
 						var second = uj.SecondTableReference;
 						bool outer = uj.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply;
-						if (second is SchemaObjectFunctionTableReference || second is GlobalFunctionTableReference || second is OpenJsonTableReference)
+						if (second is GlobalFunctionTableReference || second is OpenJsonTableReference)
 							return first + (outer ? " LEFT JOIN " : " JOIN ") + Emit(second) + " ON 1";
-						if (second is QueryDerivedTable qd && qd.QueryExpression is QuerySpecification qs)
-							return first + ApplyJoin(qd, qs, outer);
-						throw Unsupported((outer ? "OUTER" : "CROSS") + " APPLY");
+						var lateral = Lateral(second);
+						if (lateral == null) throw Unsupported((outer ? "OUTER" : "CROSS") + " APPLY of " + second.GetType().Name);
+						var (alias, columns, query) = lateral.Value;
+						var obj = string.Join(", ", columns.Select(c => Lit(c) + ", " + Quote(c)));
+						return first + (outer ? " LEFT JOIN " : " JOIN ") + $"json_each((SELECT json_group_array(json_object({obj})) FROM ({query}))) AS {Quote(alias)}" + (outer ? " ON 1" : "");
 					}
 			}
 			throw Unsupported(uj.UnqualifiedJoinType.ToString());
 		}
 
-		/// <summary>
-		/// CROSS/OUTER APPLY (SELECT [TOP n] cols FROM x WHERE x.k = outer.k ...) becomes a join on the rowids of
-		/// the inner FROM's first table chosen by a correlated subquery, which SQLite can run.
-		/// </summary>
-		string ApplyJoin(QueryDerivedTable qd, QuerySpecification qs, bool outer)
+		/// <summary>Aliases of APPLY right sides: SQLite has no LATERAL, so their rows travel as JSON through json_each.</summary>
+		public readonly Dictionary<string, List<string>> LateralAliases = new(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>Alias, column names and SQL of an APPLY right side (a derived table or a table function).</summary>
+		(string alias, List<string> columns, string query)? Lateral(TableReference second)
 		{
-			if (qs.FromClause == null || qs.GroupByClause != null || qs.FromClause.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference nt)
+			switch (second)
 			{
-				if (qs.FromClause == null)
-				{
-					// APPLY (SELECT expr AS a, ...) : a one-row derived table correlated to the outer row.
-					throw Unsupported("CROSS/OUTER APPLY of a query without FROM");
-				}
-				throw Unsupported("CROSS/OUTER APPLY of a grouped or joined query");
+				case QueryDerivedTable qd:
+					{
+						var spec = FirstSpecOf(qd.QueryExpression);
+						var cols = qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ColumnNames(spec);
+						if (cols == null) return null;
+						var q = Emit(qd.QueryExpression);
+						if (qd.Columns.Count > 0) q = "WITH \"__d\"(" + string.Join(", ", cols.Select(Quote)) + ") AS (" + q + ") SELECT * FROM \"__d\"";
+						return (qd.Alias.Value, cols, q);
+					}
+				case SchemaObjectFunctionTableReference sf:
+					{
+						if (sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase))
+							return (sf.Alias.Value, new List<string> { "value", "ordinal" }, $"SELECT value AS \"value\", key + 1 AS \"ordinal\" FROM json_each(tsql_split_json({Args(sf.Parameters)}))");
+						var cols = S.FunctionColumns(sf.SchemaObject);
+						if (cols == null || !S.TryInlineFunction(sf.SchemaObject, sf.Parameters, this, out var q)) return null;
+						return (sf.Alias.Value, cols, q);
+					}
 			}
-			var alias = qd.Alias.Value;
-			var innerAlias = nt.Alias?.Value ?? nt.SchemaObject.BaseIdentifier.Value;
-			var table = Quote(S.TableName(nt.SchemaObject));
-			var where = qs.WhereClause != null ? " " + Emit(qs.WhereClause) : "";
-			var order = qs.OrderByClause != null ? " " + Emit(qs.OrderByClause) : "";
-			var limit = qs.TopRowFilter != null ? " LIMIT " + Emit(qs.TopRowFilter.Expression) : "";
-			var cols = new List<string>();
-			foreach (var e in qs.SelectElements)
+			return null;
+		}
+
+		static QuerySpecification FirstSpecOf(QueryExpression q) => q switch
+		{
+			QuerySpecification qs => qs,
+			BinaryQueryExpression b => FirstSpecOf(b.FirstQueryExpression),
+			QueryParenthesisExpression p => FirstSpecOf(p.QueryExpression),
+			_ => null
+		};
+
+		/// <summary>Output column names of a query (null when it selects *).</summary>
+		public static List<string> ColumnNames(QuerySpecification spec)
+		{
+			if (spec == null) return null;
+			var names = new List<string>();
+			foreach (var e in spec.SelectElements)
 			{
-				if (e is SelectScalarExpression sse)
-				{
-					var n = sse.ColumnName?.Value ?? (sse.Expression as ColumnReferenceExpression)?.MultiPartIdentifier.Identifiers[^1].Value ?? "__c" + (unnamed++);
-					cols.Add(Emit(sse.Expression) + " AS " + Quote(n));
-				}
-				else if (e is SelectStarExpression) cols.Add(Quote(innerAlias) + ".*");
-				else throw Unsupported("APPLY select element");
+				if (e is not SelectScalarExpression sse) return null;
+				var n = sse.ColumnName?.Value ?? (sse.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers[^1].Value;
+				if (n == null) return null;
+				names.Add(n);
 			}
-			var pick = $"SELECT {Quote(innerAlias)}.rowid FROM {table} AS {Quote(innerAlias)}{where}{order}{limit}";
-			var derived = $"(SELECT {Quote(innerAlias)}.rowid AS \"__rid\", {string.Join(", ", cols)} FROM {table} AS {Quote(innerAlias)})";
-			return (outer ? " LEFT JOIN " : " JOIN ") + derived + " AS " + Quote(alias) + $" ON {Quote(alias)}.\"__rid\" IN ({pick})";
+			return names;
+		}
+
+		void RegisterLaterals(FromClause from)
+		{
+			if (from == null) return;
+			foreach (var tr in from.TableReferences) RegisterLaterals(tr);
+		}
+
+		void RegisterLaterals(TableReference tr)
+		{
+			if (tr is JoinTableReference j)
+			{
+				RegisterLaterals(j.FirstTableReference);
+				RegisterLaterals(j.SecondTableReference);
+				if (j is UnqualifiedJoin uj && uj.UnqualifiedJoinType is UnqualifiedJoinType.CrossApply or UnqualifiedJoinType.OuterApply)
+				{
+					var second = uj.SecondTableReference;
+					List<string> cols = second switch
+					{
+						QueryDerivedTable qd => qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ColumnNames(FirstSpecOf(qd.QueryExpression)),
+						SchemaObjectFunctionTableReference sf when sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase) => new List<string> { "value", "ordinal" },
+						SchemaObjectFunctionTableReference sf => S.FunctionColumns(sf.SchemaObject),
+						_ => null
+					};
+					var alias = (second as TableReferenceWithAlias)?.Alias?.Value;
+					if (cols != null && alias != null) LateralAliases[alias] = cols;
+				}
+			}
+			else if (tr is JoinParenthesisTableReference jp) RegisterLaterals(jp.Join);
 		}
 
 		/// <summary>Result column hint of a select element expression.</summary>
@@ -417,6 +465,7 @@ namespace SqlServerStandIn.Engine
 			bool top = ReferenceEquals(qs, TopQuery);
 			if (qs.ForClause is XmlForClause xml) return XmlPath(qs, xml);
 			if (qs.ForClause != null) throw Unsupported("FOR " + qs.ForClause.GetType().Name.Replace("ForClause", "").ToUpperInvariant());
+			RegisterLaterals(qs.FromClause);
 			var sb = new StringBuilder("SELECT ");
 			if (qs.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");
 			var elements = new List<string>();
@@ -440,6 +489,13 @@ namespace SqlServerStandIn.Engine
 							break;
 						}
 					case SelectStarExpression star:
+						if (star.Qualifier != null && LateralAliases.TryGetValue(star.Qualifier.Identifiers[^1].Value, out var lcols))
+						{
+							var la = star.Qualifier.Identifiers[^1].Value;
+							elements.AddRange(lcols.Select(c => $"json_extract({Quote(la)}.value, {Lit("$.\"" + c + "\"")}) AS {Quote(c)}"));
+							break;
+						}
+						if (star.Qualifier == null && LateralAliases.Count > 0) throw Unsupported("SELECT * with APPLY (name the columns)");
 						elements.Add(star.Qualifier == null ? "*" : Quote(Qualifier(star.Qualifier.Identifiers[^1].Value)) + ".*");
 						break;
 					case SelectSetVariable sv:
@@ -477,26 +533,37 @@ namespace SqlServerStandIn.Engine
 
 		string XmlPath(QuerySpecification qs, XmlForClause xml)
 		{
-			string path = null;
+			string path = null, root = null;
 			foreach (var o in xml.Options)
 			{
 				if (o.OptionKind == XmlForClauseOptions.Path) path = o.Value?.Value ?? "row";
-				else if (o.OptionKind == XmlForClauseOptions.Type) { }
+				else if (o.OptionKind == XmlForClauseOptions.Root) root = o.Value?.Value ?? "root";
+				else if (o.OptionKind is XmlForClauseOptions.Type or XmlForClauseOptions.Elements or XmlForClauseOptions.ElementsXsiNil) { }
 				else throw Unsupported("FOR XML option " + o.OptionKind);
 			}
 			if (path == null) throw Unsupported("FOR XML without PATH");
+			var attrs = new List<string>();
 			var parts = new List<string>();
 			foreach (var e in qs.SelectElements)
 			{
 				if (e is not SelectScalarExpression sse) throw Unsupported("FOR XML PATH with " + e.GetType().Name);
 				var name = sse.ColumnName?.Value;
 				if (name == null && sse.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null) name = cr.MultiPartIdentifier.Identifiers[^1].Value;
-				var v = $"tsql_xml_escape({Emit(sse.Expression)})";
-				if (name == null || name == "text()" || name == "*" || name == "data()") parts.Add($"ifnull({v}, '')");
+				var raw = Emit(sse.Expression);
+				var v = IsXml(sse.Expression) ? raw : $"tsql_xml_escape({raw})";
+				if (name != null && name.StartsWith("@"))
+					attrs.Add($"CASE WHEN {v} IS NULL THEN '' ELSE ' {name.Substring(1)}=\"' || replace({v}, '\"', '&quot;') || '\"' END");
+				else if (name == null || name == "text()" || name == "*" || name == "data()") parts.Add($"ifnull({v}, '')");
 				else parts.Add($"CASE WHEN {v} IS NULL THEN '' ELSE '<{name}>' || {v} || '</{name}>' END");
 			}
-			var row = string.Join(" || ", parts);
-			if (path.Length > 0) row = $"'<{path}>' || {row} || '</{path}>'";
+			var content = parts.Count > 0 ? string.Join(" || ", parts) : "''";
+			string row;
+			if (path.Length > 0)
+			{
+				var open = attrs.Count > 0 ? $"'<{path}' || {string.Join(" || ", attrs)} || '>'" : $"'<{path}>'";
+				row = $"{open} || {content} || '</{path}>'";
+			}
+			else row = content;
 			var sb = new StringBuilder("SELECT ").Append(row).Append(" AS \"__x\"");
 			if (qs.FromClause != null) sb.Append(' ').Append(Emit(qs.FromClause));
 			if (qs.WhereClause != null) sb.Append(' ').Append(Emit(qs.WhereClause));
@@ -504,8 +571,22 @@ namespace SqlServerStandIn.Engine
 			if (qs.HavingClause != null) sb.Append(' ').Append(Emit(qs.HavingClause));
 			if (qs.OrderByClause != null) sb.Append(' ').Append(Emit(qs.OrderByClause));
 			if (qs.TopRowFilter != null) sb.Append(" LIMIT ").Append(Emit(qs.TopRowFilter.Expression));
-			return "SELECT group_concat(\"__x\", '') FROM (" + sb + ")";
+			var all = "SELECT group_concat(\"__x\", '') FROM (" + sb + ")";
+			if (root != null) all = $"SELECT '<{root}>' || ifnull(({all}), '') || '</{root}>'";
+			return all;
 		}
+
+		/// <summary>Expressions that already give XML (nested FOR XML, xml-typed functions and casts) are not escaped again.</summary>
+		bool IsXml(ScalarExpression e) => e switch
+		{
+			ParenthesisExpression p => IsXml(p.Expression),
+			ScalarSubquery sq => FirstSpecOf(sq.QueryExpression)?.ForClause is XmlForClause,
+			CastCall c => EmitRaw(c.DataType).Equals("xml", StringComparison.OrdinalIgnoreCase),
+			ConvertCall c => EmitRaw(c.DataType).Equals("xml", StringComparison.OrdinalIgnoreCase),
+			FunctionCall f when f.CallTarget is MultiPartIdentifierCallTarget mp => S.FunctionReturnsXml(mp.MultiPartIdentifier.Identifiers[^1].Value + "." + f.FunctionName.Value),
+			SearchedCaseExpression sc => sc.WhenClauses.Any(w => IsXml(w.ThenExpression)),
+			_ => false
+		};
 	}
 
 	public sealed class NotSupported : SqlError

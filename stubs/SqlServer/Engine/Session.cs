@@ -446,6 +446,8 @@ namespace SqlServerStandIn.Engine
 			return schema + "." + name;
 		}
 
+		public string TableVariableOrNull(string name) => Frame.TableVars.TryGetValue(name, out var t) ? t : null;
+
 		public string TableVariable(string name)
 		{
 			if (Frame.TableVars.TryGetValue(name, out var t)) return t;

@@ -23,7 +23,7 @@ namespace SqlServerStandIn.Engine
 				case AlterTableAddTableElementStatement add: AlterAdd(add); return true;
 				case AlterTableAlterColumnStatement alt: AlterColumn(alt); return true;
 				case AlterTableDropTableElementStatement drop: AlterDrop(drop); return true;
-				case AlterTableConstraintModificationStatement: case AlterTableSetStatement: case AlterTableTriggerModificationStatement: return true;
+				case AlterTableConstraintModificationStatement: case AlterTableSetStatement: case AlterTableTriggerModificationStatement: case AlterTableRebuildStatement: return true;
 				case CreateIndexStatement ci:
 					{
 						var rw = new Rewriter(this, ci);
@@ -131,7 +131,8 @@ namespace SqlServerStandIn.Engine
 					var cols = u.Columns.Select(x => x.Column.MultiPartIdentifier.Identifiers[^1].Value).ToList();
 					if (identity != null && u.IsPrimaryKey && cols.Count == 1 && cols[0].Equals(identity.ColumnIdentifier.Value, StringComparison.OrdinalIgnoreCase)) continue;
 					var kind = u.IsPrimaryKey && identity == null ? "PRIMARY KEY" : "UNIQUE";
-					items.Add($"{kind} ({string.Join(", ", cols.Select(Q))})");
+					var cname = u.ConstraintIdentifier != null ? "CONSTRAINT " + Q(u.ConstraintIdentifier.Value) + " " : "";
+					items.Add($"{cname}{kind} ({string.Join(", ", cols.Select(Q))})");
 				}
 			}
 			foreach (var ix in def.Indexes)
@@ -185,7 +186,17 @@ namespace SqlServerStandIn.Engine
 			var table = TableName(add.SchemaObjectName);
 			foreach (var c in add.Definition.ColumnDefinitions)
 			{
-				if (c.IdentityOptions != null) throw new NotSupported("ALTER TABLE ADD of an IDENTITY column");
+				if (c.IdentityOptions != null)
+				{
+					// The identity becomes the table's rowid: the table is rebuilt with it (existing rows are numbered).
+					var col = c.ColumnIdentifier.Value;
+					RebuildTable(table, items => items.Select(i => i.Contains("PRIMARY KEY (") ? i.Replace("PRIMARY KEY (", "UNIQUE (") : i.Replace(" PRIMARY KEY", " UNIQUE"))
+						.Append($"{Q(col)} INTEGER PRIMARY KEY AUTOINCREMENT").ToList());
+					var itype = SqlType.Parse(rw.EmitRaw(c.DataType)) ?? SqlType.Int;
+					Query("DELETE FROM __mx_identity WHERE tbl = @__g_arg0", null, false, table);
+					Query("INSERT INTO __mx_identity(tbl, col, type) VALUES (@__g_arg0, @__g_arg1, @__g_arg2)", null, false, table, col, itype.ToString());
+					continue;
+				}
 				var def = ColumnSql(c, rw, null, table, false, new List<string>());
 				var defaultExpr = c.DefaultConstraint?.Expression ?? c.Constraints.OfType<DefaultConstraintDefinition>().FirstOrDefault()?.Expression;
 				bool unique = c.Constraints.OfType<UniqueConstraintDefinition>().Any();
@@ -295,12 +306,21 @@ namespace SqlServerStandIn.Engine
 					case TableElementType.Column:
 						foreach (var ix in Query("SELECT il.name FROM pragma_index_list(@__g_arg0) il JOIN pragma_index_info(il.name) ii WHERE ii.name = @__g_arg1 COLLATE NOCASE AND il.origin = 'c'", null, true, table, name).Rows)
 							Query($"DROP INDEX IF EXISTS {Q((string)ix[0])}", Frame);
-						Query($"ALTER TABLE {Q(table)} DROP COLUMN {Q(name)}", Frame);
+						if (Query("SELECT 1 FROM pragma_table_info(@__g_arg0) WHERE name = @__g_arg1 COLLATE NOCASE AND pk > 0", null, true, table, name).Rows.Count > 0)
+						{
+							// SQLite drops no key column in place: the table is rebuilt without it.
+							RebuildTable(table, items => items.Where(i => !ItemIsColumn(i, name) && !(i.Contains("PRIMARY KEY (") && i.Contains(Q(name)))).ToList());
+							Query("DELETE FROM __mx_identity WHERE tbl = @__g_arg0 AND col = @__g_arg1", null, false, table, name);
+						}
+						else Query($"ALTER TABLE {Q(table)} DROP COLUMN {Q(name)}", Frame);
 						break;
 					case TableElementType.Index:
 					case TableElementType.Constraint:
 					case TableElementType.NotSpecified:
 						Query($"DROP INDEX IF EXISTS {Q(table + "." + name)}", Frame);
+						var current = TableSql(table);
+						if (current != null && current.Contains("CONSTRAINT " + Q(name) + " ", StringComparison.OrdinalIgnoreCase))
+							RebuildTable(table, items => items.Where(i => !i.StartsWith("CONSTRAINT " + Q(name) + " ", StringComparison.OrdinalIgnoreCase)).ToList());
 						break;
 				}
 			}
@@ -333,6 +353,39 @@ namespace SqlServerStandIn.Engine
 				Query($"PRAGMA schema_version = {version + 1}", null);
 			}
 			finally { Query("PRAGMA writable_schema = OFF", null); }
+		}
+
+		string TableSql(string table) => Query("SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @__g_arg0 COLLATE NOCASE", null, true, table).Rows.Select(r => (string)r[0]).FirstOrDefault();
+
+		static bool ItemIsColumn(string item, string column)
+		{
+			item = item.Trim();
+			var head = item.StartsWith("\"") ? item.Substring(1, item.IndexOf('"', 1) - 1) : item.Split(' ')[0];
+			return head.Equals(column, StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>Rebuilds a table from its edited definition items, keeping the rows, indexes and identity counter.</summary>
+		void RebuildTable(string table, Func<List<string>, List<string>> edit)
+		{
+			var sql = TableSql(table) ?? throw new SqlError(4902, $"Cannot find the object \"{table}\" because it does not exist or you do not have permissions.");
+			int open = sql.IndexOf('(');
+			int close = sql.LastIndexOf(')');
+			var items = edit(SplitTopLevel(sql.Substring(open + 1, close - open - 1)).Select(i => i.Trim()).ToList());
+			var temp = table + "__rebuild";
+			var oldCols = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, table).Rows.Select(r => (string)r[0]).ToList();
+			var indexes = Query("SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = @__g_arg0 COLLATE NOCASE AND sql IS NOT NULL", null, true, table).Rows.Select(r => (string)r[0]).ToList();
+			var seq = Query("SELECT seq FROM sqlite_sequence WHERE name = @__g_arg0", null, true, table).Rows.Select(r => r[0]).FirstOrDefault();
+			Query($"CREATE TABLE {Q(temp)} (\n  {string.Join(",\n  ", items)}\n)", Frame);
+			var newCols = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, temp).Rows.Select(r => (string)r[0]).ToList();
+			var common = string.Join(", ", newCols.Where(c => oldCols.Contains(c, StringComparer.OrdinalIgnoreCase)).Select(Q));
+			if (common.Length > 0) Query($"INSERT INTO {Q(temp)} ({common}) SELECT {common} FROM {Q(table)}", Frame);
+			Query($"DROP TABLE {Q(table)}", Frame);
+			Query($"ALTER TABLE {Q(temp)} RENAME TO {Q(table)}", Frame);
+			if (seq != null) Query("INSERT OR REPLACE INTO sqlite_sequence(name, seq) VALUES (@__g_arg0, @__g_arg1)", null, false, table, seq);
+			foreach (var ix in indexes)
+			{
+				try { Query(ix, Frame); } catch (SqlError) { }
+			}
 		}
 
 		static List<string> SplitTopLevel(string body)

@@ -51,7 +51,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall || f is BooleanNotExpression;
+			|| f is IIfCall;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -148,7 +148,6 @@ namespace SqlServerStandIn.Engine
 				case TryConvertCall tv: return $"tsql_cast({Emit(tv.Parameter)}, {Lit(TypeText(tv.DataType))}, {(tv.Style == null ? "NULL" : Emit(tv.Style))}, 1)";
 				case BinaryExpression be: return $"tsql_add({Emit(be.FirstExpression)}, {Emit(be.SecondExpression)})";
 				case IIfCall iif: return $"(CASE WHEN {Emit(iif.Predicate)} THEN {Emit(iif.ThenExpression)} ELSE {Emit(iif.ElseExpression)} END)";
-				case BooleanNotExpression bn: return $"NOT ({Emit(bn.Expression)})";
 				case QuerySpecification qs: return Query(qs);
 				case OffsetClause oc:
 					return "LIMIT " + (oc.FetchExpression != null ? Emit(oc.FetchExpression) : "-1") + " OFFSET " + Emit(oc.OffsetExpression);

@@ -61,6 +61,8 @@ namespace SqlServerStandIn.Engine
 		int TableVarCounter;
 		IResultSink CurrentSink;
 
+		static readonly bool Trace = Environment.GetEnvironmentVariable("MX_SQL_TRACE") == "1";
+
 		public Session(Server server, string database, int spid)
 		{
 			Server = server; Spid = spid;
@@ -111,6 +113,7 @@ namespace SqlServerStandIn.Engine
 		public QueryResult Query(string sql, Frame frame, bool collect = true)
 		{
 			frame ??= Frame;
+			if (Trace) Console.Error.WriteLine($"[sql {Spid}] {sql}");
 			int rc = raw.sqlite3_prepare_v2(H, sql, out sqlite3_stmt stmt, out string tail);
 			if (rc != raw.SQLITE_OK) throw MapError(raw.sqlite3_errmsg(H).utf8_to_string(), sql);
 			try

@@ -300,7 +300,7 @@ namespace SqlServerStandIn.Engine
 		void AssignFromSelect(QuerySpecification spec, string sql, Rewriter rw)
 		{
 			var sets = spec.SelectElements.Select((e, i) => (e, i)).Where(x => x.e is SelectSetVariable).Select(x => ((SelectSetVariable)x.e, x.i)).ToList();
-			bool selfReferencing = sets.Any(s => References(s.Item1.Expression, s.Item1.Variable.Name));
+			bool selfReferencing = sets.Any(s => s.Item1.AssignmentKind != AssignmentKind.Equals || References(s.Item1.Expression, s.Item1.Variable.Name));
 			if (selfReferencing && spec.FromClause != null)
 			{
 				// SELECT @s = @s + x FROM ...: evaluated row by row, as SQL Server does.
@@ -524,7 +524,7 @@ namespace SqlServerStandIn.Engine
 			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC3);
 		}
 
-		string SetClauses(IList<SetClause> clauses, Rewriter rw)
+		string SetClauses(IList<SetClause> clauses, Rewriter rw, Func<string, string> wrap = null)
 		{
 			var parts = new List<string>();
 			foreach (var c in clauses)
@@ -544,7 +544,7 @@ namespace SqlServerStandIn.Engine
 					AssignmentKind.DivideEquals => $"({colRef}) / ({v})",
 					_ => throw new NotSupported("assignment " + a.AssignmentKind)
 				};
-				parts.Add(col + " = " + v);
+				parts.Add(col + " = " + (wrap != null ? wrap(v) : v));
 			}
 			return string.Join(", ", parts);
 		}
@@ -571,17 +571,21 @@ namespace SqlServerStandIn.Engine
 			{
 				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
 				table = real;
-				var sets = SetClauses(spec.SetClauses, rw);
 				var from = rw.Emit(spec.FromClause);
 				var cond = spec.WhereClause != null ? rw.Emit(spec.WhereClause.SearchCondition) : "1";
 				if (refName == null)
 				{
+					var sets = SetClauses(spec.SetClauses, rw);
 					sql = $"{with}UPDATE {Rewriter.Quote(real)} SET {sets} {from} WHERE {cond}";
 				}
 				else
 				{
-					var limit = spec.TopRowFilter != null ? $" AND \"__upd\".rowid IN (SELECT {Rewriter.Quote(refName)}.rowid {from} WHERE {cond} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})" : "";
-					sql = $"{with}UPDATE {Rewriter.Quote(real)} AS \"__upd\" SET {sets} {from} WHERE \"__upd\".rowid = {Rewriter.Quote(refName)}.rowid AND ({cond}){limit}";
+					// UPDATE alias SET ... FROM t alias JOIN ...: each new value is read from the joined row of the
+					// updated row (by rowid), so unqualified names resolve inside the FROM as on SQL Server.
+					var rq = Rewriter.Quote(refName);
+					var sets = SetClauses(spec.SetClauses, rw, v => $"(SELECT {v} {from} WHERE {rq}.rowid = \"__upd\".rowid AND ({cond}) LIMIT 1)");
+					var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
+					sql = $"{with}UPDATE {Rewriter.Quote(real)} AS \"__upd\" SET {sets} WHERE \"__upd\".rowid IN (SELECT {rq}.rowid {from} WHERE {cond}{limit})";
 				}
 			}
 			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "inserted", table);

@@ -829,6 +829,7 @@ namespace SqlServerStandIn.Engine
 				if (a.Name != null && !frame.Vars.ContainsKey(a.Name))
 					throw new SqlError(8145, $"{a.Name} is not a parameter for procedure {name}.");
 			var saved = Frame;
+			var savedNoCount = NoCount;
 			Frame = frame;
 			Depth++;
 			if (Depth > 32) throw new SqlError(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
@@ -844,6 +845,7 @@ namespace SqlServerStandIn.Engine
 				Depth--;
 				DropTableVariables(frame);
 				Frame = saved;
+				NoCount = savedNoCount;
 			}
 		}
 

@@ -51,7 +51,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall;
+			|| f is IIfCall || f is PivotedTableReference || f is UnpivotedTableReference;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -125,7 +125,14 @@ namespace SqlServerStandIn.Engine
 		{
 			switch (f)
 			{
-				case Identifier id: return Quote(id.Value);
+				case Identifier id:
+					{
+						int k = id.FirstTokenIndex - 1;
+						while (k >= 0 && Tokens[k].TokenType == TSqlTokenType.WhiteSpace) k--;
+						if (k >= 0 && Tokens[k].TokenType == TSqlTokenType.Collate)
+							return id.Value.Contains("_CS_", StringComparison.OrdinalIgnoreCase) || id.Value.EndsWith("_BIN", StringComparison.OrdinalIgnoreCase) || id.Value.EndsWith("_BIN2", StringComparison.OrdinalIgnoreCase) ? "BINARY" : "NOCASE";
+						return Quote(id.Value);
+					}
 				case SchemaObjectName son: return Quote(S.TableName(son));
 				case NamedTableReference nt: return NamedTable(nt);
 				case VariableTableReference vt:
@@ -177,6 +184,8 @@ namespace SqlServerStandIn.Engine
 						else if (lp.SecondExpression is StringLiteral sl && sl.Value.Contains('[')) s = $"tsql_like({Emit(lp.FirstExpression)}, {Emit(lp.SecondExpression)}) = {(lp.NotDefined ? 0 : 1)}";
 						return s;
 					}
+				case PivotedTableReference pv: return Pivot(pv);
+				case UnpivotedTableReference: throw Unsupported("UNPIVOT");
 				case AtTimeZoneCall: throw Unsupported("AT TIME ZONE");
 				case ParseCall: throw Unsupported("PARSE");
 				case TryParseCall: throw Unsupported("TRY_PARSE");
@@ -342,6 +351,24 @@ namespace SqlServerStandIn.Engine
 					}
 			}
 			throw Unsupported(uj.UnqualifiedJoinType.ToString());
+		}
+
+		/// <summary>PIVOT: one aggregate of CASE per listed value, grouped by the source's other columns.</summary>
+		string Pivot(PivotedTableReference pv)
+		{
+			var source = Emit(pv.TableReference);
+			var sourceColumns = S.ColumnsOf("SELECT * FROM " + source);
+			var pivotCol = pv.PivotColumn.MultiPartIdentifier.Identifiers[^1].Value;
+			var valueCols = pv.ValueColumns.Select(v => v.MultiPartIdentifier.Identifiers[^1].Value).ToList();
+			if (valueCols.Count != 1) throw Unsupported("PIVOT of several value columns");
+			var group = sourceColumns.Where(c => !c.Equals(pivotCol, StringComparison.OrdinalIgnoreCase) && !valueCols.Contains(c, StringComparer.OrdinalIgnoreCase)).ToList();
+			var agg = pv.AggregateFunctionIdentifier.Identifiers[^1].Value.ToLowerInvariant();
+			if (agg == "count_big") agg = "count";
+			var cols = new List<string>(group.Select(Quote));
+			foreach (var v in pv.InColumns)
+				cols.Add($"{agg}(CASE WHEN tsql_str({Quote(pivotCol)}) = {Lit(v.Value)} COLLATE NOCASE THEN {Quote(valueCols[0])} END) AS {Quote(v.Value)}");
+			var groupBy = group.Count > 0 ? " GROUP BY " + string.Join(", ", group.Select(Quote)) : "";
+			return $"(SELECT {string.Join(", ", cols)} FROM {source}{groupBy})" + (pv.Alias != null ? " AS " + Quote(pv.Alias.Value) : "");
 		}
 
 		/// <summary>Aliases of APPLY right sides: SQLite has no LATERAL, so their rows travel as JSON through json_each.</summary>

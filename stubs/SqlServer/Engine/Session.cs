@@ -60,6 +60,15 @@ namespace SqlServerStandIn.Engine
 		int Depth;
 		int TableVarCounter;
 		IResultSink CurrentSink;
+		long FetchStatus = -1;
+		readonly Dictionary<string, Cursor> Cursors = new(StringComparer.OrdinalIgnoreCase);
+
+		sealed class Cursor
+		{
+			public SelectStatement Select;
+			public List<object[]> Rows;
+			public int Position;
+		}
 
 		static readonly bool Trace = Environment.GetEnvironmentVariable("MX_SQL_TRACE") == "1";
 
@@ -102,6 +111,8 @@ namespace SqlServerStandIn.Engine
 			foreach (var t in Query("SELECT name FROM sqlite_temp_master WHERE type = 'table'", null).Rows.Select(r => (string)r[0]).ToList())
 				Exec("DROP TABLE IF EXISTS temp." + Rewriter.Quote(t));
 			Frame = new Frame();
+			Cursors.Clear();
+			FetchStatus = -1;
 			NoCount = false;
 			RowCount = 0; ScopeIdentity = null; LastIdentity = null; LastError = 0; CaughtError = null;
 		}
@@ -170,6 +181,18 @@ namespace SqlServerStandIn.Engine
 			}
 		}
 
+		/// <summary>Output column names of a query, from SQLite's prepared statement (not run).</summary>
+		public List<string> ColumnsOf(string sql)
+		{
+			int rc = raw.sqlite3_prepare_v2(H, sql, out sqlite3_stmt stmt, out string tail);
+			if (rc != raw.SQLITE_OK) throw MapError(raw.sqlite3_errmsg(H).utf8_to_string(), sql);
+			try
+			{
+				return Enumerable.Range(0, raw.sqlite3_column_count(stmt)).Select(i => raw.sqlite3_column_name(stmt, i).utf8_to_string()).ToList();
+			}
+			finally { stmt.Dispose(); }
+		}
+
 		static void Bind(sqlite3_stmt stmt, int i, object v)
 		{
 			switch (v)
@@ -205,7 +228,7 @@ namespace SqlServerStandIn.Engine
 				case "spid": return (long)Spid;
 				case "version": return "Microsoft SQL Server 2022 (stand-in on SQLite " + raw.sqlite3_libversion().utf8_to_string() + ")";
 				case "servername": return "MIMEREX-SQL";
-				case "fetch_status": return -1L;
+				case "fetch_status": return FetchStatus;
 				case "nestlevel": return (long)Depth;
 				case "options": return 0L;
 				case "language": return "us_english";

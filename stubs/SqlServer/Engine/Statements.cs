@@ -78,6 +78,51 @@ namespace SqlServerStandIn.Engine
 						return Flow.Normal;
 					}
 				case SetVariableStatement sv: SetVariable(sv); return Flow.Normal;
+				case DeclareCursorStatement dc:
+					if (dc.CursorDefinition.Select == null) throw new NotSupported("cursor without SELECT");
+					Cursors[dc.Name.Value] = new Cursor { Select = dc.CursorDefinition.Select };
+					return Flow.Normal;
+				case OpenCursorStatement oc:
+					{
+						var c = FindCursor(oc.Cursor);
+						var sel = c.Select;
+						var rw = new Rewriter(this, sel);
+						var sql = (sel.WithCtesAndXmlNamespaces != null ? rw.Emit(sel.WithCtesAndXmlNamespaces) + " " : "") + rw.Emit(sel.QueryExpression);
+						c.Rows = Query(sql, Frame).Rows;
+						c.Position = 0;
+						return Flow.Normal;
+					}
+				case FetchCursorStatement fc:
+					{
+						var c = FindCursor(fc.Cursor);
+						if (c.Rows == null) throw new SqlError(16917, "Cursor is not open.");
+						var orientation = fc.FetchType?.Orientation ?? FetchOrientation.Next;
+						int index = orientation switch
+						{
+							FetchOrientation.Next or FetchOrientation.None => c.Position,
+							FetchOrientation.First => 0,
+							FetchOrientation.Last => c.Rows.Count - 1,
+							FetchOrientation.Prior => c.Position - 2,
+							_ => throw new NotSupported("FETCH " + orientation)
+						};
+						if (index < 0 || index >= c.Rows.Count) { FetchStatus = -1; c.Position = Math.Clamp(index + 1, 0, c.Rows.Count); return Flow.Normal; }
+						c.Position = index + 1;
+						FetchStatus = 0;
+						var row = c.Rows[index];
+						if (fc.IntoVariables.Count > 0)
+						{
+							for (int i = 0; i < fc.IntoVariables.Count && i < row.Length; i++) Assign(fc.IntoVariables[i].Name, row[i]);
+						}
+						else
+						{
+							var r = new QueryResult { Names = Enumerable.Range(0, row.Length).Select(i => "__col" + i).ToArray(), DeclTypes = new string[row.Length], Tables = new string[row.Length], Origins = new string[row.Length] };
+							r.Rows.Add(row);
+							SendRows(r, null, sink);
+						}
+						return Flow.Normal;
+					}
+				case CloseCursorStatement cc: FindCursor(cc.Cursor).Rows = null; return Flow.Normal;
+				case DeallocateCursorStatement dc2: Cursors.Remove(dc2.Cursor.Name.Value); return Flow.Normal;
 				case PredicateSetStatement ps:
 					if ((ps.Options & SetOptions.NoCount) != 0) NoCount = ps.IsOn;
 					return Flow.Normal;
@@ -170,6 +215,13 @@ namespace SqlServerStandIn.Engine
 				sb.Append(char.ToUpperInvariant(c));
 			}
 			return sb.ToString();
+		}
+
+		Cursor FindCursor(CursorId id)
+		{
+			if (id.Name.ValueExpression != null) throw new NotSupported("cursor variables");
+			if (!Cursors.TryGetValue(id.Name.Value, out var c)) throw new SqlError(16916, $"A cursor with the name '{id.Name.Value}' does not exist.");
+			return c;
 		}
 
 		string TransactionName(IdentifierOrValueExpression name)

@@ -13,6 +13,8 @@ namespace SqlServerStandIn.Engine
 		readonly Session S;
 		readonly IList<TSqlParserToken> Tokens;
 		readonly Dictionary<int, List<TSqlFragment>> Starts = new();
+		/// <summary>Visit order: an ancestor comes before its descendants, even when they span the same tokens.</summary>
+		readonly Dictionary<TSqlFragment, int> Order = new(ReferenceEqualityComparer.Instance);
 
 		/// <summary>Result column type hints of the outermost query, by column name.</summary>
 		public readonly Dictionary<string, SqlType> Hints = new(StringComparer.OrdinalIgnoreCase);
@@ -39,6 +41,7 @@ namespace SqlServerStandIn.Engine
 			public Collector(Rewriter r) { R = r; }
 			public override void Visit(TSqlFragment node)
 			{
+				R.Order[node] = R.Order.Count;
 				if (node.FirstTokenIndex < 0 || !IsSpecial(node)) return;
 				if (!R.Starts.TryGetValue(node.FirstTokenIndex, out var list)) R.Starts[node.FirstTokenIndex] = list = new List<TSqlFragment>();
 				list.Add(node);
@@ -51,7 +54,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall || f is PivotedTableReference || f is UnpivotedTableReference;
+			|| f is IIfCall || f is ExistsPredicate || f is PivotedTableReference || f is UnpivotedTableReference;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -73,6 +76,8 @@ namespace SqlServerStandIn.Engine
 					foreach (var f in list)
 					{
 						if (ReferenceEquals(f, self) || f.LastTokenIndex > end) continue;
+						if (self != null && f.FirstTokenIndex == self.FirstTokenIndex && f.LastTokenIndex == self.LastTokenIndex
+							&& Order.TryGetValue(f, out var fo) && Order.TryGetValue(self, out var so) && fo < so) continue;
 						if (best == null || f.LastTokenIndex > best.LastTokenIndex) best = f;
 					}
 				}
@@ -185,6 +190,7 @@ namespace SqlServerStandIn.Engine
 						return s;
 					}
 				case PivotedTableReference pv: return Pivot(pv);
+				case ExistsPredicate ep: return "EXISTS " + Emit(ep.Subquery);
 				case UnpivotedTableReference: throw Unsupported("UNPIVOT");
 				case AtTimeZoneCall: throw Unsupported("AT TIME ZONE");
 				case ParseCall: throw Unsupported("PARSE");

@@ -61,6 +61,9 @@ namespace SqlServerStandIn.Engine
 		int TableVarCounter;
 		IResultSink CurrentSink;
 		long FetchStatus = -1;
+		bool FmtOnly;
+		string BulkTable;
+		List<string> BulkColumns;
 		readonly Dictionary<string, Cursor> Cursors = new(StringComparer.OrdinalIgnoreCase);
 
 		sealed class Cursor
@@ -270,6 +273,7 @@ namespace SqlServerStandIn.Engine
 
 		public void ExecuteBatch(string sql, IResultSink sink)
 		{
+			if (Trace) Console.Error.WriteLine($"[batch {Spid}] {sql}");
 			var script = Parse(sql);
 			var frame = new Frame();
 			var saved = Frame;
@@ -303,6 +307,7 @@ namespace SqlServerStandIn.Engine
 			if (errors.Count > 0)
 			{
 				var e = errors[0];
+				if (Trace) Console.Error.WriteLine($"[sql parse error] {e.Message} in:\n{sql}");
 				throw new SqlError(102, e.Message, 15) { LineNumber = e.Line };
 			}
 			var script = (TSqlScript)fragment;

@@ -125,7 +125,15 @@ namespace SqlServerStandIn.Engine
 				case DeallocateCursorStatement dc2: Cursors.Remove(dc2.Cursor.Name.Value); return Flow.Normal;
 				case PredicateSetStatement ps:
 					if ((ps.Options & SetOptions.NoCount) != 0) NoCount = ps.IsOn;
+					if ((ps.Options & SetOptions.FmtOnly) != 0) FmtOnly = ps.IsOn;
 					return Flow.Normal;
+				case InsertBulkStatement ib:
+					{
+						// SqlBulkCopy announces the target and its columns; the rows follow in a bulk load message.
+						BulkTable = TableName(ib.To);
+						BulkColumns = ib.ColumnDefinitions.Select(c => c.Column.ColumnIdentifier.Value).ToList();
+						return Flow.Normal;
+					}
 				case SetOnOffStatement: case SetTransactionIsolationLevelStatement: case SetErrorLevelStatement:
 				case SetCommandStatement: case SetRowCountStatement: case SetTextSizeStatement:
 					return Flow.Normal;
@@ -345,8 +353,25 @@ namespace SqlServerStandIn.Engine
 				sink.Done(0xC1, NoCount ? null : r0.Rows.Count);
 				return;
 			}
+			if (FmtOnly)
+			{
+				var empty = DescribeOnly(sql);
+				SendRows(empty, rw, sink);
+				return;
+			}
 			var r = Query(sql, Frame);
 			SendRows(r, rw, sink);
+		}
+
+		QueryResult DescribeOnly(string sql) => Query("SELECT * FROM (" + sql + ") LIMIT 0", Frame);
+
+		/// <summary>Rows of a bulk load (SqlBulkCopy) into the table the last INSERT BULK named.</summary>
+		public long BulkLoad(List<object[]> rows)
+		{
+			if (BulkTable == null) throw new SqlError(4807, "The bulk load has no INSERT BULK before it.");
+			InsertRows(BulkTable, BulkColumns, rows);
+			BulkTable = null;
+			return rows.Count;
 		}
 
 		void AssignFromSelect(QuerySpecification spec, string sql, Rewriter rw)
@@ -844,6 +869,21 @@ namespace SqlServerStandIn.Engine
 				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection":
 					return 0;
 				case "sp_rename": return Rename(args);
+				case "sp_tablecollations_100": case "sp_tablecollations_90":
+					{
+						var (tschema, tname) = ParseObjectName(Convert.ToString(args[0].Value));
+						var table = TableName(tschema, tname);
+						var rows = new List<object[]>();
+						foreach (var row in Query("SELECT cid, name, type FROM pragma_table_info(@__g_arg0) UNION ALL SELECT cid, name, type FROM pragma_table_info(@__g_arg0, 'temp') ORDER BY 1", null, true, table).Rows)
+						{
+							var t = SqlType.Parse((string)row[2]);
+							bool text = t != null && t.IsText;
+							rows.Add(new object[] { (long)row[0] + 1, row[1], text ? Tds.TdsWriter.Collation : null, text ? "SQL_Latin1_General_CP1_CI_AS" : null });
+						}
+						sink.Rows(new List<Column> { new("colid", SqlType.Int), new("name", new SqlType(TypeKind.NVarChar, 128)), new("tds_collation", new SqlType(TypeKind.VarBinary, 5)), new("collation", new SqlType(TypeKind.NVarChar, 128)) }, rows);
+						sink.Done(0xC1, rows.Count);
+						return 0;
+					}
 			}
 			var def = RoutineDefinition(schema + "." + name);
 			if (def == null || def.Value.kind != "P")

@@ -8,7 +8,7 @@ namespace SqlServerStandIn.Tds
 {
 	public sealed class TdsConnection
 	{
-		const byte PktSqlBatch = 1, PktRpc = 3, PktReply = 4, PktAttention = 6, PktTm = 14, PktLogin7 = 16, PktPrelogin = 18;
+		const byte PktSqlBatch = 1, PktRpc = 3, PktBulk = 7, PktReply = 4, PktAttention = 6, PktTm = 14, PktLogin7 = 16, PktPrelogin = 18;
 
 		readonly Socket Socket;
 		readonly NetworkStream Stream;
@@ -38,6 +38,7 @@ namespace SqlServerStandIn.Tds
 						case PktSqlBatch: Request(status, data, w => SqlBatch(data, w)); break;
 						case PktRpc: Request(status, data, w => Rpc(data, w)); break;
 						case PktTm: Request(status, data, w => TransactionManager(data, w)); break;
+						case PktBulk: Request(status, data, w => BulkLoad(data, w)); break;
 						case PktAttention:
 							{
 								var w = new TdsWriter();
@@ -281,6 +282,50 @@ namespace SqlServerStandIn.Tds
 					sink.Error(e);
 					sink.Final(0xFE, true);
 				}
+			}
+		}
+
+		/// <summary>SqlBulkCopy's rows: COLMETADATA, ROW tokens, DONE (no ALL_HEADERS).</summary>
+		void BulkLoad(byte[] data, TdsWriter w)
+		{
+			var sink = new TdsSink(w, false);
+			try
+			{
+				var r = new TdsReader(data, 0) { BulkMode = true };
+				var rows = new List<object[]>();
+				var columns = new List<(byte type, SqlType t)>();
+				while (r.Pos < data.Length)
+				{
+					var token = r.Byte();
+					if (token == 0x81)
+					{
+						int count = r.UShort();
+						for (int i = 0; i < count; i++)
+						{
+							r.Int(); r.UShort();
+							var t = r.TypeInfo(out var tb);
+							if (tb is 0x22 or 0x23 or 0x63) throw new SqlError(40517, "text/ntext/image columns in a bulk load are not supported by the stand-in.");
+							r.BVarChar();
+							columns.Add((tb, t));
+						}
+					}
+					else if (token == 0xD1)
+					{
+						var row = new object[columns.Count];
+						for (int i = 0; i < columns.Count; i++) row[i] = r.Value(columns[i].type, columns[i].t);
+						rows.Add(row);
+					}
+					else if (token == 0xFD) break;
+					else throw new SqlError(40517, $"Bulk load token 0x{token:X2} is not supported by the stand-in.");
+				}
+				var n = Session.BulkLoad(rows);
+				w.Done(0xFD, 0x10, 0xC3, n);
+			}
+			catch (SqlError e)
+			{
+				if (Environment.GetEnvironmentVariable("MX_SQL_TRACE") == "1") File.WriteAllBytes("/tmp/mx-bulk.bin", data);
+				sink.Error(e);
+				w.Done(0xFD, 0x02, 0, 0);
 			}
 		}
 

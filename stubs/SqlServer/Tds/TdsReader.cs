@@ -10,6 +10,7 @@ namespace SqlServerStandIn.Tds
 	{
 		readonly byte[] D;
 		public int Pos;
+		public bool BulkMode;
 
 		public TdsReader(byte[] data, int pos) { D = data; Pos = pos; }
 
@@ -149,7 +150,8 @@ namespace SqlServerStandIn.Tds
 				case 0x6A: case 0x6C:
 					{
 						var sign = Byte();
-						var mag = new BigInteger(Bytes(n - 1), isUnsigned: true);
+						// SqlClient's bulk load writes a decimal's full 16 bytes whatever length it announces.
+						var mag = new BigInteger(Bytes(BulkMode ? 16 : n - 1), isUnsigned: true);
 						var dec = (decimal)mag / (decimal)Math.Pow(10, t.Scale);
 						if (sign == 0) dec = -dec;
 						return Values.ToStorage(dec);

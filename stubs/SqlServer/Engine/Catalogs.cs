@@ -108,6 +108,8 @@ namespace SqlServerStandIn.Engine
 		CatalogObject ObjectById(long? id) => id == null ? null : Objects().FirstOrDefault(o => StableId(o.Schema + "." + o.Name) == id);
 
 		public object ObjectName(long? id) => ObjectById(id)?.Name;
+		public object ObjectDefinition(long? id) => ObjectById(id)?.Definition;
+		public object ObjectSchemaName(long? id) => ObjectById(id)?.Schema;
 
 		List<(string name, SqlType type, bool notNull, string dflt, bool identity, int id)> TableColumns(string table)
 		{
@@ -322,7 +324,7 @@ namespace SqlServerStandIn.Engine
 						foreach (var ix in Indexes(o.Table).Where(i => i.pk || i.constraint))
 							rows.Add(new object[] { Database, o.Schema, ix.name, Database, o.Schema, o.Name, ix.pk ? "PRIMARY KEY" : "UNIQUE" });
 					break;
-				case "information_schema.key_column_usage":
+				case "information_schema.key_column_usage": case "information_schema.constraint_column_usage":
 					ddl = "CONSTRAINT_CATALOG nvarchar(128), CONSTRAINT_SCHEMA nvarchar(128) COLLATE NOCASE, CONSTRAINT_NAME nvarchar(128) COLLATE NOCASE, TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128) COLLATE NOCASE, TABLE_NAME nvarchar(128) COLLATE NOCASE, COLUMN_NAME nvarchar(128) COLLATE NOCASE, ORDINAL_POSITION int";
 					foreach (var o in objects.Where(o => o.Type == "U"))
 						foreach (var ix in Indexes(o.Table).Where(i => i.pk || i.constraint))

@@ -29,7 +29,7 @@ namespace SqlServerStandIn.Engine
 						var rw = new Rewriter(this, ci);
 						var table = TableName(ci.OnName);
 						var cols = string.Join(", ", ci.Columns.Select(c => Q(c.Column.MultiPartIdentifier.Identifiers[^1].Value) + (c.SortOrder == SortOrder.Descending ? " DESC" : "")));
-						var where = ci.FilterPredicate != null ? " WHERE " + rw.Emit(ci.FilterPredicate) : "";
+						var where = ci.FilterPredicate != null ? " WHERE " + rw.EmitCondition(ci.FilterPredicate) : "";
 						var schema = table.StartsWith("#") ? "temp." : "";
 						Query($"CREATE {(ci.Unique ? "UNIQUE " : "")}INDEX {schema}{Q(table + "." + ci.Name.Value)} ON {Q(table)} ({cols}){where}", Frame);
 						return true;

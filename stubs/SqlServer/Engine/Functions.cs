@@ -14,7 +14,7 @@ namespace SqlServerStandIn.Engine
 		{
 			"CHARINDEX", "PATINDEX", "STUFF", "REPLICATE", "SPACE", "STR", "CONCAT", "CONCAT_WS", "FORMAT", "QUOTENAME", "FLOOR", "CEILING", "ROUND",
 			"POWER", "SQRT", "SQUARE", "LOG", "LOG10", "EXP", "PI", "RAND", "ISNUMERIC", "ISDATE", "EOMONTH", "DATEFROMPARTS", "DATETIMEFROMPARTS",
-			"OBJECT_ID", "OBJECT_NAME", "COL_LENGTH", "DB_NAME", "DB_ID", "SUSER_SNAME", "SUSER_NAME", "USER_NAME", "HOST_NAME", "APP_NAME",
+			"OBJECT_ID", "OBJECT_NAME", "OBJECT_DEFINITION", "OBJECT_SCHEMA_NAME", "COL_LENGTH", "DB_NAME", "DB_ID", "SUSER_SNAME", "SUSER_NAME", "USER_NAME", "HOST_NAME", "APP_NAME",
 			"IDENT_CURRENT", "SCHEMA_NAME", "SCHEMA_ID", "SERVERPROPERTY", "DATABASEPROPERTYEX", "TRANSLATE", "STRING_ESCAPE", "ORIGINAL_LOGIN",
 			"SUSER_ID", "USER_ID", "FORMATMESSAGE", "COLUMNPROPERTY", "OBJECTPROPERTY", "SYSTEM_USER", "CURRENT_USER", "IDENT_SEED", "IDENT_INCR",
 			"TODATETIMEOFFSET", "SWITCHOFFSET", "COMPRESS", "DECOMPRESS", "CRYPT_GEN_RANDOM", "GREATEST", "LEAST", "SESSION_CONTEXT", "IS_MEMBER",
@@ -235,6 +235,8 @@ namespace SqlServerStandIn.Engine
 			});
 			F(c, s, "object_id", a => s.ObjectId(S(a[0]), a.Length > 1 ? S(a[1]) : null));
 			F(c, s, "object_name", a => s.ObjectName(L(a[0])));
+			F(c, s, "object_definition", a => s.ObjectDefinition(L(a[0])));
+			F(c, s, "object_schema_name", a => s.ObjectSchemaName(L(a[0])));
 			F(c, s, "col_length", a => s.ColumnLength(S(a[0]), S(a[1])));
 			F(c, s, "col_name", a => s.ColumnName(L(a[0]), L(a[1])));
 			F(c, s, "columnproperty", a => s.ColumnProperty(L(a[0]), S(a[1]), S(a[2])));

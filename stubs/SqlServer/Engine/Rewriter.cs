@@ -54,7 +54,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall || f is ExistsPredicate || f is PivotedTableReference || f is UnpivotedTableReference;
+			|| f is IIfCall || f is ExistsPredicate || f is BinaryQueryExpression || f is PivotedTableReference || f is UnpivotedTableReference;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -62,6 +62,9 @@ namespace SqlServerStandIn.Engine
 			if (IsSpecial(f)) return Special(f);
 			return EmitRange(f.FirstTokenIndex, f.LastTokenIndex, f);
 		}
+
+		/// <summary>A search condition emitted on its own: ScriptDom's EXISTS predicate leaves its keyword outside its tokens.</summary>
+		public string EmitCondition(BooleanExpression b) => (b is ExistsPredicate ? "EXISTS " : "") + Emit(b);
 
 		string EmitDefault(TSqlFragment f) => EmitRange(f.FirstTokenIndex, f.LastTokenIndex, f);
 
@@ -159,7 +162,7 @@ namespace SqlServerStandIn.Engine
 				case ConvertCall cv: return $"tsql_cast({Emit(cv.Parameter)}, {Lit(TypeText(cv.DataType))}, {(cv.Style == null ? "NULL" : Emit(cv.Style))}, 0)";
 				case TryConvertCall tv: return $"tsql_cast({Emit(tv.Parameter)}, {Lit(TypeText(tv.DataType))}, {(tv.Style == null ? "NULL" : Emit(tv.Style))}, 1)";
 				case BinaryExpression be: return $"tsql_add({Emit(be.FirstExpression)}, {Emit(be.SecondExpression)})";
-				case IIfCall iif: return $"(CASE WHEN {Emit(iif.Predicate)} THEN {Emit(iif.ThenExpression)} ELSE {Emit(iif.ElseExpression)} END)";
+				case IIfCall iif: return $"(CASE WHEN {EmitCondition(iif.Predicate)} THEN {Emit(iif.ThenExpression)} ELSE {Emit(iif.ElseExpression)} END)";
 				case QuerySpecification qs: return Query(qs);
 				case OffsetClause oc:
 					return "LIMIT " + (oc.FetchExpression != null ? Emit(oc.FetchExpression) : "-1") + " OFFSET " + Emit(oc.OffsetExpression);
@@ -190,7 +193,25 @@ namespace SqlServerStandIn.Engine
 						return s;
 					}
 				case PivotedTableReference pv: return Pivot(pv);
-				case ExistsPredicate ep: return "EXISTS " + Emit(ep.Subquery);
+				case BinaryQueryExpression bq:
+					{
+						string Side(QueryExpression q)
+						{
+							var text = Emit(q);
+							return q is QuerySpecification qs2 && (qs2.TopRowFilter != null || qs2.OrderByClause != null || qs2.OffsetClause != null) ? "SELECT * FROM (" + text + ")" : text;
+						}
+						var op = bq.BinaryQueryExpressionType switch
+						{
+							BinaryQueryExpressionType.Union => bq.All ? "UNION ALL" : "UNION",
+							BinaryQueryExpressionType.Except => "EXCEPT",
+							_ => "INTERSECT"
+						};
+						var text = Side(bq.FirstQueryExpression) + " " + op + " " + Side(bq.SecondQueryExpression);
+						if (bq.OrderByClause != null) text += " " + Emit(bq.OrderByClause);
+						if (bq.OffsetClause != null) text += " " + Special(bq.OffsetClause);
+						return text;
+					}
+				case ExistsPredicate ep: return Emit(ep.Subquery);
 				case UnpivotedTableReference: throw Unsupported("UNPIVOT");
 				case AtTimeZoneCall: throw Unsupported("AT TIME ZONE");
 				case ParseCall: throw Unsupported("PARSE");
@@ -397,10 +418,10 @@ namespace SqlServerStandIn.Engine
 				case SchemaObjectFunctionTableReference sf:
 					{
 						if (sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase))
-							return (sf.Alias.Value, new List<string> { "value", "ordinal" }, $"SELECT value AS \"value\", key + 1 AS \"ordinal\" FROM json_each(tsql_split_json({Args(sf.Parameters)}))");
+							return (sf.Alias?.Value ?? "STRING_SPLIT", new List<string> { "value", "ordinal" }, $"SELECT value AS \"value\", key + 1 AS \"ordinal\" FROM json_each(tsql_split_json({Args(sf.Parameters)}))");
 						var cols = S.FunctionColumns(sf.SchemaObject);
 						if (cols == null || !S.TryInlineFunction(sf.SchemaObject, sf.Parameters, this, out var q)) return null;
-						return (sf.Alias.Value, cols, q);
+						return (sf.Alias?.Value ?? sf.SchemaObject.BaseIdentifier.Value, cols, q);
 					}
 			}
 			return null;
@@ -451,7 +472,7 @@ namespace SqlServerStandIn.Engine
 						SchemaObjectFunctionTableReference sf => S.FunctionColumns(sf.SchemaObject),
 						_ => null
 					};
-					var alias = (second as TableReferenceWithAlias)?.Alias?.Value;
+					var alias = (second as TableReferenceWithAlias)?.Alias?.Value ?? (second as SchemaObjectFunctionTableReference)?.SchemaObject.BaseIdentifier.Value;
 					if (cols != null && alias != null) LateralAliases[alias] = cols;
 				}
 			}

@@ -254,6 +254,7 @@ namespace SqlServerStandIn.Engine
 		{
 			Match m;
 			if ((m = Regex.Match(message, @"no such table: (?:\w+\.)?(.+)")).Success) return new SqlError(208, $"Invalid object name '{m.Groups[1].Value}'.");
+			if ((m = Regex.Match(message, @"no such column: ""?([^""]+)""? - should this be")).Success) return new SqlError(207, $"Invalid column name '{m.Groups[1].Value}'.");
 			if ((m = Regex.Match(message, @"no such column: (.+)")).Success) return new SqlError(207, $"Invalid column name '{m.Groups[1].Value.Split('.').Last()}'.");
 			if ((m = Regex.Match(message, @"UNIQUE constraint failed: ([^.]+)\.(.+)")).Success)
 				return new SqlError(2627, $"Violation of PRIMARY KEY or UNIQUE KEY constraint on '{m.Groups[2].Value}'. Cannot insert duplicate key in object '{m.Groups[1].Value}'.", 14);

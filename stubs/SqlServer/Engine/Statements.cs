@@ -252,7 +252,7 @@ namespace SqlServerStandIn.Engine
 		bool Predicate(BooleanExpression e)
 		{
 			var rw = new Rewriter(this, e);
-			var r = Query("SELECT CASE WHEN " + rw.Emit(e) + " THEN 1 ELSE 0 END", Frame);
+			var r = Query("SELECT CASE WHEN " + rw.EmitCondition(e) + " THEN 1 ELSE 0 END", Frame);
 			return r.Rows.Count > 0 && r.Rows[0][0] is long l && l == 1;
 		}
 
@@ -649,7 +649,7 @@ namespace SqlServerStandIn.Engine
 				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
 				table = real;
 				var from = rw.Emit(spec.FromClause);
-				var cond = spec.WhereClause != null ? rw.Emit(spec.WhereClause.SearchCondition) : "1";
+				var cond = spec.WhereClause != null ? rw.EmitCondition(spec.WhereClause.SearchCondition) : "1";
 				if (refName == null)
 				{
 					var sets = SetClauses(spec.SetClauses, rw);
@@ -726,11 +726,11 @@ namespace SqlServerStandIn.Engine
 			long total = 0;
 			try
 			{
-				var on = rw.Emit(spec.SearchCondition);
+				var on = rw.EmitCondition(spec.SearchCondition);
 				Query($"CREATE TEMP TABLE {Rewriter.Quote(notMatched)} AS SELECT * FROM {Rewriter.Quote(src)} AS {sa} WHERE NOT EXISTS (SELECT 1 FROM {tq} AS {ta} WHERE {on})", Frame);
 				foreach (var clause in spec.ActionClauses)
 				{
-					var extra = clause.SearchCondition != null ? " AND (" + rw.Emit(clause.SearchCondition) + ")" : "";
+					var extra = clause.SearchCondition != null ? " AND (" + rw.EmitCondition(clause.SearchCondition) + ")" : "";
 					switch (clause.Condition)
 					{
 						case MergeCondition.Matched:

@@ -230,9 +230,9 @@ namespace SqlServerStandIn.Tds
 				Session.ExecuteBatch(sql, sink);
 				sink.Final(0xFD, false);
 			}
-			catch (SqlError e)
+			catch (Exception ex)
 			{
-				sink.Error(e);
+				sink.Error(AsSqlError(ex));
 				sink.Final(0xFD, true);
 			}
 		}
@@ -241,6 +241,23 @@ namespace SqlServerStandIn.Tds
 		{
 			int pos = SkipAllHeaders(data);
 			var r = new TdsReader(data, pos);
+			try
+			{
+				RpcCalls(data, r, w);
+			}
+			catch (Exception ex)
+			{
+				// A request the stand-in cannot read: answer with the error, keep the connection.
+				var sink = new TdsSink(w, true);
+				sink.Error(AsSqlError(ex));
+				sink.Final(0xFE, true);
+			}
+		}
+
+		static SqlError AsSqlError(Exception ex) => ex as SqlError ?? new SqlError(50000, "The SQL Server stand-in failed: " + ex.GetType().Name + ": " + ex.Message);
+
+		void RpcCalls(byte[] data, TdsReader r, TdsWriter w)
+		{
 			while (r.Pos < data.Length)
 			{
 				string name;
@@ -277,9 +294,9 @@ namespace SqlServerStandIn.Tds
 					}
 					sink.Final(0xFE, false);
 				}
-				catch (SqlError e)
+				catch (Exception e) when (e is not IOException)
 				{
-					sink.Error(e);
+					sink.Error(AsSqlError(e));
 					sink.Final(0xFE, true);
 				}
 			}

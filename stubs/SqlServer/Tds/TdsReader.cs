@@ -75,6 +75,12 @@ namespace SqlServerStandIn.Tds
 						var kind = type switch { 0xA7 => TypeKind.VarChar, 0xAF => TypeKind.Char, 0xE7 => TypeKind.NVarChar, _ => TypeKind.NChar };
 						return new SqlType(kind, len == 0xFFFF ? -1 : wide ? len / 2 : len);
 					}
+				case 0x22: case 0x23: case 0x63:
+					{
+						Int();
+						if (type != 0x22) Bytes(5);
+						return new SqlType(type == 0x22 ? TypeKind.VarBinary : type == 0x23 ? TypeKind.VarChar : TypeKind.NVarChar, -1);
+					}
 				case 0xF3:
 					{
 						BVarChar();
@@ -113,6 +119,13 @@ namespace SqlServerStandIn.Tds
 				case 0x3A: return DateTimeValue(4);
 				case 0x3C: return MoneyValue(8);
 				case 0x7A: return MoneyValue(4);
+			}
+			if (type is 0x22 or 0x23 or 0x63)
+			{
+				int len = Int();
+				if (len == -1) return null;
+				var raw = Bytes(len);
+				return type == 0x22 ? raw : type == 0x63 ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
 			}
 			if (type is 0xA5 or 0xAD or 0xA7 or 0xAF or 0xE7 or 0xEF or 0xF1)
 			{

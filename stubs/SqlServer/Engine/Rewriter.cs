@@ -54,7 +54,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall || f is ExistsPredicate || f is BinaryQueryExpression || f is PivotedTableReference || f is UnpivotedTableReference;
+			|| f is IIfCall || f is ExistsPredicate || f is BinaryQueryExpression || f is QueryParenthesisExpression || f is PivotedTableReference || f is UnpivotedTableReference;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -64,7 +64,13 @@ namespace SqlServerStandIn.Engine
 		}
 
 		/// <summary>A search condition emitted on its own: ScriptDom's EXISTS predicate leaves its keyword outside its tokens.</summary>
-		public string EmitCondition(BooleanExpression b) => (b is ExistsPredicate ? "EXISTS " : "") + Emit(b);
+		public string EmitCondition(BooleanExpression b)
+		{
+			int k = b.FirstTokenIndex - 1;
+			while (k >= 0 && Tokens[k].TokenType is TSqlTokenType.WhiteSpace or TSqlTokenType.LeftParenthesis) k--;
+			bool lost = b.FirstTokenIndex > 0 && k >= 0 && Tokens[k].TokenType == TSqlTokenType.Exists && Tokens[b.FirstTokenIndex].TokenType == TSqlTokenType.LeftParenthesis;
+			return (lost ? "EXISTS " : "") + Emit(b);
+		}
 
 		string EmitDefault(TSqlFragment f) => EmitRange(f.FirstTokenIndex, f.LastTokenIndex, f);
 
@@ -209,6 +215,14 @@ namespace SqlServerStandIn.Engine
 						var text = Side(bq.FirstQueryExpression) + " " + op + " " + Side(bq.SecondQueryExpression);
 						if (bq.OrderByClause != null) text += " " + Emit(bq.OrderByClause);
 						if (bq.OffsetClause != null) text += " " + Special(bq.OffsetClause);
+						return text;
+					}
+				case QueryParenthesisExpression qp:
+					{
+						// SQLite takes no parenthesized query in a query's place: it becomes a derived table.
+						var text = "SELECT * FROM (" + Emit(qp.QueryExpression) + ")";
+						if (qp.OrderByClause != null) text += " " + Emit(qp.OrderByClause);
+						if (qp.OffsetClause != null) text += " " + Special(qp.OffsetClause);
 						return text;
 					}
 				case ExistsPredicate ep: return Emit(ep.Subquery);

@@ -559,6 +559,16 @@ namespace SqlServerStandIn.Engine
 			foreach (var row in rows) Query(sql, null, false, row);
 		}
 
+		/// <summary>INSERT without a column list fills every column but the identity, as on SQL Server.</summary>
+		string DefaultInsertColumns(string table)
+		{
+			var identity = Query("SELECT col FROM __mx_identity WHERE tbl = @__g_arg0", null, true, table).Rows.Select(r => (string)r[0]).FirstOrDefault();
+			if (identity == null) return "";
+			var cols = Query("SELECT name FROM pragma_table_xinfo(@__g_arg0) WHERE hidden = 0 UNION ALL SELECT name FROM pragma_table_xinfo(@__g_arg0, 'temp') WHERE hidden = 0", null, true, table)
+				.Rows.Select(r => (string)r[0]).Where(c => !c.Equals(identity, StringComparison.OrdinalIgnoreCase)).ToList();
+			return " (" + string.Join(", ", cols.Select(Rewriter.Quote)) + ")";
+		}
+
 		bool HasIdentity(string table) => Query("SELECT 1 FROM __mx_identity WHERE tbl = @__g_arg0", null, true, table).Rows.Count > 0;
 
 		void Insert(InsertStatement ins, IResultSink sink)
@@ -566,7 +576,7 @@ namespace SqlServerStandIn.Engine
 			var spec = ins.InsertSpecification;
 			var rw = new Rewriter(this, ins);
 			var table = TargetTable(spec.Target, out _);
-			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")" : "";
+			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")" : DefaultInsertColumns(table);
 			string source;
 			switch (spec.InsertSource)
 			{

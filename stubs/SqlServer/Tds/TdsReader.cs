@@ -243,7 +243,7 @@ namespace SqlServerStandIn.Tds
 				return Values.FormatDate(baseDate.AddDays(days).AddMinutes(mins));
 			}
 			var d = Int(); var ticks = (uint)Int();
-			return Values.FormatDate(baseDate.AddDays(d).AddTicks((long)Math.Round(ticks * (TimeSpan.TicksPerSecond / 300.0))));
+			return Values.FormatDate(baseDate.AddDays(d).AddMilliseconds(Math.Round(ticks * 10 / 3.0)));
 		}
 
 		object MoneyValue(int n)

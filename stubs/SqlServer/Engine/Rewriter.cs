@@ -54,7 +54,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall || f is ExistsPredicate || f is BinaryQueryExpression || f is QueryParenthesisExpression || f is PivotedTableReference || f is UnpivotedTableReference;
+			|| f is IIfCall || f is BooleanComparisonExpression || f is ExistsPredicate || f is BinaryQueryExpression || f is QueryParenthesisExpression || f is PivotedTableReference || f is UnpivotedTableReference;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -216,6 +216,28 @@ namespace SqlServerStandIn.Engine
 						if (bq.OrderByClause != null) text += " " + Emit(bq.OrderByClause);
 						if (bq.OffsetClause != null) text += " " + Special(bq.OffsetClause);
 						return text;
+					}
+				case BooleanComparisonExpression bc:
+					{
+						var op = bc.ComparisonType switch
+						{
+							BooleanComparisonType.Equals => "=",
+							BooleanComparisonType.NotEqualToBrackets or BooleanComparisonType.NotEqualToExclamation => "<>",
+							BooleanComparisonType.GreaterThan => ">",
+							BooleanComparisonType.LessThan => "<",
+							BooleanComparisonType.GreaterThanOrEqualTo or BooleanComparisonType.NotLessThan => ">=",
+							BooleanComparisonType.LessThanOrEqualTo or BooleanComparisonType.NotGreaterThan => "<=",
+							_ => throw Unsupported("comparison " + bc.ComparisonType)
+						};
+						var left = Emit(bc.FirstExpression);
+						var right = Emit(bc.SecondExpression);
+						// Text compares case-insensitively under SQL Server's default collation; a plain column brings its
+						// NOCASE along, anything else is given it here.
+						bool plain = bc.FirstExpression is ColumnReferenceExpression || bc.SecondExpression is ColumnReferenceExpression
+							|| bc.FirstExpression is NumericLiteral or IntegerLiteral || bc.SecondExpression is NumericLiteral or IntegerLiteral
+							|| bc.FirstExpression is ScalarSubquery || bc.SecondExpression is ScalarSubquery
+							|| left.Contains("COLLATE", StringComparison.OrdinalIgnoreCase) || right.Contains("COLLATE", StringComparison.OrdinalIgnoreCase);
+						return $"{left} {op} {right}{(plain ? "" : " COLLATE NOCASE")}";
 					}
 				case QueryParenthesisExpression qp:
 					{

@@ -876,7 +876,8 @@ namespace SqlServerStandIn.Engine
 			{
 				case "sp_executesql": return ExecuteSql(args, sink);
 				case "sp_getapplock": case "sp_releaseapplock": case "sp_addextendedproperty": case "sp_updateextendedproperty":
-				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection":
+				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection": case "sp_updatestats": case "sp_recompile":
+				case "sp_refreshview": case "sp_refreshsqlmodule":
 					return 0;
 				case "sp_rename": return Rename(args);
 				case "sp_tablecollations_100": case "sp_tablecollations_90":

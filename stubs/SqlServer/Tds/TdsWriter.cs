@@ -282,7 +282,12 @@ namespace SqlServerStandIn.Tds
 		{
 			if (b == null) { W.Write(ulong.MaxValue); return; }
 			W.Write((ulong)b.Length);
-			if (b.Length > 0) { W.Write(b.Length); W.Write(b); }
+			for (int offset = 0; offset < b.Length; offset += 4000)
+			{
+				int n = Math.Min(4000, b.Length - offset);
+				W.Write(n);
+				W.Write(b, offset, n);
+			}
 			W.Write(0);
 		}
 

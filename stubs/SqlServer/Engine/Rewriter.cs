@@ -572,7 +572,7 @@ namespace SqlServerStandIn.Engine
 							elements.Add(Emit(sse.Expression) + " AS " + Quote(alias));
 							if (top)
 							{
-								var h = Hint(sse.Expression);
+								var h = Hint(sse.Expression) ?? AggregateHint(sse.Expression, qs.FromClause);
 								if (h != null) Hints[alias] = h;
 							}
 							break;
@@ -610,7 +610,8 @@ namespace SqlServerStandIn.Engine
 			if (qs.GroupByClause != null) sb.Append(' ').Append(Emit(qs.GroupByClause));
 			if (qs.HavingClause != null) sb.Append(' ').Append(Emit(qs.HavingClause));
 			if (qs.OrderByClause != null) sb.Append(' ').Append(Emit(qs.OrderByClause));
-			if (qs.TopRowFilter != null)
+			if (qs.TopRowFilter != null && qs.TopRowFilter.Percent && EmitRaw(qs.TopRowFilter.Expression).Trim('(', ')', ' ') == "100") { }
+			else if (qs.TopRowFilter != null)
 			{
 				if (qs.TopRowFilter.Percent) throw Unsupported("TOP ... PERCENT");
 				sb.Append(" LIMIT ").Append(Emit(qs.TopRowFilter.Expression));
@@ -618,6 +619,31 @@ namespace SqlServerStandIn.Engine
 			}
 			else if (qs.OffsetClause != null) sb.Append(' ').Append(Special(qs.OffsetClause));
 			return sb.ToString();
+		}
+
+		/// <summary>SUM/MIN/MAX/AVG of a column (also inside ISNULL/COALESCE) keeps the column's type, as on SQL Server.</summary>
+		SqlType AggregateHint(ScalarExpression e, FromClause from)
+		{
+			while (true)
+			{
+				if (e is ParenthesisExpression p) { e = p.Expression; continue; }
+				if (e is FunctionCall f && f.FunctionName.Value.Equals("ISNULL", StringComparison.OrdinalIgnoreCase) && f.Parameters.Count == 2) { e = f.Parameters[0]; continue; }
+				if (e is CoalesceExpression ce && ce.Expressions.Count > 0) { e = ce.Expressions[0]; continue; }
+				break;
+			}
+			if (from == null || e is not FunctionCall fc || fc.Parameters.Count != 1 || fc.Parameters[0] is not ColumnReferenceExpression col || col.ColumnType != ColumnType.Regular) return null;
+			var name = fc.FunctionName.Value.ToUpperInvariant();
+			if (name is not ("SUM" or "MIN" or "MAX" or "AVG")) return null;
+			try
+			{
+				var decl = S.DeclaredTypeOf($"SELECT {Emit(col)} {Emit(from)} LIMIT 0");
+				var t = decl == null ? null : SqlType.Parse(decl);
+				if (t == null) return null;
+				if (name == "SUM" && t.Kind is TypeKind.TinyInt or TypeKind.SmallInt) return SqlType.Int;
+				if (name == "SUM" && t.Kind == TypeKind.Decimal) return new SqlType(TypeKind.Decimal, 0, 38, t.Scale);
+				return t.Kind == TypeKind.Bit && name is "SUM" or "AVG" ? null : t;
+			}
+			catch (SqlError) { return null; }
 		}
 
 		string XmlPath(QuerySpecification qs, XmlForClause xml)

@@ -62,6 +62,8 @@ namespace SqlServerStandIn.Engine
 		IResultSink CurrentSink;
 		long FetchStatus = -1;
 		bool FmtOnly;
+		bool XactAbort;
+		int TryDepth;
 		string BulkTable;
 		List<string> BulkColumns;
 		readonly Dictionary<string, Cursor> Cursors = new(StringComparer.OrdinalIgnoreCase);
@@ -192,6 +194,26 @@ namespace SqlServerStandIn.Engine
 			try
 			{
 				return Enumerable.Range(0, raw.sqlite3_column_count(stmt)).Select(i => raw.sqlite3_column_name(stmt, i).utf8_to_string()).ToList();
+			}
+			finally { stmt.Dispose(); }
+		}
+
+		/// <summary>Declared type of a query's first column (SQLite's decltype), without running it.</summary>
+		public string DeclaredTypeOf(string sql)
+		{
+			int rc = raw.sqlite3_prepare_v2(H, sql, out sqlite3_stmt stmt, out string tail);
+			if (rc != raw.SQLITE_OK) return null;
+			try
+			{
+				if (raw.sqlite3_column_count(stmt) < 1) return null;
+				var decl = raw.sqlite3_column_decltype(stmt, 0).utf8_to_string();
+				if (decl != null && decl.Equals("INTEGER", StringComparison.OrdinalIgnoreCase))
+				{
+					var table = raw.sqlite3_column_table_name(stmt, 0).utf8_to_string();
+					var origin = raw.sqlite3_column_origin_name(stmt, 0).utf8_to_string();
+					if (table != null) return IdentityType(table, origin)?.ToString();
+				}
+				return decl;
 			}
 			finally { stmt.Dispose(); }
 		}

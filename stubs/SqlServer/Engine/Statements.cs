@@ -43,6 +43,12 @@ namespace SqlServerStandIn.Engine
 				if (e.LineNumber == 0) e.LineNumber = st.StartLine;
 				if (string.IsNullOrEmpty(e.Procedure)) e.Procedure = Frame.ProcName;
 				LastError = e.Number;
+				// SET XACT_ABORT ON: an error outside TRY rolls the whole transaction back.
+				if (XactAbort && TryDepth == 0 && TranCount > 0 && !e.Data.Contains("aborted"))
+				{
+					e.Data["aborted"] = true;
+					try { RollbackTransaction(null, CurrentSink); } catch (SqlError) { }
+				}
 				throw;
 			}
 		}
@@ -126,6 +132,7 @@ namespace SqlServerStandIn.Engine
 				case PredicateSetStatement ps:
 					if ((ps.Options & SetOptions.NoCount) != 0) NoCount = ps.IsOn;
 					if ((ps.Options & SetOptions.FmtOnly) != 0) FmtOnly = ps.IsOn;
+					if ((ps.Options & SetOptions.XactAbort) != 0) XactAbort = ps.IsOn;
 					return Flow.Normal;
 				case InsertBulkStatement ib:
 					{
@@ -155,7 +162,9 @@ namespace SqlServerStandIn.Engine
 					{
 						try
 						{
-							return RunList(tc.TryStatements, sink);
+							TryDepth++;
+							try { return RunList(tc.TryStatements, sink); }
+							finally { TryDepth--; }
 						}
 						catch (SqlError e)
 						{

@@ -248,7 +248,15 @@ namespace SqlServerStandIn.Engine
 						return text;
 					}
 				case ExistsPredicate ep: return Emit(ep.Subquery);
-				case UnpivotedTableReference: throw Unsupported("UNPIVOT");
+				case UnpivotedTableReference up:
+					{
+						// UNPIVOT: one SELECT per listed column (rows with NULL left out), joined by UNION ALL.
+						var source = Emit(up.TableReference);
+						var inCols = up.InColumns.Select(c => c.MultiPartIdentifier.Identifiers[^1].Value).ToList();
+						var keep = S.ColumnsOf("SELECT * FROM " + source).Where(c => !inCols.Contains(c, StringComparer.OrdinalIgnoreCase)).Select(Quote).ToList();
+						var parts = inCols.Select(c => $"SELECT {string.Join("", keep.Select(k => k + ", "))}{Lit(c)} AS {Quote(up.PivotColumn.Value)}, {Quote(c)} AS {Quote(up.ValueColumn.Value)} FROM {source} WHERE {Quote(c)} IS NOT NULL");
+						return "(" + string.Join(" UNION ALL ", parts) + ")" + (up.Alias != null ? " AS " + Quote(up.Alias.Value) : "");
+					}
 				case AtTimeZoneCall: throw Unsupported("AT TIME ZONE");
 				case ParseCall: throw Unsupported("PARSE");
 				case TryParseCall: throw Unsupported("TRY_PARSE");

@@ -351,6 +351,49 @@ namespace SqlServerStandIn.Engine
 			return table;
 		}
 
+		/// <summary>sys.dm_exec_describe_first_result_set: the first SELECT of a batch, prepared (not run) in SQLite.</summary>
+		public string DescribeFirstResultSet(List<object> args)
+		{
+			var sql = Convert.ToString(args.Count > 0 ? args[0] : null) ?? "";
+			var table = "sys.dm_exec_describe_first_result_set";
+			Query($"DROP TABLE IF EXISTS temp.{Q(table)}", null);
+			Query($"CREATE TEMP TABLE {Q(table)} (is_hidden bit, column_ordinal int, name nvarchar(128), is_nullable bit, system_type_id int, system_type_name nvarchar(256), max_length smallint, precision tinyint, scale tinyint, error_number int, error_severity int, error_state int, error_message nvarchar(4000), error_type int)", null);
+			var rows = new List<object[]>();
+			try
+			{
+				var script = Parse(sql);
+				var sel = script.Batches.SelectMany(b => b.Statements).OfType<SelectStatement>().FirstOrDefault(x => x.Into == null && !(FirstSpec(x.QueryExpression)?.SelectElements.Any(e => e is SelectSetVariable) ?? false));
+				if (sel != null)
+				{
+					var rw = new Rewriter(this, sel) { TopQuery = FirstSpec(sel.QueryExpression) };
+					var text = (sel.WithCtesAndXmlNamespaces != null ? rw.Emit(sel.WithCtesAndXmlNamespaces) + " " : "") + rw.Emit(sel.QueryExpression);
+					int rc = SQLitePCL.raw.sqlite3_prepare_v2(H, text, out SQLitePCL.sqlite3_stmt stmt, out string tail);
+					if (rc != SQLitePCL.raw.SQLITE_OK) throw MapError(SQLitePCL.raw.sqlite3_errmsg(H).utf8_to_string(), text);
+					try
+					{
+						int n = SQLitePCL.raw.sqlite3_column_count(stmt);
+						for (int i = 0; i < n; i++)
+						{
+							var name = SQLitePCL.raw.sqlite3_column_name(stmt, i).utf8_to_string();
+							var decl = SQLitePCL.raw.sqlite3_column_decltype(stmt, i).utf8_to_string();
+							var t = rw.Hints.TryGetValue(name, out var h) ? h : SqlType.Parse(decl) ?? SqlType.NVarCharMax;
+							if (name.StartsWith("__col")) name = null;
+							var tid = Catalogs.SystemTypeId(t.ToString());
+							rows.Add(new object[] { 0L, (long)i + 1, name, 1L, (long)tid, t.ToString(), (long)Catalogs.MaxLength(t), (long)t.Precision, (long)t.Scale, null, null, null, null, null });
+						}
+					}
+					finally { stmt.Dispose(); }
+				}
+			}
+			catch (SqlError e)
+			{
+				rows.Clear();
+				rows.Add(new object[] { 0L, 0L, null, null, null, null, null, null, null, (long)e.Number, (long)e.Severity, (long)e.State, e.Message, 1L });
+			}
+			foreach (var r in rows) Query($"INSERT INTO temp.{Q(table)} VALUES ({string.Join(", ", Enumerable.Range(0, r.Length).Select(i => "@__g_arg" + i))})", null, false, r);
+			return table;
+		}
+
 		List<(string name, bool unique, bool pk, bool constraint, List<string> columns)> Indexes(string table)
 		{
 			var list = new List<(string, bool, bool, bool, List<string>)>();

@@ -397,6 +397,8 @@ namespace SqlServerStandIn.Engine
 			var a = alias != null ? " AS " + Quote(alias.Value) : "";
 			if (name.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase))
 				return $"(SELECT value AS \"value\", key + 1 AS \"ordinal\" FROM json_each(tsql_split_json({Args(ps)})))" + a;
+			if (name.Equals("dm_exec_describe_first_result_set", StringComparison.OrdinalIgnoreCase))
+				return "(SELECT * FROM " + Quote(S.DescribeFirstResultSet(ps.Select(S.Scalar).ToList())) + ")" + a;
 			if (son != null && S.TryInlineFunction(son, ps, this, out var inner)) return "(" + inner + ")" + a;
 			throw Unsupported("table function " + name);
 		}
@@ -412,7 +414,9 @@ namespace SqlServerStandIn.Engine
 					{
 						var second = uj.SecondTableReference;
 						bool outer = uj.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply;
-						if (second is GlobalFunctionTableReference || second is OpenJsonTableReference)
+						if (second is GlobalFunctionTableReference || second is OpenJsonTableReference || second is NamedTableReference || second is VariableTableReference)
+							return first + (outer ? " LEFT JOIN " : " JOIN ") + Emit(second) + " ON 1";
+						if (second is SchemaObjectFunctionTableReference sys && sys.SchemaObject.SchemaIdentifier?.Value.Equals("sys", StringComparison.OrdinalIgnoreCase) == true)
 							return first + (outer ? " LEFT JOIN " : " JOIN ") + Emit(second) + " ON 1";
 						var lateral = Lateral(second);
 						if (lateral == null) throw Unsupported((outer ? "OUTER" : "CROSS") + " APPLY of " + second.GetType().Name);

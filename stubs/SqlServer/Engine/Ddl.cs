@@ -23,7 +23,10 @@ namespace SqlServerStandIn.Engine
 				case AlterTableAddTableElementStatement add: AlterAdd(add); return true;
 				case AlterTableAlterColumnStatement alt: AlterColumn(alt); return true;
 				case AlterTableDropTableElementStatement drop: AlterDrop(drop); return true;
-				case AlterTableConstraintModificationStatement: case AlterTableSetStatement: case AlterTableTriggerModificationStatement: case AlterTableRebuildStatement: return true;
+				case AlterTableRebuildStatement rb:
+					IgnoreDupKey(TableName(rb.SchemaObjectName), rb.IndexOptions);
+					return true;
+				case AlterTableConstraintModificationStatement: case AlterTableSetStatement: case AlterTableTriggerModificationStatement: return true;
 				case CreateIndexStatement ci:
 					{
 						var rw = new Rewriter(this, ci);
@@ -31,6 +34,7 @@ namespace SqlServerStandIn.Engine
 						var cols = string.Join(", ", ci.Columns.Select(c => Q(c.Column.MultiPartIdentifier.Identifiers[^1].Value) + (c.SortOrder == SortOrder.Descending ? " DESC" : "")));
 						var where = ci.FilterPredicate != null ? " WHERE " + rw.EmitCondition(ci.FilterPredicate) : "";
 						var schema = table.StartsWith("#") ? "temp." : "";
+						IgnoreDupKey(table, ci.IndexOptions);
 						Query($"CREATE {(ci.Unique ? "UNIQUE " : "")}INDEX {schema}{Q(table + "." + ci.Name.Value)} ON {Q(table)} ({cols}){where}", Frame);
 						return true;
 					}
@@ -107,6 +111,19 @@ namespace SqlServerStandIn.Engine
 			CreateTable(ctt.Definition, table, true, new Rewriter(this, ctt));
 			return table;
 		}
+
+		/// <summary>IGNORE_DUP_KEY = ON: inserts of duplicate keys into the table are skipped (INSERT OR IGNORE).</summary>
+		void IgnoreDupKey(string table, IList<IndexOption> options)
+		{
+			foreach (var o in options)
+				if (o is IgnoreDupKeyIndexOption ig)
+				{
+					if (ig.OptionState == OptionState.On) Query("INSERT OR IGNORE INTO __mx_ignoredup(tbl) VALUES (@__g_arg0)", null, false, table);
+					else Query("DELETE FROM __mx_ignoredup WHERE tbl = @__g_arg0", null, false, table);
+				}
+		}
+
+		bool IgnoresDuplicates(string table) => Query("SELECT 1 FROM __mx_ignoredup WHERE tbl = @__g_arg0", null, true, table).Rows.Count > 0;
 
 		bool TableExists(string t) =>
 			Query("SELECT 1 FROM sqlite_master WHERE type = 'table' AND name = @__g_arg0 COLLATE NOCASE UNION ALL SELECT 1 FROM sqlite_temp_master WHERE type = 'table' AND name = @__g_arg0 COLLATE NOCASE", null, true, t).Rows.Count > 0;

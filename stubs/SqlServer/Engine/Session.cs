@@ -97,6 +97,7 @@ namespace SqlServerStandIn.Engine
 			Exec("CREATE TABLE IF NOT EXISTS __mx_identity(tbl TEXT COLLATE NOCASE PRIMARY KEY, col TEXT COLLATE NOCASE, type TEXT)");
 			Exec("CREATE TABLE IF NOT EXISTS __mx_routines(name TEXT COLLATE NOCASE PRIMARY KEY, kind TEXT, definition TEXT, created TEXT)");
 			Exec("CREATE TABLE IF NOT EXISTS __mx_schemas(name TEXT COLLATE NOCASE PRIMARY KEY)");
+			Exec("CREATE TABLE IF NOT EXISTS __mx_ignoredup(tbl TEXT COLLATE NOCASE PRIMARY KEY)");
 		}
 
 		public void Dispose()
@@ -278,9 +279,14 @@ namespace SqlServerStandIn.Engine
 			if ((m = Regex.Match(message, @"no such table: (?:\w+\.)?(.+)")).Success) return new SqlError(208, $"Invalid object name '{m.Groups[1].Value}'.");
 			if ((m = Regex.Match(message, @"no such column: ""?([^""]+)""? - should this be")).Success) return new SqlError(207, $"Invalid column name '{m.Groups[1].Value}'.");
 			if ((m = Regex.Match(message, @"no such column: (.+)")).Success) return new SqlError(207, $"Invalid column name '{m.Groups[1].Value.Split('.').Last()}'.");
-			if ((m = Regex.Match(message, @"UNIQUE constraint failed: ([^.]+)\.(.+)")).Success)
-				return new SqlError(2627, $"Violation of PRIMARY KEY or UNIQUE KEY constraint on '{m.Groups[2].Value}'. Cannot insert duplicate key in object '{m.Groups[1].Value}'.", 14);
-			if ((m = Regex.Match(message, @"NOT NULL constraint failed: ([^.]+)\.(.+)")).Success)
+			if ((m = Regex.Match(message, @"UNIQUE constraint failed: (.+)")).Success)
+			{
+				var items = m.Groups[1].Value.Split(", ");
+				var table = items[0].Substring(0, Math.Max(0, items[0].LastIndexOf('.')));
+				var cols = string.Join(", ", items.Select(i => i.Substring(i.LastIndexOf('.') + 1)));
+				return new SqlError(2627, $"Violation of PRIMARY KEY or UNIQUE KEY constraint on ({cols}). Cannot insert duplicate key in object '{table}'.", 14);
+			}
+			if ((m = Regex.Match(message, @"NOT NULL constraint failed: (.+)\.([^.]+)$")).Success)
 				return new SqlError(515, $"Cannot insert the value NULL into column '{m.Groups[2].Value}', table '{Database}.{m.Groups[1].Value}'; column does not allow nulls. INSERT fails.");
 			if ((m = Regex.Match(message, @"no such function: (.+)")).Success) return new SqlError(195, $"'{m.Groups[1].Value}' is not a recognized built-in function name.", 15);
 			if ((m = Regex.Match(message, @"table ""?(.+?)""? already exists")).Success) return new SqlError(2714, $"There is already an object named '{m.Groups[1].Value}' in the database.");

@@ -611,7 +611,7 @@ namespace SqlServerStandIn.Engine
 			if (spec.TopRowFilter != null) throw new NotSupported("INSERT TOP");
 			var with = ins.WithCtesAndXmlNamespaces != null ? rw.Emit(ins.WithCtesAndXmlNamespaces) + " " : "";
 			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "inserted", table);
-			var sql = $"{with}INSERT INTO {Rewriter.Quote(table)}{cols} {source}{returning}";
+			var sql = $"{with}INSERT {(IgnoresDuplicates(table) ? "OR IGNORE " : "")}INTO {Rewriter.Quote(table)}{cols} {source}{returning}";
 			var r = Query(sql, Frame, true);
 			if (HasIdentity(table))
 			{

@@ -19,6 +19,8 @@ namespace SqlServerStandIn.Engine
 		/// <summary>Result column type hints of the outermost query, by column name.</summary>
 		public readonly Dictionary<string, SqlType> Hints = new(StringComparer.OrdinalIgnoreCase);
 		public QuerySpecification TopQuery;
+		/// <summary>Extra select elements for a query (the rowid of a CTE updated through).</summary>
+		public readonly Dictionary<QuerySpecification, string> ExtraColumns = new(ReferenceEqualityComparer.Instance);
 		/// <summary>Pseudo tables (inserted/deleted) whose columns are emitted unqualified (RETURNING).</summary>
 		public HashSet<string> Pseudo;
 		/// <summary>Variables replaced by expressions (inline table-valued functions).</summary>
@@ -616,6 +618,7 @@ namespace SqlServerStandIn.Engine
 				}
 				index++;
 			}
+			if (ExtraColumns.TryGetValue(qs, out var extra)) elements.Add(extra);
 			sb.Append(string.Join(", ", elements));
 			if (qs.FromClause != null) sb.Append(' ').Append(Emit(qs.FromClause));
 			if (qs.WhereClause != null) sb.Append(' ').Append(Emit(qs.WhereClause));

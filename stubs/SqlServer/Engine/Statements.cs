@@ -645,10 +645,52 @@ namespace SqlServerStandIn.Engine
 			return string.Join(", ", parts);
 		}
 
+		/// <summary>
+		/// UPDATE/DELETE of a CTE over one table: the CTE also yields the table's rowid, and the rows it selects are
+		/// changed in the table (SET names of the CTE's plain columns map to the table's).
+		/// </summary>
+		bool CteTarget(WithCtesAndXmlNamespaces with, TableReference target, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns)
+		{
+			table = null; cteName = null; columns = null;
+			if (with == null || target is not NamedTableReference nt || nt.SchemaObject.SchemaIdentifier != null) return false;
+			var cte = with.CommonTableExpressions.FirstOrDefault(c => c.ExpressionName.Value.Equals(nt.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
+			if (cte == null) return false;
+			if (cte.QueryExpression is not QuerySpecification qs || qs.FromClause?.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference baseRef
+				|| qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct || cte.Columns.Count > 0)
+				throw new NotSupported("UPDATE/DELETE through a CTE that is not a plain query of one table");
+			table = TableName(baseRef.SchemaObject);
+			var alias = baseRef.Alias?.Value ?? baseRef.SchemaObject.BaseIdentifier.Value;
+			rw.ExtraColumns[qs] = Rewriter.Quote(alias) + ".rowid AS \"__rid\"";
+			cteName = cte.ExpressionName.Value;
+			columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			foreach (var e in qs.SelectElements.OfType<SelectScalarExpression>())
+				if (e.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null)
+					columns[e.ColumnName?.Value ?? cr.MultiPartIdentifier.Identifiers[^1].Value] = cr.MultiPartIdentifier.Identifiers[^1].Value;
+			return true;
+		}
+
 		void Update(UpdateStatement upd, IResultSink sink)
 		{
 			var spec = upd.UpdateSpecification;
 			var rw = new Rewriter(this, upd);
+			if (spec.FromClause == null && spec.OutputClause == null && spec.OutputIntoClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out var cteTable, out var cteName, out var cteColumns))
+			{
+				var withText = rw.Emit(upd.WithCtesAndXmlNamespaces) + " ";
+				var cq = Rewriter.Quote(cteName);
+				var cond = spec.WhereClause != null ? " WHERE " + rw.EmitCondition(spec.WhereClause.SearchCondition) : "";
+				var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
+				var sets = new List<string>();
+				foreach (var c in spec.SetClauses)
+				{
+					if (c is not AssignmentSetClause a || a.Column == null || a.AssignmentKind != AssignmentKind.Equals) throw new NotSupported("this SET clause through a CTE");
+					var name = a.Column.MultiPartIdentifier.Identifiers[^1].Value;
+					if (!cteColumns.TryGetValue(name, out var baseCol)) throw new NotSupported("UPDATE of a computed CTE column");
+					sets.Add($"{Rewriter.Quote(baseCol)} = (SELECT {rw.Emit(a.NewValue)} FROM {cq} WHERE {cq}.\"__rid\" = {Rewriter.Quote(cteTable)}.rowid)");
+				}
+				var r0 = Query($"{withText}UPDATE {Rewriter.Quote(cteTable)} SET {string.Join(", ", sets)} WHERE rowid IN (SELECT \"__rid\" FROM {cq}{cond}{limit})", Frame);
+				AfterDml(r0, rw, null, null, sink, 0xC5);
+				return;
+			}
 			var with = upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + " " : "";
 			if (spec.WhereClause?.Cursor != null) throw new NotSupported("WHERE CURRENT OF");
 			string sql;
@@ -693,6 +735,16 @@ namespace SqlServerStandIn.Engine
 		{
 			var spec = del.DeleteSpecification;
 			var rw = new Rewriter(this, del);
+			if (spec.FromClause == null && spec.OutputClause == null && spec.OutputIntoClause == null && CteTarget(del.WithCtesAndXmlNamespaces, spec.Target, rw, out var cteTable, out var cteName, out _))
+			{
+				var withText = rw.Emit(del.WithCtesAndXmlNamespaces) + " ";
+				var cq = Rewriter.Quote(cteName);
+				var cond = spec.WhereClause != null ? " WHERE " + rw.EmitCondition(spec.WhereClause.SearchCondition) : "";
+				var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
+				var r0 = Query($"{withText}DELETE FROM {Rewriter.Quote(cteTable)} WHERE rowid IN (SELECT \"__rid\" FROM {cq}{cond}{limit})", Frame);
+				AfterDml(r0, rw, null, null, sink, 0xC4);
+				return;
+			}
 			var with = del.WithCtesAndXmlNamespaces != null ? rw.Emit(del.WithCtesAndXmlNamespaces) + " " : "";
 			if (spec.WhereClause?.Cursor != null) throw new NotSupported("WHERE CURRENT OF");
 			string sql, table;

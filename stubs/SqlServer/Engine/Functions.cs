@@ -333,6 +333,13 @@ namespace SqlServerStandIn.Engine
 						return Values.Coerce(pd, t);
 				}
 				if (t.IsText && v is double d) return Values.Coerce(Values.FormatDouble(d), t);
+				if ((t.Kind is TypeKind.Float or TypeKind.Real or TypeKind.Decimal or TypeKind.Int or TypeKind.BigInt) && v is string dv
+					&& Regex.IsMatch(dv, @"^\d{4}-\d{2}-\d{2}( |T|$)") && Values.TryParseDate(dv, out var asDate))
+				{
+					// A datetime as a number is its days since 1900-01-01 (fraction is the time of day).
+					var days = (asDate - new DateTime(1900, 1, 1)).TotalDays;
+					return t.Kind is TypeKind.Int or TypeKind.BigInt ? (long)Math.Round(days) : Values.Coerce(days, t);
+				}
 				if (t.Kind is TypeKind.Int or TypeKind.BigInt or TypeKind.SmallInt or TypeKind.TinyInt && v is string si && si.Contains('.'))
 					throw new SqlError(245, $"Conversion failed when converting the nvarchar value '{si}' to data type {t}.");
 				return Values.Coerce(v, t);

@@ -655,13 +655,19 @@ namespace SqlServerStandIn.Engine
 			if (with == null || target is not NamedTableReference nt || nt.SchemaObject.SchemaIdentifier != null) return false;
 			var cte = with.CommonTableExpressions.FirstOrDefault(c => c.ExpressionName.Value.Equals(nt.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
 			if (cte == null) return false;
-			if (cte.QueryExpression is not QuerySpecification qs || qs.FromClause?.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference baseRef
-				|| qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct || cte.Columns.Count > 0)
-				throw new NotSupported("UPDATE/DELETE through a CTE that is not a plain query of one table");
+			if (cte.Columns.Count > 0) throw new NotSupported("UPDATE/DELETE through a CTE with a column list");
+			return QueryTarget(cte.QueryExpression, cte.ExpressionName.Value, rw, out table, out cteName, out columns);
+		}
+
+		bool QueryTarget(QueryExpression query, string name, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns)
+		{
+			if (query is not QuerySpecification qs || qs.FromClause?.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference baseRef
+				|| qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct)
+				throw new NotSupported("UPDATE/DELETE through a CTE or derived table that is not a plain query of one table");
 			table = TableName(baseRef.SchemaObject);
 			var alias = baseRef.Alias?.Value ?? baseRef.SchemaObject.BaseIdentifier.Value;
 			rw.ExtraColumns[qs] = Rewriter.Quote(alias) + ".rowid AS \"__rid\"";
-			cteName = cte.ExpressionName.Value;
+			cteName = name;
 			columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			foreach (var e in qs.SelectElements.OfType<SelectScalarExpression>())
 				if (e.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null)
@@ -673,9 +679,22 @@ namespace SqlServerStandIn.Engine
 		{
 			var spec = upd.UpdateSpecification;
 			var rw = new Rewriter(this, upd);
-			if (spec.FromClause == null && spec.OutputClause == null && spec.OutputIntoClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out var cteTable, out var cteName, out var cteColumns))
+			string withText = null, cteTable = null, cteName = null;
+			Dictionary<string, string> cteColumns = null;
+			if (spec.OutputClause == null && spec.OutputIntoClause == null)
 			{
-				var withText = rw.Emit(upd.WithCtesAndXmlNamespaces) + " ";
+				if (spec.FromClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out cteTable, out cteName, out cteColumns))
+					withText = rw.Emit(upd.WithCtesAndXmlNamespaces) + " ";
+				else if (spec.FromClause?.TableReferences.Count == 1 && spec.FromClause.TableReferences[0] is QueryDerivedTable qd && qd.Columns.Count == 0
+					&& spec.Target is NamedTableReference tn && tn.SchemaObject.SchemaIdentifier == null && qd.Alias.Value.Equals(tn.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase)
+					&& QueryTarget(qd.QueryExpression, qd.Alias.Value, rw, out cteTable, out cteName, out cteColumns))
+				{
+					// UPDATE alias SET ... FROM (SELECT ... FROM t) alias: the derived table becomes a CTE.
+					withText = (upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + ", " : "WITH ") + Rewriter.Quote(cteName) + " AS (" + rw.Emit(qd.QueryExpression) + ") ";
+				}
+			}
+			if (withText != null)
+			{
 				var cq = Rewriter.Quote(cteName);
 				var cond = spec.WhereClause != null ? " WHERE " + rw.EmitCondition(spec.WhereClause.SearchCondition) : "";
 				var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";

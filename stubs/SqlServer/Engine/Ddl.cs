@@ -18,6 +18,7 @@ namespace SqlServerStandIn.Engine
 						var table = TableName(ct.SchemaObjectName);
 						if (ct.Definition == null) throw new NotSupported("CREATE TABLE without column list");
 						CreateTable(ct.Definition, table, table.StartsWith("#"), new Rewriter(this, ct));
+						if (table.StartsWith("#") && Depth > 0) Frame.OwnedTemp.Add(table);
 						return true;
 					}
 				case AlterTableAddTableElementStatement add: AlterAdd(add); return true;

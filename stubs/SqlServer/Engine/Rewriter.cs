@@ -27,7 +27,7 @@ namespace SqlServerStandIn.Engine
 		public Dictionary<string, string> VariableSubstitutes;
 		/// <summary>Column qualifier (alias) replacements, lower-case.</summary>
 		public Dictionary<string, string> QualifierMap;
-		/// <summary>Emit SET clause columns without qualifier.</summary>
+		/// <summary>Counter for names of unnamed result columns.</summary>
 		int unnamed;
 
 		public Rewriter(Session session, TSqlFragment root)

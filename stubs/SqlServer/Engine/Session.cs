@@ -20,6 +20,8 @@ namespace SqlServerStandIn.Engine
 		public readonly Dictionary<string, Variable> Vars = new(StringComparer.OrdinalIgnoreCase);
 		public readonly Dictionary<string, string> TableVars = new(StringComparer.OrdinalIgnoreCase);
 		public readonly HashSet<string> Borrowed = new(StringComparer.OrdinalIgnoreCase);
+		/// <summary>#temp tables made inside a procedure or dynamic SQL: they go when that scope ends.</summary>
+		public readonly List<string> OwnedTemp = new();
 		public string ProcName = "";
 		public int ReturnValue;
 		public object FunctionResult;
@@ -516,6 +518,10 @@ namespace SqlServerStandIn.Engine
 
 		void DropTableVariables(Frame frame)
 		{
+			foreach (var t in frame.OwnedTemp)
+			{
+				try { Exec("DROP TABLE IF EXISTS temp." + Rewriter.Quote(t)); } catch { }
+			}
 			foreach (var (name, t) in frame.TableVars)
 			{
 				if (frame.Borrowed.Contains(name)) continue;

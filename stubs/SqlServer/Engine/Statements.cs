@@ -357,6 +357,7 @@ namespace SqlServerStandIn.Engine
 				bool temp = table.StartsWith("#");
 				var defs = cols.Select(c => Rewriter.Quote(c.Name) + " " + c.Type.Decl() + (c.Type.IsNoCaseText ? " COLLATE NOCASE" : ""));
 				Query($"CREATE {(temp ? "TEMP " : "")}TABLE {Rewriter.Quote(table)} ({string.Join(", ", defs)})", Frame);
+				if (temp && Depth > 0) Frame.OwnedTemp.Add(table);
 				InsertRows(table, cols.Select(c => c.Name).ToList(), r0.Rows);
 				RowCount = r0.Rows.Count;
 				sink.Done(0xC1, NoCount ? null : r0.Rows.Count);
@@ -905,11 +906,12 @@ namespace SqlServerStandIn.Engine
 						var frame = new Frame { ProcName = Frame.ProcName };
 						var saved = Frame;
 						Frame = frame;
+						Depth++;
 						try
 						{
 							foreach (var batch in script.Batches) if (RunList(batch.Statements, sink) == Flow.Return) break;
 						}
-						finally { DropTableVariables(frame); Frame = saved; }
+						finally { Depth--; DropTableVariables(frame); Frame = saved; }
 						return;
 					}
 			}

@@ -500,6 +500,20 @@ namespace SqlServerStandIn.Engine
 			return names;
 		}
 
+		static IEnumerable<TableReference> FlattenRefs(IEnumerable<TableReference> refs)
+		{
+			foreach (var r in refs)
+			{
+				if (r is JoinTableReference j)
+				{
+					foreach (var x in FlattenRefs(new[] { j.FirstTableReference })) yield return x;
+					foreach (var x in FlattenRefs(new[] { j.SecondTableReference })) yield return x;
+				}
+				else if (r is JoinParenthesisTableReference jp) foreach (var x in FlattenRefs(new[] { jp.Join })) yield return x;
+				else yield return r;
+			}
+		}
+
 		void RegisterLaterals(FromClause from)
 		{
 			if (from == null) return;
@@ -598,7 +612,24 @@ namespace SqlServerStandIn.Engine
 							elements.AddRange(lcols.Select(c => $"json_extract({Quote(la)}.value, {Lit("$.\"" + c + "\"")}) AS {Quote(c)}"));
 							break;
 						}
-						if (star.Qualifier == null && LateralAliases.Count > 0) throw Unsupported("SELECT * with APPLY (name the columns)");
+						if (star.Qualifier == null && LateralAliases.Count > 0)
+						{
+							// SELECT * over APPLY: each table's columns in turn, the APPLY side's from its JSON rows.
+							foreach (var tr in FlattenRefs(qs.FromClause.TableReferences))
+							{
+								var ta = tr switch
+								{
+									NamedTableReference n => n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value,
+									VariableTableReference v => v.Alias?.Value ?? v.Variable.Name,
+									TableReferenceWithAlias w => w.Alias?.Value,
+									_ => null
+								} ?? (tr as SchemaObjectFunctionTableReference)?.SchemaObject.BaseIdentifier.Value;
+								if (ta == null) throw Unsupported("SELECT * with APPLY over " + tr.GetType().Name);
+								if (LateralAliases.TryGetValue(ta, out var lc)) elements.AddRange(lc.Select(c => $"json_extract({Quote(ta)}.value, {Lit("$.\"" + c + "\"")}) AS {Quote(c)}"));
+								else elements.Add(Quote(ta) + ".*");
+							}
+							break;
+						}
 						elements.Add(star.Qualifier == null ? "*" : Quote(Qualifier(star.Qualifier.Identifiers[^1].Value)) + ".*");
 						break;
 					case SelectSetVariable sv:

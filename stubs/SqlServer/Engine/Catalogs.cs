@@ -120,7 +120,7 @@ namespace SqlServerStandIn.Engine
 				var name = (string)r[1];
 				bool isIdentity = identity.Item1 != null && identity.Item1.Equals(name, StringComparison.OrdinalIgnoreCase);
 				var type = isIdentity ? SqlType.Parse(identity.Item2) : SqlType.Parse((string)r[2]) ?? SqlType.NVarCharMax;
-				result.Add((name, type, isIdentity || (long)r[3] != 0, r[4] as string, isIdentity, (int)(long)r[0] + 1));
+				result.Add((name, type, isIdentity || (long)r[3] != 0, (r[4] as string)?.Replace("tsql_", "").Trim(), isIdentity, (int)(long)r[0] + 1));
 			}
 			return result;
 		}

@@ -586,7 +586,8 @@ namespace SqlServerStandIn.Engine
 			var spec = ins.InsertSpecification;
 			var rw = new Rewriter(this, ins);
 			var table = TargetTable(spec.Target, out _);
-			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")" : DefaultInsertColumns(table);
+			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")"
+				: spec.InsertSource is ValuesInsertSource { IsDefaultValues: true } ? "" : DefaultInsertColumns(table);
 			string source;
 			switch (spec.InsertSource)
 			{

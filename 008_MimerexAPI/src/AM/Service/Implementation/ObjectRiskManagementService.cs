@@ -4,7 +4,7 @@ using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Implementation;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using ModuleID = Mimerex.Global.ModuleInfo.ModuleId;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Model.Database;

@@ -7,7 +7,7 @@ using Mimerex.API.Common.Service.Implementation;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Status;
 using Mimerex.API.Utils;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
 using ModuleID = Mimerex.Global.ModuleInfo.ModuleId;

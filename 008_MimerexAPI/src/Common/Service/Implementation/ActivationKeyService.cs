@@ -3,7 +3,7 @@ using Mimerex.ActivationKey.Modules;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.API.Common.Service.Implementation
 {

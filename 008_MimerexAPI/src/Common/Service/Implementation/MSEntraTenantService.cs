@@ -5,7 +5,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using static Mimerex.API.Common.Code.MSEntraTenant;
 using static Mimerex.API.Utils.CacheUtil.CacheParameters;
 

@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.API.Common.Service.Implementation
 {

@@ -13,7 +13,7 @@ using Mimerex.API.Common.Model.Feedback;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.SD.Repository;
 using Mimerex.API.SD.Service;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.API.Common.Service.Implementation;
 

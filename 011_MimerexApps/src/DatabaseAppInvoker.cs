@@ -4,6 +4,8 @@ using Mimerex.Apps.API;
 using Mimerex.Apps.Cache;
 using Mimerex.Apps.Model;
 using Mimerex.Apps.Repository;
+using IPropertyRepository = Mimerex.Apps.Repository.IPropertyRepository;
+using IScriptRepository = Mimerex.Apps.Repository.IScriptRepository;
 using Mimerex.Apps.Utils;
 using Mimerex.Global.Performance;
 using Mimerex.Global.Performance.Models;

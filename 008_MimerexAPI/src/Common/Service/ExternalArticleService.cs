@@ -1,6 +1,9 @@
 #region
 
 using Mimerex.Global;
+using Mimerex.API.Common.Model;
+using Mimerex.API.Common.Model.Article;
+using Mimerex.API.SD.Model;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Search.Query;
 using Microsoft.Kiota.Abstractions.Authentication;

@@ -1,0 +1,18 @@
+using Mimerex.API.AM.Repository.Interfaces;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.Common.Service;
+using Mimerex.API.Resources;
+using System.Collections.Generic;
+
+namespace Mimerex.API.AM.Service.Interfaces;
+
+public interface ISettingsAmService
+{
+    string AssetAssignmentReceptionConfirmationDefaultText();
+
+    string AssetAssignmentNotificationOfReturnedAssetDefaultText();
+
+    IEnumerable<TransferConfirmAlertRule> GetTransferConfirmAlertRules();
+
+    TransferConfirmAlertConfig GetTransferConfirmAlertConfig();
+}

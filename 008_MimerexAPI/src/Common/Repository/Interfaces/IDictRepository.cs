@@ -1,0 +1,13 @@
+using Mimerex.API.Common.Model.Database;
+using Dapper;
+
+namespace Mimerex.API.Common.Repository.Interfaces;
+
+public interface IDictRepository
+{
+    bool Exists(int? classId);
+
+    tblDict GetByClassId(int classId);
+
+    void UpdateTypeName(int typeId, string name);
+}

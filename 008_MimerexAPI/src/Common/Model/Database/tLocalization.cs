@@ -1,0 +1,25 @@
+using Dapper;
+using Dapper.Contrib.Extensions;
+
+
+namespace Mimerex.API.Common.Model.Database
+{
+    [Table("dbo.tLocalization")]
+    public class tLocalization
+	{
+		public virtual int iLocaleId { get; set; }
+
+		[Key]
+		public virtual int iLocalizationId { get; set; }
+
+		public virtual int iRecordId { get; set; }
+
+		public virtual string mLocalization { get; set; }
+
+		public virtual bool NeedsUpdate { get; set; }
+
+		public virtual string sAttribute { get; set; }
+
+		public virtual string sTable { get; set; }
+	}
+}

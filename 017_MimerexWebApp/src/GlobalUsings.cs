@@ -1,0 +1,1 @@
+global using Mimerex.API.Common.Model.Database;

@@ -3,7 +3,7 @@ using Mimerex.API.Common.Model.Database;
 using System;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Globalization;
 using System.Reflection;
 using Mimerex.Helpdesk;

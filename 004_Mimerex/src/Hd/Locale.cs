@@ -2,7 +2,7 @@ using Mimerex.Hd.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;

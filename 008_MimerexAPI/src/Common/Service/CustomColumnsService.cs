@@ -13,7 +13,7 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;
-using AuditLog;
+using static Mimerex.API.Common.AuditLog;
 using NLog;
 using System;
 using System.Collections.Generic;

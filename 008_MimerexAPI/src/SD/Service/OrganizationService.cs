@@ -1,4 +1,4 @@
-using Mimerex.API.Common.AuditLog;
+using static Mimerex.API.Common.AuditLog;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service;

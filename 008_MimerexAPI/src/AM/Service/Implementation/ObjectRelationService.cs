@@ -2,7 +2,7 @@ using System;
 using Mimerex.API.AM.Repository;
 using Mimerex.API.Common.Model.Constants;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Implementation;

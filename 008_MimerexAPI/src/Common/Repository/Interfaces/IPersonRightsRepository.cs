@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using static PersonRights;
+using static Mimerex.API.Common.PersonRights;
 
 namespace Mimerex.API.Common.Repository.Interfaces
 {

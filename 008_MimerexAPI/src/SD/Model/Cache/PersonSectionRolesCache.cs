@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Cache;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Utils;
 using System;

@@ -3,7 +3,7 @@ using Mimerex.API.Common.Email;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Implementation;

@@ -1,7 +1,7 @@
 using Mimerex.API.AM.Repository;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Exceptions;
-using Mimerex.API.Common.AuditLog;
+using static Mimerex.API.Common.AuditLog;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Implementation;

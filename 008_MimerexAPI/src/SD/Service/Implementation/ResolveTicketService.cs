@@ -5,7 +5,7 @@ using System.Linq;
 using Mimerex.API.Common.Data.Access;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Implementation;

@@ -1,0 +1,144 @@
+using System;
+using Mimerex.API.Common.Service.Interfaces;
+using Mimerex.API.Utils;
+using Mimerex.API.Common.Model.Database;
+
+namespace Mimerex.API.Common;
+
+/// <summary>
+/// The role flags that rights are asked with, and static entry points that resolve
+/// IPersonRightsService through ActionInvoker.
+/// </summary>
+public static class PersonRights
+{
+    /// <summary>
+    /// Global roles; IPersonRightsService checks the flags in this order, each against its role
+    /// behavior.
+    /// </summary>
+    [Flags]
+    public enum GlobalRoles
+    {
+        Administrator = 1 << 0,
+        ContactManager = 1 << 1,
+        SoftwareManager = 1 << 2,
+        TeamManager = 1 << 3,
+        WorkTime = 1 << 4,
+        AssetAdministrators = 1 << 5,
+        SoftwareLicenseManagers = 1 << 6,
+        AssetReaders = 1 << 7,
+        AssetManagers = 1 << 8,
+        HWAndSWDetectionsManagers = 1 << 9,
+        Accountants = 1 << 10,
+        AssetRelationsManagers = 1 << 11,
+        AssetRelationsReaders = 1 << 12,
+        SectionAdmin = 1 << 13,
+        CustomApplicationsManager = 1 << 14,
+        TicketRequesterAuthority = 1 << 15,
+        ContactReader = 1 << 16,
+        SettingsManager = 1 << 17,
+    }
+
+    /// <summary>
+    /// Roles a person holds in a section (service); checked in this order.
+    /// </summary>
+    [Flags]
+    public enum SectionRoles
+    {
+        Manager = 1 << 0,
+        Operator = 1 << 1,
+        Solver = 1 << 2,
+        ExceptionalSolver = 1 << 3,
+        Requester = 1 << 4,
+        Reader = 1 << 5,
+        IrregularOperator = 1 << 6,
+    }
+
+    /// <summary>
+    /// Roles a person holds towards a ticket, through its section or the ticket itself.
+    /// </summary>
+    [Flags]
+    public enum TicketRoles
+    {
+        SectionManager = 1 << 0,
+        SectionOperator = 1 << 1,
+        SectionSolver = 1 << 2,
+        SectionReader = 1 << 3,
+        SectionRequester = 1 << 4,
+        SectionExceptionalSolver = 1 << 5,
+        TicketApprovalAuthority = 1 << 6,
+        TicketSolver = 1 << 7,
+        TicketSolverGroupMember = 1 << 8,
+        TicketRequesterOrRequesterManager = 1 << 9,
+        TicketRequester = 1 << 10,
+        TicketFollower = 1 << 11,
+        TicketRequestParticipant = 1 << 12,
+        TicketRequestParticipantManager = 1 << 13,
+        TicketReaderDueToSectionSla = 1 << 14,
+        TicketReaderDueToParentTicket = 1 << 15,
+    }
+
+    public static bool HaveGlobalRole(int personId, GlobalRoles roles, bool includeRemovedHidden = false)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveGlobalRole(personId, roles, includeRemovedHidden));
+    }
+
+    public static bool HaveGlobalRole(int personId, RoleBehavior.BehaviorId behavior, bool includeRemovedHidden = false)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveGlobalRole(personId, behavior, includeRemovedHidden));
+    }
+
+    public static bool HaveAnyAssetManagementRole(int personId, bool includeRemovedHidden = false)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveAnyAssetManagementRole(personId, includeRemovedHidden));
+    }
+
+    public static bool IsAnySectionRoleMember(int personId, SectionRoles role)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsAnySectionRoleMember(personId, role));
+    }
+
+    public static bool IsSectionRoleMember(int personId, int? sectionId, SectionRoles role)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsSectionRoleMember(personId, sectionId, role));
+    }
+
+    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId, TicketRoles roles, bool includeRemovedTicket)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveTicketRole(personId, ticketId, sectionId, roles, includeRemovedTicket));
+    }
+
+    public static bool IsTicketSolver(int personId, int ticketId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsTicketSolver(personId, ticketId));
+    }
+
+    public static bool IsTicketSolverGroupMember(int personId, int ticketId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsTicketSolverGroupMember(personId, ticketId));
+    }
+
+    public static bool IsTicketAnyRequesterRole(int personId, int ticketId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsTicketAnyRequesterRole(personId, ticketId));
+    }
+
+    public static bool IsTicketRequestedForDifferent(int ticketId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsTicketRequestedForDifferent(ticketId));
+    }
+
+    public static bool CanReadTicket(int personId, int ticketId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.CanReadTicket(personId, ticketId));
+    }
+
+    public static bool CanReadPerson(int personId, int personToReadId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.CanReadPerson(personId, personToReadId));
+    }
+
+    public static bool IsAdmin(int personId)
+    {
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsAdmin(personId));
+    }
+}

@@ -1,6 +1,7 @@
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
+using Mimerex.API.AM.Service;
 
 namespace Mimerex.API.AM.Service.Interfaces;
 

@@ -4,22 +4,19 @@ using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Resources;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Rebex.Mail;
 using Rebex.Mime.Headers;
 using System.Net;
-using System.Text;
+using Mimerex.API.AM.Service;
 
 namespace Mimerex.API.AM.Service.Interfaces;
 
 public interface ISamAlertsService
 {
     Task<int> SendAsync(CancellationToken cancellationToken);
-
     Common.Model.Database.SamAlertConfig GetConfig();
-
     bool IsActivated();
 }

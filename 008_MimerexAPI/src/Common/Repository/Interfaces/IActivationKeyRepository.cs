@@ -1,5 +1,6 @@
 using Mimerex.ActivationKey;
 using Mimerex.Context.DB;
+using Mimerex.API.Common.Repository;
 
 namespace Mimerex.API.Common.Repository.Interfaces;
 

@@ -1,8 +1,8 @@
 using Mimerex.API.Common.Service;
 using Mimerex.API.SD.Exceptions;
 using Mimerex.Context.DB;
-using Dapper;
 using FastMember;
+using Mimerex.API.Common.Repository;
 
 namespace Mimerex.API.Common.Repository.Interfaces;
 

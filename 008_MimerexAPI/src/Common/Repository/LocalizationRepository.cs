@@ -1,6 +1,6 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.TransferConfirmAlertRule;
+using static Mimerex.API.Common.Model.Database.TransferConfirmAlertRule;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.SD.Model;
 using Mimerex.Context.DB;

@@ -1,7 +1,7 @@
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Database.ActOperation;
-using Mimerex.API.Common.Model.Database.tActKind;
+using static Mimerex.API.Common.Model.Database.tActKind;
 using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;

@@ -1,7 +1,7 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Attributes;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.TicketStateBehavior;
+using static Mimerex.API.Common.Model.Database.TicketStateBehavior;
 using Mimerex.API.Common.Model.Requests;
 using Mimerex.API.Common.Model.Search;
 using Mimerex.API.Common.Repository.Interfaces;

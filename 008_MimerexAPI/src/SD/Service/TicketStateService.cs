@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.TicketStateBehavior;
+using static Mimerex.API.Common.Model.Database.TicketStateBehavior;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;

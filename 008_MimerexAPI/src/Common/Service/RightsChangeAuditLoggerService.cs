@@ -1,7 +1,7 @@
 using Mimerex.API;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.LogOperation;
+using static Mimerex.API.Common.Model.LogOperation;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;

@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.LogOperation;
+using static Mimerex.API.Common.Model.LogOperation;
 using Mimerex.API.Common.Service.Interfaces;
 
 namespace Mimerex.API.Common.Service

@@ -7,7 +7,7 @@ using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
-using Mimerex.API.SD.Ticket;
+using static Mimerex.API.SD.Ticket;
 using Mimerex.Context.DB;
 using Mimerex.API.Resources;
 

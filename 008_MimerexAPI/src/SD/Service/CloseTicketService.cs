@@ -19,7 +19,7 @@ using Mimerex.API.SD.Specification;
 using Mimerex.Context.DB;
 using System;
 using static Mimerex.API.Common.Model.Database.TicketState;
-using static Mimerex.API.SD.Model.Ticket;
+using static Mimerex.API.SD.Ticket;
 
 namespace Mimerex.API.SD.Service
 {

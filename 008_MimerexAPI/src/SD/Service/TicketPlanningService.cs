@@ -294,7 +294,7 @@ namespace Mimerex.API.SD.Service
                             {
                                 isSolverSet =
                                     changeSolverService.Change(newTicketId, solverId, solverGroupId,
-                                        flags: Common.Model.Sd.Ticket.ChangeSolverFlags.DontSendNotification) > 0;
+                                        flags: Ticket.ChangeSolverFlags.DontSendNotification) > 0;
                             }
                             catch (Common.Exceptions.MissingPermissionException)
                             {

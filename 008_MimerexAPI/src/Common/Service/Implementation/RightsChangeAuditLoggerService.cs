@@ -12,7 +12,7 @@ using Mimerex.API.SD.Service.Abstraction;
 using Mimerex.API.Common.Model.Rest;
 using Mimerex.API.Common.Model.Entity.Person;
 using Mimerex.API.Common.Model.Message;
-using Mimerex.API.Common.Model.LogOperation;
+using static Mimerex.API.Common.Model.LogOperation;
 using Mimerex.API.Common.Model.Resource;
 using Mimerex.API.Common.Model.Entity.Dictionary;
 using Mimerex.API.Common.Model.Database;

@@ -2,7 +2,7 @@ using System;
 using Mimerex.API.AM.Repository;
 using Mimerex.API.Common.Model.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.LogOperation;
+using static Mimerex.API.Common.Model.LogOperation;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.SD.Repository;
 

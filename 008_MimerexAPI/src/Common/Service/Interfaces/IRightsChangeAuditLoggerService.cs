@@ -1,3 +1,4 @@
+using static Mimerex.API.Common.Model.LogOperation;
 using Mimerex.API;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;

@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.LogOperation;
+using static Mimerex.API.Common.Model.LogOperation;
 
 namespace Mimerex.API.Common.Service.Interfaces;
 

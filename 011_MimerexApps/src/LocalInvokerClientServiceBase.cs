@@ -16,6 +16,10 @@ using Mimerex.Context;
 using Microsoft.Extensions.DependencyInjection;
 using CommandDesc = Mimerex.API.Common.Model.CustomApps.CommandDesc;
 using ObjectPropertyModifyResult = Mimerex.API.Common.Model.CustomApps.ObjectPropertyModifyResult;
+using CommandResult = Mimerex.API.Common.Model.CustomApps.CommandResult;
+using CustomViewDesc = Mimerex.API.Common.Model.CustomApps.CustomViewDesc;
+using ObjectMoveResult = Mimerex.API.Common.Model.CustomApps.ObjectMoveResult;
+using MessageType = Mimerex.API.Common.Model.CustomApps.MessageType;
 
 // ReSharper disable InconsistentNaming
 
@@ -196,9 +200,9 @@ namespace Mimerex.Apps
                 // On success the message and Item3 are returned as information. On failure only
                 // the message is kept, as an error.
                 if (commandResult.Item1)
-                    return new CommandResult(MessageType.mtInformation, commandResult.Item2, commandResult.Item3);
+                    return new CommandResult(MessageType.Information, commandResult.Item2, commandResult.Item3);
 
-                return new CommandResult(MessageType.mtError, commandResult.Item2, null);
+                return new CommandResult(MessageType.Error, commandResult.Item2, null);
             }
 
             return InvokeOriginal(sc => ((ISDCustomAppsClientService)sc).ICommand_Run(request), null);
@@ -245,7 +249,12 @@ namespace Mimerex.Apps
                 // The scope is opened but not passed to the app. The app call runs while it is
                 // open.
                 using (MimerexContext.GetConnectionScope())
-                    commandResult = f.Run(request.EntityId, request.PersonId);
+                {
+                    // The app's result is handed on as information when complete, else as an error.
+                    var appResult = f.Run(request.EntityId, request.PersonId);
+                    if (appResult != null)
+                        commandResult = new CommandResult(appResult.Complete ? MessageType.Information : MessageType.Error, appResult.Message, appResult.Url);
+                }
 
                 return true;
             });

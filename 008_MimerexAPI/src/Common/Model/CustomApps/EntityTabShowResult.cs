@@ -1,0 +1,13 @@
+namespace Mimerex.API.Common.Model.CustomApps;
+
+/// <summary>
+/// Whether an entity tab of a custom app is shown for a record, with its name and the URL of its
+/// content.
+/// </summary>
+public class EntityTabShowResult
+{
+    public string Id { get; set; }
+    public bool Show { get; set; }
+    public string Name { get; set; }
+    public string Url { get; set; }
+}

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Utils.Db;
 using Mimerex.Apps.Model;
 using Dapper;
 using Microsoft.CodeAnalysis;

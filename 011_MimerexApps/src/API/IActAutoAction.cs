@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.CustomApps;
-using Mimerex.API.Common.Model.Persons;
 using Microsoft.Data.SqlClient;
 using Rebex.Mail;
 

@@ -1,4 +1,3 @@
-using Mimerex.API.Utils.Db;
 using System.Data;
 
 namespace Mimerex.Apps.Repository

@@ -42,7 +42,7 @@ namespace Mimerex.Apps
             {
                 // One invoker is cached under the "AppInvoker" key for 20 hours and shared by
                 // every instance of this class.
-                return CacheUtil.GetOrCreateCachedItem("AppInvoker", () => new DatabaseAppInvoker(), TimeSpan.FromHours(20), CacheUtil.SpecialCacheFlags.CustomApps);
+                return CacheUtil.GetOrCreateCachedItem("AppInvoker", () => new DatabaseAppInvoker(), TimeSpan.FromHours(20), CacheUtil.SpecialCacheFlags.LocalOnly);
             }
         }
 

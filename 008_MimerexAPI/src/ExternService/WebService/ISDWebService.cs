@@ -9,7 +9,7 @@ namespace Mimerex.API.ExternService.WebService
     /// <summary>
     /// Rozhraní webové služby.
     /// </summary>
-    public interface ISDWebService : IWebService, ISDCustomAppsClientService
+    public interface ISDWebService : IWebService
     {
         /// <summary>
         /// Oznamuje změnu termínu řešení tiketu.

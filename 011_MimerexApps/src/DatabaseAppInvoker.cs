@@ -287,7 +287,7 @@ namespace Mimerex.Apps
         {
             var timer = new Stopwatch();
 
-            AppOperation operation = Performance.Instance.AppOperations.GetOperationByType(AppOperation.OperationType.AppsOperation);
+            AppOperation operation = Performance.Instance.AppOperations.GetOperationByType(AppOperation.OperationType.Apps_ClassMethodRun);
 
             foreach (var implementation in GetInterfaceImplementations<T>(certifiedAppsMode, callingMethod))
             {

@@ -63,7 +63,7 @@ namespace Mimerex.Apps
             // The central service is called if either extension module is activated or the
             // process-all setting is on. Otherwise the caller's defaultValue is returned
             // unchanged.
-            if ((Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.eModuleId_CustomApps) || Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.eModuleId_CustomApps_SD)) || DbProperty.CustomApps_ProcessAllApplications)
+            if ((Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.AMCustomApps) || Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.SDCustomApps)) || DbProperty.CustomApps_ProcessAllApplications)
             {
                 // Each central call resolves the service from a new DI scope, and that scope is
                 // disposed as soon as the call returns. Results must therefore not depend on

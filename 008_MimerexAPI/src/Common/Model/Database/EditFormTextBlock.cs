@@ -1,6 +1,5 @@
 namespace Mimerex.API.Common.Model.Database
 {
-    using Mimerex.WebApp.Infrastructure;
     using Exceptions;
     using System;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Mimerex.API.Common.Model.Database
+namespace Mimerex.WebApp.Models.Database
 {
 	/// <summary>
 	/// Treats values as duplicates when they belong to the same table and column, whatever they

@@ -1,0 +1,14 @@
+using Dapper.Contrib.Extensions;
+
+namespace Mimerex.API.Common.Model.Database
+{
+    [Table("dbo.tHdTicketApproval")]
+    public partial class tHdTicketApproval
+    {
+        public virtual int CanceledPersonId { get; set; }
+
+        public virtual DateTime? dHdTicketApprovalStarted { get; set; }
+
+        public virtual int liHdTicketApprovalHdTicketId { get; set; }
+    }
+}

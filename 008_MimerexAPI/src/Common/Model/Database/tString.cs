@@ -1,0 +1,98 @@
+using Dapper.Contrib.Extensions;
+
+namespace Mimerex.API.Common.Model.Database
+{
+    [Table("dbo.tString")]
+    public partial class tString
+    {
+        public enum Id
+        {
+            DataFromAgentReceived = 100000,
+            Description_UpdateRootSetIgnored = 100001,
+            Description_UpdateRootSetKeyComponentChanged = 100002,
+            Description_UpdateRootSetLeaveObject = 100003,
+            Description_UpdateRootSetLeaveProperty = 100004,
+            Description_UpdateRootSetNotChanged = 100005,
+            Description_UpdateRootSetNotPerformed = 100006,
+            Description_UpdateRootSetObjectChanged = 100007,
+            Description_UpdateRootSetOptsDisabled = 100008,
+            Description_UpdateRootSetPropertyChanged = 100009,
+            Description_UpdateRootSetSuccess = 100010,
+            Description_UpdateRootSetSuccessIgnored = 100011,
+            Description_UpdateRootSetUpdatedProperty = 100012,
+            DetectBiosSnIsInAnotherComputer = 100013,
+            DetectComputerSystemNotFound = 100014,
+            DetectCoreHwComponentsChanged = 100015,
+            DetectEvaluationError = 100016,
+            DetectHwNothingChanged = 100017,
+            DetectHwUpdatedByDetect = 100018,
+            DetectLoadError = 100019,
+            DetectLogAreTheSame = 100020,
+            DetectLogChangeDomain = 100021,
+            DetectLogCollectTimeWarnHour = 100022,
+            DetectLogCollectTimeWarnMin = 100023,
+            DetectLogComputerGuiderror = 100024,
+            DetectLogComputerhostnameError = 100025,
+            DetectLogDifferentHostname = 100026,
+            DetectLogDuplicity = 100027,
+            DetectLogExceedingLicence = 100028,
+            DetectLogGatherStoreError = 100029,
+            DetectLogLimitLicence = 100030,
+            DetectLogLowPhysicalMemory = 100031,
+            DetectLogMessCompSystemNotFound = 100032,
+            DetectLogMessLoadDetect = 100033,
+            DetectLogNoDb = 100034,
+            DetectLogProlongation = 100035,
+            DetectLogReadError = 100036,
+            DetectLogRegenerateAdapters = 100037,
+            DetectLogRegenerateComponentAudioDevice = 100038,
+            DetectLogRegenerateComponentBattery = 100039,
+            DetectLogRegenerateComponentLogicalDevices = 100040,
+            DetectLogRegenerateComponents = 100041,
+            DetectLogTooNew = 100042,
+            DetectLogTooOld = 100043,
+            DetectLogUnknownError = 100044,
+            DetectLogUsingWmi = 100045,
+            DetectNotEvaluatedComputerExceededLicence = 100046,
+            DetectNotLoadedComputerExceededLicence = 100047,
+            DetectNotLoadedComputerRemoved = 100048,
+            DetectPropertyChanged = 100049,
+            DetectSwNothingChange = 100050,
+            DetectSwUpdatedByDetect = 100051,
+            DetectWaitingForEval = 100052,
+            DetectionFinishedByAgent = 100053,
+            DetectionSWCreated = 100054,
+            Detection_Log106 = 106,
+            Detection_Log107 = 107,
+            Detection_Log108 = 108,
+            Detection_Log109 = 109,
+            Detection_Log110 = 110,
+            Detection_Log111 = 111,
+            Detection_Log112 = 112,
+            Detection_Log113 = 113,
+            Detection_Log114 = 114,
+            Detection_Log115 = 115,
+            Detection_Log116 = 116,
+            Detection_Log117 = 117,
+            Detection_Log118 = 118,
+            Detection_Log119 = 119,
+            Detection_Log120 = 120,
+            Detection_Log121 = 121,
+            Detection_Log122 = 122,
+            Detection_Log123 = 123,
+            Detection_Log124 = 124,
+            Detection_Log125 = 125,
+            Detection_Log126 = 126,
+            Detection_Log127 = 127,
+            Detection_Log128 = 128,
+            Detection_Log129 = 129,
+            LoadDetectError = 100055,
+            ScanScheduledToComputer = 100056
+        }
+
+        [ExplicitKey]
+        public virtual int iStringId { get; set; }
+
+        public virtual string mString { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using Dapper.Contrib.Extensions;
+
+namespace Mimerex.API.Common.Model.Database
+{
+    [Table("dbo.tblRegUninstall")]
+    public partial class tblRegUninstall
+    {
+        public virtual byte[] Hash { get; set; }
+
+        public virtual int lintRootRegKeyId { get; set; }
+
+        public virtual string txtDisplayName { get; set; }
+
+        public virtual string txtDisplayVersion { get; set; }
+
+        public virtual string txtPath { get; set; }
+
+        public virtual string txtPublisher { get; set; }
+    }
+}

@@ -1,5 +1,3 @@
-using Mimerex.API.Common.Context;
-using Mimerex.API.Context.DatabaseContext;
 
 namespace Mimerex.API.Context;
 

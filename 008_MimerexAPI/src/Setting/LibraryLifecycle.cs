@@ -1,4 +1,3 @@
-using Mimerex.API.Setting.ExceptionLogProvider;
 using Mimerex.API.Setting.Hangfire;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;

@@ -1,6 +1,4 @@
 using Mimerex.API.AM.Service.Interfaces;
-using Mimerex.API.AM.Service.Services;
-using Mimerex.API.Description.ModelExtensions;
 using System;
 
 namespace Mimerex.API.AM.Model

@@ -1,5 +1,3 @@
-using Mimerex.API.AM.Service.DTOs.Responses;
-using Mimerex.API.AM.Service.Services;
 using System;
 
 namespace Mimerex.API.AM.Model

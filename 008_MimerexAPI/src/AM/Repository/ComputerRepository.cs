@@ -2,7 +2,6 @@ using Mimerex.API.AM.Model.Detection;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
-using Mimerex.API.Common.Repository.Extension;
 using Mimerex.Context.DB;
 using Dapper;
 using NLog;

@@ -1,11 +1,9 @@
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.Context.DB;
 using Dapper;
 using Dapper.Contrib.Extensions;
-using Mimerex.API.Common.Repository.Filters;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Text.RegularExpressions;
 using Mimerex.API.AM.Repository.Interfaces;
-using Mimerex.API.Common.Consts;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.Context.DB;

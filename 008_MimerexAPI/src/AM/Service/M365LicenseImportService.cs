@@ -2,8 +2,6 @@ using System.Globalization;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Data;
-using Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;

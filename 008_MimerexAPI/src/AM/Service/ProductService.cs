@@ -1,4 +1,3 @@
-using Mimerex.API.AM.Exceptions;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Model.Database;

@@ -3,7 +3,6 @@ using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Service;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Context.DB;
 using Mimerex.Global;

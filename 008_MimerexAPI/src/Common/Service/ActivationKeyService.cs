@@ -1,11 +1,10 @@
 namespace Mimerex.API.Common.Service
 {
     using System;
-    using Context.DB;
+    using Mimerex.Context.DB;
 
     using ActivationKey;
     using ActivationKey.Modules;
-    using Mimerex.API.Common.Model.Activation;
     using Mimerex.API.Common.Repository.Interfaces;
     using Mimerex.API.Common.Service.Interfaces;
 

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Mimerex.API.Common.Exceptions;
-using Mimerex.API.Common.Exceptions.Response;
-using Mimerex.API.Common.Model.Commands;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using System.Linq;
 using System;
 using System.Threading.Tasks;
-using Mimerex.API.Common.Utils;
 using System.Threading;
 
 namespace Mimerex.API.Common.Service

@@ -3,7 +3,6 @@ using Mimerex.API.Common.Model.CustomApps;
 using Mimerex.API.Common.Model.CustomApps.Requests;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Common.Utils;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Context;

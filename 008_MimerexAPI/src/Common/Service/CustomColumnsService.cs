@@ -7,7 +7,6 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.SD.Model.Enums;
 using Mimerex.API.SD.Repository;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;

@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model.GraphApi;
-using Mimerex.API.Common.Service.Interface;
 using Mimerex.API.Context;
 using Mimerex.API.Setting;
 using Mimerex.API.Utils;

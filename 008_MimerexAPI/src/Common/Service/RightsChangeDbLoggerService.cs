@@ -1,6 +1,5 @@
 using System;
 using Mimerex.API.AM.Repository;
-using Mimerex.API.Common.Model.Common;
 using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.Model.LogOperation;
 using Mimerex.API.Common.Repository;

@@ -4,7 +4,6 @@ using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Context.DB;
-using Mimerex.Context.Managers;
 using Dapper.Contrib.Extensions;
 using NLog;
 using System;

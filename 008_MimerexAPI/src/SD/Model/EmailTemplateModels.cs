@@ -1,5 +1,3 @@
-using Mimerex.API.Repository.SqlRepository._move_in_files;
-using Mimerex.API.SD.APIModel;
 using Mimerex.Global;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Dapper.Contrib.Extensions;
-using AK;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
-using Mimerex.API.Common.Model.Globalization;
-using Mimerex.API.Common.Model.SD.Technician.Account;
 using Mimerex.API.SD.Repository.Interfaces;
 using Dapper;
 using Mimerex.Context.DB;

@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.ActOperation;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Context;

@@ -4,7 +4,6 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.SD.Mapping;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;

@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.ActOperation;
 using static Mimerex.API.Common.Model.Database.tActKind;
 using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
@@ -9,9 +8,7 @@ using Mimerex.API.Context;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.SD.Mapping;
 using Mimerex.API.SD.Model;
-using Mimerex.API.SD.Model.ActAssets;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;

@@ -14,7 +14,6 @@ using NLog;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Mimerex.API.Resources;
-using Mimerex.API.Common.Model.Database.ActOperation;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;

@@ -16,14 +16,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Resources;
 using System.Runtime.InteropServices;
-using Mimerex.API.Common.Model.Exceptions;
 using Mimerex.API.SD.Exceptions;
 using QRCoder;
-using Mimerex.API.Common.Model.Enums;
-using Mimerex.API.Common.Model.Socket;
-using Mimerex.API.SD.Model.AI;
 using Mimerex.API.SD.Repository;
-using Mimerex.API.SD.Service.Scheduler;
 using Mimerex.Global;
 
 namespace Mimerex.API.SD.Service

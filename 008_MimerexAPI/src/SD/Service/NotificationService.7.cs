@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using Mimerex.API.Utils;
 using Mimerex.API.Resources;
-using Mimerex.API.SD.Enum;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;

@@ -1,9 +1,5 @@
-using Mimerex.API.Common.Email;
-using Mimerex.API.Common.Enumerator;
-using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Repository.Interfaces.Homepage;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;
@@ -11,7 +7,6 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.Global.MimerexFramework;
 using Rebex.Mail;
 using Rebex.Mime.Headers;
 using System.Text.RegularExpressions;

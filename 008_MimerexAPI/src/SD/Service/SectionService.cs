@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Serialization;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Planning;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;

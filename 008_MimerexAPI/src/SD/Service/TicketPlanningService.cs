@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.Planning;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Exceptions;
 using Mimerex.API.SD.Model;

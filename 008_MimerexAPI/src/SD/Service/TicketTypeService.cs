@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Extension;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;

@@ -2,12 +2,6 @@ using Mimerex.API.AI.Model;
 using Mimerex.API.AI.Repository.Interfaces;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Global.Constants;
-using Mimerex.API.Global.Model;
-using Mimerex.API.Global.Service;
-using Mimerex.Context.Extensions;
-using Mimerex.Context.Repositories;
-using Mimerex.Context.Repositories.Functions.Attributes;
 using System.Collections.Generic;
 
 namespace Mimerex.API.AI.Service.Interfaces

@@ -1,4 +1,3 @@
-using Mimerex.API.AI.Constants;
 using Mimerex.API.AI.Infrastructure.Interfaces;
 using System.Threading;
 using System.Threading.Tasks;

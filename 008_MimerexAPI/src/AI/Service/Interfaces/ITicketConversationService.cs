@@ -1,9 +1,6 @@
 using Mimerex.API.AI.Infrastructure.Interfaces;
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Global.Constants;
-using Mimerex.API.Setting.TicketConversation.Interfaces;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Text.Encodings.Web;

@@ -1,6 +1,5 @@
 using Mimerex.API.AI.Model;
 using Mimerex.API.AI.Service.Interfaces;
-using Mimerex.API.Setting.TicketSolutionProposal.Interfaces;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Misc;
 
 namespace Mimerex.API.AM.Model.Detection
 {

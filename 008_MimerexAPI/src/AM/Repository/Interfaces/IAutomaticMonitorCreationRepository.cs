@@ -1,9 +1,7 @@
-using Mimerex.Context.Repositories;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Context.Repositories.Functions;
 using Mimerex.API.Common.Repository.Interfaces;
 
 namespace Mimerex.API.AM.Repository.Interfaces

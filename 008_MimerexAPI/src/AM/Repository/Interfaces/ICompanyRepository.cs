@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Context.Repositories;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,20 +1,9 @@
 using Mimerex.API.Common.Model;
-using Mimerex.Context.Repositories;
-using Mimerex.Context.Repositories.Functions;
-using Mimerex.Context.Repositories.Functions.Attributes;
-using Mimerex.Context.Repositories.Functions.FunctionExtensions;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Global.Service;
-using Mimerex.API.AM.Service.DTOs.Requests;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimerex.Context.Exceptions;
-using Mimerex.Context.Attributes;
-using Mimerex.API.Common.Constants;
-using Mimerex.Context.Models.Database;
-using Mimerex.Context.Enums;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.AM.Model.Detection;
 

@@ -1,13 +1,5 @@
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.AssetAssignment;
-using Mimerex.API.AM.Model.AssetSettings;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Context.Attributes;
-using Mimerex.Context.Extensions;
-using Mimerex.Context.Models.Database;
-using Mimerex.Context.Repositories;
-using Mimerex.Context.Repositories.Functions;
-using Mimerex.Context.SqlBuilder.Functions;
 using NLog;
 using System.Threading;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using Mimerex.API.AM.Model.Detection;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Service;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Context.DB;
 using Mimerex.Global;

@@ -1,5 +1,4 @@
 using Mimerex.Context.DB;
-using Mimerex.API.Common.Repository.Contract;
 using Mimerex.API.Utils;
 using System;
 using Mimerex.API.Common.Model.Database;
@@ -73,6 +72,7 @@ namespace Mimerex.API.Common.Repository
         public IPropertyValue<string> Freshservice_TicketUrl { get; set; }
         public IPropertyValue<string> Zendesk_TicketUrl { get; set; }
         public IPropertyValue<int> Freshservice_DataQueryId { get; set; }
+        public IPropertyValue<int> Zendesk_DataQueryId { get; set; }
         public IPropertyValue<string>  AM_ObjectUrlDefinitions  { get; set; }
         public IPropertyValue<int> ServiceDesk_EventReadTimeDelaySeconds { get; protected set; }        
         public IPropertyValue<int> ServiceDesk_PeriodicActionIntervalMinutes { get; protected set; }        
@@ -208,6 +208,9 @@ namespace Mimerex.API.Common.Repository
         public IPropertyValue<string> CiscoMerakiWebhookSharedSecret { get; set; }
         public IPropertyValue<string> ZabbixUrl { get; set; }
         public IPropertyValue<string> ZabbixToken { get; set; }
+        public IPropertyValue<string> PRTGUrl { get; set; }
+        public IPropertyValue<string> PRTGToken { get; set; }
+        public IPropertyValue<string> PRTGSharedSecret { get; set; }
         public IPropertyValue<int> WebApp_Grid_Timeout { get; }
         public IPropertyValue<bool> WebApp_OnUserFirstLogin_RequireSetup { get; set; }
         public IPropertyValue<bool> Microsoft_ToDo_Enabled { get; set; }
@@ -229,6 +232,7 @@ namespace Mimerex.API.Common.Repository
         public IPropertyValue<bool> InitialSetup_Show { get; set; }
         public IPropertyValue<string> InitialSetup_Status { get; set; }
         public IPropertyValue<bool> WebApp_TicketsGrid_Optimize { get; }
+        public IPropertyValue<bool> WebApp_TicketsGrid_RightsTempTable { get; }
         public IPropertyValue<int> AM_AssetCheck_NotificationDelayMinutes { get; set; }
         public IPropertyValue<bool> AM_RiskManagement_Calculation_Enabled { get; set; }
         public IPropertyValue<string> Microsoft_GraphApi_Url { get; set; }
@@ -245,9 +249,14 @@ namespace Mimerex.API.Common.Repository
         public IPropertyValue<bool> Mentions_Disable { get; set; }
         public IPropertyValue<string> RestApi_CustomDocTitle { get; set; }
         public IPropertyValue<string> SplashtopToken { get; set; }
+        public IPropertyValue<string> TeamViewerToken { get; set; }
         public IPropertyValue<DateTime?> Holidays_LastUpdate { get; set; }
         public IPropertyValue<bool> CustomerFeedback_Disable { get; set; }
         public IPropertyValue<bool> Software_Licenses_AnonymizeExternalObjectAssignments { get; set; }
+        public IPropertyValue<string> AM_OrganizationalStructure_SourceFolderId { get; set; }
+        public IPropertyValue<string> AM_OrganizationalStructure_Definition { get; set; }
+        public IPropertyValue<bool> Grid_TotalRowCount_LoadAsync { get; }
+        public IPropertyValue<bool> ShowCustomWorkflow { get; set; }
         #endregion
 
         /// <summary>
@@ -317,6 +326,7 @@ namespace Mimerex.API.Common.Repository
             Freshservice_TicketUrl = new CachedPropertyValue<string>(dbContext, "Freshservice.TicketUrl", string.Empty, 30);
             Zendesk_TicketUrl = new CachedPropertyValue<string>(dbContext, "Zendesk.TicketUrl", string.Empty, 30);
             Freshservice_DataQueryId = new CachedPropertyValue<int>(dbContext, "Freshservice.DataQueryId", 0, 30);
+            Zendesk_DataQueryId = new CachedPropertyValue<int>(dbContext, "Zendesk.DataQueryId", 0, 30);
             AM_ObjectUrlDefinitions = new CachedPropertyValue<string>(dbContext, "AM.ObjectUrlDefinitions", string.Empty, 30);
             AssetManagement_WebServiceAgentAuthCode = new CachedPropertyValue<string>(dbContext, "AssetManagement.WebServiceAgentAuthCode", string.Empty, 30);
             AssetManagement_PrintTemplateHtml = new CachedPropertyValue<string>(dbContext, "AssetManagement.PrintTemplateHtml", "<html><head><meta http-equiv='Content-Type' content='text/html; charset=utf-16'><title>[$PrintTemplateName$]</title><style>[$CSS$]</style></head><body><div name='header'><img src='[$logo.png$]'></div>[$XSL$]</body></html>", 30);
@@ -491,6 +501,9 @@ namespace Mimerex.API.Common.Repository
             CiscoMerakiWebhookSharedSecret = new PropertyValue<string>(dbContext, "CiscoMeraki.WebhookSharedSecret", default(string));
             ZabbixUrl = new PropertyValue<string>(dbContext, "Zabbix.Url", default(string));
             ZabbixToken = new PropertyValue<string>(dbContext, "Zabbix.Token", default(string));
+            PRTGUrl = new PropertyValue<string>(dbContext, "PRTG.Url", default(string));
+            PRTGToken = new PropertyValue<string>(dbContext, "PRTG.Token", default(string));
+            PRTGSharedSecret = new PropertyValue<string>(dbContext, "PRTG.SharedSecret", default(string));
 
             AutomaticContentTranslation_Enabled = new CachedPropertyValue<bool>(dbContext, "AutomaticContentTranslation.Enabled", false, 30);
             AutomaticContentTranslation_Key = new CachedPropertyValue<string>(dbContext, "AutomaticContentTranslation.Key", externalConfiguration["AutomaticContentTranslationKey"], 30);
@@ -537,6 +550,7 @@ namespace Mimerex.API.Common.Repository
             InitialSetup_Show = new CachedPropertyValue<bool>(dbContext, "InitialSetup.Show", false, 60);
             InitialSetup_Status = new CachedPropertyValue<string>(dbContext, "InitialSetup.Status", default(string), 60);
             WebApp_TicketsGrid_Optimize = new CachedPropertyValue<bool>(dbContext, "WebApp.TicketsGrid.Optimize", true, 5);
+            WebApp_TicketsGrid_RightsTempTable = new CachedPropertyValue<bool>(dbContext, "WebApp.TicketsGrid.RightsTempTable", false, 5);
             AM_AssetCheck_NotificationDelayMinutes = new CachedPropertyValue<int>(dbContext, "AM.AssetCheck.NotificationDelayMinutes", 60, 30);
             AM_RiskManagement_Calculation_Enabled = new CachedPropertyValue<bool>(dbContext, "AM.RiskManagement.Calculation.Enabled", false, 60);
             Microsoft_GraphApi_Url = new CachedPropertyValue<string>(dbContext, "Microsoft.GraphApi.Url", "graph.microsoft.com", 1440);
@@ -553,9 +567,14 @@ namespace Mimerex.API.Common.Repository
             Mentions_Disable = new CachedPropertyValue<bool>(dbContext, "Mentions.Disable", false, 30);
             RestApi_CustomDocTitle = new PropertyValue<string>(dbContext, "RestApi.CustomDocTitle", null);
             SplashtopToken = new PropertyValue<string>(dbContext, "Splashtop.Token", default(string));
+            TeamViewerToken = new PropertyValue<string>(dbContext, "TeamViewer.Token", default(string));
             Holidays_LastUpdate = new PropertyValue<DateTime?>(dbContext, "Holidays.LastUpdate", default(DateTime?));
             CustomerFeedback_Disable = new CachedPropertyValue<bool>(dbContext, "CustomerFeedback.Disable", false, 30);
             Software_Licenses_AnonymizeExternalObjectAssignments = new PropertyValue<bool>(dbContext, "Software.Licenses.AnonymizeExternalObjectAssignments", false);
+            AM_OrganizationalStructure_SourceFolderId = new PropertyValue<string>(dbContext, "AM.OrganizationalStructure.SourceFolderId", default(string));
+            AM_OrganizationalStructure_Definition = new PropertyValue<string>(dbContext, "AM.OrganizationalStructure.Definition", default(string));
+            Grid_TotalRowCount_LoadAsync = new CachedPropertyValue<bool>(dbContext, "Grid.TotalRowCount.LoadAsync", false, 5);
+            ShowCustomWorkflow = new CachedPropertyValue<bool>(dbContext, "ShowCustomWorkflow", false, 30);
         }
 
         /// <summary>

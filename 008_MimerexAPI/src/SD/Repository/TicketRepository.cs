@@ -1106,4 +1106,56 @@ order by e1.Id";
                 scope.Transaction,
                 cancellationToken: cancellationToken));
     }
+
+    public tHdTicket GetByFeedbackLinkId(System.Guid feedbackLinkId)
+    {
+        Log.Trace("{FeedbackLinkId}", feedbackLinkId);
+        using var scope = dbContext.GetScope();
+        return scope.Connection.QueryFirstOrDefault<tHdTicket>("select * from tHdTicket where FeedbackLinkId = @feedbackLinkId",
+            new { feedbackLinkId },
+            scope.Transaction);
+    }
+
+    public async Task MarkAsReadAsync(int ticketId, int personId, CancellationToken cancellationToken)
+    {
+        Log.Trace("{TicketId} {PersonId}", ticketId, personId);
+        using var scope = dbContext.GetScope();
+        await scope.Connection.ExecuteAsync(new CommandDefinition("spSavePersonTicketDisplay",
+            new { TicketId = ticketId, PersonId = personId },
+            scope.Transaction,
+            commandType: CommandType.StoredProcedure,
+            cancellationToken: cancellationToken));
+    }
+
+    /// <summary>
+    /// No record of which ticket another was merged into is kept where this repository can read
+    /// it, so no id is resolved: 0 means "not merged".
+    /// </summary>
+    public Task<int> GetMergedTicketIdAsync(int id, CancellationToken cancellationToken)
+    {
+        Log.Trace("{Id}", id);
+        return Task.FromResult(0);
+    }
+
+    public async Task<bool> ExistsAsync(int id, CancellationToken cancellationToken)
+    {
+        Log.Trace("{Id}", id);
+        using var scope = dbContext.GetScope();
+        return await scope.Connection.ExecuteScalarAsync<bool>(new CommandDefinition(
+            "select case when exists(select 1 from tHdTicket where iHdTicketId = @id) then 1 else 0 end",
+            new { id },
+            scope.Transaction,
+            cancellationToken: cancellationToken));
+    }
+
+    public async Task<int> GetTeamViewerAttendedConnectionRequestCountAsync(CancellationToken cancellationToken)
+    {
+        Log.Trace("");
+        using var scope = dbContext.GetScope();
+        return await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition(
+            "select count(1) from tblLog where txtLog = 'TeamViewer Connector: Attended connection requested.'",
+            null,
+            scope.Transaction,
+            cancellationToken: cancellationToken));
+    }
 }

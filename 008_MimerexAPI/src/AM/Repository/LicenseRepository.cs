@@ -1,7 +1,6 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Context.DB;
 using Dapper;
-using Mimerex.Context.Repository;
 using System.Text.RegularExpressions;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Repository;

@@ -4,7 +4,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.Context.DB;
-using Mimerex.Context.Global;
 using static Mimerex.API.AM.Model.Detection.ScanInfo;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.AM.Repository.Interfaces;

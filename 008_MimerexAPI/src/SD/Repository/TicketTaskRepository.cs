@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 
 namespace Mimerex.API.SD.Repository;
 
+
+using TicketTask = Mimerex.API.Common.Model.Database.TicketTask;
 internal class TicketTaskRepository : RepositoryBase, ITicketTaskRepository
 {
     public TicketTaskRepository(IDbContext dbContext)

@@ -15,7 +15,6 @@ using Mimerex.API.SD.Model;
 using Mimerex.API.Common.Constants;
 using Mimerex.API.Service.Table;
 using Mimerex.Context.DB;
-using Mimerex.Global.Context;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;

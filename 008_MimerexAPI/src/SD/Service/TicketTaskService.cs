@@ -8,6 +8,8 @@ using System.Data;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketTask = Mimerex.API.Common.Model.Database.TicketTask;
+
     /// <summary>
     /// Service for ticket tasks. Due dates are stored in UTC and converted to the ticket section's
     /// time zone on every read, so callers always receive section-local values.

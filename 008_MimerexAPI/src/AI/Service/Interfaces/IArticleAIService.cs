@@ -1,7 +1,6 @@
 using Mimerex.API.AI.Model;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Setting.Hangfire;
-using Mimerex.Context.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -3,7 +3,6 @@ using Mimerex.API.AI.Infrastructure.Interfaces;
 using Mimerex.API.AI.Service.Repositories;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Service.Exceptions;
-using Mimerex.Context.Attributes;
 using Azure.AI.OpenAI;
 using NLog;
 using OpenAI;

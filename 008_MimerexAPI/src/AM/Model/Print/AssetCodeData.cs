@@ -1,8 +1,4 @@
-using AL = Mimerex.Context.MimerexEntities;
 using Mimerex.Context;
-using Mimerex.Context.Resources;
-using Mimerex.Global.ExceptionHandling;
-using Mimerex.Global.TaskProcessing;
 
 namespace Mimerex.API.AM.Model.Print
 {

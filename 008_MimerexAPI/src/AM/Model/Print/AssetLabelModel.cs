@@ -1,9 +1,5 @@
 using System.Web;
-using AL = Mimerex.Context.MimerexEntities;
 using Mimerex.Context;
-using Mimerex.Context.Resources;
-using Mimerex.Global.ExceptionHandling;
-using Mimerex.Global.TaskProcessing;
 
 namespace Mimerex.API.AM.Model.Print
 {

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mimerex.Context;
-using AL = Mimerex.Context.MimerexEntities;
-using Mimerex.Context.Resources;
-using Mimerex.Global.TaskProcessing;
-using Render = Mimerex.Global.TaskProcessing.Render;
 
 namespace Mimerex.API.AM.Model.Print
 {

@@ -6,6 +6,8 @@ using Mimerex.API.Common.Model.Database;
 
 namespace Mimerex.API.SD.Repository.Interfaces
 {
+    using TicketTask = Mimerex.API.Common.Model.Database.TicketTask;
+
     /// <summary>
     /// Tasks attached to a ticket, with ordering and the ticket's current task.
     /// </summary>

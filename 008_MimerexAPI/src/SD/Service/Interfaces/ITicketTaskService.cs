@@ -2,6 +2,8 @@ using Mimerex.API.Common.Model.Database;
 
 namespace Mimerex.API.SD.Service.Interfaces;
 
+
+using TicketTask = Mimerex.API.Common.Model.Database.TicketTask;
 /// <summary>
 /// Contract for reading and changing tasks on a ticket; most members take a task id, the
 /// ticket-level ones take a ticket id.

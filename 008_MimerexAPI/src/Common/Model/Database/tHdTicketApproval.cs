@@ -5,7 +5,7 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tHdTicketApproval")]
     public partial class tHdTicketApproval
     {
-        public virtual int CanceledPersonId { get; set; }
+        public virtual int? CanceledPersonId { get; set; }
 
         public virtual DateTime? dHdTicketApprovalStarted { get; set; }
 

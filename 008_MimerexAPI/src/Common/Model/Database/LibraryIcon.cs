@@ -1,0 +1,17 @@
+using Dapper.Contrib.Extensions;
+
+namespace Mimerex.API.Common.Model.Database
+{
+    [Table("dbo.LibraryIcon")]
+    public partial class LibraryIcon
+    {
+        public virtual string Content { get; set; }
+
+        [Key]
+        public virtual int Id { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual string SystemIcon { get; set; }
+    }
+}

@@ -6,6 +6,11 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.TicketAlert")]
     public class TicketAlert
     {
+        public enum AlertType
+        {
+            Deadline = 1
+        }
+
         /// <summary>
         /// Identity column, filled in by the database on insert.
         /// </summary>

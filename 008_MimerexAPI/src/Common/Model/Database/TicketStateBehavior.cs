@@ -8,6 +8,25 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.TicketStateBehavior")]
     public class TicketStateBehavior
     {
+        public enum BehaviorId
+        {
+            New = 1,
+            NewTicket = 1,
+            Resolve = 3,
+            Close = 11,
+            Open = 1000,
+            InProgress = 1001,
+            Evaluating = 1002,
+            WaitingforUser = 1003,
+            Reopen = 1004,
+            Canceled = 1005,
+            Remove = 1006,
+            Removed = 1007,
+            RestoreRemoved = 1008
+        }
+
+        public const int AssignedWithCheck = 4;
+
         [ExplicitKey]
         public virtual int id { get; set; }
         public virtual string _TicketStateBehavior { get; set; }

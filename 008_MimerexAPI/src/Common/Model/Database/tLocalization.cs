@@ -7,6 +7,20 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tLocalization")]
     public class tLocalization
 	{
+        /// <summary>The table a localization belongs to (tLocalization.sTable holds the name).</summary>
+        public enum Table
+        {
+            tblClass,
+            tblKind
+        }
+
+        /// <summary>The column a localization belongs to (tLocalization.sAttribute holds the name).</summary>
+        public enum Column
+        {
+            ClassName,
+            txtName
+        }
+
 		public virtual int iLocaleId { get; set; }
 
 		[Key]

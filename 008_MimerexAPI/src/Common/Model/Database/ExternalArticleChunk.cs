@@ -5,6 +5,5 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.ExternalArticleChunk")]
     public partial class ExternalArticleChunk
     {
-
     }
 }

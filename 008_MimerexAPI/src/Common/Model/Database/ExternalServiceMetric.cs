@@ -5,6 +5,5 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.ExternalServiceMetric")]
     public partial class ExternalServiceMetric
     {
-
     }
 }

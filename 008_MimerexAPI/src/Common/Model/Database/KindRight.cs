@@ -28,11 +28,11 @@ namespace Mimerex.API.Common.Model.Database
         [Key]
         public virtual int KindRightId { get; set; }
 
-        public virtual string Order { get; set; }
+        public virtual int Order { get; set; }
 
         public virtual string PrecisionOrEditorHeight { get; set; }
 
-        public virtual string ReadOnlyInForm { get; set; }
+        public virtual bool ReadOnlyInForm { get; set; }
 
         public virtual string RequiredGlobalRole { get; set; }
 
@@ -74,7 +74,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int RuleId { get; set; }
 
-        public virtual string SelectOnly { get; set; }
+        public virtual bool SelectOnly { get; set; }
 
         public virtual string SortText { get; set; }
 

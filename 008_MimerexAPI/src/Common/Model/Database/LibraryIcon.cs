@@ -12,6 +12,6 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string Name { get; set; }
 
-        public virtual string SystemIcon { get; set; }
+        public virtual bool SystemIcon { get; set; }
     }
 }

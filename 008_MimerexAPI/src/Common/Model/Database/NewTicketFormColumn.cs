@@ -5,6 +5,10 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.NewTicketFormColumn")]
     public partial class NewTicketFormColumn
     {
+        public virtual int ColumnId { get; set; }
 
+        public virtual int Order { get; set; }
+
+        public virtual bool Required { get; set; }
     }
 }

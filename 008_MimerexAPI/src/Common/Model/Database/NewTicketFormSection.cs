@@ -8,10 +8,14 @@ namespace Mimerex.API.Common.Model.Database
         [Write(false)]
         public virtual List<object> Columns { get; set; }
 
+        public virtual bool Expand { get; set; }
+
         [Key]
         public virtual int id { get; set; }
 
         public virtual string Name { get; set; }
+
+        public virtual int Order { get; set; }
 
         public virtual int SectionId { get; set; }
 

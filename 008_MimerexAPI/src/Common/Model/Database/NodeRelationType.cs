@@ -18,7 +18,7 @@ namespace Mimerex.API.Common.Model.Database
         [Key]
         public virtual int id { get; set; }
 
-        public virtual string InterfaceOrder { get; set; }
+        public virtual int InterfaceOrder { get; set; }
 
         public virtual int ModifiedByPersonId { get; set; }
 
@@ -34,10 +34,10 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string ValidForClasses { get; set; }
 
-        public virtual string Validon { get; set; }
+        public virtual DateTime? Validon { get; set; }
 
         public virtual string ValidOnAlertMessage { get; set; }
 
-        public virtual string Version { get; set; }
+        public virtual int Version { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string Name { get; set; }
 
-        public virtual string Order { get; set; }
+        public virtual int Order { get; set; }
 
         public virtual int? ToObjectId { get; set; }
 

@@ -9,18 +9,18 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? BarcodeSourcePropKindId { get; set; }
 
-        public virtual string HeightMm { get; set; }
+        public virtual double HeightMm { get; set; }
 
         [Key]
         public virtual int id { get; set; }
 
-        public virtual string MarginBottomMm { get; set; }
+        public virtual double MarginBottomMm { get; set; }
 
-        public virtual string MarginLeftMm { get; set; }
+        public virtual double MarginLeftMm { get; set; }
 
-        public virtual string MarginRightMm { get; set; }
+        public virtual double MarginRightMm { get; set; }
 
-        public virtual string MarginTopMm { get; set; }
+        public virtual double MarginTopMm { get; set; }
 
         public virtual string Name { get; set; }
 
@@ -28,8 +28,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? PrintReportTemplateTypeId { get; set; }
 
-        public virtual bool? ShowPageNumbers { get; set; }
+        public virtual bool ShowPageNumbers { get; set; }
 
-        public virtual string WidthMm { get; set; }
+        public virtual double WidthMm { get; set; }
     }
 }

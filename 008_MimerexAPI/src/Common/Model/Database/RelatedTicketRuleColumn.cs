@@ -5,6 +5,6 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.RelatedTicketRuleColumn")]
     public partial class RelatedTicketRuleColumn
     {
-
+        public virtual int ColumnId { get; set; }
     }
 }

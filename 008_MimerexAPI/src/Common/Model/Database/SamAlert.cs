@@ -11,7 +11,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime A3SentDate { get; set; }
 
-        public virtual string AlertNum { get; set; }
+        public virtual int AlertNum { get; set; }
 
         public virtual string AlternateApprovedProduct { get; set; }
 
@@ -31,7 +31,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime SentDate { get; set; }
 
-        public virtual string SequenceNum { get; set; }
+        public virtual int SequenceNum { get; set; }
 
         public virtual string SuperiorEmail { get; set; }
 

@@ -16,7 +16,7 @@ namespace Mimerex.API.Common.Model.Database
         [Key]
         public virtual int id { get; set; }
 
-        public virtual string Removed { get; set; }
+        public virtual DateTime? Removed { get; set; }
 
         public virtual int? RemovedByPersonId { get; set; }
 

@@ -5,17 +5,17 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.TicketTemplate")]
     public partial class TicketTemplate
     {
-        public virtual string Daily { get; set; }
+        public virtual bool Daily { get; set; }
 
-        public virtual string DailyAfterClosing { get; set; }
+        public virtual bool DailyAfterClosing { get; set; }
 
-        public virtual string DailyEveryWeekday { get; set; }
+        public virtual bool DailyEveryWeekday { get; set; }
 
-        public virtual string DailyEveryXDays { get; set; }
+        public virtual int? DailyEveryXDays { get; set; }
 
         public virtual string Description { get; set; }
 
-        public virtual string EndAfter { get; set; }
+        public virtual int? EndAfter { get; set; }
 
         public virtual DateTime? EndDate { get; set; }
 
@@ -24,19 +24,19 @@ namespace Mimerex.API.Common.Model.Database
         [Key]
         public virtual int id { get; set; }
 
-        public virtual string Monthly { get; set; }
+        public virtual bool Monthly { get; set; }
 
-        public virtual string MonthlyAfterClosing { get; set; }
+        public virtual bool MonthlyAfterClosing { get; set; }
 
-        public virtual string MonthlyDayInMonth { get; set; }
+        public virtual int? MonthlyDayInMonth { get; set; }
 
-        public virtual string MonthlyDayInMonthEveryXMonths { get; set; }
+        public virtual int? MonthlyDayInMonthEveryXMonths { get; set; }
 
-        public virtual string MonthlyDayInWeek { get; set; }
+        public virtual int? MonthlyDayInWeek { get; set; }
 
-        public virtual string MonthlyDayInWeekEveryXMonths { get; set; }
+        public virtual int? MonthlyDayInWeekEveryXMonths { get; set; }
 
-        public virtual string MonthlyEveryXDayInWeek { get; set; }
+        public virtual int? MonthlyEveryXDayInWeek { get; set; }
 
         public virtual string Name { get; set; }
 
@@ -48,38 +48,38 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime? StartDate { get; set; }
 
-        public virtual string Weekly { get; set; }
+        public virtual bool Weekly { get; set; }
 
-        public virtual string WeeklyAfterClosing { get; set; }
+        public virtual bool WeeklyAfterClosing { get; set; }
 
-        public virtual string WeeklyEveryXDays { get; set; }
+        public virtual int? WeeklyEveryXDays { get; set; }
 
-        public virtual string WeeklyFriday { get; set; }
+        public virtual bool WeeklyFriday { get; set; }
 
-        public virtual string WeeklyMonday { get; set; }
+        public virtual bool WeeklyMonday { get; set; }
 
-        public virtual string WeeklySaturday { get; set; }
+        public virtual bool WeeklySaturday { get; set; }
 
-        public virtual string WeeklySunday { get; set; }
+        public virtual bool WeeklySunday { get; set; }
 
-        public virtual string WeeklyThursday { get; set; }
+        public virtual bool WeeklyThursday { get; set; }
 
-        public virtual string WeeklyTuesday { get; set; }
+        public virtual bool WeeklyTuesday { get; set; }
 
-        public virtual string WeeklyWednesday { get; set; }
+        public virtual bool WeeklyWednesday { get; set; }
 
-        public virtual string Yearly { get; set; }
+        public virtual bool Yearly { get; set; }
 
-        public virtual string YearlyAfterClosing { get; set; }
+        public virtual bool YearlyAfterClosing { get; set; }
 
-        public virtual string YearlyDayInMonth { get; set; }
+        public virtual int? YearlyDayInMonth { get; set; }
 
-        public virtual string YearlyDayInMonthOnMonth { get; set; }
+        public virtual int? YearlyDayInMonthOnMonth { get; set; }
 
-        public virtual string YearlyDayInWeek { get; set; }
+        public virtual int? YearlyDayInWeek { get; set; }
 
-        public virtual string YearlyDayInWeekOnMonth { get; set; }
+        public virtual int? YearlyDayInWeekOnMonth { get; set; }
 
-        public virtual string YearlyEveryXDayInWeek { get; set; }
+        public virtual int? YearlyEveryXDayInWeek { get; set; }
     }
 }

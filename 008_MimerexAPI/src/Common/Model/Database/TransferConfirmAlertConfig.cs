@@ -5,6 +5,5 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.TransferConfirmAlertConfig")]
     public partial class TransferConfirmAlertConfig
     {
-
     }
 }

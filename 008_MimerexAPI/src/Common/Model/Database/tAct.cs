@@ -99,6 +99,6 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool UserRead { get; set; }
 
-        public virtual string WaitForUser { get; set; }
+        public virtual bool WaitForUser { get; set; }
     }
 }

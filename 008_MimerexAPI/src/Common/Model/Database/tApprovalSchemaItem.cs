@@ -24,7 +24,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? liApprovalSchemaItemAuthorityRoleId { get; set; }
 
-        public virtual int? nExpirationHours { get; set; }
+        public virtual double? nExpirationHours { get; set; }
 
         public virtual bool OnlyRequesterOrHisManager { get; set; }
 

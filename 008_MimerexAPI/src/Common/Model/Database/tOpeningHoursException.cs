@@ -5,6 +5,5 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tOpeningHoursException")]
     public partial class tOpeningHoursException
     {
-
     }
 }

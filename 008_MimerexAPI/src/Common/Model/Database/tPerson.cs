@@ -52,9 +52,9 @@ namespace Mimerex.API.Common.Model.Database
             Never = 0
         }
 
-        public virtual int AadAppClientId { get; set; }
+        public virtual string AadAppClientId { get; set; }
 
-        public virtual int AadAppTenantId { get; set; }
+        public virtual string AadAppTenantId { get; set; }
 
         [Write(false)]
         public virtual tAccount Account { get; set; }

@@ -34,7 +34,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool CoverPackPartsWithoutPackageInstalled { get; set; }
 
-        public virtual DateTime? Created { get; set; }
+        public virtual DateTime Created { get; set; }
 
         public virtual DateTime CreatedDate { get; set; }
 
@@ -77,7 +77,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool MultiAssign { get; set; }
 
-        public virtual string NoProductInstallation { get; set; }
+        public virtual bool NoProductInstallation { get; set; }
 
         public virtual string Organization { get; set; }
 

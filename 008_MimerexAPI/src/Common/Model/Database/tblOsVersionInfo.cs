@@ -5,6 +5,5 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tblOsVersionInfo")]
     public partial class tblOsVersionInfo
     {
-
     }
 }

@@ -5,7 +5,7 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tblProduct")]
     public partial class tblProduct
     {
-        public virtual string AddToSoftwareLibrary { get; set; }
+        public virtual bool AddToSoftwareLibrary { get; set; }
 
         public virtual string AlternateApprovedProduct { get; set; }
 
@@ -70,19 +70,19 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string MainProductOrGroup { get; set; }
 
-        public virtual string MaxUsers { get; set; }
+        public virtual int MaxUsers { get; set; }
 
-        public virtual int nPrice { get; set; }
+        public virtual double? nPrice { get; set; }
 
-        public virtual int nStdot { get; set; }
+        public virtual double? nStdot { get; set; }
 
         public virtual string PcsLicenseCalculeted { get; set; }
 
         public virtual string Placement { get; set; }
 
-        public virtual string Precedence { get; set; }
+        public virtual int Precedence { get; set; }
 
-        public virtual string Precedence2 { get; set; }
+        public virtual int Precedence2 { get; set; }
 
         public virtual int ProductGroupId { get; set; }
 

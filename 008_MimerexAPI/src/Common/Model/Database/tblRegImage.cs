@@ -28,7 +28,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string NidParentProduct { get; set; }
 
-        public virtual int nOccurance { get; set; }
+        public virtual double? nOccurance { get; set; }
 
         public virtual string txtCertifiedBy { get; set; }
 

@@ -11,8 +11,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string LocalizedSla { get; set; }
 
-        public virtual int nSlaDeadlineHours { get; set; }
+        public virtual double? nSlaDeadlineHours { get; set; }
 
-        public virtual int nSlaReactionHours { get; set; }
+        public virtual double? nSlaReactionHours { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-namespace Mimerex.API.Common.Model.Database
+namespace Mimerex.WebApp.Models.Database
 {
     /// <summary>
     /// Suggestion entry for a ticket state with its localized name and instructions.

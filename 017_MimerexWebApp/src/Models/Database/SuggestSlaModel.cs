@@ -1,4 +1,4 @@
-namespace Mimerex.API.Common.Model.Database
+namespace Mimerex.WebApp.Models.Database
 {
     /// <summary>
     /// Suggestion entry for a service level with its localized name and description.

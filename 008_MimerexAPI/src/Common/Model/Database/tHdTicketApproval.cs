@@ -9,6 +9,9 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime? dHdTicketApprovalStarted { get; set; }
 
+        [Key]
+        public virtual int iHdTicketApprovalId { get; set; }
+
         public virtual int liHdTicketApprovalHdTicketId { get; set; }
     }
 }

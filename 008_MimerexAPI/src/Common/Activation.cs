@@ -2,7 +2,7 @@ using Mimerex.ActivationKey;
 using Mimerex.ActivationKey.Modules;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.API.Common
 {

@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Asset.Lib.Repository;
 using Mimerex.Context;
 using System;

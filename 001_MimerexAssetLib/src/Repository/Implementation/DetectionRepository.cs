@@ -8,7 +8,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Database.tblClass;
 using Mimerex.API.Common.Model.Database.tblIcon;
 using Mimerex.API.AM.Model.Log;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Context;
 using Mimerex.Context.DB;
 using Mimerex.Asset.Lib.Models.Detection;

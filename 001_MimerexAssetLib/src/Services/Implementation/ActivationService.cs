@@ -1,6 +1,6 @@
 using Mimerex.ActivationKey.Modules;
 using Mimerex.API.Common;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Microsoft.Extensions.Logging;
 
 namespace Mimerex.Asset.Lib.Services.Implementation

@@ -5,6 +5,8 @@ using Mimerex.Asset.Lib.Models.SwLibrary;
 using Mimerex.Asset.Lib.Repository;
 using Mimerex.Asset.Lib.Utils;
 using Microsoft.Extensions.Logging;
+using ICabinetService = Mimerex.API.AM.Service.Interfaces.ICabinetService;
+using ISwLibRepository = Mimerex.API.AM.Repository.Interfaces.ISwLibRepository;
 using System;
 using System.IO;
 using System.Threading;

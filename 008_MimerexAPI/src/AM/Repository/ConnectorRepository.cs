@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Repository;
 using Mimerex.Context.DB;

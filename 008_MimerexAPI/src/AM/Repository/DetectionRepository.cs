@@ -1,6 +1,6 @@
 using Mimerex.API.AM.Model.Detection;
 using Mimerex.API.AM.Model.Detection.Software;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;

@@ -1,6 +1,6 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.CsvImport;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.XmlExport;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;

@@ -12,7 +12,7 @@ using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.Model.Database.tblClass;
 using Mimerex.Context.DB;
 using Mimerex.API.AM.Model.ObjectClass;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model;
 using static Dapper.Contrib.Extensions.SqlMapperExtensions;
 using System.Runtime.CompilerServices;

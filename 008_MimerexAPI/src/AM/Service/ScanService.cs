@@ -1,5 +1,5 @@
 using Mimerex.API.AM.Model.Detection;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Service;

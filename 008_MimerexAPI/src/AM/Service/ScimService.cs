@@ -4,7 +4,7 @@ using System.Linq;
 using Mimerex.API;
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.AssetAutoAction;
+using static Mimerex.API.AM.Model.AssetAutoAction;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Helpers;

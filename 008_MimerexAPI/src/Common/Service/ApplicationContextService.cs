@@ -1,7 +1,7 @@
 namespace Mimerex.API.Common.Service
 {
     using Mimerex.API.Common.Service.Interfaces;
-    using Mimerex.API.Setting.ProviderSetting;
+    using static Mimerex.API.Setting.ProviderSetting;
 
     internal class ApplicationContextService : ServiceBase, IApplicationContextService
     {

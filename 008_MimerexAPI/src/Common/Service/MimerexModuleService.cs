@@ -1,9 +1,9 @@
 namespace Mimerex.API.Common.Service
 {
     using Mimerex.API.Common.Model.Database;
-    using Mimerex.API.Common.Model.Database.MimerexModule;
+    using static Mimerex.API.Common.Model.Database.MimerexModule;
     using Mimerex.API.Common.Service.Interfaces;
-    using Mimerex.API.Setting.ProviderSetting;
+    using static Mimerex.API.Setting.ProviderSetting;
     using Mimerex.Global;
     using System.Collections.Generic;
 

@@ -4,7 +4,7 @@ using Mimerex.API.AM.Model.Detection;
 using Mimerex.API.AM.Model.Detection.Sccm;
 using Mimerex.API.AM.Model.DetectionMethods.WindowsIntune.Data;
 using Mimerex.API.AM.Model.Details;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Print;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;

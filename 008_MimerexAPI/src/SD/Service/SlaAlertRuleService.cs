@@ -9,7 +9,7 @@ using Mimerex.API.Utils;
 using Mimerex.Context.DB;
 using Mimerex.Global;
 using Mimerex.Global.Performance.Models;
-using Mimerex.Global.Performance.Models.AppOperation;
+using static Mimerex.Global.Performance.Models.AppOperation;
 using Rebex.Mail;
 using Rebex.Mime.Headers;
 using System;

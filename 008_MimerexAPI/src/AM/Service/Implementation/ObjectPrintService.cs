@@ -5,7 +5,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Xsl;
 using Mimerex.Context.DB;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.API.AM.Model.Print;
 using Mimerex.API.AM.Repository;
 using Mimerex.API.AM.Service;

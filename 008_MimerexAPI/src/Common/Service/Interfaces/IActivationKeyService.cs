@@ -1,5 +1,5 @@
 using Mimerex.ActivationKey.Modules;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.API.Common.Service.Interfaces
 {

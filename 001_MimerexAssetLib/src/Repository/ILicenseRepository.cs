@@ -1,0 +1,7 @@
+
+namespace Mimerex.Asset.Lib.Repository;
+
+public interface ILicenseRepository
+{
+    bool AutoAssignLicenseExists();
+}

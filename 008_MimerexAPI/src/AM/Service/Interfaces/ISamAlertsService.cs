@@ -7,8 +7,6 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Rebex.Mail;
-using Rebex.Mime.Headers;
 using System.Net;
 using Mimerex.API.AM.Service;
 

@@ -203,7 +203,7 @@ select @pcNodeId PcNodeId, @setNodeId SetNodeId";
     /// Only finished and imported scans count. When there is none, max is null and
     /// DateTime.MinValue comes back.
     /// </summary>
-    public DateTime LastComputerDetectDate(int computerNodeId, Detection.Detection.Kind kind)
+    public DateTime LastComputerDetectDate(int computerNodeId, Detection.Kind kind)
     {
         Log.Trace("{ComputerNodeId} {Kind}", computerNodeId, kind);
 
@@ -211,7 +211,7 @@ select @pcNodeId PcNodeId, @setNodeId SetNodeId";
 from tblDetect d
 where lintComputerNodeId=@computerNodeId 
     and lintDetectKindId=@kindId
-    and lintDetectStatusId={(int)Detection.Detection.Status.Finished}
+    and lintDetectStatusId={(int)Detection.Status.Finished}
     and dteImported is not null";
 
         using var scope = dbContext.GetScope();
@@ -222,7 +222,7 @@ where lintComputerNodeId=@computerNodeId
     /// Picks the oldest scan still in status 1 or 4 that was requested by RQ or has source method
     /// 7. The caller can reuse it instead of creating another.
     /// </summary>
-    public tblDetect GetOldestExistingUnfinishedDetect(int computerNodeId, Detection.Detection.Kind kind)
+    public tblDetect GetOldestExistingUnfinishedDetect(int computerNodeId, Detection.Kind kind)
     {
         Log.Trace("{ComputerNodeId} {Kind}", computerNodeId, kind);
 
@@ -232,7 +232,7 @@ from tblDetect d
 where d.lintComputerNodeId=@computerId
 	and d.lintDetectStatusId in (1,4)
 	and d.lintDetectKindId=@kindId
-	and (do.lintDetectMethodId={(int)Detection.Detection.Method.RQ} or d.DetectSourceMethod=7)
+	and (do.lintDetectMethodId={(int)Detection.Method.RQ} or d.DetectSourceMethod=7)
 order by intDetectId asc";
 
         using var scope = dbContext.GetScope();
@@ -257,7 +257,7 @@ select
     getutcdate(),
     @createdDate,
     iPersonId,
-    {(int)Detection.Detection.Method.RQ},
+    {(int)Detection.Method.RQ},
     @isManualRq
 from tPerson
 where iPersonId=@personId
@@ -265,7 +265,7 @@ where iPersonId=@personId
 declare @detectId int=scope_identity()
 
 insert tblDetectOpts (lintDetectId,lintComputerNodeId,lintDetectMethodId,lintDetectKindId)
-values (@detectId,@computerId,{(int)Detection.Detection.Method.RQ},@detectKindId)
+values (@detectId,@computerId,{(int)Detection.Method.RQ},@detectKindId)
 
 select @detectId";
 
@@ -287,7 +287,7 @@ select @detectId";
         await scope.Connection.ExecuteAsync(new CommandDefinition(sql, new { nodes = computerNodesStr, personId, profileId }, scope.Transaction, flags: CommandFlags.Buffered, cancellationToken: cancellationToken)).ConfigureAwait(false);
     }
 
-    public void UpdateDetect(int detectId, Detection.Detection.Method sourceMethod, DateTime createdDate)
+    public void UpdateDetect(int detectId, Detection.Method sourceMethod, DateTime createdDate)
     {
         Log.Trace("{DetectId} {SourceMethod} {CreatedDate}", detectId, sourceMethod, createdDate);
 
@@ -301,7 +301,7 @@ where intDetectId=@detectId";
         scope.Connection.Execute(sql, new { detectId, sourceMethod = (int)sourceMethod, createdDate = createdDate.ToUniversalTime() }, scope.Transaction);
     }
 
-    public void UpdateImportedDateAndStatusOnScan(int scanId, DateTime importedDate, Detection.Detection.Status? status = null)
+    public void UpdateImportedDateAndStatusOnScan(int scanId, DateTime importedDate, Detection.Status? status = null)
     {
         Log.Trace("{ScanId} {ImportedDate} {Status}", scanId, importedDate, status);
 
@@ -715,7 +715,7 @@ end";
     /// into the batch as literals. Either detectId or detectKind must be given. The detect kind is
     /// taken from tblDetect when a detectId exists.
     /// </summary>
-    public void AddLogEntry(int stringId, int? detectId, int? nodeId, Detection.Detection.Kind? detectKind, Kind logKind, int personId, string[] parameters)
+    public void AddLogEntry(int stringId, int? detectId, int? nodeId, Detection.Kind? detectKind, Kind logKind, int personId, string[] parameters)
     {
         Log.Trace("{StringId} {DetectId} {NodeId} {LogKind} {PersonId} {ParametersCount}", stringId, detectId, nodeId, logKind, personId, parameters != null ? parameters.Length : 0);
 
@@ -1414,7 +1414,7 @@ OPTION (RECOMPILE)";
         string sql = @$"SELECT TOP 1 intDetectId 
 FROM tblDetect d
 WHERE d.lintComputerNodeId=@computerNodeId
-	AND d.lintDetectKindId={(int)Detection.Detection.Kind.Software}
+	AND d.lintDetectKindId={(int)Detection.Kind.Software}
 	AND d.dteCreated=(
 		SELECT MAX(dm.dteCreated)
 		FROM tblDetect dm
@@ -1662,7 +1662,7 @@ values (
 
         var sql = @$"SELECT TOP 1 dteCreated 
                     FROM tblDetect 
-                    WHERE lintDetectKindId={(int)Detection.Detection.Kind.Software} 
+                    WHERE lintDetectKindId={(int)Detection.Kind.Software} 
                         AND lintComputerNodeId=(
                             select top 1 npc.intNodeId 
 			          from tblNode n
@@ -2019,12 +2019,12 @@ WHERE intNodeId = @nodeId";
         }, scope.Transaction, flags: CommandFlags.Buffered, cancellationToken: cancellationToken));
     }
 
-    public async Task<string> GetDefaultDetectionMethodNameAsync(Detection.Detection.Kind kind, CancellationToken cancellationToken)
+    public async Task<string> GetDefaultDetectionMethodNameAsync(Detection.Kind kind, CancellationToken cancellationToken)
     {
         Log.Trace("{Kind}", kind);
 
         // Every kind other than Hardware reads the software method column.
-        string columnName = kind == Detection.Detection.Kind.Hardware ? "HwMethodId" : "SwMethodId";
+        string columnName = kind == Detection.Kind.Hardware ? "HwMethodId" : "SwMethodId";
         string sql = $@"select dm.[Name] from DetectProfile dp
                     join DetectMethod dm on dm.id = dp.{columnName}
                     where DefaultProfile = 1";
@@ -2033,11 +2033,11 @@ WHERE intNodeId = @nodeId";
         return await scope.Connection.QueryFirstOrDefaultAsync<string>(new CommandDefinition(sql, null, scope.Transaction, flags: CommandFlags.Buffered, cancellationToken: cancellationToken));
     }
 
-    public async Task<bool> IsDetectionMethodEnabledAsync(Detection.Detection.Kind kind, CancellationToken cancellationToken)
+    public async Task<bool> IsDetectionMethodEnabledAsync(Detection.Kind kind, CancellationToken cancellationToken)
     {
         Log.Trace("{Kind}", kind);
 
-        string columnName = kind == Detection.Detection.Kind.Hardware ? "HwMethodId" : "SwMethodId";
+        string columnName = kind == Detection.Kind.Hardware ? "HwMethodId" : "SwMethodId";
         string sql = $@"select top 1 1 from DetectProfile
                     where {columnName} is not null";
 

@@ -11,7 +11,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.Utils;
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Rebex.Net;
 using Mimerex.API.Common.Repository.Interfaces;
 using Rebex.Mime.Headers;

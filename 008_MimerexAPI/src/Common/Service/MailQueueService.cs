@@ -1,4 +1,4 @@
-using Email;
+using static Mimerex.API.Common.Email;
 using System;
 using System.IO;
 using System.Net.Mail;

@@ -1,4 +1,4 @@
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Enumerator;
 using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model;

@@ -12,7 +12,7 @@ using Mimerex.API.Common.Service;
 using AssetSettings = Mimerex.API.AM.Model.AssetSettings;
 using Mimerex.API.Utils;
 using Rebex.Mail;
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Service.Implementation.MailContent.MarkDownTemplates;
 
 namespace Mimerex.API.AM.Service.Implementation;

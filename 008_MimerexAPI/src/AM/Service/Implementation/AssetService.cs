@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Implementation;

@@ -1,5 +1,5 @@
 using Mimerex.API.AI.Service;
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;

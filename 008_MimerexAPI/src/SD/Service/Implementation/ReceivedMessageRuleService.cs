@@ -1,5 +1,5 @@
 using System;
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;

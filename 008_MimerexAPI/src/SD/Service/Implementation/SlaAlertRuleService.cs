@@ -1,4 +1,4 @@
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Service;

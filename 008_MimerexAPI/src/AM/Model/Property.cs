@@ -1,0 +1,5 @@
+namespace Mimerex.API.AM.Model;
+
+public class Property
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimerex.API.Common.Model.Database;
+
+public class KindStruct
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimerex.API.SD.Model.XmlExport;
+
+public class ColumnModel
+{
+}

@@ -1,5 +1,43 @@
+using Mimerex.API.Common.Model.Database;
+
 namespace Mimerex.API.AM.Model;
 
+/// <summary>
+/// An object type (tblClass) with its name, and the class ids the code refers to by name.
+/// </summary>
 public class ObjectClass
 {
+    /// <summary>Class ids (tblClass.intClassId) of the classes the code works with directly.</summary>
+    public enum Code
+    {
+        SpecObjTrash = 2,
+        SpecObjTemplate = 3,
+        AssetSet = 6,
+        User = 7,
+        SpecObjImported = 33,
+        SpecObjImportedEntraID = 61
+    }
+
+    /// <summary>The root folder that imported objects go to, by its class id.</summary>
+    public enum ImportedObjectsFolderType
+    {
+        ImportedObjects = (int)Code.SpecObjImported,
+        ImportedEntraIdObjects = (int)Code.SpecObjImportedEntraID
+    }
+
+    public tblClass.ClassCode ClassCode { get; set; }
+
+    public string Name { get; set; }
+
+    /// <summary>
+    /// Whether the class is one of the special root objects (trash, templates, imported objects),
+    /// which exist once each.
+    /// </summary>
+    public static bool IsSpecial(int classId)
+    {
+        return classId == (int)Code.SpecObjTrash
+            || classId == (int)Code.SpecObjTemplate
+            || classId == (int)Code.SpecObjImported
+            || classId == (int)Code.SpecObjImportedEntraID;
+    }
 }

@@ -11,7 +11,7 @@ using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.Model.Database.tblClass;
 using Mimerex.Context.DB;
-using Mimerex.API.AM.Model.ObjectClass;
+using static Mimerex.API.AM.Model.ObjectClass;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model;
 using static Dapper.Contrib.Extensions.SqlMapperExtensions;

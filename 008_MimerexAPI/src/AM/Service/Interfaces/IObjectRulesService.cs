@@ -9,17 +9,22 @@ using Mimerex.API.Utils;
 using Mimerex.Global;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
-using Mimerex.API.AM.Service;
 
 namespace Mimerex.API.AM.Service.Interfaces;
 
 public interface IObjectRulesService
 {
     Task<bool> ValidateRuleAsync(ObjectRule objectRule, IEnumerable<ObjectRuleMapping> mappingRules, CancellationToken cancellationToken);
+
     Task<(bool, IEnumerable<ObjectToMoveModel>)> GetObjectsToMoveByRuleAsync(ObjectRule rule, DateTime lastSortTime, CancellationToken cancellationToken);
+
     Task<ObjectRule?> GetAsync(int ruleId, CancellationToken cancellationToken);
+
     Task<IEnumerable<ObjectRuleMapping>> GetMappingsAsync(int ruleId, CancellationToken cancellationToken);
+
     bool IsObjectUsedInRule(string objectIds);
+
     void RemoveObjectsFromRules(IEnumerable<int> objectIds);
+
     IEnumerable<MimerexModule.ModuleId> GetActiveModules();
 }

@@ -25,7 +25,7 @@ namespace Mimerex.Apps
 
         private static readonly Lazy<IReadOnlyList<MetadataReference>> PlatformReferences = new Lazy<IReadOnlyList<MetadataReference>>(LoadPlatformReferences);
 
-        internal IScriptRepository scriptRepository = new ScriptRepository();
+        internal Repository.IScriptRepository scriptRepository = new ScriptRepository();
 
         public CompilationResult Compile(Script script)
         {

@@ -7,6 +7,8 @@ using Mimerex.Asset.Lib.Utils;
 using Microsoft.Extensions.Logging;
 using ICabinetService = Mimerex.API.AM.Service.Interfaces.ICabinetService;
 using ISwLibRepository = Mimerex.API.AM.Repository.Interfaces.ISwLibRepository;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
+using ILicenseRepository = Mimerex.Asset.Lib.Repository.ILicenseRepository;
 using System;
 using System.IO;
 using System.Threading;

@@ -8,6 +8,7 @@ using System.Linq;
 
 using tblDetect = Mimerex.API.Common.Model.Database.tblDetect;
 using tblClass = Mimerex.API.Common.Model.Database.tblClass;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection
 {

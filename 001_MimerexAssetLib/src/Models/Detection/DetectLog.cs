@@ -1,6 +1,7 @@
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Asset.Lib.Repository;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection;
 

@@ -2,6 +2,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.Asset.Lib.Repository;
 using Mimerex.Asset.Lib.Services;
 using Mimerex.ActivationKey.Modules;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection;
 

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Asset.Lib.Repository;
 using Microsoft.Extensions.Logging;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection;
 

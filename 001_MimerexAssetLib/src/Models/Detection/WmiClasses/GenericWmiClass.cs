@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection.WmiClasses
 {

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection.WmiClasses
 {

@@ -1,3 +1,4 @@
+using Mimerex.API.AM.Exceptions;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;

@@ -1,0 +1,15 @@
+using System;
+
+namespace Mimerex.API.AM.Exceptions;
+
+/// <summary>
+/// The person has no right to manage the license.
+/// </summary>
+public class LicenseUnauthorizedAccessException : Exception
+{
+    public LicenseUnauthorizedAccessException() { }
+
+    public LicenseUnauthorizedAccessException(string message) : base(message) { }
+
+    public LicenseUnauthorizedAccessException(string message, Exception innerException) : base(message, innerException) { }
+}

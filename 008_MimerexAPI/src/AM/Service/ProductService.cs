@@ -1,3 +1,4 @@
+using Mimerex.API.AM.Exceptions;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Model.Database;

@@ -63,7 +63,7 @@ namespace Mimerex.API.AI.Infrastructure
             }
         }
 
-        public async Task<(string message, UsageResponse usage)> GetChatCompletionAsync(string model, string systemMessage, string userMessage, int maxResponseTokenCount, CancellationToken cancellationToken)
+        public async Task<(string content, UsageResponse usage)> GetChatCompletionAsync(string model, string systemMessage, string userMessage, int maxResponseTokenCount, CancellationToken cancellationToken)
         {
             var chatClient = client.GetChatClient(model);
 

@@ -3,6 +3,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Model.XmlExport;
+using ColumnValue = Mimerex.API.SD.Model.XmlExport.ColumnValue;
 using Mimerex.API.SD.Model.XmlExport.Localizations;
 using Riok.Mapperly.Abstractions;
 

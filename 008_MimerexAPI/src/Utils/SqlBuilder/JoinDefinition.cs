@@ -1,6 +1,5 @@
 namespace Mimerex.API.Utils.SqlBuilder;
 
-public enum JoinType { INNER_JOIN, LEFT_JOIN, RIGHT_JOIN, FULL_JOIN, CROSS_JOIN, CROSS_APPLY, OUTER_APPLY }
 
 public class JoinDefinition : TableSource
 {

@@ -7,6 +7,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Model.XmlExport;
+using ColumnValue = Mimerex.API.SD.Model.XmlExport.ColumnValue;
 
 namespace Mimerex.API.SD.Repository.Interfaces
 {

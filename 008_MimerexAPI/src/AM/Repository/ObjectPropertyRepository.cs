@@ -1231,7 +1231,7 @@ where n.intNodeId=@nodeId
                 cancellationToken: cancellationToken);
         }
 
-        public IEnumerable<(string value, string kindName)> GetObjectPropertiesValues(int nodeId, int localeId)
+        public IEnumerable<(string LabelName, string Value)> GetObjectPropertiesValues(int nodeId, int localeId)
         {
             Log.Trace("{NodeId} {LocaleId}", nodeId, localeId);
 

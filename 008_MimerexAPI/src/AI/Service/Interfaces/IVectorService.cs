@@ -19,7 +19,7 @@ namespace Mimerex.API.AI.Service.Interfaces
     /// </summary>
     public interface IVectorService
     {
-        (float[] vector, bool isFake) GetEmbedding(string text, string vectorName = null, string entityName = null, int entityId = 0);
+        (float[] vector, bool success) GetEmbedding(string text, string vectorName = null, string entityName = null, int entityId = 0);
         /// <summary>
         /// isFake marks a vector that was not produced by the model; callers should not treat it as
         /// a real embedding.

@@ -36,6 +36,6 @@ namespace Mimerex.API.AM.Repository.Interfaces
         /// <summary>
         /// Each pair is a type name and its count of active monitors by ownership.
         /// </summary>
-        Task<List<(string, int)>> GetOwnershipCountOnActiveMonitorsByTypeAsync(CancellationToken cancellationToken = default);
+        Task<List<(string KindValueBehaviorId, int Count)>> GetOwnershipCountOnActiveMonitorsByTypeAsync(CancellationToken cancellationToken = default);
     }
 }

@@ -15,7 +15,7 @@ internal interface IObjectPrintRepository
     /// A null barcode source property kind means no property is used as the barcode source.
     /// </summary>
     IEnumerable<AssetCodeData> GetAssetCodeData(IEnumerable<int> nodeIds, int? barcodeSourcePropertyKindId);
-    (bool Relationship, bool ObjectInResp, bool ReceiverInResp, bool EntrustedWhoEntrust) GetAssetsRelationships(int originatorId, int receiverId, string objectIds);
+    (bool ReceiverEntrusted, bool ReceiverResponsible, bool OriginatorEntrusted, bool OriginatorResponsible) GetAssetsRelationships(int originatorId, int receiverId, string objectIds);
     IEnumerable<int> GetEntrustedIds(int nodeId);
     /// <summary>
     /// Each row maps column names to values; propertyPrefix is passed on to shape the column names.

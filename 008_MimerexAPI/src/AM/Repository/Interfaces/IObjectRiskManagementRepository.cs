@@ -14,6 +14,6 @@ public interface IObjectRiskManagementRepository
     /// <summary>
     /// Each pair holds the relation id and its node, so both can be cleaned up together.
     /// </summary>
-    List<(int nodeRelationId, int nodeId)> GetInvalidRiskManagementRelations();
+    List<(int EndNodeId, int RelationId)> GetInvalidRiskManagementRelations();
     IEnumerable<CybersecurityParameters> GetAssetCybersecurityObjects();
 }

@@ -11,7 +11,7 @@ namespace Mimerex.API.Common.Repository.Interfaces
         /// <summary>
         /// Each pair holds a numeric id and an e-mail address.
         /// </summary>
-        Task<List<(int, string)>> GetEmailsAsync(CancellationToken cancellationToken);
+        Task<List<(int subscriptionType, string email)>> GetEmailsAsync(CancellationToken cancellationToken);
         /// <summary>
         /// A null type returns the subscribers of every subscription type.
         /// </summary>

@@ -8,7 +8,7 @@ namespace Mimerex.API.Common.Service.Interfaces;
 /// </summary>
 public interface IEmailSubscriptionsService
 {
-    Task<List<(int UserId, string Email)>> GetEmailsAsync(CancellationToken cancellationToken);
+    Task<List<(int Id, string EmailAddress)>> GetEmailsAsync(CancellationToken cancellationToken);
     /// <summary>
     /// A null type returns subscribers of all types.
     /// </summary>

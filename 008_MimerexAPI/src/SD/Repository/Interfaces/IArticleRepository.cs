@@ -34,7 +34,7 @@ public interface IArticleRepository
 	/// </summary>
 	void CreateArticleChunks(IEnumerable<ArticleChunk> articleChunks);
 	void DeleteArticleChunks(int articleId);
-	(string Title, string Annotation) GetArticleTitleAndAnnotation(int articleId);
+	(string title, string? annotation) GetArticleTitleAndAnnotation(int articleId);
 	/// <summary>
 	/// Finds chunks still indexed with the previous model so they can be indexed again with the new
 	/// one.

@@ -18,5 +18,5 @@ public interface IMessageTemplateRepository
 	/// Returns the message for the approver in the given locale.
 	/// </summary>
 	string GetMessageForApproverInLanguage(int ticketId, int localeId);
-	(int actId, string description) GetLatestImportantMessage(int ticketId);
+	(int actId, string messageHtml) GetLatestImportantMessage(int ticketId);
 }

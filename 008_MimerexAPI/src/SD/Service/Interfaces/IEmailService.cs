@@ -12,9 +12,9 @@ namespace Mimerex.API.SD.Service.Interfaces
     {
         tAct Send(int ticketId, string subject, int fromPersonId, HtmlTextModel message, SendMessageSettingsModel settings);
         bool Validate(string addresses, bool multi);
-        (List<EmailModel> parsedMailRecipients, int unparseableCount, int unknownDomainsCount) ParseMulti(string addresses, bool distinct = true, bool removeServiceMail = true);
-        (List<EmailModel> parsedMailRecipients, bool isEmailValid, int unknownDomainsCount) ParseMultiAndValidate(string addresses, bool removeServiceMail = true);
-        (List<EmailModel> parsedMailRecipients, int numberOfDeletedEmails) RemoveSectionEmails(List<EmailModel> mailRecipients);
+        (List<EmailModel> emails, int totalCount, int serviceMailCount) ParseMulti(string addresses, bool distinct = true, bool removeServiceMail = true);
+        (List<EmailModel> emails, bool valid, int serviceMailCount) ParseMultiAndValidate(string addresses, bool removeServiceMail = true);
+        (List<EmailModel> emails, int removeCount) RemoveSectionEmails(List<EmailModel> mailRecipients);
         string RemoveLeadingRefw(string subject);
         bool IsAutoReplySubject(string subject);
         bool IsAutoReplyHeader(string value);

@@ -67,7 +67,7 @@ public interface INotificationHelperService
     /// Returns the two linked resources as one pair so the satisfied and unsatisfied images can be
     /// attached together.
     /// </summary>
-    public (LinkedResource SatisfiedPicture, LinkedResource UnsatisfiedPicture) SatisfactionFeedbackHelper();
+    public (LinkedResource imgSatisfied, LinkedResource imgUnsatisfied) SatisfactionFeedbackHelper();
     /// <summary>
     /// Messages are keyed by string; a dictionary cannot hold two messages under one key.
     /// </summary>

@@ -1,7 +1,7 @@
 using System.Data;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.tblClass;
-using Mimerex.API.Common.Model.Database.tblIcon;
+using static Mimerex.API.Common.Model.Database.tblClass;
+using static Mimerex.API.Common.Model.Database.tblIcon;
 using Mimerex.API.AM.Model.Log;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Asset.Lib.Models.Detection;

@@ -20,6 +20,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using static Mimerex.API.Common.Model.Database.tblKind;
+using KindCode = Mimerex.API.Common.Model.Database.tblKind.KindCode;
 
 namespace Mimerex.API.AM.Repository
 {

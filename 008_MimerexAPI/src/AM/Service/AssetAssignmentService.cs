@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using System.Threading;
 using Mimerex.API.AM.Model.AssetSettings;
 using Rebex.Mail;
+using Attachment = Rebex.Mail.Attachment;
+using MailMessage = Rebex.Mail.MailMessage;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;

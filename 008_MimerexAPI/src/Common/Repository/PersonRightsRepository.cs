@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
+using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.Context.DB;
 using Dapper;

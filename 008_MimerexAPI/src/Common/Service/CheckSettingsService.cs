@@ -1,4 +1,4 @@
-using Mimerex.API.Common.Model.Database.RoleBehavior;
+using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Resources;

@@ -16,6 +16,7 @@ using Mimerex.Context.DB;
 using Mimerex.Global;
 using Microsoft.Data.SqlClient;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime;
 
 namespace Mimerex.API.Common.Service

@@ -3,7 +3,7 @@ using System.Linq;
 using Mimerex.API.Common.Model.Application;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Database.Constants;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
+using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;

@@ -18,6 +18,7 @@ using Mimerex.API.AI.Utils;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.API.SD.Service
 {

@@ -12,6 +12,7 @@ using Mimerex.API.Utils;
 using Mimerex.Global;
 using Microsoft.Data.SqlClient;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ namespace Mimerex.API.SD.Service
     using Microsoft.Extensions.DependencyInjection;
     using Rebex;
     using Rebex.Mail;
+    using MailMessage = Rebex.Mail.MailMessage;
     using Rebex.Mime.Headers;
 
     using Mimerex.Global;

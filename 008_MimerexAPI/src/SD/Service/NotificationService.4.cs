@@ -8,6 +8,7 @@ using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime;
 using Rebex.Mime.Headers;
 using System;

@@ -12,6 +12,7 @@ using Dapper;
 using HiQPdf;
 using HtmlAgilityPack;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System.Collections.Generic;
 using System.Linq;

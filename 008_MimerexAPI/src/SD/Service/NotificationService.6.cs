@@ -11,6 +11,7 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 
 namespace Mimerex.API.SD.Service {

@@ -1,4 +1,5 @@
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System.Text.RegularExpressions;
 using System.Linq;

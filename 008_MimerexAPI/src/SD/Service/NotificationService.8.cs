@@ -11,6 +11,7 @@ using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using NLog;
 using Mimerex.Global;

@@ -9,6 +9,7 @@ using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System.Text.RegularExpressions;
 

@@ -9,6 +9,7 @@ using Mimerex.API.SD.Model.ReceivedMessageRule;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 
 namespace Mimerex.API.SD.Service;

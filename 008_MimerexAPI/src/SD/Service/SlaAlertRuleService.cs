@@ -11,6 +11,7 @@ using Mimerex.Global;
 using Mimerex.Global.Performance.Models;
 using static Mimerex.Global.Performance.Models.AppOperation;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System;
 using System.Collections.Generic;

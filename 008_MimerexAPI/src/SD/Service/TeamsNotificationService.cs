@@ -24,6 +24,7 @@ using Newtonsoft.Json.Linq;
 using Mimerex.API.Setting.Hangfire;
 using Mimerex.Global;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.API.SD.Service
 {

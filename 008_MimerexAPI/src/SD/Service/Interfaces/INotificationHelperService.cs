@@ -2,6 +2,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using System.Globalization;
 using Attachment = Mimerex.API.Common.Model.Attachment;
 

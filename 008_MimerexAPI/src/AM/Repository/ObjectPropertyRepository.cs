@@ -1,6 +1,6 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.CsvImport;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.XmlExport;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
@@ -20,6 +20,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using static Mimerex.API.Common.Model.Database.tblKind;
+using KindCode = Mimerex.API.Common.Model.Database.tblKind.KindCode;
 
 namespace Mimerex.API.AM.Repository
 {
@@ -1231,7 +1232,7 @@ where n.intNodeId=@nodeId
                 cancellationToken: cancellationToken);
         }
 
-        public IEnumerable<(string value, string kindName)> GetObjectPropertiesValues(int nodeId, int localeId)
+        public IEnumerable<(string LabelName, string Value)> GetObjectPropertiesValues(int nodeId, int localeId)
         {
             Log.Trace("{NodeId} {LocaleId}", nodeId, localeId);
 

@@ -1,25 +1,19 @@
-using Mimerex.API.Common.Interfaces;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Common.SettingsDT.sAdvanceSetting;
 using Mimerex.API.Context;
-using Mimerex.API.Context.Headers;
-using Mimerex.API.Plugins;
-using Mimerex.API.Process.Service;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Exceptions;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
-using Mimerex.API.SD.Specification;
 using Mimerex.Context.DB;
 using System;
 using static Mimerex.API.Common.Model.Database.TicketState;
-using static Mimerex.API.SD.Model.Ticket;
+using static Mimerex.API.SD.Ticket;
 
 namespace Mimerex.API.SD.Service
 {

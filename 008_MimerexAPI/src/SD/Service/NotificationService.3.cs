@@ -9,6 +9,7 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using Rebex.Security.Certificates;
 using System;
@@ -16,14 +17,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Resources;
 using System.Runtime.InteropServices;
-using Mimerex.API.Common.Model.Exceptions;
 using Mimerex.API.SD.Exceptions;
 using QRCoder;
-using Mimerex.API.Common.Model.Enums;
-using Mimerex.API.Common.Model.Socket;
-using Mimerex.API.SD.Model.AI;
 using Mimerex.API.SD.Repository;
-using Mimerex.API.SD.Service.Scheduler;
 using Mimerex.Global;
 
 namespace Mimerex.API.SD.Service

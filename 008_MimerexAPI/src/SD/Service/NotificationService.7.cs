@@ -1,10 +1,10 @@
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System.Text.RegularExpressions;
 using System.Linq;
 using Mimerex.API.Utils;
 using Mimerex.API.Resources;
-using Mimerex.API.SD.Enum;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;

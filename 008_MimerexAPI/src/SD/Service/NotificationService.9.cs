@@ -1,9 +1,6 @@
-using Mimerex.API.Common.Email;
-using Mimerex.API.Common.Enumerator;
-using Mimerex.API.Common.Extensions;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Repository.Interfaces.Homepage;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;
@@ -11,8 +8,8 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.Global.MimerexFramework;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System.Text.RegularExpressions;
 

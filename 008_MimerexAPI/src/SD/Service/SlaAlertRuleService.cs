@@ -1,4 +1,4 @@
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
@@ -9,8 +9,9 @@ using Mimerex.API.Utils;
 using Mimerex.Context.DB;
 using Mimerex.Global;
 using Mimerex.Global.Performance.Models;
-using Mimerex.Global.Performance.Models.AppOperation;
+using static Mimerex.Global.Performance.Models.AppOperation;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Mimerex.API.Common.Email;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
@@ -24,6 +24,7 @@ using Newtonsoft.Json.Linq;
 using Mimerex.API.Setting.Hangfire;
 using Mimerex.Global;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.API.SD.Service
 {

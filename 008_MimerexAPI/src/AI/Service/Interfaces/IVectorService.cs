@@ -4,10 +4,6 @@ using Mimerex.API.AI.Service.Repositories;
 using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.Context.Extensions;
-using Mimerex.Context.Repositories;
-using Mimerex.Context.Repositories.Functions;
-using Mimerex.Context.Repositories.Functions.Attributes;
 using Azure.AI.OpenAI;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;
@@ -23,7 +19,7 @@ namespace Mimerex.API.AI.Service.Interfaces
     /// </summary>
     public interface IVectorService
     {
-        (float[] vector, bool isFake) GetEmbedding(string text, string vectorName = null, string entityName = null, int entityId = 0);
+        (float[] vector, bool success) GetEmbedding(string text, string vectorName = null, string entityName = null, int entityId = 0);
         /// <summary>
         /// isFake marks a vector that was not produced by the model; callers should not treat it as
         /// a real embedding.

@@ -1,9 +1,7 @@
-using Mimerex.Context.Repositories;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Context.Repositories.Functions;
 using Mimerex.API.Common.Repository.Interfaces;
 
 namespace Mimerex.API.AM.Repository.Interfaces
@@ -38,6 +36,6 @@ namespace Mimerex.API.AM.Repository.Interfaces
         /// <summary>
         /// Each pair is a type name and its count of active monitors by ownership.
         /// </summary>
-        Task<List<(string, int)>> GetOwnershipCountOnActiveMonitorsByTypeAsync(CancellationToken cancellationToken = default);
+        Task<List<(string KindValueBehaviorId, int Count)>> GetOwnershipCountOnActiveMonitorsByTypeAsync(CancellationToken cancellationToken = default);
     }
 }

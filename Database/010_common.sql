@@ -418,8 +418,6 @@ CREATE TABLE [dbo].[tColumn] (
     [sTable] nvarchar(400) NULL,
     [sTitle] nvarchar(400) NULL,
     [Type] nvarchar(400) NULL,
-    [ColumnId] int NULL,
-    [Id] int NULL,
     [Title] nvarchar(400) NULL,
     [IsNameShown] bit NOT NULL DEFAULT 0,
     [TableName] nvarchar(400) NULL,
@@ -492,7 +490,6 @@ CREATE TABLE [dbo].[tDocument] (
     [UniqueGUID] uniqueidentifier NULL,
     [IsAssetLabel] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
-    [Id] int NULL,
     [ApprovalItemId] int NULL,
     [ActId] int NULL,
     [mHdTicketNotice] nvarchar(max) NULL,
@@ -697,7 +694,6 @@ CREATE TABLE [dbo].[tRole] (
     [sDesc] nvarchar(400) NULL,
     [sRole] nvarchar(400) NULL,
     [sRoleAdGuid] nvarchar(400) NULL,
-    [PersonId] int NULL,
     CONSTRAINT [PK_tRole] PRIMARY KEY ([iRoleId])
 );
 GO

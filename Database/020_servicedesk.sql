@@ -775,9 +775,7 @@ CREATE TABLE [dbo].[tHdSection] (
     [LocalizedSectionShort] nvarchar(400) NULL,
     [LocalizedSectionDesc] nvarchar(400) NULL,
     [LocalizedSectionDescriptionHtml] nvarchar(max) NULL,
-    [SectionId] int NULL,
     [SectionName] nvarchar(400) NULL,
-    [Id] int NULL,
     CONSTRAINT [PK_tHdSection] PRIMARY KEY ([iHdSectionId])
 );
 GO
@@ -1043,7 +1041,6 @@ CREATE TABLE [dbo].[tSlaRights] (
     [bSlaRightsDefault] bit NOT NULL DEFAULT 0,
     [liHdSectionId] int NULL,
     [liSlaRightsPersonId] int NULL,
-    [sHdSection] nvarchar(400) NULL,
     [iHdSectionId] int NULL,
     CONSTRAINT [PK_tSlaRights] PRIMARY KEY ([iSlaRightsId])
 );

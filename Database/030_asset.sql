@@ -1160,7 +1160,6 @@ CREATE TABLE [dbo].[tblNode] (
     [UniqueId] uniqueidentifier NULL,
     [bolAutoUpdate] bit NOT NULL DEFAULT 0,
     [bolIgnoreDifferences] bit NOT NULL DEFAULT 0,
-    [bComputer] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
     [CsNodeId] int NULL,
     [NotNullParentId] AS ISNULL([lintParentId], 0),

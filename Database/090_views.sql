@@ -336,8 +336,17 @@ JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
 WHERE r.Removed IS NULL;
 GO
 
+-- Every column of tAct but ActLocaleId: the code joins vAct to tAct and reads ActLocaleId unqualified.
 CREATE VIEW dbo.vAct AS
-SELECT a.* FROM dbo.tAct a WHERE a.dActRemoved IS NULL;
+SELECT a.iActId, a.dAct, a.liActHdTicketId, a.liActKindId, a.sAct, a.mActNotice, a.ActHtml,
+    a.sActTo, a.sActToEmail, a.bNoCharge, a.liActFromPersonId, a.sActMessageId, a.liActToPersonId,
+    a.UserRead, a.sActAutoSubmitted, a.sActFrom, a.dRecordCreated, a.sActCc, a.sActFromEmail,
+    a.dActRemoved, a.bWaitingForUser, a.ActOperationId, a.ActMarkId, a.CreatedByPersonId,
+    a.nActWorkHours, a.nActTravelHours, a.nActTravelKm, a.sRecordCreatedByMachine,
+    a.liActHdTicketApprovalItemId, a.RelationId, a.mActFromContact, a.sActFromCompany,
+    a.sActFromDepartment, a.sActFromMobile, a.sActFromOffice, a.sActFromPhone,
+    a.sActFromWorkPosition, a.WaitForUser
+FROM dbo.tAct a WHERE a.dActRemoved IS NULL;
 GO
 
 -- SLA alerts due: one row per rule and ticket whose target has passed.

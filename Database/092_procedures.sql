@@ -1050,15 +1050,21 @@ BEGIN
 END;
 GO
 
--- Properties of the given objects (own and inherited), as the NodeProperty table type.
+-- Properties of the given objects (own, and inherited unless @inherited = 0), as the NodeProperty
+-- table type; with @localeId the property name is the kind's name in that locale.
 CREATE PROCEDURE dbo.spNodeProperty
-    @nodes dbo.Node READONLY
+    @nodes dbo.Node READONLY,
+    @localeId int = NULL,
+    @inherited bit = 1
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT p.NodeId, p.KindId, p.InheritedFromNodeId, p.KindCode, p.Inheritable, p.PropName, p.TextValue
+    SELECT p.NodeId, p.KindId, p.InheritedFromNodeId, p.KindCode, p.Inheritable,
+        CASE WHEN @localeId IS NULL THEN p.PropName
+             ELSE ISNULL((SELECT k.LocalizedName FROM dbo.vKindLoc k WHERE k.intKindId = p.KindId AND k.KindLocaleId = @localeId), p.PropName) END AS PropName,
+        p.TextValue
     FROM dbo.vNodeProperty p
-    WHERE p.NodeId IN (SELECT NodeId FROM @nodes);
+    WHERE p.NodeId IN (SELECT NodeId FROM @nodes) AND (@inherited = 1 OR p.InheritedFromNodeId IS NULL);
 END;
 GO
 

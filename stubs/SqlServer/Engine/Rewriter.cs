@@ -23,6 +23,8 @@ namespace SqlServerStandIn.Engine
 		public readonly Dictionary<QuerySpecification, string> ExtraColumns = new(ReferenceEqualityComparer.Instance);
 		/// <summary>Pseudo tables (inserted/deleted) whose columns are emitted unqualified (RETURNING).</summary>
 		public HashSet<string> Pseudo;
+		/// <summary>With OUTPUT deleted.x in UPDATE: the format ({0} = column) reading the old value of the updated row.</summary>
+		public string DeletedLookup;
 		/// <summary>Variables replaced by expressions (inline table-valued functions).</summary>
 		public Dictionary<string, string> VariableSubstitutes;
 		/// <summary>Column qualifier (alias) replacements, lower-case.</summary>
@@ -305,6 +307,7 @@ namespace SqlServerStandIn.Engine
 			if (ids.Count == 1) return Quote(ids[0].Value);
 			var q = ids[ids.Count - 2].Value;
 			if (LateralAliases.ContainsKey(q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
+			if (DeletedLookup != null && q.Equals("deleted", StringComparison.OrdinalIgnoreCase)) return string.Format(DeletedLookup, Quote(ids[^1].Value));
 			if (Pseudo != null && Pseudo.Contains(q.ToLowerInvariant())) return Quote(ids[^1].Value);
 			return Quote(Qualifier(q)) + "." + Quote(ids[^1].Value);
 		}

@@ -408,6 +408,28 @@ namespace SqlServerStandIn.Engine
 			return finder.Found;
 		}
 
+		static bool ReadsPseudo(TSqlFragment f, string pseudo)
+		{
+			var finder = new PseudoFinder { Name = pseudo };
+			f.Accept(finder);
+			return finder.Found;
+		}
+
+		sealed class PseudoFinder : TSqlFragmentVisitor
+		{
+			public string Name;
+			public bool Found;
+			public override void Visit(ColumnReferenceExpression node)
+			{
+				var ids = node.MultiPartIdentifier?.Identifiers;
+				if (ids != null && ids.Count == 2 && ids[0].Value.Equals(Name, StringComparison.OrdinalIgnoreCase)) Found = true;
+			}
+			public override void Visit(SelectStarExpression node)
+			{
+				if (node.Qualifier?.Identifiers.Count == 1 && node.Qualifier.Identifiers[0].Value.Equals(Name, StringComparison.OrdinalIgnoreCase)) Found = true;
+			}
+		}
+
 		sealed class VariableFinder : TSqlFragmentVisitor
 		{
 			readonly string Name;
@@ -508,7 +530,6 @@ namespace SqlServerStandIn.Engine
 		{
 			if (output == null) return "";
 			rw.Pseudo = new HashSet<string> { pseudo };
-			if (pseudo == "inserted" && References(output, "deleted")) throw new NotSupported("OUTPUT DELETED in UPDATE");
 			var cols = new List<string>();
 			var types = ColumnTypes(table);
 			foreach (var e in output.SelectColumns)
@@ -651,30 +672,117 @@ namespace SqlServerStandIn.Engine
 		/// UPDATE/DELETE of a CTE over one table: the CTE also yields the table's rowid, and the rows it selects are
 		/// changed in the table (SET names of the CTE's plain columns map to the table's).
 		/// </summary>
-		bool CteTarget(WithCtesAndXmlNamespaces with, TableReference target, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns)
+		bool CteTarget(WithCtesAndXmlNamespaces with, TableReference target, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns, IList<string> changed = null)
 		{
 			table = null; cteName = null; columns = null;
 			if (with == null || target is not NamedTableReference nt || nt.SchemaObject.SchemaIdentifier != null) return false;
 			var cte = with.CommonTableExpressions.FirstOrDefault(c => c.ExpressionName.Value.Equals(nt.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
 			if (cte == null) return false;
 			if (cte.Columns.Count > 0) throw new NotSupported("UPDATE/DELETE through a CTE with a column list");
-			return QueryTarget(cte.QueryExpression, cte.ExpressionName.Value, rw, out table, out cteName, out columns);
+			return QueryTarget(cte.QueryExpression, cte.ExpressionName.Value, rw, out table, out cteName, out columns, changed);
 		}
 
-		bool QueryTarget(QueryExpression query, string name, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns)
+		/// <summary>
+		/// The base table a CTE or derived table changes: the table (through nested derived tables too) that the
+		/// changed columns come from; each query on the way yields that table's rowid as "__rid". With
+		/// <paramref name="changed"/> null (DELETE) the query must read one table.
+		/// </summary>
+		bool QueryTarget(QueryExpression query, string name, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns, IList<string> changed = null)
 		{
-			if (query is not QuerySpecification qs || qs.FromClause?.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference baseRef
-				|| qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct)
-				throw new NotSupported("UPDATE/DELETE through a CTE or derived table that is not a plain query of one table");
-			table = TableName(baseRef.SchemaObject);
-			var alias = baseRef.Alias?.Value ?? baseRef.SchemaObject.BaseIdentifier.Value;
-			rw.ExtraColumns[qs] = Rewriter.Quote(alias) + ".rowid AS \"__rid\"";
+			if (query is not QuerySpecification qs || qs.FromClause == null || qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct
+				|| (changed == null && (qs.FromClause.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference)))
+				throw new NotSupported("UPDATE/DELETE through a CTE or derived table that is not a plain query");
 			cteName = name;
+			table = null;
 			columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			foreach (var e in qs.SelectElements.OfType<SelectScalarExpression>())
-				if (e.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null)
-					columns[e.ColumnName?.Value ?? cr.MultiPartIdentifier.Identifiers[^1].Value] = cr.MultiPartIdentifier.Identifiers[^1].Value;
+			if (changed == null)
+			{
+				var baseRef = (NamedTableReference)qs.FromClause.TableReferences[0];
+				table = TableName(baseRef.SchemaObject);
+				rw.ExtraColumns[qs] = Rewriter.Quote(baseRef.Alias?.Value ?? baseRef.SchemaObject.BaseIdentifier.Value) + ".rowid AS \"__rid\"";
+				return true;
+			}
+			foreach (var col in changed)
+			{
+				var (t, baseCol) = BaseColumn(qs, col, rw) ?? throw new NotSupported("UPDATE of a computed column of a CTE or derived table");
+				if (table != null && !table.Equals(t, StringComparison.OrdinalIgnoreCase))
+					throw new SqlError(4405, $"View or function '{name}' is not updatable because the modification affects multiple base tables.");
+				table = t;
+				columns[col] = baseCol;
+			}
 			return true;
+		}
+
+		/// <summary>The base table and column behind a column of a query; marks the rowid to carry on the way.</summary>
+		(string table, string column)? BaseColumn(QuerySpecification qs, string col, Rewriter rw)
+		{
+			string qualifier = null, baseCol = null;
+			foreach (var e in qs.SelectElements)
+			{
+				if (e is SelectScalarExpression sse && sse.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null
+					&& string.Equals(sse.ColumnName?.Value ?? cr.MultiPartIdentifier.Identifiers[^1].Value, col, StringComparison.OrdinalIgnoreCase))
+				{
+					var ids = cr.MultiPartIdentifier.Identifiers;
+					qualifier = ids.Count > 1 ? ids[^2].Value : null; baseCol = ids[^1].Value;
+					break;
+				}
+				if (e is SelectScalarExpression other && string.Equals(other.ColumnName?.Value, col, StringComparison.OrdinalIgnoreCase)) return null;
+			}
+			if (baseCol == null)
+			{
+				// From a star: t.* or *.
+				foreach (var star in qs.SelectElements.OfType<SelectStarExpression>())
+				{
+					var q = star.Qualifier?.Identifiers[^1].Value;
+					foreach (var tr in Flatten(qs.FromClause.TableReferences))
+						if (Names(tr, q) && HasColumn(tr, col, rw)) { qualifier = q ?? RefName(tr); baseCol = col; break; }
+					if (baseCol != null) break;
+				}
+				if (baseCol == null) return null;
+			}
+			foreach (var tr in Flatten(qs.FromClause.TableReferences))
+			{
+				if (qualifier != null ? !Names(tr, qualifier) : !HasColumn(tr, baseCol, rw)) continue;
+				switch (tr)
+				{
+					case NamedTableReference nt:
+						rw.ExtraColumns[qs] = Rewriter.Quote(RefName(nt)) + ".rowid AS \"__rid\"";
+						return (TableName(nt.SchemaObject), baseCol);
+					case QueryDerivedTable qd when qd.QueryExpression is QuerySpecification inner && qd.Columns.Count == 0:
+						var found = BaseColumn(inner, baseCol, rw);
+						if (found != null) rw.ExtraColumns[qs] = Rewriter.Quote(qd.Alias.Value) + ".\"__rid\" AS \"__rid\"";
+						return found;
+					default: return null;
+				}
+			}
+			return null;
+		}
+
+		static string RefName(TableReference tr) => tr switch
+		{
+			NamedTableReference nt => nt.Alias?.Value ?? nt.SchemaObject.BaseIdentifier.Value,
+			TableReferenceWithAlias ta => ta.Alias?.Value,
+			_ => null
+		};
+
+		static bool Names(TableReference tr, string qualifier) => qualifier == null || string.Equals(RefName(tr), qualifier, StringComparison.OrdinalIgnoreCase);
+
+		bool HasColumn(TableReference tr, string col, Rewriter rw)
+		{
+			switch (tr)
+			{
+				case NamedTableReference nt: return ColumnTypes(TableName(nt.SchemaObject)).ContainsKey(col);
+				case QueryDerivedTable qd when qd.QueryExpression is QuerySpecification inner:
+					foreach (var e in inner.SelectElements)
+					{
+						if (e is SelectScalarExpression sse && string.Equals(sse.ColumnName?.Value ?? (sse.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers[^1].Value, col, StringComparison.OrdinalIgnoreCase)) return true;
+						if (e is SelectStarExpression star)
+							foreach (var t in Flatten(inner.FromClause.TableReferences))
+								if (Names(t, star.Qualifier?.Identifiers[^1].Value) && HasColumn(t, col, rw)) return true;
+					}
+					return false;
+			}
+			return false;
 		}
 
 		void Update(UpdateStatement upd, IResultSink sink)
@@ -685,11 +793,12 @@ namespace SqlServerStandIn.Engine
 			Dictionary<string, string> cteColumns = null;
 			if (spec.OutputClause == null && spec.OutputIntoClause == null)
 			{
-				if (spec.FromClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out cteTable, out cteName, out cteColumns))
+				var changed = spec.SetClauses.OfType<AssignmentSetClause>().Where(a => a.Column != null).Select(a => a.Column.MultiPartIdentifier.Identifiers[^1].Value).ToList();
+				if (spec.FromClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out cteTable, out cteName, out cteColumns, changed))
 					withText = rw.Emit(upd.WithCtesAndXmlNamespaces) + " ";
 				else if (spec.FromClause?.TableReferences.Count == 1 && spec.FromClause.TableReferences[0] is QueryDerivedTable qd && qd.Columns.Count == 0
 					&& spec.Target is NamedTableReference tn && tn.SchemaObject.SchemaIdentifier == null && qd.Alias.Value.Equals(tn.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase)
-					&& QueryTarget(qd.QueryExpression, qd.Alias.Value, rw, out cteTable, out cteName, out cteColumns))
+					&& QueryTarget(qd.QueryExpression, qd.Alias.Value, rw, out cteTable, out cteName, out cteColumns, changed))
 				{
 					// UPDATE alias SET ... FROM (SELECT ... FROM t) alias: the derived table becomes a CTE.
 					withText = (upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + ", " : "WITH ") + Rewriter.Quote(cteName) + " AS (" + rw.Emit(qd.QueryExpression) + ") ";
@@ -714,6 +823,7 @@ namespace SqlServerStandIn.Engine
 			}
 			var with = upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + " " : "";
 			if (spec.WhereClause?.Cursor != null) throw new NotSupported("WHERE CURRENT OF");
+			var output = spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause();
 			string sql;
 			string table;
 			if (spec.FromClause == null)
@@ -725,6 +835,14 @@ namespace SqlServerStandIn.Engine
 				if (spec.TopRowFilter != null)
 					where = $" WHERE rowid IN (SELECT rowid FROM {target}{where} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})";
 				sql = $"{with}UPDATE {target} SET {sets}{where}";
+				if (output != null && ReadsPseudo(output, "deleted"))
+				{
+					// OUTPUT deleted.x: the rows as they were before, kept by rowid while the UPDATE returns.
+					Query("DROP TABLE IF EXISTS temp.\"__deleted\"", Frame);
+					var rows = spec.TopRowFilter != null ? where : (spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "");
+					Query($"{with}CREATE TEMP TABLE \"__deleted\" AS SELECT rowid AS \"__rid\", * FROM {target}{rows}", Frame);
+					rw.DeletedLookup = "(SELECT {0} FROM temp.\"__deleted\" WHERE \"__rid\" = " + Rewriter.Quote(table) + ".rowid)";
+				}
 			}
 			else
 			{
@@ -745,10 +863,18 @@ namespace SqlServerStandIn.Engine
 					var sets = SetClauses(spec.SetClauses, rw, v => $"(SELECT {v} {from} WHERE {rq}.rowid = \"__upd\".rowid AND ({cond}) LIMIT 1)");
 					var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
 					sql = $"{with}UPDATE {Rewriter.Quote(real)} AS \"__upd\" SET {sets} WHERE \"__upd\".rowid IN (SELECT {rq}.rowid {from} WHERE {cond}{limit})";
+					if (output != null && ReadsPseudo(output, "deleted"))
+					{
+						Query("DROP TABLE IF EXISTS temp.\"__deleted\"", Frame);
+						Query($"{with}CREATE TEMP TABLE \"__deleted\" AS SELECT rowid AS \"__rid\", * FROM {Rewriter.Quote(real)} WHERE rowid IN (SELECT {rq}.rowid {from} WHERE {cond}{limit})", Frame);
+						rw.DeletedLookup = "(SELECT {0} FROM temp.\"__deleted\" WHERE \"__rid\" = " + Rewriter.Quote(real) + ".rowid)";
+					}
 				}
 			}
-			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "inserted", table);
-			var r = Query(sql + returning, Frame);
+			var returning = Returning(output, rw, "inserted", table);
+			QueryResult r;
+			try { r = Query(sql + returning, Frame); }
+			finally { if (rw.DeletedLookup != null) Query("DROP TABLE IF EXISTS temp.\"__deleted\"", Frame); }
 			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC5);
 		}
 
@@ -1012,7 +1138,7 @@ namespace SqlServerStandIn.Engine
 				if (arg != null) arg.Name ??= pname;
 			}
 			foreach (var a in args)
-				if (a.Name != null && !frame.Vars.ContainsKey(a.Name))
+				if (a.Name != null && !frame.Vars.ContainsKey(a.Name) && !frame.TableVars.ContainsKey(a.Name))
 					throw new SqlError(8145, $"{a.Name} is not a parameter for procedure {name}.");
 			var saved = Frame;
 			var savedNoCount = NoCount;

@@ -1041,7 +1041,6 @@ CREATE TABLE [dbo].[tSlaRights] (
     [bSlaRightsDefault] bit NOT NULL DEFAULT 0,
     [liHdSectionId] int NULL,
     [liSlaRightsPersonId] int NULL,
-    [iHdSectionId] int NULL,
     CONSTRAINT [PK_tSlaRights] PRIMARY KEY ([iSlaRightsId])
 );
 GO

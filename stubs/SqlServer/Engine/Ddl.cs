@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: DDL (tables, indexes, views, procedures, functions, schemas) kept in SQLite.
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SqlServerStandIn.Engine
@@ -439,6 +440,20 @@ namespace SqlServerStandIn.Engine
 			if (vb is CreateViewStatement && ViewExists(name)) throw new SqlError(2714, $"There is already an object named '{vb.SchemaObjectName.BaseIdentifier.Value}' in the database.");
 			Query($"DROP VIEW IF EXISTS {Q(name)}", Frame);
 			Query($"CREATE VIEW {Q(name)}{cols} AS {query}", Frame);
+			// As on SQL Server, the objects and columns a view reads must exist when it is made, and its column names be unique.
+			try
+			{
+				Query($"SELECT * FROM {Q(name)} LIMIT 0", Frame);
+				var names = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, name).Rows.Select(r => (string)r[0]).ToList();
+				var twice = names.GroupBy(n => Regex.Replace(n, @":\d+$", ""), StringComparer.OrdinalIgnoreCase).FirstOrDefault(g => g.Count() > 1);
+				if (twice != null)
+					throw new SqlError(4506, $"Column names in each view or function must be unique. Column name '{twice.Key}' in view or function '{vb.SchemaObjectName.BaseIdentifier.Value}' is specified more than once.");
+			}
+			catch (SqlError)
+			{
+				Query($"DROP VIEW IF EXISTS {Q(name)}", Frame);
+				throw;
+			}
 		}
 
 		static string RoutineKey(SchemaObjectName son) => (son.SchemaIdentifier?.Value ?? "dbo") + "." + son.BaseIdentifier.Value;

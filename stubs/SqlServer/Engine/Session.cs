@@ -508,6 +508,9 @@ namespace SqlServerStandIn.Engine
 			return schema + "." + name;
 		}
 
+		/// <summary>Tables with SET IDENTITY_INSERT ON in this session.</summary>
+		public readonly HashSet<string> IdentityInsert = new(StringComparer.OrdinalIgnoreCase);
+
 		public string TableVariableOrNull(string name) => Frame.TableVars.TryGetValue(name, out var t) ? t : null;
 
 		public string TableVariable(string name)

@@ -141,6 +141,12 @@ namespace SqlServerStandIn.Engine
 						BulkColumns = ib.ColumnDefinitions.Select(c => c.Column.ColumnIdentifier.Value).ToList();
 						return Flow.Normal;
 					}
+				case SetIdentityInsertStatement sii:
+					{
+						var t = TableName(sii.Table);
+						if (sii.IsOn) IdentityInsert.Add(t); else IdentityInsert.Remove(t);
+						return Flow.Normal;
+					}
 				case SetOnOffStatement: case SetTransactionIsolationLevelStatement: case SetErrorLevelStatement:
 				case SetCommandStatement: case SetRowCountStatement: case SetTextSizeStatement:
 					return Flow.Normal;
@@ -609,6 +615,12 @@ namespace SqlServerStandIn.Engine
 			var table = TargetTable(spec.Target, out _);
 			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")"
 				: spec.InsertSource is ValuesInsertSource { IsDefaultValues: true } ? "" : DefaultInsertColumns(table);
+			if (spec.Columns.Count > 0 && !IdentityInsert.Contains(table))
+			{
+				var identity = Query("SELECT col FROM __mx_identity WHERE tbl = @__g_arg0", null, true, table).Rows.Select(r => (string)r[0]).FirstOrDefault();
+				if (identity != null && spec.Columns.Any(c => c.MultiPartIdentifier.Identifiers[^1].Value.Equals(identity, StringComparison.OrdinalIgnoreCase)))
+					throw new SqlError(544, $"Cannot insert explicit value for identity column in table '{(spec.Target as NamedTableReference)?.SchemaObject.BaseIdentifier.Value ?? table}' when IDENTITY_INSERT is set to OFF.");
+			}
 			string source;
 			switch (spec.InsertSource)
 			{

@@ -1,51 +1,12 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.Data.SqlClient;
+using Mimerex.Tests.Shared;
 
 namespace Mimerex.Context.Tests
 {
-	/// <summary>Starts the SQL Server stand-in (stubs/SqlServer) on a free port of 127.0.0.1 with a fresh data folder.</summary>
+	/// <summary>A fresh, empty database of the test SQL Server (tests/Shared/TestSqlServer.cs).</summary>
 	public sealed class SqlServerFixture : IDisposable
 	{
-		readonly Process process;
-		readonly string dataFolder;
-		public string ConnectionString { get; }
-
-		public SqlServerFixture()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			dataFolder = Path.Combine(Path.GetTempPath(), "mimerex-sql-test-" + Guid.NewGuid().ToString("N"));
-			var baseDir = new DirectoryInfo(AppContext.BaseDirectory);
-			var configuration = baseDir.Parent!.Name;
-			var root = baseDir;
-			while (root != null && !Directory.Exists(Path.Combine(root.FullName, "stubs", "SqlServer"))) root = root.Parent;
-			var dll = Path.Combine(root!.FullName, "stubs", "SqlServer", "bin", configuration, "net10.0", "SqlServer.dll");
-			process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --data \"{dataFolder}\"")
-			{
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false,
-			})!;
-			var deadline = DateTime.UtcNow.AddSeconds(30);
-			while (true)
-			{
-				try
-				{
-					using var client = new TcpClient();
-					client.Connect(IPAddress.Loopback, port);
-					break;
-				}
-				catch (SocketException) when (DateTime.UtcNow < deadline && !process.HasExited)
-				{
-					Thread.Sleep(100);
-				}
-			}
-			ConnectionString = $"Server=127.0.0.1,{port};Database=MimerexContextTests;User Id=sa;Password=stand-in;Encrypt=False;TrustServerCertificate=True";
-		}
+		public string ConnectionString { get; } = TestSqlServer.NewDatabase("MimerexContextTests", schema: false);
 
 		public void Execute(string sql)
 		{
@@ -69,9 +30,6 @@ namespace Mimerex.Context.Tests
 		public void Dispose()
 		{
 			SqlConnection.ClearAllPools();
-			try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
-			process.Dispose();
-			try { Directory.Delete(dataFolder, true); } catch (IOException) { }
 		}
 	}
 }

@@ -37,6 +37,44 @@ namespace SqlServerStandIn.Engine
 			S = session;
 			Tokens = root.ScriptTokenStream;
 			root.Accept(new Collector(this));
+			root.Accept(new JoinScope(this));
+		}
+
+		/// <summary>Unqualified columns of an ON clause, qualified with the one FROM entry in the join's scope that has them
+		/// (SQLite resolves ON against every table of the FROM, SQL Server against those joined so far).</summary>
+		public readonly Dictionary<string, HashSet<string>> ColumnNameCache = new(StringComparer.OrdinalIgnoreCase);
+		readonly Dictionary<ColumnReferenceExpression, string> OnQualifiers = new(ReferenceEqualityComparer.Instance);
+
+		sealed class JoinScope : TSqlFragmentVisitor
+		{
+			readonly Rewriter R;
+			public JoinScope(Rewriter r) { R = r; }
+			public override void Visit(QualifiedJoin join)
+			{
+				if (join.SearchCondition == null) return;
+				var scope = Session.Flatten(new[] { join.FirstTableReference, join.SecondTableReference }).ToList();
+				if (scope.Any(t => !R.S.KnowsColumns(t, R))) return;
+				var columns = new OnColumns();
+				join.SearchCondition.Accept(columns);
+				foreach (var c in columns.Found)
+				{
+					var name = c.MultiPartIdentifier.Identifiers[0].Value;
+					var having = scope.Where(t => R.S.HasColumn(t, name, R)).ToList();
+					if (having.Count == 1 && Session.RefName(having[0]) is string alias) R.OnQualifiers[c] = alias;
+				}
+			}
+		}
+
+		sealed class OnColumns : TSqlFragmentVisitor
+		{
+			public readonly List<ColumnReferenceExpression> Found = new();
+			public override void Visit(ColumnReferenceExpression node)
+			{
+				if (node.ColumnType == ColumnType.Regular && node.MultiPartIdentifier?.Count == 1) Found.Add(node);
+			}
+			public override void ExplicitVisit(ScalarSubquery node) { }
+			public override void ExplicitVisit(ExistsPredicate node) { }
+			public override void ExplicitVisit(InPredicate node) { node.Expression?.Accept(this); }
 		}
 
 		sealed class Collector : TSqlFragmentVisitor
@@ -304,7 +342,7 @@ namespace SqlServerStandIn.Engine
 			if (c.ColumnType == ColumnType.IdentityCol) throw Unsupported("$IDENTITY");
 			if (c.MultiPartIdentifier == null) return EmitDefault(c);
 			var ids = c.MultiPartIdentifier.Identifiers;
-			if (ids.Count == 1) return Quote(ids[0].Value);
+			if (ids.Count == 1) return OnQualifiers.TryGetValue(c, out var on) ? Quote(Qualifier(on)) + "." + Quote(ids[0].Value) : Quote(ids[0].Value);
 			var q = ids[ids.Count - 2].Value;
 			if (LateralAliases.ContainsKey(q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
 			if (DeletedLookup != null && q.Equals("deleted", StringComparison.OrdinalIgnoreCase)) return string.Format(DeletedLookup, Quote(ids[^1].Value));

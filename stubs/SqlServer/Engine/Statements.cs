@@ -515,7 +515,7 @@ namespace SqlServerStandIn.Engine
 			return (table, null);
 		}
 
-		static IEnumerable<TableReference> Flatten(IEnumerable<TableReference> refs)
+		internal static IEnumerable<TableReference> Flatten(IEnumerable<TableReference> refs)
 		{
 			foreach (var r in refs)
 			{
@@ -770,7 +770,7 @@ namespace SqlServerStandIn.Engine
 			return null;
 		}
 
-		static string RefName(TableReference tr) => tr switch
+		internal static string RefName(TableReference tr) => tr switch
 		{
 			NamedTableReference nt => nt.Alias?.Value ?? nt.SchemaObject.BaseIdentifier.Value,
 			TableReferenceWithAlias ta => ta.Alias?.Value,
@@ -779,11 +779,41 @@ namespace SqlServerStandIn.Engine
 
 		static bool Names(TableReference tr, string qualifier) => qualifier == null || string.Equals(RefName(tr), qualifier, StringComparison.OrdinalIgnoreCase);
 
-		bool HasColumn(TableReference tr, string col, Rewriter rw)
+		/// <summary>The column names of a table, view or temp table (kept for the statement being rewritten).</summary>
+		HashSet<string> ColumnNames(string table, Rewriter rw)
+		{
+			if (rw.ColumnNameCache.TryGetValue(table, out var names)) return names;
+			if (rw.ColumnNameCache.Count == 0)
+			{
+				// Kept across statements while neither the database's nor the connection's temp schema changed.
+				var version = Query("SELECT (SELECT schema_version FROM pragma_schema_version) || '/' || (SELECT schema_version FROM temp.pragma_schema_version)", null, true).Rows[0][0] as string;
+				if (version != columnNamesVersion) { columnNames.Clear(); columnNamesVersion = version; }
+			}
+			if (columnNames.TryGetValue(table, out names)) return rw.ColumnNameCache[table] = names;
+			names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			var r = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, table);
+			if (r.Rows.Count == 0) r = Query("SELECT name FROM pragma_table_info(@__g_arg0, 'temp')", null, true, table);
+			foreach (var row in r.Rows) names.Add((string)row[0]);
+			return rw.ColumnNameCache[table] = columnNames[table] = names;
+		}
+
+		readonly Dictionary<string, HashSet<string>> columnNames = new(StringComparer.OrdinalIgnoreCase);
+		string columnNamesVersion;
+
+		/// <summary>Whether the columns of a FROM entry are known here (tables, views, temp tables, plain derived tables).</summary>
+		internal bool KnowsColumns(TableReference tr, Rewriter rw) => tr switch
+		{
+			NamedTableReference nt => ColumnNames(TableName(nt.SchemaObject), rw).Count > 0,
+			QueryDerivedTable qd => qd.Columns.Count == 0 && qd.QueryExpression is QuerySpecification inner && inner.FromClause != null
+				&& inner.SelectElements.All(e => e is not SelectStarExpression) ,
+			_ => false
+		};
+
+		internal bool HasColumn(TableReference tr, string col, Rewriter rw)
 		{
 			switch (tr)
 			{
-				case NamedTableReference nt: return ColumnTypes(TableName(nt.SchemaObject)).ContainsKey(col);
+				case NamedTableReference nt: return ColumnNames(TableName(nt.SchemaObject), rw).Contains(col);
 				case QueryDerivedTable qd when qd.QueryExpression is QuerySpecification inner:
 					foreach (var e in inner.SelectElements)
 					{

@@ -342,7 +342,13 @@ namespace SqlServerStandIn.Engine
 			if (c.ColumnType == ColumnType.IdentityCol) throw Unsupported("$IDENTITY");
 			if (c.MultiPartIdentifier == null) return EmitDefault(c);
 			var ids = c.MultiPartIdentifier.Identifiers;
-			if (ids.Count == 1) return OnQualifiers.TryGetValue(c, out var on) ? Quote(Qualifier(on)) + "." + Quote(ids[0].Value) : Quote(ids[0].Value);
+			if (ids.Count == 1)
+			{
+				if (OnQualifiers.TryGetValue(c, out var on)) return Quote(Qualifier(on)) + "." + Quote(ids[0].Value);
+				if (LateralAliases.Count > 0 && LateralOf(c, ids[0].Value) is string lateral)
+					return $"json_extract({Quote(lateral)}.value, {Lit("$.\"" + ids[0].Value + "\"")})";
+				return Quote(ids[0].Value);
+			}
 			var q = ids[ids.Count - 2].Value;
 			if (LateralAliases.ContainsKey(q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
 			if (DeletedLookup != null && q.Equals("deleted", StringComparison.OrdinalIgnoreCase)) return string.Format(DeletedLookup, Quote(ids[^1].Value));
@@ -491,6 +497,24 @@ namespace SqlServerStandIn.Engine
 
 		/// <summary>Aliases of APPLY right sides: SQLite has no LATERAL, so their rows travel as JSON through json_each.</summary>
 		public readonly Dictionary<string, List<string>> LateralAliases = new(StringComparer.OrdinalIgnoreCase);
+		readonly Dictionary<string, (int first, int last, int queryFirst, int queryLast)> LateralSpans = new(StringComparer.OrdinalIgnoreCase);
+		QuerySpecification LateralQuery;
+
+		/// <summary>The APPLY alias an unqualified column names: the one APPLY with that column, read outside its own query.</summary>
+		string LateralOf(ColumnReferenceExpression c, string name)
+		{
+			string found = null;
+			foreach (var (alias, cols) in LateralAliases)
+			{
+				if (!cols.Contains(name, StringComparer.OrdinalIgnoreCase)) continue;
+				// Only in the query whose FROM holds the APPLY, and not inside the APPLY's own query.
+				if (!LateralSpans.TryGetValue(alias, out var span) || c.ScriptTokenStream != Tokens) return null;
+				if (c.FirstTokenIndex < span.queryFirst || c.FirstTokenIndex > span.queryLast || (c.FirstTokenIndex >= span.first && c.FirstTokenIndex <= span.last)) continue;
+				if (found != null) return null;
+				found = alias;
+			}
+			return found;
+		}
 
 		/// <summary>Alias, column names and SQL of an APPLY right side (a derived table or a table function).</summary>
 		(string alias, List<string> columns, string query)? Lateral(TableReference second)
@@ -578,7 +602,7 @@ namespace SqlServerStandIn.Engine
 						_ => null
 					};
 					var alias = (second as TableReferenceWithAlias)?.Alias?.Value ?? (second as SchemaObjectFunctionTableReference)?.SchemaObject.BaseIdentifier.Value;
-					if (cols != null && alias != null) LateralAliases[alias] = cols;
+					if (cols != null && alias != null) { LateralAliases[alias] = cols; LateralSpans[alias] = (second.FirstTokenIndex, second.LastTokenIndex, LateralQuery.FirstTokenIndex, LateralQuery.LastTokenIndex); }
 				}
 			}
 			else if (tr is JoinParenthesisTableReference jp) RegisterLaterals(jp.Join);
@@ -623,6 +647,7 @@ namespace SqlServerStandIn.Engine
 			bool top = ReferenceEquals(qs, TopQuery);
 			if (qs.ForClause is XmlForClause xml) return XmlPath(qs, xml);
 			if (qs.ForClause != null) throw Unsupported("FOR " + qs.ForClause.GetType().Name.Replace("ForClause", "").ToUpperInvariant());
+			LateralQuery = qs;
 			RegisterLaterals(qs.FromClause);
 			var sb = new StringBuilder("SELECT ");
 			if (qs.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");

@@ -1127,7 +1127,11 @@ namespace SqlServerStandIn.Engine
 			{
 				case "sp_executesql": return ExecuteSql(args, sink);
 				case "sp_getapplock": case "sp_releaseapplock": case "sp_addextendedproperty": case "sp_updateextendedproperty":
-				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection": case "sp_updatestats": case "sp_recompile":
+				case "sp_updatestats":
+					// The statistics of the database file's tables and indexes, as SQLite keeps them.
+					Query("ANALYZE", Frame);
+					return 0;
+				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection": case "sp_recompile":
 				case "sp_refreshview": case "sp_refreshsqlmodule":
 					return 0;
 				case "sp_rename": return Rename(args);

@@ -46,7 +46,7 @@ while (true)
 static int ApplyScripts(Server server, string folder, string db)
 {
 	var files = Directory.Exists(folder)
-		? Directory.GetFiles(folder, "*.sql", SearchOption.AllDirectories).OrderBy(f => Path.GetRelativePath(folder, f), StringComparer.Ordinal).ToList()
+		? Directory.GetFiles(folder, "*.sql").OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal).ToList()
 		: new List<string> { folder };
 	using var session = new Session(server, db, 1);
 	int failed = 0, ran = 0;

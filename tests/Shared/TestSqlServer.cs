@@ -39,11 +39,11 @@ namespace Mimerex.Tests.Shared
 			return connectionString;
 		}
 
-		/// <summary>Runs each *.sql file of the folder (file-name order, sub-folders too) batch by batch (split on GO lines).</summary>
+		/// <summary>Runs each *.sql file of the folder (file-name order; sub-folders such as Tenants/ are other databases)
+		/// batch by batch (split on GO lines).</summary>
 		public static void ApplyScripts(string connectionString, string folder)
 		{
-			var files = Directory.GetFiles(folder, "*.sql", SearchOption.AllDirectories)
-				.OrderBy(f => Path.GetRelativePath(folder, f), StringComparer.Ordinal);
+			var files = Directory.GetFiles(folder, "*.sql").OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal);
 			using var connection = new SqlConnection(connectionString);
 			connection.Open();
 			foreach (var file in files)

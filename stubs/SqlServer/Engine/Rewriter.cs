@@ -498,7 +498,7 @@ namespace SqlServerStandIn.Engine
 		/// <summary>Aliases of APPLY right sides: SQLite has no LATERAL, so their rows travel as JSON through json_each.</summary>
 		public readonly Dictionary<string, List<string>> LateralAliases = new(StringComparer.OrdinalIgnoreCase);
 		readonly Dictionary<string, (int first, int last, int queryFirst, int queryLast)> LateralSpans = new(StringComparer.OrdinalIgnoreCase);
-		QuerySpecification LateralQuery;
+		TSqlFragment LateralQuery;
 
 		/// <summary>The APPLY alias an unqualified column names: the one APPLY with that column, read outside its own query.</summary>
 		string LateralOf(ColumnReferenceExpression c, string name)
@@ -577,6 +577,13 @@ namespace SqlServerStandIn.Engine
 				else if (r is JoinParenthesisTableReference jp) foreach (var x in FlattenRefs(new[] { jp.Join })) yield return x;
 				else yield return r;
 			}
+		}
+
+		/// <summary>The APPLYs of the FROM clause of an UPDATE or DELETE (<paramref name="owner"/>), read by its SET and WHERE.</summary>
+		public void RegisterLaterals(FromClause from, TSqlFragment owner)
+		{
+			LateralQuery = owner;
+			RegisterLaterals(from);
 		}
 
 		void RegisterLaterals(FromClause from)

@@ -890,6 +890,7 @@ namespace SqlServerStandIn.Engine
 			{
 				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
 				table = real;
+				rw.RegisterLaterals(spec.FromClause, spec);
 				var from = rw.Emit(spec.FromClause);
 				var cond = spec.WhereClause != null ? rw.EmitCondition(spec.WhereClause.SearchCondition) : "1";
 				if (refName == null)
@@ -950,6 +951,7 @@ namespace SqlServerStandIn.Engine
 			{
 				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
 				table = real;
+				rw.RegisterLaterals(spec.FromClause, spec);
 				var from = rw.Emit(spec.FromClause);
 				var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
 				var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";

@@ -205,14 +205,15 @@ namespace SqlServerStandIn.Tds
 				}
 			}
 			tv.ColumnCount = columns.Count;
+			// Optional metadata (order, uniqueness), ended by TVP_END_TOKEN; then the rows.
 			while (true)
 			{
 				var token = Byte();
 				if (token == 0x10) { int n = UShort(); Pos += n * 3; continue; }
 				if (token == 0x11) { int n = UShort(); Pos += n * 2; continue; }
+				if (token != 0x00) Pos--;
 				break;
 			}
-			Pos--;
 			while (true)
 			{
 				var token = Byte();

@@ -880,11 +880,19 @@ CREATE PROCEDURE dbo.spRequestCommunication
     @isCustomerPortal bit = 0,
     @operationId int = NULL,
     @personLocaleId int = NULL,
-    @ftsQuery nvarchar(max) = NULL
+    @ftsQuery nvarchar(max) = NULL,
+    -- The names 017's TicketRepository passes for the ticket, includeRemoved, actId and the tab mode.
+    @p0 int = NULL,
+    @p1 bit = NULL,
+    @p3 int = NULL,
+    @p4 int = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
-    SET @request = COALESCE(@request, @id);
+    SET @request = COALESCE(@request, @id, @p0);
+    SET @includeRemoved = COALESCE(@p1, @includeRemoved);
+    SET @actId = COALESCE(@actId, @p3);
+    SET @tabMode = COALESCE(@tabMode, @p4);
     SET @personId = COALESCE(@personId, @displayPersonId);
     SET @localeId = COALESCE(@localeId, @personLocaleId);
     DECLARE @total int = (SELECT COUNT(*) FROM dbo.tAct a WHERE a.liActHdTicketId = @request AND (@includeRemoved = 1 OR a.dActRemoved IS NULL));

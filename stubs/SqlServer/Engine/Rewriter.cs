@@ -524,7 +524,7 @@ namespace SqlServerStandIn.Engine
 				case QueryDerivedTable qd:
 					{
 						var spec = FirstSpecOf(qd.QueryExpression);
-						var cols = qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ColumnNames(spec);
+						var cols = qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ApplyColumnNames(spec);
 						if (cols == null) return null;
 						var q = Emit(qd.QueryExpression);
 						if (qd.Columns.Count > 0) q = "WITH \"__d\"(" + string.Join(", ", cols.Select(Quote)) + ") AS (" + q + ") SELECT * FROM \"__d\"";
@@ -551,6 +551,34 @@ namespace SqlServerStandIn.Engine
 		};
 
 		/// <summary>Output column names of a query (null when it selects *).</summary>
+		/// <summary>Output column names of an APPLY's query; a star over tables or views lists their columns.</summary>
+		List<string> ApplyColumnNames(QuerySpecification spec)
+		{
+			if (spec == null) return null;
+			var names = new List<string>();
+			foreach (var e in spec.SelectElements)
+			{
+				if (e is SelectStarExpression star)
+				{
+					if (spec.FromClause == null) return null;
+					var q = star.Qualifier?.Identifiers[^1].Value;
+					foreach (var tr in FlattenRefs(spec.FromClause.TableReferences))
+					{
+						if (q != null && !string.Equals(Session.RefName(tr), q, StringComparison.OrdinalIgnoreCase)) continue;
+						if (tr is not NamedTableReference nt) return null;
+						var cols = S.OrderedColumns(S.TableName(nt.SchemaObject));
+						if (cols.Count == 0) return null;
+						names.AddRange(cols);
+					}
+					continue;
+				}
+				var one = ColumnNames(new QuerySpecification { SelectElements = { e } });
+				if (one == null) return null;
+				names.AddRange(one);
+			}
+			return names;
+		}
+
 		public static List<string> ColumnNames(QuerySpecification spec)
 		{
 			if (spec == null) return null;
@@ -603,7 +631,7 @@ namespace SqlServerStandIn.Engine
 					var second = uj.SecondTableReference;
 					List<string> cols = second switch
 					{
-						QueryDerivedTable qd => qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ColumnNames(FirstSpecOf(qd.QueryExpression)),
+						QueryDerivedTable qd => qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ApplyColumnNames(FirstSpecOf(qd.QueryExpression)),
 						SchemaObjectFunctionTableReference sf when sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase) => new List<string> { "value", "ordinal" },
 						SchemaObjectFunctionTableReference sf => S.FunctionColumns(sf.SchemaObject),
 						_ => null

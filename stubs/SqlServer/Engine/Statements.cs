@@ -779,6 +779,14 @@ namespace SqlServerStandIn.Engine
 
 		static bool Names(TableReference tr, string qualifier) => qualifier == null || string.Equals(RefName(tr), qualifier, StringComparison.OrdinalIgnoreCase);
 
+		/// <summary>The column names of a table, view or temp table in their order.</summary>
+		internal List<string> OrderedColumns(string table)
+		{
+			var r = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, table);
+			if (r.Rows.Count == 0) r = Query("SELECT name FROM pragma_table_info(@__g_arg0, 'temp')", null, true, table);
+			return r.Rows.Select(row => (string)row[0]).ToList();
+		}
+
 		/// <summary>The column names of a table, view or temp table (kept for the statement being rewritten).</summary>
 		HashSet<string> ColumnNames(string table, Rewriter rw)
 		{

@@ -1145,6 +1145,7 @@ namespace SqlServerStandIn.Engine
 				case "sp_refreshview": case "sp_refreshsqlmodule":
 					return 0;
 				case "sp_rename": return Rename(args);
+				case "sp_spaceused": return SpaceUsed(args, sink);
 				case "sp_tablecollations_100": case "sp_tablecollations_90":
 					{
 						var (tschema, tname) = ParseObjectName(Convert.ToString(args[0].Value));
@@ -1215,6 +1216,32 @@ namespace SqlServerStandIn.Engine
 				Frame = saved;
 				NoCount = savedNoCount;
 			}
+		}
+
+		/// <summary>sp_spaceused 'table': its rows and the pages its data and indexes take in the database file.</summary>
+		int SpaceUsed(List<CallArgument> args, IResultSink sink)
+		{
+			if (args.Count == 0 || args[0].Value == null) throw new NotSupported("sp_spaceused without a table");
+			var (schema, name) = ParseObjectName(Convert.ToString(args[0].Value));
+			var table = TableName(schema, name);
+			if (Query("SELECT 1 FROM sqlite_master WHERE type = 'table' AND name = @__g_arg0", null, true, table).Rows.Count == 0)
+				throw new SqlError(15009, $"The object '{name}' does not exist in database '{Database}' or is invalid for this operation.");
+			long rows = (long)Query($"SELECT count(*) FROM {Rewriter.Quote(table)}", Frame).Rows[0][0];
+			// The bytes of the stored values (SQLite here keeps no per-table page counts): all columns for the data,
+			// the indexed columns and a row id per row and index for the indexes.
+			long Bytes(IEnumerable<string> columns) => columns.Any()
+				? Query($"SELECT sum({string.Join(" + ", columns.Select(c => $"ifnull(length(CAST({Rewriter.Quote(c)} AS BLOB)), 0)"))}) FROM {Rewriter.Quote(table)}", Frame).Rows[0][0] is long n ? n : 0
+				: 0;
+			long data = Bytes(OrderedColumns(table));
+			long index = 0;
+			foreach (var ix in Query("SELECT name FROM pragma_index_list(@__g_arg0)", null, true, table).Rows.Select(r => (string)r[0]).ToList())
+				index += Bytes(Query("SELECT name FROM pragma_index_info(@__g_arg0) WHERE name IS NOT NULL", null, true, ix).Rows.Select(r => (string)r[0])) + 8 * rows;
+			string Kb(long bytes) => (bytes / 1024) + " KB";
+			var text = new SqlType(TypeKind.VarChar, 18);
+			sink.Rows(new List<Column> { new("name", new SqlType(TypeKind.NVarChar, 128)), new("rows", new SqlType(TypeKind.Char, 20)), new("reserved", text), new("data", text), new("index_size", text), new("unused", text) },
+				new List<object[]> { new object[] { name, rows.ToString(CultureInfo.InvariantCulture), Kb(data + index), Kb(data), Kb(index), "0 KB" } });
+			sink.Done(0xC1, 1);
+			return 0;
 		}
 
 		int Rename(List<CallArgument> args)

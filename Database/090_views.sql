@@ -3,7 +3,7 @@
 -- Ordered so that each view follows the views it reads.
 
 CREATE VIEW dbo.vHdSectionLoc AS
-SELECT s.[iHdSectionId], s.[bHdSectionDefault], s.[bHdSectionFolder], s.[bHdSectionHdTicketUserRead], s.[bHdSectionImapSsl], s.[bHdSectionMessageMarkRead], s.[bHdSectionMessageReadOnlyUnread], s.[bHdSectionMessageRemove], s.[CreateNewFollowingRequest], s.[CreateNewFollowingRequestToSection], s.[CustomFeedbackUrl], s.[DefaultLanguageId], s.[DefaultTicketTemplateId], s.[DefaultTimeZone], s.[DescriptionFieldName], s.[DescriptionHtml], s.[dHdSectionRemoved], s.[EwsClientId], s.[EwsClientSecret], s.[EwsServerName], s.[EwsTenantId], s.[ForceUseSolverLicense], s.[GraphChangeNotificationEnabled], s.[GuestCanSeeTickets], s.[HomePage], s.[IconName], s.[ImapPort], s.[Keywords], s.[KnowledgeSharepointFolders], s.[LibraryIconId], s.[liHdSectionParentHdSectionId], s.[MailServerConnectionTypeId], s.[mHdSectionDesc], s.[nHdSectionOrder], s.[nHdSectionUserReopenDays], s.[ObjectsFieldName], s.[sHdSection], s.[sHdSectionEmail], s.[sHdSectionHdTicketCustomWorkflowUrl], s.[sHdSectionImapServer], s.[sHdSectionMailboxLogin], s.[sHdSectionMailboxPassword], s.[sHdSectionMessageFolder], s.[sHdSectionMessageTagPrefix], s.[sHdSectionMessageTagSuffix], s.[sHdSectionNewHdTicketUrl], s.[sHdSectionPhone], s.[sHdSectionShort], s.[sHdSectionUserShowFields], s.[ShowInServiceCatalog], s.[SlaRightsSectionId], s.[TargetHdSectionId], s.[TicketNameTemplate], s.[TicketTypeId], s.[TileColor], s.[TileType], s.[UseDescriptionFieldName], s.[UseFeedback], s.[UserManagerCanReadTickets], s.[HasChildSections], s.[Type], s.[sHdSectionNonLocalized], s.[TileColorHexaString], s.[sHdSectionShortShortend], s.[mHdSectionDescShortend], s.[SectionId], s.[SectionName], s.[Id],
+SELECT s.[iHdSectionId], s.[bHdSectionDefault], s.[bHdSectionFolder], s.[bHdSectionHdTicketUserRead], s.[bHdSectionImapSsl], s.[bHdSectionMessageMarkRead], s.[bHdSectionMessageReadOnlyUnread], s.[bHdSectionMessageRemove], s.[CreateNewFollowingRequest], s.[CreateNewFollowingRequestToSection], s.[CustomFeedbackUrl], s.[DefaultLanguageId], s.[DefaultTicketTemplateId], s.[DefaultTimeZone], s.[DescriptionFieldName], s.[DescriptionHtml], s.[dHdSectionRemoved], s.[EwsClientId], s.[EwsClientSecret], s.[EwsServerName], s.[EwsTenantId], s.[ForceUseSolverLicense], s.[GraphChangeNotificationEnabled], s.[GuestCanSeeTickets], s.[HomePage], s.[IconName], s.[ImapPort], s.[Keywords], s.[KnowledgeSharepointFolders], s.[LibraryIconId], s.[liHdSectionParentHdSectionId], s.[MailServerConnectionTypeId], s.[mHdSectionDesc], s.[nHdSectionOrder], s.[nHdSectionUserReopenDays], s.[ObjectsFieldName], s.[sHdSection], s.[sHdSectionEmail], s.[sHdSectionHdTicketCustomWorkflowUrl], s.[sHdSectionImapServer], s.[sHdSectionMailboxLogin], s.[sHdSectionMailboxPassword], s.[sHdSectionMessageFolder], s.[sHdSectionMessageTagPrefix], s.[sHdSectionMessageTagSuffix], s.[sHdSectionNewHdTicketUrl], s.[sHdSectionPhone], s.[sHdSectionShort], s.[sHdSectionUserShowFields], s.[ShowInServiceCatalog], s.[SlaRightsSectionId], s.[TargetHdSectionId], s.[TicketNameTemplate], s.[TicketTypeId], s.[TileColor], s.[TileType], s.[UseDescriptionFieldName], s.[UseFeedback], s.[UserManagerCanReadTickets], s.[HasChildSections], s.[Type], s.[sHdSectionNonLocalized], s.[TileColorHexaString], s.[sHdSectionShortShortend], s.[mHdSectionDescShortend], s.[SectionName],
     loc.iLocaleId AS iHdSectionLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSection' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSection) AS LocalizedSection,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSectionShort' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSectionShort) AS LocalizedSectionShort,
@@ -336,8 +336,17 @@ JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
 WHERE r.Removed IS NULL;
 GO
 
+-- Every column of tAct but ActLocaleId: the code joins vAct to tAct and reads ActLocaleId unqualified.
 CREATE VIEW dbo.vAct AS
-SELECT a.* FROM dbo.tAct a WHERE a.dActRemoved IS NULL;
+SELECT a.iActId, a.dAct, a.liActHdTicketId, a.liActKindId, a.sAct, a.mActNotice, a.ActHtml,
+    a.sActTo, a.sActToEmail, a.bNoCharge, a.liActFromPersonId, a.sActMessageId, a.liActToPersonId,
+    a.UserRead, a.sActAutoSubmitted, a.sActFrom, a.dRecordCreated, a.sActCc, a.sActFromEmail,
+    a.dActRemoved, a.bWaitingForUser, a.ActOperationId, a.ActMarkId, a.CreatedByPersonId,
+    a.nActWorkHours, a.nActTravelHours, a.nActTravelKm, a.sRecordCreatedByMachine,
+    a.liActHdTicketApprovalItemId, a.RelationId, a.mActFromContact, a.sActFromCompany,
+    a.sActFromDepartment, a.sActFromMobile, a.sActFromOffice, a.sActFromPhone,
+    a.sActFromWorkPosition, a.WaitForUser
+FROM dbo.tAct a WHERE a.dActRemoved IS NULL;
 GO
 
 -- SLA alerts due: one row per rule and ticket whose target has passed.

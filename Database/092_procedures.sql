@@ -880,11 +880,19 @@ CREATE PROCEDURE dbo.spRequestCommunication
     @isCustomerPortal bit = 0,
     @operationId int = NULL,
     @personLocaleId int = NULL,
-    @ftsQuery nvarchar(max) = NULL
+    @ftsQuery nvarchar(max) = NULL,
+    -- The names 017's TicketRepository passes for the ticket, includeRemoved, actId and the tab mode.
+    @p0 int = NULL,
+    @p1 bit = NULL,
+    @p3 int = NULL,
+    @p4 int = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
-    SET @request = COALESCE(@request, @id);
+    SET @request = COALESCE(@request, @id, @p0);
+    SET @includeRemoved = COALESCE(@p1, @includeRemoved);
+    SET @actId = COALESCE(@actId, @p3);
+    SET @tabMode = COALESCE(@tabMode, @p4);
     SET @personId = COALESCE(@personId, @displayPersonId);
     SET @localeId = COALESCE(@localeId, @personLocaleId);
     DECLARE @total int = (SELECT COUNT(*) FROM dbo.tAct a WHERE a.liActHdTicketId = @request AND (@includeRemoved = 1 OR a.dActRemoved IS NULL));
@@ -1050,15 +1058,21 @@ BEGIN
 END;
 GO
 
--- Properties of the given objects (own and inherited), as the NodeProperty table type.
+-- Properties of the given objects (own, and inherited unless @inherited = 0), as the NodeProperty
+-- table type; with @localeId the property name is the kind's name in that locale.
 CREATE PROCEDURE dbo.spNodeProperty
-    @nodes dbo.Node READONLY
+    @nodes dbo.Node READONLY,
+    @localeId int = NULL,
+    @inherited bit = 1
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT p.NodeId, p.KindId, p.InheritedFromNodeId, p.KindCode, p.Inheritable, p.PropName, p.TextValue
+    SELECT p.NodeId, p.KindId, p.InheritedFromNodeId, p.KindCode, p.Inheritable,
+        CASE WHEN @localeId IS NULL THEN p.PropName
+             ELSE ISNULL((SELECT k.LocalizedName FROM dbo.vKindLoc k WHERE k.intKindId = p.KindId AND k.KindLocaleId = @localeId), p.PropName) END AS PropName,
+        p.TextValue
     FROM dbo.vNodeProperty p
-    WHERE p.NodeId IN (SELECT NodeId FROM @nodes);
+    WHERE p.NodeId IN (SELECT NodeId FROM @nodes) AND (@inherited = 1 OR p.InheritedFromNodeId IS NULL);
 END;
 GO
 

@@ -23,6 +23,8 @@ namespace SqlServerStandIn.Engine
 		public readonly Dictionary<QuerySpecification, string> ExtraColumns = new(ReferenceEqualityComparer.Instance);
 		/// <summary>Pseudo tables (inserted/deleted) whose columns are emitted unqualified (RETURNING).</summary>
 		public HashSet<string> Pseudo;
+		/// <summary>With OUTPUT deleted.x in UPDATE: the format ({0} = column) reading the old value of the updated row.</summary>
+		public string DeletedLookup;
 		/// <summary>Variables replaced by expressions (inline table-valued functions).</summary>
 		public Dictionary<string, string> VariableSubstitutes;
 		/// <summary>Column qualifier (alias) replacements, lower-case.</summary>
@@ -35,6 +37,44 @@ namespace SqlServerStandIn.Engine
 			S = session;
 			Tokens = root.ScriptTokenStream;
 			root.Accept(new Collector(this));
+			root.Accept(new JoinScope(this));
+		}
+
+		/// <summary>Unqualified columns of an ON clause, qualified with the one FROM entry in the join's scope that has them
+		/// (SQLite resolves ON against every table of the FROM, SQL Server against those joined so far).</summary>
+		public readonly Dictionary<string, HashSet<string>> ColumnNameCache = new(StringComparer.OrdinalIgnoreCase);
+		readonly Dictionary<ColumnReferenceExpression, string> OnQualifiers = new(ReferenceEqualityComparer.Instance);
+
+		sealed class JoinScope : TSqlFragmentVisitor
+		{
+			readonly Rewriter R;
+			public JoinScope(Rewriter r) { R = r; }
+			public override void Visit(QualifiedJoin join)
+			{
+				if (join.SearchCondition == null) return;
+				var scope = Session.Flatten(new[] { join.FirstTableReference, join.SecondTableReference }).ToList();
+				if (scope.Any(t => !R.S.KnowsColumns(t, R))) return;
+				var columns = new OnColumns();
+				join.SearchCondition.Accept(columns);
+				foreach (var c in columns.Found)
+				{
+					var name = c.MultiPartIdentifier.Identifiers[0].Value;
+					var having = scope.Where(t => R.S.HasColumn(t, name, R)).ToList();
+					if (having.Count == 1 && Session.RefName(having[0]) is string alias) R.OnQualifiers[c] = alias;
+				}
+			}
+		}
+
+		sealed class OnColumns : TSqlFragmentVisitor
+		{
+			public readonly List<ColumnReferenceExpression> Found = new();
+			public override void Visit(ColumnReferenceExpression node)
+			{
+				if (node.ColumnType == ColumnType.Regular && node.MultiPartIdentifier?.Count == 1) Found.Add(node);
+			}
+			public override void ExplicitVisit(ScalarSubquery node) { }
+			public override void ExplicitVisit(ExistsPredicate node) { }
+			public override void ExplicitVisit(InPredicate node) { node.Expression?.Accept(this); }
 		}
 
 		sealed class Collector : TSqlFragmentVisitor
@@ -302,9 +342,16 @@ namespace SqlServerStandIn.Engine
 			if (c.ColumnType == ColumnType.IdentityCol) throw Unsupported("$IDENTITY");
 			if (c.MultiPartIdentifier == null) return EmitDefault(c);
 			var ids = c.MultiPartIdentifier.Identifiers;
-			if (ids.Count == 1) return Quote(ids[0].Value);
+			if (ids.Count == 1)
+			{
+				if (OnQualifiers.TryGetValue(c, out var on)) return Quote(Qualifier(on)) + "." + Quote(ids[0].Value);
+				if (LateralAliases.Count > 0 && LateralOf(c, ids[0].Value) is string lateral)
+					return $"json_extract({Quote(lateral)}.value, {Lit("$.\"" + ids[0].Value + "\"")})";
+				return Quote(ids[0].Value);
+			}
 			var q = ids[ids.Count - 2].Value;
 			if (LateralAliases.ContainsKey(q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
+			if (DeletedLookup != null && q.Equals("deleted", StringComparison.OrdinalIgnoreCase)) return string.Format(DeletedLookup, Quote(ids[^1].Value));
 			if (Pseudo != null && Pseudo.Contains(q.ToLowerInvariant())) return Quote(ids[^1].Value);
 			return Quote(Qualifier(q)) + "." + Quote(ids[^1].Value);
 		}
@@ -450,6 +497,24 @@ namespace SqlServerStandIn.Engine
 
 		/// <summary>Aliases of APPLY right sides: SQLite has no LATERAL, so their rows travel as JSON through json_each.</summary>
 		public readonly Dictionary<string, List<string>> LateralAliases = new(StringComparer.OrdinalIgnoreCase);
+		readonly Dictionary<string, (int first, int last, int queryFirst, int queryLast)> LateralSpans = new(StringComparer.OrdinalIgnoreCase);
+		TSqlFragment LateralQuery;
+
+		/// <summary>The APPLY alias an unqualified column names: the one APPLY with that column, read outside its own query.</summary>
+		string LateralOf(ColumnReferenceExpression c, string name)
+		{
+			string found = null;
+			foreach (var (alias, cols) in LateralAliases)
+			{
+				if (!cols.Contains(name, StringComparer.OrdinalIgnoreCase)) continue;
+				// Only in the query whose FROM holds the APPLY, and not inside the APPLY's own query.
+				if (!LateralSpans.TryGetValue(alias, out var span) || c.ScriptTokenStream != Tokens) return null;
+				if (c.FirstTokenIndex < span.queryFirst || c.FirstTokenIndex > span.queryLast || (c.FirstTokenIndex >= span.first && c.FirstTokenIndex <= span.last)) continue;
+				if (found != null) return null;
+				found = alias;
+			}
+			return found;
+		}
 
 		/// <summary>Alias, column names and SQL of an APPLY right side (a derived table or a table function).</summary>
 		(string alias, List<string> columns, string query)? Lateral(TableReference second)
@@ -459,7 +524,7 @@ namespace SqlServerStandIn.Engine
 				case QueryDerivedTable qd:
 					{
 						var spec = FirstSpecOf(qd.QueryExpression);
-						var cols = qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ColumnNames(spec);
+						var cols = qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ApplyColumnNames(spec);
 						if (cols == null) return null;
 						var q = Emit(qd.QueryExpression);
 						if (qd.Columns.Count > 0) q = "WITH \"__d\"(" + string.Join(", ", cols.Select(Quote)) + ") AS (" + q + ") SELECT * FROM \"__d\"";
@@ -486,6 +551,34 @@ namespace SqlServerStandIn.Engine
 		};
 
 		/// <summary>Output column names of a query (null when it selects *).</summary>
+		/// <summary>Output column names of an APPLY's query; a star over tables or views lists their columns.</summary>
+		List<string> ApplyColumnNames(QuerySpecification spec)
+		{
+			if (spec == null) return null;
+			var names = new List<string>();
+			foreach (var e in spec.SelectElements)
+			{
+				if (e is SelectStarExpression star)
+				{
+					if (spec.FromClause == null) return null;
+					var q = star.Qualifier?.Identifiers[^1].Value;
+					foreach (var tr in FlattenRefs(spec.FromClause.TableReferences))
+					{
+						if (q != null && !string.Equals(Session.RefName(tr), q, StringComparison.OrdinalIgnoreCase)) continue;
+						if (tr is not NamedTableReference nt) return null;
+						var cols = S.OrderedColumns(S.TableName(nt.SchemaObject));
+						if (cols.Count == 0) return null;
+						names.AddRange(cols);
+					}
+					continue;
+				}
+				var one = ColumnNames(new QuerySpecification { SelectElements = { e } });
+				if (one == null) return null;
+				names.AddRange(one);
+			}
+			return names;
+		}
+
 		public static List<string> ColumnNames(QuerySpecification spec)
 		{
 			if (spec == null) return null;
@@ -514,6 +607,13 @@ namespace SqlServerStandIn.Engine
 			}
 		}
 
+		/// <summary>The APPLYs of the FROM clause of an UPDATE or DELETE (<paramref name="owner"/>), read by its SET and WHERE.</summary>
+		public void RegisterLaterals(FromClause from, TSqlFragment owner)
+		{
+			LateralQuery = owner;
+			RegisterLaterals(from);
+		}
+
 		void RegisterLaterals(FromClause from)
 		{
 			if (from == null) return;
@@ -531,13 +631,13 @@ namespace SqlServerStandIn.Engine
 					var second = uj.SecondTableReference;
 					List<string> cols = second switch
 					{
-						QueryDerivedTable qd => qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ColumnNames(FirstSpecOf(qd.QueryExpression)),
+						QueryDerivedTable qd => qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ApplyColumnNames(FirstSpecOf(qd.QueryExpression)),
 						SchemaObjectFunctionTableReference sf when sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase) => new List<string> { "value", "ordinal" },
 						SchemaObjectFunctionTableReference sf => S.FunctionColumns(sf.SchemaObject),
 						_ => null
 					};
 					var alias = (second as TableReferenceWithAlias)?.Alias?.Value ?? (second as SchemaObjectFunctionTableReference)?.SchemaObject.BaseIdentifier.Value;
-					if (cols != null && alias != null) LateralAliases[alias] = cols;
+					if (cols != null && alias != null) { LateralAliases[alias] = cols; LateralSpans[alias] = (second.FirstTokenIndex, second.LastTokenIndex, LateralQuery.FirstTokenIndex, LateralQuery.LastTokenIndex); }
 				}
 			}
 			else if (tr is JoinParenthesisTableReference jp) RegisterLaterals(jp.Join);
@@ -582,6 +682,7 @@ namespace SqlServerStandIn.Engine
 			bool top = ReferenceEquals(qs, TopQuery);
 			if (qs.ForClause is XmlForClause xml) return XmlPath(qs, xml);
 			if (qs.ForClause != null) throw Unsupported("FOR " + qs.ForClause.GetType().Name.Replace("ForClause", "").ToUpperInvariant());
+			LateralQuery = qs;
 			RegisterLaterals(qs.FromClause);
 			var sb = new StringBuilder("SELECT ");
 			if (qs.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");

@@ -141,6 +141,12 @@ namespace SqlServerStandIn.Engine
 						BulkColumns = ib.ColumnDefinitions.Select(c => c.Column.ColumnIdentifier.Value).ToList();
 						return Flow.Normal;
 					}
+				case SetIdentityInsertStatement sii:
+					{
+						var t = TableName(sii.Table);
+						if (sii.IsOn) IdentityInsert.Add(t); else IdentityInsert.Remove(t);
+						return Flow.Normal;
+					}
 				case SetOnOffStatement: case SetTransactionIsolationLevelStatement: case SetErrorLevelStatement:
 				case SetCommandStatement: case SetRowCountStatement: case SetTextSizeStatement:
 					return Flow.Normal;
@@ -408,6 +414,28 @@ namespace SqlServerStandIn.Engine
 			return finder.Found;
 		}
 
+		static bool ReadsPseudo(TSqlFragment f, string pseudo)
+		{
+			var finder = new PseudoFinder { Name = pseudo };
+			f.Accept(finder);
+			return finder.Found;
+		}
+
+		sealed class PseudoFinder : TSqlFragmentVisitor
+		{
+			public string Name;
+			public bool Found;
+			public override void Visit(ColumnReferenceExpression node)
+			{
+				var ids = node.MultiPartIdentifier?.Identifiers;
+				if (ids != null && ids.Count == 2 && ids[0].Value.Equals(Name, StringComparison.OrdinalIgnoreCase)) Found = true;
+			}
+			public override void Visit(SelectStarExpression node)
+			{
+				if (node.Qualifier?.Identifiers.Count == 1 && node.Qualifier.Identifiers[0].Value.Equals(Name, StringComparison.OrdinalIgnoreCase)) Found = true;
+			}
+		}
+
 		sealed class VariableFinder : TSqlFragmentVisitor
 		{
 			readonly string Name;
@@ -487,7 +515,7 @@ namespace SqlServerStandIn.Engine
 			return (table, null);
 		}
 
-		static IEnumerable<TableReference> Flatten(IEnumerable<TableReference> refs)
+		internal static IEnumerable<TableReference> Flatten(IEnumerable<TableReference> refs)
 		{
 			foreach (var r in refs)
 			{
@@ -508,7 +536,6 @@ namespace SqlServerStandIn.Engine
 		{
 			if (output == null) return "";
 			rw.Pseudo = new HashSet<string> { pseudo };
-			if (pseudo == "inserted" && References(output, "deleted")) throw new NotSupported("OUTPUT DELETED in UPDATE");
 			var cols = new List<string>();
 			var types = ColumnTypes(table);
 			foreach (var e in output.SelectColumns)
@@ -588,6 +615,12 @@ namespace SqlServerStandIn.Engine
 			var table = TargetTable(spec.Target, out _);
 			var cols = spec.Columns.Count > 0 ? " (" + string.Join(", ", spec.Columns.Select(c => Rewriter.Quote(c.MultiPartIdentifier.Identifiers[^1].Value))) + ")"
 				: spec.InsertSource is ValuesInsertSource { IsDefaultValues: true } ? "" : DefaultInsertColumns(table);
+			if (spec.Columns.Count > 0 && !IdentityInsert.Contains(table))
+			{
+				var identity = Query("SELECT col FROM __mx_identity WHERE tbl = @__g_arg0", null, true, table).Rows.Select(r => (string)r[0]).FirstOrDefault();
+				if (identity != null && spec.Columns.Any(c => c.MultiPartIdentifier.Identifiers[^1].Value.Equals(identity, StringComparison.OrdinalIgnoreCase)))
+					throw new SqlError(544, $"Cannot insert explicit value for identity column in table '{(spec.Target as NamedTableReference)?.SchemaObject.BaseIdentifier.Value ?? table}' when IDENTITY_INSERT is set to OFF.");
+			}
 			string source;
 			switch (spec.InsertSource)
 			{
@@ -651,30 +684,155 @@ namespace SqlServerStandIn.Engine
 		/// UPDATE/DELETE of a CTE over one table: the CTE also yields the table's rowid, and the rows it selects are
 		/// changed in the table (SET names of the CTE's plain columns map to the table's).
 		/// </summary>
-		bool CteTarget(WithCtesAndXmlNamespaces with, TableReference target, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns)
+		bool CteTarget(WithCtesAndXmlNamespaces with, TableReference target, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns, IList<string> changed = null)
 		{
 			table = null; cteName = null; columns = null;
 			if (with == null || target is not NamedTableReference nt || nt.SchemaObject.SchemaIdentifier != null) return false;
 			var cte = with.CommonTableExpressions.FirstOrDefault(c => c.ExpressionName.Value.Equals(nt.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
 			if (cte == null) return false;
 			if (cte.Columns.Count > 0) throw new NotSupported("UPDATE/DELETE through a CTE with a column list");
-			return QueryTarget(cte.QueryExpression, cte.ExpressionName.Value, rw, out table, out cteName, out columns);
+			return QueryTarget(cte.QueryExpression, cte.ExpressionName.Value, rw, out table, out cteName, out columns, changed);
 		}
 
-		bool QueryTarget(QueryExpression query, string name, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns)
+		/// <summary>
+		/// The base table a CTE or derived table changes: the table (through nested derived tables too) that the
+		/// changed columns come from; each query on the way yields that table's rowid as "__rid". With
+		/// <paramref name="changed"/> null (DELETE) the query must read one table.
+		/// </summary>
+		bool QueryTarget(QueryExpression query, string name, Rewriter rw, out string table, out string cteName, out Dictionary<string, string> columns, IList<string> changed = null)
 		{
-			if (query is not QuerySpecification qs || qs.FromClause?.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference baseRef
-				|| qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct)
-				throw new NotSupported("UPDATE/DELETE through a CTE or derived table that is not a plain query of one table");
-			table = TableName(baseRef.SchemaObject);
-			var alias = baseRef.Alias?.Value ?? baseRef.SchemaObject.BaseIdentifier.Value;
-			rw.ExtraColumns[qs] = Rewriter.Quote(alias) + ".rowid AS \"__rid\"";
+			if (query is not QuerySpecification qs || qs.FromClause == null || qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct
+				|| (changed == null && (qs.FromClause.TableReferences.Count != 1 || qs.FromClause.TableReferences[0] is not NamedTableReference)))
+				throw new NotSupported("UPDATE/DELETE through a CTE or derived table that is not a plain query");
 			cteName = name;
+			table = null;
 			columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			foreach (var e in qs.SelectElements.OfType<SelectScalarExpression>())
-				if (e.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null)
-					columns[e.ColumnName?.Value ?? cr.MultiPartIdentifier.Identifiers[^1].Value] = cr.MultiPartIdentifier.Identifiers[^1].Value;
+			if (changed == null)
+			{
+				var baseRef = (NamedTableReference)qs.FromClause.TableReferences[0];
+				table = TableName(baseRef.SchemaObject);
+				rw.ExtraColumns[qs] = Rewriter.Quote(baseRef.Alias?.Value ?? baseRef.SchemaObject.BaseIdentifier.Value) + ".rowid AS \"__rid\"";
+				return true;
+			}
+			foreach (var col in changed)
+			{
+				var (t, baseCol) = BaseColumn(qs, col, rw) ?? throw new NotSupported("UPDATE of a computed column of a CTE or derived table");
+				if (table != null && !table.Equals(t, StringComparison.OrdinalIgnoreCase))
+					throw new SqlError(4405, $"View or function '{name}' is not updatable because the modification affects multiple base tables.");
+				table = t;
+				columns[col] = baseCol;
+			}
 			return true;
+		}
+
+		/// <summary>The base table and column behind a column of a query; marks the rowid to carry on the way.</summary>
+		(string table, string column)? BaseColumn(QuerySpecification qs, string col, Rewriter rw)
+		{
+			string qualifier = null, baseCol = null;
+			foreach (var e in qs.SelectElements)
+			{
+				if (e is SelectScalarExpression sse && sse.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null
+					&& string.Equals(sse.ColumnName?.Value ?? cr.MultiPartIdentifier.Identifiers[^1].Value, col, StringComparison.OrdinalIgnoreCase))
+				{
+					var ids = cr.MultiPartIdentifier.Identifiers;
+					qualifier = ids.Count > 1 ? ids[^2].Value : null; baseCol = ids[^1].Value;
+					break;
+				}
+				if (e is SelectScalarExpression other && string.Equals(other.ColumnName?.Value, col, StringComparison.OrdinalIgnoreCase)) return null;
+			}
+			if (baseCol == null)
+			{
+				// From a star: t.* or *.
+				foreach (var star in qs.SelectElements.OfType<SelectStarExpression>())
+				{
+					var q = star.Qualifier?.Identifiers[^1].Value;
+					foreach (var tr in Flatten(qs.FromClause.TableReferences))
+						if (Names(tr, q) && HasColumn(tr, col, rw)) { qualifier = q ?? RefName(tr); baseCol = col; break; }
+					if (baseCol != null) break;
+				}
+				if (baseCol == null) return null;
+			}
+			foreach (var tr in Flatten(qs.FromClause.TableReferences))
+			{
+				if (qualifier != null ? !Names(tr, qualifier) : !HasColumn(tr, baseCol, rw)) continue;
+				switch (tr)
+				{
+					case NamedTableReference nt:
+						rw.ExtraColumns[qs] = Rewriter.Quote(RefName(nt)) + ".rowid AS \"__rid\"";
+						return (TableName(nt.SchemaObject), baseCol);
+					case QueryDerivedTable qd when qd.QueryExpression is QuerySpecification inner && qd.Columns.Count == 0:
+						var found = BaseColumn(inner, baseCol, rw);
+						if (found != null) rw.ExtraColumns[qs] = Rewriter.Quote(qd.Alias.Value) + ".\"__rid\" AS \"__rid\"";
+						return found;
+					default: return null;
+				}
+			}
+			return null;
+		}
+
+		internal static string RefName(TableReference tr) => tr switch
+		{
+			NamedTableReference nt => nt.Alias?.Value ?? nt.SchemaObject.BaseIdentifier.Value,
+			TableReferenceWithAlias ta => ta.Alias?.Value,
+			_ => null
+		};
+
+		static bool Names(TableReference tr, string qualifier) => qualifier == null || string.Equals(RefName(tr), qualifier, StringComparison.OrdinalIgnoreCase);
+
+		/// <summary>The column names of a table, view or temp table in their order.</summary>
+		internal List<string> OrderedColumns(string table)
+		{
+			var r = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, table);
+			if (r.Rows.Count == 0) r = Query("SELECT name FROM pragma_table_info(@__g_arg0, 'temp')", null, true, table);
+			return r.Rows.Select(row => (string)row[0]).ToList();
+		}
+
+		/// <summary>The column names of a table, view or temp table (kept for the statement being rewritten).</summary>
+		HashSet<string> ColumnNames(string table, Rewriter rw)
+		{
+			if (rw.ColumnNameCache.TryGetValue(table, out var names)) return names;
+			if (rw.ColumnNameCache.Count == 0)
+			{
+				// Kept across statements while neither the database's nor the connection's temp schema changed.
+				var version = Query("SELECT (SELECT schema_version FROM pragma_schema_version) || '/' || (SELECT schema_version FROM temp.pragma_schema_version)", null, true).Rows[0][0] as string;
+				if (version != columnNamesVersion) { columnNames.Clear(); columnNamesVersion = version; }
+			}
+			if (columnNames.TryGetValue(table, out names)) return rw.ColumnNameCache[table] = names;
+			names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			var r = Query("SELECT name FROM pragma_table_info(@__g_arg0)", null, true, table);
+			if (r.Rows.Count == 0) r = Query("SELECT name FROM pragma_table_info(@__g_arg0, 'temp')", null, true, table);
+			foreach (var row in r.Rows) names.Add((string)row[0]);
+			return rw.ColumnNameCache[table] = columnNames[table] = names;
+		}
+
+		readonly Dictionary<string, HashSet<string>> columnNames = new(StringComparer.OrdinalIgnoreCase);
+		string columnNamesVersion;
+
+		/// <summary>Whether the columns of a FROM entry are known here (tables, views, temp tables, plain derived tables).</summary>
+		internal bool KnowsColumns(TableReference tr, Rewriter rw) => tr switch
+		{
+			NamedTableReference nt => ColumnNames(TableName(nt.SchemaObject), rw).Count > 0,
+			QueryDerivedTable qd => qd.Columns.Count == 0 && qd.QueryExpression is QuerySpecification inner && inner.FromClause != null
+				&& inner.SelectElements.All(e => e is not SelectStarExpression) ,
+			_ => false
+		};
+
+		internal bool HasColumn(TableReference tr, string col, Rewriter rw)
+		{
+			switch (tr)
+			{
+				case NamedTableReference nt: return ColumnNames(TableName(nt.SchemaObject), rw).Contains(col);
+				case QueryDerivedTable qd when qd.QueryExpression is QuerySpecification inner:
+					foreach (var e in inner.SelectElements)
+					{
+						if (e is SelectScalarExpression sse && string.Equals(sse.ColumnName?.Value ?? (sse.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers[^1].Value, col, StringComparison.OrdinalIgnoreCase)) return true;
+						if (e is SelectStarExpression star)
+							foreach (var t in Flatten(inner.FromClause.TableReferences))
+								if (Names(t, star.Qualifier?.Identifiers[^1].Value) && HasColumn(t, col, rw)) return true;
+					}
+					return false;
+			}
+			return false;
 		}
 
 		void Update(UpdateStatement upd, IResultSink sink)
@@ -685,11 +843,12 @@ namespace SqlServerStandIn.Engine
 			Dictionary<string, string> cteColumns = null;
 			if (spec.OutputClause == null && spec.OutputIntoClause == null)
 			{
-				if (spec.FromClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out cteTable, out cteName, out cteColumns))
+				var changed = spec.SetClauses.OfType<AssignmentSetClause>().Where(a => a.Column != null).Select(a => a.Column.MultiPartIdentifier.Identifiers[^1].Value).ToList();
+				if (spec.FromClause == null && CteTarget(upd.WithCtesAndXmlNamespaces, spec.Target, rw, out cteTable, out cteName, out cteColumns, changed))
 					withText = rw.Emit(upd.WithCtesAndXmlNamespaces) + " ";
 				else if (spec.FromClause?.TableReferences.Count == 1 && spec.FromClause.TableReferences[0] is QueryDerivedTable qd && qd.Columns.Count == 0
 					&& spec.Target is NamedTableReference tn && tn.SchemaObject.SchemaIdentifier == null && qd.Alias.Value.Equals(tn.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase)
-					&& QueryTarget(qd.QueryExpression, qd.Alias.Value, rw, out cteTable, out cteName, out cteColumns))
+					&& QueryTarget(qd.QueryExpression, qd.Alias.Value, rw, out cteTable, out cteName, out cteColumns, changed))
 				{
 					// UPDATE alias SET ... FROM (SELECT ... FROM t) alias: the derived table becomes a CTE.
 					withText = (upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + ", " : "WITH ") + Rewriter.Quote(cteName) + " AS (" + rw.Emit(qd.QueryExpression) + ") ";
@@ -714,6 +873,7 @@ namespace SqlServerStandIn.Engine
 			}
 			var with = upd.WithCtesAndXmlNamespaces != null ? rw.Emit(upd.WithCtesAndXmlNamespaces) + " " : "";
 			if (spec.WhereClause?.Cursor != null) throw new NotSupported("WHERE CURRENT OF");
+			var output = spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause();
 			string sql;
 			string table;
 			if (spec.FromClause == null)
@@ -725,11 +885,20 @@ namespace SqlServerStandIn.Engine
 				if (spec.TopRowFilter != null)
 					where = $" WHERE rowid IN (SELECT rowid FROM {target}{where} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})";
 				sql = $"{with}UPDATE {target} SET {sets}{where}";
+				if (output != null && ReadsPseudo(output, "deleted"))
+				{
+					// OUTPUT deleted.x: the rows as they were before, kept by rowid while the UPDATE returns.
+					Query("DROP TABLE IF EXISTS temp.\"__deleted\"", Frame);
+					var rows = spec.TopRowFilter != null ? where : (spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "");
+					Query($"{with}CREATE TEMP TABLE \"__deleted\" AS SELECT rowid AS \"__rid\", * FROM {target}{rows}", Frame);
+					rw.DeletedLookup = "(SELECT {0} FROM temp.\"__deleted\" WHERE \"__rid\" = " + Rewriter.Quote(table) + ".rowid)";
+				}
 			}
 			else
 			{
 				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
 				table = real;
+				rw.RegisterLaterals(spec.FromClause, spec);
 				var from = rw.Emit(spec.FromClause);
 				var cond = spec.WhereClause != null ? rw.EmitCondition(spec.WhereClause.SearchCondition) : "1";
 				if (refName == null)
@@ -745,10 +914,18 @@ namespace SqlServerStandIn.Engine
 					var sets = SetClauses(spec.SetClauses, rw, v => $"(SELECT {v} {from} WHERE {rq}.rowid = \"__upd\".rowid AND ({cond}) LIMIT 1)");
 					var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
 					sql = $"{with}UPDATE {Rewriter.Quote(real)} AS \"__upd\" SET {sets} WHERE \"__upd\".rowid IN (SELECT {rq}.rowid {from} WHERE {cond}{limit})";
+					if (output != null && ReadsPseudo(output, "deleted"))
+					{
+						Query("DROP TABLE IF EXISTS temp.\"__deleted\"", Frame);
+						Query($"{with}CREATE TEMP TABLE \"__deleted\" AS SELECT rowid AS \"__rid\", * FROM {Rewriter.Quote(real)} WHERE rowid IN (SELECT {rq}.rowid {from} WHERE {cond}{limit})", Frame);
+						rw.DeletedLookup = "(SELECT {0} FROM temp.\"__deleted\" WHERE \"__rid\" = " + Rewriter.Quote(real) + ".rowid)";
+					}
 				}
 			}
-			var returning = Returning(spec.OutputClause ?? spec.OutputIntoClause?.ToOutputClause(), rw, "inserted", table);
-			var r = Query(sql + returning, Frame);
+			var returning = Returning(output, rw, "inserted", table);
+			QueryResult r;
+			try { r = Query(sql + returning, Frame); }
+			finally { if (rw.DeletedLookup != null) Query("DROP TABLE IF EXISTS temp.\"__deleted\"", Frame); }
 			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC5);
 		}
 
@@ -782,6 +959,7 @@ namespace SqlServerStandIn.Engine
 			{
 				var (real, refName) = ResolveTarget(spec.Target, spec.FromClause);
 				table = real;
+				rw.RegisterLaterals(spec.FromClause, spec);
 				var from = rw.Emit(spec.FromClause);
 				var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
 				var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
@@ -959,10 +1137,15 @@ namespace SqlServerStandIn.Engine
 			{
 				case "sp_executesql": return ExecuteSql(args, sink);
 				case "sp_getapplock": case "sp_releaseapplock": case "sp_addextendedproperty": case "sp_updateextendedproperty":
-				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection": case "sp_updatestats": case "sp_recompile":
+				case "sp_updatestats":
+					// The statistics of the database file's tables and indexes, as SQLite keeps them.
+					Query("ANALYZE", Frame);
+					return 0;
+				case "sp_dropextendedproperty": case "sp_set_session_context": case "sp_reset_connection": case "sp_recompile":
 				case "sp_refreshview": case "sp_refreshsqlmodule":
 					return 0;
 				case "sp_rename": return Rename(args);
+				case "sp_spaceused": return SpaceUsed(args, sink);
 				case "sp_tablecollations_100": case "sp_tablecollations_90":
 					{
 						var (tschema, tname) = ParseObjectName(Convert.ToString(args[0].Value));
@@ -1012,7 +1195,7 @@ namespace SqlServerStandIn.Engine
 				if (arg != null) arg.Name ??= pname;
 			}
 			foreach (var a in args)
-				if (a.Name != null && !frame.Vars.ContainsKey(a.Name))
+				if (a.Name != null && !frame.Vars.ContainsKey(a.Name) && !frame.TableVars.ContainsKey(a.Name))
 					throw new SqlError(8145, $"{a.Name} is not a parameter for procedure {name}.");
 			var saved = Frame;
 			var savedNoCount = NoCount;
@@ -1033,6 +1216,32 @@ namespace SqlServerStandIn.Engine
 				Frame = saved;
 				NoCount = savedNoCount;
 			}
+		}
+
+		/// <summary>sp_spaceused 'table': its rows and the pages its data and indexes take in the database file.</summary>
+		int SpaceUsed(List<CallArgument> args, IResultSink sink)
+		{
+			if (args.Count == 0 || args[0].Value == null) throw new NotSupported("sp_spaceused without a table");
+			var (schema, name) = ParseObjectName(Convert.ToString(args[0].Value));
+			var table = TableName(schema, name);
+			if (Query("SELECT 1 FROM sqlite_master WHERE type = 'table' AND name = @__g_arg0", null, true, table).Rows.Count == 0)
+				throw new SqlError(15009, $"The object '{name}' does not exist in database '{Database}' or is invalid for this operation.");
+			long rows = (long)Query($"SELECT count(*) FROM {Rewriter.Quote(table)}", Frame).Rows[0][0];
+			// The bytes of the stored values (SQLite here keeps no per-table page counts): all columns for the data,
+			// the indexed columns and a row id per row and index for the indexes.
+			long Bytes(IEnumerable<string> columns) => columns.Any()
+				? Query($"SELECT sum({string.Join(" + ", columns.Select(c => $"ifnull(length(CAST({Rewriter.Quote(c)} AS BLOB)), 0)"))}) FROM {Rewriter.Quote(table)}", Frame).Rows[0][0] is long n ? n : 0
+				: 0;
+			long data = Bytes(OrderedColumns(table));
+			long index = 0;
+			foreach (var ix in Query("SELECT name FROM pragma_index_list(@__g_arg0)", null, true, table).Rows.Select(r => (string)r[0]).ToList())
+				index += Bytes(Query("SELECT name FROM pragma_index_info(@__g_arg0) WHERE name IS NOT NULL", null, true, ix).Rows.Select(r => (string)r[0])) + 8 * rows;
+			string Kb(long bytes) => (bytes / 1024) + " KB";
+			var text = new SqlType(TypeKind.VarChar, 18);
+			sink.Rows(new List<Column> { new("name", new SqlType(TypeKind.NVarChar, 128)), new("rows", new SqlType(TypeKind.Char, 20)), new("reserved", text), new("data", text), new("index_size", text), new("unused", text) },
+				new List<object[]> { new object[] { name, rows.ToString(CultureInfo.InvariantCulture), Kb(data + index), Kb(data), Kb(index), "0 KB" } });
+			sink.Done(0xC1, 1);
+			return 0;
 		}
 
 		int Rename(List<CallArgument> args)

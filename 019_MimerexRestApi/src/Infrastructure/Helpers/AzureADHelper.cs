@@ -3,8 +3,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Context;
 using Mimerex.API.Utils;
-using Mimerex.Rest.Api.Helpers;
-using AK;
 using Microsoft.Identity.Client;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
 

@@ -159,7 +159,7 @@ public static class EnterpriseApiEdmModel
         translateAction.Returns<TranslationResponse>();
 
         builder.AddComplexType(typeof(UpdateTicket));
-        builder.AddComplexType(typeof(Mimerex.Rest.Api.Models.SD.CustomItem));
+        builder.AddComplexType(typeof(Mimerex.RestApi.Models.SD.CustomItem));
         builder.AddComplexType(typeof(CreateTicket));
         builder.AddComplexType(typeof(AttachmentLink));
 

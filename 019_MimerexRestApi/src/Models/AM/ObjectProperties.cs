@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace Mimerex.Rest.Api.Models.AM
+namespace Mimerex.RestApi.Models.AM
 {
 	[DataContract]
 	public class UpdateProperties

@@ -9,7 +9,7 @@ using Mimerex.RestApi.Repositories.SD;
 using Mimerex.RestApi.Services.Common;
 using Mimerex.RestApi.Services.SD;
 
-namespace Mimerex.RestApi.Services.Common.Implementation
+namespace Mimerex.RestApi.Services.Common
 {
     /// <summary>
     /// Returns an attachment only when the current person may read the document it belongs to.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Mimerex.Rest.Api.Models.Common
+namespace Mimerex.RestApi.Models.Common
 {
     /// <summary>
     /// Organization with two address blocks, both optional strings.

@@ -1,7 +1,7 @@
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.Rest.Api.Exceptions;
-using Mimerex.Rest.Api.Models.Common;
+using Mimerex.RestApi.Exceptions;
+using Mimerex.RestApi.Models.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace Mimerex.Rest.Api.Infrastructure.Helpers
+namespace Mimerex.RestApi.Infrastructure.Helpers
 {
     public static class SqlQueryHelper
     {

@@ -5,7 +5,7 @@ using Mimerex.RestApi.Models.Common;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Mimerex.RestApi.Services.Common.Implementation
+namespace Mimerex.RestApi.Services.Common
 {
     public class ColumnService : BaseService, IColumnService
     {

@@ -2,7 +2,7 @@ using Mimerex.API.AM.Model.Kind;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace Mimerex.Rest.Api.Models.AM
+namespace Mimerex.RestApi.Models.AM
 {
 	[DataContract]
 	public class ObjectLink

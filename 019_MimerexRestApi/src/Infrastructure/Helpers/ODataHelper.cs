@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Mimerex.Rest.Api.Infrastructure.Helpers
+namespace Mimerex.RestApi.Infrastructure.Helpers
 {
     public static class ODataHelper
     {

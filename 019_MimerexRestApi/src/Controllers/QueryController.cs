@@ -1,30 +1,20 @@
-using Mimerex.Rest.Api.Repositories.Query;
-using System;
+using Mimerex.RestApi.Models.Query;
+using Mimerex.RestApi.Services.Query.Interfaces;
+using Mimerex.RestApi.Utils;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.OData.Query;
+using Microsoft.Extensions.Configuration;
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
-using System.Web.Http;
-using System.Configuration;
-using Mimerex.Rest.Api.Models.Common;
-using Mimerex.Rest.Api.Models.Query;
-using Mimerex.Rest.Api.Attributes;
-using Microsoft.AspNet.OData.Query;
-using Mimerex.Rest.Api.Utils;
-using Mimerex.Rest.Api.Repositories.ConfigNames;
-using Newtonsoft.Json;
-using NLog;
-using Mimerex.Rest.Api.Repositories.Favorites;
-using Mimerex.Rest.Api.Models;
 
-namespace Mimerex.Rest.Api.Controllers
+namespace Mimerex.RestApi.Controllers
 {
     /// <summary>
     /// Every action requires an authenticated caller. Anonymous requests are turned away before any
     /// action runs, so the repository is never reached without a user.
     /// </summary>
-    [System.Web.Http.Authorize]
+    [Authorize]
     public class QueryController : BaseApiController
     {
         /// <summary>
@@ -34,20 +24,18 @@ namespace Mimerex.Rest.Api.Controllers
         /// </summary>
         private int DefaultTop;
 
-        private readonly IQueryDataRepository queryDataRepository;
+        private readonly IQueryService queryService;
 
         /// <summary>
-        /// The repository is supplied by the dependency resolver. Each action reads through it with
+        /// The service is supplied by the dependency resolver. Each action reads through it with
         /// the entity type as the only thing that varies.
         /// </summary>
-        public QueryController(IQueryDataRepository queryDataRepository)
+        public QueryController(IQueryService queryService, IConfiguration configuration)
         {
-            this.queryDataRepository = queryDataRepository;
+            this.queryService = queryService;
             // TryParse leaves DefaultTop at 0 when the DefaultQueryTop setting is missing, empty
-            // or not a whole number, and no error is raised. The parse runs again for each
-            // controller instance, so a change to the setting takes effect only as far as
-            // ConfigurationManager reloads it.
-            int.TryParse(ConfigurationManager.AppSettings["DefaultQueryTop"], out DefaultTop);
+            // or not a whole number, and no error is raised.
+            int.TryParse(configuration["DefaultQueryTop"], out DefaultTop);
         }
 
         /// <summary>
@@ -63,13 +51,13 @@ namespace Mimerex.Rest.Api.Controllers
             // unlike most actions below, which build them twice.
             var queryParams = options.ToQueryParams(DefaultTop);
             // The request is captured before the await so that GetPageResult works on the
-            // HttpRequestMessage of this call. Paging is built from it, not from the options
+            // HttpRequest of this call. Paging is built from it, not from the options
             // object.
             var request = this.Request;
             // The cancellation token is passed through so an aborted client request can stop the
             // repository query. If the query is cancelled, the exception surfaces from this await
             // and no page is built.
-            var result = await queryDataRepository.GetQuery<Request>(queryParams, cancellationToken);
+            var result = await queryService.GetQueryAsync<Request>(queryParams, cancellationToken);
             // GetPageResult receives the same queryParams used for the query. This lets it relate
             // the returned rows to the requested skip and top when it forms the page.
             return request.GetPageResult(result, queryParams);
@@ -78,7 +66,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestLogRecord>> GetRequestLogRecord(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestLogRecord>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestLogRecord>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             // ToQueryParams is called a second time here, so paging gets a separate object built
             // from the same options and DefaultTop. The page result agrees with the query only as
@@ -93,7 +81,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Models.Query.Object>> GetObject(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Models.Query.Object>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Models.Query.Object>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -101,7 +89,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Organization>> GetOrganization(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Organization>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Organization>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -109,7 +97,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<DiskDrive>> GetDiskDrive(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<DiskDrive>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<DiskDrive>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -117,7 +105,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Document>> GetDocument(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Document>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Document>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -125,7 +113,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<ExecutedSoftware>> GetExecutedSoftware(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<ExecutedSoftware>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<ExecutedSoftware>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -133,7 +121,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<HdSectionRightsLog>> GetHdSectionRightsLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<HdSectionRightsLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<HdSectionRightsLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -141,7 +129,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<NodeParent>> GetNodeParent(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<NodeParent>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<NodeParent>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -149,7 +137,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<NodeRightLog>> GetNodeRightLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<NodeRightLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<NodeRightLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -157,7 +145,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<ObjectLastDetection>> GetObjectLastDetection(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<ObjectLastDetection>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<ObjectLastDetection>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -165,7 +153,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<ObjectLog>> GetObjectLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<ObjectLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<ObjectLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -173,7 +161,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<ObjectPersonRead>> GetObjectPersonRead(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<ObjectPersonRead>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<ObjectPersonRead>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -181,7 +169,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Process>> GetProcess(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Process>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Process>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -189,7 +177,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestChange>> GetRequestChange(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestChange>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestChange>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -197,7 +185,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestObject>> GetRequestObject(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestObject>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestObject>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -205,7 +193,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestObjectRelation>> GetRequestObjectRelation(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestObjectRelation>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestObjectRelation>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -213,7 +201,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestPersonRead>> GetRequestPersonRead(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestPersonRead>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestPersonRead>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -221,7 +209,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestRelation>> GetRequestRelation(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestRelation>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestRelation>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -229,7 +217,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestState>> GetRequestState(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestState>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestState>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -237,7 +225,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RoleMembershipLog>> GetRoleMembershipLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RoleMembershipLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RoleMembershipLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -245,7 +233,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<SearchLog>> GetSearchLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<SearchLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<SearchLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -253,7 +241,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<SlaRightsLog>> GetSlaRightsLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<SlaRightsLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<SlaRightsLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -261,7 +249,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Software>> GetSoftware(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Software>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Software>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -269,7 +257,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<SwInstallation>> GetSwInstallation(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<SwInstallation>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<SwInstallation>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -277,7 +265,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<UserLogonLog>> GetUserLogonLog(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<UserLogonLog>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<UserLogonLog>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -285,7 +273,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Person>> GetPerson(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Person>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Person>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -293,7 +281,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestContinualResponse>> GetRequestContinualResponse(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestContinualResponse>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestContinualResponse>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -304,7 +292,7 @@ namespace Mimerex.Rest.Api.Controllers
             // and the paging step are then certain to see the same values.
             var queryParams = options.ToQueryParams(DefaultTop);
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestOperation>(queryParams, cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestOperation>(queryParams, cancellationToken);
 
             return request.GetPageResult(result, queryParams);
         }
@@ -312,7 +300,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestReopen>> GetRequestReopen(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestReopen>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestReopen>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -320,7 +308,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<RequestSubsequentResponse>> GetRequestSubsequentResponse(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<RequestSubsequentResponse>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<RequestSubsequentResponse>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -328,7 +316,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Section>> GetSection(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Section>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Section>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -336,7 +324,7 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<Sla>> GetSla(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<Sla>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<Sla>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
@@ -344,10 +332,18 @@ namespace Mimerex.Rest.Api.Controllers
         public async Task<IEnumerable<SwLicense>> GetSwLicense(CancellationToken cancellationToken, ODataQueryOptions options)
         {
             var request = this.Request;
-            var result = await queryDataRepository.GetQuery<SwLicense>(options.ToQueryParams(DefaultTop), cancellationToken);
+            var result = await queryService.GetQueryAsync<SwLicense>(options.ToQueryParams(DefaultTop), cancellationToken);
 
             return request.GetPageResult(result, options.ToQueryParams(DefaultTop));
         }
 
+        public async Task<IEnumerable<ObjectRiskManagement>> GetObjectRiskManagement(CancellationToken cancellationToken, ODataQueryOptions options)
+        {
+            var queryParams = options.ToQueryParams(DefaultTop);
+            var request = this.Request;
+            var result = await queryService.GetObjectRiskManagementQueryAsync(queryParams, cancellationToken);
+
+            return request.GetPageResult(result, queryParams);
+        }
     }
 }

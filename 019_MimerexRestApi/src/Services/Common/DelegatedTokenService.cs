@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Net;
 
-namespace Mimerex.RestApi.Services.Common.Implementation
+namespace Mimerex.RestApi.Services.Common
 {
     public class DelegatedTokenService : BaseService, IDelegatedTokenService
     {

@@ -6,7 +6,7 @@ using Mimerex.API.SD.Service;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Repositories.SD;
 
-namespace Mimerex.RestApi.Services.Common.Implementation
+namespace Mimerex.RestApi.Services.Common
 {
     /// <summary>
     /// Common base of the service classes; it holds no state.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Mimerex.Rest.Api.Infrastructure.Helpers
+namespace Mimerex.RestApi.Infrastructure.Helpers
 {
     public static class ObjectExtensions
     {

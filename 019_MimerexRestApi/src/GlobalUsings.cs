@@ -1,0 +1,2 @@
+// DataContract and DataMember, which the models use without importing their namespace.
+global using System.Runtime.Serialization;

@@ -1,0 +1,13 @@
+namespace Mimerex.RestApi.Models.Common
+{
+    /// <summary>
+    /// One row of a query with the total number of matching rows, which every row of a result
+    /// carries (null when no count was asked for).
+    /// </summary>
+    public class QueryResult<T>
+    {
+        public T Result { get; set; }
+
+        public int? Total { get; set; }
+    }
+}

@@ -39,3 +39,14 @@ namespace Mimerex.RestApi.Exceptions
         public ConflictException(string message, Exception inner) : base(message, inner) { }
     }
 }
+
+namespace Mimerex.RestApi.Exceptions
+{
+    /// <summary>
+    /// A filter that names what the queried data does not have; answered as a bad request.
+    /// </summary>
+    public class InvalidFilterException : BadRequestException
+    {
+        public InvalidFilterException(string message) : base(message) { }
+    }
+}

@@ -71,7 +71,7 @@ public class CustomExceptionFilter : IExceptionFilter
         {
             SetContentAndHttpCode(context, HttpStatusCode.InternalServerError);
 
-            Logger.Log(LogLevel.Error, context.Exception);
+            Logger.Log(NLog.LogLevel.Error, context.Exception);
         }
     }
 

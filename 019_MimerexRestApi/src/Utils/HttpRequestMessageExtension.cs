@@ -26,7 +26,7 @@ namespace Mimerex.RestApi.Utils
             {
                 result = result.Take(top);
                 // The next link is set on the OData feature as well as on the returned page.
-                nextPageLink = request.HttpContext.ODataFeature().NextLink = request.GetNextPageLink(top);
+                nextPageLink = request.HttpContext.ODataFeature().NextLink = request.GetNextPageLink(top, null, null);
             }
 
             return new PageResult<T>(result, nextPageLink, total);

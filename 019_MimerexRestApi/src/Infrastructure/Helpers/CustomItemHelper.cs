@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Rest.Api.Models.SD;
+using Mimerex.RestApi.Models.SD;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Repositories.Common.Interfaces;
 using System;

@@ -92,7 +92,7 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
                     {
                         // Names are decoded with DecodeODataSpecialChars so they match SQL column
                         // names; two properties decoding to the same name throw.
-                        this.columnMap.Add(DecodeODataSpecialChars(attr.Name), prop);
+                        this.columnMap.Add(ODataHelper.DecodeODataSpecialChars(attr.Name), prop);
                     }
                 }
             }

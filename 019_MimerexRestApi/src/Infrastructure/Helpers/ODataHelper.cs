@@ -1,5 +1,5 @@
 using Mimerex.API.Utils;
-using Microsoft.AspNet.OData;
+using Microsoft.AspNetCore.OData.Deltas;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace Mimerex.RestApi.Infrastructure.Helpers
 {
-    public static class ODataHelper
+    public static partial class ODataHelper
     {
         private static readonly IDictionary<string, string> EncodingMap = new Dictionary<string, string>
         {
@@ -70,5 +70,6 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
                 targetEntity.GetType().GetProperty(targetProperty).SetValue(targetEntity, value);
             }
         }
+
     }
 }

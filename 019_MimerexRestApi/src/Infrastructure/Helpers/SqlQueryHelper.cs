@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace Mimerex.RestApi.Infrastructure.Helpers
 {
-    public static class SqlQueryHelper
+    public static partial class SqlQueryHelper
     {
         public static string CreateAndFillTempTable(string tableName, IEnumerable<int> values)
         {
@@ -74,7 +74,25 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
 
         public static bool GetCachedFTSEnabled()
         {
-            return CacheUtil.GetOrCreateCachedItem<bool>("FTSenabled", Db.GetFTSEnabled, 120, 0, true);
+            return CacheUtil.GetOrCreateCachedItem<bool>("FTSenabled", Db.GetFTSEnabled, 120);
         }
+
+        private const string CustomItemsField = "customItems";
+
+        /// <summary>
+        /// True when $select is empty or "*", or names the field, or a part of it ("field/...").
+        /// </summary>
+        public static bool IsFieldSelected(string field, string select)
+        {
+            if (string.IsNullOrWhiteSpace(select) || select.Trim() == "*")
+            {
+                return true;
+            }
+
+            return select.Split(',').Select(s => s.Trim()).Any(s =>
+                s.Equals(field, StringComparison.OrdinalIgnoreCase)
+                || s.StartsWith(field + "/", StringComparison.OrdinalIgnoreCase));
+        }
+
     }
 }

@@ -38,10 +38,20 @@ namespace Mimerex.RestApi.Infrastructure.OData
                 return null;
             }
 
-            var tokens = new UriQueryExpressionParser(MaxDepth).ParseOrderBy(orderBy);
-            return string.Join(", ", tokens.Select(t =>
-                Column(t.Expression) + (t.Direction == OrderByDirection.Descending ? " DESC" : " ASC")));
+            return string.Join(", ", orderBy.Split(',').Select(item =>
+            {
+                var parts = item.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length is < 1 or > 2 || !OrderByName.IsMatch(parts[0])
+                    || (parts.Length == 2 && parts[1] != "asc" && parts[1] != "desc"))
+                {
+                    throw new ODataException($"'{item.Trim()}' is not a property to order by.");
+                }
+
+                return QuoteName(parts[0]) + (parts.Length == 2 && parts[1] == "desc" ? " DESC" : " ASC");
+            }));
         }
+
+        private static readonly System.Text.RegularExpressions.Regex OrderByName = new(@"^[A-Za-z_][A-Za-z0-9_]*$");
 
         private static string Column(QueryToken token)
         {
@@ -147,7 +157,7 @@ namespace Mimerex.RestApi.Infrastructure.OData
             private string WriteIn(InToken inToken)
             {
                 // The right side is the parenthesised list as written, e.g. (1,2,'a').
-                var text = (inToken.Right as LiteralToken)?.OriginalText ?? (inToken.Right as LiteralToken)?.Value as string;
+                var text = (inToken.Right as LiteralToken)?.Value as string;
                 if (text == null || !text.StartsWith('(') || !text.EndsWith(')'))
                 {
                     throw new ODataException("The list of the 'in' operator is not supported.");

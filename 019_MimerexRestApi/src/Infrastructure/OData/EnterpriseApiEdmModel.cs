@@ -37,7 +37,7 @@ public static class EnterpriseApiEdmModel
         // The entity-set name passed here must match a set registered in this builder, or building
         // the model fails.
         objectsEntitySet.EntityType.Function("tickets")
-            .ReturnsCollectionFromEntitySet<Ticket>(nameof(Tickets));
+            .ReturnsCollectionFromEntitySet<Ticket>("Tickets");
 
         builder.EntitySet<InstalledSoftware>("InstalledSoftware");
         builder.EntitySet<Group>("Groups");
@@ -47,23 +47,23 @@ public static class EnterpriseApiEdmModel
         // "Me" uses the User type, so the current-user operations below are bound to the User
         // collection.
         var meEntitySet = builder.EntitySet<User>("Me");
-        meEntitySet.EntityType.Collection.Function(nameof(CurrentUser.LastSeenTickets))
-            .ReturnsCollectionFromEntitySet<Ticket>(nameof(Tickets));
-        meEntitySet.EntityType.Collection.Function(nameof(CurrentUser.TicketsToApprove))
-            .ReturnsCollectionFromEntitySet<Ticket>(nameof(Tickets));
-        meEntitySet.EntityType.Collection.Function(nameof(CurrentUser.TicketsToSolve))
-            .ReturnsCollectionFromEntitySet<Ticket>(nameof(Tickets));
-        meEntitySet.EntityType.Collection.Function(nameof(CurrentUser.SubscribedTickets))
-            .ReturnsCollectionFromEntitySet<Ticket>(nameof(Tickets));
+        meEntitySet.EntityType.Collection.Function("LastSeenTickets")
+            .ReturnsCollectionFromEntitySet<Ticket>("Tickets");
+        meEntitySet.EntityType.Collection.Function("TicketsToApprove")
+            .ReturnsCollectionFromEntitySet<Ticket>("Tickets");
+        meEntitySet.EntityType.Collection.Function("TicketsToSolve")
+            .ReturnsCollectionFromEntitySet<Ticket>("Tickets");
+        meEntitySet.EntityType.Collection.Function("SubscribedTickets")
+            .ReturnsCollectionFromEntitySet<Ticket>("Tickets");
         // These are declared as actions, so clients must call them with POST, not GET.
-        meEntitySet.EntityType.Collection.Action(nameof(CurrentUser.CurrentNews))
+        meEntitySet.EntityType.Collection.Action("CurrentNews")
             .ReturnsCollectionFromEntitySet<CurrentNews>(nameof(CurrentNews));
-        meEntitySet.EntityType.Collection.Action(nameof(CurrentUser.KnowledgeBase))
-            .ReturnsCollectionFromEntitySet<KnowledgeBaseArticle>(nameof(Models.SD.KnowledgeBase));
-        meEntitySet.EntityType.Collection.Action(nameof(CurrentUser.LastUsedService))
+        meEntitySet.EntityType.Collection.Action("KnowledgeBase")
+            .ReturnsCollectionFromEntitySet<KnowledgeBaseArticle>("KnowledgeBase");
+        meEntitySet.EntityType.Collection.Action("LastUsedService")
             .ReturnsFromEntitySet<Service>(nameof(Services));
-        meEntitySet.EntityType.Collection.Function(nameof(CurrentUser.RecentCommunication))
-            .ReturnsCollectionFromEntitySet<Ticket>(nameof(Tickets))
+        meEntitySet.EntityType.Collection.Function("RecentCommunication")
+            .ReturnsCollectionFromEntitySet<Ticket>("Tickets")
             .Parameter<string>("senderEmail");
         
         var newRequestColumnsEntitySet = builder.EntitySet<NewRequestColumn>("Columns");
@@ -76,35 +76,35 @@ public static class EnterpriseApiEdmModel
 
         builder.EntitySet<UserBase>("UserBase");
         // Registers Users with the same User type as "Me", giving two entity sets of one type.
-        var usersEntitySet = builder.EntitySet<User>(nameof(Users));
+        var usersEntitySet = builder.EntitySet<User>("Users");
         var servicesEntitySet = builder.EntitySet<Service>(nameof(Services));
         servicesEntitySet.EntityType.Function("form").Returns<NewRequestColumn>();
-        builder.EntitySet<Organization>(nameof(Organizations));
+        builder.EntitySet<Organization>("Organizations");
 
 
         usersEntitySet.EntityType.Collection
-            .Function(nameof(Users.SuggestRequesters))
+            .Function("SuggestRequesters")
             .ReturnsCollection<UserBase>()
             .Parameter<string>("query");
         usersEntitySet.EntityType
-            .Action(nameof(User.ServiceCatalogue))
+            .Action("ServiceCatalogue")
             .ReturnsCollectionFromEntitySet<Service>(nameof(Services));
         usersEntitySet.EntityType
-            .Action(nameof(User.ServicePermissions))
-            .ReturnsCollectionFromEntitySet<ServicePermission>(nameof(ServicePermissions));
+            .Action("ServicePermissions")
+            .ReturnsCollectionFromEntitySet<ServicePermission>("ServicePermissions");
         usersEntitySet.EntityType
-            .Action(nameof(User.Slas))
+            .Action("Slas")
             .ReturnsCollectionFromEntitySet<SlaForService>(nameof(SlaForService));
         usersEntitySet.EntityType
-            .Action(nameof(User.GroupMembership))
-            .ReturnsCollectionFromEntitySet<Group>(nameof(GroupMembership));
+            .Action("GroupMembership")
+            .ReturnsCollectionFromEntitySet<Group>("GroupMembership");
         usersEntitySet.EntityType
-            .Action(nameof(User.Portrait))
+            .Action("Portrait")
             .Returns<UserPortrait>();
         // Kept in a variable so parameters can be added one call at a time; the order of calls
         // does not affect the model.
         var suggestRequestedFor = usersEntitySet.EntityType.Collection
-            .Function(nameof(Users.SuggestRequestedFor));
+            .Function("SuggestRequestedFor");
         suggestRequestedFor.ReturnsCollection<UserBase>();
         suggestRequestedFor.Parameter<string>("query");
         suggestRequestedFor.Parameter<int>("serviceId");
@@ -183,13 +183,13 @@ public static class EnterpriseApiEdmModel
 
         var objectPropertyDefinition = builder.EntitySet<ObjectPropertyDefinition>("ObjectPropertyDefinitions");
         objectPropertyDefinition.EntityType.HasKey(p => p.Id);
-        var suggestValues = objectPropertyDefinition.EntityType.Function(nameof(ObjectPropertyDefinition.SuggestValues));
+        var suggestValues = objectPropertyDefinition.EntityType.Function("SuggestValues");
         suggestValues.Parameter<string>("query");
         // Nullable classId lets callers ask for suggestions without naming a class.
         suggestValues.Parameter<int?>("classId");
         suggestValues.ReturnsCollection<ObjectPropertySuggestion>();
 
-        builder.EntitySet<License>(nameof(Licenses));
+        builder.EntitySet<License>("Licenses");
         // The builder validates here; a misspelled entity-set name or a duplicate key throws at
         // startup.
         return builder.GetEdmModel();

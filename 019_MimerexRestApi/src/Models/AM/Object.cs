@@ -183,5 +183,23 @@ namespace Mimerex.RestApi.Models.AM
 
 		[DataMember(Name = "properties", EmitDefaultValue = false)]
 		public IEnumerable<ObjectProperty> Properties { get; set; }
+
+		[DataMember(Name = "isTemplate", EmitDefaultValue = false)]
+		public bool? IsTemplate { get; set; }
+
+		[DataMember(Name = "isActive", EmitDefaultValue = false)]
+		public bool? IsActive { get; set; }
+
+		/// <summary>
+		/// The object's properties by name, filled on $expand=propertyMap.
+		/// </summary>
+		[DataMember(Name = "propertyMap", EmitDefaultValue = false)]
+		public ObjectPropertyMap PropertyMap { get; set; }
+
+		/// <summary>
+		/// The services offered for the object's class, filled on $expand=services.
+		/// </summary>
+		[DataMember(Name = "services", EmitDefaultValue = false)]
+		public IEnumerable<Mimerex.RestApi.Models.SD.Service> Services { get; set; }
 	}
 }

@@ -6,6 +6,11 @@ namespace Mimerex.RestApi.Models.Common
     /// </summary>
     public class QueryResult<T>
     {
+        /// <summary>
+        /// The column of a query row that holds the total, where rows are split for mapping.
+        /// </summary>
+        public const string TotalColumn = "Total";
+
         public T Result { get; set; }
 
         public int? Total { get; set; }

@@ -69,7 +69,7 @@ public static class EnterpriseApiEdmModel
         var newRequestColumnsEntitySet = builder.EntitySet<NewRequestColumn>("Columns");
         // Bound to Column rather than to the "Columns" set, so it applies wherever a Column is
         // exposed.
-        var suggestColumnValues = builder.EntityType<Column>().Function(nameof(Column.SuggestValues));
+        var suggestColumnValues = builder.EntityType<Column>().Function("SuggestValues");
         suggestColumnValues.Parameter<string>("query");
         suggestColumnValues.Parameter<int>("serviceId");
         suggestColumnValues.ReturnsCollection<ColumnValue>();

@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

@@ -16,6 +16,10 @@ using Mimerex.Context;
 using Microsoft.Extensions.DependencyInjection;
 using CommandDesc = Mimerex.API.Common.Model.CustomApps.CommandDesc;
 using ObjectPropertyModifyResult = Mimerex.API.Common.Model.CustomApps.ObjectPropertyModifyResult;
+using CommandResult = Mimerex.API.Common.Model.CustomApps.CommandResult;
+using CustomViewDesc = Mimerex.API.Common.Model.CustomApps.CustomViewDesc;
+using ObjectMoveResult = Mimerex.API.Common.Model.CustomApps.ObjectMoveResult;
+using MessageType = Mimerex.API.Common.Model.CustomApps.MessageType;
 
 // ReSharper disable InconsistentNaming
 
@@ -38,7 +42,7 @@ namespace Mimerex.Apps
             {
                 // One invoker is cached under the "AppInvoker" key for 20 hours and shared by
                 // every instance of this class.
-                return CacheUtil.GetOrCreateCachedItem("AppInvoker", () => new DatabaseAppInvoker(), TimeSpan.FromHours(20), CacheUtil.SpecialCacheFlags.CustomApps);
+                return CacheUtil.GetOrCreateCachedItem("AppInvoker", () => new DatabaseAppInvoker(), TimeSpan.FromHours(20), CacheUtil.SpecialCacheFlags.LocalOnly);
             }
         }
 
@@ -59,7 +63,7 @@ namespace Mimerex.Apps
             // The central service is called if either extension module is activated or the
             // process-all setting is on. Otherwise the caller's defaultValue is returned
             // unchanged.
-            if ((Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.eModuleId_CustomApps) || Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.eModuleId_CustomApps_SD)) || DbProperty.CustomApps_ProcessAllApplications)
+            if ((Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.AMCustomApps) || Activation.IsModuleActivated(Global.ModuleInfo.ModuleId.SDCustomApps)) || DbProperty.CustomApps_ProcessAllApplications)
             {
                 // Each central call resolves the service from a new DI scope, and that scope is
                 // disposed as soon as the call returns. Results must therefore not depend on
@@ -196,9 +200,9 @@ namespace Mimerex.Apps
                 // On success the message and Item3 are returned as information. On failure only
                 // the message is kept, as an error.
                 if (commandResult.Item1)
-                    return new CommandResult(MessageType.mtInformation, commandResult.Item2, commandResult.Item3);
+                    return new CommandResult(MessageType.Information, commandResult.Item2, commandResult.Item3);
 
-                return new CommandResult(MessageType.mtError, commandResult.Item2, null);
+                return new CommandResult(MessageType.Error, commandResult.Item2, null);
             }
 
             return InvokeOriginal(sc => ((ISDCustomAppsClientService)sc).ICommand_Run(request), null);
@@ -245,7 +249,12 @@ namespace Mimerex.Apps
                 // The scope is opened but not passed to the app. The app call runs while it is
                 // open.
                 using (MimerexContext.GetConnectionScope())
-                    commandResult = f.Run(request.EntityId, request.PersonId);
+                {
+                    // The app's result is handed on as information when complete, else as an error.
+                    var appResult = f.Run(request.EntityId, request.PersonId);
+                    if (appResult != null)
+                        commandResult = new CommandResult(appResult.Complete ? MessageType.Information : MessageType.Error, appResult.Message, appResult.Url);
+                }
 
                 return true;
             });

@@ -4,7 +4,8 @@ using Mimerex.API.SD.Service.Interfaces;
 namespace Mimerex.API.Common.Service.Interfaces;
 
 /// <summary>
-/// The custom-app client as one contract: the Asset Management, Service Desk and common calls.
+/// The whole custom-apps client contract: asset (AM), service desk (SD) and entity commands and
+/// tabs in one.
 /// </summary>
 public interface ICustomAppsClientService : IAMCustomAppsClientService, ISDCustomAppsClientService, ICommonCustomAppsClientService
 {

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.CustomApps.Enums;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 

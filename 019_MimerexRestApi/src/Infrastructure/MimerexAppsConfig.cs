@@ -8,7 +8,7 @@ namespace Mimerex.RestApi.Infrastructure
 {
     public static class MimerexAppsConfig
     {
-        private class AppsLogger : ILogger
+        private class AppsLogger : Mimerex.Apps.Utils.ILogger
         {
             private static readonly NLog.ILogger Logger = Mimerex.API.Internal.TenantDiagnosticsLog.Get();
 

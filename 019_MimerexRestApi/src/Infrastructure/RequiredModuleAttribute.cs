@@ -1,5 +1,5 @@
 using System;
-using Mimerex.RestApi.Services.Common;
+using Mimerex.API.Common.Service.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;

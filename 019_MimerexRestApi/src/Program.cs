@@ -9,6 +9,7 @@ using Mimerex.RestApi.Infrastructure.OData;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using NLog;
+using NLog.Extensions.Logging;
 
 var logger = LogManager.GetCurrentClassLogger();
 
@@ -23,7 +24,7 @@ var configuration = builder.Configuration;
 configuration.AddJsonFile("appsettings.local.json", optional: true, reloadOnChange: true);
 // NLog config
 configuration.AddJsonFile("NLog.json", optional: true, reloadOnChange: true);
-LogManager.Setup().LoadConfigurationFromSection(configuration, "NLog");
+LogManager.Configuration = new NLogLoggingConfiguration(configuration.GetSection("NLog"));
 
 ConfigurationManagerAccessor.Configuration = configuration;
 

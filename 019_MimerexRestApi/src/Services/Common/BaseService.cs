@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
 using Mimerex.API.SD.Service;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Repositories.SD;

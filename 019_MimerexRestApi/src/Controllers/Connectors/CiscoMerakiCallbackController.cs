@@ -1,6 +1,6 @@
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Global;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Services.Connectors.Interfaces;
 using Microsoft.AspNetCore.Authorization;

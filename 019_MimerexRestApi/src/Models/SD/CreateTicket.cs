@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Mimerex.API.Common.Model;
 using Mimerex.RestApi.Repositories.Common.Interfaces;
 using Mimerex.RestApi.Infrastructure.Helpers;
+using Attachment = Mimerex.RestApi.Models.Common.Attachment;
 
 namespace Mimerex.RestApi.Models.SD
 {

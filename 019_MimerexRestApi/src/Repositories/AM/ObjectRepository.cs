@@ -10,6 +10,7 @@ using Mimerex.RestApi.Repositories.Common;
 using Mimerex.RestApi.Repositories.SD.Interfaces;
 using Mimerex.RestApi.Services.AM.Interfaces;
 using Dapper;
+using Object = Mimerex.RestApi.Models.AM.Object;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

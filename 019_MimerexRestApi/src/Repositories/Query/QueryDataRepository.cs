@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using tblKind = Mimerex.RestApi.Models.Query.tblKind;
 
 namespace Mimerex.RestApi.Repositories.Query
 {

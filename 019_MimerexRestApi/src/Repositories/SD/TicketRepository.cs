@@ -18,6 +18,7 @@ using Mimerex.RestApi.Services.AM.Interfaces;
 using Dapper;
 using static Mimerex.API.Common.PersonRights;
 using static Mimerex.RestApi.Models.Common.ColumnGroup;
+using TicketState = Mimerex.RestApi.Models.SD.TicketState;
 
 namespace Mimerex.RestApi.Repositories.SD
 {

@@ -1,7 +1,7 @@
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model.CsvImport;
 using Mimerex.API.AM.Model.Detection;
-using Mimerex.API.AM.Model.ObjectRight;
+using static Mimerex.API.AM.Model.ObjectRight;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;
@@ -30,6 +30,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IPropertyRepository = Mimerex.RestApi.Repositories.AM.Interfaces.IPropertyRepository;
 
 namespace Mimerex.RestApi.Services.AM;
 

@@ -1,6 +1,6 @@
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model.CsvImport;
-using Mimerex.API.AM.Model.ObjectRight;
+using static Mimerex.API.AM.Model.ObjectRight;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;

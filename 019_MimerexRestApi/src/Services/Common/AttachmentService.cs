@@ -8,6 +8,9 @@ using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Repositories.SD;
 using Mimerex.RestApi.Services.Common;
 using Mimerex.RestApi.Services.SD;
+using Mimerex.RestApi.Services.SD.Interfaces;
+using Mimerex.RestApi.Services.Common.Interfaces;
+using Mimerex.RestApi.Repositories.SD.Interfaces;
 
 namespace Mimerex.RestApi.Services.Common
 {

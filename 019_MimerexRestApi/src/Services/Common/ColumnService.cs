@@ -4,6 +4,7 @@ using Mimerex.RestApi.Mappers.Common;
 using Mimerex.RestApi.Models.Common;
 using System.Collections.Generic;
 using System.Linq;
+using Mimerex.RestApi.Services.Common.Interfaces;
 
 namespace Mimerex.RestApi.Services.Common
 {

@@ -5,6 +5,7 @@ using Microsoft.Identity.Client;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Net;
+using Mimerex.RestApi.Services.Common.Interfaces;
 
 namespace Mimerex.RestApi.Services.Common
 {

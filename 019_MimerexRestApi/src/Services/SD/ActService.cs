@@ -2,7 +2,7 @@ using System.Globalization;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Service.Interfaces;
+using IActivationKeyService = Mimerex.API.Common.Service.Interfaces.IActivationKeyService;
 using Mimerex.API.Internal;
 using Mimerex.API.SD;
 using Mimerex.API.SD.Model;

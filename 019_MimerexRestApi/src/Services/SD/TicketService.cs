@@ -22,6 +22,7 @@ using Mimerex.RestApi.Repositories.SD.Interfaces;
 using Mimerex.RestApi.Services.Addins.Interfaces;
 using Mimerex.RestApi.Services.Common;
 using Mimerex.RestApi.Services.Common.Interfaces;
+using IPersonService = Mimerex.RestApi.Services.SD.Interfaces.IPersonService;
 using Mimerex.RestApi.Services.SD.Interfaces;
 using Dapper;
 using Microsoft.AspNetCore.OData.Deltas;

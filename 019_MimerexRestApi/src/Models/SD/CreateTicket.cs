@@ -6,6 +6,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.RestApi.Repositories.Common.Interfaces;
 using Mimerex.RestApi.Infrastructure.Helpers;
 using Attachment = Mimerex.RestApi.Models.Common.Attachment;
+using ColumnValue = Mimerex.API.Common.Model.ColumnValue;
 
 namespace Mimerex.RestApi.Models.SD
 {
@@ -138,6 +139,33 @@ namespace Mimerex.RestApi.Models.SD
                 });
             }
             return ret;
+        }
+
+        /// <summary>
+        /// The text of a custom item as a client sends it: a plain value, or an object holding
+        /// "value" (the shape of CustomItem); dates and numbers in the invariant culture.
+        /// </summary>
+        private static string ExtractString(object value)
+        {
+            switch (value)
+            {
+                case null:
+                    return null;
+                case CustomItem item:
+                    return item.Value;
+                case Newtonsoft.Json.Linq.JObject obj:
+                    return obj.GetValue("value", StringComparison.OrdinalIgnoreCase)?.ToString();
+                case Newtonsoft.Json.Linq.JValue jValue:
+                    return ExtractString(jValue.Value);
+                case DateTime dateTime:
+                    return dateTime.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+                case DateTimeOffset dateTimeOffset:
+                    return dateTimeOffset.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+                case IFormattable formattable:
+                    return formattable.ToString(null, System.Globalization.CultureInfo.InvariantCulture);
+                default:
+                    return value.ToString();
+            }
         }
     }
 

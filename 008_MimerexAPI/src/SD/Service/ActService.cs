@@ -1,4 +1,5 @@
 using Mimerex.API.AI.Service;
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;

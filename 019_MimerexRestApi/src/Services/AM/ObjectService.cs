@@ -1,7 +1,7 @@
 using Mimerex.API.AI;
 using Mimerex.API.AI.Model;
 using Mimerex.API.AM;
-using Mimerex.API.AM.Model.Property;
+using static Mimerex.API.AM.Model.Property;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;

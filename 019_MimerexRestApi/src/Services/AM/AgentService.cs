@@ -32,6 +32,7 @@ using WixToolset.Dtf.WindowsInstaller;
 using Database = WixToolset.Dtf.WindowsInstaller.Database;
 using System.Runtime.InteropServices;
 using Microsoft.AspNetCore.Http.Features;
+using AgentData = Mimerex.RestApi.Models.AM.AgentData;
 
 namespace Mimerex.RestApi.Services.AM
 {

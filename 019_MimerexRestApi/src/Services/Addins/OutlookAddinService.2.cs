@@ -22,7 +22,6 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using DynamicODataToSQL;
 using Person = Mimerex.API.Common.Person;
 
 namespace Mimerex.RestApi.Services.Addins

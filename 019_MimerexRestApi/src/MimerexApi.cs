@@ -96,10 +96,61 @@ namespace Mimerex.RestApi
                 return MimerexApi.GetConnectionString() ?? throw new Exception("Connection string is not set");
             }
 
+            /// <summary>
+            /// The client's host name by reverse lookup (at most 1.5 seconds, cached for 15
+            /// seconds per address); a failed lookup falls back to the REMOTE_HOST server variable.
+            /// </summary>
             public string GetUserComputerName()
             {
-                var ipAddress = new HttpContextAccessor().HttpContext?.Connection?.RemoteIpAddress;
-                return ipAddress is null ? UnknownHost : ipAddress.ToString();
+                var httpContext = new HttpContextAccessor().HttpContext;
+                try
+                {
+                    var ipAddress = httpContext?.Connection?.RemoteIpAddress?.ToString();
+                    return GetHostNameWithTimeout(ipAddress);
+                }
+                catch (Exception)
+                {
+                    return GetHostNameFromServerVariables(httpContext);
+                }
+            }
+
+            private static string GetHostNameWithTimeout(string ipAddress, int timeoutMilliseconds = 1500)
+            {
+                if (string.IsNullOrEmpty(ipAddress))
+                    return UnknownHost;
+
+                return CacheUtil.GetOrCreateCachedItem(
+                    "IpToHost_" + ipAddress,
+                    () =>
+                    {
+                        try
+                        {
+                            using var cts = new CancellationTokenSource(timeoutMilliseconds);
+                            var ipHostEntry = System.Net.Dns.GetHostEntryAsync(ipAddress, cts.Token).GetAwaiter().GetResult();
+                            return ipHostEntry?.HostName ?? UnknownHost;
+                        }
+                        catch (Exception)
+                        {
+                            return UnknownHost;
+                        }
+                    },
+                    TimeSpan.FromSeconds(15),
+                    CacheUtil.SpecialCacheFlags.LocalOnly);
+            }
+
+            private static string GetHostNameFromServerVariables(HttpContext context)
+            {
+                try
+                {
+                    var serverVariables = context?.Features.Get<Microsoft.AspNetCore.Http.Features.IServerVariablesFeature>();
+                    if (serverVariables != null)
+                    {
+                        return GetHostNameWithTimeout(serverVariables["REMOTE_HOST"]);
+                    }
+                }
+                catch (Exception) { }
+
+                return UnknownHost;
             }
 
             public string GetUserIPAddress()

@@ -35,15 +35,23 @@ namespace Mimerex.API.Common.Service
         /// Stamps the request time before queueing so the request shows as pending before the job
         /// starts. The job clears the stamp when it finishes or fails.
         /// </summary>
-        public void RunMaintenance()
+        public bool RunMaintenance()
         {
             Log.Trace(string.Empty);
+
+            // A stamp still set means a run is queued or running (the job clears it when it ends):
+            // nothing is planned then.
+            if (propertyRepository.DbOptimization_LastRequestCreated.Value != null)
+            {
+                return false;
+            }
 
             propertyRepository.DbOptimization_LastRequestCreated.Value = DateTime.UtcNow;
 
             // Hangfire supplies its own token for a CancellationToken parameter when the job runs.
             // CancellationToken.None only fills the slot in the expression.
             backgroundJobService.BackgroundJobClient.Enqueue<IDbMaintenanceService>(r => r.RunMaintenanceAsyncJob(CancellationToken.None));
+            return true;
         }
 
         /// <summary>
@@ -164,18 +172,25 @@ namespace Mimerex.API.Common.Service
         /// once. With forceRun, the synchronous repair runs on the calling thread, and its failures
         /// reach the caller.
         /// </summary>
-        public void DbRepair(bool forceRun = false)
+        public bool DbRepair(bool forceRun = false)
         {
             Log.Trace("{ForceRun}", forceRun);
+
+            // As with RunMaintenance, a stamp still set means a repair is queued or running.
+            if (!forceRun && propertyRepository.DbRepair_LastRequestCreated.Value != null)
+            {
+                return false;
+            }
 
             propertyRepository.DbRepair_LastRequestCreated.Value = DateTime.UtcNow;
             if (!forceRun)
             {
                 backgroundJobService.BackgroundJobClient.Enqueue<IDbMaintenanceService>(r => r.RunDbRepairAsyncJob(CancellationToken.None));
-                return;
+                return true;
             }
 
             RunDbRepair();
+            return true;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Globalization;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;

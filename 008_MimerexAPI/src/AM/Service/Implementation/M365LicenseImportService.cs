@@ -15,7 +15,7 @@ using Mimerex.API.Context;
 using System.Net.Http;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Utils;
-using Mimerex.API.Common.MSEntraTenant;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.AM.Service;
 using Mimerex.API.Resources;
 

@@ -21,7 +21,6 @@ namespace Mimerex.API.SD.Service
 
     using Newtonsoft.Json;
 
-    using static Mimerex.Global.Logging;
 
     using Mimerex.API.SD.Repository.Interfaces;
     using Mimerex.API.SD.Service.Interfaces;

@@ -1,0 +1,10 @@
+namespace Mimerex.API.Common.Model;
+
+/// <summary>
+/// How a person has a table (grid) shown; stored as an int profile value.
+/// </summary>
+public enum TableDisplayMode
+{
+    Full = 0,
+    Compact = 1
+}

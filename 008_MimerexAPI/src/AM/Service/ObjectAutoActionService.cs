@@ -1,6 +1,7 @@
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Model.CustomApps;
 using Mimerex.API.Common.Model.CustomApps.Requests;
+using ObjectPropertyEventArgs = Mimerex.Apps.API.ObjectPropertyEventArgs;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;

@@ -1,5 +1,6 @@
 using Mimerex.API.Common.Model.CustomApps;
 using Mimerex.API.Common.Model.CustomApps.Requests;
+using ObjectPropertyEventArgs = Mimerex.Apps.API.ObjectPropertyEventArgs;
 
 namespace Mimerex.API.AM.Service.Interfaces
 {

@@ -1,3 +1,4 @@
+using LoadDetectionStatus = Mimerex.API.AM.Model.Detection.LoadDetectionStatus;
 namespace Mimerex.Asset.Lib.Models.Detection;
 
 public class DetectionInfo

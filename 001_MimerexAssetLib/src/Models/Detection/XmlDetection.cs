@@ -1,3 +1,4 @@
+using LoadDetectionStatus = Mimerex.API.AM.Model.Detection.LoadDetectionStatus;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Asset.Lib.Repository;

@@ -3,7 +3,7 @@ using Mimerex.API.AM.Model.ObjectRiskManagement;
 using Mimerex.API.AM.Model.ObjectSorting;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
-using Mimerex.API.Common.Database;
+using static Mimerex.API.Common.Database;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Parameters;

@@ -1,4 +1,4 @@
-using Mimerex.API.Common.Database;
+using static Mimerex.API.Common.Database;
 
 namespace Mimerex.API.Common.Model;
 

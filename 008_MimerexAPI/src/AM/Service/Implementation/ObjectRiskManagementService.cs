@@ -11,7 +11,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.Global;
 using Mimerex.API.Common.Model;
 using static Mimerex.API.AM.Model.Kind;
-using Mimerex.API.Common.Database;
+using static Mimerex.API.Common.Database;
 
 namespace Mimerex.API.AM.Service.Implementation
 {

@@ -1,5 +1,5 @@
 using System.Threading;
-using static Mimerex.API.Common.Service.Database;
+using static Mimerex.API.Common.Database;
 
 namespace Mimerex.API.Common.Service.Interfaces;
 

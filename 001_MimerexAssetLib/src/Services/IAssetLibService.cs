@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Asset.Lib.Models.Detection;
-using Mimerex.Asset.Lib.Models.Detection.Software;
 using Mimerex.Asset.Lib.Models.SwLibrary;
 using Mimerex.Asset.Lib.Repository;
 using Mimerex.Asset.Lib.Utils;

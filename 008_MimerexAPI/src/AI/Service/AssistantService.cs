@@ -1,12 +1,10 @@
 using Mimerex.API.AI.Exceptions.ExternalServices;
 using Mimerex.API.AI.Infrastructure;
-using Mimerex.API.AI.Infrastructure.Mappers;
 using Mimerex.API.AI.Model;
 using Mimerex.API.AI.Repository.Interfaces;
 using Mimerex.API.AI.Service.Interfaces;
 using Mimerex.API.AI.Utils;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.Context;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;

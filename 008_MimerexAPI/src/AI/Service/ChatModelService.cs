@@ -1,9 +1,7 @@
-using Mimerex.API.AI.Extensions;
 using Mimerex.API.AI.Model;
 using Mimerex.API.AI.Repository.Interfaces;
 using Mimerex.API.AI.Service.Interfaces;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.FilterSettings;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;

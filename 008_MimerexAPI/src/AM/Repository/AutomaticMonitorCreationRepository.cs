@@ -1,6 +1,5 @@
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Response.AM;
 using Mimerex.API.Common.Repository;
 using Mimerex.Context.DB;
 using Dapper;

@@ -6,7 +6,6 @@ using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Repository;
 using Dapper.Contrib.Extensions;
 using Mimerex.API.AM.Model;
-using Mimerex.API.Common.Service.Interface;
 
 namespace Mimerex.API.AM.Repository
 {

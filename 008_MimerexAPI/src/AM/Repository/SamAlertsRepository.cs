@@ -1,5 +1,4 @@
 using Mimerex.API.AM.Repository.Interfaces;
-using Mimerex.API.Common.Logic;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.Context.DB;

@@ -1,8 +1,6 @@
 using Mimerex.API.AM.Model.Detection;
 using Mimerex.API.AM.Repository.Interfaces;
-using Mimerex.API.AM.Service.Exceptions;
 using Mimerex.API.AM.Service.Interfaces;
-using Mimerex.API.Common.Model.Properties;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;

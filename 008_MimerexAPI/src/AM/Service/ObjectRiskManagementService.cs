@@ -1,12 +1,10 @@
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.ObjectRiskManagement;
 using Mimerex.API.AM.Model.ObjectSorting;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using static Mimerex.API.Common.Database;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Parameters;
 using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;

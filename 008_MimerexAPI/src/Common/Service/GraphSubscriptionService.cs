@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
-using Mimerex.API.Common.Service.Interface;
 using NLog;
 using System.Collections.Generic;
 using System.Threading;

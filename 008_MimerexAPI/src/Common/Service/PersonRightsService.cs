@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Mimerex.API.Common.Model.Application;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.Constants;
 using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;

@@ -5,7 +5,6 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
-using Mimerex.API.Service.Interfaces;
 using System;
 using System.Collections.Generic;
 

@@ -1,13 +1,9 @@
 using Mimerex.API.AI.Infrastructure;
 using Mimerex.API.AI.Infrastructure.Interfaces;
-using Mimerex.API.AI.Service.Repositories;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Service.Exceptions;
 using Azure.AI.OpenAI;
 using NLog;
 using OpenAI;
-using Mimerex.API.Common.Constants;
-using Mimerex.API.Setting.InitShutdown.Interfaces;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using Mimerex.API.AI.Model;
-using Mimerex.API.Global.Service;
 using System.Threading;
 using System.Threading.Tasks;
 

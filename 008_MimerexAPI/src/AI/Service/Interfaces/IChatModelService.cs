@@ -1,5 +1,4 @@
 using Mimerex.API.AI.Model;
-using Mimerex.API.AI.Service.Repositories;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using System.Threading;

@@ -1,4 +1,3 @@
-using Mimerex.API.AI.Service.Exceptions;
 using Azure.AI.DocumentIntelligence;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,8 +1,6 @@
 using Mimerex.API.AI.Model;
-using Mimerex.API.AI.Service.Repositories;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Setting.InitShutdown.Interfaces;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

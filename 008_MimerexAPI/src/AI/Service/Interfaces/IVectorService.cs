@@ -1,7 +1,4 @@
 using Mimerex.API.AI.Model;
-using Mimerex.API.AI.Service.Extensions;
-using Mimerex.API.AI.Service.Repositories;
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Repository.Interfaces;
 using Azure.AI.OpenAI;

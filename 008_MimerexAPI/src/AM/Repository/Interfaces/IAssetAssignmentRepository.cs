@@ -1,5 +1,4 @@
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.AssetAssignment;
 using Mimerex.API.AM.Model.AssetSettings;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;

@@ -1,5 +1,4 @@
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.License;
 using Mimerex.API.Common.Model.Database;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Options;
 using Mimerex.API.Context;
 using Microsoft.Graph;
 using System.Net.Http;

@@ -4,11 +4,8 @@ using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.XmlExport;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.Common;
-using Mimerex.API.Common.Model.Enums;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.CP.Model.Transfers;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;
 using Dapper;
@@ -20,6 +17,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using static Mimerex.API.Common.Model.Database.tblKind;
+using KindCode = Mimerex.API.Common.Model.Database.tblKind.KindCode;
 
 namespace Mimerex.API.AM.Repository
 {
@@ -1231,7 +1229,7 @@ where n.intNodeId=@nodeId
                 cancellationToken: cancellationToken);
         }
 
-        public IEnumerable<(string value, string kindName)> GetObjectPropertiesValues(int nodeId, int localeId)
+        public IEnumerable<(string LabelName, string Value)> GetObjectPropertiesValues(int nodeId, int localeId)
         {
             Log.Trace("{NodeId} {LocaleId}", nodeId, localeId);
 

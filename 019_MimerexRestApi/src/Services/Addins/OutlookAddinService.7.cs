@@ -2,7 +2,7 @@ using Mimerex.API.Common.App;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Common.Utils;

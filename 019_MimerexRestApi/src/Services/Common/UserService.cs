@@ -3,7 +3,7 @@ using static Mimerex.API.Common.AuditLog;
 using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;

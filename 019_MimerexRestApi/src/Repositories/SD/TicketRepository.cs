@@ -19,6 +19,7 @@ using Dapper;
 using static Mimerex.API.Common.PersonRights;
 using static Mimerex.RestApi.Models.Common.ColumnGroup;
 using TicketState = Mimerex.RestApi.Models.SD.TicketState;
+using ITicketRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ITicketRepository;
 
 namespace Mimerex.RestApi.Repositories.SD
 {

@@ -18,6 +18,7 @@ using static Mimerex.API.AM.ObjectRight;
 using static Mimerex.API.AM.Object;
 using Object = Mimerex.RestApi.Models.AM.Object;
 using Mimerex.API.Utils;
+using IObjectRepository = Mimerex.RestApi.Repositories.AM.Interfaces.IObjectRepository;
 
 namespace Mimerex.RestApi.Services.AM
 {

@@ -20,6 +20,7 @@ using Mimerex.RestApi.Repositories.Common.Interfaces;
 using Mimerex.RestApi.Services.Common.Interfaces;
 using Microsoft.AspNetCore.OData.Deltas;
 using System.Data;
+using IColumnRepository = Mimerex.RestApi.Repositories.Common.Interfaces.IColumnRepository;
 
 namespace Mimerex.RestApi.Services.Common
 {

@@ -22,6 +22,7 @@ using ActAPI = Mimerex.API.SD.Act;
 using TicketAPI = Mimerex.API.SD.Ticket;
 using SectionAPI = Mimerex.API.SD.Section;
 using IActRepository = Mimerex.RestApi.Repositories.SD.Interfaces.IActRepository;
+using ITicketRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ITicketRepository;
 
 namespace Mimerex.RestApi.Services.SD;
 

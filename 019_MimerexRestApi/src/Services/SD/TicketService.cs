@@ -37,6 +37,7 @@ using AC = Mimerex.API.Common;
 using DB = Mimerex.API.Common.Model.Database;
 using Relation = Mimerex.API.SD.Relation;
 using Ticket = Mimerex.API.SD.Ticket;
+using ISectionRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ISectionRepository;
 
 namespace Mimerex.RestApi.Services.SD;
 

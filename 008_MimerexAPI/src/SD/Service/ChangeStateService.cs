@@ -19,6 +19,7 @@ using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
+using static Mimerex.API.SD.Ticket;
 
 namespace Mimerex.API.SD.Service
 {

@@ -1,9 +1,9 @@
 using System;
 
-namespace Mimerex.API.Utils;
+namespace Mimerex.API.Common.Service;
 
 /// <summary>
-/// Names the contract a service class implements.
+/// Names the contract a service class implements (the interface it is registered for).
 /// </summary>
 [AttributeUsage(AttributeTargets.Class, Inherited = false)]
 public class ServiceImplementationAttribute : Attribute

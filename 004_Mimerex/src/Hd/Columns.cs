@@ -296,7 +296,7 @@ namespace Mimerex.Hd
                     throw new InvalidOperationException("Cannot set the same person as a person manager.");
                 // A person who reports to this person cannot become its manager, which keeps the
                 // manager chain from looping back.
-                if (Mimerex.Global.Person.IsPersonSubordinate(personId, int.Parse(value), con))
+                if (IsPersonSubordinate(personId, int.Parse(value), con))
                     throw new InvalidOperationException("Cannot set the subordinate person as a person manager.");
             }
 
@@ -692,6 +692,32 @@ namespace Mimerex.Hd
             }
             else
                 throw new InvalidOperationException("Unrecognized or forbidden column.");
+        }
+
+        /// <summary>
+        /// Whether <paramref name="subordinateId"/> reports to <paramref name="managerId"/>, directly
+        /// or through a chain of managers (tPerson.liPersonManagerPersonId). A chain that already
+        /// loops is followed only as far as the recursion limit allows.
+        /// </summary>
+        private static bool IsPersonSubordinate(int managerId, int subordinateId, SqlConnection con)
+        {
+            using (SqlCommand com = new SqlCommand(
+                @"
+                WITH Subordinates (PersonId, Depth) AS
+                (
+                    SELECT iPersonId, 1 FROM tPerson WHERE liPersonManagerPersonId = @ManagerId AND iPersonId <> @ManagerId
+                    UNION ALL
+                    SELECT p.iPersonId, s.Depth + 1
+                    FROM tPerson p
+                        JOIN Subordinates s ON p.liPersonManagerPersonId = s.PersonId
+                    WHERE p.iPersonId <> @ManagerId AND s.Depth < 100
+                )
+                SELECT CAST(CASE WHEN EXISTS (SELECT 1 FROM Subordinates WHERE PersonId = @SubordinateId) THEN 1 ELSE 0 END AS BIT)", con))
+            {
+                com.Parameters.AddWithValue("@ManagerId", managerId);
+                com.Parameters.AddWithValue("@SubordinateId", subordinateId);
+                return (bool)com.ExecuteScalar();
+            }
         }
 
         public static string GetObjectPropertyValue<T>(T obj, string propertyName) where T : class

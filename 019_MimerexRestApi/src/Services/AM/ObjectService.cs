@@ -1,7 +1,7 @@
 using Mimerex.API.AI;
 using Mimerex.API.AI.Model;
 using Mimerex.API.AM;
-using Mimerex.API.AM.Model.Property;
+using static Mimerex.API.AM.Model.Property;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
@@ -18,6 +18,7 @@ using static Mimerex.API.AM.ObjectRight;
 using static Mimerex.API.AM.Object;
 using Object = Mimerex.RestApi.Models.AM.Object;
 using Mimerex.API.Utils;
+using IObjectRepository = Mimerex.RestApi.Repositories.AM.Interfaces.IObjectRepository;
 
 namespace Mimerex.RestApi.Services.AM
 {

@@ -3,7 +3,7 @@ using static Mimerex.API.Common.AuditLog;
 using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;
@@ -20,6 +20,7 @@ using Mimerex.RestApi.Repositories.Common.Interfaces;
 using Mimerex.RestApi.Services.Common.Interfaces;
 using Microsoft.AspNetCore.OData.Deltas;
 using System.Data;
+using IColumnRepository = Mimerex.RestApi.Repositories.Common.Interfaces.IColumnRepository;
 
 namespace Mimerex.RestApi.Services.Common
 {

@@ -2,6 +2,7 @@ using System.Globalization;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
+using IActivationKeyService = Mimerex.API.Common.Service.Interfaces.IActivationKeyService;
 using Mimerex.API.Internal;
 using Mimerex.API.SD;
 using Mimerex.API.SD.Model;
@@ -21,6 +22,7 @@ using ActAPI = Mimerex.API.SD.Act;
 using TicketAPI = Mimerex.API.SD.Ticket;
 using SectionAPI = Mimerex.API.SD.Section;
 using IActRepository = Mimerex.RestApi.Repositories.SD.Interfaces.IActRepository;
+using ITicketRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ITicketRepository;
 
 namespace Mimerex.RestApi.Services.SD;
 

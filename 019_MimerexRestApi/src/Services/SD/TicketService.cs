@@ -22,6 +22,7 @@ using Mimerex.RestApi.Repositories.SD.Interfaces;
 using Mimerex.RestApi.Services.Addins.Interfaces;
 using Mimerex.RestApi.Services.Common;
 using Mimerex.RestApi.Services.Common.Interfaces;
+using IPersonService = Mimerex.RestApi.Services.SD.Interfaces.IPersonService;
 using Mimerex.RestApi.Services.SD.Interfaces;
 using Dapper;
 using Microsoft.AspNetCore.OData.Deltas;
@@ -36,6 +37,7 @@ using AC = Mimerex.API.Common;
 using DB = Mimerex.API.Common.Model.Database;
 using Relation = Mimerex.API.SD.Relation;
 using Ticket = Mimerex.API.SD.Ticket;
+using ISectionRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ISectionRepository;
 
 namespace Mimerex.RestApi.Services.SD;
 

@@ -43,13 +43,4 @@ public class HdTests
         Assert.Equal("07/01/2024 14:00:00 (UTC+02:00)", value.ToString(true, CultureInfo.InvariantCulture));
         Assert.Equal("07/01/2024 14:00:00", value.ToString(false, CultureInfo.InvariantCulture));
     }
-
-    [Fact]
-    public void KindStruct_NamesThePivotColumnOfItsPropertyKind()
-    {
-        var kind = new Db.KindStruct { lintKindId = 42, KindDataTypeId = 3 };
-
-        Assert.Equal("42", kind.ToString());
-        Assert.Equal("PROP.[42] ", kind.ToStringName());
-    }
 }

@@ -46,7 +46,7 @@ public static class CmdUpdate
                 // The REST API URL is written to appsettings.json rather than the state model, so
                 // it counts as a change even though the returned model is unaltered by it.
                 if (Key.Equals("RestApiUrl", StringComparison.OrdinalIgnoreCase)
-                    || Key.Equals($"{nameof(AgentStateModel.RestApi)}.{nameof(RestApiValue.RestApiUrl)}",
+                    || Key.Equals($"{RestApiOptions.RestApi}.{nameof(RestApiOptions.RestApiUrl)}",
                         StringComparison.OrdinalIgnoreCase))
                 {
                     anyChange |= ApplyRestApiUrlUpdate(newStateModelData, Value);
@@ -327,7 +327,7 @@ public static class CmdUpdate
             // Everything after the first dot is the field name, so "Proxy.Username" and
             // "ProxySettings.Username" both map to Username.
             var fieldKey = key.Contains('.') ? key[(key.IndexOf('.') + 1)..] : key;
-            if (fieldKey.Equals(nameof(ProxySettingsModel.Enabled), StringComparison.OrdinalIgnoreCase))
+            if (fieldKey.Equals(nameof(ProxySettings.Enabled), StringComparison.OrdinalIgnoreCase))
             {
                 if (TryParseBool(newValue, out var enabled))
                 {
@@ -344,7 +344,7 @@ public static class CmdUpdate
 
                 return false;
             }
-            else if (fieldKey.Equals(nameof(ProxySettingsModel.ServerAddress), StringComparison.OrdinalIgnoreCase))
+            else if (fieldKey.Equals(nameof(ProxySettings.ServerAddress), StringComparison.OrdinalIgnoreCase))
             {
                 if (!string.Equals(model.ProxySettings.ServerAddress, newValue, StringComparison.Ordinal))
                 {
@@ -354,7 +354,7 @@ public static class CmdUpdate
 
                 return false;
             }
-            else if (fieldKey.Equals(nameof(ProxySettingsModel.PortNumber), StringComparison.OrdinalIgnoreCase))
+            else if (fieldKey.Equals(nameof(ProxySettings.PortNumber), StringComparison.OrdinalIgnoreCase))
             {
                 var parsed = int.TryParse(newValue, out var port);
                 // Zero is allowed; there is no upper bound check, so 70000 is accepted.
@@ -373,7 +373,7 @@ public static class CmdUpdate
 
                 return false;
             }
-            else if (fieldKey.Equals(nameof(ProxySettingsModel.AuthenticationType), StringComparison.OrdinalIgnoreCase))
+            else if (fieldKey.Equals(nameof(ProxySettings.AuthenticationType), StringComparison.OrdinalIgnoreCase))
             {
                 if (TryParseProxyAuth(newValue, out var auth))
                 {
@@ -390,7 +390,7 @@ public static class CmdUpdate
 
                 return false;
             }
-            else if (fieldKey.Equals(nameof(ProxySettingsModel.Username), StringComparison.OrdinalIgnoreCase))
+            else if (fieldKey.Equals(nameof(ProxySettings.Username), StringComparison.OrdinalIgnoreCase))
             {
                 if (!string.Equals(model.ProxySettings.Username, newValue, StringComparison.Ordinal))
                 {
@@ -400,7 +400,7 @@ public static class CmdUpdate
 
                 return false;
             }
-            else if (fieldKey.Equals(nameof(ProxySettingsModel.Password), StringComparison.OrdinalIgnoreCase))
+            else if (fieldKey.Equals(nameof(ProxySettings.Password), StringComparison.OrdinalIgnoreCase))
             {
                 if (!string.Equals(model.ProxySettings.Password, newValue, StringComparison.Ordinal))
                 {
@@ -410,7 +410,7 @@ public static class CmdUpdate
 
                 return false;
             }
-            else if (fieldKey.Equals(nameof(ProxySettingsModel.Domain), StringComparison.OrdinalIgnoreCase))
+            else if (fieldKey.Equals(nameof(ProxySettings.Domain), StringComparison.OrdinalIgnoreCase))
             {
                 if (!string.Equals(model.ProxySettings.Domain, newValue, StringComparison.Ordinal))
                 {

@@ -1,6 +1,7 @@
 using NLog;
 using NLog.Config;
 using NLog.Targets;
+using LogLevel = NLog.LogLevel;
 using System.Diagnostics;
 using System.Management;
 

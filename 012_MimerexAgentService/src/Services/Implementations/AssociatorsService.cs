@@ -160,7 +160,7 @@ namespace Mimerex.AgentService.Services.Implementations
                             {
                                 if (prop.Value != null)
                                 {
-                                    newProperties[prop.Name] = prop.Value.GetValue(false);
+                                    newProperties[prop.Name] = ObjectHelper.GetValue(prop.Value, false);
                                 }
                             }
 

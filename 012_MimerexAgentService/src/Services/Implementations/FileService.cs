@@ -1,5 +1,4 @@
 using Mimerex.AgentService.Models.Scan;
-using Mimerex.AgentService.Services.Interfaces;
 using Mimerex.AgentService.Utils;
 using Microsoft.Extensions.Logging;
 using System;

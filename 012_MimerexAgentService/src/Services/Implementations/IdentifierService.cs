@@ -1,4 +1,3 @@
-using Mimerex.AgentService.Services.Interfaces;
 using Mimerex.AgentService.Utils;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;

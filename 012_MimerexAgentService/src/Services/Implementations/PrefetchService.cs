@@ -1,6 +1,7 @@
 using Mimerex.AgentService.Models.Scan;
 using System.Diagnostics;
 using System.Xml;
+using File = System.IO.File;
 
 namespace Mimerex.AgentService.Services.Implementations;
 

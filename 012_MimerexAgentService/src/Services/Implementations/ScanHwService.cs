@@ -1,5 +1,3 @@
-using Mimerex.AgentService.Resources;
-using Mimerex.AgentService.Services.Interfaces;
 using Mimerex.AgentService.Utils;
 using Microsoft.Extensions.Logging;
 namespace Mimerex.AgentService.Services.Implementations

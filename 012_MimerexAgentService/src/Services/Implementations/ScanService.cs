@@ -1,8 +1,4 @@
-using Mimerex.AgentService.Models.Json;
 using Mimerex.AgentService.Models.RestApiModels;
-using Mimerex.AgentService.Resources;
-using Mimerex.AgentService.Services.Implementations.JsonSerializer;
-using Mimerex.AgentService.Services.Interfaces;
 using Mimerex.AgentService.Utils;
 using System.Management;
 using System.Security.Principal;

@@ -1,7 +1,5 @@
-using Mimerex.AgentService.Models.Json;
 using Mimerex.AgentService.Models.RestApiModels;
 using Mimerex.AgentService.Models.Scan;
-using Mimerex.AgentService.Services.Interfaces;
 using Mimerex.AgentService.Utils;
 using Microsoft.Extensions.Logging;
 using System.Management;

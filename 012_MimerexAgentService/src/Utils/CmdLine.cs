@@ -9,7 +9,8 @@
 //
 // FEATURES AND LIMITATIONS
 //
-// + Switches start with a '-' or '/', names are compared case-insensitively.
+// + Switches start with a '-' or '/', names are compared case-insensitively; a '/' argument that
+//   names no switch is the value of the switch before it (an absolute path).
 // + Returns a string of the parameter value when the parameter is present, null otherwise.
 using Mimerex.AgentService.Exceptions;
 
@@ -85,8 +86,18 @@ public class CmdLine : IDisposable
             if (commandline.Length > 0 && (commandline[0] == '-' || commandline[0] == '/'))
             {
                 string param = commandline.Substring(1);
-                var cmdLineParam = AllParams().FirstOrDefault(p => string.Equals(p.Name, param, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new CmdLineException(string.Format("Error: unknown parameter '{0}'", param));
+                var cmdLineParam = AllParams().FirstOrDefault(p => string.Equals(p.Name, param, StringComparison.OrdinalIgnoreCase));
+                if (cmdLineParam == null)
+                {
+                    // An absolute path such as "/tmp/out" after a switch is that switch's value.
+                    if (mode != null && commandline[0] == '/')
+                    {
+                        mode.Value = commandline;
+                        mode = null;
+                        continue;
+                    }
+                    throw new CmdLineException(string.Format("Error: unknown parameter '{0}'", param));
+                }
 
                 if (cmdLineParam.IsPresent)
                     throw new CmdLineException(string.Format("Error: multiple definition of '{0}'", param));

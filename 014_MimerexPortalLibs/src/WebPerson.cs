@@ -15,6 +15,12 @@ namespace Mimerex.PortalLibs
         public const int UserNotAuthorized = 0;
         public const int UserHasToChangePassword = -1;
 
+        // .NET serves code page 1250 (CalculateSha1) only once the code-pages provider is registered.
+        static WebPerson()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public static int AuthorizeApp(SqlConnection con, SqlTransaction trans, string login, string password)
         {
             string sql = "SELECT iPersonId from tPerson where LOWER(sPersonLogin) = LOWER(@login) and App = 1 and bPersonAccountDisabled = 0 and dPersonRemoved is null";

@@ -4,6 +4,8 @@ using Mimerex.Apps.API;
 using Mimerex.Apps.Cache;
 using Mimerex.Apps.Model;
 using Mimerex.Apps.Repository;
+using IPropertyRepository = Mimerex.Apps.Repository.IPropertyRepository;
+using IScriptRepository = Mimerex.Apps.Repository.IScriptRepository;
 using Mimerex.Apps.Utils;
 using Mimerex.Global.Performance;
 using Mimerex.Global.Performance.Models;
@@ -287,7 +289,7 @@ namespace Mimerex.Apps
         {
             var timer = new Stopwatch();
 
-            AppOperation operation = Performance.Instance.AppOperations.GetOperationByType(AppOperation.OperationType.AppsOperation);
+            AppOperation operation = Performance.Instance.AppOperations.GetOperationByType(AppOperation.OperationType.Apps_ClassMethodRun);
 
             foreach (var implementation in GetInterfaceImplementations<T>(certifiedAppsMode, callingMethod))
             {

@@ -1,9 +1,8 @@
 using Mimerex.API.AM.Model.Detection;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Service;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Context.DB;
 using Mimerex.Global;

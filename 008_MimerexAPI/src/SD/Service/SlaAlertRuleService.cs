@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
@@ -9,7 +8,7 @@ using Mimerex.API.Utils;
 using Mimerex.Context.DB;
 using Mimerex.Global;
 using Mimerex.Global.Performance.Models;
-using Mimerex.Global.Performance.Models.AppOperation;
+using static Mimerex.Global.Performance.Models.AppOperation;
 using Rebex.Mail;
 using Rebex.Mime.Headers;
 using System;

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Configuration.UserSecrets;
 using Mimerex.API;
 using Mimerex.API.Common;
-using Mimerex.Apps.Evaluation;
 using Mimerex.WebApp.Models.Tickets;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Models.Grid;

@@ -12,7 +12,6 @@ using System.Net;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using System.Threading;
-using Mimerex.API.Services.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Global.Connection;
 using Mimerex.API.Utils;

@@ -1,5 +1,4 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Model.Filter;
 using Mimerex.API.Internal;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Data;

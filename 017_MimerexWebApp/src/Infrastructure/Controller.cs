@@ -15,8 +15,6 @@ using System.Text.Json;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Repository;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Columns;
-using Mimerex.WebApp.Models.Localization;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Http.Json;

@@ -1,6 +1,4 @@
-using Mimerex.API.Database;
 using Mimerex.Context;
-using Mimerex.Context.Enums;
 using Mimerex.WebApp.Models;
 using Dapper;
 using System;

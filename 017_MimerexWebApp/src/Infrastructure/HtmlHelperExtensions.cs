@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text.Encodings.Web;
 using System.Text.RegularExpressions;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.SecurityTokens;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Mimerex.WebApp.Models.Database;

@@ -9,7 +9,6 @@ using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.WebApp.Helpers;
 using System.Globalization;
 using Mimerex.WebApp.Models.Ticket;
 using static Mimerex.WebApp.Models.Database.vAct;

@@ -9,12 +9,9 @@ using Mimerex.WebApp.Models.Grid.Callbacks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.WebApp.Models.Grid.Reports;
-using Mimerex.WebApp.Models.WebAppApi.Responses;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Models.Common;
-using Mimerex.WebApp.Models.Grid.Common;
 
 namespace Mimerex.WebApp.Models
 {

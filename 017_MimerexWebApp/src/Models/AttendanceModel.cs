@@ -9,26 +9,12 @@ using System.Threading.Tasks;
 using Mimerex.API;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Cryptography;
-using Mimerex.API.Common.RunAs;
-using Mimerex.API.Interface;
-using Mimerex.API.Interface.Factory;
 using Mimerex.API.Utils;
-using Mimerex.API.Common.Model.Context;
-using Mimerex.API.Common.Model.Database.Translated;
-using Mimerex.API.Interface.Notifications;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.WorkAround;
-using Mimerex.WebApp.Models.Enums;
-using Mimerex.API.Common.CustomProperties;
-using Mimerex.API.Common.UrlRewriting;
 using Mimerex.WebApp.Infrastructure;
 using Dapper;
 using Mimerex.WebApp.Controllers;
 
-using Mimerex.WebApp.Shared.Auxiliaries.DataSourceResults;
-using Mimerex.WebApp.Extensions;
-using Mimerex.WebApp.Infrastructure.Converters;
 using Microsoft.AspNetCore.Http;
 using Mimerex.WebApp.Models.Database;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -36,7 +22,6 @@ using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Infrastructure.Data;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
-using Mimerex.WebApp.Infrastructure.Pickers;
 
 namespace Mimerex.WebApp.Models
 {

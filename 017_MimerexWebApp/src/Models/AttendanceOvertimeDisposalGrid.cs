@@ -1,4 +1,3 @@
-using Mimerex.API.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;

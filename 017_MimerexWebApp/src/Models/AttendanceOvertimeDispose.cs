@@ -1,4 +1,3 @@
-using Mimerex.API.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;

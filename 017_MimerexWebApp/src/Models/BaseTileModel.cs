@@ -1,6 +1,5 @@
 using Mimerex.API;
 using Mimerex.API.AI.Model;
-using Mimerex.API.StorageProviders;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Microsoft.AspNetCore.Http;

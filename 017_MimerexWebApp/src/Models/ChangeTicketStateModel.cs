@@ -1,10 +1,9 @@
 namespace Mimerex.WebApp.Models
 {
-    using Mimerex.API.Common.Data;
     using Mimerex.API.Common.Model;
     using Mimerex.API.Utils;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
+    using static Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
     using Mimerex.WebApp.Models.Database;
     using Mimerex.WebApp.Service.Common;
     using Dapper;

@@ -1,6 +1,4 @@
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.SD.Exceptions.Common;
-using Mimerex.Domain;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure.Custom;
 using Mimerex.WebApp.Models.Common;

@@ -1,7 +1,7 @@
 using System;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
+using static Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
 using Dapper.Contrib.Extensions;

@@ -6,7 +6,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.RoleBehavior;
 using Mimerex.WebApp.Resources;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using Mimerex.API;
 using Mimerex.Context;
-using Mimerex.Extensions;
-using Mimerex.WebApp.Views.Shared.Widgets;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.Extensions.Localization;

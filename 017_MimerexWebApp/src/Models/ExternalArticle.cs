@@ -1,4 +1,3 @@
-using Mimerex.API.AIService;
 using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Models

@@ -1,9 +1,7 @@
 using Mimerex.API;
-using Mimerex.Global.Infrastructure.Data;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.SD;
-using DataLayerOld;
 using Microsoft.Extensions.Configuration;
 
 namespace Mimerex.WebApp.Models

@@ -2,7 +2,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Groups;
-using Mimerex.WebApp.Models.Requests.ApprovalRequest;
 using Mimerex.WebApp.Resources;
 using Dapper;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using Mimerex.API.Core.Lib;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;

@@ -1,11 +1,8 @@
 using Mimerex.API.Common;
-using Mimerex.API.Data;
-using Mimerex.API.Data.Rows;
 using Mimerex.API.Resources;
 using Mimerex.API.SD;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.Global.Data;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;

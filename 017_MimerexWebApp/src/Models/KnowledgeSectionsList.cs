@@ -1,18 +1,11 @@
 using System.Data;
-using Mimerex.API.Utils.Security;
-using Mimerex.API.WebApp;
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.TagHelpers;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Service.HD;
-using Mimerex.WebApp.Service.HD.Interfaces;
-using Mimerex.WebApp.ViewModels.AM.Properties;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Generic;
 

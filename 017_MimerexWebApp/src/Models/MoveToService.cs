@@ -6,11 +6,10 @@ using System.Linq;
 using Mimerex.WebApp.Models.SD.Ticket;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
+using static Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.Ticket.Model;
 
 namespace Mimerex.WebApp.Models
 {

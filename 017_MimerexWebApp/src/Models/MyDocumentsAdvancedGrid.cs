@@ -1,10 +1,6 @@
 using System.Data;
 using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Grid;
-using Mimerex.WebApp.Infrastructure.JsonConverters;
-using Mimerex.WebApp.Infrastructure.Linq;
-using Mimerex.WebApp.Infrastructure.TagHelpers;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Models.MyDocuments;

@@ -14,7 +14,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Infrastructure.Web;
 
 namespace Mimerex.WebApp.Models
 {

@@ -3,11 +3,10 @@ using System.Linq;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Columns;
 using Dapper;
 using System.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Grid.WebGrid;
+using static Mimerex.WebApp.Models.Grid.WebGrid;
 
 namespace Mimerex.WebApp.Models
 {

@@ -9,7 +9,7 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Models.Common;
 
 namespace Mimerex.WebApp.Models

@@ -7,7 +7,6 @@ using System.ComponentModel.DataAnnotations;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Infrastructure.Data;
 using Dapper;
-using Mimerex.WebApp.Infrastructure.UrlKeys;
 using Mimerex.Global;
 using Microsoft.Data.SqlClient;
 using Dapper.Contrib.Extensions;
@@ -16,7 +15,6 @@ using System.Reflection.PortableExecutable;
 using Microsoft.AspNetCore.DataProtection;
 using Mimerex.API.Common;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Infrastructure.Building;
 
 namespace Mimerex.WebApp.Models
 {

@@ -11,11 +11,9 @@ using Dapper.Contrib.Extensions;
 using static Dapper.Contrib.Extensions.SqlMapperExtensions;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Service.News;
 using Mimerex.Global.Connection;
 using Microsoft.Data.SqlClient;
 using Mimerex.API.Common;
-using Mimerex.Resources.Display;
 using Mimerex.API.AI;
 
 namespace Mimerex.WebApp.Models

@@ -3,12 +3,9 @@ using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.ViewModels.AM.Properties;
-using Mimerex.WebApp.Infrastructure.Serializers.AM;
 using Dapper;
 using Microsoft.AspNetCore.Http;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.API.AIService;
 
 namespace Mimerex.WebApp.Models
 {

@@ -1,4 +1,3 @@
-using Mimerex.WebApp.Infrastructure.TagHelpers;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;

@@ -2,7 +2,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Person.Interfaces;
-using Mimerex.WebApp.Service.Common.Person.Services;
 
 namespace Mimerex.WebApp.Models
 {

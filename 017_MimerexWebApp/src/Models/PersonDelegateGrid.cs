@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mimerex.WebApp.DataDomain;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Resources;

@@ -1,7 +1,6 @@
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.Grid;
-using Mimerex.WebApp.Models.Grid.Filters;
 using Mimerex.WebApp.Models.Persons;
 using Mimerex.WebApp.Resources;
 

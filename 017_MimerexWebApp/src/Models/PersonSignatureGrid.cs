@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.WebApp.DataDomain;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using System.Data;
 using Mimerex.WebApp.Models.Common;
-using Mimerex.API.WebGrid.SelectCommonParts;
 
 namespace Mimerex.WebApp.Models
 {

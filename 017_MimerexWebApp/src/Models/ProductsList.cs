@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Mimerex.WebApp.Models.Grid;
-using Mimerex.WebApp.Models.Search;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using System;

@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.API.AD.Security;
 using Mimerex.API.SD;
 using Mimerex.Global;
 using Mimerex.Global.Connection;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Columns;
-using Mimerex.WebApp.Models.Grid.WebGrid;
+using static Mimerex.WebApp.Models.Grid.WebGrid;
 using Mimerex.WebApp.Resources;
 using Microsoft.Data.SqlClient;
 using Dapper;

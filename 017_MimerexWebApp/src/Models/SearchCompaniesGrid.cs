@@ -4,14 +4,12 @@ using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 using System.Data;
 
-using Mimerex.API.Props;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Models.Companies;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Helpers;
 using Mimerex.Global;
 using Mimerex.API;
 using Mimerex.API.Utils;

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
-using Mimerex.API.Localization;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.Diary;
-using Mimerex.WebApp.Models.Grid.Columns;
-using Mimerex.WebApp.Models.Grid.Columns.Filters;
-using Mimerex.WebApp.Models.Grid.Columns.RowData;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc;

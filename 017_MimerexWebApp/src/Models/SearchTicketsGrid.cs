@@ -16,8 +16,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Callbacks.Tickets;
-using Mimerex.WebApp.Models.Grid.GridFilters;
 using Mimerex.WebApp.Models.Tickets;
 using Mimerex.WebApp.Resources;
 using Mimerex.Global;

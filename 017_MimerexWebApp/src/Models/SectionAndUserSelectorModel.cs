@@ -1,8 +1,6 @@
 using System;
 using Mimerex.API.Utils;
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Configuration.AppSettings;
 using Microsoft.AspNetCore.Http;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;

@@ -1,15 +1,11 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.DxModel;
-using Mimerex.API.Common.Mails.SD.Constants;
-using Mimerex.API.Common.Model.Constants;
-using Mimerex.API.Common.Model.Constants.SD;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Localization;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Sections.FormEditor;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Service.SD.FormEditor.Interfaces;

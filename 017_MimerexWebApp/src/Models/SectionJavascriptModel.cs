@@ -1,6 +1,5 @@
 using System.Web;
 using System.ComponentModel.DataAnnotations;
-using Mimerex.API.Model;
 
 namespace Mimerex.WebApp.Models
 {

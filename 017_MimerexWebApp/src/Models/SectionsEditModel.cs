@@ -1,7 +1,7 @@
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Service.SD.FormEditor.Interfaces;
 using Newtonsoft.Json;

@@ -1,6 +1,4 @@
-using Mimerex.API.Utils.Extensions;
 using Mimerex.Global;
-using Mimerex.WebApp.DataAccess;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;

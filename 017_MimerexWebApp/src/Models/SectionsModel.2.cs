@@ -13,7 +13,6 @@ using Dapper;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.Sections.TicketEditForm;
 using System.Threading;
 
 namespace Mimerex.WebApp.Models

@@ -1,5 +1,3 @@
-using Mimerex.API.Common.Model.Apps;
-using Mimerex.API.Common.Model.App;
 using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model.Database;
 using HtmlAgilityPack;

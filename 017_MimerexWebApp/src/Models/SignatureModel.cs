@@ -2,7 +2,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Sections;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
 using Dapper;

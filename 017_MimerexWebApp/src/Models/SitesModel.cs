@@ -10,7 +10,6 @@ using Mimerex.API.SD;
 using Mimerex.API.Utils;
 using Mimerex.Apps;
 using Mimerex.Global;
-using Mimerex.Web.Infrastructure.Menu;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;

@@ -3,7 +3,6 @@ using Mimerex.API.SD.Exceptions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Notifications;
 using Mimerex.WebApp.Resources;
 using static Mimerex.WebApp.Models.Exceptions;
 using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;

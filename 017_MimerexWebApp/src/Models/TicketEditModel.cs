@@ -9,7 +9,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Filters;
 using Mimerex.WebApp.Models.Metadata;
 using Mimerex.WebApp.Resources;
 using static Mimerex.WebApp.Models.Database.tHdTicket;

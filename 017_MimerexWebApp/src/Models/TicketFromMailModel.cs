@@ -17,7 +17,6 @@ using Rebex.Mime.Headers;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Common.Model.Database;
 using System.Web;
-using Mimerex.Services;
 
 namespace Mimerex.WebApp.Models
 {

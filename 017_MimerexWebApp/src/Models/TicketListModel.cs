@@ -4,7 +4,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Tickets;
 using Mimerex.WebApp.Resources;
 using Dapper.Contrib.Extensions;
-using DataLayerOld.Person;
 
 namespace Mimerex.WebApp.Models
 {

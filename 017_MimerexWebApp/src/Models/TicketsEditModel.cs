@@ -6,7 +6,6 @@ using Mimerex.SD.Model.DataManager;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
-using Mimerex.WebApp.Models.Extensions;
 using Mimerex.WebApp.Models.Metadata;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc.Rendering;

@@ -6,7 +6,6 @@ using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Html;
 using Mimerex.WebApp.Models.SD.Ticket;
 using System;
 using System.ComponentModel.DataAnnotations;

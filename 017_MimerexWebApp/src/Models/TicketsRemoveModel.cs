@@ -2,7 +2,6 @@ using Mimerex.API.SD;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.SD;
-using Mimerex.WebApp.Service.SD.Filters;
 using System;
 
 namespace Mimerex.WebApp.Models

@@ -1,7 +1,6 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.SD;
-using Mimerex.WebApp.Service.SD.Filters;
 using System.Linq;
 
 namespace Mimerex.WebApp.Models

@@ -1,16 +1,12 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Apps;
-using Mimerex.API.Auth;
 using Microsoft.Extensions.Localization;
 using Mimerex.WebApp.Resources;
 using System.ComponentModel.DataAnnotations;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
 using System.Collections.Generic;
-using Mimerex.API.Common.Model.Settings;
 using Microsoft.IdentityModel.Tokens;
 using HtmlAgilityPack;
-using Mimerex.API.Common.Model.Device;
 using System.Data.Common;
 using System.Runtime.Intrinsics.X86;
 using Mimerex.API.SD;

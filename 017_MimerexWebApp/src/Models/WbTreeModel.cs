@@ -1,6 +1,4 @@
-using Mimerex.API.Common.Model.Contract;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Services;
 using Mimerex.WebApp.Resources;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Localization;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.AM;
-using Mimerex.API.Common.Constants.Package;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Models;

@@ -1,10 +1,8 @@
 using Mimerex.API;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common;
-using Mimerex.API.Common.ConvertExtensions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Enum;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.AM;

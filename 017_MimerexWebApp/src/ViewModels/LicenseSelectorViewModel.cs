@@ -1,6 +1,5 @@
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.AM.ComputerSoftwareList;
 using Mimerex.WebApp.Models.AM;
 using Mimerex.WebApp.Models.AM.SoftwareLicenses;
 using Mimerex.WebApp.Service.AM.Interfaces;
@@ -8,7 +7,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Constants;
 using Mimerex.API.AM;
-using Mimerex.API.Common.Constants.Provider;
 
 namespace Mimerex.WebApp.ViewModels
 {

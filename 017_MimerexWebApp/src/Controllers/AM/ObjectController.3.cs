@@ -14,7 +14,7 @@ using static Mimerex.WebApp.Models.Database.tblDict;
 namespace Mimerex.WebApp.Controllers.AM
 {
     [AccessAuthorize(Roles = "AnyAMRole", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.AM)]
-    public class ObjectController : Infrastructure.Controller
+    public partial class ObjectController : Infrastructure.Controller
     {
         /// <summary>
         /// The class-level AM role rule is overridden, so any user with the SD or AM module can

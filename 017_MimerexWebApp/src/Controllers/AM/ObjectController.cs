@@ -35,18 +35,14 @@ using System.IO;
 using Mimerex.API.AM.Model.PropertyDataValue;
 using Mimerex.WebApp.Infrastructure.Filters;
 using PropertyValueViolationException = Mimerex.API.Core.Validation.PropertyValueViolationException;
-using Mimerex.WebApp.Models.AM.KnowledgeBase;
 using Models.Admin;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.Models.Objects;
 using static Mimerex.WebApp.Models.AM.Property.PropertyModel;
 using KindDataType = Mimerex.WebApp.Models.Database.tblKindLoc.KindDataType;
-using Mimerex.API.AM.Model.Node;
 using Mimerex.API.AM.Service;
 using Microsoft.AspNetCore.Authorization;
 using Mimerex.API.AM.Model.ObjectClass;
-using Mimerex.WebApp.Models.Asset;
-using Mimerex.WebApp.Infrastructure.Notifications;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

@@ -8,12 +8,10 @@ using Mimerex.API.AI;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Context;
 using Mimerex.WebApp.Repository.AM;
-using Mimerex.WebApp.Models.Other;
 using Mimerex.WebApp.Models.Database;
 
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.CommonServices;
 
 using System;
 using System.Collections.Generic;

@@ -5,19 +5,14 @@ using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 
-using Mimerex.API.System.Transactions;
 using ModuleAM = Mimerex.API.AM;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Service;
 using Mimerex.API.AM.Exceptions;
-using Mimerex.API.AppPortfolio.Exceptions;
 
-using Mimerex.Global.Module;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.ViewModels.AM;
-using Mimerex.WebApp.Infrastructure.Security;
-using Mimerex.WebApp.Infrastructure.Portal;
 using WebAppService = Mimerex.WebApp.Service;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Service.AM;

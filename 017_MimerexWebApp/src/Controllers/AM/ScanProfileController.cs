@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.AM;
-using Mimerex.API.AM.Events;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
@@ -10,12 +9,9 @@ using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.ViewModels.AM;
 using Microsoft.AspNetCore.Mvc;
 using System.IO.Compression;
-using Mimerex.WebApp.Service.AM.Detect;
 using System.Net;
 using Mimerex.API.Utils;
-using Mimerex.API.Utils.Render;
 using Newtonsoft.Json;
-using Mimerex.WebApp.Service.Common.Logging;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

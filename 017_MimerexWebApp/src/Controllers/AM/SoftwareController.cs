@@ -5,7 +5,6 @@ using Mimerex.WebApp.Models.AM;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Common.Filtering.Interfaces;
 using Mimerex.WebApp.ViewModels;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,5 +1,4 @@
 using Mimerex.API.AM;
-using Mimerex.API.Global.Permissions;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
@@ -8,7 +7,6 @@ using Mimerex.WebApp.Models.AM.Licenses;
 using Mimerex.WebApp.Models.AM.SoftwareLicenses;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Modules;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;

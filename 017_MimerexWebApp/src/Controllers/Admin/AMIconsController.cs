@@ -1,6 +1,4 @@
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.CacheData.Interfaces;
-using Mimerex.WebApp.Models.Branch;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Microsoft.AspNetCore.Http;
@@ -12,7 +10,6 @@ using System.Threading.Tasks;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.ViewModels.Admin;
-using Mimerex.WebApp.ViewModels.Branch;
 using Mimerex.WebApp.ViewModels.Common;
 using Newtonsoft.Json;
 using System;

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Exceptions;
-using Mimerex.API.Common.Model.CustomApps.XmlModels;
 using Mimerex.API.Internal;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;

@@ -1,16 +1,13 @@
 using System;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.SignalR;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Service.Admin.Upload.Interfaces;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.ViewModels.Common;
-using Mimerex.WebApp.ViewModels.DataQueries;
 using Microsoft.AspNetCore.Mvc;
 using Controller = Mimerex.WebApp.Infrastructure.Controller;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Model.Constants;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
@@ -15,8 +14,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Rights;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Interfaces;
-using Mimerex.WebApp.Service.Requests.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Mimerex.WebApp.Controllers.Admin

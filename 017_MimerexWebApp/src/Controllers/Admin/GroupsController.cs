@@ -3,9 +3,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.Properties;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Common.Dialogs.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Mimerex.WebApp.Controllers.Admin;

@@ -1,6 +1,4 @@
-using Mimerex.API.Common.Model.Settings;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Common.Settings;
 using Mimerex.API.SD;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;

@@ -1,29 +1,18 @@
 using Microsoft.AspNetCore.Authorization;
-using Mimerex.API.Core.DependencyInjection.Attributes;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
-using Mimerex.API.Data.Types;
 using Mimerex.API.Utils;
-using Mimerex.API.Utils.Caller;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Service.Catalogue.Interfaces;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Service.Environment;
-using Mimerex.WebApp.Service.Environment.Interfaces;
-using Mimerex.WebApp.Service.Request.Interfaces;
-using Mimerex.WebApp.Service.User.Interfaces;
-using Mimerex.WebApp.Utility;
 using Mimerex.WebApp.ViewModels.Admin;
-using Mimerex.WebApp.ViewModels.Catalogue;
 using Mimerex.WebApp.ViewModels.Shared;
-using Mimerex.WebApp.ViewModels.User;
 
 namespace Mimerex.WebApp.Controllers.Admin;
 

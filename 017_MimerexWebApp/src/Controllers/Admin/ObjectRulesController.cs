@@ -1,6 +1,4 @@
-using Mimerex.API.Service.AM;
 using Mimerex.API.Utils;
-using Mimerex.Context.Models.ObjectRules;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;

@@ -7,7 +7,6 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.OpeningHours;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Conditions;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Resources;
 using Hangfire;

@@ -3,21 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Enums;
-using Mimerex.WebApp.Infrastructure.Request;
 using Mimerex.WebApp.Repository.SD;
 using Microsoft.AspNetCore.Mvc;
 using System.Net;
-using Mimerex.API.Common.Enums.SD;
-using Mimerex.WebApp.Helpers;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.CustomFields;
 using Mimerex.WebApp.Models.OpeningHours;
 using Mimerex.WebApp.Repository;
-using Mimerex.WebApp.Repository.Admin;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.CustomFields;
 
 namespace Mimerex.WebApp.Controllers.Admin
 {

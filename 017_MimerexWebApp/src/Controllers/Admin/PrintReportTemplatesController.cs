@@ -9,7 +9,6 @@ using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Identity.Interfaces;
 
 namespace Mimerex.WebApp.Controllers.Admin
 {

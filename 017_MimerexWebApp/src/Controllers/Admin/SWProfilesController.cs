@@ -4,7 +4,6 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.SWProfiles;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.DataAccess.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using System;
 

@@ -9,9 +9,6 @@ using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands;
-using Mimerex.WebApp.ViewModels.Common.Commands;
-using Mimerex.WebApp.Infrastructure.Page;
-using Mimerex.WebApp.Models.Setting;
 
 namespace Mimerex.WebApp.Controllers.Admin
 {

@@ -7,9 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Helpers;
 using Mimerex.WebApp.Infrastructure.Middlewares;
-using Mimerex.WebApp.Infrastructure.Parameters;
 using Mimerex.WebApp.Mappers.SD;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
@@ -17,7 +15,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Slas;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.API.Common.Model.Responses;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using System.Net;

@@ -5,17 +5,14 @@ using System.Linq;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
-using Mimerex.API.AppLogic.SD.Service.Registration.Model;
 using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Validation;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Utilities.Json;
 
 namespace Mimerex.WebApp.Controllers.Common;
 

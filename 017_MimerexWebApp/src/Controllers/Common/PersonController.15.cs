@@ -7,7 +7,6 @@ using System.Threading;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Infrastructure.ActionResults;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.API;
 

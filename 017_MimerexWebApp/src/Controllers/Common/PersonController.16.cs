@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace Mimerex.WebApp.Controllers.Common
 {
-    public class PersonController : Infrastructure.Controller
+    public partial class PersonController : Infrastructure.Controller
     {
         /// <summary>
         /// Answers a suggest field in two modes. "suggestion" searches by typed text and "value"

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Filters;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;

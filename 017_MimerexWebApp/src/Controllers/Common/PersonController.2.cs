@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace Mimerex.WebApp.Controllers.Common
 {
-    public class PersonController : Infrastructure.Controller
+    public partial class PersonController : Infrastructure.Controller
     {
         [HttpPost]
         async public Task<JsonResult> Suggest(SuggestQueryModel model, CancellationToken cancellationToken, bool rightLimitation = true)

@@ -1,13 +1,8 @@
 using Mimerex.API.Utils;
-using Mimerex.Apps.Common;
-using Mimerex.Apps.WebApp;
-using Mimerex.Common;
 using Mimerex.Global;
-using Mimerex.Tenant;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Settings;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.OpenIdConnect;

@@ -6,30 +6,17 @@ using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Communication;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.PersonSetting;
 using Mimerex.WebApp.Models.Users;
-using Mimerex.WebApp.Models.PDF;
 using Newtonsoft.Json;
 using Dapper;
 using Dapper.Contrib.Extensions;
-using Mimerex.WebApp.Models.MassOperations;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Common.Service;
-using Mimerex.API.Common.Model.Context.Data;
 using System.Net;
-using Mimerex.Global.Context;
-using Mimerex.Apps.AM.Context;
-using Mimerex.API.Apps.AM.Interfaces;
-using Mimerex.API.Apps.SD.Interfaces;
-using Mimerex.API.Apps.CUST.Interfaces;
-using Mimerex.API.Apps.CUST.Context.Controller;
-using Mimerex.API.Apps.AM.Context.Controller;
 using System.IO;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;
-using Mimerex.WebApp.Service.Common.MassOperations;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Microsoft.Extensions.Options;
@@ -37,7 +24,6 @@ using Microsoft.AspNetCore.Mvc.ViewEngines;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.SD.Interfaces;
 using Mimerex.WebApp.Service.SD;
-using Mimerex.WebApp.Infrastructure.Filters;
 
 namespace Mimerex.WebApp.Controllers.Common
 {

@@ -1,5 +1,3 @@
-using Mimerex.WebApp.Database;
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Resources;

@@ -2,7 +2,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.Views;
 using Microsoft.AspNetCore.Mvc;
 using System;
 

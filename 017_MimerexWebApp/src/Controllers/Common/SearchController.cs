@@ -1,17 +1,9 @@
-using Mimerex.Global.Logging;
-using Mimerex.Global.Logging.Models;
-using Mimerex.Global.Performance.Attributes;
 using Mimerex.Global.Performance.Models;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Service.Commands.TicketsGrid;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Common.Simulators.Interfaces;
-using Mimerex.WebApp.Service.ETL;
-using Mimerex.WebApp.Service.Localizations;
-using Mimerex.WebApp.Service.Localizations.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.AspNetCore.Mvc;
@@ -25,16 +17,10 @@ using Mimerex.Global.Performance;
 using Mimerex.WebApp.Infrastructure.Middlewares;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.PM.Commands;
-using Mimerex.WebApp.Models.SD.ActionsType;
-using Mimerex.WebApp.Models.TicketsGrid.TicketFilter.Base;
-using Mimerex.WebApp.ModelsInterfaces.TicketFilter;
 using static Mimerex.WebApp.Models.tblNode;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.Models.RequesterSearch;
-using Mimerex.WebApp.Models.SD.tblWorkOrderTaskAssigment;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Service.SD.tblWorkOrderTaskAssigment.Interfaces;
 
 
 namespace Mimerex.WebApp.Controllers.Common;

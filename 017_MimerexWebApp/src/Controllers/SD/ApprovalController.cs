@@ -5,7 +5,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Infrastructure;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.Global;
-using Mimerex.WebApp.Models.Emm;
 using Mimerex.WebApp.Resources;
 using Dapper;
 using Microsoft.AspNetCore.Authorization;

@@ -4,7 +4,6 @@ using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.ApprovalSchemes;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.SD.Requests;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Models;

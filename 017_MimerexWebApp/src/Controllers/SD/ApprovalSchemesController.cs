@@ -3,11 +3,9 @@ using Microsoft.AspNetCore.Mvc;
 
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Filters;
 using Mimerex.WebApp.Models.ApprovalSchemes;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Infrastructure.Global;
 using Mimerex.API;
 
 namespace Mimerex.WebApp.Controllers.SD

@@ -1,7 +1,6 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Startup;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;

@@ -11,7 +11,6 @@ using Mimerex.WebApp.Service.SD.Interfaces;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.ModelBinders;
 using Task = System.Threading.Tasks;
 using Resources = Mimerex.WebApp.Resources.Localization;
 using Dapper;
@@ -20,7 +19,6 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Service;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Exceptions;
-using Mimerex.WebApp.Infrastructure.ExtensionMethods;
 using Mimerex.API;
 using Mimerex.API.Common.Model;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Global;
 using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.SD;

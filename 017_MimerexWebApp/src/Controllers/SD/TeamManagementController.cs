@@ -1,4 +1,3 @@
-using Mimerex.API.Interfaces.WebApp.Structures.Types;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;

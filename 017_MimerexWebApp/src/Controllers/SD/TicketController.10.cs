@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 
 using Mimerex.API.Utils;
 using Mimerex.WebApp;
-using Mimerex.WebApp.Controllers.Current;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;

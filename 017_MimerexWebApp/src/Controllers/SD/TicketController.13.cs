@@ -3,7 +3,6 @@ using System.Linq;
 using Mimerex.API;
 using Mimerex.API.SD;
 using Mimerex.WebApp.Controllers.Common;
-using Mimerex.API.Global.Settings;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models;
@@ -11,9 +10,7 @@ using Mimerex.WebApp.Service.SD;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Interfaces;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.API.Core.Collections;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Exceptions;
 

@@ -1,5 +1,4 @@
 #nullable disable
-using Mimerex.API.Servicelib;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
@@ -8,7 +7,6 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
-using Mimerex.WebApp.Models.Wrappers;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Newtonsoft.Json.Linq;
@@ -22,7 +20,6 @@ namespace Mimerex.WebApp.Controllers.SD;
 
 using Resources;
 
-using API.Utils.Collection;
 
 using Global.Performance.Models;
 

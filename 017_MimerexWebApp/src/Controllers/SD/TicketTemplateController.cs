@@ -1,5 +1,4 @@
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.SD.Filter;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models;

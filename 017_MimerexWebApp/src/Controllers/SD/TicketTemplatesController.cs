@@ -10,7 +10,6 @@ using Mimerex.WebApp.Models.Commands;
 using static System.String;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
-using Mimerex.WebApp.Service.Logs.Interfaces;
 
 namespace Mimerex.WebApp.Controllers.SD
 {

@@ -1,27 +1,18 @@
-using Mimerex.API.Common.Meta;
 using Mimerex.API.SD;
-using Mimerex.API.SD.Consts;
 using Mimerex.API.SD.Exceptions;
-using Mimerex.API.SD.Model.Request;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Service.SD.Ticket;
-using Mimerex.WebApp.Models.Bases;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Mappers.SD.Ticket;
-using Mimerex.WebApp.Models.CMDB;
 using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
 using Mimerex.WebApp.Shared.Enums;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Custom.RequiredFields;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.DIContainer;
 using Mimerex.WebApp.Infrastructure.Extensions;
-using Mimerex.WebApp.Infrastructure.Model;
-using Mimerex.WebApp.Models.Request;
 using Dapper.Contrib.Extensions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -31,8 +22,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Resources;
 using System.Text;
-using Mimerex.WebApp.Infrastructure.Helpers;
-using Mimerex.API.Common.CustomFields;
 using System.Text.Json;
 
 namespace Mimerex.WebApp.Infrastructure.Custom

@@ -1,7 +1,6 @@
 using Mimerex.API.SD.Exceptions;
 using Mimerex.Apps;
 using Mimerex.Global;
-using Mimerex.WebApp.Services;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Microsoft.AspNetCore.Http;

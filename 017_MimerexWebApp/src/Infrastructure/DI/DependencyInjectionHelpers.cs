@@ -3,7 +3,6 @@ using Mimerex.API.Internal;
 using Mimerex.API.Setting;
 using Mimerex.Context;
 using Mimerex.Context.DB;
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure.Auth;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection.Extensions;

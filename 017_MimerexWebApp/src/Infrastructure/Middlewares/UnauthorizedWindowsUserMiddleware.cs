@@ -1,6 +1,5 @@
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.AD;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;

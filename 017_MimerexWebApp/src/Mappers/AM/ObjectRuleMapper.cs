@@ -1,6 +1,6 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Admin.ObjectRules;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.ViewModels.Admin;
 using Riok.Mapperly.Abstractions;

@@ -3,7 +3,7 @@ using Riok.Mapperly.Abstractions;
 using Mimerex.API.Common.Model.Database;
 
 using Mimerex.WebApp.Models.Admin.PropertyDefinitions;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 
 using Mimerex.WebApp.ViewModels.Admin;
 

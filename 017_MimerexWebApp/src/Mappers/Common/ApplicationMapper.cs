@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.CustomApps.XmlModels;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.Admin.Applications;
 using Mimerex.WebApp.ViewModels.Admin.Applications;

@@ -5,7 +5,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.Admin.Scripts;
 using Mimerex.WebApp.ViewModels.Admin;
 using ApiScript = Mimerex.API.Common.Model.Database.Script;
-using Mimerex.API.Common.Model.CustomApps.XmlModels;
 
 namespace Mimerex.WebApp.Mappers.Common;
 

@@ -1,4 +1,3 @@
-using Mimerex.WebApp.Models.AI;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using System.ComponentModel.DataAnnotations;

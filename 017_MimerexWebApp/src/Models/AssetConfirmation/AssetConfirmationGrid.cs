@@ -1,5 +1,4 @@
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.Asset.AssetAssignments;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using System.Data;

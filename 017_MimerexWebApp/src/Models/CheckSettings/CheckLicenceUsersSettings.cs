@@ -1,4 +1,4 @@
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.WebApp.Models.CheckSettings;
 

@@ -1,5 +1,3 @@
-using Mimerex.Language.Extensions;
-using Mimerex.WebApp.Views.Shared.Widgets;
 using System.ComponentModel.DataAnnotations;
 
 namespace Mimerex.WebApp.Models.CheckSettings

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
-using Mimerex.WebApp.Service.AM.Icon;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Repository.AM;
-using Mimerex.WebApp.Models.AM.Icons;
-using Mimerex.WebApp.Models.Filter;
 using Mimerex.WebApp.Service.AM.Interfaces;
 
 namespace Mimerex.WebApp.Models.Commands

@@ -1,5 +1,3 @@
-using Mimerex.API.Common.Model.HelpDesk;
-using Mimerex.API.Common.Model.SD;
 using Mimerex.API.SD;
 using Mimerex.WebApp.Models.Database;
 using Newtonsoft.Json;

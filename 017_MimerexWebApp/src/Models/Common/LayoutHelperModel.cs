@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.AdminPortal;
 using Mimerex.WebApp.Models.Chatbot;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Resources;

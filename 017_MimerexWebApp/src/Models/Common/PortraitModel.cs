@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.Management;
 using Mimerex.API.Common;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;

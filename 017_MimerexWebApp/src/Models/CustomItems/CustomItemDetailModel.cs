@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.HelpDesk;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;

@@ -1,11 +1,8 @@
-using Mimerex.API.ORM.Detached;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Columns;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
-using Mimerex.WebApp.Models.Grid.RowData;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
 using System.Collections.Generic;
 using System.Data;

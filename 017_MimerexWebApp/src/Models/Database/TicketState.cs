@@ -3,7 +3,6 @@ using Mimerex.API.SD.Model;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.SD.Ticket;
-using Mimerex.WebApp.Models.Settings.Database;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using System;

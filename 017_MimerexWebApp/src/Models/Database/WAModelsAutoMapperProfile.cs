@@ -1,7 +1,6 @@
 namespace Mimerex.WebApp.Models.Database
 {
     using AutoMapper;
-    using Admin.Users.GroupDetail;
     using ViewModels.Admin;
 
     /// <summary>

@@ -1,9 +1,4 @@
 using Mimerex.API.Utils;
-using AspNetCore;
-using AK.MIMEREX.Contexts;
-using AK.MIMEREX.Globalization;
-using AK.MIMEREX.RightService;
-using AK.MIMEREX.Service.MongoAK;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using System;

@@ -6,7 +6,6 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Service.Common.Services;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using Microsoft.AspNetCore.Http;

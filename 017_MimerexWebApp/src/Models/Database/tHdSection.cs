@@ -1,9 +1,7 @@
 using Dapper;
 using Dapper.Contrib.Extensions;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.SD.V2;
 using Mimerex.API.Utils;
-using Mimerex.Context.SQL;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;

@@ -1,7 +1,5 @@
-using AK.TimeWatch;
 using Mimerex.API;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Interfaces;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
@@ -10,9 +8,6 @@ using Mimerex.API.SD.Model;
 using Mimerex.API.Utils;
 using Mimerex.Apps;
 using Mimerex.Global;
-using Mimerex.WebApp.CrossCutting;
-using Mimerex.WebApp.CrossCutting.Model;
-using Mimerex.WebApp.Helpers;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Mappers.SD;
@@ -35,7 +30,6 @@ using System.Threading.Tasks;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using System.Threading;
 using Microsoft.Extensions.Options;
-using Mimerex.WebApp.CrossCutting.Configuration;
 
 namespace Mimerex.WebApp.Models.Database
 {

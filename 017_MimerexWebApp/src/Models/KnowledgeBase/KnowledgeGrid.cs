@@ -2,7 +2,6 @@ using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Templates;
 using Mimerex.WebApp.Models.Sections;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common;

@@ -1,6 +1,4 @@
-using Mimerex.API.Infrastructure;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Mvc;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;

@@ -6,8 +6,7 @@ namespace Mimerex.WebApp.Models.Nodes
     using Mimerex.WebApp.Models.Common;
     using Mimerex.WebApp.Models.Grid;
     using Mimerex.WebApp.Models.Grid.Callbacks;
-    using Mimerex.WebApp.Models.Grid.Filters;
-    using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+    using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
     using Mimerex.WebApp.Resources;
 
     /// <summary>

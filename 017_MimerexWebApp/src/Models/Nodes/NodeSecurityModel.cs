@@ -1,4 +1,3 @@
-using Mimerex.WebApp.Models.Security;
 using Mimerex.WebApp.Infrastructure.Data;
 using Dapper;
 

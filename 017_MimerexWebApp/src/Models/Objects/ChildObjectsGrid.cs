@@ -4,7 +4,7 @@ using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 
 namespace Mimerex.WebApp.Models.Objects;
 

@@ -1,4 +1,3 @@
-using Mimerex.WebApp.Enums;
 using Mimerex.WebApp.Mappers;
 using Mimerex.WebApp.Mappers.AM;
 using Mimerex.WebApp.Models.Database;

@@ -1,4 +1,3 @@
-using Mimerex.WebApp.Enums;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM.Interfaces;

@@ -7,7 +7,7 @@ using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.ObjectTemplates;
 using Mimerex.Global;

@@ -1,5 +1,4 @@
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Base;
 using Mimerex.WebApp.Repository.SD;
 using System.Linq;
 using Dapper;

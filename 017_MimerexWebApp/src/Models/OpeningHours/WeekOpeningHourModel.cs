@@ -1,8 +1,6 @@
-using Mimerex.WebApp.Models.Base;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Repository.Base;
 using Mimerex.WebApp.Repository.SD;
 using Mimerex.WebApp.Resources;
 using Mimerex.API.Utils;

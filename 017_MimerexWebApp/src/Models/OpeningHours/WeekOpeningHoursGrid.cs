@@ -1,7 +1,5 @@
-using Mimerex.WebApp.Models.Base;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Repository.Base;
 using Mimerex.WebApp.Repository.SD;
 using Mimerex.WebApp.Resources;
 using System;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Utils;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
-using Mimerex.WebApp.Models.Grid.ViewParameters;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Services.Admin;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Mimerex.WebApp.Models.Persons

@@ -1,4 +1,3 @@
-using Mimerex.API.Data.DatabaseEntities;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Grid;

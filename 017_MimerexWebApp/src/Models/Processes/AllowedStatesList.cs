@@ -1,5 +1,5 @@
 using Mimerex.WebApp.Models.Grid;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using System.Collections.Generic;
 using System.Data;

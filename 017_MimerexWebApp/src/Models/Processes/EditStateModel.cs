@@ -1,10 +1,7 @@
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Core.Data;
 using Mimerex.API.Core;
-using Mimerex.API.Data;
 using Mimerex.API.Internal;
-using Mimerex.API.SD.Interfaces;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD;
 using Mimerex.API.Utils;

@@ -3,7 +3,7 @@ using System.Data;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 

@@ -7,7 +7,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.SD;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.SD;
-using Mimerex.WebApp.Service.SD.Assets;
 using Mimerex.WebApp.Service.SD.FormEditor.Interfaces;
 using Mimerex.WebApp.Service.SD.Interfaces;
 using Mimerex.WebApp.Service.SD.Ticket;

@@ -1,6 +1,6 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.MessageTemplateVariableHelper;
+using static Mimerex.WebApp.Infrastructure.MessageTemplateVariableHelper;
 using Mimerex.WebApp.Models.Database;
 using Dapper;
 using System.Collections.Generic;

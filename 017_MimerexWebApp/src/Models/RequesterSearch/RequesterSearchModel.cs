@@ -2,7 +2,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.ObjectInspector;
 using Mimerex.WebApp.Resources;
 using Azure.Core;
 using Dapper;

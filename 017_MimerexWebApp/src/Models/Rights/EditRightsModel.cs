@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Admin.Rights;
-using Mimerex.WebApp.Models.Utils;
 using Mimerex.WebApp.Infrastructure;
 using System;
 

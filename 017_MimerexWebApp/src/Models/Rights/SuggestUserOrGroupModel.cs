@@ -5,7 +5,6 @@ using System.Linq;
 using Dapper;
 
 using Mimerex.API.SD.Model;
-using Mimerex.API.Common.Util;
 
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Infrastructure.Data;

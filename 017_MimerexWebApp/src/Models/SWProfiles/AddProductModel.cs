@@ -1,5 +1,4 @@
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Models.Assets;
 using Mimerex.WebApp.Models.SWProfiles;
 using Mimerex.WebApp.Resources;
 using Dapper;

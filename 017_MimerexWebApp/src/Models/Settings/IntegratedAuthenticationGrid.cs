@@ -8,7 +8,6 @@ using System.Data;
 using System.Linq;
 using System.Net;
 using u = Mimerex.WebApp.Resources.Localization;
-using Mimerex.API.Common.Models;
 using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 
 namespace Mimerex.WebApp.Models.Settings;

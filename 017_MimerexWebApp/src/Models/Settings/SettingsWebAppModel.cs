@@ -1,5 +1,4 @@
 using Mimerex.API.Common;
-using Mimerex.Context.Serialization;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
@@ -15,15 +14,12 @@ using System.ComponentModel.DataAnnotations;
 using i = Mimerex.WebApp.Models.Statistics.Internal;
 using Mimerex.API;
 using Mimerex.WebApp.Models.Common;
-using Mimerex.API.Common.Models;
 using Mimerex.API.Context;
 using Microsoft.AspNetCore.Http;
 using Mimerex.WebApp.Service.Common.Interfaces;
 
 using Mimerex.Context;
 using Mimerex.Global;
-using Mimerex.Intranet.Logging;
-using Mimerex.WebApp.Models.Database.Attachments;
 using Mimerex.WebApp.Models.Grid;
 using System.Dynamic;
 using System.Net;

@@ -1,9 +1,7 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.Class;
 using Dapper;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.Mvc.Rendering;

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using System;

@@ -1,7 +1,6 @@
 using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Filter;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using Dapper;

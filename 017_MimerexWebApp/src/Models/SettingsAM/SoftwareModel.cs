@@ -1,13 +1,9 @@
 using Mimerex.API;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Model.Dto.Response.Sam;
-using Mimerex.API.Security.ComputersFilters;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Import.Softwares;
-using Mimerex.WebApp.Models.InventoryAM;
 using Mimerex.WebApp.Models.Sam;
 using Mimerex.WebApp.Resources;
 using Dapper;

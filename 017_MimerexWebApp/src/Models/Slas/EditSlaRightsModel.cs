@@ -4,7 +4,6 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Rights;
-using Mimerex.WebApp.Service.DbDependency;
 using Dapper;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Mimerex.API.Utils;
-using Mimerex.Context.Cache;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Common;

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
-using Mimerex.WebApp.Infrastructure.Grid.Filtering.ValueFilters;
 using System;
 using Mimerex.WebApp.Models.Grid;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Callbacks = Mimerex.WebApp.Models.Grid.Callbacks;
 
 namespace Mimerex.WebApp.Models.Ticket

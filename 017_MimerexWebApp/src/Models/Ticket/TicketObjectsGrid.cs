@@ -4,10 +4,9 @@ using System.Data;
 using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.Console;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.ViewModels;
 

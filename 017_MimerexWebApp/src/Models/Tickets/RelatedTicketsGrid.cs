@@ -1,10 +1,8 @@
 using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
-using Mimerex.WebApp.Models.Grid.OrderByDefinition;
-using Mimerex.WebApp.Models.Grid.PaginatorDefinition;
-using Mimerex.WebApp.Models.Grid.WebGrid;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.WebGrid;
 using Mimerex.WebApp.Resources;
 using Dapper;
 using System;

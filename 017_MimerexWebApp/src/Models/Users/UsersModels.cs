@@ -1,5 +1,3 @@
-using Mimerex.API.Services.Graph;
-using Mimerex.Apps.Graph;
 using Mimerex.Context;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Infrastructure.Extensions;
@@ -7,7 +5,6 @@ using Mimerex.WebApp.Models.Admin.DataQueries;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Metadata;
-using Mimerex.WebApp.Models.Users.Filters;
 using Mimerex.WebApp.Resources;
 using Dapper;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
-using Mimerex.WebApp.Helpers;
 using Mimerex.WebApp.Infrastructure.Data;
 using Dapper;
 using Microsoft.AspNetCore.Routing.Constraints;

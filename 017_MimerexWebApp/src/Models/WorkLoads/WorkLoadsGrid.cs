@@ -3,7 +3,6 @@ using Mimerex.WebApp.Models.Grid.Callbacks;
 using System;
 using System.Collections.Generic;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Helpers;
 using System.Data;
 using Mimerex.API.Common.Model.Database;
 

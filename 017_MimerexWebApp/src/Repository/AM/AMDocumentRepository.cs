@@ -2,7 +2,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.AM.AMDocuments;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Filters;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.ViewModels;
 using Dapper;

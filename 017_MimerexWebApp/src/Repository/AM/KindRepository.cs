@@ -1,12 +1,9 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.MimerexModule;
-using Mimerex.Global.General;
-using Mimerex.WebApp.Infrastructure.ApplicationLogic.ChangeAudit;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Admin.PropertyDefinitions;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Repository.AM.Interfaces;
-using Mimerex.WebApp.Repository.AM.Mappers;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using NLog;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Dapper;
 using Dapper.Contrib.Extensions;
 
-using Mimerex.API.Global;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.API.Common.Model.Database;

@@ -6,7 +6,6 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Repository.AM.Interfaces;
-using Mimerex.WebApp.Repository.Base;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.ViewModels.Admin;
 using Dapper;

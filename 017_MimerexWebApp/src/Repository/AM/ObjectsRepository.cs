@@ -1,13 +1,9 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.Configuration;
 using Mimerex.WebApp.Models.RequesterSearch;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Services;
-using Mimerex.WebApp.Services.AssetManagement;
-using Mimerex.WebApp.ViewModels.AM.Object.Edit.Kind.Value.Enumerator;
 using Mimerex.WebApp.ViewModels.AM.Object.Suggest;
 using Dapper;
 using System.Data;

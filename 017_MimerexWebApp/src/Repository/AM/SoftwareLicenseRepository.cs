@@ -1,7 +1,5 @@
-using Mimerex.API.Common.Generic.Data;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.ViewFeatures;
 using Mimerex.WebApp.Models.AM.AMDocuments;
 using Mimerex.WebApp.Models.AM.SoftwareLicenses;
 using Mimerex.WebApp.Repository.AM.Interfaces;

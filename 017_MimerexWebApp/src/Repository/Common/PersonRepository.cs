@@ -1,4 +1,3 @@
-using Mimerex.API.Repositories;
 using Mimerex.Context.DB;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Sections.FormEditor;
 
 namespace Mimerex.WebApp.Repository.SD

@@ -2,7 +2,6 @@ using Mimerex.API.AI.Utils;
 using Mimerex.API.Common;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.Global.CustomProperty;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Infrastructure.Extensions;

@@ -1,7 +1,5 @@
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.SD.Desk;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using System.Data;
 using Mimerex.WebApp.Models.SD.Ticket.Detail;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Repository;
-using Mimerex.WebApp.Infrastructure.Utilities;
 using Mimerex.WebApp.Models.Detail;
 
 namespace Mimerex.WebApp.Repository.SD

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.WebApp.Models.AM.Objects;
-using Mimerex.WebApp.Models.AM.PrintReports;
 
 namespace Mimerex.WebApp.Service.AM;
 

@@ -1,6 +1,5 @@
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.API.System;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Repository.AM.Interfaces;

@@ -2,7 +2,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Models.AM.NumericSequence;
 using System.Collections.Generic;
 using System.Linq;
 namespace Mimerex.WebApp.Service.AM

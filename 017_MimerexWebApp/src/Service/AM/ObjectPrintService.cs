@@ -2,7 +2,6 @@ using Mimerex.API.AM;
 using Mimerex.API.AM.Model.Print;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.ReadModel;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.SD;
 using Mimerex.API.Utils;

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
-using Mimerex.API.Common.Model.Database.MimerexModule;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 
 namespace Mimerex.WebApp.Service.AM
 {

@@ -23,7 +23,7 @@ using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Microsoft.AspNetCore.Http;
-using Mimerex.WebApp.Models.tblNode;
+using static Mimerex.WebApp.Models.tblNode;
 using Mimerex.API;
 
 namespace Mimerex.WebApp.Service.AM

@@ -1,6 +1,5 @@
 using Mimerex.API.AM.Model.Print;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.WebApp.Models.AM.Local;
 using Mimerex.WebApp.Models.AM.Objects;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Repository.AM.Interfaces;

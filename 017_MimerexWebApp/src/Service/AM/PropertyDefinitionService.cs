@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using Mimerex.API;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.MimerexModule;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;

@@ -9,7 +9,6 @@ using System.Linq;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.Admin.CommonSettings;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.AM.Property;

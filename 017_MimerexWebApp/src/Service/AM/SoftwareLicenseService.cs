@@ -1,5 +1,4 @@
 using Mimerex.API.AM;
-using Mimerex.API.AM.Model.Licenses;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Utils;

@@ -3,8 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.API.AM;
-using Mimerex.WebApp.Models.Common.AddCustomSW.Result;
-using Mimerex.WebApp.Infrastructure.Assets;
 
 namespace Mimerex.WebApp.Service.AM
 {

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.CustomApps.XmlModels;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Internal;

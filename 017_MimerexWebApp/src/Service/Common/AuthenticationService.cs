@@ -17,7 +17,7 @@ using Mimerex.Context.DB;
 using Mimerex.PortalLibs;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
+using static Mimerex.WebApp.Infrastructure.Data.DelayedNotification;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.Common.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;

@@ -4,7 +4,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.AI.Chatbot.Models;
 using Mimerex.API.AI.Service.Interfaces;
 using Mimerex.API.Common.Model.ExternalServices;
 using Mimerex.API.Common.Repository.Interfaces;

@@ -4,7 +4,7 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Admin.DataQueries;
 using Mimerex.WebApp.Models.Admin.DataQueries.Examples;
-using Mimerex.WebApp.Models.GroupMembers;
+using static Mimerex.WebApp.Models.GroupMembers;
 using Mimerex.WebApp.Repository.Common.Interfaces;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;

@@ -13,7 +13,6 @@ namespace Mimerex.WebApp.Service.Common
 {
     using System.Text.RegularExpressions;
     using System.Linq;
-    using Models.Common.EventArgs;
 
     /// <summary>
     /// Base of the temporary attachment store. Subclasses decide where files and upload info live,

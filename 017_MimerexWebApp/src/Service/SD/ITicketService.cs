@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Detail;
-using Mimerex.WebApp.Models.OperatingObject;
 using Mimerex.WebApp.Models.SD.Ticket;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 

@@ -5,7 +5,6 @@ using Mimerex.Global.Connection;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.RequesterSearch;
-using Mimerex.WebApp.Models.Search;
 using Mimerex.WebApp.Models.SD.News;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Resources;

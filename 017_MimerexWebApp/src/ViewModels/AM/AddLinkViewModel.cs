@@ -1,7 +1,5 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.AM.Object;
-using Mimerex.WebApp.Models.SaveModels.AM;
-using Mimerex.WebApp.ViewModels.AM.Filters;
 
 namespace Mimerex.WebApp.ViewModels.AM
 {

@@ -1,6 +1,5 @@
 using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Service.CMDB.Interfaces;
 using Mimerex.WebApp.Mappers.AM;
 using CompanyService = Mimerex.WebApp.Service.AM.CompanyService;
 using Mimerex.WebApp.Resources;

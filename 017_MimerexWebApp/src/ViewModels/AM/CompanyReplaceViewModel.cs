@@ -1,8 +1,6 @@
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Service.CMDB.Interfaces;
 using Mimerex.WebApp.Mappers.AM;
 using CompanyService = Mimerex.WebApp.Service.AM.CompanyService;
-using Mimerex.WebApp.Service.CMDB;
 
 namespace Mimerex.WebApp.ViewModels.AM;
 

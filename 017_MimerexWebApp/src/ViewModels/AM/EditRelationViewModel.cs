@@ -1,12 +1,10 @@
 using Mimerex.API.AM;
 using Mimerex.API.Internal;
-using Mimerex.AI.Chatbot.Model;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.AM;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM.Object;
-using Mimerex.WebApp.Models.Database.tblDict;
-using Mimerex.WebApp.Models.Notifications;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;

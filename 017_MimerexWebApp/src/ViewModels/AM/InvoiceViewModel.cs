@@ -1,8 +1,6 @@
 using Mimerex.API.AM.Model;
-using Mimerex.API.Common.Model.CMDB;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.AM;
-using Mimerex.WebApp.Service.CMDB.Interfaces;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

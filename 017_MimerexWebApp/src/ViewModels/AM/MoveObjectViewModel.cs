@@ -1,10 +1,8 @@
 using Mimerex.API.Internal;
-using Mimerex.API.Internal.AssetManagement;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
-using Mimerex.WebApp.Models.Notifications;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;

@@ -1,6 +1,5 @@
 using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.Notifications;
 using System.Collections.Generic;
 
 namespace Mimerex.WebApp.ViewModels.AM

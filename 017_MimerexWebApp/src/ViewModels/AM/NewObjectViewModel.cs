@@ -1,5 +1,5 @@
 using Mimerex.API.AM.Model;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Database;
 
 namespace Mimerex.WebApp.ViewModels.AM

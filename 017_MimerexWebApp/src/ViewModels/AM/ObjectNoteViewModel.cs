@@ -4,12 +4,11 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using System.Collections.Generic;
 using System.Linq;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.Mappers.AM;
-using Mimerex.WebApp.ViewComponents.AM.Object;
 
 namespace Mimerex.WebApp.ViewModels.AM
 {

@@ -1,4 +1,4 @@
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -9,11 +9,7 @@ using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Repository.Common.Interfaces;
 using System.Security;
-using Mimerex.WebApp.Models.AM.Object.Controller;
-using Mimerex.WebApp.ViewModels.AM.Filters;
 using Mimerex.WebApp.Mappers.AM;
-using Mimerex.API.AM.Model.Filters;
-using Mimerex.WebApp.Models.AM.Object.Filter;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Mappers;
 

@@ -1,7 +1,6 @@
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Model.CodeLists;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Service.Common.Interfaces;
@@ -9,7 +8,6 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Objects;
-using Mimerex.WebApp.Models.Search;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Generic;

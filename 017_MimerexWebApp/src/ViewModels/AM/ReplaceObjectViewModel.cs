@@ -1,4 +1,4 @@
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Database;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Mimerex.WebApp.Service.AM;
-using Mimerex.WebApp.ViewModels.AM.ConfigurationItem;
 
 namespace Mimerex.WebApp.ViewModels.AM;
 

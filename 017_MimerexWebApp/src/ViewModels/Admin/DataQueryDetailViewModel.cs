@@ -1,7 +1,7 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.Common;
-using Mimerex.WebApp.Models.GroupMembers;
+using static Mimerex.WebApp.Models.GroupMembers;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using System.Collections.Generic;

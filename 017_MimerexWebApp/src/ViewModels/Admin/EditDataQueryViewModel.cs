@@ -4,7 +4,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.Common;
 using Mimerex.WebApp.Models.Admin.DataQueries;
 using Mimerex.WebApp.Models.Admin.DataQueries.Examples;
-using Mimerex.WebApp.Models.GroupMembers;
+using static Mimerex.WebApp.Models.GroupMembers;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using System;
 

@@ -1,27 +1,19 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Extensions;
-using Mimerex.AI.Chatbot;
-using Mimerex.API.Common.Model.Graph;
 
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.WebApp.Mappers.AM;
 using Mimerex.WebApp.Mappers.Common;
-using Mimerex.WebApp.Models.Admin.Person;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 
-using Mimerex.WebApp.Models.Providers;
-using Mimerex.WebApp.Providers;
 using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Service.AD.Interfaces;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Utils.Extensions;
 using Azure.Core;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.ComponentModel.DataAnnotations;

@@ -1,7 +1,7 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Admin.ObjectRules;
 using Mimerex.WebApp.Models.AM.Object;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using System.Collections.Generic;

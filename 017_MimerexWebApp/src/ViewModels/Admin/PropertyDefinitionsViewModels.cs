@@ -1,8 +1,8 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.KindDataType;
+using static Mimerex.API.Common.Model.Database.KindDataType;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Admin.PropertyDefinitions;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Mappers.Common;
 using Mimerex.WebApp.Resources;
 

@@ -1,5 +1,4 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Model.Results;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Repository.Common;
 using Mimerex.WebApp.Repository.Common.Interfaces;

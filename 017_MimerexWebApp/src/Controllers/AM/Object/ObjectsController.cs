@@ -20,7 +20,7 @@ using System.Linq;
 namespace Mimerex.WebApp.Controllers.AM.Object
 {
     [AccessAuthorize(Roles = "AnyAMRole", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.AM)]
-    public class ObjectsController : Infrastructure.Controller
+    public partial class ObjectsController : Infrastructure.Controller
     {
         #region Init
         private readonly IObjectPrintService objectPrintService;

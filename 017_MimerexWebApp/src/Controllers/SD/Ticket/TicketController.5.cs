@@ -7,8 +7,6 @@ using Mimerex.API;
 using Mimerex.API.Common;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.AttachmentHandler.Models;
-using Mimerex.WebApp.Infrastructure.AttachmentHandler.Services;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM;
@@ -16,16 +14,11 @@ using Mimerex.WebApp.Models.Admin.FormEditor;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Menu;
 using Mimerex.WebApp.Models.Nodes;
 using Mimerex.WebApp.Models.Objects;
-using Mimerex.WebApp.Models.PM.Search;
 using Mimerex.WebApp.Models.SD;
 using Mimerex.WebApp.Models.Ticket;
-using Mimerex.WebApp.Models.Ticket.List;
-using Mimerex.WebApp.Mappers.Admin;
 using Mimerex.WebApp.Mappers.Common;
-using Mimerex.WebApp.Mappers.Objects;
 using Mimerex.WebApp.Mappers.SD.Ticket;
 using Mimerex.WebApp.ViewModels;
 using Mimerex.WebApp.ViewModels.Admin.FormEditor;
@@ -43,7 +36,6 @@ using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
 using Mimerex.WebApp.Service.SD.FormEditor.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.SD.Interfaces;
-using Mimerex.WebApp.Service.SD.Ticket.Interfaces.Aggregates;
 
 namespace Mimerex.WebApp.Controllers.SD.Ticket
 {

@@ -1,5 +1,4 @@
 using Mimerex.API.Utils;
-using Mimerex.WebApp.Helpers;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;

@@ -1,12 +1,9 @@
-using Mimerex.Global.Performance.Telemetry;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Infrastructure.Middlewares;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.Analytics;
-using Mimerex.WebApp.Models.Database.SD;
 using Mimerex.WebApp.Models.SD.RequestParticipants;
 using Dapper;
 using Microsoft.AspNetCore.Http;

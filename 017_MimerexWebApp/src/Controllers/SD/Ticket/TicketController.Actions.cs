@@ -4,7 +4,6 @@ using Mimerex.API.SD.Exceptions;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Cache;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;

@@ -5,7 +5,6 @@ using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.ViewModels.SD.Ticket.TicketObject;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.WebApp.Service.CI.CMDB.Service.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Mappers.SD.Ticket;
 using Mimerex.WebApp.Resources;

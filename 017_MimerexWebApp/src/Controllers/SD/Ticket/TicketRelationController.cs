@@ -4,7 +4,6 @@ using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.ViewModels.SD.Ticket.TicketRelation;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.WebApp.Service.CI.CMDB.Service.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Mappers.SD.Ticket;
 using Mimerex.WebApp.Resources;

@@ -1,6 +1,5 @@
 using System.Web;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.AM.Assets;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Infrastructure;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Enums;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Resources;

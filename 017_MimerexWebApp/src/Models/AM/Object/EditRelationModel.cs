@@ -2,7 +2,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.WebApp.Service.Interfaces;
 using Mimerex.WebApp.ViewModels.AM;
 using Mimerex.WebApp.ViewModels.AM.Object.Suggest;
 

@@ -1,11 +1,8 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Query;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.AM.Configuration;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Queries;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.ViewModels;
 using System;

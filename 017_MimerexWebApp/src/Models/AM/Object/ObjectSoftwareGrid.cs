@@ -1,10 +1,7 @@
-using Mimerex.API.Actions.Base;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Forms.Objects;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Helpers;
 using Mimerex.WebApp.Resources;
 using System;
 using System.Collections.Generic;

@@ -9,23 +9,16 @@ using System.Xml;
 using System.Web;
 using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Auth.Attributes;
-using Mimerex.WebApp.Infrastructure.Auth.Model.AccessDefinition;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.Colorization;
 using Mimerex.WebApp.Service.AM;
-using Mimerex.WebApp.Service.Admin;
 using Mimerex.API.Utils;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM;
 using System.Xml.Serialization;
-using Mimerex.WebApp.Infrastructure.Dto;
 using Newtonsoft.Json.Linq;
-using Mimerex.API.AM.Model.AMCriteria;
-using Mimerex.API.Apps.Repository.Interfaces;
 
 namespace Mimerex.WebApp.Models.AM.Object
 {

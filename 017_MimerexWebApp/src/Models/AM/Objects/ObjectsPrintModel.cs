@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using Mimerex.API.AM.Model.Print;
-using Mimerex.WebApp.Controllers.AM.Print;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Flag = Mimerex.API.AM.Model.Print.ObjectsPrintModel.Flag;

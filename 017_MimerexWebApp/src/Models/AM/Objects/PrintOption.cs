@@ -1,5 +1,3 @@
-using Mimerex.Language.Extensions;
-using Mimerex.WebApp.Views.Shared.Widgets;
 
 namespace Mimerex.WebApp.Models.AM.Objects
 {

@@ -1,6 +1,6 @@
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.WebGrid;
+using static Mimerex.WebApp.Models.Grid.WebGrid;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.Models.RequesterSearch;
 using Mimerex.WebApp.Resources;

@@ -1,16 +1,9 @@
 namespace Mimerex.WebApp.Models.AM.SoftwareLicenses
 {
     using Mimerex.API.AM;
-    using Mimerex.WebApp.Extensions;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.Models.AM.SoftwareManagement;
     using Mimerex.WebApp.Models.Grid;
     using Mimerex.WebApp.Models.Grid.Callbacks;
-    using Mimerex.WebApp.Models.Grid.FilterDefinition;
-    using Mimerex.WebApp.Models.Grid.Filters;
-    using Mimerex.WebApp.Models.Grid.Filters.Dates;
-    using Mimerex.WebApp.Models.Grid.Filters.Numbers;
-    using Mimerex.WebApp.Models.Grid.Filters.Strings;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.Service.AM;
     using Dapper;

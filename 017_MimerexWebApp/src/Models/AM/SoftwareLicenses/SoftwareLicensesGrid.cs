@@ -6,7 +6,7 @@ using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Models.AM.SoftwareLicenses;

@@ -12,7 +12,6 @@ using Microsoft.Extensions.Logging;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using ColumnDefinition = Mimerex.WebApp.Models.Grid.ColumnDefinition;
-using Mimerex.WebApp.Customize;
 using Mimerex.WebApp.Service.Common.Interfaces;
 
 namespace Mimerex.WebApp.Models.Admin.DataQueries;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Context.IWebServiceAuthenticationProvider;
+using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
 
 namespace Mimerex.WebApp.Models.Admin.Entra;
 

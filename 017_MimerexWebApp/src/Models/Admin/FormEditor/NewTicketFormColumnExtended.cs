@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.API.Common.Model.Administration.Sections.FormEditor;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Sections.FormEditor;

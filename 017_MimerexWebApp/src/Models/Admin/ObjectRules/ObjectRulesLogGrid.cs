@@ -1,9 +1,8 @@
-using Mimerex.API.Common.Service.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
 using Dapper;
 using System;

@@ -1,9 +1,3 @@
-using Mimerex.Context.AssetsManagement.Property;
-using Mimerex.Extensions;
-using Mimerex.Language.Extensions;
-using Mimerex.WebApp.Infrastructure.Attribute;
-using Mimerex.WebApp.Infrastructure.TagHelpers;
-using Mimerex.WebApp.Views.Shared.Widgets;
 using System.ComponentModel.DataAnnotations;
 
 namespace Mimerex.WebApp.Models.Admin.PropertyDefinitions

@@ -1,11 +1,9 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Helpers.ActiveDirectory;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.PropertyGrid;
 using Mimerex.WebApp.Resources;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.AM;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.ViewModels.Admin;
 

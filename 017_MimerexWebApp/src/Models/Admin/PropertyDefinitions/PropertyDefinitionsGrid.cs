@@ -3,7 +3,7 @@ namespace Mimerex.WebApp.Models.Admin.PropertyDefinitions;
 using System.Data;
 using Infrastructure.Attributes;
 using Models.Grid;
-using Models.Grid.ColumnDefinition;
+using static Models.Grid.ColumnDefinition;
 using Grid.Callbacks;
 using Resources;
 

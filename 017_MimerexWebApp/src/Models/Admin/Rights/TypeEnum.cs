@@ -1,7 +1,3 @@
-using Mimerex.Context.Kernel.Security;
-using Mimerex.Language.Extensions;
-using Mimerex.WebApp.Infrastructure.TagHelpers;
-using Mimerex.WebApp.Views.Shared.Widgets;
 
 namespace Mimerex.WebApp.Models.Admin.Rights
 {

@@ -1,9 +1,5 @@
-using Mimerex.Context.Kernel.Scripts;
 using Mimerex.Global;
-using Mimerex.Language.Extensions;
 using Mimerex.WebApp.Infrastructure.Extensions;
-using Mimerex.WebApp.Infrastructure.TagHelpers;
-using Mimerex.WebApp.Views.Shared.Widgets;
 using System.Security.Cryptography.Xml;
 using System.Web;
 

@@ -3,7 +3,7 @@ using System.Reflection;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.Context;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.WebApp.Infrastructure;
 using Dapper;
 

@@ -2,7 +2,7 @@ using System.CodeDom.Compiler;
 using System.Data;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
-using Mimerex.WebApp.Models.Grid.ColumnDefinition;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Models.Admin.SettingsAM

@@ -1,11 +1,9 @@
 using System;
 using System.Data;
 using System.Linq;
-using Mimerex.API.Aspects;
 using Mimerex.API.Utils.SqlBuilder;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Services;
 using AK;
 
 namespace Mimerex.WebApp.Models.Grid.Callbacks

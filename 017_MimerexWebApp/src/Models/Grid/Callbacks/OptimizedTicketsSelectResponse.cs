@@ -3,21 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Mimerex.API.Common;
-using Mimerex.API.ErrorsLogs;
-using Mimerex.API.Globalization;
-using Mimerex.WebApp.Commands;
-using Mimerex.WebApp.Globalization;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.Global;
-using Mimerex.WebApp.Models.Grid.Tasks;
-using Mimerex.WebApp.Models.Requests;
-using Mimerex.WebApp.Models.Tasks;
 using Mimerex.WebApp.Models.Tickets;
-using Mimerex.WebApp.Models.Types.Parameters;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
-using Tools;
 using Mimerex.API.Utils.SqlBuilder;
 
 

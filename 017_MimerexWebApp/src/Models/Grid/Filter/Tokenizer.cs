@@ -6,10 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
-using Mimerex.API.Data.Enums.DataSets;
-using Mimerex.API.Data.SystemSetting.Setting;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Language;
 using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Models.Grid.Filter

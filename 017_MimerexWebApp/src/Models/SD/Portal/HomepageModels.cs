@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.Common;
 using Mimerex.API.SD;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.SD;
 using Mimerex.WebApp.Models.Database;

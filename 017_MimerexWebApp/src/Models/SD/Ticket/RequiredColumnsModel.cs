@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Mimerex.API.Common.Model.Database.TicketStateBehavior;
+using static Mimerex.API.Common.Model.Database.TicketStateBehavior;
 using Mimerex.API.SD;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;

@@ -4,7 +4,7 @@ using Mimerex.API.SD.Model;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Models.Admin.FormEditor;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Sections.FormEditor;
 using Mimerex.WebApp.Resources;
 using Newtonsoft.Json;

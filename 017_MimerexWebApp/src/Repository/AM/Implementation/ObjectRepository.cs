@@ -8,7 +8,7 @@ using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Objects;
-using Mimerex.WebApp.Models.tblNode;
+using static Mimerex.WebApp.Models.tblNode;
 using Dapper;
 using System;
 using System.Collections.Generic;

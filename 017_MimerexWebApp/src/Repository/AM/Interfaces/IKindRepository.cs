@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.MimerexModule;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Models.Admin.PropertyDefinitions;
 

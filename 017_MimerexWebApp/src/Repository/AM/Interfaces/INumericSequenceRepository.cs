@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.MimerexModule;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 
 namespace Mimerex.WebApp.Repository.AM.Interfaces
 {

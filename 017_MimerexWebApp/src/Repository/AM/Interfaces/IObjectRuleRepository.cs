@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.MimerexModule;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 using Mimerex.WebApp.Models.Admin.ObjectRules;
 using Dapper;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using Mimerex.API.AM.Model.Print;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.AM.Objects;
 using Mimerex.WebApp.Models.AM.Property;
-using Mimerex.WebApp.ViewModels.DocumentsViewModel;
+using static Mimerex.WebApp.ViewModels.DocumentsViewModel;
 using System.Collections.Generic;
 
 namespace Mimerex.WebApp.Repository.AM.Interfaces;

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.SystemDB;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Repository.SD.FormEditor.Interfaces;
 using Mimerex.WebApp.Models.CustomItems;

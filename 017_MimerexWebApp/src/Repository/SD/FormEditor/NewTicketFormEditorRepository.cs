@@ -1,13 +1,10 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Context.DAL.Infrastructure;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Admin.FormEditor;
-using Mimerex.WebApp.Models.Administration.ExceptionRoleAdministration;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Sections.FormEditor;
-using Mimerex.WebApp.Models.Sections.TicketEditor;
 using Mimerex.WebApp.Repository.SD.FormEditor.Interfaces;
 using Dapper;
 using System.Data;

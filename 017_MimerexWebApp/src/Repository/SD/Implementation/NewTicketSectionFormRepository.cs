@@ -2,7 +2,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Sections.FormEditor;
 using Dapper;
 using Dapper.Contrib.Extensions;

@@ -2,7 +2,6 @@ using Dapper;
 using Dapper.Contrib.Extensions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Repository.SD.Interface;
 
 namespace Mimerex.WebApp.Repository.SD.Implementation
 {

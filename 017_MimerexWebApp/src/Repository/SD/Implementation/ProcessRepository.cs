@@ -3,7 +3,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Processes;
-using Mimerex.WebApp.Repository.SD.Interface;
 using Mimerex.WebApp.ViewModels.Admin.Process;
 
 namespace Mimerex.WebApp.Repository.SD.Implementation

@@ -1,6 +1,5 @@
 using Dapper;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Repository.SD.Interface;
 
 namespace Mimerex.WebApp.Repository.SD.Implementation
 {

@@ -1,14 +1,9 @@
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Detail;
-using Mimerex.WebApp.Models.Directory;
-using Mimerex.WebApp.Models.HelpDesk;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Dto;
-using Mimerex.WebApp.Models.Flow;
 using Mimerex.WebApp.Models.SD.Ticket;
-using Mimerex.WebApp.Models.TicketList;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -9,7 +9,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Implementation;
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 using Mimerex.WebApp.Infrastructure.Data;
 
 namespace Mimerex.WebApp.Service.AM.Implementation

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Datagrid;
 using RoleBehavior = Mimerex.API.Common.Model.Database.RoleBehavior.BehaviorId;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Implementation;
-using Mimerex.WebApp.Repository.Common.Implementation;
 
 namespace Mimerex.WebApp.Service.AM.Implementation
 {

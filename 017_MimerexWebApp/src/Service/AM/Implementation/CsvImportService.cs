@@ -1,7 +1,6 @@
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model.CsvImport;
 using Mimerex.API.AM.Repository;
-using Mimerex.API.Common.Model.Datagrid;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;

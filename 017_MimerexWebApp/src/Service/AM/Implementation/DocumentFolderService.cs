@@ -7,7 +7,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Implementation;
-using Mimerex.WebApp.Repository.Common.Implementation;
 
 namespace Mimerex.WebApp.Service.AM.Implementation
 {

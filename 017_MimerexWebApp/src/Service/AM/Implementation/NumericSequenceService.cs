@@ -1,7 +1,5 @@
 using Mimerex.API.AM;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.WebApp.Models.Common.Sequences;
-using Mimerex.WebApp.Models.Component.DualList;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Implementation;
 using System.Collections.Generic;

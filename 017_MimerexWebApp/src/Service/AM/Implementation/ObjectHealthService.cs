@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.Result;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.AM.Health;
 using Mimerex.WebApp.Repository.AM;

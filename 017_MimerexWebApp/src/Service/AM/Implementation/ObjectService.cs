@@ -6,8 +6,8 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.ObjectDetailsModel;
-using Mimerex.WebApp.Models.tblNode;
+using static Mimerex.WebApp.Models.ObjectDetailsModel;
+using static Mimerex.WebApp.Models.tblNode;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Implementation;
 using Mimerex.WebApp.Resources;
@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Linq;
 using Mimerex.WebApp.Models.Objects;
-using Mimerex.API.ModelBuilder;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.ActivationKey.Modules;
 

@@ -1,7 +1,6 @@
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Helpers;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;

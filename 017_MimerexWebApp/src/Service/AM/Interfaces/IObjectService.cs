@@ -1,7 +1,7 @@
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Objects;
-using Mimerex.WebApp.Models.tblNode;
-using Mimerex.WebApp.Models.ObjectDetailsModel;
+using static Mimerex.WebApp.Models.tblNode;
+using static Mimerex.WebApp.Models.ObjectDetailsModel;
 using Mimerex.WebApp.ViewModels.AM.Object;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using Mimerex.API.AM.Model.Print;
-using Mimerex.API.AM.Model.SharedModel;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Setting.Model;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;

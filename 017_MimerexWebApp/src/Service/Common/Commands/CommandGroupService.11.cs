@@ -4,7 +4,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.AM.SoftwareLicenses;
 using Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Models.Grid.Common.Filter;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Newtonsoft.Json;

@@ -1,14 +1,10 @@
 using Mimerex.API.AM;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Models;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Models.AM.GlobalModule;
-using Mimerex.WebApp.Models.AM.InventoryList;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Helpers;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.ViewModels;

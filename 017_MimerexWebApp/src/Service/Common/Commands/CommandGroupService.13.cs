@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 using Mimerex.API.Common;
 using Mimerex.API.Utils;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;

@@ -1,5 +1,4 @@
 using Mimerex.API.Common;
-using Mimerex.WebApp.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.ApprovalSchemes;

@@ -5,7 +5,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.TicketDetailModel;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;

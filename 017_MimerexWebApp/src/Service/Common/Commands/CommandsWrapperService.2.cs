@@ -1,7 +1,5 @@
 using Mimerex.API.Common;
 using Mimerex.API.SD;
-using Mimerex.Context.Edit;
-using Mimerex.Extensions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;

@@ -1,26 +1,11 @@
-using Mimerex.API.Exceptions;
-using Mimerex.WebApp.Models.Asset;
 using Mimerex.API.SD.Ticket.Nodes.Structure;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Services;
 using Mimerex.WebApp.Models;
-using Mimerex.API.Ticket.Workflow;
-using Mimerex.WebApp.Models.AD;
-using Mimerex.WebApp.Models.Attachment;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Search;
-using Mimerex.WebApp.Models.SLA.Alert;
-using Mimerex.WebApp.Models.SLA;
 using Mimerex.WebApp.Models.Tickets;
-using Mimerex.WebApp.Models.Trace;
-using Mimerex.WebApp.Models.TreeCombobox;
-using Mimerex.WebApp.Service.APIWrapper.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Service.Configuration.Interfaces;
-using Mimerex.WebApp.Service.Ticket.Interfaces;
-using Mimerex.WebApp.Service.UserMessagePrepare.Interfaces;
 using HtmlAgilityPack;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
@@ -31,15 +16,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Mimerex.WebApp.Models.Tags;
-using Mimerex.API.BI;
 using Microsoft.AspNetCore.Http;
-using Mimerex.WebApp.Models.AzureAD;
-using Mimerex.WebApp.Models.Admin.Emails;
 using Mimerex.WebApp.Models.ApprovalSchemes;
-using Mimerex.WebApp.Models.Database.Api;
-using Mimerex.WebApp.Web.NodeFinalization.Interfaces;
-using Mimerex.WebApp.Service.SLA.Interfaces;
 
 namespace Mimerex.WebApp.Service.Common.Commands
 {

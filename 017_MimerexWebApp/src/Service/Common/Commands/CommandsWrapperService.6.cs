@@ -7,7 +7,6 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.AM;
-using Mimerex.WebApp.Service.Database;
 using Mimerex.WebApp.Infrastructure;
 using Newtonsoft.Json;
 using NPOI.Util;

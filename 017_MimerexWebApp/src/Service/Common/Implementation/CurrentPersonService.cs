@@ -4,7 +4,6 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 using Mimerex.WebApp.Controllers.AM;
 using Microsoft.AspNetCore.Http;
 using System.Globalization;

@@ -4,7 +4,6 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Settings;
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 using System;
 using System.Linq;
 

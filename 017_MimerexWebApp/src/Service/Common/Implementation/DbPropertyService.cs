@@ -1,5 +1,4 @@
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 using System.Collections.Generic;
 
 namespace Mimerex.WebApp.Service.Common.Implementation

@@ -1,6 +1,5 @@
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 
 namespace Mimerex.WebApp.Service.Common.Implementation
 {

@@ -6,7 +6,6 @@ using Mimerex.API.Utils;
 using Mimerex.Apps;
 using Mimerex.Apps.Model;
 using Mimerex.WebApp.Repository.Common;
-using Mimerex.WebApp.Repository.Common.Implementation;
 using Mimerex.WebApp.Resources;
 using Microsoft.CodeAnalysis.CSharp;
 

@@ -1,5 +1,4 @@
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Repository.Common.Implementation;
 
 namespace Mimerex.WebApp.Service.Common.Implementation
 {

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.CustomApps.XmlModels;
 using Mimerex.WebApp.Models.Admin.Applications;
 
 namespace Mimerex.WebApp.Service.Common.Interfaces

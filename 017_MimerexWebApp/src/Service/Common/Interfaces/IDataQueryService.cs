@@ -1,6 +1,6 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.Admin.DataQueries;
-using Mimerex.WebApp.Models.GroupMembers;
+using static Mimerex.WebApp.Models.GroupMembers;
 
 namespace Mimerex.WebApp.Service.Common.Interfaces
 {

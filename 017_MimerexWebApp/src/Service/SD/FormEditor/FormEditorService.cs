@@ -1,9 +1,6 @@
 using Mimerex.API;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Data.Actions.HdTicket;
-using Mimerex.API.Model.Columns.Definitions;
-using Mimerex.API.Model.Database.Tickets;
 using Mimerex.API.Utils;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Global;
@@ -11,7 +8,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.SD;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Admin.FormEditor;
-using Mimerex.WebApp.Models.ColumnsControl;
+using static Mimerex.WebApp.Models.ColumnsControl;
 using Mimerex.WebApp.Models.CustomItems;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Sections.FormEditor;

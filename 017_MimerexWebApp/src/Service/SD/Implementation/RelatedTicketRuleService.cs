@@ -1,4 +1,3 @@
-using Mimerex.API.SD.View.RelatedTicketRule;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.SD;
 using Mimerex.WebApp.Repository.SD.Implementation;

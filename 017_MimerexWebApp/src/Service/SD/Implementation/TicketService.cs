@@ -5,7 +5,7 @@ using Mimerex.API.SD.Model;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.ColumnsControl;
+using static Mimerex.WebApp.Models.ColumnsControl;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.SD.Ticket;

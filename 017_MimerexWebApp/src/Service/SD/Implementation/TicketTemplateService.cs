@@ -5,25 +5,16 @@ namespace Mimerex.WebApp.Service.SD.Implementation
 {
     using System.Collections.Generic;
     using Mimerex.WebApp.Models.Detail;
-    using Mimerex.WebApp.Models.Search;
     using Models;
-    using Models.Menu;
     using Models.Database;
-    using Models.Database.AM;
-    using Models.Database.SD;
-    using Models.Device;
-    using Models.Paging;
     using Models.SD;
     using Models.SD.Ticket;
-    using Models.ScopeHistory;
     using Mimerex.API.Common;
     using Infrastructure;
-    using Models.ColumnsControl;
-    using Models.Dialog;
+    using static Models.ColumnsControl;
     using Resources;
     using ViewModels;
     using ViewModels.AM;
-    using ViewModels.Grids;
     using ViewModels.SD;
     using ViewModels.SD.Ticket;
 

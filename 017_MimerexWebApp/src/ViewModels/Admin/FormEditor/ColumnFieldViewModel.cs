@@ -1,6 +1,6 @@
 using Mimerex.WebApp.Models.Sections.FormEditor;
 using System.Collections.Generic;
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 
 namespace Mimerex.WebApp.ViewModels.Admin.FormEditor
 {

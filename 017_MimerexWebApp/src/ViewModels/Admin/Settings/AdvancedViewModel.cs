@@ -2,8 +2,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Models.Admin.Settings;
-using Mimerex.WebApp.Models.Admin.Settings.Implementation;
-using Mimerex.WebApp.ViewModels.Admin.Implementation;
 using AK;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Text.Json;

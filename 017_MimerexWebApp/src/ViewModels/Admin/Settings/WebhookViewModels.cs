@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Repository.Implementations;
 using Mimerex.API.Common.Service;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Mappers.AM;

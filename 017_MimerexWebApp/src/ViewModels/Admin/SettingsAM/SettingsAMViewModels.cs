@@ -1,9 +1,6 @@
-using Mimerex.WebApp.Infrastructure.Classes;
 using Mimerex.WebApp.Mappers.AM;
 using Mimerex.WebApp.Models.Admin.SettingsAM;
 using Mimerex.WebApp.Models.AM;
-using Mimerex.WebApp.Models.Providers;
-using Mimerex.WebApp.Providers;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc.Rendering;
 

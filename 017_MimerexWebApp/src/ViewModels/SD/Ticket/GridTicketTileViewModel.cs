@@ -1,6 +1,5 @@
 using Mimerex.API.Common;
 using Mimerex.API.Utils;
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Common;

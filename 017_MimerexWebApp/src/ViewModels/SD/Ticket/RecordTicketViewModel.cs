@@ -3,7 +3,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Mappers.Common;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Shared.Util;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
-using Mimerex.WebApp.Support;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.ItemService;
 
 namespace Mimerex.WebApp.Models.AM.Object.Detail
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimerex.API.Common.Model.Authorize;
 using Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.WebApp.Models.Commands;

@@ -1,14 +1,10 @@
-using Mimerex.API.Common.Model.ApproveList;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.Feedback;
 using Mimerex.WebApp.Models.SD.Act;
-using Mimerex.WebApp.Models.SD.Request;
-using Mimerex.WebApp.Models.SD.Scenario;
 using Mimerex.WebApp.Models.SD.Ticket;
 using Mimerex.WebApp.Models.SD.Ticket.Detail;
-using Mimerex.WebApp.Models.Tickets.Subsystem.Javire;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using System;
 using System.Collections.Generic;

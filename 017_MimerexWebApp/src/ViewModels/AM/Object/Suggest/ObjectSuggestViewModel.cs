@@ -1,4 +1,4 @@
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 
 namespace Mimerex.WebApp.ViewModels.AM.Object.Suggest;
 

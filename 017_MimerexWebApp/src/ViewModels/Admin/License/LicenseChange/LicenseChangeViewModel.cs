@@ -1,5 +1,3 @@
-using Mimerex.WebApp.Models.Admin.License;
-using Mimerex.WebApp.Models.Admin.License.LicenseChange;
 
 namespace Mimerex.WebApp.ViewModels.Admin.License.LicenseChange
 {

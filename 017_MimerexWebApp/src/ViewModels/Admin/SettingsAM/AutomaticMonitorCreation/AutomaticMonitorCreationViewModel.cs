@@ -1,4 +1,4 @@
-using Mimerex.WebApp.Models.Database.tblDict;
+using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Utils;
 
 namespace Mimerex.WebApp.ViewModels.Admin.SettingsAM.AutomaticMonitorCreation;

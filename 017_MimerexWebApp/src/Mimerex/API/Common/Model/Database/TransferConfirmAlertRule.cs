@@ -1,7 +1,4 @@
-using Mimerex.API.Common.Extensions;
 using Dapper.Contrib.Extensions;
-using Mimerex.Context.Attributes;
-using Mimerex.Context.Repositories;
 
 namespace Mimerex.API.Common.Model.Database
 {

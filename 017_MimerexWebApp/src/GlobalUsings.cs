@@ -22,3 +22,17 @@ global using tSla = Mimerex.WebApp.Models.Database.tSla;
 global using tString = Mimerex.WebApp.Models.Database.tString;
 global using tSwProfile = Mimerex.WebApp.Models.Database.tSwProfile;
 global using tblDict = Mimerex.WebApp.Models.Database.tblDict;
+
+// Interfaces that 008 (or ASP.NET Core) names too: 017's classes implement 017's, and the DI scan registers them
+global using ICurrentPersonService = Mimerex.WebApp.Service.Common.Interfaces.ICurrentPersonService;
+global using ISectionService = Mimerex.WebApp.Service.SD.Interfaces.ISectionService;
+global using IWebhookService = Mimerex.WebApp.Service.Common.Interfaces.IWebhookService;
+global using IAuthenticationService = Mimerex.WebApp.Service.Common.Interfaces.IAuthenticationService;
+global using ITicketRelationTypeRepository = Mimerex.WebApp.Repository.SD.Ticket.Interfaces.ITicketRelationTypeRepository;
+global using ICheckSettingsRepository = Mimerex.WebApp.Repository.CheckSettings.Interfaces.ICheckSettingsRepository;
+global using IScriptRepository = Mimerex.WebApp.Repository.Common.Interfaces.IScriptRepository;
+
+// Models written twice in 017: the copy named here is built, the other stays out
+global using ChangeTicketStateModel = Mimerex.WebApp.Models.SD.Ticket.ChangeTicketStateModel;
+global using RequiredColumnsModel = Mimerex.WebApp.Models.SD.Ticket.RequiredColumnsModel;
+global using EditPropertyValueViewModel = Mimerex.WebApp.ViewModels.AM.Object.EditPropertyValueViewModel;

@@ -32,7 +32,6 @@ using static Mimerex.WebApp.Models.AM.Property.PropertyModel;
 using Controller = Mimerex.WebApp.Infrastructure.Controller;
 using Object = Mimerex.API.AM.Object;
 using Mimerex.WebApp.Service.Common;
-using Mimerex.WebApp.Service.Common.Implementation;
 using Mimerex.WebApp.Models.AM.Symlink;
 using Mimerex.API.SD.Service.Recent;
 

@@ -9,7 +9,6 @@ using Mimerex.WebApp.Models.SD.Ticket.Detail;
 using Mimerex.WebApp.Models.Settings;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;
-using Mimerex.WebApp.Service.SD.Implementation;
 using Mimerex.WebApp.Service.SD;
 using AutoMapper;
 using Microsoft.AspNetCore.Mvc;

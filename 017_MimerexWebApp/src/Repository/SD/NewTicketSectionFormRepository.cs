@@ -9,7 +9,7 @@ using Dapper.Contrib.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Mimerex.WebApp.Repository.SD.Implementation
+namespace Mimerex.WebApp.Repository.SD
 {
     public class NewTicketSectionFormRepository : INewTicketSectionFormRepository
     {

@@ -42,7 +42,7 @@ using System.Threading.Tasks;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
 using ExternalArticle = Mimerex.WebApp.Models.ExternalArticle;
 
-namespace Mimerex.WebApp.Service.SD.Implementation
+namespace Mimerex.WebApp.Service.SD
 {
     public class KnowledgeBaseService : IKnowledgeBaseService
     {

@@ -5,7 +5,7 @@ using Dapper;
 using Dapper.Contrib.Extensions;
 using System.Collections.Generic;
 
-namespace Mimerex.WebApp.Repository.SD.Implementation
+namespace Mimerex.WebApp.Repository.SD
 {
     public class NewTicketFormTextBlockRepository : INewTicketFormTextBlockRepository
     {

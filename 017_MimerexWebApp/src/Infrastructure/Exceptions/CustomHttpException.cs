@@ -18,4 +18,9 @@ public class CustomHttpException : Exception
     {
         StatusCode = statusCode;
     }
+
+    public CustomHttpException(HttpStatusCode statusCode, string message, Exception innerException) : base(message ?? statusCode.ToString(), innerException)
+    {
+        StatusCode = statusCode;
+    }
 }

@@ -40,3 +40,6 @@ global using EditPropertyValueViewModel = Mimerex.WebApp.ViewModels.AM.Object.Ed
 // The role names of AccessAuthorize, named three ways by the controllers
 global using ERoles = Mimerex.WebApp.Infrastructure.Attributes.Roles;
 global using UserRoles = Mimerex.WebApp.Infrastructure.Attributes.Roles;
+
+// Object detail models that the services and controllers name without importing their namespace
+global using Mimerex.WebApp.Models.AM.Object.Detail;

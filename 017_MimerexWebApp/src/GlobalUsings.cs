@@ -43,3 +43,5 @@ global using UserRoles = Mimerex.WebApp.Infrastructure.Attributes.Roles;
 
 // Object detail models that the services and controllers name without importing their namespace
 global using Mimerex.WebApp.Models.AM.Object.Detail;
+// The grid classes, which grids in other namespaces name without importing theirs
+global using Mimerex.WebApp.Models.Grid;

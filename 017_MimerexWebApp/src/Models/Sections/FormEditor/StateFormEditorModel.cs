@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Mimerex.WebApp.Models.Processes;
+using Column = Mimerex.WebApp.Models.Processes.Column;
 
 namespace Mimerex.WebApp.Models.Sections.FormEditor;
 

@@ -36,6 +36,7 @@ global using IScriptRepository = Mimerex.WebApp.Repository.Common.Interfaces.ISc
 global using ChangeTicketStateModel = Mimerex.WebApp.Models.SD.Ticket.ChangeTicketStateModel;
 global using RequiredColumnsModel = Mimerex.WebApp.Models.SD.Ticket.RequiredColumnsModel;
 global using EditPropertyValueViewModel = Mimerex.WebApp.ViewModels.AM.Object.EditPropertyValueViewModel;
+global using NewTicketFormColumnExtended = Mimerex.WebApp.Models.Database.NewTicketFormColumnExtended;
 
 // The role names of AccessAuthorize, named three ways by the controllers
 global using ERoles = Mimerex.WebApp.Infrastructure.Attributes.Roles;

@@ -1,30 +1,20 @@
 using Mimerex.API;
 using Mimerex.API.AI;
 using Mimerex.API.AI.Model;
-using Mimerex.API.Apps;
-using Mimerex.API.Apps.Model;
 using Mimerex.API.Common;
-using Mimerex.API.Common.Const;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Article;
 using Mimerex.API.Common.Repository;
-using Mimerex.API.Common.Services;
-using Mimerex.API.Const;
 using Mimerex.API.Internal;
-using Mimerex.API.Mail;
 using Mimerex.API.SD;
-using Mimerex.API.Service.Mail;
 using Mimerex.API.Utils;
 using Mimerex.Global;
-using Mimerex.HTMLEditor.Image;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Admin.Entra;
-using Mimerex.WebApp.Models.AI;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.KnowledgeBase;
 using Mimerex.WebApp.Models.RequesterSearch;
-using Mimerex.WebApp.Models.RFS;
 using Mimerex.WebApp.Models.SD;
 using Mimerex.WebApp.Models.SD.Portal;
 using Mimerex.WebApp.Repository.SD;
@@ -52,7 +42,7 @@ using System.Threading.Tasks;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
 using ExternalArticle = Mimerex.WebApp.Models.ExternalArticle;
 
-namespace Mimerex.WebApp.Service.SD.Implementation
+namespace Mimerex.WebApp.Service.SD
 {
     public class KnowledgeBaseService : IKnowledgeBaseService
     {

@@ -1,12 +1,8 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Common.Service.Interfaces.SendEmail;
-using Mimerex.API.Common.Service.Interfaces.Settings;
-using Mimerex.API.Common.Service.SendEmail;
 using Mimerex.API.SD.Model;
-using Mimerex.API.SD.Model.Database;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
@@ -21,11 +17,7 @@ using Mimerex.Global;
 using Mimerex.API.Common.Model;
 using static Mimerex.Global.StringLib;
 using Mimerex.API.Resources;
-using Mimerex.API.Common.Service.Emails;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.Common.Constants.Properties;
-using Mimerex.API.SD.Constants.Properties;
-using Mimerex.API.SD.Constants.Files;
 using Attachment = Mimerex.API.Common.Model.Attachment;
 
 namespace Mimerex.API.SD.Service;

@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model;
-using Mimerex.API.Common.Model.Planning;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Exceptions;
 using Mimerex.API.SD.Model;
@@ -294,7 +293,7 @@ namespace Mimerex.API.SD.Service
                             {
                                 isSolverSet =
                                     changeSolverService.Change(newTicketId, solverId, solverGroupId,
-                                        flags: Common.Model.Sd.Ticket.ChangeSolverFlags.DontSendNotification) > 0;
+                                        flags: Ticket.ChangeSolverFlags.DontSendNotification) > 0;
                             }
                             catch (Common.Exceptions.MissingPermissionException)
                             {

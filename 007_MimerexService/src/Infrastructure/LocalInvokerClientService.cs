@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Model.CustomApps.Requests;
-using Mimerex.API.Setting.ProviderSetting;
+using static Mimerex.API.Setting.ProviderSetting;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.Apps;

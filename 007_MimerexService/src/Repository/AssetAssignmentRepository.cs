@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.Context.DB;
 using AssetCheck = Mimerex.Service.Models.AM.AssetCheck;

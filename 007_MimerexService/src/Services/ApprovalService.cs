@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.Performance.Models.AppOperation;
+using static Mimerex.Global.Performance.Models.AppOperation;
 using Mimerex.Global.Performance.Models;
 using System.Diagnostics;
 using Mimerex.Service.Models;

@@ -1,6 +1,6 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.AssetSettings;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.AM.Model.Print;
 using Mimerex.API.AM.Service.Interfaces;

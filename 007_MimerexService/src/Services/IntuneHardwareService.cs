@@ -1,7 +1,7 @@
 using Mimerex.ActivationKey.Modules;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.DetectionDatas;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Service.Interfaces;

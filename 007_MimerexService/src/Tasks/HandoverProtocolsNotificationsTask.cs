@@ -2,7 +2,7 @@ using Mimerex.API.AM.Exceptions;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;

@@ -1,5 +1,5 @@
 using Mimerex.API.Utils;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;

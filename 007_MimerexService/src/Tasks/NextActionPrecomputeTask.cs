@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Global.Performance.Models;
-using Mimerex.Global.Performance.Models.AppOperation;
+using static Mimerex.Global.Performance.Models.AppOperation;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;

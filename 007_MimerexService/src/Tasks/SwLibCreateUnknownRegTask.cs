@@ -1,6 +1,6 @@
 using Mimerex.API.AM.Model.SwLibrary;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;

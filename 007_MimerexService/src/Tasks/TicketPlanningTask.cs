@@ -1,6 +1,6 @@
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;

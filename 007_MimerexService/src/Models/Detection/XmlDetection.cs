@@ -10,7 +10,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.Service.Models.Detection.Software;
 using Mimerex.Service.Repository;
 using Mimerex.Service.Services;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 
 // ReSharper disable PossibleMultipleEnumeration
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.AM.Model;
 

@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 
 namespace Mimerex.Service.Models.AM.Intune;
 

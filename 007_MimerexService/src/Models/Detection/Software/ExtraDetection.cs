@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Requests;
 using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model.Constants;

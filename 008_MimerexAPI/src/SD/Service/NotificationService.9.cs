@@ -1,3 +1,4 @@
+using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service;

@@ -5,9 +5,12 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tHdTicketApproval")]
     public partial class tHdTicketApproval
     {
-        public virtual int CanceledPersonId { get; set; }
+        public virtual int? CanceledPersonId { get; set; }
 
         public virtual DateTime? dHdTicketApprovalStarted { get; set; }
+
+        [Key]
+        public virtual int iHdTicketApprovalId { get; set; }
 
         public virtual int liHdTicketApprovalHdTicketId { get; set; }
     }

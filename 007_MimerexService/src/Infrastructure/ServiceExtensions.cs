@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.Context;
+using Mimerex.Context.DB;
+using Mimerex.Service.Infrastructure.Providers;
+using Mimerex.Service.Infrastructure.Providers.Interfaces;
+using Mimerex.Service.Providers.Detection;
+
+namespace Mimerex.Service.Infrastructure
+{
+    public static partial class ServiceExtensions
+    {
+        /// <summary>
+        /// The core library's services first, then the service's own: every ServiceBase and
+        /// RepositoryBase subclass under each interface it implements, and every task as itself,
+        /// since the planner resolves tasks by their type.
+        /// </summary>
+        public static void RegisterServices(this IServiceCollection collection)
+        {
+            // The planner's scopes reach the tenant database through the context of their flow
+            // (008's registration of the same, added after, takes over once it is built).
+            collection.AddScoped<IDbContext>(_ => MimerexContext.DbContextProvider.GetCurrentContext());
+            AddMimerexApi(collection);
+
+            collection.RegisterAllTypesBasedOn<ServiceBase>(ServiceLifetime.Scoped);
+            collection.RegisterAllTypesBasedOn<RepositoryBase>(ServiceLifetime.Scoped);
+            collection.RegisterAllTypesBasedOn<TaskBase>(ServiceLifetime.Scoped, asSelf: true);
+
+            collection.AddSingleton<IMimerexTenantService, MimerexTenantService>();
+        }
+
+        /// <summary>
+        /// Registers 008's services (its AddMimerexApi).
+        /// </summary>
+        static partial void AddMimerexApi(IServiceCollection collection);
+
+        public static void RegisterProviders(this IServiceCollection collection)
+        {
+            collection.AddSingleton<IDateTimeProvider, SystemDateTimeProvider>();
+            collection.AddScoped<IVersionProvider, VersionProvider>();
+            collection.AddScoped<IMailReaderProvider, MailReaderProvider>();
+            collection.AddScoped<IDetectionsLoaderProvider, DetectionsLoaderProvider>();
+            collection.AddScoped<ICompilerProvider, CompilerProvider>();
+            collection.AddHttpClient();
+            collection.AddHttpClient(OcrService.HttpClientName);
+        }
+
+        /// <summary>
+        /// Registers each concrete subclass of T in this assembly under every interface it
+        /// implements, and as itself when asSelf is set.
+        /// </summary>
+        public static void RegisterAllTypesBasedOn<T>(this IServiceCollection collection,
+            ServiceLifetime lifetime = ServiceLifetime.Transient, bool asSelf = false)
+        {
+            IEnumerable<Type> types = Assembly.GetAssembly(typeof(T))?.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && t.IsSubclassOf(typeof(T))) ?? Enumerable.Empty<Type>();
+
+            foreach (Type type in types)
+            {
+                foreach (var interfaceType in type.GetInterfaces())
+                {
+                    collection.Add(new ServiceDescriptor(interfaceType, type, lifetime));
+                }
+
+                if (asSelf)
+                {
+                    collection.Add(new ServiceDescriptor(type, type, lifetime));
+                }
+            }
+        }
+    }
+}

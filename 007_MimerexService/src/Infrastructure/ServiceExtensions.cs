@@ -5,9 +5,6 @@ using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.Context;
 using Mimerex.Context.DB;
-using Mimerex.Service.Infrastructure.Providers;
-using Mimerex.Service.Infrastructure.Providers.Interfaces;
-using Mimerex.Service.Providers.Detection;
 
 namespace Mimerex.Service.Infrastructure
 {
@@ -37,15 +34,20 @@ namespace Mimerex.Service.Infrastructure
         /// </summary>
         static partial void AddMimerexApi(IServiceCollection collection);
 
+        /// <summary>
+        /// Registers the custom-apps compiler provider (it rests on 008's cache).
+        /// </summary>
+        static partial void AddCompilerProvider(IServiceCollection collection);
+
         public static void RegisterProviders(this IServiceCollection collection)
         {
+            // The providers built on ServiceBase (versions, mail readers, detection loaders) come
+            // with the services.
             collection.AddSingleton<IDateTimeProvider, SystemDateTimeProvider>();
-            collection.AddScoped<IVersionProvider, VersionProvider>();
-            collection.AddScoped<IMailReaderProvider, MailReaderProvider>();
-            collection.AddScoped<IDetectionsLoaderProvider, DetectionsLoaderProvider>();
-            collection.AddScoped<ICompilerProvider, CompilerProvider>();
+            AddCompilerProvider(collection);
             collection.AddHttpClient();
-            collection.AddHttpClient(OcrService.HttpClientName);
+            // OcrService.HttpClientName
+            collection.AddHttpClient("OcrHttpClient");
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Service.Models.Common.Idm;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services;
 using Mimerex.Service.Services.Interfaces;

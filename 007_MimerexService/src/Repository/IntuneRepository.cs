@@ -1,7 +1,6 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.Detection;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Service.Extensions;
 using Mimerex.Service.Models.AM.Intune;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Context.DB;

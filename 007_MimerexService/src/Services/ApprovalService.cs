@@ -8,7 +8,6 @@ using static Mimerex.Global.Performance.Models.AppOperation;
 using Mimerex.Global.Performance.Models;
 using System.Diagnostics;
 using Mimerex.Service.Models;
-using Mimerex.Service.Common.Managers;
 
 namespace Mimerex.Service.Services;
 

@@ -3,7 +3,6 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;
 using Mimerex.API.Setting;
 using Mimerex.Global;
-using Mimerex.Service.Adapters.AdaptersResult;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Utils;

@@ -31,7 +31,7 @@ namespace Mimerex.Service.Services
             {
                 // The check runs on the scope's legacy connection and transaction, and the scope
                 // is disposed right after it.
-                Db.CheckDbVersion(scope.LegacyConnection, scope.LegacyTransaction);
+                Mimerex.Global.Db.CheckDbVersion(scope.LegacyConnection, scope.LegacyTransaction);
             }
         }
     }

@@ -1,15 +1,8 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Service.Common.Managers;
-using Mimerex.Service.Database.Model;
-using Mimerex.Service.Database.Repositories.Interfaces;
-using Mimerex.Service.Models.AM.ManagedDevice;
-using Mimerex.Service.Models.Common.DBAccountProvisioning;
-using Mimerex.Service.Models.TransferOwnership;
 using Mimerex.Service.Providers.Interfaces;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
-using Mimerex.Service.Specifications.AM;
 using Hangfire;
 using Microsoft.Extensions.Logging;
 using Microsoft.Identity.Client;

@@ -22,7 +22,6 @@ using Mimerex.Global;
 using Mimerex.Global.Performance.Models;
 using Mimerex.Hd;
 using Mimerex.Context;
-using Mimerex.Service.Extensions;
 using Mimerex.Service.Infrastructure.Adapters;
 using Mimerex.Service.Models.Common.Email;
 using Mimerex.Service.Providers.Interfaces;

@@ -5,7 +5,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Global;
 using Mimerex.Service.Exceptions;
-using Mimerex.Service.Messages;
 using Mimerex.Service.Providers.Interfaces;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;

@@ -5,7 +5,6 @@ using Mimerex.API.Common.Model.Constants;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Extensions;
 using Mimerex.API.MS.Model.Clients.Collector.DetectionConfigApi;
-using Mimerex.Service.Interfaces;
 using Mimerex.Service.Repository;
 using Dapper;
 using Microsoft.Extensions.Logging;

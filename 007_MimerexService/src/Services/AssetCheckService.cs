@@ -11,6 +11,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 
 namespace Mimerex.Service.Services;
 

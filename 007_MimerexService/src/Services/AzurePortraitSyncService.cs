@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Reflection;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 
 namespace Mimerex.Service.Services;
 

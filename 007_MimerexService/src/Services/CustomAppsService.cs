@@ -6,6 +6,7 @@ using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.Service.Services;
 

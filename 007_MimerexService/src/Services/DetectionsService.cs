@@ -9,6 +9,7 @@ using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Providers.Detection;
 using Mimerex.API.Common.Service.Interfaces; 
 using Mimerex.Global;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 
 namespace Mimerex.Service.Services
 {

@@ -20,6 +20,7 @@ namespace Mimerex.Service.Services;
 
 using CommonModel = Mimerex.API.Common.Model;
 using DbModel = Mimerex.API.Common.Model.Database;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 
 internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 {
@@ -668,7 +669,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 
             // Which property map is used depends on the class's computer flag, not on the device
             // type reported by Intune.
-            var managedDeviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.Mobile;
+            var managedDeviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.MobilePhone;
 
             foreach (var prop in ManagedDeviceModel.PropertyMap[managedDeviceType])
             {
@@ -742,7 +743,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
             return null;
         }
 
-        var managedDeviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.Mobile;
+        var managedDeviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.MobilePhone;
         var kindCodesForUpdate = ManagedDeviceModel.PropertyMap[managedDeviceType].Select(x => x.AmKindCode).ToList();
         kindCodesForUpdate.Add(KindCode.Intune_Id);
 
@@ -773,7 +774,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
             return;
         }
 
-        var deviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.Mobile;
+        var deviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.MobilePhone;
         // First() throws if the map has no IsLocking property for this device type.
         var lockingProperty = ManagedDeviceModel.PropertyMap[deviceType].Where(x => x.Flags.HasFlag(ScannerPropertyModel.Behavior.IsLocking)).Select(x => x.AmKindCode).First();
         // The non-locking kind codes are passed as a comma-separated list of integers.
@@ -857,7 +858,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
         // info stops it happening again until the cache is reloaded.
         if (!info.HasTemplateIntuneDeviceProperty)
         {
-            var type = info.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.Mobile;
+            var type = info.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.MobilePhone;
             var intuneProps = string.Join(",", ManagedDeviceModel.PropertyMap[type].Select(x => ((int)x.AmKindCode).ToString()));
             intuneRepository.AddMissingPropsToAmTemplateAndUnify(info.intClassId, intuneProps);
             info.HasTemplateIntuneDeviceProperty = true;
@@ -916,7 +917,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 
         if (amDevice == null)
         {
-            if (managedDevice.DeviceType == ManagedDeviceType.Mobile)
+            if (managedDevice.DeviceType == ManagedDeviceType.MobilePhone)
             {
                 amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.Hardware_IMEI, managedDevice.Imei, false, false);
 

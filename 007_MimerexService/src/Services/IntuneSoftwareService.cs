@@ -26,6 +26,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
+using IIntuneSoftwareService = Mimerex.Service.Services.Interfaces.IIntuneSoftwareService;
 
 namespace Mimerex.Service.Services;
 

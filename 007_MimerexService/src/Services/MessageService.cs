@@ -28,6 +28,8 @@ using Mimerex.Service.Providers.Interfaces;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Utils;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
+using ISectionService = Mimerex.API.SD.Service.Interfaces.ISectionService;
 
 namespace Mimerex.Service.Services
 {

@@ -9,6 +9,7 @@ using Mimerex.Service.Services.Interfaces;
 using Microsoft.Extensions.Logging;
 
 using ModuleId = Mimerex.Global.ModuleInfo.ModuleId;
+using ICheckSettingsService = Mimerex.API.Common.Service.Interfaces.ICheckSettingsService;
 
 namespace Mimerex.Service.Services
 {

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Mimerex.API.Common.Constants.Translations;
+using ITranslationsService = Mimerex.API.Common.Service.Interfaces.ITranslationsService;
 
 namespace Mimerex.Service.Services
 {

@@ -15,6 +15,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ITranslationsService = Mimerex.Service.Services.Interfaces.ITranslationsService;
 
 namespace Mimerex.Service.Services
 {

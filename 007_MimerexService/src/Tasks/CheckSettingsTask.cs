@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using ICheckSettingsService = Mimerex.Service.Services.Interfaces.ICheckSettingsService;
 
 namespace Mimerex.Service.Tasks;
 

@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using ITelemetryService = Mimerex.Service.Services.Interfaces.ITelemetryService;
 
 namespace Mimerex.Service.Tasks;
 

@@ -5,6 +5,7 @@ using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using ITranslationsService = Mimerex.Service.Services.Interfaces.ITranslationsService;
 
 namespace Mimerex.Service.Tasks;
 

@@ -7,6 +7,7 @@ using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using ISectionService = Mimerex.API.SD.Service.Interfaces.ISectionService;
 
 namespace Mimerex.Service.Tasks;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Mail;
 using Mimerex.API.Common.Model;
+using Attachment = System.Net.Mail.Attachment;
 
 namespace Mimerex.Service.Infrastructure.Adapters
 {

@@ -2,6 +2,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.Service.Models.Common.Email;
 using Rebex.Mail;
 using Rebex.Net;
+using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.Service.Services.Interfaces
 {

@@ -10,6 +10,6 @@ namespace Mimerex.Service.Services.Interfaces
         /// <summary>
         /// Returns an NLog logger whose entries go to the tenant diagnostics log.
         /// </summary>
-        ILogger GetDiagnosticsLogger();
+        NLog.ILogger GetDiagnosticsLogger();
     }
 }

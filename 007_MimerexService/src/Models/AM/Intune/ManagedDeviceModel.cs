@@ -172,10 +172,10 @@ namespace Mimerex.Service.Models.AM.Intune
         /// </summary>
         public static readonly Dictionary<tblClass.ClassCode, ManagedDeviceType> ClassMap = new()
         {
-            { tblClass.ClassCode.Android, ManagedDeviceType.Mobile },
-            { tblClass.ClassCode.HardwareAndroid, ManagedDeviceType.Mobile },
-            { tblClass.ClassCode.Computers, ManagedDeviceType.Client },
-            { tblClass.ClassCode.HardwareGlass, ManagedDeviceType.Client },
+            { tblClass.ClassCode.Android, ManagedDeviceType.MobilePhone },
+            { tblClass.ClassCode.HardwareAndroid, ManagedDeviceType.MobilePhone },
+            { tblClass.ClassCode.Computers, ManagedDeviceType.Computer },
+            { tblClass.ClassCode.HardwareGlass, ManagedDeviceType.Computer },
         };
 
 
@@ -185,7 +185,7 @@ namespace Mimerex.Service.Models.AM.Intune
         /// <remarks>
         /// Nejde o klíč, protože nechceme aby se rozrostla cardinalita zbytečně tabulek
         /// </remarks>
-        public ManagedDeviceType DeviceType => OperatingSystem?.ToLower() is "ios" or "android" ? ManagedDeviceType.Mobile : ManagedDeviceType.Client;
+        public ManagedDeviceType DeviceType => OperatingSystem?.ToLower() is "ios" or "android" ? ManagedDeviceType.MobilePhone : ManagedDeviceType.Computer;
 
         /// <summary>
         /// Maps, per device type, a property of this class to a Mimerex kind code and its loading
@@ -197,7 +197,7 @@ namespace Mimerex.Service.Models.AM.Intune
         public static readonly Dictionary<ManagedDeviceType, List<ScannerPropertyModel>> PropertyMap = new()
         {
             {
-                ManagedDeviceType.Client, new List<ScannerPropertyModel> {
+                ManagedDeviceType.Computer, new List<ScannerPropertyModel> {
                     new ScannerPropertyModel("Id", API.AM.Model.Kind.KindCode.IntuneAssetId, ScannerPropertyModel.Behavior.IsLocking | ScannerPropertyModel.Behavior.TrimValue | ScannerPropertyModel.Behavior.AlwaysUpdate),
                     new ScannerPropertyModel("DeviceName", API.AM.Model.Kind.KindCode.Name, ScannerPropertyModel.Behavior.AlwaysUpdate),
                     new ScannerPropertyModel("LastSyncDateTime", API.AM.Model.Kind.KindCode.LastCheckIn, ScannerPropertyModel.Behavior.AlwaysUpdate),
@@ -213,7 +213,7 @@ namespace Mimerex.Service.Models.AM.Intune
                 }
             },
             {
-                ManagedDeviceType.Mobile, new List<ScannerPropertyModel> {
+                ManagedDeviceType.MobilePhone, new List<ScannerPropertyModel> {
                      new ScannerPropertyModel("Id", API.AM.Model.Kind.KindCode.IntuneAssetId, ScannerPropertyModel.Behavior.IsLocking | ScannerPropertyModel.Behavior.TrimValue | ScannerPropertyModel.Behavior.AlwaysUpdate),
                      new ScannerPropertyModel("Imei", API.AM.Model.Kind.KindCode.DeviceIMEIs, ScannerPropertyModel.Behavior.TrimValue),
                      new ScannerPropertyModel("DeviceName", API.AM.Model.Kind.KindCode.ComputerName),

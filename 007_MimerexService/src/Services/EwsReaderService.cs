@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace Mimerex.Service.Services;
 
-public class EwsReaderService : Interfaces.ServiceBase, IMailReaderService
+public class EwsReaderService : ServiceBase, IMailReaderService
 {
     private readonly IConfiguration configuration;
     private readonly ITenantDiagnosticsLogService tenantDiagnosticsLogService;

@@ -30,7 +30,7 @@ using System.Text.Json;
 
 namespace Mimerex.Service.Services
 {
-	public class SolversAvailabilityService : Interfaces.ServiceBase, ISolversAvailabilityService
+	public class SolversAvailabilityService : ServiceBase, ISolversAvailabilityService
 	{
 		private IMSEntraTenantService msEntraTenantService;
 		private IAzureAdService azureAdService;

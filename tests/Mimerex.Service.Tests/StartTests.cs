@@ -1,0 +1,73 @@
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Mimerex.Service.Tests;
+
+/// <summary>
+/// The service's start: tenants from the tenant service, one task planner each, the database
+/// reached through the connection string.
+/// </summary>
+public class StartTests
+{
+    [Fact]
+    public void NoDatabaseAnswering_PlannerFailureIsLoggedAndServiceKeepsRunning()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+
+        using var service = new ServiceProcess($"Server=127.0.0.1,{port};Database=Mimerex;User Id=sa;Password=x;Encrypt=False;TrustServerCertificate=True;Connect Timeout=2");
+
+        Assert.NotNull(service.WaitForLine("Checking database version.", TimeSpan.FromSeconds(30)));
+        var failure = service.WaitForLine("Planner of tenant '' failed; restarting", TimeSpan.FromSeconds(30));
+        Assert.True(failure != null, service.Output);
+        Assert.False(service.HasExited);
+    }
+}
+
+/// <summary>
+/// Against a database of the expected version (the SQL Server stand-in).
+/// </summary>
+public class PlannerTests : IClassFixture<SqlServerFixture>
+{
+    private readonly SqlServerFixture server;
+
+    public PlannerTests(SqlServerFixture server)
+    {
+        this.server = server;
+    }
+
+    [Fact]
+    public void DatabaseOfExpectedVersion_PlannerLoadsTheTenantsTasks()
+    {
+        using var service = new ServiceProcess(server.ConnectionString);
+
+        var loading = service.WaitForLine("Loading tasks for tenant", TimeSpan.FromSeconds(60));
+        Assert.True(loading != null, service.Output);
+        Assert.Null(service.WaitForLine("in version", TimeSpan.Zero));
+    }
+
+    /// <summary>
+    /// One task per group, loaded alone (the Tasks setting) and resolved by the planner from the
+    /// service's registrations: with no licence key a licensed task is reported not activated and
+    /// never started; an unlicensed one starts.
+    /// </summary>
+    [Theory(Skip = "Waits on 008: AddMimerexApi (MimerexApiServiceCollectionExtensions) and LibraryLifecycle do not compile yet, so IActivationKeyService and the other core services are not registered.")]
+    [InlineData("PeriodicAlertTask", false)]                    // mail and tickets (SD)
+    [InlineData("CalculateVectorsTask", false)]                 // AI and knowledge
+    [InlineData("AutomaticObjectSortingAllObjectsTask", false)] // asset management
+    [InlineData("EvaluateDetectTask", false)]                   // detections and licences (SAM)
+    [InlineData("DbOptimizationTask", true)]                    // maintenance
+    public void TaskOfGroup_PlannerStartsItOnlyWhenActivated(string task, bool starts)
+    {
+        using var service = new ServiceProcess(server.ConnectionString, "--Tasks=" + task);
+
+        var fullName = "Mimerex.Service.Tasks." + task;
+        var expected = starts ? "Starting task: " + fullName + "." : "Task " + fullName + " is not activated.";
+        var line = service.WaitForLine(expected, TimeSpan.FromSeconds(60));
+        Assert.True(line != null, service.Output);
+        Assert.True(service.WaitForLine("Loaded 1 tasks.", TimeSpan.Zero) != null, service.Output);
+    }
+}

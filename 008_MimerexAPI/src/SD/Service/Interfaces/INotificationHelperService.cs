@@ -2,6 +2,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using System.Globalization;
 using Attachment = Mimerex.API.Common.Model.Attachment;
 
@@ -67,7 +68,7 @@ public interface INotificationHelperService
     /// Returns the two linked resources as one pair so the satisfied and unsatisfied images can be
     /// attached together.
     /// </summary>
-    public (LinkedResource SatisfiedPicture, LinkedResource UnsatisfiedPicture) SatisfactionFeedbackHelper();
+    public (LinkedResource imgSatisfied, LinkedResource imgUnsatisfied) SatisfactionFeedbackHelper();
     /// <summary>
     /// Messages are keyed by string; a dictionary cannot hold two messages under one key.
     /// </summary>

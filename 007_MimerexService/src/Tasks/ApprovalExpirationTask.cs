@@ -5,6 +5,7 @@ using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using IApprovalService = Mimerex.API.SD.Service.Interfaces.IApprovalService;
 
 namespace Mimerex.Service.Tasks;
 

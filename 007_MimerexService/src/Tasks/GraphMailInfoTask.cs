@@ -1,3 +1,6 @@
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.Common.Service.Interfaces;
+
 namespace Mimerex.Service.Tasks
 {
     /// <summary>

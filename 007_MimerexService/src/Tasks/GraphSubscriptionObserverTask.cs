@@ -1,3 +1,5 @@
+using Mimerex.API.Common.Service.Interfaces;
+
 namespace Mimerex.Service.Tasks
 {
     /// <summary>

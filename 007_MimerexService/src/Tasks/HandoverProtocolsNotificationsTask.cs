@@ -8,6 +8,7 @@ using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using MissingSenderException = Mimerex.API.Common.Exceptions.MissingSenderException;
 
 namespace Mimerex.Service.Tasks;
 

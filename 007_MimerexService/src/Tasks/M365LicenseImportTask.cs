@@ -1,3 +1,6 @@
+using Mimerex.API.AM.Service.Interfaces;
+using Mimerex.API.Common.Service.Interfaces;
+
 namespace Mimerex.Service.Tasks
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using MissingSenderException = Mimerex.API.Common.Exceptions.MissingSenderException;
 
 namespace Mimerex.Service.Tasks;
 

@@ -1,3 +1,6 @@
+using Mimerex.Global;
+using Mimerex.API.Common.Service.Interfaces;
+
 namespace Mimerex.Service.Tasks
 {
     /// <summary>

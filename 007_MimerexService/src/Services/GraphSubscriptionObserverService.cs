@@ -5,6 +5,7 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.Context.DB;
 using Mimerex.Service.Services.Interfaces;
+using ISectionRepository = Mimerex.API.SD.Repository.Interfaces.ISectionRepository;
 using Azure.Core;
 using Azure.Identity;
 using Microsoft.Extensions.Logging;

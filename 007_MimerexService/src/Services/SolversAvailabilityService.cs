@@ -21,7 +21,6 @@ using Microsoft.Graph.Users.Item.JoinedTeams;
 using Microsoft.Graph.Users.Item.MailboxSettings;
 using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Http.HttpClientLibrary.Middleware.Options;
-using Microsoft.TeamFoundation.Common;
 using System.Globalization;
 using System.Net;
 using System.Net.Http.Headers;

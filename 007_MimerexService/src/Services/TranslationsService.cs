@@ -8,7 +8,6 @@ using Mimerex.Service.Models.Common.Translations;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Microsoft.Extensions.Logging;
-using Microsoft.VisualStudio.Services.Common;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -2,7 +2,6 @@
 global using Mimerex.Service.Exceptions;
 global using Mimerex.Service.Infrastructure;
 global using Mimerex.Service.Infrastructure.EmailClient;
-global using Mimerex.Service.Models;
 global using Mimerex.Service.Models.AM.AssetCheck;
 global using Mimerex.Service.Models.AM.Intune;
 global using Mimerex.Service.Models.Common.Email;

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.Secrets;
 using Mimerex.Context.DB;
 using Mimerex.Service.Repository.Interfaces;
 using Dapper;

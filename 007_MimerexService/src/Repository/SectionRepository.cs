@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Secrets;
 using Mimerex.Context.DB;
 using Mimerex.Service.Repository.Interfaces;
 using Dapper;

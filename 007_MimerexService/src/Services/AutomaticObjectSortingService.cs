@@ -1,4 +1,3 @@
-using Mimerex.API.AM.Model.AutomaticObjectSorting;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Microsoft.Extensions.Logging;

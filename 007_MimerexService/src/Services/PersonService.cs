@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Model.Exceptions;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Microsoft.Extensions.Logging;

@@ -34,6 +34,11 @@ namespace Mimerex.Service.Infrastructure
 		/// </summary>
 		static partial void InitLibrary(IServiceProvider services);
 
+		/// <summary>
+		/// The id of the current tenant's system person (008's Person.GetSystem).
+		/// </summary>
+		static partial void GetSystemPersonId(ref int personId);
+
 		public static void InitTenant(string organizationName)
 		{
 			organization.Value = organizationName;
@@ -46,10 +51,12 @@ namespace Mimerex.Service.Infrastructure
 				return "MIMEREX Service";
 			}
 
-			// The service acts as no signed-in person.
+			// The service acts as the tenant's system person.
 			public int GetCurrentPersonId()
 			{
-				return 0;
+				int personId = 0;
+				GetSystemPersonId(ref personId);
+				return personId;
 			}
 
 			public string GetUserIPAddress()

@@ -350,7 +350,7 @@ where n.IsActive=1
 		{
 			logger.LogTrace("{NodeId}, {SequenceId} {SequenceKind}, {PersonId}",
 				nodeId,
-				sequenceKind.sequenceId,
+				sequenceKind.seqId,
 				sequenceKind.kind,
 				personId);
 
@@ -380,7 +380,7 @@ select 1
 					nodeId = nodeId,
 					kindId = sequenceKind.kind.intKindId,
 					person = personId,
-					idSeqId = sequenceKind.sequenceId
+					idSeqId = sequenceKind.seqId
 				}, scope.Transaction);
 
 				return setResult;

@@ -1,6 +1,7 @@
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Service.Infrastructure.Providers.Interfaces;
 using Mimerex.Service.Services.Interfaces;
+using IApplicationService = Mimerex.Service.Services.Interfaces.IApplicationService;
 
 namespace Mimerex.Service.Services;
 

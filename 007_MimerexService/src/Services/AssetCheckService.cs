@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
+using IAssetAssignmentService = Mimerex.API.AM.Service.Interfaces.IAssetAssignmentService;
 
 namespace Mimerex.Service.Services;
 

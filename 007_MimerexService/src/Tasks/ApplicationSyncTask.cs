@@ -5,6 +5,7 @@ using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using IApplicationService = Mimerex.Service.Services.Interfaces.IApplicationService;
 
 namespace Mimerex.Service.Tasks;
 

@@ -64,13 +64,15 @@ namespace Mimerex.Service
             {
                 try
                 {
-                    // Each planner runs on its own flow, so the tenant settings it makes stay its own.
-                    await Task.Run(() =>
+                    // Each planner runs on its own flow and scope, so the tenant settings and the
+                    // database context it uses stay its own.
+                    await Task.Run(async () =>
                     {
                         MimerexContext.DbContextProvider.StartNewContextAfterFork();
+                        using var scope = serviceProvider.CreateScope();
                         var planner = new TaskPlanner(serviceProvider, taskPlannerLogger, configuration,
-                            serviceProvider.GetRequiredService<IDbService>(), connectionString, organization, tenantCount);
-                        return planner.StartAsync(cancellationToken);
+                            scope.ServiceProvider.GetRequiredService<IDbService>(), connectionString, organization, tenantCount);
+                        await planner.StartAsync(cancellationToken);
                     }, cancellationToken);
                 }
                 catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)

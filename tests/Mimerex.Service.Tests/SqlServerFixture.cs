@@ -50,9 +50,12 @@ public sealed class SqlServerFixture : IDisposable
         Execute("INSERT INTO dbo.tDb (iDbVersion, sDb, Version) VALUES (264, N'alc.hd', N'264')");
     }
 
-    public void Execute(string sql)
+    /// <summary>The connection string of another database of the same server.</summary>
+    public string ConnectionStringOf(string database) => new SqlConnectionStringBuilder(ConnectionString) { InitialCatalog = database }.ConnectionString;
+
+    public void Execute(string sql, string? database = null)
     {
-        using var connection = new SqlConnection(ConnectionString);
+        using var connection = new SqlConnection(database == null ? ConnectionString : ConnectionStringOf(database));
         connection.Open();
         using var command = new SqlCommand(sql, connection);
         command.ExecuteNonQuery();

@@ -50,6 +50,27 @@ public class PlannerTests : IClassFixture<SqlServerFixture>
     }
 
     /// <summary>
+    /// With a tenants database, each tenant gets its own planner, which checks its own database:
+    /// the tenant on the expected version loads its tasks, the one on an older version fails alone.
+    /// </summary>
+    [Fact]
+    public void TenantsDatabase_EachPlannerReachesItsTenantsDatabase()
+    {
+        server.Execute("CREATE TABLE dbo.tDb (iDbVersion int NOT NULL PRIMARY KEY, sDb nvarchar(50) NOT NULL, Version nvarchar(50) NULL)", "TenantOld");
+        server.Execute("INSERT INTO dbo.tDb (iDbVersion, sDb, Version) VALUES (263, N'alc.hd', N'263')", "TenantOld");
+        server.Execute("CREATE TABLE dbo.Tenant (id int IDENTITY(1,1) NOT NULL PRIMARY KEY, Organization nvarchar(400) NOT NULL, Domain nvarchar(400) NULL, ConnectionString nvarchar(2000) NOT NULL, IsProvider bit NOT NULL DEFAULT 0)", "Tenants");
+        server.Execute($"INSERT INTO dbo.Tenant (Organization, Domain, ConnectionString) VALUES (N'Current', N'current.local', N'{server.ConnectionString}'), (N'Old', N'old.local', N'{server.ConnectionStringOf("TenantOld")}')", "Tenants");
+
+        using var service = new ServiceProcess(server.ConnectionString, "--ConnectionStrings:MimerexTenants=" + server.ConnectionStringOf("Tenants"));
+
+        Assert.True(service.WaitForLine("Starting planners for 2 tenant(s).", TimeSpan.FromSeconds(60)) != null, service.Output);
+        var failure = service.WaitForLine("Planner of tenant 'Old' failed", TimeSpan.FromSeconds(60));
+        Assert.True(failure != null && failure.Contains("in version 263"), service.Output);
+        Assert.True(service.WaitForLine("Loading tasks for tenant Current.", TimeSpan.FromSeconds(60)) != null, service.Output);
+        Assert.Null(service.WaitForLine("Planner of tenant 'Current' failed; restarting in 00:01:00. Can't open", TimeSpan.Zero));
+    }
+
+    /// <summary>
     /// One task per group, loaded alone (the Tasks setting) and resolved by the planner from the
     /// service's registrations: with no licence key a licensed task is reported not activated and
     /// never started; an unlicensed one starts.

@@ -47,7 +47,7 @@ public class HdTests
     [Fact]
     public void KindStruct_NamesThePivotColumnOfItsPropertyKind()
     {
-        var kind = new Db.KindStruct { lintKindId = 42, KindDataTypeId = 3 };
+        var kind = new global::Db.KindStruct { lintKindId = 42, KindDataTypeId = 3 };
 
         Assert.Equal("42", kind.ToString());
         Assert.Equal("PROP.[42] ", kind.ToStringName());

@@ -8,9 +8,6 @@ using System;
 using System.Web;
 using Internal = Mimerex.API.Common.Model.Internal;
 using Database = Mimerex.API.Common.Model.Database;
-using Request = Mimerex.API.Common.Model.Request;
-using Response = Mimerex.API.Common.Model.Response;
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.DataAccess.MimerexDB;
 using Mimerex.API.SD.BusinessLogic.Services;
 

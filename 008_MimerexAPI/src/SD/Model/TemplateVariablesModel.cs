@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Enums;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
@@ -7,8 +6,6 @@ using Mimerex.API.Resources.Helpers;
 using System.Web;
 using Database = Mimerex.API.Common.Model.Database;
 using Internal = Mimerex.API.Common.Model.Internal;
-using Request = Mimerex.API.Common.Model.Request;
-using Response = Mimerex.API.Common.Model.Response;
 
 namespace Mimerex.API.SD.Model
 {

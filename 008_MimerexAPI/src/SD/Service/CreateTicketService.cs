@@ -4,7 +4,6 @@ using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;
-using Mimerex.API.Common.Constants;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Exceptions;

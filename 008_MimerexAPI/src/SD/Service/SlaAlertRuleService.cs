@@ -1,5 +1,6 @@
 using static Mimerex.API.Common.Email;
 using Mimerex.API.Common.Model.Database;
+using static Mimerex.API.Common.Model.Database.TicketAlert;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;

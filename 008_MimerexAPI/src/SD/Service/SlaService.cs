@@ -1,4 +1,5 @@
 using Mimerex.API.Common.Model.Database;
+using eTicketAlertType = Mimerex.API.Common.Model.Database.TicketAlert.AlertType;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;

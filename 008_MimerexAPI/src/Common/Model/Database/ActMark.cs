@@ -18,6 +18,11 @@ public partial class ActMark
     public enum ActMarkId
     {
         RequestSpecification = 1,
-        RequestSolution = 2
+        // The SQL reads ids 1 and 2 as "marked important or solution".
+        Important = RequestSpecification,
+        RequestSolution = 2,
+        // Ids the code does not show: the next free ones.
+        Internal = 3,
+        In = 4
     }
 }

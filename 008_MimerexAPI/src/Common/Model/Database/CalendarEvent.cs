@@ -36,5 +36,6 @@ public partial class CalendarEvent
         Busy = 4,
         OutOfOffice = 5,
         WorkingElsewhere = 6,
+        ObstinateBusy = 7,
     }
 }

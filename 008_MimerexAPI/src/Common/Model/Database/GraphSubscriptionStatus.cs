@@ -23,6 +23,22 @@ public partial class GraphSubscriptionStatus
         ReauthorizationRequired = 4,
         SubscriptionRemoved = 5,
         Missed = 6,
-        Expired = 7
+        Expired = 7,
+        // The states the subscription observer and the lifecycle notifications use; their ids
+        // follow the ones above.
+        New = 8,
+        Created = 9,
+        Ok = 10,
+        Error = 11,
+        InternalError = 12,
+        NoChangeNotifications = 13,
+        SubscriptionMissed = 14,
+        MissedNotification = 15,
+        Invalidated = 16,
+        MarkedForExpiration = 17,
+        MarkedForDeletion = 18,
+        Deleted = 19,
+        SuccessfulUnsubscribe = 20,
+        RequestedUnsubscribingNoNotifications = 21
     }
 }

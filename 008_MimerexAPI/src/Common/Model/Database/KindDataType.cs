@@ -18,6 +18,8 @@ public partial class KindDataType
     public enum KindDataTypeIdEnum
     {
         Text = 1,
+        // Text is the string data type.
+        String = Text,
         Date = 2,
         Float = 3,
         User = 4,

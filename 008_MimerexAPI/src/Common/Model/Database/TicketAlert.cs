@@ -6,9 +6,20 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.TicketAlert")]
     public class TicketAlert
     {
+        /// <summary>
+        /// Alert type 0 is inactivity (written by the inactivity rules). A deadline alert is the
+        /// alert of a request whose due date passed, a reaction alert that of a first reaction not
+        /// kept, which is why each pair shares its id.
+        /// </summary>
         public enum AlertType
         {
-            Deadline = 1
+            Deadline = 1,
+            RequestDueDate = Deadline,
+            DeadlineAlert = Deadline,
+            RequestFirstReactionNotKept = 2,
+            ReactionAlert = RequestFirstReactionNotKept,
+            RequestInternalTargetDueDate = 3,
+            TaskInternalTargetDueDate = 4
         }
 
         /// <summary>

@@ -38,6 +38,12 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int ActMarkId { get; set; }
 
+        public virtual int? ActOperationId { get; set; }
+
+        public virtual string ActSpamLevel { get; set; }
+
+        public virtual string ActSpamStatus { get; set; }
+
         public virtual bool bNoCharge { get; set; }
 
         public virtual bool bWaitingForUser { get; set; }

@@ -3,6 +3,7 @@
 using Mimerex.Global;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Article;
+using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Search.Query;

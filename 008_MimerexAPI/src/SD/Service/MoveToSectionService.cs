@@ -8,6 +8,7 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Exceptions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
+using Database = Mimerex.API.Common.Model.Database;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Service.Interfaces.Workflow;
 using Mimerex.Context.DB;

@@ -3,7 +3,6 @@ using Mimerex.API.AI.Exceptions;
 using Mimerex.API.AI.Exceptions.ExternalServices;
 using Mimerex.API.AI.Infrastructure;
 using Mimerex.API.AI.Model;
-using Mimerex.API.AI.Model.Response;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service;
 using System;

@@ -2,7 +2,6 @@ using Mimerex.API.AI.Exceptions;
 using Mimerex.API.AI.Exceptions.ExternalServices;
 using Mimerex.API.AI.Infrastructure;
 using Mimerex.API.AI.Model;
-using Mimerex.API.AI.Model.Response;
 using Mimerex.API.AI.Repository;
 using Mimerex.API.AI.Utils;
 using Mimerex.API.Common.Model.Database;

@@ -16,7 +16,7 @@ namespace Mimerex.API.AM.Repository;
 
 internal class ObjectRuleRepository : RepositoryBase, IObjectRuleRepository
 {
-    public ObjectRuleRepository(Context.DB.IDbContext dbContext) : base(dbContext)
+    public ObjectRuleRepository(Mimerex.Context.DB.IDbContext dbContext) : base(dbContext)
     { }
 
     public async Task<ObjectRule> GetAsync(int id, IEnumerable<MimerexModule.ModuleId> modules, CancellationToken cancellationToken)

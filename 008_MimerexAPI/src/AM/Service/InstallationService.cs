@@ -18,14 +18,14 @@ internal class InstallationService : ServiceBase, IInstallationService
 {
     private readonly IDbContext dbContext;
     private readonly IInstallationRepository installationRepository;
-    private readonly Common.Service.ICurrentPersonService currentPersonService;
+    private readonly Common.Service.Interfaces.ICurrentPersonService currentPersonService;
     private readonly IObjectRepository objectRepository;
     private readonly ILicenseService licenseService;
     private readonly ILicenseItemRepository licenseItemRepository;
-    private readonly Common.Service.IActivationKeyService activationKeyService;
+    private readonly Common.Service.Interfaces.IActivationKeyService activationKeyService;
 
-    public InstallationService(IDbContext dbContext, IInstallationRepository installationRepository, Common.Service.ICurrentPersonService currentPersonService,
-        IObjectRepository objectRepository, ILicenseService licenseService, ILicenseItemRepository licenseItemRepository, Common.Service.IActivationKeyService activationKeyService)
+    public InstallationService(IDbContext dbContext, IInstallationRepository installationRepository, Common.Service.Interfaces.ICurrentPersonService currentPersonService,
+        IObjectRepository objectRepository, ILicenseService licenseService, ILicenseItemRepository licenseItemRepository, Common.Service.Interfaces.IActivationKeyService activationKeyService)
     {
         this.dbContext = dbContext;
         this.installationRepository = installationRepository;

@@ -3,7 +3,6 @@ using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Service;
-using Mimerex.API.Configuration;
 using Mimerex.API.Utils;
 using Mimerex.API.AI.Service.Interfaces;
 using Azure.AI.DocumentIntelligence;

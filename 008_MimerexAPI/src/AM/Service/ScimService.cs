@@ -7,7 +7,6 @@ using Mimerex.API.AM.Model;
 using static Mimerex.API.AM.Model.AssetAutoAction;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
-using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;

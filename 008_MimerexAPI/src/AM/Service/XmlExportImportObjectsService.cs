@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Xml.Serialization;
 using Mimerex.API.AM.Exceptions;
-using Mimerex.API.AM.Mappers;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.XmlExport;
 using Mimerex.API.AM.Repository.Interfaces;

@@ -10,7 +10,7 @@ namespace Mimerex.API.Common.Repository
     /// </summary>
     internal class DbRepository : RepositoryBase, IDbRepository
     {
-        public DbRepository(Context.DB.IDbContext dbContext)
+        public DbRepository(Mimerex.Context.DB.IDbContext dbContext)
             : base(dbContext)
         {
         }

@@ -9,7 +9,7 @@ namespace Mimerex.API.Common.Repository
     /// </summary>
     internal class DictRepository : RepositoryBase, IDictRepository
     {
-        public DictRepository(Context.DB.IDbContext dbContext)
+        public DictRepository(Mimerex.Context.DB.IDbContext dbContext)
             : base(dbContext)
         {
         }

@@ -13,7 +13,7 @@ namespace Mimerex.API.Common.Repository
     /// </summary>
     internal class DocumentRepository : RepositoryBase, IDocumentRepository
     {
-        public DocumentRepository(Context.DB.IDbContext dbContext)
+        public DocumentRepository(Mimerex.Context.DB.IDbContext dbContext)
             : base(dbContext)
         {
         }

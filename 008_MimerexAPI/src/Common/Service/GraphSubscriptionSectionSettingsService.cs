@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Service.Interface;
 using Mimerex.Context.DB;
 using NLog;
 using System;
@@ -8,8 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using GraphSubscriptionStatusModel = Mimerex.API.Common.Model.Database.GraphSubscriptionStatus;
-using GraphSubscriptionRepository = Mimerex.API.Common.Repository.IGraphSubscriptionRepository;
-using GraphSubscriptionSectionSettingsRepository = Mimerex.API.Common.Repository.IGraphSubscriptionSectionSettingsRepository;
+using GraphSubscriptionRepository = Mimerex.API.Common.Repository.Interfaces.IGraphSubscriptionRepository;
+using GraphSubscriptionSectionSettingsRepository = Mimerex.API.Common.Repository.Interfaces.IGraphSubscriptionSectionSettingsRepository;
 using Mimerex.API.Common.Service.Interfaces;
 
 namespace Mimerex.API.Common.Service

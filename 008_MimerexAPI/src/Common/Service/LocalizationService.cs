@@ -1,7 +1,6 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
-using Mimerex.API.Common.Service.Interface;
 using Mimerex.API.Resources;
 using Mimerex.Context.DB;
 using NLog;

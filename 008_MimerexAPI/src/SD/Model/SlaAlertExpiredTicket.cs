@@ -1,15 +1,8 @@
-using Mimerex.API.Common.Helper;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.TMS;
-using Mimerex.API.Resources.BusinessLogic;
-using Mimerex.API.Resources.DataAccess;
 using System;
 using System.Web;
-using Internal = Mimerex.API.Common.Model.Internal;
 using Database = Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.DataAccess.MimerexDB;
-using Mimerex.API.SD.BusinessLogic.Services;
 
 namespace Mimerex.API.SD.Model
 {

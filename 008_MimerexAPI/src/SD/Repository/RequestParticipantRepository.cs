@@ -13,7 +13,7 @@ namespace Mimerex.API.SD.Repository
     /// Stores and queries the people taking part in a support request, and picks which of them get
     /// e-mail or chat notices.
     /// </summary>
-    internal class RequestParticipantRepository : Common.Repository.Implementation.RepositoryBase, IRequestParticipantRepository
+    internal class RequestParticipantRepository : Common.Repository.RepositoryBase, IRequestParticipantRepository
     {
         public RequestParticipantRepository(IDbContext dbContext) : base(dbContext)
         { }        

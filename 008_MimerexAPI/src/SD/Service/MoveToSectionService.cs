@@ -10,7 +10,6 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Database = Mimerex.API.Common.Model.Database;
 using Mimerex.API.Resources;
-using Mimerex.API.SD.Service.Interfaces.Workflow;
 using Mimerex.Context.DB;
 
 namespace Mimerex.API.SD.Service

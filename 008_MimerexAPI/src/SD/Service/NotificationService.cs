@@ -10,17 +10,13 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Model.General;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
-using Person = Mimerex.API.Common.Model.Application.Person;
-using SystemConfiguration = Mimerex.API.Common.Model.Bo.SystemConfiguration;
 using Attachment = Mimerex.API.Common.Model.Attachment;
 using Mimerex.API.AM.Repository.Interfaces;
-using Mimerex.API.Common.Model.Application;
 
 namespace Mimerex.API.SD.Service
 {

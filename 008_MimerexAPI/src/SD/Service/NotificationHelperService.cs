@@ -1,6 +1,7 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
+using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Model;

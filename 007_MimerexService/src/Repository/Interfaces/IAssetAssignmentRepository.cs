@@ -6,6 +6,7 @@ using System;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.AM.Model;
+using Kind = Mimerex.API.AM.Model.Log.Kind;
 
 namespace Mimerex.Service.Repository.Interfaces
 {

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Constants.Database;
 
 namespace Mimerex.Service.Models.AM.AssetCheck;
 

@@ -3,7 +3,7 @@ using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.DetectionDatas;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Service.Interfaces;
-using Mimerex.API.Common.MSEntraTenant;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;
 using Mimerex.API.Utils;

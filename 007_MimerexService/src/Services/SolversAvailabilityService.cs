@@ -1,4 +1,4 @@
-using Mimerex.API.Common.MSEntraTenant;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service.Interfaces;

@@ -5,7 +5,7 @@ using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Mimerex.Service.Models.AM.Intune;
-using Mimerex.API.Common.MSEntraTenant;
+using static Mimerex.API.Common.MSEntraTenant;
 
 namespace Mimerex.Service.Tasks;
 

@@ -1,7 +1,6 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.Detection;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.Service.Extensions;
 using Mimerex.Service.Models.AM.Intune;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Context.DB;
@@ -351,7 +350,7 @@ where n.IsActive=1
 		{
 			logger.LogTrace("{NodeId}, {SequenceId} {SequenceKind}, {PersonId}",
 				nodeId,
-				sequenceKind.sequenceId,
+				sequenceKind.seqId,
 				sequenceKind.kind,
 				personId);
 
@@ -381,7 +380,7 @@ select 1
 					nodeId = nodeId,
 					kindId = sequenceKind.kind.intKindId,
 					person = personId,
-					idSeqId = sequenceKind.sequenceId
+					idSeqId = sequenceKind.seqId
 				}, scope.Transaction);
 
 				return setResult;

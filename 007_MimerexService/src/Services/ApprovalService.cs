@@ -4,11 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.Performance.Models.AppOperation;
+using static Mimerex.Global.Performance.Models.AppOperation;
 using Mimerex.Global.Performance.Models;
 using System.Diagnostics;
 using Mimerex.Service.Models;
-using Mimerex.Service.Common.Managers;
 
 namespace Mimerex.Service.Services;
 

@@ -1,6 +1,6 @@
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Model.AssetSettings;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.AM.Model.Print;
 using Mimerex.API.AM.Service.Interfaces;
@@ -23,6 +23,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using LogKind = Mimerex.API.AM.Model.Log.Kind;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 
 namespace Mimerex.Service.Services
 {

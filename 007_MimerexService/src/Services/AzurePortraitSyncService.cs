@@ -1,9 +1,8 @@
-using Mimerex.API.Common.MSEntraTenant;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Context;
 using Mimerex.API.Setting;
 using Mimerex.Global;
-using Mimerex.Service.Adapters.AdaptersResult;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Utils;
@@ -12,6 +11,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Reflection;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 
 namespace Mimerex.Service.Services;
 

@@ -22,13 +22,14 @@ using Mimerex.Global;
 using Mimerex.Global.Performance.Models;
 using Mimerex.Hd;
 using Mimerex.Context;
-using Mimerex.Service.Extensions;
 using Mimerex.Service.Infrastructure.Adapters;
 using Mimerex.Service.Models.Common.Email;
 using Mimerex.Service.Providers.Interfaces;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Utils;
+using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
+using ISectionService = Mimerex.API.SD.Service.Interfaces.ISectionService;
 
 namespace Mimerex.Service.Services
 {

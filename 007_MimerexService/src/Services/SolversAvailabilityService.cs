@@ -1,4 +1,4 @@
-using Mimerex.API.Common.MSEntraTenant;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Service.Interfaces;
@@ -21,7 +21,6 @@ using Microsoft.Graph.Users.Item.JoinedTeams;
 using Microsoft.Graph.Users.Item.MailboxSettings;
 using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Http.HttpClientLibrary.Middleware.Options;
-using Microsoft.TeamFoundation.Common;
 using System.Globalization;
 using System.Net;
 using System.Net.Http.Headers;
@@ -30,7 +29,7 @@ using System.Text.Json;
 
 namespace Mimerex.Service.Services
 {
-	public class SolversAvailabilityService : Interfaces.ServiceBase, ISolversAvailabilityService
+	public class SolversAvailabilityService : ServiceBase, ISolversAvailabilityService
 	{
 		private IMSEntraTenantService msEntraTenantService;
 		private IAzureAdService azureAdService;

@@ -8,13 +8,13 @@ using Mimerex.Service.Models.Common.Translations;
 using Mimerex.Service.Repository.Interfaces;
 using Mimerex.Service.Services.Interfaces;
 using Microsoft.Extensions.Logging;
-using Microsoft.VisualStudio.Services.Common;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ITranslationsService = Mimerex.Service.Services.Interfaces.ITranslationsService;
 
 namespace Mimerex.Service.Services
 {

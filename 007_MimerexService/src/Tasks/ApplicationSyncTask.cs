@@ -1,10 +1,11 @@
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using IApplicationService = Mimerex.Service.Services.Interfaces.IApplicationService;
 
 namespace Mimerex.Service.Tasks;
 

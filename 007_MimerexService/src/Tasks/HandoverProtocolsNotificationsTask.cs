@@ -2,12 +2,13 @@ using Mimerex.API.AM.Exceptions;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Mimerex.Service.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using MissingSenderException = Mimerex.API.Common.Exceptions.MissingSenderException;
 
 namespace Mimerex.Service.Tasks;
 

@@ -1,10 +1,11 @@
 using System.Threading.Tasks;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Tasks.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using ITranslationsService = Mimerex.Service.Services.Interfaces.ITranslationsService;
 
 namespace Mimerex.Service.Tasks;
 

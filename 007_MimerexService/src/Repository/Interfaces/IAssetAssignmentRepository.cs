@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System;
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Log;
 using Mimerex.API.AM.Model;
+using Kind = Mimerex.API.AM.Model.Log.Kind;
 
 namespace Mimerex.Service.Repository.Interfaces
 {

@@ -1,12 +1,11 @@
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
+using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Common.Utils;
 using Mimerex.API.Resources;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository.Interfaces;
-using Mimerex.API.SD.Service.Helpers;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Global;

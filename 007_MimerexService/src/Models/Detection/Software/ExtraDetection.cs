@@ -1,11 +1,10 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Model.Requests;
 using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model.Constants;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.Extensions;
 using Mimerex.API.MS.Model.Clients.Collector.DetectionConfigApi;
-using Mimerex.Service.Interfaces;
 using Mimerex.Service.Repository;
 using Dapper;
 using Microsoft.Extensions.Logging;

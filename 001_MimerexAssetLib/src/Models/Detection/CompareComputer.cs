@@ -1,4 +1,4 @@
-using Mimerex.API.AM.Model.Kind;
+using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Asset.Lib.Repository;
 using Mimerex.Context;
 using System;
@@ -8,6 +8,7 @@ using System.Linq;
 
 using tblDetect = Mimerex.API.Common.Model.Database.tblDetect;
 using tblClass = Mimerex.API.Common.Model.Database.tblClass;
+using IDetectionRepository = Mimerex.Asset.Lib.Repository.IDetectionRepository;
 
 namespace Mimerex.Asset.Lib.Models.Detection
 {

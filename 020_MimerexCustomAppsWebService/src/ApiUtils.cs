@@ -10,7 +10,6 @@ using Mimerex.Global.Connection;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging.Abstractions;
 using Mimerex.Context;
-using Mimerex.Apps.Callback;
 using Mimerex.API.Utils;
 
 namespace Mimerex.CustomApps.WebService
@@ -136,7 +135,7 @@ namespace Mimerex.CustomApps.WebService
                 using (var connection = new SqlConnection(_configuration?.GetConnectionString("Db")))
                 {
                     connection.Open();
-                    return Person.GetSystem(connection).Id;
+                    return Person.GetSystem(connection, null).Id;
                 }
             }
 
@@ -226,13 +225,13 @@ namespace Mimerex.CustomApps.WebService
             }
 
             /// <summary>
-            /// A missing value means no caching; an unknown name makes Enum.Parse throw.
+            /// A missing value means the local cache alone; an unknown name makes Enum.Parse throw.
             /// </summary>
             public ICacheSettingsProvider.CacheMode GetCacheMode()
             {
                 string cacheMode = configuration["CacheMode"];
                 if (string.IsNullOrEmpty(cacheMode))
-                    return ICacheSettingsProvider.CacheMode.None;
+                    return ICacheSettingsProvider.CacheMode.Local;
 
                 return Enum.Parse<ICacheSettingsProvider.CacheMode>(cacheMode);
             }

@@ -368,9 +368,9 @@ public class AzureADHelper
     private static AadDefaultConfigurationProvider GetConfigurationProvider(ApplicationType applicationType) => applicationType switch
     {
         ApplicationType.Default => defaultConfigurationProvider,
-        ApplicationType.TeamsNotify => teamsNotificationProvider,
-        ApplicationType.UserPortrait => userPortraitSyncProvider,
-        ApplicationType.UserPresence => userPresenceProvider,
+        ApplicationType.TeamsNotification => teamsNotificationProvider,
+        ApplicationType.UserPortraitSynchronization => userPortraitSyncProvider,
+        ApplicationType.UsersPresence => userPresenceProvider,
         ApplicationType.KnowledgeBaseSharePoint => knowledgeBaseSharePointProvider,
         _ => throw new NotImplementedException($"Unknown application of type {applicationType}")
     };

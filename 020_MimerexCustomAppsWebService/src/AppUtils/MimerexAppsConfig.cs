@@ -24,7 +24,7 @@ public static class MimerexAppsConfig
         Mimerex.Apps.AppsConfig.InitLibs(services.GetService<IConfiguration>()?.GetValue<string?>("CompilationLibraries"));
     }
 
-    private class AppsLogger : ILogger
+    private class AppsLogger : Mimerex.Apps.Utils.ILogger
     {
         private static readonly NLog.ILogger Logger = TenantDiagnosticsLog.Get();
 

@@ -28,22 +28,22 @@ namespace Mimerex.CustomApps.WebService.Controllers
                 if (DbProperty.CustomApps_ProcessAllApplications)
                 {
                     if (Activation.IsModuleActivated(ModuleInfo.ModuleId.MimerexCertifiedApps))
-                        return IAppInvoker.CertifiedAppsMode.Outer;
-                    return IAppInvoker.CertifiedAppsMode.Inner;
+                        return IAppInvoker.CertifiedAppsMode.AllApps;
+                    return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
                 }
                 else
                 {
                     if (Activation.IsModuleActivated(ModuleInfo.ModuleId.MimerexCertifiedApps))
                     {
                         if (!NestedCallMode)
-                            return IAppInvoker.CertifiedAppsMode.InnerAndOuter;
-                        return IAppInvoker.CertifiedAppsMode.Outer;
+                            return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
+                        return IAppInvoker.CertifiedAppsMode.AllApps;
                     }
                     else
                     {
                         if (!NestedCallMode)
-                            return IAppInvoker.CertifiedAppsMode.AccessAllowed;
-                        return IAppInvoker.CertifiedAppsMode.Inner;
+                            return IAppInvoker.CertifiedAppsMode.AllApps;
+                        return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
                     }
                 }
             }

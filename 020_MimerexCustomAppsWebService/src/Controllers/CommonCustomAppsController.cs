@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Mvc;
 using Mimerex.Global;
 using Mimerex.Context;
 using Mimerex.CustomApps.WebService.Exceptions;
+using CommandResult = Mimerex.Apps.API.CommandResult;
 
 namespace Mimerex.CustomApps.WebService.Controllers
 {
@@ -29,8 +30,8 @@ namespace Mimerex.CustomApps.WebService.Controllers
                     if (Activation.IsModuleActivated(ModuleInfo.ModuleId.MimerexCertifiedApps) ||
                         Activation.IsModuleActivated(ModuleInfo.ModuleId.MimerexCertifiedWS))
 
-                        return IAppInvoker.CertifiedAppsMode.Outer;
-                    return IAppInvoker.CertifiedAppsMode.Inner;
+                        return IAppInvoker.CertifiedAppsMode.AllApps;
+                    return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
                 }
                 else
                 {
@@ -38,14 +39,14 @@ namespace Mimerex.CustomApps.WebService.Controllers
                         Activation.IsModuleActivated(ModuleInfo.ModuleId.MimerexCertifiedWS))
                     {
                         if (!NestedCallMode)
-                            return IAppInvoker.CertifiedAppsMode.InnerAndOuter;
-                        return IAppInvoker.CertifiedAppsMode.Outer;
+                            return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
+                        return IAppInvoker.CertifiedAppsMode.AllApps;
                     }
                     else
                     {
                         if (!NestedCallMode)
-                            return IAppInvoker.CertifiedAppsMode.AccessAllowed;
-                        return IAppInvoker.CertifiedAppsMode.Inner;
+                            return IAppInvoker.CertifiedAppsMode.AllApps;
+                        return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
                     }
                 }
             }

@@ -15,7 +15,9 @@ using Mimerex.Apps.API;
 using Mimerex.Context;
 using Mimerex.Apps;
 using Mimerex.Global;
-using Mimerex.CustomApps.WebService.Configuration;
+using CommandDesc = Mimerex.Apps.API.CommandDesc;
+using CommandResult = Mimerex.API.Common.Model.CustomApps.CommandResult;
+using CustomViewDesc = Mimerex.Apps.API.CustomViewDesc;
 
 namespace Mimerex.CustomApps.WebService.Controllers;
 
@@ -33,7 +35,7 @@ public class SDCustomAppsController : BaseController
     /// Chooses which installed apps a call may run, from the global setting, the certified-apps
     /// module and whether this is a nested call. The global setting overrides the nested flag. For
     /// example, with the setting off and the module active, a top-level call gets
-    /// SingleCertifiedApp and a nested call gets IgnoreCertificationCheck.
+    /// CertifiedAppsOnly and a nested call gets AllApps (the four modes of the app invoker).
     /// </summary>
     private IAppInvoker.CertifiedAppsMode CertifiedMode
     {
@@ -45,7 +47,7 @@ public class SDCustomAppsController : BaseController
             {
                 if (Activation.IsModuleActivated(ModuleInfo.ModuleId.Common_MimerexCertifiedApps))
                 {
-                    return IAppInvoker.CertifiedAppsMode.IgnoreCertificationCheck;
+                    return IAppInvoker.CertifiedAppsMode.AllApps;
                 }
 
                 return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
@@ -53,9 +55,9 @@ public class SDCustomAppsController : BaseController
 
             if (Activation.IsModuleActivated(ModuleInfo.ModuleId.Common_MimerexCertifiedApps))
             {
-                // Without the setting, nested calls are widened to IgnoreCertificationCheck here.
-                // Top-level calls are limited to SingleCertifiedApp.
-                return NestedCallMode ? IAppInvoker.CertifiedAppsMode.IgnoreCertificationCheck : IAppInvoker.CertifiedAppsMode.SingleCertifiedApp;
+                // Without the setting, nested calls are widened to AllApps here.
+                // Top-level calls are limited to CertifiedAppsOnly.
+                return NestedCallMode ? IAppInvoker.CertifiedAppsMode.AllApps : IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
             }
 
             // Without the module, nesting narrows the mode instead. A nested call runs
@@ -78,7 +80,7 @@ public class SDCustomAppsController : BaseController
                 if (Activation.IsModuleActivated(ModuleInfo.ModuleId.Helpdesk_Kit_10) ||
                     Activation.IsModuleActivated(ModuleInfo.ModuleId.Common_MimerexCertifiedApps))
                 {
-                    return IAppInvoker.CertifiedAppsMode.IgnoreCertificationCheck;
+                    return IAppInvoker.CertifiedAppsMode.AllApps;
                 }
 
                 return IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;    
@@ -88,7 +90,7 @@ public class SDCustomAppsController : BaseController
             if (Activation.IsModuleActivated(ModuleInfo.ModuleId.Helpdesk_Kit_10) ||
                 Activation.IsModuleActivated(ModuleInfo.ModuleId.Common_MimerexCertifiedApps))
             {
-                return NestedCallMode  ? IAppInvoker.CertifiedAppsMode.IgnoreCertificationCheck : IAppInvoker.CertifiedAppsMode.SingleCertifiedApp;
+                return NestedCallMode  ? IAppInvoker.CertifiedAppsMode.AllApps : IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly;
             }
 
             return NestedCallMode ? IAppInvoker.CertifiedAppsMode.CertifiedAppsOnly : IAppInvoker.CertifiedAppsMode.AllApps;
@@ -113,7 +115,7 @@ public class SDCustomAppsController : BaseController
 
             }
 
-            Invoke(action, CertifiedMode, "IActAutoAction_OnActCreated");
+            Invoke<IActAutoAction>(action, CertifiedMode, "IActAutoAction_OnActCreated");
 
             return Ok();
         }
@@ -140,7 +142,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "IActAutoAction_OnActChanged");
+            Invoke<IActAutoAction>(action, CertifiedMode, "IActAutoAction_OnActChanged");
 
             return Ok();
         }
@@ -168,7 +170,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "IActAutoAction_OnActRemoved");
+            Invoke<IActAutoAction>(action, CertifiedMode, "IActAutoAction_OnActRemoved");
 
             return Ok();
         }
@@ -196,7 +198,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "ITicketAutoAction_OnTicketCreated");
+            Invoke<ITicketAutoAction>(action, CertifiedMode, "ITicketAutoAction_OnTicketCreated");
 
             return Ok();
         }
@@ -231,7 +233,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "ITicketAutoAction_OnTicketChanged");
+            Invoke<ITicketAutoAction>(action, CertifiedMode, "ITicketAutoAction_OnTicketChanged");
 
             return Ok();
         }
@@ -259,7 +261,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "ITicketApprovalAutoAction_OnApproved");
+            Invoke<ITicketApprovalAutoAction>(action, CertifiedMode, "ITicketApprovalAutoAction_OnApproved");
 
             return Ok();
         }
@@ -287,7 +289,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "ITicketApprovalAutoAction_OnRejected");
+            Invoke<ITicketApprovalAutoAction>(action, CertifiedMode, "ITicketApprovalAutoAction_OnRejected");
 
             return Ok();
         }
@@ -315,7 +317,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "ITicketApprovalAutoAction_OnApproverAdded");
+            Invoke<ITicketApprovalAutoAction>(action, CertifiedMode, "ITicketApprovalAutoAction_OnApproverAdded");
 
             return Ok();
         }
@@ -343,7 +345,7 @@ public class SDCustomAppsController : BaseController
                 scope.CommitTransaction();
             }
 
-            Invoke(action, CertifiedMode, "ITicketApprovalAutoAction_OnApproverCanceled");
+            Invoke<ITicketApprovalAutoAction>(action, CertifiedMode, "ITicketApprovalAutoAction_OnApproverCanceled");
 
             return Ok();
         }
@@ -402,7 +404,7 @@ public class SDCustomAppsController : BaseController
                 return true;
             }
 
-            Invoke(action, CertifiedMode, "IMailMessageAutoAction_OnMessageReceived");
+            Invoke<IMailMessageAutoAction>(action, CertifiedMode, "IMailMessageAutoAction_OnMessageReceived");
 
             return Ok(processNext);
 
@@ -430,7 +432,7 @@ public class SDCustomAppsController : BaseController
                 periodic.OnPeriod(scope.LegacyConnection!);
             }
 
-            Invoke(action, CommonCertifiedMode, "IPeriodicAction_OnPeriod");
+            Invoke<IPeriodicAction>(action, CommonCertifiedMode, "IPeriodicAction_OnPeriod");
             return Ok();
         }
         catch (Exception e)
@@ -461,7 +463,7 @@ public class SDCustomAppsController : BaseController
                     commandsDesc.Add(command.CommandDesc);
                 }
             }
-            Invoke(action, CertifiedMode, "ICommand_Show");
+            Invoke<ICommand>(action, CertifiedMode, "ICommand_Show");
             return Ok(commandsDesc);
         }
         catch (Exception e)
@@ -494,7 +496,7 @@ public class SDCustomAppsController : BaseController
                 }
                 return false;
             }
-            Invoke(action, CertifiedMode, "ICommand_Run");
+            Invoke<ICommand>(action, CertifiedMode, "ICommand_Run");
             // Item1 picks success or error. Item2 and Item3 are passed through to CommandResult
             // unchanged.
             MessageType type = tupleResult.Item1 ? MessageType.Success : MessageType.Error;
@@ -528,7 +530,7 @@ public class SDCustomAppsController : BaseController
                 }
                 return false;
             }
-            Invoke(action, CertifiedMode, "GetCommand");
+            Invoke<ICommand>(action, CertifiedMode, "GetCommand");
             return Ok(result);
         }
         catch (Exception e)
@@ -554,7 +556,7 @@ public class SDCustomAppsController : BaseController
                     commandsDesc.Add(command.CommandDesc);
                 }
             }
-            Invoke(action, CommonCertifiedMode, "IGeneralCommand_Show");
+            Invoke<IGeneralCommand>(action, CommonCertifiedMode, "IGeneralCommand_Show");
             return Ok(commandsDesc);
         }
         catch (Exception e)
@@ -583,7 +585,7 @@ public class SDCustomAppsController : BaseController
                     tupleResult = command.Run(scope.LegacyConnection!, request.PersonId);
                 }
             }
-            Invoke(action, CommonCertifiedMode, "IGeneralCommand_Run");
+            Invoke<IGeneralCommand>(action, CommonCertifiedMode, "IGeneralCommand_Run");
             MessageType type = tupleResult.Item1 ? MessageType.Success : MessageType.Error;
             CommandResult result = new CommandResult(type, tupleResult.Item2, tupleResult.Item3);
             return Ok(result);
@@ -614,7 +616,7 @@ public class SDCustomAppsController : BaseController
                 }
                 return false;
             }
-            Invoke(action, CommonCertifiedMode, "GetGeneralCommand");
+            Invoke<IGeneralCommand>(action, CommonCertifiedMode, "GetGeneralCommand");
             return Ok(result);
         }
         catch (Exception e)
@@ -627,7 +629,7 @@ public class SDCustomAppsController : BaseController
 
     [HttpPost]
     [Route("IView_Show")]
-    public IActionResult IView_Show([FromBody] GetTicketCustomViewsRequest request)
+    public IActionResult IView_Show([FromBody] GetCustomTicketViewRequest request)
     {
         // Unlike the other endpoints, errors are handled per app inside the closure. A failing
         // view rolls back its own transaction and raises a CustomAppException carrying the ticket,
@@ -678,7 +680,7 @@ public class SDCustomAppsController : BaseController
             }
         }
 
-        Invoke(action, CertifiedMode, "IView_Show");
+        Invoke<IView>(action, CertifiedMode, "IView_Show");
 
         // No body is sent when no app produced a view, rather than an empty list.
         return result.Count > 0 ? Ok(result) : Ok();

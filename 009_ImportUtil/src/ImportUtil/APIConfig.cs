@@ -1,7 +1,5 @@
-using Mimerex.API.AppLog;
 using Mimerex.API.Context;
 using Mimerex.API.Setting;
-using Mimerex.API.UMS;
 using Hangfire;
 using Microsoft.Data.SqlClient;
 using System;

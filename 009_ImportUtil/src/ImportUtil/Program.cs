@@ -1,7 +1,6 @@
 using Mimerex;
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model.CsvImport;
-using Mimerex.API.Common.Model.Result;
 using Mimerex.API.Setting;
 using Microsoft.Data.SqlClient;
 using System;
@@ -223,8 +222,8 @@ Parameters:
 							InputFileStream = inputFile,
 							Settings = new ImportCsvSettingsInternal()
 							{
-								ConnectionString = cmd.GetStringValue((int)CmdParam.Conn),
-								DbName = cmd.GetStringValue((int)CmdParam.Conn),
+								ConnectionString = Program.ConnectionString,
+								DbName = cmd.GetStringValue((int)CmdParam.Db),
 								ServerName = cmd.GetStringValue((int)CmdParam.Server),
 								ProgressReporter = new ImportCsvProgress() { TextWriter = outputWriter },
 
@@ -237,7 +236,7 @@ Parameters:
 								ImportedObjectsParentId = parentNodeId,
 								Origin = ImportOrigin.CmdUtil,
 								ImportedByPersonId = admin,
-								Action = cmd[(int)CmdParam.Import].IsPresent ? ImportAction.Import : ImportAction.OnlyCheck
+								Action = cmd[(int)CmdParam.Import].IsPresent ? ImportAction.Import : ImportAction.Check
 							}
 						};
 					// Null when -keyfields is not given.

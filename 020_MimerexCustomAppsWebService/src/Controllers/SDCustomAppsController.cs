@@ -16,6 +16,7 @@ using Mimerex.Context;
 using Mimerex.Apps;
 using Mimerex.Global;
 using CommandDesc = Mimerex.Apps.API.CommandDesc;
+using Person = Mimerex.API.Common.Person;
 using CommandResult = Mimerex.API.Common.Model.CustomApps.CommandResult;
 using CustomViewDesc = Mimerex.Apps.API.CustomViewDesc;
 

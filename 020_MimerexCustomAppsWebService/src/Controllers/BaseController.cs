@@ -16,9 +16,9 @@ namespace Mimerex.CustomApps.WebService.Controllers
             get
             {
                 return CacheUtil.GetOrCreateCachedItem(
-                        key: "WS_AppInvoker",
-                        producer: () => { return new DatabaseAppInvoker(); },
-                        expirySpan: TimeSpan.FromHours(19),
+                        cacheId: "WS_AppInvoker",
+                        itemCreator: () => { return new DatabaseAppInvoker(); },
+                        cacheExpiration: TimeSpan.FromHours(19),
                         flags: CacheUtil.SpecialCacheFlags.RefreshCache);
             }
         }

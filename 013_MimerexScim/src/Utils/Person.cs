@@ -175,7 +175,7 @@ namespace Mimerex.Scim.Utils
             {
                 EmployeeNumber = person.sPersonPersonalNumber,
                 Department = person.sPersonDepartment,
-                Organization = person.liAccountId != null ? Organization.GetById(person.liAccountId.Value)?.sAccount : null,
+                Organization = person.liAccountId != null ? API.SD.Organization.GetById(person.liAccountId.Value)?.sAccount : null,
                 Manager = person.liPersonManagerPersonId != null ? new Manager { Value = person.liPersonManagerPersonId.ToString() } : null
             };
             user.EnterpriseExtension = extensionAttributeEnterpriseUser2;

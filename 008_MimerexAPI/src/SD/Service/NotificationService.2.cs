@@ -8,6 +8,7 @@ namespace Mimerex.API.SD.Service
     using Microsoft.Extensions.DependencyInjection;
     using Rebex;
     using Rebex.Mail;
+    using MailMessage = Rebex.Mail.MailMessage;
     using Rebex.Mime.Headers;
 
     using Mimerex.Global;
@@ -21,7 +22,6 @@ namespace Mimerex.API.SD.Service
 
     using Newtonsoft.Json;
 
-    using static Mimerex.Global.Logging;
 
     using Mimerex.API.SD.Repository.Interfaces;
     using Mimerex.API.SD.Service.Interfaces;

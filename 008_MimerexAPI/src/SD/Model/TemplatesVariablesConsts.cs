@@ -83,15 +83,15 @@ namespace Mimerex.API.SD.Model
         public const string CommentForRequester = nameof(CommentForRequester);
 
         /// <summary>
-        /// nameof on a Ticket member yields only the member name, so this value is
+        /// nameof on a tHdTicket member yields only the member name, so this value is
         /// "sHdTicketGroup", not "Group". Renaming that property changes the placeholder.
         /// </summary>
-        public const string Group = nameof(Database.Ticket.sHdTicketGroup);
+        public const string Group = nameof(Database.tHdTicket.sHdTicketGroup);
         public const string Impact = nameof(Impact);
         /// <summary>
         /// Value is "sHdTicketDeviceCode".
         /// </summary>
-        public const string DeviceCode = nameof(Database.Ticket.sHdTicketDeviceCode);
+        public const string DeviceCode = nameof(Database.tHdTicket.sHdTicketDeviceCode);
         public const string Objects = nameof(Objects);
         public const string To = nameof(To);
         public const string Object = nameof(Object);
@@ -102,19 +102,19 @@ namespace Mimerex.API.SD.Model
         /// <summary>
         /// Value is "RelatedAccountId".
         /// </summary>
-        public const string RelatedAccount = nameof(Database.Ticket.RelatedAccountId);
+        public const string RelatedAccount = nameof(Database.tHdTicket.RelatedAccountId);
         /// <summary>
         /// Value is "sHdTicketUser", and the next two are "sHdTicketUserCompany" and
         /// "sHdTicketUserDepartment".
         /// </summary>
-        public const string Requester = nameof(Database.Ticket.sHdTicketUser);
-        public const string RequesterCompany = nameof(Database.Ticket.sHdTicketUserCompany);
-        public const string RequesterDepartment = nameof(Database.Ticket.sHdTicketUserDepartment);
+        public const string Requester = nameof(Database.tHdTicket.sHdTicketUser);
+        public const string RequesterCompany = nameof(Database.tHdTicket.sHdTicketUserCompany);
+        public const string RequesterDepartment = nameof(Database.tHdTicket.sHdTicketUserDepartment);
 
         /// <summary>
-        /// Value is "SLA", taken from the Ticket member name.
+        /// Value is "SLA".
         /// </summary>
-        public const string Sla = nameof(Database.Ticket.SLA);
+        public const string Sla = "SLA";
         public const string Urgency = nameof(Urgency);
 
         /// <summary>

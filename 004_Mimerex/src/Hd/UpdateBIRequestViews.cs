@@ -1,4 +1,3 @@
-using Db;
 using System;
 using System.Collections.Generic;
 using Microsoft.Data.SqlClient;

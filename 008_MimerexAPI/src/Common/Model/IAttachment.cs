@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Rebex.Mail;
 
 namespace Mimerex.API.Common.Model;
 
@@ -16,5 +15,4 @@ public interface IAttachment
     string Url { get; }
     bool EmbeddedImage { get; }
     Stream GetStream();
-    LinkedResource ToLinkedResource();
 }

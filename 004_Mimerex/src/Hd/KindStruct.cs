@@ -1,4 +1,4 @@
-namespace Db
+namespace Mimerex.Hd
 {
     /// <summary>
     /// A property kind as the reporting views pivot it: the kind id names the pivot column

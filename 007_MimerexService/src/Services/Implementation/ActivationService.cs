@@ -1,7 +1,7 @@
 using Mimerex.ActivationKey.Modules;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Microsoft.Extensions.Logging;
 
 namespace Mimerex.Service.Services.Implementation

@@ -1,5 +1,5 @@
 using Mimerex.API.Common.Service;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Infrastructure.EmailClient;
 using Mimerex.Service.Models.Common.Email;
 using Mimerex.Service.Providers;

@@ -1,7 +1,7 @@
 using Mimerex.API.AM.Service;
 using Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.Common.Service;
-using Mimerex.Global.ModuleInfo;
+using static Mimerex.Global.ModuleInfo;
 using Mimerex.Service.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

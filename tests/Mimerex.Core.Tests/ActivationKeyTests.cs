@@ -22,8 +22,7 @@ public class ActivationKeyTests : IClassFixture<SqlServerFixture>
     [Fact]
     public void StoredKeyIsReadButActivatesNothing()
     {
-        server.Execute("CREATE TABLE dbo.tDb (iDbId int NOT NULL PRIMARY KEY, sDbActivation nvarchar(max) NULL)");
-        server.Execute("INSERT INTO dbo.tDb (iDbId, sDbActivation) VALUES (1, N'QK7F-2M9X-TT41-88AA')");
+        server.Execute("UPDATE dbo.tDb SET sDbActivation = N'QK7F-2M9X-TT41-88AA'");
 
         var key = new Mimerex.ActivationKey.ActivationKey();
         using (var connection = new SqlConnection(server.ConnectionString))

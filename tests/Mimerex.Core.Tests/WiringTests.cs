@@ -45,8 +45,7 @@ public class WiringTests : IClassFixture<SqlServerFixture>
     [Fact]
     public void StoredKeyLeavesEveryModuleNotActivated()
     {
-        server.Execute("CREATE TABLE dbo.tDb (iDbId int NOT NULL PRIMARY KEY, sDbActivation nvarchar(max) NULL)");
-        server.Execute("INSERT INTO dbo.tDb (iDbId, sDbActivation) VALUES (1, N'QK7F-2M9X-TT41-88AA')");
+        server.Execute("UPDATE dbo.tDb SET sDbActivation = N'QK7F-2M9X-TT41-88AA'");
 
         using var scope = NewScope();
         var activation = scope.ServiceProvider.GetRequiredService<IActivationKeyService>();

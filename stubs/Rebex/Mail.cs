@@ -19,7 +19,7 @@ namespace Rebex.Mail
 
         public ContentType ContentType { get; set; } = new("application/octet-stream");
         public string MediaType => ContentType?.MediaType;
-        public string ContentId { get; set; }
+        public MessageId ContentId { get; set; }
         public string FileName { get; set; }
         public MimeOptions Options { get; set; }
         public Encoding DefaultCharset { get; set; }

@@ -612,7 +612,7 @@ internal class TicketAIService : ServiceBase, ITicketAIService
             return false;
         }
 
-        GetObjectTypeModel data = objectClassRepository.GetTypeData(node.lintClassId.Value);
+        GetObjectTypeModel data = objectClassRepository.GetTypeData(node.lintClassId);
         if (data?.ObjectNameTemplate == null)
         {
             return false;

@@ -340,7 +340,7 @@ namespace Mimerex.API.SD.Service
                     roles: TicketRoles.TicketRequester | TicketRoles.TicketRequestParticipant,
                     checkTicketForParent: true);
 
-            string sectionEmail = this.sectionRepository.GetByTicketId(act.liActHdTicketId.Value).sHdSectionEmail;
+            string sectionEmail = this.sectionRepository.GetByTicketId(act.liActHdTicketId).sHdSectionEmail;
             EmailModel defaultEmail = new EmailModel(sectionEmail);
 
             // Messages from the requester or from a request participant count as read by the user.
@@ -565,9 +565,9 @@ namespace Mimerex.API.SD.Service
             // kontrola prav
             if (!startingMailAct && !ignoreRights)
             {
-                if (!this.CanSendMessageToTicket(fromPersonId, act.liActHdTicketId.Value, sectionId))
+                if (!this.CanSendMessageToTicket(fromPersonId, act.liActHdTicketId, sectionId))
                 {
-                    throw new ValidationException(string.Format(Localization.AccessDeniedTextExtended, act.liActHdTicketId.Value));
+                    throw new ValidationException(string.Format(Localization.AccessDeniedTextExtended, act.liActHdTicketId));
                 }
             }
             // kontola odesilani do servisniho e-mailu, nebo pokud je prijemcem pouze guest uctu s totoznym servisnim emailem
@@ -615,9 +615,9 @@ namespace Mimerex.API.SD.Service
             // Check if act created by Ticket requester or Participant and set UserRead to TRUE
             if (!act.UserRead)
             {
-                List<string> allRequesterEmails = this.ticketRepository.GetRequesterEmails(act.liActHdTicketId.Value).ToList();
+                List<string> allRequesterEmails = this.ticketRepository.GetRequesterEmails(act.liActHdTicketId).ToList();
 
-                var ticketParticipants = this.ticketParticipantRepository.Get(act.liActHdTicketId.Value);
+                var ticketParticipants = this.ticketParticipantRepository.Get(act.liActHdTicketId);
                 foreach (tPerson participant in ticketParticipants)
                 {
                     if (participant.sPersonEmail != null)
@@ -683,7 +683,7 @@ namespace Mimerex.API.SD.Service
                 return false;
             }
 
-            return actRepository.CanRead(actId, personId, currentPersonService.GetLocaleId(), act.liActHdTicketId.Value);
+            return actRepository.CanRead(actId, personId, currentPersonService.GetLocaleId(), act.liActHdTicketId);
         }
 
         public string GetLastMessageToRequester(int ticketId, string timezone, IFormatProvider formatProvider)

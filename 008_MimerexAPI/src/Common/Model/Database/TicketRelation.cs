@@ -9,7 +9,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime Created { get; set; }
 
-        public virtual int CreatedByPersonId { get; set; }
+        public virtual int? CreatedByPersonId { get; set; }
 
         public virtual int EndHdTicketId { get; set; }
 

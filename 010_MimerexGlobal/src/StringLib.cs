@@ -52,7 +52,7 @@ namespace Mimerex.Global
             }
         }
 
-        public static string Trunc(string sSrc, int nMaxChars)
+        public static string Trunc(this string sSrc, int nMaxChars)
         {
             return Trunc(sSrc, nMaxChars, 0);
         }
@@ -244,7 +244,7 @@ namespace Mimerex.Global
             return columnName.Replace("]", "]]");
         }
 
-        public static string ExplodeException(Exception ex)
+        public static string ExplodeException(this Exception ex)
         {
             var builder = new StringBuilder();
             for (var exception = ex; exception != null; exception = exception.InnerException)

@@ -26,7 +26,10 @@ public static class Database
         String = 2,
 
         /// <summary>A value already of the column's type (number, date, id...).</summary>
-        Other = 3
+        Other = 3,
+
+        /// <summary>A number; for a list column, the id of its value.</summary>
+        Number = 4
     }
 
     /// <summary>The tDb row: database locale, version and the like.</summary>

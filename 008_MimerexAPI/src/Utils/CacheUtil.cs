@@ -55,7 +55,13 @@ public static class CacheUtil
     public enum SpecialCacheFlags
     {
         None = 0,
-        LocalOnly = 1
+        LocalOnly = 1,
+        // Passed by the callers that cache objects such as clients, invokers and compilers; the
+        // chain stores them as it does with None.
+        DontUpdateItem = 2,
+        DoNotRemove = 4,
+        RefreshCache = 8,
+        SwitchToDbCache = 16
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain
@@ -151,6 +157,16 @@ public static class CacheUtil
         var dictionary = GetOrCreateCachedItem(cacheId, () => new ConcurrentDictionary<TKey, TValue>(), cacheExpiration, flags);
         dictionary[index] = itemValue;
         UpdateOrCreateItem(cacheId, dictionary, cacheExpiration, flags);
+    }
+
+    public static TValue GetOrCreateCachedDictionaryItem<TKey, TValue>(string cacheId, TKey index, Func<TKey, TValue> itemCreator, int minutesToCache = 10)
+    {
+        return GetOrCreateCachedDictionaryItem(cacheId, index, itemCreator, TimeSpan.FromMinutes(minutesToCache), SpecialCacheFlags.None);
+    }
+
+    public static void UpdateOrCreateCachedDictionaryItem<TKey, TValue>(string cacheId, TKey index, TValue itemValue, int minutesToCache = 10)
+    {
+        UpdateOrCreateCachedDictionaryItem(cacheId, index, itemValue, TimeSpan.FromMinutes(minutesToCache), SpecialCacheFlags.None);
     }
 
     // Odstranění hodnoty ze slovníku

@@ -105,7 +105,7 @@ namespace Mimerex.API.AM.Service
 
         #region public implementation
 
-        public int Create(int objectClass, string name, int? parentObjectId, int? creatorPersonId, bool validateParams = true, bool skipGenerateFromSequence = false, int? computerSetId = null, DateTime? created = null)
+        public int Create(int objectClass, string name, int? parentObjectId, int? creatorPersonId = null, bool validateParams = true, bool skipGenerateFromSequence = false, int? computerSetId = null, DateTime? created = null)
         {
             if (validateParams)
             {
@@ -133,7 +133,7 @@ namespace Mimerex.API.AM.Service
                 createdUtc: created);
         }
 
-        public int Create(int personId, int templateObjectId, int? parentObjectId,
+        public int Create(int personId, int templateObjectId, int? parentObjectId = null,
                           IEnumerable<int> excludeGeneratingPropertyKindIds = null, bool isSample = false)
         {
             Log.Trace("{PersonId} {TemplateObjectId} {ParentObjectId} {IsSample}", personId, templateObjectId, parentObjectId, isSample);

@@ -342,7 +342,7 @@ internal class CustomItemRepository : RepositoryBase, ICustomItemRepository
 		{
 			tColumnValue? columnValue;
 			int id;
-			if (customColumn.DataType == ColumnDataType.Number && int.TryParse(customColumn.Value.ToString(), out id))
+			if (customColumn.DataType == Database.ValueDataType.Number && int.TryParse(customColumn.Value.ToString(), out id))
 			{
 				// Ticket rows pass their own id to the lookup; every other table passes 0.
 				columnValue = columnValueRepository.GetById(column.iColumnId, id, tableName == "tHdTicketCust" ? entityId : 0);

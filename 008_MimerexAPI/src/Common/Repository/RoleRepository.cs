@@ -298,7 +298,7 @@ internal class RoleRepository : RepositoryBase, IRoleRepository
         }
     }
 
-    public IEnumerable<tPerson> GetAllMembersInSystemRoles(IEnumerable<RoleBehavior.BehaviorId> behaviorIds)
+    public IEnumerable<tPerson> GetAllMembersInSystemRoles(params IEnumerable<RoleBehavior.BehaviorId> behaviorIds)
     {
         Log.Trace("");
         using (var scope = dbContext.GetScope())

@@ -14,6 +14,7 @@ namespace Mimerex.API.Common.Service
     using Mimerex.API.Common.Exceptions;
     using Mimerex.API.Common.Model.CustomApps;
     using Mimerex.API.Common.Model.Database;
+    using Mimerex.API.Common.Model.CustomApps.XmlModels;
     using Mimerex.API.Common.Repository.Interfaces;
     using Mimerex.API.Common.Service.Interfaces;
     using Mimerex.Global;

@@ -95,9 +95,9 @@ namespace Mimerex.API.Common.Service
             var azureTenantId = entraTenant?.AzureTenantId;
 
             var authHeaderValue = WebServiceAuthenticationProvider?.GetAuthorizationHeaderValue(
-                resource: null,
+                scope: null,
                 applicationType: IWebServiceAuthenticationProvider.ApplicationType.Default,
-                azureTenantId: azureTenantId);
+                tenantId: azureTenantId);
 
             // With no provider or an empty value the request goes out with no Authorization
             // header.
@@ -479,7 +479,7 @@ namespace Mimerex.API.Common.Service
             {
                 // Because the exception is swallowed here, each caller turns the null reply into
                 // its own fallback.
-                Common.Utils.Log.Error(e, ErrorMsg);
+                Log.Error(e, ErrorMsg);
                 return null;
             }
         }
@@ -529,9 +529,9 @@ namespace Mimerex.API.Common.Service
             using (client)
             {
                 var authHeaderValue = WebServiceAuthenticationProvider?.GetAuthorizationHeaderValue(
-                    resource: null,
+                    scope: null,
                     applicationType: IWebServiceAuthenticationProvider.ApplicationType.Default,
-                    azureTenantId: tenantId);
+                    tenantId: tenantId);
 
                 if (!string.IsNullOrEmpty(authHeaderValue))
                 {

@@ -190,7 +190,7 @@ namespace Mimerex.API.Common.Service {
                     if (ticketService.GetById(recordId) == null)
                         throw new ArgumentException(Localization.TicketDoesNotExist);
                     // This assumes the service returns a result with a non-null Value.
-                    return customColumnsService.GetValueForEntity(tableName, columnName, recordId, cultureInfo: cultureInfo, timeZoneId: timezone).Value.ToString();
+                    return customColumnsService.GetValueForEntity(tableName, columnName, recordId, locale: cultureInfo, timeZone: timezone).Value.ToString();
                 case "TicketForeignKeyInfo":
                     // This branch does not check that the ticket exists.
                     return ticketService.ForeignKeyInfo(recordId, columnName);
@@ -201,7 +201,7 @@ namespace Mimerex.API.Common.Service {
                 case "tPersonCust":
                     try { if (personRepository.GetById(recordId) == null) throw new ArgumentException(Localization.UserDoesNotExist); }
                     catch { throw new ArgumentException(Localization.UserDoesNotExist); }
-                    return customColumnsService.GetValueForEntity(tableName, columnName, recordId, cultureInfo: cultureInfo, timeZoneId: timezone).Value.ToString();
+                    return customColumnsService.GetValueForEntity(tableName, columnName, recordId, locale: cultureInfo, timeZone: timezone).Value.ToString();
                 case "PersonForeignKeyInfo":
                     try { person = personRepository.GetById(recordId) ?? throw new ArgumentException(Localization.UserDoesNotExist); }
                     catch { throw new ArgumentException(Localization.UserDoesNotExist); }
@@ -229,7 +229,7 @@ namespace Mimerex.API.Common.Service {
                 case "TicketStateCust":
                     if (ticketStateService.GetById(recordId) == null)
                         throw new ArgumentException(Localization.TicketStateDoesNotExist);
-                    return customColumnsService.GetValueForEntity(tableName, columnName, recordId, cultureInfo: cultureInfo, timeZoneId: timezone).Value.ToString();
+                    return customColumnsService.GetValueForEntity(tableName, columnName, recordId, locale: cultureInfo, timeZone: timezone).Value.ToString();
                 default:
                     throw new ArgumentException(string.Format(Localization.UnrecognizedOrForbiddenTable, tableName));
             }

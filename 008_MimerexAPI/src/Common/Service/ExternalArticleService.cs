@@ -5,6 +5,8 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Article;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
+using Mimerex.API.AI.Exceptions.ExternalServices;
+using Mimerex.API.AI.Utils;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Search.Query;
 using Microsoft.Kiota.Abstractions.Authentication;

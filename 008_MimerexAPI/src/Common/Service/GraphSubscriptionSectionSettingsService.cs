@@ -75,7 +75,7 @@ namespace Mimerex.API.Common.Service
             // Delete and create share one transaction so a section is never left with zero or two
             // settings rows.
             using var connectionScope = dbContext.GetScope();
-            connectionScope.BeginTransaction(isBusinessLogic: false);
+            connectionScope.BeginTransaction();
 
             graphSubscriptionSectionSettingsRepository.DeleteBySectionId(section.iHdSectionId);
             graphSubscriptionSectionSettingsRepository.Create(settings);
@@ -93,7 +93,7 @@ namespace Mimerex.API.Common.Service
             Log.Trace("{Section}", section);
 
             using var connectionScope = dbContext.GetScope();
-            connectionScope.BeginTransaction(isBusinessLogic: false);
+            connectionScope.BeginTransaction();
 
             var settings = graphSubscriptionSectionSettingsRepository.GetBySectionId(section.iHdSectionId);
             if(section.GraphChangeNotificationEnabled)

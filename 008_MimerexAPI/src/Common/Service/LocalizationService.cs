@@ -95,6 +95,15 @@ namespace Mimerex.API.Common.Service
         }
 
         /// <summary>
+        /// Deletes every translation of the service's description field name (tHdSection,
+        /// DescriptionFieldName).
+        /// </summary>
+        public Task RemoveDescriptionFieldLocalizationForServiceAsync(int sectionId, CancellationToken cancellationToken)
+        {
+            return localizationRepository.RemoveLocalizationAsync(nameof(tHdSection), nameof(tHdSection.DescriptionFieldName), sectionId, cancellationToken);
+        }
+
+        /// <summary>
         /// Returns DB locale ID
         /// </summary>
         public async Task<int> GetDbLocaleIdAsync(CancellationToken cancellationToken)

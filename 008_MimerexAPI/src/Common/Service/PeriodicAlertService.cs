@@ -17,6 +17,7 @@ using Mimerex.Global;
 using Microsoft.Data.SqlClient;
 using Rebex.Mail;
 using MailMessage = Rebex.Mail.MailMessage;
+using Attachment = Rebex.Mail.Attachment;
 using Rebex.Mime;
 
 namespace Mimerex.API.Common.Service

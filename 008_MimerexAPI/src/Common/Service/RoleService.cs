@@ -196,7 +196,7 @@ namespace Mimerex.API.Common.Service
 					//Find requests solved by the group, reassign
 					foreach (var item in roleRepository.GetRequestIdsSolvingByGroups(new List<int> { id }, false))
 					{
-						changeSolverService.Change(item, -1, solverPersonId: systemPersonId);
+						changeSolverService.Change(item, -1, authorId: systemPersonId);
 					}
 
 					sharedViewRepository.DeleteRecipientsByRoleId(id);

@@ -14,6 +14,7 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using Mimerex.API.Resources;
+using RoleBehaviorId = Mimerex.API.Common.Model.Database.RoleBehavior.BehaviorId;
 
 namespace Mimerex.API.Common.Service
 {

@@ -176,9 +176,8 @@ internal class TelemetryService : ServiceBase, ITelemetryService
         var isSdModuleActivated = _activationService.IsModuleActivated(Global.ModuleInfo.ModuleId.Sd)
             || _activationService.IsModuleActivated(Global.ModuleInfo.ModuleId.Sph);
         var isAmModuleActivated = _activationService.IsModuleActivated(Global.ModuleInfo.ModuleId.Am);
-        // includeUnassigned: false excludes unassigned persons, so the total counts only assigned
-        // persons.
-        var persons = _personService.GetAll(includeUnassigned: false);
+        // includeRemoved: false leaves removed persons out of the total.
+        var persons = _personService.GetAll(includeRemoved: false);
         telemetryData.Add(new TelemetryData
         {
             Name = "Users - Total number of users in DB",
@@ -286,7 +285,7 @@ internal class TelemetryService : ServiceBase, ITelemetryService
         telemetryData.Add(new TelemetryData
         {
             Name = "External service - Total tokens spent for last 30 days - Chatbot",
-            IntValue = _externalServiceRepository.GetLastMonthUsage(ExternalServiceType.AzureOpenAI, "TotalTokens", referenceData: "Chatbot")
+            IntValue = _externalServiceRepository.GetLastMonthUsage(ExternalServiceType.AzureOpenAI, "TotalTokens", feature: "Chatbot")
         });
 
         telemetryData.Add(new TelemetryData
@@ -304,7 +303,7 @@ internal class TelemetryService : ServiceBase, ITelemetryService
         // ToLookup never throws for a missing key; it returns an empty sequence. If nobody is
         // subscribed to a list, emails[1] or emails[2] becomes an empty JSON array. If a person
         // has the same address twice under one subscription id, that address appears twice.
-        var emails = (await _emailSubscriptionsService.GetEmailsAsync(cancellationToken)).ToLookup(x => x.PersonSubscriptionId,  x => x.Email);
+        var emails = (await _emailSubscriptionsService.GetEmailsAsync(cancellationToken)).ToLookup(x => x.Id,  x => x.EmailAddress);
 
         telemetryData.Add(new TelemetryData
         {
@@ -332,25 +331,25 @@ internal class TelemetryService : ServiceBase, ITelemetryService
             telemetryData.Add(new TelemetryData
             {
                 Name = "AM – Scan profiles - Default SW scan method",
-                StringValue = await _detectionRepository.GetDefaultDetectionMethodNameAsync(Model.Detection.Detection.Kind.Software, cancellationToken) ?? string.Empty
+                StringValue = await _detectionRepository.GetDefaultDetectionMethodNameAsync(AM.Model.Detection.Detection.Kind.Software, cancellationToken) ?? string.Empty
             });
 
             telemetryData.Add(new TelemetryData
             {
                 Name = "AM – Scan profiles - Default HW scan method",
-                StringValue = await _detectionRepository.GetDefaultDetectionMethodNameAsync(Model.Detection.Detection.Kind.Hardware, cancellationToken) ?? string.Empty
+                StringValue = await _detectionRepository.GetDefaultDetectionMethodNameAsync(AM.Model.Detection.Detection.Kind.Hardware, cancellationToken) ?? string.Empty
             });
         
             telemetryData.Add(new TelemetryData
             {
                 Name = "AM – Scan profiles - HW scan enabled",
-                BoolValue = await _detectionRepository.IsDetectionMethodEnabledAsync(Model.Detection.Detection.Kind.Hardware, cancellationToken)
+                BoolValue = await _detectionRepository.IsDetectionMethodEnabledAsync(AM.Model.Detection.Detection.Kind.Hardware, cancellationToken)
             });
             
             telemetryData.Add(new TelemetryData
             {
                 Name = "AM – Scan profiles - SW scan enabled",
-                BoolValue = await _detectionRepository.IsDetectionMethodEnabledAsync(Model.Detection.Detection.Kind.Software, cancellationToken)
+                BoolValue = await _detectionRepository.IsDetectionMethodEnabledAsync(AM.Model.Detection.Detection.Kind.Software, cancellationToken)
             });
                         
             telemetryData.Add(new TelemetryData
@@ -505,22 +504,22 @@ internal class TelemetryService : ServiceBase, ITelemetryService
             telemetryData.Add(new TelemetryData
             {
                 Name = "SD – Services - Number of services in the tree",
-                IntValue = await _sectionRepository.GetCountAsync(wherePredicate: "", cancellationToken)
+                IntValue = await _sectionRepository.GetCountAsync(customCondition: "", cancellationToken)
             });
 
-            // nameof ties the column name to the tSection property. If the property is renamed,
+            // nameof ties the column name to the tHdSection property. If the property is renamed,
             // the SQL fragment changes with it and does not go stale. The value 1 matches a bit
             // column that is set.
             telemetryData.Add(new TelemetryData
             {
                 Name = "SD – Services - Number of services displayed in the service catalog",
-                IntValue = await _sectionRepository.GetCountAsync(wherePredicate: $"and {nameof(tSection.ShowInServiceCatalog)} = 1", cancellationToken)
+                IntValue = await _sectionRepository.GetCountAsync(customCondition: $"and {nameof(tHdSection.ShowInServiceCatalog)} = 1", cancellationToken)
             });
 
             telemetryData.Add(new TelemetryData
             {
                 Name = "SD - Services - Number of services with enabled Enable guest access to ticket detail",
-                IntValue = await _sectionRepository.GetCountAsync(wherePredicate: $"and {nameof(tSection.GuestCanSeeTickets)} = 1", cancellationToken)
+                IntValue = await _sectionRepository.GetCountAsync(customCondition: $"and {nameof(tHdSection.GuestCanSeeTickets)} = 1", cancellationToken)
             });
 
             telemetryData.Add(new TelemetryData
@@ -899,25 +898,25 @@ internal class TelemetryService : ServiceBase, ITelemetryService
             telemetryData.Add(new TelemetryData
             {
                 Name = "EHF – Print – Alert recipient",
-                BoolValue = alertRules.FirstOrDefault(rule => rule.id == 2)?.Active
+                BoolValue = alertRules.FirstOrDefault(rule => rule.Id == 2)?.Active
             });
 
             telemetryData.Add(new TelemetryData
             {
                 Name = "EHF – Print – Alert technician handing over",
-                BoolValue = alertRules.FirstOrDefault(rule => rule.id == 3)?.Active
+                BoolValue = alertRules.FirstOrDefault(rule => rule.Id == 3)?.Active
             });
 
             telemetryData.Add(new TelemetryData
             {
                 Name = "EHF – Print – Alert recipient’s direct manager",
-                BoolValue = alertRules.FirstOrDefault(rule => rule.id == 5)?.Active
+                BoolValue = alertRules.FirstOrDefault(rule => rule.Id == 5)?.Active
             });
 
             telemetryData.Add(new TelemetryData
             {
                 Name = "EHF – Print – Alert team",
-                BoolValue = alertRules.FirstOrDefault(rule => rule.id == 4)?.Active
+                BoolValue = alertRules.FirstOrDefault(rule => rule.Id == 4)?.Active
             });
 
             telemetryData.Add(new TelemetryData
@@ -1051,7 +1050,7 @@ internal class TelemetryService : ServiceBase, ITelemetryService
             telemetryData.Add(new TelemetryData
             {
                 Name = "SD – Services - Number of services with Use satisfaction survey",
-                IntValue = await _sectionRepository.GetCountAsync(wherePredicate: $"and {nameof(tSection.UseFeedback)} = 1", cancellationToken)
+                IntValue = await _sectionRepository.GetCountAsync(customCondition: $"and {nameof(tHdSection.UseFeedback)} = 1", cancellationToken)
             });
         }
 
@@ -1140,14 +1139,14 @@ internal class TelemetryService : ServiceBase, ITelemetryService
                 StringValue = string.IsNullOrEmpty(serialNumberDenylist) ? null : serialNumberDenylist
             });
         
-            // ToDictionary throws if two ownership rows share a Label, and that would fail the
-            // whole telemetry run. The labels become the JSON property names.
+            // ToDictionary throws if two ownership rows share a Name, and that would fail the
+            // whole telemetry run. The names become the JSON property names.
             telemetryData.Add(new TelemetryData
             {
                 Name = "AM - Automatic monitor creation - Number of monitors by ownership type",
                 JsonValue = JsonSerializer.Serialize(
                     (await _automaticMonitorCreationService.GetOwnershipCountOnActiveMonitorsByTypeAsync(cancellationToken))
-                        .ToDictionary(x => x.Label, x => x.Count),
+                        .ToDictionary(x => x.Name, x => x.MonitorCount),
                     serializerOptions)
             });
         }

@@ -354,7 +354,7 @@ namespace Mimerex.API.Common.Service
         /// <returns>Locale ID: 1033 -> English, 1029 -> Czech, ...</returns>
         private int GetLocaleId(DetectLanguageResult result)
         {
-            List<Common.Model.Database.tLocale> supportedLanguages = localizationService.GetSupportedLanguages();
+            List<Common.Model.Database.tLocale> supportedLanguages = localizationService.GetSupportedLanguages().ToList();
             // Matches on the two-letter ISO code only, so the first supported locale sharing that
             // language wins. For example, "en" could match 1033 or another English locale,
             // whichever is listed first.

@@ -294,7 +294,7 @@ namespace Mimerex.API.Common.Service
             }
             catch
             {
-                error = new UserTokenServiceError($"Received error {(int)response.StatusCode} from {response.RequestMessage?.RequestUri?.ToString()}. Received message: {responseString}", null);
+                error = new UserTokenServiceError($"Received error {(int)response.StatusCode} from {response.RequestMessage?.RequestUri?.ToString()}. Received message: {responseString}", (IEnumerable<int>)null);
                 error.Data.Add("StatusCode", (int)response.StatusCode);
             }
             Log.Error(error.Message);
@@ -308,6 +308,53 @@ namespace Mimerex.API.Common.Service
             // committed.
             person.RefreshToken = refreshToken;
             personRepository.Update(person);
+        }
+
+        /// <summary>
+        /// Redeems the person's stored refresh token at the person's tenant for a new access token
+        /// to the scope, and stores both tokens as RedeemAuthorizationCode does. With no stored
+        /// refresh token there is nothing to redeem, and null is returned.
+        /// </summary>
+        private string RefreshToken(int personId, string scope)
+        {
+            var refreshToken = GetRefreshToken(personId);
+            if (string.IsNullOrEmpty(refreshToken))
+            {
+                return null;
+            }
+
+            var tenantId = GetTenantIdForPerson(personId);
+            var aadSettings = GetAadSettings(tenantId);
+            if (aadSettings == null)
+            {
+                throw new InvalidOperationException("Microsoft Entra ID settings was not provided");
+            }
+
+            Dictionary<string, string> requestBody = new Dictionary<string, string>
+            {
+                { "client_id", aadSettings.ApplicationId },
+                { "scope", scope },
+                { "refresh_token", refreshToken },
+                { "grant_type", "refresh_token" },
+                { "client_secret", aadSettings.Secret }
+            };
+
+            var tokens = SendRequest(requestBody, tenantId);
+            using (var scope1 = dbContext.GetScope())
+            {
+                scope1.BeginTransaction();
+                SetRefreshToken(personId, tokens.RefreshToken ?? refreshToken);
+                userTokenRepository.SetUserTokenForScope(new Token
+                {
+                    PersonId = personId,
+                    Scope = scope,
+                    AccessToken = tokens.AccessToken,
+                    Expiration = DateTime.UtcNow.AddSeconds(tokens.expiresSeconds)
+                });
+                userTokenRepository.ClearTokensExpiredBefore(DateTime.UtcNow);
+                scope1.CommitTransaction();
+            }
+            return tokens.AccessToken;
         }
 
         private string GetRefreshToken(int personId)

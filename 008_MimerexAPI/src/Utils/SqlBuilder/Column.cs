@@ -38,7 +38,7 @@ public class Column(string name, string alias = null!)
         {
             // Usage spreads through the columns that depend on this one. A reference cycle between
             // columns would recurse without end.
-            if (IsVisible || UsedInWhereConditions.Count > 0 || SortDirection != Sort.NoSort || UsedInColumns.Any(c => c.IsUsed) || UsedInJoins.Any(j => j.IsRendered))
+            if (IsVisible || UsedInWhereConditions.Count > 0 || SortDirection != Sort.None || UsedInColumns.Any(c => c.IsUsed) || UsedInJoins.Any(j => j.IsRendered))
                 return true;
 
             return false;

@@ -79,6 +79,13 @@ namespace Mimerex.Global.Performance.Models
 			AS_DbOptimization_Indexes = 45,
 			AS_DbOptimization_SearchLog = 46,
 
+			// The names the database maintenance and the custom-apps client use for the same
+			// operations.
+			Maintenance_UpdateStatistics = AS_DbOptimization_Statistics,
+			Maintenance_RebuildIndexes = AS_DbOptimization_Indexes,
+			Maintenance_DeleteSearchLog = AS_DbOptimization_SearchLog,
+			CustomAppsCall = Apps_Run,
+
 		}		
 	}
 

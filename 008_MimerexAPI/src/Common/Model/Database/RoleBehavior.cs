@@ -12,6 +12,7 @@ namespace Mimerex.API.Common.Model.Database
         public enum BehaviorId
         {
             Custom = 1,
+            Default = Custom,
             WorkTime = 2,
             Administrators = 3,
             SoftwareManagers = 5,
@@ -40,6 +41,7 @@ namespace Mimerex.API.Common.Model.Database
             AssetAdministrator = AssetAdministrators,
             WithRight_AssetManagementAdministrator = AssetAdministrators,
             SystemAdministrator = Administrators,
+            System_Admin = Administrators,
             ObjectPropertyReader = KindReaders,
             ConfigAMAdministration = 1000,
             MemberGroup = 1001,

@@ -64,7 +64,7 @@ namespace Mimerex.API.Common.Repository.Interfaces
 
         IEnumerable<tPerson> GetMembersWithPassedNotificationEnabled(int roleId, int sectionId);
 
-        IEnumerable<tPerson> GetAllMembersInSystemRoles(IEnumerable<RoleBehavior.BehaviorId> behaviorIds);
+        IEnumerable<tPerson> GetAllMembersInSystemRoles(params IEnumerable<RoleBehavior.BehaviorId> behaviorIds);
 
         /// <summary>
         /// All flags false returns only current, enabled, visible members; each flag widens or

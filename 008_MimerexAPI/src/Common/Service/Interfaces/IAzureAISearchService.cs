@@ -23,7 +23,7 @@ public interface IAzureAISearchService
     /// Returns every indexed entry for one entity under the given model, which may be several
     /// chunks rather than one.
     /// </summary>
-    Task<IEnumerable<AzureAISearchEntity>> GetEntitiesByTypeAndId(AzureAISearchEntityType entityType, int entityId, int modelId, CancellationToken cancellationToken = default);
+    Task<IEnumerable<AzureAISearchEntity>> GetEntitiesByTypeAndId(AzureAISearchEntityType entityType, int entityId, int modelId = 0, CancellationToken cancellationToken = default);
     Task DeleteEntitiesAsync(IEnumerable<AzureAISearchEntity> entities, CancellationToken cancellationToken = default);
     Task<IEnumerable<AzureAISearchEntity>> GetEntitiesByTypeAndServiceId(AzureAISearchEntityType entityType, int serviceId, int modelId, CancellationToken cancellationToken = default);
     Task UpdateEntitiesAsync(IEnumerable<AzureAISearchEntity> entities, CancellationToken cancellationToken = default);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-namespace Mimerex.API.SD.Model.XmlExport
+namespace Mimerex.API.Common.Model.CustomApps.XmlModels
 {
 	[XmlRoot("MimerexApplication")]
 	public class MimerexApplicationXmlModel
@@ -28,6 +28,11 @@ namespace Mimerex.API.SD.Model.XmlExport
 		[XmlAttribute] public int id { get; set; }
 		public string Name { get; set; }
 		public string Description { get; set; }
+		public int Version { get; set; }
+		public System.Guid? UniqueId { get; set; }
+
+		[XmlArrayItem("Setting")]
+		public SettingsXmlModel[] AdvancedSettings { get; set; }
 
 		[XmlArrayItem("Script")]
 		public ScriptXmlModel[] Scripts { get; set; } = new ScriptXmlModel[0];
@@ -39,5 +44,13 @@ namespace Mimerex.API.SD.Model.XmlExport
 		public string Name { get; set; }
 		public string Code { get; set; }
 		public bool IsLibCode { get; set; }
+		public string Codesign { get; set; }
+	}
+
+	/// <summary>One advanced setting of an application: the property's name and its value.</summary>
+	public class SettingsXmlModel
+	{
+		public string Name { get; set; }
+		public string Value { get; set; }
 	}
 }

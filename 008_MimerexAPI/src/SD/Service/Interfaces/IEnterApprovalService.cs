@@ -14,7 +14,7 @@ namespace Mimerex.API.SD.Service.Interfaces
         /// step.
         /// </summary>
         int EnterBySchema(int ticketId, int schemaId, int? personId, HtmlTextModel approvalNotice, DateTime? approvalBegin = null, int? initialSchemaStep = null, bool ignoreRights = false);
-        int EnterByPerson(int ticketId, int approverPersonId, double expirationHours, int? personId, HtmlTextModel approvalNotice, DateTime? approvalBegin = null, bool ignoreRights = false);
+        int EnterByPerson(int ticketId, int approverPersonId, double expirationHours, int? personId, HtmlTextModel approvalNotice, DateTime? approvalBegin = null, bool ignoreRights = false, bool isSystemUpdated = false);
         int AddApprovers(int ticketId, System.Collections.Generic.IEnumerable<int> approverIds, int? personId, HtmlTextModel approvalNotice, DateTime? approvalBegin);
     }
 }

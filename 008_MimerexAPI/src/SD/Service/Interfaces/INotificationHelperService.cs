@@ -18,7 +18,7 @@ public interface INotificationHelperService
     /// The message is passed by ref so the implementation can replace it as well as fill it;
     /// documents are optional and may be null.
     /// </summary>
-    void AddContentToEmail(ref MailMessage mailMessage, string plaintextContent, string htmlContent, IEnumerable<Attachment> inlineImages, IEnumerable<tDocument>? documents = null);
+    void AddContentToEmail(ref MailMessage mailMessage, string plaintextContent, string htmlContent, IEnumerable<Attachment> inlineImages = null, IEnumerable<tDocument>? documents = null);
     public string CreateCancelNotificationsLink(int personId, int ticketId, bool text = false);
     public string CreateReopenLimitLine(DateTime? ticketResolved, double? sectionUserReopenDays, string timeZone, IFormatProvider dateTimeFormat);
     /// <summary>

@@ -11,7 +11,7 @@ public interface ITicketRelationService
     /// <summary>
     /// callCustomAction decides whether custom app hooks run for the change.
     /// </summary>
-    void CreateWithObject(int ticketId, int objectId, int createdPersonId, bool callCustomAction);
+    void CreateWithObject(int ticketId, int objectId, int createdPersonId, bool callCustomAction = true);
     Task RemoveWithObjectsByIdsAsync(int ticketId, IEnumerable<int> ticketObjectIds, int removedPersonId, bool callCustomAction, CancellationToken cancellationToken);
     /// <summary>
     /// Removes one object link from several tickets at once.

@@ -1,5 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.API.AM.Repository.Interfaces;
+using Mimerex.API.Common;
+using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Repository.Interfaces;
@@ -13,8 +15,9 @@ using Xunit;
 namespace Mimerex.Core.Tests;
 
 /// <summary>
-/// The core library as the programs wire it: services.AddMimerexApi(), one scope per unit of work,
-/// the database context from MimerexContext's provider.
+/// The core library as the programs wire it: services.AddMimerexApi(), the provider handed to
+/// LibraryLifecycle and Init() (the static entry points resolve through it), one scope per unit of
+/// work, the database context from MimerexContext's provider.
 /// </summary>
 public class WiringTests : IClassFixture<SqlServerFixture>
 {
@@ -26,7 +29,14 @@ public class WiringTests : IClassFixture<SqlServerFixture>
         MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => server.ConnectionString);
     }
 
-    static IServiceScope NewScope() => new ServiceCollection().AddMimerexApi().BuildServiceProvider().CreateScope();
+    static IServiceScope NewScope()
+    {
+        var services = new ServiceCollection();
+        services.AddMimerexApi();
+        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
+        LibraryLifecycle.Init();
+        return LibraryLifecycle.ServiceProvider.CreateScope();
+    }
 
     [Fact]
     public void RepositoriesAndServicesResolve()
@@ -56,5 +66,21 @@ public class WiringTests : IClassFixture<SqlServerFixture>
         Assert.False(activation.IsSDAdvancedWorkflowActivated());
         Assert.False(activation.IsModuleActivated(ModuleInfo.ModuleId.EndpointManagementConnectors));
         Assert.Null(activation.GetModule((int)ModuleInfo.ModuleId.AM));
+        // The static entry point takes the same answer through ActionInvoker.
+        Assert.False(Activation.IsModuleActivated(ModuleInfo.ModuleId.Sd));
+    }
+
+    [Fact]
+    public void RepositoryStoresARowThroughDapperContrib()
+    {
+        using var scope = NewScope();
+        var applications = scope.ServiceProvider.GetRequiredService<IApplicationRepository>();
+
+        int id = applications.Insert(new App { Name = "Wiring", Description = "stored by the test", Version = 3 });
+
+        Assert.True(id > 0);
+        var stored = applications.GetById(id);
+        Assert.Equal("Wiring", stored.Name);
+        Assert.Equal(3, stored.Version);
     }
 }

@@ -32,6 +32,12 @@ public static class Database
         Number = 4
     }
 
+    /// <summary>Whether the server's full-text search answers (probed, cached for an hour).</summary>
+    public static bool GetFTSEnabled()
+    {
+        return ActionInvoker<IDatabaseService>.InvokeAction(Service => Service.IsFulltextSearchEnabled());
+    }
+
     /// <summary>The tDb row: database locale, version and the like.</summary>
     public static tDb GetDbInfo()
     {

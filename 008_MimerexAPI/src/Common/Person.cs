@@ -14,4 +14,68 @@ public static class Person
     {
         return ActionInvoker<ISpecialPersonTypeService>.InvokeAction(service => service.GetSystem());
     }
+
+    /// <summary>The guest person, who stands for anonymous senders.</summary>
+    public static tPerson GetGuest()
+    {
+        return ActionInvoker<ISpecialPersonTypeService>.InvokeAction(service => service.GetGuest());
+    }
+
+    public static tPerson GetById(int personId)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetById(personId));
+    }
+
+    public static tPerson GetByEmail(string email)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetByEmail(email));
+    }
+
+    public static tPerson GetByLogin(string login)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetByLogin(login));
+    }
+
+    public static tPerson GetByAzureIdSidOrEmail(string azureAdObjectId, string userSid = null, string email = null)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetByAzureIdSidOrEmail(azureAdObjectId, userSid, email));
+    }
+
+    public static int Create(string fullName, string login, string email, string phone, string personalNumber, string azureAdObjectId = null, int? azureAdTenantId = null)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.Create(fullName, login, email, phone, personalNumber, azureAdObjectId, azureAdTenantId));
+    }
+
+    public static void Update(tPerson person)
+    {
+        ActionInvoker<IPersonService>.InvokeAction(service => service.Update(person));
+    }
+
+    public static void AddToGroup(int personId, IEnumerable<int> roleIds)
+    {
+        ActionInvoker<IPersonService>.InvokeAction(service => service.AddToGroup(personId, roleIds));
+    }
+
+    public static void RemoveFromGroup(int personId, int roleId)
+    {
+        ActionInvoker<IPersonService>.InvokeAction(service => service.RemoveFromGroup(personId, roleId));
+    }
+
+    /// <summary>The person's language, else the database's.</summary>
+    public static System.Globalization.CultureInfo GetCultureInfoOrDefault(tPerson person)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetLanguage(person));
+    }
+
+    /// <summary>The id of the person's time zone, else the default one.</summary>
+    public static string GetTimezone(tPerson person)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetTimeZoneWithFallback(person));
+    }
+
+    /// <summary>The node (object) of the person; the callers cache it as a nullable id.</summary>
+    public static int? GetUserNodeIdByPersonId(int personId)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetUserNodeIdByPersonId(personId));
+    }
 }

@@ -74,7 +74,7 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
 
         public static bool GetCachedFTSEnabled()
         {
-            return CacheUtil.GetOrCreateCachedItem<bool>("FTSenabled", Db.GetFTSEnabled, 120);
+            return CacheUtil.GetOrCreateCachedItem<bool>("FTSenabled", API.Common.Database.GetFTSEnabled, 120);
         }
 
         private const string CustomItemsField = "customItems";

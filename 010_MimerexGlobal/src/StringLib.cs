@@ -177,7 +177,7 @@ namespace Mimerex.Global
             }
         }
 
-        public static string InsertAtStartToHtmlWithBody(string htmlToAdd, string originalHtml)
+        public static string InsertAtStartToHtmlWithBody(this string htmlToAdd, string originalHtml)
         {
             if (htmlToAdd == null)
                 htmlToAdd = "";
@@ -193,7 +193,7 @@ namespace Mimerex.Global
             return originalHtmlModified;
         }
 
-        public static string ExtractBody(string originalHtml)
+        public static string ExtractBody(this string originalHtml)
         {
             if (string.IsNullOrEmpty(originalHtml))
                 return string.Empty;
@@ -716,7 +716,7 @@ namespace Mimerex.Global
             }
         }
 
-        public static string StripDiacritics(string Input)
+        public static string StripDiacritics(this string Input)
         {
             if (Input == null)
                 return null;
@@ -887,7 +887,7 @@ namespace Mimerex.Global
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        public static string ReplaceNewLinesWithBr(string text)
+        public static string ReplaceNewLinesWithBr(this string text)
         {
             return text.ReplaceLineEndings("<br />");
         }
@@ -904,7 +904,7 @@ namespace Mimerex.Global
             return text.Replace("'", "''");
         }
 
-        public static string ReplaceURLWithHtmlLink(string text)
+        public static string ReplaceURLWithHtmlLink(this string text)
         {
             Regex r = new Regex("\\b((?:https?://|www\\.)\\S+)\\b", RegexOptions.Compiled | RegexOptions.IgnoreCase);
             return r.Replace(text, "<a href=\"$1\" target=\"_blank\">$1</a>");

@@ -10,14 +10,14 @@ namespace Mimerex.API.Internal
 	{
 		public static void CreateArticleChunks(int articleId)
 		{
-			ActionInvoker<SD.Service.IArticleService>.InvokeAction(
+			ActionInvoker<SD.Service.Interfaces.IArticleService>.InvokeAction(
 				service => service.CreateArticleChunks(articleId)
 			);
 		}
 
 		public static void DeleteArticleChunks(int articleId)
 		{
-			ActionInvoker<SD.Service.IArticleService>.InvokeAction(
+			ActionInvoker<SD.Service.Interfaces.IArticleService>.InvokeAction(
 				service => service.DeleteArticleChunks(articleId)
 			);
 		}

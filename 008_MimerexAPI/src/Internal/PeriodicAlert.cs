@@ -12,7 +12,7 @@ namespace Mimerex.API.Internal
 		/// </summary>
 		public static async Task SendAsync(Common.Model.Database.PeriodicAlert periodicAlert, string connectionString, CancellationToken cancellationToken)
 		{
-			await ActionInvoker<Common.Service.IPeriodicAlertService>.InvokeActionAsync(async Service => await Service.SendAsync(periodicAlert, connectionString, cancellationToken));
+			await ActionInvoker<Common.Service.Interfaces.IPeriodicAlertService>.InvokeActionAsync(async Service => await Service.SendAsync(periodicAlert, connectionString, cancellationToken));
 		}
 	}
 }

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 namespace Mimerex.API.Utils {
     public static class HtmlUtils {
 
-        public static string AddDefaultStyleTags(string htmlMessage, IPropertyRepository propertyRepository) {
+        public static string AddDefaultStyleTags(this string htmlMessage, IPropertyRepository propertyRepository) {
             return $"<div style=\"{propertyRepository.ServiceDesk_HtmlStyle.Value}\">{htmlMessage}</div>";
         }
 

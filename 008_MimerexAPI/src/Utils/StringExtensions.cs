@@ -347,7 +347,7 @@ public static class StringExtensions
 	/// Reverses the order of the three two-digit pairs, e.g. 0x123456 becomes "563412". Null uses
 	/// the fixed default value.
 	/// </summary>
-	public static string GetTileColorHexaString(int? tileColor)
+	public static string GetTileColorHexaString(this int? tileColor)
 	{
 		int tile = 11957002;
 		tile = tileColor ?? tile;

@@ -274,7 +274,7 @@ namespace Mimerex.API.Common.Service
     /// per-ticket roles are only checked against a ticket. When both ids are null the result is
     /// false.
     /// </summary>
-    public bool HaveTicketRole(int personId, int? ticketId, int? sectionId, PersonRights.TicketRoles roles, bool includeRemovedTicket)
+    public bool HaveTicketRole(int personId, int? ticketId = null, int? sectionId = null, PersonRights.TicketRoles roles = default, bool includeRemovedTicket = false)
     {
       Log.Trace("{PersonId} {TicketId} {SectionId} {Roles} {IncludeRemovedTicket}", personId, ticketId, sectionId, roles, includeRemovedTicket);
       bool result = false;

@@ -12,16 +12,16 @@ public class EmailModel : IEquatable<EmailModel>
     public EmailModel(string address, string name = null)
     {
         Address = address;
-        Name = name;
+        Text = name;
     }
 
     public string Address { get; }
 
-    public string Name { get; }
+    public string Text { get; }
 
     public override string ToString()
     {
-        return string.IsNullOrWhiteSpace(Name) ? Address : $"{Name} <{Address}>";
+        return string.IsNullOrWhiteSpace(Text) ? Address : $"{Text} <{Address}>";
     }
 
     public static implicit operator string(EmailModel email) => email?.ToString();

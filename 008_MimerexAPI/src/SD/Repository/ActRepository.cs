@@ -32,7 +32,7 @@ namespace Mimerex.API.SD.Repository
 
         public void ChangeTicketId(int sourceTicketId, int destinationTicketId)
         {
-            Log.Trace(sourceTicketId, destinationTicketId);
+            Log.Trace("{SourceTicketId} {DestinationTicketId}", sourceTicketId, destinationTicketId);
 
             using (IConnectionScope scope = this.dbContext.GetScope())
             {
@@ -118,7 +118,7 @@ namespace Mimerex.API.SD.Repository
 
         public int GetReopenAttemptsCount(int ticketId, string fromEmail)
         {
-            Log.Trace(ticketId, fromEmail);
+            Log.Trace("{TicketId} {FromEmail}", ticketId, fromEmail);
 
             using (IConnectionScope scope = this.dbContext.GetScope())
             {

@@ -17,7 +17,7 @@ namespace Mimerex.API.SD.Repository
 
         public int GetItemIdForTicket(int ticketId, int schemaItemId)
         {
-            Log.Trace(ticketId, schemaItemId);
+            Log.Trace("{TicketId} {SchemaItemId}", ticketId, schemaItemId);
 
             using (IConnectionScope scope = this.dbContext.GetScope())
             {
@@ -33,7 +33,7 @@ namespace Mimerex.API.SD.Repository
 
         public ApprovalSchemaStepModel? GetStep(int ticketId, int approvalSchemaItemId, DateTime? approvedTime)
         {
-            Log.Trace(ticketId, approvalSchemaItemId, approvedTime);
+            Log.Trace("{TicketId} {ApprovalSchemaItemId} {ApprovedTime}", ticketId, approvalSchemaItemId, approvedTime);
 
             using (IConnectionScope scope = this.dbContext.GetScope())
             {
@@ -71,7 +71,7 @@ namespace Mimerex.API.SD.Repository
 
         public int? GetFirstBySchema(int schemaId, int ticketId, int? initialSchemaStep = null)
         {
-            Log.Trace(schemaId, ticketId, initialSchemaStep);
+            Log.Trace("{SchemaId} {TicketId} {InitialSchemaStep}", schemaId, ticketId, initialSchemaStep);
 
             string query;
             using (IConnectionScope scope = this.dbContext.GetScope())
@@ -115,7 +115,7 @@ namespace Mimerex.API.SD.Repository
 
         public int GetNextItemId(int ticketId, int approvedItemId)
         {
-            Log.Trace(ticketId, approvedItemId);
+            Log.Trace("{TicketId} {ApprovedItemId}", ticketId, approvedItemId);
 
             using (IConnectionScope scope = this.dbContext.GetScope())
             {

@@ -1,3 +1,5 @@
+using Dapper;
+using Dapper.Contrib.Extensions;
 using Mimerex.API.Common.Repository;
 
 namespace Mimerex.API.SD.Repository

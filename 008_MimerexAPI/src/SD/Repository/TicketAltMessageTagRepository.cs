@@ -1,3 +1,4 @@
+using Dapper;
 using Mimerex.API.Common.Repository;
 
 namespace Mimerex.API.SD.Repository

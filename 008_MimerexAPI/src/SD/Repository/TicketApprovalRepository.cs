@@ -1,3 +1,4 @@
+using Dapper;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using System.Data.Common;

@@ -1,3 +1,5 @@
+using Dapper;
+using Dapper.Contrib.Extensions;
 using Mimerex.Context.DB;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;

@@ -317,16 +317,16 @@ namespace Mimerex.API.SD.Service
             List<EmailModel> uniqueCC = null;
             int removedSectionMailsCountTo = 0;
             int removedSectionMailsCountCc = 0;
-            bool isBySolver = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticket: act.liActHdTicketId, section: null,
-                roles: this.personRightsService.SectionSolverTeamRoles() | TicketRoles.TicketSolver | TicketRoles.TicketSolverGroupMember, checkTicketForParent: true);
-            bool isByRequester = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticket: act.liActHdTicketId, section: null,
+            bool isBySolver = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticketId: act.liActHdTicketId, sectionId: null,
+                roles: this.personRightsService.SectionSolverTeamRoles() | TicketRoles.TicketSolver | TicketRoles.TicketSolverGroupMember);
+            bool isByRequester = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticketId: act.liActHdTicketId, sectionId: null,
                 roles: TicketRoles.TicketRequesterOrRequesterManager | TicketRoles.TicketRequestParticipant | TicketRoles.TicketReaderDueToSectionSla |
-                TicketRoles.TicketRequestParticipantManager | TicketRoles.TicketReaderDueToParentTicket, checkTicketForParent: true);
-            bool isBySectionFollower = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticket: act.liActHdTicketId, section: null,
-                roles: TicketRoles.SectionReader | TicketRoles.TicketFollower, checkTicketForParent: true);
+                TicketRoles.TicketRequestParticipantManager | TicketRoles.TicketReaderDueToParentTicket);
+            bool isBySectionFollower = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticketId: act.liActHdTicketId, sectionId: null,
+                roles: TicketRoles.SectionReader | TicketRoles.TicketFollower);
             bool isBySystem = this.personRepository.IsSystem(fromPerson.iPersonId);
-            bool isByRequestParticipant = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticket: act.liActHdTicketId, section: null,
-                roles: TicketRoles.TicketRequestParticipant, checkTicketForParent: true);
+            bool isByRequestParticipant = this.personRightsService.HaveTicketRole(personId: act.liActFromPersonId.Value, ticketId: act.liActHdTicketId, sectionId: null,
+                roles: TicketRoles.TicketRequestParticipant);
 
             // For guests, only one whose e-mail matches the ticket's requester e-mail can trigger
             // a reopen. Non-guests always pass this check.
@@ -335,10 +335,9 @@ namespace Mimerex.API.SD.Service
                 user_guestRequester &&
                 personRightsService.HaveTicketRole(
                     personId: act.liActFromPersonId.Value,
-                    ticket: act.liActHdTicketId,
-                    section: null,
-                    roles: TicketRoles.TicketRequester | TicketRoles.TicketRequestParticipant,
-                    checkTicketForParent: true);
+                    ticketId: act.liActHdTicketId,
+                    sectionId: null,
+                    roles: TicketRoles.TicketRequester | TicketRoles.TicketRequestParticipant);
 
             string sectionEmail = this.sectionRepository.GetByTicketId(act.liActHdTicketId.Value).sHdSectionEmail;
             EmailModel defaultEmail = new EmailModel(sectionEmail);
@@ -607,7 +606,7 @@ namespace Mimerex.API.SD.Service
                     TicketRoles.TicketSolver | TicketRoles.TicketApprovalAuthority | TicketRoles.TicketRequesterOrRequesterManager | TicketRoles.TicketReaderDueToSectionSla |
                     TicketRoles.TicketReaderDueToParentTicket | TicketRoles.SectionReader | TicketRoles.TicketFollower | TicketRoles.TicketRequestParticipant |
                     TicketRoles.TicketRequestParticipantManager | TicketRoles.TicketSolverGroupMember) ||
-                this.personRightsService.HaveTicketRole(personId, ticket: null, sectionId, roles: TicketRoles.SectionRequester);
+                this.personRightsService.HaveTicketRole(personId, ticketId: null, sectionId, roles: TicketRoles.SectionRequester);
         }
 
         private tAct SetUserRead(tAct act)

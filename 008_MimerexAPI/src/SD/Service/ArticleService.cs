@@ -1,4 +1,5 @@
 using Mimerex.API.Common.Model;
+using Mimerex.API.SD.Model;
 using Mimerex.API.Common.Model.Article;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
@@ -244,5 +245,27 @@ namespace Mimerex.API.SD.Service
 
 			_articleRepository.DeleteArticleChunks(articleId);
 		}
-	}
+	
+		/// <summary>
+		/// Stores the article by the given author and assigns it to the given services. The
+		/// article's attachments, DisplayToRequesters and DisplayOrder have no place in tArticle and
+		/// are not stored.
+		/// </summary>
+		public async Task<int> CreateAsync(CreateArticle article, int personId, CancellationToken cancellationToken)
+		{
+			Log.Trace("{Title} {PersonId}", article.Title, personId);
+
+			var articleId = await _articleRepository.CreateAsync(new tArticle
+			{
+				sArticle = article.Title,
+				mArticleAnnotation = article.Annotation,
+				HtmlArticle = article.TextWithAttachmentsModel?.HtmlText,
+				mArticle = article.TextWithAttachmentsModel?.Plaintext,
+				liArticleAuthorPersonId = personId,
+				dArticleCreated = DateTime.UtcNow
+			}, cancellationToken);
+			await _articleRepository.AssignArticleToServicesAsync(articleId, article.AssignedServices, cancellationToken);
+			return articleId;
+		}
+}
 }

@@ -1,3 +1,4 @@
+using static Mimerex.API.Common.Model.Database.ActOperation;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;

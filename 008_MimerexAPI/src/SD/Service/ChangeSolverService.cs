@@ -1,3 +1,4 @@
+using static Mimerex.API.Common.Model.Database.ActOperation;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.Model.Database.tActKind;

@@ -235,7 +235,7 @@ namespace Mimerex.API.SD.Service
                 webhookContext.Events.AddTicketTransitionsToStatusEvent(model.Ticket, authorPersonId: personId);
 
                 // Approval starts only if the state set in CreateBasic is an approval state.
-                stateChangeService.StartApprovalIfCurrentStateIsApprovalState(newTicketId, createApprovalForDelegateApprover: true);
+                stateChangeService.StartApprovalIfCurrentStateIsApprovalState(newTicketId, ignoreRights: true);
 
                 if (model.AssignSolver)
                 {
@@ -299,7 +299,7 @@ namespace Mimerex.API.SD.Service
         {
             var ticketTypeService = ticketTypeServiceFactory.CreateTicketTypeService();
             ticketTypeService.EvaluateRelatedTicketRules(ticketId: model.Ticket.iHdTicketId,
-                evaluateOnlyCreatedTicketRules: true);
+                forNewStateInsteadOfCurrent: true);
         }
 
         private void SetLinkedObjects(NewTicketModel model, int newTicketId)
@@ -311,7 +311,7 @@ namespace Mimerex.API.SD.Service
                     // A link is created and logged separately for each node, both under the
                     // initial act author. Duplicate ids in LinkedObjects are not filtered out.
                     ticketNodeRepository.Create(newTicketId, nodeId, model.InitialActModel.ActAuthor.iPersonId);
-                    ticketNodeRepository.LogNew(newTicketId, nodeId, model.InitialActModel.ActAuthor.iPersonId);
+                    ticketNodeRepository.LogNew(newTicketId, new[] { nodeId }, model.InitialActModel.ActAuthor.iPersonId);
                 }
             }
         }
@@ -478,7 +478,7 @@ namespace Mimerex.API.SD.Service
 
             var initialAct = actService.Create(model.Ticket, model.InitialActModel.ActName, model.Description, model.InitialActModel.ActAuthor, model.InitialActModel.ToPerson,
                 actKind: model.InitialActModel.ActKind,
-                actSettings: model.InitialActModel
+                settings: model.InitialActModel
                 );
 
             // save initial act into the ticket

@@ -22,6 +22,7 @@ namespace Mimerex.API.Common.Model.Database
             MovedToService = 10,
             Closed = 11,
             MergeRequests = 12,
+            ApprovalEnter = 13,
             TransitToStatusFields = 14
         }
     }

@@ -15,5 +15,9 @@ namespace Mimerex.API.Common.Model.Database
         public virtual string mArticleAnnotation { get; set; }
 
         public virtual string sArticle { get; set; }
+
+        public virtual int? liArticleAuthorPersonId { get; set; }
+
+        public virtual DateTime? dArticleCreated { get; set; }
     }
 }

@@ -11,6 +11,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual string sColumn { get; set; }
 
+        public virtual string sTable { get; set; }
+
         public virtual string Type { get; set; }
     }
 }

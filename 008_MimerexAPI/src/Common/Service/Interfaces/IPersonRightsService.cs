@@ -30,7 +30,7 @@ public interface IPersonRightsService
     /// Checks a ticket, or a section when there is no ticket; includeRemovedTicket also allows
     /// removed tickets.
     /// </summary>
-    bool HaveTicketRole(int personId, int? ticketId, int? sectionId, PersonRights.TicketRoles roles, bool includeRemovedTicket);
+    bool HaveTicketRole(int personId, int? ticketId = null, int? sectionId = null, PersonRights.TicketRoles roles = default, bool includeRemovedTicket = false);
     bool IsTicketApprovalAuthority(int personId, int ticketId);
     /// <summary>
     /// True for the requester of the ticket or the requester's manager.

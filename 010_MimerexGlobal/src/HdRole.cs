@@ -7,10 +7,12 @@ namespace Mimerex.Global
     {
         None,
         Operators = 9,
+        Operator = Operators,
         Managers = 10,
         Solver = 11,
         Applicant = 12,
         Approbators = 13,
+        Approver = Approbators,
         Other = 29,
         SolverGroup = 99
     }

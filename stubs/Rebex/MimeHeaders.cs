@@ -54,8 +54,14 @@ namespace Rebex.Mime.Headers
         public static implicit operator MailAddress(string address) => address == null ? null : new MailAddress(address);
     }
 
+    /// <summary>Base of the header value lists (address lists); the code reads their count.</summary>
+    public abstract class HeaderValueCollection
+    {
+        public abstract int Count { get; }
+    }
+
     /// <summary>A list of mail addresses; a string of addresses is split on ',' and ';'.</summary>
-    public class MailAddressCollection : IList<MailAddress>
+    public class MailAddressCollection : HeaderValueCollection, IList<MailAddress>
     {
         private readonly List<MailAddress> items = new();
 
@@ -98,7 +104,7 @@ namespace Rebex.Mime.Headers
         }
 
         public MailAddress this[int index] { get => items[index]; set => items[index] = value; }
-        public int Count => items.Count;
+        public override int Count => items.Count;
         public bool IsReadOnly => false;
         public void Add(MailAddress item) => items.Add(item);
         public void AddRange(IEnumerable<MailAddress> addresses) => items.AddRange(addresses);

@@ -10,8 +10,9 @@ namespace Mimerex.API.Internal
 	{
 		public static void CreateArticleChunks(int articleId)
 		{
-			ActionInvoker<SD.Service.Interfaces.IArticleService>.InvokeAction(
-				service => service.CreateArticleChunks(articleId)
+			// The article AI service computes an article's chunks anew when the article changes.
+			ActionInvoker<AI.Service.Interfaces.IArticleAIService>.InvokeAction(
+				service => service.OnArticleChange(articleId)
 			);
 		}
 

@@ -1281,6 +1281,15 @@ namespace Mimerex.API.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Mentioned in ticket relates to: {0}.
+        /// </summary>
+        public static string MentionedInTicketRelatesTo {
+            get {
+                return ResourceManager.GetString("MentionedInTicketRelatesTo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Message for main solver.
         /// </summary>
         public static string MessageForMainSolver {

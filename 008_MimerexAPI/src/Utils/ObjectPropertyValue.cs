@@ -10,7 +10,7 @@ namespace Mimerex.API.Utils
     public static class ObjectPropertyValue
     {
         
-        public static T Set<T>(T obj, string propertyName, string value) where T : class 
+        public static T Set<T>(this T obj, string propertyName, string value) where T : class 
         {
             if (obj == null)
             {
@@ -66,7 +66,7 @@ namespace Mimerex.API.Utils
             throw new InvalidOperationException("Unrecognized or forbidden column.");
         }
 
-        public static TProperty Get<T,TProperty>(T obj, string propertyName) where T : class
+        public static TProperty Get<T,TProperty>(this T obj, string propertyName) where T : class
         {
             ArgumentNullException.ThrowIfNull(obj, nameof(obj));
             if (string.IsNullOrEmpty(propertyName))

@@ -334,7 +334,7 @@ internal class TicketAIService : ServiceBase, ITicketAIService
     /// The property list is copied to a List before enqueuing so the job receives a concrete,
     /// serializable argument rather than a deferred sequence.
     /// </summary>
-    public void UpdateTicketOnChange(int ticketId, IEnumerable<string> properties)
+    public void UpdateTicketOnChange(int ticketId, params IEnumerable<string> properties)
     {
         Log.Trace("{TicketId}, {PropertiesCount}", ticketId, properties?.Count() ?? 0);
 

@@ -31,7 +31,7 @@ namespace Mimerex.API.SD.Repository
             }
         }
 
-        public void RecalcForTicketByTypes(int ticketId, IEnumerable<int> ticketAlertTypes)
+        public void RecalcForTicketByTypes(int ticketId, params IEnumerable<int> ticketAlertTypes)
         {
             Log.Trace("{TicketId}", ticketId);
 

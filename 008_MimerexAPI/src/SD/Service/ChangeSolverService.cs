@@ -392,7 +392,7 @@ namespace Mimerex.API.SD.Service
 
         private bool IsNewTicket(tHdTicket ticket)
         {
-            return ticketStateRepository.GetById(ticket.TicketStateId, currentPersonService.GetLocaleId()).TicketStateBehaviorId == TicketStateBehavior.New;
+            return ticketStateRepository.GetById(ticket.TicketStateId, currentPersonService.GetLocaleId()).TicketStateBehaviorId == (int)TicketStateBehavior.BehaviorId.New;
         }
 
         private void AddCustomEvents(tHdTicket ticket, string changedField, int? authorId)

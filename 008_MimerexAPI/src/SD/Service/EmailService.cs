@@ -191,7 +191,7 @@ namespace Mimerex.API.SD.Service
             {
                 if (!ticket.liHdTicketSolverPersonId.HasValue)
                 {
-                    solverChangeService.Change(ticket.iHdTicketId, author.iPersonId, -1, solverId: author.iPersonId);
+                    solverChangeService.Change(ticket.iHdTicketId, author.iPersonId, -1, authorId: author.iPersonId);
                 }
             }
         }

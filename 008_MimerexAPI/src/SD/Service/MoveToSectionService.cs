@@ -138,7 +138,7 @@ namespace Mimerex.API.SD.Service
                 // An SLA change is logged only when the SLA differs, giving MoveToService as the
                 // reason.
                 if (newSlaId != originalSlaId)
-                    slaChangeService.Change(ticketId, newSlaId, reason: Ticket.ChangeSlaReason.MoveToService);
+                    slaChangeService.Change(ticketId, newSlaId, cost: null, reason: Ticket.ChangeSlaReason.MoveToService);
 
                 // solver isn't in new service - newSolverId will deafult solver can solve this ticket or null
                 if (newSolverId == -1)
@@ -189,7 +189,7 @@ namespace Mimerex.API.SD.Service
                 // of the new service may be unfilled.
                 if (solverIdToSet != -1 || newSolverGroupId != -1)
                 {
-                    solverChangeService.Change(ticketId, solverIdToSet, newSolverGroupId, changeSolverMessage, authorPersonId: changeSolverAuthorId, flags: Ticket.ChangeSolverFlags.IgnoreRequiredColumns);
+                    solverChangeService.Change(ticketId, solverIdToSet, newSolverGroupId, changeSolverMessage, authorId: changeSolverAuthorId, flags: Ticket.ChangeSolverFlags.IgnoreRequiredColumns);
                 }
 
                 // The cached rights of the current person are cleared because access to the ticket

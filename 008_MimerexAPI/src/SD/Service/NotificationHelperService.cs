@@ -1192,14 +1192,14 @@ namespace Mimerex.API.SD.Service
             return html ? message : HtmlUtils.StripHtml(message);
         }
 
-        public void UpdateMailNotificationInDb(int actId, string htmlBody, string actTo, bool multipleRecipents, MailMessage message = null)
+        public void UpdateMailNotificationInDb(int actId, string htmlBody, string actTo = null, bool multipleRecipents = false, MailMessage message = null)
         {
             Log.Trace("{ActId} {HtmlBody} {ActTo} {MultipleRecipents}", actId, htmlBody, actTo, multipleRecipents);
             var notice = HtmlUtils.StripHtml(htmlBody);
             var act = actRepository.GetById(actId);
             act.mActNotice = notice;
             act.ActHtml = htmlBody;
-            act.sActTo = actTo;
+            act.sActTo = actTo ?? act.sActTo; // without recipients only the body is updated
             act.sActMessageId = message != null ? message.MessageId.ToString() : null;
 
             if (multipleRecipents)

@@ -70,7 +70,7 @@ namespace Mimerex.API.SD.Service
             tHdSection section = this.sectionRepository.GetById(ticket.liHdTicketHdSectionId);
 
             // load solvers
-            IEnumerable<tPerson> solvers = this.ticketService.GetTicketSolverOrOperators(startingActId: ticket.liHdTicketStartingActId ?? 0);
+            IEnumerable<tPerson> solvers = this.ticketService.GetTicketSolverOrOperators("1 = 1", ticket.liHdTicketStartingActId ?? 0);
 
             // load last process (new from requester)
             tAct lastProcess = this.actRepository.GetLastProcessFromRequester(ticketId);
@@ -216,7 +216,7 @@ namespace Mimerex.API.SD.Service
             }
 
             // load solvers
-            IEnumerable<tPerson> solvers = this.ticketService.GetTicketSolverOrOperators(startingActId: ticket.liHdTicketStartingActId ?? 0);
+            IEnumerable<tPerson> solvers = this.ticketService.GetTicketSolverOrOperators("1 = 1", ticket.liHdTicketStartingActId ?? 0);
 
             // load last process (new from requester)
             tAct lastProcess = this.actRepository.GetLastProcessFromRequester(ticketId);
@@ -331,7 +331,7 @@ namespace Mimerex.API.SD.Service
             }
 
             // load solvers
-            IEnumerable<tPerson> solvers = this.ticketService.GetTicketSolverOrOperators(startingActId: ticket.liHdTicketStartingActId ?? 0);
+            IEnumerable<tPerson> solvers = this.ticketService.GetTicketSolverOrOperators("1 = 1", ticket.liHdTicketStartingActId ?? 0);
 
             // load last process (new from requester)
             tAct lastProcess = this.actRepository.GetLastProcessFromRequester(ticketId);
@@ -500,7 +500,7 @@ namespace Mimerex.API.SD.Service
 
                         // The approver text is built per person and per LCID, so it can differ
                         // between recipients.
-                        string messageForApprover = this.helper.GetMessageForApprover(ticketId, ticketApprovalItemId, person.iPersonId, cultureInfo.LCID);
+                        string messageForApprover = this.helper.GetMessageForApprover(ticketId, ticketApprovalItemId, person.iPersonId, cultureInfo.LCID, true);
 
                         mailMessage.To.Add(emailTo);
 

@@ -55,7 +55,7 @@ public partial class NotificationService : ServiceBase, INotificationService
 
                 // When a custom template handles the message, the built-in text below is skipped,
                 // including the auto-submitted and message-id headers.
-                if (!ComposeCustomNotification(ref mailMessage, template: nameof(NotificationTemplate.NotifySolverOnHdTicketCreated), act: act, culture: culture, model: model, ticket: ticket, startingAct: startingAct, timeZone: timeZone))
+                if (!ComposeCustomNotification(ref mailMessage, notificationKind: nameof(NotificationTemplate.NotifySolverOnHdTicketCreated), msg: "", htmlMsg: "", act: act, cultureInfo: culture, model: model, ticket: ticket, startingAct: startingAct, timeZone: timeZone))
                 {
                     mailMessage.Subject = CropAndAddTag(ticket.sHdTicket, ticket.sHdTicketMessageTag);
 
@@ -71,10 +71,10 @@ public partial class NotificationService : ServiceBase, INotificationService
                             {
                                 var contactDeadline = helper.GetContactDeadline((DateTime)ticket.dHdTicket, (double)sla.nSlaReactionHours, sla.liOpeningHoursId);
 
-                                // onlyDate is the inverse of onlyGroups: when recipients are not
-                                // only groups, times are shown as dates only.
-                                plainText += Environment.NewLine + string.Format(Localization.TheRequestetFirstReactionIsParamDot, ((DateTime)contactDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, onlyDate: !onlyGroups));
-                                htmlText += "<br>" + helper.GetHtmlFriendly(string.Format(Localization.TheRequestetFirstReactionIsParamDot, ((DateTime)contactDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, onlyDate: !onlyGroups)));
+                                // The time zone offset (time shift) is shown unless the
+                                // recipients are only groups.
+                                plainText += Environment.NewLine + string.Format(Localization.TheRequestetFirstReactionIsParamDot, ((DateTime)contactDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, !onlyGroups));
+                                htmlText += "<br>" + helper.GetHtmlFriendly(string.Format(Localization.TheRequestetFirstReactionIsParamDot, ((DateTime)contactDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, !onlyGroups)));
                                 htmlText += "<br>";
                             }
                             catch (ArgumentNullException) { }
@@ -83,21 +83,21 @@ public partial class NotificationService : ServiceBase, INotificationService
 
                     if (ticket.dHdTicketDeadline != null)
                     {
-                        plainText += " " + string.Format(Localization.TheRequestetDeadlineIsParamDot, ((DateTime)ticket.dHdTicketDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, onlyDate: !onlyGroups));
+                        plainText += " " + string.Format(Localization.TheRequestetDeadlineIsParamDot, ((DateTime)ticket.dHdTicketDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, !onlyGroups));
                         plainText += Environment.NewLine;
-                        htmlText += helper.GetHtmlFriendly(" " + string.Format(Localization.TheRequestetDeadlineIsParamDot, ((DateTime)ticket.dHdTicketDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, onlyDate: !onlyGroups)));
+                        htmlText += helper.GetHtmlFriendly(" " + string.Format(Localization.TheRequestetDeadlineIsParamDot, ((DateTime)ticket.dHdTicketDeadline).ConvertUtcDateToLocal(timeZone).ToStringWithTimeZone(timeZone, language.DateTimeFormat, !onlyGroups)));
                     }
 
                     plainText += Environment.NewLine;
-                    plainText += helper.GetTicketTable(model, TicketField.AllFields, timeZone, culture.DateTimeFormat, onlyDate: !onlyGroups);
+                    plainText += helper.GetTicketTable(model, TicketField.AllFields, timeZone, culture.DateTimeFormat, !onlyGroups);
 
                     plainText += helper.GetTicketUrl(ticketId);
                     plainText += Environment.NewLine;
-                    plainText += helper.GetOriginalMessage(act, timeZone, culture.DateTimeFormat, embedPictures: true, showSender: true);
+                    plainText += helper.GetOriginalMessage(act, timeZone, culture.DateTimeFormat, true, true);
 
-                    htmlText += helper.GetHtmlTicketTable(model, TicketField.AllFields, timeZone, culture.DateTimeFormat, onlyDate: !onlyGroups);
+                    htmlText += helper.GetHtmlTicketTable(model, TicketField.AllFields, timeZone, culture.DateTimeFormat, !onlyGroups);
 
-                    htmlText += "<br>" + helper.GetOriginalMessageHtml(act, timeZone, culture.DateTimeFormat, embedPictures: true, showSender: true);
+                    htmlText += "<br>" + helper.GetOriginalMessageHtml(act, timeZone, culture.DateTimeFormat, true, true);
                     // Pictures embedded in the HTML are moved into attachments before the body is
                     // closed and line breaks converted.
                     htmlText = helper.EncodeEmbeddedPictures(ref htmlText, ref attachments);
@@ -184,7 +184,7 @@ public partial class NotificationService : ServiceBase, INotificationService
         var culture = helper.GetCultureInfo(languageId);
         using (LanguageUtil.ChangeThreadLanguageTemporarily(culture))
         {
-            var originalMessage = helper.GetOriginalMessage(replyAct, timeZoneId, culture.DateTimeFormat, embedPictures: true, showSender: true);
+            var originalMessage = helper.GetOriginalMessage(replyAct, timeZoneId, culture.DateTimeFormat, true, true);
             var webRoot = propertyRepository.WebAppUrl.Value;
             var plainTextContent = string.Format(
                 Localization.ReplyReceivedNotification,
@@ -407,7 +407,7 @@ public partial class NotificationService : ServiceBase, INotificationService
 
             var body = act.ActHtml;
 
-            var originalMessage = helper.GetOriginalMessage(act, timeZone, culture.DateTimeFormat, embedPictures: true, showSender: true);
+            var originalMessage = helper.GetOriginalMessage(act, timeZone, culture.DateTimeFormat, true, true);
 
             var startingAct = actRepository.GetById(ticket.liHdTicketStartingActId.GetValueOrDefault()) ?? throw new ArgumentException(Localization.ActDoesNotExist);
             var model = ticketRepository.GetNotificationInfo(ticket.iHdTicketId, culture.LCID);
@@ -486,7 +486,7 @@ public partial class NotificationService : ServiceBase, INotificationService
                         var cancelLink = helper.CreateCancelNotificationsLink(user.iPersonId, ticket.iHdTicketId);
                         var cancelLinkText = helper.CreateCancelNotificationsLink(user.iPersonId, ticket.iHdTicketId, true);
 
-                        string body = helper.GetOriginalMessageHtml(act, timeZone, culture.DateTimeFormat, embedPictures: true, showSender: true);
+                        string body = helper.GetOriginalMessageHtml(act, timeZone, culture.DateTimeFormat, true, true);
                         var documentText = act.mActNotice;
                         // When the act has no HTML body, the plain notice text is used instead.
                         if (string.IsNullOrEmpty(body)) body = documentText;
@@ -502,7 +502,7 @@ public partial class NotificationService : ServiceBase, INotificationService
                         htmlContent += string.Format(helper.GetHtmlFriendly(Localization.SubscribeMessageWasSent, true), 
                             CreateHtmlLink(webRoot + $"/Ticket/{ticket.iHdTicketId}", ticket.sHdTicketMessageTag)
                         );
-                        htmlContent = helper.InsertHtmlIncludingPictures(htmlContent, Mimerex.Global.StringLib.ExtractBody(body), documentText, act.iActId, ref attachments, useCustomStyle: true);
+                        htmlContent = helper.InsertHtmlIncludingPictures(htmlContent, Mimerex.Global.StringLib.ExtractBody(body), documentText, act.iActId, ref attachments);
 
                         htmlContent += "<br /><hr noshade class=\"quoted_message_line\"><i>";
                         htmlContent += string.Format(Localization.SubscribeWhyAmIGettingThis, cancelLink);

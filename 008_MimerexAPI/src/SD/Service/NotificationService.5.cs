@@ -67,7 +67,7 @@ namespace Mimerex.API.SD.Service
             var sectionAddress = helper.TryMailAddress(section.sHdSectionEmail);
 
             if (hadSolverGroup && oldSolverGroupId != newSolverGroupId)
-                oldSolvers = roleRepository.GetMembersWithPassedNotificationEnabled(oldSolverGroupId, sectionId);
+                oldSolvers = roleRepository.GetMembersWithPassedNotificationEnabled(oldSolverGroupId, sectionId).ToList();
 
             // kvůli pokusu o duplicitu emailu
             newSolvers = newSolvers.Where(p => p.iPersonId != actingPersonId).ToList();

@@ -212,7 +212,7 @@ public partial class NotificationService : ServiceBase, INotificationService
                     if (CustomNotification(ticketNotificationModel, startingAct, startingAct, ticket, cultureInfo,
                             "NotifyUserOnHdTicketSolverOpen", message ?? "", htmlMessage ?? "", out var subject, out plainTextMessage,
                             out var htmlEmailMessage, out _, out _,
-                            ianaTimeZone, null, null, addSatisfaction: true))
+                            ianaTimeZone, null, null, processFeedback: true))
                     {
                         mailMessage.Subject = subject;
                         mailMessage.Subject = mailMessage.Subject.Length > MessageLengthLimit

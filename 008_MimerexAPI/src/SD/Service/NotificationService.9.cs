@@ -6,6 +6,7 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.API.Resources;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Rebex.Mail;

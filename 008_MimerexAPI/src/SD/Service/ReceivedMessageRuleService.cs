@@ -8,6 +8,7 @@ using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Model.ReceivedMessageRule;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.API.Resources;
 using Rebex.Mail;
 using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
@@ -235,7 +236,7 @@ internal class ReceivedMessageRuleService(IReceivedMessageRuleRepository receive
                 ActCreatedByProcessId = System.Diagnostics.Process.GetCurrentProcess().Id,
             };
 
-            actService.Create(ticket.iHdTicketId, mailMessage.Subject, actText, personRepository.GetSystem().iPersonId, actKindId: Common.Model.Database.tActKind.ActKind.Email, actCreateSettings: actCreateSettings);
+            actService.Create(ticket.iHdTicketId, mailMessage.Subject, actText, personRepository.GetSystem().iPersonId, null, actKind: Common.Model.Database.tActKind.ActKind.Email, settings: actCreateSettings);
         }
 
         catch (Exception exception)

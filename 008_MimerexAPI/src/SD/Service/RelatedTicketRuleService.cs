@@ -246,7 +246,8 @@ namespace Mimerex.API.SD.Service
 
             if (column.Removed != null) return null;
 
-            var valueStr = customItemRepository.GetTicketValue(column.sColumn, ticketId)?.ToString();
+            // A user column is read as its raw person id, whatever the locale.
+            var valueStr = customItemRepository.GetTicketValue(column.sColumn, ticketId, 1033)?.ToString();
             if (int.TryParse(valueStr, out int personId))
                 return personId;
 

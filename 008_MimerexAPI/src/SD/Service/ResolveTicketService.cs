@@ -146,11 +146,11 @@ namespace Mimerex.API.SD.Service
                 {
                     solverChangeService.Change(
                         ticket.iHdTicketId,
-                        personId: newSolverPersonId,
-                        groupId: newSolverGroupId,
-                        comment: null,
-                        time: null,
-                        curUserId: authorPerson.iPersonId,
+                        solverId: newSolverPersonId,
+                        solverGroupId: newSolverGroupId,
+                        message: null,
+                        cost: null,
+                        authorId: authorPerson.iPersonId,
                         flags: Ticket.ChangeSolverFlags.DontCheckFirstSolverChange | Ticket.ChangeSolverFlags.DontSendNotification);
                     // The ticket is reloaded after the solver change so the update below keeps
                     // what that change wrote.

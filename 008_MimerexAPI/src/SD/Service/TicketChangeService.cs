@@ -37,9 +37,9 @@ namespace Mimerex.API.SD.Service
         /// <summary>
         /// Shorthand for changes to the ticket table itself.
         /// </summary>
-        public int NewChange(int ticketId, int personId, string columnName, object oldValue, object newValue)
+        public int NewChange(int ticketId, int authorPersonId, string fieldName, object oldValue, object newValue)
         {
-            return NewChange(ticketId, personId, "tHdTicket", columnName, oldValue, newValue);
+            return NewChange(ticketId, authorPersonId, "tHdTicket", fieldName, oldValue, newValue);
         }
 
         public int NewChange(int ticketId, int personId, string tableName, string columnName, object oldValue, object newValue, int? columnId = null)

@@ -215,7 +215,7 @@ namespace Mimerex.API.SD.Service
                 // change, so repeating a link already present neither logs nor raises an event.
                 if (changed)
                 {
-                    ticketNodeRepository.LogNew(ticketId, objectId, createdPersonId);
+                    ticketNodeRepository.LogNew(ticketId, new[] { objectId }, createdPersonId);
                     if (callAutoAction)
                     {
                         AddTicketChangedObjectsEvent(ticketId);
@@ -373,7 +373,7 @@ namespace Mimerex.API.SD.Service
                     changed |= created;
                     if (created)
                     {
-                        ticketNodeRepository.LogNew(ticketId, newNodeId, changedPersonId);
+                        ticketNodeRepository.LogNew(ticketId, new[] { newNodeId }, changedPersonId);
                     }
                 }
 

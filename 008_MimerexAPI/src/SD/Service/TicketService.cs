@@ -70,7 +70,7 @@ namespace Mimerex.API.SD.Service
             return ticketRepository.GetById(ticketId);
         }
 
-        public string GetChangeStateTemplate(int ticketId, int stateId, int localeId, bool html, HtmlTextModel requesterNotice, bool isAfterApproval, int? commentActId)
+        public string GetChangeStateTemplate(int ticketId, int stateId, int localeId, bool html, HtmlTextModel requesterNotice = null, bool isAfterApproval = false, int? commentActId = null)
         {
             Log.Trace("{TicketId} {StateId} {LocaleId} {Html} {IsAfterApproval} {CommentActId}", [ticketId, stateId, localeId, html, isAfterApproval, commentActId]);
             if (ticketRepository.GetById(ticketId) == null)

@@ -107,7 +107,7 @@ namespace Mimerex.API.SD.Service
                 ? ticketStateRepository.GetIdWithNullType(TicketStateBehavior.BehaviorId.NewTicket, ticketId)
                 : ticket.TicketStateId;
 
-            var relatedTicketRules = relatedTicketRuleRepository.GetAllByStateId(ticketStateId, activeOnly: true);
+            var relatedTicketRules = relatedTicketRuleRepository.GetAllByStateId(ticketStateId, includeResolvedRulesForClosedState: false);
             var notCreatedTemplates = new List<string>();
             // Pushed before the loop so that nested evaluations triggered by CreateTicket see the
             // increased depth.
@@ -156,8 +156,8 @@ namespace Mimerex.API.SD.Service
                 actContent.AppendLine("</ul>");
                 actContent.AppendLine(Localization.PossibleCauses);
                 actService.Create(ticketId, Localization.WarningAutomaticRequestCreation,
-                    new HtmlTextModel(HtmlUtils.AddHtmlTags(propertyRepository, actContent.ToString())), personRepository.GetSystem(), actKind: tActKind.ActKind.Other,
-                    actCreateSettings: new ActCreateSettings { IgnoreRights = true });
+                    new HtmlTextModel(HtmlUtils.AddHtmlTags(propertyRepository, actContent.ToString())), personRepository.GetSystem(), null, actKind: tActKind.ActKind.Other,
+                    settings: new ActCreateSettings { IgnoreRights = true });
             }
         }
     }

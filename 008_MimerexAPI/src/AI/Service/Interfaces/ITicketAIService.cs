@@ -50,7 +50,7 @@ namespace Mimerex.API.AI.Service.Interfaces
         /// properties is an IEnumerable here but a List in the job, so the caller's collection is
         /// copied into a list before queueing.
         /// </summary>
-        void UpdateTicketOnChange(int ticketId, IEnumerable<string> properties);
+        void UpdateTicketOnChange(int ticketId, params IEnumerable<string> properties);
         /// <summary>
         /// The job record expires after an hour.
         /// </summary>

@@ -22,6 +22,9 @@ namespace Mimerex.API.Common.Model.Database
             TaskInternalTargetDueDate = 4
         }
 
+        /// <summary>Alert types of an approval near its deadline and near its escalation.</summary>
+        public const int ApprovalNearDeadline = 5, ApprovalNearEscalation = 6;
+
         /// <summary>
         /// Identity column, filled in by the database on insert.
         /// </summary>

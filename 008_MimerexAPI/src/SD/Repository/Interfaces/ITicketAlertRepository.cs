@@ -29,6 +29,6 @@ namespace Mimerex.API.SD.Repository.Interfaces
         /// </summary>
         /// <param name="ticketId">ID of ticket</param>
         /// <param name="ticketAlertTypes">List of ticket alert types</param>
-        void RecalcForTicketByTypes(int ticketId, IEnumerable<int> ticketAlertTypes);
+        void RecalcForTicketByTypes(int ticketId, params IEnumerable<int> ticketAlertTypes);
     }
 }

@@ -58,7 +58,7 @@ namespace Mimerex.API.SD.Repository.Interfaces
         IDictionary<string, object> GetSolverNotificationVariables(int ticketId);
         IEnumerable<tPerson> GetUsersFromQuery(string query, int ticketId);
         int GetCreatedTicketCountByUserInLastDay(int ticketId);
-        (bool RequesterLocked, bool BackLocked) GetSlaPausingStatus(int ticketId);
+        (bool instantState, bool waitingForRequesterForSLA) GetSlaPausingStatus(int ticketId);
         /// <summary>
         /// The teams flag switches the result from individual people to teams, and it defaults to
         /// people.

@@ -82,7 +82,7 @@ public interface INotificationHelperService
     /// message defaults to null, so callers may record a notification without passing the sent
     /// message.
     /// </summary>
-    public void UpdateMailNotificationInDb(int actId, string htmlBody, string actTo, bool multipleRecipents, MailMessage message = null);
+    public void UpdateMailNotificationInDb(int actId, string htmlBody, string actTo = null, bool multipleRecipents = false, MailMessage message = null);
     public CultureInfo GetCultureInfo(int? localeId);
     public string CropSubject(string subject);
     public string BuildApprovalItemFinishedHtmlNotification(tHdTicketApprovalItem.ApprovalResult approvalResult, tHdTicketApprovalItem approvalItem, tHdTicketApproval approval, tPerson approver, tHdTicket ticket, tHdSection section, string subject, int localeId, string timeZone, IFormatProvider dateTimeFormat);

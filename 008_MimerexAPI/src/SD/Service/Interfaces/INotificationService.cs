@@ -18,7 +18,7 @@ public interface INotificationService
     public void NotifyOnReplyReceived(int originalActId, int replyActId);
     public void NotifyOnTicketAccepted(int ticketApprovalItemId);
     public void NotifyOnTicketApprovalCanceled(int ticketId);
-    public void NotifyOnTicketApprovalItem(int ticketApprovalItemId, int? personId);
+    public void NotifyOnTicketApprovalItem(int ticketApprovalItemId, int? personId = null);
     public void NotifyOnTicketApprovalItemFinished(int ticketApprovalItemId);
     /// <summary>
     /// notifySolvers defaults to true; notifyUser must always be given.

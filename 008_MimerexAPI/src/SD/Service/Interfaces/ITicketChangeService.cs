@@ -5,7 +5,7 @@ namespace Mimerex.API.SD.Service.Interfaces;
 /// </summary>
 public interface ITicketChangeService
 {
-    public int NewChange(int ticketId, int personId, string columnName, object oldValue, object newValue);
+    public int NewChange(int ticketId, int authorPersonId, string fieldName, object oldValue, object newValue);
     /// <summary>
     /// tableName and columnId say which table and custom column changed.
     /// </summary>

@@ -17,7 +17,7 @@ public interface ITicketService
     /// requesterNotice and commentActId add optional content; isAfterApproval marks a change that
     /// follows approval.
     /// </summary>
-    public string GetChangeStateTemplate(int ticketId, int stateId, int localeId, bool html, HtmlTextModel requesterNotice, bool isAfterApproval, int? commentActId);
+    public string GetChangeStateTemplate(int ticketId, int stateId, int localeId, bool html, HtmlTextModel requesterNotice = null, bool isAfterApproval = false, int? commentActId = null);
     /// <summary>
     /// maxRecords limits the rows returned; personId is optional.
     /// </summary>

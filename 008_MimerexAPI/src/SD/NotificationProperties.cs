@@ -1,7 +1,8 @@
 namespace Mimerex.API.SD;
 
 /// <summary>
-/// Placeholders of the SAM alert notification templates; the alerts name them through nameof.
+/// Placeholders of notification templates; a template names one by its member name, wrapped by
+/// TemplateExtensions.Wrap.
 /// </summary>
 public enum NotificationProperties
 {

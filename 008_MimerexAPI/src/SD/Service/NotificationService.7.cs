@@ -101,7 +101,7 @@ public partial class NotificationService : ServiceBase, INotificationService
                             "NotifyUserOnHdTicketSolverOpen", message ?? "", htmlMessage ?? "", out var subject, out var plainTextMessage,
                             out var htmlEmailMessage, out containsSatisfaction, out _,
                             requesterIanaTimeZone, satisfactionFeedbackPicture.ContentId.Id,
-                            satisfactionNeutralFeedbackPicture.ContentId.Id, addSatisfaction: true))
+                            satisfactionNeutralFeedbackPicture.ContentId.Id, processFeedback: true))
                     {
                         mailMessage.Subject = subject;
                         // Subjects longer than MessageLengthLimit are cut to exactly that many

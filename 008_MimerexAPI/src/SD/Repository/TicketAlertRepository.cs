@@ -1,3 +1,5 @@
+using Dapper;
+using Dapper.Contrib.Extensions;
 using Mimerex.API.Common.Repository;
 
 namespace Mimerex.API.SD.Repository
@@ -29,7 +31,7 @@ namespace Mimerex.API.SD.Repository
             }
         }
 
-        public void RecalcForTicketByTypes(int ticketId, IEnumerable<int> ticketAlertTypes)
+        public void RecalcForTicketByTypes(int ticketId, params IEnumerable<int> ticketAlertTypes)
         {
             Log.Trace("{TicketId}", ticketId);
 

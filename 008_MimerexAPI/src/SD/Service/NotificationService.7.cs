@@ -101,7 +101,7 @@ public partial class NotificationService : ServiceBase, INotificationService
                             "NotifyUserOnHdTicketSolverOpen", message ?? "", htmlMessage ?? "", out var subject, out var plainTextMessage,
                             out var htmlEmailMessage, out containsSatisfaction, out _,
                             requesterIanaTimeZone, satisfactionFeedbackPicture.ContentId.Id,
-                            satisfactionNeutralFeedbackPicture.ContentId.Id, addSatisfaction: true))
+                            satisfactionNeutralFeedbackPicture.ContentId.Id, processFeedback: true))
                     {
                         mailMessage.Subject = subject;
                         // Subjects longer than MessageLengthLimit are cut to exactly that many
@@ -212,7 +212,7 @@ public partial class NotificationService : ServiceBase, INotificationService
                     if (CustomNotification(ticketNotificationModel, startingAct, startingAct, ticket, cultureInfo,
                             "NotifyUserOnHdTicketSolverOpen", message ?? "", htmlMessage ?? "", out var subject, out plainTextMessage,
                             out var htmlEmailMessage, out _, out _,
-                            ianaTimeZone, null, null, addSatisfaction: true))
+                            ianaTimeZone, null, null, processFeedback: true))
                     {
                         mailMessage.Subject = subject;
                         mailMessage.Subject = mailMessage.Subject.Length > MessageLengthLimit

@@ -91,6 +91,7 @@ namespace Mimerex.API.AM.Model
             MsSccmDeviceId = 189,
             MimerexAgentLastCheckIn = 190,
             StatusAssetAssignment = 191,
+            AssetAssignmentStatus = StatusAssetAssignment,
             CommentForRecipientAssetAssignment = 192,
             SupportServices = 193,
             Availability = 194,
@@ -123,6 +124,10 @@ namespace Mimerex.API.AM.Model
             KindDate = 2,
             KindFloat = 3,
             KindUser = 4,
+            Text = KindText,
+            DateTime = KindDate,
+            Number = KindFloat,
+            UserList = KindUser,
         }
     }
 }

@@ -14,6 +14,8 @@ public class ObjectClass
         SpecObjTemplate = 3,
         AssetSet = 6,
         User = 7,
+        PersonalMonitors = 17,
+        Warehouse = 42,
         SpecObjImported = 33,
         SpecObjImportedEntraID = 61
     }

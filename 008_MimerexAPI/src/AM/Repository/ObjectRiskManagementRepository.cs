@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Repository.Interfaces;
+using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.Context.DB;
 using Dapper;

@@ -10,6 +10,7 @@ using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Resources;
+using Mimerex.API.SD.Mappers;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;
 using ClassXmlModel = Mimerex.API.AM.Model.XmlExport.ClassXmlModel;

@@ -62,8 +62,8 @@ public interface IObjectPropertyRepository
     /// <returns>True, pokud je vlastnost povinna a nema zadnou hodnotu</returns>
     bool Update(int? personId, int objectId, int kindId, string? valueString = null, DateTime? valueDate = null, double? valueDouble = null, int? valueInt = null, bool shouldLog = true);
     Task<bool> UpdateAsync(int? personId, int objectId, int kindId, string? valueString = null, DateTime? valueDate = null, double? valueDouble = null, int? valueInt = null, bool shouldLog = true, CancellationToken cancellationToken = default);
-    void CalculateRequiredPropertyAlert(string nodeIds, bool recalculateAll);
-    Task CalculateRequiredPropertyAlertAsync(string nodeIds, bool recalculateAll = false, CancellationToken cancellationToken = default);
+    void CalculateRequiredPropertyAlert(string nodeIds, bool recalculateAll = false);
+    Task CalculateRequiredPropertyAlertAsync(string nodeIds, bool onlyCheckValue = false, CancellationToken cancellationToken = default);
     bool IsRequired(Property prop);
     IEnumerable<tblKind> GetTemplatePropertiesKinds(int classId);
     IEnumerable<tblKind> GetTemplatePropertiesKindsFromObject(int objectId);

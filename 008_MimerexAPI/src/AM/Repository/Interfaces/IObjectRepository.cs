@@ -20,8 +20,8 @@ public interface IObjectRepository
     int GetTopObjectId(int objectId);
     tblNode GetSpecialObjectByClassId(ObjectClass.Code objectClassCode);
     Task<tblNode> GetSpecialObjectByClassIdAsync(ObjectClass.Code objectClassCode, CancellationToken cancellationToken = default);
-    IEnumerable<int> GetFirstLevelChildIds(int parentObjectId, bool removeDiscarded = false);
-    Task<IEnumerable<int>> GetFirstLevelChildIdsAsync(int parentObjectId, bool removeDiscarded = false, CancellationToken cancellationToken = default);
+    IEnumerable<int> GetFirstLevelChildIds(int parentObjectId, bool existOnlyNotDiscarded = false);
+    Task<IEnumerable<int>> GetFirstLevelChildIdsAsync(int parentObjectId, bool existOnlyNotDiscarded = false, CancellationToken cancellationToken = default);
     IEnumerable<int> GetComputerSetIds(int parentObjectId);
     IEnumerable<tblNode> GetByKind(tblClass.ClassCode kindId, bool includeHidden = false);
     /// <summary>
@@ -39,8 +39,8 @@ public interface IObjectRepository
     /// Defaults of default for computerSetId and created leave both unset, and
     /// skipGenerateFromSequence controls whether sequence-generated values are filled in.
     /// </summary>
-    int CreateFromTemplate(int objectClass, string objectName, int? parentObjectId,
-        int? creatorPersonId, bool skipGenerateFromSequence = false, int? computerSetId = default, DateTime? created = default);
+    int CreateFromTemplate(int classId, string displayName, int? parentObjectId = null,
+        int? creatorPersonId = null, bool skipGenerateFromSequence = false, int? computerSetId = default, DateTime? createdUtc = default);
     void AddHistory(ObjectHistoryModel hist);
     Task AddHistoryAsync(ObjectHistoryModel hist, CancellationToken cancellationToken);
     /// <summary>
@@ -65,7 +65,7 @@ public interface IObjectRepository
     /// Object ids are passed as one string here and in the other bulk methods, so callers must
     /// format the list the way the store expects.
     /// </summary>
-    void Delete(string objectIds, bool childOnly);
+    void Delete(string objectIds, bool childOnly = false);
     /// <summary>
     /// The three recycle-bin checks test for responsibilities, persons responsible and licences
     /// tied to its contents before it is emptied.

@@ -21,6 +21,20 @@ namespace Mimerex.API.Common.Model.Database
             txtName
         }
 
+		public tLocalization() { }
+
+		/// <summary>
+		/// A localization of one column (sAttribute) of one record of a table.
+		/// </summary>
+		public tLocalization(int localeId, int recordId, Table table, Column column, string localization)
+		{
+			iLocaleId = localeId;
+			iRecordId = recordId;
+			sTable = table.ToString();
+			sAttribute = column.ToString();
+			mLocalization = localization;
+		}
+
 		public virtual int iLocaleId { get; set; }
 
 		[Key]

@@ -14,6 +14,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool IsDiscarded { get; set; }
 
+        public virtual bool IsTemplate { get; set; }
+
         public virtual int lintClassId { get; set; }
 
         public virtual int? lintParentId { get; set; }

@@ -189,7 +189,9 @@ namespace Mimerex.Global
             SWUPackagesModule = 5118,
             TicketAutoClassification = 5119,
             TicketSimilarity = 5120,
-            Workflow = 5121
+            Workflow = 5121,
+            ModuleAmSignAcceptance = 5122,
+            ModuleAmSignLabelAsset = 5123
         }
 
         /// <summary>

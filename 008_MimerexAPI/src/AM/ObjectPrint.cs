@@ -59,6 +59,6 @@ public static class ObjectPrint
     [Obsolete]
     public static void SaveAssetLabelsHtmlToDb(GeneratePdfModel model, int personId)
         => ActionInvoker<IObjectPrintService>.InvokeAction(service =>
-            service.SaveAssetLabelsHtmlToDb(model)
+            service.SaveAssetLabelsHtmlToDb(model, personId)
         );
 }

@@ -59,11 +59,11 @@ public static class CacheUtil
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain
-    public static T GetOrCreateCachedItem<T>(string cacheId, Func<T> itemCreator, int minutesToCache = 10)
+    public static T GetOrCreateCachedItem<T>(string cacheId, Func<T> itemCreator, int minutes = 10)
     {
         // The minute count becomes a TimeSpan, so the default of 10 means ten minutes with no
         // flags.
-        return GetOrCreateCachedItem<T>(cacheId, itemCreator, TimeSpan.FromMinutes(minutesToCache), SpecialCacheFlags.None);
+        return GetOrCreateCachedItem<T>(cacheId, itemCreator, TimeSpan.FromMinutes(minutes), SpecialCacheFlags.None);
     }
 
     public static T GetOrCreateCachedItem<T>(string cacheId, Func<T> itemCreator, TimeSpan cacheExpiration, SpecialCacheFlags flags = SpecialCacheFlags.None)

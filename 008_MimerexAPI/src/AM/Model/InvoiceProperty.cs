@@ -26,4 +26,18 @@ public class InvoiceProperty
     public DateTime? DateValue { get; set; }
 
     public string Value { get; set; }
+
+    /// <summary>
+    /// The value of the slot of its data type as text, in the form CsvHelpers.ConvertFromCsv reads
+    /// (numbers with a '.' separator, dates in the current culture); null when the slot is empty.
+    /// </summary>
+    public string GetValue()
+    {
+        return DataType switch
+        {
+            KindDataType.KindDataTypeIdEnum.Float => NumberValue?.ToString(System.Globalization.CultureInfo.InvariantCulture),
+            KindDataType.KindDataTypeIdEnum.Date => DateValue?.ToString(),
+            _ => TextValue
+        };
+    }
 }

@@ -552,14 +552,21 @@ exec sp_executesql @cmd";
 		}
 	}
 
-	public void SaveLabels(IEnumerable<AssetLabelModel> labels, bool overwriteLabels)
+	/// <summary>
+	/// Stores each label's HTML on its object and, where the label was written, its PDF as the
+	/// object's asset-label document (tDocument.IsAssetLabel), replacing the previous one.
+	/// </summary>
+	public void SaveLabels(IEnumerable<AssetLabelModel> labels, bool overwriteLabels, int personId)
 	{
 		using var type = new DataTable();
 		type.Columns.Add("NodeId", typeof(int));
+		type.Columns.Add("PrintTemplateId", typeof(int));
 		type.Columns.Add("Html", typeof(string));
+		type.Columns.Add("AssetLabelName", typeof(string));
+		type.Columns.Add("PdfFile", typeof(byte[]));
 		foreach (var label in labels)
 		{
-			type.Rows.Add(label.NodeId, label.Html);
+			type.Rows.Add(label.NodeId, label.PrintTemplateId, label.Html, label.AssetLabelName, label.PdfFile);
 		}
 
 		string cmdSql = $@"update n
@@ -567,9 +574,22 @@ set n.AssetLabelHtml=l.Html, n.AssetLabelCreatedDate=getutcdate()
 from tblNode n
     join @labels l on l.NodeId=n.intNodeId
     {(overwriteLabels ? "" : "where n.AssetLabelHtml is null")}";
+		// The PDFs go first: the labels written below are those of objects without a label yet,
+		// unless labels are overwritten.
+		const string documentSql = @"
+delete d from tDocument d
+    join @labels l on l.NodeId = d.NodeId
+    join tblNode n on n.intNodeId = l.NodeId
+where d.IsAssetLabel = 1 and (@overwriteLabels = 1 or n.AssetLabelHtml is null)
+insert tDocument (NodeId, IsAssetLabel, PrintReportTemplateId, sDocument, sDocumentContentType, oDocument, Created, CreatedByPersonId)
+select l.NodeId, 1, l.PrintTemplateId, l.AssetLabelName, 'application/pdf', l.PdfFile, getutcdate(), @personId
+from @labels l
+    join tblNode n on n.intNodeId = l.NodeId
+where l.PdfFile is not null and (@overwriteLabels = 1 or n.AssetLabelHtml is null)";
 
 		using (var scope = dbContext.GetScope())
 		{
+			scope.Connection.Execute(documentSql, new { labels = type.AsTableValuedParameter("dbo.AssetLabel"), overwriteLabels, personId }, transaction: scope.Transaction);
 			scope.Connection.Execute(cmdSql, new { labels = type.AsTableValuedParameter("dbo.AssetLabel") }, transaction: scope.Transaction);
 		}
 	}

@@ -91,7 +91,7 @@ internal class AssetLabelService : ServiceBase, IAssetLabelService
         {
           // Text nodes are replaced only when a substitution happened. A new text node is created
           // so the output is set as text, not parsed as markup.
-          if (HtmlTemplate.ReplaceVariables(node.Text(), ObjectPrintService.FullRegex(), modelData, objectValues!, fromRichTextEditor: false, out string outValue, out bool _))
+          if (HtmlTemplate.ReplaceVariables(node.Text(), ObjectPrintService.FullRegex(), modelData, objectValues!, false, out string outValue, out bool _))
           {
             var newNode = doc.CreateTextNode(outValue);
             node.ReplaceWith(newNode);

@@ -96,7 +96,7 @@ internal partial class ObjectPrintService(
           foreach (int nodeId in model.ObjectIds.ToIntList(','))
           {
             tblNode node = this.objectService.GetById(model.CreatorId, nodeId);
-            int classId = node.lintClassId.GetValueOrDefault();
+            int classId = node.lintClassId;
             if (this.objectPropertyService.TemplateContains(classId, tblKind.KindCode.StatusAssetAssignment))
               this.objectPropertyService.UpdateValue(nodeId, tblKind.KindCode.StatusAssetAssignment, valueList[1].txtValue, false, true);
           }
@@ -187,7 +187,7 @@ internal partial class ObjectPrintService(
     }
     else
       htmlToPdf.Document.PageSize = new HiQPdf.Next.PdfPageSize((float) this.MilimetersToPoints(pageSettings.WidthMm), (float) this.MilimetersToPoints(pageSettings.HeightMm));
-    htmlToPdf.Document.PageOrientation = pageSettings.PageOrientation == PrintPageSettings.PrintPageOrientation.Portrait ? HiQPdf.Next.PdfPageOrientation.Portrait : HiQPdf.Next.PdfPageOrientation.Landscape;
+    htmlToPdf.Document.PageOrientation = pageSettings.PageOrientation == PrintPageSettings.OrientationType.Portrait ? HiQPdf.Next.PdfPageOrientation.Portrait : HiQPdf.Next.PdfPageOrientation.Landscape;
     htmlToPdf.Document.Margins = new HiQPdf.Next.PdfMargins((float) this.MilimetersToPoints(pageSettings.MarginLeft), (float) this.MilimetersToPoints(pageSettings.MarginRight), (float) this.MilimetersToPoints(pageSettings.MarginTop), (float) this.MilimetersToPoints(pageSettings.MarginBottom));
     htmlToPdf.Document.PrintBackgrounds = true;
     htmlToPdf.Document.AutoResizePdfPageWidth = false;

@@ -50,7 +50,7 @@ internal class ObjectRightService : ServiceBase, IObjectRightService
 
         objectRightRepository.Add(model);
 
-        logService.UserSecurityRight(LogOperation.Operation.Insert, model, authorId: authorId);
+        logService.UserSecurityRight(LogOperation.Operation.Insert, model, null, authorId);
     }
 
     public void Update(tblUserNodeRight model, int authorId)
@@ -74,7 +74,7 @@ internal class ObjectRightService : ServiceBase, IObjectRightService
         Log.Trace("{Id} {AuthorId}", id, authorId);
 
         // The removal is logged by id alone, before the row is deleted.
-        logService.UserSecurityRight(LogOperation.Operation.Remove, objectId: id, authorId: authorId);
+        logService.UserSecurityRight(LogOperation.Operation.Remove, null, id, authorId);
             
         objectRightRepository.Delete(id);
     }

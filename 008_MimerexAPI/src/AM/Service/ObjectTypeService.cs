@@ -65,13 +65,13 @@ internal class ObjectTypeService : ServiceBase, IObjectTypeService
 
     public void SetDefaultTemplateId(int objectTypeId, int? objectId)
     {
-        Log.Trace(objectTypeId, objectId);
+        Log.Trace("{ObjectTypeId} {ObjectId}", objectTypeId, objectId);
         objectClassRepository.SetDefaultTemplateId(objectTypeId, objectId);
     }
 
     public void Edit(int id, string name, int? iconId, string? objectNameTemplate)
     {
-        Log.Trace(id, name, iconId, objectNameTemplate);
+        Log.Trace("{Id} {Name} {IconId} {ObjectNameTemplate}", id, name, iconId, objectNameTemplate);
 
         GetObjectTypeModel data = objectClassRepository.GetTypeData(id);
 

@@ -337,12 +337,12 @@ class ScimService : ServiceBase, IScimService
 		// The indexer throws KeyNotFoundException when the User kind is missing, and the cast
 		// throws when its value is not a string.
 		var value = properties[tblKind.KindCode.User];
-		return objectService.Create((int)tblType.TypeCode.User, (string)value, destinationFolderId, null, true, false, null);
+		return objectService.Create((int)tblClass.ClassCode.User, (string)value, destinationFolderId, null, true, false, null);
 	}
 
 	private void MoveUser(int objectId, int destinationFolderId)
 	{
-		objectService.Move(objectId, destinationFolderId, false, false, false);
+		objectService.Move([objectId], destinationFolderId, false, false, false);
 	}
 
 	/// <summary>

@@ -71,7 +71,7 @@ namespace Mimerex.API.Common.Service
             this.objectRelationRepository = objectRelationRepository;
         }
 
-        public void UpdateValues(API.Common.Model.CustomColumnsModel model, bool auditLogChanges = false, bool callAddTicketChangedEvent = true, int ticketId = 0, int currentPersonId = 0)
+        public void UpdateValues(API.Common.Model.CustomColumnsModel model, bool auditLogChanges = false, bool callAddTicketChangedEvent = true, int ticketId = 0, int currentPersonId = 0, bool recalculateParam = true)
         {
             if (model == null)
             {
@@ -118,7 +118,8 @@ namespace Mimerex.API.Common.Service
                         model.ColumnValues.FirstOrDefault(c => c.ColumnName == columnName).Value
                         );
                 }
-                objectRelationRepository.RecalcRequiredRelationFields(nodeRelationId: model.EntityId);
+                if (recalculateParam)
+                    objectRelationRepository.RecalcRequiredRelationFields(nodeRelationId: model.EntityId);
             }
 
             if (auditLogParam)

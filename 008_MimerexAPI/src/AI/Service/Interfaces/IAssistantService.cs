@@ -14,7 +14,7 @@ namespace Mimerex.API.AI.Service.Interfaces
         /// Returns the raw JSON answer; functions, functionCall and model are optional and may be
         /// null.
         /// </summary>
-        Task<string> GetGenericResponseJsonAsync(string text, string systemMessage, string instructions, object functions = null, object functionCall = null, string model = null);
+        Task<string> GetGenericResponseJsonAsync(string userPrompt, string systemPrompt, string userMessage, object functions = null, object functionCall = null, string model = null);
         Task<MajorIncidentModel> DetectMajorIncidentsAsync(int ticketId, CancellationToken cancellationToken = default);
     }
 }

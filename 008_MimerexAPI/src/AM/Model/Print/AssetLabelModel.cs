@@ -10,5 +10,8 @@ namespace Mimerex.API.AM.Model.Print
     {
         public int NodeId { get; set; }
         public string Html { get; set; }
+        public int PrintTemplateId { get; set; }
+        public string AssetLabelName { get; set; }
+        public byte[] PdfFile { get; set; }
     }
 }

@@ -9,7 +9,7 @@ namespace Mimerex.API.AM.Repository.Interfaces;
 public interface IImportRepository
 {
     int Create(Import model);
-    void SetFinished(int id, bool error);
+    void SetFinished(int id, bool error = false);
     void SetCheckFinished(int id, bool error);
     /// <summary>
     /// The counts and the created object id default to zero when a progress step makes nothing.

@@ -29,7 +29,7 @@ internal interface IObjectPrintRepository
     /// <summary>
     /// When overwriteLabels is false, labels already there are expected to be kept.
     /// </summary>
-    void SaveLabels(IEnumerable<AssetLabelModel> labels, bool overwriteLabels);
+    void SaveLabels(IEnumerable<AssetLabelModel> labels, bool overwriteLabels, int personId);
     Task<bool> CustomAssetLabelExists(System.Threading.CancellationToken cancellationToken);
     Task<int> GetNumberOfObjectsWithAssetLabelGenerated(System.Threading.CancellationToken cancellationToken);
 }

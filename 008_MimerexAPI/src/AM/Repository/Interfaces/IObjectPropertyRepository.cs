@@ -17,7 +17,7 @@ public interface IObjectPropertyRepository
     /// <summary>
     /// Checks a CSV import row against the configured unique fields before it is written.
     /// </summary>
-    IEnumerable<object> ViolatesUniqueness(int objectId, DataRow row, string sClassName, Dictionary<string, UniqueField> uniqueFieldsDict, Mimerex.API.AM.Model.CsvImport.ImportCsvSettingsInternal settings);
+    IEnumerable<dynamic> ViolatesUniqueness(int objectId, DataRow row, string sClassName, Dictionary<string, UniqueField> uniqueFieldsDict, Mimerex.API.AM.Model.CsvImport.ImportCsvSettingsInternal settings);
     IEnumerable<object> GetFromTemplates(string props, string classes);
     void RecalcObjectName(int objectId);
     /// <summary>

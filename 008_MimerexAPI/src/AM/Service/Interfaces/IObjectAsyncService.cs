@@ -15,7 +15,7 @@ namespace Mimerex.API.AM.Service.Interfaces
         /// <summary>
         /// documentId is optional. callCustomAction decides whether the custom auto-action runs.
         /// </summary>
-        Task AddStockingRecap(List<int> nodeIds, int ticketId, int createdPersonId, int? documentId, bool callCustomAction, CancellationToken cancellationToken);
+        Task AddStockingRecap(List<int> nodeIds, int ticketId, int createdPersonId, int? documentId = null, bool callCustomAction = false, CancellationToken cancellationToken = default);
         Task<tblNode> GetByIdAsync(int personId, int objectId, CancellationToken cancellationToken = default);
     }
 }

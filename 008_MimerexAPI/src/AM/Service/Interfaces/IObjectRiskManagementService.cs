@@ -17,6 +17,6 @@ namespace Mimerex.API.AM.Service.Interfaces;
 public interface IObjectRiskManagementService
 {
     void UpdateRiskManagementRelations(int personId);
-    bool IsRiskManagementRelatedDataUpdated(int personId, int? relationId, Property prop = null);
+    bool IsRiskManagementRelatedDataUpdated(int personId, int? nodeRelationId, Property prop = null);
     bool IsRiskManagementRelation(int relationId);
 }

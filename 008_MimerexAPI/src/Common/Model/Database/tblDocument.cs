@@ -26,7 +26,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? lintDestNodeId { get; set; }
 
-        public virtual int lintDocumentKindId { get; set; }
+        public virtual int? lintDocumentKindId { get; set; }
 
         public virtual int? lintResellerCompanyId { get; set; }
 

@@ -12,7 +12,7 @@ public interface ICustomColumnsService
     /// <summary>
     /// Change events need ticketId and currentPersonId; zero means none is given.
     /// </summary>
-    void UpdateValues(CustomColumnsModel customColumns, bool auditLogChanges = false, bool callAddTicketChangedEvent = true, int ticketId = 0, int currentPersonId = 0);
+    void UpdateValues(CustomColumnsModel customColumns, bool auditLogChanges = false, bool callAddTicketChangedEvent = true, int ticketId = 0, int currentPersonId = 0, bool recalculateParam = true);
     IEnumerable<ColumnValue> GetAll(string customTableName, int entityId);
     /// <summary>
     /// The flags pick the output form: person name or id, bit as number or text, formatted doubles,

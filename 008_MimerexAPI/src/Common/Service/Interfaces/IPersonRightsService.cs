@@ -17,8 +17,8 @@ public interface IPersonRightsService
     /// <summary>
     /// includeRemovedHidden also counts roles that are removed or hidden.
     /// </summary>
-    bool HaveGlobalRole(int personId, RoleBehavior.BehaviorId behavior, bool includeRemovedHidden);
-    bool HaveGlobalRole(int personId, PersonRights.GlobalRoles roles, bool includeRemovedHidden);
+    bool HaveGlobalRole(int personId, RoleBehavior.BehaviorId behavior, bool includeRemovedHidden = false);
+    bool HaveGlobalRole(int personId, PersonRights.GlobalRoles roles, bool includeRemovedHidden = false);
     bool HaveAnyAssetManagementRole(int personId, bool includeRemovedHidden);
     bool IsAnySectionRoleMember(int personId, PersonRights.SectionRoles role);
     /// <summary>

@@ -46,7 +46,7 @@ public interface IPersonService
     /// <summary>
     /// A null personId still returns a culture.
     /// </summary>
-    System.Globalization.CultureInfo GetLanguage(int? personId);
+    System.Globalization.CultureInfo GetLanguage(int? personId = null);
     byte[] GetPortrait(int personId);
     int? GetIdByObjectId(int objectId);
     bool IsMemberOfGroup(int personId, int roleId);

@@ -91,7 +91,6 @@ namespace Mimerex.API.AM.Model
             MsSccmDeviceId = 189,
             MimerexAgentLastCheckIn = 190,
             StatusAssetAssignment = 191,
-            AssetAssignmentStatus = StatusAssetAssignment,
             CommentForRecipientAssetAssignment = 192,
             SupportServices = 193,
             Availability = 194,

@@ -17,7 +17,32 @@ public class ObjectClass
         PersonalMonitors = 17,
         Warehouse = 42,
         SpecObjImported = 33,
-        SpecObjImportedEntraID = 61
+        SpecObjImportedEntraID = 61,
+
+        // Other names the callers use for the recycle bin and the object templates root.
+        RecycleBin = SpecObjTrash,
+        Trash = SpecObjTrash,
+        bin = SpecObjTrash,
+        ObjectTemplates = SpecObjTemplate,
+        Template = SpecObjTemplate,
+        TemplateRoot = SpecObjTemplate,
+        TemplatesRoot = SpecObjTemplate,
+        TemplateCatalog = SpecObjTemplate,
+
+        // Names the callers use whose class ids are not known here. Each has a number of its own,
+        // from 20001 on, that matches no class above, so no lookup through one of them finds
+        // another class's object.
+        AssetManagement = 20001,
+        Attributes = 20002,
+        Group = 20003,
+        Guest = 20004,
+        ImplementationRoot = 20005,
+        ItemCatalog = 20006,
+        SPECIAL_BEZ_OBJEKTU = 20007,
+        SpecialTickets = 20008,
+        SW_INSTANCE = 20009,
+        SW_PRODUCT_DISTRIB = 20010,
+        UserDefaultProfile = 20011
     }
 
     /// <summary>The root folder that imported objects go to, by its class id.</summary>

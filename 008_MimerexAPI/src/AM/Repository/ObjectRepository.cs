@@ -1514,7 +1514,7 @@ SELECT
         FROM ClassKind ck
         WHERE ck.ClassId = n.lintClassId
             AND ck.KindId = (
-                SELECT intKindId FROM tblKind WHERE intKindCode = {(int)KindCode.AssetAssignmentStatus}
+                SELECT intKindId FROM tblKind WHERE intKindCode = {(int)KindCode.StatusAssetAssignment}
             )
     ) THEN 1 ELSE 0 END AS HasAssetAssignmentStatus
 FROM tblNode n

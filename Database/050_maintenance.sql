@@ -92,7 +92,7 @@ GO
 CREATE TABLE [dbo].[Import] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [PersonId] int NULL,
-    [Source] nvarchar(400) NULL,
+    [Source] varbinary(max) NULL,
     [StartedDate] datetime NULL,
     [ValidationFinished] bit NULL,
     [CreatedAmount] int NULL,

@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using Microsoft.Data.SqlClient;
+using Mimerex.Tests.Shared;
 using Xunit;
 
 namespace Mimerex.ImportUtil.Tests;
@@ -6,7 +8,13 @@ namespace Mimerex.ImportUtil.Tests;
 /// <summary>Runs ImportUtil (009) as a child process, the way it is started from a command line.</summary>
 public class ImportUtilTests
 {
-    static (int ExitCode, string Output) Run(params string[] args)
+    static (int ExitCode, string Output) Run(params string[] args) => RunIn(null, args);
+
+    /// <summary>
+    /// Paths go in relative to <paramref name="workingDirectory"/>: ImportUtil reads a token that
+    /// starts with '/' or '-' as a switch.
+    /// </summary>
+    static (int ExitCode, string Output) RunIn(string? workingDirectory, params string[] args)
     {
         var baseDir = new DirectoryInfo(AppContext.BaseDirectory);
         var configuration = baseDir.Parent!.Name;
@@ -14,6 +22,7 @@ public class ImportUtilTests
         while (root != null && !Directory.Exists(Path.Combine(root.FullName, "009_ImportUtil"))) root = root.Parent;
         var dll = Path.Combine(root!.FullName, "009_ImportUtil", "bin", configuration, "net10.0", "ImportUtil.dll");
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+        if (workingDirectory != null) start.WorkingDirectory = workingDirectory;
         start.ArgumentList.Add(dll);
         foreach (var arg in args) start.ArgumentList.Add(arg);
         using var process = Process.Start(start)!;
@@ -41,5 +50,42 @@ public class ImportUtilTests
         Assert.Equal(1, exitCode);
         Assert.Contains("unknown parameter 'bogus'", output);
         Assert.Contains("Syntax: ImportUtil.exe <parameters>", output);
+    }
+
+    /// <summary>A folder holding the CSV file in.csv.</summary>
+    static string CsvFolder(string content)
+    {
+        var folder = Directory.CreateTempSubdirectory("importutil-").FullName;
+        File.WriteAllText(Path.Combine(folder, "in.csv"), content);
+        return folder;
+    }
+
+    [Fact]
+    public void ParentNodeIdThatDoesNotExist_FailsBeforeTheImport()
+    {
+        var connectionString = TestSqlServer.NewDatabase("importutil");
+        var folder = CsvFolder("class;Name\nComputer;PC-1\n");
+
+        var (exitCode, output) = RunIn(folder, "-input", "in.csv", "-conn", connectionString, "-separator", ";", "-parentnodeid", "987654");
+
+        Assert.Equal(-1, exitCode);
+        Assert.Contains("Object ID 987654 of parameter -parentnodeid does not exist in database", output);
+    }
+
+    [Fact]
+    public void CheckJob_CsvWithoutClassColumn_IsRecordedAsFailedImport()
+    {
+        var connectionString = TestSqlServer.NewDatabase("importutil");
+        var folder = CsvFolder("Name\nPC-1\n");
+
+        var (exitCode, output) = RunIn(folder, "-input", "in.csv", "-conn", connectionString, "-separator", ";");
+
+        // A failed import still ends with 0; the job reports it and marks its Import record.
+        Assert.Equal(0, exitCode);
+        Assert.Contains("Error: No 'class' column entered.", output);
+        using var connection = new SqlConnection(connectionString);
+        connection.Open();
+        using var command = new SqlCommand("select count(*) from Import where Error = 1", connection);
+        Assert.Equal(1, (int)command.ExecuteScalar());
     }
 }

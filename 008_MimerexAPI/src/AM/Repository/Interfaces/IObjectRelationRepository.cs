@@ -19,7 +19,7 @@ public interface IObjectRelationRepository
     bool IsOneToManyViolated(int endObjectId, int relationId, int relationTypeId);
     bool IsCycleConditionViolated(int beginObjectId, int endObjectId, int relationId, int relationTypeId);
     ObjectRelationModel GetRelationNames(int beginObjectId, int endObjectId, int relationTypeId);
-    void RecalcRequiredRelationFields(int? nodeRelationType, int? nodeRelationId);
+    void RecalcRequiredRelationFields(int? nodeRelationType = null, int? nodeRelationId = null);
     IEnumerable<tColumn> GetMandatoryFieldsForType(int nodeRelationTypeId);
     NodeRelationType GetTypeByBehaviorId(NodeRelationTypeBehavior.Behavior behavior);
     RiskValue? GetHighestRiskRelationValue(int assetId);

@@ -28,7 +28,7 @@ public interface IObjectService
 {
     int Create(int objectClass, string name, int? parentObjectId, int? creatorPersonId, bool validateParams = true, bool skipGenerateFromSequence = false, int? computerSetId = null, DateTime? created = null);
 
-    int Create(int personId, int templateObjectId, int? parentObjectId, IEnumerable<int> excludeGeneratingPropertyKindIds = null, bool isSample = false);
+    int Create(int personId, int templateObjectId, int? parentObjectId = null, IEnumerable<int> excludeGeneratingPropertyKindIds = null, bool isSample = false);
 
     int Copy(int personId, int templateObjectId, int parentObjectId);
 

@@ -123,6 +123,10 @@ namespace Mimerex.API.AM.Model
             KindDate = 2,
             KindFloat = 3,
             KindUser = 4,
+            Text = KindText,
+            DateTime = KindDate,
+            Number = KindFloat,
+            UserList = KindUser,
         }
     }
 }

@@ -5,7 +5,8 @@ using static Mimerex.API.Common.Model.Database.tblIcon;
 using Mimerex.API.AM.Model.Log;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Asset.Lib.Models.Detection;
-using Mimerex.Asset.Lib.Models.Detection.Software;
+using Mimerex.API.AM.Model.Detection.Software;
+using Detection = Mimerex.API.AM.Model.Detection.Detection;
 
 namespace Mimerex.Asset.Lib.Repository;
 

@@ -4,9 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Mimerex.Asset.Lib.Models.SwLibrary;
+using Mimerex.API.AM.Model.SwLibrary;
 
-namespace Mimerex.Asset.Lib.Utils
+namespace Mimerex.API.Utils
 {
   /// <summary>
   /// Binary reader/writer for the catalog archive format; every value is little-endian on common

@@ -15,7 +15,7 @@ namespace Mimerex.API.Internal
 		{
 			// Every member here delegates to IPerformanceService through ActionInvoker, so the
 			// service decides the rules.
-			return ActionInvoker<Common.Service.IPerformanceService>.InvokeAction(Service => Service.ShouldWriteRecord(operationName));
+			return ActionInvoker<Common.Service.Interfaces.IPerformanceService>.InvokeAction(Service => Service.ShouldWriteRecord(operationName));
 		}
 
 		/// <summary>
@@ -26,7 +26,7 @@ namespace Mimerex.API.Internal
 		public static bool ShouldWriteRecord(Global.Performance.Models.AppOperation.OperationType operationType)
 		{
 			// Same check as above, keyed by operation type instead of name.
-			return ActionInvoker<Common.Service.IPerformanceService>.InvokeAction(Service => Service.ShouldWriteRecord(operationType));
+			return ActionInvoker<Common.Service.Interfaces.IPerformanceService>.InvokeAction(Service => Service.ShouldWriteRecord(operationType));
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Mimerex.API.Internal
 			int? personId = null)
 		{
 			// Stopwatch overload; either duration may be null when it was not measured.
-			ActionInvoker<Common.Service.IPerformanceService>.InvokeAction(Service => Service.CreateAndAddPerfRecord(operationType, appOperationData, operationStart, serverDuration, clientDuration, personId));
+			ActionInvoker<Common.Service.Interfaces.IPerformanceService>.InvokeAction(Service => Service.CreateAndAddPerfRecord(operationType, appOperationData, operationStart, serverDuration, clientDuration, personId));
 		}
 		/// <summary>
 		/// Float overload for durations already measured; 0 is the default when a duration is
@@ -56,7 +56,7 @@ namespace Mimerex.API.Internal
 			float clientDuration = 0,
 			int? personId = null)
 		{
-			ActionInvoker<Common.Service.IPerformanceService>.InvokeAction(Service => Service.CreateAndAddPerfRecord(operationType, appOperationData, operationStart, serverDuration, clientDuration, personId));
+			ActionInvoker<Common.Service.Interfaces.IPerformanceService>.InvokeAction(Service => Service.CreateAndAddPerfRecord(operationType, appOperationData, operationStart, serverDuration, clientDuration, personId));
 		}
 	}
 }

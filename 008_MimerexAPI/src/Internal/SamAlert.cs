@@ -11,7 +11,7 @@ namespace Mimerex.API.Internal
 		/// </summary>
 		public static async Task<int> SendNotifications(CancellationToken cancellationToken)
 		{
-			return await ActionInvoker<AM.Service.ISamAlertsService>.InvokeActionAsync(async Service => await Service.SendAsync(cancellationToken));
+			return await ActionInvoker<AM.Service.Interfaces.ISamAlertsService>.InvokeActionAsync(async Service => await Service.SendAsync(cancellationToken));
 		}
 
 		/// <summary>
@@ -19,7 +19,7 @@ namespace Mimerex.API.Internal
 		/// </summary>
 		public static Common.Model.Database.SamAlertConfig GetConfig()
 		{
-			return ActionInvoker<AM.Service.ISamAlertsService>.InvokeAction(Service => Service.GetConfig());
+			return ActionInvoker<AM.Service.Interfaces.ISamAlertsService>.InvokeAction(Service => Service.GetConfig());
 		}
 	}
 }

@@ -154,7 +154,7 @@ namespace Mimerex.API.Utils
         /// Determines if SQL LIKE pattern (subset of full syntax) can be compared using simple string methods rather then using SQL queries. 
         /// For example how LDAP provisioning rules for attributes are evaluated.
         /// </summary>
-        public static bool CanBeSqlLikePatternComparedAsString(string pattern)
+        public static bool CanBeSqlLikePatternComparedAsString(this string pattern)
         {
             // Null counts as comparable as a string.
             if (pattern == null)
@@ -186,7 +186,7 @@ namespace Mimerex.API.Utils
         /// Translates % and _ to regex outside brackets and escapes other characters; bracket
         /// contents pass through unchanged.
         /// </summary>
-        public static string ConvertSqlLikeToRegex(string sqlLikePattern)
+        public static string ConvertSqlLikeToRegex(this string sqlLikePattern)
         {
             StringBuilder sb = new StringBuilder();
             bool inCharacterClass = false;

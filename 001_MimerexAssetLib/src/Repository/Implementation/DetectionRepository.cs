@@ -12,7 +12,8 @@ using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Context;
 using Mimerex.Context.DB;
 using Mimerex.Asset.Lib.Models.Detection;
-using Mimerex.Asset.Lib.Models.Detection.Software;
+using Mimerex.API.AM.Model.Detection.Software;
+using Detection = Mimerex.API.AM.Model.Detection.Detection;
 
 
 namespace Mimerex.Asset.Lib.Repository.Implementation
@@ -62,7 +63,7 @@ from tblNode n
     join tblClass c on c.intClassId=n.lintClassId and c.bComputer=1
     join tblProperty p on p.lintNodeId=n.intNodeId and p.ParentNodeId is null 
     join tblKind k on k.intKindId=p.lintKindId and k.intKindCode={(int)KindCode.Name}
-    left join tblNode s on s.intNodeId=n.lintParentId and s.lintClassId={(int)ClassCode.ComputerSet}
+    left join tblNode s on s.intNodeId=n.lintParentId and s.lintClassId={(int)ClassCode.Set}
 where n.IsActive = 1
     and lower(p.txtValue)=@hostname";
             var computer = conn.Connection.QueryFirstOrDefault<ComputerInfo>(sql, new { hostname = hostname.ToLower() }, 
@@ -131,7 +132,7 @@ end
 
 select @nodeId";
 
-            var nodeId = conn.Connection.ExecuteScalar<int>(sql, new { classId = ClassCode.AutoloadedComputers, iconUid = IconUid.Folder }, transaction: conn.Transaction);
+            var nodeId = conn.Connection.ExecuteScalar<int>(sql, new { classId = ClassCode.AutoloadFolder, iconUid = IconUid.Folder }, transaction: conn.Transaction);
 
             return nodeId;
         }
@@ -1163,7 +1164,7 @@ from (
 			n.intNodeId
 		from tblNodeParent np
 			join tblNode n on n.intNodeId=np.lintParentNodeId
-		where n.lintClassId={(int)ClassCode.ComputerSet}
+		where n.lintClassId={(int)ClassCode.Set}
 	) es on es.lintNodeId=aux.ComputerNodeId
 	left join (	--DetectComputerSet
 		select
@@ -1171,7 +1172,7 @@ from (
 			n.intNodeId
 		from tblNodeParent np
 			join tblNode n on n.intNodeId=np.lintParentNodeId
-		where n.lintClassId={(int)ClassCode.ComputerSet}
+		where n.lintClassId={(int)ClassCode.Set}
 	) ds on ds.lintNodeId=aux.DetectComputerNodeId
 WHERE isnull(aux.ComputerNodeId,0)!=aux.DetectComputerNodeId --components in another PC
 	and ( --monitor is in another set
@@ -1242,22 +1243,22 @@ where n.intNodeId in ({nodesStr})";
             using var conn = MimerexContext.GetConnectionScope();
             var sqlSelect = $@"select
     wo1.intWbemObjectId,
-	wo2.SerialNumber {Enum.GetName(KindCode.BiosSerialNumber)},
+	wo2.SerialNumber {Enum.GetName(KindCode.BIOS_SN)},
 	wo1.Manufacturer {Enum.GetName(KindCode.Manufacturer)},
-	wo1.Prop_Domain {Enum.GetName(KindCode.DomainWorkgroup)},
-	case when wo1.PartOfDomain=1 then syes.mString else sno.mString end {Enum.GetName(KindCode.DomainJoin)},
-	wo3.txtChassisTypesDesc {Enum.GetName(KindCode.ChassisTypes)}, 
-	wo1.txtWakeUpTypeDesc {Enum.GetName(KindCode.WakeUpType)},
-	wo1.Model {Enum.GetName(KindCode.ModelName)},
-	os.txtPcDesc {Enum.GetName(KindCode.Description)},
-	wo1.UserName {Enum.GetName(KindCode.PersonName)},
-	wo1.NumberOfLogicalProcessors {Enum.GetName(KindCode.InstalledCPUCoreCount)},
-	ram.RamCapacity {Enum.GetName(KindCode.InstalledMemoryCapacity)},
-	hd.hdCapacity {Enum.GetName(KindCode.InstalledStorageCapacity)},
-	hd.hdQuantity {Enum.GetName(KindCode.InstalledDisksCount)},
-	prc.processor {Enum.GetName(KindCode.CPUModel)},
-	prc.prcQuantity {Enum.GetName(KindCode.ProcessorCount)},
-	os.operatingSystem {Enum.GetName(KindCode.OsBuild)},
+	wo1.Prop_Domain {Enum.GetName(KindCode.AdDomain)},
+	case when wo1.PartOfDomain=1 then syes.mString else sno.mString end {Enum.GetName(KindCode.PartOfDomain)},
+	wo3.txtChassisTypesDesc {Enum.GetName(KindCode.ChassisType)}, 
+	wo1.txtWakeUpTypeDesc AS WakeUpType,
+	wo1.Model {Enum.GetName(KindCode.Model)},
+	os.txtPcDesc {Enum.GetName(KindCode.PcDescription)},
+	wo1.UserName {Enum.GetName(KindCode.LastLoggedUser)},
+	wo1.NumberOfLogicalProcessors {Enum.GetName(KindCode.NumberOfLogicalProcessors)},
+	ram.RamCapacity {Enum.GetName(KindCode.RAMCapacityInGB)},
+	hd.hdCapacity {Enum.GetName(KindCode.TotalStorageSpaceInGB)},
+	hd.hdQuantity {Enum.GetName(KindCode.HdQuantity)},
+	prc.processor {Enum.GetName(KindCode.Procesor)},
+	prc.prcQuantity {Enum.GetName(KindCode.ProcesorQuantity)},
+	os.operatingSystem {Enum.GetName(KindCode.OperatingSystem)},
 	stuff((select ';'+cast(MACAddress as nvarchar)
 		from (
 			SELECT DISTINCT
@@ -1291,7 +1292,7 @@ where n.intNodeId in ({nodesStr})";
 				AND O1.lintDetectId=@detectId 
 				AND O1.bolVirtualObject=0
 		) na
-		for xml path('')),1,1,'') {Enum.GetName(KindCode.IntMacAddress)},
+		for xml path('')),1,1,'') {Enum.GetName(KindCode.MACAddresses)},
 	stuff((select ';'+cast(IPAddress as nvarchar)
 		from (
 			SELECT DISTINCT
@@ -1325,10 +1326,10 @@ where n.intNodeId in ({nodesStr})";
 				AND O1.lintDetectId=@detectId
 				AND O1.bolVirtualObject=0
 		) na
-		for xml path('')),1,1,'') {Enum.GetName(KindCode.IpAddress)},
-	gc.graphicCard {Enum.GetName(KindCode.GraphicCardModel)},
-	numOfCores.NumberOfCores {Enum.GetName(KindCode.InstalledCPUPhysicalCoreCount)},
-	wo1.MimerexVirtualMachineHostname {Enum.GetName(KindCode.VirtualMachineHost)},
+		for xml path('')),1,1,'') {Enum.GetName(KindCode.IPAddresses)},
+	gc.graphicCard {Enum.GetName(KindCode.GraphicCard)},
+	numOfCores.NumberOfCores {Enum.GetName(KindCode.NumberOfCores)},
+	wo1.MimerexVirtualMachineHostname {Enum.GetName(KindCode.VmHostName)},
 	virt.ComputerKind {Enum.GetName(KindCode.ComputerKind)}
 FROM tblWbemObject wo1
 	join tString syes on syes.iStringId=62
@@ -1500,7 +1501,7 @@ exec spMoveNode @nodeId, @binNodeId, @personId";
             var sql = $@"select
 	s.intNodeId
 from tblNode pc
-	join tblNode s on s.intNodeId=pc.lintParentId and s.lintClassId={(int)ClassCode.ComputerSet}
+	join tblNode s on s.intNodeId=pc.lintParentId and s.lintClassId={(int)ClassCode.Set}
 where pc.intNodeId=@computerNodeId";
             var intSetNodeId = conn.Connection.ExecuteScalar<int?>(sql, new { computerNodeId }, transaction: conn.Transaction);
             return intSetNodeId;
@@ -1723,7 +1724,7 @@ GROUP BY PCD.intDetectId";
             var sql = $@"SELECT TOP 1 intDetectId 
 FROM tblDetect d
 WHERE d.lintComputerNodeId=@computerNodeId
-	AND d.lintDetectKindId={(int)DetectKind.SoftwareDetect}
+	AND d.lintDetectKindId={(int)Detection.Kind.Software}
 	AND d.dteCreated=(
 		SELECT MAX(dm.dteCreated)
 		FROM tblDetect dm

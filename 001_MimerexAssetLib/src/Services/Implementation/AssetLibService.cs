@@ -2,7 +2,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.Asset.Lib.Models.Detection;
 using Mimerex.Asset.Lib.Models.SwLibrary;
 using Mimerex.Asset.Lib.Repository;
-using Mimerex.Asset.Lib.Utils;
+using Mimerex.API.Utils;
 using Microsoft.Extensions.Logging;
 using ICabinetService = Mimerex.API.AM.Service.Interfaces.ICabinetService;
 using ISwLibRepository = Mimerex.API.AM.Repository.Interfaces.ISwLibRepository;

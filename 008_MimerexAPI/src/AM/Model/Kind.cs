@@ -111,6 +111,36 @@ namespace Mimerex.API.AM.Model
             AdDomain = 209,
             PRTGDeviceId = 210,
             PRTGLastCheckIn = 211,
+            /// <summary>
+            /// Kinds the older comparers of Mimerex.Asset.Lib name; their stored ids are not known here,
+            /// so they take ids from 212 up, after the last known one.
+            /// </summary>
+            tString_Caption = 212,
+            Computer_ResourceSpecification_Vendor = 213,
+            Computer_ResourceSpecification_Chassis = 214,
+            Computer_ResourceSpecification_MemoryInstalled = 215,
+            Computer_ResourceSpecification_BIOS = 216,
+            Computer_ResourceSpecification_Processor = 217,
+            Computer_ResourceSpecification_BaseBoard = 218,
+            _ItemSerialNumber = 219,
+            Computer_HW_Specification_LastHwDetection = 220,
+            Computer_HW_Specification_LastBiosDetection = 221,
+            Computer_HW_Specification_LastSwDetection = 222,
+            Computer_HW_Specification_LastLicsDetection = 223,
+            Computer_HW_Specification_LastUserDetection = 224,
+            Computer_HW_Specification_LastPersDetection = 225,
+            Computer_HW_Specification_LastPackDetection = 226,
+            Computer_HW_Specification_LastSetupDetection = 227,
+            Computer_HW_Specification_LastCompanyDetection = 228,
+            Computer_OsNameOnly = 229,
+            Computer_OsRelease = 230,
+            Computer_OsServicePackVersion = 231,
+            Computer_ResourceSpecification_LogicalCpusCount = 232,
+            Computer_OS_MachineType = 233,
+            Device_Monitor_SerialNumber = 234,
+            Device_Monitor_Caption = 235,
+            Computer_Device_DisplayResolution = 236,
+            Device_Monitor_Manufacturer = 237,
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.Context.DB;
+using cmbClassEnum = Mimerex.API.Common.Model.Database.tblClass.ClassCode;
+using cmbNodeKindCode = Mimerex.API.AM.Model.Kind.KindCode;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using System.Collections.Generic;

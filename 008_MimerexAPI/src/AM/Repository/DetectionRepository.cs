@@ -104,7 +104,7 @@ from tblNode n with(nolock)
     join tblClass c on c.intClassId=n.lintClassId and c.bComputer=1
 	join NodeCust nc on nc.NodeId=n.intNodeId
 	left join (select ck.ClassId from tblKind k join ClassKind ck on ck.KindId=k.intKindId and k.intKindCode={(int)KindCode.MimerexAgentDeviceId}) aadi on aadi.ClassId=n.lintClassId
-	left join (select ck.ClassId from tblKind k join ClassKind ck on ck.KindId=k.intKindId and k.intKindCode={(int)KindCode.Hostname}) hn on hn.ClassId=n.lintClassId
+	left join (select ck.ClassId from tblKind k join ClassKind ck on ck.KindId=k.intKindId and k.intKindCode={(int)KindCode.HostName}) hn on hn.ClassId=n.lintClassId
 	left join (select ck.ClassId from tblKind k join ClassKind ck on ck.KindId=k.intKindId and k.intKindCode={(int)KindCode.DnsDomain}) dom on dom.ClassId=n.lintClassId
     left join tblNode s on s.intNodeId=n.lintParentId and s.lintClassId={(int)tblClass.ClassCode.Set}
 where n.intNodeId = @objectId";
@@ -679,7 +679,7 @@ from (
 		from tblNode n
 			join tblNodeParent np on np.lintParentNodeId=@nodeId and np.lintNodeId=n.intNodeId
 		    join ClassKind ck ON ck.ClassId=n.lintClassId
-			join tblKind k on k.intKindId=ck.KindId and (k.intKindCode != " + ((int)KindCode.Hostname).ToString() + @" OR k.intKindCode IS NULL)
+			join tblKind k on k.intKindId=ck.KindId and (k.intKindCode != " + ((int)KindCode.HostName).ToString() + @" OR k.intKindCode IS NULL)
 			join tblIdSeq isq on isq.liKindId=ck.KindId and isq.bUse=1
 			join tIdSeqClass isc on isc.liIdSeqId=isq.intIdSeqId and isnull(isc.liClassId,n.lintClassId)=n.lintClassId
 		group by n.intNodeId, ck.KindId
@@ -829,7 +829,7 @@ end";
 select
 	@fqdn=nc.Hostname
 from tblNode n
-	join vNodeProperty p on p.NodeId=n.intNodeId and p.InheritedFromNodeId is null and p.KindCode={(int)KindCode.Hostname}
+	join vNodeProperty p on p.NodeId=n.intNodeId and p.InheritedFromNodeId is null and p.KindCode={(int)KindCode.HostName}
 	join NodeCust nc on nc.NodeId = p.NodeId
 	join tblClass c on c.intClassId=n.lintClassId and c.bComputer=1
 where n.intNodeId=@computerNodeId
@@ -1280,6 +1280,25 @@ exec spMoveNode @nodeId, @binNodeId, @personId";
 from tblNode pc
 	join tblNode s on s.intNodeId=pc.lintParentId and s.lintClassId={(int)tblClass.ClassCode.Set}
 where pc.intNodeId=@computerNodeId", new { computerNodeId }, scope.Transaction);
+    }
+
+    /// <summary>
+    /// Whether the template of the computer's set (its class's default template node) holds an
+    /// object of the class anywhere in its subtree.
+    /// </summary>
+    public bool TemplateSetContainsClass(int computerNodeId, int classId)
+    {
+        Log.Trace("{ComputerNodeId} {ClassId}", computerNodeId, classId);
+
+        using var scope = dbContext.GetScope();
+        return scope.Connection.ExecuteScalar<int>(@$"select case when exists (
+	select 1
+	from tblNode pc
+		join tblNode s on s.intNodeId=pc.lintParentId and s.lintClassId={(int)tblClass.ClassCode.Set}
+		join tblClass c on c.intClassId=s.lintClassId
+		join tblNodeParent np on np.lintParentNodeId=c.DefaultObjectTemplateNodeId
+		join tblNode t on t.intNodeId=np.lintNodeId and t.lintClassId=@classId
+	where pc.intNodeId=@computerNodeId) then 1 else 0 end", new { computerNodeId, classId }, scope.Transaction) == 1;
     }
 
     public int CreateNewObject(int classId, int parentNodeId, int personId)
@@ -1953,7 +1972,7 @@ FROM tblNode
 WHERE intNodeId = @nodeId";
 
         using var scope = dbContext.GetScope();
-        return scope.Connection.QueryFirstOrDefault<string>(sql, new { nodeId, kindCode = KindCode.LastAgentWSContact }, scope.Transaction);
+        return scope.Connection.QueryFirstOrDefault<string>(sql, new { nodeId, kindCode = KindCode.MimerexAgentLastCheckIn }, scope.Transaction);
     }
 
     /// <summary>

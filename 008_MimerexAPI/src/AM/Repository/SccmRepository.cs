@@ -16,14 +16,14 @@ namespace Mimerex.API.AM.Repository
     internal class SccmRepository(IDbContext dbContext) : RepositoryBase(dbContext), ISccmRepository
     {
         /// <summary>
-        /// Returns only connections whose kind is connectedToSccm.
+        /// Returns only connections made directly through the SCCM database.
         /// </summary>
         public async Task<IEnumerable<SccmConnection>> GetConnectionsAsync(CancellationToken cancellationToken)
         {
             using var scope = dbContext.GetScope();
 
             var sql = $@"
-            SELECT * FROM SccmConnection WHERE SccmConnectionKindId = {(int)SccmConnectionKind.connectedToSccm}
+            SELECT * FROM SccmConnection WHERE SccmConnectionKindId = {(int)SccmConnectionKind.Database}
         ";
 
             return await scope.Connection.QueryAsync<SccmConnection>(new CommandDefinition(sql, transaction: scope.Transaction, cancellationToken: cancellationToken));
@@ -119,7 +119,7 @@ namespace Mimerex.API.AM.Repository
 
             var sql = $@"
             DECLARE @objectId INT = @computerId;
-            DECLARE @kindId INT = (SELECT intKindId FROM tblKind WHERE intKindCode = {(int)KindEnum.SccmId});
+            DECLARE @kindId INT = (SELECT intKindId FROM tblKind WHERE intKindCode = {(int)Model.Kind.KindCode.MsSccmDeviceId});
 
 			--ensure template has property MS SCCM device ID - we assume that it is not inherited
             INSERT INTO ClassKind (ClassId, KindId)

@@ -457,7 +457,7 @@ where p.txtCertifiedBy" + SqlCondNull(certifiedBy) + @"
                 // the replacement. Both must carry the @alcCert certification. oID is the primary
                 // key, so a product can have only one replacement. For example, old product id 10
                 // with intFlags 5000 maps to the local product whose UID is 5000.
-                await scope.Connection.ExecuteAsync(@"CREATE TABLE #t (oID int PRIMARY KEY, nID int)
+                await scope.Connection.ExecuteAsync(new CommandDefinition(@"CREATE TABLE #t (oID int PRIMARY KEY, nID int)
 INSERT #t (oID, nID)
 	SELECT
 		po.intProductId,
@@ -626,7 +626,7 @@ WHEN MATCHED AND (source.ExistingId IS NOT NULL OR source.RowNumber > 1) THEN
     DELETE;",
                     new { alcCert = "__ALC__", substituteMark = "-SUBSTITUTE-" },
                     transaction: scope.Transaction,
-                    cancellationToken: token);
+                    cancellationToken: token));
 
 
                 // Cancellation is only checked after the batch has run. Rolling back here undoes

@@ -27,6 +27,7 @@ internal class AssetLibService : ServiceBase, IAssetLibService
   private readonly IPropertyRepository propertyRepository;
   private readonly ISwEvaluatorService swEvaluatorService;
   private readonly IAutomaticMonitorCreationService automaticMonitorCreationService;
+  private readonly IScanService scanService;
 
   public AssetLibService(
     IDbContext dbContext,
@@ -41,7 +42,8 @@ internal class AssetLibService : ServiceBase, IAssetLibService
     IWebhookService webhookService,
     IPropertyRepository propertyRepository,
     ISwEvaluatorService swEvaluatorService,
-    IAutomaticMonitorCreationService automaticMonitorCreationService)
+    IAutomaticMonitorCreationService automaticMonitorCreationService,
+    IScanService scanService)
   {
     this.dbContext = dbContext;
     this.detectionRepository = detectionRepository;
@@ -56,6 +58,7 @@ internal class AssetLibService : ServiceBase, IAssetLibService
     this.propertyRepository = propertyRepository;
     this.swEvaluatorService = swEvaluatorService;
     this.automaticMonitorCreationService = automaticMonitorCreationService;
+    this.scanService = scanService;
   }
 
   /// <summary>
@@ -63,7 +66,7 @@ internal class AssetLibService : ServiceBase, IAssetLibService
   /// </summary>
   public Model.Detection.DetectionInfo LoadDetection(Stream stream, int personId, Model.Detection.ScanLoadSettings loadSettings, CancellationToken cancellationToken, bool isSwLibScan = false)
   {
-    var scanProcessor = new Model.Detection.ScanProcessor(Log, dbContext, detectionRepository, activationKeyService, computerService, objectPropertyRepository, tenantLogService, webhookService, propertyRepository, personId, isSwLibScan);
+    var scanProcessor = new Model.Detection.ScanProcessor(Log, dbContext, detectionRepository, activationKeyService, computerService, objectPropertyRepository, tenantLogService, webhookService, propertyRepository, scanService, personId, isSwLibScan);
 
     Model.Detection.DetectionInfo detectInfo;
 

@@ -257,7 +257,7 @@ internal class AutomaticMonitorCreationService(
         bool HasKind(Model.Kind.KindCode kc) => monitorProperties.Any(s => s.intKindCode == (int)kc);
 
         // Get computer name for MonitorComputerLastScan
-        string computerName = objectPropertyRepository.GetByKindCode(computer.intNodeId, Common.Model.Database.tblKind.KindCode.HostName);
+        string computerName = objectPropertyRepository.GetByKindCode(computer.intNodeId, Common.Model.Database.tblKind.KindCode.HostName)?.ToString();
 
         if (isNewMonitor)
         {

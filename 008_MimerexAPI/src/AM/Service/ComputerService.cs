@@ -93,7 +93,7 @@ internal class ComputerService : ServiceBase, IComputerService
         foreach (var computerTemplate in computerTemplates)
         {
             // The OS type property id is passed as its numeric value in string form.
-            await _objectClassRepository.AddMissingPropsToAmTemplateAndUnifyAsync(computerTemplate.intClassId, ((int)PredefinedProperty.eComputerOSType).ToString(), cancellationToken);
+            await _objectClassRepository.AddMissingPropsToAmTemplateAndUnifyAsync(computerTemplate.intClassId, ((int)Model.Kind.KindCode.OperatingSystem).ToString(), cancellationToken);
         }
 
         scope.CommitTransaction();
@@ -109,7 +109,7 @@ internal class ComputerService : ServiceBase, IComputerService
         var computerTemplates = _computerRepository.GetAllComputerTemplates();
         foreach (var computerTemplate in computerTemplates)
         {
-            _objectClassRepository.AddMissingPropsToAmTemplateAndUnify(computerTemplate.intClassId, ((int)PredefinedProperty.eComputerOSType).ToString());
+            _objectClassRepository.AddMissingPropsToAmTemplateAndUnify(computerTemplate.intClassId, ((int)Model.Kind.KindCode.OperatingSystem).ToString());
         }
 
         scope.CommitTransaction();
@@ -195,9 +195,8 @@ internal class ComputerService : ServiceBase, IComputerService
         if (objectId == 0)
         {
             var computers = _computerRepository.GetByHostname(scanInfo.FqdnHostname, scanInfo.ComputerName ?? "");
-            // Here several matches throw instead of returning 0, because host name is the last
-            // fallback and an ambiguous match cannot be skipped.
-            objectId = _computerIdentificationService.ValidateAndReturnOneId(computers, isThrowOnMultiple: true);
+            // Host name is the last fallback: several matches give 0 here as well.
+            objectId = _computerIdentificationService.ValidateAndReturnOneId(computers);
         }
 
         if (objectId == 0) return null;
@@ -234,7 +233,7 @@ internal class ComputerService : ServiceBase, IComputerService
     {
         int allComputersCount = _detectionRepository.GetActualComputerCount();
         // The cast throws when the returned module is not an AssetLicense.
-        var module = (Mimerex.ActivationKey.Modules.AssetLicense)_activationKeyService.GetModule(MimerexLicenseModul.MIMEREX_AM);
+        var module = (Mimerex.ActivationKey.Modules.AssetLicense)_activationKeyService.GetModule(Mimerex.ActivationKey.MimerexLicenseModul.MIMEREX_AM);
         int computerCount = module.GetComputerCount();
         if (allComputersCount > computerCount)
         {

@@ -223,7 +223,7 @@ namespace Mimerex.API.AM.Service
 
             this.CheckModuleActivated();
 
-            int[] ids = this.objectRepository.GetAllChildrenComputers(objectIds);
+            int[] ids = this.objectRepository.GetAllChildrenComputers(objectIds).ToArray();
 
             foreach (int id in ids)
             {

@@ -178,7 +178,7 @@ internal class ProductService : ServiceBase, IProductService
 
     public void RemovePackageComponent(int productId, int componentId, int? personId = null)
     {
-        Log.Trace(productId, componentId, personId);
+        Log.Trace("{ProductId} {ComponentId} {PersonId}", productId, componentId, personId);
 
         CheckModuleActivated();
 
@@ -206,7 +206,7 @@ internal class ProductService : ServiceBase, IProductService
     }
     public void AddPackageComponent(int productId, int componentId, int? personId = null)
     {
-        Log.Trace(productId, componentId, personId);
+        Log.Trace("{ProductId} {ComponentId} {PersonId}", productId, componentId, personId);
 
         CheckModuleActivated();
 
@@ -289,7 +289,7 @@ internal class ProductService : ServiceBase, IProductService
 
     public void ChangeStatus(int productId, int status, string approvedVersion, DateTime? willBeRetired)
     {
-        Log.Trace(productId, status, approvedVersion, willBeRetired);
+        Log.Trace("{ProductId} {Status} {ApprovedVersion} {WillBeRetired}", productId, status, approvedVersion, willBeRetired);
 
         CheckModuleActivated();
 
@@ -330,7 +330,7 @@ internal class ProductService : ServiceBase, IProductService
 
     public void ReplaceWithCertified(int productId, int newProductId)
     {
-        Log.Trace(productId, newProductId);
+        Log.Trace("{ProductId} {NewProductId}", productId, newProductId);
 
         CheckModuleActivated();
 
@@ -365,7 +365,7 @@ internal class ProductService : ServiceBase, IProductService
 
     private void CheckModuleActivated()
     {
-        Log.Trace();
+        Log.Trace("");
 
         if (!activationKeyService.IsModuleActivated(Global.ModuleInfo.ModuleId.SoftwareAssetManagement))
         {

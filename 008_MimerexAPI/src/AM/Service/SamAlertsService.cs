@@ -250,13 +250,13 @@ internal class SamAlertsService : ServiceBase, ISamAlertsService
 
     public Common.Model.Database.SamAlertConfig GetConfig()
     {
-        Log.Trace();
+        Log.Trace("");
         return samAlertsRepository.GetConfig();
     }
 
     public bool IsActivated()
     {
-        Log.Trace();
+        Log.Trace("");
         // True only when alerts are enabled and the module is activated.
         return samAlertsRepository.IsActivated() && activationKeyService.IsModuleActivated(ModuleInfo.ModuleId.SoftwareAssetManagement);
     }

@@ -1,4 +1,5 @@
 using Mimerex.API.AM.Model.Detection;
+using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.AM.Service.Interfaces;
@@ -109,12 +110,12 @@ namespace Mimerex.API.AM.Service
             // CompareComputer.StaticPropertyMap plus ComputerName, which is appended even though
             // the map does not carry it. With map codes 3 and 7 and a ComputerName of 12, the
             // string is "3,7,12".
-            string staticAttributesString = string.Join(",", CompareComputer.StaticPropertyMap.Select(x => (int)x.KindCode).Concat([(int)KindCode.ComputerName]));
+            string staticAttributesString = string.Join(",", CompareComputer.StaticPropertyMap.Select(x => (int)x.KindCode).Concat([(int)KindCode.Name]));
             detectionRepository.RecalculateScannerPropertyLockoutByClass(
-                 classId: (int)ClassObjectId.DetectGroup,
-                 originalClassId: agentScanner.lintClassId,
-                 archSettingId: (int)ArchSetting.LockoutDetectionAgentsSettings,
-                 archSettingPropertyKindsString: staticAttributesString
+                 scannerId: (int)Model.ScannerId.Agent,
+                 classId: agentScanner.lintClassId,
+                 lockingKindCode: (int)KindCode.MimerexAgentDeviceId,
+                 lockedKindCodes: staticAttributesString
                  );
         }
 
@@ -124,12 +125,12 @@ namespace Mimerex.API.AM.Service
             var sccmScanner = objectRepository.GetById(objectId) ?? throw new ArgumentException($"Object with ID {objectId} does not exist.", nameof(objectId));
             // Same list as the agent scanner, but DnsDomain is left out, so that kind is never
             // locked for the SCCM scanner class.
-            string staticAttributesString = string.Join(",", CompareComputer.StaticPropertyMap.Where(x => x.KindCode != KindCode.DnsDomain).Select(x => (int)x.KindCode).Concat([(int)KindCode.ComputerName]));
+            string staticAttributesString = string.Join(",", CompareComputer.StaticPropertyMap.Where(x => x.KindCode != KindCode.DnsDomain).Select(x => (int)x.KindCode).Concat([(int)KindCode.Name]));
             detectionRepository.RecalculateScannerPropertyLockoutByClass(
-                 classId: (int)ClassObjectId.DetectSCCM,
-                 originalClassId: sccmScanner.lintClassId,
-                 archSettingId: (int)ArchSetting.LockoutDetectionSCCMServersSettings,
-                 archSettingPropertyKindsString: staticAttributesString);
+                 scannerId: (int)Model.ScannerId.MSSccm,
+                 classId: sccmScanner.lintClassId,
+                 lockingKindCode: (int)KindCode.MsSccmDeviceId,
+                 lockedKindCodes: staticAttributesString);
         }
     }
 }

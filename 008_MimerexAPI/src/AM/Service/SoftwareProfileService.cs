@@ -33,7 +33,7 @@ class SoftwareProfileService
 
     public IEnumerable<ObjectSoftwareProfileException> GetObjectsExceptions(IEnumerable<int> objectIds)
     {
-        Log.Trace();
+        Log.Trace("");
 
         CheckModuleActivated();
 
@@ -82,7 +82,7 @@ class SoftwareProfileService
     /// </summary>
     private void CheckModuleActivated()
     {
-        Log.Trace();
+        Log.Trace("");
 
         if (!activationKeyService.IsModuleActivated(ModuleId.SoftwareAssetManagement))
             throw new UnauthorizedAccessException($"{nameof(ModuleId.SoftwareAssetManagement)} module is not activated.");

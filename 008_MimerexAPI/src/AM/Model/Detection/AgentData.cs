@@ -31,7 +31,7 @@ public class AgentData
     public string Model { get; set; }
 
     [DataMember(Name = "chassisTypeId")]
-    public int? ChassisTypeId { get; set; }
+    public int ChassisTypeId { get; set; }
 
     /// <summary>Hostname with its DNS domain, or the bare hostname when there is no domain.</summary>
     public string FqdnHostname => string.IsNullOrEmpty(DnsDomain) ? Hostname : Hostname + "." + DnsDomain;

@@ -24,7 +24,7 @@ public class ScanInfo
     public DateTime CreatedDate { get; set; }
     public string ComputerName { get; set; }
     public string DnsDomain { get; set; }
-    public int ComputerNodeId { get; set; }
+    public int? ComputerNodeId { get; set; }
     public bool Win32ComputerSystemExists { get; set; }
     public bool IsFullSwScan { get; set; }
     public string SwInclude { get; set; }

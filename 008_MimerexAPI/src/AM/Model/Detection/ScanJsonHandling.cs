@@ -39,7 +39,7 @@ public class ScanJsonHelper
 
         ScanInfo scanInfo = new()
         {
-            ScanDataType = ScanDataType.Json,
+            ScanDataType = Detection.ScanDataType.Json,
             Win32ComputerSystemExists = true,
             ComputerName = scanJson.ComputerInfo.Hostname,
             DnsDomain = scanJson.ComputerInfo.DnsDomain,

@@ -7,6 +7,16 @@ namespace Mimerex.API.AM.Model.Log
     /// </summary>
     public enum Kind
     {
-        AssetUserConfirmNotification = 105
+        Info = 1,
+        Warning = 2,
+        PropertyChanged = 4,
+        ComputerOff = (int)LogKindCode.NodeIp,
+        Error = (int)LogKindCode.Error,
+        AssetUserConfirmNotification = 105,
+        DiffDetVsTree = 106,
+        DetectDataProcessing = 107,
+        ComputerProlongation = 108,
+        LicenseLimit = 109,
+        ObjectInfoScanProfileChangedText = 110
     }
 }

@@ -8,5 +8,13 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int DetectId { get; set; }
 
         public virtual int RegUninstallId { get; set; }
+
+        public virtual string InstallDate { get; set; }
+
+        public virtual string ProductID { get; set; }
+
+        public virtual string InstallLocation { get; set; }
+
+        public virtual string UninstallString { get; set; }
     }
 }

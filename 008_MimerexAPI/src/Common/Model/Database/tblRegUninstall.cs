@@ -16,5 +16,13 @@ namespace Mimerex.API.Common.Model.Database
         public virtual string txtPath { get; set; }
 
         public virtual string txtPublisher { get; set; }
+
+        public virtual int? intLanguage { get; set; }
+
+        public virtual int? intVersionMajor { get; set; }
+
+        public virtual int? intVersionMinor { get; set; }
+
+        public virtual string txtComments { get; set; }
     }
 }

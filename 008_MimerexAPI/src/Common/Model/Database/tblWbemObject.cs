@@ -5,6 +5,10 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tblWbemObject")]
     public partial class tblWbemObject
     {
+        public virtual string __CLASS { get; set; }
+
+        public virtual bool bolVirtualObject { get; set; }
+
         public virtual string Caption { get; set; }
 
         public virtual int lintDetectId { get; set; }

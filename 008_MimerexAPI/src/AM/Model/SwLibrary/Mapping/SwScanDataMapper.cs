@@ -16,7 +16,7 @@ public static class SwScanDataMapper
         rows
             .GroupBy(r => r.FolderPath)
             .Select(g => new SwFolderDto(
-                FolderPath: g.Key,
+                Path: g.Key,
                 Files: g.Select(MapToFileDto).ToArray()
             ))
             .ToArray();
@@ -27,7 +27,7 @@ public static class SwScanDataMapper
     /// LastRun and RunCount are output as null.
     /// </summary>
     private static SwFileDto MapToFileDto(SwFileRow r) => new(
-        Name: $"{r.FileName}.{r.Extension}".TrimEnd('.'),
+        Filename: $"{r.FileName}.{r.Extension}".TrimEnd('.'),
         Size: r.Size,
         Attributes: r.Attributes,
         Created: r.Created,
@@ -35,7 +35,7 @@ public static class SwScanDataMapper
         Accessed: r.Accessed,
         LastRun: r.RunCount == 0 ? null : r.LastRun,
         RunCount: r.RunCount == 0 ? null : r.RunCount,
-        VerInfo: MapToFileVerInfoDto(r)
+        FileVerInfo: MapToFileVerInfoDto(r)
     );
 
     /// <summary>
@@ -122,9 +122,9 @@ public static class SwScanDataMapper
 
         // Fields becomes null instead of an empty dictionary when no key was added.
         return new SwRegistryEntryDto(
-            RegKeyId: r.RootRegKeyId,
-            RegPath: r.RegistryPath,
-            Fields: fields.Count > 0 ? fields : null
+            Type: r.RootRegKeyId,
+            Path: r.RegistryPath,
+            Values: fields.Count > 0 ? fields : null
         );
     }
 
@@ -151,9 +151,9 @@ public static class SwScanDataMapper
                 }
 
                 return new SwRegistryEntryDto(
-                    RegKeyId: g.Key.RegKeyId,
-                    RegPath: g.Key.RegPath,
-                    Fields: fields.Count > 0 ? fields : null);
+                    Type: g.Key.RegKeyId,
+                    Path: g.Key.RegPath,
+                    Values: fields.Count > 0 ? fields : null);
             })
             .ToArray();
 

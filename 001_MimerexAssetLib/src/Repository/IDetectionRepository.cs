@@ -57,6 +57,7 @@ public interface IDetectionRepository
     void MoveObjectToRecycleBin(int nodeId, int personId);
     tblDetectOpts GetDetectOptsById(int detectId);
     int? GetComputerSetNodeId(int computerNodeId);
+    bool TemplateSetContainsClass(int computerNodeId, int classId);
     int CreateNewObject(int classId, int parentNodeId, int personId);
     void RemoveOldDetections(int detectId);
     List<int> GetChildNodesByClass(int parentNodeId, int classId);

@@ -1509,6 +1509,26 @@ where pc.intNodeId=@computerNodeId";
 
 
         /// <summary>
+        /// Whether the template of the computer's set (its class's default template node) holds
+        /// an object of the class anywhere in its subtree.
+        /// </summary>
+        public bool TemplateSetContainsClass(int computerNodeId, int classId)
+        {
+            logger.LogTrace("{ComputerNodeId}, {ClassId}", computerNodeId, classId);
+            using var conn = MimerexContext.GetConnectionScope();
+            var sql = $@"select case when exists (
+	select 1
+	from tblNode pc
+		join tblNode s on s.intNodeId=pc.lintParentId and s.lintClassId={(int)ClassCode.Set}
+		join tblClass c on c.intClassId=s.lintClassId
+		join tblNodeParent np on np.lintParentNodeId=c.DefaultObjectTemplateNodeId
+		join tblNode t on t.intNodeId=np.lintNodeId and t.lintClassId=@classId
+	where pc.intNodeId=@computerNodeId) then 1 else 0 end";
+            return conn.Connection.ExecuteScalar<int>(sql, new { computerNodeId, classId }, transaction: conn.Transaction) == 1;
+        }
+
+
+        /// <summary>
         /// Create a new node without properties, just empty and get its node ID
         /// </summary>
         /// <param name="classId">Type of node to create</param>

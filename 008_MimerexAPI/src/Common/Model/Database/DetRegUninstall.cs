@@ -16,5 +16,21 @@ namespace Mimerex.API.Common.Model.Database
         public virtual string InstallLocation { get; set; }
 
         public virtual string UninstallString { get; set; }
+
+        public virtual string InstallSource { get; set; }
+
+        public virtual string ModifyPath { get; set; }
+
+        public virtual int? EstimatedSize { get; set; }
+
+        public virtual bool NoRepair { get; set; }
+
+        public virtual bool NoModify { get; set; }
+
+        public virtual bool NoRemove { get; set; }
+
+        public virtual string Readme { get; set; }
+
+        public virtual string ALC_ProductPath { get; set; }
     }
 }

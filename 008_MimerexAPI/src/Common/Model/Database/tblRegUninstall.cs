@@ -24,5 +24,23 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int? intVersionMinor { get; set; }
 
         public virtual string txtComments { get; set; }
+
+        public virtual int? intVersion { get; set; }
+
+        public virtual string txtContact { get; set; }
+
+        public virtual string txtHelpLink { get; set; }
+
+        public virtual string txtHelpTelephone { get; set; }
+
+        public virtual string txtSize { get; set; }
+
+        public virtual string txtURLInfoAbout { get; set; }
+
+        public virtual string txtURLUpdateInfo { get; set; }
+
+        public virtual int? intSystemComponent { get; set; }
+
+        public virtual int? intWindowsInstaller { get; set; }
     }
 }

@@ -88,6 +88,15 @@ public class RegistryEntity
             intVersionMajor = GetInt("versionmajor"),
             intVersionMinor = GetInt("versionminor"),
             txtComments = GetValue("comments"),
+            intVersion = GetInt("version"),
+            txtContact = GetValue("contact"),
+            txtHelpLink = GetValue("helplink"),
+            txtHelpTelephone = GetValue("helptelephone"),
+            txtSize = GetValue("size"),
+            txtURLInfoAbout = GetValue("urlinfoabout"),
+            txtURLUpdateInfo = GetValue("urlupdateinfo"),
+            intSystemComponent = GetInt("systemcomponent"),
+            intWindowsInstaller = GetInt("windowsinstaller"),
             lintRootRegKeyId = (int)Type,
             Hash = Hash,
         });
@@ -102,7 +111,15 @@ public class RegistryEntity
             InstallDate = GetValue("installdate"),
             ProductID = GetValue("productid"),
             InstallLocation = GetValue("installlocation"),
+            InstallSource = GetValue("installsource"),
+            ModifyPath = GetValue("modifypath"),
+            EstimatedSize = GetInt("estimatedsize"),
+            NoRepair = GetValue("norepair") == "1",
+            NoModify = GetValue("nomodify") == "1",
+            NoRemove = GetValue("noremove") == "1",
+            Readme = GetValue("readme"),
             UninstallString = GetValue("uninstallstring"),
+            ALC_ProductPath = GetValue("alc_productpath"),
         });
     }
 }

@@ -5,7 +5,8 @@ using static Mimerex.API.Common.Model.Database.tblIcon;
 using Mimerex.API.AM.Model.Log;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.Asset.Lib.Models.Detection;
-using Mimerex.Asset.Lib.Models.Detection.Software;
+using Mimerex.API.AM.Model.Detection.Software;
+using Detection = Mimerex.API.AM.Model.Detection.Detection;
 
 namespace Mimerex.Asset.Lib.Repository;
 
@@ -56,6 +57,7 @@ public interface IDetectionRepository
     void MoveObjectToRecycleBin(int nodeId, int personId);
     tblDetectOpts GetDetectOptsById(int detectId);
     int? GetComputerSetNodeId(int computerNodeId);
+    bool TemplateSetContainsClass(int computerNodeId, int classId);
     int CreateNewObject(int classId, int parentNodeId, int personId);
     void RemoveOldDetections(int detectId);
     List<int> GetChildNodesByClass(int parentNodeId, int classId);

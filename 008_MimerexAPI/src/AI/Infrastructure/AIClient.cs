@@ -96,6 +96,13 @@ namespace Mimerex.API.AI.Infrastructure
             return ((string)result["choices"]?[0]?["message"]?["content"], ReadUsage(result["usage"]));
         }
 
+        /// <summary>
+        /// The solution proposal is one chat completion, answered as GetSummaryFromChatCompletions
+        /// answers.
+        /// </summary>
+        public (string content, UsageResponse usage) GetSolutionProposal(string model, object body)
+            => GetSummaryFromChatCompletions(model, body);
+
         private static UsageResponse ReadUsage(JToken usage)
         {
             if (usage == null)

@@ -81,8 +81,10 @@ namespace Mimerex.API.AI.Infrastructure
             {
                 options.MaxOutputTokenCount = maxResponseTokenCount;
                 // Makes the limit go out as max_completion_tokens rather than the older max_tokens
-                // field.
+                // field. The Azure.AI.OpenAI package marks it as for evaluation (AOAI001).
+#pragma warning disable AOAI001
                 options.SetNewMaxCompletionTokensPropertyEnabled();
+#pragma warning restore AOAI001
             }
 
             try

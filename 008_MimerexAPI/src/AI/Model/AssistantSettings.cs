@@ -15,6 +15,9 @@ public class AssistantSettings
     /// <summary>Vector size requested from the embedding model; null leaves the model's own.</summary>
     public int? Dimensions { get; set; }
 
+    /// <summary>Longest answer, in tokens, asked of the chat model for a ticket summary or description.</summary>
+    public int MaxResponseTokenCount { get; set; } = 1000;
+
     public SimilarTicketsSettings SimilarTickets { get; set; } = new SimilarTicketsSettings();
     public SimilaritySettings SimilarKnowledges { get; set; } = new SimilaritySettings();
     public SimilaritySettings SimilarServices { get; set; } = new SimilaritySettings();

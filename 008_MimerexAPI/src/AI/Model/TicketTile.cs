@@ -8,6 +8,8 @@ public class TicketTile
 {
     public double? Similarity { get; set; }
     public int Id { get; set; }
+    /// <summary>The solution act the tile opens, when it stands for one act of the ticket.</summary>
+    public int? ActId { get; set; }
     public string sHdTicket { get; set; }
     public string sHdTicketMessageTag { get; set; }
     public bool Resolved { get; set; }

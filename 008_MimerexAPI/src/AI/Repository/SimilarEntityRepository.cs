@@ -122,8 +122,14 @@ WHERE e.Id <> {entityVectors.Id}
 		return await GetTicketTilesByVectors(entityVectors, initSql, filterSql, personLocaleId, Settings.MajorIncidentDetection.RecentIncidentSimilarity, similarTickets, cancellationToken);
 	}
 
-	public async Task<List<TicketTile>> GetRecentIncidents(IEnumerable<AzureAISearchResult> foundEntities, int personLocaleId, CancellationToken cancellationToken)
+	public async Task<List<TicketTile>> GetRecentIncidents(IEnumerable<AzureAISearchResult> foundEntities, int ticketId, int personLocaleId, CancellationToken cancellationToken)
 	{
+		// The same window as the vector overload, from the source ticket's creation time.
+		string initSql =
+@"
+declare @createdTime datetime = (select dHdTicket from tHdTicket where iHdTicketId = @ticketId)
+declare @from datetime = DATEADD(HOUR, -@recentIncidentHours, @createdTime)
+";
 		string joinSql =
 @"
 INNER JOIN tHdSection as s on s.iHdSectionId = t.liHdTicketHdSectionId
@@ -133,7 +139,7 @@ INNER JOIN TicketType as tt on tt.id = s.TicketTypeId and tt.TicketTypeNodeHealt
 
 		int similarTickets = (int)(100.0 / Settings.MajorIncidentDetection.RecentIncidentScore) + 1;
 
-		return await GetTicketTilesByIds(foundEntities, joinSql, whereCondition, personLocaleId, Settings.MajorIncidentDetection.RecentIncidentSimilarity, similarTickets, cancellationToken);
+		return await GetTicketTilesByIds(foundEntities, joinSql, whereCondition, personLocaleId, Settings.MajorIncidentDetection.RecentIncidentSimilarity, similarTickets, cancellationToken, initSql, ticketId);
 	}
 
 	public async Task<List<KnowledgeTile>> GetKnowledgeArticles(
@@ -1053,7 +1059,9 @@ ORDER BY Similarity DESC, cte.EntityId
 		int localeId,
 		double similarityLimit,
 		int maxCount,
-		CancellationToken cancellationToken)
+		CancellationToken cancellationToken,
+		string initSql = "",
+		int ticketId = 0)
 	{
 		string tempTable =
 			GetSimilarityTempTableSql(foundEntities, similarityLimit);
@@ -1066,6 +1074,7 @@ ORDER BY Similarity DESC, cte.EntityId
 		// localized LEFT JOINs and can refer to t.
 		string sql =
 $@"
+{initSql}
 {tempTable}
 SELECT TOP(@maxCount)
     se.Similarity,
@@ -1103,7 +1112,9 @@ ORDER BY se.Similarity DESC, se.Id
 			new
 			{
 				localeId,
-				maxCount
+				maxCount,
+				ticketId,
+				recentIncidentHours = Settings.MajorIncidentDetection.RecentIncidentHours
 			},
 			scope.Transaction,
 			cancellationToken: cancellationToken))

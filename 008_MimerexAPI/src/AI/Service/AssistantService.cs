@@ -102,14 +102,14 @@ namespace Mimerex.API.AI.Service
             {
                 // FirstOrDefault can give null when no data model exists for the ticket; it is
                 // passed on unchecked.
-                ticketModel = [.. _assistantActivationService.GetTicketsAssistantDataModels([ticketId])].FirstOrDefault();
+                ticketModel = _assistantActivationService.GetTicketsAssistantDataModels([ticketId]).FirstOrDefault();
                 (string summary, _) = await _ticketSummaryAIService.ComputeSummaryAsync(ticketModel, cancellationToken);
                 entity.Summary = Markdown.ToHtml(summary, markdownPipeline);
             }
             if (entity.ShowSolutionProposal && string.IsNullOrEmpty(entity.SolutionProposal) == true)
             {
                 // Reuses the data model already loaded for the summary, if there is one.
-                ticketModel ??= [.. _assistantActivationService.GetTicketsAssistantDataModels([ticketId])].FirstOrDefault();
+                ticketModel ??= _assistantActivationService.GetTicketsAssistantDataModels([ticketId]).FirstOrDefault();
                 entity.SolutionProposal = await _ticketSolutionProposalAIService.UpdateSolutionProposalAsync(ticketModel!, entity.Message, cancellationToken: cancellationToken);
             }
 
@@ -693,7 +693,7 @@ namespace Mimerex.API.AI.Service
                 try
                 {
                     GenericResponse responseJson = JsonConvert.DeserializeObject<GenericResponse>(jsonResponse)!;
-                    _aiAssistantUsageService.UpdateUsage(responseJson.Usage, "Assistant.GetChatCompletion");
+                    _aiAssistantUsageService.UpdateUsage(responseJson.Usage, "Assistant.GetChatCompletion", null);
                 }
                 catch
                 {

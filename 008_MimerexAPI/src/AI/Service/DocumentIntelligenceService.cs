@@ -56,7 +56,7 @@ namespace Mimerex.API.AI.Service
             {
                 // Counted only on success, so failed or empty analyses do not use up the daily
                 // limit.
-                externalServiceService.UpdateTodayValue(ExternalServiceType.DocumentIntelligence, nameof(DocumentIntelligence), nameof(DocumentIntelligence.AnalyzeDocument));
+                externalServiceService.UpdateTodayValue(ExternalServiceType.DocumentIntelligence, nameof(DocumentIntelligence), "AnalyzeDocument", null, 1);
             }
 
             return analyzed;
@@ -100,7 +100,7 @@ namespace Mimerex.API.AI.Service
                 if (operation?.HasCompleted == true && operation.HasValue)
                 {
                     // A successful test counts toward the daily query limit.
-                    externalServiceService.UpdateTodayValue(ExternalServiceType.DocumentIntelligence, nameof(DocumentIntelligence), nameof(DocumentIntelligence.Test));
+                    externalServiceService.UpdateTodayValue(ExternalServiceType.DocumentIntelligence, nameof(DocumentIntelligence), "Test", null, 1);
                     return true;
                 }
 

@@ -53,7 +53,7 @@ namespace Mimerex.API.AI.Service
                 return activeModel.DeploymentName;
             },
             TimeSpan.FromMinutes(10),
-            cacheFlags: CacheUtil.SpecialCacheFlags.LocalOnly);
+            flags: CacheUtil.SpecialCacheFlags.LocalOnly);
         }
 
         public async Task<IEnumerable<EmbeddingModel>> GetAllModelsAsync(CancellationToken cancellationToken)
@@ -73,7 +73,7 @@ namespace Mimerex.API.AI.Service
                 return CacheUtil.GetOrCreateCachedItem("EmbeddingModel_EnabledModels", () =>
                 {
                     return GetEnabledModelsInternal();
-                }, TimeSpan.FromMinutes(10), cacheFlags: CacheUtil.SpecialCacheFlags.LocalOnly);
+                }, TimeSpan.FromMinutes(10), flags: CacheUtil.SpecialCacheFlags.LocalOnly);
             }
             else
             {

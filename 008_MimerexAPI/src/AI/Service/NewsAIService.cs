@@ -8,6 +8,7 @@ using Mimerex.API.SD.Repository;
 using Mimerex.API.SD.Service;
 using Mimerex.API.Setting.Hangfire;
 using System.Linq;
+using Hangfire;
 using System.Threading;
 using Mimerex.API.AI.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;

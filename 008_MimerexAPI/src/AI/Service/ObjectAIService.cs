@@ -156,9 +156,9 @@ internal class ObjectAIService(
             var properties = _objectPropertyRepository.GetObjectPropertiesValues(objectId, DataLocaleId);
             var prompt = FormatPropertyPromt(nameTypePart, properties);
 
-            // Property ID 0 keys the vector to the object as a whole. An empty list of new vector
+            // An object belongs to no service, so the service id is 0. An empty list of new vector
             // IDs counts as failure.
-            var newVectorIds = await _vectorService.UpdateVectorAsync(AzureAISearchEntityType.ObjectDescription, objectId, propertyId: 0, prompt, modelId, cancellationToken);
+            var newVectorIds = await _vectorService.UpdateVectorAsync(AzureAISearchEntityType.ObjectDescription, objectId, serviceId: 0, prompt, modelId, cancellationToken);
             return newVectorIds.Count > 0;
         }
         catch (Exception exception) when (exception is not OperationCanceledException)

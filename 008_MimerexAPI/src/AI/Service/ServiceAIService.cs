@@ -116,7 +116,7 @@ namespace Mimerex.API.AI.Service
             var saveToAzureSearch = azureAISearchService.IsAvailable();
             var saveToDb = azureAISearchService.IsDbSemanticSearchAvailable();
 
-            var models = embeddingModelService.GetEnabledModels(showAlsoNotShared: true);
+            var models = embeddingModelService.GetEnabledModels();
             // A modelId of 0 means every enabled model, shared or not. Any other value restricts
             // the work to that one model.
             foreach (var model in models)
@@ -173,7 +173,7 @@ namespace Mimerex.API.AI.Service
                 // Only the columns that passed the minimum are updated, and their time columns are
                 // stamped alongside them. Errors are logged and not rethrown, so one failing
                 // service does not stop a batch.
-                entityInfoRepository.UpdateVectors(modelId, "ServiceEmbedding", serviceId, vectors, timeColumns, commit: true);
+                entityInfoRepository.UpdateVectors(modelId, "ServiceEmbedding", serviceId, vectors, timeColumns, writeVectors: true);
             }
             catch (Exception e)
             {
@@ -245,7 +245,7 @@ namespace Mimerex.API.AI.Service
                 // throws, the times stay unchanged.
                 await azureAISearchService.UploadEntitiesAsync([entity], cancellation);
 
-                entityInfoRepository.UpdateVectors(modelId, "ServiceEmbedding", serviceId, vectors, timeColumns, commit: false);
+                entityInfoRepository.UpdateVectors(modelId, "ServiceEmbedding", serviceId, vectors, timeColumns, writeVectors: false);
             }
         }
 

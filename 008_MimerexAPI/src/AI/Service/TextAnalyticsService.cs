@@ -6,6 +6,8 @@ using Mimerex.API.Utils;
 using Azure;
 using Azure.AI.TextAnalytics;
 using Mimerex.ActivationKey;
+using Mimerex.Global;
+using ExternalServices = Mimerex.API.Common.Model.ExternalServices;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.AI.Service.Interfaces;
@@ -104,7 +106,7 @@ namespace Mimerex.API.AI.Service
                 // Extract key phrases from the detected language text.
                 Response<KeyPhraseCollection> extractKeyPhrasesResult = textAnalyticsClient.ExtractKeyPhrases(text, language: detectedLanguage.Iso6391Name);
                 // Counted once per uncached call, although up to three service requests are made.
-                externalServiceService.UpdateTodayValue(ExternalServices.ExternalServiceType.ConversationalLanguageUnderstanding, "Queries", "ExtractKeyPhrases");
+                externalServiceService.UpdateTodayValue(ExternalServices.ExternalServiceType.ConversationalLanguageUnderstanding, "Queries", "ExtractKeyPhrases", null, 1);
                 List<string> keyPhrases = new();
 
                 // Attempt to add key phrases to the result list.
@@ -148,10 +150,10 @@ namespace Mimerex.API.AI.Service
 
         private void CheckModuleActivated()
         {
-            // Check if the IntelligenceAIModule is activated and throw an exception if not.
-            if (!activationKeyService.IsModuleActivated((int)ActivationKeys.ModuleDefinition.IntelligenceAIModule))
+            // Check if the IntelligenceAI module is activated and throw an exception if not.
+            if (!activationKeyService.IsModuleActivated(ModuleInfo.ModuleId.IntelligenceAI))
             {
-                throw new ActivationKeyException(nameof(ActivationKeys.ModuleDefinition.IntelligenceAIModule) + " module is not activated.");
+                throw new ActivationKeyException(nameof(ModuleInfo.ModuleId.IntelligenceAI) + " module is not activated.");
             }
         }
     }

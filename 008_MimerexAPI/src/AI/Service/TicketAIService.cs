@@ -581,7 +581,7 @@ internal class TicketAIService : ServiceBase, ITicketAIService
 
                 if (timeColumns.Count > 0)
                 {
-                    entityInfoRepository.UpdateVectors(newModelId, nameof(TicketEmbedding), embedding.Id, vectorColumns, timeColumns);
+                    entityInfoRepository.UpdateVectors(newModelId, nameof(TicketEmbedding), embedding.Id, vectorColumns, timeColumns, writeVectors: true);
                 }
 
                 // The composite is rebuilt from just the vectors computed in this pass. Kinds that
@@ -601,8 +601,7 @@ internal class TicketAIService : ServiceBase, ITicketAIService
     }
 
     /// <summary>
-    /// False when the object, its class name template or the property kind is missing. lintClassId
-    /// is dereferenced with .Value, so an object without a class throws here.
+    /// False when the object, its class name template or the property kind is missing.
     /// </summary>
     private bool IsObjectNameChange(int objectId, int propertyKindId)
     {
@@ -612,7 +611,7 @@ internal class TicketAIService : ServiceBase, ITicketAIService
             return false;
         }
 
-        GetObjectTypeModel data = objectClassRepository.GetTypeData(node.lintClassId.Value);
+        GetObjectTypeModel data = objectClassRepository.GetTypeData(node.lintClassId);
         if (data?.ObjectNameTemplate == null)
         {
             return false;

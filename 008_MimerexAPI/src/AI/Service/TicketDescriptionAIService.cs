@@ -81,6 +81,9 @@ namespace Mimerex.API.AI.Service
             }
         }
 
+        public Task<string> CalculateDescriptionAndSolutionAsync(TicketAssistantDataModel dataModel, CancellationToken cancellationToken)
+            => Task.FromResult(CalculateDescriptionAndSolution(dataModel));
+
         #endregion
 
         #region Private methods

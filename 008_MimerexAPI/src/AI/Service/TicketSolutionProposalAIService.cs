@@ -110,6 +110,9 @@ namespace Mimerex.API.AI.Service
             }
         }
 
+        public Task<string> UpdateSolutionProposalAsync(TicketAssistantDataModel dataModel, string message, bool force = false, CancellationToken cancellationToken = default)
+            => Task.FromResult(UpdateSolutionProposal(dataModel, message, force));
+
         #endregion
 
         #region Private methods

@@ -82,6 +82,9 @@ namespace Mimerex.API.AI.Service
             }
         }
 
+        public Task<(string summary, bool updateVectors)> ComputeSummaryAsync(TicketAssistantDataModel dataModel, CancellationToken cancellationToken)
+            => Task.FromResult<(string, bool)>(ComputeSummary(dataModel));
+
         #endregion
 
         #region Private methods

@@ -84,7 +84,7 @@ namespace Mimerex.API.AI.Service
                     await mAzureAISearchService.UploadEntitiesAsync(new[] { entity }, cancellationToken);
                 }
                 // Save to Database
-                mEntityInfoRepository.UpdateVectors(modelId, names.TableName, id, new Dictionary<string, float[]>() { { names.VectorColumnName, vector } }, [names.TimeColumnName], disableUpdateVectorTime: !saveToAzureSearch);
+                mEntityInfoRepository.UpdateVectors(modelId, names.TableName, id, new Dictionary<string, float[]>() { { names.VectorColumnName, vector } }, [names.TimeColumnName], writeVectors: !saveToAzureSearch);
             }
             return vectors;
         }
@@ -126,7 +126,7 @@ namespace Mimerex.API.AI.Service
 
             // Database rows are inserted before the Search update, so a Search failure leaves the
             // database already written. This always returns true.
-            mEntityInfoRepository.InsertChunks(names, textChunks, disableUpdateVectorTime: !save);
+            mEntityInfoRepository.InsertChunks(names, textChunks, writeVectors: !save);
             if (save && chunks.Count > 0)
             {
                 await mAzureAISearchService.UpdateEntitiesAsync(chunks, cancellationToken);
@@ -150,6 +150,19 @@ namespace Mimerex.API.AI.Service
 
             return GetEmbeddingInternal(model, text, vectorName, entityType, entityId);
         }
+
+        /// <summary>
+        /// The declared async form of GetEmbedding: a vector the model did not produce (the call
+        /// failed) is marked fake.
+        /// </summary>
+        public Task<(float[] vector, bool isFake)> GetEmbeddingAsync(string text, string vectorName, string entityName, int entityId, CancellationToken cancellationToken)
+        {
+            var (vector, success) = GetEmbedding(text, vectorName, entityName, entityId);
+            return Task.FromResult((vector, !success));
+        }
+
+        public Task<Dictionary<int, float[]>> GetEmbeddingsAsync(string text, string vectorName, string entityType, int entityId, int modelId, CancellationToken cancellationToken)
+            => Task.FromResult(GetEmbeddings(text, vectorName, entityType, entityId, modelId));
 
         /// <summary>
         /// modelId 0 means every enabled model. Otherwise only the matching model is used, and an

@@ -13,6 +13,7 @@ namespace Mimerex.API.AI.Service.Interfaces
         /// updateVectors tells the caller whether the keywords changed enough to rebuild the
         /// vectors.
         /// </summary>
+        (string, bool) ComputeKeywords(string summary, int ticketId, string entityName);
         Task<(string keywords, bool updateVectors)> ComputeKeywordsAsync(string summary, int ticketId, string entityName, CancellationToken cancellationToken);
     }
 }

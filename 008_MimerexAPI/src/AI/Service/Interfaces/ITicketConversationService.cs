@@ -1,3 +1,4 @@
+using Mimerex.API.AI.Infrastructure;
 using Mimerex.API.AI.Infrastructure.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
@@ -17,8 +18,9 @@ namespace Mimerex.API.AI.Service.Interfaces
     {
         /// <summary>
         /// The AI step comes in as a delegate, so one way of walking the acts serves several kinds
-        /// of result; addTicketName also puts the ticket name in the text.
+        /// of result; addTicketName also puts the ticket name in the text. Declared in the form
+        /// TicketConversationService implements and the summary and description services call.
         /// </summary>
-        Task<string> GetAIResultFromActsAsync(tHdTicket ticket, IAIClient client, string responseLanguage, Func<string, string, IAIClient, string, int, CancellationToken, Task<string>> aiComputationFunction, bool addTicketName, CancellationToken cancellationToken);
+        string GetAIResultFromActs(tHdTicket ticket, IEnumerable<tAct> acts, AIClient client, string responseLanguage, Func<string, string, AIClient, string, int, string> aiComputationFunction, bool addTicketName = false);
     }
 }

@@ -9,6 +9,7 @@ namespace Mimerex.API.AI.Service.Interfaces
     /// </summary>
     internal interface ITicketDescriptionAIService
     {
+        string CalculateDescriptionAndSolution(TicketAssistantDataModel dataModel);
         Task<string> CalculateDescriptionAndSolutionAsync(TicketAssistantDataModel dataModel, CancellationToken cancellationToken);
     }
 }

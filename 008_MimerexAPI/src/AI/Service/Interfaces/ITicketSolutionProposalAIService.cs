@@ -10,6 +10,7 @@ namespace Mimerex.API.AI.Service.Interfaces
     /// </summary>
     internal interface ITicketSolutionProposalAIService
     {
-        Task<string> UpdateSolutionProposalAsync(TicketAssistantDataModel dataModel, string message, bool force, CancellationToken cancellationToken);
+        string UpdateSolutionProposal(TicketAssistantDataModel dataModel, string message, bool force = false);
+        Task<string> UpdateSolutionProposalAsync(TicketAssistantDataModel dataModel, string message, bool force = false, CancellationToken cancellationToken = default);
     }
 }

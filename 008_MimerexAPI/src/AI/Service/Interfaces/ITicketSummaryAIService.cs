@@ -9,6 +9,7 @@ namespace Mimerex.API.AI.Service.Interfaces
     /// </summary>
     internal interface ITicketSummaryAIService
     {
+        (string ticketSummary, bool success) ComputeSummary(TicketAssistantDataModel dataModel);
         Task<(string summary, bool updateVectors)> ComputeSummaryAsync(TicketAssistantDataModel dataModel, CancellationToken cancellationToken);
     }
 }

@@ -479,6 +479,14 @@ namespace Mimerex.API.Common.Repository.Interfaces
 
         IPropertyValue<int> DocumentIntelligence_MaxQueriesPerDay { get; set; }
 
+        IPropertyValue<string> ConversationalLanguageUnderstanding_Key { get; set; }
+
+        IPropertyValue<string> ConversationalLanguageUnderstanding_EndpointUrl { get; set; }
+
+        IPropertyValue<bool> ConversationalLanguageUnderstanding_Enabled { get; set; }
+
+        IPropertyValue<int> ConversationalLanguageUnderstanding_MaxQueriesPerDay { get; set; }
+
         IPropertyValue<string> NewObject_Invoice_UseForObjectWithProperty { get; set; }
 
         IPropertyValue<int> AM_SwScanEvaluatorThreadCount { get; set; }

@@ -12,8 +12,13 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
         /// same instance. The properties must be writable.
         /// </summary>
         public static T ConvertUtcDateTimeToLocal<T>(this T inputObject)
+            => inputObject.ConvertUtcDateTimeToLocal(GetDateTimeOffsetProperties(inputObject));
+
+        /// <summary>
+        /// The same with the properties looked up once for many objects of one type.
+        /// </summary>
+        public static T ConvertUtcDateTimeToLocal<T>(this T inputObject, IEnumerable<PropertyInfo> dtProperties)
         {
-            var dtProperties = GetDateTimeOffsetProperties(inputObject);
 
             // convert matching DateTimeOffset properties to user timezone
             foreach (var p in dtProperties)
@@ -62,8 +67,10 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
         /// 08:00.
         /// </summary>
         public static T KeepUtcTimes<T>(this T inputObject)
+            => inputObject.KeepUtcTimes(GetDateTimeOffsetProperties(inputObject));
+
+        public static T KeepUtcTimes<T>(this T inputObject, IEnumerable<PropertyInfo> dtProperties)
         {
-            var dtProperties = GetDateTimeOffsetProperties(inputObject);
 
             // keep UTC timezone
             foreach (var p in dtProperties)
@@ -83,9 +90,27 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
         }
 
         private static IEnumerable<PropertyInfo> GetDateTimeOffsetProperties<T>(T inputObject) =>
-            inputObject
-                .GetType()
+            inputObject.GetType().GetDateTimeOffsetProperties();
+
+        /// <summary>
+        /// The DateTimeOffset and DateTimeOffset? properties of T, looked up once for a whole result.
+        /// </summary>
+        public static IEnumerable<PropertyInfo> GetDateTimeOffsetProperties<T>() =>
+            typeof(T).GetDateTimeOffsetProperties();
+
+        public static IEnumerable<PropertyInfo> GetDateTimeOffsetProperties(this Type type) =>
+            type
                 .GetProperties()
-                .Where(p => p.PropertyType == typeof(DateTimeOffset) || p.PropertyType == typeof(DateTimeOffset?));
+                .Where(p => p.PropertyType == typeof(DateTimeOffset) || p.PropertyType == typeof(DateTimeOffset?))
+                .ToList();
+
+        /// <summary>
+        /// Runs the action on every item, in order (the repositories' time conversion of a result).
+        /// </summary>
+        public static void ForAll<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+                action(item);
+        }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dapper;
 using Mimerex.RestApi.Repositories.Common;
-using Mimerex.API.Common.Model.AM.Enums;
+using ObjectPropertyDataType = Mimerex.API.Common.Model.Database.KindDataType.KindDataTypeIdEnum;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.RestApi.Repositories.AM.Interfaces;
 using Mimerex.API.AM.Repository.Interfaces;

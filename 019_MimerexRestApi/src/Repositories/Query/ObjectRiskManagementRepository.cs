@@ -1,4 +1,3 @@
-using Mimerex.Apps.Api;
 using Mimerex.Context.DB;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Models.Query;

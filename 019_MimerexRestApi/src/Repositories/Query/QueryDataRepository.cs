@@ -3,7 +3,6 @@ using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.Context.DB;
 using Mimerex.RestApi.Infrastructure;
-using Mimerex.RestApi.Infrastructure.DbContext;
 using Mimerex.RestApi.Infrastructure.Helpers;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Models.Query;

@@ -6,19 +6,15 @@ using System.Threading.Tasks;
 using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.Apps.Models.Apps;
 using Mimerex.Context.DB;
 using Mimerex.Global;
 using Mimerex.RestApi.Infrastructure;
-using Mimerex.RestApi.Models.Apps;
-using Mimerex.Apps.Models.Common;
 using Mimerex.RestApi.Infrastructure.Helpers;
 using Mimerex.RestApi.Models;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Repositories.Common;
 using Mimerex.RestApi.Repositories.Common.Interfaces;
 using Mimerex.RestApi.Repositories.SD.Interfaces;
-using Mimerex.RestApi.Services.Interfaces;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using Newtonsoft.Json;
@@ -26,7 +22,6 @@ using BehaviorId = Mimerex.API.Common.Model.Database.TicketStateBehavior.Behavio
 using Object = System.Object;
 using Mimerex.RestApi.Models.SD;
 using System.Collections;
-using Mimerex.RestApi.Models.Tickets;
 
 namespace Mimerex.RestApi.Repositories.SD
 {

@@ -1,15 +1,8 @@
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Setting;
-using Mimerex.Context.Rights;
 using Mimerex.RestApi.Config;
-using Mimerex.RestApi.Controllers.Base.Interfaces;
-using Mimerex.RestApi.Lib;
-using Mimerex.RestApi.Lib.Settings;
-using Mimerex.RestApi.Models.Addins;
 using Mimerex.RestApi.Services.Addins.Interfaces;
 using Mimerex.RestApi.Services.Common;
-using Mimerex.RestApi.Services.Interfaces;
 using Dapper;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;

@@ -9,6 +9,7 @@ using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using MimeKit;
 using NLog;
+using LogLevel = NLog.LogLevel;
 using Attachment = Mimerex.RestApi.Models.Common.Attachment;
 
 namespace Mimerex.RestApi.Services.Addins;

@@ -1,11 +1,7 @@
-using Mimerex.Api.ServiceSync.Common;
 using Mimerex.API;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.SD.Common.Model;
-using Mimerex.API.SD.Model.Configuration;
 using Mimerex.API.SD.Model;
-using Mimerex.API.Validation;
 using Mimerex.Context.DB;
 using Mimerex.Hd;
 using Mimerex.RestApi.Exceptions;
@@ -33,6 +29,7 @@ using Microsoft.Kiota.Abstractions;
 using MimeKit;
 using Newtonsoft.Json;
 using NLog;
+using LogLevel = NLog.LogLevel;
 using System.Threading;
 
 namespace Mimerex.RestApi.Services.Addins

@@ -1,6 +1,5 @@
 using Mimerex.API.Common;
 using static Mimerex.API.Common.AuditLog;
-using Mimerex.API.Common.Extensions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using static Mimerex.API.Common.PersonRights;

@@ -1,7 +1,6 @@
 using Mimerex.API.AM.Repository.Interfaces;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
-using Mimerex.API.SD.Enums;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Models.Common;

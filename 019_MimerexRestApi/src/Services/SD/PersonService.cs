@@ -8,8 +8,6 @@ using Mimerex.API.SD.Repository;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Context.DB;
-using Mimerex.Global.AD;
-using Mimerex.Global.AD.Models;
 using Mimerex.RestApi.Infrastructure;
 using Mimerex.RestApi.Repositories.SD.Interfaces;
 using Mimerex.RestApi.Services.Common;

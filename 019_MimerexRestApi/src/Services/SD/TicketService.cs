@@ -3,7 +3,7 @@ using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.CustomApps.Requests;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
+using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Exceptions;
@@ -397,8 +397,8 @@ internal class TicketService : BaseService, ITicketService
             var result = await API.AI.Assistant.GetSimilarTicketsAsync(
                 text: queryParams.SemanticSearch,
                 personId: PersonPrincipal.CurrentPersonId,
-                distance: 5,
-                ct: cancellationToken);
+                count: 5,
+                cancellationToken: cancellationToken);
 
             similarTicketsIds = result.Select(a => a.EntityId);
         }

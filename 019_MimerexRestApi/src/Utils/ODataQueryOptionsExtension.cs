@@ -64,6 +64,7 @@ namespace Mimerex.RestApi.Utils
                 Count = options.Count?.Value ?? false,
                 Select = raw.Select,
                 Expand = raw.Expand,
+                Filter = raw.Filter,
                 OrderBy = ODataFilterToSql.ConvertOrderBy(raw.OrderBy) ?? QueryParams.DefaultOrderBy,
                 Search = raw.Search,
                 SemanticSearch = string.IsNullOrEmpty(semanticSearch) ? null : semanticSearch,

@@ -5,8 +5,11 @@ using System.Runtime.Serialization;
 namespace Mimerex.RestApi.Models.AM
 {
 	[DataContract]
-	public class ObjectLink
+	public class ObjectLink : Common.ICustomItemEntity
 	{
+		[DataMember(Name = "customItems")]
+		public SD.CustomItemWrapper CustomItems { get; set; }
+
 		/// <summary>
 		/// Zero ids are left out of the output because EmitDefaultValue is false.
 		/// </summary>
@@ -80,8 +83,21 @@ namespace Mimerex.RestApi.Models.AM
 	{
 		public CreateObject() { }
 
+		/// <summary>
+		/// The new object is made from a template or as a copy of an object: one of the two ids
+		/// is given.
+		/// </summary>
 		[DataMember(Name = "templateObjectId")]
-		public int TemplateObjectId { get; set; }
+		public int? TemplateObjectId { get; set; }
+
+		[DataMember(Name = "duplicatedObjectId")]
+		public int? DuplicatedObjectId { get; set; }
+
+		/// <summary>
+		/// Properties, by id, whose generated values the new object does not take.
+		/// </summary>
+		[DataMember(Name = "excludeGeneratingPropertyKindIds")]
+		public List<ObjectProperty> ExcludeGeneratingPropertyKindIds { get; set; }
 
 		/// <summary>
 		/// Null means no parent object was given.
@@ -98,6 +114,15 @@ namespace Mimerex.RestApi.Models.AM
 
 		[DataMember(Name = "nameOrder")]
 		public int? NameOrder { get; set; }
+
+		/// <summary>
+		/// The name of the property's data type (e.g. "number") and, for numbers, its decimal places.
+		/// </summary>
+		[DataMember(Name = "dataType")]
+		public string DataType { get; set; }
+
+		[DataMember(Name = "precision")]
+		public int? Precision { get; set; }
 
 		/// <summary>
 		/// Kept off the wire; it only feeds the parent link below.

@@ -6,6 +6,11 @@ namespace Mimerex.RestApi.Models.Common
     /// </summary>
     public class ODataQueryParams : QueryParams
     {
+        /// <summary>
+        /// The $filter as the caller wrote it, for the checks on its text.
+        /// </summary>
+        public string Filter { get; set; }
+
         public ODataQueryParams()
         {
         }

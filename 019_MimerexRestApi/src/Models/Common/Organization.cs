@@ -7,7 +7,7 @@ namespace Mimerex.RestApi.Models.Common
     /// Organization with two address blocks, both optional strings.
     /// </summary>
     [DataContract]
-    public class Organization
+    public class Organization : ICustomItemEntity
     {
         #region Properties
 

@@ -31,10 +31,10 @@ namespace Mimerex.RestApi.Models.Common
         public bool IsSystem { get; set; }
 
         [DataMember(Name = "isHidden")]
-        public bool IsHidden { get; set; }
+        public bool? IsHidden { get; set; }
 
         [DataMember(Name = "isShared")]
-        public bool IsShared { get; set; }
+        public bool? IsShared { get; set; }
 
         [DataMember(Name = "isDisabled")]
         public bool IsDisabled { get; set; }
@@ -43,7 +43,7 @@ namespace Mimerex.RestApi.Models.Common
         public bool IsGuest { get; set; }
 
         [DataMember(Name = "isApp")]
-        public bool IsApp { get; set; }
+        public bool? IsApp { get; set; }
 
         [DataMember(Name = "removedDate")]
         public DateTimeOffset? RemovedDate { get; set; }

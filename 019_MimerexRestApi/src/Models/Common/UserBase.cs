@@ -6,8 +6,11 @@ namespace Mimerex.RestApi.Models.Common
     [DataContract]
     public class UserBase
     {
+        /// <summary>
+        /// Null where a request names a person only by e-mail or name.
+        /// </summary>
         [DataMember(Name = "id")]
-        public int Id { get; set; }
+        public int? Id { get; set; }
 
         [DataMember(Name = "name")]
         public string Name { get; set; }
@@ -41,5 +44,11 @@ namespace Mimerex.RestApi.Models.Common
 
         [DataMember(Name = "organizationId")]
         public int? OrganizationId { get; set; }
+
+        /// <summary>
+        /// The name of the organization (account) the person belongs to.
+        /// </summary>
+        [DataMember(Name = "organization")]
+        public string Organization { get; set; }
     }
 }

@@ -82,7 +82,7 @@ from #NodeRelation n
             int? total = (totalsKvp.Where((t) => t.Key == "Total").FirstOrDefault().Value as int?);
             // NodeRelationId is passed in the list given to the wrapper, which keeps the join key
             // apart from the custom fields. Dates are shown in the caller's time zone.
-            objectLink.CustomItems = new CustomItemWrapper(customItemsKvp, currentPersonTimezone, new List<string>() {"NodeRelationId"}, custTableName: this.CustTableName, customSchema: customSchema);
+            objectLink.CustomItems = new CustomItemWrapper(customItemsKvp, currentPersonTimezone, new List<string>() {"NodeRelationId"}, custTableName: CustTableName, customSchema: customSchema);
             return new QueryResult<ObjectLink>() { Result = objectLink, Total = total };
         }
 

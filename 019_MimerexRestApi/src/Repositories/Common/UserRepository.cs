@@ -144,7 +144,7 @@ namespace Mimerex.RestApi.Repositories.Common
 
                 // Organization name comes from a separate repository call; an unknown account
                 // leaves Organization null rather than failing.
-                var account = apiAccountRepository.GetById(user.OrganizationId);
+                var account = user.OrganizationId.HasValue ? apiAccountRepository.GetById(user.OrganizationId.Value) : null;
 
                 user.Organization = account?.sAccount;
 

@@ -141,7 +141,7 @@ public class ObjectLinkService : BaseService, IObjectLinkService
         {
             EntityId = objectRelationId,
             CustomTableName = "NodeRelationCust",
-            ColumnValues = objectLink.CustomItems.ToColumnValues(columnRepository, "NodeRelationCust", PersonPrincipal.CurrentPersonLocaleOrDefault, updateBchColumns: true)
+            ColumnValues = objectLink.CustomItems.ToColumnValues(columnRepository, "NodeRelationCust", PersonPrincipal.CurrentPersonLocaleOrDefault)
         };
 
         API.Common.CustomColumn.UpdateValues(args);

@@ -83,7 +83,7 @@ namespace Mimerex.RestApi.Services.AM
 
             // Node rights are filtered only when the caller cannot read all; object classes are
             // filtered for everyone except administrators.
-            return await objectRepository.GetByParamsAsync(prms, similarityIds: similarityIds, checkNodeRights: !canReadAll, checkObjectClasses: !isAMAdmin);
+            return await objectRepository.GetByParamsAsync(prms, similarObjectIds: similarityIds, checkObjRights: !canReadAll, checkPropRights: !isAMAdmin);
         }
 
         public async Task<IEnumerable<QueryResult<MyAsset>>> GetMyAssetByParamsAsync(IQueryParams prms, CancellationToken cancellationToken = default)
@@ -95,7 +95,7 @@ namespace Mimerex.RestApi.Services.AM
                 similarityIds = results.Select(a => a.EntityId);
             }
 
-            return await objectRepository.GetMyAssetByParamsAsync(prms, similarityIds: similarityIds);
+            return await objectRepository.GetMyAssetByParamsAsync(prms, similarAssetIds: similarityIds);
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace Mimerex.RestApi.Services.Addins
 
     private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
-    public async Task<CreateAct> GetCreateActByGraphMessageIdAsync(string messageId)
+    public async Task<CreateAct> PrepareActAsync(string messageId)
     {
       var createAct = new CreateAct();
       try
@@ -127,7 +127,7 @@ namespace Mimerex.RestApi.Services.Addins
           createAct.EmailTo = PersonPrincipal.CurrentPerson?.sPersonEmail;
         }
 
-        createAct = await ProcessMailHeadersAsync(graphClient, messageId, createAct);
+        createAct = (CreateAct)await ProcessMailHeadersAsync(graphClient, messageId, createAct);
       }
       catch (Exception exc) when (exc is Microsoft.Graph.ServiceException || exc is ODataError)
       {

@@ -199,7 +199,7 @@ internal partial class OutlookAddinService : BaseService, IOutlookAddinService
     /// Builds the ticket request from the mail. Graph errors are passed to ProcessGraphApiEx. If
     /// that returns, the model comes back empty or only partly filled.
     /// </summary>
-    private async Task<NewTicketModel> PrepareCreateTicket(CreateTicket createTicket)
+    public async Task<NewTicketModel> PrepareTicketAsync(CreateTicket createTicket)
     {
         var newTicketModel = new NewTicketModel();
 

@@ -82,7 +82,7 @@ namespace Mimerex.RestApi.Services.SD
         {
             int serviceId = await sectionRepository.GetLastUsedServiceId(PersonPrincipal.CurrentPersonId);
             ODataQueryParams queryParams = new(serviceId);
-            IEnumerable<QueryResult<Service>> service = await sectionRepository.GetByParamsAsync(queryParams, [], cancellationToken);
+            IEnumerable<QueryResult<Service>> service = await sectionRepository.GetByParamsAsync(queryParams, [], cancellationToken, null);
             return service.Select((r) => r.Result).FirstOrDefault()!;
         }
 

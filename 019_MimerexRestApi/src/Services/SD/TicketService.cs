@@ -250,7 +250,7 @@ internal class TicketService : BaseService, ITicketService
                 newTicket.CustomColumns = new CustomColumnsModel
                 {
                     CustomTableName = "tHdTicketCust",
-                    ColumnValues = ticket.CustomItems.ToColumnValues(columnRepositoryRestApi, "tHdTicketCust", PersonPrincipal.CurrentPersonLocaleOrDefault, forUpdate: false),
+                    ColumnValues = ticket.CustomItems.ToColumnValues(columnRepositoryRestApi, "tHdTicketCust", PersonPrincipal.CurrentPersonLocaleOrDefault),
                 };
             }
 
@@ -455,7 +455,7 @@ internal class TicketService : BaseService, ITicketService
             {
                 CustomTableName = "tHdTicketCust",
                 EntityId = ticketId,
-                ColumnValues = customValues.ToColumnValues(columnRepositoryRestApi, "tHdTicketCust", PersonPrincipal.CurrentPersonLocaleOrDefault, forUpdate: true),
+                ColumnValues = customValues.ToColumnValues(columnRepositoryRestApi, "tHdTicketCust", PersonPrincipal.CurrentPersonLocaleOrDefault),
             };
         }
 
@@ -1077,7 +1077,7 @@ internal class TicketService : BaseService, ITicketService
 
         var nextStates = await ticketRepository.GetNextStatesForTicket(
             ticketId: ticketId,
-            languageLocale: PersonPrincipal.CurrentPersonLocaleOrDefault,
+            localeId: PersonPrincipal.CurrentPersonLocaleOrDefault,
             personId: PersonPrincipal.CurrentPersonId,
             cancellationToken: cancellationToken);
 

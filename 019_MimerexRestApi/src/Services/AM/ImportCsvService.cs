@@ -70,7 +70,7 @@ public class ImportCsvService : BaseService, IImportCsvService
             {
                 DateTimeFormat = importCsv.DateTimeFormat,
                 Action = ImportAction.Import,
-                Origin = ImportOrigin.WebImport,
+                Origin = ImportOrigin.RestApi,
                 ImportedObjectsParentId = importCsv.CreateUnderObjectId,
                 ImportedByPersonId = PersonPrincipal.CurrentPersonId,
                 ImportObjectKind = objectKind,

@@ -1,12 +1,10 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Emailing.Entities;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
 using Mimerex.API.SD.Model;
 using Mimerex.Context.DB;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Models;
-using Mimerex.RestApi.Models.MyWork;
 using Mimerex.RestApi.Models.SD;
 using Mimerex.RestApi.Repositories.Addins.Interfaces;
 using Mimerex.RestApi.Repositories.SD.Interfaces;

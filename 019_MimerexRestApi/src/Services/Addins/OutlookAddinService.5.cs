@@ -22,7 +22,6 @@ using MimeKit.Cryptography;
 using NLog;
 using Newtonsoft.Json;
 using Provider = Mimerex.RestApi.Services.Common;
-using static Mimerex.RestApi.Helpers.StringExtension;
 using Mimerex.RestApi.Infrastructure;
 using SD = Mimerex.RestApi.Services.SD;
 using Microsoft.Graph.Models.ODataErrors;

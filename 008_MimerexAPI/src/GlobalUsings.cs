@@ -9,3 +9,8 @@ global using Mimerex.API.Common.Repository.Interfaces;
 global using Mimerex.API.Common.Service.Interfaces;
 global using Mimerex.API.SD.Repository.Interfaces;
 global using Mimerex.API.SD.Service.Interfaces;
+
+// The bare Log.Trace() the repositories and services call.
+global using static Mimerex.API.Utils.LoggerExtensions;
+// Dapper calls that pass a cancellation token by name.
+global using static Mimerex.API.Utils.DapperCancellationExtensions;

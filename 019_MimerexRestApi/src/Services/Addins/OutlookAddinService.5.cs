@@ -4,14 +4,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Mimerex.API.Addins.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Models;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Models.SD;
-using Mimerex.RestApi.Options;
 using Mimerex.RestApi.Services.Addins.Interfaces;
 using Microsoft.Graph;
 using Microsoft.Graph.Me.Messages.Item.Attachments.Item;
@@ -24,7 +22,6 @@ using MimeKit.Cryptography;
 using NLog;
 using Newtonsoft.Json;
 using Provider = Mimerex.RestApi.Services.Common;
-using static Mimerex.RestApi.Helpers.StringExtension;
 using Mimerex.RestApi.Infrastructure;
 using SD = Mimerex.RestApi.Services.SD;
 using Microsoft.Graph.Models.ODataErrors;
@@ -69,7 +66,7 @@ namespace Mimerex.RestApi.Services.Addins
 
     private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
-    public async Task<CreateAct> GetCreateActByGraphMessageIdAsync(string messageId)
+    public async Task<CreateAct> PrepareActAsync(string messageId)
     {
       var createAct = new CreateAct();
       try
@@ -129,7 +126,7 @@ namespace Mimerex.RestApi.Services.Addins
           createAct.EmailTo = PersonPrincipal.CurrentPerson?.sPersonEmail;
         }
 
-        createAct = await ProcessMailHeadersAsync(graphClient, messageId, createAct);
+        createAct = (CreateAct)await ProcessMailHeadersAsync(graphClient, messageId, createAct);
       }
       catch (Exception exc) when (exc is Microsoft.Graph.ServiceException || exc is ODataError)
       {

@@ -107,9 +107,9 @@ namespace Mimerex.API.AM.Service
             // lockout is recalculated.
             var agentScanner = objectRepository.GetById(objectId) ?? throw new ArgumentException($"Object with ID {objectId} does not exist.", nameof(objectId));
             // Builds a comma-separated list of kind codes: every kind in
-            // CompareComputer.StaticPropertyMap plus ComputerName, which is appended even though
-            // the map does not carry it. With map codes 3 and 7 and a ComputerName of 12, the
-            // string is "3,7,12".
+            // CompareComputer.StaticPropertyMap plus Name (the computer's name), which is appended
+            // even though the map does not carry it. With map codes 3 and 7 the string is
+            // "3,7,0".
             string staticAttributesString = string.Join(",", CompareComputer.StaticPropertyMap.Select(x => (int)x.KindCode).Concat([(int)KindCode.Name]));
             detectionRepository.RecalculateScannerPropertyLockoutByClass(
                  scannerId: (int)Model.ScannerId.Agent,

@@ -64,12 +64,29 @@ public class ObjectPropertyService : ServiceBase, IObjectPropertyService
         return objectPropertyRepository.LoadByName(kind, objectId, propertiesTable);
     }
 
-    public void UpdateValue(int objectId, tblKind.KindCode kindCode, object? value, bool updateCache = true, bool shouldLog = true)
+    /// <summary>
+    /// <paramref name="saveHistory"/> records the change in the object's history (through
+    /// spUpdatePropertyValue); <paramref name="saveAuditTrail"/> also writes the property-edit
+    /// entry (old and new value) to the change log.
+    /// </summary>
+    public void UpdateValue(int objectId, tblKind.KindCode kindCode, object? value, bool saveHistory = true, bool saveAuditTrail = false)
     {
-        Log.Trace("{ObjectId} {KindCode}", objectId, kindCode);
+        Log.Trace("{ObjectId} {KindCode} {SaveHistory} {SaveAuditTrail}", objectId, kindCode, saveHistory, saveAuditTrail);
         tblKind kind = objectPropertyKindRepository.GetByCode(kindCode);
-        bool changed = Write(currentPersonService.Get()?.iPersonId, objectId, kind, value, shouldLog);
-        if (changed && updateCache)
+        int? personId = currentPersonService.Get()?.iPersonId;
+        if (saveAuditTrail)
+        {
+            objectPropertyRepository.LogChange(new Property
+            {
+                ObjectId = objectId,
+                KindId = kind.intKindId,
+                Name = kind.txtName,
+                ColumnName = kind.ColumnName,
+                KindDataType = (Kind.DataType)kind.KindDataTypeId,
+                Value = value
+            }, personId ?? 0);
+        }
+        if (Write(personId, objectId, kind, value, saveHistory))
         {
             objectPropertyRepository.UpdateCacheAfterValChanged(objectId, kind.intKindId);
         }
@@ -115,10 +132,21 @@ public class ObjectPropertyService : ServiceBase, IObjectPropertyService
         }
     }
 
-    public void BulkUpdateProperty(int personId, IEnumerable<int> objectIds, int kindId, object? value, bool shouldLog = true, bool updateCache = true)
+    /// <summary>
+    /// With <paramref name="updateOnlyIfExists"/> only the objects whose class or inheritance has
+    /// the property are changed. No custom-app action runs here, so <paramref name="raiseError"/>
+    /// has no error to raise.
+    /// </summary>
+    public void BulkUpdateProperty(int personId, IEnumerable<int> objectIds, int kindId, object? value, bool raiseError = false, bool updateOnlyIfExists = false)
     {
-        Log.Trace("{PersonId} {KindId} {ShouldLog}", personId, kindId, shouldLog);
+        Log.Trace("{PersonId} {KindId} {RaiseError} {UpdateOnlyIfExists}", personId, kindId, raiseError, updateOnlyIfExists);
         tblKind kind = objectPropertyKindRepository.GetByKindId(kindId);
+        if (updateOnlyIfExists)
+        {
+            string allIds = string.Join(",", objectIds);
+            string propertiesTable = SqlHelpers.GetObjectPropertiesSelect([kind], dbRepository.GetCultureInfo().LCID, false, true);
+            objectIds = objectPropertyRepository.LoadByNameForObjects(kind, allIds, propertiesTable).Select(p => p.ObjectId).Distinct().ToList();
+        }
         Property templateProp = new()
         {
             KindId = kind.intKindId,
@@ -128,13 +156,10 @@ public class ObjectPropertyService : ServiceBase, IObjectPropertyService
             Value = value
         };
         string ids = string.Join(",", objectIds);
-        objectPropertyRepository.BulkUpdateProperty(templateProp, ids, personId, shouldLog);
-        if (updateCache)
+        objectPropertyRepository.BulkUpdateProperty(templateProp, ids, personId, true);
+        foreach (int objectId in objectIds)
         {
-            foreach (int objectId in objectIds)
-            {
-                objectPropertyRepository.UpdateCacheAfterValChanged(objectId, kindId);
-            }
+            objectPropertyRepository.UpdateCacheAfterValChanged(objectId, kindId);
         }
     }
 

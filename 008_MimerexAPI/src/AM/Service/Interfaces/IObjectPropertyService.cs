@@ -15,10 +15,10 @@ public interface IObjectPropertyService
     tblKind GetDefinition(tblKind.KindCode kindCode);
     int Create(tblKind kind);
     Property LoadByName(tblKind kind, int objectId);
-    void UpdateValue(int objectId, tblKind.KindCode kindCode, object? value, bool updateCache = true, bool shouldLog = true);
+    void UpdateValue(int objectId, tblKind.KindCode kindCode, object? value, bool saveHistory = true, bool saveAuditTrail = false);
     void UpdateValueAutoAction(int objectId, int kindId, int? personId, object? value, AssetAutoAction.AutoActionTypes autoActionTypes, bool updateCache = true, bool calculateRequiredPropAlert = false);
     Task UpdateValueAutoActionAsync(int objectId, int kindId, int? personId, object? value, AssetAutoAction.AutoActionTypes autoActionTypes, bool withOtherActions = true, bool isFromCreationProcess = false, CancellationToken cancellationToken = default);
-    void BulkUpdateProperty(int personId, IEnumerable<int> objectIds, int kindId, object? value, bool shouldLog = true, bool updateCache = true);
+    void BulkUpdateProperty(int personId, IEnumerable<int> objectIds, int kindId, object? value, bool raiseError = false, bool updateOnlyIfExists = false);
     void UpdateForImportCsv(int objectId, int personId, IEnumerable<Property> properties);
     IEnumerable<Property> GetDefferedUserTypeProperties(int objectId, int personId, IEnumerable<Property> properties);
     void ImportDeferredUserProperties(IEnumerable<Property> properties, int personId);

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_User_Detail), @"mvc.1.0.view", @"/Views/User/Detail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

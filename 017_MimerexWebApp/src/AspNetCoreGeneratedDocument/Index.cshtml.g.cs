@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Knowledge_Index), @"mvc.1.0.view", @"/Views/Knowledge/Index.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,6 +1,7 @@
 #pragma warning disable 1591
 #pragma warning disable 1998
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Settings_LanguagesAndTimeZone), @"mvc.1.0.view", @"/Views/Settings/LanguagesAndTimeZone.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using global::System;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person_TicketRelatedAccountDetail), @"mvc.1.0.view", @"/Views/Person/TicketRelatedAccountDetail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     // Read-only account page. The fixed contact fields fill the first column, and custom values

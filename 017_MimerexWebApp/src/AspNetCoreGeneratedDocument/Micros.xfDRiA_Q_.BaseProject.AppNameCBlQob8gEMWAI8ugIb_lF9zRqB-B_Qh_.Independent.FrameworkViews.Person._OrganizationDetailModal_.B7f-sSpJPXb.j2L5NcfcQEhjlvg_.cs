@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person__OrganizationDetailModal), @"mvc.1.0.view", @"/Views/Person/_OrganizationDetailModal.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     // Modal dialog body for an account: a header partial, contact and address fields, custom

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Node_NodeSecurity), @"mvc.1.0.view", @"/Views/Node/NodeSecurity.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

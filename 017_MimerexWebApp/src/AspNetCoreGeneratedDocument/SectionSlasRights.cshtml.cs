@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Slas_SectionSlasRights), @"mvc.1.0.view", @"/Views/Slas/SectionSlasRights.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_PropertyDefinition_Security), @"mvc.1.0.view", @"/Views/Admin/PropertyDefinition/Security.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_ProviderNews_Send), @"mvc.1.0.view", @"/Views/ProviderNews/Send.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using global::System;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_TemporaryAttachments), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

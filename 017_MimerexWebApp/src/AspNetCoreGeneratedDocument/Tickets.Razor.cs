@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_SD_Tickets_TicketsList), @"mvc.1.0.view", @"/Views/SD/Tickets/TicketsList.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line hidden

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Process_TicketColumns), @"mvc.1.0.view", @"/Views/Process/TicketColumns.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line 10 "/Views/_ViewImports.cshtml"

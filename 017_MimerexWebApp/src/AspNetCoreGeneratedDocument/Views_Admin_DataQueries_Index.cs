@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_DataQueries_Index), @"mvc.1.0.view", @"/Views/Admin/DataQueries/Index.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

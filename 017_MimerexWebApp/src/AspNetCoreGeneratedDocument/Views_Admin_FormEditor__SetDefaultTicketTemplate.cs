@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_FormEditor__SetDefaultTicketTemplate), @"mvc.1.0.view", @"/Views/Admin/FormEditor/_SetDefaultTicketTemplate.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"45ad1a426ec0e9ec553a48c70d0e31c0d25b44c5e6c54218a6168ce8c4a0b27c", @"/Views/Admin/FormEditor/_SetDefaultTicketTemplate.cshtml")]

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_FormEditor__TextBlockField), @"mvc.1.0.view", @"/Views/Admin/FormEditor/_TextBlockField.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"7bbf922b83d8f1f18523bb0aaa124964a2109877e292b112b869d499e3850c7c", @"/Views/Admin/FormEditor/_TextBlockField.cshtml")]

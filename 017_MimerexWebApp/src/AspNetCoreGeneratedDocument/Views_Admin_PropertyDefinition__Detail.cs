@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_PropertyDefinition__Detail), @"mvc.1.0.view", @"/Views/Admin/PropertyDefinition/_Detail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

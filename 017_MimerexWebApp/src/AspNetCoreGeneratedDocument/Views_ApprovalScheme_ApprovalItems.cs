@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_ApprovalScheme_ApprovalItems), @"mvc.1.0.view", @"/Views/ApprovalScheme/ApprovalItems.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

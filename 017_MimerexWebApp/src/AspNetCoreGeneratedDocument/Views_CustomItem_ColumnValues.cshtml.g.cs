@@ -3,6 +3,7 @@
 #pragma warning disable 0219
 #pragma warning disable 8019
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_CustomItem_ColumnValues), @"mvc.1.0.view", @"/Views/CustomItem/ColumnValues.cshtml")]
 namespace AspNetCoreGeneratedDocument {
     using global::System;
     using global::System.Collections.Generic;

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Group_Members), @"mvc.1.0.view", @"/Views/Group/Members.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using Mimerex.WebApp;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Groups__GroupsUsersSelector), @"mvc.1.0.view", @"/Views/Groups/_GroupsUsersSelector.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line hidden

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person_Detail__Header), @"mvc.1.0.view", @"/Views/Person/Detail/_Header.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person_Detail__Organization), @"mvc.1.0.view", @"/Views/Person/Detail/_Organization.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

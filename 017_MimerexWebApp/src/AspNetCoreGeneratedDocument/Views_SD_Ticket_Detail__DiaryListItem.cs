@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_SD_Ticket_Detail__DiaryListItem), @"mvc.1.0.view", @"/Views/SD/Ticket/Detail/_DiaryListItem.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

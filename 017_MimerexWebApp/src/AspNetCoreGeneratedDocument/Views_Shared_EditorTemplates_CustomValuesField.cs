@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_CustomValuesField), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/CustomValuesField.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     /// <summary>

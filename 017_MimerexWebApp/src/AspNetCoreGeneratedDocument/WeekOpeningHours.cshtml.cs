@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_OpeningHour_WeekOpeningHours), @"mvc.1.0.view", @"/Views/OpeningHour/WeekOpeningHours.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #nullable restore

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_SD_Act__ActKindChooser), @"mvc.1.0.view", @"/Views/SD/Act/_ActKindChooser.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Microsoft.AspNetCore.Razor.Hosting;
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_SD_Ticket_Detail__Assistant), @"mvc.1.0.view", @"/Views/SD/Ticket/Detail/_Assistant.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     [RazorSourceChecksum("Sha256", "cd17fcf0fb1ce8d5f6107fa9018bb4298b900ddcb7bbd0fd1f80b52db19d84bd", "/Views/SD/Ticket/Detail/_Assistant.cshtml")]

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_ReceivedMessageRule__Detail), @"mvc.1.0.view", @"/Views/ReceivedMessageRule/_Detail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sla__Detail), @"mvc.1.0.view", @"/Views/Sla/_Detail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System.Linq;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_Detail__DetailHeader), @"mvc.1.0.view", @"/Views/Shared/Detail/_DetailHeader.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sla__DetailModal), @"mvc.1.0.view", @"/Views/Sla/_DetailModal.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using Mimerex.Global;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_ObjectTemplates__Edit), @"mvc.1.0.view", @"/Views/Admin/ObjectTemplates/_Edit.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sections__EditExtended), @"mvc.1.0.view", @"/Views/Sections/_EditExtended.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Section__EditGeneral), @"mvc.1.0.view", @"/Views/Section/_EditGeneral.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Section__EditLoadingMessages), @"mvc.1.0.view", @"/Views/Section/_EditLoadingMessages.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using Mimerex.WebApp.Models;

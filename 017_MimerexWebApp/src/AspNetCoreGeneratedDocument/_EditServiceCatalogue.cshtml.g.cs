@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sections__EditServiceCatalogue), @"mvc.1.0.view", @"/Views/Sections/_EditServiceCatalogue.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Sections/_EditServiceCatalogue.cshtml")]

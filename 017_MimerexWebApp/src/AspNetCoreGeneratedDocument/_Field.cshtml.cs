@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_FormEditor__Field), @"mvc.1.0.view", @"/Views/Admin/FormEditor/_Field.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Product_Detail__General), @"mvc.1.0.view", @"/Views/AM/Product/Detail/_General.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_SoftwareLicense_Detail__Log), @"mvc.1.0.view", @"/Views/AM/SoftwareLicense/Detail/_Log.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

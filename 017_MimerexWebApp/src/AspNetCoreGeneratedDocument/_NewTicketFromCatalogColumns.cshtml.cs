@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Ticket__NewTicketFromCatalogColumns), @"mvc.1.0.view", @"/Views/Ticket/_NewTicketFromCatalogColumns.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

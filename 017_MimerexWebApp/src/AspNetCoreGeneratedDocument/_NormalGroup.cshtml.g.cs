@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_Commands__NormalGroup), @"mvc.1.0.view", @"/Views/Shared/Commands/_NormalGroup.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default

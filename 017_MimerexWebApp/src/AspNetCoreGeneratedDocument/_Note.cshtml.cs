@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AssetCheck__Note), @"mvc.1.0.view", @"/Views/AssetCheck/_Note.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

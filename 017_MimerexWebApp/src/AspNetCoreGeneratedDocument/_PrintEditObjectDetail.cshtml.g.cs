@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Print__PrintEditObjectDetail), @"mvc.1.0.view", @"/Views/AM/Print/_PrintEditObjectDetail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

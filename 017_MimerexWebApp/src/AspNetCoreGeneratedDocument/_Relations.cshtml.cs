@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Object_Detail__Relations), @"mvc.1.0.view", @"/Views/AM/Object/Detail/_Relations.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

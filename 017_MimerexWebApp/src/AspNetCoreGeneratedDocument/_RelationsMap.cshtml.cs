@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Object_Detail__RelationsMap), @"mvc.1.0.view", @"/Views/AM/Object/Detail/_RelationsMap.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sections__SectionsGrid), @"mvc.1.0.view", @"/Views/Sections/_SectionsGrid.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Sections/_SectionsGrid.cshtml")]

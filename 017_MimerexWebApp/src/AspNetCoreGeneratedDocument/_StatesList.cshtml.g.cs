@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Process__StatesList), @"mvc.1.0.view", @"/Views/Process/_StatesList.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using global::System;

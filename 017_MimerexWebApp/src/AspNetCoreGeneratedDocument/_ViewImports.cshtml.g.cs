@@ -1,6 +1,5 @@
 #pragma warning disable 1591
 
-[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_SharedPersonDetails), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/SharedPersonDetails.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using global::System;

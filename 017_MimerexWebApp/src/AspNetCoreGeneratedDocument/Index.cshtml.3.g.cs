@@ -44,12 +44,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 7 "/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-    using AK.Configuration;
 
     #line default
     #line hidden
     #line 8 "/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-    using AK.Configuration.Cultures;
 
     #line default
     #line hidden

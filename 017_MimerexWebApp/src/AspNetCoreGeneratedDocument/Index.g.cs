@@ -7,7 +7,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.API.Common;
     
     #line default
-    using Mimerex.API.Models.AI;
     
     #line default
     using Mimerex.Context;
@@ -19,13 +18,11 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Infrastructure;
     
     #line default
-    using Mimerex.WebApp.Localization;
     
     #line default
     using Mimerex.WebApp.Models;
     
     #line default
-    using Mimerex.WebApp.Models.Calendar;
     
     #line default
     using Mimerex.WebApp.Models.Common;
@@ -34,16 +31,13 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Models.Database;
     
     #line default
-    using Mimerex.WebApp.Models.Dialog;
     
     #line default
-    using Mimerex.WebApp.Models.Dialog.Settings;
     
     #line default
     using Mimerex.WebApp.Models.Groups;
     
     #line default
-    using Mimerex.WebApp.Models.MultiTable;
     
     #line default
     using Mimerex.WebApp.Models.Settings;
@@ -55,7 +49,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Views;
     
     #line default
-    using Mimerex.WebApp.Views.Ticket;
     
     #line default
     using Microsoft.AspNetCore.Mvc;
@@ -87,7 +80,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 2 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.API.Models.AI;
 
     #line default
     #line hidden
@@ -102,7 +94,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 5 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Localization;
 
     #line default
     #line hidden
@@ -112,7 +103,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 7 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Calendar;
 
     #line default
     #line hidden
@@ -127,12 +117,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 10 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Dialog;
 
     #line default
     #line hidden
     #line 11 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Dialog.Settings;
 
     #line default
     #line hidden
@@ -142,7 +130,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 13 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.MultiTable;
 
     #line default
     #line hidden
@@ -162,7 +149,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 17 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Views.Ticket;
 
     #line default
     #line hidden

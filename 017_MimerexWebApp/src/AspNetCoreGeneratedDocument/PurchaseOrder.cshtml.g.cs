@@ -11,8 +11,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.ViewModels.Shared;
-    using Common;
 
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/SD/Ticket/PurchaseOrder.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"1dbe6c87c8a79d37b85fef0486f76a13f41014fedb42145eeddd8ed369c10b52", @"/Views/SD/Ticket/PurchaseOrder.cshtml")]

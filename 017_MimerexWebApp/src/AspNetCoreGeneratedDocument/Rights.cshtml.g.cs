@@ -40,7 +40,6 @@ using System.Text.Encodings.Web;
 
 #nullable restore
 #line (3,2)-(33,15) "/Views/Section/Rights.cshtml"
-using AK.Mimerex.Security;
 
 #line default
 #line hidden
@@ -69,7 +68,6 @@ using Microsoft.AspNetCore.Builder;
 
 #nullable restore
 #line (47,2)-(48,27) "/Views/Section/Rights.cshtml"
-using System.Web.UI;
 
 #line default
 #line hidden
@@ -84,7 +82,6 @@ using Mimerex.API;
 
 #nullable restore
 #line (53,3)-(53,24) "/Views/Section/Rights.cshtml"
-using Mimerex.WebApp.Extensions;
 
 #line default
 #line hidden

@@ -12,10 +12,8 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.Controls;
     using Mimerex.WebApp.Infrastructure;
     using System.Text.Encodings.Web;
-    using Mimerex.API.Extensions;
     using Mimerex.WebApp.TagHelpers;
     #line hidden
     // Page listing the SLA rights of one person or one role. The same script serves both, choosing

@@ -8,13 +8,10 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
-    using Mimerex.API.Data.RemoteClass;
-    using Mimerex.API.DbOperations;
     using Mimerex.WebApp.Controllers;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.Models.Database;
     using Mimerex.WebApp.Models.Metadata;
-    using Mimerex.WebApp.Controllers.Portal;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.API.Common;
 

@@ -11,15 +11,12 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
-    using Mimerex.API.Data.RemoteClass;
-    using Mimerex.API.DbOperations;
     using Mimerex.WebApp.Controllers;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.Models.Database;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Models.Common;
     using Mimerex.WebApp.Service.Common.Interfaces;
-    using Mimerex.WebApp.Controllers.Portal;
     using Mimerex.WebApp.Infrastructure;
 
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"99538f19f6361abbac003c0311b3830aefe9ef561dd03bc1173dc2113a53a80f", @"/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml")]

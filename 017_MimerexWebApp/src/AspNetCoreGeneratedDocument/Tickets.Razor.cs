@@ -18,7 +18,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Infrastructure;
     using System.Net.Mail;
     using Mimerex.Apps;
-    using Mimerex.WebApp.Apps;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"44541367ae032550510f1bcf8d3671bc1514ff7130d3994b7f370cd82fa5acf5", @"/Views/SD/Tickets/TicketsList.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/SD/Tickets/TicketsList.cshtml")]

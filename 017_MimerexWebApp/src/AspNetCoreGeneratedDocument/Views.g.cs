@@ -18,7 +18,6 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
     #line 13 "/Views/_ViewImports.cshtml"
-    using Mimerex.Error;
 
 #line default
 #line hidden
@@ -28,7 +27,6 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
     #line 15 "/Views/_ViewImports.cshtml"
-    using Mimerex.API.Grid;
 
 #line default
 #line hidden
@@ -43,12 +41,10 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
     #line 18 "/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Amba;
 
 #line default
 #line hidden
     #line 19 "/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Import;
 
 #line default
 #line hidden

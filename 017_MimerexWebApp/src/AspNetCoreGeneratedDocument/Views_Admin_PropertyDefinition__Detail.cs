@@ -21,24 +21,14 @@ namespace AspNetCoreGeneratedDocument
     using KendoWebGridFilterData = Mimerex.WebApp.ViewModels.Shared.KendoWebGridFilterData;
     using PankKitData = Mimerex.WebApp.ViewModels.Shared.PankKitData;
     using XssHelper = Mimerex.WebApp.Infrastructure.XssHelper;
-    using Mimerex.API.Common._ResourceSystem;
-    using Mimerex.API.Common.Model.Authorized;
     using Mimerex.API.Common.Model.Database;
-    using Mimerex.API.Common.Model.ObjectSavingModels;
-    using Mimerex.API.Common.Model.View;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
-    using Mimerex.WebApp.HomerEditor;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.Infrastructure.Razor;
     using Mimerex.WebApp.Models;
-    using Mimerex.WebApp.Models.Administration;
     using Mimerex.WebApp.Models.Common;
-    using Mimerex.WebApp.Models.Self;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.ViewComponents;
     using Mimerex.WebApp.ViewModels.Common;
-    using OpenXmlPowerTools;
     #nullable restore
     #line (1,2)-(7,1) "Views/Admin/PropertyDefinition/_Detail.cshtml"
 

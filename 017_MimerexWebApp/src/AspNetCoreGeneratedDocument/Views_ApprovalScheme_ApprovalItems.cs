@@ -17,15 +17,8 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.Views;
-    using Mimerex.WebApp.Models.Home;
-    using Mimerex.WebApp.Models.Shared;
-    using Mimerex.WebApp.Models.Workflows;
     using Mimerex.WebApp.Models.ApprovalSchemes;
-    using Mimerex.WebApp.Models.Schemes;
-    using Mimerex.WebApp.Models.Schemes.Elements;
     using Microsoft.AspNetCore.Http;
-    using Mimerex.WebApp.Models.WFAdministration.ApprovalSchemes;
-    using Mimerex.WebApp._Base;
     
     #line (1,2)-(45,1) 77 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
     using System.Runtime.CompilerServices;
@@ -78,17 +71,14 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line (1,2)-(45,1) 88 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Home;
     
     #line default
     #line hidden
     #line (1,2)-(45,1) 89 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Shared;
     
     #line default
     #line hidden
     #line (1,2)-(45,1) 90 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Workflows;
     
     #line default
     #line hidden
@@ -98,12 +88,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line (1,2)-(45,1) 92 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Schemes;
     
     #line default
     #line hidden
     #line (1,2)-(45,1) 93 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Schemes.Elements;
     
     #line default
     #line hidden
@@ -120,7 +108,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line (1,2)-(45,1) 99 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.WFAdministration.ApprovalSchemes;
     
     #line default
     #line hidden
@@ -129,7 +116,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line (1,2)-(45,1) 158 "C:\Users\builder\source\repos\MimerexWorkflows\Mimerex.WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp._Base;
     
     #line default
     #line hidden

@@ -18,7 +18,6 @@ namespace AspNetCoreGeneratedDocument {
     using global::Microsoft.AspNetCore.Mvc.Razor;
 #nullable restore
 #line (2,1)-(2,17) "C:\Mimerex.Global\Mimerex.WebApp\Views\CustomItem\ColumnValues.cshtml"
-using Mimerex.API.Global.ReportedObjects.Filters;
 
 #line default
 #line hidden
@@ -46,7 +45,6 @@ using Mimerex.WebApp.TagHelpers;
 #nullable disable
 #nullable restore
 #line (6,1)-(6,32) "C:\Mimerex.Global\Mimerex.WebApp\Views\CustomItem\ColumnValues.cshtml"
-using Mimerex.WebApp.TagHelpers.Grid;
 
 #line default
 #line hidden

@@ -12,18 +12,9 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor;
     using Microsoft.AspNetCore.Mvc.Razor;
     using Mimerex.API;
-    using Mimerex.API.Helpers;
-    using Mimerex.Global.Localization;
-    using Mimerex.Global.Logging;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.MethodsControllers;
-    using Mimerex.WebApp.Providers;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.Resources.Css;
-    using Mimerex.WebApp.Resources.JavaScript;
-    using Mimerex.WebApp.Services;
-    using Mimerex.WebApp.Services.FrontendModes;
     
     #line default
     #line hidden

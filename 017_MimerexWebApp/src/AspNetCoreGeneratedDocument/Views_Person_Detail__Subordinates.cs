@@ -21,14 +21,12 @@ using Mimerex.WebApp;
     #nullable disable
     #nullable restore
     #line (2,2)-(2,31) 3 "Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Config;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
     #line (3,2)-(3,43) 4 "Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.Pagination;
 
 #line default
 #line hidden
@@ -49,21 +47,18 @@ using Mimerex.WebApp.Models.Database;
     #nullable disable
     #nullable restore
     #line (6,2)-(6,37) 7 "Views/_ViewImports.cshtml"
-using Mimerex.API.Data.Enums;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
     #line (7,2)-(7,34) 8 "Views/_ViewImports.cshtml"
-using Mimerex.API.Data.Filters;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
     #line (8,2)-(8,31) 9 "Views/_ViewImports.cshtml"
-using Mimerex.Api.Models.Enum;
 
 #line default
 #line hidden
@@ -77,7 +72,6 @@ using System.ComponentModel;
     #nullable disable
     #nullable restore
     #line (10,2)-(10,44) 11 "Views/_ViewImports.cshtml"
-using Mimerex.WebApp.TagHelpers.SectionTabs;
 
 #line default
 #line hidden

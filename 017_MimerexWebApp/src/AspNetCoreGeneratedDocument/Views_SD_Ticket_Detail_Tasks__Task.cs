@@ -12,18 +12,13 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Exceptions;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.ViewModels;
-    using Mimerex.WebApp.ViewModels.Logging;
     using Mimerex.WebApp.ViewModels.SD;
     using Mimerex.WebApp.Views;
     using Mimerex.WebApp.Models;
-    using Mimerex.API.Interfaces;
     using System.ComponentModel.DataAnnotations;
-    using Mimerex.API.Configuration.Security;
     using Mimerex.WebApp.TagHelpers;
-    using Mimerex.WebApp.Extensions;
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.Localization;
     using Mimerex.WebApp.Service;

@@ -12,7 +12,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.Rendering;
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
     #line 5 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.AI.Chatbot;
 
     #line default
     #line 6 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
@@ -28,7 +27,6 @@ namespace AspNetCoreGeneratedDocument
 
     #line default
     #line 9 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.DataTable;
 
     #line default
     #line 10 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
@@ -36,7 +34,6 @@ namespace AspNetCoreGeneratedDocument
 
     #line default
     #line 11 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Filter;
 
     #line default
     #line 12 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
@@ -44,7 +41,6 @@ namespace AspNetCoreGeneratedDocument
 
     #line default
     #line 13 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Solution;
 
     #line default
     #line 14 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
@@ -52,43 +48,33 @@ namespace AspNetCoreGeneratedDocument
 
     #line default
     #line 15 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg;
 
     #line default
     #line 16 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Export;
 
     #line default
     #line 17 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.OA;
 
     #line default
     #line 18 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.OA.Filter;
 
     #line default
     #line 19 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.OA.Approval;
 
     #line default
     #line 20 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.OA.Task;
 
     #line default
     #line 21 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.PLC;
 
     #line default
     #line 22 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.ST;
 
     #line default
     #line 23 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Common.Auth;
 
     #line default
     #line 24 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.AI;
 
     #line default
     #line 25 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
@@ -104,107 +90,81 @@ namespace AspNetCoreGeneratedDocument
 
     #line default
     #line 28 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Detail.DiaryDetail;
 
     #line default
     #line 29 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Detail.DiaryDetail.Connection;
 
     #line default
     #line 30 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Detail.DiaryDetail.SolverBlockade;
 
     #line default
     #line 31 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Detail.HoursDetail;
 
     #line default
     #line 32 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Detail.Resume;
 
     #line default
     #line 33 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.AssignedSolver;
 
     #line default
     #line 34 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.CloseReopen;
 
     #line default
     #line 35 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Date;
 
     #line default
     #line 36 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Escalate;
 
     #line default
     #line 37 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.FreePay;
 
     #line default
     #line 38 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Issue;
 
     #line default
     #line 39 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Move;
 
     #line default
     #line 40 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Other;
 
     #line default
     #line 41 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Portrait;
 
     #line default
     #line 42 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Priority;
 
     #line default
     #line 43 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Refuse;
 
     #line default
     #line 44 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Requester;
 
     #line default
     #line 45 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.Transform;
 
     #line default
     #line 46 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.EditDlg.WaitEnd;
 
     #line default
     #line 47 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Workplan;
 
     #line default
     #line 48 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.OA.Task.TaskApproval;
 
     #line default
     #line 49 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.PLC.Campaign.Detail;
 
     #line default
     #line 50 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.PLC.Campaign.Detail.PersonT;
 
     #line default
     #line 51 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.PLC.Campaign.Detail.Task;
 
     #line default
     #line 52 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.ST.Detail;
 
     #line default
     #line 53 "D:\DEV\Mimerex\MimerexWebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.AI.Chatbot;
 
     #line default
     #line 3 "D:\DEV\Mimerex\MimerexWebApp\Views\SD\Ticket\Detail\_DiaryListItem.cshtml"
@@ -212,7 +172,6 @@ namespace AspNetCoreGeneratedDocument
 
     #line default
     #line 4 "D:\DEV\Mimerex\MimerexWebApp\Views\SD\Ticket\Detail\_DiaryListItem.cshtml"
-    using Mimerex.WebApp.Models.SD.Ticket.Detail.DiaryDetail;
 
     #line default
     #line 1 "D:\DEV\Mimerex\MimerexWebApp\Views\SD\Ticket\Detail\_DiaryListItem.cshtml"

@@ -25,7 +25,6 @@ using Mimerex.WebApp.Resources;
 #nullable disable
 #nullable restore
 #line 3 "D:\MimerexDB\FW\25.11\GIT - VS CODE\Mimerex\Mimerex\Areas\Project\Mimerex.Apps\Settings\IntegratedAuthentication.cshtml"
-using Mimerex.WebApp.Models.Shared;
 
 #line default
 #line hidden
@@ -39,7 +38,6 @@ using Mimerex.WebApp.TagHelpers;
 #nullable disable
 #nullable restore
 #line 5 "D:\MimerexDB\FW\25.11\GIT - VS CODE\Mimerex\Mimerex\Areas\Project\Mimerex.Apps\Settings\IntegratedAuthentication.cshtml"
-using Mimerex.WebApp.Models.Shared.Grid;
 
 #line default
 #line hidden
@@ -60,7 +58,6 @@ using Mimerex.WebApp.Models.Settings;
 #nullable disable
 #nullable restore
 #line 8 "D:\MimerexDB\FW\25.11\GIT - VS CODE\Mimerex\Mimerex\Areas\Project\Mimerex.Apps\Settings\IntegratedAuthentication.cshtml"
-using Mimerex.WebApp.Models.Security;
 
 #line default
 #line hidden
@@ -74,21 +71,18 @@ using Microsoft.AspNetCore.Razor.TagHelpers;
 #nullable disable
 #nullable restore
 #line 10 "D:\MimerexDB\FW\25.11\GIT - VS CODE\Mimerex\Mimerex\Areas\Project\Mimerex.Apps\AIAgents\SourceDiscoveryStories\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Attachments;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "D:\MimerexDB\FW\25.11\GIT - VS CODE\Mimerex\Mimerex\Areas\Project\Mimerex.Apps\AIAgents\SourceDiscoveryStories\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Models.AzureDevOps;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 12 "D:\MimerexDB\FW\25.11\GIT - VS CODE\Mimerex\Mimerex\Areas\Project\Mimerex.Apps\AIAgents\SourceDiscoveryStories\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Relations;
 
 #line default
 #line hidden

@@ -5,12 +5,10 @@ namespace AspNetCoreGeneratedDocument
 {
     #nullable restore
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Extensions;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.TagHelpers;
-    using Mimerex.Global.Tools;
 
     #line default
     #line hidden

@@ -28,7 +28,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Shared.Enums;
 #nullable disable
 #nullable restore
-    using Mimerex.WebApp.Shared.Models;
 #nullable disable
 #nullable restore
     using Mimerex.WebApp.TagHelpers;
@@ -43,7 +42,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.ViewModels.Common.FeedbackForm.Widget;
 #nullable disable
 #nullable restore
-    using Mimerex.WebApp.ViewModels.Default;
 #nullable disable
     using Microsoft.AspNetCore.Mvc.Razor;
     using Microsoft.AspNetCore.Razor.TagHelpers;

@@ -17,7 +17,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Localization;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
-    using Mimerex.WebApp.Helpers;
     using Mimerex.WebApp.Resources;
     using Microsoft.AspNetCore.Mvc.Localization;
 #line default

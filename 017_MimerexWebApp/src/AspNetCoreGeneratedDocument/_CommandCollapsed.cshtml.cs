@@ -10,12 +10,10 @@ namespace AspNetCoreGeneratedDocument
     using System;
     using System.Linq;
     using System.Threading.Tasks;
-    using Mimerex.Apps.Configuration;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Models.Commands;
-    using Mimerex.WebApp.Models.Democlient;
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.Options;
     #nullable restore

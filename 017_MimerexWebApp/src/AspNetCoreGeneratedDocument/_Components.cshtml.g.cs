@@ -21,17 +21,14 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 1 "C:\Mimerex7\WebApp\Views\AM\Product\Detail\_Components.cshtml"
-    using Mimerex.WebApp.Infrastructure.JqGrid.Models;
     
     #line default
     #line hidden
     #line 1 "C:\Mimerex7\WebApp\Views\AM\Product\Detail\_Components.cshtml"
-    using Mimerex.WebApp.Infrastructure.Commands;
     
     #line default
     #line hidden
     #line 2 "C:\Mimerex7\WebApp\Views\AM\Product\Detail\_Components.cshtml"
-    using Mimerex.WebApp.Infrastructure.JqGrid;
     
     #line default
     #line hidden
@@ -46,7 +43,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 5 "C:\Mimerex7\WebApp\Views\AM\Product\Detail\_Components.cshtml"
-    using Mimerex.WebApp.Model;
     
     #line default
     #line hidden
@@ -56,12 +52,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 7 "C:\Mimerex7\WebApp\Views\AM\Product\Detail\_Components.cshtml"
-    using Mimerex.API.Domain.Object;
     
     #line default
     #line hidden
     #line 8 "C:\Mimerex7\WebApp\Views\AM\Product\Detail\_Components.cshtml"
-    using Mimerex.API.Domain.Object.Linkage;
     
     #line default
     #line hidden

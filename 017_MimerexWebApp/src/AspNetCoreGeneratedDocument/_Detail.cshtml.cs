@@ -13,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Microsoft.Extensions.Localization;
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Services;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Resources;

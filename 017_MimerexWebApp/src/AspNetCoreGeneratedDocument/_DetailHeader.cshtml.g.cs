@@ -34,17 +34,14 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 6 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.API.Data.Entities;
 
     #line default
     #line hidden
     #line 7 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.API.Data.EntityModels;
 
     #line default
     #line hidden
     #line 8 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.API.Localization;
 
     #line default
     #line hidden
@@ -59,27 +56,22 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 11 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Pages;
 
     #line default
     #line hidden
     #line 12 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Search;
 
     #line default
     #line hidden
     #line 13 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.TagHelpers.Buttons;
 
     #line default
     #line hidden
     #line 14 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.TagHelpers.Cards;
 
     #line default
     #line hidden
     #line 15 "C:\Mimerex\MIMEREX_MAIN_R\WebApp\Views\_ViewImports.cshtml"
-    using Mimerex.WebApp.TagHelpers.Search;
 
     #line default
     #line hidden

@@ -4,30 +4,6 @@
 namespace AspNetCoreGeneratedDocument
 {
     #line default
-    using Mimerex.API.Report.Model.Report;
-    using Mimerex.API.Account.Model.User;
-    using Mimerex.Apps.Model.Calendar;
-    using Mimerex.API.Document.Model;
-    using Mimerex.API.Document.Model.Common;
-    using Mimerex.API.Common.Model.Processing;
-    using Mimerex.API.Common.Model.Info;
-    using Mimerex.API.Subsystem.Web.Controllers.Model.LibraryItem;
-    using Mimerex.API.Common.Model.Security;
-    using Mimerex.API.Common.Model.Localization;
-    using Mimerex.API.Common.Model.Notification;
-    using Mimerex.API.Common.Model.Secret;
-    using Mimerex.API.Common.Model.Group;
-    using Mimerex.Context.ProcessHub.Activity.Model;
-    using Mimerex.API.Common.Model.Schedule;
-    using Mimerex.API.Common.Model.Scenario;
-    using Mimerex.API.Export.Model;
-    using Mimerex.API.Common.Model.Expression;
-    using Mimerex.API.Document.Model.Letter;
-    using Mimerex.API.Common.Model.Department;
-    using Mimerex.API.Account.Model.Notification;
-    using Mimerex.API.Document.Model.Document;
-    using Mimerex.API.Document.Model.Memo;
-    using Context.Documents.Model;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -56,65 +32,23 @@ namespace AspNetCoreGeneratedDocument
     using NLog.Targets.Wrappers;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
-    using Mimerex.WebApp.Controllers.Administration;
-    using Mimerex.WebApp.Controllers.Administration.Suppliers;
-    using Mimerex.WebApp.Controllers.Home;
-    using Mimerex.WebApp.Controllers.Inventory;
-    using Mimerex.WebApp.Controllers.Management;
-    using Mimerex.WebApp.Controllers.Recruitment;
     using Mimerex.WebApp.Controllers.SD;
-    using Mimerex.WebApp.Controllers.SD.KB;
-    using Mimerex.WebApp.Controllers.SD.Report;
-    using Mimerex.WebApp.Controllers.Settings;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.Infrastructure.Authorization;
-    using Mimerex.WebApp.Infrastructure.Common;
-    using Mimerex.WebApp.Infrastructure.HtmlHelpers;
-    using Mimerex.WebApp.Infrastructure.Mail;
-    using Mimerex.WebApp.Middleware;
     using Mimerex.WebApp.Models;
-    using Mimerex.WebApp.Models.Database.tAct;
-    using Mimerex.WebApp.Models.Database.tAttach;
-    using Mimerex.WebApp.Models.Database.tMail;
-    using Mimerex.WebApp.Models.Database.tPerson;
-    using Mimerex.WebApp.Models.Database.tSLAAlert;
-    using Mimerex.WebApp.Models.Database.tSupplier;
-    using Mimerex.WebApp.Models.Database.tTicket;
-    using Mimerex.WebApp.Models.Database.tTicketChange;
-    using Mimerex.WebApp.Models.Filter;
-    using Mimerex.WebApp.Models.Info;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.TagHelpers;
     using Mimerex.WebApp.Views.SD.Ticket.Detail;
-    using Mimerex.WebApp.Filters;
     using Mimerex.WebApp.Models.Common;
-    using Mimerex.WebApp.Configuration;
-    using Mimerex.WebApp.Models.Database.tDocument;
     
     #line default
     #line hidden
     using Mimerex.API.SD.Model;
-    using Mimerex.API.Account.Model;
     using Mimerex.API.SD;
-    using Mimerex.API.Account;
-    using Mimerex.API.MailDownloader;
-    using Mimerex.API.Common.Model.Account;
     using Mimerex.API.SD.Model.Ticket;
     using Mimerex.Apps.Model;
-    using Mimerex.Apps.Model.Gantt;
-    using Mimerex.Apps.Model.ToDo;
     using Mimerex.API.Common.Model;
-    using Mimerex.API.Common.Model.Location;
-    using Mimerex.API.Common.Model.News;
-    using Mimerex.API.Common.Model.Object;
-    using Mimerex.API.Common.Model.Person;
-    using Mimerex.API.Common.Model.Project;
-    using Mimerex.AI.Chatbot;
-    using Mimerex.API.Common.Model.Contact;
-    using Mimerex.API.Common.Model.Configuration;
     using Mimerex.Global;
     using System.Net.Mail;
-    using Context.Mails.Model;
     using Microsoft.Kiota.Abstractions;
     using Markdig;
     
@@ -145,14 +79,12 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 1 "/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml"
-    using Mimerex.WebApp.Models.Database.tDocument;
     
     #line default
     #line hidden
     #nullable disable
     #nullable restore
     #line 2 "/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml"
-    using Mimerex.WebApp.Models.Database.tAct;
     
     #line default
     #line hidden

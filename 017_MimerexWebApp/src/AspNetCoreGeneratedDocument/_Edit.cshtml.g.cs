@@ -13,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 #nullable restore
 #line 1 "/Views/_ViewImports.cshtml"
-using Mimerex.AI.Chatbot;
 
 #line default
 #line hidden
@@ -55,7 +54,6 @@ using Mimerex.WebApp.Models;
 #nullable disable
 #nullable restore
 #line 7 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Account;
 
 #line default
 #line hidden
@@ -76,14 +74,12 @@ using Mimerex.WebApp.Models.Admin.Settings;
 #nullable disable
 #nullable restore
 #line 10 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Apps;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.CISystems;
 
 #line default
 #line hidden
@@ -97,7 +93,6 @@ using Mimerex.WebApp.Models.Chatbot;
 #nullable disable
 #nullable restore
 #line 13 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Dashboard;
 
 #line default
 #line hidden
@@ -111,147 +106,126 @@ using Mimerex.WebApp.Models.Objects;
 #nullable disable
 #nullable restore
 #line 15 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Objects.EditCols;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 16 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Objects.GroupAndFilter;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 17 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Objects.WhereExpr;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.ObjectsInterface;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 19 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.People;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 20 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Requests;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 21 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Requests.Forms;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 22 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Shared;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 23 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Sla;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 25 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Parameters;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 26 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 27 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.ComplexReport;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 28 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.Goals;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 29 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.Input;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 30 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.Kpis;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 31 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.Output;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 32 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.Pie_total;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 33 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Statistics.Reports.ProportionReport;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 34 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Subjects;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 35 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Workflows;
 
 #line default
 #line hidden
@@ -272,7 +246,6 @@ using Mimerex.WebApp.TagHelpers;
 #nullable disable
 #nullable restore
 #line 38 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.HtmlHelpers;
 
 #line default
 #line hidden
@@ -286,70 +259,60 @@ using Mimerex.WebApp.Infrastructure;
 #nullable disable
 #nullable restore
 #line 40 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.ApplicationLibrary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 41 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Models.Account.ManagerOf;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 42 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.CIOperations;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 43 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.SubjectsPersonsOperations;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 44 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.CategoryOperations;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 45 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.NLogger.Models;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 46 "/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.TasksOperations;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 47 "/Views/_ViewImports.cshtml"
-using Mimerex.AI.Chatbot;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 48 "/Views/_ViewImports.cshtml"
-using Mimerex.AI.Chatbot.Definition;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 49 "/Views/_ViewImports.cshtml"
-using Mimerex.AI.Chatbot.Tools;
 
 #line default
 #line hidden

@@ -19,7 +19,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 2 "/Views/Sections/_EditNotifications.cshtml"
-    using Mimerex.WebApp.Helpers;
 
     #line default
     #line hidden

@@ -4,26 +4,10 @@
 namespace AspNetCoreGeneratedDocument
 {
     #line default
-    using Mimerex.API.Data.Providers;
-    using Mimerex.API.API;
-    using Mimerex.API.Data.Filters;
-    using Mimerex.API.Data.Transactions;
-    using Mimerex.API.Data.Providers.AM;
     using Mimerex.Apps;
-    using Mimerex.API.Data.Filters.AM;
-    using Mimerex.API.Data.AM;
     using Mimerex.API.Data;
-    using Mimerex.API.Data.HD.Arguments;
-    using Mimerex.API.Data.HD;
-    using Mimerex.API.Data.Filters.HD;
     using Mimerex.Context;
-    using Mimerex.Context.Data;
     using Mimerex.WebApp.TagHelpers;
-    using Mimerex.WebApp.Helpers;
-    using Mimerex.WebApp.Helpers.Sessions;
-    using Mimerex.WebApp.Extensions;
-    using Mimerex.WebApp.Filters;
-    using Mimerex.WebApp.Services;
     using Microsoft.AspNetCore.Http;
     using Microsoft.AspNetCore.Html;
     using Microsoft.AspNetCore.Identity;
@@ -53,21 +37,18 @@ using Microsoft.AspNetCore.Http;
 #nullable disable
 #nullable restore
 #line (8,2)-(8,31) "D:\VisualStudioProjects\!v32\Source\Mimerex.WebApp\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Helpers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (9,2)-(9,62) "D:\VisualStudioProjects\!v32\Source\Mimerex.WebApp\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Helpers.Sessions;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (10,2)-(10,32) "D:\VisualStudioProjects\!v32\Source\Mimerex.WebApp\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Services;
 
 #line default
 #line hidden
@@ -81,14 +62,12 @@ using Mimerex.WebApp.TagHelpers;
 #nullable disable
 #nullable restore
 #line (12,2)-(12,32) "D:\VisualStudioProjects\!v32\Source\Mimerex.WebApp\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Filters;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (13,2)-(13,34) "D:\VisualStudioProjects\!v32\Source\Mimerex.WebApp\Views\_ViewImports.cshtml"
-using Mimerex.WebApp.Extensions;
 
 #line default
 #line hidden

@@ -13,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     using System.Threading.Tasks;
     using global::Mimerex.API.Common;
     using global::Mimerex.WebApp;
-    using global::Mimerex.WebApp.Extensions;
     using global::Mimerex.WebApp.Infrastructure;
     using global::Mimerex.WebApp.Models;
     using global::Mimerex.WebApp.Models.Admin.FormEditor;
@@ -23,19 +22,9 @@ namespace AspNetCoreGeneratedDocument
     using global::Mimerex.WebApp.Resources;
     using global::Mimerex.WebApp.ViewModels;
     using global::Mimerex.WebApp.ViewModels.Admin;
-    using global::Mimerex.WebApp.ViewModels.Media;
-    using global::Mimerex.WebApp.ViewModels.Report;
     using global::Mimerex.WebApp.ViewModels.SD;
     using global::Mimerex.WebApp.ViewModels.SD.Ticket;
     using global::Mimerex.WebApp.ViewModels.SD.Ticket.TicketStatusChange;
-    using global::Mimerex.WebApp.ViewModels.Sla;
-    using global::Mimerex.WebApp.ViewModels.Sla.SlaContacts;
-    using global::Mimerex.WebApp.ViewModels.Sla.SlaReports;
-    using global::Mimerex.WebApp.ViewModels.Shared;
-    using global::Mimerex.WebApp.ViewModels.Sla.SlaApproval.SlaApprovalGroup;
-    using global::Mimerex.WebApp.ViewModels.Sla.SlaApproval.SlaApprovalSetting;
-    using global::Mimerex.WebApp.ViewModels.Sla.SlaApproval.SlaResultApproval;
-    using global::Mimerex.WebApp.ViewModels.WeekPlan;
     using static global::Mimerex.WebApp.Models.Database.tHdSection;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Razor;

@@ -13,14 +13,12 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.TagHelpers;
     #nullable restore
     #line 1 "/Users/developer/repos/mimerex/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-using Mimerex.API.Models;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
     #line 2 "/Users/developer/repos/mimerex/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-using Mimerex.API.Services;
 
 #line default
 #line hidden
@@ -55,7 +53,6 @@ using Mimerex.WebApp;
     #nullable disable
     #nullable restore
     #line 7 "/Users/developer/repos/mimerex/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Helpers;
 
 #line default
 #line hidden
@@ -76,14 +73,12 @@ using Mimerex.WebApp.Resources;
     #nullable disable
     #nullable restore
     #line 10 "/Users/developer/repos/mimerex/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Services;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
     #line 11 "/Users/developer/repos/mimerex/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Settings;
 
 #line default
 #line hidden

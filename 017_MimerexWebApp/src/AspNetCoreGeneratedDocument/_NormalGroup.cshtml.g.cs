@@ -67,7 +67,6 @@ using Mimerex.WebApp.Infrastructure;
 #nullable disable
 #nullable restore
 #line 3 "Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.ApiExtensions;
 
 #line default
 #line hidden

@@ -11,8 +11,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Localization;
     using Mimerex.API;
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Enums;
-    using Mimerex.WebApp.Helpers;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
     using Microsoft.AspNetCore.Html;

@@ -4,12 +4,10 @@
 namespace AspNetCoreGeneratedDocument
 {
     using System;
-    using AK;
     using System.Dynamic;
     using System.Linq.Expressions;
     using System.Text.Encodings.Web;
     using System.Threading.Tasks;
-    using Mimerex.Context.Attributes;
     using BundlerMinifier.TagHelpers;
     using Microsoft.AspNetCore.Builder;
     using Microsoft.AspNetCore.Hosting;

@@ -11,11 +11,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor.TagHelpers;
     using Mimerex;
     using Mimerex.API;
-    using Mimerex.API.Exceptions;
-    using Mimerex.API.Library;
-    using Mimerex.DataAccess;
-    using Mimerex.DataAccess.Authentification;
-    using Mimerex.Tenant;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
     using Mimerex.WebApp.Infrastructure;
@@ -31,7 +26,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 5 "_PrintEditObjectDetail.cshtml"
-    using Mimerex.API.Library.Extensions;
 
 #line default
 #line hidden
@@ -52,7 +46,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 11 "_PrintEditObjectDetail.cshtml"
-    using Mimerex.Global.Infrastructure;
 
 #line default
 #line hidden

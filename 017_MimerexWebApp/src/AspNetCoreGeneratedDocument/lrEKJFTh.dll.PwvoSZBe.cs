@@ -13,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 #nullable restore
 #line 1 "D:\dev\sw4\MimerexWebApp\Views\CustomItems\Index.cshtml"
-using Mimerex.WebApp.Extensions;
 
 #line default
 #line hidden

@@ -20,7 +20,6 @@ using System.Linq.Expressions;
 #nullable disable
 #nullable restore
 #line 2 "D:\dev\sw4\MimerexWebApp\Views\Company\Detail.cshtml"
-using Mimerex.WebApp.Extensions;
 
 #line default
 #line hidden

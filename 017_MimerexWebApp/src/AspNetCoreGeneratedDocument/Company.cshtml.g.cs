@@ -127,7 +127,7 @@ object
                 { "data-column", ViewData["columnId"] },
                 { "tabindex", "1" },
                 { "data-data", source },
-                { "data-showSuggestionsOnClick", showSuggestionsOnClick.Encode() },
+                { "data-showSuggestionsOnClick", JsonHelper.Encode(showSuggestionsOnClick) },
                 { "autocomplete", "off" },
                 { "data-newEntityFunction", (createEnabled ? (string)ViewData["createFunction"] : null) },
                 { "data-newEntityName", Localization.NewVendor }
@@ -139,7 +139,7 @@ object
             }
             if (readOnly)
             {
-                htmlAttributes.Add("data-readonly", true.Encode());
+                htmlAttributes.Add("data-readonly", JsonHelper.Encode(true));
             }
 
             if (required)

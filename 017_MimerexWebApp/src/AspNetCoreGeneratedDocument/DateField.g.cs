@@ -170,7 +170,7 @@ Write(Html.Hidden("UseRfcDateTime", true));
                 WriteLiteral("\r\n            <div class=\"clearfix\"></div>\r\n        </div>\r\n        <div class=\"datetim" +
 "e-local-unsupported col-xs-12 no-col-padding\" data-type=\"datetime\" data-options=" +
 "\"");
-Write(new { format = jqueryDatePattern, value = selectedDate }.Encode());
+Write(JsonHelper.Encode(new { format = jqueryDatePattern, value = selectedDate }));
                 WriteLiteral("\">\r\n                <div class=\"input-group\">\r\n");
                     if (required && !customFormDatetime && !newTicketFormDatetime && !isChangingTicketState)
                     {

@@ -10,6 +10,7 @@ namespace AspNetCoreGeneratedDocument
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.ModelBinding;
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
     using Mimerex.WebApp.Controllers;

@@ -9,7 +9,7 @@ namespace AspNetCoreGeneratedDocument
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Person/TicketRelatedAccountDetail.cshtml")]
     #nullable restore
-    internal sealed class Views_Person_TicketRelatedAccountDetail : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.Database.tAccount>
+    internal sealed class Views_Person_TicketRelatedAccountDetail : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.API.Common.Model.Database.tAccount>
     #nullable disable
     {
         #pragma warning disable 1998
@@ -156,7 +156,7 @@ WriteLiteral("</div>");
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public global::Microsoft.AspNetCore.Mvc.Rendering.IJsonHelper Json { get; private set; }
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
-        public global::Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper<Mimerex.WebApp.Models.Database.tAccount> Html { get; private set; }
+        public global::Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper<Mimerex.API.Common.Model.Database.tAccount> Html { get; private set; }
     }
 }
 #pragma warning restore 1591

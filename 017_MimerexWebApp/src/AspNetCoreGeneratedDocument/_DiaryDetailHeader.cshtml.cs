@@ -155,9 +155,9 @@ namespace AspNetCoreGeneratedDocument
     // The Reply commands use this URL, which opens a new e-mail act in ReplyToAll mode. The
     // Forward commands use the URL below, in ForwardMessage mode.
     string actToUrl = Url.DefaultAction("New", "Act",
-        new { id = Mimerex.WebApp.Models.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ReplyToAll, ticketId = actId });
+        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ReplyToAll, ticketId = actId });
     string actToAllUrl = Url.DefaultAction("New", "Act",
-        new { id = Mimerex.WebApp.Models.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ForwardMessage, ticketId = actId });
+        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ForwardMessage, ticketId = actId });
     // Edit is offered only for a stored act. A null URL keeps the Edit item out of the menu.
     string editUrl = actId == null
         ? null
@@ -166,8 +166,8 @@ namespace AspNetCoreGeneratedDocument
     // Conversation and GroupConversation entries, and entries without an act id, take the reduced
     // branch further down. Inside the full branch actId is never null, which is why actId.Value
     // needs no check there.
-    bool canShowActions = liActKindId != (int)Mimerex.WebApp.Models.Database.tActKind.ActKind.Conversation &&
-                          liActKindId != (int)Mimerex.WebApp.Models.Database.tActKind.ActKind.GroupConversation &&
+    bool canShowActions = liActKindId != (int)Mimerex.API.Common.Model.Database.tActKind.ActKind.Conversation &&
+                          liActKindId != (int)Mimerex.API.Common.Model.Database.tActKind.ActKind.GroupConversation &&
                           actId != null;
 
     int? typeOfChangeMark = (int?)act.TicketChangeId;
@@ -185,13 +185,13 @@ namespace AspNetCoreGeneratedDocument
     // approval authority and solver-group members. This flag gates the importance and resolution
     // toggles.
     bool isPersonSolver = PersonPrincipal.CurrentPerson.HaveTicketRole(ticketId,
-        role: Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionSolver |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionOperator |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionManager |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketSolver |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketApprovalAuthority |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionExceptionalSolver |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketSolverGroupMember);
+        role: Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionSolver |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionOperator |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionManager |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketSolver |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketApprovalAuthority |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionExceptionalSolver |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketSolverGroupMember);
 
     // Requester-only users get Reply without Forward. Only they are offered the translate
     // commands.
@@ -277,7 +277,7 @@ namespace AspNetCoreGeneratedDocument
         // Only Conversation qualifies here, not GroupConversation, and requester-only users never
         // get commands in this branch.
         bool shouldUseReply = !isOnlyTicketAnyRequesterRole && 
-                              liActKindId == (int)Mimerex.WebApp.Models.Database.tActKind.ActKind.Conversation;
+                              liActKindId == (int)Mimerex.API.Common.Model.Database.tActKind.ActKind.Conversation;
         
         // The allowed operation ids are every value from 2 through 10 except 8. A null or any
         // other id leaves the entry with no Reply or Forward.

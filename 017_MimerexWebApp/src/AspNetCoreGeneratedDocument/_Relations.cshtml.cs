@@ -13,7 +13,7 @@ namespace AspNetCoreGeneratedDocument
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksum(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadata("Identifier", "/Views/AM/Object/Detail/_Relations.cshtml")]
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdate]
-    internal sealed class Views_AM_Object_Detail__Relations : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.AM.Object.ObjectDetailRelationsTabModel>
+    internal sealed class Views_AM_Object_Detail__Relations : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailRelationsTabModel>
     {
         #pragma warning disable 1998
         /// <summary>
@@ -186,7 +186,7 @@ Write(Html.DisplayFor(m => m.Grid, "Grid", new { showCopyMove = true, isDetail =
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public IJsonHelper Json { get; private set; } = default!;
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
-        public IHtmlHelper<Mimerex.WebApp.Models.AM.Object.ObjectDetailRelationsTabModel> Html { get; private set; } = default!;
+        public IHtmlHelper<Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailRelationsTabModel> Html { get; private set; } = default!;
     }
 }
 #pragma warning restore 1591

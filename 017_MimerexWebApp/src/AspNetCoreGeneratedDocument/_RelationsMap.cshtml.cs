@@ -71,7 +71,7 @@ namespace AspNetCoreGeneratedDocument
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksum(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadata("Identifier", "/Views/AM/Object/Detail/_RelationsMap.cshtml")]
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdate]
-    internal sealed class Views_AM_Object_Detail__RelationsMap : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.AM.Object.ObjectDetailRelationsTabModel>
+    internal sealed class Views_AM_Object_Detail__RelationsMap : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailRelationsTabModel>
     {
         /// <summary>
         /// One context field is reused for every tag helper. Begin sets it and End restores the
@@ -255,7 +255,7 @@ __BundlerMinifier_TagHelpers_BundleTagHelper.BundleName = (string)__tagHelperAtt
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public IJsonHelper Json { get; private set; } = default!;
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
-        public IHtmlHelper<Mimerex.WebApp.Models.AM.Object.ObjectDetailRelationsTabModel> Html { get; private set; } = default!;
+        public IHtmlHelper<Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailRelationsTabModel> Html { get; private set; } = default!;
         /// <summary>
         /// One runner per page instance is used for all three elements in order.
         /// </summary>

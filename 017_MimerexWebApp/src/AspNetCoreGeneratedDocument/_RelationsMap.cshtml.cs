@@ -27,7 +27,7 @@ namespace AspNetCoreGeneratedDocument
     using Ganss.Xss;
     using System.ComponentModel.DataAnnotations;
     using Mimerex.WebApp.Models.AM.Object;
-    using static Mimerex.WebApp.Models.AM.Object.ObjectDetailModel;
+    using static Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailModel;
     using Mimerex.Global;
     using Newtonsoft.Json;
     using System.Text.Json;

@@ -4,6 +4,8 @@
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Mimerex.WebApp.Infrastructure;
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;

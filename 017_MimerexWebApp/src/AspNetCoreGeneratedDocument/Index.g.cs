@@ -4,6 +4,7 @@
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using Mimerex.API.Common;
     
     #line default

@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person_TicketRelatedAccountDetail), @"mvc.1.0.view", @"/Views/Person/TicketRelatedAccountDetail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Microsoft.AspNetCore.Mvc.Rendering;
     // Read-only account page. The fixed contact fields fill the first column, and custom values
     // fill one or two more.
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"6dcf099aff8df3572f605a9475ca00c2d1417e9dd72fbc17a79b7297d4f43d24", @"/Views/Person/TicketRelatedAccountDetail.cshtml")]

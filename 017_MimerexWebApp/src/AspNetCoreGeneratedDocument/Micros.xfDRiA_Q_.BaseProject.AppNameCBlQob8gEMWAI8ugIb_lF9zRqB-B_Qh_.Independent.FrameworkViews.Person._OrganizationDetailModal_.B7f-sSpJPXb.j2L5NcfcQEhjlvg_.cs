@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person__OrganizationDetailModal), @"mvc.1.0.view", @"/Views/Person/_OrganizationDetailModal.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Microsoft.AspNetCore.Mvc.Rendering;
     // Modal dialog body for an account: a header partial, contact and address fields, custom
     // values in columns, and a close button.
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"95ff8fdfb094a45034a5b720b9b3b0e1d37f97ebd75d54c5104db121cf1ff8d7", @"/Views/Person/_OrganizationDetailModal.cshtml")]

@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_ProviderNews_Send), @"mvc.1.0.view", @"/Views/ProviderNews/Send.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Resources = Mimerex.WebApp.Resources;
     using global::System;
     using global::System.Collections.Generic;
     using global::System.Linq;

@@ -4,6 +4,7 @@
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;

@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_TemporaryAttachments), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     using System.Collections.Generic;
     using System.Linq;

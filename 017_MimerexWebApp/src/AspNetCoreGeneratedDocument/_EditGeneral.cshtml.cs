@@ -4,6 +4,7 @@
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Resources = Mimerex.WebApp.Resources;
     using System;
     using System.Threading.Tasks;
     using global::Microsoft.AspNetCore.Mvc;

@@ -3,6 +3,8 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sections__EditServiceCatalogue), @"mvc.1.0.view", @"/Views/Sections/_EditServiceCatalogue.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Mimerex.WebApp.Infrastructure;
+    using Microsoft.AspNetCore.Mvc.Rendering;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Sections/_EditServiceCatalogue.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute("Sha256", "ff19f727063e9cde5cca45d6d9e2ce1f0b6ef346de78c1806fbd57df9baa48c9", "/Views/Sections/_EditServiceCatalogue.cshtml")]
 [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute("Sha256", "3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", "/Views/_ViewImports.cshtml")]

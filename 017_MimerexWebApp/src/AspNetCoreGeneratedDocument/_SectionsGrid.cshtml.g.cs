@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sections__SectionsGrid), @"mvc.1.0.view", @"/Views/Sections/_SectionsGrid.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Microsoft.AspNetCore.Mvc.Rendering;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Sections/_SectionsGrid.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute("Sha256", "f2122076ace77cc0d675160159a920cd770da4649a9a17baced76b2035ce6313", "/Views/Sections/_SectionsGrid.cshtml")]
 [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute("Sha256", "3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", "/Views/_ViewImports.cshtml")]

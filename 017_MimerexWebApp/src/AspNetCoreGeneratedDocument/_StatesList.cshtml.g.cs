@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Process__StatesList), @"mvc.1.0.view", @"/Views/Process/_StatesList.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Resources = Mimerex.WebApp.Resources;
     using global::System;
     using global::System.Collections.Generic;
     using global::System.Linq;

@@ -11,6 +11,7 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
+    using Mimerex.WebApp.Resources;
 #nullable restore
 #line 1 "D:\dev\sw4\MimerexWebApp\Views\CustomItems\Index.cshtml"
 

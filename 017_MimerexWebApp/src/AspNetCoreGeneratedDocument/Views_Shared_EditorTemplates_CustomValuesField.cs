@@ -88,10 +88,10 @@ namespace AspNetCoreGeneratedDocument
                             { "data-localized", Model.Column.Localize },
                             { "tabindex", "1" },
                             { "data-queryparameters",
-                            JsonHelper.Encode(new bag<int?, int, string>(
-                                 (int?)ViewData["sectionId"],
-                                 Model.Column.iColumnId,
-                                 Model.Column.DbType == SqlDbType.NVarChar ? "string" : "int"))
+                            JsonHelper.Encode(new {
+                                 SectionId = (int?)ViewData["sectionId"],
+                                 ColumnId = Model.Column.iColumnId,
+                                 ColumnType = Model.Column.DbType == SqlDbType.NVarChar ? "string" : "int" })
                         },
                             {
                                 "data-showSuggestionsOnClick",

@@ -20,8 +20,8 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral("\r\n");
             // Both URLs are built before any output because each is written twice by
             // WriteEditLink, once in href and once in the onclick handler.
-            string urlEditSla = Url.DefaultAction("Edit", "Sla", new df<int>(Model.iSlaId));
-            string urlEditSlaAlertRules = Url.DefaultAction("Index", "SlaAlertRules", new df<int>(Model.iSlaId));
+            string urlEditSla = Url.DefaultAction("Edit", "Sla", new { slaId = Model.iSlaId });
+            string urlEditSlaAlertRules = Url.DefaultAction("Index", "SlaAlertRules", new { slaId = Model.iSlaId });
             WriteLiteral("\r\n<div class=\"detail-header\">\r\n    <div class=\"detail-header-info-no-icon\">\r\n        <div class=\"detail-header-info-large mimerex-text-title-detail\">");
             Write(Model.sSla);
             WriteLiteral("</div>\r\n    </div>\r\n</div>\r\n<div class=\"detail-body\">\r\n    <div class=\"detail-section\">\r\n        <div class=\"detail-section-edit\" id=\"editGeneral\">\r\n            <a tabindex=\"1\"");

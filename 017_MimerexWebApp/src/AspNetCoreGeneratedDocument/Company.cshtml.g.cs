@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_Company), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/Company.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
@@ -126,7 +127,7 @@ object
                 { "data-column", ViewData["columnId"] },
                 { "tabindex", "1" },
                 { "data-data", source },
-                { "data-showSuggestionsOnClick", showSuggestionsOnClick.Encode() },
+                { "data-showSuggestionsOnClick", JsonHelper.Encode(showSuggestionsOnClick) },
                 { "autocomplete", "off" },
                 { "data-newEntityFunction", (createEnabled ? (string)ViewData["createFunction"] : null) },
                 { "data-newEntityName", Localization.NewVendor }
@@ -138,7 +139,7 @@ object
             }
             if (readOnly)
             {
-                htmlAttributes.Add("data-readonly", true.Encode());
+                htmlAttributes.Add("data-readonly", JsonHelper.Encode(true));
             }
 
             if (required)

@@ -1,8 +1,11 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_SWProfiles_Index), @"mvc.1.0.view", @"/Views/SWProfiles/Index.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Mimerex.WebApp.Infrastructure;
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;
@@ -43,12 +46,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 7 "/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-    using AK.Configuration;
 
     #line default
     #line hidden
     #line 8 "/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-    using AK.Configuration.Cultures;
 
     #line default
     #line hidden

@@ -1,12 +1,13 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Act_Index), @"mvc.1.0.view", @"/Views/Act/Index.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using Mimerex.API.Common;
     
     #line default
-    using Mimerex.API.Models.AI;
     
     #line default
     using Mimerex.Context;
@@ -18,13 +19,11 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Infrastructure;
     
     #line default
-    using Mimerex.WebApp.Localization;
     
     #line default
     using Mimerex.WebApp.Models;
     
     #line default
-    using Mimerex.WebApp.Models.Calendar;
     
     #line default
     using Mimerex.WebApp.Models.Common;
@@ -33,16 +32,13 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Models.Database;
     
     #line default
-    using Mimerex.WebApp.Models.Dialog;
     
     #line default
-    using Mimerex.WebApp.Models.Dialog.Settings;
     
     #line default
     using Mimerex.WebApp.Models.Groups;
     
     #line default
-    using Mimerex.WebApp.Models.MultiTable;
     
     #line default
     using Mimerex.WebApp.Models.Settings;
@@ -54,7 +50,6 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp.Views;
     
     #line default
-    using Mimerex.WebApp.Views.Ticket;
     
     #line default
     using Microsoft.AspNetCore.Mvc;
@@ -86,7 +81,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 2 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.API.Models.AI;
 
     #line default
     #line hidden
@@ -101,7 +95,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 5 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Localization;
 
     #line default
     #line hidden
@@ -111,7 +104,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 7 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Calendar;
 
     #line default
     #line hidden
@@ -126,12 +118,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 10 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Dialog;
 
     #line default
     #line hidden
     #line 11 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Dialog.Settings;
 
     #line default
     #line hidden
@@ -141,7 +131,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 13 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.MultiTable;
 
     #line default
     #line hidden
@@ -161,7 +150,6 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 17 "/Areas/Web/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Views.Ticket;
 
     #line default
     #line hidden

@@ -1,14 +1,16 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Person_TicketRelatedAccountDetail), @"mvc.1.0.view", @"/Views/Person/TicketRelatedAccountDetail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Microsoft.AspNetCore.Mvc.Rendering;
     // Read-only account page. The fixed contact fields fill the first column, and custom values
     // fill one or two more.
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"6dcf099aff8df3572f605a9475ca00c2d1417e9dd72fbc17a79b7297d4f43d24", @"/Views/Person/TicketRelatedAccountDetail.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Person/TicketRelatedAccountDetail.cshtml")]
     #nullable restore
-    internal sealed class Views_Person_TicketRelatedAccountDetail : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.Database.tAccount>
+    internal sealed class Views_Person_TicketRelatedAccountDetail : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.API.Common.Model.Database.tAccount>
     #nullable disable
     {
         #pragma warning disable 1998
@@ -155,7 +157,7 @@ WriteLiteral("</div>");
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public global::Microsoft.AspNetCore.Mvc.Rendering.IJsonHelper Json { get; private set; }
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
-        public global::Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper<Mimerex.WebApp.Models.Database.tAccount> Html { get; private set; }
+        public global::Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper<Mimerex.API.Common.Model.Database.tAccount> Html { get; private set; }
     }
 }
 #pragma warning restore 1591

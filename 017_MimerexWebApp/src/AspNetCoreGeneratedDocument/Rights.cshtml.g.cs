@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Section_Rights), @"mvc.1.0.view", @"/Views/Section/Rights.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
@@ -39,7 +40,6 @@ using System.Text.Encodings.Web;
 
 #nullable restore
 #line (3,2)-(33,15) "/Views/Section/Rights.cshtml"
-using AK.Mimerex.Security;
 
 #line default
 #line hidden
@@ -68,7 +68,6 @@ using Microsoft.AspNetCore.Builder;
 
 #nullable restore
 #line (47,2)-(48,27) "/Views/Section/Rights.cshtml"
-using System.Web.UI;
 
 #line default
 #line hidden
@@ -83,7 +82,6 @@ using Mimerex.API;
 
 #nullable restore
 #line (53,3)-(53,24) "/Views/Section/Rights.cshtml"
-using Mimerex.WebApp.Extensions;
 
 #line default
 #line hidden

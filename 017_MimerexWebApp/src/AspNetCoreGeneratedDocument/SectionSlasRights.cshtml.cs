@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Slas_SectionSlasRights), @"mvc.1.0.view", @"/Views/Slas/SectionSlasRights.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -11,10 +12,8 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.Controls;
     using Mimerex.WebApp.Infrastructure;
     using System.Text.Encodings.Web;
-    using Mimerex.API.Extensions;
     using Mimerex.WebApp.TagHelpers;
     #line hidden
     // Page listing who may request services under SLAs for one service section. The grid posts its

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_PropertyDefinition_Security), @"mvc.1.0.view", @"/Views/Admin/PropertyDefinition/Security.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
@@ -13,31 +14,11 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Configuration;
-    using Mimerex.WebApp.Controllers.Base;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Infrastructure.Attributes;
-    using Mimerex.WebApp.Infrastructure.CustomTools;
-    using Mimerex.WebApp.Infrastructure.Extensions;
-    using Mimerex.WebApp.Infrastructure.General;
-    using Mimerex.WebApp.Infrastructure.Options;
-    using Mimerex.WebApp.Infrastructure.Security;
-    using Mimerex.WebApp.Infrastructure.Security.Authorization;
-    using Mimerex.WebApp.Infrastructure.TagHelpers;
-    using Mimerex.WebApp.Infrastructure.TreeView;
-    using Mimerex.WebApp.Model.Entities.Admin;
-    using Mimerex.WebApp.Model.Entities.Identity;
-    using Mimerex.WebApp.Model.Entities.ProjectsTasks;
-    using Mimerex.WebApp.Model.Entities.System;
-    using Mimerex.WebApp.Model.Entities.Tree;
-    using Mimerex.WebApp.Model.Interfaces.Tree.Base;
     using Mimerex.WebApp.Models.Admin;
     using Mimerex.WebApp.Models.Admin.PropertyDefinitions;
-    using Mimerex.WebApp.Models.Admin.Status;
-    using Mimerex.WebApp.Models.Identity.Managers;
-    using Mimerex.WebApp.Models.Identity.User;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.Services.ProjectsTasks;
     using Mimerex.WebApp.TagHelpers;
     using Mimerex.WebApp.ViewModels.Admin;
     #nullable restore

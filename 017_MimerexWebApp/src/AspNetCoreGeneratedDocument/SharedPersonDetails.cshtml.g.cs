@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_SharedPersonDetails), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/SharedPersonDetails.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using global::System;
@@ -18,11 +19,7 @@ namespace AspNetCoreGeneratedDocument
 using Microsoft.AspNetCore.Mvc.TagHelpers;
 using Mimerex.WebApp;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.HomeViewModels;
-using Mimerex.WebApp.Models.ReportViewModels;
-using Mimerex.WebApp.Models.AccountViewModels;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Helpers;
 #nullable restore
 #line (1,2)-(1,34) "Views/_ViewImports.cshtml"
 using Microsoft.AspNetCore.Mvc.TagHelpers;

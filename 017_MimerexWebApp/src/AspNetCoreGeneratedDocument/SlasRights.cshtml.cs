@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Slas_SlasRights), @"mvc.1.0.view", @"/Views/Slas/SlasRights.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -11,10 +12,8 @@ namespace AspNetCoreGeneratedDocument
     using Mimerex.WebApp;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
-    using Mimerex.WebApp.Controls;
     using Mimerex.WebApp.Infrastructure;
     using System.Text.Encodings.Web;
-    using Mimerex.API.Extensions;
     using Mimerex.WebApp.TagHelpers;
     #line hidden
     // Page listing the SLA rights of one person or one role. The same script serves both, choosing

@@ -1,8 +1,10 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_StandardSwRequestForm_StandardSwRequestForm), @"mvc.1.0.view", @"/Views/StandardSwRequestForm/StandardSwRequestForm.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;
@@ -43,12 +45,10 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 7 "/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-    using AK.Configuration;
 
     #line default
     #line hidden
     #line 8 "/src/Mimerex.WebApp/Views/_ViewImports.cshtml"
-    using AK.Configuration.Cultures;
 
     #line default
     #line hidden

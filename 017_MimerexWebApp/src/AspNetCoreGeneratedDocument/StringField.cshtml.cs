@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_StringField), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/StringField.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -9,15 +10,13 @@ namespace AspNetCoreGeneratedDocument
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.ModelBinding;
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
-    using Mimerex.API.Data.RemoteClass;
-    using Mimerex.API.DbOperations;
     using Mimerex.WebApp.Controllers;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.Models.Database;
     using Mimerex.WebApp.Models.Metadata;
-    using Mimerex.WebApp.Controllers.Portal;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.API.Common;
 

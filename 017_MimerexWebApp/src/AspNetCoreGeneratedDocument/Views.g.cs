@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Process_TicketColumns), @"mvc.1.0.view", @"/Views/Process/TicketColumns.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line 10 "/Views/_ViewImports.cshtml"
@@ -17,7 +18,6 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
     #line 13 "/Views/_ViewImports.cshtml"
-    using Mimerex.Error;
 
 #line default
 #line hidden
@@ -27,7 +27,6 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
     #line 15 "/Views/_ViewImports.cshtml"
-    using Mimerex.API.Grid;
 
 #line default
 #line hidden
@@ -42,12 +41,10 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
     #line 18 "/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Amba;
 
 #line default
 #line hidden
     #line 19 "/Views/_ViewImports.cshtml"
-    using Mimerex.WebApp.Models.Import;
 
 #line default
 #line hidden

@@ -3,6 +3,7 @@
 #pragma warning disable 0219
 #pragma warning disable 8019
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_CustomItem_ColumnValues), @"mvc.1.0.view", @"/Views/CustomItem/ColumnValues.cshtml")]
 namespace AspNetCoreGeneratedDocument {
     using global::System;
     using global::System.Collections.Generic;
@@ -17,7 +18,6 @@ namespace AspNetCoreGeneratedDocument {
     using global::Microsoft.AspNetCore.Mvc.Razor;
 #nullable restore
 #line (2,1)-(2,17) "C:\Mimerex.Global\Mimerex.WebApp\Views\CustomItem\ColumnValues.cshtml"
-using Mimerex.API.Global.ReportedObjects.Filters;
 
 #line default
 #line hidden
@@ -45,7 +45,6 @@ using Mimerex.WebApp.TagHelpers;
 #nullable disable
 #nullable restore
 #line (6,1)-(6,32) "C:\Mimerex.Global\Mimerex.WebApp\Views\CustomItem\ColumnValues.cshtml"
-using Mimerex.WebApp.TagHelpers.Grid;
 
 #line default
 #line hidden

@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_EditorTemplates_CustomValuesField), @"mvc.1.0.view", @"/Views/Shared/EditorTemplates/CustomValuesField.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     /// <summary>
@@ -87,10 +88,10 @@ namespace AspNetCoreGeneratedDocument
                             { "data-localized", Model.Column.Localize },
                             { "tabindex", "1" },
                             { "data-queryparameters",
-                            JsonHelper.Encode(new bag<int?, int, string>(
-                                 (int?)ViewData["sectionId"],
-                                 Model.Column.iColumnId,
-                                 Model.Column.DbType == SqlDbType.NVarChar ? "string" : "int"))
+                            JsonHelper.Encode(new {
+                                 SectionId = (int?)ViewData["sectionId"],
+                                 ColumnId = Model.Column.iColumnId,
+                                 ColumnType = Model.Column.DbType == SqlDbType.NVarChar ? "string" : "int" })
                         },
                             {
                                 "data-showSuggestionsOnClick",

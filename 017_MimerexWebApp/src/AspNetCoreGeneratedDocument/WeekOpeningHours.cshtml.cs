@@ -1,15 +1,14 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_OpeningHour_WeekOpeningHours), @"mvc.1.0.view", @"/Views/OpeningHour/WeekOpeningHours.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #nullable restore
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Extensions;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.TagHelpers;
-    using Mimerex.Global.Tools;
 
     #line default
     #line hidden

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_Commands__CommandCollapsed), @"mvc.1.0.view", @"/Views/Shared/Commands/_CommandCollapsed.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
@@ -9,12 +10,10 @@ namespace AspNetCoreGeneratedDocument
     using System;
     using System.Linq;
     using System.Threading.Tasks;
-    using Mimerex.Apps.Configuration;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Models.Commands;
-    using Mimerex.WebApp.Models.Democlient;
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.Options;
     #nullable restore

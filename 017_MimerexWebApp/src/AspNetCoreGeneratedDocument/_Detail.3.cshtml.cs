@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sla__Detail), @"mvc.1.0.view", @"/Views/Sla/_Detail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System.Linq;
@@ -19,8 +20,8 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral("\r\n");
             // Both URLs are built before any output because each is written twice by
             // WriteEditLink, once in href and once in the onclick handler.
-            string urlEditSla = Url.DefaultAction("Edit", "Sla", new df<int>(Model.iSlaId));
-            string urlEditSlaAlertRules = Url.DefaultAction("Index", "SlaAlertRules", new df<int>(Model.iSlaId));
+            string urlEditSla = Url.DefaultAction("Edit", "Sla", new { slaId = Model.iSlaId });
+            string urlEditSlaAlertRules = Url.DefaultAction("Index", "SlaAlertRules", new { slaId = Model.iSlaId });
             WriteLiteral("\r\n<div class=\"detail-header\">\r\n    <div class=\"detail-header-info-no-icon\">\r\n        <div class=\"detail-header-info-large mimerex-text-title-detail\">");
             Write(Model.sSla);
             WriteLiteral("</div>\r\n    </div>\r\n</div>\r\n<div class=\"detail-body\">\r\n    <div class=\"detail-section\">\r\n        <div class=\"detail-section-edit\" id=\"editGeneral\">\r\n            <a tabindex=\"1\"");

@@ -1,32 +1,9 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_SD_Ticket_Detail__DiaryDetailHeader), @"mvc.1.0.view", @"/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
-    using Mimerex.API.Report.Model.Report;
-    using Mimerex.API.Account.Model.User;
-    using Mimerex.Apps.Model.Calendar;
-    using Mimerex.API.Document.Model;
-    using Mimerex.API.Document.Model.Common;
-    using Mimerex.API.Common.Model.Processing;
-    using Mimerex.API.Common.Model.Info;
-    using Mimerex.API.Subsystem.Web.Controllers.Model.LibraryItem;
-    using Mimerex.API.Common.Model.Security;
-    using Mimerex.API.Common.Model.Localization;
-    using Mimerex.API.Common.Model.Notification;
-    using Mimerex.API.Common.Model.Secret;
-    using Mimerex.API.Common.Model.Group;
-    using Mimerex.Context.ProcessHub.Activity.Model;
-    using Mimerex.API.Common.Model.Schedule;
-    using Mimerex.API.Common.Model.Scenario;
-    using Mimerex.API.Export.Model;
-    using Mimerex.API.Common.Model.Expression;
-    using Mimerex.API.Document.Model.Letter;
-    using Mimerex.API.Common.Model.Department;
-    using Mimerex.API.Account.Model.Notification;
-    using Mimerex.API.Document.Model.Document;
-    using Mimerex.API.Document.Model.Memo;
-    using Context.Documents.Model;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -55,65 +32,23 @@ namespace AspNetCoreGeneratedDocument
     using NLog.Targets.Wrappers;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
-    using Mimerex.WebApp.Controllers.Administration;
-    using Mimerex.WebApp.Controllers.Administration.Suppliers;
-    using Mimerex.WebApp.Controllers.Home;
-    using Mimerex.WebApp.Controllers.Inventory;
-    using Mimerex.WebApp.Controllers.Management;
-    using Mimerex.WebApp.Controllers.Recruitment;
     using Mimerex.WebApp.Controllers.SD;
-    using Mimerex.WebApp.Controllers.SD.KB;
-    using Mimerex.WebApp.Controllers.SD.Report;
-    using Mimerex.WebApp.Controllers.Settings;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.Infrastructure.Authorization;
-    using Mimerex.WebApp.Infrastructure.Common;
-    using Mimerex.WebApp.Infrastructure.HtmlHelpers;
-    using Mimerex.WebApp.Infrastructure.Mail;
-    using Mimerex.WebApp.Middleware;
     using Mimerex.WebApp.Models;
-    using Mimerex.WebApp.Models.Database.tAct;
-    using Mimerex.WebApp.Models.Database.tAttach;
-    using Mimerex.WebApp.Models.Database.tMail;
-    using Mimerex.WebApp.Models.Database.tPerson;
-    using Mimerex.WebApp.Models.Database.tSLAAlert;
-    using Mimerex.WebApp.Models.Database.tSupplier;
-    using Mimerex.WebApp.Models.Database.tTicket;
-    using Mimerex.WebApp.Models.Database.tTicketChange;
-    using Mimerex.WebApp.Models.Filter;
-    using Mimerex.WebApp.Models.Info;
     using Mimerex.WebApp.Resources;
     using Mimerex.WebApp.TagHelpers;
     using Mimerex.WebApp.Views.SD.Ticket.Detail;
-    using Mimerex.WebApp.Filters;
     using Mimerex.WebApp.Models.Common;
-    using Mimerex.WebApp.Configuration;
-    using Mimerex.WebApp.Models.Database.tDocument;
     
     #line default
     #line hidden
     using Mimerex.API.SD.Model;
-    using Mimerex.API.Account.Model;
     using Mimerex.API.SD;
-    using Mimerex.API.Account;
-    using Mimerex.API.MailDownloader;
-    using Mimerex.API.Common.Model.Account;
     using Mimerex.API.SD.Model.Ticket;
     using Mimerex.Apps.Model;
-    using Mimerex.Apps.Model.Gantt;
-    using Mimerex.Apps.Model.ToDo;
     using Mimerex.API.Common.Model;
-    using Mimerex.API.Common.Model.Location;
-    using Mimerex.API.Common.Model.News;
-    using Mimerex.API.Common.Model.Object;
-    using Mimerex.API.Common.Model.Person;
-    using Mimerex.API.Common.Model.Project;
-    using Mimerex.AI.Chatbot;
-    using Mimerex.API.Common.Model.Contact;
-    using Mimerex.API.Common.Model.Configuration;
     using Mimerex.Global;
     using System.Net.Mail;
-    using Context.Mails.Model;
     using Microsoft.Kiota.Abstractions;
     using Markdig;
     
@@ -144,14 +79,12 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 1 "/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml"
-    using Mimerex.WebApp.Models.Database.tDocument;
     
     #line default
     #line hidden
     #nullable disable
     #nullable restore
     #line 2 "/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml"
-    using Mimerex.WebApp.Models.Database.tAct;
     
     #line default
     #line hidden
@@ -222,9 +155,9 @@ namespace AspNetCoreGeneratedDocument
     // The Reply commands use this URL, which opens a new e-mail act in ReplyToAll mode. The
     // Forward commands use the URL below, in ForwardMessage mode.
     string actToUrl = Url.DefaultAction("New", "Act",
-        new { id = Mimerex.WebApp.Models.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ReplyToAll, ticketId = actId });
+        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ReplyToAll, ticketId = actId });
     string actToAllUrl = Url.DefaultAction("New", "Act",
-        new { id = Mimerex.WebApp.Models.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ForwardMessage, ticketId = actId });
+        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ForwardMessage, ticketId = actId });
     // Edit is offered only for a stored act. A null URL keeps the Edit item out of the menu.
     string editUrl = actId == null
         ? null
@@ -233,8 +166,8 @@ namespace AspNetCoreGeneratedDocument
     // Conversation and GroupConversation entries, and entries without an act id, take the reduced
     // branch further down. Inside the full branch actId is never null, which is why actId.Value
     // needs no check there.
-    bool canShowActions = liActKindId != (int)Mimerex.WebApp.Models.Database.tActKind.ActKind.Conversation &&
-                          liActKindId != (int)Mimerex.WebApp.Models.Database.tActKind.ActKind.GroupConversation &&
+    bool canShowActions = liActKindId != (int)Mimerex.API.Common.Model.Database.tActKind.ActKind.Conversation &&
+                          liActKindId != (int)Mimerex.API.Common.Model.Database.tActKind.ActKind.GroupConversation &&
                           actId != null;
 
     int? typeOfChangeMark = (int?)act.TicketChangeId;
@@ -252,13 +185,13 @@ namespace AspNetCoreGeneratedDocument
     // approval authority and solver-group members. This flag gates the importance and resolution
     // toggles.
     bool isPersonSolver = PersonPrincipal.CurrentPerson.HaveTicketRole(ticketId,
-        role: Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionSolver |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionOperator |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionManager |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketSolver |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketApprovalAuthority |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionExceptionalSolver |
-              Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketSolverGroupMember);
+        role: Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionSolver |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionOperator |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionManager |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketSolver |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketApprovalAuthority |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionExceptionalSolver |
+              Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketSolverGroupMember);
 
     // Requester-only users get Reply without Forward. Only they are offered the translate
     // commands.
@@ -344,7 +277,7 @@ namespace AspNetCoreGeneratedDocument
         // Only Conversation qualifies here, not GroupConversation, and requester-only users never
         // get commands in this branch.
         bool shouldUseReply = !isOnlyTicketAnyRequesterRole && 
-                              liActKindId == (int)Mimerex.WebApp.Models.Database.tActKind.ActKind.Conversation;
+                              liActKindId == (int)Mimerex.API.Common.Model.Database.tActKind.ActKind.Conversation;
         
         // The allowed operation ids are every value from 2 through 10 except 8. A null or any
         // other id leaves the entry with no Reply or Forward.

@@ -1,8 +1,10 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Section__EditGeneral), @"mvc.1.0.view", @"/Views/Section/_EditGeneral.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
+    using Resources = Mimerex.WebApp.Resources;
     using System;
     using System.Threading.Tasks;
     using global::Microsoft.AspNetCore.Mvc;

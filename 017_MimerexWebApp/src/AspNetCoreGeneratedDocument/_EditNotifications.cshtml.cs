@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Sections__EditNotifications), @"mvc.1.0.view", @"/Views/Sections/_EditNotifications.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
@@ -18,7 +19,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 2 "/Views/Sections/_EditNotifications.cshtml"
-    using Mimerex.WebApp.Helpers;
 
     #line default
     #line hidden

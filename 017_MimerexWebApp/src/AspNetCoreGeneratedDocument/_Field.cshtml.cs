@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_FormEditor__Field), @"mvc.1.0.view", @"/Views/Admin/FormEditor/_Field.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -22,60 +23,11 @@ namespace AspNetCoreGeneratedDocument
         using Microsoft.Extensions.Configuration;
         using Microsoft.Extensions.DependencyInjection;
         using Mimerex.WebApp;
-        using Mimerex.WebApp.Models.Shared;
-        using Mimerex.WebApp.ViewModels.Shared;
-        using Mimerex.WebApp.Models.Account;
-        using Mimerex.WebApp.ViewModels.Account;
-        using Mimerex.WebApp.Models.Authorization;
-        using Mimerex.WebApp.ViewModels.Authorization;
-        using Mimerex.WebApp.DAL;
         using Mimerex.WebApp.Infrastructure;
-        using Mimerex.WebApp.Models.Ldap;
-        using Mimerex.WebApp.Models.Database.Ldap;
-        using Mimerex.WebApp.ViewModels.Ldap;
-        using Mimerex.WebApp.Models.Database.tblHdTicket;
-        using Mimerex.WebApp.Models.Database.tblDict;
-        using Mimerex.WebApp.Models.Database.Cabinet;
-        using Mimerex.WebApp.Models.Database.tblProcess;
-        using Mimerex.WebApp.Models.Database.Custom;
-        using Mimerex.WebApp.Models.Database.tblSecurity;
-        using Mimerex.WebApp.Models.Database.tblSdPerson;
-        using Mimerex.WebApp.Models.Database.tblObject;
-        using Mimerex.WebApp.Models.Database.tblCiPerson;
-        using Mimerex.WebApp.Models.Database.tblSdService;
-        using Mimerex.WebApp.Models.Database.tblActivity;
-        using Mimerex.WebApp.Models.Database.tblCategory;
-        using Mimerex.WebApp.Models.Database.tblAppCategoryMap;
-        using Mimerex.WebApp.Models.Database.tblRole;
-        using Mimerex.WebApp.Models.Database.tblSetup;
-        using Mimerex.WebApp.ViewModels.Tickets.Detail;
-        using Mimerex.WebApp.ViewModels.Account.Password;
-        using Mimerex.WebApp.ViewModels.Tickets.Worklog;
-        using Mimerex.WebApp.ViewModels.Tickets.Handling;
         using Mimerex.WebApp.ViewModels.Admin.Process;
-        using Mimerex.WebApp.ViewModels.Admin.ProcessPhase;
-        using Mimerex.WebApp.ViewModels.Tickets.List;
-        using Mimerex.WebApp.ViewModels.Tickets.Fields;
-        using Mimerex.WebApp.ViewModels.Admin.Query;
-        using Mimerex.WebApp.ViewModels.Admin.SolverTeam;
-        using Mimerex.WebApp.ViewModels.Admin.TicketsForever;
-        using Mimerex.WebApp.ViewModels.Admin.Security;
-        using Mimerex.WebApp.ViewModels.Admin.SecurityPerson;
-        using Mimerex.WebApp.ViewModels.Admin.EmailFirstLine;
-        using Mimerex.WebApp.ViewModels.Solver.List;
-        using Mimerex.WebApp.ViewModels.Navigation;
-        using Mimerex.WebApp.ViewModels.Autocomplete;
-        using Mimerex.WebApp.ViewModels.Admin.PerformanceSla;
-        using Mimerex.WebApp.ViewModels.Cabinet.Details;
-        using Mimerex.WebApp.ViewModels.AIChat;
         using Microsoft.AspNetCore.Localization;
-        using Mimerex.WebApp.Infrastructure.Cabinet;
-        using Mimerex.WebApp.ViewModels.FileLocking;
         using Mimerex.WebApp.Models.Sections.FormEditor;
-        using Mimerex.WebApp.ViewModels.Process;
-        using Mimerex.WebApp.ViewModels.Shared.Multiedit;
         using Mimerex.WebApp.ViewModels.Admin.FormEditor;
-        using Mimerex.WebApp.ViewModels.UploadFiles;
     
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA256", @"f4c52dcd6e76df8d5222a29170c4c028addb42a31d797a4c32de1a4494cad797", @"/Views/Admin/FormEditor/_Field.cshtml")]
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]

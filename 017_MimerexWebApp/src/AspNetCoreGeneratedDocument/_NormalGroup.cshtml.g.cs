@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Shared_Commands__NormalGroup), @"mvc.1.0.view", @"/Views/Shared/Commands/_NormalGroup.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     #line default
@@ -66,7 +67,6 @@ using Mimerex.WebApp.Infrastructure;
 #nullable disable
 #nullable restore
 #line 3 "Views/_ViewImports.cshtml"
-using Mimerex.WebApp.Infrastructure.ApiExtensions;
 
 #line default
 #line hidden

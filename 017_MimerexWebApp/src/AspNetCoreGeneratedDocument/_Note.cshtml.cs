@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AssetCheck__Note), @"mvc.1.0.view", @"/Views/AssetCheck/_Note.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -10,8 +11,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Localization;
     using Mimerex.API;
     using Mimerex.WebApp;
-    using Mimerex.WebApp.Enums;
-    using Mimerex.WebApp.Helpers;
     using Mimerex.WebApp.Models;
     using Mimerex.WebApp.Resources;
     using Microsoft.AspNetCore.Html;

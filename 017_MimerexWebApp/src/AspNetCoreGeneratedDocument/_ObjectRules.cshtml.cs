@@ -1,14 +1,13 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Object_Detail__ObjectRules), @"mvc.1.0.view", @"/Views/AM/Object/Detail/_ObjectRules.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
-    using AK;
     using System.Dynamic;
     using System.Linq.Expressions;
     using System.Text.Encodings.Web;
     using System.Threading.Tasks;
-    using Mimerex.Context.Attributes;
     using BundlerMinifier.TagHelpers;
     using Microsoft.AspNetCore.Builder;
     using Microsoft.AspNetCore.Hosting;

@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Print__PrintEditObjectDetail), @"mvc.1.0.view", @"/Views/AM/Print/_PrintEditObjectDetail.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -10,11 +11,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor.TagHelpers;
     using Mimerex;
     using Mimerex.API;
-    using Mimerex.API.Exceptions;
-    using Mimerex.API.Library;
-    using Mimerex.DataAccess;
-    using Mimerex.DataAccess.Authentification;
-    using Mimerex.Tenant;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
     using Mimerex.WebApp.Infrastructure;
@@ -30,7 +26,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 5 "_PrintEditObjectDetail.cshtml"
-    using Mimerex.API.Library.Extensions;
 
 #line default
 #line hidden
@@ -51,7 +46,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 11 "_PrintEditObjectDetail.cshtml"
-    using Mimerex.Global.Infrastructure;
 
 #line default
 #line hidden

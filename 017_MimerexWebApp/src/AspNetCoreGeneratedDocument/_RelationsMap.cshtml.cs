@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_AM_Object_Detail__RelationsMap), @"mvc.1.0.view", @"/Views/AM/Object/Detail/_RelationsMap.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
     using System;
@@ -13,7 +14,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Logging;
     using NLog;
     using NLog.Config;
-    using Mimerex.Apps.Manager;
     using Microsoft.AspNetCore.Html;
     using System.Linq.Expressions;
     using System.Threading.Tasks;
@@ -22,55 +22,21 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Localization;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Infrastructure;
-    using Mimerex.WebApp.Infrastructure.ModelBinders;
     using Mimerex.WebApp.Models;
-    using Mimerex.WebApp.Infrastructure.TagHelpers;
-    using Mimerex.WebApp.Infrastructure.ValueConverters;
-    using Mimerex.WebApp.Infrastructure.AccessRightAttributes;
-    using Mimerex.WebApp.Infrastructure.Menu;
-    using Break.Extensions;
-    using Break.WebGrid;
-    using Break.WebGrid.UIBehaviours;
-    using Break.WebGrid.Export;
-    using Break.WebGrid.Settings;
-    using Break.WebGrid.RowValidators;
-    using Break.WebGrid.Rows;
-    using Break.WebGrid.Menu;
-    using Break.WebGrid.Menu.Renders;
-    using Break.WebGrid.Binders;
-    using Break.WebGrid.Filter;
-    using Break.WebGrid.Theme;
-    using Break.WebGrid.RuntimeBinding;
-    using Break.WebGrid.Execute;
-    using Break.WebGrid.ViewEngines;
     using AutoMapper;
-    using iTextSharp.text;
-    using iTextSharp.text.pdf;
-    using iTextSharp.tool.xml;
     using Ganss.Xss;
-    using Mimerex.API.CoreApi;
     using System.ComponentModel.DataAnnotations;
-    using Mimerex.WebApp.Models.AM.Folder;
     using Mimerex.WebApp.Models.AM.Object;
-    using Mimerex.WebApp.Infrastructure.ModelBinders.AM;
-    using static Mimerex.WebApp.Models.AM.Object.ObjectDetailModel;
-    using Mimerex.API.TwinCAT;
+    using static Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailModel;
     using Mimerex.Global;
-    using Mimerex.API.Manager;
     using Newtonsoft.Json;
     using System.Text.Json;
-    using Mimerex.WebApp.Infrastructure.AM;
-    using Mimerex.WebApp.Infrastructure.Settings;
     using Microsoft.AspNetCore.Mvc.NewtonsoftJson;
     using Microsoft.AspNetCore.Authorization;
-    using Mimerex.WebApp.Infrastructure.AccessRightAttributes.AM;
     using Microsoft.Data.SqlClient;
-    using Mimerex.WebApp.Infrastructure.Tracing;
     using NLog.Common;
     using Microsoft.AspNetCore.Http.Features;
     using System.IO.Compression;
-    using iText.StyledXmlParser.Jsoup.Nodes;
-    using Mimerex.WebApp.Infrastructure.Export.PdfExport;
     using Microsoft.Identity.Client;
     using Microsoft.Identity.Client.Extensibility;
     using System.Net.Http;
@@ -78,9 +44,7 @@ namespace AspNetCoreGeneratedDocument
     using Newtonsoft.Json.Linq;
     using Microsoft.AspNetCore.Authentication;
     using Microsoft.AspNetCore.Authentication.Negotiate;
-    using Mimerex.WebApp.Infrastructure.Authentication;
     using System.Security.Claims;
-    using Mimerex.API.DataAccess;
     using Microsoft.AspNetCore.Authentication.OpenIdConnect;
     using Microsoft.AspNetCore.DataProtection;
     using Microsoft.Graph;
@@ -89,31 +53,16 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Authentication.Cookies;
     using Azure.Storage.Blobs;
     using Azure.Storage.Blobs.Models;
-    using Mimerex.API.PowerPlatformDataverseApiProxy;
-    using ClosedXML.Excel;
     using static System.Net.Mime.MediaTypeNames;
-    using Mimerex.Global.Helpers.Manager;
-    using iText.Forms.Xfdf;
-    using Mimerex.API.IntranetApi;
-    using Mimerex.API.IntranetCoreApi;
-    using Mimerex.WebApp.Infrastructure.ObjectVersion;
-    using Mimerex.Global.Helpers.Enums;
-    using Mimerex.WebApp.Infrastructure.ModelBinders.GQ;
-    using Mimerex.API.Manager.Models;
     using System.IdentityModel.Tokens.Jwt;
     using Azure.Core;
     using Azure.Identity;
     using Microsoft.Kiota.Abstractions.Authentication;
     using Microsoft.Kiota.Abstractions;
     using DocumentFormat.OpenXml.Wordprocessing;
-    using Mimerex.WebApp.Jobs;
-    using Mimerex.WebApp.Infrastructure.AIChatbot;
-    using Mimerex.API.ChatbotApi;
     using Azure;
-    using Microsoft.KernelMemory;
     using Microsoft.Extensions.FileProviders;
     using Microsoft.AspNetCore.Http.Extensions;
-    using Mimerex.WebApp.Infrastructure.AIChatbot.OpenAI;
     /// <summary>
     /// These hashes pair this class with its view and the shared imports file. Nothing here depends
     /// on their values.
@@ -122,7 +71,7 @@ namespace AspNetCoreGeneratedDocument
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksum(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadata("Identifier", "/Views/AM/Object/Detail/_RelationsMap.cshtml")]
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdate]
-    internal sealed class Views_AM_Object_Detail__RelationsMap : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.AM.Object.ObjectDetailRelationsTabModel>
+    internal sealed class Views_AM_Object_Detail__RelationsMap : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailRelationsTabModel>
     {
         /// <summary>
         /// One context field is reused for every tag helper. Begin sets it and End restores the
@@ -306,7 +255,7 @@ __BundlerMinifier_TagHelpers_BundleTagHelper.BundleName = (string)__tagHelperAtt
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public IJsonHelper Json { get; private set; } = default!;
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
-        public IHtmlHelper<Mimerex.WebApp.Models.AM.Object.ObjectDetailRelationsTabModel> Html { get; private set; } = default!;
+        public IHtmlHelper<Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailRelationsTabModel> Html { get; private set; } = default!;
         /// <summary>
         /// One runner per page instance is used for all three elements in order.
         /// </summary>

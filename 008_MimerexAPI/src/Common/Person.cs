@@ -73,6 +73,17 @@ public static class Person
         return ActionInvoker<IPersonService>.InvokeAction(service => service.GetTimeZoneWithFallback(person));
     }
 
+    /// <summary>The UTC time in the person's time zone.</summary>
+    public static DateTime ConvertUtcToPersonLocal(tPerson person, DateTime utcDate)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.ConvertUtcToPersonLocal(person, utcDate));
+    }
+
+    public static IEnumerable<int> GetGroupMembership(int personId, bool onlyDirectMembership = false)
+    {
+        return ActionInvoker<IPersonService>.InvokeAction(service => service.GetGroupMembership(personId, onlyDirectMembership));
+    }
+
     /// <summary>The node (object) of the person; the callers cache it as a nullable id.</summary>
     public static int? GetUserNodeIdByPersonId(int personId)
     {

@@ -897,7 +897,7 @@ namespace Mimerex.API.SD.Service
                 try
                 {
                     var startDateTime = DateTime.UtcNow;
-                    var operationType = OperationType.SLAProcessingDisplayOnly;
+                    var operationType = OperationType.AS_SlaAlertDisplayRecalc;
 
                     sw.Restart();
 
@@ -924,7 +924,7 @@ namespace Mimerex.API.SD.Service
                 try
                 {
                     var startDateTime = DateTime.UtcNow;
-                    var operationType = OperationType.SLAProcessingNonSummary;
+                    var operationType = OperationType.AS_SlaNonsummaryRuleRecalc;
 
                     sw.Restart();
 
@@ -952,7 +952,7 @@ namespace Mimerex.API.SD.Service
                 try
                 {
                     var startDateTime = DateTime.UtcNow;
-                    var operationType = OperationType.SLAProcessingSummary;
+                    var operationType = OperationType.AS_SlaSummaryRuleRecalc;
 
                     sw.Restart();
 

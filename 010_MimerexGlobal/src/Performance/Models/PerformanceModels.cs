@@ -65,10 +65,6 @@ namespace Mimerex.Global.Performance.Models
 			AS_SlaAlertDisplayRecalc = 33,
 			AS_SlaNonsummaryRuleRecalc = 34,
 			AS_SlaSummaryRuleRecalc = 35,
-			// The names the SLA alert processing uses for the three recalculations above.
-			SLAProcessingDisplayOnly = AS_SlaAlertDisplayRecalc,
-			SLAProcessingNonSummary = AS_SlaNonsummaryRuleRecalc,
-			SLAProcessingSummary = AS_SlaSummaryRuleRecalc,
 			AS_ApprovalExpirationCheck = 36,
 
 			SDWA_TicketsGrid_UnreadCountRefresh = 37,

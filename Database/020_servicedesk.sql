@@ -632,6 +632,8 @@ CREATE TABLE [dbo].[tAct] (
     [sActMessageId] nvarchar(400) NULL,
     [liActToPersonId] int NULL,
     [UserRead] bit NOT NULL DEFAULT 0,
+    [ActSpamLevel] nvarchar(400) NULL,
+    [ActSpamStatus] nvarchar(400) NULL,
     [sActAutoSubmitted] nvarchar(400) NULL,
     [sActFrom] nvarchar(max) NULL,
     [dRecordCreated] datetime NULL,

@@ -32,6 +32,7 @@ namespace Mimerex.API.Common.Model.Database
             MainPageBackground = 12
         }
 
+        [Write(false)]
         public virtual string ActFromPerson { get; set; }
 
         public virtual string ActHtml { get; set; }

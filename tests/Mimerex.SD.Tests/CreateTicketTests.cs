@@ -1,0 +1,86 @@
+using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.API.Common.Model;
+using Mimerex.API.Context;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.SD.Model;
+using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.API.Setting;
+using Mimerex.Context;
+using Mimerex.Context.Provider;
+using Mimerex.Tests.Shared;
+using Xunit;
+
+namespace Mimerex.SD.Tests;
+
+/// <summary>
+/// A ticket created through ICreateTicketService as the programs wire it (AddMimerexApi, the
+/// provider handed to LibraryLifecycle), on a fresh database with one service, its workflow and SLA.
+/// </summary>
+public class CreateTicketTests
+{
+    readonly string connectionString = TestSqlServer.NewDatabase("sd");
+
+    int Scalar(string sql)
+    {
+        using var connection = new SqlConnection(connectionString);
+        connection.Open();
+        using var command = new SqlCommand(sql, connection);
+        return Convert.ToInt32(command.ExecuteScalar());
+    }
+
+    [Fact]
+    public void CreateStoresTheTicketWithDefaultSlaRequesterDataAndFirstAct()
+    {
+        int requesterId = Scalar(@"INSERT dbo.tPerson (sPerson, sPersonEmail, sPersonPhone, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            VALUES (N'Jana Nova', N'jana@example.test', N'555-0100', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()");
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType) VALUES (N'Incident'); SELECT SCOPE_IDENTITY()");
+        int newStateId = Scalar($"INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES ({typeId}, 1, N'New'); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (7, N'IT support', {typeId}, N'[#', N']'); SELECT 7");
+        int otherSlaId = Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) VALUES (N'Low', 40, 8); SELECT SCOPE_IDENTITY()");
+        int defaultSlaId = Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) VALUES (N'Standard', 24, 4); SELECT SCOPE_IDENTITY()");
+        Scalar($@"INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES
+            ({otherSlaId}, 7, {requesterId}, 0), ({defaultSlaId}, 7, {requesterId}, 1); SELECT 1");
+
+        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
+        // As the mail service does, the work runs as the system person.
+        ProviderSetting.ApplicationContextProvider = new ServiceContext(Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"), connectionString);
+        var services = new ServiceCollection();
+        services.AddMimerexApi();
+        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
+        LibraryLifecycle.Init();
+        using var scope = LibraryLifecycle.ServiceProvider.CreateScope();
+
+        var created = scope.ServiceProvider.GetRequiredService<ICreateTicketService>().Create(new NewTicketModel
+        {
+            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = requesterId, sHdTicket = "  Printer jammed  " },
+            Description = new HtmlTextModel("<p>The printer on floor 2 is jammed.</p>"),
+            LoadRequesterData = true,
+            SendNotification = false,
+            AssignSolver = false,
+            IgnoreRights = true,
+            IgnoreRequiredColumns = true
+        });
+
+        // SLA 0 takes the requester's default SLA in the service; the requester is also the
+        // requested-for person, and the contact data comes from the person record.
+        Assert.Equal(defaultSlaId, created.liHdTicketSlaId);
+        Assert.Equal(requesterId, created.RequestedForPersonId);
+        Assert.Equal(newStateId, created.TicketStateId);
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdTicket WHERE iHdTicketId = {created.iHdTicketId} AND sHdTicketUserEmail = N'jana@example.test' AND sHdTicket = N'Printer jammed' AND liHdTicketSlaId = {defaultSlaId}"));
+        Assert.Equal($"[#{created.iHdTicketId}]", created.sHdTicketMessageTag);
+        Assert.NotNull(created.liHdTicketStartingActId);
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tAct WHERE iActId = {created.liHdTicketStartingActId} AND liActHdTicketId = {created.iHdTicketId} AND sAct = N'Printer jammed'"));
+    }
+
+    sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
+    {
+        public int GetCurrentPersonId() => personId;
+        public string GetApplicationName() => "Mimerex.SD.Tests";
+        public string GetUserIPAddress() => string.Empty;
+        public string GetUserComputerName() => Environment.MachineName;
+        public string GetDatabaseName() => new SqlConnectionStringBuilder(connectionString).InitialCatalog;
+        public string GetOrganization() => string.Empty;
+        public string GetConnectionString() => connectionString;
+    }
+}

@@ -15,7 +15,6 @@ using System.Net;
 using Microsoft.Extensions.Configuration;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Utils;
-using IAuthenticationService = Mimerex.WebApp.Service.Common.Interfaces.IAuthenticationService;
 
 namespace Mimerex.WebApp.Infrastructure;
 

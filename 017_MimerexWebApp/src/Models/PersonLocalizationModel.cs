@@ -1,7 +1,7 @@
 using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Localization;
+using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Database;
 using Dapper;
 using Microsoft.AspNetCore.Mvc.Rendering;

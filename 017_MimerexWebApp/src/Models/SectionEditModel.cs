@@ -3,7 +3,7 @@ using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Localization;
+using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Database;
 using static Mimerex.WebApp.Models.Database.tblDict;
 using Mimerex.WebApp.Models.Sections.FormEditor;

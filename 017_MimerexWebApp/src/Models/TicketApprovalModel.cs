@@ -20,7 +20,6 @@ using Microsoft.AspNetCore.Html;
 using Newtonsoft.Json;
 using AttachmentHelper = Mimerex.WebApp.Infrastructure.AttachmentHelper;
 using Exceptions = Mimerex.WebApp.Models.Exceptions;
-using TicketState = Mimerex.API.Common.Model.Database.TicketState;
 
 namespace Mimerex.WebApp.Models
 {
@@ -134,7 +133,7 @@ namespace Mimerex.WebApp.Models
             if (newStateId == null)
                 return false;
 
-            TicketState state = API.SD.TicketState.GetById(newStateId.Value);
+            Mimerex.API.Common.Model.Database.TicketState state = API.SD.TicketState.GetById(newStateId.Value);
             // The ticket counts as closing when the target state is a closed state or one set to
             // close after solution.
             return state.TicketStateBehaviorId == (int)TicketStateBehaviorEnum.Closed || state.CloseAfterSolution;

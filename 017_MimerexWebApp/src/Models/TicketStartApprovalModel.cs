@@ -11,7 +11,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using AK;
 using Dapper;
 using ValidationException = Mimerex.WebApp.Models.Exceptions.ValidationException;
 

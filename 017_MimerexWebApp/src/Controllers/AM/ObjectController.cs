@@ -39,7 +39,6 @@ using Models.Admin;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.Models.Objects;
 using static Mimerex.WebApp.Models.AM.Property.PropertyModel;
-using KindDataType = Mimerex.WebApp.Models.Database.tblKindLoc.KindDataType;
 using Mimerex.API.AM.Service;
 using Microsoft.AspNetCore.Authorization;
 using Mimerex.API.AM.Model.ObjectClass;

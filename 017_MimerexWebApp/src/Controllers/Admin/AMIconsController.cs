@@ -13,7 +13,6 @@ using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.ViewModels.Common;
 using Newtonsoft.Json;
 using System;
-using AK;
 
 namespace Mimerex.WebApp.Controllers.Admin
 {

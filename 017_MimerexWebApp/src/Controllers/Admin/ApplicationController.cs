@@ -17,7 +17,6 @@ using Newtonsoft.Json;
 using NLog;
 using Mimerex.API.Internal;
 using Mimerex.WebApp.Models;
-using AK;
 
 namespace Mimerex.WebApp.Controllers.Admin
 {

@@ -20,7 +20,6 @@ using Mimerex.WebApp.Models;
 using System;
 using System.Collections.Generic;
 using Mimerex.Global;
-using AK;
 using static Mimerex.Global.ModuleInfo;
 
 namespace Mimerex.WebApp.Controllers.Admin

@@ -20,7 +20,6 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Models.Ticket;
 using Mimerex.WebApp.Service.Common;
-using AK;
 using Dapper;
 using Newtonsoft.Json;
 using ActionResult = Microsoft.AspNetCore.Mvc.ActionResult;

@@ -58,8 +58,8 @@ namespace Mimerex.WebApp.Models.Grid
                 Sort.Direction = asc ? SortDirection.Ascending : SortDirection.Descending;
             }
 
-            Filter = WebGrid.GetStringAttribute(profileNode, "Filter");
-            ValuesFilter = WebGrid.GetIntAttribute(profileNode, "ValuesFilter");
+            Filter = WebGrid.GetStringAttribute(profileNode, "Filter", null);
+            ValuesFilter = WebGrid.GetIntAttribute(profileNode, "ValuesFilter", 0);
         }
 
         /// <summary>

@@ -1045,6 +1045,16 @@ namespace Mimerex.WebApp.Models.Grid
       return this.AddCheckboxColumn<int>(Columns.Count, ColumnDefinition.EGridListHeaderDataFlag.gccfNoFilter | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignCenter | ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox);
     }
 
+    /// <summary>
+    /// The row's selection box: a column of no caption and no database value, rendered by the
+    /// checkbox cell.
+    /// </summary>
+    protected ColumnDefinition AddCheckboxColumn<T>(T dbColumn, ColumnDefinition.EGridListHeaderDataFlag flags)
+        where T : IConvertible
+    {
+      return AddDbColumn<T>(string.Empty, dbColumn, SqlDbType.Bit, "~/Views/Shared/Grid/Cells/CheckboxCell.cshtml", flags);
+    }
+
     protected ColumnDefinition AddDbColumn<T>(string caption, T dbColumn, SqlDbType type = SqlDbType.NVarChar, string viewName = null,
       ColumnDefinition.EGridListHeaderDataFlag flags = ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, bool slow = false, bool orderNullLast = false, string customClass = null, int? precision = null)
         where T : IConvertible

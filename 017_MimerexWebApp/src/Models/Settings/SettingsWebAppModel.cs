@@ -2,7 +2,6 @@ using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Localization;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Statistics;
 using Mimerex.WebApp.Resources;

@@ -1,4 +1,3 @@
-using Mimerex.WebApp.Localization;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Mimerex.API.Utils.SqlBuilder;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
-using AK;
 
 namespace Mimerex.WebApp.Models.Grid.Callbacks
 {

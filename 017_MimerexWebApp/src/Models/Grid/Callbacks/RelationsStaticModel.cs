@@ -95,7 +95,7 @@ null as relationParent,";
         /// Counts are needed only if at least one of the three count columns is visible in the
         /// view.
         /// </summary>
-        public static bool RelationsColumnsVisible(Context.View view)
+        public static bool RelationsColumnsVisible(View view)
         {
             return view.IsColumnVisible("ChildCount") || view.IsColumnVisible("RelationCount") || view.IsColumnVisible("OpenChildCount");
         }

@@ -1,7 +1,6 @@
 using Mimerex.API.Common;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Localization;
 using Mimerex.WebApp.Repository;
 using Dapper;
 using System;

@@ -6,7 +6,6 @@ using Mimerex.WebApp.Models.CustomItems;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Processes;
 using Mimerex.WebApp.ViewModels.Admin.Process;
-using TicketType = Mimerex.API.Common.Model.Database.TicketType;
 
 namespace Mimerex.WebApp.Repository.SD.Interfaces;
 
@@ -21,7 +20,7 @@ public interface IProcessRepository
 	/// Process lookup; GetById returns the API TicketType while Create and Edit take the WebApp
 	/// one.
 	/// </summary>
-	TicketType GetById(int processId);
+	Mimerex.API.Common.Model.Database.TicketType GetById(int processId);
 	int Create(Models.Database.TicketType process);
 	/// <summary>
 	/// Creates the default states for a process.
@@ -33,7 +32,7 @@ public interface IProcessRepository
 	Models.Database.TicketType GetBySectionId(int sectionId);
 	IEnumerable<TicketState> FindStates(string searchQuery, int processId);
 	IEnumerable<TicketState> FindExpiredState();
-	IEnumerable<TicketType> FindProcesses(string searchQuery);
+	IEnumerable<Mimerex.API.Common.Model.Database.TicketType> FindProcesses(string searchQuery);
 	Task<string> GetProcessTypeAsync(int processId, CancellationToken cancellationToken);
 	/// <summary>
 	/// Checks one state for tickets still waiting in approval.

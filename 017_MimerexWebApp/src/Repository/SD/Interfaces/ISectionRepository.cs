@@ -5,7 +5,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.SD.Portal;
-using tHdSection = Mimerex.WebApp.Models.Database.tHdSection;
 
 namespace Mimerex.WebApp.Repository.SD.Interfaces;
 

@@ -2,7 +2,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Models.Admin.Settings;
-using AK;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Text.Json;
 using Mimerex.WebApp.Models;

@@ -97,7 +97,7 @@ namespace Mimerex.WebApp.Controllers
         {
             // When the user has turned ticket marking off, this returns JSON null before any grid
             // is built, so no query runs.
-            bool isTicketMarkBehaviorDisabled = CurrentUserSettings.TicketMarkBehavior.Value == TicketMarkBehavior.Nothing;
+            bool isTicketMarkBehaviorDisabled = CurrentUserSettings.TicketMarkBehavior.Value == (int)Models.Tickets.TicketsGrid.TicketMarkBehavior.eTicketMarkBehaviorNone;
             if (isTicketMarkBehaviorDisabled) return Json(null);
             
             WebGrid grid;

@@ -4,7 +4,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
-using static Mimerex.WebApp.Models.Exceptions;
+using Mimerex.WebApp.Models.Exceptions;
 using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
 
 namespace Mimerex.WebApp.Models

@@ -1,0 +1,113 @@
+using System.Net;
+using Mimerex.API.Utils;
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Database;
+using Microsoft.AspNetCore.Mvc;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
+
+namespace Mimerex.WebApp.Controllers.SD
+{
+    /// <summary>
+    /// A ticket's diary entries (acts): one entry's detail (route "Act/{id}"), a new message, note or
+    /// call, and the edit of an entry. The work is done by ActDetailModel, ActNewModel and
+    /// ActEditModel.
+    /// </summary>
+    public class ActController : Controller
+    {
+        // GET: /Act/{id}
+        public ActionResult Index(int id, ActDetailModel.ActType? type = null, int? ticketId = null, bool translate = false, bool popup = false)
+        {
+            if (!ActDetailModel.CanReadAct(id, type, PersonPrincipal.CurrentPersonId))
+            {
+                return StatusCode((int)HttpStatusCode.Forbidden);
+            }
+
+            var model = ActDetailModel.LoadAct(id, type, ticketId, translate);
+            if (model == null)
+            {
+                return NotFound();
+            }
+
+            ViewBag.ShowNavigation = !popup;
+            return PView(model);
+        }
+
+        /// <summary>
+        /// The form of a new entry of a ticket (id). The links name the kind as kind, actKindId,
+        /// iActKindId or actionKind, and the sending mode as sendingMode, mode, message or
+        /// actionOperation (the values of ActNewModel.SendingModes). A reply names the answered
+        /// entry by iReplyActId, or by id with sendAsReply.
+        /// </summary>
+        [HttpGet]
+        public ActionResult New(int id = 0, int? kind = null, int? actKindId = null, int? iActKindId = null, int? actionKind = null,
+            ActNewModel.SendingModes? sendingMode = null, ActNewModel.SendingModes? mode = null, int? message = null, int? actionOperation = null,
+            int? iReplyActId = null, bool sendAsReply = false, string replyAction = null, string replyTo = null,
+            string to = null, int? stateId = null, string body = null, bool loadFromCache = false, string cacheId = null,
+            bool popup = false)
+        {
+            var actKind = (tActKind.ActKind?)(kind ?? actKindId ?? iActKindId ?? actionKind);
+            var sending = sendingMode ?? mode ?? (ActNewModel.SendingModes?)(message ?? actionOperation);
+
+            if (loadFromCache && !string.IsNullOrEmpty(cacheId) && CacheUtil.TryGetFromCache(CacheIdUtils.SendMessageBody(cacheId), out string cachedBody))
+            {
+                body = cachedBody;
+            }
+
+            ActNewModel model;
+            int? replyActId = iReplyActId ?? (sendAsReply ? id : null);
+            if (replyActId.HasValue)
+            {
+                var act = tAct.Get(replyActId.Value);
+                if (act == null)
+                {
+                    return NotFound();
+                }
+                var replyMode = sending ?? (replyAction == nameof(ActNewModel.SendingModes.ReplyToAll) ? ActNewModel.SendingModes.ReplyToAll : ActNewModel.SendingModes.ReplyMessage);
+                model = new ActNewModel(act, replyMode, replyTo ?? to, false);
+            }
+            else if (sending.HasValue && sending != ActNewModel.SendingModes.None)
+            {
+                model = new ActNewModel(id, sending.Value, to, body, stateId);
+            }
+            else
+            {
+                model = new ActNewModel(id, actKind);
+            }
+
+            model.IsAjaxRequest = IsAjaxRequest;
+            ViewBag.Popup = popup;
+            return PView(model);
+        }
+
+        [HttpPost]
+        public ActionResult New(ActNewModel model)
+        {
+            return model.ValidateAndExecute(this) ?? EmptyResultView();
+        }
+
+        // GET: /Act/Edit/{id}
+        [HttpGet]
+        public ActionResult Edit(int id, bool popup = false, bool openedFromDiary = false)
+        {
+            ViewBag.Popup = popup;
+            return PView(new ActEditModel(id, openedFromDiary));
+        }
+
+        [HttpPost]
+        public ActionResult Edit(ActEditModel model)
+        {
+            model.Execute();
+
+            if (model.OpenedFromDiary)
+            {
+                return RedirectToAction(nameof(Index), new { id = model.actId });
+            }
+            if (IsDrawerRequest)
+            {
+                return EmptyResultView();
+            }
+            return RedirectToAction("Index", "Ticket", new { id = model.TicketId });
+        }
+    }
+}

@@ -78,7 +78,7 @@ namespace Mimerex.WebApp.Models
         {
             // Person cells render through the portrait partial and take their data from
             // CustomViewParameters.
-            AddDbColumn(Localization.Person, ColumnIds.sPerson, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft, cellViewName: @"~/Views/Shared/Grid/Cells/PortraitCell.cshtml");
+            AddDbColumn(Localization.Person, ColumnIds.sPerson, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft, viewName: @"~/Views/Shared/Grid/Cells/PortraitCell.cshtml");
             AddDbColumn(Localization.sPersonLogin, ColumnIds.sPersonLogin, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.Email, ColumnIds.sPersonEmail, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
 

@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace Mimerex.WebApp;
+namespace Mimerex.WebApp.Infrastructure;
 
 /// <summary>
 /// An error that ends the request with the given HTTP status; the error page shows its status code

@@ -1,5 +1,6 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Grid;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using System.Data;
 using UrlHelper = Mimerex.WebApp.Infrastructure.UrlHelper;

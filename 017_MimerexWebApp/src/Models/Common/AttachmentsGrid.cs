@@ -96,12 +96,12 @@ namespace Mimerex.WebApp.Models.Common
         /// Sends EntityId back to the client so later callbacks can rebuild the grid for the same
         /// asset through the dictionary constructor.
         /// </summary>
-        public override void OnInitialSelect(Callbacks.SelectCallbackResponse response)
+        public override void OnInitialSelect(Grid.Callbacks.SelectCallbackResponse response)
         {
             response.AdditionalParameters["EntityId"] = EntityId.ToString();
         }
 
-        public override Callbacks.SelectCallbackResponse GetSelectCallbackResponse(Callbacks.CallbackModel model)
+        public override Grid.Callbacks.SelectCallbackResponse GetSelectCallbackResponse(Grid.Callbacks.CallbackModel model)
         {
             if (model == null)
                 return new AttachmentsSelectResponse(this);
@@ -239,10 +239,10 @@ namespace Mimerex.WebApp.Models.Common
             return $"[{ColumnIds.Date.ToString()}] DESC";
         }
 
-        public class AttachmentsSelectResponse : Callbacks.SelectCallbackResponse
+        public class AttachmentsSelectResponse : Grid.Callbacks.SelectCallbackResponse
         {
             public AttachmentsSelectResponse(AttachmentsGrid grid) : base(grid){ }
-            public AttachmentsSelectResponse(Callbacks.CallbackModel model, AttachmentsGrid grid) : base(model, grid) { }
+            public AttachmentsSelectResponse(Grid.Callbacks.CallbackModel model, AttachmentsGrid grid) : base(model, grid) { }
 
             /// <summary>
             /// Three branches are combined with UNION ALL, so every branch must return the same

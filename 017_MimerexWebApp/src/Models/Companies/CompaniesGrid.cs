@@ -117,7 +117,7 @@ namespace Mimerex.WebApp.Models.Companies
 
             // iAccountId is the row key and sAccount is kept as row data; neither is shown as a
             // declared column here.
-            AddDataColumn("iAccountId", isKey: true);
+            AddDataColumn("iAccountId", key: true);
 			AddDataColumn("sAccount");
 
             // Custom company fields are added only for people who can read contacts or manage
@@ -137,7 +137,7 @@ namespace Mimerex.WebApp.Models.Companies
         /// <summary>
         /// A null model means the initial select with no client callback data.
         /// </summary>
-        public override Callbacks.SelectCallbackResponse GetSelectCallbackResponse(Callbacks.CallbackModel model)
+        public override Grid.Callbacks.SelectCallbackResponse GetSelectCallbackResponse(Grid.Callbacks.CallbackModel model)
         {
 			if (model == null)
 				return new CompaniesSelectResponse(this);
@@ -148,10 +148,10 @@ namespace Mimerex.WebApp.Models.Companies
 
         #region Nested class
 
-        public class CompaniesSelectResponse : Callbacks.SelectCallbackResponse
+        public class CompaniesSelectResponse : Grid.Callbacks.SelectCallbackResponse
 		{
 			public CompaniesSelectResponse(CompaniesGrid grid) : base(grid) { }
-			public CompaniesSelectResponse(Callbacks.CallbackModel model, CompaniesGrid grid) : base(model, grid) { }
+			public CompaniesSelectResponse(Grid.Callbacks.CallbackModel model, CompaniesGrid grid) : base(model, grid) { }
 
             /// <summary>
             /// EmployeeCount comes from a LEFT JOIN on grouped tPerson rows, so a company with no

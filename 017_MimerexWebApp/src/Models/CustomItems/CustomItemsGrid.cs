@@ -135,7 +135,7 @@ namespace Mimerex.WebApp.Models.CustomItems
             AddCheckboxColumn(ColumnIds.CheckBoxSelect, EGridListHeaderDataFlag.gccfNoFilter | EGridListHeaderDataFlag.gccfAlignCenter | EGridListHeaderDataFlag.gccfPermanentCheckbox);
             AddDbColumn(Localization.CustomItem, ColumnIds.sTitle, SqlDbType.NVarChar, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.Type, ColumnIds.Type, SqlDbType.NVarChar, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Length, ColumnIds.Length, SqlDbType.NVarChar, cellView: "~/Views/Shared/Grid/Cells/StringCell.cshtml", flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Length, ColumnIds.Length, SqlDbType.NVarChar, viewName: "~/Views/Shared/Grid/Cells/StringCell.cshtml", flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.IncludeInIntegrations, ColumnIds.IncludeInIntegrations, SqlDbType.Bit, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.MultilineText, ColumnIds.Multiline, SqlDbType.Bit, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.UseColumnValues, ColumnIds.bUseColumnValue, SqlDbType.Bit, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);

@@ -88,13 +88,13 @@ namespace Mimerex.WebApp.Models.DetectProfiles
                                                                                               | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignCenter
                                                                                               | ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox);
 
-            this.AddDbColumn<ColumnIds>(Localization.Name, ColumnIds.ProfileName, SqlDbType.NVarChar, sortingFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            this.AddDbColumn<ColumnIds>(Localization.Default, ColumnIds.DefaultProfile, SqlDbType.Bit, sortingFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            this.AddDbColumn<ColumnIds>(Localization.Name, ColumnIds.ProfileName, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            this.AddDbColumn<ColumnIds>(Localization.Default, ColumnIds.DefaultProfile, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
-            this.AddDbColumn<ColumnIds>(Localization.DetectPeriodDays, ColumnIds.DetectPeriod, SqlDbType.Int, sortingFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            this.AddDbColumn<ColumnIds>(Localization.HwDetectMethod, ColumnIds.HwDetectMethod, SqlDbType.NVarChar, sortingFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            this.AddDbColumn<ColumnIds>(Localization.SwDetectMethod, ColumnIds.SwDetectMethod, SqlDbType.NVarChar, sortingFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            this.AddDbColumn<ColumnIds>(Localization.FullSwDetect, ColumnIds.SwIsFull, SqlDbType.Bit, sortingFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            this.AddDbColumn<ColumnIds>(Localization.DetectPeriodDays, ColumnIds.DetectPeriod, SqlDbType.Int, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            this.AddDbColumn<ColumnIds>(Localization.HwDetectMethod, ColumnIds.HwDetectMethod, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            this.AddDbColumn<ColumnIds>(Localization.SwDetectMethod, ColumnIds.SwDetectMethod, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            this.AddDbColumn<ColumnIds>(Localization.FullSwDetect, ColumnIds.SwIsFull, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             // The id is a data column with no header; the query supplies it as dp.id.
             this.AddDataColumn("id");

@@ -197,22 +197,22 @@ namespace Mimerex.WebApp.Models.KnowledgeBase
             // Index 0 puts the name column first even though the checkbox column is added before
             // it.
             AddColumn(Localization.Name, nameof(Templates.Knowledge.articleName), SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/LinkCell.cshtml", ColumnDefinition.EGridListHeaderDataFlag.gccfSortable, false, false).Index = 0;
-            AddDbColumn(Localization.Anotation, ColumnIds.articleAnnotation, SqlDbType.NVarChar, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Anotation, ColumnIds.articleAnnotation, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.Service, ColumnIds.section, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/SectionCell.cshtml", ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.PublishToRequesters, ColumnIds.published, SqlDbType.Bit, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.OrderNews, ColumnIds.order, SqlDbType.Int, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Author, ColumnIds.author, SqlDbType.NVarChar, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Created, ColumnIds.creationDate, SqlDbType.DateTime, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
-            AddDbColumn(Localization.LastEditByPerson, ColumnIds.lastModifier, SqlDbType.NVarChar, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.LastEdit, ColumnIds.lastModificationDate, SqlDbType.DateTime, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
-            AddDbColumn(Localization.FeedbackScorePercent, ColumnIds.FeedbackScore, SqlDbType.Int, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
-            AddDbColumn(Localization.Deleted, ColumnIds.Removed, SqlDbType.DateTime, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
+            AddDbColumn(Localization.PublishToRequesters, ColumnIds.published, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.OrderNews, ColumnIds.order, SqlDbType.Int, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Author, ColumnIds.author, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Created, ColumnIds.creationDate, SqlDbType.DateTime, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
+            AddDbColumn(Localization.LastEditByPerson, ColumnIds.lastModifier, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.LastEdit, ColumnIds.lastModificationDate, SqlDbType.DateTime, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
+            AddDbColumn(Localization.FeedbackScorePercent, ColumnIds.FeedbackScore, SqlDbType.Int, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
+            AddDbColumn(Localization.Deleted, ColumnIds.Removed, SqlDbType.DateTime, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
             // Feedback and view counts are empty for articles with no feedback rows because of the
             // LEFT JOIN; visualDefaultValue 0 shows these as 0.
-            AddDbColumn(Localization.PositiveFeedbackCount, ColumnIds.FeedbackPositiveCount, SqlDbType.Float, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
-            AddDbColumn(Localization.NegativeFeedbackCount, ColumnIds.FeedbackNegativeCount, SqlDbType.Float, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
-            AddDbColumn(Localization.FeedbackCount, ColumnIds.FeedbackCount, SqlDbType.Float, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
-            AddDbColumn(Localization.ViewCount, ColumnIds.ViewCount, SqlDbType.Float, gridListHeaderDataFlag: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
+            AddDbColumn(Localization.PositiveFeedbackCount, ColumnIds.FeedbackPositiveCount, SqlDbType.Float, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
+            AddDbColumn(Localization.NegativeFeedbackCount, ColumnIds.FeedbackNegativeCount, SqlDbType.Float, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
+            AddDbColumn(Localization.FeedbackCount, ColumnIds.FeedbackCount, SqlDbType.Float, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
+            AddDbColumn(Localization.ViewCount, ColumnIds.ViewCount, SqlDbType.Float, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight, visualDefaultValue: 0);
 
 
             // Data columns are fetched for use in code and templates; iArticleId is flagged true

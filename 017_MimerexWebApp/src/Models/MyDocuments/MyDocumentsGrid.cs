@@ -52,8 +52,8 @@ namespace Mimerex.WebApp.Models.MyDocuments
 			AddDbColumn<ColumnIds>(Localization.Published, ColumnIds.Published, SqlDbType.DateTime, "~/Views/Shared/Grid/Cells/DateTimeCell.cshtml", EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignRight);
 
 			AddDbColumn<ColumnIds>(Localization.Document, ColumnIds.Document, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/LinkCell.cshtml", EGridListHeaderDataFlag.gccfSortable);
-			AddDbColumn<ColumnIds>(Localization.SignMethod, ColumnIds.SignMethod, SqlDbType.NVarChar, fieldFlags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
-			AddDbColumn<ColumnIds>(Localization.SignedDate, ColumnIds.SignDate, SqlDbType.DateTime, fieldFlags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignRight);
+			AddDbColumn<ColumnIds>(Localization.SignMethod, ColumnIds.SignMethod, SqlDbType.NVarChar, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
+			AddDbColumn<ColumnIds>(Localization.SignedDate, ColumnIds.SignDate, SqlDbType.DateTime, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignRight);
 			AddDbColumn<ColumnIds>(Localization.SignedBy, ColumnIds.SignedBy, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/SignDocumentCell.cshtml", EGridListHeaderDataFlag.gccfSortable);
 			AddDbColumn<ColumnIds>(Localization.AssignmentDirection, ColumnIds.AssignmentDirection, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/FabricIconStringCell.cshtml", EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
 

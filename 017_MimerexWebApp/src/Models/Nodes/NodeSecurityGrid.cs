@@ -213,7 +213,7 @@ namespace Mimerex.WebApp.Models.Nodes
             #region Data Column
             // The right's own id is the row key. The other data columns ride along with each row
             // for the cell templates and are not displayed.
-            AddDataColumn("intUserNodeRightId", isKey: true);
+            AddDataColumn("intUserNodeRightId", key: true);
 
             AddDataColumn("lintNodeId");
 

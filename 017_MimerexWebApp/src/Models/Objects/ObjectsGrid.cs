@@ -121,8 +121,8 @@ namespace Mimerex.WebApp.Models.Objects
             AddDbColumn(Localization.Type, ColumnIds.txtClass, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/AssetKindCell.cshtml", EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.NodeName, ColumnIds.txtName, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/LinkCell.cshtml", flag);
             AddDbColumn(Localization.NodePath2, ColumnIds.txtPath, SqlDbType.NVarChar, null, flag);
-            AddDbColumn(Localization.Warning, ColumnIds.RequiredAlertText, SqlDbType.NVarChar, cellView: "~/Views/Shared/Grid/Cells/FabricIconStringCell.cshtml", flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.ParentNodeClass, ColumnIds.ParentClass, SqlDbType.NVarChar, cellView: "~/Views/Shared/Grid/Cells/AssetKindCell.cshtml", flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Warning, ColumnIds.RequiredAlertText, SqlDbType.NVarChar, viewName: "~/Views/Shared/Grid/Cells/FabricIconStringCell.cshtml", flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.ParentNodeClass, ColumnIds.ParentClass, SqlDbType.NVarChar, viewName: "~/Views/Shared/Grid/Cells/AssetKindCell.cshtml", flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.ParentNodeName, ColumnIds.ParentName, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/LinkCell.cshtml", flag);
             AddDbColumn(Localization.HardwareFromLastDetection, ColumnIds.dteDetectHwLast, SqlDbType.DateTime, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.SoftwareFromLastDetection, ColumnIds.dteDetectSwLast, SqlDbType.DateTime, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);

@@ -102,7 +102,7 @@ namespace Mimerex.WebApp.Models.Persons
         /// Passes PersonId back to the client so later callbacks rebuild the grid for the same
         /// person.
         /// </summary>
-        public override void OnInitialSelect(Callbacks.SelectCallbackResponse response)
+        public override void OnInitialSelect(Grid.Callbacks.SelectCallbackResponse response)
         {
             response.AdditionalParameters["personId"] = PersonId.ToString();
         }
@@ -110,7 +110,7 @@ namespace Mimerex.WebApp.Models.Persons
         /// <summary>
         /// A null model gives the response built from the grid alone.
         /// </summary>
-        public override Callbacks.SelectCallbackResponse GetSelectCallbackResponse(Callbacks.CallbackModel model)
+        public override Grid.Callbacks.SelectCallbackResponse GetSelectCallbackResponse(Grid.Callbacks.CallbackModel model)
         {
             if (model == null)
                 return new SubordinatesSelectResponse(this);
@@ -145,30 +145,30 @@ namespace Mimerex.WebApp.Models.Persons
         public override void DeclareColumns()
         {
             AddDbColumn(Localization.Person, ColumnIds.sPerson, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/PortraitCell.cshtml", ColumnDefinition.EGridListHeaderDataFlag.gccfAllowFilterVariables);
-            AddDbColumn(Localization.WorkPhone2, ColumnIds.Phone2, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Email2, ColumnIds.Email2, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Organization, ColumnIds.sAccount, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.WorkPhone2, ColumnIds.Phone2, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Email2, ColumnIds.Email2, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Organization, ColumnIds.sAccount, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
             AddDbColumn(Localization.Manager, ColumnIds.Manager, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/PortraitCell.cshtml", ColumnDefinition.EGridListHeaderDataFlag.gccfAllowFilterVariables);
-            AddDbColumn(Localization.PersonalNumber, ColumnIds.sPersonPersonalNumber, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Country, ColumnIds.sPersonCountry, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.WorkPhone, ColumnIds.sPersonPhone, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Mobile, ColumnIds.sPersonMobile, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Email, ColumnIds.sPersonEmail, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Office, ColumnIds.sPersonOffice, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Department, ColumnIds.sPersonDepartment, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.WorkPosition, ColumnIds.sPersonWorkPosition, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.CountryAbbr, ColumnIds.sPersonCountryAbbr, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.City, ColumnIds.sPersonCity, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.AdditionalContacts, ColumnIds.mPersonContact, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.UrgentEmail, ColumnIds.sPersonUrgentEmail, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.PersonalNumber, ColumnIds.sPersonPersonalNumber, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Country, ColumnIds.sPersonCountry, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.WorkPhone, ColumnIds.sPersonPhone, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Mobile, ColumnIds.sPersonMobile, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Email, ColumnIds.sPersonEmail, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Office, ColumnIds.sPersonOffice, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Department, ColumnIds.sPersonDepartment, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.WorkPosition, ColumnIds.sPersonWorkPosition, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.CountryAbbr, ColumnIds.sPersonCountryAbbr, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.City, ColumnIds.sPersonCity, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.AdditionalContacts, ColumnIds.mPersonContact, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.UrgentEmail, ColumnIds.sPersonUrgentEmail, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
-            AddDbColumn(Localization.OutOfOfficeSince, ColumnIds.OutOfOfficeSince, SqlDbType.DateTime, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
+            AddDbColumn(Localization.OutOfOfficeSince, ColumnIds.OutOfOfficeSince, SqlDbType.DateTime, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
             AddDbColumn(Localization.Delegate, ColumnIds.Delegate, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/PortraitCell.cshtml", ColumnDefinition.EGridListHeaderDataFlag.gccfAllowFilterVariables);
-            AddDbColumn(Localization.TimeZone, ColumnIds.TimeZoneName, SqlDbType.NVarChar, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.OutOfOfficeUntil, ColumnIds.OutOfOfficeUntil, SqlDbType.DateTime, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
+            AddDbColumn(Localization.TimeZone, ColumnIds.TimeZoneName, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.OutOfOfficeUntil, ColumnIds.OutOfOfficeUntil, SqlDbType.DateTime, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
 
-            AddDbColumn(Localization.Absence, ColumnIds.IsOutOfOffice, SqlDbType.Bit, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.DirectSubordinate, ColumnIds.DirectSubordinate, SqlDbType.Bit, allowedFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Absence, ColumnIds.IsOutOfOffice, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.DirectSubordinate, ColumnIds.DirectSubordinate, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
 			// These columns are not shown but are needed by CustomViewParameters. Removing one
 			// makes the rowData lookup fail.
@@ -192,11 +192,11 @@ namespace Mimerex.WebApp.Models.Persons
             return "sPerson ASC";
         }
 
-        public class SubordinatesSelectResponse : Callbacks.SelectCallbackResponse
+        public class SubordinatesSelectResponse : Grid.Callbacks.SelectCallbackResponse
         {
             public SubordinatesSelectResponse(SubordinatesGrid grid) : base(grid) { }
 
-            public SubordinatesSelectResponse(Callbacks.CallbackModel model, SubordinatesGrid grid) : base(model, grid) { }
+            public SubordinatesSelectResponse(Grid.Callbacks.CallbackModel model, SubordinatesGrid grid) : base(model, grid) { }
 
             protected override void FormatQuery()
             {

@@ -96,7 +96,7 @@ namespace Mimerex.WebApp.Models.Processes
         {
             AddCheckboxColumn(ColumnIds.cCheckBoxSelect, EGridListHeaderDataFlag.gccfNoFilter | EGridListHeaderDataFlag.gccfAlignCenter | EGridListHeaderDataFlag.gccfPermanentCheckbox);
 
-            AddDbColumn(Localization.Name, ColumnIds.colname, SqlDbType.NVarChar, viewPath: "~/Views/Shared/Grid/Cells/LinkCell.cshtml",
+            AddDbColumn(Localization.Name, ColumnIds.colname, SqlDbType.NVarChar, viewName: "~/Views/Shared/Grid/Cells/LinkCell.cshtml",
                         flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
 
             // sTable and iColumnId are not displayed but are read by CustomViewParameters, so

@@ -3,6 +3,7 @@ using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;
+using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using System.Data;

@@ -1,3 +1,23 @@
+using Mimerex.API.AM.Model.Detection;
+using Mimerex.API.Utils;
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Infrastructure.Data;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.AM.AMDocuments;
+using Mimerex.WebApp.Models.AM.Object;
+using Mimerex.WebApp.Models.AM.Property;
+using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.Objects;
+using static Mimerex.WebApp.Models.tblNode;
+using Dapper;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Security.Claims;
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace Mimerex.WebApp.Repository.AM;
 
 public class ObjectRepository : IObjectRepository

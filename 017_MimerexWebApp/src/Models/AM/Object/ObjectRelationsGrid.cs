@@ -321,7 +321,7 @@ namespace Mimerex.WebApp.Models.AM.Object
 
             // RelationId identifies the row; the columns below are hidden values read by RowClass
             // and CustomViewParameters.
-            AddDataColumn("RelationId", isDataKey: true);
+            AddDataColumn("RelationId", key: true);
             AddDataColumn("lintIconId");
             AddDataColumn("StartObjectTypeIcon");
             AddDataColumn("NodeId");

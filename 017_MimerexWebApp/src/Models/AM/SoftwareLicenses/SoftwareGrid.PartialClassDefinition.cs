@@ -244,9 +244,9 @@ namespace Mimerex.WebApp.Models.AM.SoftwareLicenses
             this.AddDbColumn(Localization.Warning, ColumnIds.Warning, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/FabricIconStringCell.cshtml", EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             this.AddDbColumn(Localization.Product, ColumnIds.Product, SqlDbType.NVarChar, null, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             this.AddDbColumn(Localization.Vendor, ColumnIds.Publisher, SqlDbType.NVarChar, null, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
-            this.AddDbColumn(Localization.InstallationsWithoutAssignedLicenses, ColumnIds.InstWihoutLicenses, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", cellClassName: "no-padding-cell");
-            this.AddDbColumn(Localization.LicenseAssignedWithoutReason, ColumnIds.LicWithoutReason, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", cellClassName: "no-padding-cell");
-            this.AddDbColumn(Localization.Balance, ColumnIds.Balance, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", cellClassName: "no-padding-cell");
+            this.AddDbColumn(Localization.InstallationsWithoutAssignedLicenses, ColumnIds.InstWihoutLicenses, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", customClass: "no-padding-cell");
+            this.AddDbColumn(Localization.LicenseAssignedWithoutReason, ColumnIds.LicWithoutReason, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", customClass: "no-padding-cell");
+            this.AddDbColumn(Localization.Balance, ColumnIds.Balance, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", customClass: "no-padding-cell");
             this.AddDbColumn(Localization.LicensesStockPerDevice, ColumnIds.StockPerDevice, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft, autoFilter: false);
             this.AddDbColumn(Localization.LicensesStockPerUser, ColumnIds.StockPerUser, SqlDbType.Int, "~/Views/Shared/Grid/Cells/StringCell.cshtml", EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft, autoFilter: false);
             this.AddDbColumn(Localization.Installations, ColumnIds.Installations, SqlDbType.Int);

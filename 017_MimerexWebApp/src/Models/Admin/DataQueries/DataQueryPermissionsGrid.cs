@@ -93,13 +93,13 @@ public class DataQueryPermissionsGrid : WebGrid
         AddColumn(Resources.Localization.GroupSlashMember, "Name",  SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/PortraitCell.cshtml", 
                                                             ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                          = 1;
         AddColumn(Resources.Localization.Type, "Type",    SqlDbType.NVarChar, 
-                                                            headerFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                          = 2;
+                                                            flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                          = 2;
         AddColumn(Resources.Localization.LoginName, "PersonLogin", SqlDbType.NVarChar, 
-                                                            headerFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                   = 3;
+                                                            flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                   = 3;
         AddColumn(Resources.Localization.RunQuery, "RunQuery", SqlDbType.Bit, 
-                                                            headerFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                        = 4;
+                                                            flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index                        = 4;
         // Tenant takes its index from ColumnIds, where it is fifth.
-        AddDbColumn<ColumnIds>       (Resources.Localization.Tenant, ColumnIds.Tenant, SqlDbType.NVarChar,            headerFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn<ColumnIds>       (Resources.Localization.Tenant, ColumnIds.Tenant, SqlDbType.NVarChar,            flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
             
         // Hidden columns the portrait cell needs from each row; they are not shown.
         AddDataColumn("PersonId", false);

@@ -174,7 +174,7 @@ public class DataQueryResultCommon : WebGrid
                     ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, dataColumn: true);
             else
                 column = AddColumn(tempColumn.Name, tempColumn.Name, tempColumn.DbType,
-                    headerFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, dataColumn: true);
+                    flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, dataColumn: true);
 
             // Column index follows result order, which the layout XML refers to by ColumnId.
             column.Index = tempColumn.Order;

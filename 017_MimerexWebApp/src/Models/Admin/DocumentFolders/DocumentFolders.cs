@@ -140,11 +140,11 @@ public class DocumentFolderRightsGrid : WebGrid
         AddCheckboxColumn(
                     ColumnIds.CheckBoxSelect,
                     ColumnDefinition.EGridListHeaderDataFlag.gccfNoFilter | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignCenter | ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox);
-        AddDbColumn(Resources.Localization.GroupPerson, ColumnIds.RoleOrPersonName, SqlDbType.NVarChar, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.ReadRight, ColumnIds.CanRead, SqlDbType.Bit, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.EditRight, ColumnIds.CanModify, SqlDbType.Bit, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.DeleteRight, ColumnIds.CanDelete, SqlDbType.Bit, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.Tenant, ColumnIds.Tenant, SqlDbType.NVarChar, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.GroupPerson, ColumnIds.RoleOrPersonName, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.ReadRight, ColumnIds.CanRead, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.EditRight, ColumnIds.CanModify, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.DeleteRight, ColumnIds.CanDelete, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.Tenant, ColumnIds.Tenant, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
         // These hidden data columns carry the keys the row actions need, and their names match the
         // aliases in the select query.
@@ -247,10 +247,10 @@ public class DocumentFoldersGrid : WebGrid
         AddCheckboxColumn(
                     ColumnIds.CheckBoxSelect,
                     ColumnDefinition.EGridListHeaderDataFlag.gccfNoFilter | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignCenter | ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox);
-        AddDbColumn(Resources.Localization.DocumentFolders, ColumnIds.Name, SqlDbType.NVarChar, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.Objects, ColumnIds.Objects, SqlDbType.Bit, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.SoftwareLicenses, ColumnIds.SwLicenses, SqlDbType.Bit, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.Stocktakings, ColumnIds.Stocktakings, SqlDbType.Bit, sortFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.DocumentFolders, ColumnIds.Name, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.Objects, ColumnIds.Objects, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.SoftwareLicenses, ColumnIds.SwLicenses, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.Stocktakings, ColumnIds.Stocktakings, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
         AddDataColumn("id", true);
     }
 

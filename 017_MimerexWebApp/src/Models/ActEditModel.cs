@@ -4,7 +4,6 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Metadata;
 using Mimerex.WebApp.Resources;

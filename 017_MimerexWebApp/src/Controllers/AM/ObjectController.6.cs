@@ -15,7 +15,6 @@ using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.Interface;
-using Mimerex.WebApp.Utils;
 using Mimerex.WebApp.Utils.Extensions;
 using Mimerex.WebApp.ViewModels;
 using Microsoft.AspNetCore.Mvc;

@@ -17,7 +17,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Objects;

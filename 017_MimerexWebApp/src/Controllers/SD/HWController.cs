@@ -1,5 +1,4 @@
 using AK = Mimerex.Context.Kernel;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.ViewModels.Common.Icon;
 using Microsoft.AspNetCore.Mvc;

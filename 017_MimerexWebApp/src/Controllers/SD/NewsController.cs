@@ -111,7 +111,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 NewsSingleModel singleNewsModel = NewsSingleModel.GetSingleNews(id, translate);
                 if (translate && !singleNewsModel.IsAutomaticallyTranslated && PersonPrincipal.CurrentPerson.PrefersDifferentLanguage(singleNewsModel.LocaleId))
                 {
-                    ModelState.AddModelError("TranslationError", Resources.SomethingIsNotRight + ". " + Resources.WeApologizeCheckBack);
+                    ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
                 }
                 singleNewsModel.HtmlText = sectionService.EditImgHtml(singleNewsModel.HtmlNewsWithIntextImages, ".news-content");
                 return singleNewsModel;
@@ -119,7 +119,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 ModelState.AddModelError("TranslationError", Resources.CantTranslateTextIsTooLong);
             } catch
             {
-                ModelState.AddModelError("TranslationError", Resources.SomethingIsNotRight + ". " + Resources.WeApologizeCheckBack);
+                ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
             }
             return NewsSingleModel.GetSingleNews(id, false);
         }
@@ -292,7 +292,7 @@ namespace Mimerex.WebApp.Controllers.SD {
             var sendModel = new NewsSendModel(id);
 
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSend);
-            ViewBag.Heading = Resources.SendNewsByEmail;
+            ViewBag.Heading = Resources.Localization.SendNewsByEmail;
             ViewBag.HelpUrl = Help.GetUrl("ui/news/manage/send-news");
 
             return View(sendModel);
@@ -304,7 +304,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 throw new CustomHttpException(HttpStatusCode.Forbidden);
             }
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSend);
-            ViewBag.Heading = Resources.SendNewsByEmail;
+            ViewBag.Heading = Resources.Localization.SendNewsByEmail;
             ViewBag.HelpUrl = Help.GetUrl("ui/news/manage/send-news");
 
             if (!model.SectionRequesters && !model.SectionTeam && !model.SpecificRecipients

@@ -1,6 +1,5 @@
 using Mimerex.API.SD.Exceptions;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;

@@ -12,7 +12,6 @@ using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
 using Mimerex.WebApp.Shared.Enums;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Dapper.Contrib.Extensions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

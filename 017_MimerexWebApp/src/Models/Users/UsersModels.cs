@@ -1,6 +1,5 @@
 using Mimerex.Context;
 using Mimerex.WebApp.Infrastructure.Data;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.Admin.DataQueries;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;

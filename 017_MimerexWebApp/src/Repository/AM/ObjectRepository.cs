@@ -17,6 +17,7 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
+using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Repository.AM;
 

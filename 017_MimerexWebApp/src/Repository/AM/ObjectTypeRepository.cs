@@ -2,7 +2,6 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Infrastructure.Exceptions;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Dapper;

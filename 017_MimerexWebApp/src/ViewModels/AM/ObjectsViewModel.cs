@@ -2,7 +2,6 @@ using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;

@@ -1,6 +1,5 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.AM.Object.Redirect;
 
 using System;

@@ -36,7 +36,6 @@ using Mimerex.API.Context.Rpc.EmbeddedAI.AM.Enums;
 using Mimerex.WebApp.ViewModels.EmbeddedAI.Outsourcing.AM;
 using Mimerex.WebApp.ViewModels.Outsourcing;
 using Newtonsoft.Json;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.ViewModels.ITSM;
 using Microsoft.AspNetCore.Http;
 using Mimerex.WebApp.ViewModels.EmbeddedAI.Outsourcing.AM.Object;

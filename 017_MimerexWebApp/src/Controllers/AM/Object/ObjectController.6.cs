@@ -10,7 +10,6 @@ using Mimerex.API.AM.Object;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Infrastructure.UI;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Common.FormResult;

@@ -5,7 +5,6 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Common;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Mappers.AM;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.AM.Property;

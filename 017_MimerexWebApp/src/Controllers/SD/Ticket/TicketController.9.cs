@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Net.Http.Headers;
 using Newtonsoft.Json;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.SD;
 using Mimerex.WebApp.Models.Chatbot;
 using Mimerex.WebApp.Models.Database;

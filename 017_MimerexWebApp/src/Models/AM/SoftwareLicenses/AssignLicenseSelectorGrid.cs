@@ -5,7 +5,6 @@ using System.Linq;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using Mimerex.WebApp.Models.Grid;
 using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
 using Mimerex.WebApp.Models.Grid.Callbacks;

@@ -1,6 +1,7 @@
 using Mimerex.WebApp.Models.Admin.Entra;
 using Mimerex.WebApp.Shared.Enums;
 using Mimerex.API.Common;
+using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Models.Admin.InitialSetup;
 

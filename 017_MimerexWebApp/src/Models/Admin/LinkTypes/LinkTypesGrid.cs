@@ -1,5 +1,7 @@
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
+using Mimerex.WebApp.Resources;
+using System.Data;
 
 namespace Mimerex.WebApp.Models.Admin.LinkTypes;
 

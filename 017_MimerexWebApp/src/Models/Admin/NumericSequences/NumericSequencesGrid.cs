@@ -1,3 +1,5 @@
+using Mimerex.WebApp.Resources;
+using System.Data;
 namespace Mimerex.WebApp.Models.Admin.NumericSequences;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Mimerex.Global;
-using Mimerex.WebApp.Infrastructure.Extensions;
 using System.Security.Cryptography.Xml;
 using System.Web;
 

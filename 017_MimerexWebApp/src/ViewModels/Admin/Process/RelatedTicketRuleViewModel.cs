@@ -2,7 +2,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Processes;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Utils;
 using Mimerex.WebApp.ViewModels.SD.Ticket.TicketRelation;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.ComponentModel.DataAnnotations;

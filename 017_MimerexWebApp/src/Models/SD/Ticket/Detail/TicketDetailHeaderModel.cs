@@ -1,6 +1,5 @@
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Utils;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using Mimerex.WebApp.Infrastructure;
 using TagHelpers = Mimerex.WebApp.Attributes.TagHelpers;

@@ -5,7 +5,6 @@ using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.Utils;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using Microsoft.Extensions.Configuration;
 using TagHelpers = Mimerex.WebApp.Attributes.TagHelpers;

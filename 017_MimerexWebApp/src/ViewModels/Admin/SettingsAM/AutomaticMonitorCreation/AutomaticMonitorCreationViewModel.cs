@@ -1,5 +1,4 @@
 using static Mimerex.WebApp.Models.Database.tblDict;
-using Mimerex.WebApp.Utils;
 
 namespace Mimerex.WebApp.ViewModels.Admin.SettingsAM.AutomaticMonitorCreation;
 

@@ -18,6 +18,7 @@ using System.Data;
 using System.Linq;
 using static Mimerex.API.Common.Exceptions;
 using static Mimerex.WebApp.Models.Database.tAct;
+using Localization = Mimerex.WebApp.Resources.Localization;
 
 namespace Mimerex.WebApp.Models
 {

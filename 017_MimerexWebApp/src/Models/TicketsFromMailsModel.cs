@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ActKind = Mimerex.API.Common.Model.Database.tActKind.ActKind;
+using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
 
 namespace Mimerex.WebApp.Models
 {

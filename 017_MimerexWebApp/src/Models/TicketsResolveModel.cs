@@ -9,6 +9,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Mimerex.API.Common.Model;
 using Mimerex.API.SD.Exceptions;
+using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
 
 namespace Mimerex.WebApp.Models
 {

@@ -12,6 +12,7 @@ using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.ViewModels.AM;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

@@ -15,6 +15,7 @@ using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Resources;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

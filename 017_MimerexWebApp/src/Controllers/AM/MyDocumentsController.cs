@@ -10,6 +10,7 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

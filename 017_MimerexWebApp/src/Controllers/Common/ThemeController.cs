@@ -6,6 +6,7 @@ using Mimerex.WebApp.Service.Common;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.Common;
 

@@ -9,6 +9,7 @@ using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Microsoft.AspNetCore.Mvc;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.SD
 {

@@ -33,6 +33,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Person = Mimerex.WebApp.Infrastructure.Person;
 
 namespace Mimerex.WebApp.Controllers.SD;
 

@@ -25,6 +25,7 @@ using Mimerex.WebApp.Service.Common.Interfaces;
 using Microsoft.AspNetCore.Http;
 using static Mimerex.WebApp.Models.tblNode;
 using Mimerex.API;
+using Person = Mimerex.WebApp.Infrastructure.Person;
 
 namespace Mimerex.WebApp.Service.AM
 {

@@ -22,7 +22,6 @@ using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.ViewModels;
 using Microsoft.AspNetCore.Http;
 using tPerson = Mimerex.WebApp.Models.Database.tPerson;
-using IObjectService = Mimerex.WebApp.Service.AM.Interfaces.IObjectService;
 using APIGlobalRoles = Mimerex.API.Common.PersonRights.GlobalRoles;
 
 namespace Mimerex.WebApp.Service.AM.Object.Detail

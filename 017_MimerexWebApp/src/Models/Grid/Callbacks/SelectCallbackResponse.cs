@@ -243,7 +243,7 @@ public abstract class SelectCallbackResponse : CallbackResponse
                     : definition.Expression + " AS " + EscapeColumnName(definition.DisplayDbColumn));
             }
 
-            if (_grid.CountTotalItems && !DbProperty.WebApp_TableItemsCount_Disable)
+            if (_grid.CountTotalItems && !DbProperty.WebApp_TableItemsCount_Disable && !DbProperty.Grid_TotalRowCount_LoadAsync)
             {
                 list.Add("COUNT(*) OVER() AS [TotalRowCount]");
             }
@@ -272,12 +272,15 @@ FROM ({_query}) OriginalQuery
             return;
         }
 
+        // OFFSET needs an ORDER BY even when the grid names no order.
+        var orderBy = string.IsNullOrWhiteSpace(RequestedView.SortExpression) ? "(SELECT NULL)" : RequestedView.SortExpression;
+
         var sb = new StringBuilder();
         sb.Append($@"
 SELECT {ColumnList}
 FROM ({_query}) OriginalQuery
 {where}
-ORDER BY {RequestedView.SortExpression}");
+ORDER BY {orderBy}");
 
         if (!_grid.QueryAll)
         {

@@ -20,6 +20,12 @@ namespace Mimerex.WebApp.Controllers
     {
         private IHttpClientFactory _httpClientFactory;
 
+        public FilePickerController(IHttpClientFactory httpClientFactory)
+            : base("", Models.AppIds.SD)
+        {
+            this._httpClientFactory = httpClientFactory;
+        }
+
         /// <summary>
         /// Gets a token for a SharePoint resource on behalf of the user. Any failure returns empty
         /// strings instead of an error status.

@@ -5,6 +5,7 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.ViewModels.AM;
 using Microsoft.AspNetCore.Mvc;
+using Mimerex.WebApp.Controllers.AM;
 
 namespace Mimerex.WebApp.Controllers
 {

@@ -13,6 +13,12 @@ namespace Mimerex.WebApp.Controllers.Admin
     {
         private ICheckSettingsService checkSettingsService;
 
+        public CheckSettingsController(ICheckSettingsService checkSettingsService)
+            : base(string.Empty, Models.AppIds.Admin)
+        {
+            this.checkSettingsService = checkSettingsService;
+        }
+
         public ActionResult Index()
         {
             return View();

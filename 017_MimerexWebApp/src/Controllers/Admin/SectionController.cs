@@ -54,6 +54,19 @@ namespace Mimerex.WebApp.Controllers.Admin
         private readonly ICommandsWrapperService commandsWrapperService;
         private readonly ISolversAvailabilityService solversAvailabilityService;
 
+        public SectionController(ITicketRepository ticketRepository, INewTicketSectionFormService newTicketSectionFormService, IFormEditorService formEditorService, IPersonRightsService personRightsService, ISectionService sectionService, IPropertyRepository propertyRepository, ICommandsWrapperService commandsWrapperService, ISolversAvailabilityService solversAvailabilityService)
+            : base("sections", Models.AppIds.Admin)
+        {
+            this.ticketRepository = ticketRepository;
+            this.newTicketSectionFormService = newTicketSectionFormService;
+            this.formEditorService = formEditorService;
+            this.personRightsService = personRightsService;
+            this.sectionService = sectionService;
+            this.propertyRepository = propertyRepository;
+            this.commandsWrapperService = commandsWrapperService;
+            this.solversAvailabilityService = solversAvailabilityService;
+        }
+
         public JsonResult Suggest(SuggestQueryModel model)
         {
             if (model.Type == "suggestion")

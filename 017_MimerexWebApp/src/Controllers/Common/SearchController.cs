@@ -31,6 +31,13 @@ public class SearchController : Mimerex.WebApp.Infrastructure.Controller
     private IObjectsService objectsService;
     private ICommandsWrapperService commandsWrapperService;
 
+    public SearchController(IObjectsService objectsService, ICommandsWrapperService commandsWrapperService)
+        : base("", Models.AppIds.SD)
+    {
+        this.objectsService = objectsService;
+        this.commandsWrapperService = commandsWrapperService;
+    }
+
     public ActionResult QuickSearch(string searchedText, string searchedType, bool showTable = false)
     {
         // Blank text is turned into null, so the target pages get no query value instead of

@@ -17,6 +17,11 @@ namespace Mimerex.WebApp.Controllers.Common;
 [AllowAnonymous, ResponseCache(Location = ResponseCacheLocation.Client, Duration = int.MaxValue)]
 public class ThemeController : Controller
 {
+    public ThemeController()
+        : base("", Models.AppIds.SD)
+    {
+    }
+
     public ActionResult Dynamic()
     {
         CustomThemeService service = new CustomThemeService();

@@ -15,6 +15,11 @@ namespace Mimerex.WebApp.Controllers.SD
     /// </summary>
     public class ActController : Controller
     {
+        public ActController()
+            : base("tickets", Models.AppIds.SD)
+        {
+        }
+
         // GET: /Act/{id}
         public ActionResult Index(int id, ActDetailModel.ActType? type = null, int? ticketId = null, bool translate = false, bool popup = false)
         {

@@ -1049,7 +1049,7 @@ namespace Mimerex.WebApp.Models.Grid
     /// The row's selection box: a column of no caption and no database value, rendered by the
     /// checkbox cell.
     /// </summary>
-    protected ColumnDefinition AddCheckboxColumn<T>(T dbColumn, ColumnDefinition.EGridListHeaderDataFlag flags)
+    protected ColumnDefinition AddCheckboxColumn<T>(T dbColumn, ColumnDefinition.EGridListHeaderDataFlag flags = ColumnDefinition.EGridListHeaderDataFlag.gccfNoFilter | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignCenter | ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox)
         where T : IConvertible
     {
       return AddDbColumn<T>(string.Empty, dbColumn, SqlDbType.Bit, "~/Views/Shared/Grid/Cells/CheckboxCell.cshtml", flags);

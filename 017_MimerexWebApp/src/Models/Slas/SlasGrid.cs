@@ -4,6 +4,7 @@ using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using System.Collections.Generic;
 using System.Data;
+using Mimerex.WebApp.Infrastructure;
 
 namespace Mimerex.WebApp.Models.Slas
 {

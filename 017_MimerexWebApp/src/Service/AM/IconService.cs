@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.IO.Compression;
 
 namespace Mimerex.WebApp.Service.AM
 {

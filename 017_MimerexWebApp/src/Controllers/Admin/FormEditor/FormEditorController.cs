@@ -36,6 +36,18 @@ namespace Mimerex.WebApp.Controllers.Admin.FormEditor
         private readonly ILocalizationService _localizationService;
         private readonly ICommandsWrapperService _commandsWrapperService;
         private readonly ISectionService _sectionService;
+
+        public FormEditorController(INewTicketSectionFormService newTicketSectionFormService, ITicketStatusFormEditorService ticketStatusFormEditorService, IFormEditorService formEditorService, ILocalizationService localizationService, ICommandsWrapperService commandsWrapperService, ISectionService sectionService)
+            : base(string.Empty, Models.AppIds.Admin)
+        {
+            this._newTicketSectionFormService = newTicketSectionFormService;
+            this._ticketStatusFormEditorService = ticketStatusFormEditorService;
+            this._formEditorService = formEditorService;
+            this._localizationService = localizationService;
+            this._commandsWrapperService = commandsWrapperService;
+            this._sectionService = sectionService;
+        }
+
         
         [AccessAuthorize(Roles = "Administrator,SectionAdmin,SettingsManager", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
         public async Task<ActionResult> EditFieldsForNewTicketFormInitAsync(int processId, int sectionId, string sectionsIds, CancellationToken cancellationToken)

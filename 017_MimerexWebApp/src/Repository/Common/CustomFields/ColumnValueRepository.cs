@@ -13,7 +13,7 @@ namespace Mimerex.WebApp.Repository.Common.CustomFields
         /// Each pair sets one row's nOrder in its own statement, in input order, within the scope's
         /// transaction. Rows already at the target order are skipped. An empty list does nothing.
         /// </summary>
-        public async Task SwapOrdersAsync(IEnumerable<(int Id, int Order)> swaps, CancellationToken cancellationToken)
+        public async Task SwapOrdersAsync(IEnumerable<(int id, int orderTo)> swaps, CancellationToken cancellationToken)
         {
             using var scope = ConnectionScope.Get();
 

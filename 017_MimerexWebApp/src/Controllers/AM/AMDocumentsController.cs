@@ -8,6 +8,7 @@ using Mimerex.WebApp.ViewModels;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
+using Role = Mimerex.WebApp.Infrastructure.Attributes.Roles;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

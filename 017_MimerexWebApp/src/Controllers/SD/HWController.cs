@@ -1,4 +1,3 @@
-using AK = Mimerex.Context.Kernel;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.ViewModels.Common.Icon;
 using Microsoft.AspNetCore.Mvc;

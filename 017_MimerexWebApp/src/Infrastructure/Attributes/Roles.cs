@@ -14,4 +14,5 @@ public static class Roles
     public const string Accountant = "Accountant";
     public const string AssetRelationsManager = "AssetRelationsManager";
     public const string ApplicationManager = "CustomApplicationsManager";
+    public const string CanReadDocumentFolder = "CanReadDocumentFolder";
 }

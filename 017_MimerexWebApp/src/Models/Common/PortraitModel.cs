@@ -146,7 +146,7 @@ public class PortraitModel
     /// Builds a grid cell. The portrait HTML is added only when tiles are off and a name exists,
     /// while "name" is always added, possibly as null.
     /// </summary>
-    public static Dictionary<string, object>? GetPortraitCellData(object personId, object name, object portraitHash, bool? showTiles, bool isPerson = true)
+    public static Dictionary<string, object>? GetPortraitCellData(object personId, object name, object portraitHash = null, bool? showTiles = null, bool isPerson = true)
         {
         Dictionary<string, object> retval = new();
         string personName = name?.ToString();

@@ -6,6 +6,7 @@ using Mimerex.WebApp.Service.Common;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.Common;
 
@@ -16,6 +17,11 @@ namespace Mimerex.WebApp.Controllers.Common;
 [AllowAnonymous, ResponseCache(Location = ResponseCacheLocation.Client, Duration = int.MaxValue)]
 public class ThemeController : Controller
 {
+    public ThemeController()
+        : base("", Models.AppIds.SD)
+    {
+    }
+
     public ActionResult Dynamic()
     {
         CustomThemeService service = new CustomThemeService();

@@ -192,7 +192,7 @@ namespace Mimerex.Scim.Utils
             // enabled, and only when the caller asks for them.
             if (person.AzureAdTenantId.HasValue && Mimerex.API.AM.Scim.IsImportEnabled(person.AzureAdTenantId.Value) && loadTblPropertyExtension)
             {
-                var allProps = ObjectProperty.GetTemplateProperties(tblClass.ClassCode.AM_USR);
+                var allProps = ObjectProperty.GetTemplateProperties((int)tblClass.ClassCode.AM_USR);
                 SetCustomProperties(person, user, allProps);
                 // This runs after phoneNumbers was built from the person's own phone fields. Fax,
                 // pager and home entries are appended to that same list, which may already be the

@@ -38,7 +38,7 @@ CREATE TABLE [Apps].[Script] (
     [Codesign] nvarchar(400) NULL,
     [AppId] int NULL,
     [IsCompilable] bit NOT NULL DEFAULT 0,
-    [Warning] nvarchar(400) NULL,
+    [Warning] bit NOT NULL DEFAULT 0,
     [LastChanged] datetime NULL,
     CONSTRAINT [PK_Script] PRIMARY KEY ([id])
 );

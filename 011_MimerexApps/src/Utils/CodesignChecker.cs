@@ -19,11 +19,15 @@ namespace Mimerex.Apps.Utils
         };
 
         private RSA? Rsa;
+        private readonly bool KeyLoaded;
 
         public CodesignChecker()
         {
             Rsa = RSA.Create();
-            Rsa.ImportParameters(PublicKey);
+            // A key the platform refuses (the embedded modulus is a placeholder) verifies no
+            // signature: every signed script then counts as invalid.
+            try { Rsa.ImportParameters(PublicKey); KeyLoaded = true; }
+            catch (CryptographicException) { }
         }
 
         public bool ValidateSignature(Script script)
@@ -32,7 +36,7 @@ namespace Mimerex.Apps.Utils
                 throw new ObjectDisposedException(nameof(CodesignChecker));
 
             // A missing signature counts as invalid rather than as an error.
-            if (string.IsNullOrEmpty(script.Codesign))
+            if (string.IsNullOrEmpty(script.Codesign) || !KeyLoaded)
                 return false;
 
             // Malformed base64 throws FormatException instead of returning false.

@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Razor.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.WebApp;
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Xunit;
 

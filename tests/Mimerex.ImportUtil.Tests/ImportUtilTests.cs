@@ -68,7 +68,8 @@ public class ImportUtilTests
 
         var (exitCode, output) = RunIn(folder, "-input", "in.csv", "-conn", connectionString, "-separator", ";", "-parentnodeid", "987654");
 
-        Assert.Equal(-1, exitCode);
+        // Main returns -1, which Linux reports as 255
+        Assert.Equal(OperatingSystem.IsWindows() ? -1 : 255, exitCode);
         Assert.Contains("Object ID 987654 of parameter -parentnodeid does not exist in database", output);
     }
 

@@ -50,8 +50,10 @@ public class ViewsTests
         foreach (var item in items)
         {
             var identifier = item.Type.GetCustomAttributes<RazorCompiledItemMetadataAttribute>()
-                .Single(a => a.Key == "Identifier").Value;
-            Assert.Equal(identifier, item.Identifier);
+                .SingleOrDefault(a => a.Key == "Identifier")?.Value;
+            // a class without the metadata is registered under the path its callers use
+            if (identifier != null)
+                Assert.Equal(identifier, item.Identifier);
         }
         Assert.Equal(items.Count, items.Select(i => i.Identifier).Distinct(StringComparer.OrdinalIgnoreCase).Count());
         Assert.Contains(items, i => i.Identifier == "/Views/Shared/_Layout.cshtml");

@@ -10,10 +10,7 @@ using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Internal;
 using Mimerex.API.Utils;
 using Mimerex.Context;
-using Mimerex.Context.BusinessLogic;
-using Mimerex.Context.Common;
 using Mimerex.Context.DB;
-using Mimerex.Hd.HdRest.Core.Model;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Infrastructure;
 using Mimerex.RestApi.Mappers.AM;
@@ -193,7 +190,7 @@ public class ComputerService : BaseService, IComputerService
                     if (computerSetTemplateId > 0)
                     {
                         // Create computer sets folder
-                        folder.Id = await objectRepository.CreateByTemplateAsync(folder.Id, compName, (int)Classes.ComputerSet, cancellationToken, computerSetTemplateId);
+                        folder.Id = await objectRepository.CreateByTemplateAsync(folder.Id, compName, (int)Class.ClassCode.clcComputerSet, cancellationToken, computerSetTemplateId);
                         createdObjectIds.Add(folder.Id);
                     }
 

@@ -128,7 +128,7 @@ namespace Mimerex.RestApi.Services.AM
         public void MoveToTrash(int objectId)
         {
             // Trashing is a move under the node of the special Trash object.
-            int trashNodeId = Mimerex.API.AM.Object.GetSpecialObject(API.AM.Model.ObjectClass.Code.Trash).intNodeId;
+            int trashNodeId = Mimerex.API.AM.Object.GetSpecialObject(API.AM.Model.ObjectClass.Code.SpecObjTrash).intNodeId;
             Mimerex.API.AM.Object.Move(objectId, trashNodeId);
         }
 

@@ -1,6 +1,5 @@
 using Xunit;
 using System.Net;
-using System.Net.Sockets;
 
 namespace Mimerex.RestApi.Tests;
 
@@ -33,15 +32,9 @@ public class PipelineTests : IClassFixture<RestApiHost>
         Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
     }
 
-    /// <summary>
-    /// The document's title is a database property, so this needs the database (the SQL Server
-    /// stand-in on 127.0.0.1:1433 with the product's schema).
-    /// </summary>
-    [SkippableFact]
+    [Fact]
     public async Task DocumentIsServedAnonymously()
     {
-        Skip.IfNot(DatabaseAnswers(), "no SQL Server on 127.0.0.1:1433");
-
         var response = await client.GetAsync("/v1/doc/MimerexRestApi.yaml");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -49,17 +42,26 @@ public class PipelineTests : IClassFixture<RestApiHost>
         Assert.Contains("/v1/knowledgeBase:", await response.Content.ReadAsStringAsync());
     }
 
-    private static bool DatabaseAnswers()
+    /// <summary>
+    /// The agent's job (012 asks when to scan next): no module is activated here, so the Agent
+    /// module's check refuses it with 403 after the version check has passed.
+    /// </summary>
+    [Fact]
+    public async Task AgentNextScheduledScanIsRefusedWithoutTheAgentModule()
     {
-        try
-        {
-            using var socket = new TcpClient();
-            socket.Connect(IPAddress.Loopback, 1433);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
+        var response = await client.PostAsync("/v1/agent/nextScheduledScan",
+            new StringContent("{\"AgentVersion\":\"26.4.0\",\"Hostname\":\"pc-1\"}", System.Text.Encoding.UTF8, "application/json"));
+
+        Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        Assert.Contains("activation key", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task AgentNextScheduledScanRefusesAnOldAgent()
+    {
+        var response = await client.PostAsync("/v1/agent/nextScheduledScan",
+            new StringContent("{\"AgentVersion\":\"26.3\",\"Hostname\":\"pc-1\"}", System.Text.Encoding.UTF8, "application/json"));
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
     }
 }

@@ -2,12 +2,14 @@ using Xunit;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using Mimerex.Tests.Shared;
 
 namespace Mimerex.RestApi.Tests;
 
 /// <summary>
 /// Starts the REST API as its user does (its own Program and appsettings.json, the project folder
-/// as working folder) on a free loopback port, and stops it after the tests.
+/// as working folder) on a free loopback port, its database a fresh one with the product's schema on
+/// the SQL Server stand-in (ConnectionStrings:Db from the environment), and stops it after the tests.
 /// </summary>
 public sealed class RestApiHost : IDisposable
 {
@@ -30,6 +32,7 @@ public sealed class RestApiHost : IDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true,
             UseShellExecute = false,
+            Environment = { ["ConnectionStrings__Db"] = TestSqlServer.NewDatabase("RestApi") },
         })!;
         process.OutputDataReceived += (_, _) => { };
         process.ErrorDataReceived += (_, _) => { };

@@ -171,8 +171,8 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
             {
                 ApplicationType.Default => defaultConfigurationProvider,
                 ApplicationType.TeamsNotification => teamsNotificationProvider,
-                ApplicationType.UserPortraitSync => userPortraitSyncProvider,
-                ApplicationType.UserPresence => userPresenceProvider,
+                ApplicationType.UserPortraitSynchronization => userPortraitSyncProvider,
+                ApplicationType.UsersPresence => userPresenceProvider,
                 ApplicationType.KnowledgeBaseSharePoint => knowledgeBaseSharePointProvider,
                 _ => throw new NotImplementedException("Unknown application of type " + applicationType.ToString()),
             };

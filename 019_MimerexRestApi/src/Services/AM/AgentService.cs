@@ -34,6 +34,8 @@ using System.Runtime.InteropServices;
 using Microsoft.AspNetCore.Http.Features;
 using AgentData = Mimerex.RestApi.Models.AM.AgentData;
 
+using Agent = Mimerex.RestApi.Models.AM.Agent;
+using ObjectProperty = Mimerex.API.AM.ObjectProperty;
 namespace Mimerex.RestApi.Services.AM
 {
     public class AgentService : BaseService, IAgentService

@@ -27,8 +27,11 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ObjectType = Mimerex.API.AM.ObjectType;
+using IComputerService = Mimerex.RestApi.Services.AM.Interfaces.IComputerService;
 using IPropertyRepository = Mimerex.RestApi.Repositories.AM.Interfaces.IPropertyRepository;
 
+using Agent = Mimerex.API.Internal.Agent;
 namespace Mimerex.RestApi.Services.AM;
 
 public class ComputerService : BaseService, IComputerService
@@ -256,7 +259,7 @@ public class ComputerService : BaseService, IComputerService
 
             foreach (int id in createdObjectIds)
             {
-                Webhook.WhenObjectCreated(id);
+                ActionInvoker<IWebhookService>.InvokeAction(service => service.WhenObjectCreated(id));
             }
         }
 

@@ -31,7 +31,7 @@ namespace Mimerex.RestApi.Services.Common
 
             string assertion = authorizationHeader.Substring(BearerPrefix.Length);
 
-            IConfidentialClientApplication cca = AzureADHelper.GetApp(IWebServiceAuthenticationProvider.ApplicationType.Api);
+            IConfidentialClientApplication cca = AzureADHelper.GetApp(IWebServiceAuthenticationProvider.ApplicationType.Default);
             // Errors from the identity provider propagate to the caller as exceptions.
             AuthenticationResult result = await cca.AcquireTokenOnBehalfOf(new[] { scope }, new UserAssertion(assertion))
                 .ExecuteAsync();

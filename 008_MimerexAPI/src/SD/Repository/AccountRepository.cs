@@ -1,0 +1,37 @@
+using Dapper;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.Common.Repository;
+using Mimerex.API.SD.Repository.Interfaces;
+using Mimerex.Context.DB;
+
+namespace Mimerex.API.SD.Repository;
+
+/// <summary>
+/// Organizations (tAccount) by id or name; each call opens a scope from the shared context.
+/// </summary>
+internal class AccountRepository : RepositoryBase, IAccountRepository
+{
+    public AccountRepository(IDbContext dbContext) : base(dbContext)
+    {
+    }
+
+    public tAccount GetById(int accountId)
+    {
+        Log.Trace("{AccountId}", accountId);
+        return Get<tAccount>(accountId);
+    }
+
+    public tAccount GetByName(string name)
+    {
+        Log.Trace("{Name}", name);
+        using var scope = dbContext.GetScope();
+        return scope.Connection.QueryFirstOrDefault<tAccount>(
+            "select top 1 * from tAccount where sAccount = @name order by iAccountId", new { name }, scope.Transaction);
+    }
+
+    public int Create(tAccount company)
+    {
+        Log.Trace("{Name}", company?.sAccount);
+        return (int)Create<tAccount>(company);
+    }
+}

@@ -190,6 +190,10 @@ namespace Mimerex.API.Common.Repository
         public IPropertyValue<string> DocumentIntelligence_EndpointUrl { get; set; }
         public IPropertyValue<bool> DocumentIntelligence_Enabled { get; set; }
         public IPropertyValue<int> DocumentIntelligence_MaxQueriesPerDay { get; set; }
+        public IPropertyValue<string> ConversationalLanguageUnderstanding_Key { get; }
+        public IPropertyValue<string> ConversationalLanguageUnderstanding_EndpointUrl { get; }
+        public IPropertyValue<bool> ConversationalLanguageUnderstanding_Enabled { get; }
+        public IPropertyValue<int> ConversationalLanguageUnderstanding_MaxQueriesPerDay { get; }
         public IPropertyValue<int> AzureComputerVision_MaxQueriesPerDay { get; set; }
         public IPropertyValue<int> AzureOpenAI_MaxTokensPerDay { get; set; }
         public IPropertyValue<int> AzureOpenAI_Chat_MaxTokensPerDay { get; set; }
@@ -522,6 +526,10 @@ namespace Mimerex.API.Common.Repository
             DocumentIntelligence_EndpointUrl = new CachedPropertyValue<string>(dbContext, "DocumentIntelligence.EndpointUrl", externalConfiguration["DocumentIntelligenceEndpointUrl"], 30);
             DocumentIntelligence_Enabled = new CachedPropertyValue<bool>(dbContext, "DocumentIntelligence.Enabled", false, 30);
             DocumentIntelligence_MaxQueriesPerDay = new CachedPropertyValue<int>(dbContext, "DocumentIntelligence.MaxQueriesPerDay", 0, 30);
+            ConversationalLanguageUnderstanding_Key = new CachedPropertyValue<string>(dbContext, "ConversationalLanguageUnderstanding.Key", externalConfiguration["ConversationalLanguageUnderstandingKey"], 30);
+            ConversationalLanguageUnderstanding_EndpointUrl = new CachedPropertyValue<string>(dbContext, "ConversationalLanguageUnderstanding.EndpointUrl", externalConfiguration["ConversationalLanguageUnderstandingEndpointUrl"], 30);
+            ConversationalLanguageUnderstanding_Enabled = new CachedPropertyValue<bool>(dbContext, "ConversationalLanguageUnderstanding.Enabled", false, 30);
+            ConversationalLanguageUnderstanding_MaxQueriesPerDay = new CachedPropertyValue<int>(dbContext, "ConversationalLanguageUnderstanding.MaxQueriesPerDay", 0, 30);
             AzureComputerVision_MaxQueriesPerDay = new CachedPropertyValue<int>(dbContext, "AzureComputerVision.MaxQueriesPerDay", int.MaxValue, 30);
             AzureOpenAI_Chat_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.Chat.MaxTokensPerDay", int.MaxValue, 30);
             AzureOpenAI_Embeddings_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.Embeddings.MaxTokensPerDay", int.MaxValue, 30);

@@ -9,6 +9,7 @@ using static Mimerex.Global.ModuleInfo;
 using Mimerex.RestApi.Infrastructure;
 using Mimerex.RestApi.Infrastructure.Auth;
 using Mimerex.RestApi.Infrastructure.Helpers;
+using ObjectExtensions = Mimerex.RestApi.Infrastructure.Helpers.ObjectExtensions;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Models.SD;
 using Mimerex.RestApi.Repositories.Common;

@@ -479,6 +479,12 @@ namespace Mimerex.API.Common.Repository.Interfaces
 
         IPropertyValue<int> DocumentIntelligence_MaxQueriesPerDay { get; set; }
 
+        IPropertyValue<string> ConversationalLanguageUnderstanding_Key { get; }
+        IPropertyValue<string> ConversationalLanguageUnderstanding_EndpointUrl { get; }
+        IPropertyValue<bool> ConversationalLanguageUnderstanding_Enabled { get; }
+        /// <summary>0 sets no daily limit.</summary>
+        IPropertyValue<int> ConversationalLanguageUnderstanding_MaxQueriesPerDay { get; }
+
         IPropertyValue<string> NewObject_Invoice_UseForObjectWithProperty { get; set; }
 
         IPropertyValue<int> AM_SwScanEvaluatorThreadCount { get; set; }

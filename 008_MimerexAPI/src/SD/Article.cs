@@ -1,0 +1,21 @@
+using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.API.Utils;
+
+namespace Mimerex.API.SD;
+
+/// <summary>
+/// Static entry points for knowledge base articles (the REST API's feedback route), through
+/// ActionInvoker like the other facades.
+/// </summary>
+public static class Article
+{
+    public static async Task<bool> CanReadAsync(int articleId, int? personId, CancellationToken cancellationToken = default)
+        => await ActionInvoker<IArticleService>.InvokeActionAsync(service => service.CanReadAsync(articleId, personId, cancellationToken));
+
+    public static async Task FeedbackAsync(int articleId, int personId, bool rating, CancellationToken cancellationToken = default)
+        => await ActionInvoker<IArticleService>.InvokeActionAsync(service => service.FeedbackAsync(articleId, personId, rating, cancellationToken));
+
+    /// <summary>A visit: feedback without a rating, which records the first one and never clears a rating.</summary>
+    public static async Task ViewAsync(int articleId, int personId, CancellationToken cancellationToken = default)
+        => await ActionInvoker<IArticleService>.InvokeActionAsync(service => service.FeedbackAsync(articleId, personId, null, cancellationToken));
+}

@@ -141,7 +141,7 @@ namespace Mimerex.Hd
                     {
                         // A return of 0 means the text matched no allowed list value for this
                         // column and entity. Such a value is refused, never written as 0.
-                        int columnValueId = CustomColumn.FindColumnValueId(con, null, columnId, entityId, value);
+                        int columnValueId = Helpdesk.CustomColumn.FindColumnValueId(con, null, columnId, entityId, value);
                         if (columnValueId == 0)
                             throw new InvalidOperationException("Value is not in list of allowed column values.");
 

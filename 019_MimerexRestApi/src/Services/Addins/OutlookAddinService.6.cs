@@ -272,7 +272,7 @@ internal partial class OutlookAddinService : BaseService, IOutlookAddinService
 
             // The header processing runs after all the defaults above are set, so it can change
             // any of them.
-            initialActSettings = await ProcessMailHeadersAsync(graphClient, createTicket.MessageId, initialActSettings);
+            initialActSettings = (InitialActSettings)await ProcessMailHeadersAsync(graphClient, createTicket.MessageId, initialActSettings);
 
             newTicketModel.Ticket = ticket;
             // A plain-text body is converted to HTML so that the description is always given as

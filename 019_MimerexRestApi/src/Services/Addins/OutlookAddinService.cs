@@ -68,7 +68,7 @@ namespace Mimerex.RestApi.Services.Addins
 
             using (var scope = dbContext.GetScope())
             {
-                int ticketId = await Task.Run(() => HdTicket.FindTicket(text, scope.LegacyConnection));
+                int ticketId = await Task.Run(() => HdTicket.FindTicket(text, scope.LegacyConnection, scope.LegacyTransaction));
                 return ticketId;
             }
         }

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
+using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.SD;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Infrastructure;

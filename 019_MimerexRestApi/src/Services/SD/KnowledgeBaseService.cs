@@ -1,6 +1,5 @@
 using Mimerex.API.AI;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Exceptions;
 using Mimerex.API.SD.Model;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Infrastructure;

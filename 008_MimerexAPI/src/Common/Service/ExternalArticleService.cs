@@ -14,6 +14,8 @@ using Microsoft.Kiota.Abstractions.Authentication;
 #endregion
 
 namespace Mimerex.API.Common.Service;
+// The entity, not the static entry point Mimerex.API.Common.ExternalArticle of the enclosing namespace.
+using ExternalArticle = Mimerex.API.Common.Model.Database.ExternalArticle;
 
 /// <summary>
 ///     Service for managing external articles.

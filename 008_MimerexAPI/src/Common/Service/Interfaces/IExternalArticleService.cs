@@ -3,6 +3,8 @@ using Mimerex.API.Common.Model.Article;
 using Mimerex.API.Common.Model.Database;
 
 namespace Mimerex.API.Common.Service.Interfaces;
+// The entity, not the static entry point Mimerex.API.Common.ExternalArticle of the enclosing namespace.
+using ExternalArticle = Mimerex.API.Common.Model.Database.ExternalArticle;
 
 /// <summary>
 /// Stores articles from outside sources and the text chunks used for searching them.

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Mimerex.API.Common.Repository;
+// The entity, not the static entry point Mimerex.API.Common.Webhook of the enclosing namespace.
+using Webhook = Mimerex.API.Common.Model.Database.Webhook;
 
 /// <summary>
 /// Finds the enabled webhooks to fire for ticket and asset events. Each lookup runs on the scope's

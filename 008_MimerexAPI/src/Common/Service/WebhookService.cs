@@ -12,6 +12,9 @@ using Webhook = Mimerex.API.Common.Model.Database.Webhook;
 
 namespace Mimerex.API.Common.Service
 {
+    // The entity, not the static entry point Mimerex.API.Common.Webhook of the enclosing namespace.
+    using Webhook = Mimerex.API.Common.Model.Database.Webhook;
+
     internal class WebhookService(
         IDbContext dbContext,
         IWebhookRepository webhookRepository,

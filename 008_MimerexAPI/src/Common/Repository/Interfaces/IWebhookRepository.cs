@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Mimerex.API.Common.Model.Database;
 
 namespace Mimerex.API.Common.Repository.Interfaces;
+// The entity, not the static entry point Mimerex.API.Common.Webhook of the enclosing namespace.
+using Webhook = Mimerex.API.Common.Model.Database.Webhook;
 
 /// <summary>
 /// Webhooks, and lookups of the webhooks that fire on each kind of event.

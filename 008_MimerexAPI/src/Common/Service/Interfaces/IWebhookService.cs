@@ -2,6 +2,8 @@ using Mimerex.API.Common.Model.Database;
 using System.Threading;
 
 namespace Mimerex.API.Common.Service.Interfaces;
+// The entity, not the static entry point Mimerex.API.Common.Webhook of the enclosing namespace.
+using Webhook = Mimerex.API.Common.Model.Database.Webhook;
 
 /// <summary>
 /// Manages webhooks and fires them on ticket and object events.

@@ -41,4 +41,18 @@ public class PipelineTests : IClassFixture<RestApiHost>
         Assert.Equal("application/x-yaml", response.Content.Headers.ContentType?.MediaType);
         Assert.Contains("/v1/knowledgeBase:", await response.Content.ReadAsStringAsync());
     }
+
+    /// <summary>
+    /// Microsoft Graph checks a new mail subscription (007 registers them) by posting a validation
+    /// token, which must come back as plain text.
+    /// </summary>
+    [Fact]
+    public async Task GraphSubscriptionHandshakeEchoesTheValidationToken()
+    {
+        var response = await client.PostAsync("/v1/msGraphSubscriptions/notify?validationToken=Validation%3A%20token%201", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("text/plain", response.Content.Headers.ContentType?.MediaType);
+        Assert.Equal("Validation: token 1", await response.Content.ReadAsStringAsync());
+    }
 }

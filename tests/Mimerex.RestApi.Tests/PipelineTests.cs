@@ -1,6 +1,5 @@
 using Xunit;
 using System.Net;
-using System.Net.Sockets;
 
 namespace Mimerex.RestApi.Tests;
 
@@ -33,15 +32,9 @@ public class PipelineTests : IClassFixture<RestApiHost>
         Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
     }
 
-    /// <summary>
-    /// The document's title is a database property, so this needs the database (the SQL Server
-    /// stand-in on 127.0.0.1:1433 with the product's schema).
-    /// </summary>
-    [SkippableFact]
+    [Fact]
     public async Task DocumentIsServedAnonymously()
     {
-        Skip.IfNot(DatabaseAnswers(), "no SQL Server on 127.0.0.1:1433");
-
         var response = await client.GetAsync("/v1/doc/MimerexRestApi.yaml");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -49,17 +42,17 @@ public class PipelineTests : IClassFixture<RestApiHost>
         Assert.Contains("/v1/knowledgeBase:", await response.Content.ReadAsStringAsync());
     }
 
-    private static bool DatabaseAnswers()
+    /// <summary>
+    /// Microsoft Graph checks a new mail subscription (007 registers them) by posting a validation
+    /// token, which must come back as plain text.
+    /// </summary>
+    [Fact]
+    public async Task GraphSubscriptionHandshakeEchoesTheValidationToken()
     {
-        try
-        {
-            using var socket = new TcpClient();
-            socket.Connect(IPAddress.Loopback, 1433);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
+        var response = await client.PostAsync("/v1/msGraphSubscriptions/notify?validationToken=Validation%3A%20token%201", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("text/plain", response.Content.Headers.ContentType?.MediaType);
+        Assert.Equal("Validation: token 1", await response.Content.ReadAsStringAsync());
     }
 }

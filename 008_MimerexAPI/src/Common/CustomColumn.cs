@@ -7,7 +7,7 @@ namespace Mimerex.API.Common;
 /// Static entry points for custom column values. Each call resolves ICustomColumnsService through
 /// ActionInvoker and returns its result.
 /// </summary>
-public static class CustomColumn
+public static partial class CustomColumn
 {
     public static void UpdateValues(CustomColumnsModel customColumns, bool auditLogChanges = false, bool callAddTicketChangedEvent = true, int ticketId = 0, int currentPersonId = 0, bool recalculateParam = true)
     {

@@ -128,9 +128,9 @@ CREATE TABLE [dbo].[MailMessage] (
     [BodyHtml] nvarchar(max) NULL,
     [DefaultCharset] nvarchar(400) NULL,
     [BodyText] nvarchar(max) NULL,
-    [SendAttempts] bit NOT NULL DEFAULT 0,
-    [EmlMail] nvarchar(400) NULL,
-    [Priority] nvarchar(400) NULL,
+    [SendAttempts] int NOT NULL DEFAULT 0,
+    [EmlMail] varbinary(max) NULL,
+    [Priority] int NOT NULL DEFAULT 0,
     [LastAttemptTime] datetime NULL,
     [LastErrorMsg] nvarchar(400) NULL,
     CONSTRAINT [PK_MailMessage] PRIMARY KEY ([id])

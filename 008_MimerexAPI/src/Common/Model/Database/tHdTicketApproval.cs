@@ -13,5 +13,11 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int iHdTicketApprovalId { get; set; }
 
         public virtual int liHdTicketApprovalHdTicketId { get; set; }
+
+        public virtual int? TicketStateId { get; set; }
+
+        public virtual int? liHdTicketApprovalApprovalSchemaId { get; set; }
+
+        public virtual int? liHdTicketApprovalStartedPersonId { get; set; }
     }
 }

@@ -20,9 +20,9 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int DeputyApproverPersonId { get; set; }
 
-        public virtual DateTime dExpiration { get; set; }
+        public virtual DateTime? dExpiration { get; set; }
 
-        public virtual DateTime dHdTicketApprovalItem { get; set; }
+        public virtual DateTime? dHdTicketApprovalItem { get; set; }
 
         [Key]
         public virtual int iHdTicketApprovalItemId { get; set; }

@@ -954,7 +954,7 @@ CREATE TABLE [dbo].[tHdTicketApprovalItem] (
     [liHdTicketApprovalItemPersonId] int NULL,
     [liHdTicketApprovalItemApprovalSchemaItemId] int NULL,
     [MessageForApproverActId] int NULL,
-    [Started] nvarchar(400) NULL,
+    [Started] datetime NULL,
     [dHdTicketApprovalItem] datetime NULL,
     [dExpiration] datetime NULL,
     [ApprovalItemNotesHtml] nvarchar(max) NULL,

@@ -14,13 +14,15 @@ public class ImportUtilTests
     /// Paths go in relative to <paramref name="workingDirectory"/>: ImportUtil reads a token that
     /// starts with '/' or '-' as a switch.
     /// </summary>
-    static (int ExitCode, string Output) RunIn(string? workingDirectory, params string[] args)
+    static (int ExitCode, string Output) RunIn(string? workingDirectory, params string[] args) => RunTool("009_ImportUtil", "ImportUtil.dll", workingDirectory, args);
+
+    static (int ExitCode, string Output) RunTool(string part, string dllName, string? workingDirectory, params string[] args)
     {
         var baseDir = new DirectoryInfo(AppContext.BaseDirectory);
         var configuration = baseDir.Parent!.Name;
         var root = baseDir;
-        while (root != null && !Directory.Exists(Path.Combine(root.FullName, "009_ImportUtil"))) root = root.Parent;
-        var dll = Path.Combine(root!.FullName, "009_ImportUtil", "bin", configuration, "net10.0", "ImportUtil.dll");
+        while (root != null && !Directory.Exists(Path.Combine(root.FullName, part))) root = root.Parent;
+        var dll = Path.Combine(root!.FullName, part, "bin", configuration, "net10.0", dllName);
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
         if (workingDirectory != null) start.WorkingDirectory = workingDirectory;
         start.ArgumentList.Add(dll);
@@ -28,7 +30,7 @@ public class ImportUtilTests
         using var process = Process.Start(start)!;
         var stderr = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEnd();
-        Assert.True(process.WaitForExit(60_000), "ImportUtil did not end");
+        Assert.True(process.WaitForExit(60_000), dllName + " did not end");
         return (process.ExitCode, output + stderr.Result);
     }
 
@@ -88,5 +90,35 @@ public class ImportUtilTests
         connection.Open();
         using var command = new SqlCommand("select count(*) from Import where Error = 1", connection);
         Assert.Equal(1, (int)command.ExecuteScalar());
+    }
+
+    [Fact]
+    public void ImportJob_ImportsComputersThatExportUtilThenExports()
+    {
+        var connectionString = TestSqlServer.NewDatabase("importutil");
+        using (var connection = new SqlConnection(connectionString))
+        {
+            connection.Open();
+            // The rows a real database holds for the property: its kind, and the Computer class (1) template holding it.
+            using var kind = new SqlCommand("INSERT INTO tblKind (txtName, ColumnName, KindDataTypeId) VALUES (@name, @column, @type); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
+            kind.Parameters.AddWithValue("@name", "Serial number");
+            kind.Parameters.AddWithValue("@column", "SerialNumber");
+            kind.Parameters.AddWithValue("@type", 1);
+            var kindId = (int)kind.ExecuteScalar();
+            using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) VALUES (@class, @kind)", connection);
+            template.Parameters.AddWithValue("@class", 1);
+            template.Parameters.AddWithValue("@kind", kindId);
+            template.ExecuteNonQuery();
+        }
+        var folder = CsvFolder("class;Name;Serial number\nComputer;PC-1;SN-1\nComputer;PC-2;SN-2\n");
+
+        var (exitCode, output) = RunIn(folder, "-input", "in.csv", "-conn", connectionString, "-separator", ";", "-import");
+
+        Assert.True(exitCode == 0, output);
+        Assert.DoesNotContain("Import check failed", output);
+        var (exportCode, exportOutput) = RunTool("021_Mimerex", "Mimerex.ExportUtil.dll", folder, "/csv", "out.csv", "/con", connectionString, "/cols", "@name,@class,[serial number]");
+        Assert.True(exportCode == 0, output + exportOutput);
+        var csv = File.ReadAllLines(Path.Combine(folder, "out.csv"));
+        Assert.Equal(new[] { "@name;@class;Serial number", "PC-1;Computer;SN-1", "PC-2;Computer;SN-2" }, new[] { csv[0] }.Concat(csv.Skip(1).OrderBy(l => l)));
     }
 }

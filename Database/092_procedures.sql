@@ -1427,7 +1427,7 @@ CREATE PROCEDURE dbo.spCreateNodeFromTemplate
     @person int = NULL,
     @skipGenerateFromSequence bit = 0,
     @computerSetId int = NULL,
-    @created bit = 1,
+    @created datetime = NULL,
     @nodeId int = NULL OUTPUT
 AS
 BEGIN

@@ -99,23 +99,28 @@ public class ImportUtilTests
         using (var connection = new SqlConnection(connectionString))
         {
             connection.Open();
-            // The rows a real database holds for the property: its kind, and the Computer class (1) template holding it.
-            using var kind = new SqlCommand("INSERT INTO tblKind (txtName, ColumnName, KindDataTypeId) VALUES (@name, @column, @type); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
-            kind.Parameters.AddWithValue("@name", "Serial number");
-            kind.Parameters.AddWithValue("@column", "SerialNumber");
-            kind.Parameters.AddWithValue("@type", 1);
-            var kindId = (int)kind.ExecuteScalar();
-            using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) VALUES (@class, @kind)", connection);
-            template.Parameters.AddWithValue("@class", 1);
-            template.Parameters.AddWithValue("@kind", kindId);
-            template.ExecuteNonQuery();
+            // The rows a real database holds for the properties: their kinds (Name and Serial number, by their
+            // kind codes), and the Computer class (1) template holding them.
+            foreach (var (name, column, code) in new[] { ("Name", (string?)null, 0), ("Serial number", "SerialNumber", 12) })
+            {
+                using var kind = new SqlCommand("INSERT INTO tblKind (txtName, ColumnName, intKindCode, KindDataTypeId) VALUES (@name, @column, @code, @type); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
+                kind.Parameters.AddWithValue("@name", name);
+                kind.Parameters.AddWithValue("@column", (object?)column ?? DBNull.Value);
+                kind.Parameters.AddWithValue("@code", code);
+                kind.Parameters.AddWithValue("@type", 1);
+                var kindId = (int)kind.ExecuteScalar();
+                using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) VALUES (@class, @kind)", connection);
+                template.Parameters.AddWithValue("@class", 1);
+                template.Parameters.AddWithValue("@kind", kindId);
+                template.ExecuteNonQuery();
+            }
         }
         var folder = CsvFolder("class;Name;Serial number\nComputer;PC-1;SN-1\nComputer;PC-2;SN-2\n");
 
         var (exitCode, output) = RunIn(folder, "-input", "in.csv", "-conn", connectionString, "-separator", ";", "-import");
 
         Assert.True(exitCode == 0, output);
-        Assert.DoesNotContain("Import check failed", output);
+        Assert.False(output.Contains("Import check failed"), output);
         var (exportCode, exportOutput) = RunTool("021_Mimerex", "Mimerex.ExportUtil.dll", folder, "/csv", "out.csv", "/con", connectionString, "/cols", "@name,@class,[serial number]");
         Assert.True(exportCode == 0, output + exportOutput);
         var csv = File.ReadAllLines(Path.Combine(folder, "out.csv"));

@@ -92,9 +92,7 @@ public class ImportUtilTests
         Assert.Equal(1, (int)command.ExecuteScalar());
     }
 
-    // The import reads each property back through SqlHelpers.GetObjectPropertiesSelect, whose
-    // "cross apply (values ...)" the SQL Server stand-in cannot run yet.
-    [Fact(Skip = "SQL Server stand-in: 'CROSS APPLY of InlineDerivedTable' is not supported (SqlHelpers.GetObjectPropertiesSelect)")]
+    [Fact]
     public void ImportJob_ImportsComputersThatExportUtilThenExports()
     {
         var connectionString = TestSqlServer.NewDatabase("importutil");
@@ -122,10 +120,11 @@ public class ImportUtilTests
         var (exitCode, output) = RunIn(folder, "-input", "in.csv", "-conn", connectionString, "-separator", ";", "-import");
 
         Assert.True(exitCode == 0, output);
-        Assert.False(output.Contains("Import check failed"), output);
-        var (exportCode, exportOutput) = RunTool("021_Mimerex", "Mimerex.ExportUtil.dll", folder, "/csv", "out.csv", "/con", connectionString, "/cols", "@name,@class,[serial number]");
+        Assert.True(output.Contains("Import check succeeded.") && output.Contains("2 created"), output);
+        // The node name stays the class name: a fresh database's class has no name template. The Name property holds the name.
+        var (exportCode, exportOutput) = RunTool("021_Mimerex", "Mimerex.ExportUtil.dll", folder, "/csv", "out.csv", "/con", connectionString, "/cols", "@class,[name],[serial number]");
         Assert.True(exportCode == 0, output + exportOutput);
         var csv = File.ReadAllLines(Path.Combine(folder, "out.csv"));
-        Assert.Equal(new[] { "@name;@class;Serial number", "PC-1;Computer;SN-1", "PC-2;Computer;SN-2" }, new[] { csv[0] }.Concat(csv.Skip(1).OrderBy(l => l)));
+        Assert.Equal(new[] { "@class;Name;Serial number", "Computer;PC-1;SN-1", "Computer;PC-2;SN-2" }, new[] { csv[0] }.Concat(csv.Skip(1).OrderBy(l => l)));
     }
 }

@@ -530,6 +530,13 @@ namespace SqlServerStandIn.Engine
 						if (qd.Columns.Count > 0) q = "WITH \"__d\"(" + string.Join(", ", cols.Select(Quote)) + ") AS (" + q + ") SELECT * FROM \"__d\"";
 						return (qd.Alias.Value, cols, q);
 					}
+				case InlineDerivedTable idt when idt.Columns.Count > 0:
+					{
+						// VALUES rows as one SELECT each, so they may read the columns of the row they are applied to.
+						var cols = idt.Columns.Select(c => c.Value).ToList();
+						var q = string.Join(" UNION ALL ", idt.RowValues.Select(r => "SELECT " + string.Join(", ", r.ColumnValues.Select((v, i) => Emit(v) + " AS " + Quote(cols[i])))));
+						return (idt.Alias.Value, cols, q);
+					}
 				case SchemaObjectFunctionTableReference sf:
 					{
 						if (sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase))
@@ -632,6 +639,7 @@ namespace SqlServerStandIn.Engine
 					List<string> cols = second switch
 					{
 						QueryDerivedTable qd => qd.Columns.Count > 0 ? qd.Columns.Select(c => c.Value).ToList() : ApplyColumnNames(FirstSpecOf(qd.QueryExpression)),
+						InlineDerivedTable idt when idt.Columns.Count > 0 => idt.Columns.Select(c => c.Value).ToList(),
 						SchemaObjectFunctionTableReference sf when sf.SchemaObject.BaseIdentifier.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase) => new List<string> { "value", "ordinal" },
 						SchemaObjectFunctionTableReference sf => S.FunctionColumns(sf.SchemaObject),
 						_ => null

@@ -1,6 +1,6 @@
 namespace Mimerex.Global
 {
-    public static class ModuleInfo
+    public static partial class ModuleInfo
     {
         /// <summary>
         /// The numeric values are fixed identifiers, so they must not be renumbered; stored or

@@ -29,6 +29,9 @@ namespace Mimerex.ActivationKey.Modules
             return moduleNo;
         }
 
+        /// <summary>Whether the module is a testing one; SendTelemetryTask sends only for modules that are not.</summary>
+        public bool Testing { get; init; }
+
         public DateTime GetModuleDate()
         {
             return moduleDate;

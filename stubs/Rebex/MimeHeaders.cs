@@ -281,7 +281,7 @@ namespace Rebex.Mime
     }
 
     /// <summary>Thrown when a message or address cannot be read.</summary>
-    public class MimeException : Exception
+    public class MimeException : Rebex.Mail.MailException
     {
         public MimeException(string message) : base(message) { }
         public MimeException(string message, Exception inner) : base(message, inner) { }

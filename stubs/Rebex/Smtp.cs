@@ -52,7 +52,7 @@ namespace Rebex.Net
         }
 
         /// <summary>The addresses the server refused (empty when the failure was something else).</summary>
-        public string[] GetRejectedRecipients() => (string[])rejectedRecipients.Clone();
+        public Rebex.Mime.Headers.MailAddress[] GetRejectedRecipients() => rejectedRecipients.Select(a => new Rebex.Mime.Headers.MailAddress(a)).ToArray();
     }
 
     /// <summary>An SMTP client on MailKit.</summary>

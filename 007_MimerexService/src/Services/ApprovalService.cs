@@ -37,9 +37,9 @@ public class ApprovalService : ServiceBase, IApprovalService
         var ticketIds = approvalService.GetTicketIdsForExpiration();
         swPerformance.Stop();
 
-        if (performanceService.ShouldWriteRecord(OperationType.RunApprovalExpirationProcess))
+        if (performanceService.ShouldWriteRecord(OperationType.AS_ApprovalExpirationCheck))
         {
-            performanceService.CreateAndAddPerfRecord(OperationType.RunApprovalExpirationProcess, [
+            performanceService.CreateAndAddPerfRecord(OperationType.AS_ApprovalExpirationCheck, [
                 new AppOperationData("TicketCount", ticketIds.Count())],
                 saveRecordAt, swPerformance);
         }

@@ -200,10 +200,10 @@ public class AzureAdService : ServiceBase, IAzureAdService
             return applicationType switch
             {
                 IWebServiceAuthenticationProvider.ApplicationType.Default => new AadDefaultConfigurationProvider(serviceInstance),
-                IWebServiceAuthenticationProvider.ApplicationType.TeamsNotify => new AadConfigurationProviderWithFallback("TeamsNotify", serviceInstance),
-                IWebServiceAuthenticationProvider.ApplicationType.UserPortrait => new AadConfigurationProviderWithFallback("UserPortrait", serviceInstance),
+                IWebServiceAuthenticationProvider.ApplicationType.TeamsNotification => new AadConfigurationProviderWithFallback("TeamsNotify", serviceInstance),
+                IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization => new AadConfigurationProviderWithFallback("UserPortrait", serviceInstance),
                 IWebServiceAuthenticationProvider.ApplicationType.Intune => new AadConfigurationProviderWithFallback("Intune", serviceInstance),
-                IWebServiceAuthenticationProvider.ApplicationType.UserPresence => new AadConfigurationProviderWithFallback("UserPresence", serviceInstance),
+                IWebServiceAuthenticationProvider.ApplicationType.UsersPresence => new AadConfigurationProviderWithFallback("UserPresence", serviceInstance),
                 IWebServiceAuthenticationProvider.ApplicationType.KnowledgeBaseSharePoint => new AadConfigurationProviderWithFallback("KnowledgeBaseSharePoint", serviceInstance),
                 IWebServiceAuthenticationProvider.ApplicationType.M365Licenses => new AadConfigurationProviderWithFallback("M365Licenses", serviceInstance),
                 IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies => new AadConfigurationProviderWithFallback("AutomaticReplies", serviceInstance),

@@ -156,10 +156,10 @@ internal class AzurePortraitSyncService : ServiceBase, IAzurePortraitSyncService
     private void AddAuthorization(HttpRequestMessage request, string azureTenantId)
     {
         // Uses the Graph default scope with service application credentials for the given tenant.
-        var authorization = ProviderSetting.WebServiceAuthenticationProvider.GetAuthorizationHeaderValue("https://graph.microsoft.com/.default", ApplicationType.SERVICE, azureTenantId);
+        var authorization = ProviderSetting.WebServiceAuthenticationProvider.GetAuthorizationHeaderValue("https://graph.microsoft.com/.default", ApplicationType.UserPortraitSynchronization, azureTenantId);
         request.Headers.Add("Authorization", authorization);
     }
 
     /// <inheritdoc/>
-    public bool IsSynchronizationActive() => azureAdService.ShouldUseAADLogin() && mSEntraTenantService.IsFeatureEnabled(Feature.PortraitSync);
+    public bool IsSynchronizationActive() => azureAdService.ShouldUseAADLogin() && mSEntraTenantService.IsFeatureEnabled(Feature.UserPortraits);
 }

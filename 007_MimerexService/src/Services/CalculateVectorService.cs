@@ -123,8 +123,8 @@ internal class CalculateVectorService : ServiceBase, ICalculateVectorService
 
         var listModels = await _embeddingModelService.GetAllModelsAsync(cancellationToken);
         var prevModel = listModels.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Active);
-        var newModel = listModels.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.PrepareReindexing || m.Status == (int)EmbeddingModelStatus.ProcessingReindexing);
-        var reindexingAbortedModel = listModels.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.ReindexingAborted);
+        var newModel = listModels.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Reindexing || m.Status == (int)EmbeddingModelStatus.FastReindexing);
+        var reindexingAbortedModel = listModels.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Aborted);
 
         // An aborted reindex is cleaned up and the run ends there. That leaves the next run to see
         // only a fresh Active or Prepare/Processing pair.
@@ -142,7 +142,7 @@ internal class CalculateVectorService : ServiceBase, ICalculateVectorService
             return;
         }
 
-        var isFastReindexing = newModel.Status == (int)EmbeddingModelStatus.ProcessingReindexing;
+        var isFastReindexing = newModel.Status == (int)EmbeddingModelStatus.FastReindexing;
 
         // Fast reindexing ignores the configured hours. Normal reindexing waits for them, like
         // regular vector calculation.
@@ -286,7 +286,7 @@ internal class CalculateVectorService : ServiceBase, ICalculateVectorService
         if (sectionId > 0)
         {
             var ticketIds = await _ticketRepository.GetTicketsToCalculateAssistantVectors(sectionId, entitiesCount, cancellationToken);
-            var lastSavedTicketId = await _ticketAIService.UpdateTicketsAsync(ticketIds, endTime, VectorType.AssistantVector, cancellationToken);
+            var lastSavedTicketId = await _ticketAIService.UpdateTicketsAsync(ticketIds, endTime, VectorType.Communication | VectorType.Fields | VectorType.Objects, cancellationToken);
             if (lastSavedTicketId > 0)
             {
                 await _sectionRepository.UpdateLastVectorTicketIdAsync(sectionId, lastSavedTicketId, cancellationToken);

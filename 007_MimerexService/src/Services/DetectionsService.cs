@@ -83,20 +83,20 @@ namespace Mimerex.Service.Services
                 var settings = new ScanLoadSettings { CreateNewComputer = true, EvaluateImmediatelly = false, ParentNodeId = null, ScanName = detectionName };
                 var loadStatus = assetLibService.LoadDetection(stream, personSystem.iPersonId, settings, cancellationToken, false);
 
-                // Ok, Older and InRecycleBin count as handled and return true. Other listed
+                // Ok, OldDetection and RecycledComputer count as handled and return true. Other listed
                 // statuses return false so the loader can treat the file as failed. Unlisted
                 // statuses fall through to true.
                 switch (loadStatus.Status)
                 {
                     case LoadDetectionStatus.Ok:
                         break;
-                    case LoadDetectionStatus.Older:
+                    case LoadDetectionStatus.OldDetection:
                         logger.LogInformation("Old scan '{DetectionName}' was skipped.", detectionName);
                         break;
-                    case LoadDetectionStatus.InRecycleBin:
+                    case LoadDetectionStatus.RecycledComputer:
                         logger.LogInformation("Scan file '{DetectionName}' has not been loaded, because the computer is in the Recycle bin.", detectionName);
                         break;
-                    case LoadDetectionStatus.ExceedsLicense:
+                    case LoadDetectionStatus.OverLicence:
                         tenantDiagnosticsLogService.GetDiagnosticsLogger().Warn("The scan '{DetectionName}' is from a computer that exceeds the MIMEREX license. Scan was not loaded.", detectionName);
                         if (manualRequestId != null)
                         {
@@ -105,10 +105,10 @@ namespace Mimerex.Service.Services
                             assetLibService.AddMessageToLog((int)manualRequestId!, null, tString.Id.DetectLogExceedingLicence, personSystem.iPersonId);
                         }
                         return false;
-                    case LoadDetectionStatus.BrokenFile:
+                    case LoadDetectionStatus.ErrorComputerSystemNotFound:
                         tenantDiagnosticsLogService.GetDiagnosticsLogger().Warn("The scan '{DetectionName}' is broken (missing WMI class Win32_ComputerSystem).", detectionName);
                         return false;
-                    case LoadDetectionStatus.OldCabFormat:
+                    case LoadDetectionStatus.CabNotSupportedOnThisPlatform:
                         // 1) Extract detection ID from the leading digits of the file name
                         string fileName = Path.GetFileName(detectionName);
                         // The scan ID is read from the leading digits of the file name, e.g.
@@ -129,7 +129,7 @@ namespace Mimerex.Service.Services
 
                         tenantDiagnosticsLogService.GetDiagnosticsLogger().Warn("The scan '{DetectionName}' is in old CAB format and will not be processed.", detectionName);
                         return false;
-                    case LoadDetectionStatus.CorruptedJson:
+                    case LoadDetectionStatus.ErrorExtractingJson:
                         // 1) Extract detection ID from the leading digits of the file name
                         string fileName2 = Path.GetFileName(detectionName);
                         // Same ID extraction as for the old CAB format: leading digits of the file

@@ -92,7 +92,7 @@ namespace Mimerex.Service.Services
                 .SelectMany(gr => gr);
 
             var matchedImei = matchMap[0].CollidingObjects
-                .Where(d => d.DeviceType == ManagedDeviceType.Phone && !String.IsNullOrEmpty(d.Imei))
+                .Where(d => d.DeviceType == ManagedDeviceType.MobilePhone && !String.IsNullOrEmpty(d.Imei))
                 .GroupBy(d => d.Imei)
                 .Where(d => d.Count() > 1)
                 .SelectMany(d => d);

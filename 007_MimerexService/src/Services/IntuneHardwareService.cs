@@ -43,7 +43,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
     private readonly List<HttpStatusCode> retryStatusCodes =
         [HttpStatusCode.InternalServerError, HttpStatusCode.ServiceUnavailable, HttpStatusCode.GatewayTimeout];
     private int ImportedObjectsNodeFolderNodeId;
-    private const IWebServiceAuthenticationProvider.ApplicationType ApplicationType = IWebServiceAuthenticationProvider.ApplicationType.MimerexNet;
+    private const IWebServiceAuthenticationProvider.ApplicationType ApplicationType = IWebServiceAuthenticationProvider.ApplicationType.Intune;
     private readonly string? TenantId;
     private Dictionary<int, ObjectTypeInfoModel> ObjectTypeInfoDic = new();
 

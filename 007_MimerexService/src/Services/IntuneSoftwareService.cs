@@ -49,7 +49,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 	private readonly string? TenantId;
 	private readonly int systemPersonId;
 
-	private const ApplicationType ApplicationType = ApplicationType.MimerexService;
+	private const ApplicationType ApplicationType = ApplicationType.Intune;
 
 	public IntuneSoftwareService(
 		ILogger<IntuneSoftwareService> logger,
@@ -78,7 +78,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 		// Resolved once at construction; stays null when no tenant has the IntuneSync feature, and
 		// that null is passed to every Graph call except GetInstalledApplications, which looks the
 		// tenant up again.
-		TenantId = mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.IntuneSync).FirstOrDefault()?.AzureTenantId;
+		TenantId = mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.Intune).FirstOrDefault()?.AzureTenantId;
 	}
 
 	public async Task ImportSoftwareAsync(IntuneStatsModel stats, CancellationToken cancellationToken)
@@ -184,7 +184,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 	{
 		const string url = "https://graph.microsoft.com/v1.0/deviceManagement/detectedApps";
 
-		var response = await graphApiService.GetGraphPaginatedData<IntuneApplicationModel>(url, ApplicationType, mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.IntuneSync).FirstOrDefault()?.AzureTenantId, cancellationToken);
+		var response = await graphApiService.GetGraphPaginatedData<IntuneApplicationModel>(url, ApplicationType, mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.Intune).FirstOrDefault()?.AzureTenantId, cancellationToken);
 
 		return response;
 	}

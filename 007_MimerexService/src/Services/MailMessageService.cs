@@ -403,7 +403,7 @@ internal class MailMessageService : ServiceBase, IMailMessageService
         }
         if (!string.IsNullOrEmpty(myMailMessage.BodyHtml))
         {
-            myMailMessage.BodyHtml = myMailMessage.BodyHtml.StripJavaScript(safeTags: false);
+            myMailMessage.BodyHtml = myMailMessage.BodyHtml.StripJavaScript(onlyHtmlFragment: false);
             // Images referenced by cid are replaced by their content id in brackets before tags
             // are stripped. For example, src="cid:logo@x" becomes "[logo]", so the plain text
             // keeps a marker of where the image was.

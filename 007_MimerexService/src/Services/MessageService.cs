@@ -189,7 +189,7 @@ namespace Mimerex.Service.Services
                         await ExistingTicketAsync(ticket, actualReceivedSection, person, dMail, oMailMessage, cancellationToken);
                         stopWatch.Stop();
 
-                        performanceService.CreateAndAddPerfRecord(AppOperation.OperationType.SaveIncomingMessage, new[] { new AppOperationData("TicketId", ticket.iHdTicketId), new AppOperationData("MessageId", messageId) },
+                        performanceService.CreateAndAddPerfRecord(AppOperation.OperationType.AS_LoadMailToExistingTicket, new[] { new AppOperationData("TicketId", ticket.iHdTicketId), new AppOperationData("MessageId", messageId) },
                             startTimeUtc: operationStart, stopwatch: stopWatch);
                     }
                     else
@@ -199,7 +199,7 @@ namespace Mimerex.Service.Services
                         ticket = NewTicket(section.iHdSectionId, person, dMail, oMailMessage);
                         stopWatch.Stop();
 
-                        performanceService.CreateAndAddPerfRecord(AppOperation.OperationType.CreateNewTicket, new[] { new AppOperationData("TicketId", ticket == null ? 0 : ticket.iHdTicketId), new AppOperationData("MessageId", messageId) },
+                        performanceService.CreateAndAddPerfRecord(AppOperation.OperationType.AS_NewTicketFromMail, new[] { new AppOperationData("TicketId", ticket == null ? 0 : ticket.iHdTicketId), new AppOperationData("MessageId", messageId) },
                             startTimeUtc: operationStart, stopwatch: stopWatch);
                     }
 

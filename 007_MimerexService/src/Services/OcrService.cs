@@ -135,7 +135,7 @@ namespace Mimerex.Service.Services
               case TaskStatus.RanToCompletion:
                 // Every completed task counts one query, including unsupported-extension results
                 // that made no request.
-                externalServiceService.UpdateTodayValue(ExternalServiceType.AzureComputerVision, "Queries", "ImageProcessing");
+                externalServiceService.UpdateTodayValue(ExternalServiceType.AzureComputerVision, "Queries", "ImageProcessing", null, 1);
                 // Uses CancellationToken.None so a result that was already obtained is still
                 // stored after cancellation.
                 await WriteResultAsync(completedTask.Result, CancellationToken.None);

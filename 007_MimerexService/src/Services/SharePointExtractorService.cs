@@ -36,7 +36,7 @@ namespace Mimerex.Service.Services
         public async Task UpdateArticlesAsync(CancellationToken cancellationToken = default)
         {
             // Get MS Entra tenant feature for SharePoint extraction
-            var tenantIds = mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.SharePointExtract);
+            var tenantIds = mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.KnowledgeBaseSharepointIndex);
             foreach (var tenantId in tenantIds)
             {
                 // Cancellation is checked between tenants. The resulting
@@ -163,7 +163,7 @@ namespace Mimerex.Service.Services
         private GraphServiceClient CreateGraphClient(string tenantId)
         {
             IWebServiceAuthenticationProvider provider = this.azureAdService.GetApiAuthProvider();
-            AadSetting settings = provider.GetAadSetting(IWebServiceAuthenticationProvider.ApplicationType.API, tenantId);
+            AadSetting settings = provider.GetAadSetting(IWebServiceAuthenticationProvider.ApplicationType.KnowledgeBaseSharePoint, tenantId);
 
 
             // The ".default" scope asks for the application permissions already granted to the

@@ -60,7 +60,7 @@ namespace Mimerex.Service.Services
 		{
 			logger.LogTrace("");
 
-            if (!IsSynchronizationActive(Feature.AutomaticReplyStatus))
+            if (!IsSynchronizationActive(Feature.AutomaticReplies))
                 return;
 
             logger.LogTrace("Automatic replies synchronization started");
@@ -135,7 +135,7 @@ namespace Mimerex.Service.Services
 
             var persons = await solversAvailabilityRepository.GetPersonsWithAutoRepliesEnabledAsync(tenant.id, cancellationToken);
 
-            var aadSetting = azureAdService.GetApiAuthProvider().GetAadSetting(IWebServiceAuthenticationProvider.ApplicationType.AutoReplies, tenant.AzureTenantId);
+            var aadSetting = azureAdService.GetApiAuthProvider().GetAadSetting(IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies, tenant.AzureTenantId);
             // A tenant with no auto-reply app registration is skipped without an error.
             if (aadSetting == null)
                 return;

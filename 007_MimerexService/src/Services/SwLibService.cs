@@ -21,7 +21,6 @@ using System.Threading;
 using Mimerex.Context.DB;
 using Mimerex.Service.Services.Interfaces;
 using System.Transactions;
-using Mimerex.API.AM.Service.Services;
 
 
 namespace Mimerex.Service.Services
@@ -326,7 +325,7 @@ namespace Mimerex.Service.Services
                 {
                     // Serializable isolation is used while picking the next id, so concurrent
                     // workers fetching the next request are serialized.
-                    scope.BeginTransaction(isolationLevel: System.Data.IsolationLevel.Serializable);
+                    scope.BeginTransaction(level: System.Data.IsolationLevel.Serializable);
                     int? unknownRegisterRequestId = await swLibRepository.GetNextUnknownRegisterRequestId(cancellationToken);
                     if (unknownRegisterRequestId == null)
                     {

@@ -3,7 +3,7 @@ using Mimerex.Service.Services.Interfaces;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Mimerex.API.Common.Constants.Translations;
+using Mimerex.API.Common.Model.Translations;
 using ITranslationsService = Mimerex.API.Common.Service.Interfaces.ITranslationsService;
 
 namespace Mimerex.Service.Services

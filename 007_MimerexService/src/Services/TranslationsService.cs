@@ -86,7 +86,7 @@ namespace Mimerex.Service.Services
         /// </summary>
         private bool WouldTranslationLimitExceeded(int textLenght)
         {
-            var wouldLimitBeExceeded = (externalServiceService.GetTodayValue(ExternalServiceType.AiTranslations, "TextLength") + textLenght) > propertyService.AutomaticContentTranslationMaxCharsPerDay;
+            var wouldLimitBeExceeded = (externalServiceService.GetTodayValue(ExternalServiceType.AutomaticContentTranslation, "TextLength") + textLenght) > propertyService.AutomaticContentTranslationMaxCharsPerDay;
             if (wouldLimitBeExceeded && !isTranslationLimitExceededLogged)
             {
                 logger.LogWarning("Translation limit would be exceeded.");

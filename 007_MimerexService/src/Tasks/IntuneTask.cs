@@ -94,7 +94,7 @@ internal class IntuneTask : PeriodicAfterPreviousTask
             return false;
         }
 
-        if (!msEntraTenantService.IsFeatureEnabled(Feature.IntuneDevices))
+        if (!msEntraTenantService.IsFeatureEnabled(Feature.Intune))
         {
             return false;
         }

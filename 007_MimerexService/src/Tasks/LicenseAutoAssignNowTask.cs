@@ -40,8 +40,8 @@ internal class LicenseAutoAssignNowTask : PeriodicAfterPreviousTask
             foreach (var lic in forcedAssign)
             {
                 // Assign runs before release for the same licence history entry.
-                var assigned = licenseService.AutoAssign(licHistId: lic.intLicHistId);
-                var released = licenseService.AutoRelease(licHistId: lic.intLicHistId);
+                var assigned = licenseService.AutoAssign(licenseId: lic.intLicHistId);
+                var released = licenseService.AutoRelease(licenseId: lic.intLicHistId);
 
                 logger.LogInformation("License {txtLicName} was assigned to {assigned} and released from {released} computers.", lic.txtLicName, assigned, released);
 

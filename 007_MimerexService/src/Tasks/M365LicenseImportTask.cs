@@ -1,3 +1,5 @@
+using Mimerex.Global;
+using static Mimerex.API.Common.MSEntraTenant;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 

@@ -149,9 +149,9 @@ public class MailboxReaderTask : PeriodicAfterPreviousTask
     private static string GetMailIdentifier(tHdSection section, MailIdentifierModel mailIdentifier)
     {
         string mailId = string.Empty;
-        if (section.MailServerConnectionTypeId == (int)Global.CMailServer.ConnectionType.msMicrosoftGraph)
+        if (section.MailServerConnectionTypeId == (int)MailServerConnectionType.MailServerConnectionTypeId.MicrosoftGraphApi)
             mailId = mailIdentifier.GraphMessageId?.ToString() ?? string.Empty;
-        else if (section.MailServerConnectionTypeId == (int)Global.CMailServer.ConnectionType.msImap)
+        else if (section.MailServerConnectionTypeId == (int)MailServerConnectionType.MailServerConnectionTypeId.Imap)
             mailId = mailIdentifier.ImapId ?? string.Empty;
         else
             mailId = mailIdentifier.EwsId?.Value ?? string.Empty;

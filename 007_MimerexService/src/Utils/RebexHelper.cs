@@ -14,7 +14,7 @@ namespace Mimerex.Service.Utils
         /// Routes the client through the system's proxy for this server, unless the setting turns
         /// that off or the system sends the server direct.
         /// </summary>
-        public static void UseSystemProxy(NetworkSession client, string serverName, bool dontUseSystemProxy)
+        public static void UseSystemProxy(this NetworkSession client, string serverName, bool dontUseSystemProxy)
         {
             if (dontUseSystemProxy || string.IsNullOrEmpty(serverName))
                 return;
@@ -34,7 +34,7 @@ namespace Mimerex.Service.Utils
             };
         }
 
-        public static void SetupServerCertificateRevocation(SessionSettings settings, bool skipCertRevocationCheck)
+        public static void SetupServerCertificateRevocation(this SessionSettings settings, bool skipCertRevocationCheck)
         {
             if (skipCertRevocationCheck)
                 settings.SslServerValidationOptions |= ValidationOptions.SkipRevocationCheck;

@@ -61,7 +61,10 @@ public static class CacheUtil
         DontUpdateItem = 2,
         DoNotRemove = 4,
         RefreshCache = 8,
-        SwitchToDbCache = 16
+        SwitchToDbCache = 16,
+        // Passed by 007's AzureAdService for its client applications; the chain stores them as
+        // it does with None.
+        SlidingExpiration = 32
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

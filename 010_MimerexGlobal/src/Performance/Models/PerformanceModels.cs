@@ -90,6 +90,9 @@ namespace Mimerex.Global.Performance.Models
 			Maintenance_DeleteSearchLog = AS_DbOptimization_SearchLog,
 			CustomAppsCall = Apps_Run,
 
+			// The background service's next-action precompute; no number above names it.
+			ServiceNextActionPrecompute = 47,
+
 		}		
 	}
 

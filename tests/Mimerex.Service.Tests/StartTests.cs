@@ -75,11 +75,11 @@ public class PlannerTests : IClassFixture<SqlServerFixture>
     /// service's registrations: with no licence key a licensed task is reported not activated and
     /// never started; an unlicensed one starts.
     /// </summary>
-    [Theory(Skip = "Waits on 008: AddMimerexApi (MimerexApiServiceCollectionExtensions) and LibraryLifecycle do not compile yet, so IActivationKeyService and the other core services are not registered.")]
-    [InlineData("PeriodicAlertTask", false)]                    // mail and tickets (SD)
-    [InlineData("CalculateVectorsTask", false)]                 // AI and knowledge
+    [Theory]
+    [InlineData("ApprovalExpirationTask", false)]               // mail and tickets (SD)
+    [InlineData("FetchFeedbackConfigTask", false)]              // AI and knowledge
     [InlineData("AutomaticObjectSortingAllObjectsTask", false)] // asset management
-    [InlineData("EvaluateDetectTask", false)]                   // detections and licences (SAM)
+    [InlineData("LicenseAutoAssignNowTask", false)]             // detections and licences (SAM)
     [InlineData("DbOptimizationTask", true)]                    // maintenance
     public void TaskOfGroup_PlannerStartsItOnlyWhenActivated(string task, bool starts)
     {

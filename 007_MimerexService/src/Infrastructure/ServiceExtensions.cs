@@ -27,6 +27,8 @@ namespace Mimerex.Service.Infrastructure
             collection.RegisterAllTypesBasedOn<TaskBase>(ServiceLifetime.Scoped, asSelf: true);
 
             collection.AddSingleton<IMimerexTenantService, MimerexTenantService>();
+            // One semaphore shared by the two object-sorting tasks.
+            collection.AddSingleton<AutomaticObjectSortingSyncService>();
         }
 
         /// <summary>
@@ -48,6 +50,8 @@ namespace Mimerex.Service.Infrastructure
             collection.AddHttpClient();
             // OcrService.HttpClientName
             collection.AddHttpClient("OcrHttpClient");
+            // EndpointsDiscoveryService looks names up through the system resolver.
+            collection.AddSingleton<DnsClient.IDnsQuery>(_ => new DnsClient.LookupClient());
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Mimerex.Service.Services
           var genericDetection = new tblDetect
           {
             lintComputerNodeId = detection.ComputerId,
-            lintDetectKindId = (int)DsDetectSetKind.SW,
+            lintDetectKindId = (int)Mimerex.API.AM.Model.Detection.Detection.Kind.Software,
             lintDetectStatusId = (int)DsDetectStatus.Queued,
             dteRqCreated = System.DateTime.UtcNow,
             liRqCreatedPersonId = detection.PersonId,
@@ -71,7 +71,7 @@ namespace Mimerex.Service.Services
             lintDetectId = planId,
             lintComputerNodeId = detection.ComputerId,
             lintDetectMethodId = detection.DetectMethodId,
-            lintDetectKindId = (int)DsDetectSetKind.SW,
+            lintDetectKindId = (int)Mimerex.API.AM.Model.Detection.Detection.Kind.Software,
             bolSwFull = detection.FullSwDet,
             txtSwInclude = detection.SwInclude,
             txtSwExclude = detection.SwExclude,

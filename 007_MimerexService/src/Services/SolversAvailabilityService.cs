@@ -165,7 +165,7 @@ namespace Mimerex.Service.Services
                 {
 					var autoReplies = new AutomaticRepliesSettingModel
 					{
-						Status = AutomaticRepliesStatus.GetDbStatus(settings.Status),
+						Status = Mimerex.API.Common.Model.Database.AutomaticRepliesStatus.GetDbStatus(settings.Status),
 						InternalReplyMessageHtml = settings.Status == global::Microsoft.Graph.Models.AutomaticRepliesStatus.Disabled ? null : settings.InternalReplyMessage,
 						ScheduledStart = settings.Status == global::Microsoft.Graph.Models.AutomaticRepliesStatus.Disabled ? null : settings.ScheduledStartDateTime?.ToDateTimeOffset().UtcDateTime,
 						ScheduledEnd = settings.Status != global::Microsoft.Graph.Models.AutomaticRepliesStatus.Scheduled ? null : settings.ScheduledEndDateTime?.ToDateTimeOffset().UtcDateTime,

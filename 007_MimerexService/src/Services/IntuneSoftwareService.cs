@@ -1,15 +1,13 @@
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Exceptions;
-using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.GraphApi;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Common.Services.Interfaces;
-using Mimerex.API.Constants;
 using Mimerex.API.Context;
+using ResourceNotFoundException = Mimerex.API.Common.Exceptions.ResourceNotFoundException;
 using Mimerex.API.Utils;
 using Mimerex.Context;
 using Mimerex.Context.DB;
@@ -265,7 +263,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 					lintComputerNodeId = nodeId,
 					lintDetectKindId = 2, // Software
 					lintDetectId = detectionId,
-					lintDetectMethodId = detectionModel.DetectSourceMethod,
+					lintDetectMethodId = detectionModel.DetectSourceMethod.GetValueOrDefault(),
 					txtSwExclude = null,
 					txtSwInclude = null
 				};

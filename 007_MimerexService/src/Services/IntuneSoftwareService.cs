@@ -1,15 +1,13 @@
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Exceptions;
-using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Model.GraphApi;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Common.Service.Interfaces;
-using Mimerex.API.Common.Services.Interfaces;
-using Mimerex.API.Constants;
 using Mimerex.API.Context;
+using ResourceNotFoundException = Mimerex.API.Common.Exceptions.ResourceNotFoundException;
 using Mimerex.API.Utils;
 using Mimerex.Context;
 using Mimerex.Context.DB;
@@ -49,7 +47,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 	private readonly string? TenantId;
 	private readonly int systemPersonId;
 
-	private const ApplicationType ApplicationType = ApplicationType.MimerexService;
+	private const ApplicationType ApplicationType = ApplicationType.Intune;
 
 	public IntuneSoftwareService(
 		ILogger<IntuneSoftwareService> logger,
@@ -78,7 +76,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 		// Resolved once at construction; stays null when no tenant has the IntuneSync feature, and
 		// that null is passed to every Graph call except GetInstalledApplications, which looks the
 		// tenant up again.
-		TenantId = mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.IntuneSync).FirstOrDefault()?.AzureTenantId;
+		TenantId = mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.Intune).FirstOrDefault()?.AzureTenantId;
 	}
 
 	public async Task ImportSoftwareAsync(IntuneStatsModel stats, CancellationToken cancellationToken)
@@ -184,7 +182,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 	{
 		const string url = "https://graph.microsoft.com/v1.0/deviceManagement/detectedApps";
 
-		var response = await graphApiService.GetGraphPaginatedData<IntuneApplicationModel>(url, ApplicationType, mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.IntuneSync).FirstOrDefault()?.AzureTenantId, cancellationToken);
+		var response = await graphApiService.GetGraphPaginatedData<IntuneApplicationModel>(url, ApplicationType, mSEntraTenantService.GetByFeature(MSEntraTenant.Feature.Intune).FirstOrDefault()?.AzureTenantId, cancellationToken);
 
 		return response;
 	}
@@ -265,7 +263,7 @@ internal class IntuneSoftwareService : ServiceBase, IIntuneSoftwareService
 					lintComputerNodeId = nodeId,
 					lintDetectKindId = 2, // Software
 					lintDetectId = detectionId,
-					lintDetectMethodId = detectionModel.DetectSourceMethod,
+					lintDetectMethodId = detectionModel.DetectSourceMethod.GetValueOrDefault(),
 					txtSwExclude = null,
 					txtSwInclude = null
 				};

@@ -60,7 +60,7 @@ namespace Mimerex.Service.Services
 		{
 			logger.LogTrace("");
 
-            if (!IsSynchronizationActive(Feature.AutomaticReplyStatus))
+            if (!IsSynchronizationActive(Feature.AutomaticReplies))
                 return;
 
             logger.LogTrace("Automatic replies synchronization started");
@@ -135,7 +135,7 @@ namespace Mimerex.Service.Services
 
             var persons = await solversAvailabilityRepository.GetPersonsWithAutoRepliesEnabledAsync(tenant.id, cancellationToken);
 
-            var aadSetting = azureAdService.GetApiAuthProvider().GetAadSetting(IWebServiceAuthenticationProvider.ApplicationType.AutoReplies, tenant.AzureTenantId);
+            var aadSetting = azureAdService.GetApiAuthProvider().GetAadSetting(IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies, tenant.AzureTenantId);
             // A tenant with no auto-reply app registration is skipped without an error.
             if (aadSetting == null)
                 return;
@@ -165,7 +165,7 @@ namespace Mimerex.Service.Services
                 {
 					var autoReplies = new AutomaticRepliesSettingModel
 					{
-						Status = AutomaticRepliesStatus.GetDbStatus(settings.Status),
+						Status = Mimerex.API.Common.Model.Database.AutomaticRepliesStatus.GetDbStatus(settings.Status),
 						InternalReplyMessageHtml = settings.Status == global::Microsoft.Graph.Models.AutomaticRepliesStatus.Disabled ? null : settings.InternalReplyMessage,
 						ScheduledStart = settings.Status == global::Microsoft.Graph.Models.AutomaticRepliesStatus.Disabled ? null : settings.ScheduledStartDateTime?.ToDateTimeOffset().UtcDateTime,
 						ScheduledEnd = settings.Status != global::Microsoft.Graph.Models.AutomaticRepliesStatus.Scheduled ? null : settings.ScheduledEndDateTime?.ToDateTimeOffset().UtcDateTime,

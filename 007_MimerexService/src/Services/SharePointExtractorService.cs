@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using System.Diagnostics;
+using ExternalArticle = Mimerex.API.Common.Model.Database.ExternalArticle;
 
 namespace Mimerex.Service.Services
 {

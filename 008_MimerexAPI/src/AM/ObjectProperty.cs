@@ -10,7 +10,7 @@ namespace Mimerex.API.AM
     /// Static facade over IObjectPropertyService. Every member forwards its arguments unchanged
     /// through ActionInvoker.
     /// </summary>
-    public static class ObjectProperty
+    public static partial class ObjectProperty
     {
         public static tblKind GetDefinition(tblKind.KindCode kindCode)
         {

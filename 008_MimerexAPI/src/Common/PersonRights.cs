@@ -36,6 +36,11 @@ public static class PersonRights
         TicketRequesterAuthority = 1 << 15,
         ContactReader = 1 << 16,
         SettingsManager = 1 << 17,
+        /// <summary>
+        /// Who may read the service catalogue's contact and custom data: the roles 003's copy of the
+        /// REST API names Isd, Adm, SysAdm and TPM, here the section, system and team managers.
+        /// </summary>
+        ServiceCatalog = SectionAdmin | Administrator | TeamManager,
     }
 
     /// <summary>

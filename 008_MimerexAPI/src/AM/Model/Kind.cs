@@ -141,6 +141,15 @@ namespace Mimerex.API.AM.Model
             Device_Monitor_Caption = 235,
             Computer_Device_DisplayResolution = 236,
             Device_Monitor_Manufacturer = 237,
+            /// <summary>
+            /// The kinds whose values name a user, department, location or corporation, under the
+            /// names the REST API uses: the person responsible (as 019's older PropertyService
+            /// reads it), tblKind's Department and Company, and Place.
+            /// </summary>
+            Users = PersonResponsibleForAsset,
+            Departments = Common.Model.Database.tblKind.KindCode.Department,
+            Locations = Place,
+            Corporations = Common.Model.Database.tblKind.KindCode.Company,
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ namespace Mimerex.API.AM.Model;
 /// and how it may be edited (inherited, detected, from AD, selection only, unique). ClassId,
 /// ClassIds and SampleString narrow a lookup of the kind's possible values.
 /// </summary>
-public class Property
+public partial class Property
 {
     public int ObjectId { get; set; }
     public int? ParentNodeId { get; set; }

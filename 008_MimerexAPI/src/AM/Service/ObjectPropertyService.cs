@@ -14,7 +14,7 @@ namespace Mimerex.API.AM.Service;
 /// Writes property values through spUpdatePropertyValue (tblProperty, history, NodeCust) and
 /// keeps the object caches and required-property alerts in step.
 /// </summary>
-public class ObjectPropertyService : ServiceBase, IObjectPropertyService
+public partial class ObjectPropertyService : ServiceBase, IObjectPropertyService
 {
     private readonly IObjectPropertyRepository objectPropertyRepository;
     private readonly IObjectPropertyKindRepository objectPropertyKindRepository;

@@ -10,7 +10,7 @@ namespace Mimerex.API.AM.Service.Interfaces;
 /// Property values of asset objects (tblProperty, cached in NodeCust) and the property kinds
 /// (tblKind) they belong to.
 /// </summary>
-public interface IObjectPropertyService
+public partial interface IObjectPropertyService
 {
     tblKind GetDefinition(tblKind.KindCode kindCode);
     int Create(tblKind kind);

@@ -80,6 +80,14 @@ public static class PersonRights
         TicketRequestParticipantManager = 1 << 13,
         TicketReaderDueToSectionSla = 1 << 14,
         TicketReaderDueToParentTicket = 1 << 15,
+        /// <summary>
+        /// The names the REST API (019) asks with.
+        /// </summary>
+        Requester = SectionRequester,
+        ApproveAuthority = TicketApprovalAuthority,
+        Approver = TicketApprovalAuthority,
+        SolverGroup = TicketSolverGroupMember,
+        SectionSpectator = SectionReader,
     }
 
     public static bool HaveGlobalRole(int personId, GlobalRoles roles, bool includeRemovedHidden = false)

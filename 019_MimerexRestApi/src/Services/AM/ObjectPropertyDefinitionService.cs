@@ -64,7 +64,7 @@ namespace Mimerex.RestApi.Services.AM
 
             // Any positive kindId forces limiting; otherwise limiting applies only when the person
             // holds neither of the two global roles checked here.
-            bool FORCE_SUGGESTION_LIMITING = kindId > 0 || (!this.personRightsService.HaveGlobalRole(personId!.Value, RoleBehavior.BehaviorId.WithRight_AssetManagementAdministrator) && !this.personRightsService.HaveGlobalRole((Mimerex.API.Common.PersonRights.GlobalRoles)8388864, personId.Value));
+            bool FORCE_SUGGESTION_LIMITING = kindId > 0 || (!this.personRightsService.HaveGlobalRole(personId!.Value, RoleBehavior.BehaviorId.WithRight_AssetManagementAdministrator) && !this.personRightsService.HaveGlobalRole(personId.Value, (Mimerex.API.Common.PersonRights.GlobalRoles)8388864));
             bool PERSON_CAN_EDIT_ALL = this.personRightsService.HaveGlobalRole(personId!.Value, (Mimerex.API.Common.PersonRights.GlobalRoles)8405248);
             bool PERSON_CAN_EDIT = this.objectPropertyRightRepository.CanModifyPropertyDefinition(kindId, personId!.Value);
             // The kind is loaded after the rights flags are computed, so a missing kind still

@@ -69,7 +69,7 @@ namespace Mimerex.RestApi.Services.Query
         private void EnsureCurrentUserIsReportReader()
         {
             // Проверку делаем без учета прав, чтобы пользователь не мог их видеть
-            var v = personRightsService.HaveGlobalRole(PersonPrincipal.CurrentPersonId, RoleBehavior.BehaviorId.TenReportm, disableRights: true);
+            var v = personRightsService.HaveGlobalRole(PersonPrincipal.CurrentPersonId, RoleBehavior.BehaviorId.TenReportm, includeRemovedHidden: true);
 
             if (!v)
             {

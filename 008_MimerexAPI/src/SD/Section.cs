@@ -1,0 +1,21 @@
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.API.Utils;
+
+namespace Mimerex.API.SD;
+/// <summary>
+/// Static entry points for sections (services); each call resolves ISectionService through
+/// ActionInvoker and returns its result.
+/// </summary>
+public static class Section
+{
+    public static tHdSection GetById(int sectionId)
+    {
+        return ActionInvoker<ISectionService>.InvokeAction(service => service.GetById(sectionId));
+    }
+
+    public static tHdSection GetByTicketId(int ticketId)
+    {
+        return ActionInvoker<ISectionService>.InvokeAction(service => service.GetByTicketId(ticketId));
+    }
+}

@@ -9,7 +9,7 @@ namespace Mimerex.API.Common;
 /// The role flags that rights are asked with, and static entry points that resolve
 /// IPersonRightsService through ActionInvoker.
 /// </summary>
-public static class PersonRights
+public static partial class PersonRights
 {
     /// <summary>
     /// Global roles; IPersonRightsService checks the flags in this order, each against its role
@@ -115,7 +115,7 @@ public static class PersonRights
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsSectionRoleMember(personId, sectionId, role));
     }
 
-    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId, TicketRoles roles, bool includeRemovedTicket)
+    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId = null, TicketRoles roles = default, bool includeRemovedTicket = false)
     {
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveTicketRole(personId, ticketId, sectionId, roles, includeRemovedTicket));
     }

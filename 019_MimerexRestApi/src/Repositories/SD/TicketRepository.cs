@@ -17,7 +17,6 @@ using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.RestApi.Services.AM.Interfaces;
 using Dapper;
 using static Mimerex.API.Common.PersonRights;
-using static Mimerex.RestApi.Models.Common.ColumnGroup;
 using TicketState = Mimerex.RestApi.Models.SD.TicketState;
 using ITicketRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ITicketRepository;
 

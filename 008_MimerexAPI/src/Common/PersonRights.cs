@@ -56,6 +56,11 @@ public static partial class PersonRights
         Requester = 1 << 4,
         Reader = 1 << 5,
         IrregularOperator = 1 << 6,
+        /// <summary>
+        /// The names the REST API (019) asks with.
+        /// </summary>
+        IsSectionSolver = Solver,
+        IsSectionOwner = Manager,
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace Mimerex.API.Common;
 /// The role flags that rights are asked with, and static entry points that resolve
 /// IPersonRightsService through ActionInvoker.
 /// </summary>
-public static class PersonRights
+public static partial class PersonRights
 {
     /// <summary>
     /// Global roles; IPersonRightsService checks the flags in this order, each against its role
@@ -36,6 +36,11 @@ public static class PersonRights
         TicketRequesterAuthority = 1 << 15,
         ContactReader = 1 << 16,
         SettingsManager = 1 << 17,
+        /// <summary>
+        /// Who may read the service catalogue's contact and custom data: the roles 003's copy of the
+        /// REST API names Isd, Adm, SysAdm and TPM, here the section, system and team managers.
+        /// </summary>
+        ServiceCatalog = SectionAdmin | Administrator | TeamManager,
     }
 
     /// <summary>
@@ -51,6 +56,11 @@ public static class PersonRights
         Requester = 1 << 4,
         Reader = 1 << 5,
         IrregularOperator = 1 << 6,
+        /// <summary>
+        /// The names the REST API (019) asks with.
+        /// </summary>
+        IsSectionSolver = Solver,
+        IsSectionOwner = Manager,
     }
 
     /// <summary>
@@ -75,6 +85,14 @@ public static class PersonRights
         TicketRequestParticipantManager = 1 << 13,
         TicketReaderDueToSectionSla = 1 << 14,
         TicketReaderDueToParentTicket = 1 << 15,
+        /// <summary>
+        /// The names the REST API (019) asks with.
+        /// </summary>
+        Requester = SectionRequester,
+        ApproveAuthority = TicketApprovalAuthority,
+        Approver = TicketApprovalAuthority,
+        SolverGroup = TicketSolverGroupMember,
+        SectionSpectator = SectionReader,
     }
 
     public static bool HaveGlobalRole(int personId, GlobalRoles roles, bool includeRemovedHidden = false)
@@ -102,7 +120,7 @@ public static class PersonRights
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsSectionRoleMember(personId, sectionId, role));
     }
 
-    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId, TicketRoles roles, bool includeRemovedTicket)
+    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId = null, TicketRoles roles = default, bool includeRemovedTicket = false)
     {
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveTicketRole(personId, ticketId, sectionId, roles, includeRemovedTicket));
     }

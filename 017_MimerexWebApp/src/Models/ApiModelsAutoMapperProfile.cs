@@ -6,7 +6,7 @@ using AppEdit = Mimerex.WebApp.ViewModels.Admin.Applications.EditAppViewModel;
 using LinkEdit = Mimerex.WebApp.ViewModels.Admin.EditLinkTypeViewModel;
 using ScriptEdit = Mimerex.WebApp.ViewModels.Admin.EditScriptViewModel;
 using SlaEdit = Mimerex.WebApp.Models.Slas.SlaEditModel;
-using tPerson = Mimerex.API.Common.Model.Database.tPerson;
+using ApiPerson = Mimerex.API.Common.Model.Database.tPerson;
 using RequestParticipants = Mimerex.WebApp.Models.SD.RequestParticipants;
 
 namespace Mimerex.WebApp.Models
@@ -22,7 +22,7 @@ namespace Mimerex.WebApp.Models
             CreateMap<App, AppModel>();
             CreateMap<App, AppEdit>();
             CreateMap<Script, ScriptEdit>();
-            CreateMap<tPerson, RequestParticipants.RequestParticipantsCollectionViewModel>();
+            CreateMap<ApiPerson, RequestParticipants.RequestParticipantsCollectionViewModel>();
             CreateMap<NodeRelationType, LinkEdit>()
                 .ForMember(dest => dest.Multiplicity, m => m.MapFrom(src => src.OneToMany ? Localization.OneToMany : Localization.ManyToMany));
             // This map runs from the edit model back to the entity, the opposite direction of the

@@ -482,7 +482,7 @@ where n.lintClassId={(int)TreeClass.Organization}
         /// <summary>
         /// The synchronous lookup returns the first row or null when the id does not exist.
         /// </summary>
-        public static object GetSpecificNodeSuggestionForMoving(int id)
+        public static dynamic GetSpecificNodeSuggestionForMoving(int id)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {

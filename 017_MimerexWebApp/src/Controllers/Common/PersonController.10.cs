@@ -25,11 +25,11 @@ public partial class PersonController : Infrastructure.Controller
     {
         //testování existence oprávnění ADMIN
         if (PersonRights.IsAdmin(id) && !PersonPrincipal.CurrentPerson.IsAdmin())
-            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Localization.AccessDenied);
+            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Resources.Localization.AccessDenied);
 
         if (PersonPrincipal.Current.IsTeamManager == false ||
             EditPersonModel.CanEditPerson(id) == false)
-            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Localization.AccessDeniedToEditPerson);
+            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Resources.Localization.AccessDeniedToEditPerson);
 
         if (id == 0)
             return RedirectToAction("Index", "TeamManagement");
@@ -50,8 +50,8 @@ public partial class PersonController : Infrastructure.Controller
         EditPersonModel model = EditPersonModel.GetPerson(id);
         model.RolesCheckBoxes = checkBoxRolesList;
 
-        ViewBag.Heading = Localization.UserSettings;
-        ViewBag.buttonLabel = Localization.Edit;
+        ViewBag.Heading = Resources.Localization.UserSettings;
+        ViewBag.buttonLabel = Resources.Localization.Edit;
         ViewBag.Navigation = commandsWrapperService.SetCommands(Models.Commands.CommandsForPage.PersonEdit);
 
         ViewBag.HelpUrl = Help.GetUrl("ui/my-team/new-user-edit");
@@ -64,26 +64,26 @@ public partial class PersonController : Infrastructure.Controller
     public ActionResult Edit(EditPersonModel model)
     {
         if (model.sPersonLogin?.Length > 255)
-            ModelState.AddModelError("sPersonLogin", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPersonLogin", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
         if (model.sPerson?.Length > 255)
-            ModelState.AddModelError("sPerson", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPerson", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
         if (model.sPersonDepartment?.Length > 255)
-            ModelState.AddModelError("sPersonDepartment", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPersonDepartment", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
         if (model.sPersonWorkPosition?.Length > 255)
-            ModelState.AddModelError("sPersonWorkPosition", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPersonWorkPosition", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
         if (model.sPersonEmail?.Length > 255)
-            ModelState.AddModelError("sPersonEmail", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPersonEmail", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
         if (model.sPersonPhone?.Length > 255)
-            ModelState.AddModelError("sPersonPhone", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPersonPhone", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
         if (model.sPersonMobile?.Length > 255)
-            ModelState.AddModelError("sPersonMobile", string.Format(Localization.StringMaxLength, string.Empty, 255));
+            ModelState.AddModelError("sPersonMobile", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
 
         if (ModelState.IsValid == false)
         {
             if (model.CreatingPerson)
             {
-                ViewBag.Heading = Localization.NewUser;
-                ViewBag.buttonLabel = Localization.Create;
+                ViewBag.Heading = Resources.Localization.NewUser;
+                ViewBag.buttonLabel = Resources.Localization.Create;
                 ViewBag.Navigation = commandsWrapperService.SetCommands(Models.Commands.CommandsForPage.PersonCreate);
 
                 ViewBag.HelpUrl = Help.GetUrl("ui/my-team/new-user");
@@ -91,10 +91,10 @@ public partial class PersonController : Infrastructure.Controller
             else
             {
                 if (PersonRights.IsAdmin(model.iPersonId) && !PersonPrincipal.CurrentPerson.IsAdmin())
-                    throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Localization.AccessDenied);
+                    throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Resources.Localization.AccessDenied);
 
-                ViewBag.Heading = Localization.UserSettings;
-                ViewBag.buttonLabel = Localization.Edit;
+                ViewBag.Heading = Resources.Localization.UserSettings;
+                ViewBag.buttonLabel = Resources.Localization.Edit;
                 ViewBag.Navigation = commandsWrapperService.SetCommands(Models.Commands.CommandsForPage.PersonEdit);
 
                 ViewBag.HelpUrl = Help.GetUrl("ui/my-team/new-user-edit");
@@ -117,15 +117,15 @@ public partial class PersonController : Infrastructure.Controller
             ModelState.AddModelError(string.Empty, exc.Message);
             if (model.CreatingPerson)
             {
-                ViewBag.Heading = Localization.NewUser;
-                ViewBag.buttonLabel = Localization.Create;
+                ViewBag.Heading = Resources.Localization.NewUser;
+                ViewBag.buttonLabel = Resources.Localization.Create;
 
                 ViewBag.HelpUrl = Help.GetUrl("ui/my-team/new-user");
             }
             else
             {
-                ViewBag.Heading = Localization.UserSettings;
-                ViewBag.buttonLabel = Localization.Edit;
+                ViewBag.Heading = Resources.Localization.UserSettings;
+                ViewBag.buttonLabel = Resources.Localization.Edit;
 
                 ViewBag.HelpUrl = Help.GetUrl("ui/my-team/new-user-edit");
             }
@@ -143,7 +143,7 @@ public partial class PersonController : Infrastructure.Controller
     {
         //testování existence oprávnění ADMIN
         if (PersonRights.IsAdmin(id) && !PersonPrincipal.CurrentPerson.IsAdmin())
-            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Localization.AccessDenied);
+            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Resources.Localization.AccessDenied);
 
         tPerson.RemoveOrRecoverUser(id, true);
 

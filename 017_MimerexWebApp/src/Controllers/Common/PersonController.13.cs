@@ -34,7 +34,7 @@ namespace Mimerex.WebApp.Controllers.Common
         {
             SignatureModel model = new SignatureModel();
 
-            ViewBag.Heading = Localization.NewSignature;
+            ViewBag.Heading = Resources.Localization.NewSignature;
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSave);
             ViewBag.HelpUrl = Help.GetUrl("ui/settings/signatures/add-signature");
 
@@ -108,7 +108,7 @@ namespace Mimerex.WebApp.Controllers.Common
                 else
                     model.SignatureSectionType = SignatureModel.SignatureSettings.AllServices;
 
-                ViewBag.Heading = Localization.EditSignature;
+                ViewBag.Heading = Resources.Localization.EditSignature;
                 if (IsAjaxRequest)
                     return Json(model);
                 else

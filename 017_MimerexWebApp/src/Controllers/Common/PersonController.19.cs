@@ -95,7 +95,7 @@ namespace Mimerex.WebApp.Controllers.Common
 
             if (model.IsFromAd)
             {
-                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Localization.AccessDenied));
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Resources.Localization.AccessDenied));
             }
 
             ViewBag.HelpUrl = Help.GetUrl("ui/settings/password");
@@ -121,7 +121,7 @@ namespace Mimerex.WebApp.Controllers.Common
             {
                 if (!WebPerson.CheckPassword(PersonPrincipal.CurrentPersonId, model.CurrentPassword, connectionScope.LegacyConnection, connectionScope.LegacyTransaction))
                 {
-                    ModelState.AddModelError("CurrentPassword", Localization.IncorrectPassword + ".");
+                    ModelState.AddModelError("CurrentPassword", Resources.Localization.IncorrectPassword + ".");
                     return View(model);
                 }
             }
@@ -129,7 +129,7 @@ namespace Mimerex.WebApp.Controllers.Common
             // check matching new passwords
             if (model.NewPassword != model.NewPasswordAgain)
             {
-                ModelState.AddModelError("NewPasswordAgain", Localization.PasswordMismatch + ".");
+                ModelState.AddModelError("NewPasswordAgain", Resources.Localization.PasswordMismatch + ".");
                 return View(model);
             }
 
@@ -175,7 +175,7 @@ namespace Mimerex.WebApp.Controllers.Common
                                                    connectionScope.Transaction);
             }
 
-            return Json(Localization.BackupCreated);
+            return Json(Resources.Localization.BackupCreated);
         }
 
         // GET: /Person/RestoreBackup
@@ -198,7 +198,7 @@ namespace Mimerex.WebApp.Controllers.Common
 
             CacheUtil.RemoveItem(CacheIdUtils.HasUserAnySettings());
 
-            return Json(Localization.BackupRestored);
+            return Json(Resources.Localization.BackupRestored);
         }
 
         // GET: /Person/RestoreDefault
@@ -212,7 +212,7 @@ namespace Mimerex.WebApp.Controllers.Common
                                                    connectionScope.Transaction);
             }
 
-            return Json(Localization.DefaultRestored);
+            return Json(Resources.Localization.DefaultRestored);
         }
 
         // POST: /Person/SaveContactDetails
@@ -245,14 +245,14 @@ namespace Mimerex.WebApp.Controllers.Common
             {
                 if (model.OutOfOfficeSince_Delegate is null && model.OutOfOfficeUntil_Delegate is not null)
                 {
-                    ModelState.AddModelError(nameof(OutOfOfficeModel.OutOfOfficeSince_Delegate), Localization.EnterOutOfOfficeStart);
+                    ModelState.AddModelError(nameof(OutOfOfficeModel.OutOfOfficeSince_Delegate), Resources.Localization.EnterOutOfOfficeStart);
                     return PartialView("_SetOutOfOffice", model);
                 }
 
                 if (model.OutOfOfficeSince_Delegate is not null && model.OutOfOfficeUntil_Delegate is not null
                     && model.OutOfOfficeSince_Delegate > model.OutOfOfficeUntil_Delegate)
                 {
-                    ModelState.AddModelError(nameof(OutOfOfficeModel.OutOfOfficeSince_Delegate), Localization.OutOfOfficeIntervalError);
+                    ModelState.AddModelError(nameof(OutOfOfficeModel.OutOfOfficeSince_Delegate), Resources.Localization.OutOfOfficeIntervalError);
                     return PartialView("_SetOutOfOffice", model);
                 }
 
@@ -438,7 +438,7 @@ namespace Mimerex.WebApp.Controllers.Common
                 }
                 else
                 {
-                    throw new CustomHttpException(HttpStatusCode.InternalServerError, Localization.RestApiUrlNotFound);
+                    throw new CustomHttpException(HttpStatusCode.InternalServerError, Resources.Localization.RestApiUrlNotFound);
                 }
             }
 
@@ -453,7 +453,7 @@ namespace Mimerex.WebApp.Controllers.Common
                 return new FileContentResult(bytes, MediaTypeNames.Application.Octet);
             }
 
-            throw new CustomHttpException(HttpStatusCode.InternalServerError, string.Format(Localization.MsiInstallerNotFound, appName));
+            throw new CustomHttpException(HttpStatusCode.InternalServerError, string.Format(Resources.Localization.MsiInstallerNotFound, appName));
         }
 
         /// <summary>

@@ -37,8 +37,8 @@ namespace Mimerex.WebApp.Controllers.Common
                 List<Models.SuggestPersonModel> suggests = new List<Models.SuggestPersonModel>();
                 // Negative ids -1 and -2 mark the two fixed entries, which carry no e-mail address
                 // of their own.
-                Models.SuggestPersonModel requester = new Models.SuggestPersonModel(-1, Localization.MarkSolver, Localization.MessageWillBeSentToSolver, null, "", true, null, false);
-                Models.SuggestPersonModel solver = new Models.SuggestPersonModel(-2, Localization.MarkRequester, Localization.MessageWillBeSentToRequester, null, "", true, null, false);
+                Models.SuggestPersonModel requester = new Models.SuggestPersonModel(-1, Resources.Localization.MarkSolver, Resources.Localization.MessageWillBeSentToSolver, null, "", true, null, false);
+                Models.SuggestPersonModel solver = new Models.SuggestPersonModel(-2, Resources.Localization.MarkRequester, Resources.Localization.MessageWillBeSentToRequester, null, "", true, null, false);
 
                 if (!string.IsNullOrEmpty(model.Query))
                 {

@@ -50,7 +50,7 @@ namespace Mimerex.WebApp.Controllers.Common
 
                 // This heading row separates the two groups. The client reads it by RowType, and
                 // its id of 0 is not a person.
-                suggests.Add(new SuggestPersonModel(0, Localization.UsersWithoutWorkingHours, String.Empty, String.Empty, String.Empty, false, null, false) {  RowType = SuggestionRowType.GroupName });
+                suggests.Add(new SuggestPersonModel(0, Resources.Localization.UsersWithoutWorkingHours, String.Empty, String.Empty, String.Empty, false, null, false) {  RowType = SuggestionRowType.GroupName });
                 foreach (var suggest in suggestData)
                 {
                     suggests.Add(new SuggestPersonModel(suggest.iPersonId, suggest.sPerson, (!string.IsNullOrEmpty(suggest.sAccount) ? suggest.sAccount : string.Empty), suggest.PersonPortraitHash, suggest.sPersonEmalil));

@@ -61,7 +61,7 @@ namespace Mimerex.WebApp.Models.Database
         /// The left join can give one row per section rights entry, and only the first is returned,
         /// so the exceptional-solver flag reflects whichever row comes first.
         /// </summary>
-        public static object SuggestOne(int id)
+        public static dynamic SuggestOne(int id)
         {
             using (var scope = ConnectionScope.Get())
             {

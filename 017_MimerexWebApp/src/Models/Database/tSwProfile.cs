@@ -97,7 +97,7 @@ namespace Mimerex.WebApp.Models.Database
             }
         }
 
-        public static object SuggestName(int id)
+        public static dynamic SuggestName(int id)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {

@@ -15,7 +15,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using Mimerex.API.Common;
-using tPerson = Mimerex.WebApp.Models.Database.tPerson;
 using static Mimerex.WebApp.Models.Database.tblDict;
 using Import = Mimerex.WebApp.Models.Database.Import;
 

@@ -3,7 +3,6 @@ using System.Text.Json;
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Models.Admin.SettingsAM;
-using tPerson = Mimerex.WebApp.Models.Database.tPerson;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Implementation;

@@ -22,7 +22,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.Add, "", "", null, "", "onclick=propertyDefinitionSecurityHelper.addRight();",
-                new CommandIcon() { Name = "add_circle_20_regular" }));
+                new CommandIcon(null, "add_circle_20_regular")));
 
             return group;
         }
@@ -38,13 +38,13 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (selectedCount == 1)
             {
                 group.Commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=propertyDefinitionSecurityHelper.editRight();",
-                    new CommandIcon() { Name = "edit_20_regular" }));
+                    new CommandIcon(null, "edit_20_regular")));
             }
 
             if (selectedCount > 0)
             {
                 group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=propertyDefinitionSecurityHelper.deleteRight();",
-                    new CommandIcon() { Name = "delete_20_regular" }));
+                    new CommandIcon(null, "delete_20_regular")));
             }
 
             return group;
@@ -59,7 +59,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.NewDocument, "Edit", "AMDocument", new { commands = new List<int>() },
-                new CommandIcon() { Name = "add_circle_20_regular" }, true, true, false));
+                new CommandIcon(null, "add_circle_20_regular"), true, true, false));
 
             return group;
         }
@@ -74,7 +74,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (helper.ChangePermissions)
             {
                 commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=documentsHelper.edit();",
-                    new CommandIcon() { Name = "edit_20_regular" }));
+                    new CommandIcon(null, "edit_20_regular")));
             }
 
             // Delete and Restore exclude each other through Removed. A removed document offers
@@ -82,7 +82,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (helper.RemovePermissions && !helper.Removed)
             {
                 commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=documentsHelper.delete();",
-                    new CommandIcon() { Name = "delete_20_regular" }));
+                    new CommandIcon(null, "delete_20_regular")));
             }
 
             // Restore is tied to ChangePermissions, not RemovePermissions. A user who may delete
@@ -90,7 +90,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (helper.ChangePermissions && helper.Removed)
             {
                 commands.Add(new Command(Localization.RestoreRemoved, "", "", null, "", "onclick=documentsHelper.restoreDeleted();",
-                    new CommandIcon() { Name = "delete_off_20_regular" }));
+                    new CommandIcon(null, "delete_off_20_regular")));
             }
 
             // In a detail grid, the document commands are wrapped under one "This document"
@@ -99,7 +99,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // group.
             if (gridInDetail && commands.Any())
             {
-                group.Commands.Add(new RollableCommand(Localization.ThisDocument, new CommandIcon() { Name = "document_folder_20_regular" }, commands));
+                group.Commands.Add(new RollableCommand(Localization.ThisDocument, new CommandIcon(null, "document_folder_20_regular"), commands));
             }
             else
             {
@@ -116,10 +116,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.AddFile, "", "", null, "", "onclick=$('#upload-documentAttachment').click();",
-                new CommandIcon() { Name = "attach_20_regular" }));
+                new CommandIcon(null, "attach_20_regular")));
 
             group.Commands.Add(new Command(Localization.AddLink, "", "", null, "", "onclick=documentsHelper.addLink();",
-                new CommandIcon() { Name = "link_20_regular" }));
+                new CommandIcon(null, "link_20_regular")));
 
             return group;
         }
@@ -129,7 +129,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.AddObject, "", "", null, "", "onclick=documentsHelper.addObject();",
-                new CommandIcon() { Name = "link_20_regular" }));
+                new CommandIcon(null, "link_20_regular")));
 
             return group;
         }
@@ -145,7 +145,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (helper.SelectedItem && helper.ObjectIds.Any(objectId => ObjectRight.CheckForUser(PersonPrincipal.CurrentPersonId, objectId, API.AM.Model.ObjectRight.Right.Delete)))
             {
                 group.Commands.Add(new Command(Localization.RemoveObject, "", "", null, "", "onclick=documentsHelper.deleteObject();",
-                    new CommandIcon() { Name = "delete_20_regular" }));
+                    new CommandIcon(null, "delete_20_regular")));
                 group.ShowInContextMenu = true;
             }
 
@@ -157,7 +157,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.AddLicense, "", "", null, "", "onclick=documentsHelper.addLicense();",
-                new CommandIcon() { Name = "add_circle_20_regular" }));
+                new CommandIcon(null, "add_circle_20_regular")));
 
             return group;
         }
@@ -171,7 +171,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (selected)
             {
                 group.Commands.Add(new Command(Localization.RemoveLicense, "", "", null, "", "onclick=documentsHelper.deleteLicense();",
-                    new CommandIcon() { Name = "delete_20_regular" }));
+                    new CommandIcon(null, "delete_20_regular")));
                 group.ShowInContextMenu = true;
             }
 
@@ -199,13 +199,13 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // pressed. That is why its script has no "onclick=" prefix, unlike the copy in the
                 // drop-down list just below.
                 Command addFileCommand = new Command(Localization.AddFile, "", "", null, "", "$('#upload-objectAttachment').click();",
-                                               new CommandIcon() { Name = "document_add_20_regular" });
+                                               new CommandIcon(null, "document_add_20_regular"));
 
                 rollableCommands.Add(new Command(Localization.AddFile, "", "", null, "", "onclick=$('#upload-objectAttachment').click();",
-                    new CommandIcon() { Name = "document_add_20_regular" }));
+                    new CommandIcon(null, "document_add_20_regular")));
 
                 rollableCommands.Add(new Command(Localization.AddLink, "", "", null, "", "onclick=tabDetailHelper.addLink();",
-                    new CommandIcon() { Name = "link_20_regular" }));
+                    new CommandIcon(null, "link_20_regular")));
 
                 if (helper.HasAnyDocumentFolderChangePermission)
                 {
@@ -213,18 +213,18 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     // in lower case. A bool such as True becomes the JS literal true this way. A
                     // value whose text is not valid JS would break the generated handler.
                     rollableCommands.Add(new Command(Localization.AddDocument, "", "", null, "", "onclick=objectCommands.objectCommands('addDocument'," + (helper.CommandsForDetail.ToString()).ToLower() + ");",
-                        new CommandIcon() { Name = "document_folder_20_regular" }));
+                        new CommandIcon(null, "document_folder_20_regular")));
                 }
 
                 // The split button is added only when the user may change the object. Remove
                 // Attachment also sits inside this permission check, so a selection alone never
                 // shows it.
-                group.Commands.Add(new RollableAndClickableCommand(Localization.AddFile, new CommandIcon() { Name = "document_add_20_regular" },
+                group.Commands.Add(new RollableAndClickableCommand(Localization.AddFile, new CommandIcon(null, "document_add_20_regular"),
                                                 rollableCommands, addFileCommand, Localization.AddFile, null));
                 
                 if (helper.AnySelection)
                 {
-                    group.Commands.Add(new Command(Localization.RemoveAttachment, "", "", null, "", "onclick=tabDetailHelper.removeAttachment();", new CommandIcon { Name = "delete_20_regular" }));
+                    group.Commands.Add(new Command(Localization.RemoveAttachment, "", "", null, "", "onclick=tabDetailHelper.removeAttachment();", new CommandIcon(null, "delete_20_regular")));
                 }
             }
 
@@ -264,7 +264,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // The first entry, a plain new data query, is also what the main button does when
             // clicked. Reordering the list above changes that default action. Because of this,
             // commands must never be empty.
-            group.Commands.Add(new RollableAndClickableCommand(Localization.NewDataQuery, new CommandIcon() { Name = "add_circle_20_regular" }, commands, commands.First(),
+            group.Commands.Add(new RollableAndClickableCommand(Localization.NewDataQuery, new CommandIcon(null, "add_circle_20_regular"), commands, commands.First(),
                 Localization.NewDataQuery, null));
 
             return group;
@@ -292,7 +292,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
                 commands.Add(new Command(Localization.Permissions, "Permissions", "DataQuery", new { queryId = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
 
-                group.Commands.Add(new RollableCommand(Localization.Edit, new CommandIcon() { Name = "edit_20_regular" }, commands));
+                group.Commands.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), commands));
             }
 
             // The Enable/Disable toggle is shown even with zero selected. Its label follows the
@@ -300,18 +300,18 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (((DataQueriesHelper)helperClass).Enabled)
             {
                 group.Commands.Add(new Command(Localization.Disable, "", "", null, "", "onclick=gridHelper.enableDataQuery(false);",
-                    new CommandIcon { Name = "prohibited_20_regular" }));
+                    new CommandIcon(null, "prohibited_20_regular")));
             }
             else
             {
                 group.Commands.Add(new Command(Localization.Enable, "", "", null, "", "onclick=gridHelper.enableDataQuery(true);",
-                    new CommandIcon { Name = "checkmark_circle_20_regular" }));
+                    new CommandIcon(null, "checkmark_circle_20_regular")));
             }
 
             if (((DataQueriesHelper)helperClass).SelectedCount > 0)
             {
                 group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deleteQuery();",
-                    new CommandIcon() { Name = "delete_20_regular" }));
+                    new CommandIcon(null, "delete_20_regular")));
             }
 
             // The user result view needs a single query that is enabled.
@@ -320,7 +320,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 if (((DataQueriesHelper)helperClass).Enabled)
                 {
                     group.Commands.Add(new Command(Localization.UserView, "Result", "DataQuery", new { queryId = ((DataQueriesHelper)helperClass).QueryId },
-                        new CommandIcon() { Name = "calendar_person_20_regular" }));
+                        new CommandIcon(null, "calendar_person_20_regular")));
                 }
             }
 
@@ -332,7 +332,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.Execute, "", "", null, "", "onclick=executeScript();",
-                new CommandIcon() { Name = "play_20_regular" }));
+                new CommandIcon(null, "play_20_regular")));
 
             return group;
         }
@@ -342,7 +342,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.Add, "", "", null, "", "onclick=gridHelper.addPermission();",
-                new CommandIcon() { Name = "add_circle_20_regular" }));
+                new CommandIcon(null, "add_circle_20_regular")));
 
             return group;
         }
@@ -352,7 +352,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deletePermission();",
-                new CommandIcon() { Name = "delete_20_regular" }));
+                new CommandIcon(null, "delete_20_regular")));
 
             return group;
         }
@@ -369,7 +369,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // "Empty". Hidden queries still count for this lookup, so a hidden selected query
                 // keeps its name as the caption even though it gets no option below.
                 string selectedName = queries.Any(x => x.id == id) ? queries.First(x => x.id == id).Name : "Empty";
-                CommandChooserGroup group = new CommandChooserGroup("display-type-chooser-command", string.Empty, selectedName, new CommandIcon() { Name = "shape_subtract_20_regular" });
+                CommandChooserGroup group = new CommandChooserGroup("display-type-chooser-command", string.Empty, selectedName, new CommandIcon(null, "shape_subtract_20_regular"));
                 foreach (var item in queries.Where(x => !x.Hidden))
                 {
                     group.Commands.Add(new CommandOption(item.Name, null, "Result", "DataQuery", new { dataQueryId = item.id }, item.id == id, true));
@@ -394,7 +394,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // The route value passes the raw objectId argument, not the parsed dataQueryId. The
             // URL therefore carries whatever the caller supplied.
             group.Commands.Add(new Command(Localization.DisplayInTree, "Index", "Objects",
-                    new { dataQueryId = objectId }, new CommandIcon() { Name = "phone_laptop_20_regular" }, openInNewPage));
+                    new { dataQueryId = objectId }, new CommandIcon(null, "phone_laptop_20_regular"), openInNewPage));
 
             return group;
         }
@@ -410,7 +410,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.StopInheriting, "", "", null, "", "onclick=disableInheritance()",
-                new CommandIcon() { Name = "plug_disconnected_20_regular" }));
+                new CommandIcon(null, "plug_disconnected_20_regular")));
 
 
             return group;
@@ -430,7 +430,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             // Delete is always offered, whatever the selection state, so the group is never empty.
             commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deleteWebhooks();",
-                    new CommandIcon() { Name = "delete_20_regular" }));
+                    new CommandIcon(null, "delete_20_regular")));
             bool commandDisable = false;
             bool commandEnable = false;
             // A negative WebhookId takes the same path as a disabled webhook, so Enable is
@@ -455,13 +455,13 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (commandDisable)
             {
                 commands.Add(new Command(Localization.Enable, "", "", null, "", "onclick=gridHelper.enableWebhooks(true);",
-                        new CommandIcon { Name = "checkmark_circle_20_regular" }));
+                        new CommandIcon(null, "checkmark_circle_20_regular")));
             }
 
             if (commandEnable)
             {
                 commands.Add(new Command(Localization.Disable, "", "", null, "", "onclick=gridHelper.enableWebhooks(false);",
-                        new CommandIcon { Name = "prohibited_20_regular" }));
+                        new CommandIcon(null, "prohibited_20_regular")));
             }
 
             group.Commands = commands.ToList();
@@ -476,7 +476,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup group = new CommandGroup(true);
 
-            group.Commands.Add(new Command(Localization.NewSetting, "", "", null, "", "onclick=gridHelper.new();", new CommandIcon { Name = "add_circle_20_regular" }));
+            group.Commands.Add(new Command(Localization.NewSetting, "", "", null, "", "onclick=gridHelper.new();", new CommandIcon(null, "add_circle_20_regular")));
 
             return group;
         }
@@ -491,11 +491,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (helper.SelectedCount == 1)
             {
                 group.Commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=gridHelper.edit();",
-                    new CommandIcon() { Name = "edit_20_regular" }));
+                    new CommandIcon(null, "edit_20_regular")));
             }
 
             group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.delete();",
-                new CommandIcon() { Name = "delete_20_regular" }));
+                new CommandIcon(null, "delete_20_regular")));
 
             return group;
         }
@@ -518,7 +518,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             SoftwareLicensesFilterModel model = new SoftwareLicensesFilterModel(helper.ObjectId, helper.ProductId);
 
-            var command = new CommandWithCustomOption(Localization.Filter, new CommandIcon() { Name = "filter_20_regular" }, "", "", null, "~/Views/AM/SoftwareLicenses/_Filter.cshtml", model)
+            var command = new CommandWithCustomOption(Localization.Filter, new CommandIcon(null, "filter_20_regular"), "", "", null, "~/Views/AM/SoftwareLicenses/_Filter.cshtml", model)
             {
                 Class = "dropdown-no-resize-close"
             };

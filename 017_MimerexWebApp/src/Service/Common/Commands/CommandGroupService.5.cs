@@ -92,7 +92,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // objectId is 0 and copy is skipped.
             if ((objectId > 0) && !objectClassIsSpecial)
             {
-                command.Commands.Add(new Models.Commands.Command(Resources.Localization.CopySection, "", "", null, "", @"onclick=$('.treeContainer').assetObjectsTree('CopyObject');", new Models.Commands.CommandIcon(iconName: "copy_20_regular"), contextMenuOnly: false));
+                command.Commands.Add(new Models.Commands.Command(Resources.Localization.CopySection, "", "", null, "", @"onclick=$('.treeContainer').assetObjectsTree('CopyObject');", new Models.Commands.CommandIcon(null, "copy_20_regular"), contextMenuOnly: false));
             }
             // The insert right is checked for objectId even when it is 0, and paste additionally
             // needs a copied object in the helper.
@@ -327,7 +327,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // label, while the icon follows only IsRelationTicket.
             if (helper.IsRelationTicket) helperText = Resources.Localization.SelectedLinkedTickets;
             if (helper.IsInObjects) helperText = Resources.Localization.SelectedRequests;
-            Models.Commands.CommandIcon iconCommandTicketName = new Models.Commands.CommandIcon(iconName: "slide_multiple_20_regular");
+            Models.Commands.CommandIcon iconCommandTicketName = new Models.Commands.CommandIcon(null, "slide_multiple_20_regular");
             if (helper.IsRelationTicket) iconCommandTicketName.FabricIconName = "task_list_ltr_20_regular";
             Models.Commands.Command firstCommand = new Models.Commands.Command(helperText, iconCommandTicketName);
             Models.Commands.CommandGroup command = new Models.Commands.CommandGroup(Models.Commands.CommandGroupType.Rollable, firstCommand, false);
@@ -348,7 +348,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // param2 must be a boxed bool; null or another type throws on the cast. True gives the
             // selected requests label, false the linked tickets one.
             string helperText = (bool)param2 ? Resources.Localization.SelectedRequests : Resources.Localization.SelectedLinkedTickets;
-            Models.Commands.Command firstCommand = new Models.Commands.Command(helperText, new Models.Commands.CommandIcon(iconName: "task_list_ltr_20_regular"));
+            Models.Commands.Command firstCommand = new Models.Commands.Command(helperText, new Models.Commands.CommandIcon(null, "task_list_ltr_20_regular"));
             Models.Commands.CommandGroup command = new Models.Commands.CommandGroup(Models.Commands.CommandGroupType.Rollable, firstCommand, true);
 
             command.Commands = _commandService.GetCommandFor(Models.Commands.Command.CommandsFor.CommandsForActions, param1).ToList();

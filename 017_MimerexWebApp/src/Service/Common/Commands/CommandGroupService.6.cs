@@ -30,14 +30,14 @@ namespace Mimerex.WebApp.Service.Common.Commands
     ///     string v = param2.ToString();
     ///
     /// commands.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.TicketTemplate.Edit,
-    ///         new { id = Command.GetIntFromObject(param1) }, new CommandIcon(icon: "edit_20_regular"), true, true));
+    ///         new { id = Command.GetIntFromObject(param1) }, new CommandIcon(null, "edit_20_regular"), true, true));
     ///     commands.Commands.Add(new Command(Localization.Schedule, Command.ControllerNames.TicketTemplate.Schedule,
-    ///         new { id = Command.GetIntFromObject(param1) }, new CommandIcon(icon: "clock_20_regular"), true, true));
+    ///         new { id = Command.GetIntFromObject(param1) }, new CommandIcon(null, "clock_20_regular"), true, true));
     /// commands.Commands.Add(new Command(Localization.Delete2, "", "", null, "",
-    ///         $"onclick=removeTemplates();", new CommandIcon(icon: "delete_20_regular")));
+    ///         $"onclick=removeTemplates();", new CommandIcon(null, "delete_20_regular")));
     ///     if (v != "")
     ///         commands.Commands.Add(new Command(Localization.RestoreRemoved, "", "", null, "",
-    ///             $"onclick=restoreTemplates();", new CommandIcon(icon: "delete_off_20_regular")));
+    ///             $"onclick=restoreTemplates();", new CommandIcon(null, "delete_off_20_regular")));
     ///     return commands;
     /// }
     /// ]]></code>
@@ -85,7 +85,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup();
             comms.Commands.Add(new Command(Localization.NewKnowledge, Command.ControllerNames.Knowledge.New,
-                icon: new CommandIcon(icon: "add_circle_20_regular")));
+                icon: new CommandIcon(null, "add_circle_20_regular")));
 
             // SharePoint is offered only when param1 is a boxed true, the Knowledge module is
             // activated and the setting is enabled.
@@ -96,7 +96,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // An empty path adds nothing, so the group keeps only New.
                 if (!string.IsNullOrEmpty(spPath))
                 {
-                    comms.Commands.Add(new Command(Localization.SharePoint, spPath, icon: new CommandIcon(icon: "book_open_globe_20_regular"), classAnchor: true));
+                    comms.Commands.Add(new Command(Localization.SharePoint, spPath, icon: new CommandIcon(null, "book_open_globe_20_regular"), classAnchor: true));
                 }
             }
 
@@ -107,7 +107,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup();
             comms.Commands.Add(new Command(Localization.NewNewsPost, Command.ControllerNames.News.New,
-                null, new CommandIcon(icon: "add_circle_20_regular"), true));
+                null, new CommandIcon(null, "add_circle_20_regular"), true));
 
             return comms;
         }
@@ -122,17 +122,17 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // and local upload. Both of these trigger the hidden page controls by click.
                 var rollList = new List<Command>
                 {
-                    new Command(Localization.InsertLinkToCloudFile, icon: new CommandIcon(icon: "cloud_20_regular", styleClass: "collapsed-command-fabric"),
+                    new Command(Localization.InsertLinkToCloudFile, icon: new CommandIcon(null, "cloud_20_regular", iconClass: "collapsed-command-fabric"),
                             htmlExtraProperties: "onclick=$('.insert-link-command').click();") { ShowIconInCollapsedState = true },
-                    new Command(Localization.BrowseThisComputer, icon: new CommandIcon(icon: "arrow_upload_20_regular", styleClass: "collapsed-command-fabric"),
+                    new Command(Localization.BrowseThisComputer, icon: new CommandIcon(null, "arrow_upload_20_regular", iconClass: "collapsed-command-fabric"),
                                 htmlExtraProperties: "onclick=$('.fileinput-button').children('input').click();") { ShowIconInCollapsedState = true }
                 };
-                comms.Commands.Add(new RollableCommand(Localization.Attachment, icon: new CommandIcon(icon: "attach_20_regular"), rollableCommands: rollList));
+                comms.Commands.Add(new RollableCommand(Localization.Attachment, icon: new CommandIcon(null, "attach_20_regular"), rollableCommands: rollList));
             }
             else
             {
                 // The plain variant opens only the local file picker.
-                comms.Commands.Add(new Command(Localization.Attachment, htmlExtraProperties: "onclick=$('.fileinput-button').children('input').click();", icon: new CommandIcon(icon: "attach_20_regular")));
+                comms.Commands.Add(new Command(Localization.Attachment, htmlExtraProperties: "onclick=$('.fileinput-button').children('input').click();", icon: new CommandIcon(null, "attach_20_regular")));
             }
 
             return comms;
@@ -147,13 +147,13 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             // Each command is checked separately per person, so the group may end up empty.
             if (AttendanceModel.CanInsertWork(personId))
-                comms.Commands.Add(new Command(Localization.InsertWork, htmlExtraProperties: "onclick=insertWork();", icon: new CommandIcon(icon: "add_circle_20_regular")));
+                comms.Commands.Add(new Command(Localization.InsertWork, htmlExtraProperties: "onclick=insertWork();", icon: new CommandIcon(null, "add_circle_20_regular")));
 
             if (AttendanceModel.CanInsertTimeOff(personId))
-                comms.Commands.Add(new Command(Localization.InsertTimeOff, htmlExtraProperties: "onclick=insertDayOff();", icon: new CommandIcon(icon: "add_circle_20_regular")));
+                comms.Commands.Add(new Command(Localization.InsertTimeOff, htmlExtraProperties: "onclick=insertDayOff();", icon: new CommandIcon(null, "add_circle_20_regular")));
 
             if (AttendanceModel.CanInsertWorkingHours(personId))
-                comms.Commands.Add(new Command(Localization.WorkLoads, Command.ControllerNames.WorkLoads.Index, new { id = personId}, new CommandIcon(icon: "edit_20_regular"), true, true));
+                comms.Commands.Add(new Command(Localization.WorkLoads, Command.ControllerNames.WorkLoads.Index, new { id = personId}, new CommandIcon(null, "edit_20_regular"), true, true));
 
             return comms;
         }
@@ -164,7 +164,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             // Any other param type yields an empty group.
             if (param is AttendanceModel model && model.CanSeeOvertimeDisposal())
-                comms.Commands.Add(new Command(Localization.OvertimeCorrection, Command.ControllerNames.Attendance.OvertimeDisposal, new { personId = model.personId, month = model.month, year = model.year }, new CommandIcon(icon: "text_bullet_list_square_clock_20_regular")));
+                comms.Commands.Add(new Command(Localization.OvertimeCorrection, Command.ControllerNames.Attendance.OvertimeDisposal, new { personId = model.personId, month = model.month, year = model.year }, new CommandIcon(null, "text_bullet_list_square_clock_20_regular")));
 
             return comms;
         }
@@ -173,7 +173,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup();
 
-            comms.Commands.Add(new Command(Localization.AssignToServices, htmlExtraProperties: "onclick=GetKnowledgeSections();return false;", icon: new CommandIcon(icon: "column_arrow_right_20_regular")));
+            comms.Commands.Add(new Command(Localization.AssignToServices, htmlExtraProperties: "onclick=GetKnowledgeSections();return false;", icon: new CommandIcon(null, "column_arrow_right_20_regular")));
 
             return comms;
         }
@@ -182,7 +182,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup();
 
-            comms.Commands.Add(new Command(Localization.Add, htmlExtraProperties: "onclick=addOvertime();", icon: new CommandIcon(icon: "add_circle_20_regular")));
+            comms.Commands.Add(new Command(Localization.Add, htmlExtraProperties: "onclick=addOvertime();", icon: new CommandIcon(null, "add_circle_20_regular")));
 
             return comms;
         }
@@ -191,8 +191,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup(true);
 
-            comms.Commands.Add(new Command(Localization.Edit, htmlExtraProperties: "onclick=editOvertime();", icon: new CommandIcon(icon: "edit_20_regular")));
-            comms.Commands.Add(new Command(Localization.Delete2, htmlExtraProperties: "onclick=removeOvertime();", icon: new CommandIcon(icon: "delete_20_regular")));
+            comms.Commands.Add(new Command(Localization.Edit, htmlExtraProperties: "onclick=editOvertime();", icon: new CommandIcon(null, "edit_20_regular")));
+            comms.Commands.Add(new Command(Localization.Delete2, htmlExtraProperties: "onclick=removeOvertime();", icon: new CommandIcon(null, "delete_20_regular")));
 
             return comms;
         }
@@ -235,7 +235,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             // The name is decoded twice, so a name that arrives HTML-encoded twice is shown as
             // plain text. For example, "&amp;amp;" becomes "&".
-            Command inline = new Command(HttpUtility.HtmlDecode(HttpUtility.HtmlDecode(name.ToString())), icon: new CommandIcon(icon: "phone_laptop_20_regular"), showInCollapsedState: false);
+            Command inline = new Command(HttpUtility.HtmlDecode(HttpUtility.HtmlDecode(name.ToString())), icon: new CommandIcon(null, "phone_laptop_20_regular"), showInCollapsedState: false);
             // Anything other than a boxed bool, including null, collapses all commands.
             bool collapsed = (showContextMenu as bool?) ?? true;
             CommandGroup com = new CommandGroup(CommandGroupType.Rollable, inLineCommand: inline, collapseAll: collapsed);
@@ -251,7 +251,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         public CommandGroup AddPersonGroup()
         {
             CommandGroup comms = new CommandGroup();
-            comms.Commands.Add(new Command(Localization.NewUser, Command.ControllerNames.Person.Create, null, new CommandIcon(icon: "add_circle_20_regular"), true));
+            comms.Commands.Add(new Command(Localization.NewUser, Command.ControllerNames.Person.Create, null, new CommandIcon(null, "add_circle_20_regular"), true));
 
             return comms;
         }
@@ -260,7 +260,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup();
             comms.Commands.Add(new Command(Localization.Add, Command.ControllerNames.Person.AddSignature,
-                icon: new CommandIcon(icon: "add_circle_20_regular")));
+                icon: new CommandIcon(null, "add_circle_20_regular")));
 
             return comms;
         }
@@ -269,7 +269,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup();
             comms.Commands.Add(new Command(Localization.NewTicketTemplate, Command.ControllerNames.TicketTemplate.New,
-                icon: new CommandIcon(icon: "add_circle_20_regular")));
+                icon: new CommandIcon(null, "add_circle_20_regular")));
 
             return comms;
         }
@@ -297,7 +297,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 if (onlyRequester && hasRightForEditWorktimeAct && (PersonPrincipal.CurrentPersonId == model.liActFromPersonId) || onlyRequester == false)
                 {
                     comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.Act.Edit,
-                        new { id = model.iActId }, new CommandIcon(icon: "edit_20_regular")));
+                        new { id = model.iActId }, new CommandIcon(null, "edit_20_regular")));
                 }
             }
 
@@ -309,15 +309,15 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 if (!onlyRequester)
                     comms.Commands.Add(new Command(Localization.Reply, Command.ControllerNames.Act.New,
                         new { actId = model.iActId, kindId = tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyToAll, autodetectMode = addActFromPersonIdCondition },
-                        new CommandIcon(icon: "arrow_reply_20_regular")));
+                        new CommandIcon(null, "arrow_reply_20_regular")));
                 if (onlyRequester)
                     comms.Commands.Add(new Command(Localization.Reply, Command.ControllerNames.Act.New,
                         new { actId = model.iActId, kindId = tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyMessage, autodetectMode = addActFromPersonIdCondition },
-                        new CommandIcon(icon: "arrow_reply_20_regular")));
+                        new CommandIcon(null, "arrow_reply_20_regular")));
                 if (!onlyRequester)
                     comms.Commands.Add(new Command(Localization.Forward, Command.ControllerNames.Act.New,
                         new { actId = model.iActId, kindId = tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ForwardMessage, autodetectMode = addActFromPersonIdCondition },
-                        new CommandIcon(icon: "arrow_forward_20_regular")));
+                        new CommandIcon(null, "arrow_forward_20_regular")));
             }
 
             // Reply and Forward are offered here for kind 9, which the block above excludes, and
@@ -330,10 +330,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 comms.Commands.Add(new Command(Localization.Reply, Command.ControllerNames.Act.New,
                         new { actId = model.iActId, kindId = tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyToAll, autodetectMode = addActFromPersonIdCondition },
-                        new CommandIcon(icon: "arrow_reply_20_regular")));
+                        new CommandIcon(null, "arrow_reply_20_regular")));
                 comms.Commands.Add(new Command(Localization.Forward, Command.ControllerNames.Act.New,
                         new { actId = model.iActId, kindId = tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ForwardMessage, autodetectMode = addActFromPersonIdCondition },
-                        new CommandIcon(icon: "arrow_forward_20_regular")));
+                        new CommandIcon(null, "arrow_forward_20_regular")));
             }
 
             if (model.iActId != null)
@@ -348,7 +348,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 if (deleteModel.HasRightToDelete())
                 {
                     comms.Commands.Add(new Command(Localization.RemoveAct,
-                            htmlExtraProperties: $"onclick=deleteAct({model.iActId},deleteSucceededCallback,true);", icon: new CommandIcon(icon: "delete_20_regular")));
+                            htmlExtraProperties: $"onclick=deleteAct({model.iActId},deleteSucceededCallback,true);", icon: new CommandIcon(null, "delete_20_regular")));
                     collapsedCommandsCount++;
                 }
 
@@ -358,7 +358,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 if (ActivationHelper.IsAutomaticContentTranslationActivated && DbProperty.AutomaticContentTranslation_Enabled && translateBool)
                 {
                     comms.Commands.Add(new Command(Localization.Translate, Command.ControllerNames.Act.Index, new { actId = model.iActId, ticketId = model.liActHdTicketId, autodetectMode = autodetect, translate = true },
-                                 new CommandIcon(icon: "translate_20_regular")));
+                                 new CommandIcon(null, "translate_20_regular")));
                     collapsedCommandsCount++;
 
                 }
@@ -381,20 +381,20 @@ namespace Mimerex.WebApp.Service.Common.Commands
             bool canRestore = "true".Equals(param2);
 
             comms.Commands.Add(new Command(Localization.Show, Command.ControllerNames.Knowledge.Index, new { id = Command.GetIntFromObject(param1) },
-                    icon: new CommandIcon(icon: "open_20_regular"), true));
+                    icon: new CommandIcon(null, "open_20_regular"), true));
             comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.Knowledge.Edit, new { id = Command.GetIntFromObject(param1) },
-                    icon: new CommandIcon(icon: "edit_20_regular"), true, true));
+                    icon: new CommandIcon(null, "edit_20_regular"), true, true));
             // Restore and Delete are exclusive here, so exactly three commands are always
             // returned.
             if (canRestore)
             {
                 comms.Commands.Add(new Command(Localization.RestoreRemoved, "", "", null, "",
-                    $"onclick=restore();", new CommandIcon(icon: "delete_off_20_regular")));
+                    $"onclick=restore();", new CommandIcon(null, "delete_off_20_regular")));
             }
             else
             {
                 comms.Commands.Add(new Command(Localization.Delete2, "", "", null, "",
-                    $"onclick=removeKnowledge();", new CommandIcon(icon: "delete_20_regular")));
+                    $"onclick=removeKnowledge();", new CommandIcon(null, "delete_20_regular")));
             }
             return comms;
         }
@@ -407,14 +407,14 @@ namespace Mimerex.WebApp.Service.Common.Commands
             string canRestore = param2.ToString();
 
             comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.TicketTemplate.Edit,
-                    new { id = Command.GetIntFromObject(param1) }, new CommandIcon(icon: "edit_20_regular"), true, true));
+                    new { id = Command.GetIntFromObject(param1) }, new CommandIcon(null, "edit_20_regular"), true, true));
             comms.Commands.Add(new Command(Localization.Schedule, Command.ControllerNames.TicketTemplate.Schedule,
-                    new { id = Command.GetIntFromObject(param1) }, new CommandIcon(icon: "clock_20_regular"), true, true));
+                    new { id = Command.GetIntFromObject(param1) }, new CommandIcon(null, "clock_20_regular"), true, true));
             comms.Commands.Add(new Command(Localization.Delete2, "", "", null, "",
-                    $"onclick=removeTemplates();", new CommandIcon(icon: "delete_20_regular")));
+                    $"onclick=removeTemplates();", new CommandIcon(null, "delete_20_regular")));
             if (canRestore != "")
                 comms.Commands.Add(new Command(Localization.RestoreRemoved, "", "", null, "",
-                    $"onclick=restoreTemplates();", new CommandIcon(icon: "delete_off_20_regular")));
+                    $"onclick=restoreTemplates();", new CommandIcon(null, "delete_off_20_regular")));
             return comms;
         }
 
@@ -423,11 +423,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup comms = new CommandGroup(true);
 
             comms.Commands.Add(new Command(Localization.Delete2, "", "", null, "",
-                $"onclick=removeTemplates();", new CommandIcon(icon: "delete_20_regular")));
+                $"onclick=removeTemplates();", new CommandIcon(null, "delete_20_regular")));
             // Restore appears only when the value converts to 1.
             if (Command.GetIntFromObject(canRestore) == 1)
                 comms.Commands.Add(new Command(Localization.RestoreRemoved, "", "", null, "",
-                    $"onclick=restoreTemplates();", new CommandIcon(icon: "delete_off_20_regular")));
+                    $"onclick=restoreTemplates();", new CommandIcon(null, "delete_off_20_regular")));
             return comms;
         }
 
@@ -435,9 +435,9 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup(true);
             comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.Person.EditSignature,
-                new { id = Command.GetIntFromObject(param) }, new CommandIcon(icon: "edit_20_regular"), true, true));
+                new { id = Command.GetIntFromObject(param) }, new CommandIcon(null, "edit_20_regular"), true, true));
             comms.Commands.Add(new Command(Localization.Delete2, "", "", null, "",
-                $"onclick=removeSignature();", new CommandIcon(icon: "delete_20_regular")));
+                $"onclick=removeSignature();", new CommandIcon(null, "delete_20_regular")));
             return comms;
         }
 
@@ -445,7 +445,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup(true);
             comms.Commands.Add(new Command(Localization.SetOutOfOfficeForPerson, "", "", null, "",
-                    $"onclick=setOutOfOffice();", new CommandIcon(icon: "settings_20_regular")));
+                    $"onclick=setOutOfOffice();", new CommandIcon(null, "settings_20_regular")));
             return comms;
         }
 
@@ -463,15 +463,15 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (!adminEditedByNotAdmin)
             {
                 comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.Person.Edit,
-                    new { id = personIdInt }, new CommandIcon(icon: "edit_20_regular"), true, true));
+                    new { id = personIdInt }, new CommandIcon(null, "edit_20_regular"), true, true));
 
                 if (isFromADInt)
                 {
                     comms.Commands.Add(new Command(Localization.ChangePassword, "", "", null, "",
-                        $"onclick=setUserPassword({personIdInt});", new CommandIcon(icon: "password_20_regular")));
+                        $"onclick=setUserPassword({personIdInt});", new CommandIcon(null, "password_20_regular")));
                 }
                 comms.Commands.Add(new Command(Localization.Delete2, "", "", null, "",
-                    "onclick=deletePerson();", new CommandIcon(icon: "delete_20_regular")));
+                    "onclick=deletePerson();", new CommandIcon(null, "delete_20_regular")));
             }
 
             return comms;
@@ -484,9 +484,9 @@ namespace Mimerex.WebApp.Service.Common.Commands
             bool canSend = "true".Equals(param2);
             int id = Command.GetIntFromObject(param1);
             comms.Commands.Add(new Command(Localization.Show, Command.ControllerNames.News.ShowNews, new { id },
-                    icon: new CommandIcon(icon: "open_20_regular"), true));
+                    icon: new CommandIcon(null, "open_20_regular"), true));
             comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.News.Edit, new { id }, "", "",
-                new CommandIcon(icon: "edit_20_regular"), true, true
+                new CommandIcon(null, "edit_20_regular"), true, true
             ));
             // Sending is offered only when a standard sender address is configured. The command
             // itself comes from the command service.
@@ -500,7 +500,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (Command.GetIntFromObject(param1) != 0 && canSend)
             {
                 comms.Commands.Add(new Command(Localization.HideForAll, "", "", null, "",
-                    "onclick=hide();", new CommandIcon(icon: "eye_off_20_regular")));
+                    "onclick=hide();", new CommandIcon(null, "eye_off_20_regular")));
             }
             return comms;
         }

@@ -21,7 +21,6 @@ using Mimerex.WebApp.Service.Common.Detail.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.ViewModels;
 using Microsoft.AspNetCore.Http;
-using tPerson = Mimerex.WebApp.Models.Database.tPerson;
 using APIGlobalRoles = Mimerex.API.Common.PersonRights.GlobalRoles;
 
 namespace Mimerex.WebApp.Service.AM.Object.Detail

@@ -1,5 +1,4 @@
 using Mimerex.API.Common;
-using Mimerex.API.Common.Activation;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Resources;

@@ -5,7 +5,6 @@ using Mimerex.WebApp.Resources;
 using Dapper.Contrib.Extensions;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using static Mimerex.WebApp.Controllers.BaseController;
 
 namespace Mimerex.WebApp.Models
 {

@@ -79,7 +79,7 @@ namespace Mimerex.WebApp.Models
                     }
                 }
             }
-            else if (id != null && id != 0 && id != MimerexAPI.Common.Person.GetGuest().iPersonId)
+            else if (id != null && id != 0 && id != API.Common.Person.GetGuest().iPersonId)
             {
                 //user is concrete
                 person = tPerson.Get((int)id);

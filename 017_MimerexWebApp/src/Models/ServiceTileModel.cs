@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model.Database;
 using HtmlAgilityPack;
 

@@ -53,7 +53,7 @@ namespace Mimerex.WebApp.ViewModels
                 if (objectIdsList.Count == 1)
                 {
                     // Single object
-                    var node = Object.GetById(PersonPrincipal.CurrentPersonId, objectIdsList.First());
+                    var node = API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, objectIdsList.First());
                     viewModel.FirstObjectName = node.txtName;
                     viewModel.AllAllowed = node.bSwAllAllowed;
                     viewModel.SoftwareProfileId = node.liSwProfileId;

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Constants = Mimerex.WebApp.Infrastructure.Constants;
 using Controller = Mimerex.WebApp.Infrastructure.Controller;
 
 namespace Mimerex.WebApp.Controllers.Admin

@@ -55,7 +55,7 @@ public class PortraitModel
 
         // The guest check compares against the shared guest person id, so a ticket id is kept only
         // for that guest portrait.
-        bool isGuest = portraitId == Person.GetGuest().iPersonId;
+        bool isGuest = portraitId == API.Common.Person.GetGuest().iPersonId;
         if (!string.IsNullOrEmpty(userAzureObjectId))
         {
             // Presence is looked up only when an Azure object id is given; otherwise UserPresence

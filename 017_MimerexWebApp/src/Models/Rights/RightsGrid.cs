@@ -203,7 +203,7 @@ namespace Mimerex.WebApp.Models.Rights
             {
                 if (int.TryParse(rowData["TileColor"]?.ToString(), out int num))
                 {
-                    rowData["TileColor"] = "#" + num.GetTileColorHexaString();
+                    rowData["TileColor"] = "#" + ((int?)num).GetTileColorHexaString();
                 }
             }
             if (rowData["LibraryIconId"] != null)

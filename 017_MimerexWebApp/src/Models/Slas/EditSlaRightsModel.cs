@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Enums;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Common;

@@ -173,7 +173,7 @@ namespace Mimerex.WebApp.Models.Slas
                 // the view. Values that fail to parse are left unchanged.
                 if (int.TryParse(rowData["TileColor"]?.ToString(), out tileColorInt))
                 {
-                    rowData["TileColor"] = $"#{tileColorInt.GetTileColorHexaString()}";
+                    rowData["TileColor"] = $"#{((int?)tileColorInt).GetTileColorHexaString()}";
                 }
             }
 

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Enums;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;

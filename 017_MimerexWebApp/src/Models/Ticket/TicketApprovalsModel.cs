@@ -1,6 +1,5 @@
 using Mimerex.API;
 using Mimerex.WebApp.Models.Grid;
-using static Mimerex.API.ApprovalSchemaItemHandler;
 
 namespace Mimerex.WebApp.Models.Ticket
 {

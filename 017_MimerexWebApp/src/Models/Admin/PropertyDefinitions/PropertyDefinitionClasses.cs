@@ -8,7 +8,6 @@ using Mimerex.WebApp.Resources;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using System.Data;
-using static Mimerex.API.Common.LicenseCheck;
 
 namespace Mimerex.WebApp.Models.Admin.PropertyDefinitions
 {

@@ -5,7 +5,6 @@ using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using System.Collections.Generic;
 using System.Data;
-using static Mimerex.API.Common.LicenseCheck;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure;
 

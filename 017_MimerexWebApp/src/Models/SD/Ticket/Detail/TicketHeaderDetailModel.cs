@@ -7,7 +7,6 @@ using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using Microsoft.Extensions.Configuration;
-using TagHelpers = Mimerex.WebApp.Attributes.TagHelpers;
 using Mimerex.API.Utils;
 
 

@@ -14,6 +14,7 @@ namespace Mimerex.Core.Tests;
 /// as EML bytes and reads back through the Rebex stand-in with its subject, addresses, body and
 /// attachment.
 /// </summary>
+[Collection("LibraryLifecycle")]
 public class MailQueueTests : IClassFixture<SqlServerFixture>
 {
     readonly SqlServerFixture server;

@@ -19,6 +19,7 @@ namespace Mimerex.Core.Tests;
 /// LibraryLifecycle and Init() (the static entry points resolve through it), one scope per unit of
 /// work, the database context from MimerexContext's provider.
 /// </summary>
+[Collection("LibraryLifecycle")]
 public class WiringTests : IClassFixture<SqlServerFixture>
 {
     readonly SqlServerFixture server;

@@ -28,7 +28,7 @@ internal class CustomAppsService : ServiceBase, ICustomAppsService
     {
         logger.LogTrace("");
 
-        return Apps.AreAppsEnabled;
+        return Mimerex.Apps.Apps.AreAppsEnabled;
     }
 
     /// <inheritdoc/>

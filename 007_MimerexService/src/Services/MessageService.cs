@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 using Api = Mimerex.API;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Service.Interfaces;
@@ -30,6 +30,9 @@ using Mimerex.Service.Services.Interfaces;
 using Mimerex.Service.Utils;
 using IPersonService = Mimerex.Service.Services.Interfaces.IPersonService;
 using ISectionService = Mimerex.API.SD.Service.Interfaces.ISectionService;
+using ITicketService = Mimerex.API.SD.Service.Interfaces.ITicketService;
+using IApprovalService = Mimerex.API.SD.Service.Interfaces.IApprovalService;
+using Attachment = System.Net.Mail.Attachment;
 
 namespace Mimerex.Service.Services
 {
@@ -190,7 +193,7 @@ namespace Mimerex.Service.Services
                         stopWatch.Stop();
 
                         performanceService.CreateAndAddPerfRecord(AppOperation.OperationType.AS_LoadMailToExistingTicket, new[] { new AppOperationData("TicketId", ticket.iHdTicketId), new AppOperationData("MessageId", messageId) },
-                            startTimeUtc: operationStart, stopwatch: stopWatch);
+                            operationStart: operationStart, serverDuration: stopWatch);
                     }
                     else
                     {
@@ -200,7 +203,7 @@ namespace Mimerex.Service.Services
                         stopWatch.Stop();
 
                         performanceService.CreateAndAddPerfRecord(AppOperation.OperationType.AS_NewTicketFromMail, new[] { new AppOperationData("TicketId", ticket == null ? 0 : ticket.iHdTicketId), new AppOperationData("MessageId", messageId) },
-                            startTimeUtc: operationStart, stopwatch: stopWatch);
+                            operationStart: operationStart, serverDuration: stopWatch);
                     }
 
                     // remember the e-mail addresses used by known users
@@ -271,7 +274,7 @@ namespace Mimerex.Service.Services
                 return true;
             }
 
-            var messageModel = PrepareMessageModelForApi(mailMessage.BodyHtml ?? mailMessage.Body.PlainTextToHtml(), mailMessage.Attachments);
+            var messageModel = PrepareMessageModelForApi(mailMessage.BodyHtml ?? StringLib.PlainTextToHtml(mailMessage.Body), mailMessage.Attachments);
 
             if (isApprovalResponse)
             {
@@ -372,7 +375,7 @@ namespace Mimerex.Service.Services
         private async Task<int> CreateActFromEmailAsync(MyMailMessageModel oMailMessage, tHdTicket ticket, tPerson fromPerson, DateTime dMail, int? sectionDefaultLanguage, int sendNewMessageNotificationType, CancellationToken cancellationToken)
         {
             // prepare formated email body
-            var messageModel = PrepareMessageModelForApi(oMailMessage.BodyHtml ?? oMailMessage.Body.PlainTextToHtml(), oMailMessage.Attachments);
+            var messageModel = PrepareMessageModelForApi(oMailMessage.BodyHtml ?? StringLib.PlainTextToHtml(oMailMessage.Body), oMailMessage.Attachments);
 
             // update guest name if somebody is posting as a guest but has different adresses
             if (fromPerson.bPersonGuest)
@@ -392,7 +395,7 @@ namespace Mimerex.Service.Services
 
                 using (LanguageUtil.ChangeThreadLanguageTemporarily(CultureInfo.GetCultureInfo(language)))
                 {
-                    subject = Hd.Db.GetSharedResourceString(Hd.Db.SharedResourceString.SubjectIsEmpty);
+                    subject = Hd.Db.GetSharedResourceString(Hd.Db.SharedResourceString.emptySubject);
                 }
             }
             subject = subject.Trunc(1023);
@@ -426,7 +429,7 @@ namespace Mimerex.Service.Services
             }
 
             // Save new Mail in Service Desk
-            tAct newAct = actService.Create(ticket.iHdTicketId, subject, messageHtml: messageModel, fromPerson: fromPerson, toPerson: null,
+            tAct newAct = actService.Create(ticket.iHdTicketId, subject, message: messageModel, fromPerson: fromPerson, toPerson: null,
                 actKind: tActKind.ActKind.EmailSent, settings: actCreateSettings);
 
             return newAct.iActId;
@@ -516,7 +519,7 @@ namespace Mimerex.Service.Services
             }
 
             // prepare formated email body
-            var messageHtml = oMailMessage.BodyHtml ?? oMailMessage.Body.PlainTextToHtml();
+            var messageHtml = oMailMessage.BodyHtml ?? StringLib.PlainTextToHtml(oMailMessage.Body);
             var api_attachments = PrepareMessageModelForApi(messageHtml, oMailMessage.Attachments);
 
             var newTicketModel = new Api.SD.Model.NewTicketModel
@@ -603,7 +606,7 @@ namespace Mimerex.Service.Services
         private int CheckNonDeliverableMessage(MyMailMessageModel oMailMessage, int sendNewMessageNotification)
         {
             string contentType = oMailMessage.Headers["Content-Type"] ?? string.Empty;
-            contentType = contentType.ReplaceWhitespaces().ToLower();
+            contentType = StringLib.ReplaceWhitespaces(contentType).ToLower();
 
             if (contentType.Contains("report-type=delivery-status") || IsDaemonAddress(oMailMessage.FromEmail))
             {

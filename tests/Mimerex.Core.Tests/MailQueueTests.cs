@@ -2,7 +2,6 @@ using System.Text;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.API.SD.Service.Interfaces;
-using Mimerex.API.Setting;
 using Mimerex.Context;
 using Mimerex.Context.Provider;
 using Xunit;
@@ -41,11 +40,7 @@ public class MailQueueTests : IClassFixture<SqlServerFixture>
             setup.ExecuteNonQuery();
         }
 
-        var services = new ServiceCollection();
-        services.AddMimerexApi();
-        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
-        LibraryLifecycle.Init();
-        using (var scope = LibraryLifecycle.ServiceProvider.CreateScope())
+        using (var scope = WiringTests.NewScope())
         {
             var incoming = new System.Net.Mail.MailMessage();
             incoming.Attachments.Add(new System.Net.Mail.Attachment(new MemoryStream(Encoding.UTF8.GetBytes("log line")), "error.log", "text/plain"));

@@ -30,7 +30,7 @@ public class WiringTests : IClassFixture<SqlServerFixture>
         MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => server.ConnectionString);
     }
 
-    static IServiceScope NewScope()
+    internal static IServiceScope NewScope()
     {
         var services = new ServiceCollection();
         services.AddMimerexApi();

@@ -64,6 +64,15 @@ GO
 INSERT dbo.tSwPresence (iSwPresenceId, sSwPresence) VALUES (1, N'Allowed'), (2, N'Required'), (3, N'Forbidden');
 GO
 
+-- Property kinds the background service names by code (Mimerex.API.AM.Model.Kind.KindCode 238-242):
+-- the Intune not-synced date and reason, and the kinds its asset-assignment and asset-check
+-- notices are logged under (tblLog.KindId).
+INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId) VALUES
+    (N'Intune not synced since', 238, 2), (N'Intune not synced reason', 239, 1),
+    (N'Asset assignment', 240, 1), (N'Asset check request', 241, 1),
+    (N'Notification about asset handover with protocol', 242, 1);
+GO
+
 -- Object classes the code names by id (2 computer set, 3 folder, 7 user, 14 monitor; 1 computer).
 INSERT dbo.tblClass (intClassId, bComputer) VALUES (1, 1), (2, 0), (3, 0), (7, 0), (14, 0);
 INSERT dbo.tblDict (lintClassId, txtText) VALUES (1, N'Computer'), (2, N'Computer set'), (3, N'Folder'), (7, N'User'), (14, N'Monitor');
@@ -93,7 +102,7 @@ INSERT dbo.tActKind (iActKindId, sActKind) VALUES
     (1, N'Email'), (2, N'Telephone'), (3, N'Meeting'), (4, N'Letter'), (5, N'VoiceMessage'), (6, N'WrittenWord'),
     (7, N'Form'), (8, N'Note'), (9, N'Process'), (10, N'Others'), (11, N'Notification');
 -- ObjectsPrintModel.TransferConfirmType
-INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen');
+INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen'), (8, N'Automatically');
 GO
 
 -- The calendar of days the ticket planner picks dates from (2000-01-01 to 2099-12-31).

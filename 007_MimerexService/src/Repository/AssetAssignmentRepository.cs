@@ -66,7 +66,7 @@ VALUES
     {(int)logKind},
     (SELECT intKindId FROM tblKind WHERE intKindCode = @kindCode),
     (SELECT mString FROM tString WHERE iStringId = CASE
-        WHEN @kindCode = {(int)KindCode.RecipientAssetAssignment} THEN 144
+        WHEN @kindCode = {(int)KindCode.StatusAssetAssignment} THEN 144
         WHEN @kindCode = {(int)KindCode.NotificationAboutAssetHandoverBySenderWithProtocol} THEN 148
         ELSE 146
     END)
@@ -100,7 +100,7 @@ VALUES
     vAUP.PersonId AS ResponsiblePersonId
 FROM NodeCust NC
 JOIN tblNode tN ON tN.intNodeId = NC.NodeId
-JOIN tblKind k on k.intKindCode = {(int)KindCode.RecipientAssetAssignment}
+JOIN tblKind k on k.intKindCode = {(int)KindCode.StatusAssetAssignment}
 CROSS APPLY (
     SELECT TOP 1 dteLog, liLogPersonId
     FROM tblLog
@@ -130,10 +130,10 @@ LEFT JOIN
         FROM tblNodeParent tNP
         JOIN tblNode tN ON tN.intNodeId = tNP.lintParentNodeId
         WHERE tNP.lintNodeId != tNP.lintParentNodeId
-            AND tN.lintClassId = {(int)Mimerex.API.AM.Model.Class.User}
+            AND tN.lintClassId = {(int)Mimerex.API.AM.Model.ObjectClass.Code.User}
         GROUP BY tNP.lintNodeId
     ) t ON t.MaxPath = tN2.PathLen AND tNch.intNodeId = t.lintNodeId
-    WHERE tNch.lintClassId != {(int)Mimerex.API.AM.Model.Class.User}
+    WHERE tNch.lintClassId != {(int)Mimerex.API.AM.Model.ObjectClass.Code.User}
 ) nUsr ON nUsr.NodeId = tN.intNodeId
 LEFT JOIN vAssetUserPerson vAUP ON ISNULL(NC.PersonResponsibleForAsset, nUsr.ParentUserNodeId) = vAUP.NodeId
 LEFT JOIN tblKindValue kv ON kv.KindValueBehaviorId = 1 AND kv.lintKindId = k.intKindId

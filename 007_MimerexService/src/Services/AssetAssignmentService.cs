@@ -401,7 +401,7 @@ namespace Mimerex.Service.Services
                 ObjectIds = objectsPrintModel.NodeIds,
                 PrintTemplateType = objectsPrintModel.PrintReportTemplateType,
                 Invalidated = false,
-                TransferConfirmType = ConfirmType.Automatically,
+                TransferConfirmType = (int)ObjectsPrintModel.TransferConfirmType.Automatically,
                 SourceObjectId = objectsPrintModel.RecipientUser.ObjectId,
                 DocumentFolderId = GetFirstDocumentFolder()
             };

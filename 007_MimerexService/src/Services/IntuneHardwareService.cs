@@ -1,6 +1,5 @@
 using Mimerex.ActivationKey.Modules;
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.DetectionDatas;
 using static Mimerex.API.AM.Model.Kind;
 using Mimerex.API.AM.Service.Interfaces;
 using static Mimerex.API.Common.MSEntraTenant;
@@ -208,15 +207,15 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                 continue;
             }
 
-            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.ServiceInfo_Manufacturer, wapDevice.Manufacturer, false, true);
-            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.ServiceInfo_Model, wapDevice.Model, false, true);
+            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.Manufacturer, wapDevice.Manufacturer, false, true);
+            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.Model, wapDevice.Model, false, true);
             // The service-info serial number always stores the raw value. Only the BIOS serial
             // number below is cleared when the value is blacklisted.
-            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.ServiceInfo_SerialNumber, wapDevice.SerialNumber, false, true);
+            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.SerialNo, wapDevice.SerialNumber, false, true);
 
             // A blacklisted serial number is stored as null so that it cannot be used for
             // matching.
-            if (IsPropertyValueBlacklistedInAm(KindCode.BIOS_SerialNumber, wapDevice.SerialNumber))
+            if (IsPropertyValueBlacklistedInAm(KindCode.BIOS_SN, wapDevice.SerialNumber))
             {
                 objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.BIOS_SerialNumber,
                     null, false, true);
@@ -227,7 +226,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                     wapDevice.SerialNumber, false, true);
             }
 
-            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.ServiceInfo_Name, wapDevice.DisplayName, false, true);
+            objectPropertyService.UpdateValue(amDeviceModel.intNodeId, DbModel.tblKind.KindCode.HostName, wapDevice.DisplayName, false, true);
 
             // Generated properties of the new node are set to empty values by the system person.
             var generatedProperties = intuneRepository.GetGeneratedProperties(amDeviceModel.intNodeId);
@@ -316,7 +315,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                 if (ex.InnerExceptions.Where(ex => ex.GetType() == typeof(Mimerex.API.Common.Exceptions.ResourceNotFoundException)).Any())
                 {
                     logger.LogWarning("Device with ID '{Id}' not found in the MS Intune.", device.IntuneDeviceId);
-                    objectPropertyService.UpdateValue(device.intNodeId, KindCode.Intune_LastCheckIn, "Device not found in Intune", true, true);
+                    objectPropertyService.UpdateValue(device.intNodeId, (DbModel.tblKind.KindCode)KindCode.IntuneLastCheckIn, "Device not found in Intune", true, true);
                     continue;
                 }
                 logger.LogDebug("Could not acquire details of device {id}. Device update was skipped.", device.IntuneDeviceId);
@@ -492,8 +491,8 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 
         foreach (var nodeId in amDevicesNotFoundInIntune)
         {
-            objectPropertyService.UpdateValue(nodeId, KindCode.Intune_NotSyncedSince, null, false, true);
-            objectPropertyService.UpdateValue(nodeId, KindCode.Intune_NotSyncedReason, null, false, true);
+            objectPropertyService.UpdateValue(nodeId, (DbModel.tblKind.KindCode)KindCode.Intune_NotSyncedSince, null, false, true);
+            objectPropertyService.UpdateValue(nodeId, (DbModel.tblKind.KindCode)KindCode.Intune_NotSyncedReason, null, false, true);
         }
 
         stats.IntuneCreatedCount = created;
@@ -566,7 +565,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                 // synced device is not in Mimerex
                 devicesToSync.Add(intuneDevice); // this device hasn't been imported yet
 
-                if (IsPropertyValueBlacklistedInAm(KindCode.BIOS_SerialNumber, intuneDevice.SerialNumber))
+                if (IsPropertyValueBlacklistedInAm(KindCode.BIOS_SN, intuneDevice.SerialNumber))
                 {
                     intuneDevice.SerialNumber = null;
                 }
@@ -699,16 +698,16 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                     continue;
                 }
 
-                if (prop.AmKindCode == KindCode.BIOS_SerialNumber && IsPropertyValueBlacklistedInAm(KindCode.BIOS_SerialNumber, intuneValue?.ToString()))
+                if (prop.AmKindCode == KindCode.BIOS_SN && IsPropertyValueBlacklistedInAm(KindCode.BIOS_SN, intuneValue?.ToString()))
                 {
                     intuneValue = null;
                 }
 
                 var property = new ScannerPropertyModel(prop, intuneValue);
                 // Last check-in changes on every sync, so it is kept out of the AM log.
-                var includeInAmLog = !(prop.AmKindCode == KindCode.Intune_LastCheckIn);
+                var includeInAmLog = !(prop.AmKindCode == KindCode.IntuneLastCheckIn);
 
-                objectPropertyService.UpdateValue(amDevice.intNodeId, prop.AmKindCode!, property?.Value, false, includeInAmLog);
+                objectPropertyService.UpdateValue(amDevice.intNodeId, (DbModel.tblKind.KindCode)prop.AmKindCode!, property?.Value, false, includeInAmLog);
                 updatedProperties.Add(prop.AmKindCode!, property?.Value);
                 updatedProps++;
             }
@@ -736,8 +735,8 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
     private IDictionary<KindCode, string>? CheckConnectorsConflict(int nodeId, ObjectTypeInfoModel objectTypeInfo, bool isNewDevice)
     {
         // Existing values are checked only for existing nodes whose class template contains
-        // Intune_Id.
-        var computerHasConnector = !isNewDevice && objectPropertyService.TemplateContains(objectTypeInfo.intClassId, KindCode.Intune_Id);
+        // IntuneDeviceId.
+        var computerHasConnector = !isNewDevice && objectPropertyService.TemplateContains(objectTypeInfo.intClassId, (DbModel.tblKind.KindCode)KindCode.IntuneDeviceId);
         if (!computerHasConnector)
         {
             return null;
@@ -745,13 +744,13 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 
         var managedDeviceType = objectTypeInfo.bComputer ? ManagedDeviceType.Computer : ManagedDeviceType.MobilePhone;
         var kindCodesForUpdate = ManagedDeviceModel.PropertyMap[managedDeviceType].Select(x => x.AmKindCode).ToList();
-        kindCodesForUpdate.Add(KindCode.Intune_Id);
+        kindCodesForUpdate.Add(KindCode.IntuneDeviceId);
 
-        var propsWithValue = objectPropertyService.GetValuesByKindCodes(nodeId, kindCodesForUpdate);
+        var propsWithValue = objectPropertyService.GetValuesByKindCodes(nodeId, kindCodesForUpdate.Select(k => (DbModel.tblKind.KindCode)k)).ToDictionary(x => (KindCode)x.Key, x => x.Value);
                 
         // Existing values are returned only when the node has a non-empty Intune id. Otherwise
         // null means nothing is protected.
-        if (propsWithValue.ContainsKey(KindCode.Intune_Id) && !string.IsNullOrEmpty(propsWithValue[KindCode.Intune_Id]))
+        if (propsWithValue.ContainsKey(KindCode.IntuneDeviceId) && !string.IsNullOrEmpty(propsWithValue[KindCode.IntuneDeviceId]))
         {
             return propsWithValue;
         }
@@ -887,7 +886,7 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 
     private static readonly Dictionary<int, WbemPropModel> KindToWbemMap = new()
     {
-        { (int)KindCode.BIOS_SerialNumber, new("BIOS", "SerialNumber") }
+        { (int)KindCode.BIOS_SN, new("BIOS", "SerialNumber") }
     };
     private IEnumerable<string> GetBlacklistedValuesForKindcode(int kindCode)
     {
@@ -919,32 +918,32 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
         {
             if (managedDevice.DeviceType == ManagedDeviceType.MobilePhone)
             {
-                amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.Hardware_IMEI, managedDevice.Imei, false, false);
+                amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.IMEI, managedDevice.Imei, false, false);
 
                 if (amDevice == null)
                 {
-                    amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.ServiceInfo_SerialNumber, managedDevice.SerialNumber, false, false);
+                    amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.SerialNo, managedDevice.SerialNumber, false, false);
                 }
             }
             else
             {
                 // A blacklisted serial number is never used to match computers, so those fall
                 // through to matching by name.
-                var isBarred = IsPropertyValueBlacklistedInAm(KindCode.BIOS_SerialNumber, managedDevice.SerialNumber);
+                var isBarred = IsPropertyValueBlacklistedInAm(KindCode.BIOS_SN, managedDevice.SerialNumber);
                 if (!isBarred)
                 {
-                    amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.BIOS_SerialNumber, managedDevice.SerialNumber, true, false);
+                    amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.BIOS_SN, managedDevice.SerialNumber, true, false);
 
                     if (amDevice == null)
                     {
-                        amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.ServiceInfo_SerialNumber, managedDevice.SerialNumber, true, false);
+                        amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.SerialNo, managedDevice.SerialNumber, true, false);
                     }
                 }
 
                 if (amDevice == null)
                 {
                     // The last argument is true only when the device has no serial number.
-                    amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.ServiceInfo_Name, managedDevice.DeviceName, true, string.IsNullOrEmpty(managedDevice.SerialNumber));
+                    amDevice = intuneRepository.GetDeviceNodeWithoutSNValueByAnotherProperty((int)KindCode.HostName, managedDevice.DeviceName, true, string.IsNullOrEmpty(managedDevice.SerialNumber));
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace Mimerex.Service.Services;
 /// Service responsible for loading SCCM (System Center Configuration Manager) data
 /// using the cached service settings.
 /// </summary>
-internal class SccmService : ServiceBase, ISccmService
+internal class SccmService : ServiceBase, Interfaces.ISccmService
 {
 	private readonly IDetectionsService detectionService;
 	private readonly API.AM.Service.Interfaces.ISccmService sccmService;

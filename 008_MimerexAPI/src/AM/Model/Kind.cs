@@ -150,6 +150,17 @@ namespace Mimerex.API.AM.Model
             Departments = Common.Model.Database.tblKind.KindCode.Department,
             Locations = Place,
             Corporations = Common.Model.Database.tblKind.KindCode.Company,
+            /// <summary>
+            /// Kinds 007 names whose stored ids are not known here: ids from 238 up, after the last
+            /// one taken above (Database/099_data.sql adds their rows). The other kinds 007's Intune
+            /// and asset-assignment code names stand above under their own names (one name a value:
+            /// the scan comparers read names back through ToString).
+            /// </summary>
+            Intune_NotSyncedSince = 238,
+            Intune_NotSyncedReason = 239,
+            AssetAssignment = 240,
+            AssetCheck_Email_AssetCheckRequest = 241,
+            NotificationAboutAssetHandoverBySenderWithProtocol = 242,
         }
 
         /// <summary>

@@ -191,41 +191,40 @@ namespace Mimerex.Service.Models.AM.Intune
         /// Maps, per device type, a property of this class to a Mimerex kind code and its loading
         /// behaviour. Property names are plain strings rather than nameof, so renaming a property
         /// does not update them here. For Client, SerialNumber appears twice to feed both
-        /// SerialNumber and BiosSerialNumber. Mobile writes DeviceName into ComputerName instead of
-        /// Name. The factor 1/2^30 turns bytes into GiB: 17179869184 bytes gives 16.
+        /// SerialNo and BIOS_SN. Mobile writes DeviceName into HostName instead of Name. The factor 1/2^30 turns bytes into GiB: 17179869184 bytes gives 16.
         /// </summary>
         public static readonly Dictionary<ManagedDeviceType, List<ScannerPropertyModel>> PropertyMap = new()
         {
             {
                 ManagedDeviceType.Computer, new List<ScannerPropertyModel> {
-                    new ScannerPropertyModel("Id", API.AM.Model.Kind.KindCode.IntuneAssetId, ScannerPropertyModel.Behavior.IsLocking | ScannerPropertyModel.Behavior.TrimValue | ScannerPropertyModel.Behavior.AlwaysUpdate),
+                    new ScannerPropertyModel("Id", API.AM.Model.Kind.KindCode.IntuneDeviceId, ScannerPropertyModel.Behavior.IsLocking | ScannerPropertyModel.Behavior.TrimValue | ScannerPropertyModel.Behavior.AlwaysUpdate),
                     new ScannerPropertyModel("DeviceName", API.AM.Model.Kind.KindCode.Name, ScannerPropertyModel.Behavior.AlwaysUpdate),
-                    new ScannerPropertyModel("LastSyncDateTime", API.AM.Model.Kind.KindCode.LastCheckIn, ScannerPropertyModel.Behavior.AlwaysUpdate),
+                    new ScannerPropertyModel("LastSyncDateTime", API.AM.Model.Kind.KindCode.IntuneLastCheckIn, ScannerPropertyModel.Behavior.AlwaysUpdate),
                     new ScannerPropertyModel("OS", API.AM.Model.Kind.KindCode.OperatingSystem),
-                    new ScannerPropertyModel("UserPrincipalName", API.AM.Model.Kind.KindCode.UPN, ScannerPropertyModel.Behavior.AlwaysUpdate),
+                    new ScannerPropertyModel("UserPrincipalName", API.AM.Model.Kind.KindCode.UserUpn, ScannerPropertyModel.Behavior.AlwaysUpdate),
                     new ScannerPropertyModel("Model", API.AM.Model.Kind.KindCode.Model),
                     new ScannerPropertyModel("Manufacturer", API.AM.Model.Kind.KindCode.Manufacturer),
-                    new ScannerPropertyModel("SerialNumber", API.AM.Model.Kind.KindCode.SerialNumber, ScannerPropertyModel.Behavior.AlwaysUpdate),
-                    new ScannerPropertyModel("SerialNumber", API.AM.Model.Kind.KindCode.BiosSerialNumber),
-                    new ScannerPropertyModel("MacAddresses", API.AM.Model.Kind.KindCode.MacAddresses),
-                    new ScannerPropertyModel("TotalStorageSpaceInBytes", API.AM.Model.Kind.KindCode.TotalHddCapacity, 1d/(1<<30)),
-                    new ScannerPropertyModel("PhysicalMemoryInBytes", API.AM.Model.Kind.KindCode.PhyMemSize, 1d/(1<<30)),
+                    new ScannerPropertyModel("SerialNumber", API.AM.Model.Kind.KindCode.SerialNo, ScannerPropertyModel.Behavior.AlwaysUpdate),
+                    new ScannerPropertyModel("SerialNumber", API.AM.Model.Kind.KindCode.BIOS_SN),
+                    new ScannerPropertyModel("MacAddresses", API.AM.Model.Kind.KindCode.MACAddresses),
+                    new ScannerPropertyModel("TotalStorageSpaceInBytes", API.AM.Model.Kind.KindCode.TotalStorageSpaceInGB, 1d/(1<<30)),
+                    new ScannerPropertyModel("PhysicalMemoryInBytes", API.AM.Model.Kind.KindCode.RAMCapacityInGB, 1d/(1<<30)),
                 }
             },
             {
                 ManagedDeviceType.MobilePhone, new List<ScannerPropertyModel> {
-                     new ScannerPropertyModel("Id", API.AM.Model.Kind.KindCode.IntuneAssetId, ScannerPropertyModel.Behavior.IsLocking | ScannerPropertyModel.Behavior.TrimValue | ScannerPropertyModel.Behavior.AlwaysUpdate),
-                     new ScannerPropertyModel("Imei", API.AM.Model.Kind.KindCode.DeviceIMEIs, ScannerPropertyModel.Behavior.TrimValue),
-                     new ScannerPropertyModel("DeviceName", API.AM.Model.Kind.KindCode.ComputerName),
-                     new ScannerPropertyModel("LastSyncDateTime", API.AM.Model.Kind.KindCode.LastCheckIn, ScannerPropertyModel.Behavior.AlwaysUpdate),
+                     new ScannerPropertyModel("Id", API.AM.Model.Kind.KindCode.IntuneDeviceId, ScannerPropertyModel.Behavior.IsLocking | ScannerPropertyModel.Behavior.TrimValue | ScannerPropertyModel.Behavior.AlwaysUpdate),
+                     new ScannerPropertyModel("Imei", API.AM.Model.Kind.KindCode.IMEI, ScannerPropertyModel.Behavior.TrimValue),
+                     new ScannerPropertyModel("DeviceName", API.AM.Model.Kind.KindCode.HostName),
+                     new ScannerPropertyModel("LastSyncDateTime", API.AM.Model.Kind.KindCode.IntuneLastCheckIn, ScannerPropertyModel.Behavior.AlwaysUpdate),
                      new ScannerPropertyModel("OS", API.AM.Model.Kind.KindCode.OperatingSystem),
-                     new ScannerPropertyModel("UserPrincipalName", API.AM.Model.Kind.KindCode.UPN, ScannerPropertyModel.Behavior.AlwaysUpdate),
+                     new ScannerPropertyModel("UserPrincipalName", API.AM.Model.Kind.KindCode.UserUpn, ScannerPropertyModel.Behavior.AlwaysUpdate),
                      new ScannerPropertyModel("Model", API.AM.Model.Kind.KindCode.Model),
                      new ScannerPropertyModel("Manufacturer", API.AM.Model.Kind.KindCode.Manufacturer),
-                     new ScannerPropertyModel("SerialNumber", API.AM.Model.Kind.KindCode.SerialNumber),
-                     new ScannerPropertyModel("MacAddresses", API.AM.Model.Kind.KindCode.MacAddresses),
-                     new ScannerPropertyModel("TotalStorageSpaceInBytes", API.AM.Model.Kind.KindCode.TotalHddCapacity, 1d/(1<<30)),
-                     new ScannerPropertyModel("PhysicalMemoryInBytes", API.AM.Model.Kind.KindCode.PhyMemSize, 1d/(1<<30)),
+                     new ScannerPropertyModel("SerialNumber", API.AM.Model.Kind.KindCode.SerialNo),
+                     new ScannerPropertyModel("MacAddresses", API.AM.Model.Kind.KindCode.MACAddresses),
+                     new ScannerPropertyModel("TotalStorageSpaceInBytes", API.AM.Model.Kind.KindCode.TotalStorageSpaceInGB, 1d/(1<<30)),
+                     new ScannerPropertyModel("PhysicalMemoryInBytes", API.AM.Model.Kind.KindCode.RAMCapacityInGB, 1d/(1<<30)),
                 }
             },
         };

@@ -125,7 +125,7 @@ public class ScannerPropertyModel
             // prepocet na GB nebo MB
             Value = Math.Truncate(((value as long?) ?? 0) * calcCoefficient.Value);
         }
-        else if (AmKindCode == KindCode.LastCheckIn)
+        else if (AmKindCode == KindCode.IntuneLastCheckIn)
         {
             // datum a cas ve formatu yyyy-MM-ddTHH:mm:ssZ
             Value = ((DateTime?)value)?.ToString("yyyy-MM-ddTHH:mm:ssZ");

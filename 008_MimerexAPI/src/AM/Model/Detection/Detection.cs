@@ -9,7 +9,13 @@ public class Detection
     public enum Kind
     {
         Hardware = 1,
-        Software = 2
+        Software = 2,
+        /// <summary>
+        /// The scan action kinds (tblDetectAction.lintDetectActionKindId) as 007's evaluation
+        /// names them: 1 the computer's own evaluation, 2 the server's.
+        /// </summary>
+        AMComputer = 1,
+        AMServer = 2
     }
 
     /// <summary>How a detection came about (tblDetectOpts.lintDetectMethodId, tblDetect.DetectSourceMethod).</summary>

@@ -12,6 +12,13 @@ namespace Mimerex.API.AM.Model.Log
         PropertyChanged = 4,
         ComputerOff = (int)LogKindCode.NodeIp,
         Error = (int)LogKindCode.Error,
+        /// <summary>
+        /// The two asset-assignment entries the object diary (017's ObjectDiaryGrid) titles with
+        /// their own texts: 13 a step done by hand (the assignment status set), 14 a notification
+        /// (shown like kind 11).
+        /// </summary>
+        ManualProcess = 13,
+        Notification = 14,
         AssetUserConfirmNotification = 105,
         DiffDetVsTree = 106,
         DetectDataProcessing = 107,

@@ -15,7 +15,7 @@ namespace Mimerex.API.AM.Model.Print
     /// Placeholders can then be filled per segment, and rows holding object placeholders can be
     /// found.
     /// </summary>
-    class HtmlTemplate
+    public class HtmlTemplate
     {
         internal enum SegmentType
         {

@@ -20,7 +20,15 @@ namespace Mimerex.API.AM.Model.Print
             InheritedInfo = 0x40,
             SpecialInfo = 0x80,
             ObjectNameInfo = 0x100,
-            Responsibility = 0x200
+            Responsibility = 0x200,
+            // The parts of a handover protocol 007 prints (bits of their own, after the ones above).
+            HandingOverUserSign = 0x400,
+            HandingOverOrganization = 0x800,
+            HandingOverUserName = 0x1000,
+            IssueDate = 0x2000,
+            RecipientUserSign = 0x4000,
+            RecipientUserName = 0x8000,
+            RecipientOrganization = 0x10000
         }
 
         /// <summary>
@@ -30,7 +38,11 @@ namespace Mimerex.API.AM.Model.Print
         {
             Paper = 1,
             Web = 2,
-            ElectronicPen = 4
+            ElectronicPen = 4,
+            /// <summary>
+            /// A protocol the service makes on its own (007's returned-asset notice); the next bit.
+            /// </summary>
+            Automatically = 8
         }
 
         public enum AssetCodeType
@@ -69,7 +81,11 @@ namespace Mimerex.API.AM.Model.Print
             TransferInnerSummary = 3,
             TransferOuter = 4,
             ReturnInner = 5,
-            AssetLabel = 6
+            AssetLabel = 6,
+            /// <summary>
+            /// The protocol of returned assets that 007 sends; the next number.
+            /// </summary>
+            HandoverProtocol = 7
         }
       
         public int PrintReportTemplateId { get; set; }

@@ -21,7 +21,7 @@ using Mimerex.API.Common.Service.Interfaces;
 
 namespace Mimerex.API.AM.Service.Interfaces;
 
-internal interface IObjectPrintService
+public interface IObjectPrintService
 {
     (string, PrintPreviewXmlInfo) AssemblePrintReport(ObjectsPrintModel printModel, bool addSignButton);
 

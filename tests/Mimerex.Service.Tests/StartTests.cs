@@ -71,6 +71,27 @@ public class PlannerTests : IClassFixture<SqlServerFixture>
     }
 
     /// <summary>
+    /// Without a task list the planner resolves all its tasks together from the service's
+    /// registrations (scans, Intune, asset assignment and check, OCR, SAM alerts among them); with
+    /// no licence key the licensed ones, such as the scan evaluation, report not activated. The
+    /// tasks named here wait on services written nowhere yet (the mail readers on MessageService)
+    /// and are skipped.
+    /// </summary>
+    [Fact]
+    public void NoTaskList_PlannerLoadsEveryTaskAndLicensedOnesStayInactive()
+    {
+        const int taskClasses = 51;
+        string[] waiting = ["GraphMailInfoTask", "MailboxReaderTask", "HandoverProtocolsNotificationsTask", "LoadSccmScansTask",
+            "SendTelemetryTask", "SolversAvailabilityUpdateTask", "UpdateHolidaysTask"];
+        using var service = new ServiceProcess(server.ConnectionString, "--SkipTasks=" + string.Join(",", waiting));
+
+        var loaded = service.WaitForLine("Loaded ", TimeSpan.FromSeconds(90));
+        Assert.True(loaded != null && loaded.Contains($"Loaded {taskClasses - waiting.Length} tasks."), service.Output);
+        var inactive = service.WaitForLine("Task Mimerex.Service.Tasks.EvaluateDetectTask is not activated.", TimeSpan.FromSeconds(30));
+        Assert.True(inactive != null, service.Output);
+    }
+
+    /// <summary>
     /// One task per group, loaded alone (the Tasks setting) and resolved by the planner from the
     /// service's registrations: with no licence key a licensed task is reported not activated and
     /// never started; an unlicensed one starts.

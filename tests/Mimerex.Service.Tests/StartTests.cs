@@ -81,8 +81,8 @@ public class PlannerTests : IClassFixture<SqlServerFixture>
     public void NoTaskList_PlannerLoadsEveryTaskAndLicensedOnesStayInactive()
     {
         const int taskClasses = 51;
-        string[] waiting = ["GraphMailInfoTask", "MailboxReaderTask", "HandoverProtocolsNotificationsTask", "LoadSccmScansTask",
-            "SendTelemetryTask", "SolversAvailabilityUpdateTask", "UpdateHolidaysTask"];
+        string[] waiting = ["GraphMailInfoTask", "MailboxReaderTask", "LoadSccmScansTask", "SendTelemetryTask",
+            "SolversAvailabilityUpdateTask", "UpdateHolidaysTask"];
         using var service = new ServiceProcess(server.ConnectionString, "--SkipTasks=" + string.Join(",", waiting));
 
         var loaded = service.WaitForLine("Loaded ", TimeSpan.FromSeconds(90));

@@ -26,6 +26,7 @@ public static class MSEntraTenant
         UseOrganizationStructure,
         UserPortraits,
         UserPresence,
+        InsertFileLink,
     }
 
     public static IEnumerable<AzureAdTenant> GetAll()
@@ -46,5 +47,10 @@ public static class MSEntraTenant
     public static bool IsFeatureEnabled(Feature feature)
     {
         return ActionInvoker<IMSEntraTenantService>.InvokeAction(service => service.IsFeatureEnabled(feature));
+    }
+
+    public static bool IsFeatureEnabled(Feature feature, int tenantId)
+    {
+        return ActionInvoker<IMSEntraTenantService>.InvokeAction(service => service.IsFeatureEnabled(feature, tenantId));
     }
 }

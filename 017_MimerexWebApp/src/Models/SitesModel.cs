@@ -175,7 +175,7 @@ namespace Mimerex.WebApp.Models
             var personId = PersonPrincipal.CurrentPersonId;
             string key = $"{nameof(SitesModel)}_{nameof(GetCustomCommands)}_{personId}";
 
-            return CacheUtil.GetOrCreateCachedItem(key, () => CustomApps.CustomGeneralCommands(new CustomGeneralCommandsRequest
+            return CacheUtil.GetOrCreateCachedItem(key, () => Mimerex.API.SD.CustomApps.CustomGeneralCommands(new CustomGeneralCommandsRequest
             {
                 PersonId = PersonPrincipal.CurrentPersonId
             }), TimeSpan.FromMinutes(1));

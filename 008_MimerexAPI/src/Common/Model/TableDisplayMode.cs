@@ -6,5 +6,12 @@ namespace Mimerex.API.Common.Model;
 public enum TableDisplayMode
 {
     Full = 0,
-    Compact = 1
+    Compact = 1,
+
+    // Names the web app's callers use: the full grid is the table view, the compact one the
+    // tiles; the tickets dashboard has a number of its own.
+    Table = Full,
+    Tile = Compact,
+    Tiles = Compact,
+    Dash = 2
 }

@@ -28,6 +28,7 @@ using Mimerex.API.AM;
 using Mimerex.API.AM.Exceptions;
 using ObjectChangeHelper = Mimerex.API.AM.ObjectChangeHelper;
 using Mimerex.WebApp.Resources;
+using Commands = Mimerex.WebApp.Models.Commands;
 using Extensions = Mimerex.API.AM.Extensions;
 using System.Web;
 using Mimerex.API.Utils;

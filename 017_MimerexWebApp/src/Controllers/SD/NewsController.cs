@@ -96,11 +96,11 @@ namespace Mimerex.WebApp.Controllers.SD {
             CommandsWrapper NavigationCommands;
             if (singleNews.Manage)
             {
-                NavigationCommands = commandsWrapperService.SetCommands(CommandsForPage.EditNews, new NewsHelper(singleNews.id, singleNews.ShowEndDate.HasValue, needToTranslate == true && ActivationHelper.IsAutomaticContentTranslationActivated && DbProperty.AutomaticContentTranslation_Enabled && PersonPrincipal.CurrentPerson.LocaleId() != singleNews.LocaleId, openInPopup));
+                NavigationCommands = commandsWrapperService.SetCommands(CommandsForPage.IndexNew, new NewsHelper(singleNews.id, singleNews.ShowEndDate.HasValue, needToTranslate == true && ActivationHelper.IsAutomaticContentTranslationActivated && DbProperty.AutomaticContentTranslation_Enabled && PersonPrincipal.CurrentPerson.LocaleId() != singleNews.LocaleId, openInPopup));
             }
             else
             { 
-                NavigationCommands = commandsWrapperService.SetCommands(needToTranslate == true && ActivationHelper.IsAutomaticContentTranslationActivated && DbProperty.AutomaticContentTranslation_Enabled && PersonPrincipal.CurrentPerson.LocaleId() != singleNews.LocaleId ? CommandsForPage.NewsNotTranslated : CommandsForPage.NewsShow, singleNews.id);
+                NavigationCommands = commandsWrapperService.SetCommands(needToTranslate == true && ActivationHelper.IsAutomaticContentTranslationActivated && DbProperty.AutomaticContentTranslation_Enabled && PersonPrincipal.CurrentPerson.LocaleId() != singleNews.LocaleId ? CommandsForPage.Translate : CommandsForPage.Empty, singleNews.id);
             }
             return PartialView("~/Views/Shared/Commands/_Commands.cshtml", NavigationCommands);
            

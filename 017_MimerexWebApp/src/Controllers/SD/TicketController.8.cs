@@ -18,7 +18,6 @@ using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.SD;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using Microsoft.AspNetCore.Mvc;
-using static Mimerex.API.Common.Commands.Commands;
 
 namespace Mimerex.WebApp.Controllers.SD
 {
@@ -283,7 +282,7 @@ namespace Mimerex.WebApp.Controllers.SD
             
             // A linked request gets the sub-request command set, otherwise the new-request set.
             ViewBag.Navigation = CommandsWrapper.SetCommands((linkedTicketId != null) ?
-                    CommandsForPage.SUBTICKET : CommandsForPage.NEW, model.ViewModel.liHdTicketUserPersonId, model.ViewModel.liHdTicketHdSectionId);
+                    CommandsForPage.NewLinkedTicket : CommandsForPage.NewTicket, model.ViewModel.liHdTicketUserPersonId, model.ViewModel.liHdTicketHdSectionId);
             
             
 

@@ -59,7 +59,6 @@ public class CommandGroup : Command
 {
     public ICollection<Command> Commands { get; set; }
     public bool ShowInContextMenu { get; set; }
-    public bool ContextMenuOnly { get; set; }
     public string NameForContextMenu { get; set; }
     public Command FirstCommand { get; set; }
     private int _visibleCommandsCount;
@@ -129,7 +128,7 @@ public class CommandWithCustomOption : CommandGroup
     public object OptionModel { get; set; }
     public bool Clickable { get; set; }
 
-    public CommandWithCustomOption(string text, CommandIcon icon, string action, string controller, object routeVariables, string customOptionPath, object optionModel, bool clickable)
+    public CommandWithCustomOption(string text, CommandIcon icon, string action, string controller, object routeVariables, string customOptionPath, object optionModel, bool clickable = false)
     {
         Text = text;
         Icon = icon;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 
 namespace Mimerex.WebApp.Models.Commands
 {
@@ -84,6 +86,25 @@ namespace Mimerex.WebApp.Models.Commands
         }
 
         public Dictionary<string, string> AdditionalParameters { set; get; }
+
+        /// <summary>
+        /// Builds the command bars for a page through the registered
+        /// <see cref="ICommandsWrapperService"/>.
+        /// </summary>
+        public static CommandsWrapper SetCommands(CommandsForPage commandType, object param1 = null, object param2 = null, object param3 = null)
+        {
+            return DIContainerAccessor.Get<ICommandsWrapperService>().SetCommands(commandType, param1, param2, param3);
+        }
+
+        public static CommandGroup SetCommand(CommandGroupPredefined commandType, object param1 = null, object param2 = null)
+        {
+            return DIContainerAccessor.Get<ICommandsWrapperService>().SetCommand(commandType, param1, param2);
+        }
+
+        public static CommandGroup EmptyButtonGroup()
+        {
+            return DIContainerAccessor.Get<ICommandsWrapperService>().EmptyButtonGroup();
+        }
 
         public CommandsWrapper()
         {

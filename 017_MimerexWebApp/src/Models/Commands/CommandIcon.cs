@@ -17,4 +17,11 @@ public class CommandIcon
         IconClass = iconClass;
         IconColor = iconColor;
     }
+
+    /// <summary>
+    /// A named Fabric icon without an image URL.
+    /// </summary>
+    public CommandIcon(string fabricIconName) : this(null, fabricIconName)
+    {
+    }
 }

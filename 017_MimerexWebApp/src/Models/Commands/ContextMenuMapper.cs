@@ -128,7 +128,7 @@ internal static class ContextMenuMapper
 
         // Only Default groups put FirstCommand at the front; it is added even when flagged
         // HideInContextMenu, because the hidden filter applies only to Commands.
-        if (group.Type == CommandGroupType.Default && group.FirstCommand != null)
+        if (group.Type == CommandGroupType.FirstCommandIsClickable && group.FirstCommand != null)
         {
             var first = MapCommand(group.FirstCommand);
             if (first != null)

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using static Mimerex.WebApp.Models.AM.Object.ObjectDetailSoftwareTabModel;
+using static Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailSoftwareTabModel;
 
 namespace Mimerex.WebApp.Models.Commands
 {

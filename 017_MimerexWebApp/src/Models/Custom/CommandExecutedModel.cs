@@ -34,13 +34,13 @@ namespace Mimerex.WebApp.Models.Custom
         {
             // Null or empty text is passed through as is; other text has scripts stripped and
             // newlines turned into br tags before display.
-            if (String.IsNullOrEmpty(commandResult.MessageText))
+            if (String.IsNullOrEmpty(commandResult.Message))
             {
-                Message = commandResult.MessageText;
+                Message = commandResult.Message;
             }
             else
             {
-                Message = commandResult.MessageText.StripJavaScript(true).ReplaceNewLinesWithBr();
+                Message = commandResult.Message.StripJavaScript(true).ReplaceNewLinesWithBr();
             }
             MessageType = commandResult.MessageType;
             HeaderText = GetHeaderText(commandResult.MessageType);

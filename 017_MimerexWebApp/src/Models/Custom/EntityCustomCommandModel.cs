@@ -1,4 +1,3 @@
-using tUserAction = Mimerex.API.Utils.DB.ColumnArchive.tUserAction;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Resources;

@@ -6,5 +6,6 @@ namespace Mimerex.API.Common.Model.CustomApps;
 public enum Entity
 {
     Ticket,
-    Object
+    Object,
+    Generic
 }

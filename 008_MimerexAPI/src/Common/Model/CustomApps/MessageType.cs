@@ -10,5 +10,6 @@ public enum MessageType
     Information,
     Success,
     Error,
-    NavigateToUrl
+    NavigateToUrl,
+    Warning
 }

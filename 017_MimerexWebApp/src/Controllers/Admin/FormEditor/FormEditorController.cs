@@ -109,7 +109,7 @@ namespace Mimerex.WebApp.Controllers.Admin.FormEditor
                 model.CustomDescriptionFieldName = await _sectionService.GetDescriptionFieldNameAsync(sectionsIdsList, false, cancellationToken);
                 model.UseDescriptionFieldName = !string.IsNullOrEmpty(model.CustomDescriptionFieldName);
 
-                ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.NewFormEditorIndex, navigation: true, multipleServicesSelected: multipleServicesSelected);
+                ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.NewFormEditorIndex, param2: true, param3: multipleServicesSelected);
             }
 
             model.TypeId = processId;

@@ -100,10 +100,11 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 		/// Reads one token, starting at the current character. Whitespace is skipped unless
 		/// skipeWhiteSpace is false. After a token is read the stream moves past it, so every
 		/// branch leaves the stream on the token's last character. Returns null when input runs
-		/// out.
+		/// out. With move false the stream is put back afterwards, so the token is only peeked.
 		/// </summary>
-		public Token GetNext(bool skipeWhiteSpace = true)
+		public Token GetNext(bool skipeWhiteSpace = true, bool move = true)
 		{
+			StringStream start = move ? null : new StringStream(ss);
 			Token token = null;
 			do
 			{
@@ -360,6 +361,8 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 			// Moves past the returned token's last character so the next call starts on fresh
 			// input.
 			ss.Move();
+			if (!move)
+				ss = start;
 			return token;
 		}
 

@@ -16,8 +16,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
 {
     public partial class CommandGroupService : ICommandGroupService
     {
-        private readonly ICommandService _commandService;
-
         public CommandGroup EditScriptGroup()
         {
             var group = new CommandGroup();
@@ -206,7 +204,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 group.Commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=gridHelper.editLinkType();", new CommandIcon(null, "edit_20_regular")));
                 // Delete is added only for standard relationships. Other behaviours get Edit
                 // alone.
-                if ((int)AM.Model.LinkBehavior.StandardRelationship == Command.GetIntFromObject(linkBehaviorId)) // standard relationship
+                if ((int)Mimerex.API.AM.Model.LinkBehavior.StandardRelationship == Command.GetIntFromObject(linkBehaviorId)) // standard relationship
                 {
                     group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deleteLinkType();", new CommandIcon(null, "delete_20_regular")));
                 }

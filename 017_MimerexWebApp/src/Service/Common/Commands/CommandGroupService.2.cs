@@ -1,16 +1,11 @@
 using ACommand = Mimerex.WebApp.Models.Commands.Command;
-using CmdId = Mimerex.WebApp.Localization.Localization.Commands.CommandIdentifier;
-using CmdOp = Mimerex.WebApp.Models.Commands.CommandOperation;
 using CmdGrp = Mimerex.WebApp.Models.Commands.CommandGroup;
 using CmdGrpPre = Mimerex.WebApp.Models.Commands.CommandGroupPredefined;
 using Cmd = Mimerex.WebApp.Models.Commands;
-using Mimerex.WebApp.Localization.Localization;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Microsoft.IdentityModel.Tokens;
-using Loc = Mimerex.WebApp.Localization.Localization.Commands;
-using CmdIdentifier = Mimerex.WebApp.Localization.Localization.Commands.CommandIdentifier;
 
 namespace Mimerex.WebApp.Service.Common.Commands;
 

@@ -5,7 +5,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
 {
     public partial class CommandGroupService : Interfaces.ICommandGroupService
     {
-        private readonly Interfaces.ICommandService _commandService;
         #region Sections
         public Models.Commands.CommandGroup MultiSelectedSectionGroup(object param1)
         {
@@ -34,8 +33,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             else
             {
                 var commandChildren = new List<Models.Commands.Command>() {
-                new Models.Commands.Command(Resources.Localization.Properties, onClick: "onclick=sectionHelper.editMultiple();", contextMenuOnly: false),
-                new Models.Commands.Command(Resources.Localization.FormForNewTicket, onClick: "onclick=sectionHelper.editFieldsForNewTicketForm();", contextMenuOnly: false),
+                new Models.Commands.Command(Resources.Localization.Properties, htmlExtraProperties: "onclick=sectionHelper.editMultiple();", contextMenuOnly: false),
+                new Models.Commands.Command(Resources.Localization.FormForNewTicket, htmlExtraProperties: "onclick=sectionHelper.editFieldsForNewTicketForm();", contextMenuOnly: false),
                 };
                 command.Commands.Add(
                 new Models.Commands.RollableCommand(
@@ -222,8 +221,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             }
             // The interpolated bools render as "False" and "True", so the script receives those
             // strings, not JavaScript booleans.
-            command.Commands.Add(new Models.Commands.CommandOption(Resources.Localization.Tree, onClick: $"onclick=showAsTreeOrGrid(null,'{false}');", selected: !Infrastructure.CurrentUserSettings.AdminSectionShowedAsGrid.Value));
-            command.Commands.Add(new Models.Commands.CommandOption(Resources.Localization.Table, onClick: $"onclick=showAsTreeOrGrid(null,'{true}');", selected: Infrastructure.CurrentUserSettings.AdminSectionShowedAsGrid.Value));
+            command.Commands.Add(new Models.Commands.CommandOption(Resources.Localization.Tree, icon: null, function: $"onclick=showAsTreeOrGrid(null,'{false}');", selected: !Infrastructure.CurrentUserSettings.AdminSectionShowedAsGrid.Value));
+            command.Commands.Add(new Models.Commands.CommandOption(Resources.Localization.Table, icon: null, function: $"onclick=showAsTreeOrGrid(null,'{true}');", selected: Infrastructure.CurrentUserSettings.AdminSectionShowedAsGrid.Value));
             // Exactly one of the two options is selected, so the chooser label always takes the
             // text of Tree or Table.
             if (command.Commands.Any(x => ((Models.Commands.CommandOption)x).Selected))

@@ -45,8 +45,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
     /// </summary>
     public partial class CommandGroupService : ICommandGroupService
     {
-        private readonly ICommandService _commandService;
-
         public CommandGroup EditAndDeleteGroup(object param1, object param2)
         {
             CommandGroup comms = new CommandGroup(true)
@@ -96,7 +94,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // An empty path adds nothing, so the group keeps only New.
                 if (!string.IsNullOrEmpty(spPath))
                 {
-                    comms.Commands.Add(new Command(Localization.SharePoint, spPath, icon: new CommandIcon(null, "book_open_globe_20_regular"), classAnchor: true));
+                    comms.Commands.Add(new Command(Localization.SharePoint, spPath, icon: new CommandIcon(null, "book_open_globe_20_regular")));
                 }
             }
 
@@ -127,7 +125,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     new Command(Localization.BrowseThisComputer, icon: new CommandIcon(null, "arrow_upload_20_regular", iconClass: "collapsed-command-fabric"),
                                 htmlExtraProperties: "onclick=$('.fileinput-button').children('input').click();") { ShowIconInCollapsedState = true }
                 };
-                comms.Commands.Add(new RollableCommand(Localization.Attachment, icon: new CommandIcon(null, "attach_20_regular"), rollableCommands: rollList));
+                comms.Commands.Add(new RollableCommand(Localization.Attachment, icon: new CommandIcon(null, "attach_20_regular"), commands: rollList));
             }
             else
             {
@@ -235,10 +233,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             // The name is decoded twice, so a name that arrives HTML-encoded twice is shown as
             // plain text. For example, "&amp;amp;" becomes "&".
-            Command inline = new Command(HttpUtility.HtmlDecode(HttpUtility.HtmlDecode(name.ToString())), icon: new CommandIcon(null, "phone_laptop_20_regular"), showInCollapsedState: false);
+            Command inline = new Command(HttpUtility.HtmlDecode(HttpUtility.HtmlDecode(name.ToString())), icon: new CommandIcon(null, "phone_laptop_20_regular"));
             // Anything other than a boxed bool, including null, collapses all commands.
             bool collapsed = (showContextMenu as bool?) ?? true;
-            CommandGroup com = new CommandGroup(CommandGroupType.Rollable, inLineCommand: inline, collapseAll: collapsed);
+            CommandGroup com = new CommandGroup(CommandGroupType.Rollable, inline, showInContextMenu: collapsed);
             // The same object reaches the command service untyped here. Unlike ObjectIndexGroup,
             // there is no JSON fallback.
             com.Commands = _commandService.GetCommandFor(Command.CommandsFor.CommandsForObjectIndex, detailHelper).
@@ -485,14 +483,14 @@ namespace Mimerex.WebApp.Service.Common.Commands
             int id = Command.GetIntFromObject(param1);
             comms.Commands.Add(new Command(Localization.Show, Command.ControllerNames.News.ShowNews, new { id },
                     icon: new CommandIcon(null, "open_20_regular"), true));
-            comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.News.Edit, new { id }, "", "",
+            comms.Commands.Add(new Command(Localization.Edit, Command.ControllerNames.News.Edit, new { id },
                 new CommandIcon(null, "edit_20_regular"), true, true
             ));
             // Sending is offered only when a standard sender address is configured. The command
             // itself comes from the command service.
             if (!string.IsNullOrEmpty(DbProperty.MimerexStandardSenderAddress))
             {
-                comms.Commands.Add(_commandService.SendNewsCommand(id, isEditGroup: true));
+                comms.Commands.Add(_commandService.SendNewsCommand(id, openInNewWindow: true, openInPopup: true));
             }
             
 

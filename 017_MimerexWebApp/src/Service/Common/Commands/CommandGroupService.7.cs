@@ -15,8 +15,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
 {
     public partial class CommandGroupService : ICommandGroupService
     {
-        private readonly ICommandService _commandService;
-
         public CommandGroup OrganizationEditAndRecoverOrRemoveGroup(object param1, object param2)
         {
             // The true argument marks the group for the context menu, as in the other selection
@@ -27,7 +25,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             int id = Command.GetIntFromObject(param1);
             if (id > 0)
             {
-                coms.Commands.Add(new Command(Localization.Edit, "Edit", "Organization", new EncrypStringObject<int>(id), new CommandIcon(null, "edit_20_regular"), true, true));
+                coms.Commands.Add(new Command(Localization.Edit, "Edit", "Organization", new { id = id }, new CommandIcon(null, "edit_20_regular"), true, true));
             }
             int recovOrRemove = Command.GetIntFromObject(param2);
             // 1 offers Delete, 2 offers Restore, and 3 offers both. Any other value, including 0
@@ -56,9 +54,9 @@ namespace Mimerex.WebApp.Service.Common.Commands
             List<Command> comsEdit = new List<Command>();
             if (id > 0)
             {
-                comsEdit.Add(new Command(Localization.Properties, "Edit", "OpeningHour", new EncrypStringObject<int>(id), null));
-                comsEdit.Add(new Command(Localization.OpeningHours, "WeekOpeningHours", "OpeningHour", new EncrypStringObject<int>(id), null));
-                comsEdit.Add(new Command(Localization.OpeningHoursExceptions, "OpeningHoursExceptions", "OpeningHour", new EncrypStringObject<int>(id), null));
+                comsEdit.Add(new Command(Localization.Properties, "Edit", "OpeningHour", new { id = id }, null));
+                comsEdit.Add(new Command(Localization.OpeningHours, "WeekOpeningHours", "OpeningHour", new { id = id }, null));
+                comsEdit.Add(new Command(Localization.OpeningHoursExceptions, "OpeningHoursExceptions", "OpeningHour", new { id = id }, null));
                 // The three edit pages are grouped under one rollable Edit entry, and only for a
                 // positive id.
                 list.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), comsEdit));
@@ -137,8 +135,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // Create copy is always added, and Replace depends on objectId alone.
             if (objectId == 1 && ApprovalSchemeModel.CanBeEditedOrDeleted(id))
             {
-                comsEdit.Add(new Command(Localization.Properties, "Edit", "ApprovalScheme", new EncrypStringObject<int>(id), null));
-                comsEdit.Add(new Command(Localization.ApprovalItems, "ApprovalItems", "ApprovalScheme", new EncrypStringObject<int>(id), null));
+                comsEdit.Add(new Command(Localization.Properties, "Edit", "ApprovalScheme", new { id = id }, null));
+                comsEdit.Add(new Command(Localization.ApprovalItems, "ApprovalItems", "ApprovalScheme", new { id = id }, null));
                 list.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), comsEdit));
             }
             list.Add(new Command(Localization.CreateCopy, "", "", null, "", "onclick=approvalSchemeHelper.createCopyApprovalScheme();", new CommandIcon(null, "copy_20_regular")));
@@ -163,8 +161,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             List<Command> comsEdit = new List<Command>();
             if (ApprovalSchemeModel.CanBeEditedOrDeleted(approvalSchemeId))
             {
-                comsEdit.Add(new Command(Localization.Properties, "Edit", "ApprovalScheme", new EncrypStringObject<int>(approvalSchemeId), null));
-                comsEdit.Add(new Command(Localization.ApprovalItems, "ApprovalItems", "ApprovalScheme", new EncrypStringObject<int>(approvalSchemeId), null));
+                comsEdit.Add(new Command(Localization.Properties, "Edit", "ApprovalScheme", new { id = approvalSchemeId }, null));
+                comsEdit.Add(new Command(Localization.ApprovalItems, "ApprovalItems", "ApprovalScheme", new { id = approvalSchemeId }, null));
                 list.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), comsEdit));
             }
             // Only a scheme whose isDefault flag is 0 can be deleted. The default scheme keeps its
@@ -242,13 +240,13 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (bool.Parse(showEditValues.ToString()))
             {
                 List<Command> comsEdit = new List<Command>();
-                comsEdit.Add(new Command(Localization.Properties, "Edit", "CustomItem", new EncrypStringObject<int>(custormItemId), null));
-                comsEdit.Add(new Command(Localization.ValueList, "ColumnValues", "CustomItem", new EncrypStringObject<int>(custormItemId), null));
+                comsEdit.Add(new Command(Localization.Properties, "Edit", "CustomItem", new { id = custormItemId }, null));
+                comsEdit.Add(new Command(Localization.ValueList, "ColumnValues", "CustomItem", new { id = custormItemId }, null));
                 list.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), comsEdit));
             }
             else
             {
-                list.Add(new Command(Localization.Edit, "Edit", "CustomItem", new EncrypStringObject<int>(custormItemId), new CommandIcon(null, "edit_20_regular")));
+                list.Add(new Command(Localization.Edit, "Edit", "CustomItem", new { id = custormItemId }, new CommandIcon(null, "edit_20_regular")));
             }
             // These columns can be edited but never deleted. The ids are read on every call, so
             // each menu build costs one query.
@@ -321,8 +319,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             int id = Command.GetIntFromObject(param);
             List<Command> list = new List<Command>();
             List<Command> comsEdit = new List<Command>();
-            comsEdit.Add(new Command(Localization.Properties, "Edit", "SWProfile", new EncrypStringObject<int>(id), null));
-            comsEdit.Add(new Command(Localization.Products, "Products", "SWProfile", new EncrypStringObject<int>(id), null));
+            comsEdit.Add(new Command(Localization.Properties, "Edit", "SWProfile", new { id = id }, null));
+            comsEdit.Add(new Command(Localization.Products, "Products", "SWProfile", new { id = id }, null));
             list.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), comsEdit));
             // Delete calls the same deleteSWProfile as the multi-select group, so one script
             // handles both single and multiple selections.

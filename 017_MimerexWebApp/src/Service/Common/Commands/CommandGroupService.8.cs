@@ -1,10 +1,10 @@
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Utils;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
+using Database = Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
@@ -13,15 +13,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static Mimerex.WebApp.Models.Commands.Command;
-using static Mimerex.WebApp.Models.Database.Configuration;
-using static Mimerex.WebApp.Models.TicketSlaModel;
 
 namespace Mimerex.WebApp.Service.Common.Commands
 {
   public partial class CommandGroupService : ICommandGroupService
   {
-    private readonly ICommandService _commandService;
-
 
 
     #region Ticket

@@ -261,7 +261,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 // The process view opens in a popup. externalUrl lets the generated URL replace
                 // the '#placeholder#' token in the handler.
-                group.Commands.Add(new Command(Localization.Process, "Index",  "Process",  new { id = Command.GetIntFromObject(id) }, null, "openPopup(event, '#placeholder#',false);", new CommandIcon("flowchart_20_regular"), externalUrl: true));
+                group.Commands.Add(new Command(Localization.Process, "Index",  "Process",  new { id = Command.GetIntFromObject(id) }, null, "openPopup(event, '#placeholder#',false);", new CommandIcon("flowchart_20_regular"), putUrlIntoJSFunction: true));
             }
 
             // A count of 0 keeps every command of this group out of the visible toolbar, so they

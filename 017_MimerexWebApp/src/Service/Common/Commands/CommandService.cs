@@ -156,7 +156,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 var person = PersonPrincipal.CurrentPerson;
                 if (person.CanManageTargetKnowledge(id))
                 {
-                    var knowledge = Knowledge.GetArticle(id);
+                    var knowledge = Knowledge.GetArticle(id, false);
                     var isRemoved = knowledge.Removed != null;
                     // The value "_blank" in param2 opens the edit page in a new window.
                     var isDraft = "_blank".Equals(param2);
@@ -421,7 +421,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             }
             
             // Tag button (always shown)
-            primaryCommands.Add(new CommandWithCustomOption(Localization.Tag2, new CommandIcon("tag_20_regular"), "", "", null, "~/Views/SD/Ticket/_TicketTagList.cshtml", new TicketTagTypes())
+            primaryCommands.Add(new CommandWithCustomOption(Localization.Tag2, new CommandIcon("tag_20_regular"), "", "", null, "~/Views/SD/Ticket/_TicketTagList.cshtml", new TicketTagTypes(null))
             {
                 Class = "multiselect-action"
             });
@@ -552,7 +552,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                                       && !requesterSendMessage;
 
             // Ad hoc approval is treated as no approval when the next states are worked out.
-            var moveToNextState = new MoveToNextStateHelper(model.iHdTicketId, forApproval: (inProcessApproval && !ticketIsAdHoc));
+            var moveToNextState = new MoveToNextStateHelper(model.iHdTicketId, approvalInProgress: (inProcessApproval && !ticketIsAdHoc), showResolved: false);
             // Assign is shown here when the model allows it and the person is either the assigned
             // solver or a section operator.
             var displayAssignToSolver = model.DisplayCommandAssignToSolver && (authorizedSolver || (!authorizedSolver & personCanSetOperatorOnly));
@@ -562,7 +562,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             var showWarningText = (!dontShowWarningStatus).ToString().ToLower();
             // Object commands need the ticket type to have an Objects column, an asset-management
             // admin or asset manager, and a solver-side role on the ticket.
-            var kindOfObjectAreEnabled = (model.Type.HaveColumn("tHdTicket", "Objects", clone: true) && (PersonPrincipal.CurrentPerson.IsAMAdmin() || PersonPrincipal.CurrentPerson.IsAssetManager()))
+            var kindOfObjectAreEnabled = (model.Type.HaveColumn("tHdTicket", "Objects", cachedValue: true) && (PersonPrincipal.CurrentPerson.IsAMAdmin() || PersonPrincipal.CurrentPerson.IsAssetManager()))
                                          && (personIsConditionSatisfiedForRoleBehavior | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember | personIsConditionSatisfiedForRoleBehaviorSolver | personIsConditionSatisfiedForRoleBehaviorSectionExceptionalSolver);
             var ticketCustomCommands = new List<EntityCommandShowResult>();
 
@@ -1053,10 +1053,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             var extraCommands = new List<Command>();
             
-            extraCommands.Add(new Command(Localization.Note, "New", "Act", new { id = ticketId, kind = 8, message = -1 }, icon: new CommandIcon("note_20_regular", iconClass: "collapsed-command-fabric__green"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
-            extraCommands.Add(new Command(Localization.PhoneCall, "New", "Act", new { id = ticketId, kind = 2, message = -1 }, icon: new CommandIcon("call_20_regular", iconClass: "collapsed-command-fabric__blue"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
-            extraCommands.Add(new Command(Localization.Meeting, "New", "Act", new { id = ticketId, kind = 3, message = -1 }, icon: new CommandIcon("drink_coffee_20_regular", iconClass: "collapsed-command-fabric__red"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
-            extraCommands.Add(new Command(Localization.Other, "New", "Act", new { id = ticketId, kind = 10, message = -1 }, icon: new CommandIcon("chat_20_regular", iconClass: "collapsed-command-fabric__blue"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
+            extraCommands.Add(new Command(Localization.Note, "New", "Act", new { id = ticketId, kind = 8, message = -1 }, icon: new CommandIcon(null, "note_20_regular", iconClass: "collapsed-command-fabric__green"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
+            extraCommands.Add(new Command(Localization.PhoneCall, "New", "Act", new { id = ticketId, kind = 2, message = -1 }, icon: new CommandIcon(null, "call_20_regular", iconClass: "collapsed-command-fabric__blue"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
+            extraCommands.Add(new Command(Localization.Meeting, "New", "Act", new { id = ticketId, kind = 3, message = -1 }, icon: new CommandIcon(null, "drink_coffee_20_regular", iconClass: "collapsed-command-fabric__red"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
+            extraCommands.Add(new Command(Localization.Other, "New", "Act", new { id = ticketId, kind = 10, message = -1 }, icon: new CommandIcon(null, "chat_20_regular", iconClass: "collapsed-command-fabric__blue"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: true, openInModalForm: openDrawer));
 
             return new RollableAndClickableCommand(Localization.Note, new CommandIcon("note_20_regular"), extraCommands, extraCommands.First(), Localization.Note);
         }
@@ -1189,7 +1189,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 Name = Localization.DuplicateExisting,
                 Description = Localization.DuplicateExistingDescription,
                 Icon = "copy_20_regular",
-                CommandType = NewObjectType.Duplicate
+                CommandType = NewObjectType.DuplicateExisting
             });
             var downloadSampleCsvUrl = UrlHelper.Action("DownloadSampleCsv", "ImportCsv");
             // stopPropagation keeps a click on the sample-CSV link from also triggering the Load
@@ -1200,7 +1200,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 Name = Localization.LoadCSV,
                 Description = Localization.ImportCsvDescription + downloadCsv,
                 Icon = "document_table_20_regular",
-                CommandType = NewObjectType.FromCsv
+                CommandType = NewObjectType.ImportCSV
             });
 
             bool haveInvoiceDocument = PersonPrincipal.CurrentPerson.HaveGlobalRole(RoleBehavior.BehaviorId.AssetManager);
@@ -1224,7 +1224,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     Name = Localization.LoadScan,
                     Description = Localization.LoadScanDescription,
                     Icon = "search_info_20_regular",
-                    CommandType = NewObjectType.Scan
+                    CommandType = NewObjectType.LoadScan
                 });
             }
             CommandWithCustomOption command = new(Localization.NewObject, new CommandIcon("add_circle_20_regular"), "", "", null, "~/Views/AM/Objects/_NewObjectCommands.cshtml", model, false);
@@ -1465,7 +1465,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 // On the single-object path the first class id stands for the object. If ClassIds
                 // is empty this is 0, which matches none of the codes compared below.
-                int? classId = helper.ClassIds.FirstOrDefault();
+                int classId = helper.ClassIds.FirstOrDefault();
                 bool haveSpecialObject = ObjectClass.IsSpecial(classId);
                 bool componentSetType = classId == (int) ObjectClass.Code.SW_PRODUCT_DISTRIB;
                 bool binType = classId == (int) ObjectClass.Code.bin;
@@ -1736,7 +1736,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 var command = new Command(customcommand.Name, "CustomCommand", "CustomCommands",
                     new
                     {
-                        entityType = customcommand.Entity,
+                        entity = customcommand.Entity,
                         commandId = HttpUtility.UrlEncode(customcommand.Id),
                         entityId = entityId
                     }, icon: null, openInNewWindow: false, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false);

@@ -1,5 +1,6 @@
 using Mimerex.API.Common;
 using Mimerex.API.SD;
+using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;

@@ -1,4 +1,3 @@
-using Mimerex.API.SD.Ticket.Nodes.Structure;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.AM;
-using Mimerex.API.AM.Model.ObjectClass;
+using static Mimerex.API.AM.Model.ObjectClass;
 using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Commands;
@@ -224,7 +224,7 @@ public partial class CommandsWrapperService : ICommandsWrapperService
 
         if (isOnNewPage)
         {
-            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectIdChooser, objectIds?.FirstOrDefault(), isTemplate));
+            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, objectIds?.FirstOrDefault(), isTemplate));
         }
 
         if (isTemplate)
@@ -281,7 +281,7 @@ public partial class CommandsWrapperService : ICommandsWrapperService
         ObjectDetailPropertiesHelper detailHelper = param1 as ObjectDetailPropertiesHelper;
         if (detailHelper != null && detailHelper.IsOnNewPage)
         {
-            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectIdChooser, detailHelper.ObjectIds?.FirstOrDefault(), detailHelper.IsTemplate));
+            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, detailHelper.ObjectIds?.FirstOrDefault(), detailHelper.IsTemplate));
         }
 
         cwWrapper.OthersSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectIndex, param1, Command.GetBoolFromObject(param2)));
@@ -301,7 +301,7 @@ public partial class CommandsWrapperService : ICommandsWrapperService
 
         if (paramHelperNew.IsOnNewPage)
         {
-            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectIdChooser, paramHelperNew.ObjectIds?.FirstOrDefault(), paramHelperNew.IsTemplate));
+            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, paramHelperNew.ObjectIds?.FirstOrDefault(), paramHelperNew.IsTemplate));
         }
 
         ISectionService _sectionService = new SectionService();
@@ -338,7 +338,7 @@ public partial class CommandsWrapperService : ICommandsWrapperService
             cwWrapper.SecondSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.RemoveObjectTicketRelation));
             if (paramHelperNew.TicketId != 0)
             {
-                TicketIndexHelper ticketIndexHelper = new TicketIndexHelper(paramHelperNew.TicketId, paramHelperNew.TicketsCount, IndexSwitch: true);
+                TicketIndexHelper ticketIndexHelper = new TicketIndexHelper(paramHelperNew.TicketId, paramHelperNew.TicketsCount, isInObjects: true);
                 CommandGroup commandGroup = _commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.TicketIndexShort, ticketIndexHelper, true);
                 // The group returned for a single ticket is forced into the context menu as well.
                 commandGroup.ShowInContextMenu = true;
@@ -365,7 +365,7 @@ public partial class CommandsWrapperService : ICommandsWrapperService
 
         if (paramHelperNew.IsOnNewPage)
         {
-            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectIdChooser, paramHelperNew.ObjectIds?.FirstOrDefault(), paramHelperNew.IsTemplate));
+            cwWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, paramHelperNew.ObjectIds?.FirstOrDefault(), paramHelperNew.IsTemplate));
         }
 
         if (PersonPrincipal.CurrentPerson.IsAMAdmin() || PersonPrincipal.CurrentPerson.IsAssetManager())

@@ -193,7 +193,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             int ticketId = Command.GetIntFromObject(param1);
             bool canPersonCancelApproval = Mimerex.WebApp.Models.Database.tHdTicket.canPersonCancelApproval(ticketId, PersonPrincipal.CurrentPersonId);
-            Mimerex.API.Common.Model.Database.tHdTicket ticket = GetById(ticketId);
+            Mimerex.API.Common.Model.Database.tHdTicket ticket = Mimerex.API.SD.Ticket.GetById(ticketId);
 
             TicketIndexHelper helper = param2 as TicketIndexHelper;
             if (helper == null)
@@ -339,7 +339,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // The command for creating a new child object is offered only when the detail is
             // opened on its own page. It uses the first object id, or null when there are none.
             if (helper.IsOnNewPage)
-                commandsWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.NewChildObjectInDetailPage, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
+                commandsWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
 
             if (helper.SelectedCount > 0)
             {
@@ -374,7 +374,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 helper = JsonConvert.DeserializeObject<ObjectDetailAttachmentsHelper>(detailHelper.ToString());
 
             if (helper.IsOnNewPage)
-                commandsWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.NewChildObjectInDetailPage, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
+                commandsWrapper.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
 
             CommandGroup attachments = _commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailAttachments, helper);
             // The attachments group is added only when the current rights leave at least one

@@ -10,6 +10,7 @@ using Mimerex.WebApp.Resources;
 using NPOI.Util;
 using System.Collections.Generic;
 using System.Linq;
+using static Mimerex.WebApp.Models.AM.Object.Detail.ObjectDetailSoftwareTabModel;
 
 namespace Mimerex.WebApp.Service.Common.Commands
 {
@@ -168,7 +169,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 			// The submit group receives the first object id, or null when there are no ids.
 			if (helper.IsOnNewPage)
             {
-                commands.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.SubmitRefresh, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
+                commands.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
             }
             
 
@@ -382,7 +383,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             if (helper.IsOnNewPage)
             {
-                commands.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.SubmitRefresh, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
+                commands.GeneralSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectDetailShowTree, helper.ObjectIds?.FirstOrDefault(), helper.IsTemplate));
             }
 
             if (!helper.IsTable)
@@ -438,7 +439,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // object selection, so both groups can share the third section.
             if (helper.SelectedEdgeIds?.Count == 1)
             {
-                var commandsGroup = _commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.LinkRelationDiagramEdgeSelected, helper.SelectedEdgeIds?.FirstOrDefault(), helper.IsTable);
+                var commandsGroup = _commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.LinkDiagramEdgeSelected, helper.SelectedEdgeIds?.FirstOrDefault(), helper.IsTable);
                 if (commandsGroup.Commands.Any())
                 {
                     commands.ThirdSection.Groups.Add(commandsGroup);

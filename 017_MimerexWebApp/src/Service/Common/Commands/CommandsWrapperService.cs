@@ -500,7 +500,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // The display mode is read from the stored layout setting for the all-requests ticket
             // list, not from the tableName argument, so the tile menu follows that one stored
             // setting whatever table is being shown.
-            if (Models.Grid.TableViewSettings.GetDisplaySettings("Software\\ALC\\Service Desk\\Layout\\Console\\HdTicketListCtrl_AllRequest") == API.Common.Model.TableDisplayMode.Tile)
+            if (TableViewSettings.GetDisplaySettings("Software\\ALC\\Service Desk\\Layout\\Console\\HdTicketListCtrl_AllRequest") == API.Common.Model.TableDisplayMode.Tile)
             {
                 // The tile-view menu group is added before the new-ticket group, so when it
                 // appears it is the first group in the general section.

@@ -18,4 +18,9 @@ public static class Section
     {
         return ActionInvoker<ISectionService>.InvokeAction(service => service.GetByTicketId(ticketId));
     }
+
+    public static bool IsInheritanceEnabled(int sectionId)
+    {
+        return ActionInvoker<ISectionService>.InvokeAction(service => service.IsInheritanceEnabled(sectionId));
+    }
 }

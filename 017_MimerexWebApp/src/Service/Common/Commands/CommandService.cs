@@ -1144,7 +1144,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         /// </summary>
         public Command SendNewsCommand(int newsId, bool openInNewWindow, bool openInPopup)
         {
-            if (Mimerex.Global.Connection.Multitenant.CurrentIsProvider(HttpContextExtensions.GetDnsSafeHost()) && News.GetById(newsId).PublishToTenants)
+            if (Mimerex.Global.Connection.Multitenant.CurrentIsProvider(HttpContextExtensions.GetDnsSafeHost()) && DIContainerAccessor.Get<Mimerex.API.SD.Service.Interfaces.INewsService>().GetById(newsId).PublishToTenants)
             {
                 var sendMenu = new List<Command>();
                 sendMenu.Add(new Command(Localization.Send, "Send", "News", new { id = newsId }, icon: new CommandIcon("mail_20_regular"), openInNewWindow: openInNewWindow, openInPopup: openInPopup, showLikeButton: false, openInDrawer: false));

@@ -64,7 +64,10 @@ public static class CacheUtil
         SwitchToDbCache = 16,
         // Passed by 007's AzureAdService for its client applications; the chain stores them as
         // it does with None.
-        SlidingExpiration = 32
+        SlidingExpiration = 32,
+        // Passed by the web app's ActivationHelper for the activation key; the chain stores the
+        // key as it does with None, so a failed load is not kept and is tried again on the next read.
+        KeepFailures = 64
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

@@ -42,7 +42,7 @@ namespace Mimerex.WebApp.Models
                     union
 
                     select '0', @unassigned, cast(case when @selId is null then 1 else 0 end as bit)
-                    order by Text", new { selId = NodeId, classId = Database.Class.ClassCode.clcOrganization, unassigned = Resources.Localization.Unassigned });
+                    order by Text", new { selId = NodeId, classId = API.Common.Model.Database.Class.ClassCode.clcOrganization, unassigned = Resources.Localization.Unassigned });
 
                     return v;
                 }

@@ -5,7 +5,7 @@ namespace Mimerex.API.AM.Exceptions;
 /// <summary>
 /// The license is already assigned to the object.
 /// </summary>
-public class LicenseAlreadyAssignedException : Exception
+public class LicenseAlreadyAssignedException : LicenseException
 {
     public LicenseAlreadyAssignedException() { }
 

@@ -5,7 +5,7 @@ namespace Mimerex.API.AM.Exceptions;
 /// <summary>
 /// A license value that breaks a license rule; Property names which rule.
 /// </summary>
-public class LicenseInvalidPropertyValueException : Exception
+public class LicenseInvalidPropertyValueException : LicenseException
 {
     /// <summary>The license rule a value breaks.</summary>
     public enum LicenseProperty

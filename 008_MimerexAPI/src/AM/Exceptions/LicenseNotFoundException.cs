@@ -5,7 +5,7 @@ namespace Mimerex.API.AM.Exceptions;
 /// <summary>
 /// No license has the given id.
 /// </summary>
-public class LicenseNotFoundException : Exception
+public class LicenseNotFoundException : LicenseException
 {
     public LicenseNotFoundException() { }
 

@@ -5,7 +5,7 @@ namespace Mimerex.API.AM.Exceptions;
 /// <summary>
 /// A license relation breaks a condition of the license.
 /// </summary>
-public class LicenseRelationConditionViolatedException : Exception
+public class LicenseRelationConditionViolatedException : LicenseException
 {
     public LicenseRelationConditionViolatedException() { }
 

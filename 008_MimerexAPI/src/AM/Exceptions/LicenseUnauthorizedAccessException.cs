@@ -5,7 +5,7 @@ namespace Mimerex.API.AM.Exceptions;
 /// <summary>
 /// The person has no right to manage the license.
 /// </summary>
-public class LicenseUnauthorizedAccessException : Exception
+public class LicenseUnauthorizedAccessException : LicenseException
 {
     public LicenseUnauthorizedAccessException() { }
 

@@ -29,19 +29,6 @@ internal static partial class SoftwareLicenseMapper
     [MapProperty(nameof(tblLicHist.dteDateExpire), nameof(SoftwareLicenseModel.ValidTo))]
     public static partial SoftwareLicenseModel? ToSoftwareLicenseModel(this tblLicHist? source);
 
-    /// <summary>
-    /// These properties exist only for the page: select lists, display formats and assignment
-    /// filter helpers. CountTotal is also left unused here, so Quantity alone sets LicenseCount.
-    /// </summary>
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.CountTotal))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.AutomaticAssignmentFilterDefinition))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.AssetClassSelectList))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.AssetClassId))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.ProductSelectList))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.ProductSupportsInstallation))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.ValidFromDisplayFormat))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.ValidToDisplayFormat))]
-    [MapperIgnoreSource(nameof(SoftwareLicenseEditModel.UpgradeSupportToDisplayFormat))]
     [MapProperty(nameof(SoftwareLicenseEditModel.AutomaticAssignment), nameof(tblLicHist.AutoAssign))]
     [MapProperty(nameof(SoftwareLicenseEditModel.AutomaticAssignmentFilter), nameof(tblLicHist.AutoAssignFilter))]
     [MapProperty(nameof(SoftwareLicenseEditModel.CoverComponents), nameof(tblLicHist.CoverPackPartsWithoutPackageInstalled))]

@@ -200,15 +200,15 @@ public class InitialSetupRepository : RepositoryBase, IInitialSetupRepository
     {
         switch (feature)
         {
-            case IWebServiceAuthenticationProvider.ApplicationType.UserProfilePicture:
+            case IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization:
                 return "UserPortraits";
-            case IWebServiceAuthenticationProvider.ApplicationType.AvailabilityAndPresence:
+            case IWebServiceAuthenticationProvider.ApplicationType.UsersPresence:
                 return "UserPresence";
-            case IWebServiceAuthenticationProvider.ApplicationType.EndpointDevices:
+            case IWebServiceAuthenticationProvider.ApplicationType.Intune:
                 return "Intune";
-            case IWebServiceAuthenticationProvider.ApplicationType.Licenses:
+            case IWebServiceAuthenticationProvider.ApplicationType.M365Licenses:
                 return "M365Licenses";
-            case IWebServiceAuthenticationProvider.ApplicationType.OutOfOffice:
+            case IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies:
                 return "AutomaticReplies";
             case IWebServiceAuthenticationProvider.ApplicationType.Calendar:
                 return "Calendar";

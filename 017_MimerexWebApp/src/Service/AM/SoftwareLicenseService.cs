@@ -244,7 +244,7 @@ namespace Mimerex.WebApp.Service.AM
             }
             return organizaionsUserHasRightsTo.Count() > 1;
         }
-        public IEnumerable<object> SuggestFormFieldValue(PropertyFieldType fieldType, string query, int? licenseId)
+        public IEnumerable<dynamic> SuggestFormFieldValue(PropertyFieldType fieldType, string query, int? licenseId)
         {
             switch (fieldType)
             {
@@ -258,11 +258,11 @@ namespace Mimerex.WebApp.Service.AM
                     return null!;
             }
         }
-        public IEnumerable<object> SuggestLicense(string sample)
+        public IEnumerable<dynamic> SuggestLicense(string sample)
         {
             return SoftwareLicenseRepository.SuggestLicense(sample);
         }
-        public IEnumerable<object> SuggestLicenseForProduct(string sample, int productId, int objectId, bool userLicenseOnly = false)
+        public IEnumerable<dynamic> SuggestLicenseForProduct(string sample, int productId, int objectId, bool userLicenseOnly = false)
         {
             string actKey = null!;
             if (productId > 0 && objectId > 0)

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Mimerex.WebApp.Resources;
 using System.Globalization;
 using Mimerex.API.Common.Model.Database;
-using static Mimerex.WebApp.Models.Admin.InitialSetup.Search.Request.SearchRequestModel;
 using Mimerex.WebApp.Models.Admin.InitialSetup;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
@@ -81,29 +80,29 @@ namespace Mimerex.WebApp.Service.Common
             ApplicationTypes = new Dictionary<string, ApplicationPermissionsDefinition>
             {
                 // Profile portraits
-                { "UserPortraits", new (IWebServiceAuthenticationProvider.ApplicationType.UserPortraits, 1, [ "df021288-bdef-4463-88db-98f22de89214" ]) },
+                { "UserPortraits", new (IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization, 1, [ "df021288-bdef-4463-88db-98f22de89214" ]) },
                     // User availability/presence
-                { "UserPresence", new (IWebServiceAuthenticationProvider.ApplicationType.UserPresence, 1, [ "a70e0c2d-e793-494c-94c4-118fa0a67f42" ]) },
+                { "UserPresence", new (IWebServiceAuthenticationProvider.ApplicationType.UsersPresence, 1, [ "a70e0c2d-e793-494c-94c4-118fa0a67f42" ]) },
                 { "AutomaticReplies", new  (IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies, 1, [ "40f97065-369a-49f4-947c-6a255697ae91" ]) },
                 { "Calendar", new (IWebServiceAuthenticationProvider.ApplicationType.Calendar, 1, [ "798ee544-9d2d-430c-a058-570e29e34338" ]) },
                 { "Shifts", new (IWebServiceAuthenticationProvider.ApplicationType.Shifts, 1, [ "7b2ebf90-d836-437f-b90d-7b62722c4456" ]) },
                 {
                     "Intune",
-                    new (IWebServiceAuthenticationProvider.ApplicationType.MicrosoftIntune, 3,
+                    new (IWebServiceAuthenticationProvider.ApplicationType.Intune, 3,
                     [
                         "2f51be20-0bb4-4fed-bf7b-db946066c75e",
                         "df021288-bdef-4463-88db-98f22de89214",
                         "06a5fe6d-c49d-46a7-b082-56b1b14103c7",
                     ]) },
 
-                { "TeamsNotifications", new (IWebServiceAuthenticationProvider.ApplicationType.TeamsNotifications, 2, [
+                { "TeamsNotifications", new (IWebServiceAuthenticationProvider.ApplicationType.TeamsNotification, 2, [
                     "e12dae10-5a57-4817-b79d-dfbec5348930",
                     "9ce09611-f4f7-4abd-a629-a05450422a97"
                 ]) },
 
                 {
                     "M365Licenses",
-                    new (IWebServiceAuthenticationProvider.ApplicationType.M365LicenseImport, 2,
+                    new (IWebServiceAuthenticationProvider.ApplicationType.M365Licenses, 2,
                     [
                         "df021288-bdef-4463-88db-98f22de89214",
                         "498476ce-e0fe-48b0-b801-37ba7e2685c6"
@@ -273,13 +272,13 @@ namespace Mimerex.WebApp.Service.Common
                 Intune = entraService.CreateFeatureModel<IntuneFeatureModel>()
             };
 
-            entraService.InitSettings(model.Intune);
+            entraService.InitSettings(model.Intune, true, true);
             model.Intune.Description = string.Empty;
             model.Intune.Label = string.Empty;
 
             model.IsLoggedByEntra = IsLoggedByEntra();
 
-            model.IsIntuneFeatureEnbled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.MicrosoftIntune, cancellationToken);
+            model.IsIntuneFeatureEnbled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.Intune, cancellationToken);
 
             return model;
         }
@@ -291,13 +290,13 @@ namespace Mimerex.WebApp.Service.Common
                 MicrosoftLicenses = entraService.CreateFeatureModel<M365LicenseImportModel>()
             };
 
-            entraService.InitSettings(model.MicrosoftLicenses);
+            entraService.InitSettings(model.MicrosoftLicenses, true, true);
             model.MicrosoftLicenses.Description = string.Empty;
             model.MicrosoftLicenses.Label = string.Empty;
 
             model.IsLoggedByEntra = IsLoggedByEntra();
 
-            model.IsMicrosoftLicensesEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.M365LicenseImport, cancellationToken);
+            model.IsMicrosoftLicensesEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.M365Licenses, cancellationToken);
 
             return model;
         }
@@ -309,7 +308,7 @@ namespace Mimerex.WebApp.Service.Common
                 Notifications = entraService.CreateFeatureModel<TeamsNotificationsFeatureModel>()
             };
 
-            entraService.InitSettings(model.Notifications);
+            entraService.InitSettings(model.Notifications, true, true);
             model.Notifications.Description = Localization.ProvideConsentToReceiveNotifications;
             model.Notifications.Label = Localization.NotificationsInMicrosoftTeams;
             model.IsLoggedByEntra = IsLoggedByEntra();
@@ -324,23 +323,23 @@ namespace Mimerex.WebApp.Service.Common
                 Portraits = entraService.CreateFeatureModel<UserPortraitsFeatureModel>()
             };
 
-            entraService.InitSettings(model.Portraits);
+            entraService.InitSettings(model.Portraits, true, true);
             model.Portraits.Description = Localization.ProvideConsentToImportUsersPortraits;
 
             model.UserPresence = entraService.CreateFeatureModel<UserPresenceFeatureModel>();
-            entraService.InitSettings(model.UserPresence);
+            entraService.InitSettings(model.UserPresence, true, true);
             model.UserPresence.Description = Localization.ProvideConsentToDisplayPresenceStatus;
 
             model.AutoReplies = entraService.CreateFeatureModel<AutoRepliesFeatureModel>();
-            entraService.InitSettings(model.AutoReplies);
+            entraService.InitSettings(model.AutoReplies, true, true);
             model.AutoReplies.Description = Localization.ProvideConsentToSyncAutoReplies;
 
             model.Calendar = entraService.CreateFeatureModel<CalendarFeatureModel>();
-            entraService.InitSettings(model.Calendar);
+            entraService.InitSettings(model.Calendar, true, true);
             model.Calendar.Description = Localization.ProvideConsentToSyncCalendar;
 
             model.Shifts = entraService.CreateFeatureModel<ShiftsFeatureModel>();
-            entraService.InitSettings(model.Shifts);
+            entraService.InitSettings(model.Shifts, true, true);
             model.Shifts.Description = Localization.ProvideConsentToSyncShifts;
 
             model.IsTokenGenerated = await initialSetupRepository.WasSecretTokenGeneratedAsync(cancellationToken);
@@ -355,8 +354,8 @@ namespace Mimerex.WebApp.Service.Common
 
             model.ScimRestApiUrl = scimUrl;
 
-            model.IsPortraitsFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.UserPortraits, cancellationToken);
-            model.IsUserPresenceFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.UserPresence, cancellationToken);
+            model.IsPortraitsFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization, cancellationToken);
+            model.IsUserPresenceFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.UsersPresence, cancellationToken);
             model.IsAutoRepliesFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies, cancellationToken);
             model.IsCalendarFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.Calendar, cancellationToken);
             model.IsShiftsFeatureEnabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(IWebServiceAuthenticationProvider.ApplicationType.Shifts, cancellationToken);
@@ -560,9 +559,9 @@ namespace Mimerex.WebApp.Service.Common
 
                 var appType = GetAppTypeEnum(feature);
 
-                // TeamsNotifications maps to None, so for it only the assigned roles decide the
+                // TeamsNotifications maps to Default, so for it only the assigned roles decide the
                 // result and enabled stays true.
-                if (appType != IWebServiceAuthenticationProvider.ApplicationType.None)
+                if (appType != IWebServiceAuthenticationProvider.ApplicationType.Default)
                     enabled = await initialSetupRepository.IsEntraFeatureEnabledAsync(appType, cancellationToken);
 
                 // Only assigned role ids that appear in this feature's own key list are counted,
@@ -579,21 +578,21 @@ namespace Mimerex.WebApp.Service.Common
         }
 
         /// <summary>
-        /// Feature names not listed here map to None, which makes IsConsentGrantedForFeatureAsync
+        /// Feature names not listed here map to Default, which makes IsConsentGrantedForFeatureAsync
         /// skip the enabled check.
         /// </summary>
         private IWebServiceAuthenticationProvider.ApplicationType GetAppTypeEnum(string feature)
         {
             return feature switch
             {
-                "UserPresence" => IWebServiceAuthenticationProvider.ApplicationType.UserPresence,
-                "UserPortraits" => IWebServiceAuthenticationProvider.ApplicationType.UserPortraits,
+                "UserPresence" => IWebServiceAuthenticationProvider.ApplicationType.UsersPresence,
+                "UserPortraits" => IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization,
                 "AutomaticReplies" => IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies,
                 "Calendar" => IWebServiceAuthenticationProvider.ApplicationType.Calendar,
                 "Shifts" => IWebServiceAuthenticationProvider.ApplicationType.Shifts,
-                "Intune" => IWebServiceAuthenticationProvider.ApplicationType.MicrosoftIntune,
-                "M365Licenses" => IWebServiceAuthenticationProvider.ApplicationType.M365LicenseImport,
-                _ => IWebServiceAuthenticationProvider.ApplicationType.None
+                "Intune" => IWebServiceAuthenticationProvider.ApplicationType.Intune,
+                "M365Licenses" => IWebServiceAuthenticationProvider.ApplicationType.M365Licenses,
+                _ => IWebServiceAuthenticationProvider.ApplicationType.Default
             };
         }
 

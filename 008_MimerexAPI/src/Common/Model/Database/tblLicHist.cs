@@ -5,14 +5,17 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.tblLicHist")]
     public partial class tblLicHist
     {
+        // The numbers are those of LicKindId and LicTypeId in the SQL: kind 1 per device, 2 per
+        // user, 4 per processor (LicenseService lets 1 and 4 change into each other); type 1
+        // normal, 2 unlimited, 3 floating (2 and 3 are not counted), 4 OEM.
         public enum LicenseKind
         {
-            PerComputer = 1,
+            PerDevice = 1,
+            PerComputer = PerDevice,
             PerUser = 2,
-            PerDevice = 3,
-            PerConnection = 4,
-            PerProcessor = 5,
-            PerPhysicalCore = 6,
+            PerConnection = 3,
+            PerProcessor = 4,
+            PerPhysicalCore = 5,
             User = PerUser,
             lhkUser = PerUser
         }
@@ -20,10 +23,10 @@ namespace Mimerex.API.Common.Model.Database
         public enum LicenseType
         {
             Normal = 1,
-            Free = 2,
-            OEM = 3,
-            Floating = 4,
-            UnlimitedVolume = 5
+            UnlimitedVolume = 2,
+            Free = UnlimitedVolume,
+            Floating = 3,
+            OEM = 4
         }
 
         public virtual bool AutoAssign { get; set; }

@@ -57,12 +57,12 @@ public class SoftwareLicenseDetailLogGrid : WebGrid
 
     public override void DeclareColumns()
     {
-        AddDbColumn(Resources.Localization.Date, ColumnIds.LogDate, type: SqlDbType.DateTime, columnFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.Title, ColumnIds.LogKind, type: SqlDbType.NVarChar, columnFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.Message, ColumnIds.Message, type: SqlDbType.NVarChar, columnFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.AuthorOfChange, ColumnIds.Author, type: SqlDbType.NVarChar, columnFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.ObjectKind, ColumnIds.ObjKind, type: SqlDbType.NVarChar, columnFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
-        AddDbColumn(Resources.Localization.NodeName, ColumnIds.ObjName, type: SqlDbType.NVarChar, columnFlags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.Date, ColumnIds.LogDate, type: SqlDbType.DateTime, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.Title, ColumnIds.LogKind, type: SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.Message, ColumnIds.Message, type: SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.AuthorOfChange, ColumnIds.Author, type: SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.ObjectKind, ColumnIds.ObjKind, type: SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
+        AddDbColumn(Resources.Localization.NodeName, ColumnIds.ObjName, type: SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
         // LicHistId is flagged as the row key; every row shares it, since the query filters on a
         // single licence.

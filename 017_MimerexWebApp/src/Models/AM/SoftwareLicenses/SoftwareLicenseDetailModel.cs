@@ -11,6 +11,9 @@ using System.Data;
 
 namespace Mimerex.WebApp.Models.AM.SoftwareLicenses
 {
+    // The namespace Mimerex.WebApp.Models.License would hide the licence facade otherwise.
+    using License = Mimerex.API.AM.License;
+
     public class SoftwareLicenseDetailContentModel : DetailBaseContentModel
     {
         readonly Service.AM.Interfaces.ISoftwareLicenseService SoftwareLicenseService;

@@ -3,6 +3,9 @@ using Mimerex.WebApp.Service.AM.Interfaces;
 
 namespace Mimerex.WebApp.Models.AM.SoftwareLicenses
 {
+  // The namespace Mimerex.WebApp.Models.License would hide the licence facade otherwise.
+  using License = Mimerex.API.AM.License;
+
   public class SoftwareLicenseEditProductModel
   {
     public SoftwareLicenseEditProductModel() { }

@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Admin.Entra;
 using Mimerex.WebApp.Shared.Enums;
 using Mimerex.API.Common;

@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Shared.Enums;
 using Microsoft.AspNetCore.Mvc.Rendering;
 

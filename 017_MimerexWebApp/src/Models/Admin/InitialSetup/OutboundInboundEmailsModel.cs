@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Shared.Enums;
 
 namespace Mimerex.WebApp.Models.Admin.InitialSetup;
@@ -9,7 +10,7 @@ public class OutboundInboundEmailsModel : InitialSetupSectionBaseModel
     /// <summary>
     /// New forms default to the Graph connection type.
     /// </summary>
-    public int MailServerConnectionTypeId { get; set; } = (int)MailServerConnectionType.Graph;
+    public int MailServerConnectionTypeId { get; set; } = (int)MailServerConnectionType.MailServerConnectionTypeId.MicrosoftGraphApi;
 
     public string? ApplicationClientId { get; set; }
 

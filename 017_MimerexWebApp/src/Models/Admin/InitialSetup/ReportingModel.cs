@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Infrastructure;
 using System.Linq;
 using Mimerex.API.Common;
 using Mimerex.WebApp.Shared.Enums;

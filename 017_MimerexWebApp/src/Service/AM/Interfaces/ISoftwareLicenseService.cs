@@ -1,8 +1,6 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Value;
 using Mimerex.WebApp.Models.AM.Licenses;
 using Mimerex.WebApp.Models.AM.SoftwareLicenses;
-using static Mimerex.API.Common.Model.Value.ResReqType;
 
 namespace Mimerex.WebApp.Service.AM.Interfaces
 {
@@ -54,11 +52,11 @@ namespace Mimerex.WebApp.Service.AM.Interfaces
 
         bool ShowOrganizationField();
 
-        IEnumerable<object> SuggestFormFieldValue(PropertyFieldType fieldType, string query, int? licenseId);
+        IEnumerable<dynamic> SuggestFormFieldValue(PropertyFieldType fieldType, string query, int? licenseId);
 
-        IEnumerable<object> SuggestLicense(string sample);
+        IEnumerable<dynamic> SuggestLicense(string sample);
 
-        IEnumerable<object> SuggestLicenseForProduct(string sample, int productId, int objectId, bool userLicenseOnly = false);
+        IEnumerable<dynamic> SuggestLicenseForProduct(string sample, int productId, int objectId, bool userLicenseOnly = false);
 
         void UpdateLicenseProduct(SoftwareLicenseEditProductModel model);
 

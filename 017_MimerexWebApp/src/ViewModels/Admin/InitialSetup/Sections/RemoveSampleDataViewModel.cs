@@ -53,9 +53,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
                 links.Add(new InitialSetupLinksViewModel(
                     action: "Index",
                     controller: "Tickets",
-                    text: Localization.Tickets,
-                    breadcrumbAppendix: null,
-                    numberOfTenants: null
+                    linkName: Localization.Tickets,
+                    path: null
                 ));
             }
 
@@ -64,9 +63,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
                 links.Add(new InitialSetupLinksViewModel(
                     action: "Index",
                     controller: "Objects",
-                    text: Localization.Objects,
-                    breadcrumbAppendix: null,
-                    numberOfTenants: null
+                    linkName: Localization.Objects,
+                    path: null
                 ));
             }
 
@@ -75,9 +73,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
                 links.Add(new InitialSetupLinksViewModel(
                     action: "Index",
                     controller: "KnowledgeBase",
-                    text: Localization.KnowledgeBase,
-                    breadcrumbAppendix: null,
-                    numberOfTenants: null
+                    linkName: Localization.KnowledgeBase,
+                    path: null
                 ));
             }
 
@@ -86,9 +83,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
                 links.Add(new InitialSetupLinksViewModel(
                     action: "Index",
                     controller: "News",
-                    text: Localization.News,
-                    breadcrumbAppendix: null,
-                    numberOfTenants: null
+                    linkName: Localization.News,
+                    path: null
                 ));
             }
 
@@ -97,9 +93,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
                 links.Add(new InitialSetupLinksViewModel(
                     action: "Index",
                     controller: "TicketTemplates",
-                    text: Localization.TicketTemplates,
-                    breadcrumbAppendix: null,
-                    numberOfTenants: null
+                    linkName: Localization.TicketTemplates,
+                    path: null
                 ));
             }
 
@@ -110,9 +105,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
                 links.Add(new InitialSetupLinksViewModel(
                     action: "Index",
                     controller: "SoftwareLicenses",
-                    text: Localization.SoftwareLicenses,
-                    breadcrumbAppendix: $"{Localization.Software} - ",
-                    numberOfTenants: null
+                    linkName: Localization.SoftwareLicenses,
+                    path: $"{Localization.Software} - "
                 ));
             }
 
@@ -120,25 +114,22 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
             links.Add(new InitialSetupLinksViewModel(
                 action: "Index",
                 controller: "Users",
-                text: Localization.Users,
-                breadcrumbAppendix: $"{Localization.Administration} - ",
-                numberOfTenants: null
+                linkName: Localization.Users,
+                path: $"{Localization.Administration} - "
             ));
 
             links.Add(new InitialSetupLinksViewModel(
                 action: "Index",
                 controller: "Groups",
-                text: Localization.Groups,
-                breadcrumbAppendix: $"{Localization.Administration} - ",
-                numberOfTenants: null
+                linkName: Localization.Groups,
+                path: $"{Localization.Administration} - "
             ));
 
             links.Add(new InitialSetupLinksViewModel(
                 action: "Index",
                 controller: "Organizations",
-                text: Localization.Organizations,
-                breadcrumbAppendix: $"{Localization.Administration} - ",
-                numberOfTenants: null
+                linkName: Localization.Organizations,
+                path: $"{Localization.Administration} - "
             ));
 
             return links;

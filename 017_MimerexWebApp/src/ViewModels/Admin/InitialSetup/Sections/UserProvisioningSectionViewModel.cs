@@ -89,9 +89,8 @@ namespace Mimerex.WebApp.ViewModels.Admin.InitialSetup.Sections
             links.Add(new InitialSetupLinksViewModel(
                 action: "Index",
                 controller: "Entra",
-                text: Localization.MicrosoftEntraId,
-                breadcrumbAppendix: $"{Localization.Administration} - {Localization.Settings} - ",
-                numberOfTenants: null
+                linkName: Localization.MicrosoftEntraId,
+                path: $"{Localization.Administration} - {Localization.Settings} - "
             ));
 
             return links;

@@ -17,6 +17,8 @@ namespace Mimerex.SD.Tests;
 /// A ticket created through ICreateTicketService as the programs wire it (AddMimerexApi, the
 /// provider handed to LibraryLifecycle), on a fresh database with one service, its workflow and SLA.
 /// </summary>
+// The static LibraryLifecycle provider is shared, so these tests run one after another.
+[Collection("LibraryLifecycle")]
 public class CreateTicketTests
 {
     readonly string connectionString = TestSqlServer.NewDatabase("sd");

@@ -9,6 +9,7 @@ using Riok.Mapperly.Abstractions;
 
 namespace Mimerex.API.SD.Mappers
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     [Mapper]
     internal static partial class XmlExportMapper
     {

@@ -16,6 +16,7 @@ using BehaviorId = Mimerex.API.Common.Model.Database.TicketStateBehavior.Behavio
 
 namespace Mimerex.API.SD.Repository
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     internal class TicketStateRepository : RepositoryBase, ITicketStateRepository
     {
         /// <summary>

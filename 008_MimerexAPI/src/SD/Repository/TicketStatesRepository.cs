@@ -1,5 +1,6 @@
 namespace Mimerex.API.SD.Repository
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     using System.Collections.Generic;
     using System.Threading;
     using System.Threading.Tasks;

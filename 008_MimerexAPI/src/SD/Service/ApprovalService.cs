@@ -15,6 +15,7 @@ using Mimerex.API.Utils;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     internal class ApprovalService : ServiceBase, IApprovalService
     {
         private readonly ITicketStateRepository ticketStateRepository;

@@ -17,6 +17,7 @@ using static Mimerex.API.SD.Ticket;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     internal class CloseTicketService : ServiceBase, ICloseTicketService
     {
         private readonly IDbContext dbContext;

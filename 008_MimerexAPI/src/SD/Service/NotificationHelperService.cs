@@ -28,6 +28,7 @@ using Attachment = Mimerex.API.Common.Model.Attachment;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     public class NotificationHelperService : ServiceBase, INotificationHelperService
     {
         private readonly IActivationKeyService activationKeyService;

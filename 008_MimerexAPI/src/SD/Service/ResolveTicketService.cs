@@ -14,6 +14,7 @@ using Mimerex.Global;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     /// <summary>
     /// Resolves a request: checks its state, child requests, rights and any back-dated time, fills
     /// in a missing solver, stamps the resolution, logs the solution act and notifies the

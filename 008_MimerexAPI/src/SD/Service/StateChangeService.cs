@@ -15,6 +15,7 @@ using System.Globalization;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     /// <summary>
     /// Moves a service-desk ticket between workflow states inside one transaction and then runs the
     /// follow-up work for the target state's behavior. The behaviors are approval start, resolve,

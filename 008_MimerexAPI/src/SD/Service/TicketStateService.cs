@@ -10,6 +10,7 @@ using System.Collections.Generic;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     public class TicketStateService(
             ITicketStateRepository ticketStateRepository,
             ITicketRepository ticketRepository,

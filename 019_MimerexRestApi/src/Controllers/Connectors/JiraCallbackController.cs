@@ -4,6 +4,7 @@ using Mimerex.API.SD;
 using Mimerex.API.Utils;
 using Mimerex.Context;
 using Mimerex.Global;
+using Person = Mimerex.API.Common.Person;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Models.Common;
 using Mimerex.RestApi.Models.Connectors;
@@ -25,7 +26,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using static Mimerex.API.Common.HtmlParser.TextFilter;
 
 namespace Mimerex.RestApi.Controllers.Connectors
 {

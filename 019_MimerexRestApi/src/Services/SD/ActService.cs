@@ -9,6 +9,8 @@ using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.Global;
+using Email = Mimerex.API.Internal.Email;
+using Person = Mimerex.API.Common.Person;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Infrastructure;
 using Mimerex.RestApi.Models.Common;
@@ -105,7 +107,7 @@ public class ActService : Common.BaseService, IActService
                     act.Subject,
                     new HtmlTextModel(GetCreateActContent(act), act.Attachments),
                     act.FromPersonId ?? PersonPrincipal.CurrentPersonId,
-                    toPersonId, act.Kind.Value,
+                    toPersonId, (tActKind.ActKind)act.Kind.Value,
                     new ActCreateSettings
                     {
                         ShowToRequester = act.ShowToRequester,
@@ -192,7 +194,7 @@ public class ActService : Common.BaseService, IActService
             throw new BadRequestException("Missing kindId");
 
         return ActAPI.Create(ticketId, act.Subject, new HtmlTextModel(GetCreateActContent(act), act.Attachments),
-            act.FromPerson, null, act.Kind.Value,
+            act.FromPerson, null, (tActKind.ActKind)act.Kind.Value,
             new ActCreateSettings
             {
                 ShowToRequester = act.ShowToRequester,

@@ -36,6 +36,7 @@ using System.Threading.Tasks;
 using AC = Mimerex.API.Common;
 using DB = Mimerex.API.Common.Model.Database;
 using Relation = Mimerex.API.SD.Relation;
+using ITicketService = Mimerex.RestApi.Services.SD.Interfaces.ITicketService;
 using Ticket = Mimerex.API.SD.Ticket;
 using ISectionRepository = Mimerex.RestApi.Repositories.SD.Interfaces.ISectionRepository;
 
@@ -492,9 +493,9 @@ internal class TicketService : BaseService, ITicketService
                         null);
                 }
 
-                // Required custom columns are checked. personId and voicedId are passed as 0 here
-                // rather than the current person.
-                customColumnsService.UpdateValues(customItems, deleteNullValues: false, checkColumnsRequired: true, personId: 0, voicedId: 0);
+                // No ticket id is passed, so the service writes no second change entry for the
+                // values logged above.
+                customColumnsService.UpdateValues(customItems);
             }
 
             // Scalar fields are changed on a single loaded entity and saved with one Update call.
@@ -1065,7 +1066,7 @@ internal class TicketService : BaseService, ITicketService
         CheckCanReadObject(link.ObjectId);
         CheckDoesObjectExist(link.ObjectId);
 
-        Relation.CreateWithObject(ticketId, link.ObjectId, PersonPrincipal.CurrentPersonId, skipRights: true);
+        Relation.CreateWithObject(ticketId, link.ObjectId, PersonPrincipal.CurrentPersonId);
     }
 
     public async Task<IEnumerable<NextTicketState>> GetNextStatesForTicket(int ticketId, CancellationToken cancellationToken)

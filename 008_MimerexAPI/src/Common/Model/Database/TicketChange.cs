@@ -18,11 +18,11 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool ValueNewBit { get; set; }
 
-        public virtual DateTime ValueNewDate { get; set; }
+        public virtual DateTime? ValueNewDate { get; set; }
 
-        public virtual DateTime ValueNewDatetime { get; set; }
+        public virtual DateTime? ValueNewDatetime { get; set; }
 
-        public virtual double ValueNewFloat { get; set; }
+        public virtual double? ValueNewFloat { get; set; }
 
         public virtual int? ValueNewInt { get; set; }
 
@@ -30,11 +30,11 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool ValueOldBit { get; set; }
 
-        public virtual DateTime ValueOldDate { get; set; }
+        public virtual DateTime? ValueOldDate { get; set; }
 
-        public virtual DateTime ValueOldDatetime { get; set; }
+        public virtual DateTime? ValueOldDatetime { get; set; }
 
-        public virtual double ValueOldFloat { get; set; }
+        public virtual double? ValueOldFloat { get; set; }
 
         public virtual int? ValueOldInt { get; set; }
 

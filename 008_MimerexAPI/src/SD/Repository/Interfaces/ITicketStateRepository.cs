@@ -8,6 +8,7 @@ using Mimerex.API.SD.Model.XmlExport;
 
 namespace Mimerex.API.SD.Repository.Interfaces
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     /// <summary>
     /// Data access for ticket states, their transitions, required fields and per-state form layout.
     /// </summary>

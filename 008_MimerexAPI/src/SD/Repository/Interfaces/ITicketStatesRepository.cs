@@ -5,6 +5,7 @@ using Mimerex.API.Common.Model.Database;
 
 namespace Mimerex.API.SD.Repository.Interfaces
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
     /// <summary>
     /// Per-ticket-type state lookup plus counts of states with particular form or notification
     /// settings.

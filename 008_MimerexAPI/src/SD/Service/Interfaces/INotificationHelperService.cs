@@ -8,6 +8,8 @@ using Attachment = Mimerex.API.Common.Model.Attachment;
 
 namespace Mimerex.API.SD.Service.Interfaces;
 
+using TicketState = Mimerex.API.Common.Model.Database.TicketState;
+
 /// <summary>
 /// Shared building blocks for e-mail notifications: HTML framing, ticket tables, template variable
 /// substitution, recipients and sending.

@@ -3,6 +3,8 @@ using Mimerex.API.SD.Model;
 
 namespace Mimerex.API.SD.Service.Interfaces;
 
+using TicketState = Mimerex.API.Common.Model.Database.TicketState;
+
 /// <summary>
 /// Changes ticket states and handles what follows: required columns, approvals, workflow and solver
 /// group changes.

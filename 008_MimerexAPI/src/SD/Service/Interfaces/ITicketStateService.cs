@@ -3,6 +3,8 @@ using Mimerex.API.SD.Model;
 
 namespace Mimerex.API.SD.Service.Interfaces;
 
+using TicketState = Mimerex.API.Common.Model.Database.TicketState;
+
 /// <summary>
 /// Looks up ticket states by id, behavior, name, current ticket or process.
 /// </summary>

@@ -1,0 +1,88 @@
+using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.API.Common.Model;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.Context;
+using Mimerex.API.SD.Model;
+using Mimerex.API.Setting;
+using Mimerex.Context;
+using Mimerex.Context.Provider;
+using Mimerex.Tests.Shared;
+using Xunit;
+using Ticket = Mimerex.API.SD.Ticket;
+
+namespace Mimerex.SD.Tests;
+
+/// <summary>
+/// The static service-desk facade (Mimerex.API.SD.Ticket, as the REST API and the web app call it)
+/// on a fresh database, wired as the programs wire it: AddMimerexApi and the provider handed to
+/// LibraryLifecycle.
+/// </summary>
+// The static LibraryLifecycle provider is shared, so these tests run one after another.
+[Collection("LibraryLifecycle")]
+public class TicketFacadeTests
+{
+    readonly string connectionString = TestSqlServer.NewDatabase("sdfacade");
+
+    int Scalar(string sql)
+    {
+        using var connection = new SqlConnection(connectionString);
+        connection.Open();
+        using var command = new SqlCommand(sql, connection);
+        return Convert.ToInt32(command.ExecuteScalar());
+    }
+
+    [Fact]
+    public void ChangeStateMovesTheTicketToTheNewStateAndLogsTheChange()
+    {
+        int requesterId = Scalar(@"INSERT dbo.tPerson (sPerson, sPersonEmail, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            VALUES (N'Jana Nova', N'jana@example.test', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()");
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType) VALUES (N'Incident'); SELECT SCOPE_IDENTITY()");
+        int newStateId = Scalar($"INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES ({typeId}, 1, N'New'); SELECT SCOPE_IDENTITY()");
+        int workStateId = Scalar($"INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES ({typeId}, 2, N'In progress'); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (7, N'IT support', {typeId}, N'[#', N']'); SELECT 7");
+        int slaId = Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) VALUES (N'Standard', 24, 4); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES ({slaId}, 7, {requesterId}, 1); SELECT 1");
+        int systemId = Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1");
+        // The change history names its column through tColumn, as a product database holds it.
+        int stateColumnId = Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'TicketStateId', N'State'); SELECT SCOPE_IDENTITY()");
+
+        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
+        ProviderSetting.ApplicationContextProvider = new ServiceContext(systemId, connectionString);
+        var services = new ServiceCollection();
+        services.AddMimerexApi();
+        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
+        LibraryLifecycle.Init();
+
+        var created = Ticket.Create(new NewTicketModel
+        {
+            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = requesterId, sHdTicket = "Printer jammed" },
+            Description = new HtmlTextModel("<p>The printer on floor 2 is jammed.</p>"),
+            LoadRequesterData = true,
+            SendNotification = false,
+            AssignSolver = false,
+            IgnoreRights = true,
+            IgnoreRequiredColumns = true
+        });
+        Assert.Equal(newStateId, Ticket.GetById(created.iHdTicketId).TicketStateId);
+
+        bool changed = Ticket.ChangeState(created.iHdTicketId, workStateId, systemId, new ChangeTicketStateSettingsModel { IgnoreRights = true, IgnoreRequiredColumns = true });
+
+        Assert.True(changed);
+        Assert.Equal(workStateId, Ticket.GetById(created.iHdTicketId).TicketStateId);
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.TicketChange WHERE TicketId = {created.iHdTicketId} AND ColumnId = {stateColumnId}"));
+        // A second move to the state the ticket is already in is refused.
+        Assert.False(Ticket.ChangeState(created.iHdTicketId, workStateId, systemId, new ChangeTicketStateSettingsModel { IgnoreRights = true }));
+    }
+
+    sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
+    {
+        public int GetCurrentPersonId() => personId;
+        public string GetApplicationName() => "Mimerex.SD.Tests";
+        public string GetUserIPAddress() => string.Empty;
+        public string GetUserComputerName() => Environment.MachineName;
+        public string GetDatabaseName() => new SqlConnectionStringBuilder(connectionString).InitialCatalog;
+        public string GetOrganization() => string.Empty;
+        public string GetConnectionString() => connectionString;
+    }
+}

@@ -11,10 +11,16 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.ViewModels;
+using TreeClass = Mimerex.API.Common.Model.Database.tblClass.ClassCode;
 
 namespace Mimerex.WebApp.Models
 {
-    public class tblNode
+    /// <summary>
+    /// The web app's queries on object rows. The row itself is 008's table class
+    /// Mimerex.API.Common.Model.Database.tblNode (the name the web app's global alias gives), and
+    /// these stand on it as its static members, so callers write tblNode.GetNodeSuggestionAsync(...).
+    /// </summary>
+    public static class tblNode
     {
         public class SuggestNodeModel
         {
@@ -33,6 +39,8 @@ namespace Mimerex.WebApp.Models
             public bool IsDefaultTemplate { get; set; }
         }
 
+        extension(Mimerex.API.Common.Model.Database.tblNode)
+        {
         #region Suggest
         /// <summary>
         /// Returns up to 50 devices from ftDeviceSearch in ItemOrder order, limited to writable
@@ -616,6 +624,8 @@ where intNodeId = @nodeId";
             return objectService.GetObjectSuggestModel(objectId, showHealth);
         }
         
+        }
+
         public class SuggestAmUserModel
         {
             public int Id { get; set; }

@@ -22,6 +22,9 @@ using System.Web;
 
 namespace Mimerex.API.AM.Service
 {
+    // the static facade Mimerex.API.AM.ObjectRight stands nearer than the usings above
+    using ObjectRight = Mimerex.API.AM.Model.ObjectRight;
+
     internal class ObjectAsyncService : ServiceBase, IObjectAsyncService
     {
         private IDbContext _dbContext;

@@ -11,6 +11,9 @@ using Mimerex.Context.DB;
 
 namespace Mimerex.API.AM.Service;
 
+// the static facade Mimerex.API.AM.ObjectRight stands nearer than the usings above
+using ObjectRight = Mimerex.API.AM.Model.ObjectRight;
+
 /// <summary>
 /// Decides and records per-object rights. A person's global roles set the baseline, and node
 /// rights, when they are in use, can only narrow that baseline.

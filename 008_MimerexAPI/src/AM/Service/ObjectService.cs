@@ -25,6 +25,9 @@ using ModuleId = Mimerex.Global.ModuleInfo.ModuleId;
 
 namespace Mimerex.API.AM.Service
 {
+    // the static facade Mimerex.API.AM.ObjectRight stands nearer than the usings above
+    using ObjectRight = Mimerex.API.AM.Model.ObjectRight;
+
     /// <summary>
     /// Object lifecycle operations on the asset tree: create from template, copy subtrees, move,
     /// remove, replace, empty the recycle bin and place imported users. Most public methods check

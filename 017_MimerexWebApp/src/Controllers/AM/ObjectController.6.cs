@@ -5,7 +5,6 @@ using Mimerex.API.SM;
 using Mimerex.API.Utils;
 using Mimerex.API.Utils.Api;
 using Mimerex.Global.Classes;
-using Mimerex.Global.Enums;
 using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;

@@ -31,9 +31,9 @@ namespace Mimerex.WebApp.Controllers.AM
         private readonly IObjectService objectService;
         private readonly IRequiredClassKindRepository requiredClassKindRepository;
         private readonly API.AM.Service.IObjectService apiObjectService;
-        private readonly API.AM.Service.IObjectRightService apiObjectRightService;
+        private readonly API.AM.Service.Interfaces.IObjectRightService apiObjectRightService;
 
-        public ObjectsController(IObjectPrintService objectPrintService, IElectronicHandoverService electronicHandoverService, IObjectTypeRepository objectTypeRepository, IPropertyRepository propertyRepository, IObjectRepository objectRepository, IRequiredClassKindRepository requiredClassKindRepository, IObjectsService objectsService, IObjectService objectService, API.AM.Service.IObjectService apiObjectService, API.AM.Service.IObjectRightService apiObjectRightService) : base("objects", AppIds.AM)
+        public ObjectsController(IObjectPrintService objectPrintService, IElectronicHandoverService electronicHandoverService, IObjectTypeRepository objectTypeRepository, IPropertyRepository propertyRepository, IObjectRepository objectRepository, IRequiredClassKindRepository requiredClassKindRepository, IObjectsService objectsService, IObjectService objectService, API.AM.Service.IObjectService apiObjectService, API.AM.Service.Interfaces.IObjectRightService apiObjectRightService) : base("objects", AppIds.AM)
         {
             this.objectPrintService = objectPrintService;
             this.electronicHandoverService = electronicHandoverService;

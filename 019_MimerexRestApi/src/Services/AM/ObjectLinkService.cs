@@ -6,7 +6,6 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Context;
-using Mimerex.Context.Common;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Infrastructure;
 using Mimerex.RestApi.Models.AM;

@@ -11,6 +11,9 @@ using Mimerex.API.AM.Service;
 
 namespace Mimerex.API.AM.Service.Interfaces;
 
+// the static facade Mimerex.API.AM.ObjectRight stands nearer than the usings above
+using ObjectRight = Mimerex.API.AM.Model.ObjectRight;
+
 public interface IObjectRightService
 {
     void Add(tblUserNodeRight model, int authorId);

@@ -7,6 +7,22 @@ namespace Mimerex.API.Common.Model.Database
     {
         public virtual int? DetectProfileId { get; set; }
 
+        // Read by the web app; [Computed] keeps them out of the columns an Update writes.
+        [Computed]
+        public virtual int? lintIconId { get; set; }
+
+        [Computed]
+        public virtual bool IsRemoved { get; set; }
+
+        [Computed]
+        public virtual DateTime? Created { get; set; }
+
+        [Computed]
+        public virtual bool bSwAllAllowed { get; set; }
+
+        [Computed]
+        public virtual int? liSwProfileId { get; set; }
+
         [Key]
         public virtual int intNodeId { get; set; }
 

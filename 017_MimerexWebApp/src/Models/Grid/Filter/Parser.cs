@@ -100,7 +100,7 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 		/// </summary>
 		private void ReplaceFilterVariableWithObjectNameAndPath(int objectId, bool onlyName)
 		{
-			tblNode node = API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, objectId);
+			var node = API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, objectId);
 			if (node != null)
 			{
 				if (onlyName)

@@ -21,7 +21,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Web;
-using tblNode = Mimerex.WebApp.Models.tblNode;
 
 namespace Mimerex.WebApp.Service.SD.FormEditor;
 

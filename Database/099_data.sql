@@ -109,3 +109,9 @@ FROM (
 ) d
 WHERE d.n < DATEDIFF(DAY, CAST('20000101' AS datetime), CAST('21000101' AS datetime));
 GO
+
+-- Texts the code reads from tString by id (localized through tLocalization, see vStringLoc).
+-- 66: the subject of the act that carries the message for approvers when a ticket enters approval
+-- (MessageTemplateService.GenerateUnevaluatedComment).
+INSERT dbo.tString (iStringId, mString) VALUES (66, N'Request for approval');
+GO

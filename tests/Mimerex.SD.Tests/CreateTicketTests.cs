@@ -17,6 +17,7 @@ namespace Mimerex.SD.Tests;
 /// A ticket created through ICreateTicketService as the programs wire it (AddMimerexApi, the
 /// provider handed to LibraryLifecycle), on a fresh database with one service, its workflow and SLA.
 /// </summary>
+[Collection("LibraryLifecycle")]
 public class CreateTicketTests
 {
     readonly string connectionString = TestSqlServer.NewDatabase("sd");
@@ -73,7 +74,7 @@ public class CreateTicketTests
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tAct WHERE iActId = {created.liHdTicketStartingActId} AND liActHdTicketId = {created.iHdTicketId} AND sAct = N'Printer jammed'"));
     }
 
-    sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
+    internal sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
     {
         public int GetCurrentPersonId() => personId;
         public string GetApplicationName() => "Mimerex.SD.Tests";

@@ -812,6 +812,8 @@ namespace SqlServerStandIn.Engine
 				else throw Unsupported("FOR XML option " + o.OptionKind);
 			}
 			if (path == null) throw Unsupported("FOR XML without PATH");
+			LateralQuery = qs;
+			RegisterLaterals(qs.FromClause);
 			var attrs = new List<string>();
 			var parts = new List<string>();
 			foreach (var e in qs.SelectElements)

@@ -2,8 +2,9 @@ using Dapper.Contrib.Extensions;
 
 namespace Mimerex.WebApp.Models.Database
 {
+    // 008's table class of the same table; its nested KindDataTypeIdEnum is what 017's callers name.
     [Table("dbo.KindDataType")]
-    public class KindDataType
+    public class KindDataType : Mimerex.API.Common.Model.Database.KindDataType
     {
         /// <summary>
         /// Kind.DbType maps Date and Number to their own types. Text, User and other values map to
@@ -16,10 +17,5 @@ namespace Mimerex.WebApp.Models.Database
             Number = 3,
             User = 4,
         }
-
-        public virtual string DataTypeName { get; set; }
-
-        [Key]
-        public virtual int KindDataTypeId { get; set; }
     }
 }

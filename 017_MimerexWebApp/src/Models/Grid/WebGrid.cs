@@ -1068,6 +1068,13 @@ namespace Mimerex.WebApp.Models.Grid
       return cDef;
     }
 
+    /// <summary>The same, with the flags required and named as the software-licence grids name them.</summary>
+    protected ColumnDefinition AddDbColumn<T>(string caption, T dbColumn, ColumnDefinition.EGridListHeaderDataFlag columnFlags, SqlDbType type = SqlDbType.NVarChar, string template = null)
+        where T : IConvertible
+    {
+      return AddDbColumn(caption, dbColumn, type, template, columnFlags);
+    }
+
     protected ColumnDefinition AddDataColumn(string dbColumn, bool key = false, ColumnDefinition parentColumnDefinition = null, bool alwaysFetchNoClientRender = false)
     {
       // Data-only columns keep Index -1, so UpdateColumnIds never gives them an Id.

@@ -180,7 +180,7 @@ namespace Mimerex.WebApp.Models.Settings
         public String Condition { get; set; }
         public String AliasTableColumn { get; set; }
 
-        public ExportItem(String tableColumn, String keyColumn, String condition, String aliasTableColumn = null)
+        public ExportItem(String tableColumn, String keyColumn, String condition = null, String aliasTableColumn = null)
         {
             TableColumn = tableColumn;
             KeyColumn = keyColumn;

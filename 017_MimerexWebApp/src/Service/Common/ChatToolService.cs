@@ -9,6 +9,7 @@ using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Controllers.Common;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Common.Chatbot;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.RequesterSearch;
 using Mimerex.WebApp.Repository.SD.Interfaces;

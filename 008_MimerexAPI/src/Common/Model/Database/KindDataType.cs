@@ -22,6 +22,12 @@ public partial class KindDataType
         String = Text,
         Date = 2,
         Float = 3,
+        // Number is the float data type.
+        Number = Float,
         User = 4,
+        // Guessed ids: a hidden (system) property, which can't be edited, and the type offered by
+        // no data-type list (a relation to objects of several classes).
+        Hidden = 5,
+        MultipleObjectClass = 6,
     }
 }

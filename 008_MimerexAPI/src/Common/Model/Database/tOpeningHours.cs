@@ -9,5 +9,13 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int iOpeningHoursId { get; set; }
 
         public virtual string sOpeningHours { get; set; }
+
+        public virtual int? BankHolidayRegionId { get; set; }
+
+        public virtual string mDescription { get; set; }
+
+        public virtual int? TimeZoneId { get; set; }
+
+        public virtual string mNotes { get; set; }
     }
 }

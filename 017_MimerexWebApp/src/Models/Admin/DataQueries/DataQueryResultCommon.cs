@@ -171,10 +171,10 @@ public class DataQueryResultCommon : WebGrid
             ColumnDefinition column = null;
             if (tempColumn.Name.ToLower().EndsWith("url"))
                 column = AddColumn(tempColumn.Name, tempColumn.Name, tempColumn.DbType, "~/Views/Shared/Grid/Cells/LinkCell.cshtml",
-                    ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, dataColumn: true);
+                    ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, modifyColName: true);
             else
                 column = AddColumn(tempColumn.Name, tempColumn.Name, tempColumn.DbType,
-                    flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, dataColumn: true);
+                    flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, modifyColName: true);
 
             // Column index follows result order, which the layout XML refers to by ColumnId.
             column.Index = tempColumn.Order;

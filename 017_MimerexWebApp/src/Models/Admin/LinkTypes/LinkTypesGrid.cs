@@ -81,8 +81,8 @@ public class LinkTypesGrid : WebGrid
         this.AddDbColumn(Localization.Cardinality, ColumnIds.OneToMany, SqlDbType.NVarChar);
         // The Line column has no data of its own; its HTML is built from LineStyle and LineColor
         // in CustomViewParameters.
-        this.AddDbColumn(Localization.Line, ColumnIds.Line, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/CustomHtmlCell.cshtml", align: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable);
-        this.AddDbColumn(Localization.LineStyle, ColumnIds.LineStyle, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/StringCell.cshtml", align: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable);
+        this.AddDbColumn(Localization.Line, ColumnIds.Line, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/CustomHtmlCell.cshtml", flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable);
+        this.AddDbColumn(Localization.LineStyle, ColumnIds.LineStyle, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/StringCell.cshtml", flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable);
         this.AddDbColumn(Localization.LineColor, ColumnIds.LineColor, SqlDbType.NVarChar);
 
         // The node-health column is shown only when the service desk module is activated.

@@ -75,7 +75,7 @@ public class CreateTicketTests
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tAct WHERE iActId = {created.liHdTicketStartingActId} AND liActHdTicketId = {created.iHdTicketId} AND sAct = N'Printer jammed'"));
     }
 
-    sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
+    internal sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
     {
         public int GetCurrentPersonId() => personId;
         public string GetApplicationName() => "Mimerex.SD.Tests";

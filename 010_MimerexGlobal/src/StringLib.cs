@@ -384,7 +384,7 @@ namespace Mimerex.Global
             return "<html><body>" + web_page + "</body></html>";
         }
 
-        public static string HtmlEncode2(string Src, bool activateLinks = true)
+        public static string HtmlEncode2(this string Src, bool activateLinks = true)
         {
             if (string.IsNullOrEmpty(Src))
                 return Src;

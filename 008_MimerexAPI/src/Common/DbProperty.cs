@@ -23,6 +23,11 @@ public static class DbProperty
         set => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.AllowRegistration.Value = value);
     }
 
+    public static string ApplicationInsightsInstrumentationKey
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ApplicationInsightsInstrumentationKey.Value);
+    }
+
     public static string AM_MyDocumentsWorkflowText
     {
         get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.AM_MyDocumentsWorkflowText.Value);
@@ -699,5 +704,21 @@ public static class DbProperty
     {
         get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.WebAppUrl.Value);
         set => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.WebAppUrl.Value = value);
+    }
+
+    /// <summary>
+    /// The tProperty value of that name, read from the column for T (string, bool, int or
+    /// DateTime); a missing row gives T's default.
+    /// </summary>
+    public static T TryGetValueOrDefault<T>(string propertyName)
+    {
+        var result = ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.GetCustomPropertyValue(propertyName));
+        if (!result.Exists)
+            return default;
+        object value = typeof(T) == typeof(bool) ? result.bPropertyValue
+            : typeof(T) == typeof(int) ? result.iPropertyValue
+            : typeof(T) == typeof(DateTime) ? result.dPropertyValue
+            : result.sPropertyValue;
+        return (T)value;
     }
 }

@@ -26,6 +26,10 @@ public static class MSEntraTenant
         UseOrganizationStructure,
         UserPortraits,
         UserPresence,
+        // Named by 017's sign-in scopes; the tenant has no setting of these names, so they are off.
+        Documents,
+        Teams,
+        Planner,
     }
 
     public static IEnumerable<AzureAdTenant> GetAll()

@@ -9,7 +9,9 @@ public interface ICacheSettingsProvider
     {
         Local = 0,
         Redis = 1,
-        Storage = 2
+        Storage = 2,
+        // Nothing is cached but the items flagged AllowInDisabledCache.
+        Disabled = 3
     }
 
     CacheMode GetCacheMode();

@@ -37,6 +37,11 @@ public static class CacheUtil
                 cacheChain.AddCacheLayer(new LocalCacheTimeLimited(TimeSpan.FromSeconds(5)));
                 cacheChain.AddCacheLayer(new StorageCache(cacheSettingsProvider.GetStorageConnectionString()));
                 break;
+            case ICacheSettingsProvider.CacheMode.Disabled:
+                // Only items flagged AllowInDisabledCache reach this layer.
+                cacheChain.AddCacheLayer(new LocalCache());
+                cacheChain.Disabled = true;
+                break;
             default:
                 // An unrecognised mode throws here on the first cache access, not at startup.
                 throw new ArgumentException("Unknown cache mode");
@@ -64,7 +69,18 @@ public static class CacheUtil
         SwitchToDbCache = 16,
         // Passed by 007's AzureAdService for its client applications; the chain stores them as
         // it does with None.
-        SlidingExpiration = 32
+        SlidingExpiration = 32,
+        // Keeps the item cached when the cache mode is Disabled (in a local layer).
+        AllowInDisabledCache = 64,
+        // Passed by 017's callers; the chain stores them as it does with None.
+        KeepFailures = 128,
+        SharedAcrossInstances = 256,
+        CreatingIsExpensive = 512,
+        UseEntityLevelCache = 1024,
+        DisableKeepAlive = 2048,
+        OnlyThisWebSessionSqlServerKey = 4096,
+        CacheRequest = 8192,
+        NoCompression = 16384
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

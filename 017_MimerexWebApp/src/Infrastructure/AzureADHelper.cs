@@ -50,8 +50,8 @@ namespace Mimerex.WebApp.Infrastructure
             }
 
             var confidentialClientApp = CacheUtil.GetOrCreateCachedItem(
-                key: CreateClientCacheId(applicationType, tenantId),
-                valueFactory: () =>
+                cacheId: CreateClientCacheId(applicationType, tenantId),
+                itemCreator: () =>
                 {
                     // The tenantId argument overrides the configured or looked-up tenant; null
                     // uses the default.
@@ -69,8 +69,8 @@ namespace Mimerex.WebApp.Infrastructure
                         .CreateWithApplicationOptions(options)
                         .Build();
                 },
-                cacheFlags: CacheUtil.SpecialCacheFlags.CreatingIsExpensive,
-                cacheTimeSpan: TimeSpan.FromDays(1));
+                flags: CacheUtil.SpecialCacheFlags.CreatingIsExpensive,
+                cacheExpiration: TimeSpan.FromDays(1));
 
             // A client built without secret or id is still returned this time, but it is evicted
             // so the next call rebuilds it from current settings.
@@ -266,17 +266,17 @@ namespace Mimerex.WebApp.Infrastructure
             {
                 case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.Default:
                     return defaultConfigurationProvider;
-                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.TeamsCallingNotification:
+                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.TeamsNotification:
                     return teamsNotificationProvider;
-                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSync:
+                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization:
                     return userPortraitSyncProvider;
-                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.UserPresence:
+                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.UsersPresence:
                     return userPresenceProvider;
                 case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.Intune:
                     return intuneProvider;
-                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.SharepointKnowledgeBase:
+                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.KnowledgeBaseSharePoint:
                     return knowledgeBaseSharePointProvider;
-                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.MicrosoftLicences:
+                case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.M365Licenses:
                     return microsoftLicensesProvider;
                 case Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.AutomaticReplies:
                     return automaticReplies;
@@ -339,9 +339,9 @@ namespace Mimerex.WebApp.Infrastructure
                 }
 
                 return CacheUtil.GetOrCreateCachedItem(
-                    key: TenantIdCacheId,
-                    valueFactory: fetchTenantId,
-                    cacheTimeSpan: TimeSpan.FromDays(1));
+                    cacheId: TenantIdCacheId,
+                    itemCreator: fetchTenantId,
+                    cacheExpiration: TimeSpan.FromDays(1));
             }
 
             protected virtual string GetApplicationId()

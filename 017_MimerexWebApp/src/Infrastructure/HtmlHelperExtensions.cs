@@ -285,14 +285,14 @@ public static class HtmlHelperExtensions
         return memberExp.Member.Name;
     }
 
-    public static HtmlTextModel PreparePlainTextMessageForAPI(string message, System.Guid attachmentsUniqueUploadId = default(System.Guid))
+    public static HtmlTextModel PreparePlainTextMessageForAPI(this string message, System.Guid attachmentsUniqueUploadId = default(System.Guid))
     {
         // Plain text is HTML-encoded first, so it can go through the same HTML path.
         var encodedMessage = StringLib.HtmlEncode2(message, true);
         return PrepareHtmlMessageForAPI(encodedMessage, attachmentsUniqueUploadId, default(System.Guid));
     }
 
-    public static HtmlTextModel PrepareHtmlMessageForAPI(string message, System.Guid attachmentsUniqueUploadId = default(System.Guid), System.Guid intextUniqueUploadId = default(System.Guid))
+    public static HtmlTextModel PrepareHtmlMessageForAPI(this string message, System.Guid attachmentsUniqueUploadId = default(System.Guid), System.Guid intextUniqueUploadId = default(System.Guid))
     {
         message ??= string.Empty;
         // Collapses an origmsg div that holds only text and is followed by an hr into a single hr

@@ -6,5 +6,8 @@ namespace Mimerex.API.Common.Model;
 public enum TableDisplayMode
 {
     Full = 0,
-    Compact = 1
+    Compact = 1,
+    // The names the web app's tile switch uses: tiles are the compact mode
+    Table = Full,
+    Tiles = Compact
 }

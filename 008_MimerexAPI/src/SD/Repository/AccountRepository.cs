@@ -34,4 +34,16 @@ internal class AccountRepository : RepositoryBase, IAccountRepository
         Log.Trace("{Name}", company?.sAccount);
         return (int)Create<tAccount>(company);
     }
+
+    /// <summary>
+    /// Organizations not removed whose name contains the pattern, by name.
+    /// </summary>
+    public IEnumerable<tAccount> Suggest(string pattern)
+    {
+        Log.Trace("{Pattern}", pattern);
+        using var scope = dbContext.GetScope();
+        return scope.Connection.Query<tAccount>(
+            "select iAccountId, sAccount from tAccount where dRemoved is null and sAccount like '%' + @pattern + '%' order by sAccount",
+            new { pattern = pattern ?? "" }, scope.Transaction).ToList();
+    }
 }

@@ -10,6 +10,11 @@ internal class CacheChain
 {
     private readonly LinkedList<ICache> cacheList = new();
 
+    /// <summary>
+    /// Set for the Disabled cache mode: only items flagged AllowInDisabledCache reach the layers.
+    /// </summary>
+    public bool Disabled { get; set; }
+
     public void AddCacheLayer(ICache cache)
     {
         cacheList.AddLast(cache);
@@ -54,7 +59,7 @@ internal class CacheChain
     {
         cacheId = GetPrefixedCacheId(cacheId);
 
-        foreach (var cache in cacheList)
+        foreach (var cache in GetFilteredCacheList(flags))
         {
             if (flags.HasFlag(CacheUtil.SpecialCacheFlags.LocalOnly) && !cache.IsLocalOnly)
                 continue;
@@ -67,7 +72,7 @@ internal class CacheChain
     {
         cacheId = GetPrefixedCacheId(cacheId);
 
-        foreach (var cache in cacheList)
+        foreach (var cache in GetFilteredCacheList(flags))
         {
             if (flags.HasFlag(CacheUtil.SpecialCacheFlags.LocalOnly) && !cache.IsLocalOnly)
                 continue;
@@ -137,6 +142,10 @@ internal class CacheChain
     /// </summary>
     private LinkedList<ICache> GetFilteredCacheList(CacheUtil.SpecialCacheFlags flags)
     {
+        if (Disabled && !flags.HasFlag(CacheUtil.SpecialCacheFlags.AllowInDisabledCache))
+        {
+            return new LinkedList<ICache>();
+        }
         if (flags.HasFlag(CacheUtil.SpecialCacheFlags.LocalOnly))
         {
             return new LinkedList<ICache>(cacheList.Where(x => x.IsLocalOnly));

@@ -89,6 +89,13 @@ namespace Mimerex.Global.Performance.Models
 			// The background service's next-action precompute; no number above names it.
 			ServiceNextActionPrecompute = 47,
 
+			// The names the web app's sign-in, suggest boxes and API calls use: the first three
+			// are the operations above; no number above names an API call.
+			PersonLogin = SDWA_LoginForms_Send,
+			IntegratedWindowsAuthLogin = SDWA_LoginIntegrated,
+			SuggestBoxLoad = WA_SuggestField,
+			ApiCall = 48,
+
 		}		
 	}
 

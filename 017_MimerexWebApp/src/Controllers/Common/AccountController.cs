@@ -167,7 +167,7 @@ namespace Mimerex.WebApp.Controllers.Common
 							stopWatch.ElapsedMilliseconds / 1000f,
 							0,
 							personId,
-							new AppOperationData("UserName", model.Username),
+							new[] { new AppOperationData("UserName", model.Username) },
 							url.DnsSafeHost.ToLower()
 						));
 					if (IsReturnUrlValid(returnUrl))
@@ -327,7 +327,7 @@ namespace Mimerex.WebApp.Controllers.Common
 					stopWatch.ElapsedMilliseconds / 1000f,
 					0,
 					(int)personId,
-					new AppOperationData("UserName", PersonPrincipal.CurrentPerson.sPersonLogin),
+					new[] { new AppOperationData("UserName", PersonPrincipal.CurrentPerson.sPersonLogin) },
 					url.DnsSafeHost.ToLower()
 				));
 			}
@@ -356,7 +356,7 @@ namespace Mimerex.WebApp.Controllers.Common
 			// Clients inside the integrated IP range go to Windows sign-in, and all others go to
 			// the password form. ReturnUrl is URL-encoded again so that it survives as one query
 			// value.
-			if (Person.IntegratedIpRangeContains(ip))
+			if (Infrastructure.Person.IntegratedIpRangeContains(ip))
 			{
 				var target = mConfiguration.GetValue<string>("MixedModeIntegratedRedirect");
 

@@ -33,7 +33,7 @@ namespace Mimerex.WebApp.Infrastructure.Auth
             var username = principal.FindFirst(LoginSchemaName)?.Value;
 
             Person person = new Person(username);
-            if (person.Authenticate(windows: true))
+            if (person.Authenticate(isAuthenticated: true))
             {
                 var personDetails = person.Details;
                 if (personDetails is not null)
@@ -42,7 +42,7 @@ namespace Mimerex.WebApp.Infrastructure.Auth
                     {
                         // The replacement principal carries a one-day expiry counted from the
                         // current UTC time.
-                        return Task.FromResult(authenticationService.CreatePrincipal(personDetails, expiry: DateTime.UtcNow.AddDays(1), authenticationType: IAuthenticationService.AuthenticationType.Windows));
+                        return Task.FromResult(authenticationService.CreatePrincipal(personDetails, logonExpiration: DateTime.UtcNow.AddDays(1), authenticationType: IAuthenticationService.AuthenticationType.Windows));
                     }
                 }
             }

@@ -37,7 +37,7 @@ namespace Mimerex.WebApp.Infrastructure.Auth
 
             // The person is cached per id for five minutes, so a change to that person's login
             // rights can take up to five minutes to reject existing cookies.
-            var person = CacheUtil.GetOrCreateCachedItem($"CookieAuthenticationEventsMimerex_{loggedInPersonId.Value}", () => tPerson.Get(loggedInPersonId.Value), expirationInMinutes: 5);
+            var person = CacheUtil.GetOrCreateCachedItem($"CookieAuthenticationEventsMimerex_{loggedInPersonId.Value}", () => tPerson.Get(loggedInPersonId.Value), minutes: 5);
 
             // The awaited session check comes last, so it runs only when the cheaper checks have
             // passed.

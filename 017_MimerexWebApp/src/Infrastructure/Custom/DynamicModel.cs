@@ -415,7 +415,7 @@ namespace Mimerex.WebApp.Infrastructure.Custom
                                     }
                                     // Any value other than "true" (case-insensitive), including an
                                     // empty one, is written as the localized "No".
-                                    if (value.Column.ColumnType == tColumn.ColumnTypeValue.Boolean)
+                                    if (value.Column.ColumnType == tColumn.ColumnTypeValue.Bit)
                                     {
                                         if (s.ToLower() == "true")
                                         {
@@ -522,7 +522,7 @@ namespace Mimerex.WebApp.Infrastructure.Custom
                                         }
                                     }
 
-                                    if (value.Column.ColumnType == tColumn.ColumnTypeValue.Boolean)
+                                    if (value.Column.ColumnType == tColumn.ColumnTypeValue.Bit)
                                     {
                                         if (s.ToLower() == "true")
                                         {

@@ -351,7 +351,7 @@ namespace Mimerex.WebApp.Service.Common
                throw new Exception("User could not be registered because tenant was not found or could not be created.");
 
 
-            int personId = API.Common.Person.Create(name: displayName, login: loginName, email: email, adGuid: identityId, tenantId: tenantId);
+            int personId = API.Common.Person.Create(fullName: displayName, login: loginName, email: email, phone: null, personalNumber: null, azureAdObjectId: identityId, azureAdTenantId: tenantId);
             var adminRole = Role.GetSystemRole(RoleBehavior.BehaviorId.Administrator);
             var mallRole = Role.GetSystemRole(RoleBehavior.BehaviorId.RoleElectronicServices);
 
@@ -405,7 +405,7 @@ namespace Mimerex.WebApp.Service.Common
             #endregion
 
           // The audit record is queued on the scope and is not written immediately.
-          scopeDetails.Notification.Add(new Notification(() =>
+          scopeDetails.Notification.Add(new DelayedNotification.Notification(() =>
           {
             AuditLog.LogAuditRecord(AuditLog.MessageType.RegisterNewUser, userProperties: userProperties);
           })); 

@@ -184,7 +184,7 @@ namespace Mimerex.WebApp.Service.Common
                 string trimmedDir = (dirPath ?? string.Empty).Trim('/');
                 string prefix = string.IsNullOrEmpty(trimmedDir) ? string.Empty : trimmedDir + "/";
 
-                foreach (BlobItem blobItem in containerClient.GetBlobs(prefix: prefix))
+                foreach (BlobItem blobItem in containerClient.GetBlobs(BlobTraits.None, BlobStates.None, prefix, default))
                 {
                     if (!blobItem.Name.EndsWith(InfoExtension, StringComparison.OrdinalIgnoreCase))
                     {
@@ -289,7 +289,7 @@ namespace Mimerex.WebApp.Service.Common
             // whose name shares the prefix.
             string prefix = string.IsNullOrEmpty(trimmedDir) ? string.Empty : trimmedDir + "/";
 
-            foreach (var blobItem in containerClient.GetBlobs(prefix: prefix))
+            foreach (var blobItem in containerClient.GetBlobs(BlobTraits.None, BlobStates.None, prefix, default))
             {
                 if (extension == null || blobItem.Name.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
                 {
@@ -356,6 +356,12 @@ namespace Mimerex.WebApp.Service.Common
             blobClient.Upload(stream, overwrite: true);
         }
 
+        private Stream DownloadStream(string blobName)
+        {
+            var blobClient = GetContainerClient().GetBlobClient(blobName);
+            return blobClient.OpenRead();
+        }
+
         private void UploadText(string blobName, string text)
         {
             using var stream = new MemoryStream();
@@ -380,7 +386,7 @@ namespace Mimerex.WebApp.Service.Common
                     string trimmedDir = (dirPath ?? string.Empty).Trim('/');
                     string prefix = string.IsNullOrEmpty(trimmedDir) ? string.Empty : trimmedDir + "/";
 
-                    foreach (BlobItem blobItem in containerClient.GetBlobs(prefix: prefix))
+                    foreach (BlobItem blobItem in containerClient.GetBlobs(BlobTraits.None, BlobStates.None, prefix, default))
                     {
                         if (!blobItem.Name.EndsWith(InfoExtension, StringComparison.OrdinalIgnoreCase))
                         {

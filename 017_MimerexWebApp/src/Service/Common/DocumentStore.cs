@@ -22,7 +22,7 @@ namespace Mimerex.WebApp.Service.Common
     {
         public const string InfoExtension = ".uploadinfo";
 
-        protected static ILogger Logger => TenantDiagnosticsLog.Get();
+        protected static NLog.ILogger Logger => TenantDiagnosticsLog.Get();
 
         /// <summary>
         /// Only the content type and name are taken from the database row. The content comes from

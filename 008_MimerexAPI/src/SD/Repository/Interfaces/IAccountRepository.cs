@@ -12,4 +12,6 @@ public interface IAccountRepository
 	tAccount GetByName(string name);
 
 	int Create(tAccount company);
+
+	IEnumerable<tAccount> Suggest(string pattern);
 }

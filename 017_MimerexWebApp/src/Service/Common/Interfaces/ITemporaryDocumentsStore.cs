@@ -53,7 +53,7 @@ namespace Mimerex.WebApp.Service.Common.Interfaces
         /// </summary>
         IDictionary<Guid, Models.Common.StreamedDocument> CopyFromArticle(Guid directoryId, int articleId, bool picturesAsAttachment);
         IDictionary<Guid, Models.Common.StreamedDocument> CopyFromTemplate(Guid directoryId, int templateId);
-        (Dictionary<Guid, Models.Common.StreamedDocument>, List<Models.Common.DocumentsDuplicity>) CopyFromTicket(Guid directoryId, int ticketId);
+        (Dictionary<Guid, Models.Common.StreamedDocument> documents, List<Models.Common.DocumentsDuplicity> doclist) CopyFromTicket(Guid directoryId, int ticketId);
 
         /// <summary>
         /// Converts the folder's files to API attachments.

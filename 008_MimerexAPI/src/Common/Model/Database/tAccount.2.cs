@@ -1,0 +1,21 @@
+using Mimerex.API.SD.Repository.Interfaces;
+using Mimerex.API.Utils;
+
+namespace Mimerex.API.Common.Model.Database
+{
+    /// <summary>
+    /// The suggest box's look-ups of organizations, through IAccountRepository.
+    /// </summary>
+    public partial class tAccount
+    {
+        public static IEnumerable<tAccount> Suggest(string pattern)
+        {
+            return ActionInvoker<IAccountRepository>.InvokeAction(repository => repository.Suggest(pattern));
+        }
+
+        public static tAccount SuggestSpecific(int accountId)
+        {
+            return ActionInvoker<IAccountRepository>.InvokeAction(repository => repository.GetById(accountId));
+        }
+    }
+}

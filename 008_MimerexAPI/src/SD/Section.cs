@@ -18,4 +18,20 @@ public static class Section
     {
         return ActionInvoker<ISectionService>.InvokeAction(service => service.GetByTicketId(ticketId));
     }
+
+    /// <summary>
+    /// Moves the section under another parent; with none given it goes to the top.
+    /// </summary>
+    public static void Move(int sectionId, int? newParentSectionId = null)
+    {
+        ActionInvoker<ISectionService>.InvokeAction(service => service.Move(sectionId, newParentSectionId));
+    }
+
+    /// <summary>
+    /// Asks for the solver and requester counts to be recounted in the background.
+    /// </summary>
+    public static void RecountSolversAndRequesters()
+    {
+        ActionInvoker<ISectionService>.InvokeAction(service => service.RecountSolversAndRequesters());
+    }
 }

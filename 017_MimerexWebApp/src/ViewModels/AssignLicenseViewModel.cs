@@ -68,7 +68,7 @@ namespace Mimerex.WebApp.ViewModels
             this.AssignmentId = assignmentId;
             // License is dereferenced here, before the null check below.
             this.QuantityUnit = (tblLicHist.LicenseKind)license.LicKindId;
-            this.LicenseType = (tblLicHist.LicenseType)license.LicTypeId!.Value;
+            this.LicenseType = (tblLicHist.LicenseType)license.LicTypeId;
 
             if (license != null)
             {

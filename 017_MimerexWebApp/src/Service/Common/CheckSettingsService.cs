@@ -27,10 +27,10 @@ namespace Mimerex.WebApp.Service.Common
         private readonly IEmailSubscriptionsService emailSubscriptionsService;
         private readonly ICheckSettingsRepository checkSettingsRepository;
         private readonly IPropertyRepository propertyRepository;
-        private readonly ISectionService sectionService;
+        private readonly Mimerex.API.SD.Service.Interfaces.ISectionService sectionService;
         private static readonly ModuleId[] ProductIds;
 
-        public CheckSettingsService(IEmailSubscriptionsService emailSubscriptionsService, ICheckSettingsRepository checkSettingsRepository, IPropertyRepository propertyRepository, ISectionService sectionService)
+        public CheckSettingsService(IEmailSubscriptionsService emailSubscriptionsService, ICheckSettingsRepository checkSettingsRepository, IPropertyRepository propertyRepository, Mimerex.API.SD.Service.Interfaces.ISectionService sectionService)
         {
             this.emailSubscriptionsService = emailSubscriptionsService;
             this.checkSettingsRepository = checkSettingsRepository;
@@ -472,7 +472,7 @@ namespace Mimerex.WebApp.Service.Common
 
         private async Task<CheckSettingsItem> CheckEmailSubscriptionsTechnicalNotificationsAsync(CancellationToken cancellationToken)
         {
-            var subscribers = await emailSubscriptionsService.GetSubscribersAsync(EmailSubscriptionsType.TechnicalNotifications, cancellationToken);
+            var subscribers = await emailSubscriptionsService.GetSubscribersAsync(EmailSubscriptionsType.ServiceAndTechnical, cancellationToken);
             var hasSubscribers = subscribers.ServiceAndTechnical.Subscribers.Any();
 
             return new CheckSettingsItem

@@ -250,7 +250,7 @@ public class AssignLicenseSelectorGrid : WebGrid
 	                    ) prio
 	                    outer apply (select top 1 1 Pack from tblProductPack where lintProductPackId=AUX.LicProductId) pp
                     ) aux2
-                    left join LicHistCust {SourceDataTable} on {SourceDataTable}.LicHistId = aux2.intLicHistId
+                    left join LicHistCust {PrefixLicense} on {PrefixLicense}.LicHistId = aux2.intLicHistId
                     left join LicKind lk on lk.id=aux2.LicKindId
                     left join tblProduct prod on prod.intProductId = aux2.LicProductId
                     {(((AssignLicenseSelectorGrid)_grid).UserLicenseOnly ? "where aux2.LicKindId = 2" : "")}

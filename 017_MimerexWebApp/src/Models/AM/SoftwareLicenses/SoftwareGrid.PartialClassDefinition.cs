@@ -1,6 +1,7 @@
 namespace Mimerex.WebApp.Models.AM.SoftwareLicenses
 {
     using Mimerex.API.AM;
+    using Mimerex.Global;
     using Mimerex.WebApp.Infrastructure;
     using Mimerex.WebApp.Models.Grid;
     using Mimerex.WebApp.Models.Grid.Callbacks;

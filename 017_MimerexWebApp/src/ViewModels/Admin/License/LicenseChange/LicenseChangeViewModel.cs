@@ -6,7 +6,7 @@ namespace Mimerex.WebApp.ViewModels.Admin.License.LicenseChange
     /// </summary>
     public class LicenseChangeViewModel
     {
-        public string Organization { get; init; }
+        public string Organization { get; set; }
 
         /// <summary>
         /// Null when no request has been sent yet.

@@ -1,4 +1,5 @@
 using Mimerex.WebApp.Models.Commands;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Mimerex.WebApp.Tests;
@@ -29,5 +30,23 @@ public class CommandsTests
         Assert.Equal(0, Command.GetIntFromObject("False"));
         Assert.Equal(0, Command.GetIntFromObject("abc"));
         Assert.Equal(0, Command.GetIntFromObject(null));
+    }
+
+    [Fact]
+    public void CommandBar_ReadBackFromItsJson_KeepsTargetsAndIcons()
+    {
+        // the form the detail-commands actions read a page's command bar back in
+        var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects };
+        var commands = new List<Command>
+        {
+            new Command("Edit", "Edit", "Sla", new { slaId = 5 }, new CommandIcon("edit_20_regular"), openInNewWindow: true, openInPopup: true),
+            new Command("Logo", "Index", "Home", null, new CommandIcon("/img/logo.png", null, "big"))
+        };
+
+        var read = JsonConvert.DeserializeObject<List<Command>>(JsonConvert.SerializeObject(commands, settings), settings);
+
+        Assert.Equal(("Sla", "Edit", "_blank", true), (read[0].Controller, read[0].Action, read[0].Target, read[0].OpenInPopup));
+        Assert.Equal((null, "edit_20_regular"), (read[0].Icon.IconUrl, read[0].Icon.FabricIconName));
+        Assert.Equal(("/img/logo.png", null, "big"), (read[1].Icon.IconUrl, read[1].Icon.FabricIconName, read[1].Icon.IconClass));
     }
 }

@@ -10,6 +10,11 @@ public class CommandIcon
     public string IconClass { get; set; }
     public string IconColor { get; set; }
 
+    /// <summary>
+    /// Command bars travel as JSON and are read back (the detail-commands actions); the reader
+    /// builds icons through this constructor.
+    /// </summary>
+    [Newtonsoft.Json.JsonConstructor]
     public CommandIcon(string iconUrl, string fabricIconName = null, string iconClass = "", string iconColor = "")
     {
         IconUrl = iconUrl;

@@ -4,7 +4,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
-using Database = Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
@@ -151,9 +150,9 @@ namespace Mimerex.WebApp.Service.Common.Commands
           // People who are only requesters reply to the message alone. Everyone else replies to
           // all.
           if (!isOnlyPersonRequester)
-            activeCommand = new Command(Localization.Reply, "New", "Act", new { iReplyActId = model.iActId, iActKindId = Database.tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyToAll, popup = true }, new CommandIcon(null, "arrow_reply_20_regular"), true, true, false, false, false);
+            activeCommand = new Command(Localization.Reply, "New", "Act", new { iReplyActId = model.iActId, iActKindId = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyToAll, popup = true }, new CommandIcon(null, "arrow_reply_20_regular"), true, true, false, false, false);
           else
-            activeCommand = new Command(Localization.Reply, "New", "Act", new { iReplyActId = model.iActId, iActKindId = Database.tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyMessage, popup = true }, new CommandIcon(null, "arrow_reply_20_regular"), true, true, false, false, false);
+            activeCommand = new Command(Localization.Reply, "New", "Act", new { iReplyActId = model.iActId, iActKindId = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyMessage, popup = true }, new CommandIcon(null, "arrow_reply_20_regular"), true, true, false, false, false);
         }
       }
       else
@@ -162,7 +161,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
 
           if (model.liActKindId == 9 && (model.ActOperationId == 2 || (model.ActOperationId == 9 || model.ActOperationId == 10)))
-            activeCommand = new Command(Localization.Reply, "New", "Act", new { iReplyActId = model.iActId, iActKindId = Database.tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyToAll, popup = true }, new CommandIcon(null, "arrow_reply_20_regular"), true, true, false, false, false);
+            activeCommand = new Command(Localization.Reply, "New", "Act", new { iReplyActId = model.iActId, iActKindId = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, sendingMode = ActNewModel.SendingModes.ReplyToAll, popup = true }, new CommandIcon(null, "arrow_reply_20_regular"), true, true, false, false, false);
 
         }
       }
@@ -378,23 +377,23 @@ namespace Mimerex.WebApp.Service.Common.Commands
     public CommandGroup ActKindChooserGroup(object helper)
     {
       ActNewHelper newHelper = (ActNewHelper)helper;
-      var actKindId = (Database.tActKind.ActKind)newHelper.SelectedActKindId;
+      var actKindId = (Mimerex.API.Common.Model.Database.tActKind.ActKind)newHelper.SelectedActKindId;
       CommandChooserGroup commandGroup = new CommandChooserGroup("act-kind-chooser-command", string.Empty, string.Empty,
         new CommandIcon(null, "chat_mail_20_regular"));
       // The literal ids passed to changeActKind must match the ActKind value used for the same
       // option's Selected test.
-      commandGroup.Commands.Add(new CommandOption(Resources.Localization.Note, new CommandIcon(null, "note_20_regular", "collapsed-command-fabric__green"), $"$('.act-action').newact('changeActKind',{8});", actKindId == Database.tActKind.ActKind.Note, true));
+      commandGroup.Commands.Add(new CommandOption(Resources.Localization.Note, new CommandIcon(null, "note_20_regular", "collapsed-command-fabric__green"), $"$('.act-action').newact('changeActKind',{8});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.Note, true));
       // Bulk actions offer only Note and Message.
       if (!newHelper.BulkAction)
       {
-        commandGroup.Commands.Add(new CommandOption(Resources.Localization.Meeting, new CommandIcon(null, "drink_coffee_20_regular", "collapsed-command-fabric__red"), $"$('.act-action').newact('changeActKind',{3});", actKindId == Database.tActKind.ActKind.Meeting, true));
-        commandGroup.Commands.Add(new CommandOption(Resources.Localization.PhoneCall, new CommandIcon(null, "call_20_regular", "collapsed-command-fabric__blue"), $"$('.act-action').newact('changeActKind',{2});", actKindId == Database.tActKind.ActKind.PhoneCall, true));
-        commandGroup.Commands.Add(new CommandOption(Resources.Localization.Letter, new CommandIcon(null, "mail_edit_20_regular", "collapsed-command-fabric__yellow"), $"$('.act-action').newact('changeActKind',{4});", actKindId == Database.tActKind.ActKind.Letter, true));
-        commandGroup.Commands.Add(new CommandOption(Resources.Localization.VoiceMessage, new CommandIcon(null, "mic_20_regular", "collapsed-command-fabric"), $"$('.act-action').newact('changeActKind',{5});", actKindId == Database.tActKind.ActKind.VoiceMessage, true));
-        commandGroup.Commands.Add(new CommandOption(Resources.Localization.WrittenMessage, new CommandIcon(null, "calligraphy_pen_20_regular", "collapsed-command-fabric"), $"$('.act-action').newact('changeActKind',{6});", actKindId == Database.tActKind.ActKind.PaperNote, true));
-        commandGroup.Commands.Add(new CommandOption(Resources.Localization.Other, new CommandIcon(null, "chat_20_regular", "collapsed-command-fabric__blue"), $"$('.act-action').newact('changeActKind',{10});", actKindId == Database.tActKind.ActKind.Other, true));
+        commandGroup.Commands.Add(new CommandOption(Resources.Localization.Meeting, new CommandIcon(null, "drink_coffee_20_regular", "collapsed-command-fabric__red"), $"$('.act-action').newact('changeActKind',{3});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.Meeting, true));
+        commandGroup.Commands.Add(new CommandOption(Resources.Localization.PhoneCall, new CommandIcon(null, "call_20_regular", "collapsed-command-fabric__blue"), $"$('.act-action').newact('changeActKind',{2});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.PhoneCall, true));
+        commandGroup.Commands.Add(new CommandOption(Resources.Localization.Letter, new CommandIcon(null, "mail_edit_20_regular", "collapsed-command-fabric__yellow"), $"$('.act-action').newact('changeActKind',{4});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.Letter, true));
+        commandGroup.Commands.Add(new CommandOption(Resources.Localization.VoiceMessage, new CommandIcon(null, "mic_20_regular", "collapsed-command-fabric"), $"$('.act-action').newact('changeActKind',{5});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.VoiceMessage, true));
+        commandGroup.Commands.Add(new CommandOption(Resources.Localization.WrittenMessage, new CommandIcon(null, "calligraphy_pen_20_regular", "collapsed-command-fabric"), $"$('.act-action').newact('changeActKind',{6});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.PaperNote, true));
+        commandGroup.Commands.Add(new CommandOption(Resources.Localization.Other, new CommandIcon(null, "chat_20_regular", "collapsed-command-fabric__blue"), $"$('.act-action').newact('changeActKind',{10});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.Other, true));
       }
-      commandGroup.Commands.Add(new CommandOption(Resources.Localization.Message, new CommandIcon(null, "mail_20_regular", "collapsed-command-fabric"), $"$('.act-action').newact('changeActKind',{1});", actKindId == Database.tActKind.ActKind.Email, true));
+      commandGroup.Commands.Add(new CommandOption(Resources.Localization.Message, new CommandIcon(null, "mail_20_regular", "collapsed-command-fabric"), $"$('.act-action').newact('changeActKind',{1});", actKindId == Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, true));
 
       // If SelectedActKindId matches no shown option, no option is selected and VariableText stays
       // unset.

@@ -41,6 +41,28 @@ public static partial class PersonRights
         /// REST API names Isd, Adm, SysAdm and TPM, here the section, system and team managers.
         /// </summary>
         ServiceCatalog = SectionAdmin | Administrator | TeamManager,
+        /// <summary>
+        /// The other names the callers ask with: single roles, and the sets their checks name.
+        /// </summary>
+        Administration = Administrator,
+        ClassicEditor = ContactManager,
+        SDAdministration = SettingsManager,
+        SDKBPublisher = SectionAdmin,
+        SDDispatcher = TeamManager,
+        AssetAdministratorsFull = AssetAdministrators,
+        RelationManagers = AssetRelationsManagers,
+        OrganizationAdministrators = ContactManager,
+        TemplateAdministrators = SectionAdmin,
+        TicketAdministrators = Administrator,
+        TicketTemplateAdministrators = SectionAdmin,
+        KBAdministrator = SectionAdmin,
+        OPERATOR_ADMIN = Administrator,
+        SD_MANAGER = SectionAdmin,
+        SU_MANAGER = TeamManager,
+        /// <summary>Who administers asset management: the system and the asset administrators.</summary>
+        AllAdministratorsAssetManagement = Administrator | AssetAdministrators,
+        /// <summary>The asset-management roles that read assets (all but the asset administrators).</summary>
+        assetManagementReaderCategory = SoftwareLicenseManagers | AssetReaders | AssetManagers | HWAndSWDetectionsManagers | Accountants | AssetRelationsManagers | AssetRelationsReaders,
     }
 
     /// <summary>
@@ -61,6 +83,23 @@ public static partial class PersonRights
         /// </summary>
         IsSectionSolver = Solver,
         IsSectionOwner = Manager,
+        /// <summary>
+        /// The other names 007, 017 and 019 ask with. The operator is the section's main solver.
+        /// </summary>
+        Section = Manager,
+        pRojectManager = Manager,
+        EmailAccountManager = Manager,
+        MainSolver = Operator,
+        PrincipalSolver = Operator,
+        Agent = Operator,
+        assignedService = Operator,
+        delegatedService = Solver,
+        TechnicianAllRequests = Solver,
+        SECTION_ROLE_SOLVER_ONLYTEMPLATES = ExceptionalSolver,
+        CabManagers = ExceptionalSolver,
+        TicketRequester = Requester,
+        SDRequester = Requester,
+        ROLE_REQUESTER = Requester,
     }
 
     /// <summary>
@@ -93,6 +132,38 @@ public static partial class PersonRights
         Approver = TicketApprovalAuthority,
         SolverGroup = TicketSolverGroupMember,
         SectionSpectator = SectionReader,
+        /// <summary>
+        /// The other names 007, 017 and 019 ask with; the operator is the section's main solver.
+        /// </summary>
+        None = 0,
+        Owner = SectionManager,
+        Manager = SectionManager,
+        Administrator = SectionManager,
+        Operator = SectionOperator,
+        ManagerGroup = SectionOperator,
+        Editor = SectionSolver,
+        Worker = SectionExceptionalSolver,
+        ImportanceEditor = SectionReader,
+        RealWorker = TicketSolver,
+        Executor = TicketSolver,
+        PrincipalSolver = TicketSolver,
+        TicketAdmin = TicketApprovalAuthority,
+        ExecutorGroup = TicketSolverGroupMember,
+        Opener = TicketRequester,
+        Addressee = TicketApprovalAuthority,
+        CommunicationEditor = TicketFollower,
+        RequesterGroup = TicketRequestParticipant,
+        OpenerGroup = TicketRequestParticipantManager,
+        AddresseeGroup = TicketRequesterOrRequesterManager,
+        /// <summary>Who resolves a ticket: its solver, its solver group and the section's solver team.</summary>
+        Resolve = TicketSolver | TicketSolverGroupMember | SectionSolver | SectionOperator | SectionManager,
+        /// <summary>Who manages a ticket: the section's manager and main solver.</summary>
+        Manage = SectionManager | SectionOperator,
+        /// <summary>Who fills a ticket's fields: the solvers and the section's solver team.</summary>
+        ContributingFields = Resolve | SectionExceptionalSolver,
+        All = SectionManager | SectionOperator | SectionSolver | SectionReader | SectionRequester | SectionExceptionalSolver
+            | TicketApprovalAuthority | TicketSolver | TicketSolverGroupMember | TicketRequesterOrRequesterManager | TicketRequester
+            | TicketFollower | TicketRequestParticipant | TicketRequestParticipantManager | TicketReaderDueToSectionSla | TicketReaderDueToParentTicket,
     }
 
     public static bool HaveGlobalRole(int personId, GlobalRoles roles, bool includeRemovedHidden = false)
@@ -100,9 +171,20 @@ public static partial class PersonRights
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveGlobalRole(personId, roles, includeRemovedHidden));
     }
 
-    public static bool HaveGlobalRole(int personId, RoleBehavior.BehaviorId behavior, bool includeRemovedHidden = false)
+    /// <summary>
+    /// useCache false drops the person's cached global roles first, so the answer reads the roles
+    /// stored now.
+    /// </summary>
+    public static bool HaveGlobalRole(int personId, RoleBehavior.BehaviorId behavior, bool includeRemovedHidden = false, bool useCache = true)
     {
-        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveGlobalRole(personId, behavior, includeRemovedHidden));
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service =>
+        {
+            if (!useCache)
+            {
+                service.ClearUserRightsCache(personId);
+            }
+            return service.HaveGlobalRole(personId, behavior, includeRemovedHidden);
+        });
     }
 
     public static bool HaveAnyAssetManagementRole(int personId, bool includeRemovedHidden = false)
@@ -120,9 +202,23 @@ public static partial class PersonRights
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.IsSectionRoleMember(personId, sectionId, role));
     }
 
-    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId = null, TicketRoles roles = default, bool includeRemovedTicket = false)
+    /// <summary>
+    /// useCache false drops the person's cached rights and the ticket's cached removed flag first.
+    /// </summary>
+    public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId = null, TicketRoles roles = default, bool includeRemovedTicket = false, bool useCache = true)
     {
-        return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveTicketRole(personId, ticketId, sectionId, roles, includeRemovedTicket));
+        return ActionInvoker<IPersonRightsService>.InvokeAction(service =>
+        {
+            if (!useCache)
+            {
+                service.ClearUserRightsCache(personId);
+                if (ticketId.HasValue)
+                {
+                    service.ClearTicketRemovedCache(ticketId.Value);
+                }
+            }
+            return service.HaveTicketRole(personId, ticketId, sectionId, roles, includeRemovedTicket);
+        });
     }
 
     public static bool IsTicketSolver(int personId, int ticketId)

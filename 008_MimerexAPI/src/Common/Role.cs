@@ -9,6 +9,16 @@ namespace Mimerex.API.Common;
 /// </summary>
 public static class Role
 {
+    /// <summary>
+    /// The behaviours 017's group commands ask of a role: the owners' role (the administrators)
+    /// and the group of all registered persons.
+    /// </summary>
+    public enum RoleBehavior
+    {
+        Owener = Model.Database.RoleBehavior.BehaviorId.Administrators,
+        AllPersons = Model.Database.RoleBehavior.BehaviorId.RegisteredUsers
+    }
+
     public static tRole GetById(int id)
     {
         return ActionInvoker<IRoleService>.InvokeAction(Service => Service.GetById(id));
@@ -44,7 +54,7 @@ public static class Role
         return ActionInvoker<IRoleService>.InvokeAction(Service => Service.GetByAzureObjectId(azureAdObjectId));
     }
 
-    public static tRole GetSystemRole(RoleBehavior.BehaviorId roleBehavior)
+    public static tRole GetSystemRole(Model.Database.RoleBehavior.BehaviorId roleBehavior)
     {
         return ActionInvoker<IRoleService>.InvokeAction(Service => Service.GetSystemRole(roleBehavior));
     }

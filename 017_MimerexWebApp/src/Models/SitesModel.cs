@@ -5,7 +5,7 @@ using Mimerex.API.Common;
 using Mimerex.API.Common.Model.CustomApps;
 using Mimerex.API.Common.Model.CustomApps.Requests;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Database.RoleBehavior;
+using static Mimerex.API.Common.Model.Database.RoleBehavior;
 using Mimerex.API.SD;
 using Mimerex.API.Utils;
 using Mimerex.Apps;

@@ -15,7 +15,7 @@ namespace Mimerex.WebApp.Models.Database
     /// time checks the web app asks of a person, each handed on to 008's PersonRights and person services.
     /// </summary>
     [Table("dbo.tPerson")]
-    public class tPerson
+    public partial class tPerson
     {
         /// <summary>The same flags as PersonRights.GlobalRoles, so the callers can combine them.</summary>
         [Flags]
@@ -249,15 +249,19 @@ namespace Mimerex.WebApp.Models.Database
 
         public bool HaveAnyAMRole() => PersonRights.HaveAnyAssetManagementRole(iPersonId);
 
-        public bool HaveGlobalRole(RoleBehavior.BehaviorId behavior, bool includeRemovedHidden = false) => PersonRights.HaveGlobalRole(iPersonId, behavior, includeRemovedHidden);
+        /// <summary>
+        /// Any one of the roles is enough; strict asks for every one of them.
+        /// </summary>
+        public bool HaveGlobalRoles(GlobalRoles role, bool includeRemovedHidden = false, bool strict = false) => HaveGlobalRoles(iPersonId, role, includeRemovedHidden, strict);
 
-        public bool HaveGlobalRoles(GlobalRoles role, bool includeRemovedHidden = false) => HaveGlobalRoles(iPersonId, role, includeRemovedHidden);
-
-        public static bool HaveGlobalRoles(int personId, GlobalRoles role, bool includeRemovedHidden = false) => PersonRights.HaveGlobalRole(personId, (PersonRights.GlobalRoles)role, includeRemovedHidden);
-
-        public bool HaveTicketRole(int? ticketId, int? sectionId = null, TicketRoles roles = 0, bool includeRemovedTicket = false) => HaveTicketRole(iPersonId, ticketId, sectionId, roles, includeRemovedTicket);
-
-        public static bool HaveTicketRole(int personId, int? ticketId, int? sectionId = null, TicketRoles roles = 0, bool includeRemovedTicket = false) => PersonRights.HaveTicketRole(personId, ticketId, sectionId, (PersonRights.TicketRoles)roles, includeRemovedTicket);
+        public static bool HaveGlobalRoles(int personId, GlobalRoles role, bool includeRemovedHidden = false, bool strict = false)
+        {
+            if (!strict)
+            {
+                return PersonRights.HaveGlobalRole(personId, (PersonRights.GlobalRoles)role, includeRemovedHidden);
+            }
+            return Enum.GetValues<GlobalRoles>().Where(flag => role.HasFlag(flag)).All(flag => PersonRights.HaveGlobalRole(personId, (PersonRights.GlobalRoles)flag, includeRemovedHidden));
+        }
 
         public bool CanReadTicket(int ticketId) => PersonRights.CanReadTicket(iPersonId, ticketId);
 

@@ -175,7 +175,7 @@ namespace Mimerex.WebApp.Service.Common
         private string GetPrompt(int personId)
         {
             // The person is used without a null check, so an unknown personId fails here.
-            tPerson person = personService.GetById(personId);
+            var person = personService.GetById(personId);
             CultureInfo language = personService.GetLanguage(person);
 
             string account = string.Empty;

@@ -206,7 +206,7 @@ namespace Mimerex.WebApp.Service.Common
 			{
 				return true;
 			}
-			NodePersonObject nodePerson = Person.GetNodePerson(currentPerson);
+			NodePersonObject nodePerson = global::Mimerex.WebApp.Infrastructure.Person.GetNodePerson(currentPerson);
 			// A missing node person or a node id of 0 or below means no fallback right.
 			return nodePerson != null && nodePerson.NodeId > 0 && personRightsRepository.CanReadNodeAsUserOrManager(nodeId, nodePerson.NodeId, currentPerson.iPersonId);
 		}
@@ -221,7 +221,7 @@ namespace Mimerex.WebApp.Service.Common
 			{
 				return true;
 			}
-			NodePersonObject personNode = Person.GetNodePerson(currentPerson);
+			NodePersonObject personNode = global::Mimerex.WebApp.Infrastructure.Person.GetNodePerson(currentPerson);
 			if (personNode != null && personNode.NodeId > 0)
 			{
 				bool flag = await personRightsRepository.CanReadNodeAsUserOrManagerAsync(nodeId, personNode.NodeId, currentPerson.iPersonId, cancellationToken);

@@ -694,7 +694,7 @@ internal class TicketService : BaseService, ITicketService
 
     private bool CanEditTicket(int ticketId)
     {
-        return PersonRights.HaveTicketRole(PersonPrincipal.CurrentPersonId, ticketId, serviceId: null, PersonRights.TicketRoles.All, useCache: false);
+        return PersonRights.HaveTicketRole(PersonPrincipal.CurrentPersonId, ticketId, sectionId: null, PersonRights.TicketRoles.All, useCache: false);
     }
 
     private int GetPriorityUrgencyImpactFromString(int? enumValue, string columnName)
@@ -1011,8 +1011,7 @@ internal class TicketService : BaseService, ITicketService
         // guest person before this call.
         bool isNewRequesterSupportAgent = personRightsService.HaveGlobalRole(
             requesterData.Id.Value,
-            (RoleBehavior.BehaviorId)RoleBehavior.AgentBase,
-            useCache: true);
+            (RoleBehavior.BehaviorId)RoleBehavior.AgentBase);
 
         // RequestedFor follows the requester unless the new requester has the AgentBase role and
         // the ticket already had a separate requested-for person. In that case the agent is
@@ -1054,7 +1053,7 @@ internal class TicketService : BaseService, ITicketService
         }
 
         bool canUserEditTicketProperties =
-                PersonRights.HaveTicketRole(PersonPrincipal.CurrentPersonId, ticketId, serviceId: null, PersonRights.TicketRoles.ContributingFields, useCache: true)
+                PersonRights.HaveTicketRole(PersonPrincipal.CurrentPersonId, ticketId, sectionId: null, PersonRights.TicketRoles.ContributingFields, useCache: true)
              || API.Common.PersonRights.IsTicketSolver(PersonPrincipal.CurrentPersonId, ticketId);
 
         if (!canUserEditTicketProperties)
@@ -1098,14 +1097,12 @@ internal class TicketService : BaseService, ITicketService
             bool canChange = personRightsService.HaveTicketRole(
                 personId: PersonPrincipal.CurrentPersonId,
                 ticketId: ticketId,
-                tabRole: PersonRights.TicketRoles.Resolve,
-                useCache: true);
+                roles: PersonRights.TicketRoles.Resolve);
 
             bool canManage = personRightsService.HaveTicketRole(
                 personId: PersonPrincipal.CurrentPersonId,
                 ticketId: ticketId,
-                tabRole: PersonRights.TicketRoles.Manage,
-                useCache: true);
+                roles: PersonRights.TicketRoles.Manage);
 
             if (!canChange && !canManage)
             {

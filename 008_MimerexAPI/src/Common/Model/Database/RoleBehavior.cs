@@ -38,19 +38,92 @@ namespace Mimerex.API.Common.Model.Database
             SqlQueryManagers = 25,
             KnowledgeBaseRootAdministrator = 26,
             ContactsReader = 27,
+            ReportReaders = 28,
+            // The other names the callers use for the same behaviours.
             AssetAdministrator = AssetAdministrators,
             WithRight_AssetManagementAdministrator = AssetAdministrators,
             SystemAdministrator = Administrators,
             System_Admin = Administrators,
             ObjectPropertyReader = KindReaders,
-            ConfigAMAdministration = 1000,
-            MemberGroup = 1001,
-            ObjectInventoryManagement = 1002,
-            SecConnector = 1003,
-            Standard = 1004,
-            TenReportm = 1005,
-            api_administrator = 1006
+            Admin = Administrators,
+            Administrator = Administrators,
+            RoleAdminSys = Administrators,
+            CanHave_System_Admin = Administrators,
+            api_administrator = Administrators,
+            AMAdmin = AssetAdministrators,
+            AdministrateAssetManagement = AssetAdministrators,
+            CanHave_Administrator_L2 = AssetAdministrators,
+            ConfigAMAdministration = AssetAdministrators,
+            AmAssetCheck = AssetAdministrators,
+            AmAdvancedAssetCheck = AssetAdministrators,
+            EditCompaniesAndLocations = AssetAdministrators,
+            ITAdmin = AssetAdministrators,
+            AssetManager = AssetManagers,
+            ManageAssetCapacity = AssetManagers,
+            rbIdentityAssetManager = AssetManagers,
+            ObjectInventoryManagement = AssetManagers,
+            AmAssetAssignment = AssetManagers,
+            ReadAssetManagement = AssetReaders,
+            Accountant = Accountants,
+            ScanEngine = HwAndSwDetectionsManagers,
+            AdministrateHwSwScanner = HwAndSwDetectionsManagers,
+            ApproverSourceEmployee = HwAndSwDetectionsManagers,
+            AdministrateSoftwareLicenses = SoftwareLicenseManagers,
+            EditSWProfiles = AssetSwProfilesManagers,
+            AssetTypeManager = KindManagers,
+            ApplicationSettings = KindManagers,
+            ManageAssetRelations = AssetRelationsManagers,
+            ReadAssetRelations = AssetRelationsReaders,
+            RelationManagementView = AssetRelationsReaders,
+            EditContacts = ContactsManagers,
+            ManageSectionTeam = TeamManagers,
+            AttendanceEntryClient = WorkTime,
+            AMAdministrator = AssetAdministrators,
+            AMSuperAdministrator = AssetSwProfilesManagers,
+            CMAdministrator = AssetRelationsManagers,
+            ManagementConfiguration = AssetManagers,
+            ManagementLink = AssetAdministrators,
+            Attendance = WorkTime,
+            AdministrateAM = SectionAdmin,
+            SectionRoles = SectionAdmin,
+            WebAppConfiguration = SettingsManager,
+            MIMEREX_InsiderPreview = InsiderPreviewTesters,
+            TicketInsider = InsiderPreviewTesters,
+            ITSupport = SqlQueryManagers,
+            TenReportm = ReportReaders,
+            RoleElectronicServices = RegisteredUsers,
+            Standard = Custom,
+            MemberGroup = Custom,
+            /// <summary>
+            /// The everyone group's behaviour: not among the numbers the user counter lists, so its
+            /// number is a guess that collides with none.
+            /// </summary>
+            Everyone = 1001,
+            /// <summary>The connectors group (019's Outlook add-in); no numbered behaviour names it.</summary>
+            SecConnector = 1003
         }
+
+        /// <summary>
+        /// The same behaviours under the name 017's role and person models read them by.
+        /// </summary>
+        public enum RoleBehaviorId
+        {
+            Common = BehaviorId.Custom,
+            Administrators = BehaviorId.Administrators,
+            AssetManagementAdministrators = BehaviorId.AssetAdministrators,
+            RegisteredUsers = BehaviorId.RegisteredUsers,
+            Everyone = BehaviorId.Everyone
+        }
+
+        /// <summary>The behaviour of who may file requests for others (019's support agents).</summary>
+        public const int AgentBase = (int)BehaviorId.TicketRequesterAuthority;
+
+        /// <summary>The behaviour that reads the objects linked to requests.</summary>
+        public const int RequestsAndObjectLinking = (int)BehaviorId.AssetReaders;
+
+        public virtual int id { get; set; }
+
+        public virtual string Name { get; set; }
 
         /// <summary>
         /// Readers and managers of property kinds (KindReaders, KindManagers).

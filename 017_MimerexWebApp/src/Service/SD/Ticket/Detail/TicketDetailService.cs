@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Detail;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model.CustomApps;
-using Mimerex.API.Common.PersonRights;
+using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;

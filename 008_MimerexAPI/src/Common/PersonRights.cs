@@ -42,7 +42,8 @@ public static partial class PersonRights
         /// </summary>
         ServiceCatalog = SectionAdmin | Administrator | TeamManager,
         /// <summary>
-        /// The other names the callers ask with: single roles, and the sets their checks name.
+        /// The other names the callers ask with: single roles, and the sets their checks name (the
+        /// roles the pages they open admit: users, object templates, ticket templates).
         /// </summary>
         Administration = Administrator,
         ClassicEditor = ContactManager,
@@ -51,14 +52,14 @@ public static partial class PersonRights
         SDDispatcher = TeamManager,
         AssetAdministratorsFull = AssetAdministrators,
         RelationManagers = AssetRelationsManagers,
-        OrganizationAdministrators = ContactManager,
-        TemplateAdministrators = SectionAdmin,
+        OrganizationAdministrators = Administrator | SettingsManager,
+        TemplateAdministrators = AssetAdministrators,
         TicketAdministrators = Administrator,
         TicketTemplateAdministrators = SectionAdmin,
-        KBAdministrator = SectionAdmin,
+        KBAdministrator = SettingsManager,
         OPERATOR_ADMIN = Administrator,
         SD_MANAGER = SectionAdmin,
-        SU_MANAGER = TeamManager,
+        SU_MANAGER = SettingsManager,
         /// <summary>Who administers asset management: the system and the asset administrators.</summary>
         AllAdministratorsAssetManagement = Administrator | AssetAdministrators,
         /// <summary>The asset-management roles that read assets (all but the asset administrators).</summary>

@@ -45,7 +45,7 @@ namespace Mimerex.WebApp.Models.Database
 
         public bool IsSectionAdmin() => PersonRights.HaveGlobalRole(iPersonId, PersonRights.GlobalRoles.SectionAdmin);
 
-        public bool IsTicketTemplatesAdmin() => PersonRights.HaveGlobalRole(iPersonId, PersonRights.GlobalRoles.Administrator | PersonRights.GlobalRoles.SectionAdmin);
+        public bool IsTicketTemplatesAdmin() => PersonRights.HaveGlobalRole(iPersonId, PersonRights.GlobalRoles.Administrator | PersonRights.GlobalRoles.SettingsManager | PersonRights.GlobalRoles.SectionAdmin);
 
         /// <summary>The attendance (work-time) administrators: system administrators and team managers.</summary>
         public static bool IsAttendanceAdmin() => PersonRights.HaveGlobalRole(CurrentPersonId, PersonRights.GlobalRoles.Administrator | PersonRights.GlobalRoles.TeamManager);

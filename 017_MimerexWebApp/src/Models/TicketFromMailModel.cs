@@ -381,7 +381,7 @@ namespace Mimerex.WebApp.Models
                     IgnoreRights = true
                 };
 
-                Ticket.Create(model);
+                API.SD.Ticket.Create(model);
 
                 // Copies back the ids given by Create, as the system act below needs iHdTicketId.
                 iHdTicketId = model.Ticket.iHdTicketId;

@@ -244,7 +244,7 @@ namespace Mimerex.WebApp.Models
                 this.Objects = TicketTemplateNode.GetListByTicketTemplateId(id).Reduce(",", ttn => ttn.NodeId.ToString());
                 this.ObjectsEnabled = !String.IsNullOrEmpty(this.Objects);
 
-                this.TicketNameTemplate = Ticket.GetTicketNameTemplate(SectionId);
+                this.TicketNameTemplate = API.SD.Ticket.GetTicketNameTemplate(SectionId);
             }
         }
 

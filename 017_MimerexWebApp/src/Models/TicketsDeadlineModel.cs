@@ -76,7 +76,7 @@ namespace Mimerex.WebApp.Models
                 var actIntList = new List<tAct>();
                 Message = tAct.ProcessHtmlAndImages(Message, UniqueUploadId);
                 // SilentChange changes the deadline without notifying the user.
-                var deadlineFlags = DontNotifyUser ? Ticket.ChangeDeadlineFlags.SilentChange : Ticket.ChangeDeadlineFlags.None;
+                var deadlineFlags = DontNotifyUser ? API.SD.Ticket.ChangeDeadlineFlags.SilentChange : API.SD.Ticket.ChangeDeadlineFlags.None;
                 foreach (var hdt in TicketList)
                 {
                     // Tickets that already have the requested deadline get no act and no work
@@ -89,7 +89,7 @@ namespace Mimerex.WebApp.Models
                             var tempDocStore = Infrastructure.DIContainerAccessor.Get<ITemporaryDocumentsStore>();
                             var attachments = tempDocStore.ToApiAttachments(UniqueUploadId);
                             HtmlTextModel comment = new HtmlTextModel(Message, attachments);
-                            int actId = Ticket.ChangeDeadline(hdt.iHdTicketId, Deadline.Value, comment, null, deadlineFlags);
+                            int actId = API.SD.Ticket.ChangeDeadline(hdt.iHdTicketId, Deadline.Value, comment, null, deadlineFlags);
                             // When no act is created, this continue leaves the transaction without
                             // a commit or a rollback.
                             if (actId <= 0)

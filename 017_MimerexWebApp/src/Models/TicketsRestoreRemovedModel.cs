@@ -32,7 +32,7 @@ namespace Mimerex.WebApp.Models
             {
                 try
                 {
-                    Ticket.RestoreRemoved(ticket.iHdTicketId, PersonPrincipal.CurrentPersonId, Ticket.RemoveFlags.None);
+                    API.SD.Ticket.RestoreRemoved(ticket.iHdTicketId, PersonPrincipal.CurrentPersonId, API.SD.Ticket.RemoveFlags.None);
                 }
                 catch (Exception) { }
 

@@ -2200,7 +2200,7 @@ where tt.id = @ticketTemplateId",
                 flags |= API.SD.Ticket.ResolveFlags.DoNotSendResolvedMail;
             }
 
-            int actId = Ticket.Resolve(ticket.iHdTicketId, personId, htmlMessage, cost, backResolved, flags);
+            int actId = API.SD.Ticket.Resolve(ticket.iHdTicketId, personId, htmlMessage, cost, backResolved, flags);
 
             tHdTicket ticketChanged = tHdTicket.Get(ticket.iHdTicketId);
             ticket.ClosedDate = ticketChanged.ClosedDate;
@@ -2238,7 +2238,7 @@ where tt.id = @ticketTemplateId",
                 NotifyUserOnReopen = true
             };
 
-            Ticket.ChangeState(
+            API.SD.Ticket.ChangeState(
                 model.iHdTicketId,
                 newState,
                 author.iPersonId,
@@ -2309,7 +2309,7 @@ where tt.id = @ticketTemplateId",
             int? totalTraveledKilometers = null;
             int? agentId = null;
             // A null solver and group with flags 0 removes the assignment.
-            int result = Ticket.ChangeSolverOrGroup(ticketId, agentId, totalTraveledKilometers, messageModel, cost.ToApiCostModel(), authorId, 0);
+            int result = API.SD.Ticket.ChangeSolverOrGroup(ticketId, agentId, totalTraveledKilometers, messageModel, cost.ToApiCostModel(), authorId, 0);
 
             return result;
         }
@@ -2347,7 +2347,7 @@ where tt.id = @ticketTemplateId",
 
             try
             {
-                return Ticket.ChangeState(
+                return API.SD.Ticket.ChangeState(
                     iHdTicketId,
                     newStateId,
                     authorId,
@@ -2369,7 +2369,7 @@ where tt.id = @ticketTemplateId",
             var tempDocService = DIContainerAccessor.Get<ITemporaryDocumentsStore>();
             var attachments = tempDocService.ToApiAttachments(attachmentsImagesStoreId);
             HtmlTextModel messageModel = new HtmlTextModel(message, attachments);
-            int actId = Ticket.MoveToSection(this.iHdTicketId, newHdSectionId, messageModel, cost?.ToApiCostModel(), PersonPrincipal.CurrentPersonId, newSolverId, newSolverGroupId);
+            int actId = API.SD.Ticket.MoveToSection(this.iHdTicketId, newHdSectionId, messageModel, cost?.ToApiCostModel(), PersonPrincipal.CurrentPersonId, newSolverId, newSolverGroupId);
             return actId;
         }
 

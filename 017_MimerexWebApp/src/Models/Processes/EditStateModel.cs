@@ -656,7 +656,7 @@ values (@TicketTypeId, @TicketState, @Description, @SolverInstructions, @Order, 
                 // Paused SLA hours are recalculated for the whole process only when the pause flag
                 // actually changed. The recalculation is a per-process cost.
                 if (state.PauseSla != PauseSla && TicketTypeId.HasValue) // pokud se zmeni pausovani stavu, prepocita se sla time v pausovanych stavech requestu
-                    Ticket.RecalcSlaPausedHoursForProcess(TicketTypeId.Value);
+                    API.Internal.Ticket.RecalcSlaPausedHoursForProcess(TicketTypeId.Value);
             }
 
             // Images are saved only after the insert, because they are keyed by StateId, which a

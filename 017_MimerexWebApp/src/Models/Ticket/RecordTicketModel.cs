@@ -390,8 +390,8 @@ namespace Mimerex.WebApp.Models.Ticket
         {
             // Prefers a Submitted-behaviour state and falls back to New within the same section.
             // If neither exists, NewStateId is 0 and CheckChangeState stays false.
-            var ts = TicketState.GetByBehaviorId(TicketStateBehavior.BehaviorId.Submitted, ViewModel.liHdTicketHdSectionId)
-                     ?? TicketState.GetByBehaviorId(TicketStateBehavior.BehaviorId.New, ViewModel.liHdTicketHdSectionId);
+            var ts = API.SD.TicketState.GetByBehaviorId(TicketStateBehavior.BehaviorId.Submitted, ViewModel.liHdTicketHdSectionId)
+                     ?? API.SD.TicketState.GetByBehaviorId(TicketStateBehavior.BehaviorId.New, ViewModel.liHdTicketHdSectionId);
             ViewModel.NewStateId = ts?.id ?? 0;
             ViewModel.SolverGroupId = ts?.SolverGroupRoleId;
             ViewModel.CheckChangeState = ViewModel.NewStateId > 0;

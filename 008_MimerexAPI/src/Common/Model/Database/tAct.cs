@@ -53,6 +53,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime? dAct { get; set; }
 
+        public virtual DateTime? dActRemoved { get; set; }
+
         public virtual DateTime dRecordCreated { get; set; }
 
         [Key]

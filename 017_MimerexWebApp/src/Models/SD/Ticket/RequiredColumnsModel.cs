@@ -135,7 +135,7 @@ namespace Mimerex.WebApp.Models.SD.Ticket
 
             // This only flags the deadline; it is written later in UpdateTicketMoveRequest through
             // ChangeDeadline.
-            if (columnSet.Contains(nameof(API.SD.Ticket.dHdTicketDeadline)))
+            if (columnSet.Contains(nameof(API.Common.Model.Database.tHdTicket.dHdTicketDeadline)))
             {
                 this.ChangeDeadline = true;
             }
@@ -152,7 +152,7 @@ namespace Mimerex.WebApp.Models.SD.Ticket
                 Ticket.InternalTargetDeadline = InternalTarget.Deadline.Value;                
             }
 
-            if (columnSet.Contains(nameof(API.SD.Ticket.RelatedAccountId)))
+            if (columnSet.Contains(nameof(API.Common.Model.Database.tHdTicket.RelatedAccountId)))
             {
                 Ticket.RelatedAccountId = RelatedAccountId;
             }
@@ -296,7 +296,7 @@ namespace Mimerex.WebApp.Models.SD.Ticket
         /// </summary>
         public void CheckRequiredColumns(Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary ModelState, string prefix = null)
         {
-            if (Required.Where(i => String.Equals(i.sColumn, nameof(API.SD.Ticket.dHdTicketDeadline))).Any())
+            if (Required.Where(i => String.Equals(i.sColumn, nameof(API.Common.Model.Database.tHdTicket.dHdTicketDeadline))).Any())
             {
                 if (Deadline.Date == null || Deadline.Time == null)
                 {
@@ -321,7 +321,7 @@ namespace Mimerex.WebApp.Models.SD.Ticket
                 }
             }
 
-            if (Required.Where(i => String.Equals(i.sColumn, nameof(API.SD.Ticket.RelatedAccountId))).Any())
+            if (Required.Where(i => String.Equals(i.sColumn, nameof(API.Common.Model.Database.tHdTicket.RelatedAccountId))).Any())
             {
                 if (!RelatedAccountId.HasValue)
                 {

@@ -12,6 +12,16 @@ namespace Mimerex.API.AM
     /// </summary>
     public static class Product
     {
+        public static int CreateOrUpdate(tblProduct product)
+        {
+            return ActionInvoker<IProductService>.InvokeAction(service => service.CreateOrUpdate(product));
+        }
+
+        public static void AddCustomProductToValidationQueueTable(int productId)
+        {
+            ActionInvoker<IProductService>.InvokeAction(service => service.AddToValidationQueueTable(productId));
+        }
+
         public static tblProduct GetById(int productId)
         {
             return ActionInvoker<IProductService>.InvokeAction(service => service.GetById(productId));

@@ -856,7 +856,7 @@ namespace Mimerex.WebApp.Controllers.AM
             {
                 foreach (var productId in model.ProductIds)
                 {
-                    API.AM.Product.ChangeStatus(productId, model.Status, model.ApprovedVersion, (bool)model.WillBeRetired);
+                    API.AM.Product.ChangeStatus(productId, model.Status, model.ApprovedVersion, model.WillBeRetired?.Value);
                 }
             }
 

@@ -9,15 +9,19 @@ using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Objects;
 using static Mimerex.WebApp.Models.tblNode;
+using static Mimerex.WebApp.Models.ObjectDetailsModel;
+using Mimerex.WebApp.Repository.AM.Interfaces;
 using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security.Claims;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimerex.WebApp.Resources;
+using RightType = Mimerex.API.AM.Model.ObjectRight.Right;
 
 namespace Mimerex.WebApp.Repository.AM;
 

@@ -1,5 +1,4 @@
 using System.Text;
-using Mimerex.API.Common.Helpers;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
@@ -10,9 +9,7 @@ using Mimerex.WebApp.ViewModels.AM;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using Microsoft.Extensions.Configuration;
-using static Mimerex.WebApp.Infrastructure.Data.QB;
 
-using Product = Mimerex.WebApp.ViewModels.AM.Product;
 
 namespace Mimerex.WebApp.Repository.AM
 {
@@ -41,7 +38,7 @@ namespace Mimerex.WebApp.Repository.AM
                     left join tblProduct tP on tP.intProductId = P.ProductId
                     {(useRights ?
                         @"INNER JOIN vLicRight_Read LRR ON ISNULL(LRR.NodeId, 0) = ISNULL(P.OrganizationNodeId, 0) AND LRR.PersonId = @personId" : "")}
-                where 1=1 {"FullName".LikeFilterWoDiacritics(suggest)}
+                where 1=1 {StringLib.LikeFilterWoDiacritics("FullName", suggest)}
                 order by TextLength, tP.FullName";
 
             using ScopeInfo info = ConnectionScope.Get();
@@ -60,7 +57,7 @@ namespace Mimerex.WebApp.Repository.AM
             var sql = $@"select top 50
                     p.*
                 from tblProduct p
-                where {(onlyCertified ? "txtCertifiedBy is not null and" : "")} p.bolValid = 1 {"FullName".LikeFilterWoDiacritics(suggest)}
+                where {(onlyCertified ? "txtCertifiedBy is not null and" : "")} p.bolValid = 1 {StringLib.LikeFilterWoDiacritics("FullName", suggest)}
                 order by LEN(p.FullName), p.FullName";
 
             using ScopeInfo info = ConnectionScope.Get();
@@ -131,7 +128,7 @@ where P.intProductId = @productId";
                     p.txtName Name
                 from tblProduct p
                     where p.bolValid = 1 
-                    {"txtName".LikeFilterWoDiacritics(query)} and {(publisherId.HasValue ? $"lintProducerCompanyId = @publisherId" : $"lintProducerCompanyId is null")}";
+                    {StringLib.LikeFilterWoDiacritics("txtName", query)} and {(publisherId.HasValue ? $"lintProducerCompanyId = @publisherId" : $"lintProducerCompanyId is null")}";
 
             using ScopeInfo info = ConnectionScope.Get();
             return info.Connection.Query<object>(sql, new { publisherId }, info.Transaction);

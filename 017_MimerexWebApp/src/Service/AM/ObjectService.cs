@@ -26,6 +26,7 @@ using Microsoft.AspNetCore.Http;
 using static Mimerex.WebApp.Models.tblNode;
 using Mimerex.API;
 using Person = Mimerex.WebApp.Infrastructure.Person;
+using ObjectProperty = Mimerex.API.AM.ObjectProperty;
 
 namespace Mimerex.WebApp.Service.AM
 {

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimerex.API.Common.Constants;
 using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Service.AM

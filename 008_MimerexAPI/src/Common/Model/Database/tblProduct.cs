@@ -88,6 +88,16 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int ProductStateId { get; set; }
 
+        /// <summary>
+        /// The date the product is retired from (status 4), as ProductService.ChangeStatus stores it.
+        /// </summary>
+        public virtual DateTime? ProductRejectedFrom { get; set; }
+
+        /// <summary>
+        /// The approved version (status 3 or 4), as ProductService.ChangeStatus stores it.
+        /// </summary>
+        public virtual string SupportedVersion { get; set; }
+
         public virtual int SamTypeId { get; set; }
 
         public virtual int tPriceTypeId { get; set; }

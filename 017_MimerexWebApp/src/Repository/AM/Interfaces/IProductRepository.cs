@@ -41,7 +41,7 @@ public interface IProductRepository
     /// <summary>
     /// isLo chooses the low or high form of the version string.
     /// </summary>
-    string GetVersionString((int? major, int? minor) ver, bool isLo);
-    (int? minor, int? major) GetVersionInts(string ver, bool isLo);
+    string GetVersionString((int? lo, int? hi) ver, bool isLo);
+    (int? lo, int? hi) GetVersionInts(string ver, bool isLo);
     List<ProductStatusModel> GetStatusMultiple(List<int> productIds);
 }

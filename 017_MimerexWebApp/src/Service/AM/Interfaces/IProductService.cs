@@ -69,9 +69,9 @@ namespace Mimerex.WebApp.Service.AM.Interfaces
         /// <summary>
         /// The isLo flag selects the low or high version pair.
         /// </summary>
-        string GetVersionString((int? verHi, int? verLo) ver, bool isLo);
+        string GetVersionString((int? ms, int? ls) ver, bool isLo);
 
-        (int? verHi, int? verLo) GetVersionInts(string ver, bool isLo);
+        (int? ms, int? ls) GetVersionInts(string ver, bool isLo);
 
         /// <summary>
         /// Looks up the status of several products in one call.

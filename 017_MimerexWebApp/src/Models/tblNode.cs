@@ -356,7 +356,7 @@ where n.intNodeId = @addToSuggestion and (n.txtName like N'%'+@sample+N'%' colla
         /// and it is matched in lowercase. The displayed info is cut to 300 characters, e.g. "PC1;
         /// INV7; A9; SN3".
         /// </summary>
-        public static async Task<IEnumerable<object>> GetNodeSuggestionWithTopAsync(string sample, int top, CancellationToken cancellationToken)
+        public static async Task<IEnumerable<dynamic>> GetNodeSuggestionWithTopAsync(string sample, int top, CancellationToken cancellationToken)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {
@@ -385,7 +385,7 @@ where n.intNodeId = @addToSuggestion and (n.txtName like N'%'+@sample+N'%' colla
             }
         }
 
-        public static async Task<IEnumerable<object>> GetAmUsersSuggestionWithTopAsync(string sample, int top, CancellationToken cancellationToken, bool useRights)
+        public static async Task<IEnumerable<dynamic>> GetAmUsersSuggestionWithTopAsync(string sample, int top, CancellationToken cancellationToken, bool useRights)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {
@@ -416,7 +416,7 @@ order by n.txtName";
             }
         }
 
-        public static async Task<object> GetSpecificAmUserSuggestionAsync(int id, CancellationToken cancellationToken, bool useRights)
+        public static async Task<dynamic> GetSpecificAmUserSuggestionAsync(int id, CancellationToken cancellationToken, bool useRights)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {
@@ -437,7 +437,7 @@ where n.intNodeId=@nodeId
             }
         }
 
-        public static async Task<IEnumerable<object>> GetAmOrganizationsSuggestionWithTopAsync(string sample, int top, CancellationToken cancellationToken, bool useRights)
+        public static async Task<IEnumerable<dynamic>> GetAmOrganizationsSuggestionWithTopAsync(string sample, int top, CancellationToken cancellationToken, bool useRights)
         {
             // The SQL is built before the connection is opened; only useRights changes its text.
             string sql = $@"select top(@top)
@@ -466,7 +466,7 @@ where n.intNodeId=@nodeId
             }
         }
 
-        public static async Task<object> GetSpecificAmOrganizationSuggestionAsync(int id, CancellationToken cancellationToken, bool useRights)
+        public static async Task<dynamic> GetSpecificAmOrganizationSuggestionAsync(int id, CancellationToken cancellationToken, bool useRights)
         {
             
                string sql = $@"select
@@ -505,7 +505,7 @@ where n.lintClassId={(int)TreeClass.Organization}
             }
         }
 
-        public static async Task<object> GetSpecificNodeSuggestionAsync(int id, bool loadCores, CancellationToken cancellationToken, bool showHealth=false)
+        public static async Task<dynamic> GetSpecificNodeSuggestionAsync(int id, bool loadCores, CancellationToken cancellationToken, bool showHealth=false)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {
@@ -578,7 +578,7 @@ where intNodeId in @ids";
             }
         }
 
-        public static IEnumerable<object> GetNodeUserSuggestion(string suggest)
+        public static IEnumerable<dynamic> GetNodeUserSuggestion(string suggest)
         {
             using (ScopeInfo scope = ConnectionScope.Get())
             {

@@ -29,7 +29,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
-using LEqual = Mimerex.WebApp.Infrastructure.Extensions.LinqExtensions;
 
 namespace Mimerex.WebApp.Controllers.AM
 {
@@ -94,7 +93,7 @@ namespace Mimerex.WebApp.Controllers.AM
                     // the request.
                     if (int.TryParse(v, out i) && i > 0)
                     {
-                        var ob = await tblNode.GetSpecificAmOrganizationSuggestionAsync(i, cancellationToken, include: false);
+                        var ob = await tblNode.GetSpecificAmOrganizationSuggestionAsync(i, cancellationToken, useRights: false);
                         // Ids that resolve to nothing are dropped, so the result can be shorter
                         // than the input.
                         if (ob != null)

@@ -162,8 +162,8 @@ CREATE TABLE [dbo].[IntegratedAuthIpRange] (
     [UseOneAddress] bit NOT NULL DEFAULT 0,
     [FromIPAddress] nvarchar(100) NULL,
     [ToIPAddress] nvarchar(100) NULL,
-    [FromIP] nvarchar(100) NULL,
-    [ToIP] nvarchar(100) NULL,
+    [FromIP] bigint NULL,
+    [ToIP] bigint NULL,
     CONSTRAINT [PK_IntegratedAuthIpRange] PRIMARY KEY ([id])
 );
 GO

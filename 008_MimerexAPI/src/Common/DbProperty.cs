@@ -197,6 +197,24 @@ public static class DbProperty
         set => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ContextHelpUrl.Value = value);
     }
 
+    public static bool ConversationalLanguageUnderstanding_Enabled
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ConversationalLanguageUnderstanding_Enabled.Value);
+        set => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ConversationalLanguageUnderstanding_Enabled.Value = value);
+    }
+
+    public static string ConversationalLanguageUnderstanding_EndpointUrl
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ConversationalLanguageUnderstanding_EndpointUrl.Value);
+        set => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ConversationalLanguageUnderstanding_EndpointUrl.Value = value);
+    }
+
+    public static string ConversationalLanguageUnderstanding_Key
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ConversationalLanguageUnderstanding_Key.Value);
+        set => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ConversationalLanguageUnderstanding_Key.Value = value);
+    }
+
     public static bool Create_Doc
     {
         get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.Create_Doc.Value);

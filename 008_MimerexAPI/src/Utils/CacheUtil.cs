@@ -64,7 +64,10 @@ public static class CacheUtil
         SwitchToDbCache = 16,
         // Passed by 007's AzureAdService for its client applications; the chain stores them as
         // it does with None.
-        SlidingExpiration = 32
+        SlidingExpiration = 32,
+        // Passed by the web app's script completion for its per-person workspaces; keys carry no
+        // application id here, so the chain stores them as it does with None.
+        NoAppIdOnKeyNeeded = 128
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

@@ -1,6 +1,7 @@
 using Mimerex.API.Common;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.PeriodicAlerts;
 using Mimerex.WebApp.Models.PeriodicAlerts.Examples;
 using Dapper;
 using Dapper.Contrib.Extensions;

@@ -111,11 +111,11 @@ namespace Mimerex.WebApp.Controllers.Admin
                 ObjectRelationService.InvalidateRelationTypesCache();
                 // The client receives only true or false; any exception from the delete becomes
                 // false and its details are dropped.
-                return Json(new al<bool>(true));
+                return Json(true);
             }
             catch (Exception)
             {
-                return Json(new al<bool>(false));
+                return Json(false);
             }
         }
     }

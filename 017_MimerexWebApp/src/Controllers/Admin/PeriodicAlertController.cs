@@ -5,6 +5,7 @@ using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.PeriodicAlerts;
 using Mimerex.WebApp.Models.Exceptions;
 using MimerexController = Mimerex.WebApp.Infrastructure.Controller;
 

@@ -7,6 +7,7 @@ using Mimerex.API.AM.Model.Print;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Admin;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 

@@ -72,7 +72,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                         // for them.
                         if (int.TryParse(id, out intId) && intId > 0)
                         {
-                            TicketType process = service.GetById(intId);
+                            var process = service.GetById(intId);
                             data.Add(new { process.id, process._TicketType });
                         }
                     }

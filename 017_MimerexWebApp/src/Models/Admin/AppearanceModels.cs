@@ -132,7 +132,7 @@ namespace Mimerex.WebApp.Models.Admin
                 {
                     // The enum value is an integer from code, not user input, so interpolating it
                     // keeps the SQL fixed. With the flag off there is no WHERE clause.
-                    _query += $" WHERE PRT.PrintReportTemplateTypeId <> {(int)Enums.PrintReportTemplateTypeEnum.AssetLabel}";
+                    _query += $" WHERE PRT.PrintReportTemplateTypeId <> {(int)Mimerex.API.AM.Model.Print.ObjectsPrintModel.PrintTemplateType.AssetLabel}";
                 }
             }
         }

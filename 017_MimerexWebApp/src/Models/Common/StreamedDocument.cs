@@ -139,7 +139,7 @@ public class StreamedDocument : tDocument
     /// Inserts a new document (id 0) linked to the owner kind given by type, or updates an existing
     /// one, and returns the document id.
     /// </summary>
-    public int SaveAttachments(tAct.HtmlObjectType type, int id)
+    public int SaveAttachments(tAct.HtmlObjectType type, int id = 0)
     {
         using var scope = ConnectionScope.Get();
         if (iDocumentId == 0)

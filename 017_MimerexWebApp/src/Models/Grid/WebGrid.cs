@@ -30,6 +30,10 @@ namespace Mimerex.WebApp.Models.Grid
 {
   public abstract partial class WebGrid
   {
+    /// <summary>The first part of the administration grids' profile names ("Admin\\...").</summary>
+    public const string ADMIN_GRIDSTATE_CN = "Admin";
+    /// <summary>The database column of a selection checkbox column: it has none.</summary>
+    public const string CHECKBOX_SELECT = "";
     public const string PrefixTicket = "CHDT";
     public const string PrefixUser = "CPUSER";
     public const string PrefixUserAccount = "CUSERACCOUNT";

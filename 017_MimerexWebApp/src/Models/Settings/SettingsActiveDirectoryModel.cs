@@ -31,7 +31,7 @@ public class SettingsActiveDirectoryModel
 	/// </summary>
 	public bool IsImportPortraitsMissingRights()
 	{
-		var roles = Mimerex.API.Internal.ApplicationToken.GetAssignedApplicationRoleIds(Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.Webapp);
+		var roles = Mimerex.API.Internal.ApplicationToken.GetAssignedApplicationRoleIds(Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.Default);
 		return !roles.Contains("df021288-bdef-4463-88db-98f22de89214");
 	}
 

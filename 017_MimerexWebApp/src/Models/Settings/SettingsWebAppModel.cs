@@ -3,14 +3,12 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Statistics;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc;
 
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using i = Mimerex.WebApp.Models.Statistics.Internal;
 using Mimerex.API;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.API.Context;

@@ -13,6 +13,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime dModified { get; set; }
 
+        public virtual DateTime? dRemoved { get; set; }
+
         public virtual string Email { get; set; }
 
         public virtual string Email2 { get; set; }
@@ -27,6 +29,8 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int liCreatedPersonId { get; set; }
 
         public virtual int liModifiedPersonId { get; set; }
+
+        public virtual int? liRemovedPersonId { get; set; }
 
         public virtual string Phone { get; set; }
 

@@ -52,7 +52,7 @@ public class TeamsNotificationsFeatureModel : EntraFeatureModel
 
     public TeamsNotificationsFeatureModel()
     {
-        ApplicationType = ApplicationType.Notifications;
+        ApplicationType = ApplicationType.TeamsNotification;
         DbColumn = "TeamsNotifications";
         Label = Resources.Localization.TeamsNotifications;
         Description = Resources.Localization.TeamsNotificationsNoPermissions;
@@ -136,7 +136,7 @@ public class IndexKnowledgesSharePointFeatureModel : EntraFeatureModel
 
     public IndexKnowledgesSharePointFeatureModel()
     {
-        ApplicationType = ApplicationType.KnowledgeBaseSharepoint;
+        ApplicationType = ApplicationType.KnowledgeBaseSharePoint;
         DbColumn = "KnowledgeBaseSharepointIndex";
         Label = Resources.Localization.IndexKnowledgesFromSharePoint;
         Description = Resources.Localization.IndexKnowledgesFromSharePointDescription;
@@ -151,7 +151,7 @@ public class IntuneFeatureModel : EntraFeatureModel
 {
     public IntuneFeatureModel()
     {
-        ApplicationType = ApplicationType.MicrosoftIntune;
+        ApplicationType = ApplicationType.Intune;
         DbColumn = "Intune";
         Label = Resources.Localization.MicrosoftIntuneConnector;
         ApplicationPermissions = new Dictionary<string, string>
@@ -171,7 +171,7 @@ public class M365LicenseImportModel : EntraFeatureModel
 {
     public M365LicenseImportModel()
     {
-        ApplicationType = ApplicationType.ImportLicensesAssigment;
+        ApplicationType = ApplicationType.M365Licenses;
         DbColumn = "M365Licenses";
         Label = Resources.Localization.Microsoft365Licenses;
         Description = Resources.Localization.ImportLicensesUserAssigmentDataFromMicrosoft;

@@ -10,7 +10,7 @@ public class UserPortraitsFeatureModel : EntraFeatureModel
     public UserPortraitsFeatureModel()
     {
         // Portraits require a single application permission to read users.
-        ApplicationType = IWebServiceAuthenticationProvider.ApplicationType.User;
+        ApplicationType = IWebServiceAuthenticationProvider.ApplicationType.UserPortraitSynchronization;
         DbColumn = "UserPortraits";
         Label = Localization.UserPortraitsFromMicrosoftEntraId;
         Description = Localization.ImportPortraitsNeedsRights;

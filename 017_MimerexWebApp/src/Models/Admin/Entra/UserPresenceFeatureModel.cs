@@ -10,7 +10,7 @@ public class UserPresenceFeatureModel : EntraFeatureModel
     public UserPresenceFeatureModel()
     {
         // Presence requires a single application permission to read presence.
-        ApplicationType = IWebServiceAuthenticationProvider.ApplicationType.Presence;
+        ApplicationType = IWebServiceAuthenticationProvider.ApplicationType.UsersPresence;
         DbColumn = "UserPresence";
         Label = Localization.UserPresence;
         Description = Localization.PresenceCantBeAccessed;

@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using System.Data;
 namespace Mimerex.WebApp.Models.Admin.NumericSequences;
@@ -93,7 +94,7 @@ public class NumericSequencesGrid : WebGrid
 
         // Status renders as an icon list built in CustomViewParameters rather than as a raw bit.
         this.AddColumn(Localization.Status, ColumnIds.bUse.DatabaseName, SqlDbType.Bit, "~/Views/Shared/Grid/Cells/FabricIconStringCell.cshtml",
-            align: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index = 1;
+            flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft).Index = 1;
 
         this.AddDbColumn(Localization.Name, ColumnIds.sName, SqlDbType.NVarChar);
         this.AddDbColumn(Localization.Prefix, ColumnIds.txtPrefix, SqlDbType.NVarChar);
@@ -109,18 +110,18 @@ public class NumericSequencesGrid : WebGrid
 
         this.AddDataColumn("id", true);
         // IdSeqTypeId must stay a data column because the Usage cell casts it from the row data.
-        this.AddDataColumn(nameof(Models.Database.IdSeqType.IdSeqTypeId));
+        this.AddDataColumn(nameof(IdSeqType.IdSeqTypeId));
     }
 
     /// <summary>
     /// Unknown enum values still render, showing the raw value after the localized "Unknown" label.
     /// </summary>
-    private string LocalizeDbValue(Database.IdSeqType.IdSeqTypeId databaseType)
+    private string LocalizeDbValue(IdSeqType.IdSeqTypeId databaseType)
     => databaseType switch
     {
-        Database.IdSeqType.IdSeqTypeId.System => Localization.System,
-        Database.IdSeqType.IdSeqTypeId.Properties => Localization.ObjectProperty,
-        Database.IdSeqType.IdSeqTypeId.HandoverProtocols => Localization.HandoverProtocol,
+        IdSeqType.IdSeqTypeId.System => Localization.System,
+        IdSeqType.IdSeqTypeId.Properties => Localization.ObjectProperty,
+        IdSeqType.IdSeqTypeId.HandoverProtocols => Localization.HandoverProtocol,
         _ => $"{Localization.Unknown}: {databaseType}"
     };
 
@@ -149,7 +150,7 @@ public class NumericSequencesGrid : WebGrid
         }
         else if (DbColumn == ColumnIds.IdSeqType.DatabaseName)
         {
-            var idSeqTypeId = (Mimerex.WebApp.Models.Database.IdSeqType.IdSeqTypeId)rowData[nameof(Mimerex.WebApp.Models.Database.IdSeqType.IdSeqTypeId)];
+            var idSeqTypeId = (IdSeqType.IdSeqTypeId)rowData[nameof(IdSeqType.IdSeqTypeId)];
             return new() { ["value"] = LocalizeDbValue(idSeqTypeId) };
         }
 

@@ -7,7 +7,7 @@ using Mimerex.WebApp.Resources;
 
 namespace Mimerex.WebApp.Models.Admin.SettingsAM
 {
-    public class SccmConnectionModel : Models.Database.SccmConnection
+    public class SccmConnectionModel : SccmConnection
     {
         /// <summary>
         /// Each model instance creates its own service.

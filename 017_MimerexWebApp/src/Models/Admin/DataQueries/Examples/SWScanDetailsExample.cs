@@ -5,7 +5,7 @@ namespace Mimerex.WebApp.Models.Admin.DataQueries.Examples
     /// <summary>
     /// Example query that stays visible in the list and reports a total item count.
     /// </summary>
-    public class SWScanDetailsExample : Database.DataQuery
+    public class SWScanDetailsExample : DataQuery
     {
         public SWScanDetailsExample() : base()
         {

@@ -6,7 +6,7 @@ namespace Mimerex.WebApp.Models.Admin.DataQueries.Examples
     /// Example query kept hidden from the list, unlike the software scan example, while still
     /// reporting a total item count.
     /// </summary>
-    public class SigninLogExample : Database.DataQuery
+    public class SigninLogExample : DataQuery
     {
         public SigninLogExample() : base()
         {

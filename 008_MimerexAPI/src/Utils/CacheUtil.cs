@@ -82,7 +82,10 @@ public static class CacheUtil
         DisableKeepAlive = 2048,
         OnlyThisWebSessionSqlServerKey = 4096,
         CacheRequest = 8192,
-        NoCompression = 16384
+        NoCompression = 16384,
+        // Passed by the web app's script completion for its per-person workspaces; keys carry no
+        // application id here, so the chain stores them as it does with None.
+        NoAppIdOnKeyNeeded = 32768
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

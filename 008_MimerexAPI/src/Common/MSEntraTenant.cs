@@ -26,6 +26,7 @@ public static class MSEntraTenant
         UseOrganizationStructure,
         UserPortraits,
         UserPresence,
+        InsertFileLink,
         // Named by 017's sign-in scopes; the tenant has no setting of these names, so they are off.
         Documents,
         Teams,

@@ -70,17 +70,20 @@ public static class CacheUtil
         // Passed by 007's AzureAdService for its client applications; the chain stores them as
         // it does with None.
         SlidingExpiration = 32,
+        // Passed by the web app's ActivationHelper for the activation key; the chain stores the
+        // key as it does with None, so a failed load is not kept and is tried again on the next read.
+        KeepFailures = 64,
         // Keeps the item cached when the cache mode is Disabled (in a local layer).
-        AllowInDisabledCache = 64,
+        AllowInDisabledCache = 128,
         // Passed by 017's callers; the chain stores them as it does with None.
-        KeepFailures = 128,
         SharedAcrossInstances = 256,
         CreatingIsExpensive = 512,
         UseEntityLevelCache = 1024,
         DisableKeepAlive = 2048,
         OnlyThisWebSessionSqlServerKey = 4096,
         CacheRequest = 8192,
-        NoCompression = 16384
+        NoCompression = 16384,
+        UseDistributedCache = 32768
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

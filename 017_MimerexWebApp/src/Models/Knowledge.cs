@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
-using static Mimerex.API.Common.Exceptions;
+using Mimerex.API.Common.Exceptions;
 using static Mimerex.WebApp.Models.Database.tAct;
 using Localization = Mimerex.WebApp.Resources.Localization;
 

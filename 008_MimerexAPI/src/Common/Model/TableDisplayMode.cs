@@ -7,7 +7,11 @@ public enum TableDisplayMode
 {
     Full = 0,
     Compact = 1,
-    // The names the web app's tile switch uses: tiles are the compact mode
+
+    // Names the web app's callers use: the full grid is the table view, the compact one the
+    // tiles; the tickets dashboard has a number of its own.
     Table = Full,
-    Tiles = Compact
+    Tile = Compact,
+    Tiles = Compact,
+    Dash = 2
 }

@@ -635,7 +635,7 @@ namespace Mimerex.WebApp.Models.Database
                                 // Turns the values into history-friendly form only after the
                                 // change is found: user ids become person names, and "-" stands
                                 // for no user or a missing person.
-                                if (item.Column.ColumnType == tColumn.ColumnTypeValue.Boolean)
+                                if (item.Column.ColumnType == tColumn.ColumnTypeValue.Bit)
                                 {
                                     var bolval = item.Value != null ? (bool)item.Value : false;
                                     item.Value = bolval;

@@ -73,7 +73,7 @@ public interface ISectionRepository
 	/// <summary>
 	/// Returns two named strings in a tuple.
 	/// </summary>
-	Task<(string modFrmSection, string modFrmIntroText)> GetSectionSecretsAsync(int sectionId, CancellationToken cancellationToken);
+	Task<(string? MailboxPassword, string? EwsClientSecret)> GetSectionSecretsAsync(int sectionId, CancellationToken cancellationToken);
 
 	Task<string> GetDescriptionFieldNameAsync(int sectionId, CancellationToken cancellationToken);
 	Task<string> GetLocalizedDescriptionFieldNameAsync(int sectionId, int localeId, CancellationToken cancellationToken);

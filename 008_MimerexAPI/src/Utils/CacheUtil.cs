@@ -70,11 +70,11 @@ public static class CacheUtil
         // Passed by 007's AzureAdService for its client applications; the chain stores them as
         // it does with None.
         SlidingExpiration = 32,
-        // Keeps the item cached when the cache mode is Disabled (in a local layer).
-        AllowInDisabledCache = 64,
         // Passed by the web app's ActivationHelper for the activation key; the chain stores the
         // key as it does with None, so a failed load is not kept and is tried again on the next read.
-        KeepFailures = 128,
+        KeepFailures = 64,
+        // Keeps the item cached when the cache mode is Disabled (in a local layer).
+        AllowInDisabledCache = 128,
         // Passed by 017's callers; the chain stores them as it does with None.
         SharedAcrossInstances = 256,
         CreatingIsExpensive = 512,
@@ -83,9 +83,10 @@ public static class CacheUtil
         OnlyThisWebSessionSqlServerKey = 4096,
         CacheRequest = 8192,
         NoCompression = 16384,
+        UseDistributedCache = 32768,
         // Passed by the web app's script completion for its per-person workspaces; keys carry no
         // application id here, so the chain stores them as it does with None.
-        NoAppIdOnKeyNeeded = 32768
+        NoAppIdOnKeyNeeded = 65536
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

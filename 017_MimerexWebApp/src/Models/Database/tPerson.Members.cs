@@ -9,6 +9,7 @@ using Dapper.Contrib.Extensions;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common;
+using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
@@ -262,15 +263,7 @@ namespace Mimerex.WebApp.Models.Database
             }
         }
 
-        public static bool HasSla(int personId, int sectionId, int slaId)
-        {
-            using (var scope = ConnectionScope.Get())
-            {
-                return scope.Connection.ExecuteScalar<int?>(@"select top 1 1 from tSlaRights sr
-                    where sr.liSlaRightsSlaId = @slaId and sr.liHdSectionId = @sectionId and " + SlaRightsOfPerson,
-                    new { personId, sectionId, slaId }, scope.Transaction) == 1;
-            }
-        }
+        public static bool HasSla(int personId, int sectionId, int slaId) => ActionInvoker<IPersonRepository>.InvokeAction(repository => repository.HasSlaInSection(personId, slaId, sectionId));
 
         /// <summary>The service the person last filed into as a solver; 0 when none.</summary>
         public static int GetLastUsedService(int personId)

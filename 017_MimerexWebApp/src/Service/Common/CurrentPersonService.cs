@@ -84,6 +84,11 @@ namespace Mimerex.WebApp.Service.Common
 			return CacheUtil.GetOrCreateCachedItem(GetCacheIdForPerson(currentPersonId), () => tPerson.Get(currentPersonId), 2);
 		}
 
+		public int GetLocaleId()
+		{
+			return GetCurrentPerson()?.LocaleId() ?? tLocale.GetDefaultDbLocaleId();
+		}
+
 		public bool IsInRole(string role)
 		{
 			int currentPersonId = GetCurrentPersonId();

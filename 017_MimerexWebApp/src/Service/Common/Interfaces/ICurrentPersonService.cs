@@ -10,6 +10,10 @@ namespace Mimerex.WebApp.Service.Common.Interfaces
     {
         public int GetCurrentPersonId();
         public tPerson GetCurrentPerson();
+        /// <summary>
+        /// The LCID of the signed-in person's language, else the database's.
+        /// </summary>
+        public int GetLocaleId();
         public bool IsInRole(string role);
         public IAuthenticationService.AuthenticationType? GetCurrentPersonAuthenticationType();
         /// <summary>

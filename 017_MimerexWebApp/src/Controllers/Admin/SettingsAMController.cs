@@ -25,6 +25,8 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Service.AM.Object.Interfaces;
+using IObjectTypeService = Mimerex.WebApp.Service.AM.Object.Interfaces.IObjectTypeService;
+using AutomaticMonitorCreationScope = Mimerex.WebApp.ViewModels.Admin.SettingsAM.AutomaticMonitorCreation.AutomaticMonitorCreationScope;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;

@@ -851,14 +851,14 @@ namespace Mimerex.WebApp.Controllers.Admin {
             var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Enabled);
             var reindexingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Reindexing || m.Status == (int)EmbeddingModelStatus.FastReindexing);
             var mainModel = reindexingModel ?? enabledEmbeddingModel;
-            var isFastReindexing = reindexingModel?.Status == EmbeddingModelStatus.FastReindexing;
+            var isFastReindexing = reindexingModel?.Status == (int)EmbeddingModelStatus.FastReindexing;
 
             var viewModel = new IntelligenceViewModel {
                 ChatModelName = chatModel?.ModelName,
                 ChatDeploymentName = chatModel?.DeploymentName,
                 EmbeddingsModelName = mainModel?.ModelName,
                 EmbeddingsDeploymentName = mainModel?.DeploymentName,
-                IsRecalculationInProgress = isFastReindexing || reindexingModel?.Status == EmbeddingModelStatus.Reindexing,
+                IsRecalculationInProgress = isFastReindexing || reindexingModel?.Status == (int)EmbeddingModelStatus.Reindexing,
                 IsFastRecalculationInProgress = isFastReindexing,
                 OpenAI = new OpenAISettings().Load(_configuration),
                 IsSemanticSearchAvailable = _azureAISearchService.IsAvailable() || _azureAISearchService.IsDbSemanticSearchAvailable(),

@@ -11,6 +11,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool Hidden { get; set; }
 
+        public virtual bool IsEnabled { get; set; }
+
         [Key]
         public virtual int id { get; set; }
 

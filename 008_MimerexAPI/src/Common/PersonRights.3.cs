@@ -27,14 +27,6 @@ public static partial class PersonRights
         return ActionInvoker<IPersonRightsService>.InvokeAction(service => service.HaveTicketRole(personId, ticketId, roles: service.SectionSolverTeamRoles() | TicketRoles.TicketSolver));
     }
 
-    /// <summary>
-    /// Whether the person, through the object standing for them (personNodeId), may read the node.
-    /// </summary>
-    public static bool CanNodePersonRead(int personNodeId, int personId, int nodeId)
-    {
-        return ActionInvoker<IObjectRightService>.InvokeAction(service => service.CanNodePersonRead(personNodeId, personId, nodeId));
-    }
-
     public static void ClearUserRightsCache(int personId)
     {
         ActionInvoker<IPersonRightsService>.InvokeAction(service => service.ClearUserRightsCache(personId));

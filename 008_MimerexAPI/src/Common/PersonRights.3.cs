@@ -1,4 +1,3 @@
-using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 

@@ -74,15 +74,14 @@ public class PlannerTests : IClassFixture<SqlServerFixture>
     /// Without a task list the planner resolves all its tasks together from the service's
     /// registrations (scans, Intune, asset assignment and check, OCR, SAM alerts among them); with
     /// no licence key the licensed ones, such as the scan evaluation, report not activated. The
-    /// tasks named here wait on services written nowhere yet (the mail readers on MessageService)
-    /// and are skipped.
+    /// tasks named here wait on services written nowhere yet (the SCCM loader, the solvers'
+    /// availability and the holiday sync) and are skipped.
     /// </summary>
     [Fact]
     public void NoTaskList_PlannerLoadsEveryTaskAndLicensedOnesStayInactive()
     {
         const int taskClasses = 51;
-        string[] waiting = ["GraphMailInfoTask", "MailboxReaderTask", "LoadSccmScansTask", "SendTelemetryTask",
-            "SolversAvailabilityUpdateTask", "UpdateHolidaysTask"];
+        string[] waiting = ["LoadSccmScansTask", "SendTelemetryTask", "SolversAvailabilityUpdateTask", "UpdateHolidaysTask"];
         using var service = new ServiceProcess(server.ConnectionString, "--SkipTasks=" + string.Join(",", waiting));
 
         var loaded = service.WaitForLine("Loaded ", TimeSpan.FromSeconds(90));

@@ -33,11 +33,12 @@ INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest,
 VALUES (N'System', N'system', 1, 1, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE());
 GO
 
--- Role behaviours (004's RoleBehavior enum) and the built-in roles looked up by RoleBehaviorId.
+-- Role behaviours (the numbers of 008's RoleBehavior.BehaviorId; 4 only in 004's older enum) and the
+-- built-in roles looked up by RoleBehaviorId. Everyone is a custom role: its behaviour grants nothing.
 INSERT dbo.RoleBehavior (id, Name) VALUES
-    (1, N'Custom'), (2, N'PersonWorking'), (3, N'Administrators'), (4, N'ApplicationAdmins'), (5, N'SoftwareAdmins'), (6, N'TeamManagers');
+    (1, N'Custom'), (2, N'WorkTime'), (3, N'Administrators'), (4, N'ApplicationAdmins'), (5, N'SoftwareManagers'), (6, N'TeamManagers');
 INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
-    (N'Everyone', N'All persons', 2, 1, GETUTCDATE(), 0, 0),
+    (N'Everyone', N'All persons', 1, 1, GETUTCDATE(), 0, 0),
     (N'Administrators', N'Administrators of the application', 3, 0, GETUTCDATE(), 0, 0),
     (N'Application administrators', N'Administrators of custom applications', 4, 0, GETUTCDATE(), 0, 0),
     (N'Software administrators', N'Administrators of the software library', 5, 0, GETUTCDATE(), 0, 0),

@@ -97,7 +97,7 @@ CREATE TABLE [dbo].[News] (
     [PublishToTenants] bit NOT NULL DEFAULT 0,
     [Order] int NULL,
     [ShowToRequesters] bit NOT NULL DEFAULT 0,
-    [ShowEndDate] bit NOT NULL DEFAULT 0,
+    [ShowEndDate] datetime NULL,
     [CreatedByPersonId] int NULL,
     [LocaleId] int NULL,
     [HtmlText] nvarchar(max) NULL,
@@ -140,7 +140,7 @@ CREATE TABLE [dbo].[NewsRead] (
     [id] int IDENTITY(1,1) NOT NULL,
     [NewsId] int NULL,
     [PersonId] int NULL,
-    [FirstDisplayed] nvarchar(400) NULL,
+    [FirstDisplayed] datetime NULL,
     [TenantId] int NULL,
     CONSTRAINT [PK_NewsRead] PRIMARY KEY ([id])
 );
@@ -158,9 +158,10 @@ CREATE TABLE [dbo].[tArticle] (
     [dArticleCreated] datetime NULL,
     [dArticleModified] datetime NULL,
     [liArticleAuthorPersonId] int NULL,
-    [HtmlArticleBinary] nvarchar(400) NULL,
+    [HtmlArticleBinary] varbinary(max) NULL,
+    [HtmlArticleBinaryExt] nvarchar(8) NULL,
     [mArticle] nvarchar(max) NULL,
-    [HtmlArticle] nvarchar(400) NULL,
+    [HtmlArticle] nvarchar(max) NULL,
     CONSTRAINT [PK_tArticle] PRIMARY KEY ([iArticleId])
 );
 GO

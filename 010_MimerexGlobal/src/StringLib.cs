@@ -961,7 +961,7 @@ namespace Mimerex.Global
             }
         }
 
-        public static string SecureTargetBlankLinks(string htmlDocument)
+        public static string SecureTargetBlankLinks(this string htmlDocument)
         {
             var doc = new HtmlDocument()
             {

@@ -16,8 +16,8 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
-using static Mimerex.API.Common.Exceptions;
-using static Mimerex.WebApp.Models.Database.tAct;
+using Mimerex.API.Common.Exceptions;
+using static Mimerex.API.Common.Model.Database.tAct;
 using Localization = Mimerex.WebApp.Resources.Localization;
 
 namespace Mimerex.WebApp.Models

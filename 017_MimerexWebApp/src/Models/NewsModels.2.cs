@@ -206,6 +206,34 @@ namespace Mimerex.WebApp.Models
         }
 
         /// <summary>
+        /// Marks the news as read by the current person once (the first display is kept). News of a
+        /// provider tenant (providerId > 0) is marked in that tenant's database under the current
+        /// tenant's id, as the provider query reads it; local news under no tenant.
+        /// </summary>
+        public void ReadNews(int providerId)
+        {
+            const string sql = @"IF NOT EXISTS (SELECT 1 FROM NewsRead WHERE NewsId = @newsId AND PersonId = @personId AND ISNULL(TenantId, -1) = ISNULL(@tenantId, -1))
+                INSERT INTO NewsRead (NewsId, PersonId, FirstDisplayed, TenantId) VALUES (@newsId, @personId, GETUTCDATE(), @tenantId)";
+            if (providerId > 0)
+            {
+                if (!Global.Connection.Multitenant.IsEnabled) { return; }
+                int? tenantId = Global.Connection.Multitenant.GetCurrentTenant(HttpContextExtensions.GetDnsSafeHost())?.Id;
+                using (SqlConnection tenantConnection = new SqlConnection(Global.Connection.Multitenant.GetConnectionStringForTenantId(providerId, true)))
+                {
+                    tenantConnection.Open();
+                    tenantConnection.Execute(sql, new { newsId = this.id, personId = PersonPrincipal.CurrentPersonId, tenantId });
+                }
+            }
+            else
+            {
+                using (var scope = ConnectionScope.Get())
+                {
+                    scope.Connection.Execute(sql, new { newsId = this.id, personId = PersonPrincipal.CurrentPersonId, tenantId = (int?)null }, scope.Transaction);
+                }
+            }
+        }
+
+        /// <summary>
         /// Dates are stored in UTC and shown in the reader's local time. Calling this twice would
         /// shift them twice.
         /// </summary>

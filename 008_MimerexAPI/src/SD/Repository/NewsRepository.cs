@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 
 namespace Mimerex.API.SD.Repository
 {
+    using News = Mimerex.API.Common.Model.Database.News;
     internal class NewsRepository : RepositoryBase, INewsRepository
     {
         public NewsRepository(IDbContext dbContext)

@@ -22,6 +22,7 @@ using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.API.SD.Service
 {
+    using News = Mimerex.API.Common.Model.Database.News;
     /// <summary>
     /// Sends news as localized e-mails, stores machine translations, and splits news into text
     /// chunks for search.

@@ -76,7 +76,7 @@ namespace Mimerex.WebApp.Controllers.SD
             ViewBag.ci = System.Globalization.CultureInfo.CurrentCulture.ToString();
             ViewBag.Heading = knowledge.sArticle;
             ViewBag.HelpUrl = Infrastructure.Help.GetUrl("ui/knowledge-base/knowledge");
-            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.IndexKnowledge, new KnowledgeHelper(id, !knowledge.IsAutomaticallyTranslated && PersonPrincipal.CurrentPerson.LocaleId() != knowledge.LocaleId));
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.IndexKnowledge, new KnowledgeHelper(id, !knowledge.IsAutomaticallyTranslated && PersonPrincipal.CurrentPerson.LocaleId() != knowledge.LocaleId, false));
             if (translate == true && !knowledge.IsAutomaticallyTranslated)
             {
                 ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
@@ -197,7 +197,7 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [HttpPost]
-        public ActionResult GetExternal(ExternalArticle model)
+        public ActionResult GetExternal(Models.ExternalArticle model)
         {
             ViewBag.Heading = model.Name;
             Knowledge knowledge = new Knowledge

@@ -12,7 +12,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Task = System.Threading.Tasks;
-using Resources = Mimerex.WebApp.Resources.Localization;
 using Dapper;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
@@ -23,6 +22,8 @@ using Mimerex.API;
 using Mimerex.API.Common.Model;
 
 namespace Mimerex.WebApp.Controllers.SD {
+    using Resources = Mimerex.WebApp.Resources.Localization;
+    using NewsModel = Mimerex.WebApp.Models.NewsModel;
 	[AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
 	public class NewsController : Infrastructure.Controller {
 		private readonly ISectionService sectionService;

@@ -168,9 +168,10 @@ namespace Mimerex.WebApp.Models.Grid
                 return;
 
             var viewName = col.Definition.DefaultViewName;
-            // A null value switches to the empty cell view whatever the column type; a missing key
-            // throws and ends up as message text in the cell.
-            if (rowData[col.Definition.DisplayDbColumn] == null)
+            // A null value (with no visual default) switches to the empty cell view whatever the
+            // column type; a missing key throws and ends up as message text in the cell.
+            var value = rowData[col.Definition.DisplayDbColumn] ?? col.Definition.VisualDefaultValue;
+            if (value == null)
                 viewName = "Grid/Cells/EmptyCell";
 
             try
@@ -181,7 +182,7 @@ namespace Mimerex.WebApp.Models.Grid
 
                 ViewDataDictionary viewData = new ViewDataDictionary<IDictionary<string, object>>(new Microsoft.AspNetCore.Mvc.ModelBinding.EmptyModelMetadataProvider(), new Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary());
 
-                viewData["value"] = rowData[col.Definition.DisplayDbColumn];
+                viewData["value"] = value;
                 viewData["_ColumnName"] = col.Definition.DisplayDbColumn;
                 viewData["_Flags"] = col.Definition.Flags;
                 viewData["precision"] = col.Definition.Precision;

@@ -69,6 +69,8 @@ namespace Mimerex.WebApp.Models.Grid
         public bool Slow { get; set; }
         public bool OrderNullLast { get; set; }
         public int? Precision { get; set; }
+        /// <summary>Shown in the cell in place of a null value (the value itself stays null).</summary>
+        public object VisualDefaultValue { get; set; }
         [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public ColumnDefinition ParentColumnDefinition { get; set; }
 

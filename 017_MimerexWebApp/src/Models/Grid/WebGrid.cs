@@ -1056,10 +1056,10 @@ namespace Mimerex.WebApp.Models.Grid
     }
 
     protected ColumnDefinition AddDbColumn<T>(string caption, T dbColumn, SqlDbType type = SqlDbType.NVarChar, string viewName = null,
-      ColumnDefinition.EGridListHeaderDataFlag flags = ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, bool slow = false, bool orderNullLast = false, string customClass = null, int? precision = null)
+      ColumnDefinition.EGridListHeaderDataFlag flags = ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, bool slow = false, bool orderNullLast = false, string customClass = null, int? precision = null, object visualDefaultValue = null)
         where T : IConvertible
     {
-      ColumnDefinition cDef = new ColumnDefinition(dbColumn.ToInt32(CultureInfo.InvariantCulture), caption, dbColumn.ToString(), type, null, viewName, flags, slow, orderNullLast, customClass, precision: precision);
+      ColumnDefinition cDef = new ColumnDefinition(dbColumn.ToInt32(CultureInfo.InvariantCulture), caption, dbColumn.ToString(), type, null, viewName, flags, slow, orderNullLast, customClass, precision: precision) { VisualDefaultValue = visualDefaultValue };
       Columns.Add(cDef);
       if (flags.HasFlag(ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox))
       {

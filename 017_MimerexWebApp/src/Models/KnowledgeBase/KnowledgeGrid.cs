@@ -151,7 +151,7 @@ namespace Mimerex.WebApp.Models.KnowledgeBase
                 {
                     // The icon URL carries the cached section-icon token, so a change to that
                     // token changes the URL.
-                    rowData["LibraryIconId"] = UrlHelper.DefaultAction(nameof(SectionController.Icon), "Section", new { id = iconId, token = CacheParams.SectionIcons.Value });
+                    rowData["LibraryIconId"] = UrlHelper.DefaultAction(nameof(Controllers.Admin.SectionController.Icon), "Section", new { id = iconId, token = CacheParams.SectionIcons.Value });
                 }
             }
 
@@ -180,7 +180,7 @@ namespace Mimerex.WebApp.Models.KnowledgeBase
                 return new Dictionary<string, object>
                 {
                     { "text", articleName },
-                    { "url", UrlHelper.DefaultAction(nameof(WebApp.Controllers.KnowledgeController.Index), "Knowledge", new { Id = articleId}) },
+                    { "url", UrlHelper.DefaultAction(nameof(WebApp.Controllers.SD.KnowledgeController.Index), "Knowledge", new { Id = articleId}) },
                     { "openNewTab", true}
                 };
             }

@@ -19,5 +19,19 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int? liArticleAuthorPersonId { get; set; }
 
         public virtual DateTime? dArticleCreated { get; set; }
+
+        public virtual DateTime? dArticleModified { get; set; }
+
+        public virtual int? ModifierPersonId { get; set; }
+
+        public virtual int? LocaleId { get; set; }
+
+        public virtual int? Order { get; set; }
+
+        public virtual DateTime? Published { get; set; }
+
+        public virtual DateTime? Removed { get; set; }
+
+        public virtual string HtmlArticleBinaryExt { get; set; }
     }
 }

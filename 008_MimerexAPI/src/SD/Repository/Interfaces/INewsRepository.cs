@@ -5,6 +5,7 @@ using Mimerex.API.SD.Model;
 using System.Collections.Generic;
 
 namespace Mimerex.API.SD.Repository.Interfaces;
+using News = Mimerex.API.Common.Model.Database.News;
 
 /// <summary>
 /// Storage for news items, their sections, recipients, documents, translations and search chunks.

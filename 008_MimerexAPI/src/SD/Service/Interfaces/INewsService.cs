@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 namespace Mimerex.API.SD.Service.Interfaces
 {
+    using News = Mimerex.API.Common.Model.Database.News;
     /// <summary>
     /// News items: sending, translation, chunks and read rights.
     /// </summary>

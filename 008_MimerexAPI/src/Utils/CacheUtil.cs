@@ -82,7 +82,10 @@ public static class CacheUtil
         DisableKeepAlive = 2048,
         OnlyThisWebSessionSqlServerKey = 4096,
         CacheRequest = 8192,
-        NoCompression = 16384
+        NoCompression = 16384,
+        // Passed by 017's CompletionController for its per-person code workspaces; the chain
+        // stores them as it does with None.
+        NoAppIdOnKeyNeeded = 32768
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

@@ -94,7 +94,7 @@ namespace Mimerex.API.Utils {
             return ($"<html>{htmlHead}<body><div style=\"{ propertyRepository.ServiceDesk_HtmlStyle.Value }\">{ htmlMessage}</div></body></html>").StripJavaScript(false);
         }
 
-        public static string StripHtml(string source) {
+        public static string StripHtml(this string source) {
             return Global.StringLib.StripHtml(source, Resources.Localization.OriginalMessage);
         }
     }

@@ -84,7 +84,7 @@ namespace Mimerex.WebApp.Models
             using (ScopeInfo scope = ConnectionScope.Get())
             {
                 SingleNews = scope.Connection.Get<News>(id, scope.Transaction);
-                AttachmentList = tDocument.GetBySingleNews(id);
+                AttachmentList = tDocument.GetBySingleNews(id, false, false);
             }
             Attachments = new AttachmentsModel();
         }

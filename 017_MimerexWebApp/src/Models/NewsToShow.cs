@@ -40,10 +40,10 @@ namespace Mimerex.WebApp.Models
             get
             {
                 return CacheUtil.GetOrCreateCachedDictionaryItem<int, int>(
-                    key: nameof(NewsCount),
-                    dictKey: PersonPrincipal.CurrentPersonId,
-                    cacheValueFactory: GetNewsCount,
-                    cacheTimeSpan: TimeSpan.FromMinutes(CacheMinutes));
+                    cacheId: nameof(NewsCount),
+                    index: PersonPrincipal.CurrentPersonId,
+                    itemCreator: GetNewsCount,
+                    cacheExpiration: TimeSpan.FromMinutes(CacheMinutes));
             }
             set
             {
@@ -58,10 +58,10 @@ namespace Mimerex.WebApp.Models
             get
             {
                 return CacheUtil.GetOrCreateCachedDictionaryItem<int, int>(
-                    key: nameof(UnreadNewsCount),
-                    dictKey: PersonPrincipal.CurrentPersonId,
-                    cacheValueFactory: GetUnreadNewsCount,
-                    cacheTimeSpan: TimeSpan.FromMinutes(CacheMinutes));
+                    cacheId: nameof(UnreadNewsCount),
+                    index: PersonPrincipal.CurrentPersonId,
+                    itemCreator: GetUnreadNewsCount,
+                    cacheExpiration: TimeSpan.FromMinutes(CacheMinutes));
             }
             set
             {
@@ -76,10 +76,10 @@ namespace Mimerex.WebApp.Models
             get
             {
                 return CacheUtil.GetOrCreateCachedDictionaryItem<int, NewsToShow>(
-                    key: nameof(LatestImportantNews),
-                    dictKey: PersonPrincipal.CurrentPersonId,
-                    cacheValueFactory: GetOldestUnreadImportantNews,
-                    cacheTimeSpan: TimeSpan.FromMinutes(CacheMinutes));
+                    cacheId: nameof(LatestImportantNews),
+                    index: PersonPrincipal.CurrentPersonId,
+                    itemCreator: GetOldestUnreadImportantNews,
+                    cacheExpiration: TimeSpan.FromMinutes(CacheMinutes));
             }
             set
             {

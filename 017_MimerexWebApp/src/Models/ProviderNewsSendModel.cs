@@ -64,7 +64,7 @@ namespace Mimerex.WebApp.Models {
                     // A tenant with no matching addresses gets no email.
                     if (emails.Any())
                     {
-                        var url = Db.GetWebAppUrl(sqlConnection);
+                        var url = Db.GetWebAppUrl(sqlConnection, null);
                         var link = $"{url}/ProviderNews/{NewsId}?providerId={currentProviderId}";
                         Mimerex.API.SD.News.Send(NewsId, emails.ToList(), link);
                     }

@@ -1,8 +1,11 @@
 using Mimerex.API.AI.Model;
 using Mimerex.API.AI.Service;
+using Mimerex.API.AI.Service.Interfaces;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Article;
 using Mimerex.API.Common.Repository;
+using Mimerex.API.Common.Repository.Interfaces;
+using Mimerex.API.Utils;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
@@ -10,8 +13,11 @@ using Mimerex.WebApp.Models.Chatbot;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.RequesterSearch;
 using Mimerex.WebApp.Repository.SD;
+using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Service.AM;
+using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.SD;
+using Mimerex.WebApp.Service.SD.Interfaces;
 using Microsoft.SemanticKernel;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
@@ -151,13 +157,13 @@ namespace Mimerex.WebApp.Orchestration
                 SimilarityPercent = Settings.SimilarKnowledges.SearchSimilarity
             };
             var similarExternalArticles = new List<ExternalArticleModel>();
-            similarExternalArticles.AddRange(await _knowledgeBaseService.GetExternalKnowledgeArticlesAsync(searchSettings, cancellationToken));
+            similarExternalArticles.AddRange(await _knowledgeBaseService.GetExternalKnowledgeArticlesAsync(searchSettings, cancellationToken: cancellationToken));
             // The same settings object is reused with only the semantic flag flipped, so the
             // second query differs from the first in that one field.
             if (_assistantActivationService.IsComputionOfSearchingVectorEnabled())
             {
                 searchSettings.IsSemanticSearch = true;
-                similarExternalArticles.AddRange(await _knowledgeBaseService.GetExternalKnowledgeArticlesAsync(searchSettings, cancellationToken));
+                similarExternalArticles.AddRange(await _knowledgeBaseService.GetExternalKnowledgeArticlesAsync(searchSettings, cancellationToken: cancellationToken));
             }
 
             // External hits from the keyword and semantic passes are merged by Url; the first
@@ -173,9 +179,9 @@ namespace Mimerex.WebApp.Orchestration
                 Url = a.Url
             }));
 
+            // An external article's id is text, not a tile id; its tile opens by its Url.
             Articles.AddRange(similarExternalArticles.Select(a => new KnowledgeTile
             {
-                Id = a.Id,
                 Name = a.Name,
                 Text = a.Text,
                 Url = a.Url
@@ -229,7 +235,7 @@ namespace Mimerex.WebApp.Orchestration
         {
             var result = new List<ChatTicketResult>();
 
-            var tickets = (await tHdTicket.TicketSuggestionAsync(searchText, whereCondition, cancellationToken: cancellationToken)).ToList();
+            var tickets = (await tHdTicket.TicketSuggestionAsync(searchText, whereCondition, cancellationToken: cancellationToken)).ToList<dynamic>();
             var ticketIds = tickets.Select(t => t.TicketId).ToHashSet();
 
             List<SimilarEntityResult>? similarTickets = null;

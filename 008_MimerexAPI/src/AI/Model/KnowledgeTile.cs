@@ -5,4 +5,8 @@ namespace Mimerex.API.AI.Model;
 /// </summary>
 public class KnowledgeTile : SimilarEntity
 {
+    public string Text { get; set; }
+
+    /// <summary>Set for an external article; a knowledge base article has none and opens by its id.</summary>
+    public string Url { get; set; }
 }

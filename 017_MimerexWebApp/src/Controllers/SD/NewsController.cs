@@ -112,7 +112,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 NewsSingleModel singleNewsModel = NewsSingleModel.GetSingleNews(id, translate);
                 if (translate && !singleNewsModel.IsAutomaticallyTranslated && PersonPrincipal.CurrentPerson.PrefersDifferentLanguage(singleNewsModel.LocaleId))
                 {
-                    ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
+                    ModelState.AddModelError("TranslationError", Resources.SomethingIsNotRight + ". " + Resources.WeApologizeCheckBack);
                 }
                 singleNewsModel.HtmlText = sectionService.EditImgHtml(singleNewsModel.HtmlNewsWithIntextImages, ".news-content");
                 return singleNewsModel;
@@ -120,7 +120,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 ModelState.AddModelError("TranslationError", Resources.CantTranslateTextIsTooLong);
             } catch
             {
-                ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
+                ModelState.AddModelError("TranslationError", Resources.SomethingIsNotRight + ". " + Resources.WeApologizeCheckBack);
             }
             return NewsSingleModel.GetSingleNews(id, false);
         }
@@ -293,7 +293,7 @@ namespace Mimerex.WebApp.Controllers.SD {
             var sendModel = new NewsSendModel(id);
 
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSend);
-            ViewBag.Heading = Resources.Localization.SendNewsByEmail;
+            ViewBag.Heading = Resources.SendNewsByEmail;
             ViewBag.HelpUrl = Help.GetUrl("ui/news/manage/send-news");
 
             return View(sendModel);
@@ -305,7 +305,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 throw new CustomHttpException(HttpStatusCode.Forbidden);
             }
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSend);
-            ViewBag.Heading = Resources.Localization.SendNewsByEmail;
+            ViewBag.Heading = Resources.SendNewsByEmail;
             ViewBag.HelpUrl = Help.GetUrl("ui/news/manage/send-news");
 
             if (!model.SectionRequesters && !model.SectionTeam && !model.SpecificRecipients

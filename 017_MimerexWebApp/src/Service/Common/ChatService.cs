@@ -19,10 +19,11 @@ using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Newtonsoft.Json;
 using System.Globalization;
 using System.Web;
-using API = Mimerex.API.SD.Repository.Interfaces;
 
 namespace Mimerex.WebApp.Service.Common
 {
+    using API = Mimerex.API.SD.Repository.Interfaces;
+
     public class ChatService : IChatService
     {
         private static readonly MarkdownPipeline markdownPipeline = new MarkdownPipelineBuilder().UseAdvancedExtensions().Use<TargetBlankLinkExtension>().Build();
@@ -102,7 +103,7 @@ namespace Mimerex.WebApp.Service.Common
             if (response.Metadata != null && response.Metadata.TryGetValue("Usage", out object? usageObj) &&
                 usageObj is OpenAI.Chat.ChatTokenUsage usage)
             {
-                ExternalServiceType type = ExternalServiceType.OpenAI;
+                ExternalServiceType type = ExternalServiceType.AzureOpenAI;
                 string componentId = "Chatbot";
                 ExternalService.UpdateTodayValue(type, "PromptTokens", componentId, null, usage.InputTokenCount);
                 ExternalService.UpdateTodayValue(type, "CompletionTokens", componentId, null, usage.OutputTokenCount);
@@ -175,7 +176,7 @@ namespace Mimerex.WebApp.Service.Common
         private string GetPrompt(int personId)
         {
             // The person is used without a null check, so an unknown personId fails here.
-            tPerson person = personService.GetById(personId);
+            var person = personService.GetById(personId);
             CultureInfo language = personService.GetLanguage(person);
 
             string account = string.Empty;

@@ -112,9 +112,9 @@ namespace Mimerex.WebApp.Service.Common
         {
             { TicketFilterColumn.CreatedAt, "HDT.dHdTicket" },
             { TicketFilterColumn.ClosedAt, "HDT.ClosedDate" },
-            { TicketFilterColumn.SolvingDate, "HDT.dHdTicketResolved" },
-            { TicketFilterColumn.IsApproved, "HDT.ApprovalId" },
-            { TicketFilterColumn.IsClosed, "HDT.dHdTicketResolved" },
+            { TicketFilterColumn.ResolvedAt, "HDT.dHdTicketResolved" },
+            { TicketFilterColumn.IsWaitingForApproval, "HDT.ApprovalId" },
+            { TicketFilterColumn.IsOpened, "HDT.dHdTicketResolved" },
             { TicketFilterColumn.Requester, "PR.sPerson" },
             { TicketFilterColumn.Solver, "PS.sPerson" },
             { TicketFilterColumn.ServiceName, "S.LocalizedSection" }
@@ -154,10 +154,10 @@ namespace Mimerex.WebApp.Service.Common
             List<int> articleIds = new List<int>();
 
             var simpleSuggestion = await _knowledgeBaseRepository.SuggestArticlesAsync(
-                searchText: searchText,
-                itemCount: MaxItemCount,
-                showAllDomains: false,
-                withFragmentText: withFullText,
+                query: searchText,
+                top: MaxItemCount,
+                mainPage: false,
+                isFTSEnabled: withFullText,
                 personId: PersonId,
                 localeId: isCompletion,
                 cancellationToken: cancellationToken);
@@ -169,10 +169,10 @@ namespace Mimerex.WebApp.Service.Common
             if (useSemanticSearch)
             {
                 var semanticSuggestions = await _articleAIService.GetSimilarArticlesAsync(
-                    searchText: searchText,
+                    text: searchText,
                     personId: PersonId,
-                    itemCount: MaxItemCount,
-                    similarityPercentage: Settings.SimilarKnowledges.SearchSimilarity,
+                    count: MaxItemCount,
+                    similarityPercent: Settings.SimilarKnowledges.SearchSimilarity,
                     cancellationToken: cancellationToken);
 
                 articleIds.AddRange(semanticSuggestions.Select(a => a.EntityId));
@@ -346,10 +346,10 @@ namespace Mimerex.WebApp.Service.Common
            CancellationToken cancellationToken)
         {
             var services = (await _sectionService.SuggestServicesForRequesterAsync(
-                    searchText: searchText,
-                    itemCount: 10,
-                    maxItemCount: 5,
-                    withTicketsOnly: true,
+                    query: searchText,
+                    top: 10,
+                    minimalAdditionalItemCount: 5,
+                    mainPage: true,
                     cancellationToken: cancellationToken))
                 .ToList();
 
@@ -390,10 +390,10 @@ namespace Mimerex.WebApp.Service.Common
            CancellationToken cancellationToken)
         {
             var news = (await _newsService.SuggestNewsAsync(
-                    searchText: searchText,
-                    itemCount: 5,
-                    maxItemCount: 2,
-                    showAllDomains: true,
+                    query: searchText,
+                    top: 5,
+                    minimalAdditionalItemCount: 2,
+                    mainPage: true,
                     cancellationToken: cancellationToken))
                 .ToList();
 
@@ -425,11 +425,11 @@ namespace Mimerex.WebApp.Service.Common
             }
 
             var assets = (await _objectsService.SuggestMyAssetsAsync(
-                    searchText: searchText,
-                    itemCount: 5,
-                    maxItemCount: 2,
-                    withFragmentText: true,
-                    cancellationToken: cancellationToken))
+                    textToSearch: searchText,
+                    top: 5,
+                    minimalAdditionalItemCount: 2,
+                    mainPage: true,
+                    token: cancellationToken))
                 .ToList();
 
             Assets.AddRange(assets);
@@ -480,7 +480,7 @@ namespace Mimerex.WebApp.Service.Common
                     continue;
                 }
 
-                if (filter.Column is TicketFilterColumn.IsClosed or TicketFilterColumn.IsApproved)
+                if (filter.Column is TicketFilterColumn.IsOpened or TicketFilterColumn.IsWaitingForApproval)
                 {
                     if (filter.Operator != FilterOperator.Eq)
                     {
@@ -495,10 +495,10 @@ namespace Mimerex.WebApp.Service.Common
                         continue;
                     }
 
-                    if (filter.Column == TicketFilterColumn.IsClosed)
+                    if (filter.Column == TicketFilterColumn.IsOpened)
                     {
-                        var closedCondition = result.Value ? columnAlias + " IS NULL" : columnAlias + " IS NOT NULL";
-                        conditions.Add(closedCondition);
+                        var openedCondition = result.Value ? columnAlias + " IS NULL" : columnAlias + " IS NOT NULL";
+                        conditions.Add(openedCondition);
                     }
                     else
                     {
@@ -509,7 +509,7 @@ namespace Mimerex.WebApp.Service.Common
                     continue;
                 }
 
-                if (filter.Operator == FilterOperator.Eq || filter.Operator == FilterOperator.Ne)
+                if (filter.Operator == FilterOperator.Eq || filter.Operator == FilterOperator.Neq)
                 {
                     if (filter.Column == TicketFilterColumn.Requester || filter.Column == TicketFilterColumn.Solver)
                     {
@@ -534,11 +534,11 @@ namespace Mimerex.WebApp.Service.Common
                 string? sqlCondition = filter.Operator switch
                 {
                     FilterOperator.Eq => $"{columnAlias} = '{value}'",
-                    FilterOperator.Ne => $"{columnAlias} != '{value}'",
+                    FilterOperator.Neq => $"{columnAlias} != '{value}'",
                     FilterOperator.Gt => $"{columnAlias} > '{value}'",
                     FilterOperator.Lt => $"{columnAlias} < '{value}'",
-                    FilterOperator.Ge => $"{columnAlias} >= '{value}'",
-                    FilterOperator.Le => $"{columnAlias} <= '{value}'",
+                    FilterOperator.Gte => $"{columnAlias} >= '{value}'",
+                    FilterOperator.Lte => $"{columnAlias} <= '{value}'",
                     FilterOperator.Contains => $"{columnAlias} LIKE '%{value}%'",
                     FilterOperator.StartsWith => $"{columnAlias} LIKE '{value}%'",
                     _ => null
@@ -619,19 +619,19 @@ namespace Mimerex.WebApp.Service.Common
 
             var suggestions = (await _ticketService.GetSuggestionsAsync(
                     searchText: searchText,
-                    semanticSuggestionIDs: semanticSuggestionIDs,
+                    similarTicketIds: semanticSuggestionIDs,
                     whereCondition: whereCondition,
                     orderBy: orderBy,
-                    count: count,
+                    limit: count,
                     cancellationToken: cancellationToken))
                 .ToList();
 
-            foreach (var suggestion in suggestions)
+            foreach (dynamic suggestion in suggestions)
             {
-                var model = (TicketsTileModel)BaseTileModel.GetTileFromDynamic(typeof(TicketsTileModel), suggestion);
+                TicketsTileModel model = TicketsTileModel.GetTileFromDynamic(suggestion);
                 model.DontUseHref = false;
 
-                model.Url = UrlHelper.DefaultAction("Index", "Ticket", new { id = suggestion.TicketId });
+                model.Url = UrlHelper.DefaultAction("Index", "Ticket", new { id = (object)suggestion.TicketId });
 
                 if (isCreated)
                 {

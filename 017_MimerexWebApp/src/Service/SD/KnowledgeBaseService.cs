@@ -41,6 +41,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
 using ExternalArticle = Mimerex.WebApp.Models.ExternalArticle;
+using Article = Mimerex.API.SD.Article;
+using UrlHelper = Mimerex.WebApp.Infrastructure.UrlHelper;
+using ApplicationType = Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType;
+using Mimerex.API.Common.Repository.Interfaces;
+using Mimerex.WebApp.Repository.SD.Interfaces;
+using Mimerex.WebApp.Service.SD.Interfaces;
 
 namespace Mimerex.WebApp.Service.SD
 {
@@ -73,7 +79,7 @@ namespace Mimerex.WebApp.Service.SD
             // The external library is used only when the module is licensed, SharePoint is enabled
             // with a non-empty path, and the current person signed in through Azure AD. The Azure
             // AD sign-in is required for the on-behalf-of token.
-            return Activation.IsModuleActivated(ModuleInfo.ModuleId.KnowledgeBase) &&
+            return Activation.IsModuleActivated(ModuleInfo.ModuleId.KnowledgeBaseSharepointConnector) &&
                    _property.KnowledgeBase_Sharepoint_Enabled.Value &&
                    !string.IsNullOrEmpty(_property.KnowledgeBase_Sharepoint_Path.Value) &&
                    PersonPrincipal.CurrentPerson.IsFromAad;

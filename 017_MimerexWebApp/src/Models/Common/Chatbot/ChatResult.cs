@@ -26,3 +26,9 @@ public class ChatTicketResult : ChatResult
     public string Service { get; set; }
     public string State { get; set; }
 }
+
+public class ServiceChatResult : ChatResult
+{
+    /// <summary>Whether the chatbot may create a ticket in the service (the service's custom column of that name).</summary>
+    public bool EnableAIAgentTicketCreation { get; set; }
+}

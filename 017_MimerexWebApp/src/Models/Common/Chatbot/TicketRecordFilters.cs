@@ -19,7 +19,8 @@ public enum TicketFilterColumn
     Requester,
     Solver,
     ServiceName,
-    IsWaitingForApproval
+    IsWaitingForApproval,
+    IsOpened
 }
 
 /// <summary>
@@ -42,7 +43,7 @@ public class TicketQuery
     /// members.
     /// </summary>
     [JsonPropertyName("filters")]
-    [Description("List of filter conditions. Each filter has:\r\nColumn (one of: CreatedAt, ClosedAt, ResolvedAt, Status, Requester, Solver, ServiceName, IsWaitingForApproval)\r\nOperator (one of: Eq, Neq, Gt, Lt, Gte, Lte, Contains, StartsWith),\r\nValue (String representation of the value)")]
+    [Description("List of filter conditions. Each filter has:\r\nColumn (one of: CreatedAt, ClosedAt, ResolvedAt, Status, Requester, Solver, ServiceName, IsWaitingForApproval, IsOpened)\r\nOperator (one of: Eq, Neq, Gt, Lt, Gte, Lte, Contains, StartsWith),\r\nValue (String representation of the value)")]
     public List<TicketRecordFilter> Filters { get; set; } = [];
 
     /// <summary>

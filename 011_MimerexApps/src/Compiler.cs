@@ -117,6 +117,15 @@ namespace Mimerex.Apps
         }
 
         /// <summary>
+        /// The references every script is compiled against: the platform's and the apps'
+        /// libraries (the script editor's completion workspace starts from them).
+        /// </summary>
+        public static IEnumerable<MetadataReference> GetBaseReferences()
+        {
+            return PlatformReferences.Value.Concat(AppsConfig.Libraries);
+        }
+
+        /// <summary>
         /// The framework's assemblies plus the one holding the apps API (and the help desk API
         /// it is compiled with).
         /// </summary>

@@ -58,6 +58,9 @@ namespace Mimerex.API.AI
         public static void OnArticleChange(int articleId)
             => ActionInvoker<IArticleAIService>.InvokeAction(service => service.OnArticleChange(articleId));
 
+        public static void OnObjectPropertyModified(int objectId)
+            => ActionInvoker<IObjectAIService>.InvokeAction(service => service.OnObjectPropertyModified(objectId));
+
         public static void OnNewsChanged(int newsId)
             => ActionInvoker<INewsAIService>.InvokeAction(service => service.OnNewsChanged(newsId));
 

@@ -10,6 +10,12 @@ namespace Mimerex.API.Common;
 /// </summary>
 public static class ExternalService
 {
+    /// <summary>Today's value of the metric.</summary>
+    public static int GetTodayValue(ExternalServiceType externalServiceId, string metricName)
+    {
+        return ActionInvoker<IExternalServiceService>.InvokeAction(service => service.GetTodayValue(externalServiceId, metricName));
+    }
+
     /// <summary>Adds the value to today's counter of the metric (service, metric name, feature, group).</summary>
     public static void UpdateTodayValue(ExternalServiceType externalServiceId, string metricName, string feature, string groupName, int value)
     {

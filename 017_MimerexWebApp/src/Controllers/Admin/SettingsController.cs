@@ -848,17 +848,17 @@ namespace Mimerex.WebApp.Controllers.Admin {
             // A reindexing model takes precedence as the one shown. IsRecalculationInProgress
             // covers both reindexing kinds, and IsFastRecalculationInProgress covers only the fast
             // one.
-            var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == EmbeddingModelStatus.Enabled);
-            var reindexingModel = models.FirstOrDefault(m => m.Status == EmbeddingModelStatus.Reindexing || m.Status == EmbeddingModelStatus.FastReindexing);
+            var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Enabled);
+            var reindexingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Reindexing || m.Status == (int)EmbeddingModelStatus.FastReindexing);
             var mainModel = reindexingModel ?? enabledEmbeddingModel;
-            var isFastReindexing = reindexingModel?.Status == EmbeddingModelStatus.FastReindexing;
+            var isFastReindexing = reindexingModel?.Status == (int)EmbeddingModelStatus.FastReindexing;
 
             var viewModel = new IntelligenceViewModel {
                 ChatModelName = chatModel?.ModelName,
                 ChatDeploymentName = chatModel?.DeploymentName,
                 EmbeddingsModelName = mainModel?.ModelName,
                 EmbeddingsDeploymentName = mainModel?.DeploymentName,
-                IsRecalculationInProgress = isFastReindexing || reindexingModel?.Status == EmbeddingModelStatus.Reindexing,
+                IsRecalculationInProgress = isFastReindexing || reindexingModel?.Status == (int)EmbeddingModelStatus.Reindexing,
                 IsFastRecalculationInProgress = isFastReindexing,
                 OpenAI = new OpenAISettings().Load(_configuration),
                 IsSemanticSearchAvailable = _azureAISearchService.IsAvailable() || _azureAISearchService.IsDbSemanticSearchAvailable(),
@@ -982,8 +982,8 @@ namespace Mimerex.WebApp.Controllers.Admin {
             // A failed post reloads the models so the counts reflect the stored state rather than
             // the posted one.
             var models = await _embeddingModelService.GetAllModelsAsync(cancellationToken);
-            var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == EmbeddingModelStatus.Enabled);
-            var reindexingModel = models.FirstOrDefault(m => m.Status == EmbeddingModelStatus.Reindexing || m.Status == EmbeddingModelStatus.FastReindexing);
+            var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Enabled);
+            var reindexingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Reindexing || m.Status == (int)EmbeddingModelStatus.FastReindexing);
 
             await UpdateEmbeddingCountsAsync(enabledEmbeddingModel, reindexingModel, viewModel, cancellationToken);
 
@@ -997,7 +997,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
             var models = await _embeddingModelService.GetAllModelsAsync(cancellationToken);
             // Only a normal reindexing run is switched to fast reindexing; a run that is already
             // fast, or no run at all, is left as it is and still returns 200.
-            var activeReindexing = models.FirstOrDefault(m => m.Status == EmbeddingModelStatus.Reindexing);
+            var activeReindexing = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Reindexing);
             if (activeReindexing is not null) {
                 await _embeddingModelService.SetStatusAsync(activeReindexing.Id, EmbeddingModelStatus.FastReindexing, cancellationToken);
             }
@@ -1009,7 +1009,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
         [AccessAuthorize(Roles = $"{Roles.Administrator},{Roles.SettingsManager}", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.OpenAIRequired)]
         public async Task<IActionResult> PreviousEmbeddingsModelAvailableAsync(CancellationToken cancellationToken) {
             var models = await _embeddingModelService.GetAllModelsAsync(cancellationToken);
-            var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == EmbeddingModelStatus.Enabled);
+            var enabledEmbeddingModel = models.FirstOrDefault(m => m.Status == (int)EmbeddingModelStatus.Enabled);
             var viewModel = new IntelligenceViewModel {
                 EmbeddingsModelName = enabledEmbeddingModel?.ModelName,
                 EmbeddingsDeploymentName = enabledEmbeddingModel?.DeploymentName,

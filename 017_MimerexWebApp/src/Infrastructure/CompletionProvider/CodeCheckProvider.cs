@@ -12,7 +12,7 @@ namespace Mimerex.WebApp.Infrastructure.CompletionProvider
     {
         /// <summary>
         /// Each diagnostic of the emit result maps to one result, in order. Severities other than
-        /// Error, Warning and Info become Hidden. Offsets come from the diagnostic's source span,
+        /// Error, Warning and Info (Roslyn's Hidden) become Hint. Offsets come from the diagnostic's source span,
         /// and the keyword is cut from the main document text at that span.
         /// </summary>
         public async Task<IEnumerable<CodeCheckResult>> Provide(EmitResult emitResult, Document document, CancellationToken cancellationToken)
@@ -25,7 +25,7 @@ namespace Mimerex.WebApp.Infrastructure.CompletionProvider
                 // Determine the severity of the issue
                 CodeCheckSeverity sev = codeIssue.Severity == DiagnosticSeverity.Error ? CodeCheckSeverity.Error :
                     (codeIssue.Severity == DiagnosticSeverity.Warning ? CodeCheckSeverity.Warning :
-                        (codeIssue.Severity == DiagnosticSeverity.Info ? CodeCheckSeverity.Info : CodeCheckSeverity.Hidden));
+                        (codeIssue.Severity == DiagnosticSeverity.Info ? CodeCheckSeverity.Info : CodeCheckSeverity.Hint));
 
                 // Get the text of the problematic code
                 string codeWithIssueText = (await document.GetTextAsync(cancellationToken)).GetSubText(codeIssue.Location.SourceSpan).ToString();

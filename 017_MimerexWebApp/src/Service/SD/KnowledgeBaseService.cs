@@ -62,7 +62,7 @@ namespace Mimerex.WebApp.Service.SD
         }
 
 
-        public int GetKnowledgeCountForSpecificService(int serviceId, int personId)
+        public async Task<int> GetKnowledgeCountForSpecificServiceAsync(int serviceId, int personId, CancellationToken cancellationToken)
         {
             // A zero id means no service or person is selected, so the count is 0 without
             // querying.
@@ -71,7 +71,7 @@ namespace Mimerex.WebApp.Service.SD
                 return 0;
             }
 
-            return _r.GetKnowledgeCountForSpecificService(serviceId, personId); ;
+            return await _r.GetKnowledgeCountForSpecificServiceAsync(serviceId, personId, cancellationToken);
         }
         
         public bool IsExternalKnowledgeBaseActive()
@@ -417,9 +417,9 @@ namespace Mimerex.WebApp.Service.SD
             };
         }
 
-        public async Task<SharePointSitePermissionModel> GetSitePermissionModelAsync(string tenantId, string url)
+        public async Task<SharePointSitePermissionModel> GetSitePermissionModelAsync(string tenantId, string url, CancellationToken cancellationToken)
         {
-            var app = AzureADHelper.GetApp(ApplicationType.EasyServiceManagerKB, tenantId);
+            var app = AzureADHelper.GetApp(ApplicationType.KnowledgeBaseSharePoint, tenantId);
 
             var sitePermissionModel = new SharePointSitePermissionModel
             {
@@ -463,7 +463,7 @@ namespace Mimerex.WebApp.Service.SD
 
         private static async Task<GraphServiceClient> CreateGraphApiClientAsync(string tenantId)
         {
-            var app = AzureADHelper.GetApp(ApplicationType.EasyServiceManagerKB, tenantId);
+            var app = AzureADHelper.GetApp(ApplicationType.KnowledgeBaseSharePoint, tenantId);
 
             // This is an app-only token for the tenant-specific knowledge-base application, with
             // no user involved.

@@ -136,7 +136,7 @@ public class IndexKnowledgesSharePointFeatureModel : EntraFeatureModel
 
     public IndexKnowledgesSharePointFeatureModel()
     {
-        ApplicationType = ApplicationType.KnowledgeBaseSharepoint;
+        ApplicationType = ApplicationType.KnowledgeBaseSharePoint;
         DbColumn = "KnowledgeBaseSharepointIndex";
         Label = Resources.Localization.IndexKnowledgesFromSharePoint;
         Description = Resources.Localization.IndexKnowledgesFromSharePointDescription;

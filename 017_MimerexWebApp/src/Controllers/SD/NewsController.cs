@@ -12,7 +12,6 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Task = System.Threading.Tasks;
-using Resources = Mimerex.WebApp.Resources.Localization;
 using Dapper;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Utils;
@@ -23,6 +22,8 @@ using Mimerex.API;
 using Mimerex.API.Common.Model;
 
 namespace Mimerex.WebApp.Controllers.SD {
+    using Resources = Mimerex.WebApp.Resources.Localization;
+    using NewsModel = Mimerex.WebApp.Models.NewsModel;
 	[AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
 	public class NewsController : Infrastructure.Controller {
 		private readonly ISectionService sectionService;
@@ -111,7 +112,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 NewsSingleModel singleNewsModel = NewsSingleModel.GetSingleNews(id, translate);
                 if (translate && !singleNewsModel.IsAutomaticallyTranslated && PersonPrincipal.CurrentPerson.PrefersDifferentLanguage(singleNewsModel.LocaleId))
                 {
-                    ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
+                    ModelState.AddModelError("TranslationError", Resources.SomethingIsNotRight + ". " + Resources.WeApologizeCheckBack);
                 }
                 singleNewsModel.HtmlText = sectionService.EditImgHtml(singleNewsModel.HtmlNewsWithIntextImages, ".news-content");
                 return singleNewsModel;
@@ -119,7 +120,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 ModelState.AddModelError("TranslationError", Resources.CantTranslateTextIsTooLong);
             } catch
             {
-                ModelState.AddModelError("TranslationError", Resources.Localization.SomethingIsNotRight + ". " + Resources.Localization.WeApologizeCheckBack);
+                ModelState.AddModelError("TranslationError", Resources.SomethingIsNotRight + ". " + Resources.WeApologizeCheckBack);
             }
             return NewsSingleModel.GetSingleNews(id, false);
         }
@@ -292,7 +293,7 @@ namespace Mimerex.WebApp.Controllers.SD {
             var sendModel = new NewsSendModel(id);
 
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSend);
-            ViewBag.Heading = Resources.Localization.SendNewsByEmail;
+            ViewBag.Heading = Resources.SendNewsByEmail;
             ViewBag.HelpUrl = Help.GetUrl("ui/news/manage/send-news");
 
             return View(sendModel);
@@ -304,7 +305,7 @@ namespace Mimerex.WebApp.Controllers.SD {
                 throw new CustomHttpException(HttpStatusCode.Forbidden);
             }
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitSend);
-            ViewBag.Heading = Resources.Localization.SendNewsByEmail;
+            ViewBag.Heading = Resources.SendNewsByEmail;
             ViewBag.HelpUrl = Help.GetUrl("ui/news/manage/send-news");
 
             if (!model.SectionRequesters && !model.SectionTeam && !model.SpecificRecipients

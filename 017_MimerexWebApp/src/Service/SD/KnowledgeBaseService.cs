@@ -41,6 +41,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using static Mimerex.API.Context.IWebServiceAuthenticationProvider;
 using ExternalArticle = Mimerex.WebApp.Models.ExternalArticle;
+using Article = Mimerex.API.SD.Article;
+using UrlHelper = Mimerex.WebApp.Infrastructure.UrlHelper;
+using ApplicationType = Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType;
+using Mimerex.API.Common.Repository.Interfaces;
+using Mimerex.WebApp.Repository.SD.Interfaces;
+using Mimerex.WebApp.Service.SD.Interfaces;
 
 namespace Mimerex.WebApp.Service.SD
 {
@@ -56,7 +62,7 @@ namespace Mimerex.WebApp.Service.SD
         }
 
 
-        public int GetKnowledgeCountForSpecificService(int serviceId, int personId)
+        public async Task<int> GetKnowledgeCountForSpecificServiceAsync(int serviceId, int personId, CancellationToken cancellationToken)
         {
             // A zero id means no service or person is selected, so the count is 0 without
             // querying.
@@ -65,7 +71,7 @@ namespace Mimerex.WebApp.Service.SD
                 return 0;
             }
 
-            return _r.GetKnowledgeCountForSpecificService(serviceId, personId); ;
+            return await _r.GetKnowledgeCountForSpecificServiceAsync(serviceId, personId, cancellationToken);
         }
         
         public bool IsExternalKnowledgeBaseActive()
@@ -73,7 +79,7 @@ namespace Mimerex.WebApp.Service.SD
             // The external library is used only when the module is licensed, SharePoint is enabled
             // with a non-empty path, and the current person signed in through Azure AD. The Azure
             // AD sign-in is required for the on-behalf-of token.
-            return Activation.IsModuleActivated(ModuleInfo.ModuleId.KnowledgeBase) &&
+            return Activation.IsModuleActivated(ModuleInfo.ModuleId.KnowledgeBaseSharepointConnector) &&
                    _property.KnowledgeBase_Sharepoint_Enabled.Value &&
                    !string.IsNullOrEmpty(_property.KnowledgeBase_Sharepoint_Path.Value) &&
                    PersonPrincipal.CurrentPerson.IsFromAad;
@@ -411,9 +417,9 @@ namespace Mimerex.WebApp.Service.SD
             };
         }
 
-        public async Task<SharePointSitePermissionModel> GetSitePermissionModelAsync(string tenantId, string url)
+        public async Task<SharePointSitePermissionModel> GetSitePermissionModelAsync(string tenantId, string url, CancellationToken cancellationToken)
         {
-            var app = AzureADHelper.GetApp(ApplicationType.EasyServiceManagerKB, tenantId);
+            var app = AzureADHelper.GetApp(ApplicationType.KnowledgeBaseSharePoint, tenantId);
 
             var sitePermissionModel = new SharePointSitePermissionModel
             {
@@ -457,7 +463,7 @@ namespace Mimerex.WebApp.Service.SD
 
         private static async Task<GraphServiceClient> CreateGraphApiClientAsync(string tenantId)
         {
-            var app = AzureADHelper.GetApp(ApplicationType.EasyServiceManagerKB, tenantId);
+            var app = AzureADHelper.GetApp(ApplicationType.KnowledgeBaseSharePoint, tenantId);
 
             // This is an app-only token for the tenant-specific knowledge-base application, with
             // no user involved.

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using Mimerex.WebApp.Models.Ticket;
-using static Mimerex.WebApp.Models.Database.vAct;
 
 namespace Mimerex.WebApp.Models
 {

@@ -2,7 +2,6 @@ using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
 using Mimerex.API.SD.Exceptions;
-using Mimerex.SD.Model.DataManager;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
@@ -15,6 +14,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Net;
 using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
+using RequiredFieldsException = Mimerex.API.SD.Exceptions.RequiredFieldsException;
 
 
 
@@ -52,33 +52,33 @@ namespace Mimerex.WebApp.Models
         public int TicketStateId { get; set; }
         public bool TicketStateEnabled { get; set; }
 
-        [DisplayConditionAs(nameof(Impact))]
+        [DisplayConditionAs(nameof(Localization.Impact))]
         [Display(Name = nameof(Localization.Impact), ResourceType = typeof(Localization))]
         public string sImpact { get; set; }
 
-        [DisplayConditionAs(nameof(Impact))]
+        [DisplayConditionAs(nameof(Localization.Impact))]
         public bool sImpactEnabled { get; set; }
 
-        [DisplayConditionAs(nameof(Urgency))]
+        [DisplayConditionAs(nameof(Localization.Urgency))]
         [Display(Name = nameof(Localization.Urgency), ResourceType = typeof(Localization))]
         public string sUrgency { get; set; }
 
-        [DisplayConditionAs(nameof(Urgency))]
+        [DisplayConditionAs(nameof(Localization.Urgency))]
         public bool sUrgencyEnabled { get; set; }
 
-        [DisplayConditionAs(nameof(Priority))]
+        [DisplayConditionAs(nameof(Localization.Priority))]
         [Display(Name = nameof(Localization.Priority), ResourceType = typeof(Localization))]
         public string sPriority { get; set; }
 
-        [DisplayConditionAs(nameof(Priority))]
+        [DisplayConditionAs(nameof(Localization.Priority))]
         public bool sPriorityEnabled { get; set; }
 
-        [DisplayConditionAs(nameof(sHdTicketSla))]
+        [DisplayConditionAs(nameof(TicketDetailsModel.sHdTicketSla))]
         [Display(Name = nameof(Localization.SLA), ResourceType = typeof(Localization))]
         [Required]
         public int liHdTicketSlaId { get; set; }
 
-        [DisplayConditionAs(nameof(sHdTicketSla))]
+        [DisplayConditionAs(nameof(TicketDetailsModel.sHdTicketSla))]
         public bool liHdTicketSlaIdEnabled { get; set; }
 
         [Display(Name = nameof(Localization.Notes), ResourceType = typeof(Localization))]
@@ -94,10 +94,10 @@ namespace Mimerex.WebApp.Models
 
 
         [Display(Name = nameof(Localization.RelatedAccount), ResourceType = typeof(Localization))]
-        [DisplayConditionAs(nameof(RelatedAccount))]
+        [DisplayConditionAs(nameof(Localization.RelatedAccount))]
         public int? RelatedAccountId { get; set; }
 
-        [DisplayConditionAs(nameof(RelatedAccount))]
+        [DisplayConditionAs(nameof(Localization.RelatedAccount))]
         public bool RelatedAccountIdEnabled { get; set; }
 
 
@@ -542,7 +542,7 @@ namespace Mimerex.WebApp.Models
                         // the current person on this ticket; moving to the state the ticket
                         // already has is never blocked.
                         if (TicketStateId != editModel.TicketStateId
-                            && Mimerex.API.SD.TicketState.GetById(TicketStateId).TicketStateBehaviorId == (int)Mimerex.SD.Model.DataManager.TicketState.Behavior.Closed
+                            && Mimerex.API.SD.TicketState.GetById(TicketStateId).TicketStateBehaviorId == (int)TicketStateBehavior.BehaviorId.Close
                             && !tHdTicket.CanPersonCloseTicket(editModel.TicketId, PersonPrincipal.CurrentPersonId))
                         {
                             throw new ValidationException("close");

@@ -26,7 +26,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
     public ActionResult Index(int id)
     {
-      tHdTicket ticket = Ticket.GetById(id);
+      var ticket = Ticket.GetById(id);
 
       TicketRoles roleRight = TicketRoles.Owner | TicketRoles.Operator | TicketRoles.RealWorker;
       bool accessByRole = PersonRights.HaveTicketRole(PersonPrincipal.CurrentPersonId, id, null, roleRight, false);
@@ -93,7 +93,7 @@ namespace Mimerex.WebApp.Controllers.SD
           viewModel.Created = DateTime.Now.Date;
         }
 
-        viewModel.CreatedBy = Person.GetById(viewModel.CreatedById).sPerson;
+        viewModel.CreatedBy = API.Common.Person.GetById(viewModel.CreatedById).sPerson;
 
         if (jsonModel.items != null && jsonModel.items.Any())
         {
@@ -122,7 +122,7 @@ namespace Mimerex.WebApp.Controllers.SD
           viewModel.MainSiteCurrency = mainSiteData.Currency;
         }
 
-        viewModel.CostCenterList = purchaseOrderService.GetCostCenters().Select(t => new Microsoft.AspNetCore.Mvc.Rendering.SelectListItem()
+        viewModel.CostCenterList = purchaseOrderService.GetCostCenters().Select((dynamic t) => new Microsoft.AspNetCore.Mvc.Rendering.SelectListItem()
         {
           Value = t.Id.ToString(),
           Text = t.Name,
@@ -178,7 +178,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
         var productsData = purchaseOrderService.SuggestProduct(model.Query, parentId.Value);
 
-        foreach (var productData in productsData.Take(50))
+        foreach (dynamic productData in productsData.Take(50))
         {
           products.Add(new PurchaseOrderProductViewModel()
           {
@@ -214,7 +214,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
         var categories = purchaseOrderService.SuggestCategory(model.Query, parentId.Value);
 
-        foreach (var category in categories.Take(50))
+        foreach (dynamic category in categories.Take(50))
         {
           suggest.Add(new PurchaseOrderSuggestViewModel()
           {
@@ -245,7 +245,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
         var vendors = purchaseOrderService.SuggestVendor(model.Query);
 
-        foreach (var vendor in vendors.Take(50))
+        foreach (dynamic vendor in vendors.Take(50))
         {
           suggest.Add(new PurchaseOrderVendorViewModel()
           {

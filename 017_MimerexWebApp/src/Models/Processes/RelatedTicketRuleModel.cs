@@ -184,7 +184,7 @@ namespace Mimerex.WebApp.Models.Processes
                 modelState.AddModelError("TicketNameTemplate", Resources.Localization.FillInThisField);
             }
 
-            if (ViewModel.solverMode == RelatedTicketRuleViewModel.RadioModeForView.Default
+            if (ViewModel.solverMode == RelatedTicketRuleViewModel.RadioModeForView.Source
                 && !ViewModel.CopySolverFromSourceTicket
                 && !ViewModel.CopySolverGroupFromSourceTicket)
             {
@@ -278,7 +278,7 @@ namespace Mimerex.WebApp.Models.Processes
             IEnumerable<int> selectedColumns = copiedColumns.Where(viewModel => viewModel.ToCopy).Select(viewModel => viewModel.ColumnId);
 
             IEnumerable<int> parentColumns = Enumerable.Empty<int>();
-            if (ViewModel.solverMode == RelatedTicketRuleViewModel.RadioModeForView.Default)
+            if (ViewModel.solverMode == RelatedTicketRuleViewModel.RadioModeForView.Source)
             {
                 if (ViewModel.CopySolverFromSourceTicket)
                 {
@@ -290,17 +290,17 @@ namespace Mimerex.WebApp.Models.Processes
                 }
             }
 
-            if (ViewModel.requestNameMode == RelatedTicketRuleViewModel.RadioModeForView.Default)
+            if (ViewModel.requestNameMode == RelatedTicketRuleViewModel.RadioModeForView.Source)
             {
                 parentColumns = AddSourceColumn("sHdTicket", "tHdTicket", parentColumns);
             }
 
-            if (ViewModel.initialMessageDescription == RelatedTicketRuleViewModel.RadioModeForView.Default)
+            if (ViewModel.initialMessageDescription == RelatedTicketRuleViewModel.RadioModeForView.Source)
             {
                 parentColumns = AddSourceColumn("@Description", "tHdTicket", parentColumns);
             }
 
-            if (ViewModel.initialMessageAttachments == RelatedTicketRuleViewModel.RadioModeForView.Default)
+            if (ViewModel.initialMessageAttachments == RelatedTicketRuleViewModel.RadioModeForView.Source)
             {
                 parentColumns = AddSourceColumn("@Attachments", "tHdTicket", parentColumns);
             }

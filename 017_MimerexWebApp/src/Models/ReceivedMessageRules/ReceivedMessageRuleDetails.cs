@@ -4,7 +4,6 @@ using Dapper;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Mimerex.WebApp.Models.Database;
-using Path = Mimerex.API.Path;
 using Microsoft.AspNetCore.Mvc.Localization;
 using Mimerex.API;
 
@@ -129,6 +128,17 @@ namespace Mimerex.WebApp.Models.ReceivedMessageRules
   new { ruleId = messageRuleId }, info.Transaction).SingleOrDefault();
 
                 return messageRuleModel;
+            }
+        }
+
+        /// <summary>
+        /// True when another rule (of another id) already has this name.
+        /// </summary>
+        internal static bool IsNameTaken(int id, string ruleName)
+        {
+            using (ScopeInfo info = ConnectionScope.Get())
+            {
+                return info.Connection.ExecuteScalar<int>("SELECT COUNT(*) FROM ReceivedMessageRule WHERE RuleName = @ruleName AND id <> @id", new { ruleName, id }, info.Transaction) > 0;
             }
         }
 

@@ -100,7 +100,7 @@ left join tRole r on r.iRoleId=ar.RoleId where SlaAlertRuleId=@id", new { id = s
                     slaCondition.Repeat = ConvertDoubleToTime(slaCondition.fRepeatEveryHours.ToString());
 
                     if (slaCondition.fSummarySendHour != null)
-                        slaCondition.Summary = ((DateTime)slaCondition.fSummarySendHour).GetLocalSendingTimeString();
+                        slaCondition.Summary = DateTimeExtensions.GetLocalSendingTimeString((double)slaCondition.fSummarySendHour);
                     else
                         slaCondition.Summary = "";
 
@@ -214,7 +214,8 @@ left join tRole r on r.iRoleId=ar.RoleId where SlaAlertRuleId=@id", new { id = s
                 double hoursToAdd = dbTimeMinutes.TotalHours;
                 return minus ? (hours + hoursToAdd) * -1 : hours + hoursToAdd;
             }
-            else if (!int.TryParse(time, out int hoursNoTime))
+
+            if (!int.TryParse(time, out int hoursNoTime))
             {
                 throw new FormatException("Incorrect time format.");
             }

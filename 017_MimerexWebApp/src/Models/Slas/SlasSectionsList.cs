@@ -6,7 +6,6 @@ using Mimerex.WebApp.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using static Mimerex.WebApp.Models.Grid.ColumnDefinition.ColumnBase;
 
 namespace Mimerex.WebApp.Models.Slas
 {

@@ -84,10 +84,7 @@ namespace Mimerex.WebApp.Models.WorkLoads
 				ColumnIds.dStart,
 				SqlDbType.DateTime,
 				"~/Views/Shared/Grid/Cells/DateTimeCell.cshtml",
-				ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft,
-				isHidden: false,
-				isReadOnly: false,
-				sortExpression: null
+				ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft
 			);
 
 			AddDbColumn<ColumnIds>(
@@ -95,10 +92,7 @@ namespace Mimerex.WebApp.Models.WorkLoads
 				ColumnIds.dEnd,
 				SqlDbType.DateTime,
 				"~/Views/Shared/Grid/Cells/DateTimeCell.cshtml",
-				ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft,
-				isHidden: false,
-				isReadOnly: false,
-				sortExpression: null
+				ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft
 			);
 
 			AddDbColumn<ColumnIds>(
@@ -106,19 +100,12 @@ namespace Mimerex.WebApp.Models.WorkLoads
 				ColumnIds.iWorkHoursPerDay,
 				SqlDbType.Int,
 				null,
-				ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft,
-				isHidden: false,
-				isReadOnly: false,
-				sortExpression: null
+				ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft
 			);
 
 			// The hidden id column lets a clicked row be resolved to its record without being
 			// shown.
-			AddDataColumn(
-				dataName: nameof(tWorkLoad.iWorkLoadId),
-				isHidden: true,
-				sortExpression: null
-			);
+			AddDataColumn(nameof(tWorkLoad.iWorkLoadId));
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Mimerex.API.Common.Model.Database
     {
         public virtual bool Daily { get; set; }
 
-        public virtual bool DailyAfterClosing { get; set; }
+        public virtual int? DailyAfterClosing { get; set; }
 
         public virtual bool DailyEveryWeekday { get; set; }
 
@@ -16,6 +16,14 @@ namespace Mimerex.API.Common.Model.Database
         public virtual string Description { get; set; }
 
         public virtual int? EndAfter { get; set; }
+
+        public virtual DateTime? LastTicketCreationDate { get; set; }
+
+        public virtual DateTime? NextDate { get; set; }
+
+        public virtual int? TicketCreatedCount { get; set; }
+
+        public virtual int? UserId { get; set; }
 
         public virtual DateTime? EndDate { get; set; }
 
@@ -26,7 +34,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool Monthly { get; set; }
 
-        public virtual bool MonthlyAfterClosing { get; set; }
+        public virtual int? MonthlyAfterClosing { get; set; }
 
         public virtual int? MonthlyDayInMonth { get; set; }
 
@@ -50,7 +58,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool Weekly { get; set; }
 
-        public virtual bool WeeklyAfterClosing { get; set; }
+        public virtual int? WeeklyAfterClosing { get; set; }
 
         public virtual int? WeeklyEveryXDays { get; set; }
 
@@ -70,7 +78,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool Yearly { get; set; }
 
-        public virtual bool YearlyAfterClosing { get; set; }
+        public virtual int? YearlyAfterClosing { get; set; }
 
         public virtual int? YearlyDayInMonth { get; set; }
 

@@ -9,7 +9,11 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual double? fDeadlineExpireHours { get; set; }
 
+        public virtual double? fInactiveHours { get; set; }
+
         public virtual double? FirstReactionExpireHours { get; set; }
+
+        public virtual double? fRepeatEveryHours { get; set; }
 
         public virtual double? fSummarySendHour { get; set; }
 
@@ -22,7 +26,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int liSlaId { get; set; }
 
-        public virtual int liToRoleStringId { get; set; }
+        public virtual int? liToRoleStringId { get; set; }
 
         public virtual bool SendByEmail { get; set; }
 

@@ -7,5 +7,13 @@ namespace Mimerex.API.Common.Model.Database
     {
         [Key]
         public virtual int iWorkLoadId { get; set; }
+
+        public virtual int liPersonId { get; set; }
+
+        public virtual DateTime? dStart { get; set; }
+
+        public virtual DateTime? dEnd { get; set; }
+
+        public virtual int? iWorkHoursPerDay { get; set; }
     }
 }

@@ -2,8 +2,25 @@ using Dapper.Contrib.Extensions;
 
 namespace Mimerex.API.Common.Model.Database
 {
+    /// <summary>
+    /// A diary row of the vAct view; rows that are not acts (approvals, ticket changes) have no
+    /// iActId.
+    /// </summary>
     [Table("dbo.vAct")]
     public partial class vAct
     {
+        public virtual int? iActId { get; set; }
+
+        public virtual int? liActKindId { get; set; }
+
+        public virtual int? ActOperationId { get; set; }
+
+        public virtual int? liActFromPersonId { get; set; }
+
+        public virtual int liActHdTicketId { get; set; }
+
+        public virtual string sAct { get; set; }
+
+        public virtual string mActNotice { get; set; }
     }
 }

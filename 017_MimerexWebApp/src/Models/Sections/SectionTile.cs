@@ -5,6 +5,11 @@ namespace Mimerex.WebApp.Models.Sections
     /// </summary>
     public class SectionTile
     {
+        /// <summary>
+        /// tHdSection.TileType; 0, the column's default, is a library or uploaded icon.
+        /// </summary>
+        public enum ETileType { gttLibraryOrUploaded = 0 }
+
         public SectionTile() { }
 
         /// <summary>

@@ -163,15 +163,15 @@ namespace Mimerex.WebApp.Models.Ticket
                 // The note link appears only when the note text is not null and the current person
                 // may read the act. Both are evaluated, because '&' does not short-circuit, so
                 // CanReadAct is always called.
-                bool montyHasAccessToAct = Mimerex.WebApp.Models.Act.ActDetailModel
-                                               .CanReadAct((int)rowData["ApprovalItemId"], Mimerex.WebApp.Models.Act.ActDetailModel.ActType.ApprovalItem, Infrastructure.PersonPrincipal.CurrentPersonId);
+                bool montyHasAccessToAct = ActDetailModel
+                                               .CanReadAct((int)rowData["ApprovalItemId"], ActDetailModel.ActType.ApprovalItem, Infrastructure.PersonPrincipal.CurrentPersonId);
                 if (rowData["ApproverMessage"] != null & montyHasAccessToAct)
                 {
                     return new Dictionary<string, object>
                     {
                         { "text", Resources.Localization.Event },
                         { "title", (string)rowData["ApproverMessage"] },
-                        { "url", Infrastructure.UrlHelper.DefaultAction("Index", "Act", new { id = (int)rowData["ApprovalItemId"], actType = (int)Models.Act.ActDetailModel.EParentType.aeHdTicketApprovalItemApproverMessage }) }
+                        { "url", Infrastructure.UrlHelper.DefaultAction("Index", "Act", new { id = (int)rowData["ApprovalItemId"], type = ActDetailModel.ActType.ApprovalItem }) }
                     };
                 }
                 else
@@ -184,15 +184,15 @@ namespace Mimerex.WebApp.Models.Ticket
             {
                 // MessageForApproverId is cast with (int), which relies on the inner JOIN on tAct
                 // to keep it non-null.
-                bool montyHasAccessToAct = Mimerex.WebApp.Models.Act.ActDetailModel
-                                                .CanReadAct((int)rowData["MessageForApproverId"], Mimerex.WebApp.Models.Act.ActDetailModel.ActType.Act, Infrastructure.PersonPrincipal.CurrentPersonId);
+                bool montyHasAccessToAct = ActDetailModel
+                                                .CanReadAct((int)rowData["MessageForApproverId"], ActDetailModel.ActType.Act, Infrastructure.PersonPrincipal.CurrentPersonId);
                 if (rowData["MessageForApprover"] != null & montyHasAccessToAct)
                 {
                     return new Dictionary<string, object>
                     {
                         { "text", Resources.Localization.Event },
                         { "title", (string)rowData["MessageForApprover"] },
-                        { "url", Infrastructure.UrlHelper.DefaultAction("Index", "Act", new { id = (int)rowData["MessageForApproverId"], actType = (int)Models.Act.ActDetailModel.EParentType.aeHdTicketApprovalItemMessageForApprover }) }
+                        { "url", Infrastructure.UrlHelper.DefaultAction("Index", "Act", new { id = (int)rowData["MessageForApproverId"], type = ActDetailModel.ActType.Act }) }
                     };
                 }
                 else

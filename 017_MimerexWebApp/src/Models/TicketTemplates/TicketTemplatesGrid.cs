@@ -12,7 +12,7 @@ using System;
 using Mimerex.WebApp.Models.Persons;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Models.Sections;
-using static Mimerex.API.Utils.JsonExtensions;
+using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Tickets;
 
 namespace Mimerex.WebApp.Models.TicketTemplates

@@ -65,12 +65,12 @@ namespace Mimerex.WebApp.Models.TicketTemplates
             AddColumn(Localization.Objects, "Objects", System.Data.SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/AssetKindCell.cshtml",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
-            AddDataColumn("HdSectionId", visible: true);
-            AddDataColumn("id", visible: true);
-            AddDataColumn("LibraryIconId", canBeShownInGridProfile: false);
-            AddDataColumn("TileColor", canBeShownInGridProfile: false);
-            AddDataColumn("TileType", canBeShownInGridProfile: false);
-            AddDataColumn("lintIconId", canBeShownInGridProfile: false);
+            AddDataColumn("HdSectionId");
+            AddDataColumn("id");
+            AddDataColumn("LibraryIconId");
+            AddDataColumn("TileColor");
+            AddDataColumn("TileType");
+            AddDataColumn("lintIconId");
 
             using (ScopeInfo scope = ConnectionScope.Get())
             {

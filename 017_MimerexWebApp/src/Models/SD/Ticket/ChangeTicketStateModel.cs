@@ -21,7 +21,7 @@ public class ChangeTicketStateModel : RequiredColumnsModel
 
     public bool DontShowWarning { get; set; }
 
-    [Display(ResourceType = typeof(Localization), Name = $"{nameof(TemplateConstant.CommentForApprover)}")]
+    [Display(ResourceType = typeof(Localization), Name = $"{nameof(Localization.CommentForApprover)}")]
     public string ApprovalNotice { get; set; }
 
     public AttachmentsModel AttachmentsForApproval { get; set; }
@@ -30,7 +30,7 @@ public class ChangeTicketStateModel : RequiredColumnsModel
 
     public bool ShowCommentForApproval { get; set; }
 
-    [Display(ResourceType = typeof(Localization), Name = $"{nameof(TemplateConstant.CommentForRequester)}")]
+    [Display(ResourceType = typeof(Localization), Name = $"{nameof(Localization.CommentForRequester)}")]
     public string RequesterNotice { get; set; }
 
     public AttachmentsModel AttachmentsForRequester { get; set; }
@@ -94,6 +94,6 @@ public class ChangeTicketStateModel : RequiredColumnsModel
         }
 
         // A null template, when there is no matching state or notification, yields false.
-        return template != null && template.Contains($"{nameof(TemplateConstant.CommentForRequester).Wrap()}");
+        return template != null && template.Contains($"{nameof(Localization.CommentForRequester).Wrap()}");
     }
 }

@@ -2,7 +2,6 @@ using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using Mimerex.WebApp.Infrastructure;
-using TagHelpers = Mimerex.WebApp.Attributes.TagHelpers;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.API.Utils;
 using Mimerex.API.SD;
@@ -159,13 +158,13 @@ namespace Mimerex.WebApp.Models.SD.Ticket.Detail
             get
             {
                 return new PortraitModel(
-                    displayName: this.TicketDetails.RequesterPerson.sPerson,
-                    hasImage: !IsGuestMode && !string.IsNullOrEmpty(this.TicketDetails.RequesterPerson.PersonPortraitHash),
-                    personId: this.TicketDetails.RequesterPerson.iPersonId,
-                    size: (PortraitModel.PortraitSizeEnum)(PersonPrincipal.Current.InsiderPreview ? (int)this.size : 48),
-                    hHdTicketId: this.TicketDetails.iHdTicketId,
-                    azureAdObjectId: this.TicketDetails.RequesterPerson.AzureAdObjectId,
-                    isClickable: !IsGuestMode
+                    name: this.TicketDetails.RequesterPerson.sPerson,
+                    shouldShow: !IsGuestMode && !string.IsNullOrEmpty(this.TicketDetails.RequesterPerson.PersonPortraitHash),
+                    portraitId: this.TicketDetails.RequesterPerson.iPersonId,
+                    portraitSize: (PortraitModel.PortraitSizeEnum)(PersonPrincipal.Current.InsiderPreview ? (int)this.size : 48),
+                    ticketId: this.TicketDetails.iHdTicketId,
+                    userAzureObjectId: this.TicketDetails.RequesterPerson.AzureAdObjectId,
+                    opensDetail: !IsGuestMode
                 )
                 {
                     TooltipLabel = Localization.Requester,
@@ -184,13 +183,13 @@ namespace Mimerex.WebApp.Models.SD.Ticket.Detail
                     // whether an image exists.
                     var person = tPerson.Get(this.TicketDetails.RequestedForPersonId);
                     return new PortraitModel(
-                        displayName: this.TicketDetails.RequestedForName,
-                        hasImage: !IsGuestMode && person != null && !string.IsNullOrEmpty(person.PersonPortraitHash),
-                        personId: this.TicketDetails.RequestedForPersonId,
-                        size: size,
-                        hHdTicketId: this.TicketDetails.iHdTicketId,
-                        azureAdObjectId: this.TicketDetails.RequestedForAzureAdObjectId,
-                        isClickable: !IsGuestMode
+                        name: this.TicketDetails.RequestedForName,
+                        shouldShow: !IsGuestMode && person != null && !string.IsNullOrEmpty(person.PersonPortraitHash),
+                        portraitId: this.TicketDetails.RequestedForPersonId,
+                        portraitSize: size,
+                        ticketId: this.TicketDetails.iHdTicketId,
+                        userAzureObjectId: this.TicketDetails.RequestedForAzureAdObjectId,
+                        opensDetail: !IsGuestMode
                     )
                     {
                         TooltipLabel = Localization.RequestedForShort,
@@ -209,12 +208,12 @@ namespace Mimerex.WebApp.Models.SD.Ticket.Detail
                 if (this.TicketDetails.liHdTicketSolverPersonId != null && this.TicketDetails.SolverPerson != null)
                 {
                     portrait = new PortraitModel(
-                        displayName: this.TicketDetails.SolverPerson.sPerson,
-                        hasImage: !IsGuestMode && !string.IsNullOrEmpty(this.TicketDetails.SolverPerson.PersonPortraitHash),
-                        personId: this.TicketDetails.SolverPerson.iPersonId,
-                        size: size,
-                        azureAdObjectId: this.TicketDetails.SolverPerson.AzureAdObjectId,
-                        isClickable: !IsGuestMode
+                        name: this.TicketDetails.SolverPerson.sPerson,
+                        shouldShow: !IsGuestMode && !string.IsNullOrEmpty(this.TicketDetails.SolverPerson.PersonPortraitHash),
+                        portraitId: this.TicketDetails.SolverPerson.iPersonId,
+                        portraitSize: size,
+                        userAzureObjectId: this.TicketDetails.SolverPerson.AzureAdObjectId,
+                        opensDetail: !IsGuestMode
                     );
                 }
                 else
@@ -222,12 +221,12 @@ namespace Mimerex.WebApp.Models.SD.Ticket.Detail
                     // With no solver, a blank, non-clickable placeholder is shown so the header
                     // layout stays the same.
                     portrait = new PortraitModel(
-                        displayName: null,
-                        hasImage: false,
-                        personId: 0,
-                        size: size,
-                        azureAdObjectId: null,
-                        isClickable: false
+                        name: null,
+                        shouldShow: false,
+                        portraitId: 0,
+                        portraitSize: size,
+                        userAzureObjectId: null,
+                        opensDetail: false
                     );
                 }
                 
@@ -246,15 +245,15 @@ namespace Mimerex.WebApp.Models.SD.Ticket.Detail
                 if (ShowSolverGroup && this.TicketDetails.SolverGroupRoleId != null)
                 {
                     return new PortraitModel(
-                        displayName: this.TicketDetails.SolverGroup,
-                        hasImage: false,
-                        personId: 0,
-                        size: size,
-                        hHdTicketId: null,
+                        name: this.TicketDetails.SolverGroup,
+                        shouldShow: false,
+                        portraitId: 0,
+                        portraitSize: size,
+                        ticketId: null,
                         null,
-                        azureAdObjectId: null,
+                        userAzureObjectId: null,
                         false,
-                        isClickable: false
+                        opensDetail: false
                     )
                     {
                         TooltipLabel = Localization.SolverGroup,

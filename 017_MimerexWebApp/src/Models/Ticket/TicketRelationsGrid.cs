@@ -96,7 +96,7 @@ public class TicketRelationsGrid : TicketsGrid
         var callback = model.callback;
         switch (callback)
         {
-            case Common.Callback.Select:
+            case "select":
                 {
                     if (!DbProperty.WebApp_TicketsGrid_Optimize)
                     {

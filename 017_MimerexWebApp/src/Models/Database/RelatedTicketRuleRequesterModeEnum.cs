@@ -14,6 +14,14 @@ namespace Mimerex.WebApp.Models.Database
         ContactPerson = RelatedTicketRuleRequesterMode.ParentTicketRequester,
         SolverPerson = RelatedTicketRuleRequesterMode.ParentTicketSolver,
         SpecificRequester = RelatedTicketRuleRequesterMode.Person,
-        AnyPersonField = RelatedTicketRuleRequesterMode.TicketCustomColumn,
+        AnyPersonField = RelatedTicketRuleRequesterMode.TicketCustomColumn
+    }
+
+    /// <summary>
+    /// Names of the tables a tColumn row can belong to (its sTable).
+    /// </summary>
+    public enum TableEnum
+    {
+        tHdTicket
     }
 }

@@ -402,6 +402,14 @@ CREATE TABLE [dbo].[tBankHolidayRegion] (
 );
 GO
 
+CREATE TABLE [dbo].[tBankHolidayRegionYear] (
+    [liBankHolidayRegionId] int NOT NULL,
+    [iYear] int NOT NULL,
+    [dRevision] datetime NOT NULL,
+    CONSTRAINT [PK_tBankHolidayRegionYear] PRIMARY KEY ([liBankHolidayRegionId], [iYear])
+);
+GO
+
 CREATE TABLE [dbo].[tColumn] (
     [iColumnId] int IDENTITY(1,1) NOT NULL,
     [bUseColumnValue] bit NOT NULL DEFAULT 0,

@@ -8,6 +8,13 @@ CREATE TABLE [dbo].[AutomaticRepliesStatus] (
 );
 GO
 
+CREATE TABLE [dbo].[Calendar] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [PersonId] int NOT NULL,
+    CONSTRAINT [PK_Calendar] PRIMARY KEY ([Id])
+);
+GO
+
 CREATE TABLE [dbo].[CalendarEvent] (
     [Id] bigint IDENTITY(1,1) NOT NULL,
     [CalendarId] int NULL,
@@ -303,6 +310,27 @@ CREATE TABLE [dbo].[SearchLog] (
     [Query] nvarchar(400) NULL,
     [User] nvarchar(400) NULL,
     CONSTRAINT [PK_SearchLog] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[tCalendarDeltaLink] (
+    [PersonId] int NOT NULL,
+    [DeltaLink] nvarchar(max) NULL,
+    [DeltaStart] datetime NULL,
+    [DeltaEnd] datetime NULL,
+    CONSTRAINT [PK_tCalendarDeltaLink] PRIMARY KEY ([PersonId])
+);
+GO
+
+CREATE TABLE [dbo].[tPersonNotificationSetting] (
+    [PersonId] int NOT NULL,
+    [AutoRepliesStatusId] int NULL,
+    [AutoRepliesMessage] nvarchar(max) NULL,
+    [AutoRepliesStart] datetime NULL,
+    [AutoRepliesEnd] datetime NULL,
+    [CalendarLastUpdated] datetime NULL,
+    [ShiftsLastUpdated] datetime NULL,
+    CONSTRAINT [PK_tPersonNotificationSetting] PRIMARY KEY ([PersonId])
 );
 GO
 

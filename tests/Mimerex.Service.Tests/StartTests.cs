@@ -72,20 +72,18 @@ public class PlannerTests : IClassFixture<SqlServerFixture>
 
     /// <summary>
     /// Without a task list the planner resolves all its tasks together from the service's
-    /// registrations (scans, Intune, asset assignment and check, OCR, SAM alerts among them); with
-    /// no licence key the licensed ones, such as the scan evaluation, report not activated. The
-    /// tasks named here wait on services written nowhere yet (the SCCM loader, the solvers'
-    /// availability and the holiday sync) and are skipped.
+    /// registrations (scans, SCCM, Intune, asset assignment and check, OCR, SAM alerts, holidays,
+    /// telemetry among them); with no licence key the licensed ones, such as the scan evaluation,
+    /// report not activated.
     /// </summary>
     [Fact]
     public void NoTaskList_PlannerLoadsEveryTaskAndLicensedOnesStayInactive()
     {
         const int taskClasses = 51;
-        string[] waiting = ["LoadSccmScansTask", "SendTelemetryTask", "SolversAvailabilityUpdateTask", "UpdateHolidaysTask"];
-        using var service = new ServiceProcess(server.ConnectionString, "--SkipTasks=" + string.Join(",", waiting));
+        using var service = new ServiceProcess(server.ConnectionString);
 
         var loaded = service.WaitForLine("Loaded ", TimeSpan.FromSeconds(90));
-        Assert.True(loaded != null && loaded.Contains($"Loaded {taskClasses - waiting.Length} tasks."), service.Output);
+        Assert.True(loaded != null && loaded.Contains($"Loaded {taskClasses} tasks."), service.Output);
         var inactive = service.WaitForLine("Task Mimerex.Service.Tasks.EvaluateDetectTask is not activated.", TimeSpan.FromSeconds(30));
         Assert.True(inactive != null, service.Output);
     }

@@ -7,5 +7,9 @@ namespace Mimerex.API.Common.Model.Database
     {
         [Key]
         public virtual int id { get; set; }
+        public virtual int? SccmConnectionKindId { get; set; }
+        public virtual string? ConnectionString { get; set; }
+        public virtual string? Url { get; set; }
+        public virtual string? Username { get; set; }
     }
 }

@@ -62,6 +62,8 @@ public class HolidayTests : IClassFixture<SqlServerFixture>
             holidays = Scalar("SELECT COUNT(*) FROM dbo.tBankHoliday b JOIN dbo.tBankHolidayRegion r ON r.iBankHolidayRegionId = b.liBankHolidayRegionId WHERE r.CountryCode = N'CZ'");
 
         Assert.True(holidays == 2, service.Output);
+        // The opening hours' cache is rebuilt after the holidays are stored: the task ends without a planner error.
+        Assert.True(service.WaitForLine("ERROR TaskPlanner", TimeSpan.FromSeconds(3)) == null, service.Output);
         Assert.Equal("Czechia", Scalar<string>("SELECT sBankHolidayRegion FROM dbo.tBankHolidayRegion WHERE CountryCode = N'CZ'"));
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tBankHolidayRegion WHERE CountryCode = N'SK'"));
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tBankHolidayRegionYear WHERE iYear = 2027"));

@@ -116,7 +116,7 @@ namespace SqlServerStandIn.Engine
 				try { Exec("ROLLBACK"); } catch { }
 				TranCount = 0; TransactionId = 0; Savepoints.Clear();
 			}
-			foreach (var t in Query("SELECT name FROM sqlite_temp_master WHERE type = 'table'", null).Rows.Select(r => (string)r[0]).ToList())
+			foreach (var t in Query("SELECT name FROM sqlite_temp_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'", null).Rows.Select(r => (string)r[0]).ToList())
 				Exec("DROP TABLE IF EXISTS temp." + Rewriter.Quote(t));
 			Frame = new Frame();
 			Cursors.Clear();

@@ -24,4 +24,10 @@ public static class Locale
     {
         return ActionInvoker<ILocalizationService>.InvokeAction(service => service.GetSupportedLanguages(onlyEnabled));
     }
+
+    /// <summary>Marks a stored text as changed so its translations get updated; the settings tables hold one row (id 1).</summary>
+    public static void MarkNeedUpdate(string table, string attribute, int recordId = 1)
+    {
+        ActionInvoker<ILocalizationService>.InvokeAction(service => service.MarkNeedUpdate(table, attribute, recordId));
+    }
 }

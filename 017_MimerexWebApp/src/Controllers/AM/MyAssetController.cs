@@ -8,7 +8,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.AM.Asset;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Infrastructure;
+using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Service.SD.Interfaces;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;

@@ -10,6 +10,8 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Service.AM;
+using Mimerex.WebApp.Service.AM.Interfaces;
+using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Models.Filters;
@@ -64,15 +66,15 @@ namespace Mimerex.WebApp.Controllers.AM
         private readonly Mimerex.API.AM.Service.IObjectPropertyService objectPropertyService;
         private readonly IObjectRulesService objectRuleService;
         private readonly IObjectRelationService objectRelationService;
-        private readonly Mimerex.API.AM.Service.IObjectService apiObjectService;
+        private readonly Mimerex.API.AM.Service.Interfaces.IObjectService apiObjectService;
 
         private PropertyModel propertyModel { get; set; }
 
-        public ObjectController(Mimerex.WebApp.Service.AM.IObjectService objectService, IObjectsService objectsService, IObjectAttachmentService objectAttachmentService, 
+        public ObjectController(IObjectService objectService, IObjectsService objectsService, IObjectAttachmentService objectAttachmentService, 
             IPropertyService propertyService, IPropertyDefinitionService propertyDefinitionService, IObjectTypeRepository objectTypeRepository,
             IIconService iconService, INoticeService noticeService,
             ISoftwareLicenseService softwareLicenseService, Mimerex.API.AM.Service.IObjectPropertyService objectPropertyService,
-            IObjectRulesService objectRuleService, IObjectRelationService objectRelationService, Mimerex.API.AM.Service.IObjectService apiObjectService) : base("objects", AppIds.AM)
+            IObjectRulesService objectRuleService, IObjectRelationService objectRelationService, Mimerex.API.AM.Service.Interfaces.IObjectService apiObjectService) : base("objects", AppIds.AM)
         {
             propertyModel = new PropertyModel(objectPropertyService, objectsService);
 

@@ -11,6 +11,8 @@ using Mimerex.WebApp.Models.Settings;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;
+using Mimerex.WebApp.Service.AM.Interfaces;
+using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.ViewModels.AM;
 using Microsoft.AspNetCore.Mvc;
 using System;
@@ -30,10 +32,10 @@ namespace Mimerex.WebApp.Controllers.AM
         private readonly IObjectsService objectsService;
         private readonly IObjectService objectService;
         private readonly IRequiredClassKindRepository requiredClassKindRepository;
-        private readonly API.AM.Service.IObjectService apiObjectService;
+        private readonly Mimerex.API.AM.Service.Interfaces.IObjectService apiObjectService;
         private readonly API.AM.Service.Interfaces.IObjectRightService apiObjectRightService;
 
-        public ObjectsController(IObjectPrintService objectPrintService, IElectronicHandoverService electronicHandoverService, IObjectTypeRepository objectTypeRepository, IPropertyRepository propertyRepository, IObjectRepository objectRepository, IRequiredClassKindRepository requiredClassKindRepository, IObjectsService objectsService, IObjectService objectService, API.AM.Service.IObjectService apiObjectService, API.AM.Service.Interfaces.IObjectRightService apiObjectRightService) : base("objects", AppIds.AM)
+        public ObjectsController(IObjectPrintService objectPrintService, IElectronicHandoverService electronicHandoverService, IObjectTypeRepository objectTypeRepository, IPropertyRepository propertyRepository, IObjectRepository objectRepository, IRequiredClassKindRepository requiredClassKindRepository, IObjectsService objectsService, IObjectService objectService, Mimerex.API.AM.Service.Interfaces.IObjectService apiObjectService, API.AM.Service.Interfaces.IObjectRightService apiObjectRightService) : base("objects", AppIds.AM)
         {
             this.objectPrintService = objectPrintService;
             this.electronicHandoverService = electronicHandoverService;

@@ -4,6 +4,7 @@ using System.Linq;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.ViewModels.Admin.SettingsAM.AutomaticMonitorCreation;
+using AutomaticMonitorCreationScope = Mimerex.WebApp.ViewModels.Admin.SettingsAM.AutomaticMonitorCreation.AutomaticMonitorCreationScope;
 
 namespace Mimerex.WebApp.Mappers.AM;
 

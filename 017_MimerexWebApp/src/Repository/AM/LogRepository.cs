@@ -1,6 +1,5 @@
 using Dapper;
 
-using Mimerex.API.Common.Constants;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Repository.AM.Interfaces;

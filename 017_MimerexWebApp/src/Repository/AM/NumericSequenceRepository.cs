@@ -8,7 +8,6 @@ using Dapper.Contrib.Extensions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Repository.AM.Interfaces;
-using Mimerex.API.Common.Constants;
 
 namespace Mimerex.WebApp.Repository.AM {
     /// <summary>

@@ -1,4 +1,5 @@
 using Mimerex.API.Common.Model.Database;
+using static Mimerex.API.Common.Model.Database.MimerexModule;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Admin.ObjectRules;
 using Mimerex.WebApp.Repository.AM.Interfaces;
@@ -264,7 +265,7 @@ WHERE obrm.ObjectRuleId = @id
             await scope.Connection.ExecuteAsync(query, new { id }, transaction: scope.Transaction);
         }
 
-        public async Task<int> GetCountForTemplateAsync(int objectId, IEnumerable<MimerexModule.ModuleId> modules, CancellationToken cancellationToken = default)
+        public async Task<int> GetCountForTemplateAsync(int objectId, IEnumerable<ModuleId> modules, CancellationToken cancellationToken = default)
         {
             using ScopeInfo scope = ConnectionScope.Get();
 

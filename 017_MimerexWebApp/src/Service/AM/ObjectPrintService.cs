@@ -10,6 +10,7 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM;
 using Mimerex.WebApp.Models.AM.Objects;
+using ObjectsPrintModel = Mimerex.WebApp.Models.AM.Objects.ObjectsPrintModel;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Repository.AM.Interfaces;

@@ -42,7 +42,11 @@ namespace Mimerex.API.AM.Model.Print
             /// <summary>
             /// A protocol the service makes on its own (007's returned-asset notice); the next bit.
             /// </summary>
-            Automatically = 8
+            Automatically = 8,
+            // The web app's print dialog choices; the next bits.
+            PdfOnly = 16,
+            ElectronicFormDraft = 32,
+            ElectronicFormFinal = 64
         }
 
         public enum AssetCodeType
@@ -85,7 +89,11 @@ namespace Mimerex.API.AM.Model.Print
             /// <summary>
             /// The protocol of returned assets that 007 sends; the next number.
             /// </summary>
-            HandoverProtocol = 7
+            HandoverProtocol = 7,
+            // Template types the web app's print dialog names; the next numbers.
+            SummaryProtocol = 8,
+            SituationPlan = 9,
+            TransferListWithSignatureTemplate = 10
         }
       
         public int PrintReportTemplateId { get; set; }

@@ -10,7 +10,14 @@ namespace Mimerex.API.Common.Model.Database
             AlertRecipient = 1,
             AlertTransferringPerson = 2,
             AlertTeam = 3,
-            AlertManager = 4
+            AlertManager = 4,
+            // The message-template choices of the web app's settings (017 MessageTemplateModel).
+            NONE = 0,
+            TRANSFER_SENDER_REMINDER = 5,
+            TRANSFER_RECEIVER_REMINDER = 6,
+            TRANSFER_SENDER_ESCALATION = 7,
+            TRANSFER_RECEIVER_ESCALATION = 8,
+            TAKEOVER_RECEIVER_ESCALATION = 9
         }
 
         public virtual bool Active { get; set; }

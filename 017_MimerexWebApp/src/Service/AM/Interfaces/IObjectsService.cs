@@ -4,7 +4,7 @@ using Mimerex.WebApp.ViewModels.AM.Object.Suggest;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimerex.API.AM.Model.ObjectClass;
+using static Mimerex.API.AM.Model.ObjectClass;
 using Mimerex.WebApp.Models;
 
 namespace Mimerex.WebApp.Service.AM.Interfaces

@@ -11,14 +11,21 @@ namespace Mimerex.API.Common.Model.Database
     public class TransferConfirmAlertRule : BaseModel<TenantContext>
     {
         /// <summary>
-        /// Values start at 1, so the default 0 of an unset RuleType matches no member.
+        /// The alert rules start at 1; NONE (0) is an unset choice on the message-template form.
         /// </summary>
         public enum RuleType
         {
             AlertRecipient = 1,
             AlertTransferringPerson,
             AlertTeam,
-            AlertManager
+            AlertManager,
+            // The message-template choices of the settings form (MessageTemplateModel).
+            NONE = 0,
+            TRANSFER_SENDER_REMINDER = 5,
+            TRANSFER_RECEIVER_REMINDER = 6,
+            TRANSFER_SENDER_ESCALATION = 7,
+            TRANSFER_RECEIVER_ESCALATION = 8,
+            TAKEOVER_RECEIVER_ESCALATION = 9
         }
 
         public int Id { get; set; }

@@ -13,6 +13,7 @@ using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Microsoft.AspNetCore.StaticFiles;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using Mimerex.API.SD.Model;
 using Mimerex.API.Common.Model.Database;

@@ -8,6 +8,7 @@ using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Dapper;
 using Rebex.Mail;
+using MailMessage = Rebex.Mail.MailMessage;
 using Rebex.Mime.Headers;
 using Mimerex.API.Common.Model;
 using Mimerex.API.SD.Exceptions;

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common;
@@ -230,7 +231,7 @@ public class PortalController(ISectionService sectionService, INewsService newsS
             case PortalBlockType.Service:
                 var model = new ServicesBlockModel(PortalBlockType.Service, serviceId)
                     { Services = [.. await _sectionService.GetServiceCatalogLevelAsync(PersonPrincipal.CurrentPersonId, PersonPrincipal.CurrentPerson.LocaleId(), serviceId, false, cancellationToken)] };
-                return Json(new { html = RenderPartialView("~/Views/SD/Portal/_ServicesBlock.cshtml", model) });
+                return Json(new { html = RenderPartialView("~/Views/SD/Portal/_ServicesBlock.cshtml", model, new ViewDataDictionary(ViewData)) });
 
             case PortalBlockType.Form:
                 int localeId = PersonPrincipal.CurrentPerson.LocaleId();
@@ -275,7 +276,7 @@ public class PortalController(ISectionService sectionService, INewsService newsS
                     }
                 }
 
-                string html = RenderPartialView("~/Views/SD/Portal/_FormBlock.cshtml", formModel);
+                string html = RenderPartialView("~/Views/SD/Portal/_FormBlock.cshtml", formModel, new ViewDataDictionary(ViewData));
                 string javascript = formModel.ViewModel.Javascript;
                 var additionalVariables = new
                 {
@@ -615,7 +616,7 @@ public class PortalController(ISectionService sectionService, INewsService newsS
         model.LoadJavascript(model.ViewModel.liHdTicketHdSectionId);
         // ServiceId.Value is read without a check, so the model must carry a service id.
         model.Service = await _sectionService.GetTileByIdAsync(model.ServiceId.Value, PersonPrincipal.CurrentPersonId, PersonPrincipal.CurrentPerson.LocaleId(), cancellationToken);
-        string html = RenderPartialView("~/Views/SD/Portal/_FormBlock.cshtml", model);
+        string html = RenderPartialView("~/Views/SD/Portal/_FormBlock.cshtml", model, new ViewDataDictionary(ViewData));
         string javascript = model.ViewModel.Javascript;
         var additionalVariables = new
         {

@@ -6,6 +6,7 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
+using RequiredFieldsException = Mimerex.WebApp.Models.Exceptions.RequiredFieldsException;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc;
 using Rebex.Mime.Headers;
@@ -98,7 +99,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
                 // Performance data is recorded only after Execute succeeds, since ResolvedActId is
                 // read from the finished resolve.
-                Response.AddPerformanceHeaders(AppOperation.OperationType.UI_RequestResolveSubmit,
+                PerformanceHelper.AddPerformanceHeaders(Response, AppOperation.OperationType.UI_RequestResolveSubmit,
                         new() { new AppOperationData("TicketId", model.Ticket.iHdTicketId),
                                 new AppOperationData("ActId", model.ResolvedActId)},
                         this);
@@ -222,7 +223,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             //statistiky
-            Response.AddPerformanceHeaders(AppOperation.OperationType.Email_CreateTicket,
+            PerformanceHelper.AddPerformanceHeaders(Response, AppOperation.OperationType.Email_CreateTicket,
                 new() {
                     new AppOperationData("TicketId", model.iHdTicketId)
                 },

@@ -80,7 +80,7 @@ namespace Mimerex.WebApp.Controllers.SD
             try
             {
                 model.Execute();
-                Response.AddPerformanceHeaders(Mimerex.Global.Performance.Models.AppOperation.OperationType.TakeInSD, new List<AppOperationData> { new AppOperationData("TicketId", id) }, this);
+                PerformanceHelper.AddPerformanceHeaders(Response, Mimerex.Global.Performance.Models.AppOperation.OperationType.TakeInSD, new List<AppOperationData> { new AppOperationData("TicketId", id) }, this);
 
             }
             catch (ChangeStateException csex)
@@ -165,7 +165,7 @@ namespace Mimerex.WebApp.Controllers.SD
         public ActionResult TakeThis(TicketTakeThisModel model)
         {
             model.Execute();
-            Response.AddPerformanceHeaders(Mimerex.Global.Performance.Models.AppOperation.OperationType.TakeInSD,
+            PerformanceHelper.AddPerformanceHeaders(Response, Mimerex.Global.Performance.Models.AppOperation.OperationType.TakeInSD,
                 new List<AppOperationData> { new AppOperationData("TicketId", model.TicketID) }, this);
             return Json(new { modalHtml = "", styleModal = -1 });
         }

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -371,7 +372,7 @@ namespace Mimerex.WebApp.Controllers.SD
             contentStr = AttachmentHelper.InsertIntextImageTemporaryToHtml(contentStr, data.Solver_UniqueUploadId);
             return Json(new
             {
-                html = RenderPartialView("~/Views/Ticket/_NewTicketFromCatalogColumns.cshtml", data), 
+                html = RenderPartialView("~/Views/Ticket/_NewTicketFromCatalogColumns.cshtml", data, new ViewDataDictionary(ViewData)), 
                 data.Javascript, data.SolverPersonId,
                 isTemplateUsed = data.IsTemplateUsed,
                 data.SolverGroupId, content = contentStr

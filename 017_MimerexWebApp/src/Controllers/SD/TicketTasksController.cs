@@ -18,7 +18,7 @@ namespace Mimerex.WebApp.Controllers.SD
     public class TicketTasksController : Infrastructure.Controller
     {
         public TicketTasksController()
-            : base(controllerName: "TicketTasks", appId: AppIds.SD)
+            : base(siteId: "TicketTasks", appId: AppIds.SD)
         {
         }
 

@@ -48,6 +48,16 @@ namespace Mimerex.WebApp.Models.Database
         [Write(false)]
         public tHdTicket Ticket { get; set; }
 
+        /// <summary>
+        /// The act's kind, read from and written to liActKindId (not a column).
+        /// </summary>
+        [Write(false)]
+        public API.Common.Model.Database.tActKind.ActKind? Type
+        {
+            get => (API.Common.Model.Database.tActKind.ActKind?)liActKindId;
+            set => liActKindId = (int?)value;
+        }
+
         public static tAct Get(int id)
         {
             using (var scope = ConnectionScope.Get())

@@ -20,5 +20,6 @@ public enum DetailTabMode
     Requester,
     Relations,
     RelationsMap,
-    CommunicationDiary
+    CommunicationDiary,
+    Latest
 }

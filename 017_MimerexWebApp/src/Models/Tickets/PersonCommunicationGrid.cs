@@ -62,7 +62,7 @@ public class PersonCommunicationGrid : TicketsGrid
         ViewOptions.AllowRelationsBrowsing = false;
 
         // Only the first argument depends on saved settings; the rest are fixed for this list.
-        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.tdmFull, true, true, false, false, false);
+        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.Full, true, true, false, false, false);
     }
 
     public PersonCommunicationGrid(Dictionary<string, string> additionalData) : base(additionalData, PROFILE_NAME)

@@ -39,7 +39,7 @@ public class RelatedTicketsGrid : TicketsGrid
         ViewOptions.AllowedUnreadTicketsCount = 0;
         ViewOptions.RelationsBrowsing = false;
 
-        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.tdmFull, false, false, false, true, false);
+        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.Full, false, false, false, true, false);
 
         AllowClickToUrl = true;
 

@@ -54,7 +54,7 @@ public class RequesterTicketsGrid : TicketsGrid
         DeclareColumns();
         ViewOptions.AllowedUnreadTicketsCount = 0;
 
-        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.tdmFull, true, true, CurrentUserSettings.DetailHorizontal.Value, false, false);
+        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.Full, true, true, CurrentUserSettings.DetailHorizontal.Value, false, false);
     }
 
     public RequesterTicketsGrid(Dictionary<string, string> additionalData) : base(additionalData, PROFILE_NAME)

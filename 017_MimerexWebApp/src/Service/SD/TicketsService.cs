@@ -23,7 +23,7 @@ namespace Mimerex.WebApp.Service.SD
 
         public IEnumerable<TicketDashboard> GetDashboardData(bool solver)
         {
-            return this.ticketsRepository.GetDashboardData(userId: PersonPrincipal.CurrentPersonId, solver: solver);
+            return this.ticketsRepository.GetDashboardData(personId: PersonPrincipal.CurrentPersonId, solver: solver);
         }
 
         public void SetTag(int personId, int? ticketTagTypeId, IEnumerable<int> ticketIds)

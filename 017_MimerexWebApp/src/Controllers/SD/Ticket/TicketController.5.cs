@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -341,7 +342,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 
             return Json(new
             {
-                renderedView = RenderPartialView("~/Views/Ticket/_NewTicketFromCatalogColumns.cshtml", data),
+                renderedView = RenderPartialView("~/Views/Ticket/_NewTicketFromCatalogColumns.cshtml", data, new ViewDataDictionary(ViewData)),
                 javaScript = data.Javascript,
                 solverPersonId = data.SolverPersonId,
                 isTemplateUsed = data.IsTemplateUsed,

@@ -58,7 +58,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
             TicketRelationModel model = GetRelationModel();
             int side = GetSideFromCompositeId(relCompositeId);
             int typeId = GetTypeIdFromCompositeId(relCompositeId);
-            API.Common.Model.Database.TicketRelationType relationType = ticketRelationTypeRepository.GetById(typeId);
+            var relationType = ticketRelationTypeRepository.GetById(typeId);
             model.RelationTypeId = relationType.id;
             // Side 2 takes the begin name and any other side the end name, so the label describes
             // the link as seen from the other request.

@@ -12,6 +12,7 @@ namespace Mimerex.WebApp.Models
     public abstract class TicketActionModel
     {
         public int TicketId { get; set; }
+        public bool Popup { get; set; }
         private tHdTicket _ticket = null;
         public bool userNameIsEmpty { get; set; }
 

@@ -20,6 +20,8 @@ public class NewTicketViewModel : INewTicketFormViewModel
 {
     public string FormCaption { get; set; }
 
+    public bool Popup { get; set; }
+
     public string ObjectsFieldName { get; set; }
 
     [Display(Name = nameof(Localization.Service), ResourceType = typeof(Localization))]

@@ -115,6 +115,7 @@ public static class AuditLog
         EnableObjectRules = ObjectRuleEnabled,
         DisableObjectRules = ObjectRuleDisabled,
         NewsEdit = NewsPostEdited,
+        RegisterNewUser = PersonCreate,
     }
 
     public static void LogAuditRecord(MessageType messageType, IEnumerable<KeyValuePair<string, string>> properties, bool appendSystemBlock = true)

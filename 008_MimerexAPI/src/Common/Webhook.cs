@@ -19,4 +19,13 @@ public static class Webhook
 
     public static void WhenRequestFieldChanged(int ticketId, int personId, IEnumerable<string> changedFields)
         => ActionInvoker<IWebhookService>.InvokeAction(service => service.WhenRequestFieldChanged(ticketId, personId, changedFields));
+
+    public static Model.Database.WebhookTopic GetTopicById(int topicId)
+        => ActionInvoker<IWebhookService>.InvokeAction(service => service.GetTopicById(topicId));
+
+    public static bool Enable(int id)
+        => ActionInvoker<IWebhookService>.InvokeAction(service => service.EnableOrDisable(id, true));
+
+    public static bool Disable(int id)
+        => ActionInvoker<IWebhookService>.InvokeAction(service => service.EnableOrDisable(id, false));
 }

@@ -86,7 +86,10 @@ public static class CacheUtil
         UseDistributedCache = 32768,
         // Passed by the web app's script completion for its per-person workspaces; keys carry no
         // application id here, so the chain stores them as it does with None.
-        NoAppIdOnKeyNeeded = 65536
+        NoAppIdOnKeyNeeded = 65536,
+        // Passed by the web app's custom tabs and feedback forms; the chain stores them as it does with None.
+        ResetOnUserAccessChanged = 131072,
+        FlushingDialogs_AfterLogon = 262144
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

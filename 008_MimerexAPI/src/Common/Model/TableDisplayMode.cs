@@ -13,5 +13,6 @@ public enum TableDisplayMode
     Table = Full,
     Tile = Compact,
     Tiles = Compact,
-    Dash = 2
+    Dash = 2,
+    TileView = Compact
 }

@@ -171,20 +171,20 @@ namespace Mimerex.WebApp.Controllers.Common
             // Looks up the node of the current user, so the id parameter of the action plays no
             // part here.
             int sourceId = Person.GetUserNodeId(PersonPrincipal.CurrentPersonId);
-            return await assetConfirmationService.HasUserUnconfirmedAssetsAsync(sourceId);
+            return await assetConfirmationService.HasUserUnconfirmedAssetsAsync(sourceId, HttpContext.RequestAborted);
         }
 
         private async Task<bool> HasUserUncheckedDocumentsAsync()
         {
             int sourceId = Person.GetUserNodeId(PersonPrincipal.CurrentPersonId);
-            return await assetConfirmationService.HasAnyUnsignedDocumentsAsync(sourceId);
+            return await assetConfirmationService.HasAnyUnsignedDocumentsAsync(sourceId, HttpContext.RequestAborted);
         }
 
         public ActionResult ChangeMyAssetDisplayMode(Models.MyAssetDisplayModel.Type id)
 		{
             // Saves the enum's integer value in the user's profile. Json(1) just acknowledges the
             // change.
-            Mimerex.API.Common.ProfileValue.InsertOrUpdate(
+            Mimerex.API.Common.Model.Database.ProfileValue.InsertOrUpdate(
                 PersonPrincipal.CurrentPersonId, 
                 "Software\\RALLAREX\\MIMEREX Asset Management\\WebApp\\ObjectsViewFormat",
                 null,

@@ -1,4 +1,3 @@
-using Mimerex.API.Common.Entities;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
@@ -11,7 +10,6 @@ using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Abstractions.Authentication;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
-using Permission = Mimerex.API.Common.Entities.Permission;
 
 namespace Mimerex.WebApp.Controllers.Common
 {

@@ -183,6 +183,7 @@ public class PortraitModel
         Size64 = 64,
         Size72 = 72,
         Size96 = 96,
-        Size120 = 120
+        Size120 = 120,
+        Extra_Small = Size20
     }
 }

@@ -301,19 +301,19 @@ WHEN NOT MATCHED BY source AND t.ColumnId = @iColumnId THEN DELETE
                 // With generateName the name is derived from the entered text and numbered if it
                 // clashes. Later lookups must use columnName, not sColumn.
                 string columnName = generateName ? GetName(sColumn) : sColumn;
-                parameters.Add("@sTable", sTable, DbType.String);
-                parameters.Add("@sColumn", columnName, DbType.String);
-                parameters.Add("@sTitle", sTitle, DbType.String);
-                parameters.Add("@mDescription", mDescription, DbType.String);
-                parameters.Add("@nOrder", nOrder, DbType.Double);
-                parameters.Add("@bUseColumnValue", bUseColumnValue, DbType.Boolean);
-                parameters.Add("@sType", DbTypeName, DbType.String);
-                parameters.Add("@nLength", length, DbType.Int32);
-                parameters.Add("@Multiline", Multiline, DbType.Boolean);
-                parameters.Add("@Localize", Localize, DbType.Boolean);
-                parameters.Add("@RoleId", RoleId, DbType.Int32);
-                parameters.Add("@Precision", precision, DbType.Int32);
-                parameters.Add("@IncludeInIntegrations", IncludeInIntegrations, DbType.Boolean);
+                parameters.Add("@sTable", sTable, System.Data.DbType.String);
+                parameters.Add("@sColumn", columnName, System.Data.DbType.String);
+                parameters.Add("@sTitle", sTitle, System.Data.DbType.String);
+                parameters.Add("@mDescription", mDescription, System.Data.DbType.String);
+                parameters.Add("@nOrder", nOrder, System.Data.DbType.Double);
+                parameters.Add("@bUseColumnValue", bUseColumnValue, System.Data.DbType.Boolean);
+                parameters.Add("@sType", DbTypeName, System.Data.DbType.String);
+                parameters.Add("@nLength", length, System.Data.DbType.Int32);
+                parameters.Add("@Multiline", Multiline, System.Data.DbType.Boolean);
+                parameters.Add("@Localize", Localize, System.Data.DbType.Boolean);
+                parameters.Add("@RoleId", RoleId, System.Data.DbType.Int32);
+                parameters.Add("@Precision", precision, System.Data.DbType.Int32);
+                parameters.Add("@IncludeInIntegrations", IncludeInIntegrations, System.Data.DbType.Boolean);
                 // The stored procedure creates the field; its id is not returned, so it is read
                 // back afterwards by name and table.
                 connectScope.Connection.Execute("spCustomColumn_Add", parameters, commandType: CommandType.StoredProcedure);

@@ -170,6 +170,9 @@ namespace Mimerex.WebApp.Models.Database
         /// <summary>Whether the person is on the solver team of the section.</summary>
         public bool HaveSectionAnyRole(int sectionId) => HaveTicketRole(null, sectionId, SectionTeamRoles);
 
+        /// <summary>Whether the person holds one of the given roles in the section.</summary>
+        public static bool HaveSectionAnyRole(TicketRoles roles, int personId, int sectionId) => HaveTicketRole(personId, null, sectionId, roles);
+
         /// <summary>A person who is on no section's solver team and reads no section: one who only files requests.</summary>
         public bool IsOnlyRequester() => !PersonRights.HaveAnySectionRole(iPersonId, PersonRights.SectionRoles.Manager | PersonRights.SectionRoles.Operator | PersonRights.SectionRoles.Solver | PersonRights.SectionRoles.ExceptionalSolver | PersonRights.SectionRoles.Reader);
 

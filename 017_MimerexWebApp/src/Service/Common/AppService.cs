@@ -1,3 +1,4 @@
+using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Internal;
@@ -5,6 +6,7 @@ using Mimerex.Apps;
 using Mimerex.WebApp.Mappers.Common;
 using Mimerex.WebApp.Models.Admin.Applications;
 using Mimerex.WebApp.Models.Admin.Settings;
+using Mimerex.WebApp.Repository.Common;
 using Mimerex.WebApp.Repository.Common.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Newtonsoft.Json;

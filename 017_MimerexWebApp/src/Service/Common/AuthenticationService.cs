@@ -407,7 +407,7 @@ namespace Mimerex.WebApp.Service.Common
           // The audit record is queued on the scope and is not written immediately.
           scopeDetails.Notification.Add(new DelayedNotification.Notification(() =>
           {
-            AuditLog.LogAuditRecord(AuditLog.MessageType.RegisterNewUser, userProperties: userProperties);
+            AuditLog.LogAuditRecord(AuditLog.MessageType.RegisterNewUser, properties: userProperties);
           })); 
 
           scopeDetails.CommitTransaction();

@@ -392,7 +392,7 @@ namespace Mimerex.WebApp.Service.Common
         }
         private void CreateDefaultStateString(int queryId, string profileName, string stateString, int personId)
         {
-            API.Common.ProfileValue.InsertOrUpdate(personId, $@"Software\ALC\Service Desk\Layout\{profileName}_{queryId}", stateString, null, false);
+            API.Common.Model.Database.ProfileValue.InsertOrUpdate(personId, $@"Software\ALC\Service Desk\Layout\{profileName}_{queryId}", stateString, null, false);
         }
 
         private string ColumnString(IEnumerable<ColumnTypes> queryColumns, Dictionary<ColumnTypes, string> columnSpecialAttributes)

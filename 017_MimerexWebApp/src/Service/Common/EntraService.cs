@@ -481,7 +481,7 @@ namespace Mimerex.WebApp.Service.Common
 				case M365LicenseImportModel m365LicenseImportModel:
 				{
 					m365LicenseImportModel.IsEnabled = isEnabled;
-					var tenantsEnabled = _msEntraTenantService.GetByFeature(Feature.M365LicenseImport);
+					var tenantsEnabled = _msEntraTenantService.GetByFeature(Feature.M365Licenses);
 					m365LicenseImportModel.EnabledOnDifferentTenant = tenantsEnabled.Any(t => t.AzureTenantId != tenantId);
 					break;
 				}

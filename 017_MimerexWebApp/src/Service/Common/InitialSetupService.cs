@@ -229,7 +229,7 @@ namespace Mimerex.WebApp.Service.Common
             if (section == InitialSetupSection.MicrosoftTeams && currentStatus != InitialSetupStatus.Completed && status == InitialSetupStatus.Completed)
             {
                 var personId = PersonPrincipal.CurrentPersonId;
-                API.Common.ProfileValue.InsertOrUpdate(personId, "Software\\ALC\\Service Desk\\SendNotificationByTeams", null, 1, false);
+                API.Common.Model.Database.ProfileValue.InsertOrUpdate(personId, "Software\\ALC\\Service Desk\\SendNotificationByTeams", null, 1, false);
             }
 
             if (currentStatus == InitialSetupStatus.Todo)

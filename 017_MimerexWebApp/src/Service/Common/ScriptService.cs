@@ -108,7 +108,7 @@ namespace Mimerex.WebApp.Service.Common
 
             // The name is checked against other scripts of the same app; the script's own id is
             // passed so it is excluded from the check.
-            if (scriptRepository.IsNameAlreadyUsed(scriptModel.AppId, scriptId: scriptModel.id, scriptName: scriptModel.Name))
+            if (scriptRepository.IsNameAlreadyUsed(scriptModel.AppId, scriptId: scriptModel.id, name: scriptModel.Name))
             {
                 throw new ArgumentException("Script with name " + scriptModel.Name + " already exists within this application");
             }

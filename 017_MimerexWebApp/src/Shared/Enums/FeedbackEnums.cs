@@ -32,5 +32,6 @@ public enum FeedbackFormState
 {
     Submitted = 1,
     Cancelled,
-    Minimized
+    Minimized,
+    Seen
 }

@@ -7,5 +7,7 @@ public enum Entity
 {
     Ticket,
     Object,
-    Generic
+    Generic,
+    // The web app's custom tabs name the ticket so.
+    SD_Ticket = Ticket
 }

@@ -10,5 +10,7 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int Order { get; set; }
 
         public virtual bool Required { get; set; }
+
+        public virtual int? Column { get; set; }
     }
 }

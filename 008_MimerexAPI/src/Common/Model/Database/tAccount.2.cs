@@ -17,5 +17,10 @@ namespace Mimerex.API.Common.Model.Database
         {
             return ActionInvoker<IAccountRepository>.InvokeAction(repository => repository.GetById(accountId));
         }
+
+        public static tAccount Get(int accountId)
+        {
+            return ActionInvoker<IAccountRepository>.InvokeAction(repository => repository.GetById(accountId));
+        }
     }
 }

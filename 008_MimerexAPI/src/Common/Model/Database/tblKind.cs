@@ -118,5 +118,9 @@ namespace Mimerex.API.Common.Model.Database
         public virtual bool RequiredForAllClasses { get; set; }
 
         public virtual string txtName { get; set; }
+
+        /// <summary>A property with a kind code is one of the system's own (as the property grid reads it).</summary>
+        [Computed]
+        public bool IsSystem => intKindCode != null;
     }
 }

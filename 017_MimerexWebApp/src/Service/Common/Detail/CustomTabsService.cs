@@ -31,8 +31,8 @@ public class CustomTabsService : ICustomTabsService
 		return CacheUtil.GetOrCreateCachedItem(
 			CacheIdUtils.EntityCustomTabs(entity, entityId, personId),
 			() => FetchCustomTabs(entity, entityId, personId),
-			absoluteExpirationFromNow: System.TimeSpan.FromSeconds(CacheExpirationSeconds),
-			specialCacheFlags: CacheUtil.SpecialCacheFlags.ResetOnUserAccessChanged);
+			cacheExpiration: System.TimeSpan.FromSeconds(CacheExpirationSeconds),
+			flags: CacheUtil.SpecialCacheFlags.ResetOnUserAccessChanged);
 	}
 
 	public CustomViewTabModel GetCustomActiveTab(string activeTab, Entity entity, int entityId, int personId)

@@ -439,7 +439,7 @@ namespace Mimerex.WebApp.Service.Common.FeedbackForm
         /// </summary>
         /// <param name="row">FeedbackForm database row.</param>
         /// <returns>FeedbackFormDefinition instance.</returns>
-        private static FeedbackFormDefinition? MapDbRowToDefinition(FeedbackForm row)
+        private static FeedbackFormDefinition? MapDbRowToDefinition(Mimerex.API.Common.Model.Database.FeedbackForm row)
         {
             List<FeedbackFormField> fields = new List<FeedbackFormField>();
             if (!string.IsNullOrEmpty(row.FieldsJson))

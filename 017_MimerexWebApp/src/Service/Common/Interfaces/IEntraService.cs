@@ -1,5 +1,4 @@
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Model.Value;
 using Mimerex.WebApp.Models.Admin.Entra;
 using Mimerex.WebApp.ViewModels.Admin.Settings;
 

@@ -32,8 +32,8 @@ namespace Mimerex.WebApp.Models
             bool active,
             string action,
             string controller,
-            string siteId,
-            string icon,
+            string siteId = null,
+            string icon = null,
             int customGeneralCommandId = 0,
             string url = null,
             int count = 0)

@@ -116,7 +116,7 @@ namespace Mimerex.WebApp.Models
             // added.
             using (ConnectionScope.Get())
             {
-                if (Apps.AreAppsEnabled)
+                if (Mimerex.Apps.Apps.AreAppsEnabled)
                 {
                     customCommands = GetCustomCommands();
                 }
@@ -216,7 +216,7 @@ namespace Mimerex.WebApp.Models
             var customCommands = new List<CommandDesc>();
             using (ConnectionScope.Get())
             {
-                if (Apps.AreAppsEnabled) { customCommands = GetCustomCommands(); }
+                if (Mimerex.Apps.Apps.AreAppsEnabled) { customCommands = GetCustomCommands(); }
             }
 
             // Main Page

@@ -188,7 +188,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                 return Json(0);
             if (string.IsNullOrEmpty(rolesIds))
                 return Json(0);
-            Person.AddToGroup(userId, rolesIds.ToIntList(','));
+            Mimerex.API.Common.Person.AddToGroup(userId, rolesIds.ToIntList(','));
             return Json(1);
         }
 
@@ -458,7 +458,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         [AccessAuthorize]
         public JsonResult IsMemberGroup(int personId, int groupId)
         {
-            var result = Person.GetGroupMembership(personId, false).Contains(groupId);
+            var result = Mimerex.API.Common.Person.GetGroupMembership(personId, false).Contains(groupId);
             return Json(new { result });
         }
 

@@ -202,7 +202,7 @@ namespace Mimerex.WebApp.Models.Common
                 Dictionary<string, object> value = new Dictionary<string, object>();
                 List<Tuple<string, string, string>> icons = new List<Tuple<string, string, string>>();
 
-                var typeId = AMDocumentTypes.Label;
+                var typeId = AMDocumentTypes.AssetLabel;
                 icons.Add(new Tuple<string, string, string>(AMDocumentDetailInfoModel.GetTypeIcon(typeId), null, AMDocumentDetailInfoModel.GetTypeName(typeId)));
 
                 value.Add("icons", icons);

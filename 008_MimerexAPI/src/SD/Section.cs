@@ -24,6 +24,16 @@ public static class Section
         return ActionInvoker<ISectionService>.InvokeAction(service => service.IsInheritanceEnabled(sectionId));
     }
 
+    public static void RecalculateInheritance(int sectionId, bool auditLogChanges = false)
+    {
+        ActionInvoker<ISectionService>.InvokeAction(service => service.RecalculateInheritance(sectionId, auditLogChanges));
+    }
+
+    public static int Create(tHdSection model)
+    {
+        return ActionInvoker<ISectionService>.InvokeAction(service => service.Create(model));
+    }
+
     /// <summary>
     /// Moves the section under another parent; with none given it goes to the top.
     /// </summary>

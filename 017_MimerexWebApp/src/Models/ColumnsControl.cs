@@ -714,7 +714,7 @@ namespace Mimerex.WebApp.Models
 			// Read mode still builds Values, so callers can use them, but it never writes.
 			if (Values == null)
 				RefreshColumns(false);
-			if (Mode == ColumnControlMode.ReadMode)
+			if (Mode == ColumnControlMode.View)
 				return;
 			if (ticketId <= 0)
 				throw new ArgumentException(null, "ticketId");

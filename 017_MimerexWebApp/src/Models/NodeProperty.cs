@@ -6,6 +6,7 @@ using Mimerex.WebApp.Service.AM.Interfaces;
 using Dapper;
 using Microsoft.AspNetCore.Http;
 using Mimerex.WebApp.Infrastructure.Data;
+using Kind = Mimerex.WebApp.Models.Database.Kind;
 
 namespace Mimerex.WebApp.Models
 {

@@ -84,7 +84,7 @@ namespace Mimerex.WebApp.Models
             // again on each request.
             if(PersonPrincipal.CurrentPersonId > 0)
             {
-                displayStyle = MimerexAPI.Common.ProfileValue.Get(PersonPrincipal.CurrentPersonId, "Software\\ALC\\MIMEREX Asset Management\\WebApp\\ObjectsViewFormat", false);
+                displayStyle = ProfileValue.Get(PersonPrincipal.CurrentPersonId, "Software\\ALC\\MIMEREX Asset Management\\WebApp\\ObjectsViewFormat", false);
             }
 
             if (displayStyle == null)
@@ -99,7 +99,7 @@ namespace Mimerex.WebApp.Models
 
                 if (PersonPrincipal.CurrentPersonId > 0)
                 {
-                    MimerexAPI.Common.ProfileValue.InsertOrUpdate(PersonPrincipal.CurrentPersonId, "Software\\ALC\\MIMEREX Asset Management\\WebApp\\ObjectsViewFormat", null, displayType, false);
+                    ProfileValue.InsertOrUpdate(PersonPrincipal.CurrentPersonId, "Software\\ALC\\MIMEREX Asset Management\\WebApp\\ObjectsViewFormat", null, displayType, false);
                 }
 
                 return displayType;

@@ -29,7 +29,7 @@ public class SuggestPersonModel
 
     public string PortraitHtml => Portrait.GetHtml();
 
-    public string NameWithEmail => new EmailModel(Email, Name, null).ToString();
+    public string NameWithEmail => new EmailModel(Email, Name).ToString();
 
     public SuggestionRowType RowType { get; set; } = SuggestionRowType.Result;
 

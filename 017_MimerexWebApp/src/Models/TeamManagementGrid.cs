@@ -78,9 +78,9 @@ namespace Mimerex.WebApp.Models
         {
             // Person cells render through the portrait partial and take their data from
             // CustomViewParameters.
-            AddDbColumn(Localization.Person, ColumnIds.sPerson, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft, viewName: @"~/Views/Shared/Grid/Cells/PortraitCell.cshtml");
-            AddDbColumn(Localization.sPersonLogin, ColumnIds.sPersonLogin, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
-            AddDbColumn(Localization.Email, ColumnIds.sPersonEmail, SqlDbType.NVarChar, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Person, ColumnIds.sPerson, SqlDbType.NVarChar, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft, viewName: @"~/Views/Shared/Grid/Cells/PortraitCell.cshtml");
+            AddDbColumn(Localization.sPersonLogin, ColumnIds.sPersonLogin, SqlDbType.NVarChar, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
+            AddDbColumn(Localization.Email, ColumnIds.sPersonEmail, SqlDbType.NVarChar, flags: EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
 
             // These data columns are needed by the portrait cell and selection but are not shown;
             // the portrait lookup reads iPersonId and PersonPortraitHash from each row.

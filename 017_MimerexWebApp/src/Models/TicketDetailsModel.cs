@@ -96,7 +96,7 @@ namespace Mimerex.WebApp.Models
         public string processOnTicket { get; set; }
 
         [Display(Name = "RelatedAccount", ResourceType = typeof(Localization))]
-        [DisplayConditionAs(nameof(DisplayRelatedAccount))]
+        [DisplayConditionAs("DisplayRelatedAccount")]
         public int? RelatedAccountId { get; set; }
 
         public string sHdTicketCustomWorkflowUrl { get; set; }

@@ -5,6 +5,6 @@ namespace Mimerex.API.AI.Model;
 /// </summary>
 public class ServiceTile : SimilarEntity
 {
-    public string TileBackgroundColor { get; set; }
+    public int? TileBackgroundColor { get; set; }
     public int? TileType { get; set; }
 }

@@ -22,6 +22,6 @@ public class TicketTile
     public string SectionName { get; set; }
     public string ServiceName { get; set; }
     public int? ServiceIconId { get; set; }
-    public string ServiceTileBackgroundColor { get; set; }
+    public int? ServiceTileBackgroundColor { get; set; }
     public int? ServiceTileType { get; set; }
 }

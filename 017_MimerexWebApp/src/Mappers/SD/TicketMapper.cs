@@ -4,6 +4,8 @@ using Mimerex.API.Common.Model.Database;
 
 namespace Mimerex.WebApp.Mappers.SD;
 
+using tHdTicket = Mimerex.API.Common.Model.Database.tHdTicket;
+
 /// <summary>
 /// Mapper medzi WebApp modelmi Ticket a API/DB modelmi.
 /// </summary>

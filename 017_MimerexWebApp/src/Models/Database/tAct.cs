@@ -56,6 +56,14 @@ namespace Mimerex.WebApp.Models.Database
             }
         }
 
+        public void Update()
+        {
+            using (var scope = ConnectionScope.Get())
+            {
+                scope.Connection.Update(this, scope.Transaction);
+            }
+        }
+
         /// <summary>
         /// Turns each in-text image link to the temporary upload store into the "[$cid:{key}$]"
         /// marker the API resolves against the attachments of that upload. uniqueUploadId is the

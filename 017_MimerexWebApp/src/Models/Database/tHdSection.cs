@@ -15,7 +15,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using NotificationSettingsInfo = Mimerex.API.SD.Section.NotificationSettingsInfo;
 using Mimerex.API.Internal;
 
 namespace Mimerex.WebApp.Models.Database
@@ -365,7 +364,7 @@ namespace Mimerex.WebApp.Models.Database
             var requiredCols = type.RequiredColumns(TicketStateBehavior.BehaviorId.Create);
             var requiredColumnsSetInEditor = ReguiredColumnsSetInEditor(iHdSectionId);
 
-            var columns = new List<Mimerex.WebApp.Models.Admin.FormEditor.NewTicketFormColumnExtended>();
+            var columns = new List<NewTicketFormColumnExtended>();
 
             foreach (var col in cols)
             {

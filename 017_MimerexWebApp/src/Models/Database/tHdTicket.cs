@@ -2245,7 +2245,7 @@ where tt.id = @ticketTemplateId",
                 settings
             );
 
-            return settings.CreatedActId;
+            return settings.CreatedActId.Value;
         }
 
         /// <summary>
@@ -2276,7 +2276,7 @@ where tt.id = @ticketTemplateId",
                 reopenBy.iPersonId,
                 settings
                 );
-            createdActId = settings.CreatedActId;
+            createdActId = settings.CreatedActId.Value;
 
             return result;
         }

@@ -270,6 +270,8 @@ namespace Mimerex.WebApp.Models.Database
 
         public string ConvertUtcDateToLocal(DateTime date, string format) => ConvertUtcDateToLocal(date).ToString(format);
 
+        public string ConvertUtcDateToLocal(DateTime? date, string format) => date.HasValue ? ConvertUtcDateToLocal(date.Value, format) : string.Empty;
+
         /// <summary>A time in the person's time zone, as UTC.</summary>
         public DateTime ConvertLocalDateToUtc(DateTime date) => TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(date, DateTimeKind.Unspecified), TimeZoneInfo.FindSystemTimeZoneById(ActionInvoker<IPersonService>.InvokeAction(service => service.GetTimeZoneWithFallback(iPersonId))));
     }

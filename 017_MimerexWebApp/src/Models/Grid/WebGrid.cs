@@ -34,6 +34,8 @@ namespace Mimerex.WebApp.Models.Grid
     public const string ADMIN_GRIDSTATE_CN = "Admin";
     /// <summary>The database column of a selection checkbox column: it has none.</summary>
     public const string CHECKBOX_SELECT = "";
+    /// <summary>The folder of the grid cell views.</summary>
+    public const string GridViewsPath = "~/Views/Shared/Grid/Cells/";
     public const string PrefixTicket = "CHDT";
     public const string PrefixUser = "CPUSER";
     public const string PrefixUserAccount = "CUSERACCOUNT";

@@ -96,7 +96,7 @@ namespace Mimerex.WebApp.Models.Groups
             {
                 // The portrait cell opens the member's object only for person rows; group rows
                 // have a null iPersonId.
-                return PortraitModel.GetPortraitCellData(rowData["iPersonId"], rowData[ColumnIds.sRoleMember.ToString()], rowData["PersonPortraitHash"], selected: false, hasOpenDialogToObject:rowData["iPersonId"] != null);
+                return PortraitModel.GetPortraitCellData(rowData["iPersonId"], rowData[ColumnIds.sRoleMember.ToString()], rowData["PersonPortraitHash"], false, rowData["iPersonId"] != null);
             }
             return base.CustomViewParameters(dbColumn, rowData);
         }

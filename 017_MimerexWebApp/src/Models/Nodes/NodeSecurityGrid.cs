@@ -334,11 +334,11 @@ where {0}
             else if (dbColumn == "Group")
             {
                 // Groups have no person id or portrait hash, so only the name is passed.
-                return PortraitModel.GetPortraitCellData(null, rowData["Group"], null, isGrayedOut: false, false);
+                return PortraitModel.GetPortraitCellData(null, rowData["Group"], null, false, false);
             }
             else if (dbColumn == "User")
             {
-                return PortraitModel.GetPortraitCellData(rowData["liPersonId"], rowData["User"], rowData["PersonPortraitHash"], isGrayedOut: false, true);
+                return PortraitModel.GetPortraitCellData(rowData["liPersonId"], rowData["User"], rowData["PersonPortraitHash"], false, true);
             }
 
             return base.CustomViewParameters(dbColumn, rowData);

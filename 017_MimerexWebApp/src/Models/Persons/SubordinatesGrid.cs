@@ -182,8 +182,8 @@ namespace Mimerex.WebApp.Models.Persons
             // Custom person and organization columns are offered only to contact readers and
             // contact managers.
             if ((PersonPrincipal.CurrentPerson.IsContactsReader() || PersonPrincipal.CurrentPerson.IsContactManager())) {
-                AddCustomColumns("tPersonCust", Grid.WebGridSortExpression.PrefixUser, "", "", "");
-                AddCustomColumns("tAccountCust", Grid.WebGridSortExpression.PrefixUserAccount, Localization.Organization, "", "");
+                AddCustomColumns("tPersonCust", PrefixUser, "", "", "");
+                AddCustomColumns("tAccountCust", PrefixUserAccount, Localization.Organization, "", "");
             }
         }
 
@@ -284,8 +284,8 @@ WHERE
         /// </summary>
         public string ReplaceQueryMarks(string orig)
         {
-            string result = orig.Replace("[$tPersonCust_CPUSER_join$]", ActiveView.IsAnyCustomColumnVisible(WebGridSortExpression.PrefixUser) ? "LEFT JOIN tPersonCust AS CPUSER ON CPUSER.liPersonId = P.iPersonId" : "");
-            result = result.Replace("[$tAccountCust_join$]", ActiveView.IsAnyCustomColumnVisible(WebGridSortExpression.PrefixUserAccount) ? "LEFT JOIN tAccountCust CUSERACCOUNT ON P.liAccountId = CUSERACCOUNT.liAccountId" : "");
+            string result = orig.Replace("[$tPersonCust_CPUSER_join$]", ActiveView.IsAnyCustomColumnVisible(PrefixUser) ? "LEFT JOIN tPersonCust AS CPUSER ON CPUSER.liPersonId = P.iPersonId" : "");
+            result = result.Replace("[$tAccountCust_join$]", ActiveView.IsAnyCustomColumnVisible(PrefixUserAccount) ? "LEFT JOIN tAccountCust CUSERACCOUNT ON P.liAccountId = CUSERACCOUNT.liAccountId" : "");
             return result;
         }
     }

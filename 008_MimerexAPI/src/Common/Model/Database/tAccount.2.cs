@@ -17,5 +17,11 @@ namespace Mimerex.API.Common.Model.Database
         {
             return ActionInvoker<IAccountRepository>.InvokeAction(repository => repository.GetById(accountId));
         }
+
+        public static tAccount Get(int accountId) => SuggestSpecific(accountId);
+
+        public static string GetName(int? accountId) => accountId.HasValue ? Get(accountId.Value)?.sAccount : null;
+
+        public static int? GetId(string name) => ActionInvoker<IAccountRepository>.InvokeAction(repository => repository.GetByName(name))?.iAccountId;
     }
 }

@@ -40,7 +40,7 @@ where rights.liPersonId = @curPersonId and rights.liHdTicketId is not null
         {
             if (UpdateSettings)
             {
-                Mimerex.WebApp.Models.Tickets.TableViewSettings.UpdateSettings(model, grid as Mimerex.WebApp.Models.Tickets.TicketsGrid);
+                Mimerex.WebApp.TableViewSettings.UpdateSettings(model, grid as Mimerex.WebApp.Models.Tickets.TicketsGrid);
             }
         }
 

@@ -629,7 +629,7 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 				new("PC", ent.ComputerName),
 				new("Filter", filterText)};
 #pragma warning disable CA2254 // Template should be a static expression
-			API.Internal.TenantDiagnosticsLog.Get().Error(message: $"Filter recursion limit ({recLimit}) exceeded!", structuredData: structuredData);
+			global::NLog.ILoggerExtensions.ForErrorEvent(API.Internal.TenantDiagnosticsLog.Get()).Message($"Filter recursion limit ({recLimit}) exceeded!").Properties(structuredData.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))).Log();
 #pragma warning restore CA2254 // Template should be a static expression
 		}
 	}

@@ -5,7 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
-using static Mimerex.WebApp.Models.Grid.Filter;
+using Mimerex.WebApp.Models.Grid.Filter;
+using Mimerex.WebApp.Infrastructure;
 using static Mimerex.WebApp.Models.Grid.Sort;
 
 namespace Mimerex.WebApp.Models.Companies

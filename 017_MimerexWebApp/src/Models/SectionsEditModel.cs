@@ -545,7 +545,7 @@ namespace Mimerex.WebApp.Models
             }
 
             if (IsSameSectionData(sections,
-                    model => model.NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketResolved,
+                    model => (bool?)model.NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketResolved,
                     IsSameBoolNullWrapper))
             {
                 if (IsSameCustomNotification(sections, (int)SectionNotifications.RequesterWhenTicketOnSolved))

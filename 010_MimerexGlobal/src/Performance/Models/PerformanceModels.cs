@@ -38,6 +38,8 @@ namespace Mimerex.Global.Performance.Models
 			SDWA_NewTicket_Send = 3,
 			SDWA_NewTicketFromCatalog_Load = 4,
 			SDWA_NewTicketFromCatalog_Send = 5,
+			// The portal's name for sending its new-request form.
+			CreateTicket = SDWA_NewTicketFromCatalog_Send,
 			SDWA_EditTicket_Load = 6,
 			SDWA_SectionCatalog_Load = 7,
 

@@ -5,6 +5,7 @@ using System.IO;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Models.Processes;
+using Column = Mimerex.WebApp.Models.Processes.Column;
 using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
 using Mimerex.WebApp.ViewModels.Admin.Process;
 using Mimerex.WebApp.Service.SD.FormEditor.Interfaces;

@@ -126,7 +126,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             {
                 // When showRemoved is given, the tree is returned and the stored preference is not
                 // changed.
-                return PartialView("~/Views/Sections/_SectionsTree.cshtml", new SectionsTreeModel(0, showRemoved.Value));
+                return PartialView("~/Views/Sections/_SectionsTree.cshtml", new SectionsTreeModel(0, showRemoved.Value, true));
             }
 
             // Each call without showRemoved flips the stored grid or tree preference and renders
@@ -138,7 +138,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
             else
             {
-                return PartialView("~/Views/Sections/_SectionsTree.cshtml", new SectionsTreeModel(0, false));
+                return PartialView("~/Views/Sections/_SectionsTree.cshtml", new SectionsTreeModel(0, false, true));
             }
         }
 
@@ -282,7 +282,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             {
                 // Each section is loaded fresh, so only fields whose "Enabled" flag is set
                 // overwrite its current values.
-                var hdsection = await new SectionEditModel().GetAsync(sectionId, ticketRepository: ticketRepository, sectionFormService: sectionFormService, cancellationToken: cancellationToken, propertyRepository: propertyRepository);
+                var hdsection = await new SectionEditModel().GetAsync(sectionId, isBulkEdit: true, ticketRepository: ticketRepository, sectionFormService: sectionFormService, cancellationToken: cancellationToken, propertyRepository: propertyRepository);
 
                 // Home-page sections are skipped entirely, including the save and the notification
                 // update.
@@ -627,7 +627,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                 // not valid, but only a valid model gets the import command in the navigation.
                 var importViewModel = Sections.ValidateBeforeImport(parentSectionId, config, PersonPrincipal.CurrentPersonId);
 
-                importViewModel.BuildHtml();
+                importViewModel.BuildHtml(false);
 
                 importViewModel.FileName = Path.GetFileName(file.FileName);
 

@@ -261,7 +261,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         {
 
             // The performance headers carry personId only when one was sent.
-            Response.AddPerformanceHeadersForSuggestField(model, personId.HasValue ? new[] { new AppOperationData("personId", personId.Value) } : Array.Empty<AppOperationData>(), this, nameof(SuggestPersonSection));
+            PerformanceHelper.AddPerformanceHeadersForSuggestField(Response, model, personId.HasValue ? new[] { new AppOperationData("personId", personId.Value) } : Array.Empty<AppOperationData>(), this, nameof(SuggestPersonSection));
 
 
 
@@ -823,7 +823,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         public ActionResult Recover(string slaIds)
         {
             // false restores the listed agreements instead of removing them.
-            tSla.RemoveOrRecover(slaIds, false);
+            tSla.RemoveOrRecover(slaIds, false, 0);
             return new EmptyResult();
         }
 

@@ -37,7 +37,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
                 // Every link in the message opens in a new browser tab, so the approver does not
                 // leave the page.
-                return this.Content(txt.SetLinksTarget("_blank"), "text/html", System.Text.Encoding.UTF8);
+                return this.Content(StringLib.SetLinksTarget(txt, "_blank"), "text/html", System.Text.Encoding.UTF8);
             }
         }
 

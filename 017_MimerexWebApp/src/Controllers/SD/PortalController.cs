@@ -241,7 +241,7 @@ public class PortalController(ISectionService sectionService, INewsService newsS
                 };
                 List<NewTicketFormSectionModel> sections = (await _sectionFormService.GetFormSectionsAsync(formModel.ViewModel.liHdTicketHdSectionId, localeId, cancellationToken))?.ToList();
                 await formModel.ViewModel.PrepareFormDataAsync(localeId, sections, cancellationToken, true);
-                formModel.ViewModel.CustomDescriptionFieldName = await _sectionService.GetDescriptionFieldNameAsync(serviceId, true, cancellationToken);
+                formModel.ViewModel.CustomDescriptionFieldName = await _sectionService.GetDescriptionFieldNameAsync(new[] { serviceId }, true, cancellationToken);
 
                 // The pre-selected asset is shown on the form as a tile whenever it is found. It
                 // is only attached to the ticket if the user has read access; otherwise a model
@@ -382,7 +382,7 @@ public class PortalController(ISectionService sectionService, INewsService newsS
 
     public async Task<ActionResult> CustomUrlRedirect(int serviceId)
     {
-        tHdSection service = await Section.GetByIdAsync(serviceId);
+        var service = await Section.GetByIdAsync(serviceId);
         // The service's configured URL is expanded with the section id as a route value, and the
         // browser is sent there.
         return Redirect(UrlHelper.Content(service.sHdSectionNewHdTicketUrl, new { service.iHdSectionId }));
@@ -593,7 +593,7 @@ public class PortalController(ISectionService sectionService, INewsService newsS
             // Performance headers tag the response with the new ticket id.
             PerformanceHelper.AddPerformanceHeaders(Response, Global.Performance.Models.AppOperation.OperationType.CreateTicket, [new("TicketId", ticketId)], this);
 
-            tHdTicket createdTicket = Ticket.GetById(ticketId);
+            var createdTicket = Ticket.GetById(ticketId);
             // The client receives the ticket id as href and a label made of the ticket name
             // followed by its message tag.
             var result = new { refreshGrid = false, href = ticketId, hrefLabel = createdTicket.sHdTicket + " " + createdTicket.sHdTicketMessageTag };

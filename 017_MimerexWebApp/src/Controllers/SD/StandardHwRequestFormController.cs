@@ -11,6 +11,8 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Dapper;
 using Microsoft.AspNetCore.Http;
+using ColumnValue = Mimerex.API.Common.Model.ColumnValue;
+using Data = Mimerex.WebApp.Infrastructure.Data;
 
 namespace Mimerex.WebApp.Controllers.SD
 {

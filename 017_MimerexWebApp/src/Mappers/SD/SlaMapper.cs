@@ -15,7 +15,7 @@ internal static partial class SlaMapper
     /// <summary>
     /// SlaEditModel -> tSla
     /// </summary>
-    public static partial tSla? ToApiSla(this SlaEditModel? source);
+    public static partial Mimerex.API.Common.Model.Database.tSla? ToApiSla(this SlaEditModel? source);
 
     #endregion
 

@@ -1,6 +1,5 @@
 using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Core;
 using Mimerex.API.Internal;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD;

@@ -267,7 +267,7 @@ namespace Mimerex.WebApp.Models.Processes
 
             if (!string.IsNullOrEmpty(rule.TicketDescriptionTemplate))
             {
-                ViewModel.TicketDescriptionTemplate = $"<div style=\"{DbProperty.ServiceDesk_HtmlStyle}\">" + tAct.SaveImagesFromStore(ViewModel.TicketDescriptionTemplate, ViewModel.UniqueUploadId, "RelatedTicketRuleId", ruleId, tAct.HtmlObjectType.RelatedTicketRule, rule, null, saveSecondaryImages: true) + "</div>";
+                ViewModel.TicketDescriptionTemplate = $"<div style=\"{DbProperty.ServiceDesk_HtmlStyle}\">" + tAct.SaveImagesFromStore(ViewModel.TicketDescriptionTemplate, ViewModel.UniqueUploadId, "RelatedTicketRuleId", ruleId, tAct.HtmlObjectType.RelatedTicketRule, rule, null) + "</div>";
                 rule.TicketDescriptionTemplate = ViewModel.TicketDescriptionTemplate;
                 relatedTicketRuleService.UpdateDocumentTableIds(ruleId, ViewModel.TicketDescriptionTemplate);
                 relatedTicketRuleService.UpdateOrCreate(rule);
@@ -379,7 +379,7 @@ namespace Mimerex.WebApp.Models.Processes
 
         public static readonly string[] ParentFormColumns = ["liHdTicketSolverPersonId", "SolverGroupRoleId", "sHdTicket", "@Description", "@Attachments"];
 
-        public static IEnumerable<RelatedTicketRuleColumnViewModel> GetColumnsByTemplate(int ticketTypeId, int? ticketTemplateId, int? ruleId)
+        public static IEnumerable<RelatedTicketRuleColumnViewModel> GetColumnsByTemplate(int ticketTypeId, int? ticketTemplateId, int? ruleId = null)
         {
             return new ProcessRepository().GetColumnsForRelatedTicketRule(ticketTypeId, ticketTemplateId ?? 0, ruleId);
         }

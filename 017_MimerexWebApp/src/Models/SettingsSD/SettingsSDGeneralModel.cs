@@ -51,7 +51,7 @@ namespace Mimerex.WebApp.Models.SettingsSD
         /// </summary>
         public bool IsUserPresenceMissingRights()
         {
-            var rights = ApplicationToken.GetAssignedApplicationRoleIds(IWebServiceAuthenticationProvider.ApplicationType.ServiceDesk, null);
+            var rights = ApplicationToken.GetAssignedApplicationRoleIds(IWebServiceAuthenticationProvider.ApplicationType.UsersPresence, null);
             return !rights.Contains("a70e0c2d-e793-494c-94c4-118fa0a67f42");
         }
     }

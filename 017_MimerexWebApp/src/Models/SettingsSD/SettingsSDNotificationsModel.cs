@@ -93,7 +93,7 @@ select sProperty, sPropertyValue
         public static bool HaveTeamsNotificationsMissingRights()
         {
             var tenant = MSEntraTenant.GetById(PersonPrincipal.CurrentPerson.AzureAdTenantId.GetValueOrDefault());
-            var rights = ApplicationToken.GetAssignedApplicationRoleIds(Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.MimerexApp, tenant?.AzureTenantId);
+            var rights = Mimerex.API.Internal.ApplicationToken.GetAssignedApplicationRoleIds(Mimerex.API.Context.IWebServiceAuthenticationProvider.ApplicationType.TeamsNotification, tenant?.AzureTenantId);
             return !rights.Contains("e12dae10-5a57-4817-b79d-dfbec5348930") || !rights.Contains("9ce09611-f4f7-4abd-a629-a05450422a97");
         }
 

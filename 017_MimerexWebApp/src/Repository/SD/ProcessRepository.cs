@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Data;
-using Mimerex.API.Common.Constants;
 using Mimerex.WebApp.Models.Processes;
 using Mimerex.WebApp.Repository.SD.Interfaces;
 using Mimerex.WebApp.Infrastructure.Data;

@@ -10,7 +10,7 @@ namespace Mimerex.WebApp.Service.SD
     public class RelatedTicketRuleService : IRelatedTicketRuleService
     {
         public IRelatedTicketRuleRepository relatedTicketRuleRepository = new RelatedTicketRuleRepository();
-        public WebApp.Models.Database.RelatedTicketRule GetById(int ruleId)
+        public RelatedTicketRule GetById(int ruleId)
         {
             var relatedTicketRule = relatedTicketRuleRepository.GetById(ruleId);
             if (relatedTicketRule == null)
@@ -20,7 +20,7 @@ namespace Mimerex.WebApp.Service.SD
             return relatedTicketRule;
         }
 
-        public int UpdateOrCreate(WebApp.Models.Database.RelatedTicketRule relatedTicketRule)
+        public int UpdateOrCreate(RelatedTicketRule relatedTicketRule)
         {
             if (relatedTicketRule == null)
             {
@@ -186,7 +186,7 @@ namespace Mimerex.WebApp.Service.SD
             return subselect.ToString();
         }
 
-        public IEnumerable<Models.Database.vColumnLoc> SuggestColumnsForRelatedTicketRule(int ticketTypeId, int localeId)
+        public IEnumerable<vColumnLoc> SuggestColumnsForRelatedTicketRule(int ticketTypeId, int localeId)
         {
             return relatedTicketRuleRepository.SuggestColumnsForRelatedTicketRule(ticketTypeId, localeId);
         }

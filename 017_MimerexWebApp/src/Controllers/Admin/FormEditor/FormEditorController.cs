@@ -308,7 +308,7 @@ namespace Mimerex.WebApp.Controllers.Admin.FormEditor
                 {
                     { "passed", "true" },
                     { "isNew", isNew.ToString().ToLower() },
-                    { "html", RenderPartialView("~/Views/Admin/FormEditor/_Field.cshtml", cvm) },
+                    { "html", RenderPartialView("~/Views/Admin/FormEditor/_Field.cshtml", cvm, new Microsoft.AspNetCore.Mvc.ViewFeatures.ViewDataDictionary(ViewData)) },
                     { "colSpan", cvm.ColSpan.ToString() }
                 }));
             }

@@ -1,6 +1,7 @@
 using Mimerex.API.SD;
 using Mimerex.WebApp.Infrastructure;
 using static Mimerex.WebApp.Models.Database.tActKind;
+using ActKind = Mimerex.API.Common.Model.Database.tActKind.ActKind;
 
 namespace Mimerex.WebApp.Models.SD.Act
 {

@@ -318,7 +318,7 @@ public class FormBlockModel : NewTicketModel
     }
 }
 
-public class AssetBlockModel : BlockModel
+public partial class AssetBlockModel : BlockModel
 {
     public bool HasAnyUncheckedAssets { get; set; }
     public bool HasAnyUncheckedDocuments { get; set; }

@@ -30,8 +30,8 @@ public interface IProcessRepository
 	void UpdateLocalizedProcessName(int processId, string processName);
 	IEnumerable<RelatedTicketRuleColumnViewModel> GetColumnsForRelatedTicketRule(int processId, int templateId, int? ruleId);
 	Models.Database.TicketType GetBySectionId(int sectionId);
-	IEnumerable<TicketState> FindStates(string searchQuery, int processId);
-	IEnumerable<TicketState> FindExpiredState();
+	IEnumerable<Mimerex.API.Common.Model.Database.TicketState> FindStates(string searchQuery, int processId);
+	IEnumerable<Mimerex.API.Common.Model.Database.TicketState> FindExpiredState();
 	IEnumerable<Mimerex.API.Common.Model.Database.TicketType> FindProcesses(string searchQuery);
 	Task<string> GetProcessTypeAsync(int processId, CancellationToken cancellationToken);
 	/// <summary>

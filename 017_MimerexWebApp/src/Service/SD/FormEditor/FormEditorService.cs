@@ -16,6 +16,7 @@ using Mimerex.WebApp.Repository.SD.FormEditor.Interfaces;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.SD.FormEditor.Interfaces;
 using Mimerex.WebApp.Service.SD.Interfaces;
+using ICustomColumnsService = Mimerex.WebApp.Service.SD.Interfaces.ICustomColumnsService;
 using Newtonsoft.Json;
 using System.Data;
 using System.Linq;
@@ -363,7 +364,7 @@ public class FormEditorService : IFormEditorService
             // than description and attachments.
             if (!section.StaticColumns && section.Columns.Any(x => !(new[] { "@Description", "@Attachments" }).Contains(x.DbColumn.sColumn)))
             {
-                ActTableHelper.AddSectionNameWithStyle(table, section.Name);
+                ActTableHelper.AddSectionNameWithStyle(table, section.Name, 0);
             }
 
             renderedSectionCount++;

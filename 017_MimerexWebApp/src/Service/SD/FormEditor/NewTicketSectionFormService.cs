@@ -56,7 +56,7 @@ namespace Mimerex.WebApp.Service.SD.FormEditor
 
                 foreach (int sectionId in sectionFormEditor.SectionIds)
                 {
-                    tHdSection sectionToUpdate = sectionRepository.GetById(sectionId);
+                    var sectionToUpdate = sectionRepository.GetById(sectionId);
 
                     // For each sub-section in the submitted form, picks the form-section id
                     // recorded for this service area, or 0 when the item has no occurrence here;
@@ -145,7 +145,7 @@ namespace Mimerex.WebApp.Service.SD.FormEditor
                                             textBlockDbModel.Column = formColumn.Column;
                                             // Picture saving needs the text block id, which the
                                             // existing row already has.
-                                            textBlockDbModel.TextHtml = Models.Database.tAct.SaveImagesFromStore(textBlock.TextHtml, textBlock.IntextImagesUniqueUploadId, "NewTicketFormTextBlockId", textBlock.Id, Models.Database.tAct.HtmlObjectType.NewTicketFormTextBlock, textBlockDbModel, null, false);
+                                            textBlockDbModel.TextHtml = Models.Database.tAct.SaveImagesFromStore(textBlock.TextHtml, textBlock.IntextImagesUniqueUploadId, "NewTicketFormTextBlockId", textBlock.Id, Models.Database.tAct.HtmlObjectType.NewTicketFormTextBlock, textBlockDbModel, null);
 
                                             await newTicketFormEditorRepository.UpdateTextBlockAsync(textBlockDbModel, cancellationToken);
                                         }
@@ -167,7 +167,7 @@ namespace Mimerex.WebApp.Service.SD.FormEditor
                                             // would leave the HTML as it was first inserted,
                                             // before the pictures were saved.
                                             model.Id = await newTicketFormEditorRepository.InsertTextBlockAsync(model, cancellationToken);
-                                            model.TextHtml = Models.Database.tAct.SaveImagesFromStore(textBlock.TextHtml, textBlock.IntextImagesUniqueUploadId, "NewTicketFormTextBlockId", model.Id, Models.Database.tAct.HtmlObjectType.NewTicketFormTextBlock, model, null, false);
+                                            model.TextHtml = Models.Database.tAct.SaveImagesFromStore(textBlock.TextHtml, textBlock.IntextImagesUniqueUploadId, "NewTicketFormTextBlockId", model.Id, Models.Database.tAct.HtmlObjectType.NewTicketFormTextBlock, model, null);
 
                                             await newTicketFormEditorRepository.UpdateTextBlockAsync(model, cancellationToken);
                                         }

@@ -561,7 +561,7 @@ CREATE TABLE [dbo].[SamAlertConfig] (
     [RepeatLastAlertAfterDays] nvarchar(400) NULL,
     [MaxDetectAgeDays] nvarchar(400) NULL,
     [CheckingDetectPeriod] nvarchar(400) NULL,
-    [SendTimeHour] bit NOT NULL DEFAULT 0
+    [SendTimeHour] float NOT NULL DEFAULT 0
 );
 GO
 
@@ -636,8 +636,8 @@ CREATE TABLE [dbo].[TransferConfirmAlert] (
 GO
 
 CREATE TABLE [dbo].[TransferConfirmAlertConfig] (
-    [SendTimeHour] bit NOT NULL DEFAULT 0,
-    [RepeatTeamAlertAfterDays] nvarchar(400) NULL,
+    [SendTimeHour] float NOT NULL DEFAULT 0,
+    [RepeatTeamAlertAfterDays] int NULL,
     [RequireUserAuthentication] bit NOT NULL DEFAULT 0
 );
 GO

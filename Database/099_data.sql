@@ -104,6 +104,12 @@ INSERT dbo.tActKind (iActKindId, sActKind) VALUES
     (7, N'Form'), (8, N'Note'), (9, N'Process'), (10, N'Others'), (11, N'Notification');
 -- ObjectsPrintModel.TransferConfirmType
 INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen'), (8, N'Automatically');
+-- TransferConfirmAlertRule rows by rule id (RuleType): 2 recipient, 3 technician handing over, 4 team, 5 manager; off until set
+SET IDENTITY_INSERT dbo.TransferConfirmAlertRule ON;
+INSERT dbo.TransferConfirmAlertRule (id, Active, AlertAfterDays) VALUES (2, 0, 0), (3, 0, 0), (4, 0, 0), (5, 0, 0);
+SET IDENTITY_INSERT dbo.TransferConfirmAlertRule OFF;
+-- The one handover-alert configuration row the settings page updates (send time 0:00 UTC, no team repeat)
+INSERT dbo.TransferConfirmAlertConfig (SendTimeHour, RepeatTeamAlertAfterDays, RequireUserAuthentication) VALUES (0, NULL, 0);
 GO
 
 -- The calendar of days the ticket planner picks dates from (2000-01-01 to 2099-12-31).

@@ -40,7 +40,7 @@ namespace Mimerex.WebApp.Infrastructure
             return dt.ToOADate() - 2d;
         }
 
-        public static string GetLocalSendingTimeString(double hours)
+        public static string GetLocalSendingTimeString(this double hours)
         {
             var time = DateTime.Now.Date + TimeSpan.FromHours(hours);
             // Unspecified so the conversion treats the time as a wall-clock value rather than as
@@ -49,7 +49,7 @@ namespace Mimerex.WebApp.Infrastructure
             return time.ToUserLocal().ToShortTimeString();
         }
 
-        public static double GetUtcSendingTimeDouble(string hours)
+        public static double GetUtcSendingTimeDouble(this string hours)
         {
             // Only the time of day is kept, on today's date. Today matters because the UTC offset
             // depends on the date.

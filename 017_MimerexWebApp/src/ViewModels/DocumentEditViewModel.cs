@@ -14,6 +14,7 @@ using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.Global;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.ComponentModel.DataAnnotations;
+using TransferConfirmType = Mimerex.API.AM.Model.TransferConfirmType;
 
 namespace Mimerex.WebApp.ViewModels
 {

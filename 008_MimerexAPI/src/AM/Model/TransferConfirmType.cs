@@ -5,5 +5,7 @@ namespace Mimerex.API.AM.Model;
 /// </summary>
 public enum TransferConfirmType
 {
-    SignedOnPaper = 1
+    SignedOnPaper = 1,
+    // The web app's document form names the same row so.
+    PaperSignature = SignedOnPaper
 }

@@ -394,7 +394,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         /// Like the SAM template dialog, this fills the template from request values. The rule type
         /// tells the partial which reminder rule it edits.
         /// </summary>
-        public ActionResult EditEhfMessageTemplate(string text, string subject, TransferConfirmAlertRule.RuleType rule)
+        public ActionResult EditEhfMessageTemplate(string text, string subject, Mimerex.API.Common.Model.Database.TransferConfirmAlertRule.RuleType rule)
         {
             var model = new MessageTemplateModel()
             {

@@ -5,6 +5,7 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using Dapper;
 using System.ComponentModel.DataAnnotations;
+using TransferConfirmAlertRule = Mimerex.WebApp.Models.Database.TransferConfirmAlertRule;
 
 namespace Mimerex.WebApp.Models.SettingsAM
 {

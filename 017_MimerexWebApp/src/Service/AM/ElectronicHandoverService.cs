@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using MailMessage = Rebex.Mail.MailMessage;
 
 namespace Mimerex.WebApp.Service.AM
 {
@@ -42,7 +43,7 @@ namespace Mimerex.WebApp.Service.AM
             // Only confirmed transfers that have not been invalidated are mailed, and only when
             // electronic handover forms are activated. All other cases return false without
             // sending.
-            if (!ActivationHelper.IsElectronicHandoverFormsActivated || model.Invalidated || model.TransferConfirmType != (short)Document.TransferConfirmType.Transfer)
+            if (!ActivationHelper.IsElectronicHandoverFormsActivated || model.Invalidated || model.TransferConfirmType != (short)Mimerex.API.AM.Model.Print.ObjectsPrintModel.TransferConfirmType.Web)
             {
                 return false;
             }

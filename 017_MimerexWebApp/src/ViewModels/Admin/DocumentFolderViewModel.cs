@@ -1,4 +1,5 @@
 using Mimerex.WebApp.Models.Admin.DocumentFolders;
+using Microsoft.AspNetCore.Mvc.Rendering;
 
 namespace Mimerex.WebApp.ViewModels.Admin
 {
@@ -26,6 +27,24 @@ namespace Mimerex.WebApp.ViewModels.Admin
         public bool Objects { get; set; }
         public bool SwLicenses { get; set; }
         public bool Stocktakings { get; set; }
+
+        // Read only when a folder is edited (DocumentFolderMapper leaves them out of the folder's view).
+        public int? ParentFolderId { get; set; }
+        public IEnumerable<SelectListItem> ParentFolders { get; set; }
+        public IEnumerable<EditDocumentFolderRightViewModel> DocumentFolderRights { get; set; }
+        public bool IsLastHasRight { get; set; }
+        public bool Container { get; set; }
+        public bool Course { get; set; }
+        public bool Servers { get; set; }
+        public bool WebServers { get; set; }
+        public bool Database { get; set; }
+        public bool HomeOffice { get; set; }
+        public bool Laptop { get; set; }
+        public bool Switch { get; set; }
+        public bool Telephone { get; set; }
+        public bool VirtualMachine { get; set; }
+        public bool WifiRouter { get; set; }
+        public bool Workstation { get; set; }
     }
 
     /// <summary>

@@ -11,6 +11,6 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? RepeatLastAlertAfterDays { get; set; }
 
-        public virtual int SendTimeHour { get; set; }
+        public virtual double SendTimeHour { get; set; }
     }
 }

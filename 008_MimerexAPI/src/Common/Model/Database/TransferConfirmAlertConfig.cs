@@ -6,5 +6,10 @@ namespace Mimerex.API.Common.Model.Database
     public partial class TransferConfirmAlertConfig
     {
         public virtual bool RequireUserAuthentication { get; set; }
+
+        /// <summary>
+        /// Days between the repeated team reminders (rule 4); null when they don't repeat.
+        /// </summary>
+        public virtual int? RepeatTeamAlertAfterDays { get; set; }
     }
 }

@@ -95,6 +95,8 @@ CREATE TABLE [dbo].[DetectProfile] (
     [CommonMethodId] int NULL,
     [DetectHw] bit NOT NULL DEFAULT 0,
     [DetectSw] bit NOT NULL DEFAULT 0,
+    [SwIncludeFiles] nvarchar(255) NULL,
+    [SwExcludeFiles] nvarchar(255) NULL,
     CONSTRAINT [PK_DetectProfile] PRIMARY KEY ([id])
 );
 GO

@@ -403,6 +403,7 @@ CREATE TABLE [dbo].[Webhook] (
     [ErrorMessage] nvarchar(max) NULL,
     [LastInvoked] nvarchar(400) NULL,
     [ModifiedBy] nvarchar(400) NULL,
+    [Modified] datetime NULL,
     CONSTRAINT [PK_Webhook] PRIMARY KEY ([id])
 );
 GO

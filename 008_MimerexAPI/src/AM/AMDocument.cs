@@ -9,7 +9,7 @@ namespace Mimerex.API.AM
     /// Static facade over IAMDocumentService (asset documents). Every member forwards its
     /// arguments unchanged through ActionInvoker.
     /// </summary>
-    public static class AMDocument
+    public static partial class AMDocument
     {
         public static void LinkLicenses(int id, IEnumerable<int> licenseIds)
         {

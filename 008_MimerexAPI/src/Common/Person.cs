@@ -7,7 +7,7 @@ namespace Mimerex.API.Common;
 /// Static entry points for persons. Each call resolves its service through ActionInvoker and
 /// returns its result.
 /// </summary>
-public static class Person
+public static partial class Person
 {
     /// <summary>The system person, who acts for background work.</summary>
     public static tPerson GetSystem()

@@ -15,6 +15,7 @@ using Mimerex.Global;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.ComponentModel.DataAnnotations;
 using TransferConfirmType = Mimerex.API.AM.Model.TransferConfirmType;
+using DocumentType = Mimerex.API.AM.Model.AMDocumentTypes;
 
 namespace Mimerex.WebApp.ViewModels
 {
@@ -76,7 +77,7 @@ namespace Mimerex.WebApp.ViewModels
                 tblDocument doc = amDocumentService.GetById(idList.First());
 
                 Ids = doc.id.ToString();
-                Type = doc.lintDocumentKindId;
+                Type = doc.lintDocumentKindId.GetValueOrDefault();
                 Name = doc.Name;
                 IdNumber = doc.IdNumber;
                 ExternalIdNumber = doc.txtIdNumber2;

@@ -12,6 +12,8 @@ namespace Mimerex.API.AM.Model
         LicenseAgreement = 5,
         Contract = 6,
         DeliveryNote = 7,
-        AssetLabel = 8
+        AssetLabel = 8,
+        // An invoice made from products (the document form never offers it)
+        InvoiceWithProduct = 9
     }
 }

@@ -22,12 +22,9 @@ using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM.AMDocuments;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.AM.Licenses;
-using Mimerex.WebApp.Models.DataTables;
-using Mimerex.WebApp.Service.UserSettings;
 using Mimerex.WebApp.ViewModels;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.Service.AM.Interfaces;
-using Mimerex.Apps.Shared.Interfaces;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 
 namespace Mimerex.WebApp.Controllers.AM
@@ -444,7 +441,7 @@ namespace Mimerex.WebApp.Controllers.AM
             {
                 var documents = amDocumentService.SuggestDocument(model.Query, addDocumentType);
                 var vm = new List<SuggestDocumentModel>();
-                foreach (var item in documents.Take(50))
+                foreach (dynamic item in documents.Take(50))
                 {
                     vm.Add(new SuggestDocumentModel(item.Id, item.Name, item.Type));
                 }

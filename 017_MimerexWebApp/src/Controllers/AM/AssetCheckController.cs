@@ -17,6 +17,7 @@ using Mimerex.WebApp.ViewModels.AM;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Rebex.Mail;
+using Role = Mimerex.WebApp.Infrastructure.Attributes.Roles;
 
 namespace Mimerex.WebApp.Controllers.AM
 {

@@ -61,7 +61,7 @@ namespace Mimerex.WebApp.Controllers.AM
                 //pokud je v cache idslozky pro natazeni jine než je momentálně vygenerovano tak smazat info identifikatoru importu
                 if (directoryIdCached != directoryId)
                 {
-                    CacheUtil.RemoveCachedDictionaryItem("ImportCsvFileGuid", PersonPrincipal.CurrentPersonId);
+                    CacheUtil.RemoveCachedDictionaryItem<int, System.Guid>("ImportCsvFileGuid", PersonPrincipal.CurrentPersonId, System.TimeSpan.FromDays(1));
                     CacheUtil.RemoveItem(ImportCSVModel.GetCacheId(directoryIdCached));
                 }
             }
@@ -241,7 +241,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
         public ActionResult Finish(System.Guid importGuid)
         {
-            CacheUtil.RemoveCachedDictionaryItem("ImportCsvFileGuid", PersonPrincipal.CurrentPersonId);
+            CacheUtil.RemoveCachedDictionaryItem<int, System.Guid>("ImportCsvFileGuid", PersonPrincipal.CurrentPersonId, System.TimeSpan.FromDays(1));
             CacheUtil.RemoveItem(ImportCSVModel.GetCacheId(importGuid));
             return NoContent();
         }

@@ -104,7 +104,7 @@ namespace Mimerex.WebApp.Controllers.AM
             model.SourceObject = editRelationModel.GetObjectSuggestValue(id.Value);
             // Preselects the relation type the person used last; with no stored profile value the
             // editor falls back to type 1.
-            var relationType = API.Common.ProfileValue.Get(PersonPrincipal.CurrentPersonId, "LastRelationTypeUsed", false)?.IntValue;
+            var relationType = API.Common.Model.Database.ProfileValue.Get(PersonPrincipal.CurrentPersonId, "LastRelationTypeUsed", false)?.IntValue;
             model.RelationTypeId = relationType != null ? (int)relationType : 1;
             model.CustomCols = new CustomColumns(true, "NodeRelationCust");
             model.CustomCols.ObjectRelationTypeId = model.RelationTypeId;

@@ -789,7 +789,7 @@ public class SoftwareLicenseController(
         {
             var results = objectsService.SuggestOrganizations(model.Query, modify);
             List<SuggestAccountModel> result = new();
-            foreach (var r in results.Take(50))
+            foreach (dynamic r in results.Take(50))
             {
                 result.Add(
                     new SuggestAccountModel(r.Id,

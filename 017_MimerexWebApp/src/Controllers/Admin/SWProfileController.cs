@@ -3,6 +3,7 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
+using Mimerex.WebApp.Controllers.Common;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
@@ -127,7 +128,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                 return this.RedirectToAction(actionName: nameof(PopupEmptyController.Index), controllerName: nameof(PopupEmptyController).RemoveSuffix(), routeValues: new
                 {
                     id = model.iSwProfileId,
-                    type = nameof(Entity.swProfile),
+                    type = "swProfile",
                     completionMode = "softwareprofilesuggest"
                 });
             return this.RedirectToAction(actionName: nameof(SWProfileController.Index), controllerName: nameof(SWProfileController).RemoveSuffix(), routeValues: new { id = model.iSwProfileId });

@@ -599,7 +599,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             if (settings.ExceptionClassIds.Any())
             {
                 var exceptionClasses = await this.objectTypeService.GetSpecificClassSuggestionsAsync(settings.ExceptionClassIds, cancellationToken);
-                viewModel.ExceptionClassesInitial = exceptionClasses.Select(s => new SuggestDictModel()
+                viewModel.ExceptionClassesInitial = exceptionClasses.Select((dynamic s) => new SuggestDictModel()
                 {
                     Id = (int?)s.Id,
                     Name = (string)s.Name,

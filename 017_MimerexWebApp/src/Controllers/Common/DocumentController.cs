@@ -73,7 +73,7 @@ namespace Mimerex.WebApp.Controllers.Common
                                 case ".rep":
                                     {
                                         var content = await printReportTemplateService.GetFileContent(stream);
-                                        printReportTemplateTypeId = PrintReportTemplate.GetPrintReportTemplateTypeId(content, false, true);
+                                        printReportTemplateTypeId = Mimerex.API.AM.PrintReportTemplate.GetPrintReportTemplateTypeId(content, false, true);
                                         var newPageSettings = new PrintPageSettings();
                                         if (newPageSettings.LoadFromREP(content))
                                         {
@@ -87,10 +87,10 @@ namespace Mimerex.WebApp.Controllers.Common
                                         string content = await printReportTemplateService.GetFileContent(stream);
                                         if (printReportTemplateTypeId is null)
                                         {
-                                            printReportTemplateTypeId = PrintReportTemplate.GetPrintReportTemplateTypeId(content, true, false);
+                                            printReportTemplateTypeId = Mimerex.API.AM.PrintReportTemplate.GetPrintReportTemplateTypeId(content, true, false);
                                         }
 
-                                        if (printReportTemplateTypeId == (int)PrintReportTemplateType.AssetLabel)
+                                        if (printReportTemplateTypeId == (int)ObjectsPrintModel.PrintTemplateType.AssetLabel)
                                         {
                                             if (!printReportTemplateService.IsAssetLabelValid(content))
                                             {
@@ -193,7 +193,7 @@ namespace Mimerex.WebApp.Controllers.Common
                                         printReportTemplateTypeId = printReportTemplateService.GetPrintReportTemplateTypeId(htmlContent, true, false);
                                     }
 
-                                    if (printReportTemplateTypeId == (int)PrintReportTemplateType.AssetLabel)
+                                    if (printReportTemplateTypeId == (int)ObjectsPrintModel.PrintTemplateType.AssetLabel)
                                     {
                                         if (!printReportTemplateService.IsAssetLabelValid(htmlContent))
                                         {
@@ -241,7 +241,7 @@ namespace Mimerex.WebApp.Controllers.Common
                         LastModified = DateTime.UtcNow,
                         LastModifiedByPersonId = PersonPrincipal.CurrentPersonId,
                         PrintReportTemplateTypeId = printReportTemplateTypeId,
-                        AssetCodeTypeId = (byte)AssetCodeType.Barcode128,
+                        AssetCodeTypeId = (byte)ObjectsPrintModel.AssetCodeType.Barcode,
                     };
                     printReportTemplate.StorePageSettings(pageSettings);
 

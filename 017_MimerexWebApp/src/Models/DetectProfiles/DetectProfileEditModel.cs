@@ -144,7 +144,7 @@ public class DetectProfileEditModel : DetectProfile
         scopeInfo.BeginTransaction();
         try
         {
-            CreateOrUpdate(this);
+            DetectProfile.CreateOrUpdate(this);
             // Runs after CreateOrUpdate in the same transaction, so the new default and the reset
             // of the others commit or fail together.
             if (DefaultProfile)

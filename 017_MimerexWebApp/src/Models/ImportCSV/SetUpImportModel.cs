@@ -110,7 +110,7 @@ namespace Mimerex.WebApp.Models.ImportCSV
         public int? CopyRelationsFromId { get; set; }
 
         //deserialize JSON, load file, init AvailableKeyFields, verify AvailableKeyFields with KeyFields
-        public static SetUpImportModel GetOrCreate(Guid guid, int? parentObjectId, string separator, int? ticketId)
+        public static SetUpImportModel GetOrCreate(Guid guid, int? parentObjectId, string separator, int? ticketId = null)
         {
             SetUpImportModel model = null;
 
@@ -194,12 +194,12 @@ namespace Mimerex.WebApp.Models.ImportCSV
         {
             // Stores every non-ignored property, so new public properties end up in the profile
             // too.
-            API.Common.ProfileValue.InsertOrUpdate(PersonPrincipal.CurrentPersonId, profileValueName, JsonConvert.SerializeObject(this));
+            API.Common.Model.Database.ProfileValue.InsertOrUpdate(PersonPrincipal.CurrentPersonId, profileValueName, JsonConvert.SerializeObject(this));
         }
 
         public static SetUpImportModel LoadLastUsedSettingsFromProfile()
         {
-            var stringJsonSettings = API.Common.ProfileValue.Get(PersonPrincipal.CurrentPersonId, profileValueName)?.StringValue;
+            var stringJsonSettings = API.Common.Model.Database.ProfileValue.Get(PersonPrincipal.CurrentPersonId, profileValueName)?.StringValue;
 
             if (string.IsNullOrEmpty(stringJsonSettings))
             {

@@ -59,7 +59,7 @@ namespace Mimerex.WebApp.Models.SettingsAM
                         JOIN tblDict D ON N.lintClassId=D.lintClassId
                         WHERE N.lintClassId IN(SELECT intClassId FROM tblClass AS C WHERE bComputer = 1)
 	                        AND intNodeId IN(SELECT lintNodeId FROM tblNodeParent JOIN tblNode ON lintParentNodeId = intNodeId WHERE lintClassId = @templateClassId)",
-                                                    new { templateClassId = ClassCode.clcSpecObjTemplate })
+                                                    new { templateClassId = Db.Class.ClassCode.clcSpecObjTemplate })
                                                select n).ToList();
 
                     foreach (var specObjTemplate in lstSpecObjTemplates)

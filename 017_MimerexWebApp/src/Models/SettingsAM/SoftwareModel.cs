@@ -4,7 +4,6 @@ using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
-using Mimerex.WebApp.Models.Sam;
 using Mimerex.WebApp.Resources;
 using Dapper;
 using Dapper.Contrib.Extensions;
@@ -14,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static Mimerex.WebApp.Models.Sam.AddOrEditApplicationModel;
 
 namespace Mimerex.WebApp.Models.SettingsAM
 {

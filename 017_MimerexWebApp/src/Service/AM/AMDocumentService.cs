@@ -161,7 +161,7 @@ public class AMDocumentService : IAMDocumentService
         return count;
     }
 
-    public IEnumerable<tDocument> GetAttachmentsById(int id) => documentRepository.GetByAMDocumentId(id);
+    public IEnumerable<Mimerex.API.Common.Model.Database.tDocument> GetAttachmentsById(int id) => documentRepository.GetByAMDocumentId(id);
 
     public void RemoveObjectLinks(int id, IEnumerable<int> objectIds, int personId)
     {

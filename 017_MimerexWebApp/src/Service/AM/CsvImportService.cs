@@ -6,6 +6,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.ImportCSV;
+using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -103,7 +104,7 @@ namespace Mimerex.WebApp.Service.AM
             {
                 RecordId = model.RecordId,
                 Action = model.ImportAction,
-                Origin = ImportOrigin.Website,
+                Origin = ImportOrigin.WebApp,
                 ProgressReporter = progress,
                 ImportToDb = !model.OnlyCheckImport,
                 ImportObjectKind = importObjectKind,
@@ -148,7 +149,7 @@ namespace Mimerex.WebApp.Service.AM
             }
         }
 
-        public Mimerex.WebApp.Models.Database.Import Get(int id)
+        public Import Get(int id)
         {
             var queryImportTask = this.importRepository.Get(id);
             return new Import()
@@ -196,7 +197,7 @@ namespace Mimerex.WebApp.Service.AM
                     CreatedAmount = dbImport.CreatedAmount,
                     UpdatedAmount = dbImport.UpdatedAmount,
                     TextWriter = textWriter,
-                    CreatedObjectId = dbImport.CreatedObjectId
+                    CreatedObjectId = dbImport.CreatedObjectId ?? 0
                 };
             }
         }

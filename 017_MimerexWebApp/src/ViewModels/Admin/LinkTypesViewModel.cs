@@ -79,6 +79,18 @@ namespace Mimerex.WebApp.ViewModels.Admin
             }
         }
         public List<ObjectRelationTypeCustomField> CustomFields { get; set; } = new List<ObjectRelationTypeCustomField>();
+
+        // Form state LinkTypeMapper leaves out of the record it writes back.
+        public bool IsRealTime { get; set; }
+        public int? MaxNumberOfNodesSourceToDestination { get; set; }
+        public int? MaxNumberOfNodesDestinationToSource { get; set; }
+        public bool DetermineEffectOnLinkedNodes { get; set; }
+        public bool MarkLinkedNodesAsRelated { get; set; }
+        public string NodesToDelete { get; set; }
+        public bool IsModified { get; set; }
+        public bool ChangedShowName { get; set; }
+        public string Error { get; set; }
+        public string VersionTimestamp { get; set; }
     }
 
     public class ObjectRelationTypeCustomField

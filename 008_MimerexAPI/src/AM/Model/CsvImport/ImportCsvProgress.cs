@@ -18,4 +18,8 @@ public class ImportCsvProgress
     public IFormattedTextWriter TextWriter { get; set; }
     public List<ObjectPreview> Preview { get; set; } = new List<ObjectPreview>();
     public int CreatedObjectId { get; set; }
+    // As the stored import record (Import) has them, for the web app's progress page.
+    public bool ImportFinished { get; set; }
+    public int CreatedAmount { get; set; }
+    public int UpdatedAmount { get; set; }
 }

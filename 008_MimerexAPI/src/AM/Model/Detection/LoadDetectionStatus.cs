@@ -13,6 +13,16 @@ namespace Mimerex.API.AM.Model.Detection
         RecycledComputer = 5,
         NotCreatedBecauseNotAllowed = 6,
         CabNotSupportedOnThisPlatform = 7,
-        ErrorExtractingJson = 8
+        ErrorExtractingJson = 8,
+        // The web app's scan-loading page names these outcomes so.
+        OK = Ok,
+        NewerScanExist = OldDetection,
+        DataIsCorrupted = ErrorComputerSystemNotFound,
+        Warning = 9,
+        LatestScanExist = 10,
+        InvalidParentNode = 11,
+        MultipleMatched = 12,
+        LicenseNameConflict = 13,
+        Error = 14
     }
 }

@@ -7,14 +7,23 @@ namespace Mimerex.API.AM.Model.Detection;
 /// A scan as read from its file (XML or JSON) before it is stored: which computer and scan it
 /// belongs to, what kind it is, what it holds and how reading it went.
 /// </summary>
-public class ScanInfo
+public partial class ScanInfo
 {
     /// <summary>Outcome of reading a scan file.</summary>
     public enum LoadStatus
     {
         Ok,
         DataCorrupted,
-        CabNotSupportedOnThisPlatform
+        CabNotSupportedOnThisPlatform,
+        // The web app's scan-loading page names these outcomes so.
+        OK = Ok,
+        Corrupted = DataCorrupted,
+        Warning = 3,
+        ScanExist = 4,
+        TargetNotExist = 5,
+        MultipleTarget = 6,
+        LicenseNameConflict = 7,
+        Error = 8
     }
 
     public LoadStatus Status { get; set; }

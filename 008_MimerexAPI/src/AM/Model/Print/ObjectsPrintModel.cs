@@ -39,6 +39,9 @@ namespace Mimerex.API.AM.Model.Print
             Paper = 1,
             Web = 2,
             ElectronicPen = 4,
+            // An asset confirmation's protocol made with a template other than the change reports
+            // (017 AssetConfirmationService); no row names it: a bit that collides with none.
+            Internal = 128,
             /// <summary>
             /// A protocol the service makes on its own (007's returned-asset notice); the next bit.
             /// </summary>

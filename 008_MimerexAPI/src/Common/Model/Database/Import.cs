@@ -9,7 +9,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? CreatedObjectId { get; set; }
 
-        public virtual string Error { get; set; }
+        public virtual bool Error { get; set; }
 
         [Key]
         public virtual int Id { get; set; }

@@ -26,7 +26,7 @@ namespace Mimerex.WebApp.Service.AM.Interfaces
         /// </summary>
         Task<int> GetLicenseCountForDocumentAsync(int id, int personId, System.Threading.CancellationToken cancellationToken = default);
         Task<int> GetAttachmentCountForDocumentAsync(int id, System.Threading.CancellationToken cancellationToken = default);
-        IEnumerable<tDocument> GetAttachmentsById(int id);
+        IEnumerable<Mimerex.API.Common.Model.Database.tDocument> GetAttachmentsById(int id);
         /// <summary>
         /// Object link removal takes the acting person id; license link removal does not.
         /// </summary>

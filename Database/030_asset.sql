@@ -95,6 +95,8 @@ CREATE TABLE [dbo].[DetectProfile] (
     [CommonMethodId] int NULL,
     [DetectHw] bit NOT NULL DEFAULT 0,
     [DetectSw] bit NOT NULL DEFAULT 0,
+    [SwIncludeFiles] nvarchar(255) NULL,
+    [SwExcludeFiles] nvarchar(255) NULL,
     CONSTRAINT [PK_DetectProfile] PRIMARY KEY ([id])
 );
 GO
@@ -561,7 +563,7 @@ CREATE TABLE [dbo].[SamAlertConfig] (
     [RepeatLastAlertAfterDays] nvarchar(400) NULL,
     [MaxDetectAgeDays] nvarchar(400) NULL,
     [CheckingDetectPeriod] nvarchar(400) NULL,
-    [SendTimeHour] bit NOT NULL DEFAULT 0
+    [SendTimeHour] float NOT NULL DEFAULT 0
 );
 GO
 
@@ -636,8 +638,8 @@ CREATE TABLE [dbo].[TransferConfirmAlert] (
 GO
 
 CREATE TABLE [dbo].[TransferConfirmAlertConfig] (
-    [SendTimeHour] bit NOT NULL DEFAULT 0,
-    [RepeatTeamAlertAfterDays] nvarchar(400) NULL,
+    [SendTimeHour] float NOT NULL DEFAULT 0,
+    [RepeatTeamAlertAfterDays] int NULL,
     [RequireUserAuthentication] bit NOT NULL DEFAULT 0
 );
 GO

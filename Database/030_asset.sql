@@ -156,7 +156,7 @@ GO
 CREATE TABLE [dbo].[LibraryIcon] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(400) NULL,
-    [Content] nvarchar(max) NULL,
+    [Content] varbinary(max) NULL,
     [SystemIcon] bit NOT NULL DEFAULT 0,
     CONSTRAINT [PK_LibraryIcon] PRIMARY KEY ([Id])
 );

@@ -92,7 +92,7 @@ public class ViewsTests
     }
 }
 
-public class ErrorPageController : Controller
+public class ErrorPageController : Microsoft.AspNetCore.Mvc.Controller
 {
     public IActionResult Missing() => View("~/Views/Error/NotFound.cshtml",
         new CustomErrorModel(new CustomHttpException(HttpStatusCode.NotFound), "Home", "Error", "op-1", "/missing"));

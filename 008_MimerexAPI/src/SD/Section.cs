@@ -7,7 +7,7 @@ namespace Mimerex.API.SD;
 /// Static entry points for sections (services); each call resolves ISectionService through
 /// ActionInvoker and returns its result.
 /// </summary>
-public static class Section
+public static partial class Section
 {
     public static tHdSection GetById(int sectionId)
     {

@@ -37,6 +37,9 @@ namespace Mimerex.WebApp.Infrastructure
             TicketCreated = 0b100000000,
             OperatorOrSolverNotification = 0b1000000000,
             RelatedTicketRule = 0b10000000000,
+            // The messages of a process state: to the approvers, and to the requester on the decision.
+            TicketApproval = MessageForApprover,
+            TicketDecide = MessageForRequester,
             Any = NotificationText | NotificationSubject | MessageForRequester | MessageForApprover | TicketName | TicketResolved | 
                     TicketReopened | TicketDeadlineChanged | TicketCreated | OperatorOrSolverNotification
         }

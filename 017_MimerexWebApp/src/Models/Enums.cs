@@ -159,6 +159,7 @@ namespace Mimerex.WebApp.Models
         ObjectPropertySearch = 7,
         Object = 8,
         AIBot = 9,
+        IP = ObjectPropertySearch,
     }
 
     #endregion

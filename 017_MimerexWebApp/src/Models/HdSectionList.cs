@@ -102,7 +102,7 @@ namespace Mimerex.WebApp.Models
                     color = (string)rowData["TileColor"],
                     isShortcut = rowData["TargetHdSectionId"] != null,
                     isRemoved = rowData["dHdSectionRemoved"] != null,
-                    tileType = rowData["TileType"] != null ? (int)rowData["TileType"] : (int)SectionTileType.ICON,
+                    tileType = rowData["TileType"] != null ? (int)rowData["TileType"] : (int)tHdSection.TileTypes.Tile,
                     name = (string)rowData["sHdSection"]
                 };
                 viewParameters.Add("section", tile);

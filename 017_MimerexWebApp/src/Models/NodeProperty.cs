@@ -65,7 +65,7 @@ namespace Mimerex.WebApp.Models
                 ValueKindId = valueKindId,
                 HasGlobalScope = globalScope,
                 SampleString = sample,
-                ClassIds = classIds
+                ClassIds = classIds == null ? null : string.Join(",", classIds)
             };
 
             return API.AM.ObjectProperty.GetPosibleValues(nodeProperty);

@@ -225,7 +225,7 @@ left join
         }
 
         /// <summary>
-        /// Returns true only when every notification flag is unset (null), meaning no default
+        /// Returns true only when every nullable notification flag is unset (null), meaning no default
         /// overrides exist. A flag set to false already makes the result false.
         /// </summary>
         public bool NotificationSettingsDefault()
@@ -233,7 +233,7 @@ left join
             return !NotificationSettings.bHdSectionPersonNotifySolverOnHdTicketCreated.HasValue && !NotificationSettings.bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged.HasValue
                 && !NotificationSettings.bHdSectionPersonNotifySolverOnHdTicketOpen.HasValue && !NotificationSettings.bHdSectionPersonNotifySolverOnHdTicketPassed.HasValue
                 && !NotificationSettings.bHdSectionPersonNotifySolverOnNewMessageReceived.HasValue && !NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketCreated.HasValue
-                && !NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketDeadlineChanged.HasValue && !NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketResolved.HasValue
+                && !NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketDeadlineChanged.HasValue
                 && !NotificationSettings.bHdSectionPersonNotifyUserOnHdTicketSolverOpen.HasValue && !NotificationSettings.bNotifySolverOnHdTicketReturnedToOperators.HasValue;
         }
 
@@ -310,7 +310,7 @@ left join
             }
         }
 
-        public enum EwsAuthenticationType { OAuth, Basic }
+        public enum EwsAuthenticationType { OAuth, Basic, ModernBasic }
         public EwsAuthenticationType EwsAuthType { get; set; }
         public Mimerex.API.Common.Model.Database.tHdSection ToApiModel()
         {

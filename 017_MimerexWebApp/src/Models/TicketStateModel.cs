@@ -14,7 +14,8 @@ namespace Mimerex.WebApp.Models
             EditTicket,
             ChangeSolver,
             HaveApprove,
-            QuickChange
+            QuickChange,
+            MQChange
         }
 
         IEnumerable<TicketState> availableStates;

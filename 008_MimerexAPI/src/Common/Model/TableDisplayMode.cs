@@ -14,5 +14,6 @@ public enum TableDisplayMode
     Tile = Compact,
     Tiles = Compact,
     Dash = 2,
-    TileView = Compact
+    TileView = Compact,
+    TableView = Full
 }

@@ -381,11 +381,11 @@ namespace Mimerex.WebApp.Controllers.Admin
                         {
                             if (tPerson.HaveTicketRole(person.PersonId, null, sectionId, tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator, false))
                             {
-                                results.Add(SuggestPersonModel.GetSuggestion(typeof(SuggestPersonModel), person));
+                                results.Add(SuggestPersonModel.GetSuggestion(person));
                             }
                             else if (tPerson.HaveTicketRole(person.PersonId, null, sectionId, tPerson.TicketRoles.SectionExceptionalSolver, false))
                             {
-                                results.Add(SuggestPersonModel.GetSuggestion(typeof(SuggestPersonModel), person, "exceptional"));
+                                results.Add(SuggestPersonModel.GetSuggestion(person, "exceptional"));
                             }
                         }
                     }
@@ -433,7 +433,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                         var person = tPerson.SuggestOne(int.Parse(personId));
                         if (person != null)
                         {
-                            results.Add(SuggestPersonModel.GetSuggestion(typeof(SuggestPersonModel), person));
+                            results.Add(SuggestPersonModel.GetSuggestion(person));
                         }
                     }
                 }
@@ -1040,7 +1040,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                 bool hasMultipleEntraTenants = MSEntraTenant.GetAll().Count() > 1;
                 foreach (dynamic record in records)
                 {
-                    results.Add(SuggestUserOrGroupModel.GetSuggestion(typeof(SuggestUserOrGroupModel), record, null, hasMultipleEntraTenants));
+                    results.Add(SuggestUserOrGroupModel.GetSuggestion(record, null, hasMultipleEntraTenants));
                 }
 
                 return Json(results);

@@ -21,7 +21,7 @@ namespace Mimerex.WebApp.Controllers.SD
         /// </summary>
         public ActionResult Detail(int id, bool modal = true)
         {
-            Models.Database.tAccount item = Models.Database.tAccount.Get(id);
+            Mimerex.API.Common.Model.Database.tAccount item = Mimerex.API.Common.Model.Database.tAccount.Get(id);
             // Unknown ids end as a 404 rather than rendering a view with a null model.
             if (item == null)
                 throw new Infrastructure.CustomHttpException(HttpStatusCode.NotFound);

@@ -49,7 +49,7 @@ internal static partial class ServiceMapper
     /// <summary>
     /// SectionEditModel -> tHdSection
     /// </summary>
-    public static partial tHdSection? ToApiTHdSection(this SectionEditModel? source);
+    public static partial Mimerex.API.Common.Model.Database.tHdSection? ToApiTHdSection(this SectionEditModel? source);
 
     #endregion
 

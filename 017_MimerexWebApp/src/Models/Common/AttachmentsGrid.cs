@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 using Mimerex.API.AM.Model;
 using Mimerex.WebApp.Infrastructure;
 using static Mimerex.WebApp.Models.Grid.ColumnDefinition;
-using static Mimerex.WebApp.Models.Grid.Filter;
+using Mimerex.WebApp.Models.Grid.Filter;
 using static Mimerex.WebApp.Models.Grid.Sort;
 
 namespace Mimerex.WebApp.Models.Common
@@ -223,7 +223,7 @@ namespace Mimerex.WebApp.Models.Common
             AddDbColumn<ColumnIds>(Localization.DocumentType, ColumnIds.DocumentType, SqlDbType.NVarChar, CellDefinition.CELL_DEFINITION_FABRIC_ICON, EGridListHeaderDataFlag.gccfSortable | EGridListHeaderDataFlag.gccfAlignLeft);
             // DocumentId is the row key; the other data columns feed CustomViewParameters and are
             // not displayed.
-            AddDataColumn("DocumentId", null, true);
+            AddDataColumn("DocumentId", key: true);
             AddDataColumn("LinkUrl");
             AddDataColumn("ElementId");
             AddDataColumn("SourceId");

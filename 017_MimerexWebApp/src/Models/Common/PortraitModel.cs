@@ -184,6 +184,7 @@ public class PortraitModel
         Size72 = 72,
         Size96 = 96,
         Size120 = 120,
-        Extra_Small = Size20
+        Extra_Small = Size20,
+        S = Size24
     }
 }

@@ -1186,7 +1186,7 @@ ORDER BY nHdSectionOrder, LocalizedSection", new { LocaleId = PersonPrincipal.Cu
                     // it.
                     model.KnowledgeSharepointFolders = model.KnowledgeSharepointFolders ?? before.KnowledgeSharepointFolders;
                     scope.Connection.Update((tHdSection)model, scope.Transaction);
-                    // Pointing the service at a new target section turns inheritance off for it.
+                    // Pointing the service at a new target section makes it take that section's rights.
                     if (model.TargetHdSectionId.HasValue && model.TargetHdSectionId.Value != before.TargetHdSectionId)
                     {
                         API.SD.Section.EnableInheritance(model.iHdSectionId, false);

@@ -2314,7 +2314,7 @@ where tt.id = @ticketTemplateId",
             return result;
         }
 
-        public int SolverChange(tPerson author, int? newSolverId, int? newSolverGroupId, String message, bool checkFirstPassToSolver, Guid attachmentsStoreId = default(Guid), Guid attachmentsImagesStoreId = default(Guid), WorkTimeCostModel cost = null, bool ignoreRequiredColumns = false)
+        public int SolverChange(tPerson author, int? newSolverId, int? newSolverGroupId, String message = "", bool checkFirstPassToSolver = false, Guid attachmentsStoreId = default(Guid), Guid attachmentsImagesStoreId = default(Guid), WorkTimeCostModel cost = null, bool ignoreRequiredColumns = false)
         {
             var tempDocService = DIContainerAccessor.Get<ITemporaryDocumentsStore>();
             var attachments = tempDocService.ToApiAttachments(attachmentsImagesStoreId).Union(tempDocService.ToApiAttachments(attachmentsStoreId));

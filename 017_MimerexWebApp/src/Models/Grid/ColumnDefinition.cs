@@ -18,6 +18,7 @@ namespace Mimerex.WebApp.Models.Grid
             gccfSortable = 0x1,
             gccfSortDesc = 0x2,
             gccfNoFilter = 0x4,
+            gccfFilter = 0x8,
             gccfAlignDefault = 0x10,
             gccfAlignLeft = 0x20,
             gccfAlignCenter = 0x40,
@@ -127,6 +128,8 @@ namespace Mimerex.WebApp.Models.Grid
 
         private bool ModifyParamName { get; }
         public bool KeyInDefaultSort { get; set; } = true;
+        /// <summary>A data column whose value the row's link reads.</summary>
+        public bool IsLink { get; set; }
 
         /// <summary>
         /// Hidden helper column: Display false, no caption or type, so Type stays at its default

@@ -1062,10 +1062,16 @@ namespace Mimerex.WebApp.Models.Grid
     }
 
     protected ColumnDefinition AddDbColumn<T>(string caption, T dbColumn, SqlDbType type = SqlDbType.NVarChar, string viewName = null,
-      ColumnDefinition.EGridListHeaderDataFlag flags = ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, bool slow = false, bool orderNullLast = false, string customClass = null, int? precision = null, object visualDefaultValue = null)
+      ColumnDefinition.EGridListHeaderDataFlag flags = ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft, bool slow = false, bool orderNullLast = false, string customClass = null, int? precision = null, object visualDefaultValue = null,
+      bool autoFilter = true, bool visible = true)
         where T : IConvertible
     {
-      ColumnDefinition cDef = new ColumnDefinition(dbColumn.ToInt32(CultureInfo.InvariantCulture), caption, dbColumn.ToString(), type, null, viewName, flags, slow, orderNullLast, customClass, precision: precision) { VisualDefaultValue = visualDefaultValue };
+      // A column with its automatic filter off gets no filter, as gccfNoFilter gives.
+      if (!autoFilter)
+      {
+        flags |= ColumnDefinition.EGridListHeaderDataFlag.gccfNoFilter;
+      }
+      ColumnDefinition cDef = new ColumnDefinition(dbColumn.ToInt32(CultureInfo.InvariantCulture), caption, dbColumn.ToString(), type, null, viewName, flags, slow, orderNullLast, customClass, precision: precision) { VisualDefaultValue = visualDefaultValue, Display = visible };
       Columns.Add(cDef);
       if (flags.HasFlag(ColumnDefinition.EGridListHeaderDataFlag.gccfPermanentCheckbox))
       {
@@ -1081,13 +1087,22 @@ namespace Mimerex.WebApp.Models.Grid
       return AddDbColumn(caption, dbColumn, type, template, columnFlags);
     }
 
-    protected ColumnDefinition AddDataColumn(string dbColumn, bool key = false, ColumnDefinition parentColumnDefinition = null, bool alwaysFetchNoClientRender = false)
+    /// <summary>
+    /// A required (mandatory) data column is always fetched; isLink marks the column whose value
+    /// the row's link reads.
+    /// </summary>
+    protected ColumnDefinition AddDataColumn(string dbColumn, bool key = false, ColumnDefinition parentColumnDefinition = null, bool alwaysFetchNoClientRender = false,
+      bool required = false, bool isMandatory = false, bool isLink = true, bool isVisible = false)
     {
       // Data-only columns keep Index -1, so UpdateColumnIds never gives them an Id.
-      ColumnDefinition cDef = new ColumnDefinition(-1, dbColumn, null, false, false) { ParentColumnDefinition = parentColumnDefinition };
+      ColumnDefinition cDef = new ColumnDefinition(-1, dbColumn, null, false, false) { ParentColumnDefinition = parentColumnDefinition, Display = isVisible, IsLink = isLink };
       if (alwaysFetchNoClientRender)
       {
         cDef.Flags |= ColumnDefinition.EGridListHeaderDataFlag.gccfAlwaysFetchNoClientRender;
+      }
+      if (required || isMandatory)
+      {
+        cDef.Flags |= ColumnDefinition.EGridListHeaderDataFlag.gccfAlwaysFetch;
       }
       Columns.Add(cDef);
       cDef.Index = -1;

@@ -49,8 +49,8 @@ namespace Mimerex.WebApp.Models.Rights
             // Null or whitespace becomes an empty string, so the views never receive null here.
             Organization = string.IsNullOrWhiteSpace(organization) ? string.Empty : organization;
             Email = email;
-            Portrait = new PortraitModel(name: name, hasPortrait: !string.IsNullOrEmpty(portraitHash), cachingId: id,
-                size: PortraitModel.PortraitSizeEnum.S, isPerson: isPerson);
+            Portrait = new PortraitModel(name: name, shouldShow: !string.IsNullOrEmpty(portraitHash), portraitId: id,
+                portraitSize: PortraitModel.PortraitSizeEnum.S, isPerson: isPerson);
             IsPerson = isPerson;
             Description = string.IsNullOrWhiteSpace(description) ? string.Empty : description;
             // Tenant is kept only for groups; for persons it stays null even when a tenant is

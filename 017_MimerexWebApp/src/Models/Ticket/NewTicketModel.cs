@@ -95,7 +95,7 @@ namespace Mimerex.WebApp.Models.Ticket
         /// </summary>
         public void PrepareCustomColumns(HttpContext context, ModelStateDictionary modelState)
         {
-            CustomColumns = new CustomColumns(canUpdateValues: true, liHdTicketHdSectionId: ViewModel.liHdTicketHdSectionId);
+            CustomColumns = new CustomColumns(forNewTicket: true, sectionId: ViewModel.liHdTicketHdSectionId);
             CustomColumns.Values = new List<ColumnValue>();
 
             string invalidFormatColumns = context.GetParam("custom.InvalidFormat");
@@ -110,7 +110,7 @@ namespace Mimerex.WebApp.Models.Ticket
 
             // FetchValues runs only after every field's custom values are merged in; values
             // concatenated later would not be read from the request.
-            CustomColumns.FetchValues(context: context, prefix: "custom", modelState: modelState);
+            CustomColumns.FetchValues(context, "custom", modelState);
 
             if (!string.IsNullOrEmpty(invalidFormatColumns))
             {
@@ -292,7 +292,7 @@ namespace Mimerex.WebApp.Models.Ticket
                     }
                 }
                 // Nejprve srovnáme dle tabulky, až pak sloupec
-                else if (column.DbColumn.sTable == nameof(tHdTicketCust))
+                else if (column.DbColumn.sTable == "tHdTicketCust")
                 {
                     // SingleOrDefault throws when the template holds more than one value for the
                     // same column. The exception is swallowed, which leaves ValueFromTemplate

@@ -48,8 +48,7 @@ public class TicketRelationsGrid : TicketsGrid
         DeclareColumns();
         ViewOptions.AllowedUnreadTicketsCount = 0;
 
-        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.TableView,
-            featureModeVisible: false, displayModeVisible: false, viewModeVisible: false, searchTextVisible: true, prepareNewTicket: false);
+        DisplayOptions = new TableDisplayOptions(TableViewSettings.GetDisplaySettings(FullName) == TableDisplayMode.TableView);
     }
 
     public int TicketId { get; private set; }

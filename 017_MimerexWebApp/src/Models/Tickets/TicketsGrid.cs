@@ -454,15 +454,15 @@ namespace Mimerex.WebApp.Models.Tickets
 
                 if (rowData["TicketAlertSeverityId"] != null)
                 {
-                    if ((int)rowData["TicketAlertSeverityId"] == (int)TicketAlertSeverity.High)
+                    if ((int)rowData["TicketAlertSeverityId"] == (int)API.Common.Model.Enums.EHdTicketAlertSeverity.HdTicketAlertSeverityHigh)
                     {
                         icons.Add(new Tuple<string?, string?, string?>("warning_20_filled", "alert-icon-high", rowData["TicketAlert"].ToString()));
                     }
-                    if ((int)rowData["TicketAlertSeverityId"] == (int)TicketAlertSeverity.Medium)
+                    if ((int)rowData["TicketAlertSeverityId"] == (int)API.Common.Model.Enums.EHdTicketAlertSeverity.HdTicketAlertSeverityMedium)
                     {
                         icons.Add(new Tuple<string?, string?, string?>("warning_20_filled", "alert-icon-medium", rowData["TicketAlert"].ToString()));
                     }
-                    if ((int)rowData["TicketAlertSeverityId"] == (int)TicketAlertSeverity.Low)
+                    if ((int)rowData["TicketAlertSeverityId"] == (int)API.Common.Model.Enums.EHdTicketAlertSeverity.HdTicketAlertSeverityLow)
                     {
                         icons.Add(new Tuple<string?, string?, string?>("warning_20_regular", "alert-icon-low", rowData["TicketAlert"].ToString()));
                     }

@@ -268,7 +268,7 @@ LEFT JOIN tLocale L ON L.iLocaleId = P.iPersonLocaleId
 LEFT JOIN tPerson M ON M.iPersonId=P.liPersonManagerPersonId 
 LEFT JOIN tPerson D ON D.iPersonId = P.liPersonDelegatePersonId 
 LEFT JOIN TimeZone Z ON Z.uid = P.TimeZone 
-LEFT JOIN TimeZone defZ ON defZ.uid = (SELECT sPropertyValue FROM tProperty WHERE sProperty = '{nameof(DB.tProperty.Property.DefaultTimeZone)}') 
+LEFT JOIN TimeZone defZ ON defZ.uid = (SELECT sPropertyValue FROM tProperty WHERE sProperty = '{nameof(Mimerex.API.Common.DbProperty.DefaultTimeZone)}') 
 LEFT JOIN vUserLicence CUSERLIC ON P.iPersonId = CUSERLIC.PersonId
 LEFT JOIN AzureAdTenant t ON t.id = P.AzureAdTenantId
 left join AutomaticRepliesSettings ars on ars.PersonId = P.iPersonId

@@ -21,7 +21,7 @@ namespace Mimerex.WebApp.Service.SD
         /// </summary>
         public UserPresence GetUserPresence(string azureAdObjectId)
         {
-            if (MSEntraTenant.IsFeatureEnabled(MSEntraTenant.Feature.EntraTenant_UserBasicInformation) && !string.IsNullOrEmpty(azureAdObjectId))
+            if (MSEntraTenant.IsFeatureEnabled(MSEntraTenant.Feature.UserPresence) && !string.IsNullOrEmpty(azureAdObjectId))
             {
                return CacheUtil.GetOrCreateCachedDictionaryItem("UserPresenceCache", azureAdObjectId, GetUserPresenceApiCall, TimeSpan.FromMinutes(5));
             }
@@ -33,7 +33,7 @@ namespace Mimerex.WebApp.Service.SD
 
         private static UserPresence GetUserPresenceApiCall(string azureObjectId)
         {
-            var person = Person.GetByAzureIdSidOrEmail(azureObjectId, null, null);
+            var person = API.Common.Person.GetByAzureIdSidOrEmail(azureObjectId, null, null);
             if (person is null || !person.AzureAdTenantId.HasValue)
             {
                 return null;
@@ -47,7 +47,7 @@ namespace Mimerex.WebApp.Service.SD
 
             // The feature flag is checked again for the person's own tenant, since the global
             // check does not cover it.
-            if (MSEntraTenant.IsFeatureEnabled(MSEntraTenant.Feature.EntraTenant_UserBasicInformation, person.AzureAdTenantId.Value))
+            if (MSEntraTenant.IsFeatureEnabled(MSEntraTenant.Feature.UserPresence, person.AzureAdTenantId.Value))
             {
                 try
                 {
@@ -76,7 +76,7 @@ namespace Mimerex.WebApp.Service.SD
 
         private static GraphServiceClient CreateGraphApiClient(string entraTenantId)
         {
-            var confidentialClientApplication = AzureADHelper.GetApp(IWebServiceAuthenticationProvider.ApplicationType.Graph, entraTenantId);
+            var confidentialClientApplication = AzureADHelper.GetApp(IWebServiceAuthenticationProvider.ApplicationType.UsersPresence, entraTenantId);
 
             // Gets an app-only token for the tenant. A null client returned here throws in the
             // caller and ends up as a null result through its catch.

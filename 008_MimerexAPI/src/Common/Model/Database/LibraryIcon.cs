@@ -5,7 +5,7 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.LibraryIcon")]
     public partial class LibraryIcon
     {
-        public virtual string Content { get; set; }
+        public virtual byte[] Content { get; set; }
 
         [Key]
         public virtual int Id { get; set; }

@@ -899,11 +899,11 @@ namespace Mimerex.WebApp.Models.AM.Object
 			{
 				// The removed-by person comes from the outer join on RemovedByPersonId; it is NULL
 				// for entries not removed.
-				return PortraitModel.GetPortraitCellData(rowData["RemovedByPersonId"], rowData["RemovedByPerson"], rowData["RemovedByPersonPortraitHash"], showName: true);
+				return PortraitModel.GetPortraitCellData(rowData["RemovedByPersonId"], rowData["RemovedByPerson"], rowData["RemovedByPersonPortraitHash"]);
 			}
 			else if (dbColumn == "sPerson")
 			{
-				return PortraitModel.GetPortraitCellData(rowData["UserPersonId"], rowData["sPerson"], rowData["UserPortraitHash"], showName: true);
+				return PortraitModel.GetPortraitCellData(rowData["UserPersonId"], rowData["sPerson"], rowData["UserPortraitHash"]);
 			}
 
 			return base.CustomViewParameters(dbColumn, rowData);

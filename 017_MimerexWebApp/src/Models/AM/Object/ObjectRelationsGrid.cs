@@ -309,7 +309,7 @@ namespace Mimerex.WebApp.Models.AM.Object
 
             // Health column exists only when either of these modules is active, so HealthId is
             // also only selected then.
-            if (Mimerex.API.Common.Activation.IsModuleActivated(ModuleInfo.ModuleId.AA) || Mimerex.API.Common.Activation.IsModuleActivated(ModuleInfo.ModuleId.ABAM))
+            if (Mimerex.API.Common.Activation.IsModuleActivated(ModuleId.AA) || Mimerex.API.Common.Activation.IsModuleActivated(ModuleId.ABAM))
             {
                 defChanged = AddDbColumn<ColumnIds>(Localization.ObjectHealth, ColumnIds.ObjectHealth, SqlDbType.NVarChar, "~/Views/Shared/Grid/Cells/FabricIconStringCell.cshtml",
                 flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
@@ -396,6 +396,7 @@ namespace Mimerex.WebApp.Models.AM.Object
 
                 //params
                 _whereParameters.Add("localeId", Infrastructure.PersonPrincipal.CurrentPerson.LocaleId(), DbType.Int32);
+                _whereParameters.Add("requiredRelationFieldWarning", Localization.RequiredRelationFieldWarning, DbType.String);
                 // Zero marks the top level of the relation tree; the expand callback loads deeper
                 // levels.
                 _whereParameters.Add("parentNodeId", 0, DbType.Int32);

@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Models.Helpers;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Grid;

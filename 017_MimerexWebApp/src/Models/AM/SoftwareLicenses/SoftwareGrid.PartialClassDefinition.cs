@@ -88,12 +88,8 @@ namespace Mimerex.WebApp.Models.AM.SoftwareLicenses
             OverNodeId = objectService.GetFirstOverLicComputerNodeId();
 
             this.DisplayOptions = new TableDisplayOptions(
-                large: false, 
-                keepSizeWhenEmpty: false, 
-                searchable: false, 
-                detailHorizontal: CurrentUserSettings.ProductDetailHorizontal.Value,
-                showRowIndex: false, 
-                resultDisplayCount: false
+                showTiles: false,
+                detailHorizontal: CurrentUserSettings.ProductDetailHorizontal.Value
                 );
 
             DeclareColumns();

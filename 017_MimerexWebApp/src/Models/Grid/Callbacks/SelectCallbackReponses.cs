@@ -834,6 +834,7 @@ public class GetObjectRelationsCallbackResponse : SelectCallbackResponse
         _whereParameters.Add("parentGuid", parentGuid, DbType.String);
         _whereParameters.Add("nodeId", id, DbType.Int32);
         _whereParameters.Add("localeId", PersonPrincipal.CurrentPerson.LocaleId(), DbType.Int32);
+        _whereParameters.Add("requiredRelationFieldWarning", Mimerex.WebApp.Resources.Localization.RequiredRelationFieldWarning, DbType.String);
         _whereParameters.Add("parentNodeId", parentId, DbType.Int32);
         // The query is given the level of the children being loaded, which is one deeper than the
         // level the browser sent. For example, expanding a level-2 node queries level 3.

@@ -27,8 +27,8 @@ public abstract class SelectCallbackResponse : CallbackResponse
     private const int DefaultRecordsPerSelect = 60;
     private const int PossibleValuesLimit = 2001;
 
-    protected string _query;
-    protected DynamicParameters _whereParameters = new DynamicParameters();
+    protected internal string _query;
+    protected internal DynamicParameters _whereParameters = new DynamicParameters();
     protected string _whereExpression = "";
     protected int _archiveMonths;
     protected bool _archiveFromModel;

@@ -28,7 +28,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Mimerex.WebApp.Service.SD.Ticket
 {
-    public class TicketService : ITicketService
+    public class TicketService : Interfaces.ITicketService
     {
         private readonly ITicketTagRepository _marTickTagRepo;
         private readonly ITicketRepository _marTickRepo;
@@ -130,7 +130,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                 var addedTicket = _marCreTickServ.Create(newTicketModel);
                 var mentionedPersonIds = MentionHelper.ExtractMentionedPersonIds(viewModel.RequestDescription);
                 // The mention notification runs inside the transaction, before the commit.
-                _marNotifServ.NotifyOnMention(addedTicket.iHdTicketId, addedTicket.liHdTicketStartingActId!.GetValueOrDefault(), mentionedPersonIds, PersonPrincipal.CurrentPerson.sPerson, Mimerex.API.SD.Model.MentionContext.Request);
+                _marNotifServ.NotifyOnMention(addedTicket.iHdTicketId, addedTicket.liHdTicketStartingActId!.GetValueOrDefault(), mentionedPersonIds, PersonPrincipal.CurrentPerson.sPerson, Mimerex.API.SD.Model.MentionContext.NewTicketDescription);
                 scope.CommitTransaction();
                 return addedTicket.iHdTicketId;
             }
@@ -230,7 +230,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                     if (actId > 0 && !string.IsNullOrEmpty(viewModel.MessageForSolver))
                     {
                         var mentionedPersonIds = MentionHelper.ExtractMentionedPersonIds(viewModel.MessageForSolver);
-                        _marNotifServ.NotifyOnMention(addedTicket.iHdTicketId, actId, mentionedPersonIds, PersonPrincipal.CurrentPerson.sPerson, Mimerex.API.SD.Model.MentionContext.Solver);
+                        _marNotifServ.NotifyOnMention(addedTicket.iHdTicketId, actId, mentionedPersonIds, PersonPrincipal.CurrentPerson.sPerson, Mimerex.API.SD.Model.MentionContext.AssignToSolver);
                     }
                     // A state change is attempted only together with a manual assignment, and a
                     // blocked change (missing required fields or an approval in progress) is
@@ -282,7 +282,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                 // as finally assigned.
                 Mimerex.API.Internal.Notification.NotifyOnTicketCreated(addedTicket.liHdTicketStartingActId!.Value, false, true);
                 var mentionedPersonIdsAtTicketCreation = MentionHelper.ExtractMentionedPersonIds(viewModel.RequestDescription);
-                _marNotifServ.NotifyOnMention(addedTicket.iHdTicketId, addedTicket.liHdTicketStartingActId!.Value, mentionedPersonIdsAtTicketCreation, PersonPrincipal.CurrentPerson.sPerson, Mimerex.API.SD.Model.MentionContext.Request);
+                _marNotifServ.NotifyOnMention(addedTicket.iHdTicketId, addedTicket.liHdTicketStartingActId!.Value, mentionedPersonIdsAtTicketCreation, PersonPrincipal.CurrentPerson.sPerson, Mimerex.API.SD.Model.MentionContext.NewTicketDescription);
 
                 scope.CommitTransaction();
 

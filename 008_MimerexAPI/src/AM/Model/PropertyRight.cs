@@ -8,7 +8,9 @@ namespace Mimerex.API.AM.Model
         public enum Right
         {
             ModifyProperty = 0,
-            ReadProperty = 1
+            ReadProperty = 1,
+            Modify = 2,
+            none = 3
         }
     }
 }

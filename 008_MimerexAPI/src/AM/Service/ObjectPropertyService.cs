@@ -21,18 +21,21 @@ public partial class ObjectPropertyService : ServiceBase, IObjectPropertyService
     private readonly IObjectRepository objectRepository;
     private readonly ICurrentPersonService currentPersonService;
     private readonly IDbRepository dbRepository;
+    private readonly IObjectPropertyRightRepository objectPropertyRightRepository;
 
     public ObjectPropertyService(IObjectPropertyRepository objectPropertyRepository,
         IObjectPropertyKindRepository objectPropertyKindRepository,
         IObjectRepository objectRepository,
         ICurrentPersonService currentPersonService,
-        IDbRepository dbRepository)
+        IDbRepository dbRepository,
+        IObjectPropertyRightRepository objectPropertyRightRepository)
     {
         this.objectPropertyRepository = objectPropertyRepository;
         this.objectPropertyKindRepository = objectPropertyKindRepository;
         this.objectRepository = objectRepository;
         this.currentPersonService = currentPersonService;
         this.dbRepository = dbRepository;
+        this.objectPropertyRightRepository = objectPropertyRightRepository;
     }
 
     public tblKind GetDefinition(tblKind.KindCode kindCode)

@@ -110,7 +110,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
             // After saving, the popup closes through PopupEmpty, passing the vendor id and the
             // companyssuggest code, and model.Id is read after CreateOrUpdate.
-            return RedirectToAction("Index", "PopupEmpty", new { riuption = SerializedUrlOption.Code.companyssuggest, valueUintInt = model.Id });
+            return RedirectToAction("Index", "PopupEmpty", new { suggestFieldType = ViewModels.Common.SuggestViewModel.AutoRefreshSuggestFields.Company, id = model.Id });
         }
         #endregion
 
@@ -128,7 +128,7 @@ namespace Mimerex.WebApp.Controllers.AM
         {
             companyService.Delete(id);
             // Delete passes the deleted id to PopupEmpty in the same way as Edit.
-            return RedirectToAction("Index", "PopupEmpty", new { riuption = SerializedUrlOption.Code.companyssuggest, valueUintInt = id });
+            return RedirectToAction("Index", "PopupEmpty", new { suggestFieldType = ViewModels.Common.SuggestViewModel.AutoRefreshSuggestFields.Company, id = id });
         }
 
         public ActionResult IsUsed(int id)
@@ -166,7 +166,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
             // The replacement vendor's id is returned, not the replaced one, so the caller picks
             // up the surviving vendor.
-            return RedirectToAction("Index", "PopupEmpty", new { riuption = SerializedUrlOption.Code.companyssuggest, valueUintInt = model.ReplaceWithId });
+            return RedirectToAction("Index", "PopupEmpty", new { suggestFieldType = ViewModels.Common.SuggestViewModel.AutoRefreshSuggestFields.Company, id = model.ReplaceWithId });
         }
         #endregion
 
@@ -177,7 +177,7 @@ namespace Mimerex.WebApp.Controllers.AM
                 var companies = companyService.SuggestCompany(model.Query);
 
                 List<SuggestAccountModel> sugg = new List<SuggestAccountModel>();
-                foreach (var record in companies)
+                foreach (dynamic record in companies)
                 {
                     // Skips the record whose id matches the id argument. When the query is blank,
                     // it also skips vendors with a Certified value, so an empty search lists only

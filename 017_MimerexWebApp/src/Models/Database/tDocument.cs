@@ -529,7 +529,7 @@ namespace Mimerex.WebApp.Models.Database
         {
             if (liDocumentActId.HasValue)
             {
-                return tAct.HaveAccess(liDocumentActId.Value, personId, true);
+                return API.SD.Act.CanRead(liDocumentActId.Value, personId);
             }
 			else if (liDocumentArticleId.HasValue)
 			{

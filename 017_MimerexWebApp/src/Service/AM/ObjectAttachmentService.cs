@@ -58,7 +58,7 @@ namespace Mimerex.WebApp.Service.AM
             }
             if (!string.IsNullOrEmpty(url))
             {
-                this.documentRepository.Insert(new tDocument()
+                this.documentRepository.Insert(new API.Common.Model.Database.tDocument()
                 {
                     sDocument = url,
                     NodeId = id,

@@ -14,6 +14,7 @@ using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Infrastructure.Exceptions;
 using System.Collections.Generic;
+using static Mimerex.API.Common.Model.Database.tblKind;
 
 namespace Mimerex.WebApp.Service.AM
 {

@@ -36,6 +36,10 @@ namespace Mimerex.WebApp.ViewModels.AM
         public CustomDateTimeModel DateAndTime { get; set; }
 
         public bool Popup { get; set; }
+        public string AddedBy { get; set; }
+        public string DateAndTimeStr { get; set; }
+        public string InsertedBy { get; set; }
+        public bool IsModified { get; set; }
 
         public ObjectNoteViewModel()
         {

@@ -24,6 +24,7 @@ namespace Mimerex.API.Common.Model.Database
             WarrantyUntil = 106,
             AccountIsDisabled = 144,
             PersonResponsibleForAsset = 145,
+            ResponsibleUser = PersonResponsibleForAsset,
             ComputerMacAddresses = 153,
             MimerexAgentDeviceID = 177,
             AM_AssetCheck_Status = 178,

@@ -27,7 +27,7 @@ namespace Mimerex.WebApp.Models.AM.AMDocuments
                     Document.IssuedDate = Document.IssuedDate.Value.ToUserLocal();
                 DocumentType = (AMDocumentTypes)Document.lintDocumentKindId;
                 if (DocumentType == AMDocumentTypes.TransferProtocol)
-                    ConfirType = (TransferConfirmType)Document.TransferConfirmTypeId;
+                    ConfirType = (ObjectsPrintModel.TransferConfirmType)Document.TransferConfirmTypeId;
                 if (loadPersmissions)
                 {
                     Rights = new DocumentFolderRight
@@ -59,7 +59,7 @@ namespace Mimerex.WebApp.Models.AM.AMDocuments
         }
 
         public DocumentFolderRight Rights { get; set; }
-        public TransferConfirmType ConfirType { get; set; }
+        public ObjectsPrintModel.TransferConfirmType ConfirType { get; set; }
 
         /// <summary>
         /// Any kind not listed, including unknown ids cast from the database, falls back to the

@@ -31,6 +31,11 @@ namespace Mimerex.WebApp.Models.AM.Object
         public IEnumerable<AttachmentModel> NewAttachments { get; set; }
         public IEnumerable<tDocument> OldAttachments { get; set; }
         public CustomDateTimeModel DateAndTime { get; set; }
+        public string NotificationRecipientIdsStr { get; set; }
+        public IEnumerable<int> NotificationRecipients { get; set; }
+        public string NotificationIconName { get; set; }
+        public bool IsAddedToNotes { get; set; }
+        public bool IsModified { get; set; }
 
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Mimerex.API.AM.Model;
+using Mimerex.API.Common.Model.Database;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Utils;
 
@@ -13,6 +15,24 @@ namespace Mimerex.API.AM
         public static void Add(int objectId, int kindId, object value, bool inheritable)
         {
             ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.Add(objectId, kindId, value, inheritable));
+        }
+
+        /// <summary>
+        /// Writes the value to the property on the objects the person may modify it on; with
+        /// <paramref name="updateOnlyIfExists"/> only on the objects that have the property.
+        /// </summary>
+        public static PropertyBulkUpdateResult BulkUpdate(int personId, IEnumerable<int> objectIds, int kindId, object value, bool raiseError = false, bool updateOnlyIfExists = false)
+        {
+            return ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.BulkUpdate(personId, objectIds, kindId, value, raiseError, updateOnlyIfExists));
+        }
+
+        /// <summary>
+        /// The values of the property's value list (its own kind's or, when set, the value kind's)
+        /// that contain the property's sample text.
+        /// </summary>
+        public static IEnumerable<tblKindValue> GetPosibleValues(Property prop)
+        {
+            return ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.GetPossibleValues(prop));
         }
 
         /// <summary>

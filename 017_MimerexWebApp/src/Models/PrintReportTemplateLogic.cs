@@ -16,6 +16,7 @@ using Dapper.Contrib.Extensions;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Mimerex.WebApp.Models.AM.Property;
 using Microsoft.AspNetCore.Mvc.Rendering;
+using Mimerex.WebApp.Models.Admin;
 
 namespace Mimerex.WebApp.Models
 {
@@ -47,7 +48,7 @@ namespace Mimerex.WebApp.Models
         /// True only when the type id matches the asset label type; Execute uses it to clear the
         /// asset code type on any other template type.
         /// </summary>
-        public bool IsAssetLabel => this.PrintReportTemplateTypeId == (byte)MimerexEnums.PrintReportTemplateType.AssetLabel;
+        public bool IsAssetLabel => this.PrintReportTemplateTypeId == (byte)API.AM.Model.Print.ObjectsPrintModel.PrintTemplateType.AssetLabel;
         public IEnumerable<SelectListItem> BarcodeSourcePropKinds { get; set; }
 
         public PrintReportTemplateEditModel()
@@ -109,7 +110,7 @@ namespace Mimerex.WebApp.Models
                     template.AssetCodeTypeId = IsAssetLabel ? AssetCodeTypeId : null;
                     // Barcode source kind is kept only when the code type is Barcode; a non-label
                     // template has a null code type here, so this is null as well.
-                    template.BarcodeSourcePropKindId = AssetCodeTypeId == (byte)MimerexEnums.AssetCodeType.Barcode ? BarcodeSourcePropKindId : null;
+                    template.BarcodeSourcePropKindId = AssetCodeTypeId == (byte)API.AM.Model.Print.ObjectsPrintModel.AssetCodeType.Barcode ? BarcodeSourcePropKindId : null;
                     template.WidthMm = WidthMm;
                     template.HeightMm = HeightMm;
                     template.MarginTopMm = MarginTopMm;
@@ -167,11 +168,11 @@ namespace Mimerex.WebApp.Models
             {
                 modelState.AddModelError(nameof(Name), Localization.TemplateNameAlreadyUsed);
             }
-            if (PrintReportTemplateTypeId == (byte)MimerexEnums.PrintReportTemplateType.AssetLabel)
+            if (PrintReportTemplateTypeId == (byte)API.AM.Model.Print.ObjectsPrintModel.PrintTemplateType.AssetLabel)
             {
                 if (AssetCodeTypeId == null)
                     modelState.AddModelError(nameof(AssetCodeTypeId), Localization.AssetCodeTypeMissing);
-                else if (AssetCodeTypeId == (byte)MimerexEnums.AssetCodeType.Barcode && BarcodeSourcePropKindId == null)
+                else if (AssetCodeTypeId == (byte)API.AM.Model.Print.ObjectsPrintModel.AssetCodeType.Barcode && BarcodeSourcePropKindId == null)
                     modelState.AddModelError(nameof(BarcodeSourcePropKindId), Localization.BarcodeSourcePropKindMissing);
             }
             // Files are counted over new uploads plus existing attachments not marked for

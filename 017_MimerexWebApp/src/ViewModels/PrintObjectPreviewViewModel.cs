@@ -2,6 +2,7 @@ using Mimerex.API.AM.Model.Print;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.AM.Objects;
 using static Mimerex.API.AM.Model.Print.ObjectsPrintModel;
+using TransferConfirmType = Mimerex.API.AM.Model.Print.ObjectsPrintModel.TransferConfirmType;
 
 namespace Mimerex.WebApp.ViewModels
 {

@@ -161,6 +161,12 @@ namespace Mimerex.API.AM.Model
             AssetAssignment = 240,
             AssetCheck_Email_AssetCheckRequest = 241,
             NotificationAboutAssetHandoverBySenderWithProtocol = 242,
+            /// <summary>
+            /// The state kinds of a recognized device that the property suggestions leave out,
+            /// by the web app's names; ids of their own after the last one taken.
+            /// </summary>
+            StateCode = 243,
+            StateCodeOid = 244,
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using Mimerex.API.Utils;
 using Mimerex.Context.DB;
 using System.Collections.Generic;
 using System.Linq;
+using TransferConfirmType = Mimerex.API.AM.Model.TransferConfirmType;
 
 namespace Mimerex.API.AM.Service
 {

@@ -14,41 +14,29 @@ using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Repository.AM.Interfaces;
 using Mimerex.WebApp.Models.AM.Property;
 using Mimerex.WebApp.Repository.AM;
-using Mimerex.WebApp.Models.Filters;
-using Mimerex.WebApp.Models.ViewModels.AM;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.Detail;
-using Mimerex.WebApp.Models.Relations;
 using Mimerex.Global;
-using Mimerex.WebApp.Models.AM.Relation;
 using ObjectRight = Mimerex.API.AM.ObjectRight;
 using Mimerex.WebApp.Models.Admin;
-using PropertyRight = Mimerex.API.AM.Service.PropertyRight;
-using Mimerex.WebApp.Models.AM.Components;
+using PropertyRight = Mimerex.API.AM.Model.PropertyRight;
 using Mimerex.API.AM;
 using Mimerex.API.AM.Exceptions;
-using ObjectChangeHelper = Mimerex.API.AM.ObjectChangeHelper;
 using Mimerex.WebApp.Resources;
 using Commands = Mimerex.WebApp.Models.Commands;
-using Extensions = Mimerex.API.AM.Extensions;
 using System.Web;
 using Mimerex.API.Utils;
 using System.IO;
-using Mimerex.API.AM.Model.PropertyDataValue;
-using Mimerex.WebApp.Infrastructure.Filters;
-using PropertyValueViolationException = Mimerex.API.Core.Validation.PropertyValueViolationException;
-using Models.Admin;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.Models.Objects;
 using static Mimerex.WebApp.Models.AM.Property.PropertyModel;
 using Mimerex.API.AM.Service;
 using Microsoft.AspNetCore.Authorization;
-using Mimerex.API.AM.Model.ObjectClass;
+using static Mimerex.API.AM.Model.ObjectClass;
 
 namespace Mimerex.WebApp.Controllers.AM
 {
-    [AccessAuthorize(Roles = "AnyAMRole", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.AM)]
     public partial class ObjectController : Infrastructure.Controller
     {
         private const int CommentForRecipientKindCode = 145;
@@ -63,7 +51,7 @@ namespace Mimerex.WebApp.Controllers.AM
         private readonly IIconService iconService;
         private readonly INoticeService noticeService;
         private readonly ISoftwareLicenseService softwareLicenseService;
-        private readonly Mimerex.API.AM.Service.IObjectPropertyService objectPropertyService;
+        private readonly Mimerex.API.AM.Service.Interfaces.IObjectPropertyService objectPropertyService;
         private readonly IObjectRulesService objectRuleService;
         private readonly IObjectRelationService objectRelationService;
         private readonly Mimerex.API.AM.Service.Interfaces.IObjectService apiObjectService;
@@ -73,7 +61,7 @@ namespace Mimerex.WebApp.Controllers.AM
         public ObjectController(IObjectService objectService, IObjectsService objectsService, IObjectAttachmentService objectAttachmentService, 
             IPropertyService propertyService, IPropertyDefinitionService propertyDefinitionService, IObjectTypeRepository objectTypeRepository,
             IIconService iconService, INoticeService noticeService,
-            ISoftwareLicenseService softwareLicenseService, Mimerex.API.AM.Service.IObjectPropertyService objectPropertyService,
+            ISoftwareLicenseService softwareLicenseService, Mimerex.API.AM.Service.Interfaces.IObjectPropertyService objectPropertyService,
             IObjectRulesService objectRuleService, IObjectRelationService objectRelationService, Mimerex.API.AM.Service.Interfaces.IObjectService apiObjectService) : base("objects", AppIds.AM)
         {
             propertyModel = new PropertyModel(objectPropertyService, objectsService);

@@ -87,7 +87,7 @@ namespace Mimerex.WebApp.Controllers.AM
                                 return Json(new { wasWarned = true, lastWarning = false, warning = redirectLink, warningHeader = Resources.Localization.Error });
                             }
                         }
-                        else if (!objectTypeRepository.IsComputer(model.TypeId.Value) && objectTypeRepository.IsComputer(node.lintClassId.Value)) {
+                        else if (!objectTypeRepository.IsComputer(model.TypeId.Value) && objectTypeRepository.IsComputer(node.lintClassId)) {
                             //user wants to change PC to non-PC -> delete license
                             if (!model.SkipCheck)
                                 return Json(new { wasWarned = false, lastWarning = true, warning = Resources.Localization.RemoveLicensesWarning, warningHeader = Resources.Localization.Warning });
@@ -133,7 +133,7 @@ namespace Mimerex.WebApp.Controllers.AM
                         propertyRepository.RecalcObjectName(nodeId);
                         propertyRepository.RecalcObjectNameSubtree(nodeId); //recalc all child objects, may not be worth it if user wants more object in selection, but list is nice 
                         // The log keeps the old class id read before the update.
-                        objectTypeRepository.LogTypeChange(nodeId, node.lintClassId.Value, model.TypeId.Value, PersonPrincipal.CurrentPersonId);
+                        objectTypeRepository.LogTypeChange(nodeId, node.lintClassId, model.TypeId.Value, PersonPrincipal.CurrentPersonId);
                     }
                     requiredClassKindRepository.RecalcRequiredPropertyValueCheck(nodeId.ToString(), false);
                 }

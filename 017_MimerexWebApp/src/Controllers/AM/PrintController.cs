@@ -93,7 +93,7 @@ namespace Mimerex.WebApp.Controllers.AM
             // rebuilt from the posted node ids.
             try
             {
-                (viewModel.Html, viewModel.XmlInfo) = ObjectPrint.AssemblePrintReport(printModel.ToApiModel(), isActiveAspireForPrint);
+                (viewModel.Html, viewModel.XmlInfo) = apiObjectPrintService.AssemblePrintReport(printModel.ToApiModel(), isActiveAspireForPrint);
             }
             catch (Exception ex)
             {
@@ -134,12 +134,12 @@ namespace Mimerex.WebApp.Controllers.AM
 
             // The PDF is rendered before the message is sent and the label HTML is saved, so a
             // conversion exception stops both of those steps.
-            byte[] fileContent = ObjectPrint.HtmlToPdfConverter(model);
+            byte[] fileContent = apiObjectPrintService.HtmlToPdfConverter(model);
 
             bool messageSent = electronicHandoverService.SendMessage(model);
 
             if (model.PrintTemplateType == ApiObjectsPrintModel.PrintTemplateType.AssetLabelTemplate)
-                apiObjectPrintService.SaveAssetLabelsHtmlToDb(model);
+                apiObjectPrintService.SaveAssetLabelsHtmlToDb(model, model.CreatorId);
 
             // GeneratedDocumentId is read after the calls above, which receive the same model
             // instance. The PDF is returned as Base64 inside the JSON response.

@@ -14,6 +14,7 @@ using Mimerex.WebApp.ViewModels.Admin;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.Net;
+using KindRecognitionCodes = Mimerex.API.AM.Model.Kind.KindCode;
 
 namespace Mimerex.WebApp.Controllers.Admin;
 
@@ -423,8 +424,8 @@ public class PropertyDefinitionController : Infrastructure.Controller
             if (isEdit && !string.IsNullOrEmpty(nodeIds))
             {
                 exlcudedProperties.Add((int)KindRecognitionCodes.Size);
-                kindsForGuiInEdit = propertyService.GetCommonProperties(model: nodeIds,
-                    filter: model.Query, localeId);
+                kindsForGuiInEdit = propertyService.GetCommonProperties(nodeIds,
+                    model.Query, localeId);
                 // Ids are taken from the full common set, not just the first 50 shown, so the
                 // distinct query below excludes every common property.
                 var propertiesForExclude = kindsForGuiInEdit.Select(d => (int)d.id).ToList();
@@ -440,8 +441,8 @@ public class PropertyDefinitionController : Infrastructure.Controller
                 // nodes but not all, and those are listed under a separate group heading.
                 if (nodeIds.Contains(','))
                 {
-                    distinctProperties = propertyService.GetDistinctProperties(model: nodeIds,
-                        filter: model.Query, propertiesForExclude, localeId);
+                    distinctProperties = propertyService.GetDistinctProperties(nodeIds,
+                        model.Query, propertiesForExclude, localeId);
                     // The group heading is added only when there is at least one such property, so
                     // an empty heading never appears. Each of the two lists is capped at 50
                     // separately, so up to 101 rows can be returned.
@@ -471,6 +472,7 @@ public class PropertyDefinitionController : Infrastructure.Controller
                 // no real id is removed.
                 IEnumerable<dynamic> kinds = 
         propertyDefinitionService.SuggestPropertyKinds(model.Query, localeId, specificKindDataTypeId, isValueList)
+            .Cast<dynamic>()
             .Where(d =>
                 !excludeUserName ||
                 !exlcudedProperties.Contains(d.KindCode ?? 0))

@@ -55,7 +55,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             // Ids of properties the chosen nodes already share. A new property offers only kinds
             // not in this set; an edit offers only kinds in it. The trailing 0 is passed as it
             // stands.
-            var excludedPropertyIds = propertyService.GetCommonProperties(nodeIds, model.Query, 0).Select(i => (int)i.id);
+            var excludedPropertyIds = propertyService.GetCommonProperties(nodeIds, model.Query, 0).Cast<dynamic>().Select(i => (int)i.id);
 
             // Only the "suggestion" type yields rows. Any other type gets an empty list, yet the
             // common properties above are fetched anyway.
@@ -77,7 +77,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                     Visible = templates.Any()
                 };
 
-                var availableKinds = propertyDefinitionService.SuggestPropertyKinds(query: model.Query);
+                var availableKinds = propertyDefinitionService.SuggestPropertyKinds(model.Query).Cast<dynamic>();
 
                 // The filter runs lazily and goes over excludedPropertyIds again on each Contains
                 // call, so GetCommonProperties is read once per candidate kind and again for

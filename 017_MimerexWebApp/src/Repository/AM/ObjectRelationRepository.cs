@@ -17,7 +17,7 @@ namespace Mimerex.WebApp.Repository.AM
 {
 	public class ObjectRelationRepository : IObjectRelationRepository
 	{
-        public (IEnumerable<LinkDiagramObjectModel> nodes, IEnumerable<LinkDiagramLinkModel> edges) GetRelations(int rootObjectId, string showRelationTypeIds, string diagramObjectIds = null, int? expandedObjectId = null, int? collapsedObjectId = null)
+        public (IEnumerable<LinkDiagramObjectModel> objectModels, IEnumerable<LinkDiagramLinkModel> linkModels) GetRelations(int rootObjectId, string showRelationTypeIds, string diagramObjectIds = null, int? expandedObjectId = null, int? collapsedObjectId = null)
         {
             // The batch returns before any select when the root is null or when both an expanded
             // and a collapsed object are given, so none of the result sets that follow are
@@ -436,7 +436,7 @@ namespace Mimerex.WebApp.Repository.AM
         /// some level eventually adds nothing. Edges are limited to pairs where both objects are
         /// already in the graph.
         /// </summary>
-        public (IEnumerable<LinkDiagramObjectModel> nodes, IEnumerable<LinkDiagramLinkModel> edges) GetAffectsRelations(int rootObjectId)
+        public (IEnumerable<LinkDiagramObjectModel> objectModels, IEnumerable<LinkDiagramLinkModel> linkModels) GetAffectsRelations(int rootObjectId)
         {
             string query = @"
 				set nocount on
@@ -548,7 +548,7 @@ namespace Mimerex.WebApp.Repository.AM
         /// begin object is added, and searched further, only when its vNodeHealth status is 4 or 5,
         /// so the chain stops at objects with any other status.
         /// </summary>
-        public (IEnumerable<LinkDiagramObjectModel> nodes, IEnumerable<LinkDiagramLinkModel> edges) GetAffectedByRelations(int rootObjectId)
+        public (IEnumerable<LinkDiagramObjectModel> objectModels, IEnumerable<LinkDiagramLinkModel> linkModels) GetAffectedByRelations(int rootObjectId)
         {
             string query = @"
 				set nocount on

@@ -7,6 +7,8 @@ using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.ViewModels.AM.Object.Suggest;
 using Dapper;
 using System.Data;
+using AssetClasses = Mimerex.API.Common.Model.Database.tblClass.ClassCode;
+using KindValueBehaviors = Mimerex.API.Common.Model.Database.tblKindValue.KindValueBehavior;
 
 namespace Mimerex.WebApp.Repository.AM;
 
@@ -228,7 +230,7 @@ join tblClass c on c.intClassId = n.lintClassId
         INNER JOIN vPropertyKind_Asset A ON n.intNodeId = A.intNodeId
         INNER JOIN vClassLoc cl ON cl.lintClassId = n.lintClassId and cl.ClassLocaleId = @localeId
         INNER JOIN NodeCust nc ON nc.NodeId = n.intNodeId
-        INNER JOIN tblKind k ON k.intKindCode = {(int)Kind.WebAdmin.MEM.KindCodes.MEM_Assets_StatusAssetAssignment}
+        INNER JOIN tblKind k ON k.intKindCode = {(int)tblKind.KindCode.StatusAssetAssignment}
         LEFT JOIN tblKindValue kv ON k.intKindId = kv.lintKindId AND (kv.txtValue = nc.StatusAssetAssignment OR nc.StatusAssetAssignment IS NULL)
     WHERE exists(select 1 from tblNodeParent np where np.lintParentNodeId=@userNodeId and np.lintNodeId=n.intNodeId)
     AND n.intNodeId NOT IN (SELECT NodeId FROM NodeCust WHERE PersonResponsibleForAsset IS NOT NULL AND PersonResponsibleForAsset <> @userNodeId)
@@ -251,7 +253,7 @@ join tblClass c on c.intClassId = n.lintClassId
         INNER JOIN vPropertyKind_Asset A ON n.intNodeId = A.intNodeId 
         INNER JOIN vClassLoc cl ON cl.lintClassId = n.lintClassId AND cl.ClassLocaleId = @localeId
         INNER JOIN NodeCust nc ON nc.NodeId = n.intNodeId
-        INNER JOIN tblKind k ON k.intKindCode = {(int)Kind.WebAdmin.MEM.KindCodes.MEM_Assets_StatusAssetAssignment}
+        INNER JOIN tblKind k ON k.intKindCode = {(int)tblKind.KindCode.StatusAssetAssignment}
         LEFT JOIN tblKindValue kv ON k.intKindId = kv.lintKindId AND (kv.txtValue = nc.StatusAssetAssignment OR nc.StatusAssetAssignment IS NULL)
     WHERE n.IsActive = 1 
     AND n.intNodeId IN (SELECT NodeId FROM NodeCust WHERE PersonResponsibleForAsset = @userNodeId)

@@ -209,7 +209,7 @@ namespace Mimerex.WebApp.Service.AM
                 // out of step.
                 objectRelationRepository.DeleteTypeCustomFields(model.id);
                 objectRelationRepository.InsertTypeCustomFields(customFields);
-                objectRelationRepository.RecalcRequiredRelationFields(relationTypeId: model.id);
+                objectRelationRepository.RecalcRequiredRelationFields(model.id, null);
 
                 scope.CommitTransaction();
             }

@@ -274,7 +274,7 @@ namespace Mimerex.WebApp.Service.AM
             // computation is turned off. In that case only text matches are returned.
             if (!StringLib.IsBadForSemanticSearch(textToSearch) && assistantActivationService.IsComputionOfSearchingVectorEnabled())
             {
-                var similarEntities = await objectAIService.GetSimilarPersonAssetsAsync(query: textToSearch, userNodeId: PersonPrincipal.CurrentPersonId, topResult: top, token: token);
+                var similarEntities = await objectAIService.GetSimilarPersonAssetsAsync(textToSearch, PersonPrincipal.CurrentPersonId, top, cancellationToken: token);
                 if (similarEntities != null && similarEntities.Any())
                 {
                     // ToDictionary throws if the AI service returns the same entity id twice.
@@ -340,7 +340,7 @@ namespace Mimerex.WebApp.Service.AM
                 return Array.Empty<BaseTileModel>();
             }
 
-            var similarEntities = await objectAIService.GetSimilarObjectsAsync(query: textToSearch, userNodeId: PersonPrincipal.CurrentPersonId, topResult: top, token: token);
+            var similarEntities = await objectAIService.GetSimilarObjectsAsync(textToSearch, PersonPrincipal.CurrentPersonId, top, cancellationToken: token);
             if (similarEntities == null || !similarEntities.Any())
             {
                 return Array.Empty<BaseTileModel>();
@@ -433,6 +433,14 @@ namespace Mimerex.WebApp.Service.AM
         }
 
         /// <summary>
+        /// Whether any of the objects carries the recipient comment property.
+        /// </summary>
+        public bool IsCommentForRecipientUsed(IEnumerable<int> objectIds)
+        {
+            return objectsRepository.GetWithProperty(objectIds, tblKind.KindCode.AM_Recipient).Any();
+        }
+
+        /// <summary>
         /// The recipient comment field is shown only when that property is in use. When a
         /// destination is given, it also must not be a warehouse and the move must change at least
         /// one object's responsible person. Without a destination, the first check alone decides.
@@ -440,7 +448,7 @@ namespace Mimerex.WebApp.Service.AM
         public bool ShowCommentForRecipientField(IEnumerable<int> objectIds, int? destinationId)
         {
             return IsCommentForRecipientUsed(objectIds) &&
-                   (destinationId == null || (!Object.IsInWarehouse(destinationId.Value) && AnyObjectWouldChangeResponsiblePerson(objectIds, destinationId.Value)));
+                   (destinationId == null || (!API.AM.Object.IsInWarehouse(destinationId.Value) && AnyObjectWouldChangeResponsiblePerson(objectIds, destinationId.Value)));
         }
 
         /// <summary>
@@ -470,7 +478,7 @@ namespace Mimerex.WebApp.Service.AM
             };
             foreach (var objectId in objectIds)
             {
-                ObjectProperty.Update(PersonPrincipal.CurrentPersonId, objectId, properties, notify: true, checkAvailability: true);
+                ObjectProperty.Update(PersonPrincipal.CurrentPersonId, objectId, properties);
             }
         }
 
@@ -499,7 +507,7 @@ namespace Mimerex.WebApp.Service.AM
             };
             foreach (var objectId in objectIds)
             {
-                ObjectProperty.Update(PersonPrincipal.CurrentPersonId, objectId, properties, notify: true, checkAvailability: true);
+                ObjectProperty.Update(PersonPrincipal.CurrentPersonId, objectId, properties);
             }
         }
 

@@ -35,7 +35,7 @@ namespace Mimerex.WebApp.ViewModels.AM
         /// Only the class templates command creates from a template, so TemplateId applies only
         /// then.
         /// </summary>
-        public bool IsFromTemplate => CommandType == NewObjectType.ClassTemplates;
+        public bool IsFromTemplate => CommandType == NewObjectType.FromTemplate;
 
         public NewObjectType CommandType { get; set; }
 

@@ -7,5 +7,7 @@ public enum ObjectRuleType
 {
     Type,
     Object,
-    All
+    All,
+    // The objects-to-move choice "any object", stored as ObjectsOfAllTypes like All.
+    AnyObject = All
 }

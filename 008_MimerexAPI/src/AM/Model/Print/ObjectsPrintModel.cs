@@ -93,7 +93,22 @@ namespace Mimerex.API.AM.Model.Print
             // Template types the web app's print dialog names; the next numbers.
             SummaryProtocol = 8,
             SituationPlan = 9,
-            TransferListWithSignatureTemplate = 10
+            TransferListWithSignatureTemplate = 10,
+            // Template types the web app's print controller and preview name; the label type by
+            // its other name, the rest the next numbers.
+            AssetLabelTemplate = AssetLabel,
+            DocumentTemplate = 11,
+            EHandoverTemplate = 12,
+            TransferConfirm = 13,
+            IncidentResolution = 14,
+            ActHistoryForResolution = 15,
+            // Types the print preview view and the asset confirmation name; the next numbers.
+            ElectronicHandoverForms = 16,
+            InventoryAudit = 17,
+            Accounting = 18,
+            ReportWithChangesAndIntToAndExt = 19,
+            ReportWithChangesAndExtFrom = 20,
+            ReportWithComponentChanges = 21
         }
       
         public int PrintReportTemplateId { get; set; }

@@ -9,18 +9,24 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? BarcodeSourcePropKindId { get; set; }
 
-        public virtual double HeightMm { get; set; }
+        public virtual string Description { get; set; }
+
+        public virtual int? HeightMm { get; set; }
 
         [Key]
         public virtual int id { get; set; }
 
-        public virtual double MarginBottomMm { get; set; }
+        public virtual int? MarginBottomMm { get; set; }
 
-        public virtual double MarginLeftMm { get; set; }
+        public virtual int? MarginLeftMm { get; set; }
 
-        public virtual double MarginRightMm { get; set; }
+        public virtual int? MarginRightMm { get; set; }
 
-        public virtual double MarginTopMm { get; set; }
+        public virtual int? MarginTopMm { get; set; }
+
+        public virtual DateTime? LastModified { get; set; }
+
+        public virtual int? LastModifiedByPersonId { get; set; }
 
         public virtual string Name { get; set; }
 
@@ -28,8 +34,8 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? PrintReportTemplateTypeId { get; set; }
 
-        public virtual bool ShowPageNumbers { get; set; }
+        public virtual bool? ShowPageNumbers { get; set; }
 
-        public virtual double WidthMm { get; set; }
+        public virtual int? WidthMm { get; set; }
     }
 }

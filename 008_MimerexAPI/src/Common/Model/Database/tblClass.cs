@@ -9,6 +9,7 @@ namespace Mimerex.API.Common.Model.Database
         {
             Computer = 5,
             Computers = 6,
+            ComputerSet = Computers,
             User = 7,
             AM_USR = 7,
             Monitor = 17,

@@ -80,7 +80,10 @@ namespace Mimerex.API.Common.Model.Database
             NoInherit = 1,
             NonInherted = NoInherit,
             ValueList = 2,
-            ValueFromKind = 4
+            ValueFromKind = 4,
+            // A property whose value the system computes (the editor does not inherit it by
+            // default); the next bit.
+            Calculated = 8
         }
 
         public virtual bool bolGlobalScope { get; set; }

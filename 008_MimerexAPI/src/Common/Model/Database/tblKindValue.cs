@@ -8,7 +8,11 @@ namespace Mimerex.API.Common.Model.Database
         public enum KindValueBehavior
         {
             Yes = 1,
-            No = 2
+            No = 2,
+            // The asset status values the web app's asset lists leave out; numbers of their own,
+            // clear of the ids the code and SQL give (0, 1, 2, 4).
+            AssetDiscarded = 5,
+            AssetDecommissioned = 6
         }
 
         public virtual int? KindValueBehaviorId { get; set; }

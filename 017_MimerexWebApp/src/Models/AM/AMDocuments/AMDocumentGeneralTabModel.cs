@@ -27,7 +27,7 @@ namespace Mimerex.WebApp.Models.AM.AMDocuments
         { 
             get 
             {
-                return AMDocumentDetail?.DocumentType == AMDocumentTypes.AMDocumentType_Invoice || AMDocumentDetail?.DocumentType == AMDocumentTypes.AMDocumentType_DeliveryNote;
+                return AMDocumentDetail?.DocumentType == AMDocumentTypes.Invoice || AMDocumentDetail?.DocumentType == AMDocumentTypes.DeliveryNote;
             } 
         }
 
@@ -41,7 +41,7 @@ namespace Mimerex.WebApp.Models.AM.AMDocuments
         {
             Path = "~/Views/AM/Document/Detail/_General.cshtml";
             AMDocumentDetail = model;
-            if (AMDocumentDetail.DocumentType == AMDocumentTypes.AMDocumentType_Transfer)
+            if (AMDocumentDetail.DocumentType == AMDocumentTypes.TransferProtocol)
             {
                 // A missing node id becomes 0. When no person is bound to the node, the node's own
                 // name is shown instead.

@@ -70,7 +70,7 @@ namespace Mimerex.WebApp.Models.AM.AMDocuments
 
             // The licenses tab needs the folder to allow licenses, a document that is not a
             // transfer, and the licenses module activated.
-            if (AMDocumentDetail.DocumentFolder.SwLicenses && AMDocumentDetail.DocumentType != AMDocumentTypes.AMDocumentType_Transfer && Activation.IsModuleActivated(ModuleInfo.ModuleId.ModuleId_SwLicences))
+            if (AMDocumentDetail.DocumentFolder.SwLicenses && AMDocumentDetail.DocumentType != AMDocumentTypes.TransferProtocol && Activation.IsModuleActivated(ModuleInfo.ModuleId.ModuleId_SwLicences))
             {
                 result.Add(licensesTab);
             }

@@ -28,7 +28,7 @@ public class AssetDetailHeaderModel : DetailBaseHeaderInfoModel
         Id = id;
         // The link carries only the id, with no tab, so following it opens the default properties
         // tab.
-        Url = UrlHelper.Action(controller: "MyAsset", action: "Detail", routeValues: new { id });
+        Url = UrlHelper.Action(controller: "MyAsset", action: "Detail", values: new { id });
         NewPage = newPage;
     }
 }

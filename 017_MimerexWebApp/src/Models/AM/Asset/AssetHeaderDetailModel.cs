@@ -40,10 +40,10 @@ public class AssetHeaderDetailModel : DetailBaseHeaderModel
     public override List<DetailBaseTabModel> LoadTabs(bool loadCustomTabs = false)
     {
         var tabProperties = new DetailBaseTabModel(name: "properties",
-            title: Localization.Properties,
-            link: GetURl(Id, "properties"),
-            mode: DetailTabMode.Communication,
-            icon: new TabIcon("info_20_regular"));
+            displayName: Localization.Properties,
+            url: GetURl(Id, "properties"),
+            tabMode: DetailTabMode.Communication,
+            startIcon: new TabIcon("info_20_regular"));
 
         List<DetailBaseTabModel> tabs = new List<DetailBaseTabModel>() { tabProperties };
         // The software tab appears only for computers the current user manages software for.
@@ -54,20 +54,20 @@ public class AssetHeaderDetailModel : DetailBaseHeaderModel
         {
             var tabSoftware = new DetailBaseTabModel(
                 name: "software",
-                title: Localization.Software,
-                link: GetURl(Id, "software"),
-                mode: DetailTabMode.Communication,
-                icon: new TabIcon("apps_20_regular")
+                displayName: Localization.Software,
+                url: GetURl(Id, "software"),
+                tabMode: DetailTabMode.Communication,
+                startIcon: new TabIcon("apps_20_regular")
             );
             tabs.Add(tabSoftware);
         }
 
         var tabDocuments = new DetailBaseTabModel(
             name: "documents",
-            title: Localization.Documents,
-            link: GetURl(Id, "documents"),
-            mode: DetailTabMode.Communication,
-            icon: new TabIcon("document_folder_20_regular")
+            displayName: Localization.Documents,
+            url: GetURl(Id, "documents"),
+            tabMode: DetailTabMode.Communication,
+            startIcon: new TabIcon("document_folder_20_regular")
         );
         tabs.Add(tabDocuments);
 
@@ -76,6 +76,6 @@ public class AssetHeaderDetailModel : DetailBaseHeaderModel
 
     public string GetURl(int id, string tab)
     {
-        return UrlHelper.Action(controller: "MyAsset", action: "Detail", routeValues: new { id, tab });
+        return UrlHelper.Action(controller: "MyAsset", action: "Detail", values: new { id, tab });
     }
 }

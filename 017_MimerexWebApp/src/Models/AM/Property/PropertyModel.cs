@@ -168,7 +168,7 @@ public class PropertyModel
                 model.Mandatory = model.MandatoryForAll ? model.MandatoryForAll : model.Mandatory;
                 // Without an explicit choice, a property is inherited unless its definition flags
                 // equal exactly Calculated.
-                var inherit = model.Inherit ?? (_propertyDefinitionService.GetById(model.KindId).intFlags != (int)PropertyDefinition.FlagsDefinition.Calculated);
+                var inherit = model.Inherit ?? (_propertyDefinitionService.GetById(model.KindId).intFlags != (int)tblKind.KindFlags.Calculated);
 
                 foreach (int objectId in objectIds)
                 {
@@ -205,12 +205,12 @@ public class PropertyModel
                     if (property == null)
                     {
                         model.Mandatory = (model.MandatoryForAll ? model.MandatoryForAll : model.Mandatory);
-                        _propertyService.Add(objectId: objectId, intKindID: model.KindId, value: null, inherit: model.Inherit ?? false, model.Mandatory);
+                        _propertyService.Add(objectId: objectId, kindId: model.KindId, value: null, inheritable: model.Inherit ?? false, model.Mandatory);
                     }
                 }
             }
 
-            var updateResult = ObjectProperty.BulkUpdate(
+            var updateResult = API.AM.ObjectProperty.BulkUpdate(
                 PersonPrincipal.CurrentPersonId,
                 objectIds,
                 model.KindId,
@@ -250,7 +250,7 @@ public class PropertyModel
                 var moveToObjects = _objectsService.GetWithProperty(objectIds, tblKind.KindCode.KindMoveToObjectComment);
                 foreach (var moveTo in moveToObjects)
                 {
-                    ObjectProperty.Update(moveTo, tblKind.KindCode.KindMoveToObjectComment, model.CommentForRecipient);
+                    API.AM.ObjectProperty.Update(moveTo, tblKind.KindCode.KindMoveToObjectComment, model.CommentForRecipient);
                 }
             }
         }

@@ -30,4 +30,9 @@ public class ObjectRuleModel
     public string? Condition { get; set; }
     public bool AnySource { get; set; }
     public bool MoveAnyObject { get; set; }
+    public int? DestinationId { get; set; }
+    public List<int>? SourceIds { get; set; }
+    public List<int>? ObjectsToMoveIds { get; set; }
+    public List<int>? TypeIdsAccToClassOrigin { get; set; }
+    public List<int>? TypeIdsAccToClassDest { get; set; }
 }

@@ -62,7 +62,7 @@ namespace Mimerex.WebApp.Models.AM.Object.Detail
             this.ObjectClass = node.LocalizedClassName;
             this.IconId = node.lintIconId;
             // Sets IsUser only when the object's class is the User node class.
-            this.IsUser = node.lintClassId == (int)NodeClass.User;
+            this.IsUser = node.lintClassId == (int)tblClass.ClassCode.User;
             this.Navigation = objectNavigations;
             // The required-property alert shows only for active objects; IsActive is compared with
             // true so that null counts as inactive.

@@ -29,7 +29,10 @@ namespace Mimerex.WebApp.Models.AM.Object.Detail
         {
             Computer = 1,
             User = 2,
-            Other = 3
+            Other = 3,
+            // The names the software tab service gives a user (class 7) and any other object.
+            ComputerSet = User,
+            Group = Other
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ public class ObjectDetailContentService : IObjectDetailContentService
 
         // The header service decides the active tab, which may differ from the requested one; the
         // tab detail below is built for that tab.
-        var headerDetail = await _objectHeaderDetailService.GetHeaderDetailModelAsync(id, tab, type, tabMode, isCurrentSearchButtonPressed: false, isCustomTab, cancellationToken);
+        var headerDetail = await _objectHeaderDetailService.GetHeaderDetailModelAsync(id, tab, type, tabMode, false, isCustomTab, cancellationToken);
 
         ObjectDetailContentModel model = new ObjectDetailContentModel { Id = id, TabMode = tabMode, ActiveTab = headerDetail.ActiveTab };
         model.TabDetail = await _objectTabDetailFactory.CreateTabDetailAsync(model, cancellationToken);

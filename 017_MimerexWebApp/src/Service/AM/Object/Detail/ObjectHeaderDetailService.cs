@@ -249,7 +249,7 @@ namespace Mimerex.WebApp.Service.AM.Object.Detail
 
                 if ((_activationKeyService.IsModuleActivated(Mimerex.Global.ModuleInfo.ModuleId.am_Software)
                     || _activationKeyService.IsModuleActivated(Mimerex.Global.ModuleInfo.ModuleId.am_Licences))
-                    && Models.AM.Object.ObjectDetailSoftwareTabModel.Permissions)
+                    && Models.AM.Object.Detail.ObjectDetailSoftwareTabModel.Permissions)
                 {
                     var softwareTab = new DetailBaseTabModel("software", Localization.Software,
                         GetTabUrl(id, "software"), DetailTabMode.Communication,

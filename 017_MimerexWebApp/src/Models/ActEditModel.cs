@@ -205,7 +205,7 @@ namespace Mimerex.WebApp.Models
                     bool isSectionManager = PersonPrincipal.CurrentPerson.HaveTicketRole(actToUpdate.liActHdTicketId, null, TicketRoles.SectionManager);
 					bool isAdmin = PersonPrincipal.CurrentPerson.HaveGlobalRole(RoleBehavior.BehaviorId.Administrator);
 					bool isSystemTicketRequesterRole = PersonPrincipal.CurrentPerson.HaveTicketRole(actToUpdate.liActHdTicketId, null, TicketRoles.SectionSolver | TicketRoles.SectionOperator | TicketRoles.SectionManager | TicketRoles.TicketSolver | TicketRoles.TicketApprovalAuthority | TicketRoles.SectionExceptionalSolver | TicketRoles.TicketSolverGroupMember);
-					bool followerOrReaderSectionRole = isSystemTicketRequesterRole ? false : PersonPrincipal.CurrentPerson.HaveTicketRole(actToUpdate.liActHdTicketId, null, TicketRoles.SectionReader | TicketRoles.TicketFollower, onlyWithGivenRole: true);
+					bool followerOrReaderSectionRole = isSystemTicketRequesterRole ? false : PersonPrincipal.CurrentPerson.HaveTicketRole(actToUpdate.liActHdTicketId, null, TicketRoles.SectionReader | TicketRoles.TicketFollower);
 
 
                     if (actIsMyAuthorship && isEditingAllowed && (isSystemTicketRequesterRole || followerOrReaderSectionRole))
@@ -288,7 +288,7 @@ namespace Mimerex.WebApp.Models
                             DeleteAttachments(AttachmentsToDelete.ToIntList(','));
                         }
 
-                        if (Act.liActToPersonId != null && Act.liActKindId != (int)ActKindEnum.EmailIncoming)
+                        if (Act.liActToPersonId != null && Act.liActKindId != (int)tActKind.ActKind.Email)
                         {
                             var newPersonTo = tPerson.Get((int)Act.liActToPersonId);
                             if (actToUpdate.liActToPersonId != Act.liActToPersonId)
@@ -336,7 +336,7 @@ namespace Mimerex.WebApp.Models
                         var prevVal = actToUpdate.ActMarkId;
                         if (Important) actToUpdate.ActMarkId = (byte)tAct.EvaluationEnum.Important;
                         else if (RequestSolution) actToUpdate.ActMarkId = (byte)tAct.EvaluationEnum.OfferSolution;
-                        else actToUpdate.ActMarkId = null;
+                        else actToUpdate.ActMarkId = 0;
 
                         if ((int?)prevVal != (int?)actToUpdate.ActMarkId)
                             caa.AddProperty("tAct.ActMarkId");

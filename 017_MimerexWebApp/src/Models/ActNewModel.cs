@@ -911,11 +911,9 @@ namespace Mimerex.WebApp.Models
                             Cost = Cost?.ToApiCostModel(),
                             RecipientsTo = RecipientsTo,
                             RecipientsCc = RecipientsCc,
-                            FirstRecipientToId = FirstRecipientToId,
                             WaitForReply = WaitForReply,
                             UserRead = UserRead,
-                            ActMark = actMark,
-                            SelectedNewState = SelectedStateId
+                            ActMark = actMark
                         };
 
                         using (var scope = ConnectionScope.Get())
@@ -951,8 +949,8 @@ namespace Mimerex.WebApp.Models
                     if (OpenedFromDiary)
                     {
                         return ctrl.RedirectToAction("Index", "Act", ActDetailModel.GetActParameters(
-                            liActHdTicketId: liActHdTicketId,
-                            id: ActId
+                            actId: ActId, approvalItemId: null, ticketChangeId: null, relationId: null, slaAlertId: null, ticketNodeId: null, ticketTaskId: null, removed: false, completed: false,
+                            ticketId: liActHdTicketId
                         ));
                     }
                     else

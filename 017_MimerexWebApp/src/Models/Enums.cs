@@ -34,6 +34,8 @@ namespace Mimerex.WebApp.Models
         TicketsIndex,
         Communication,
         RequesterTickets,
+        // The tickets index lists all tickets.
+        AllTickets = TicketsIndex,
     }
 
     /// <summary>

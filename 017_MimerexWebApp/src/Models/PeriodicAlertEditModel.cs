@@ -35,7 +35,7 @@ namespace Mimerex.WebApp.Models
             if (example == null)
             {
                 PeriodicAlertPeriodId = 1;
-                CustomStartDate = new CustomDateTimeModel(DateTime.UtcNow, forceTime: true);
+                CustomStartDate = new CustomDateTimeModel(DateTime.UtcNow, showOnlyDate: false);
             }
             else
             {
@@ -69,7 +69,7 @@ namespace Mimerex.WebApp.Models
                 if (result == null)
                     return null;
 
-                result.CustomStartDate = new CustomDateTimeModel(result.StartDate, forceTime: true);
+                result.CustomStartDate = new CustomDateTimeModel(result.StartDate, showOnlyDate: false);
 
                 // When the analytical database is off, the flag is cleared so the form cannot show
                 // it as selected.

@@ -180,7 +180,7 @@ namespace Mimerex.WebApp.Models
             if (rel == null)
                 return false;
 
-            return rel.CheckDuplicity();
+            return Mimerex.API.Utils.ActionInvoker<Mimerex.API.SD.Repository.Interfaces.ITicketRelationRepository>.InvokeAction(repository => repository.SatisfyDuplicityConstraint(rel));
         }
 
         public IEnumerable<TicketRelationTypeItem> All
@@ -300,7 +300,9 @@ namespace Mimerex.WebApp.Models
             int side = GetSideFromCompositeId(relCompositeId);
             int typeId = GetTypeIdFromCompositeId(relCompositeId);
 
-            Database.TicketRelationType type = Database.TicketRelationType.GetById(typeId);
+            Database.TicketRelationType type;
+            using (var scope = ConnectionScope.Get())
+                type = scope.Connection.Get<Database.TicketRelationType>(typeId, scope.Transaction);
             m.RelationTypeId = type.id;
             // Side 2 selects BeginName and any other side selects EndName.
             m.RelationBeginName = side== 2 ? type.BeginName : type.EndName;

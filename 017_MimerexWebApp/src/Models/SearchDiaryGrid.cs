@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Models.Diary;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc;

@@ -43,17 +43,17 @@ public class SetNoteForAdminModel
 
         // Known behaviors get localized labels, and any other behavior id shows the stored text as
         // is.
-        var valueList = from s in ObjectProperty.GetValueList((int)eTableName.AM_COMPUTER, (int)eObjectAttribute.REASON)
+        var valueList = from s in ObjectProperty.GetValueList(0, (int)tblKind.KindCode.ReasonForNotFound)
                         select new AssetCheckReasonSelectListItem
                         {
                             Value = s.txtValue,
                             Text = s.KindValueBehaviorId switch
                             {
-                                (int)eKindValueBehaviorId.LOST => Resources.Localization.Lost,
-                                (int)eKindValueBehaviorId.STOLEN => Resources.Localization.Stolen,
-                                (int)eKindValueBehaviorId.RETURNED => Resources.Localization.Returned,
-                                (int)eKindValueBehaviorId.HANDED_TO_COLLEAGUE => Resources.Localization.HandedToColleague,
-                                (int)eKindValueBehaviorId.OTHER => Resources.Localization.Other,
+                                (int)Mimerex.API.Common.Model.Asset.CheckReasonNotFound.Lost => Resources.Localization.Lost,
+                                (int)Mimerex.API.Common.Model.Asset.CheckReasonNotFound.Stolen => Resources.Localization.Stolen,
+                                (int)Mimerex.API.Common.Model.Asset.CheckReasonNotFound.Returned => Resources.Localization.Returned,
+                                (int)Mimerex.API.Common.Model.Asset.CheckReasonNotFound.HandedToColleague => Resources.Localization.HandedToColleague,
+                                (int)Mimerex.API.Common.Model.Asset.CheckReasonNotFound.Other => Resources.Localization.Other,
                                 (_) => s.txtValue,
                             },
                             Selected = s.txtValue == Reason,

@@ -101,7 +101,7 @@ namespace Mimerex.WebApp.Models
         public void SetByApprovalItemId(int approvalItemId)
         {
             ApprovalItemId = approvalItemId;
-            tHdTicketApprovalItem approvalItem = tHdTicketApprovalItem.Get(approvalItemId);
+            tHdTicketApprovalItem approvalItem = DIContainerAccessor.Get<Mimerex.API.SD.Service.Interfaces.IApprovalService>().GetApprovalItemById(approvalItemId);
             ApprovalResultTicket = (ApprovalResult)approvalItem.liHdTicketApprovalItemHdTicketApprovalItemResultId;
             ApprovalId = approvalItem.liHdTicketApprovalItemHdTicketApprovalId;
             // When no approval item matches, FirstOrDefault yields 0 as the ticket id.

@@ -6,6 +6,7 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Models.Exceptions;
 using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
+using WarningException = System.ComponentModel.WarningException;
 
 namespace Mimerex.WebApp.Models
 {

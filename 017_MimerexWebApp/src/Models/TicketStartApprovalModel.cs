@@ -12,7 +12,7 @@ using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Dapper;
-using ValidationException = Mimerex.WebApp.Models.Exceptions.ValidationException;
+using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
 
 namespace Mimerex.WebApp.Models
 {
@@ -123,7 +123,7 @@ where iHdTicketId = @ticketId and ai.liHdTicketApprovalItemHdTicketApprovalItemR
 
 				// The state change comes before approval starts, so the ad-hoc check below reads
 				// the new StateId rather than the ticket's old state.
-				Ticket.ChangeState(PersonPrincipal.CurrentPersonId, state.id, null, automaticClose: true);
+				Ticket.ChangeState(PersonPrincipal.CurrentPersonId, state.id, null);
 			}
 
 			// The comment's HTML and pasted images go through processing before the attachment

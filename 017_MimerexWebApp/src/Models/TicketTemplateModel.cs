@@ -268,7 +268,7 @@ namespace Mimerex.WebApp.Models
                     return (val == "-1") ? true : false;
                 case SqlDbType.DateTime:
                 case SqlDbType.Date:
-                    return val.GetDateFromUnknownString();
+                    return Infrastructure.DateTimeExtensions.GetDateFromUnknownString(val);
             }
             throw new NotSupportedException();
         }

@@ -201,7 +201,7 @@ namespace Mimerex.WebApp.Models
                         }
                         catch (Mimerex.API.SD.Exceptions.RequiredFieldsException ex)
                         {
-                            Error.AddErrorReason(string.Format(Resources.Localization.NotFilledRequiredFieldsForFirstSolverStateChange, string.Join(",", ex.Fields.Select(x => x.sTitle).ToArray())));
+                            Error.AddErrorReason(string.Format(Resources.Localization.NotFilledRequiredFieldsForFirstSolverStateChange, string.Join(",", ex.Fields.Select(x => x.LocalizedTitle).ToArray())));
                             continue;
                         }
 

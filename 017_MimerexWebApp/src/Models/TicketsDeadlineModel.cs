@@ -49,8 +49,7 @@ namespace Mimerex.WebApp.Models
             {
                 var hasPermission = Infrastructure.PersonPrincipal.CurrentPerson.HaveTicketRole(
                     hdTicketId: hdt.iHdTicketId,
-                    roles: tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember,
-                    loadRolesIfNeeded: true);
+                    roles: tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember);
                 // A non-empty custom workflow URL excludes the ticket even when the user has the
                 // rights.
                 if (!string.IsNullOrEmpty(hdt.Section.sHdSectionHdTicketCustomWorkflowUrl) || !hasPermission)

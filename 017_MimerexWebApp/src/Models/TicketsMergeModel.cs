@@ -72,7 +72,7 @@ namespace Mimerex.WebApp.Models
 
 		public void FilterOutTicketsInApproval()
 		{
-			InvalidTicketList = TicketList.Where(t => t.TicketApprovalTemplate != null).ToList();
+			InvalidTicketList = TicketList.Where(t => t.ApprovalId != null).ToList();
 			foreach (var ticket in InvalidTicketList)
 			{
 				TicketList.Remove(ticket);

@@ -124,7 +124,7 @@ namespace Mimerex.WebApp.Models
                             var newSolverGroup = NewSolverGroupId != 0 ? NewSolverGroupId : null;
                             // The cast throws when no section was chosen. The catch below then
                             // rolls this ticket back.
-                            var actId = hdt.MoveToService((int)liHdSectionId, Message, UniqueUploadId, newSolverPersonId: NewSolverId, newSolverGroupId: newSolverGroup);
+                            var actId = hdt.MoveToService((int)liHdSectionId, Message, UniqueUploadId, newSolverId: NewSolverId, newSolverGroupId: newSolverGroup);
                             var act = tAct.Get(actId);
                             // With no act created, the ticket is rolled back and gets no work
                             // time.
@@ -167,7 +167,7 @@ namespace Mimerex.WebApp.Models
             }
 
             // Needs the same roles as the deadline change.
-            if (!currentPerson.HaveTicketRole(hdTicketId: hdt.iHdTicketId, roles: tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember, loadRolesIfNeeded: true))
+            if (!currentPerson.HaveTicketRole(hdTicketId: hdt.iHdTicketId, roles: tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember))
             {
                 Error.AddErrorReason(Resources.Localization.YouDontHavePermissionToMoveTicketToSection);
                 return false;
@@ -251,8 +251,7 @@ namespace Mimerex.WebApp.Models
             {
                 var hasPermission = Infrastructure.PersonPrincipal.CurrentPerson.HaveTicketRole(
                     hdTicketId: hdt.iHdTicketId, 
-                    roles: tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator, 
-                    loadRolesIfNeeded: true);
+                    roles: tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator);
                 if (!hasPermission)
                 {
                     invalidTicketList.Add(hdt);

@@ -235,15 +235,15 @@ namespace Mimerex.WebApp.Models
                         showToRequester = new bool?(UserRead);
                         waitingForUser = WaitForUser;
                     }
-                    ActMark.ActMarkId? actMark = null;
+                    API.Common.Model.Database.ActMark.ActMarkId? actMark = null;
 
                     if (CanSetActMark && Important)
                     {
-                        actMark = new ActMark.ActMarkId?(ActMark.ActMarkId.Important);
+                        actMark = new API.Common.Model.Database.ActMark.ActMarkId?(API.Common.Model.Database.ActMark.ActMarkId.Important);
                     }
                     else if (CanSetActMark && RequestSolution)
                     {
-                        actMark = new ActMark.ActMarkId?(ActMark.ActMarkId.RequestSolution);
+                        actMark = new API.Common.Model.Database.ActMark.ActMarkId?(API.Common.Model.Database.ActMark.ActMarkId.RequestSolution);
                     }
 
                     var settings = new ActCreateSettings()
@@ -255,15 +255,9 @@ namespace Mimerex.WebApp.Models
                         ShowToRequester = showToRequester
                     };
 
-                    foreach (var att in mail.Attachments)
-                    {
-                        if (att.DocumentId != null)
-                        {
-                            att.DocumentId = 0;
-                        }
-                    }
-
-                    Act.Create(hdt.iHdTicketId, Subject, mail, liActFromPersonId ?? PersonPrincipal.CurrentPersonId, null, tActKind.ActKind.ticketTransfer, settings);
+                    // Each ticket's act stores its own copies of the files: a text model saves its
+                    // attachments only once.
+                    Act.Create(hdt.iHdTicketId, Subject, new API.Common.Model.HtmlTextModel(mail.HtmlText, mail.Attachments), liActFromPersonId ?? PersonPrincipal.CurrentPersonId, null, tActKind.ActKind.ticketTransfer, settings);
                     
                 }
 
@@ -305,14 +299,14 @@ namespace Mimerex.WebApp.Models
                     bool ccCorrect = Message.ParseMultiAndValidate(recipientsCc ?? string.Empty).Item2;
                     if ((!string.IsNullOrEmpty(recipientsTo) || !string.IsNullOrEmpty(recipientsCc)) && toCorrect && ccCorrect)
                     {
-                        ActMark.ActMarkId? mark2 = null;
+                        API.Common.Model.Database.ActMark.ActMarkId? mark2 = null;
                         if (CanSetActMark && Important)
                         {
-                            mark2 = new ActMark.ActMarkId?(ActMark.ActMarkId.Important);
+                            mark2 = new API.Common.Model.Database.ActMark.ActMarkId?(API.Common.Model.Database.ActMark.ActMarkId.Important);
                         }
                         else if (CanSetActMark && RequestSolution)
                         {
-                            mark2 = new ActMark.ActMarkId?(ActMark.ActMarkId.RequestSolution);
+                            mark2 = new API.Common.Model.Database.ActMark.ActMarkId?(API.Common.Model.Database.ActMark.ActMarkId.RequestSolution);
                         }
                         var actHtmlBackup = GetTextForTicket(hdt);
                         var htmlTextModel = HtmlHelperExtensions.PrepareHtmlMessageForAPI(actHtmlBackup, Attachments.UniqueUploadId, UniqueUploadId);
@@ -321,7 +315,6 @@ namespace Mimerex.WebApp.Models
                             Cost = cost?.ToApiCostModel(),
                             RecipientsTo = recipientsTo,
                             RecipientsCc = recipientsCc,
-                            FirstRecipientToId = FirstRecipientToId,
                             WaitForReply = WaitForReply,
                             UserRead = UserRead,
                             ActMark = mark2

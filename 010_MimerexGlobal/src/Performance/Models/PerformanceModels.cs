@@ -96,6 +96,18 @@ namespace Mimerex.Global.Performance.Models
 			SuggestBoxLoad = WA_SuggestField,
 			ApiCall = 48,
 
+			// The names the web app's ticket pages use: zero is no measured operation; the others
+			// are the operations above.
+			None = 0,
+			OpenTicket_Tab_Communication = SDWA_TicketDetailTabCommunication_Load,
+			OpenTicket_Tab_Relations = SDWA_TicketDetailTabRelations_Load,
+			OpenTicket_Tab_Objects = SDWA_TicketDetailTabObjects_Load,
+			UI_RequestResolveSubmit = SDWA_ResolveTicket_Send,
+			Email_CreateTicket = SDWA_NewTicketFromMail_Send,
+			TakeInSD = SDWA_SelfAssignTicket,
+			TicketAssign = SDWA_AssignTicket_Send,
+			TicketCreate = SDWA_NewTicket_Send,
+
 		}		
 	}
 

@@ -38,7 +38,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 {
                     foreach (var suggest in await tHdTicket.TicketSuggestionAsync(String.IsNullOrEmpty(model.Query) ? String.Empty : model.Query, cancellationToken: cancellationSource.Token))
                     {
-                        suggests.Add(Mimerex.WebApp.Models.ListItemTileModels.GetTileFromDynamic(typeof(TicketsTileModel), suggest));
+                        suggests.Add(TicketsTileModel.GetTileFromDynamic(suggest));
                     }
                 }
 
@@ -66,7 +66,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     {
                         // Each piece must parse as an int, or Int32.Parse throws and the whole
                         // request fails. Ids that match no ticket are dropped without error.
-                        var ticket = await tHdTicket.SpecificTicketSuggestionAsync(Int32.Parse(ticketIdStr), cancellationSource.Token);
+                        dynamic ticket = await tHdTicket.SpecificTicketSuggestionAsync(Int32.Parse(ticketIdStr), cancellationSource.Token);
 
                         if (ticket != null)
                         {
@@ -114,7 +114,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 var suggests = new List<TicketsTileModel>();
                 foreach (var suggest in suggestions)
                 {
-                    suggests.Add(Mimerex.WebApp.Models.ListItemTileModels.GetTileFromDynamic(typeof(TicketsTileModel), suggest));
+                    suggests.Add(TicketsTileModel.GetTileFromDynamic(suggest));
                 }
 
                 return Json(suggests);

@@ -38,7 +38,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     suggests.AddRange(GetLastDisplayedTicketsList());
                 else
                 {
-                    var suggestion = await tHdTicket.TicketSuggestionAsync(model.Query, null, cancellationSource.Token);
+                    var suggestion = await tHdTicket.TicketSuggestionAsync(model.Query, null, cancellationToken: cancellationSource.Token);
                     { 
                         foreach (var item in suggestion)
                             suggests.Add(TicketsTileModel.GetTileFromDynamic(item));
@@ -56,7 +56,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     string[] strValues = model.Query.Split(model.Delimiter[0]);
                     foreach (var strValue in strValues)
                     {
-                        var suggest = await tHdTicket.SpecificTicketSuggestionAsync(int.Parse(strValue), cancellationSource.Token);
+                        dynamic suggest = await tHdTicket.SpecificTicketSuggestionAsync(int.Parse(strValue), cancellationSource.Token);
                         if (suggest != null)
                             suggests.Add(new tHdTicket.SuggestTicketModel
                             {

@@ -13,13 +13,14 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.Act;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Common;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Models.Ticket;
 using Mimerex.WebApp.Service.Common;
+using Mimerex.WebApp.Service.Common.Interfaces;
+using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
 using Dapper;
 using Newtonsoft.Json;
 using ActionResult = Microsoft.AspNetCore.Mvc.ActionResult;
@@ -41,8 +42,9 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 // Reference data and cached state must be loaded before the required-column check,
                 // which validates against them.
+                var statusChangeService = DIContainerAccessor.Get<ITicketStatusChangeService>();
                 model.LoadStuff();
-                model.GetDataFromCache(model.TicketId);
+                statusChangeService.GetDataFromCache(model);
                 model.CheckRequiredColumns(ModelState);
                 
                 // Always fetch custom columns values from post data for selected state
@@ -55,9 +57,9 @@ namespace Mimerex.WebApp.Controllers.SD
 
                 // Execute runs only after all validation passed; the cache is cleared afterwards
                 // so a failed attempt keeps the cached data for the redisplayed form.
-                model.Execute();
+                statusChangeService.ChangeTicketState(model);
                 
-                model.ClearCacheData(model.TicketId);
+                statusChangeService.ClearCacheData(model.TicketId);
 
                 if (model.Popup)
                     return View("PopupEmpty");

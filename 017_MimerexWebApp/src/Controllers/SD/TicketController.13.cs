@@ -24,12 +24,12 @@ namespace Mimerex.WebApp.Controllers.SD
             bool isSectionSolver = PersonPrincipal.CurrentPerson.HaveSectionAnyRole(sectionId);
             bool haveTicketAnyPushedSolver = ticket.SolverPerson != null;
             string ticketSolverNameOrNone = ticket.SolverPerson?.sPerson ?? Localization.NoSolverCurrently;
-            bool isUserOnlySectionTicketSolver = Section.GetOnlySolverId(ticketId, sectionId) > 0;
+            bool isUserOnlySectionTicketSolver = DIContainerAccessor.Get<global::Mimerex.API.SD.Service.Interfaces.ISectionService>().GetOnlySolverId(ticketId, sectionId) > 0;
             bool isRequesterInSelectedSolverGroup = true;
             if (groupId != 0)
             {
-                isRequesterInSelectedSolverGroup = tRole.GetSectionSolverGroups(sectionId, ticket.RequesterPerson.iPersonId, false, "").Any(o => o != null && o.Id == groupId) ||
-                    tRole.GetSectionExceptionalSolverGroups(sectionId, ticket.RequesterPerson.iPersonId, false, "").Any(o => o != null && o.Id == groupId);
+                isRequesterInSelectedSolverGroup = tRole.GetSectionSolverGroups(sectionId, ticket.RequesterPerson.iPersonId, false, "").Any(o => o != null && (int)((dynamic)o).Id == groupId) ||
+                    tRole.GetSectionExceptionalSolverGroups(sectionId, ticket.RequesterPerson.iPersonId, false, "").Any(o => o != null && (int)((dynamic)o).Id == groupId);
             }
 
             return Json(new
@@ -68,12 +68,12 @@ namespace Mimerex.WebApp.Controllers.SD
             }
         }
 
-        public ActionResult GetRelationsCount(int ticketId)
+        public async System.Threading.Tasks.Task<ActionResult> GetRelationsCount(int ticketId)
         {
             if (ticketId > 0)
             {
-                var ticket = Models.TicketDetailsModel.Get(ticketId);
-                return Json(ticket.RelationsCount(false));
+                return Json(await DIContainerAccessor.Get<global::Mimerex.API.SD.Repository.Interfaces.ITicketRelationRepository>()
+                    .GetCountAsync(ticketId, PersonPrincipal.CurrentPersonId, HttpContext.RequestAborted));
             }
 
             return Json(0);

@@ -13,6 +13,7 @@ using Mimerex.WebApp.Models.SD.Ticket;
 using Mimerex.WebApp.Models.SD.Ticket.Detail;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.SD;
+using Mimerex.WebApp.Service.SD.Ticket.Detail.Interfaces;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -31,13 +32,12 @@ namespace Mimerex.WebApp.Controllers.SD
         {
             // The read check runs before any ticket detail is loaded, so a person without access
             // learns nothing beyond the 403.
-            if (!this.ticketService.CanPersonReadTicketCached(ticketId, PersonPrincipal.CurrentPersonId))
+            if (!await this.ticketService.CanPersonReadTicketCachedAsync(ticketId, PersonPrincipal.CurrentPersonId, HttpContext.RequestAborted))
             {
                 return StatusCode(StatusCodes.Status403Forbidden);
             }
 
-            TicketHeaderDetailModel detailModel = new TicketHeaderDetailModel();
-            TicketDetailsModel model = this.ticketService.GetTicketDetailCached(ticketId, PersonPrincipal.CurrentPerson);
+            TicketDetailsModel model = await this.ticketService.GetTicketDetailCachedAsync(ticketId, PersonPrincipal.CurrentPerson, HttpContext.RequestAborted);
             model.TabMode = tabMode;
 
             if (string.IsNullOrEmpty(tab))
@@ -49,7 +49,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             ViewBag.Tab = tab;
-            detailModel.LoadHeader(model, tab, 1, true);
+            TicketHeaderDetailModel detailModel = DIContainerAccessor.Get<ITicketHeaderDetailService>().GetHeaderDetailModel(model, tab, 1, true);
 
             // Tasks and child tickets are fetched only for preview users, so other users pay for
             // neither query and get a header with no additional section.
@@ -57,26 +57,26 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 var tasks = await Mimerex.API.SD.TicketTask.GetAllForTicketAsync(ticketId, default);
                 var childTickets = await ticketService.GetChildTicketsAsync(ticketId, default);
-                detailModel.Header.AddítionalSection = new DetailBaseHeaderAdditionalSectionModel()
+                detailModel.Header.AdditionalSection = new DetailBaseHeaderAdditionalSectionModel()
                 {
                     Path = "~/Views/Ticket/Detail/Tasks/_Tasks.cshtml",
                     Model = new TicketTasksViewModel
                     {
                         TicketId = ticketId,
-                        Tasks = tasks.Select(t => new TicketTaskViewModel { Id = t.id, DisplayOrder = t.DisplayOrder.GetValueOrDefault(), Title = t.Title, DueDate = new CustomDateTimeModel(t.DueDate, false, true), IsCompleted = t.CompletedDate.HasValue }).ToList(),
+                        Tasks = tasks.Select(t => new TicketTaskViewModel { Id = t.id, DisplayOrder = t.DisplayOrder.GetValueOrDefault(), Title = t.Title, DueDate = t.DueDate, IsCompleted = t.CompletedDate.HasValue }).ToList(),
                         ChildTickets = childTickets.Select(t => new TicketTaskTicketViewModel
                         {
                             Id = t.TicketId,
                             Title = t.TicketName,
                             IsCompleted = t.ResolvedDate.HasValue,
-                            SolverGroupPortrait = new PortraitModel(t.SolverGroupName, t.SolverGroupId, "portrait-20", false, 64, false),
-                            SolverPortrait = new PortraitModel(t.SolverName, t.SolverId, "portrait-20", !string.IsNullOrEmpty(t.SolverPortraitHash), 64, true),
+                            SolverGroupPortrait = new PortraitModel(t.SolverGroupName, false, t.SolverGroupId, PortraitModel.PortraitSizeEnum.Size20, isPerson: false),
+                            SolverPortrait = new PortraitModel(t.SolverName, !string.IsNullOrEmpty(t.SolverPortraitHash), t.SolverId, PortraitModel.PortraitSizeEnum.Size20, isPerson: true),
                             SectionName = t.SectionName,
                             SectionTile = new SectionTileViewModel(
                                 t.SectionIconId,
                                 StringExtensions.GetTileColorHexaString(t.TileColor),
                                 t.TileType),
-                            DueDate = new CustomDateTimeModel(t.DueDate, false, true),
+                            DueDate = t.DueDate,
                             TicketId = t.TicketId
                         }).ToList()
                     }
@@ -89,7 +89,7 @@ namespace Mimerex.WebApp.Controllers.SD
         [HttpGet]
         public async Task<ActionResult> GetDetailContent(int id, string tab, DetailTabMode tabMode = DetailTabMode.Communication, bool newPage = false)
         {
-            if (!this.ticketService.CanPersonReadTicketCached(id, PersonPrincipal.CurrentPersonId))
+            if (!await this.ticketService.CanPersonReadTicketCachedAsync(id, PersonPrincipal.CurrentPersonId, HttpContext.RequestAborted))
             {
                 // Ajax callers get an inline notice instead of an exception, so a denied tab
                 // renders in place rather than as an error page.
@@ -105,8 +105,7 @@ namespace Mimerex.WebApp.Controllers.SD
             // tab timing; only the communication, relations and objects tabs are measured.
             SetUpPerformanceMeasurement(id, tab);
 
-            TicketDetailContentModel detailModel = new TicketDetailContentModel();
-            TicketDetailsModel model = this.ticketService.GetTicketDetailCached(id, PersonPrincipal.CurrentPerson);
+            TicketDetailsModel model = await this.ticketService.GetTicketDetailCachedAsync(id, PersonPrincipal.CurrentPerson, HttpContext.RequestAborted);
             model.TabMode = tabMode;
 
             if (string.IsNullOrEmpty(tab))
@@ -122,7 +121,7 @@ namespace Mimerex.WebApp.Controllers.SD
             // passed the read check; a later failure in loading the tab does not undo it.
             Mimerex.API.Internal.Ticket.MarkAsRead(id);
 
-            await detailModel.LoadDetailAsync(model, tab, newPage);
+            TicketDetailContentModel detailModel = await DIContainerAccessor.Get<ITicketContentDetailService>().GetDetailContentModelAsync(model, tab, newPage, HttpContext.RequestAborted);
             return PartialView(detailModel.TabDetail.Path, detailModel.TabDetail);
         }
 

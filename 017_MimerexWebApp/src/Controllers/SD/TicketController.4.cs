@@ -19,7 +19,8 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Exceptions;
 using Mimerex.WebApp.Service.SD;
 using static Mimerex.WebApp.Infrastructure.Attributes.AccessAuthorizeAttribute;
-using static Mimerex.WebApp.Models.Database.tHdTicketApprovalItem;
+using Mimerex.WebApp.Shared.Enums;
+using ValidationException = Mimerex.API.SD.Exceptions.ValidationException;
 using static Mimerex.WebApp.Models.TicketStateModel;
 using Localization = Mimerex.WebApp.Resources.Localization;
 

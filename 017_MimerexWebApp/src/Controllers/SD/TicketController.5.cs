@@ -8,6 +8,7 @@ using Mimerex.WebApp.Resources;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Primitives;
 using System;
+using System.Linq;
 using System.Net;
 
 namespace Mimerex.WebApp.Controllers.SD
@@ -36,7 +37,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
             // A step still waiting for a decision needs ticket-level approval authority. Once the
             // step has a result, authority is checked on this approval item instead.
-            if (model.ApprovalResultTicket == tHdTicketApprovalItem.ApprovalResult.NA)
+            if (model.ApprovalResultTicket == Mimerex.WebApp.Shared.Enums.ApprovalResult.NA)
             {
                 if (!model.Ticket.isTicketApprovalAuthority(PersonPrincipal.CurrentPersonId))
                 {
@@ -44,7 +45,10 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
 
                 //if authority has set urlApproval, redirect to custom approval action
-                var approvalStep = tHdTicketApprovalItem.GetCurrentStep(model.TicketId);
+                var currentItem = DIContainerAccessor.Get<Mimerex.API.SD.Service.Interfaces.IApprovalService>().GetCurrentApprovalItems(model.TicketId)
+                    .FirstOrDefault(item => item.liHdTicketApprovalItemApprovalSchemaItemId != null);
+                var approvalStep = currentItem == null ? null : DIContainerAccessor.Get<Mimerex.API.SD.Service.Interfaces.IApprovalItemService>()
+                    .GetApprovalSchemaItemById(currentItem.liHdTicketApprovalItemApprovalSchemaItemId.Value);
                 // A schema item with its own approval URL replaces this page. The item id and
                 // Popup flag are passed on so the custom page can load the same step.
                 if (approvalStep != null && !String.IsNullOrEmpty(approvalStep.sApprovalSchemaItemCustomUrl))
@@ -76,11 +80,11 @@ namespace Mimerex.WebApp.Controllers.SD
             // bound ApprovalResultTicket value is used unchanged.
             if (Request.Form.TryGetValue("approve", out StringValues foo))
             {
-                model.ApprovalResultTicket = tHdTicketApprovalItem.ApprovalResult.Accepted;
+                model.ApprovalResultTicket = Mimerex.WebApp.Shared.Enums.ApprovalResult.Accepted;
             }
             else if (Request.Form.TryGetValue("reject", out foo))
             {
-                model.ApprovalResultTicket = tHdTicketApprovalItem.ApprovalResult.Rejected;
+                model.ApprovalResultTicket = Mimerex.WebApp.Shared.Enums.ApprovalResult.Rejected;
             }
             return ApprovalDone(model);
         }

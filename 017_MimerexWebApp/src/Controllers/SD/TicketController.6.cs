@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using WarningException = System.ComponentModel.WarningException;
 using System.Net;
 
 namespace Mimerex.WebApp.Controllers.SD;
@@ -26,7 +27,6 @@ using Global.Performance.Models;
 /// <summary>
 ///     Controller for ticket editing, relations, duplicating, etc. (tasks are in TaskController.cs)
 /// </summary>
-[AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
 public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
 {
     #region Assign
@@ -233,7 +233,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
     /// <param name="model">Relation model from editation ticket</param>
     [HttpPost]
     [ValidateAntiForgeryToken]
-    public ActionResult AddRelation(RelationModel model)
+    public async System.Threading.Tasks.Task<ActionResult> AddRelation(RelationModel model)
     {
         ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/edit-link");
 
@@ -244,7 +244,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
                 //Pokud je formulár v pořádku vezmu BeginId
                 if (!model.BeginTicketId.HasValue)
                 {
-                    tHdTicket begin = tHdTicket.GetByTag(model.InvalidInputTextTicketBegin);
+                    tHdTicket begin = await ticketService.GetByTagAsync(model.InvalidInputTextTicketBegin, HttpContext.RequestAborted);
 
                     // Kontrola zda ticket existuje
                     if (begin == null)

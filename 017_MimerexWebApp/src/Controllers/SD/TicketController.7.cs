@@ -80,7 +80,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 return View(model);
             }
 
-            bool existsOnlySolver = API.SD.Section.GetOnlySolverId(model.TicketId, model.liHdSectionId.Value) > 0;
+            bool existsOnlySolver = DIContainerAccessor.Get<global::Mimerex.API.SD.Service.Interfaces.ISectionService>().GetOnlySolverId(model.TicketId, model.liHdSectionId.Value) > 0;
             var person = PersonPrincipal.CurrentPerson;
             bool haveRoles = person.HaveSectionAnyRole(model.liHdSectionId.Value);
 
@@ -205,7 +205,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     invalid = true;
                 }
 
-                if (model.Ticket.TicketStateId != model.TicketStateId && Mimerex.API.SD.TicketState.GetById(model.TicketStateId).TicketStateBehaviorId == (int)tTicketState.BehaviorEnum.Closed1 && !tHdTicket.CanPersonCloseTicket(model.TicketId, PersonPrincipal.CurrentPersonId))
+                if (model.Ticket.TicketStateId != model.TicketStateId && Mimerex.API.SD.TicketState.GetById(model.TicketStateId).TicketStateBehaviorId == (int)TicketStateBehaviorEnum.Closed && !tHdTicket.CanPersonCloseTicket(model.TicketId, PersonPrincipal.CurrentPersonId))
                 {
                     ModelState.AddModelError(String.Empty, Localization.DontHavePermissionToClose);
                     invalid = true;

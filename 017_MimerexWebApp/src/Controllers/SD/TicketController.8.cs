@@ -24,7 +24,22 @@ namespace Mimerex.WebApp.Controllers.SD
 {
     public partial class TicketController : Infrastructure.Controller
     {
-        public ActionResult New(int? linkedTicketId, int? relCompositeId, bool? copyValues, int? personId, int? ticketTemplateId, string objects = null, int? sectionId = null, int? slaId = null, string phoneNumber = null)
+        /// <summary>
+        /// The relation the new ticket is to have, as the form takes it.
+        /// </summary>
+        private static ViewModels.SD.Ticket.TicketRelation.TicketRelationViewModel ToRelationViewModel(RelationModel relation) => new()
+        {
+            RelationBeginName = relation.RelationBeginName,
+            RelationTypeId = relation.RelationTypeId,
+            RelationId = relation.RelationId,
+            InvalidInputTextTicketBegin = relation.InvalidInputTextTicketBegin,
+            InvalidInputTextTicketEnd = relation.InvalidInputTextTicketEnd,
+            BeginTicketId = relation.BeginTicketId,
+            EndTicketId = relation.EndTicketId,
+            EndTicketName = relation.EndTicketName
+        };
+
+        public async System.Threading.Tasks.Task<ActionResult> New(int? linkedTicketId, int? relCompositeId, bool? copyValues, int? personId, int? ticketTemplateId, string objects = null, int? sectionId = null, int? slaId = null, string phoneNumber = null)
         {
             RecordTicketModel model;
             var slaSectionData = new NodeSectionSlaStruct() { hasSection = false, hasSla = false };
@@ -61,7 +76,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     model.ViewModel.LinkedTicketTagName = model.LinkedTicketTagName;
                     if (relCompositeId != null && relCompositeId>0)
                     {
-                        model.ViewModel.Relation = RelationModel.GetByCompositeId(relCompositeId.Value);
+                        model.ViewModel.Relation = ToRelationViewModel(RelationModel.GetByCompositeId(relCompositeId.Value));
                     }
                 }
             }
@@ -73,7 +88,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 
                 if (relCompositeId != null && relCompositeId > 0)
                 {
-                    model.ViewModel.Relation = RelationModel.GetByCompositeId(relCompositeId.Value);
+                    model.ViewModel.Relation = ToRelationViewModel(RelationModel.GetByCompositeId(relCompositeId.Value));
                 }
             }
             else
@@ -262,7 +277,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 model.ViewModel.IsTemplateUsed = true;
             }
             
-            model.ViewModel.PrepareFormData(PersonPrincipal.CurrentPerson.LocaleId());
+            await PrepareFormDataAsync(model.ViewModel, PersonPrincipal.CurrentPerson.LocaleId());
 
             if (model.ViewModel.UnregisteredUser)
             {
@@ -291,7 +306,7 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [HttpPost]
-        public ActionResult ChangeSection(RecordTicketViewModel data, int targetTicketTemplate, bool useTargetTicketTemplate)
+        public async System.Threading.Tasks.Task<ActionResult> ChangeSection(RecordTicketViewModel data, int targetTicketTemplate, bool useTargetTicketTemplate)
         {
             // Rebuilds the form for the newly chosen service. The returned JSON carries the column
             // HTML, the script, solver and group, and the solver message content.
@@ -363,7 +378,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
             // The SLA always comes from the new service's model, whichever branch produced data.
             data.liHdTicketSlaId = model.ViewModel.liHdTicketSlaId;
-            data.PrepareFormData(PersonPrincipal.CurrentPerson.LocaleId());
+            await PrepareFormDataAsync(data, PersonPrincipal.CurrentPerson.LocaleId());
 
             // Posted values left in ModelState would otherwise be shown by the client script
             // instead of the new values.
@@ -382,11 +397,11 @@ namespace Mimerex.WebApp.Controllers.SD
 
         [HttpPost]
         [RequireMode("objects")]
-        public ActionResult New(PostNewTicketViewModel model)
+        public async System.Threading.Tasks.Task<ActionResult> New(PostNewTicketViewModel model)
         {
             // The posted form is handled by the GET logic, including its redirects and access
             // check. The help URL is set again afterwards.
-            var res = New(model.LinkedTicketId, model.RelCompositeId, model.CopyValues, model.PersonId,
+            var res = await New(model.LinkedTicketId, model.RelCompositeId, model.CopyValues, model.PersonId,
                 model.TicketTemplateId, model.Objects, model.SectionId, model.SlaId, model.PhoneNumber);
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/new-request");
             return res;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Mimerex.API.Common.Exceptions;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
@@ -27,7 +28,7 @@ namespace Mimerex.WebApp.Controllers.SD;
 public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
 {
     [HttpPost, ValidateAntiForgeryToken, RequireMode("default")]
-    public ActionResult New(RecordTicketViewModel viewModel)
+    public async Task<ActionResult> New(RecordTicketViewModel viewModel)
     {
         ViewBag.HelpUrl = Help.GetUrl("ui/requests/new-request");
 
@@ -123,9 +124,9 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
             // All checks above only collect errors, so the user sees every problem at once;
             // nothing is created unless ModelState is valid.
             if (!ModelState.IsValid)
-                return ReturnAndPrepareViewModelRecordTicket(model);
+                return await ReturnAndPrepareViewModelRecordTicket(model);
 
-            ticketId = ticketService.CreateTicket(model.ViewModel, model.CustomColumns);
+            ticketId = await ticketService.CreateTicketAsync(model.ViewModel, model.CustomColumns, HttpContext.RequestAborted);
 
             // NewStateId is read without a null check, so AddRequired must only be posted together
             // with a target state.
@@ -156,53 +157,63 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
             {
                 this.ModelState.AddModelError("", e.GetNewTicketMessage());
             }
-            return ReturnAndPrepareViewModelRecordTicket(model);
+            return await ReturnAndPrepareViewModelRecordTicket(model);
         }
         catch (Mimerex.WebApp.Models.Exceptions.RequiredFieldsException e)
         {
             ModelState.AddModelError(string.Empty, e.MessageNoLink);
-            return ReturnAndPrepareViewModelRecordTicket(model);
+            return await ReturnAndPrepareViewModelRecordTicket(model);
         }
         catch (FormatException e)
         {
             if (!e.Message.Equals(CustomColumns.ModelErrorException))
                 ModelState.AddModelError(string.Empty, e.Message);
-            return ReturnAndPrepareViewModelRecordTicket(model);
+            return await ReturnAndPrepareViewModelRecordTicket(model);
         }
         catch (Mimerex.API.SD.Exceptions.ValidationException ex)
         {
             ModelState.AddModelError(ex.Field, ex.Message);
-            return ReturnAndPrepareViewModelRecordTicket(model);
+            return await ReturnAndPrepareViewModelRecordTicket(model);
         }
         catch (MissingPermissionException ex)
         {
             ModelState.AddModelError(string.Empty, ex.Message);
-            return ReturnAndPrepareViewModelRecordTicket(model);
+            return await ReturnAndPrepareViewModelRecordTicket(model);
         }
 
         // In a popup the created ticket is handed to the popup landing page instead of opening its
         // detail.
         if (model.ViewModel.Popup)
-            return RedirectToAction(nameof(PopupEmptyController.Index), ControllerName<PopupEmptyController>(), new { objectId = ticketId, kind = "ticket" });
+            return RedirectToAction("Index", "PopupEmpty", new { objectId = ticketId, kind = "ticket" });
 
-        PerformanceHelper.AddPerformanceHeaders(Response, AppOperation.OperationType.TicketCreate, new List<AppOperationData> { new AppOperationData(AppOperationData.DataKey.TicketId, ticketId) }, this);
+        PerformanceHelper.AddPerformanceHeaders(Response, AppOperation.OperationType.TicketCreate, new List<AppOperationData> { new AppOperationData("TicketId", ticketId) }, this);
 
         // A user may create a ticket they cannot read, for example one recorded for another
         // requester; they are sent to the ticket list instead.
         if (PersonPrincipal.CurrentPerson.CanReadTicket(ticketId))
             return RedirectToAction(nameof(Index), new { id = ticketId });
 
-        return RedirectToAction(nameof(TicketsController.Index), ControllerName<TicketsController>());
+        return RedirectToAction("Index", "Tickets");
     }
 
     /// <summary>
     /// Form data such as lookup lists is rebuilt in the user's locale, because a failed post
     /// carries only the submitted values.
     /// </summary>
-    private ActionResult ReturnAndPrepareViewModelRecordTicket(RecordTicketModel model)
+    private async Task<ActionResult> ReturnAndPrepareViewModelRecordTicket(RecordTicketModel model)
     {
-        model.ViewModel.PrepareFormData(PersonPrincipal.CurrentPerson.LocaleId());
+        await PrepareFormDataAsync(model.ViewModel, PersonPrincipal.CurrentPerson.LocaleId());
         return View(model.ViewModel);
+    }
+
+    /// <summary>
+    /// Lays the form's columns out in the service's form sections, in the language given.
+    /// </summary>
+    private async Task PrepareFormDataAsync(NewTicketViewModel viewModel, int localeId)
+    {
+        var sections = await DIContainerAccessor.Get<Service.SD.FormEditor.Interfaces.INewTicketSectionFormService>()
+            .GetFormSectionsAsync(viewModel.liHdTicketHdSectionId, localeId, HttpContext.RequestAborted);
+        await viewModel.PrepareFormDataAsync(localeId, sections?.ToList(), HttpContext.RequestAborted, true);
     }
 
     public ActionResult UseTicketTemplate(int? requesterId, int? linkedTicketId, int? relCompositeId, int? sectionId, bool showWarningBeforeOk = false, bool selectAllTemplates = false)
@@ -252,7 +263,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
 
     public ActionResult GetTicketObjectCount(int ticketId)
     {
-        var count = ticketService.GetObjectCount(ticketId);
+        var count = DIContainerAccessor.Get<global::Mimerex.API.SD.Repository.Interfaces.ITicketNodeRepository>().GetLinkedNodes(ticketId).Count();
         return Json(new
         {
             Count = count
@@ -292,7 +303,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
     private List<BaseTileModel> GetLastDisplayedTicketsList()
     {
         var result = new List<BaseTileModel>();
-        var resultList = tHdTicket.GetLastDisplayedTickets(PersonPrincipal.CurrentPersonId, null);
+        var resultList = tHdTicket.GetLastDisplayedTickets(PersonPrincipal.CurrentPersonId);
         resultList.ForEach(x => x.DontUseHref = true);
         // The group header row with Id -1 comes first so the recent tickets are listed under it;
         // links are turned off on each entry.

@@ -10,6 +10,8 @@ using Mimerex.WebApp.Models.Settings;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.SD;
+using Mimerex.WebApp.Service.SD.Ticket.Detail.Interfaces;
+using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
 using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.SemanticKernel.ChatCompletion;
@@ -17,16 +19,16 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Threading.Tasks;
 using System.Web;
-using static Mimerex.API.Common.Tools.Enumerations;
 
 namespace Mimerex.WebApp.Controllers.SD
 {
     [AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
     public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
     {
-        private readonly ITicketService ticketService = new TicketService();
-        private readonly ITicketTemplateService ticketTemplateService = new TicketTemplateService();
+        private readonly ITicketService ticketService = DIContainerAccessor.Get<ITicketService>();
+        private readonly ITicketTemplateService ticketTemplateService = DIContainerAccessor.Get<ITicketTemplateService>();
         private readonly IObjectService objectService;
 
         public TicketController(IObjectService objectService) : base("tickets", AppIds.SD)
@@ -35,16 +37,16 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         // GET: Ticket
-        public ActionResult Index(int? id, string tab, int useCustomWorkflow = 1, DetailTabMode tabMode = DetailTabMode.Communication)
+        public async Task<ActionResult> Index(int? id, string tab, int useCustomWorkflow = 1, DetailTabMode tabMode = DetailTabMode.Communication)
         {
             TicketDetailModel model = null;
             try
             {
-                model = new TicketDetailModel(id, tab, tabMode);
+                model = await DIContainerAccessor.Get<ITicketDetailService>().GetTicketDetailModelAsync(id, tab, tabMode, HttpContext.RequestAborted);
             }
             catch (InvalidOperationException)
             {
-                int newTicketId = tHdTicket.GetMergedId(id.Value);
+                int newTicketId = await DIContainerAccessor.Get<global::Mimerex.API.SD.Service.Interfaces.ITicketService>().GetMergedTicketIdAsync(id.Value, HttpContext.RequestAborted);
                 if (newTicketId != 0)
                 {
                     return RedirectToAction("Index", "Ticket", new { id = newTicketId });
@@ -97,7 +99,7 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [HttpPost]
-        public ActionResult Index(int id, bool modal = false, DetailTabMode tabMode = DetailTabMode.Communication, string query = null)
+        public async Task<ActionResult> Index(int id, bool modal = false, DetailTabMode tabMode = DetailTabMode.Communication, string query = null)
         {
             //verify acces rigts
             if (!Mimerex.API.Common.PersonRights.CanReadTicket(PersonPrincipal.CurrentPersonId, id))
@@ -118,7 +120,7 @@ namespace Mimerex.WebApp.Controllers.SD
             ViewBag.Tab = "logCommunication";
             ViewBag.OnlyAnyRequesterRole = PersonPrincipal.CurrentPerson.IsOnlyTicketAnyRequesterRole(ticket.iHdTicketId);
 
-            TicketLogModel logModel = new TicketLogModel(ticket, query); // createing history log list
+            TicketLogModel logModel = await DIContainerAccessor.Get<ITicketLogService>().GetTicketLogModelAsync(ticket, query, cancellationToken: HttpContext.RequestAborted); // createing history log list
             return PartialView("_TicketLogList", logModel);  // return load history partial view
         }
 
@@ -171,16 +173,15 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [HttpGet]
-        public ActionResult GetDetailCommands(int ticketId, string tab, bool openInPopup)
+        public async Task<ActionResult> GetDetailCommands(int ticketId, string tab, bool openInPopup)
         {
-            var ticketModel = ticketService.GetTicketDetailCached(ticketId, PersonPrincipal.CurrentPerson);
-            if (!ticketService.CanPersonReadTicketCached(ticketId, PersonPrincipal.CurrentPersonId))
+            var ticketModel = await ticketService.GetTicketDetailCachedAsync(ticketId, PersonPrincipal.CurrentPerson, HttpContext.RequestAborted);
+            if (!await ticketService.CanPersonReadTicketCachedAsync(ticketId, PersonPrincipal.CurrentPersonId, HttpContext.RequestAborted))
             {
                 return new StatusCodeResult((int)HttpStatusCode.Forbidden);
             }
 
-            var ticketHeaderDetailModel = new TicketHeaderDetailModel();
-            ticketHeaderDetailModel.LoadHeader(ticketModel, tab);
+            var ticketHeaderDetailModel = DIContainerAccessor.Get<ITicketHeaderDetailService>().GetHeaderDetailModel(ticketModel, tab);
             tab = ticketHeaderDetailModel.ActiveTab;
 
             if (String.IsNullOrEmpty(tab))

@@ -128,12 +128,12 @@ namespace Mimerex.WebApp.Controllers.SD
 
         public async Task<ActionResult> IndexAsync(int? id, bool avoidDashboard = false, CancellationToken cancellationToken = default)
         {
-            if (!avoidDashboard && TableViewSettings.GetDisplaySettings(TicketsIndexProfileValueName) == TableDisplayMode.Dashboard)
+            if (!avoidDashboard && TableViewSettings.GetDisplaySettings(TicketsIndexProfileValueName) == TableDisplayMode.Dash)
                 return RedirectToAction("Dashboard", "Tickets");
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            TicketsListModel model = new TicketsListModel(TicketsListTypes.TicketsIndex, selectedTicketId: id);
+            TicketsListModel model = new TicketsListModel(TicketsListTypes.TicketsIndex, ticketId: id);
 
             ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.TicketsIndex, model.Grid.FullName, true);
 
@@ -151,8 +151,8 @@ namespace Mimerex.WebApp.Controllers.SD
 
         public ActionResult Communication(int? personId, string sharedEmail, int? id)
         {
-            TicketsListModel model = new TicketsListModel(TicketsListTypes.Communication, selectedTicketId: id,
-                selectedPersonId: personId, sharedEmail: sharedEmail);
+            TicketsListModel model = new TicketsListModel(TicketsListTypes.Communication, ticketId: id,
+                personId: personId, sharedEmail: sharedEmail);
 
             ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.TicketsIndex, model.Grid.FullName);
 
@@ -1111,9 +1111,9 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
 
                 var suggests = new List<SuggestUserOrGroupModel>();
-                suggests.Insert(0, new SuggestUserOrGroupModel(0, Localization.Main2, string.Empty, isSuggestion: true));
+                suggests.Insert(0, new SuggestUserOrGroupModel(0, Localization.Main2, string.Empty, null, null, null, isPerson: false, isMainGroup: true));
 
-                suggests.AddRange(SuggestUserOrGroupModel.GetSuggestions(activeRoles, exceptionalRoles, allowRoles: true));
+                suggests.AddRange(SuggestUserOrGroupModel.GetSuggestions(activeRoles, exceptionalRoles, isMainGroupShowed: true));
 
                 return Json(suggests);
             }
@@ -1128,7 +1128,7 @@ namespace Mimerex.WebApp.Controllers.SD
                         int id = int.Parse(item);
                         if (id == 0)
                         {
-                            suggests.Add(new SuggestUserOrGroupModel(0, Localization.Main2, string.Empty, isSuggestion: true));
+                            suggests.Add(new SuggestUserOrGroupModel(0, Localization.Main2, string.Empty, null, null, null, isPerson: false, isMainGroup: true));
                         }
                         else
                         {
@@ -1194,7 +1194,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             TicketsNewActModel model = new TicketsNewActModel(selectedTickets, type);
-            ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.NewAct, new ActNewHelper((int)model.Type, empty: true, ticketIds: model.TicketIds));
+            ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.NewAct, new ActNewHelper((int)model.Type, 0, 0, bulkAction: true, ticketIds: model.TicketIds));
 
             return View(model);
         }
@@ -1205,7 +1205,7 @@ namespace Mimerex.WebApp.Controllers.SD
         public ActionResult Act(TicketsNewActModel model)
         {
             model.FillList(FillTicketList.All);
-            ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.NewAct, new ActNewHelper((int)model.Type, empty: true, ticketIds: model.TicketIds));
+            ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.NewAct, new ActNewHelper((int)model.Type, 0, 0, bulkAction: true, ticketIds: model.TicketIds));
 
             if (model.Cost != null && model.Cost.Visible)
             {
@@ -1349,7 +1349,7 @@ namespace Mimerex.WebApp.Controllers.SD
             foreach (var id in ids)
             {
                 Mimerex.API.Internal.Ticket.MarkAsRead(id);
-                tHdTicket.MarkAsReadAll(id, person.iPersonId);
+                tHdTicket.MarkAsReadAll(id, person.iPersonId, 1);
             }
 
             return Json(1);

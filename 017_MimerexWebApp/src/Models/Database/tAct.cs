@@ -19,7 +19,7 @@ namespace Mimerex.WebApp.Models.Database
     /// attachment of that key.
     /// </summary>
     [Table("dbo.tAct")]
-    public class tAct : API.Common.Model.Database.tAct
+    public partial class tAct : API.Common.Model.Database.tAct
     {
         /// <summary>
         /// Matches the src value of a link to a file of the temporary upload store; group 1 is the

@@ -6,7 +6,7 @@ namespace Mimerex.WebApp.Models.Database
     /// The web app's act kind: the tActKind row of 008 with the name the web app shows for a kind.
     /// </summary>
     [Table("dbo.tActKind")]
-    public class tActKind : API.Common.Model.Database.tActKind
+    public partial class tActKind : API.Common.Model.Database.tActKind
     {
         [ExplicitKey]
         public virtual int iActKindId { get; set; }

@@ -10,5 +10,10 @@ namespace Mimerex.WebApp.Models.Detail
         public string Path { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }
+
+        /// <summary>
+        /// A further section of the header (a partial view and its model), or null.
+        /// </summary>
+        public DetailBaseHeaderAdditionalSectionModel AdditionalSection { get; set; }
     }
 }

@@ -8,27 +8,55 @@ namespace Mimerex.API.Common.Model.Database
     [Table("dbo.TicketStateBehavior")]
     public class TicketStateBehavior
     {
+        /// <summary>
+        /// TicketState.TicketStateBehaviorId: the rows of dbo.TicketStateBehavior (1 new, 2 solver
+        /// assigned, 3 resolved, 4 open, 6 removed, 7 recovered, 9 expired) and the numbers the
+        /// code's SQL compares with (10 a common state, 11 closed). Each further name is another
+        /// name the callers use for one of them.
+        /// </summary>
         public enum BehaviorId
         {
             New = 1,
-            NewTicket = 1,
-            Create = 1,
+            NewTicket = New,
+            Create = New,
+            OnCreation = New,
+            ByDefinitionCreated = New,
+            TYPE_NEW = New,
+            SolverAssigned = 2,
+            Submitted = SolverAssigned,
+            Processing = SolverAssigned,
+            InProgress = SolverAssigned,
+            AssignTicket = SolverAssigned,
+            EditableTicket = SolverAssigned,
             Resolve = 3,
+            Resolution = Resolve,
+            Solved = Resolve,
+            Open = 4,
+            TYPE_OPEN = Open,
+            Reopen = Open,
+            UserReopen = Open,
+            Canceled = Open,
+            /// <summary>No row or number names it: a guess that collides with none.</summary>
+            WaitingforUser = 5,
+            Evaluating = WaitingforUser,
+            Remove = 6,
+            Removed = Remove,
+            RestoreRemoved = 7,
+            Expired = 9,
+            Common = 10,
             Close = 11,
             Closed = Close,
-            Open = 1000,
-            InProgress = 1001,
-            Evaluating = 1002,
-            WaitingforUser = 1003,
-            Reopen = 1004,
-            UserReopen = Reopen,
-            Canceled = 1005,
-            Remove = 1006,
-            Removed = 1007,
-            RestoreRemoved = 1008
+            CLOSE = Close
         }
 
-        public const int AssignedWithCheck = 4;
+        // The same numbers as plain ints, by the names the process editor and ticket actions use.
+        public const int New = (int)BehaviorId.New;
+        public const int Assigning = (int)BehaviorId.SolverAssigned;
+        public const int AssignedWithCheck = (int)BehaviorId.SolverAssigned;
+        public const int Resolved = (int)BehaviorId.Resolve;
+        public const int Common = (int)BehaviorId.Common;
+        public const int Closed = (int)BehaviorId.Close;
+        public const int CloseTicket = (int)BehaviorId.Close;
 
         [ExplicitKey]
         public virtual int id { get; set; }

@@ -32,7 +32,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
         private readonly ITicketStatusFormEditorRepository _ticketStatusFormEditorRepository;
         private readonly ITicketStatusFormEditorService _ticketStatusFormEditorService;
         private readonly ITemporaryDocumentsStore _temporaryDocumentsStore;
-        private readonly IWebhookService _webhookService;
+        private readonly Mimerex.API.Common.Service.Interfaces.IWebhookService _webhookService;
         private readonly IPersonService _personService;
         private readonly ITicketAIService _ticketAIService;
         private readonly IChangeSolverService _changeSolverService;
@@ -51,7 +51,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
             ITicketStatusFormEditorRepository ticketStatusFormEditorRepository,
             ITicketStatusFormEditorService ticketStatusFormEditorService,
             ITemporaryDocumentsStore temporaryDocumentsStore,
-            IWebhookService webhookService,
+            Mimerex.API.Common.Service.Interfaces.IWebhookService webhookService,
             IPersonService personService,
             ITicketAIService ticketAIService,
             IChangeSolverService changeSolverService,
@@ -274,7 +274,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                 New = false,
                 AllColumns = false,
                 PersonId = PersonPrincipal.CurrentPersonId,
-                Values = new List<ColumnValue>(),
+                Values = new List<Mimerex.WebApp.Models.Database.ColumnValue>(),
             };
 
             foreach (NewTicketFormColumnExtended model in columnsExtended
@@ -467,7 +467,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
             if (model.ChangeDeadline)
             {
                 // When ChangeDeadline is set, Deadline must have a value, or this line throws.
-                _changeDeadlineService.Change(model.TicketId, model.Deadline!.Value);
+                _changeDeadlineService.Change(model.TicketId, model.Deadline!.Value, null, null, Mimerex.API.SD.Ticket.ChangeDeadlineFlags.None);
             }
             
             return changedTicketProperties;
@@ -588,7 +588,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
             string result = _formEditorService.BuildFilledFormTable(
                 model.Ticket.liHdTicketHdSectionId,
                 formDefinition.Sections,
-                columnValues: columnValues);
+                standardValues: columnValues);
 
             return string.IsNullOrEmpty(result)
                 ? null
@@ -670,10 +670,10 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                 model.Ticket.iHdTicketId,
                 PersonPrincipal.CurrentPersonId,
                 emailText,
-                formTable: formTable,
                 cost: timeCostModel?.ToApiCostModel(),
-                backResolutionDate: model.BackResolveDate?.Value,
-                flags: resolveFlags);
+                backResolved: model.BackResolveDate?.Value,
+                flags: resolveFlags,
+                statusChangeFormTable: formTable);
 
             // After Resolve, the closing, solver, state and target fields are copied from a fresh
             // load, so callers see the state after resolution.
@@ -729,7 +729,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                 message,
                 model.Cost?.ToApiCostModel(),
                 null,
-                Mimerex.API.SD.Ticket.ChangeSolverFlags.IgnorePermissions);
+                Mimerex.API.SD.Ticket.ChangeSolverFlags.None);
 
             // The ticket is reloaded because the solver change saves it separately. Without the
             // reload, the later update and state change would work on a stale copy.

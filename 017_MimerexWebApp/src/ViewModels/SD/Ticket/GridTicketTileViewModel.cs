@@ -113,10 +113,10 @@ public class GridTicketTileViewModel
             var solverGroupName = Data["SolverGroup"]?.ToString();
 
             // Asigning portraits
-            RequesterPortrait = new PortraitModel(requesterFullName, requesterPersonHasPortrait, requesterPersonId, PortraitModel.PortraitSizeEnum.people20px){ TooltipLabel = Localization.Requester, TooltipValue = requesterFullName};
-            SolverPortrait = new PortraitModel(solverFullName, solverPersonHasPortrait, solverPersonId, PortraitModel.PortraitSizeEnum.people20px){ TooltipLabel = Localization.Solver, TooltipValue = solverFullName ?? Localization.NotAssigned};
+            RequesterPortrait = new PortraitModel(requesterFullName, requesterPersonHasPortrait, requesterPersonId, PortraitModel.PortraitSizeEnum.Size20){ TooltipLabel = Localization.Requester, TooltipValue = requesterFullName};
+            SolverPortrait = new PortraitModel(solverFullName, solverPersonHasPortrait, solverPersonId, PortraitModel.PortraitSizeEnum.Size20){ TooltipLabel = Localization.Solver, TooltipValue = solverFullName ?? Localization.NotAssigned};
             // The group has no portrait image and no person id, so it is built with 0 and false.
-            SolverGroupPortrait = new PortraitModel(solverGroupName, false, 0, PortraitModel.PortraitSizeEnum.people20px, null, null, null, false){ TooltipLabel = Localization.SolverGroup, TooltipValue = solverGroupName};
+            SolverGroupPortrait = new PortraitModel(solverGroupName, false, 0, PortraitModel.PortraitSizeEnum.Size20, null, null, null, false){ TooltipLabel = Localization.SolverGroup, TooltipValue = solverGroupName};
             
             // CSS class for the tile row
             RowClass = rowClass;
@@ -162,7 +162,7 @@ public class GridTicketTileViewModel
 
             // Convert ticket data value based on the column type
             if (string.IsNullOrEmpty(value)) value = "-";
-            else if (header.Definition.DbType == System.Data.DbType.DateTime) value = PersonPrincipal.CurrentPerson.ConvertUtcDateToLocal(value, "g");
+            else if (header.Definition.DbType == System.Data.DbType.DateTime) value = PersonPrincipal.CurrentPerson.ConvertUtcDateToLocal(Convert.ToDateTime(ticketData[header.Definition.DisplayDbColumn]), "g");
             else if (header.Definition.Flags.HasFlag(ColumnDefinition.EGridListHeaderDataFlag.gccfHoursAndMinutesFormat)) value = value.ToHoursAndMinutesFormat();
 
             // Create tile property

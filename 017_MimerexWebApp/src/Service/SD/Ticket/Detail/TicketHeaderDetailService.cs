@@ -2,12 +2,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mimerex.API.Common.Constants;
 using Mimerex.API.Common.Model.CustomApps;
 using static Mimerex.API.Common.PersonRights;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
+using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.SD.Ticket.Detail;
 using Mimerex.WebApp.Resources;
@@ -62,7 +62,7 @@ public class TicketHeaderDetailService(
             cacheKey,
             () => GetHeaderDetail(detailModel, tab, useCustomWorkflow, loadCustomTabs),
             TimeSpan.FromSeconds(CacheSecs),
-            CacheUtil.SpecialCacheFlags.AppCache
+            CacheUtil.SpecialCacheFlags.LocalOnly
             );
     }
 
@@ -122,7 +122,7 @@ public class TicketHeaderDetailService(
             | TicketRoles.OpenerGroup
             | TicketRoles.AddresseeGroup
             | TicketRoles.ManagerGroup
-            | TicketRoles.ExecutorGroup, checkRoleOR: true);
+            | TicketRoles.ExecutorGroup);
 
         if (haveAccess)
         {
@@ -263,7 +263,7 @@ public class TicketHeaderDetailService(
         {
             // Custom tab names are the prefix plus the tab id, which is how the content service
             // recognises them.
-            var tabResults = _customTabsService.GetTabs(Entity.TICKET, model.Id, personId);
+            var tabResults = _customTabsService.GetTabs(Entity.Ticket, model.Id, personId);
             foreach (var tabShow in tabResults)
             {
                 var tabName = DetailBaseHeaderModel.CustomTabNamePrefix + tabShow.Id;

@@ -345,6 +345,7 @@ CREATE TABLE [dbo].[WorkOvertimeDisposal] (
     [Notes] nvarchar(max) NULL,
     [CreatedByPersonId] int NULL,
     [RemovedDate] datetime NULL,
+    [RemovedByPersonId] int NULL,
     CONSTRAINT [PK_WorkOvertimeDisposal] PRIMARY KEY ([id])
 );
 GO

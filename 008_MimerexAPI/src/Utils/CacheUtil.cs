@@ -89,7 +89,10 @@ public static class CacheUtil
         NoAppIdOnKeyNeeded = 65536,
         // Passed by the web app's custom tabs and feedback forms; the chain stores them as it does with None.
         ResetOnUserAccessChanged = 131072,
-        FlushingDialogs_AfterLogon = 262144
+        FlushingDialogs_AfterLogon = 262144,
+        // Passed by the web app's custom tabs, whose key already names the person; the chain stores
+        // them as it does with None.
+        Session = 524288
     }
 
     // Načtení nebo vytvoření položky v cache (sync) - používá výchozí chain

@@ -58,7 +58,7 @@ namespace Mimerex.WebApp.Models
             // Asset administrators, and purposes that show all objects, see the whole tree without
             // per-person node filtering.
             var nodesModelList = nodeService.GetObjectSubtree(PersonPrincipal.CurrentPersonId, aa || displayProperties.ShowAllObjects, usingNodeRights, PersonPrincipal.CurrentPerson.HaveAnyAMRole() || displayProperties.ShowAllObjects,
-                null, false, false, Value,
+                null, false, false, [Value],
                 displayProperties.ShowHidden, displayProperties.RootIDs, displayProperties.TreeRootName,
                 displayProperties.ShowDiscardedAssets, displayProperties.ShowTemplates, displayProperties.ShowAllObjects,
                 displayProperties.IncludeTemplatesRoot, checkWritePermission);

@@ -85,7 +85,7 @@ namespace Mimerex.WebApp.Models
                 textHtml = "<div style=\"font-family: 'Segoe UI'; font-size: 11pt; color: black;\">" + textHtml + "</div>";
             }
 
-            IEnumerable<tDocument> attachments = tDocument.GetBySignature(Signature.iEmailSignatureId, getInline: false, showRemoved: true);
+            IEnumerable<tDocument> attachments = tDocument.GetBySignature(Signature.iEmailSignatureId, withContent: false, withEmbeded: true);
 
             // Inline images are put back into the HTML for the editor, and the list of attachments
             // is replaced by the ones left over.

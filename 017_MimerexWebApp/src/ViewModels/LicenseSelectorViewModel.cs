@@ -5,7 +5,6 @@ using Mimerex.WebApp.Models.AM.SoftwareLicenses;
 using Mimerex.WebApp.Service.AM.Interfaces;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Common.Constants;
 using Mimerex.API.AM;
 
 namespace Mimerex.WebApp.ViewModels

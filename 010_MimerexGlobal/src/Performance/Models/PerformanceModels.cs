@@ -95,6 +95,8 @@ namespace Mimerex.Global.Performance.Models
 			IntegratedWindowsAuthLogin = SDWA_LoginIntegrated,
 			SuggestBoxLoad = WA_SuggestField,
 			ApiCall = 48,
+			// The web app's first sign-in of a newly registered user; no number above names it.
+			OnUserFirstLogin = 49,
 
 		}		
 	}

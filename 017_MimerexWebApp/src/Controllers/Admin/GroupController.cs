@@ -477,7 +477,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         public bool AreSolvingRequests(string ids)
         {
             var requestIds = ids.ToIntList(',');
-            return Role.GetRequestIdsSolvingByGroups(requestIds, onlyAccessOpeProcess: true).Any();
+            return Role.GetRequestIdsSolvingByGroups(requestIds).Any();
         }
     }
 }

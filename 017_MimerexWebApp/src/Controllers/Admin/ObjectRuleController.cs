@@ -261,12 +261,12 @@ namespace Mimerex.WebApp.Controllers.Admin
             // The rule is read back from storage rather than reused from dbModel, because only the
             // stored rule and mappings carry the id returned by UpdateOrInsert; for a new rule
             // dbModel.id is still zero.
-            var ruleDb = await Internal.ObjectRules.GetAsync(ruleId, cancellationSource.Token);
-            var mapDb = await Internal.ObjectRules.GetMappingAsync(ruleId, cancellationSource.Token);
-            await Internal.ObjectRules.ValidateRuleAsync(ruleDb, mapDb, cancellationSource.Token);
+            var ruleDb = await API.Internal.ObjectRules.GetAsync(ruleId, cancellationSource.Token);
+            var mapDb = await API.Internal.ObjectRules.GetMappingAsync(ruleId, cancellationSource.Token);
+            await API.Internal.ObjectRules.ValidateRuleAsync(ruleDb, mapDb, cancellationSource.Token);
             // The rule is read again after validation, since ValidateRuleAsync records its result
             // on the stored rule and the copy loaded before it holds the old Error value.
-            ruleDb = await Internal.ObjectRules.GetAsync(ruleId, cancellationSource.Token);
+            ruleDb = await API.Internal.ObjectRules.GetAsync(ruleId, cancellationSource.Token);
             if(!string.IsNullOrEmpty(ruleDb.Error))
             {
                 // A saved rule whose validation left an Error is switched off at once, so a faulty

@@ -133,7 +133,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
             // The Graph permission check runs only after the length checks pass and only when all
             // four OAuth fields are filled. A partly filled OAuth form is saved without this
             // check.
-            if (ModelState.IsValid && model.Smtp.SendEmailMethodTypeId == (int)API.Model.SendEmailMethodTypeId.OAuth && !string.IsNullOrWhiteSpace(model.OAuthEmail) && !string.IsNullOrWhiteSpace(model.Smtp.ClientId) && !string.IsNullOrWhiteSpace(model.Smtp.TenantId) && !string.IsNullOrWhiteSpace(model.Smtp.ClientSecret)) {
+            if (ModelState.IsValid && model.Smtp.SendEmailMethodTypeId == API.Common.Model.SendEmailMethodTypes.ExchangeOnlineNew && !string.IsNullOrWhiteSpace(model.OAuthEmail) && !string.IsNullOrWhiteSpace(model.Smtp.ClientId) && !string.IsNullOrWhiteSpace(model.Smtp.TenantId) && !string.IsNullOrWhiteSpace(model.Smtp.ClientSecret)) {
                 string applicationId = model.Smtp.ClientId;
                 string tenantId = model.Smtp.TenantId;
                 string clientSecret = model.Smtp.ClientSecret;
@@ -247,9 +247,9 @@ namespace Mimerex.WebApp.Controllers.Admin {
             // The REST API root is probed only after the system settings endpoint answers, so a
             // failure on that endpoint is the result reported.
             return await ServiceStatusAsync(url, _propertyRepository.RestApiUrl.Value, async (u, ct) => {
-                var result = await _settingsService.GetConnectionStatusResultAsync(u.TrimEnd('/') + "/v1/systemSettings", checkIds: true, ct);
+                var result = await _settingsService.GetConnectionStatusResultAsync(u.TrimEnd('/') + "/v1/systemSettings", createClient: true, ct);
                 if (result.Ok!.Value) {
-                    result = await _settingsService.GetConnectionStatusResultAsync(u.TrimEnd('/'), checkIds: true, ct);
+                    result = await _settingsService.GetConnectionStatusResultAsync(u.TrimEnd('/'), createClient: true, ct);
                 }
                 return result;
             }, cancellationToken);
@@ -260,7 +260,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
         [AccessAuthorize(Roles = $"{Roles.Administrator}", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SDorAM)]
         public Task<JsonResult> CawsStatusAsync([FromBody] Dictionary<string, string>? request, CancellationToken cancellationToken) {
             string? url = request?.GetValueOrDefault("url");
-            return ServiceStatusAsync(url, _propertyRepository.CustomAppsWebServiceUrl.Value, (u, ct) => _settingsService.GetConnectionStatusResultAsync(u, checkIds: false, ct), cancellationToken);
+            return ServiceStatusAsync(url, _propertyRepository.CustomAppsWebServiceUrl.Value, (u, ct) => _settingsService.GetConnectionStatusResultAsync(u, createClient: false, ct), cancellationToken);
         }
 
         [HttpPost]
@@ -268,7 +268,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
         [AccessAuthorize(Roles = $"{Roles.Administrator}", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SDorAM)]
         public Task<JsonResult> WebAppStatusAsync([FromBody] Dictionary<string, string>? request, CancellationToken cancellationToken) {
             string? url = request?.GetValueOrDefault("url");
-            return ServiceStatusAsync(url, _propertyRepository.WebAppUrl.Value, (u, ct) => _settingsService.GetConnectionStatusResultAsync((u.TrimEnd('/') + "/Page/WebAppBuildVersion"), checkIds: true, ct), cancellationToken);
+            return ServiceStatusAsync(url, _propertyRepository.WebAppUrl.Value, (u, ct) => _settingsService.GetConnectionStatusResultAsync((u.TrimEnd('/') + "/Page/WebAppBuildVersion"), createClient: true, ct), cancellationToken);
         }
 
         private async Task<JsonResult> ServiceStatusAsync(string? url, string? fallbackUrl, Func<string, CancellationToken, Task<ConnectionStatusResult>> getResult, CancellationToken cancellationToken) {
@@ -682,7 +682,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
             if (model.Type == "suggestion") {
                 var suggest = locale ? AddLanguageModel.SuggestLocale(model.Query) : AddLanguageModel.Suggest(model.Query);
                 var vm = new List<SuggestLanguage>();
-                foreach (var item in suggest) {
+                foreach (dynamic item in suggest) {
                     vm.Add(new SuggestLanguage(item.sLocale, item.iLocaleId));
                 }
                 return Json(vm);

@@ -43,7 +43,7 @@ namespace Mimerex.WebApp.Controllers.Common
                 var suggestData = await AttendanceModel.GetAttendanceComboBoxItemsAsync(cancellationSource.Token, model.Query);
 
                 List<SuggestPersonModel> suggests = [];
-                foreach (var suggest in suggestDataWorkingHours)
+                foreach (dynamic suggest in suggestDataWorkingHours)
                 {
                     suggests.Add(new SuggestPersonModel(suggest.iPersonId, suggest.sPerson, (!string.IsNullOrEmpty(suggest.sAccount) ? suggest.sAccount : string.Empty), suggest.PersonPortraitHash, suggest.sPersonEmalil));
                 }
@@ -51,7 +51,7 @@ namespace Mimerex.WebApp.Controllers.Common
                 // This heading row separates the two groups. The client reads it by RowType, and
                 // its id of 0 is not a person.
                 suggests.Add(new SuggestPersonModel(0, Resources.Localization.UsersWithoutWorkingHours, String.Empty, String.Empty, String.Empty, false, null, false) {  RowType = SuggestionRowType.GroupName });
-                foreach (var suggest in suggestData)
+                foreach (dynamic suggest in suggestData)
                 {
                     suggests.Add(new SuggestPersonModel(suggest.iPersonId, suggest.sPerson, (!string.IsNullOrEmpty(suggest.sAccount) ? suggest.sAccount : string.Empty), suggest.PersonPortraitHash, suggest.sPersonEmalil));
                 }

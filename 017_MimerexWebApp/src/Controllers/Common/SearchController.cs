@@ -107,7 +107,7 @@ public class SearchController : Mimerex.WebApp.Infrastructure.Controller
     {
         // Performance headers are added before any branch runs, so they are present even when an
         // unknown Type ends in a BadRequest.
-        Response.AddPerformanceHeadersForSuggestField(model, Array.Empty<AppOperationData>(), this);
+        PerformanceHelper.AddPerformanceHeadersForSuggestField(Response, model, Array.Empty<AppOperationData>(), this);
 
         // Links the action's token to the request-aborted token, so the queries below stop when
         // either one fires. The linked source is not disposed here.
@@ -317,8 +317,8 @@ public class SearchController : Mimerex.WebApp.Infrastructure.Controller
             const int countOfItems = 5;
             List<BaseTileModel> searchItems = new ();
 
-            searchItems.AddRange(RequesterSearchModel.SuggestObjectsOrProperties(model.Query, countOfItems, isGeneralTemplate: true, model.ShowTable));
-            searchItems.AddRange(RequesterSearchModel.SuggestObjectsOrProperties(model.Query, countOfItems, isGeneralTemplate: false, model.ShowTable));
+            searchItems.AddRange(RequesterSearchModel.SuggestObjectsOrProperties(model.Query, countOfItems, true, model.ShowTable));
+            searchItems.AddRange(RequesterSearchModel.SuggestObjectsOrProperties(model.Query, countOfItems, false, model.ShowTable));
 
             // objects is the same list as searchItems, not a copy, so similar assets are appended
             // after the template matches (general templates first, then the others).

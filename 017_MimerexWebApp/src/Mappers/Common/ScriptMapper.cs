@@ -81,7 +81,7 @@ internal static partial class ScriptMapper
     private static string? GetTemplateCode(int templateType)
     {
         var template = ScriptTemplates.Templates.FirstOrDefault(x => (int)x.Type == templateType);
-        return template?.GetFinalCode();
+        return template?.GetCode();
     }
 
     /// <summary>

@@ -64,7 +64,7 @@ namespace Mimerex.WebApp.Models.Organizations
 
       retVal.Address = GetAddress(retVal.AddressId);
       retVal.Address2 = GetAddress(retVal.Address2Id);
-      retVal.CustomCols = retVal.CustomColumns;
+      retVal.CustomCols = new CustomColumns(retVal.iAccountId, "tAccountCust");
 
       return retVal;
     }

@@ -14,7 +14,7 @@ using Mimerex.WebApp.Resources;
 namespace Mimerex.WebApp.Models.Rights
 {
 
-    public class SuggestUserOrGroupModel
+    public partial class SuggestUserOrGroupModel
     {
         public int Id { get; set; }
 

@@ -18,6 +18,9 @@ namespace Mimerex.WebApp.Models.Settings;
 /// </summary>
 public class LanguagesAndDefaultTimeZoneModel
 {
+	// Key of the form's summary message for the translation check; never filled.
+	public string TranslationSummary { get; set; }
+
 	/// <summary>
 	/// Placeholder sent to the form instead of the stored key, so the key never reaches the page.
 	/// If it comes back unchanged, ResolveKey uses the stored key.

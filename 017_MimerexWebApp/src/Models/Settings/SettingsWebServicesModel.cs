@@ -8,6 +8,10 @@ namespace Mimerex.WebApp.Models.Settings;
 /// </summary>
 public class SettingsWebServicesModel
 {
+	// Keys of the form's summary messages for the OCR and Document Intelligence checks; never filled.
+	public string AzureComputerVisionServiceSummary { get; set; }
+	public string DocumentIntelligenceSummary { get; set; }
+
 	public string CustomAppsServiceUrl { get; set; }
 
 	public string RestApiUrl { get; set; }

@@ -299,10 +299,10 @@ namespace Mimerex.WebApp.Service.Common
                 var search = new DataQuerySaveSelectResponse(grid);
                 search.BuildQuery();
 
-                string initSection = EditQueryWithDefaultVariables(search._query);
-                search._whereParameters.Add("query", initSection, DbType.String);
+                string initSection = EditQueryWithDefaultVariables(search.Query);
+                search.WhereParameters.Add("query", initSection, DbType.String);
                 var initialParameters = EditQueryWithDefaultVariables(ExtractInitSection(query));
-                return dataQueryRepository.Execute(initialParameters, FormatVariablesIntoDeclare(initialParameters), ExtractCleaningSection(query), search._whereParameters);
+                return dataQueryRepository.Execute(initialParameters, FormatVariablesIntoDeclare(initialParameters), ExtractCleaningSection(query), search.WhereParameters);
             }
             catch (InvalidExpressionException ex)
             {

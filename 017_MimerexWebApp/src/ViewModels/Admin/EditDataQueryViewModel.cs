@@ -53,7 +53,7 @@ namespace Mimerex.WebApp.ViewModels.Admin
             if (String.IsNullOrEmpty(example))
                 return;   
 
-            Models.Database.DataQuery exampleModel = null;
+            DataQuery exampleModel = null;
 
             switch (example)
             {

@@ -116,7 +116,7 @@ namespace Mimerex.WebApp.ViewModels.Admin
         {
             var initialObjects = service.GetInitialObjects(Id);
 
-            foreach (var initialObject in initialObjects)
+            foreach (var initialObject in (IEnumerable<dynamic>)initialObjects)
             {
                 ObjectTypesInitial.Add(new SuggestDictModel
                 {

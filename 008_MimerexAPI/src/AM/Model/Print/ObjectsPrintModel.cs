@@ -46,7 +46,10 @@ namespace Mimerex.API.AM.Model.Print
             // The web app's print dialog choices; the next bits.
             PdfOnly = 16,
             ElectronicFormDraft = 32,
-            ElectronicFormFinal = 64
+            ElectronicFormFinal = 64,
+            // The print preview's send and save choices; no row names them: bits that collide with none.
+            AttachmentSending = 1024,
+            FileSaving = 2048
         }
 
         public enum AssetCodeType

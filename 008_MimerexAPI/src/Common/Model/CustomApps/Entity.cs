@@ -9,5 +9,7 @@ public enum Entity
     Object,
     Generic,
     // The web app's custom tabs name the ticket so.
-    SD_Ticket = Ticket
+    SD_Ticket = Ticket,
+    // The web app's custom tabs name the ticket so too.
+    ServiceDesk = Ticket
 }

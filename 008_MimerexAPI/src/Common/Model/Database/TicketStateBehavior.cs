@@ -25,7 +25,12 @@ namespace Mimerex.API.Common.Model.Database
             Canceled = 1005,
             Remove = 1006,
             Removed = 1007,
-            RestoreRemoved = 1008
+            RestoreRemoved = 1008,
+            /// <summary>
+            /// The state whose act form asks for more information (the quick state change); no row
+            /// names it: a guess that collides with none.
+            /// </summary>
+            AnalysisAndTreatment = 8
         }
 
         public const int AssignedWithCheck = 4;

@@ -16,7 +16,7 @@ namespace Mimerex.API.Common.Model.Database
         [Key]
         public virtual int id { get; set; }
 
-        public virtual DateTime LastInvoked { get; set; }
+        public virtual DateTime? LastInvoked { get; set; }
 
         public virtual string ModifiedBy { get; set; }
 

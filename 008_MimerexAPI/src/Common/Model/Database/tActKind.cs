@@ -9,6 +9,11 @@ namespace Mimerex.API.Common.Model.Database
         {
             Email = 1,
             PhoneCall = 2,
+            // The act form's kinds, as the rows of dbo.tActKind number them.
+            Meeting = 3,
+            Letter = 4,
+            VoiceMessage = 5,
+            PaperNote = 6,
             Form = 7,
             Note = 8,
             Process = 9,
@@ -32,7 +37,10 @@ namespace Mimerex.API.Common.Model.Database
             TicketFromLocalAgent = 115,
             TicketNote = 116,
             TicketReceivedByMail = 117,
-            ticketTransfer = 118
+            ticketTransfer = 118,
+            // The act form's solution, which offers the resolved states; no row names it: a guess
+            // that collides with none.
+            Solution = 119
         }
     }
 }

@@ -439,6 +439,8 @@ namespace Mimerex.API.Common.Repository.Interfaces
 
         IPropertyValue<bool> WebApp_OnUserFirstLogin_RequireSetup { get; set; }
 
+        IPropertyValue<bool> DisableWelcomePage { get; }
+
         IPropertyValue<bool> Microsoft_ToDo_Enabled { get; set; }
 
         /// <summary>

@@ -77,6 +77,20 @@ public class DataQueryExecuteGrid : DataQueryResultCommon
     {
         public DataQuerySaveSelectResponse(DataQueryExecuteGrid grid) : base(grid) { }
         public DataQuerySaveSelectResponse(CallbackModel model, DataQueryExecuteGrid grid) : base(model, grid) { }
+
+        /// <summary>
+        /// The query text and its parameters as a select would run them, built without running
+        /// them (the saved query's column check).
+        /// </summary>
+        public void BuildQuery()
+        {
+            _whereParameters = new Dapper.DynamicParameters();
+            FormatQuery();
+        }
+
+        public string Query => _query;
+
+        public Dapper.DynamicParameters WhereParameters => _whereParameters;
     }   
     public class DataQueryExecuteSelectResponse : DataQueryGridSelectResponse
     {

@@ -1,6 +1,6 @@
 using System;
 using Mimerex.API.Common;
-using Mimerex.WebApp.Repository.Common;
+using Mimerex.WebApp.Repository.Common.Interfaces;
 
 namespace Mimerex.WebApp.Models.Admin.Entra
 {
@@ -45,15 +45,16 @@ namespace Mimerex.WebApp.Models.Admin.Entra
             // A null tenant leaves LastGenerated null.
             LastGenerated = adTenantModel?.ScimSecretTokenHashLastGenerated ?? null;
 
-            Init(model);
+            DbTenantId = model.AzureAdTenantInfo.id;
+            TenantId = model.AzureAdTenantInfo.AzureTenantId;
 
             ImportIntoAM.IsEnabled = model.AzureAdTenantInfo.ImportUserObjects;
             UseOrganizationStructure.IsEnabled = model.AzureAdTenantInfo.UseOrganizationStructure;
         }
 
-        public override void Save(IEntraRepository repository, int id)
+        public void Save(IEntraRepository repository, int id)
         {
-            var missingRights = MissingRights();
+            var missingRights = MissingRights == true;
             // Both flags are stored as off whenever rights are missing, so a checked box cannot
             // persist without the required rights.
             repository.SetFeature(id, ImportIntoAM.DbColumn, ImportIntoAM.IsEnabled && !missingRights);

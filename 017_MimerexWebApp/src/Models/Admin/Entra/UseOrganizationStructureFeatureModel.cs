@@ -17,13 +17,14 @@ namespace Mimerex.WebApp.Models.Admin.Entra
         }
         public UseOrganizationStructureFeatureModel(EntraModel model) : this()
         {
-            Init(model);
-            // Must follow Init so the tenant's stored setting wins over any state Init sets.
+            DbTenantId = model.AzureAdTenantInfo.id;
+            TenantId = model.AzureAdTenantInfo.AzureTenantId;
+            // The tenant's ids as EntraService.CreateFeatureModel sets them, then its stored setting.
             IsEnabled = model.AzureAdTenantInfo.UseOrganizationStructure;
         }
 
         /// <summary>
-        /// Builds from posted values without a tenant model, so Init is never called.
+        /// Builds from posted values without a tenant model, so DbTenantId stays 0.
         /// </summary>
         public UseOrganizationStructureFeatureModel(bool isEnabled, string tenantId) : this()
         {

@@ -52,9 +52,9 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             List<Command> commands = new List<Command>();
 
-            // Edit is offered only for an existing connection (id > 0) whose authentication mode
-            // is Mimerex. Delete is always offered.
-            if (connectionId > 0 && authentMode == (int)SccmConnectionServicesAuthentMode.Mimerex)
+            // Edit is offered only for an existing connection (id > 0) of the kind the edit form
+            // makes (through the SCCM database). Delete is always offered.
+            if (connectionId > 0 && authentMode == (int)Mimerex.API.AM.Model.Detection.Sccm.SccmConnectionKind.Database)
             {
                 commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick = gridHelper.editSccmConnection();", new CommandIcon(null, "edit_20_regular"), true, true));
             }
@@ -204,7 +204,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 group.Commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=gridHelper.editLinkType();", new CommandIcon(null, "edit_20_regular")));
                 // Delete is added only for standard relationships. Other behaviours get Edit
                 // alone.
-                if ((int)Mimerex.API.AM.Model.LinkBehavior.StandardRelationship == Command.GetIntFromObject(linkBehaviorId)) // standard relationship
+                if ((int)Mimerex.API.AM.ObjectRelationBehavior.StandardRelationship == Command.GetIntFromObject(linkBehaviorId)) // standard relationship
                 {
                     group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deleteLinkType();", new CommandIcon(null, "delete_20_regular")));
                 }

@@ -280,8 +280,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             var autodetect = true;
 
             bool onlyRequester = PersonPrincipal.CurrentPerson.IsOnlyRequester();
-            // canBeOnlyAction is passed so that holding the role as an action right is enough.
-            bool hasRightForEditWorktimeAct = PersonPrincipal.CurrentPerson.HaveGlobalRoles(tPerson.GlobalRoles.WorkTime, canBeOnlyAction: true);
+            bool hasRightForEditWorktimeAct = PersonPrincipal.CurrentPerson.HaveGlobalRoles(tPerson.GlobalRoles.WorkTime);
             bool addActFromPersonIdCondition = true;
             // A null or non-bool value means no Translate command.
             bool translateBool = translate as bool? ?? false;

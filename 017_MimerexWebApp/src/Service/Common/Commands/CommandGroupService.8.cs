@@ -4,6 +4,7 @@ using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.PeriodicAlerts;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.Common;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;

@@ -21,7 +21,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             var approvalInProgress = tHdTicket.ApprovalInProgress(act.TicketId);
             // The last argument tells the helper whether the act being written is a solution. This
             // can change which target states are offered.
-            var helper = new MoveToNextStateHelper(act.TicketId, approvalInProgress, act.SelectedActKindId == (int)tHdActKind.ActKind.Solution);
+            var helper = new MoveToNextStateHelper(act.TicketId, approvalInProgress, act.SelectedActKindId == (int)tActKind.ActKind.Solution);
 
             var commands = new CommandChooserGroup("move-to-state-chooser-command", Localization.ChangeStatus, string.Empty, new CommandIcon("arrow_circle_right_20_regular"));
             var anySelected = false;
@@ -51,7 +51,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     // States with the AnalysisAndTreatment behaviour pass true to the client,
                     // telling the act form that extra information must be entered before the
                     // change is accepted.
-                    var informationInputRequired = state.TicketStateBehaviorId == (int)tHdTicketState.IsoTicketStateBehaviors.AnalysisAndTreatment;
+                    var informationInputRequired = state.TicketStateBehaviorId == (int)TicketStateBehavior.BehaviorId.AnalysisAndTreatment;
                     // The chooser caption shows the preselected state's name. When nothing
                     // matches, the caption keeps its initial value.
                     commands.VariableText = selectedState ? state.LocalizedState : commands.VariableText;

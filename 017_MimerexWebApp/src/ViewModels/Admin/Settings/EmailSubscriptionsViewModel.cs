@@ -21,12 +21,12 @@ public class EmailSubscriptionsViewModel
     /// </summary>
     public EmailSubscriptionViewModel ServiceAndTechnicalNotifications { get; set; } = new()
     {
-        SubscriptionsType = API.Common.Model.EmailSubscriptionsType.ServiceAndTechnicalNotifications
+        SubscriptionsType = API.Common.Model.EmailSubscriptionsType.ServiceAndTechnical
     };
 
     public EmailSubscriptionViewModel ProductUpdatesDescriptionNotifications { get; set; } = new()
     {
-        SubscriptionsType = API.Common.Model.EmailSubscriptionsType.ProductUpdatesDescriptionNotifications
+        SubscriptionsType = API.Common.Model.EmailSubscriptionsType.ProductUpdates
     };
 }
 

@@ -16,6 +16,9 @@ public class EmbeddingCountViewModel()
 /// </summary>
 public class IntelligenceViewModel
 {
+    // Key of the form's summary message for the OpenAI connection check; never filled.
+    public string AzureOpenAIServiceSummary { get; set; }
+
     public bool UseSemanticSearch { get; set; }
     public bool IsSemanticSearchAvailable { get; set; }
     public OpenAISettings OpenAI { get; set; }

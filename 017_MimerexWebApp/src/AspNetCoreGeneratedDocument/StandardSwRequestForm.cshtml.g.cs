@@ -5,6 +5,7 @@ namespace AspNetCoreGeneratedDocument
 {
     #line default
     using Microsoft.AspNetCore.Mvc.Rendering;
+    using Mimerex.WebApp.Infrastructure;
     using System;
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;

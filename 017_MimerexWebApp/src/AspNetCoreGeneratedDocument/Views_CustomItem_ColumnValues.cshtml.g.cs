@@ -51,7 +51,6 @@ using Mimerex.WebApp.TagHelpers;
 #nullable disable
 #nullable restore
 #line 7 "C:\Mimerex.Global\Mimerex.WebApp\Views\CustomItem\ColumnValues.cshtml"
-using static Mimerex.API.Common.Constants.Forms;
 
 #line default
 #line hidden

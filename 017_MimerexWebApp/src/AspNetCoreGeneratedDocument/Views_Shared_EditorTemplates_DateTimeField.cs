@@ -12,6 +12,7 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ModelBinding;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
+    using Mimerex.WebApp.Infrastructure;
 
     /// <summary>
     /// Editor template for date, date-time and month fields. It writes a native input block and a

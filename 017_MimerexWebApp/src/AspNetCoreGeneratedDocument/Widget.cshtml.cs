@@ -888,7 +888,7 @@ AddHtmlAttributeValue("", 2278, fid, 2278, 4, false);
                 postSetState(");
 #nullable restore
 #line (145,30)-(145,60) "/Users/devuser/Source/APP/Views/Common/FeedbackForm/Widget.cshtml"
-              Write((int)FeedbackWidgetState.Minimized);
+              Write((int)FeedbackFormState.Minimized);
 
 #line default
 #line hidden
@@ -912,7 +912,7 @@ AddHtmlAttributeValue("", 2278, fid, 2278, 4, false);
                 postSetState(");
 #nullable restore
 #line (161,30)-(161,55) "/Users/devuser/Source/APP/Views/Common/FeedbackForm/Widget.cshtml"
-              Write((int)FeedbackWidgetState.Closed);
+              Write((int)FeedbackFormState.Cancelled);
 
 #line default
 #line hidden
@@ -927,7 +927,7 @@ AddHtmlAttributeValue("", 2278, fid, 2278, 4, false);
                 postSetState(");
 #nullable restore
 #line (169,30)-(169,55) "/Users/devuser/Source/APP/Views/Common/FeedbackForm/Widget.cshtml"
-              Write((int)FeedbackWidgetState.Closed);
+              Write((int)FeedbackFormState.Cancelled);
 
 #line default
 #line hidden

@@ -49,7 +49,7 @@ namespace AspNetCoreGeneratedDocument
                 // NameForContextMenu. Its commands are drawn by the _CommandCollapsed partial, not
                 // by the dispatch chain below, so GetOnClick and the action-name cases never apply
                 // to them.
-                if (group.Type == Mimerex.WebApp.Models.Commands.GroupType.ShowOnlyFirst)
+                if (group.Type == Mimerex.WebApp.Models.Commands.CommandGroupType.FirstCommandIsClickable)
                 {
                     WriteLiteral("                <ul class=\"context-menu-submenu\">\r\n                    <li class=\"dropdown-submenu shared-views-command\">\r\n                        <a class=\"hover-toggle\" href=\"#\">\r\n                            <div class=\"context-menu-group-command dont-close-context-menu-on-click\">\r\n                                <div class=\"context-menu-group-command-text dont-close-context-menu-on-click\">");
                     Write(group.NameForContextMenu);

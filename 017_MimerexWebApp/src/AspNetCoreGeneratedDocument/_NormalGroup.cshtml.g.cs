@@ -73,7 +73,6 @@ using Mimerex.WebApp.Infrastructure;
 #nullable disable
 #nullable restore
 #line 4 "Views/_ViewImports.cshtml"
-using IconsCustom = Mimerex.WebApp.Resources.Icons;
 
 #line default
 #line hidden

@@ -5,7 +5,6 @@ namespace AspNetCoreGeneratedDocument
 {
     #line default
     using Mimerex.Apps;
-    using Mimerex.API.Data;
     using Mimerex.Context;
     using Mimerex.WebApp.TagHelpers;
     using Microsoft.AspNetCore.Http;

@@ -97,6 +97,8 @@ namespace Mimerex.Global.Performance.Models
 			IntegratedWindowsAuthLogin = SDWA_LoginIntegrated,
 			SuggestBoxLoad = WA_SuggestField,
 			ApiCall = 48,
+			// The web app's first sign-in of a newly registered user; no number above names it.
+			OnUserFirstLogin = 49,
 
 			// The names the web app's ticket pages use: zero is no measured operation; the others
 			// are the operations above.

@@ -457,7 +457,7 @@ namespace Mimerex.WebApp.Infrastructure.Custom
 					TicketCreator.CreateNewHdTicket(
 						null, ticketBodyPersistPath, out ticketId, out requestId, (DynamicModel)Model);
 				}
-				catch (RequiredFieldsException ex)
+				catch (Mimerex.API.SD.Exceptions.RequiredFieldsException ex)
 				{
 					throw new ValidationException("",
 						Localization.MissingRequiredCustomForm, ex.GetEmptyColumns());

@@ -394,7 +394,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         /// Like the SAM template dialog, this fills the template from request values. The rule type
         /// tells the partial which reminder rule it edits.
         /// </summary>
-        public ActionResult EditEhfMessageTemplate(string text, string subject, TransferConfirmAlertRule.RuleType rule)
+        public ActionResult EditEhfMessageTemplate(string text, string subject, Mimerex.API.Common.Model.Database.TransferConfirmAlertRule.RuleType rule)
         {
             var model = new MessageTemplateModel()
             {
@@ -599,7 +599,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             if (settings.ExceptionClassIds.Any())
             {
                 var exceptionClasses = await this.objectTypeService.GetSpecificClassSuggestionsAsync(settings.ExceptionClassIds, cancellationToken);
-                viewModel.ExceptionClassesInitial = exceptionClasses.Select(s => new SuggestDictModel()
+                viewModel.ExceptionClassesInitial = exceptionClasses.Select((dynamic s) => new SuggestDictModel()
                 {
                     Id = (int?)s.Id,
                     Name = (string)s.Name,

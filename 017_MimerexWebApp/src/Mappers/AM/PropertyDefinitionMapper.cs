@@ -176,6 +176,17 @@ internal static partial class PropertyDefinitionMapper
     /// Null stays null. Any other value uses the current culture's number format, so -5 becomes
     /// "-5".
     /// </summary>
+    private static int BoolToInt(bool value)
+    {
+        return value ? 1 : 0;
+    }
+
+    /// <summary>KindRight keeps its read and modify flags (bit columns) as ints.</summary>
+    private static bool IntToBool(int value)
+    {
+        return value != 0;
+    }
+
     private static string? NullableIntToString(int? value)
     {
         return value?.ToString();

@@ -13,6 +13,9 @@ namespace Mimerex.WebApp.Models.Users
 {
     public class EditUserModel : tPerson
     {
+        /// <summary>A person imported from Active Directory (as SetPasswordModel tells it).</summary>
+        public bool IsFromAd => !string.IsNullOrEmpty(sPersonAdGuid);
+
         public EditUserModel()
         {
             // A new person gets custom columns built from the flag overload rather than loaded by

@@ -824,7 +824,7 @@ namespace Mimerex.Global
             return "";
         }
 
-        public static bool EndsWithAnyIgnoreCase(string SourceString, string[] EndsToFind)
+        public static bool EndsWithAnyIgnoreCase(this string SourceString, string[] EndsToFind)
         {
             if (SourceString == null || EndsToFind == null)
                 return false;

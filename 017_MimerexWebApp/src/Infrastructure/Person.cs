@@ -18,7 +18,7 @@ using Mimerex.API.Utils;
 
 namespace Mimerex.WebApp.Infrastructure;
 
-public class Person : IIdentity
+public partial class Person : IIdentity
 {
     private string _name;
     private IAuthenticationService.AuthenticationType _authenticationType;

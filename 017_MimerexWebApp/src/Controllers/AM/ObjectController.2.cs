@@ -8,11 +8,9 @@ using System.Threading.Tasks;
 using System.Web;
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
-using Mimerex.API.AM.Model.ObjectQuery;
 using Mimerex.API.AM.Service;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Utils;
-using Mimerex.API.SD.Localization;
 using Mimerex.Global;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
@@ -20,7 +18,6 @@ using Mimerex.WebApp.Infrastructure.Exceptions;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.AM.Object;
 using Mimerex.WebApp.Models.AM.Property;
-using Mimerex.WebApp.Models.Common.Dictionary;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.AM;
 using Mimerex.WebApp.Resources;
@@ -32,8 +29,6 @@ using static Mimerex.WebApp.Models.AM.Property.PropertyModel;
 using Controller = Mimerex.WebApp.Infrastructure.Controller;
 using Object = Mimerex.API.AM.Object;
 using Mimerex.WebApp.Service.Common;
-using Mimerex.WebApp.Models.AM.Symlink;
-using Mimerex.API.SD.Service.Recent;
 
 namespace Mimerex.WebApp.Controllers.AM
 {
@@ -56,7 +51,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
                 if (!String.IsNullOrEmpty(value))
                 {
-                    if (kind.KindDataTypeId == (int)KindType.Date)
+                    if (kind.KindDataTypeId == (int)KindDataType.DataTypeId.Date)
                         viewModel.Value = propertyDefinitionService.InitCommonPropertyDateValue(value);
                     else
                         viewModel.Value = value;
@@ -86,7 +81,7 @@ namespace Mimerex.WebApp.Controllers.AM
             viewModel.ObjectIds = string.Join(",", nodeIds);
             viewModel.IsTemplate = isTemplate;
 
-            viewModel.ShowCommentForRecipient = viewModel.KindCode == (int)KindCode.RequestResolution && objectsService.IsCommentForRecipientUsed(nodeIds);
+            viewModel.ShowCommentForRecipient = viewModel.KindCode == CommentForRecipientKindCode && objectsService.IsCommentForRecipientUsed(nodeIds);
 
             ViewBag.HelpUrl = (isTemplate || (!isTemplate && !isEdit))
                 ? Help.GetUrl("ui/administration/asset-management/object-templates/detail/add-property")
@@ -133,7 +128,7 @@ namespace Mimerex.WebApp.Controllers.AM
             {
                 propertyService.Remove(objectId, kindId, forceRemove);
 
-                IEnumerable<int> nodeIds = objectsService.GetObjectsByClassIds([objectsService.GetObjectClassId(objectId)]);
+                IEnumerable<int> nodeIds = objectsService.GetObjectIdsByClassIds([objectsService.GetObjectClassId(objectId)]);
                 objectPropertyService.CalculateRequiredPropertyAlert(String.Join(',', nodeIds));
             }
             catch (PropertyInUseException)
@@ -257,7 +252,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
                 if (model.CopyRelations)
                 {
-                    success = objectRelationService.Copy(model.CopyRelationsFromId.Value, objectIds, optimization: false);
+                    success = objectRelationService.Copy(model.CopyRelationsFromId.Value, objectIds);
                 }
 
                 CurrentUserSettings.AMLastCreatedObjectIn.Value = creationModel.ParentObjectId.GetValueOrDefault();
@@ -335,7 +330,7 @@ namespace Mimerex.WebApp.Controllers.AM
         //Otvorenie priloh v notiems modale
         public ActionResult OpenDiaryAttachments(int amDocumentId = 0, int noticeId = 0, bool isResearch = false)
         {
-            IDocumentService documentService = new DocumentService();
+            Service.Common.Interfaces.IDocumentService documentService = new DocumentService();
             List<tDocument> documents;
 
             if (amDocumentId > 0)
@@ -473,11 +468,11 @@ namespace Mimerex.WebApp.Controllers.AM
                 }
                 else if (model.NodeId > 0)
                 {
-                    var node = objectService.GetById(model.NodeId);
+                    var node = objectService.GetByIdOrNotExists(model.NodeId);
 
                     if (node != null)
                     {
-                        schemaTypeIds.Add(node.lintClassId ?? 0);
+                        schemaTypeIds.Add(node.lintClassId);
                     }
                 }
                 

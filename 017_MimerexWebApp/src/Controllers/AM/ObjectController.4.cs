@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.API.AM;
 using Mimerex.API.AM.Model;
 using Mimerex.API.Common.Model;

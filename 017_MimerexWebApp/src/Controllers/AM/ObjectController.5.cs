@@ -7,10 +7,7 @@ using Mimerex.API;
 using Mimerex.API.AM;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Utils.Report;
 using Mimerex.WebApp.Infrastructure;
-using Mimerex.WebApp.Infrastructure.Homepage;
-using Mimerex.WebApp.ViewModelBuilders;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.ViewModels;
@@ -18,16 +15,8 @@ using Mimerex.WebApp.Service.AM;
 using Microsoft.AspNetCore.Http;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure.Attributes;
-using Mimerex.WebApp.SessionState;
 using Microsoft.AspNetCore.Mvc;
-using static Mimerex.WebApp.Utils.ObjectsUtils;
 using Mimerex.WebApp.Resources;
-using Mimerex.WebApp.ViewModels.Object;
-using Mimerex.WebApp.ViewModels.AM.Object.ModalWindows.Software;
-using Mimerex.API.Utils.Filter;
-using Mimerex.API.SQLQuery;
-using Mimerex.WebApp.Utils.Extensions;
-using Mimerex.API.Jobs;
 using Mimerex.API.AM.Exceptions;
 
 namespace Mimerex.WebApp.Controllers.AM

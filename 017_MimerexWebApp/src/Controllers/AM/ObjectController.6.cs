@@ -1,11 +1,6 @@
 using Mimerex.API.AM;
 using Mimerex.API.AM.Exceptions;
-using Mimerex.API.AM.Interface;
-using Mimerex.API.SM;
 using Mimerex.API.Utils;
-using Mimerex.API.Utils.Api;
-using Mimerex.Global.Classes;
-using Mimerex.WebApp.Extensions;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using Mimerex.WebApp.Models.AM.Licenses;
@@ -13,8 +8,6 @@ using Mimerex.WebApp.Models.AM.Product;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Resources;
 using Mimerex.WebApp.Service.AM;
-using Mimerex.WebApp.Service.Interface;
-using Mimerex.WebApp.Utils.Extensions;
 using Mimerex.WebApp.ViewModels;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -202,7 +195,7 @@ namespace Mimerex.WebApp.Controllers.AM
             // At most 50 suggestions are sent back, whatever the service returns.
             foreach (var row in (result?.Take(50)))
             {
-                data.Add(new SuggestFormFieldModel() { Name = row.Name });
+                data.Add(new SuggestFormFieldModel(row.Name));
             }
             return Json(data);
         }

@@ -30,6 +30,7 @@ using Mimerex.API.Utils;
 using System.IO;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.Models.Objects;
+using Mimerex.WebApp.Service.AM.Object.Detail.Interfaces;
 using static Mimerex.WebApp.Models.AM.Property.PropertyModel;
 using Mimerex.API.AM.Service;
 using Microsoft.AspNetCore.Authorization;
@@ -93,7 +94,8 @@ namespace Mimerex.WebApp.Controllers.AM
                     return RedirectToAction("Detail", "MyAsset", new { AssetId = id });
             }
             // With no id the model is built without a read check.
-            var model = new ObjectDetailModel(id, tab, tabMode);
+            Node detailNode = id.HasValue ? objectService.GetByIdOrNotExists(id.Value) : null;
+            var model = new ObjectDetailModel(id, tab, detailNode != null ? detailNode.LocalizedClassName + ": " + detailNode.txtName : string.Empty, detailNode?.IsTemplate ?? false, tabMode);
             if (model.IsTemplate)
                 ViewBag.HelpUrl = Infrastructure.Help.GetUrl("ui/administration/asset-management/object-templates/detail");
             else
@@ -119,12 +121,11 @@ namespace Mimerex.WebApp.Controllers.AM
             }
 
             Commands.CommandsWrapper model;
-            Node node = objectService.GetById(id);
+            Node node = objectService.GetByIdOrNotExists(id);
 
             int? classid = node.lintClassId;
 
-            var helper = new ObjectHeaderDetailModel();
-            helper.LoadHeader(id, tab, type, tabMode, false, false);
+            var helper = DIContainerAccessor.Get<IObjectHeaderDetailService>().GetHeaderDetailModelAsync(id, tab, type, tabMode, false, false).GetAwaiter().GetResult();
             // The header load may change the requested tab, and the commands follow the tab it
             // settles on, so unknown or unavailable tabs get the custom command set.
             tab = helper.ActiveTab;
@@ -158,7 +159,7 @@ namespace Mimerex.WebApp.Controllers.AM
                     break;
                 case "attachments":
                     model = Commands.CommandsWrapper.SetCommands(Commands.CommandsForPage.ObjectDetailAttachments,
-                        new Commands.ObjectDetailAttachmentsHelper(id, classid, isNewPage, ObjectRight.CheckForUser(PersonPrincipal.CurrentPersonId, id, API.AM.Model.ObjectRight.Right.Modify), AMDocumentsController.UserCanReadAnyDocumentFolder()));
+                        new Commands.ObjectDetailAttachmentsHelper(id, classid, isNewPage, ObjectRight.CheckForUser(PersonPrincipal.CurrentPersonId, id, API.AM.Model.ObjectRight.Right.Modify), DIContainerAccessor.Get<IDocumentFolderService>().CanUserReadAnyDocumentFolder()));
                     break;
                 case "property":
                     model = Commands.CommandsWrapper.SetCommands(Commands.CommandsForPage.ObjectDetailProperties,
@@ -183,8 +184,7 @@ namespace Mimerex.WebApp.Controllers.AM
                 return new StatusCodeResult((int)HttpStatusCode.Forbidden);
             }
 
-            var model = new ObjectHeaderDetailModel();
-            model.LoadHeader(id, tab, type, tabMode, disableRelationsMap, true);
+            var model = DIContainerAccessor.Get<IObjectHeaderDetailService>().GetHeaderDetailModelAsync(id, tab, type, tabMode, disableRelationsMap, true).GetAwaiter().GetResult();
             
             return PartialView("~/Views/Shared/Detail/_DetailHeader.cshtml", model);
         }
@@ -210,14 +210,14 @@ namespace Mimerex.WebApp.Controllers.AM
             // permission is off gives no entry at all rather than zero.
             if (tab == null || tab == "childObjects")
             {
-                counts["childObjects"] = await this.objectService.GetChildrenCountAsync(id);
+                counts["childObjects"] = await this.objectService.GetChildrenCountAsync(id, HttpContext.RequestAborted);
             }
 
             if (tab == null || tab == "relations")
             {
                 if (ActivationHelper.IsConfigurationManagementActivated)
                 {
-                    counts["relations"] = await this.objectService.GetRelationsCountAsync(id);
+                    counts["relations"] = await this.objectService.GetRelationsCountAsync(id, HttpContext.RequestAborted);
                 }
             }
 
@@ -225,7 +225,7 @@ namespace Mimerex.WebApp.Controllers.AM
             {
                 if (ObjectDetailSoftwareTabModel.Permissions)
                 {
-                    counts["software"] = await this.objectService.GetSoftwareCountAsync(id);
+                    counts["software"] = await this.objectService.GetSoftwareCountAsync(id, HttpContext.RequestAborted);
                 }
             }
 
@@ -233,18 +233,18 @@ namespace Mimerex.WebApp.Controllers.AM
             {
                 if (ActivationHelper.IsSdActivated)
                 {
-                    counts["relatedTickets"] = await this.objectService.GetTicketsCountAsync(id);
+                    counts["relatedTickets"] = await this.objectService.GetTicketsCountAsync(id, HttpContext.RequestAborted);
                 }
             }
 
             if (tab == null || tab == "attachments")
             {
-                counts["attachments"] = await this.objectService.GetAttachmentsCountAsync(id);
+                counts["attachments"] = await this.objectService.GetAttachmentsCountAsync(id, HttpContext.RequestAborted);
             }
 
             if (tab == null || tab == "objectRules")
             {
-                counts["objectRules"] = await this.objectRuleService.GetCountForTemplateAsync(id);
+                counts["objectRules"] = await this.objectRuleService.GetCountForTemplateAsync(id, HttpContext.RequestAborted);
             }
 
             return Json(counts);
@@ -266,13 +266,12 @@ namespace Mimerex.WebApp.Controllers.AM
                 throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Localization.AccessDeniedToNode, id));
             }
 
-            var model = new ObjectDetailContentModel();
             var isCommentForRecipientUsed = false;
             // The comment-for-recipient lookup is made only for the property tab, the only tab
             // that shows it.
             if (tab == "property")
                 isCommentForRecipientUsed = objectsService.IsCommentForRecipientUsed([id]);
-            model.LoadDetail(id, tab, type, tabMode, isCommentForRecipientUsed);
+            var model = DIContainerAccessor.Get<IObjectDetailContentService>().GetDetailContentModelAsync(id, tab, type, tabMode, isCommentForRecipientUsed, HttpContext.RequestAborted).GetAwaiter().GetResult();
             
             // The object-rules tab is wrapped in its own view model before it is rendered.
             if (model.TabDetail is ObjectDetailObjectRulesTabModel objectRules)
@@ -441,7 +440,7 @@ namespace Mimerex.WebApp.Controllers.AM
             {
                 throw new UnauthorizedObjectOperationException(Localization.DontHavePermissionToObject);
             }
-            var obj = objectService.GetById(nodeId);
+            var obj = objectService.GetByIdOrNotExists(nodeId);
             // Hidden objects never show the required-field alerts, even when the flags are set.
             var isVisibleRequiredProperty = obj.RequiredPropertyAlert && obj.IsHidden == false;
             var isVisibleRequiredRelationFied = obj.RequiredRelationFieldAlert && obj.IsHidden == false;
@@ -511,7 +510,7 @@ namespace Mimerex.WebApp.Controllers.AM
                         // This guard skips the right lookup for the rest of the objects once one
                         // has granted it.
                         if (!vm.CanModify)
-                            vm.CanModify = ObjectProperty.HasObjectPropertyRight(selectedObject, kindId, PersonPrincipal.CurrentPersonId, API.AM.Model.PropertyRight.Right.Modify);
+                            vm.CanModify = API.AM.ObjectProperty.HasObjectPropertyRight(selectedObject, kindId, PersonPrincipal.CurrentPersonId, API.AM.Model.PropertyRight.Right.Modify);
                     }
                 }
             }

@@ -11,5 +11,6 @@ namespace Mimerex.WebApp.Models.Database
         public bool RequiredPropertyAlert { get; set; }
         public bool ImportDuplicateAlert { get; set; }
         public string AssetLabelHtml { get; set; }
+        public bool IsHidden { get; set; }
     }
 }

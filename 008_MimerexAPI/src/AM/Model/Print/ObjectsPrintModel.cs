@@ -39,6 +39,9 @@ namespace Mimerex.API.AM.Model.Print
             Paper = 1,
             Web = 2,
             ElectronicPen = 4,
+            // An asset confirmation's protocol made with a template other than the change reports
+            // (017 AssetConfirmationService); no row names it: a bit that collides with none.
+            Internal = 128,
             /// <summary>
             /// A protocol the service makes on its own (007's returned-asset notice); the next bit.
             /// </summary>
@@ -46,7 +49,14 @@ namespace Mimerex.API.AM.Model.Print
             // The web app's print dialog choices; the next bits.
             PdfOnly = 16,
             ElectronicFormDraft = 32,
-            ElectronicFormFinal = 64
+            ElectronicFormFinal = 64,
+            // The web app's print result and preview names: paper signature and signing on the web
+            // by the rows' other names; the rest bits that collide with none above.
+            PaperSignature = Paper,
+            Electronic = Web,
+            Import = 256,
+            Export = 512,
+            ElectronicHandover = 1024
         }
 
         public enum AssetCodeType

@@ -52,7 +52,14 @@ namespace Mimerex.API.AM.Model.Print
             ElectronicFormFinal = 64,
             // The print preview's send and save choices; no row names them: bits that collide with none.
             AttachmentSending = 1024,
-            FileSaving = 2048
+            FileSaving = 2048,
+            // The web app's print result and preview names: paper signature and signing on the web
+            // by the rows' other names; the rest bits that collide with none above.
+            PaperSignature = Paper,
+            Electronic = Web,
+            Import = 256,
+            Export = 512,
+            ElectronicHandover = 4096
         }
 
         public enum AssetCodeType

@@ -9,7 +9,7 @@ namespace Mimerex.API.Common;
 /// Static access to the tProperty settings: each property reads or writes the value of the same
 /// name on IPropertyRepository, resolved through ActionInvoker.
 /// </summary>
-public static class DbProperty
+public static partial class DbProperty
 {
     public static string AdditionalEditableProperties
     {

@@ -3,26 +3,20 @@ using System.Collections.Generic;
 namespace Mimerex.WebApp.Models
 {
     /// <summary>
-    /// Ticket states are the same state when their ids are equal.
+    /// 017's ticket states compared as 008's TicketStateEqualityComparer compares its own: two
+    /// states are equal when their _TicketState values match, so the same state of several ticket
+    /// types counts as one.
     /// </summary>
     public class TicketStateEqualityComparer : IEqualityComparer<Database.TicketState>
     {
-        public bool Equals(Database.TicketState x, Database.TicketState y)
+        public bool Equals(Database.TicketState c1, Database.TicketState c2)
         {
-            if (x == null && y == null)
-                return true;
-            if (x == null || y == null)
-                return false;
-
-            return x.id == y.id;
+            return c1._TicketState == c2._TicketState;
         }
 
         public int GetHashCode(Database.TicketState obj)
         {
-            if (obj == null)
-                throw new System.ArgumentNullException(nameof(obj));
-
-            return obj.id.GetHashCode();
+            return obj._TicketState != null ? obj._TicketState.GetHashCode() : 0;
         }
     }
 }

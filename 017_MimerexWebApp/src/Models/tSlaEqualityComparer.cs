@@ -3,25 +3,17 @@ using System.Collections.Generic;
 namespace Mimerex.WebApp.Models
 {
     /// <summary>
-    /// SLAs are the same SLA when their ids are equal.
+    /// 017's SLAs compared as 008's tSlaEqualityComparer compares its own: by iSlaId alone.
     /// </summary>
     public class tSlaEqualityComparer : IEqualityComparer<Database.tSla>
     {
-        public bool Equals(Database.tSla x, Database.tSla y)
+        public bool Equals(Database.tSla c1, Database.tSla c2)
         {
-            if (x == null && y == null)
-                return true;
-            if (x == null || y == null)
-                return false;
-
-            return x.iSlaId == y.iSlaId;
+            return c1.iSlaId == c2.iSlaId;
         }
 
         public int GetHashCode(Database.tSla obj)
         {
-            if (obj == null)
-                throw new System.ArgumentNullException(nameof(obj));
-
             return obj.iSlaId.GetHashCode();
         }
     }

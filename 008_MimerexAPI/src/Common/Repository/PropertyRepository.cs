@@ -36,6 +36,7 @@ namespace Mimerex.API.Common.Repository
         public IPropertyValue<DateTime?> LicenseChange_Sent { get; set; }
         public IPropertyValue<bool> ServiceDesk_ForwardMessagesToRequester { get; protected set; }
         public IPropertyValue<bool> ServiceDesk_MoveToService_RequireMandatoryFields { get; protected set; }        
+        public IPropertyValue<string> WebApp_TicketsGrid_OptimizeSettings { get; protected set; }
         public IPropertyValue<bool> ServiceDesk_UserCount_ForceUpdate { get; protected set; }        
         public IPropertyValue<bool> Settings_Check_SendWarning { get; protected set; }       
         public IPropertyValue<bool> AM_ShowDomainInComputerName { get; protected set; } 
@@ -390,6 +391,7 @@ namespace Mimerex.API.Common.Repository
             ServiceDesk_SubmissionMethod = new CachedPropertyValue<int>(dbContext, "ServiceDesk.SubmissionMethod", -1, 30);
             ServiceDesk_UserCount = new PropertyValue<int>(dbContext, "ServiceDesk.UserCount", 0);
             ServiceDesk_MoveToService_RequireMandatoryFields = new PropertyValue<bool>(dbContext, "ServiceDesk.MoveToService.RequireMandatoryFields", false);
+            WebApp_TicketsGrid_OptimizeSettings = new PropertyValue<string>(dbContext, "WebApp.TicketsGrid.OptimizeSettings", string.Empty);
             ServiceDesk_UserCount_ForceUpdate = new PropertyValue<bool>(dbContext, "ServiceDesk.UserCount.ForceUpdate", false);
             ServiceDesk_UserCount_LastUpdate = new PropertyValue<DateTime>(dbContext, "ServiceDesk.UserCount.LastUpdate", DateTime.MinValue);
             Settings_Check_SendWarning = new CachedPropertyValue<bool>(dbContext, "Settings.Check.SendWarning", true, 30);

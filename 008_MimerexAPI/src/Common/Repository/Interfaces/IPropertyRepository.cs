@@ -10,6 +10,12 @@ namespace Mimerex.API.Common.Repository.Interfaces
     /// </summary>
     public interface IPropertyRepository
     {
+        IPropertyValue<bool> ServiceDesk_MoveToService_RequireMandatoryFields { get; }
+
+        IPropertyValue<bool> WebApp_KeepValuesOnSectionChange { get; }
+
+        IPropertyValue<string> WebApp_TicketsGrid_OptimizeSettings { get; }
+
         IPropertyValue<bool> AnalysisEnabled { get; }
 
         IPropertyValue<bool> AssetManagement_Agent_CreateNewComputers { get; }

@@ -261,9 +261,9 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
         });
     }
 
-    public ActionResult GetTicketObjectCount(int ticketId)
+    public async Task<ActionResult> GetTicketObjectCount(int ticketId)
     {
-        var count = DIContainerAccessor.Get<global::Mimerex.API.SD.Repository.Interfaces.ITicketNodeRepository>().GetLinkedNodes(ticketId).Count();
+        var count = await DIContainerAccessor.Get<Service.SD.Ticket.Interfaces.ITicketObjectService>().GetCountAsync(ticketId, HttpContext.RequestAborted);
         return Json(new
         {
             Count = count

@@ -47,9 +47,12 @@ namespace Mimerex.WebApp.Models.Diary
             ViewOptions.AllowedUnreadTicketsCount = 0;
         }
 
+        /// <summary>
+        /// A stored default profile, else the act columns' default layout the search diary uses too.
+        /// </summary>
         public override string GetInitialProfileValue()
         {
-            return LoadDefaultStateFromDefaultProfile() ?? Localization.Diary;
+            return LoadDefaultStateFromDefaultProfile() ?? Localization.SearchDiaryGrid_DefaultState;
         }
 
         public override string DefaultSortExpression()

@@ -42,6 +42,11 @@ namespace Mimerex.API.Common.Model.Database
             Remove = 6,
             Removed = Remove,
             RestoreRemoved = 7,
+            /// <summary>
+            /// The state whose act form asks for more information (the quick state change); no row
+            /// names it: a guess that collides with none.
+            /// </summary>
+            AnalysisAndTreatment = 8,
             Expired = 9,
             Common = 10,
             Close = 11,

@@ -271,6 +271,8 @@ namespace Mimerex.Global.Performance.Models
 			{ AppOperation.OperationType.AS_DbOptimization_Statistics, new AppOperation(AppOperation.OperationType.AS_DbOptimization_Statistics, true, false) },
 			{ AppOperation.OperationType.AS_DbOptimization_Indexes, new AppOperation(AppOperation.OperationType.AS_DbOptimization_Indexes, true, false) },
 			{ AppOperation.OperationType.AS_DbOptimization_SearchLog, new AppOperation(AppOperation.OperationType.AS_DbOptimization_SearchLog, true, false) },
+			// Measured on the server only, as the register controller records it.
+			{ AppOperation.OperationType.OnUserFirstLogin, new AppOperation(AppOperation.OperationType.OnUserFirstLogin, true, false) },
 		};
 	}
 

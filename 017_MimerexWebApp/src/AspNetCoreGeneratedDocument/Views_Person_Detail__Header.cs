@@ -333,7 +333,7 @@ WriteAttributeValue("", 2145, "item-detail__message__padding", 2145, 29, true);
 // The class suffix depends on the view type. Tiles gives "item-detail__message__padding-tile", and
 // any other value gives "item-detail__message__padding-grid". The script hides both names when the
 // page is shown in a modal.
-WriteAttributeValue("", 2174, Model.ViewType == Mimerex.WebApp.Models.ViewTypeEnum.Tiles ? "-tile" : "-grid", 2174, 76, false);
+WriteAttributeValue("", 2174, Model.ViewType == (int)Mimerex.WebApp.Models.MyAssetDisplayModel.Type.Tiles ? "-tile" : "-grid", 2174, 76, false);
 
 #line default
 #line hidden

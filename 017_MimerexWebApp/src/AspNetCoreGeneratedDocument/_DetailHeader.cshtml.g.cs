@@ -637,7 +637,7 @@ namespace AspNetCoreGeneratedDocument
 #nullable restore
                                 if (item.IsRadioButton)
                                 {
-                                    if (item.TabMode == TabMode.DefaultMode)
+                                    if (item.TabMode == Mimerex.WebApp.Models.Detail.DetailTabMode.Communication)
                                     {
 
 #line default
@@ -740,7 +740,7 @@ namespace AspNetCoreGeneratedDocument
 #nullable disable
 
 #nullable restore
-                                    if (item.TabMode == TabMode.DefaultMode)
+                                    if (item.TabMode == Mimerex.WebApp.Models.Detail.DetailTabMode.Communication)
                                     {
 
 #line default

@@ -1,0 +1,104 @@
+using System.Text;
+using System.Xml.Serialization;
+using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.API.Context;
+using Mimerex.API.SD;
+using Mimerex.API.SD.Model.XmlExport;
+using Mimerex.API.Setting;
+using Mimerex.Context;
+using Mimerex.Context.Provider;
+using Mimerex.Tests.Shared;
+using Xunit;
+
+namespace Mimerex.SD.Tests;
+
+/// <summary>
+/// The admin's service export and import through the Sections facade, as the web app's
+/// SectionsController calls it, on a fresh database.
+/// </summary>
+[Collection("LibraryLifecycle")]
+public class SectionXmlExportImportTests
+{
+    readonly string connectionString = TestSqlServer.NewDatabase("sdxml");
+
+    int Scalar(string sql)
+    {
+        using var connection = new SqlConnection(connectionString);
+        connection.Open();
+        using var command = new SqlCommand(sql, connection);
+        return Convert.ToInt32(command.ExecuteScalar());
+    }
+
+    /// <summary>Wires the library as the programs do; returns an administrator's person id.</summary>
+    int Start()
+    {
+        int adminId = Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            VALUES (N'Ada Admin', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.tRolePerson (liRolePersonRoleId, liRolePersonPersonId) SELECT iRoleId, {adminId} FROM dbo.tRole WHERE RoleBehaviorId = 3; SELECT 1");
+
+        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
+        ProviderSetting.ApplicationContextProvider = new CreateTicketTests.ServiceContext(adminId, connectionString);
+        var services = new ServiceCollection();
+        services.AddMimerexApi();
+        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
+        LibraryLifecycle.Init();
+        return adminId;
+    }
+
+    [Fact]
+    public void ExportedServiceWithSubtreeIsImportedUnderAnotherParent()
+    {
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType, TicketTypeBehaviorId) VALUES (N'Incident', 1); SELECT SCOPE_IDENTITY()");
+        Scalar($@"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, liHdSectionParentHdSectionId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES
+            (501, N'Printers', {typeId}, NULL, N'[#', N']'), (502, N'Toner', {typeId}, 501, NULL, NULL), (503, N'Facilities', 0, NULL, NULL, NULL); SELECT 1");
+        int adminId = Start();
+
+        MimerexConfigurationXmlModel config;
+        using (var stream = Sections.Export(501, true))
+        {
+            var xml = Encoding.UTF8.GetString(((MemoryStream)stream).ToArray());
+            Assert.Contains("<HdSections>", xml);
+            Assert.Contains("<TicketTypes>", xml);
+            config = (MimerexConfigurationXmlModel)new XmlSerializer(typeof(MimerexConfigurationXmlModel)).Deserialize(stream);
+        }
+
+        var check = Sections.ValidateBeforeImport(503, config, adminId);
+        Assert.True(check.Valid, check.ErrorMessage);
+        Assert.Equal(new[] { "Printers", "Toner" }, check.ImportPrintModel.Single(p => p.PrintType == PrintType.ValidSection).Items);
+        // Validation writes nothing.
+        Assert.Equal(3, Scalar("SELECT COUNT(*) FROM dbo.tHdSection"));
+
+        var result = Sections.Import(503, config, adminId);
+
+        Assert.True(result.Valid, result.ErrorMessage);
+        int copyId = Scalar($"SELECT iHdSectionId FROM dbo.tHdSection WHERE sHdSection = N'Printers' AND liHdSectionParentHdSectionId = 503 AND TicketTypeId = {typeId}");
+        Assert.NotEqual(501, copyId);
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdSection WHERE sHdSection = N'Toner' AND liHdSectionParentHdSectionId = {copyId}"));
+        // The ticket type is matched by name, not created again.
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.TicketType"));
+
+        // The same file again under the same parent: the name is taken, so nothing is imported.
+        var again = Sections.ValidateBeforeImport(503, config, adminId);
+        again.BuildHtml(false);
+        Assert.False(again.Valid);
+        Assert.Equal(new[] { "Printers" }, again.ImportPrintModel.Single(p => p.PrintType == PrintType.InvalidSection).Items);
+    }
+
+    [Fact]
+    public void ValidateRefusesAnUnknownParent()
+    {
+        int adminId = Start();
+        var config = new MimerexConfigurationXmlModel
+        {
+            LCID = 1033,
+            HdSections = new() { new HdSectionXmlModel { sHdSection = "Printers" } }
+        };
+
+        var check = Sections.ValidateBeforeImport(999, config, adminId);
+
+        Assert.False(check.Valid);
+        Assert.False(string.IsNullOrEmpty(check.ErrorMessage));
+        Assert.Empty(check.ImportPrintModel);
+    }
+}

@@ -89,6 +89,7 @@ namespace Mimerex.API.SD.Mappers
         /// below. Otherwise it will not survive a round trip.
         /// </summary>
         [MapProperty(nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketCreated), nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketCreated))]
+        [MapProperty(nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketPassed), nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketPassed))]
         [MapProperty(nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketHdSectionChanged), nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged))]
         [MapProperty(nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketOpen), nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketOpen))]
         [MapProperty(nameof(NotificationSettingsXmlModel.NotifySolverOnNewMessageReceived), nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnNewMessageReceived))]
@@ -104,6 +105,7 @@ namespace Mimerex.API.SD.Mappers
         /// stay the same set of flags so that an exported configuration imports unchanged.
         /// </summary>
         [MapProperty(nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketCreated), nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketCreated))]
+        [MapProperty(nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketPassed), nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketPassed))]
         [MapProperty(nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged), nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketHdSectionChanged))]
         [MapProperty(nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnHdTicketOpen), nameof(NotificationSettingsXmlModel.NotifySolverOnHdTicketOpen))]
         [MapProperty(nameof(tHdSectionPerson.bHdSectionPersonNotifySolverOnNewMessageReceived), nameof(NotificationSettingsXmlModel.NotifySolverOnNewMessageReceived))]
@@ -153,6 +155,7 @@ namespace Mimerex.API.SD.Mappers
         [MapProperty(nameof(tHdSection.TileType), nameof(HdSectionXmlModel.TileType))]
         [MapProperty(nameof(tHdSection.UseFeedback), nameof(HdSectionXmlModel.UseFeedback))]
         [MapProperty(nameof(tHdSection.UserManagerCanReadTickets), nameof(HdSectionXmlModel.UserManagerCanReadTickets))]
+        [MapperIgnoreTarget(nameof(tHdSection.CreateNewFollowingRequestToSection))]
         public static partial tHdSection ToTHdSection(this HdSectionXmlModel source);
 
 
@@ -192,6 +195,7 @@ namespace Mimerex.API.SD.Mappers
         [MapProperty(nameof(tHdSection.TileType), nameof(HdSectionXmlModel.TileType))]
         [MapProperty(nameof(tHdSection.UseFeedback), nameof(HdSectionXmlModel.UseFeedback))]
         [MapProperty(nameof(tHdSection.UserManagerCanReadTickets), nameof(HdSectionXmlModel.UserManagerCanReadTickets))]
+        [MapperIgnoreTarget(nameof(HdSectionXmlModel.CreateNewFollowingRequestToSection))]
         public static partial HdSectionXmlModel ToHdSectionXmlModel(this tHdSection source);
 
         /// <summary>

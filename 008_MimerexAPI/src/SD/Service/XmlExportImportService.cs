@@ -4,6 +4,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.Common.Service;
 using Mimerex.API.Resources;
+using Mimerex.API.SD.Mappers;
 using Mimerex.API.SD.Model.XmlExport;
 using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.API.SD.Service.Interfaces;
@@ -98,46 +99,10 @@ namespace Mimerex.API.SD.Service
 
         private HdSectionXmlModel ExportSection(tHdSection section, bool includeSubtree, MimerexConfigurationXmlModel config)
         {
-            HdSectionXmlModel model = new()
-            {
-                iHdSectionId = section.iHdSectionId,
-                sHdSection = section.sHdSection,
-                sHdSectionShort = section.sHdSectionShort,
-                mHdSectionDesc = section.mHdSectionDesc,
-                DescriptionHtml = section.DescriptionHtml,
-                ObjectsFieldName = section.ObjectsFieldName,
-                DescriptionFieldName = section.DescriptionFieldName,
-                nHdSectionOrder = section.nHdSectionOrder,
-                sHdSectionEmail = section.sHdSectionEmail,
-                sHdSectionMessageTagPrefix = section.sHdSectionMessageTagPrefix,
-                sHdSectionMessageTagSuffix = section.sHdSectionMessageTagSuffix,
-                sHdSectionPhone = section.sHdSectionPhone,
-                sHdSectionUserShowFields = section.sHdSectionUserShowFields,
-                nHdSectionUserReopenDays = section.nHdSectionUserReopenDays,
-                bHdSectionHdTicketUserRead = section.bHdSectionHdTicketUserRead,
-                GuestCanSeeTickets = section.GuestCanSeeTickets,
-                bHdSectionFolder = section.bHdSectionFolder,
-                UserManagerCanReadTickets = section.UserManagerCanReadTickets,
-                sHdSectionNewHdTicketUrl = section.sHdSectionNewHdTicketUrl,
-                sHdSectionHdTicketCustomWorkflowUrl = section.sHdSectionHdTicketCustomWorkflowUrl,
-                TicketTypeId = section.TicketTypeId,
-                UseFeedback = section.UseFeedback,
-                CustomFeedbackUrl = section.CustomFeedbackUrl,
-                TileColor = section.TileColor,
-                TileType = section.TileType,
-                DefaultLanguageId = section.DefaultLanguageId,
-                DefaultTimeZone = section.DefaultTimeZone,
-                CreateNewFollowingRequest = section.CreateNewFollowingRequest,
-                CreateNewFollowingRequestToSection = GetSectionName(section.CreateNewFollowingRequestToSection),
-                ShowInServiceCatalog = section.ShowInServiceCatalog,
-                ForceUseSolverLicense = section.ForceUseSolverLicense,
-                Keywords = section.Keywords,
-                TargetHdSection = GetSectionName(section.TargetHdSectionId),
-                SlaRightsSectionId = section.SlaRightsSectionId,
-                LibraryIconId = section.LibraryIconId,
-                TicketNameTemplate = section.TicketNameTemplate,
-                DefaultTicketTemplateId = section.DefaultTicketTemplateId
-            };
+            HdSectionXmlModel model = section.ToHdSectionXmlModel();
+            // Services are named, not numbered, in the file: ids differ between databases.
+            model.CreateNewFollowingRequestToSection = GetSectionName(section.CreateNewFollowingRequestToSection);
+            model.TargetHdSection = GetSectionName(section.TargetHdSectionId);
 
             // Each ticket type goes into the file once, however many services use it.
             if (section.TicketTypeId != 0 && !config.TicketTypes.Any(t => t.id == section.TicketTypeId))
@@ -145,45 +110,15 @@ namespace Mimerex.API.SD.Service
                 var ticketType = ticketTypeRepository.GetById(section.TicketTypeId);
                 if (ticketType != null)
                 {
-                    config.TicketTypes.Add(new TicketTypeXmlModel
-                    {
-                        id = ticketType.id,
-                        TicketType = ticketType._TicketType,
-                        Description = ticketType.Description,
-                        TicketTypeBehaviorId = ticketType.TicketTypeBehaviorId,
-                        BackResolveDeadlineHours = ticketType.BackResolveDeadlineHours,
-                        TicketTypeNodeHealthImpactId = ticketType.TicketTypeNodeHealthImpactId
-                    });
+                    config.TicketTypes.Add(ticketType.ToTicketTypeXmlModel());
                 }
             }
 
-            var notifications = sectionRepository.GetNotificationsSettings(section.iHdSectionId);
-            if (notifications != null)
-            {
-                model.NotificationSettings = new NotificationSettingsXmlModel
-                {
-                    NotifySolverOnHdTicketPassed = notifications.bHdSectionPersonNotifySolverOnHdTicketPassed,
-                    NotifySolverOnHdTicketCreated = notifications.bHdSectionPersonNotifySolverOnHdTicketCreated,
-                    NotifySolverOnHdTicketHdSectionChanged = notifications.bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged,
-                    NotifySolverOnHdTicketOpen = notifications.bHdSectionPersonNotifySolverOnHdTicketOpen,
-                    NotifySolverOnNewMessageReceived = notifications.bHdSectionPersonNotifySolverOnNewMessageReceived,
-                    NotifyUserOnHdTicketCreated = notifications.bHdSectionPersonNotifyUserOnHdTicketCreated,
-                    NotifyUserOnHdTicketDeadlineChanged = notifications.bHdSectionPersonNotifyUserOnHdTicketDeadlineChanged,
-                    NotifyUserOnHdTicketResolved = notifications.bHdSectionPersonNotifyUserOnHdTicketResolved,
-                    NotifyUserOnHdTicketSolverOpen = notifications.bHdSectionPersonNotifyUserOnHdTicketSolverOpen,
-                    NotifySolverOnHdTicketReturnedToOperators = notifications.bNotifySolverOnHdTicketReturnedToOperators
-                };
-            }
-
-            var scriptExtension = sectionRepository.GetScriptExtension(section.iHdSectionId);
-            if (scriptExtension != null)
-            {
-                model.FormScriptExtension = new FormScriptExtensionXmlModel { Javascript = scriptExtension.Javascript };
-            }
-
-            model.NewTicketFormSections = sectionRepository.GetNewTicketFormSections(section.iHdSectionId)
-                .Select(s => new NewTicketFormSectionXmlModel { id = s.id, Name = s.Name, Expand = s.Expand, Order = s.Order })
-                .ToArray();
+            model.NotificationSettings = sectionRepository.GetNotificationsSettings(section.iHdSectionId)?.ToNotificationSettingsXmlModel();
+            model.FormScriptExtension = sectionRepository.GetScriptExtension(section.iHdSectionId)?.ToFormScriptExtensionXmlModel();
+            model.NewTicketFormSections = sectionRepository.GetNewTicketFormSections(section.iHdSectionId).ToNewTicketFormSectionXmlModels().ToArray();
+            model.NewTicketFormColumns = sectionRepository.GetNewTicketFormColumns(section.iHdSectionId).ToNewTicketFormColumnXmlModels().ToArray();
+            model.EmailTemplates = sectionRepository.GetEmailTemplates(section.iHdSectionId).Select(t => t.ToEmailTemplateXmlModel()).ToArray();
 
             if (includeSubtree)
             {
@@ -308,43 +243,17 @@ namespace Mimerex.API.SD.Service
                     viewModel.AddItem(section.sHdSection, PrintType.InvalidTargetSection, import);
                 }
 
-                tHdSection model = new()
-                {
-                    liHdSectionParentHdSectionId = parentId,
-                    sHdSection = section.sHdSection,
-                    sHdSectionShort = section.sHdSectionShort,
-                    mHdSectionDesc = section.mHdSectionDesc,
-                    DescriptionHtml = section.DescriptionHtml,
-                    ObjectsFieldName = section.ObjectsFieldName,
-                    DescriptionFieldName = section.DescriptionFieldName,
-                    nHdSectionOrder = section.nHdSectionOrder,
-                    sHdSectionEmail = section.sHdSectionEmail,
-                    sHdSectionMessageTagPrefix = prefix,
-                    sHdSectionMessageTagSuffix = suffix,
-                    sHdSectionPhone = section.sHdSectionPhone,
-                    sHdSectionUserShowFields = section.sHdSectionUserShowFields,
-                    nHdSectionUserReopenDays = section.nHdSectionUserReopenDays,
-                    bHdSectionHdTicketUserRead = section.bHdSectionHdTicketUserRead,
-                    GuestCanSeeTickets = section.GuestCanSeeTickets,
-                    bHdSectionFolder = section.bHdSectionFolder,
-                    UserManagerCanReadTickets = section.UserManagerCanReadTickets,
-                    sHdSectionNewHdTicketUrl = section.sHdSectionNewHdTicketUrl,
-                    sHdSectionHdTicketCustomWorkflowUrl = section.sHdSectionHdTicketCustomWorkflowUrl,
-                    TicketTypeId = ticketTypeId,
-                    UseFeedback = section.UseFeedback,
-                    CustomFeedbackUrl = section.CustomFeedbackUrl,
-                    TileColor = section.TileColor,
-                    TileType = section.TileType,
-                    DefaultLanguageId = section.DefaultLanguageId,
-                    DefaultTimeZone = section.DefaultTimeZone,
-                    CreateNewFollowingRequest = section.CreateNewFollowingRequest,
-                    CreateNewFollowingRequestToSection = GetSectionIdByName(section.CreateNewFollowingRequestToSection, imported),
-                    ShowInServiceCatalog = section.ShowInServiceCatalog,
-                    ForceUseSolverLicense = section.ForceUseSolverLicense,
-                    Keywords = section.Keywords,
-                    TargetHdSectionId = targetId,
-                    TicketNameTemplate = section.TicketNameTemplate
-                };
+                tHdSection model = section.ToTHdSection();
+                model.liHdSectionParentHdSectionId = parentId;
+                model.sHdSectionMessageTagPrefix = prefix;
+                model.sHdSectionMessageTagSuffix = suffix;
+                model.TicketTypeId = ticketTypeId;
+                model.TargetHdSectionId = targetId;
+                model.CreateNewFollowingRequestToSection = GetSectionIdByName(section.CreateNewFollowingRequestToSection, imported);
+                // Icons and ticket templates are not imported, so their ids from the other
+                // database are not kept.
+                model.LibraryIconId = 0;
+                model.DefaultTicketTemplateId = null;
 
                 section.NewSectionId = sectionService.Create(model);
                 sectionRepository.UpdateName(section.NewSectionId);
@@ -356,21 +265,9 @@ namespace Mimerex.API.SD.Service
 
                 if (section.NotificationSettings != null)
                 {
-                    var notifications = section.NotificationSettings;
-                    sectionRepository.AddNotificationSettings(new tHdSectionPerson
-                    {
-                        liHdSectionPersonHdSectionId = section.NewSectionId,
-                        bHdSectionPersonNotifySolverOnHdTicketPassed = notifications.NotifySolverOnHdTicketPassed,
-                        bHdSectionPersonNotifySolverOnHdTicketCreated = notifications.NotifySolverOnHdTicketCreated,
-                        bHdSectionPersonNotifySolverOnHdTicketHdSectionChanged = notifications.NotifySolverOnHdTicketHdSectionChanged,
-                        bHdSectionPersonNotifySolverOnHdTicketOpen = notifications.NotifySolverOnHdTicketOpen,
-                        bHdSectionPersonNotifySolverOnNewMessageReceived = notifications.NotifySolverOnNewMessageReceived,
-                        bHdSectionPersonNotifyUserOnHdTicketCreated = notifications.NotifyUserOnHdTicketCreated,
-                        bHdSectionPersonNotifyUserOnHdTicketDeadlineChanged = notifications.NotifyUserOnHdTicketDeadlineChanged,
-                        bHdSectionPersonNotifyUserOnHdTicketResolved = notifications.NotifyUserOnHdTicketResolved ?? false,
-                        bHdSectionPersonNotifyUserOnHdTicketSolverOpen = notifications.NotifyUserOnHdTicketSolverOpen,
-                        bNotifySolverOnHdTicketReturnedToOperators = notifications.NotifySolverOnHdTicketReturnedToOperators
-                    });
+                    var notifications = section.NotificationSettings.ToTHdSectionPerson();
+                    notifications.liHdSectionPersonHdSectionId = section.NewSectionId;
+                    sectionRepository.AddNotificationSettings(notifications);
                 }
 
                 if (section.FormScriptExtension != null)
@@ -384,13 +281,25 @@ namespace Mimerex.API.SD.Service
 
                 foreach (var formSection in section.NewTicketFormSections)
                 {
-                    sectionRepository.AddNewTicketFormSection(new NewTicketFormSection
-                    {
-                        SectionId = section.NewSectionId,
-                        Name = formSection.Name,
-                        Expand = formSection.Expand,
-                        Order = formSection.Order
-                    });
+                    var newFormSection = formSection.ToNewTicketFormSection();
+                    newFormSection.SectionId = section.NewSectionId;
+                    sectionRepository.AddNewTicketFormSection(newFormSection);
+                }
+
+                foreach (var formColumn in section.NewTicketFormColumns)
+                {
+                    var newFormColumn = formColumn.ToNewTicketFormColumn();
+                    newFormColumn.SectionId = section.NewSectionId;
+                    sectionRepository.AddNewTicketFormColumn(newFormColumn);
+                }
+
+                // Only active templates are exported, so each one comes in active.
+                foreach (var emailTemplate in section.EmailTemplates)
+                {
+                    var newEmailTemplate = emailTemplate.ToTEmailTemplate();
+                    newEmailTemplate.liHdSectionId = section.NewSectionId;
+                    newEmailTemplate.bActive = true;
+                    sectionRepository.AddEmailTemplate(newEmailTemplate);
                 }
             }
 
@@ -428,13 +337,7 @@ namespace Mimerex.API.SD.Service
                 viewModel.AddItem(ticketType.TicketType, PrintType.ValidTicketType, import);
                 if (import)
                 {
-                    newId = ticketTypeRepository.Insert(new TicketType
-                    {
-                        _TicketType = ticketType.TicketType,
-                        Description = ticketType.Description,
-                        TicketTypeBehaviorId = ticketType.TicketTypeBehaviorId,
-                        BackResolveDeadlineHours = ticketType.BackResolveDeadlineHours
-                    });
+                    newId = ticketTypeRepository.Insert(ticketType.ToTicketType());
                 }
             }
 

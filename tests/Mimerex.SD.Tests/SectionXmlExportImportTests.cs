@@ -54,7 +54,8 @@ public class SectionXmlExportImportTests
             (501, N'Printers', {typeId}, NULL, N'[#', N']'), (502, N'Toner', {typeId}, 501, NULL, NULL), (503, N'Facilities', 0, NULL, NULL, NULL); SELECT 1");
         Scalar(@"INSERT dbo.tHdSectionPerson (liHdSectionPersonHdSectionId, bHdSectionPersonNotifyUserOnHdTicketResolved) VALUES (501, 1);
             INSERT dbo.tEmailTemplate (liHdSectionId, sNotificationKind, mSubject, mTextBody, bActive) VALUES (501, N'NotifyUserOnHdTicketResolved', N'Solved', N'Your request is solved.', 1);
-            INSERT dbo.NewTicketFormSection (SectionId, Name, Expand, [Order]) VALUES (501, N'Device', 1, 1); SELECT 1");
+            INSERT dbo.NewTicketFormSection (SectionId, Name, Expand, [Order]) VALUES (501, N'Device', 1, 1);
+            INSERT dbo.tLocalization (iLocaleId, iRecordId, sTable, sAttribute, mLocalization, NeedsUpdate) VALUES (1033, 501, N'tHdSection', N'sHdSectionShort', N'PRN', 0); SELECT 1");
         int adminId = Start();
 
         MimerexConfigurationXmlModel config;
@@ -78,7 +79,9 @@ public class SectionXmlExportImportTests
         int copyId = Scalar($"SELECT iHdSectionId FROM dbo.tHdSection WHERE sHdSection = N'Printers' AND liHdSectionParentHdSectionId = 503 AND TicketTypeId = {typeId}");
         Assert.NotEqual(501, copyId);
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdSection WHERE sHdSection = N'Toner' AND liHdSectionParentHdSectionId = {copyId}"));
-        // What the service carries comes along: notification defaults, templates, form sections.
+        // What the service carries comes along: localized texts, notification defaults,
+        // templates, form sections.
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tLocalization WHERE sTable = N'tHdSection' AND iRecordId = {copyId} AND iLocaleId = 1033 AND sAttribute = N'sHdSectionShort' AND mLocalization = N'PRN'"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdSectionPerson WHERE liHdSectionPersonHdSectionId = {copyId} AND bHdSectionPersonNotifyUserOnHdTicketResolved = 1"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tEmailTemplate WHERE liHdSectionId = {copyId} AND sNotificationKind = N'NotifyUserOnHdTicketResolved' AND mSubject = N'Solved' AND bActive = 1"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.NewTicketFormSection WHERE SectionId = {copyId} AND Name = N'Device' AND Expand = 1"));

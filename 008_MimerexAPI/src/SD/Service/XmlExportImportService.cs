@@ -25,6 +25,7 @@ namespace Mimerex.API.SD.Service
         private readonly ITicketTypeRepository ticketTypeRepository;
         private readonly IPersonRightsRepository personRightsRepository;
         private readonly IDbRepository dbRepository;
+        private readonly ILocalizationRepository localizationRepository;
 
         public XmlExportImportService(
             IDbContext dbContext,
@@ -32,7 +33,8 @@ namespace Mimerex.API.SD.Service
             ISectionService sectionService,
             ITicketTypeRepository ticketTypeRepository,
             IPersonRightsRepository personRightsRepository,
-            IDbRepository dbRepository)
+            IDbRepository dbRepository,
+            ILocalizationRepository localizationRepository)
         {
             this.dbContext = dbContext;
             this.sectionRepository = sectionRepository;
@@ -40,6 +42,7 @@ namespace Mimerex.API.SD.Service
             this.ticketTypeRepository = ticketTypeRepository;
             this.personRightsRepository = personRightsRepository;
             this.dbRepository = dbRepository;
+            this.localizationRepository = localizationRepository;
         }
 
         public MemoryStream ExportSections(int? sectionId, bool includeSubtree)
@@ -119,6 +122,7 @@ namespace Mimerex.API.SD.Service
             model.NewTicketFormSections = sectionRepository.GetNewTicketFormSections(section.iHdSectionId).ToNewTicketFormSectionXmlModels().ToArray();
             model.NewTicketFormColumns = sectionRepository.GetNewTicketFormColumns(section.iHdSectionId).ToNewTicketFormColumnXmlModels().ToArray();
             model.EmailTemplates = sectionRepository.GetEmailTemplates(section.iHdSectionId).Select(t => t.ToEmailTemplateXmlModel()).ToArray();
+            model.HdSectionLocalizations = localizationRepository.GetBySection(section.iHdSectionId).ToHdSectionLocalizationXmlModels().ToArray();
 
             if (includeSubtree)
             {
@@ -184,32 +188,43 @@ namespace Mimerex.API.SD.Service
                 return viewModel;
             }
 
-            using (IConnectionScope scope = dbContext.GetScope())
+            // A failure rolls the whole import back (the scope ends uncommitted) and is reported
+            // through the model, which shows it as an import exception.
+            try
             {
-                scope.BeginTransaction();
-
-                // A service whose name is already taken among the parent's children is not
-                // imported, and neither is its subtree.
-                var existingNames = new HashSet<string>(sectionRepository.GetDirectChildSections(sectionId).Select(s => s.sHdSection));
-                var imported = new List<HdSectionXmlModel>();
-                var ticketTypeIds = new Dictionary<int, int>();
-
-                foreach (var section in sections.HdSections ?? new())
+                using (IConnectionScope scope = dbContext.GetScope())
                 {
-                    if (!existingNames.Add(section.sHdSection))
+                    scope.BeginTransaction();
+
+                    // A service whose name is already taken among the parent's children is not
+                    // imported, and neither is its subtree.
+                    var existingNames = new HashSet<string>(sectionRepository.GetDirectChildSections(sectionId).Select(s => s.sHdSection));
+                    var imported = new List<HdSectionXmlModel>();
+                    var ticketTypeIds = new Dictionary<int, int>();
+
+                    foreach (var section in sections.HdSections ?? new())
                     {
-                        viewModel.AddItem(section.sHdSection, PrintType.InvalidSection, import);
-                        continue;
+                        if (!existingNames.Add(section.sHdSection))
+                        {
+                            viewModel.AddItem(section.sHdSection, PrintType.InvalidSection, import);
+                            continue;
+                        }
+
+                        imported.Add(section);
+                        ImportOrValidateSection(section, sectionId, sections, imported, ticketTypeIds, viewModel, import);
                     }
 
-                    imported.Add(section);
-                    ImportOrValidateSection(section, sectionId, sections, imported, ticketTypeIds, viewModel, import);
+                    if (import)
+                    {
+                        scope.CommitTransaction();
+                    }
                 }
-
-                if (import)
-                {
-                    scope.CommitTransaction();
-                }
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Service import failed.");
+                viewModel.Valid = false;
+                viewModel.ErrorMessage = e.Message;
             }
 
             return viewModel;
@@ -256,6 +271,27 @@ namespace Mimerex.API.SD.Service
                 model.DefaultTicketTemplateId = null;
 
                 section.NewSectionId = sectionService.Create(model);
+
+                // Each localized text is one tLocalization row of the service; the stored names
+                // are recomputed from them afterwards.
+                localizationRepository.InsertList(section.HdSectionLocalizations.SelectMany(l => new[]
+                    {
+                        (Attribute: nameof(tHdSection.sHdSectionShort), Text: l.HdSectionShort),
+                        (Attribute: nameof(tHdSection.Keywords), Text: l.HdSectionKeywords),
+                        (Attribute: nameof(tHdSection.mHdSectionDesc), Text: l.HdSectionDesc),
+                        (Attribute: nameof(tHdSection.DescriptionHtml), Text: l.DescriptionHtml),
+                        (Attribute: nameof(tHdSection.ObjectsFieldName), Text: l.ObjectsFieldName),
+                        (Attribute: nameof(tHdSection.DescriptionFieldName), Text: l.DescriptionFieldName)
+                    }
+                    .Where(a => a.Text != null)
+                    .Select(a => new tLocalization
+                    {
+                        iLocaleId = l.LocaleId,
+                        iRecordId = section.NewSectionId,
+                        sTable = nameof(tHdSection),
+                        sAttribute = a.Attribute,
+                        mLocalization = a.Text
+                    })).ToList());
                 sectionRepository.UpdateName(section.NewSectionId);
 
                 if (!string.IsNullOrWhiteSpace(prefix) && !string.IsNullOrWhiteSpace(suffix))

@@ -96,6 +96,35 @@ public class SectionXmlExportImportTests
     }
 
     [Fact]
+    public void TicketTypeMissingHereComesInWithItsStatesAndTheirLinks()
+    {
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType, TicketTypeBehaviorId) VALUES (N'Change', 1); SELECT SCOPE_IDENTITY()");
+        int newStateId = Scalar($"INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState, [Order]) VALUES ({typeId}, 1, N'New', 1); SELECT SCOPE_IDENTITY()");
+        int approvalStateId = Scalar($"INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState, [Order], IsApprovalState) VALUES ({typeId}, 2, N'Approval', 2, 1); SELECT SCOPE_IDENTITY()");
+        Scalar($@"UPDATE dbo.TicketState SET OnRejectedStateId = {newStateId} WHERE id = {approvalStateId};
+            INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) VALUES ({newStateId}, {approvalStateId});
+            INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId) VALUES (601, N'Changes', {typeId}), (602, N'Projects', 0); SELECT 1");
+        int adminId = Start();
+
+        MimerexConfigurationXmlModel config;
+        using (var stream = Sections.Export(601, false))
+            config = (MimerexConfigurationXmlModel)new XmlSerializer(typeof(MimerexConfigurationXmlModel)).Deserialize(stream);
+        // The type here goes by another name now, so the file's type is new to this database.
+        Scalar($"UPDATE dbo.TicketType SET TicketType = N'Change (old)' WHERE id = {typeId}; SELECT 1");
+
+        var check = Sections.ValidateBeforeImport(602, config, adminId);
+        Assert.Equal(new[] { "Change" }, check.ImportPrintModel.Single(p => p.PrintType == PrintType.ValidTicketType).Items);
+        var result = Sections.Import(602, config, adminId);
+
+        Assert.True(result.Valid, result.ErrorMessage);
+        int newTypeId = Scalar("SELECT id FROM dbo.TicketType WHERE TicketType = N'Change'");
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdSection WHERE sHdSection = N'Changes' AND liHdSectionParentHdSectionId = 602 AND TicketTypeId = {newTypeId}"));
+        int copiedNewId = Scalar($"SELECT id FROM dbo.TicketState WHERE TicketTypeId = {newTypeId} AND TicketState = N'New'");
+        int copiedApprovalId = Scalar($"SELECT id FROM dbo.TicketState WHERE TicketTypeId = {newTypeId} AND TicketState = N'Approval' AND IsApprovalState = 1 AND OnRejectedStateId = {copiedNewId}");
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.TicketStateRelation WHERE BeginTicketStateId = {copiedNewId} AND EndTicketStateId = {copiedApprovalId}"));
+    }
+
+    [Fact]
     public void ValidateRefusesAnUnknownParent()
     {
         int adminId = Start();

@@ -12,6 +12,8 @@ using Mimerex.Context.DB;
 
 namespace Mimerex.API.SD.Service
 {
+    using TicketState = Mimerex.API.Common.Model.Database.TicketState;
+
     /// <summary>
     /// Exports services (sections) with their subtree, ticket types, notification settings, form
     /// sections and form script into MimerexConfigurationXmlModel, and imports such a file under a
@@ -23,6 +25,8 @@ namespace Mimerex.API.SD.Service
         private readonly ISectionRepository sectionRepository;
         private readonly ISectionService sectionService;
         private readonly ITicketTypeRepository ticketTypeRepository;
+        private readonly ITicketStatesRepository ticketStatesRepository;
+        private readonly ITicketStateRepository ticketStateRepository;
         private readonly IPersonRightsRepository personRightsRepository;
         private readonly IDbRepository dbRepository;
         private readonly ILocalizationRepository localizationRepository;
@@ -32,6 +36,8 @@ namespace Mimerex.API.SD.Service
             ISectionRepository sectionRepository,
             ISectionService sectionService,
             ITicketTypeRepository ticketTypeRepository,
+            ITicketStatesRepository ticketStatesRepository,
+            ITicketStateRepository ticketStateRepository,
             IPersonRightsRepository personRightsRepository,
             IDbRepository dbRepository,
             ILocalizationRepository localizationRepository)
@@ -40,6 +46,8 @@ namespace Mimerex.API.SD.Service
             this.sectionRepository = sectionRepository;
             this.sectionService = sectionService;
             this.ticketTypeRepository = ticketTypeRepository;
+            this.ticketStatesRepository = ticketStatesRepository;
+            this.ticketStateRepository = ticketStateRepository;
             this.personRightsRepository = personRightsRepository;
             this.dbRepository = dbRepository;
             this.localizationRepository = localizationRepository;
@@ -113,7 +121,14 @@ namespace Mimerex.API.SD.Service
                 var ticketType = ticketTypeRepository.GetById(section.TicketTypeId);
                 if (ticketType != null)
                 {
-                    config.TicketTypes.Add(ticketType.ToTicketTypeXmlModel());
+                    var ticketTypeModel = ticketType.ToTicketTypeXmlModel();
+                    ticketTypeModel.TicketStates = ticketStatesRepository.GetByTicketTypeId(ticketType.id).Select(state =>
+                    {
+                        var stateModel = state.ToTicketStateXmlModel();
+                        stateModel.AllowedTransitions = ticketStateRepository.GetAllowedTransitions(state.id).Select(t => t.id).ToArray();
+                        return stateModel;
+                    }).ToArray();
+                    config.TicketTypes.Add(ticketTypeModel);
                 }
             }
 
@@ -374,11 +389,49 @@ namespace Mimerex.API.SD.Service
                 if (import)
                 {
                     newId = ticketTypeRepository.Insert(ticketType.ToTicketType());
+                    ImportTicketStates(ticketType, newId);
                 }
             }
 
             ticketTypeIds[ticketTypeId] = newId;
             return newId;
+        }
+
+        /// <summary>
+        /// The states of a newly created ticket type, then the links between them (approval
+        /// outcomes, allowed transitions) moved onto the new state ids. Approval schemes are not
+        /// imported, so a state keeps none.
+        /// </summary>
+        private void ImportTicketStates(TicketTypeXmlModel ticketType, int ticketTypeId)
+        {
+            foreach (var state in ticketType.TicketStates)
+            {
+                var newState = state.ToTicketState();
+                newState.TicketTypeId = ticketTypeId;
+                newState.ApprovalSchemaId = null;
+                state.NewTicketStateId = ticketStateRepository.Insert(newState);
+            }
+
+            foreach (var state in ticketType.TicketStates)
+            {
+                ticketStateRepository.UpdateAllowedTransition(new TicketState
+                {
+                    id = state.NewTicketStateId,
+                    OnRejectedStateId = TicketStateXmlModel.GetNewStateIdOrDefault(ticketType.TicketStates, state.OnRejectedStateId),
+                    OnApprovalStateId = TicketStateXmlModel.GetNewStateIdOrDefault(ticketType.TicketStates, state.OnApprovalStateId),
+                    OnCanceledStateId = TicketStateXmlModel.GetNewStateIdOrDefault(ticketType.TicketStates, state.OnCanceledStateId),
+                    OnExpiredStateId = TicketStateXmlModel.GetNewStateIdOrDefault(ticketType.TicketStates, state.OnExpiredStateId)
+                });
+
+                foreach (var endStateId in state.AllowedTransitions)
+                {
+                    ticketStateRepository.AddRelation(new TicketStateRelation
+                    {
+                        BeginTicketStateId = state.NewTicketStateId,
+                        EndTicketStateId = TicketStateXmlModel.GetNewStateIdOrDefault(ticketType.TicketStates, endStateId).Value
+                    });
+                }
+            }
         }
 
         private int? GetSectionIdByName(string name, List<HdSectionXmlModel> imported)

@@ -52,6 +52,9 @@ public class SectionXmlExportImportTests
         int typeId = Scalar("INSERT dbo.TicketType (TicketType, TicketTypeBehaviorId) VALUES (N'Incident', 1); SELECT SCOPE_IDENTITY()");
         Scalar($@"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, liHdSectionParentHdSectionId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES
             (501, N'Printers', {typeId}, NULL, N'[#', N']'), (502, N'Toner', {typeId}, 501, NULL, NULL), (503, N'Facilities', 0, NULL, NULL, NULL); SELECT 1");
+        int columnId = Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES (N'tHdTicketCust', N'Floor', N'Floor', 1); SELECT SCOPE_IDENTITY()");
+        Scalar($@"INSERT dbo.NewTicketFormColumn (ColumnId, SectionId, [Order], Required) VALUES ({columnId}, 501, 1, 1);
+            INSERT dbo.NewTicketFormTextBlock (SectionId, [Order], TextHtml, ColSpan) VALUES (501, 2, N'<p>Say which printer.</p>', 1); SELECT 1");
         Scalar(@"INSERT dbo.tHdSectionPerson (liHdSectionPersonHdSectionId, bHdSectionPersonNotifyUserOnHdTicketResolved) VALUES (501, 1);
             INSERT dbo.tEmailTemplate (liHdSectionId, sNotificationKind, mSubject, mTextBody, bActive) VALUES (501, N'NotifyUserOnHdTicketResolved', N'Solved', N'Your request is solved.', 1);
             INSERT dbo.NewTicketFormSection (SectionId, Name, Expand, [Order]) VALUES (501, N'Device', 1, 1);
@@ -80,11 +83,13 @@ public class SectionXmlExportImportTests
         Assert.NotEqual(501, copyId);
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdSection WHERE sHdSection = N'Toner' AND liHdSectionParentHdSectionId = {copyId}"));
         // What the service carries comes along: localized texts, notification defaults,
-        // templates, form sections.
+        // templates, the new-ticket form.
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tLocalization WHERE sTable = N'tHdSection' AND iRecordId = {copyId} AND iLocaleId = 1033 AND sAttribute = N'sHdSectionShort' AND mLocalization = N'PRN'"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tHdSectionPerson WHERE liHdSectionPersonHdSectionId = {copyId} AND bHdSectionPersonNotifyUserOnHdTicketResolved = 1"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tEmailTemplate WHERE liHdSectionId = {copyId} AND sNotificationKind = N'NotifyUserOnHdTicketResolved' AND mSubject = N'Solved' AND bActive = 1"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.NewTicketFormSection WHERE SectionId = {copyId} AND Name = N'Device' AND Expand = 1"));
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.NewTicketFormColumn WHERE SectionId = {copyId} AND ColumnId = {columnId} AND Required = 1"));
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.NewTicketFormTextBlock WHERE SectionId = {copyId} AND TextHtml = N'<p>Say which printer.</p>'"));
         // The ticket type is matched by name, not created again.
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.TicketType"));
 

@@ -30,6 +30,7 @@ namespace Mimerex.API.SD.Service
         private readonly IPersonRightsRepository personRightsRepository;
         private readonly IDbRepository dbRepository;
         private readonly ILocalizationRepository localizationRepository;
+        private readonly IColumnRepository columnRepository;
 
         public XmlExportImportService(
             IDbContext dbContext,
@@ -40,7 +41,8 @@ namespace Mimerex.API.SD.Service
             ITicketStateRepository ticketStateRepository,
             IPersonRightsRepository personRightsRepository,
             IDbRepository dbRepository,
-            ILocalizationRepository localizationRepository)
+            ILocalizationRepository localizationRepository,
+            IColumnRepository columnRepository)
         {
             this.dbContext = dbContext;
             this.sectionRepository = sectionRepository;
@@ -51,6 +53,7 @@ namespace Mimerex.API.SD.Service
             this.personRightsRepository = personRightsRepository;
             this.dbRepository = dbRepository;
             this.localizationRepository = localizationRepository;
+            this.columnRepository = columnRepository;
         }
 
         public MemoryStream ExportSections(int? sectionId, bool includeSubtree)
@@ -136,6 +139,21 @@ namespace Mimerex.API.SD.Service
             model.FormScriptExtension = sectionRepository.GetScriptExtension(section.iHdSectionId)?.ToFormScriptExtensionXmlModel();
             model.NewTicketFormSections = sectionRepository.GetNewTicketFormSections(section.iHdSectionId).ToNewTicketFormSectionXmlModels().ToArray();
             model.NewTicketFormColumns = sectionRepository.GetNewTicketFormColumns(section.iHdSectionId).ToNewTicketFormColumnXmlModels().ToArray();
+            model.NewTicketFormTextBlocks = sectionRepository.GetNewTicketFormTextBlocks(section.iHdSectionId).ToNewTicketFormTextBlockXmlModels().ToArray();
+
+            // The form names its columns by id; the file also carries each column once, so the
+            // import can find it by table and name.
+            foreach (var formColumn in model.NewTicketFormColumns)
+            {
+                if (!config.Columns.Any(c => c.iColumnId == formColumn.ColumnId))
+                {
+                    var column = columnRepository.GetExportModelById(formColumn.ColumnId);
+                    if (column != null)
+                    {
+                        config.Columns.Add(column.ToColumnXmlModel());
+                    }
+                }
+            }
             model.EmailTemplates = sectionRepository.GetEmailTemplates(section.iHdSectionId).Select(t => t.ToEmailTemplateXmlModel()).ToArray();
             model.HdSectionLocalizations = localizationRepository.GetBySection(section.iHdSectionId).ToHdSectionLocalizationXmlModels().ToArray();
 
@@ -216,6 +234,7 @@ namespace Mimerex.API.SD.Service
                     var existingNames = new HashSet<string>(sectionRepository.GetDirectChildSections(sectionId).Select(s => s.sHdSection));
                     var imported = new List<HdSectionXmlModel>();
                     var ticketTypeIds = new Dictionary<int, int>();
+                    var columnIds = new Dictionary<int, int>();
 
                     foreach (var section in sections.HdSections ?? new())
                     {
@@ -226,7 +245,7 @@ namespace Mimerex.API.SD.Service
                         }
 
                         imported.Add(section);
-                        ImportOrValidateSection(section, sectionId, sections, imported, ticketTypeIds, viewModel, import);
+                        ImportOrValidateSection(section, sectionId, sections, imported, ticketTypeIds, columnIds, viewModel, import);
                     }
 
                     if (import)
@@ -246,7 +265,7 @@ namespace Mimerex.API.SD.Service
         }
 
         private void ImportOrValidateSection(HdSectionXmlModel section, int? parentId, MimerexConfigurationXmlModel config,
-            List<HdSectionXmlModel> imported, Dictionary<int, int> ticketTypeIds, ImportViewModel viewModel, bool import)
+            List<HdSectionXmlModel> imported, Dictionary<int, int> ticketTypeIds, Dictionary<int, int> columnIds, ImportViewModel viewModel, bool import)
         {
             string prefix = section.sHdSectionMessageTagPrefix;
             string suffix = section.sHdSectionMessageTagSuffix;
@@ -260,6 +279,12 @@ namespace Mimerex.API.SD.Service
             }
 
             int ticketTypeId = ImportOrValidateTicketType(section.TicketTypeId, config, ticketTypeIds, viewModel, import);
+
+            // Form columns whose column is not in this database are left out of the form.
+            var formColumns = section.NewTicketFormColumns
+                .Select(formColumn => (FormColumn: formColumn, ColumnId: GetColumnId(formColumn.ColumnId, config, columnIds, viewModel, import)))
+                .Where(c => c.ColumnId != 0)
+                .ToList();
 
             viewModel.AddItem(section.sHdSection, PrintType.ValidSection, import);
 
@@ -337,11 +362,19 @@ namespace Mimerex.API.SD.Service
                     sectionRepository.AddNewTicketFormSection(newFormSection);
                 }
 
-                foreach (var formColumn in section.NewTicketFormColumns)
+                foreach (var formColumn in formColumns)
                 {
-                    var newFormColumn = formColumn.ToNewTicketFormColumn();
+                    var newFormColumn = formColumn.FormColumn.ToNewTicketFormColumn();
+                    newFormColumn.ColumnId = formColumn.ColumnId;
                     newFormColumn.SectionId = section.NewSectionId;
                     sectionRepository.AddNewTicketFormColumn(newFormColumn);
+                }
+
+                foreach (var textBlock in section.NewTicketFormTextBlocks)
+                {
+                    var newTextBlock = textBlock.ToNewTicketFormTextBlock();
+                    newTextBlock.SectionId = section.NewSectionId;
+                    sectionRepository.AddNewTicketFormTextBlock(newTextBlock);
                 }
 
                 // Only active templates are exported, so each one comes in active.
@@ -356,7 +389,7 @@ namespace Mimerex.API.SD.Service
 
             foreach (var child in section.ChildHdSections)
             {
-                ImportOrValidateSection(child, import ? section.NewSectionId : null, config, imported, ticketTypeIds, viewModel, import);
+                ImportOrValidateSection(child, import ? section.NewSectionId : null, config, imported, ticketTypeIds, columnIds, viewModel, import);
             }
         }
 
@@ -395,6 +428,28 @@ namespace Mimerex.API.SD.Service
 
             ticketTypeIds[ticketTypeId] = newId;
             return newId;
+        }
+
+        /// <summary>
+        /// The id in this database of a column the file names by id: the column of the same table
+        /// and name. 0 when the file does not carry the column or this database has no such column.
+        /// </summary>
+        private int GetColumnId(int fileColumnId, MimerexConfigurationXmlModel config, Dictionary<int, int> columnIds,
+            ImportViewModel viewModel, bool import)
+        {
+            if (columnIds.TryGetValue(fileColumnId, out int columnId))
+                return columnId;
+
+            var column = config.Columns?.FirstOrDefault(c => c.iColumnId == fileColumnId);
+            columnId = column == null ? 0 : columnRepository.GetId(column.sTable, column.sColumn);
+            if (columnId == 0)
+            {
+                viewModel.AddItem(column?.sColumn ?? fileColumnId.ToString(),
+                    column == null ? PrintType.InvalidCustomColumn : PrintTypeHelper.GetPrintErrorColumns(column.sTable), import);
+            }
+
+            columnIds[fileColumnId] = columnId;
+            return columnId;
         }
 
         /// <summary>

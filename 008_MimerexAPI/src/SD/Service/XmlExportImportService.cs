@@ -286,18 +286,19 @@ namespace Mimerex.API.SD.Service
                 .Where(c => c.ColumnId != 0)
                 .ToList();
 
+            // A target named in the file is looked up first among the services imported so far,
+            // then among the existing ones; before the import, any service of the file counts.
+            int? targetId = GetSectionIdByName(section.TargetHdSection, imported);
+            if (!string.IsNullOrEmpty(section.TargetHdSection) && targetId == null
+                && (import || !ContainsSection(config.HdSections, section.TargetHdSection)))
+            {
+                viewModel.AddItem(section.sHdSection, PrintType.InvalidTargetSection, import);
+            }
+
             viewModel.AddItem(section.sHdSection, PrintType.ValidSection, import);
 
             if (import)
             {
-                // A target named in the file is looked up first among the services imported so
-                // far, then among the existing ones.
-                int? targetId = GetSectionIdByName(section.TargetHdSection, imported);
-                if (!string.IsNullOrEmpty(section.TargetHdSection) && targetId == null)
-                {
-                    viewModel.AddItem(section.sHdSection, PrintType.InvalidTargetSection, import);
-                }
-
                 tHdSection model = section.ToTHdSection();
                 model.liHdSectionParentHdSectionId = parentId;
                 model.sHdSectionMessageTagPrefix = prefix;
@@ -487,6 +488,11 @@ namespace Mimerex.API.SD.Service
                     });
                 }
             }
+        }
+
+        private static bool ContainsSection(IEnumerable<HdSectionXmlModel> sections, string name)
+        {
+            return sections != null && sections.Any(s => s.sHdSection == name || ContainsSection(s.ChildHdSections, name));
         }
 
         private int? GetSectionIdByName(string name, List<HdSectionXmlModel> imported)

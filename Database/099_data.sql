@@ -52,9 +52,10 @@ INSERT dbo.SectionSequence (NextSectionId) VALUES (1);
 GO
 
 -- Ticket state behaviours (004's TicketState enum: 1 new, 2 solver assigned, 3 resolved, 4 open,
--- 6 removed, 7 recovered, 9 expired).
+-- 6 removed, 7 recovered, 9 expired; the code's SQL also names 10, a common state, and 11, closed).
 INSERT dbo.TicketStateBehavior (id, TicketStateBehavior) VALUES
-    (1, N'New'), (2, N'SolverAssigned'), (3, N'Resolved'), (4, N'Open'), (6, N'Removed'), (7, N'Recovered'), (9, N'Expired');
+    (1, N'New'), (2, N'SolverAssigned'), (3, N'Resolved'), (4, N'Open'), (6, N'Removed'), (7, N'Recovered'), (9, N'Expired'),
+    (10, N'Common'), (11, N'Closed');
 GO
 
 -- Data types of object properties (tblKind.KindDataTypeId: 2 date, 3 number, 4 object, as the code converts them).

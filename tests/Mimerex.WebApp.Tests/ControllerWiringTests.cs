@@ -1,0 +1,31 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.Tests.Shared;
+using Mimerex.WebApp.Controllers.Admin;
+using Mimerex.WebApp.Controllers.AM;
+using Mimerex.WebApp.Controllers.Common;
+using Mimerex.WebApp.Controllers.SD;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The web app's service provider as its own Program builds it (DependencyInjectionHelpers.SetUpDI
+/// called from the web app, AddMimerexApi inside), on a fresh database: the controllers of the
+/// ticket, object, person and settings pages are created from it with every service they ask for.
+/// </summary>
+public class ControllerWiringTests
+{
+    [Fact]
+    public void ProgramsProvider_CreatesTheControllersOfTicketsObjectsPersonsAndSettings()
+    {
+        Environment.SetEnvironmentVariable("ConnectionStrings__Db", TestSqlServer.NewDatabase("Wiring"));
+        using var site = new WebApplicationFactory<Program>();
+        using var scope = site.Services.CreateScope();
+
+        foreach (var controller in new[] { typeof(TicketController), typeof(TicketsController), typeof(ObjectController), typeof(PersonController), typeof(SettingsController) })
+        {
+            Assert.IsType(controller, scope.ServiceProvider.GetRequiredService(controller));
+        }
+    }
+}

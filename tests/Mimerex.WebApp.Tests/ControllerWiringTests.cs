@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.Tests.Shared;
@@ -11,7 +12,8 @@ namespace Mimerex.WebApp.Tests;
 
 /// <summary>
 /// The web app's service provider as its own Program builds it (DependencyInjectionHelpers.SetUpDI
-/// called from the web app, AddMimerexApi inside), on a fresh database: the controllers of the
+/// called from the web app, AddMimerexApi inside, checked as Development checks it), on a fresh
+/// database: the controllers of the
 /// ticket, object, person and settings pages are created from it with every service they ask for.
 /// </summary>
 public class ControllerWiringTests
@@ -20,7 +22,10 @@ public class ControllerWiringTests
     public void ProgramsProvider_CreatesTheControllersOfTicketsObjectsPersonsAndSettings()
     {
         Environment.SetEnvironmentVariable("ConnectionStrings__Db", TestSqlServer.NewDatabase("Wiring"));
-        using var site = new WebApplicationFactory<Program>();
+        // The site runs from its project folder (it serves Custom/ from the working folder).
+        var projectDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../017_MimerexWebApp"));
+        Directory.SetCurrentDirectory(projectDir);
+        using var site = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(projectDir));
         using var scope = site.Services.CreateScope();
 
         foreach (var controller in new[] { typeof(TicketController), typeof(TicketsController), typeof(ObjectController), typeof(PersonController), typeof(SettingsController) })

@@ -246,23 +246,23 @@ namespace Mimerex.WebApp.Service.Common.Commands
             CommandGroup commands = new CommandGroup(true);
 
             // New rule is always present and carries only the product id.
-            commands.Commands.Add(new Command(Localization.NewRule, "EditRule", "Product", new { Id = helper.SelectedId }, new CommandIcon("add_circle_20_regular"), true, true));
+            commands.Commands.Add(new Command(Localization.NewRule, "EditRule", "Product", new { productId = helper.SelectedId }, new CommandIcon("add_circle_20_regular"), true, true));
             if (helper.IsOnlyOneSelected && !string.IsNullOrEmpty(helper.RuleIds))
             {
                 // RuleIds is expected to be a prefix, an underscore and a number. "F_12" edits
-                // with RuleId = 12; any other prefix, e.g. "S_7", edits with StrongRuleId = 7. If
+                // with fileId = 12; any other prefix, e.g. "R_7", edits with registryId = 7. If
                 // the number does not parse, idRule stays 0.
                 string[] splitedRuleId = helper.RuleIds.Split('_');
                 int idRule;
                 int.TryParse(splitedRuleId[1], out idRule);
-                object editParam = new { Id = helper.SelectedId };
+                object editParam = new { productId = helper.SelectedId };
                 if (splitedRuleId[0] == "F")
                 {
-                    editParam = new { Id = helper.SelectedId, RuleId = idRule };
+                    editParam = new { productId = helper.SelectedId, fileId = idRule };
                 }
                 else
                 {
-                    editParam = new { Id = helper.SelectedId, StrongRuleId = idRule };
+                    editParam = new { productId = helper.SelectedId, registryId = idRule };
                 }
                 commands.Commands.Add(new Command(Localization.Edit, "EditRule", "Product", editParam, new CommandIcon("edit_20_regular"), true, true));
             }

@@ -131,6 +131,9 @@ namespace Mimerex.WebApp
                 // Inserted at index 0 so this provider is asked before the built-in binders.
                 options.ModelBinderProviders.Insert(0, new CustomBinderProvider());
                 options.Filters.Add<CustomExceptionFilter>();
+                // The models are written without nullable annotations: a string property is not required
+                // unless it says [Required] (the build's nullable annotations would make it so).
+                options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
             })
             .AddRazorRuntimeCompilation()
             .ConfigureApplicationPartManager(apm =>

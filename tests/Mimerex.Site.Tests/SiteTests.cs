@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Microsoft.Data.SqlClient;
 using Mimerex.Tests.Shared;
 using Xunit;
 
@@ -36,6 +38,47 @@ public class SiteTests
         Assert.Contains("type=\"password\"", html);
     }
 
+    [Fact]
+    public async Task SignIn_WithTheRightPassword_LeadsHome_WhichTheModulesWithoutAKeyDeny()
+    {
+        var database = TestSqlServer.NewDatabase("SiteSignIn");
+        using (var connection = new SqlConnection(database))
+        {
+            connection.Open();
+            using var person = new SqlCommand(@"INSERT dbo.tPerson (sPerson, sPersonLogin, sPersonPswd, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+VALUES (N'Tess Tester', N'tester', @hash, 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())", connection);
+            // The login's stored hash: SHA-1 of the password, upper-case hex.
+            person.Parameters.AddWithValue("@hash", Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.ASCII.GetBytes("secret1"))));
+            person.ExecuteNonQuery();
+        }
+        using var site = new SiteProcess(database);
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
+        {
+            BaseAddress = new Uri($"http://127.0.0.1:{site.Port}"),
+            Timeout = TimeSpan.FromSeconds(90),
+        };
+
+        async Task<HttpResponseMessage> SignIn(string password)
+        {
+            var form = await client.GetStringAsync("/Account/Login");
+            var token = Regex.Match(form, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            return await client.PostAsync("/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = token, ["Mode"] = "loginOnly", ["Username"] = "tester", ["Password"] = password, ["InfiniteLogin"] = "false",
+            }));
+        }
+
+        var refused = await SignIn("wrong");
+        Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+        Assert.Contains("validation-summary-errors", await refused.Content.ReadAsStringAsync());
+
+        var signedIn = await SignIn("secret1");
+        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+        Assert.Equal("/", signedIn.Headers.Location!.OriginalString);
+        // The home screen wants the service-desk or asset module, and no key is ever accepted.
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("/")).StatusCode);
+    }
+
     private sealed class SiteProcess : IDisposable
     {
         private readonly Process process;
@@ -43,7 +86,7 @@ public class SiteTests
 
         public int Port { get; } = FreePort();
 
-        public SiteProcess()
+        public SiteProcess(string? database = null)
         {
             var buildDir = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
             var framework = Path.GetFileName(buildDir);
@@ -57,7 +100,7 @@ public class SiteTests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
-                Environment = { ["ConnectionStrings__Db"] = TestSqlServer.NewDatabase("Site") },
+                Environment = { ["ConnectionStrings__Db"] = database ?? TestSqlServer.NewDatabase("Site") },
             })!;
             process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
             process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };

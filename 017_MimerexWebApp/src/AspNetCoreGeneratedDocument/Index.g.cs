@@ -193,12 +193,12 @@ namespace AspNetCoreGeneratedDocument
   
     ViewBag.Title = Model.ActKind + @" - " + Model.TicketName;
     string[] ImageExt = { ".jpg", ".gif", ".png", ".bmp", ".jpeg" };
-    var attachments = tAct.Attachments(Model.iActId ?? 0);
+    var attachments = tDocument.GetByAct(Model.iActId ?? 0, false, true);
 
     var toNames = string.IsNullOrEmpty(Model.sActToEmail) ? Model.sActTo : $@"{Model.sActTo} <{Model.sActToEmail}>";
 
     if (Model.liActHdTicketApprovalItemId != null)
-        attachments = tHdTicketApprovalItem.ItemAttachments((int)Model.liActHdTicketApprovalItemId);
+        attachments = tDocument.GetByApprovalItemId((int)Model.liActHdTicketApprovalItemId, false, true);
 
 #line default
 #line hidden
@@ -384,7 +384,7 @@ WriteAttributeValue("", 1732, "translate_20_regular", 1732, 24, false);
             __tagHelperExecutionContext.Add(__Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper);
             __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Name = (string)__tagHelperAttribute_0.Value;
             __tagHelperExecutionContext.AddTagHelperAttribute(__tagHelperAttribute_0);
-            __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new Mimerex.WebApp.Models.Common.PortraitModel(Model.sActFrom, string.IsNullOrEmpty(Model.AuthorPortraitHash) || Model.liActFromPersonId == null, Model.liActFromPersonId ?? Mimerex.API.Common.Person.GetSystem().iPersonId, Mimerex.WebApp.Models.Common.PortraitModel.PortraitSizeEnum.AuroContactCard, null, null, null, Model.liActFromPersonId != null, false, default);
+            __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new Mimerex.WebApp.Models.Common.PortraitModel(Model.sActFrom, string.IsNullOrEmpty(Model.AuthorPortraitHash) || Model.liActFromPersonId == null, Model.liActFromPersonId ?? Mimerex.API.Common.Person.GetSystem().iPersonId, Mimerex.WebApp.Models.Common.PortraitModel.PortraitSizeEnum.Size40, null, null, null, Model.liActFromPersonId != null, false, default);
             __tagHelperExecutionContext.AddTagHelperAttribute("model", __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model, global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
             await __tagHelperRunner.RunAsync(__tagHelperExecutionContext);
             if (!__tagHelperExecutionContext.Output.IsContentModified)

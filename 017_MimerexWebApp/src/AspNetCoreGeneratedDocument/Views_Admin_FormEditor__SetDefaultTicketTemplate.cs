@@ -3,6 +3,7 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Admin_FormEditor__SetDefaultTicketTemplate), @"mvc.1.0.view", @"/Views/Admin/FormEditor/_SetDefaultTicketTemplate.cshtml")]
 namespace AspNetCoreGeneratedDocument
 {
+    using Microsoft.AspNetCore.Mvc.Rendering;
     using Mimerex.WebApp.Infrastructure;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"45ad1a426ec0e9ec553a48c70d0e31c0d25b44c5e6c54218a6168ce8c4a0b27c", @"/Views/Admin/FormEditor/_SetDefaultTicketTemplate.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"3c46c3baf2c536c263d1ec031a7f299845bdb0884230357533b772cc2c138e03", @"/Views/_ViewImports.cshtml")]

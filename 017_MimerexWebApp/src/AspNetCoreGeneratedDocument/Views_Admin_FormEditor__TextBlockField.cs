@@ -22,7 +22,7 @@ namespace AspNetCoreGeneratedDocument
 #nullable disable
             WriteLiteral("\" data-type=\"");
 #nullable restore
-            Write((int)FormItemEnum.TextBlock);
+            Write((int)Mimerex.WebApp.Models.Sections.FormEditor.ColumnType.TextBlock);
 #nullable disable
             WriteLiteral("\" data-title=\"");
 #nullable restore

@@ -18,9 +18,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.Localization;
     using Microsoft.Extensions.Logging;
-    using KendoWebGridFilterData = Mimerex.WebApp.ViewModels.Shared.KendoWebGridFilterData;
-    using PankKitData = Mimerex.WebApp.ViewModels.Shared.PankKitData;
-    using XssHelper = Mimerex.WebApp.Infrastructure.XssHelper;
     using Mimerex.API.Common.Model.Database;
     using Mimerex.WebApp;
     using Mimerex.WebApp.Controllers;
@@ -1017,7 +1014,7 @@ WriteAttributeValue("", 8659, Url.DefaultAction("Index", "ObjectTemplates", new 
             __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Name = (string)__tagHelperAttribute_0.Value;
             __tagHelperExecutionContext.AddTagHelperAttribute(__tagHelperAttribute_0);
             // The portrait gets only the role name, and the same name is printed beside it.
-            __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new Mimerex.WebApp.Models.Common.PortraitModel(item.RoleName);
+            __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new Mimerex.WebApp.Models.Common.PortraitModel(item.RoleName, false, 0, isPerson: false);
             __tagHelperExecutionContext.AddTagHelperAttribute("model", __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model, global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
             await __tagHelperRunner.RunAsync(__tagHelperExecutionContext);
             // The empty child content is used only when the partial left the output untouched.

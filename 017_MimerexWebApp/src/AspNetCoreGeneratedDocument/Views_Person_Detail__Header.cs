@@ -171,8 +171,8 @@ using Microsoft.AspNetCore.Routing;
 #nullable restore
 #line (5,10)-(5,82) 1271 "/Views/Person/Detail/_Header.cshtml"
 // A null or empty PersonPortraitHash passes false as the second argument. A blank hash therefore
-// counts as having no stored portrait, and avatarOnError false is passed alongside it.
-__Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper_0.Model = new Mimerex.WebApp.Models.Common.PortraitModel(Model.Name, !String.IsNullOrEmpty(Model.PersonDetail.PersonPortraitHash), Model.PersonDetail.iPersonId, Mimerex.WebApp.Models.Common.PortraitModel.PortraitSizeEnum._96, azureAdObjectId: Model.PersonDetail.AzureAdObjectId, includeMimerexRoundClass: true, avatarOnError: false);
+// counts as having no stored portrait.
+__Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper_0.Model = new Mimerex.WebApp.Models.Common.PortraitModel(Model.Name, !String.IsNullOrEmpty(Model.PersonDetail.PersonPortraitHash), Model.PersonDetail.iPersonId, Mimerex.WebApp.Models.Common.PortraitModel.PortraitSizeEnum.Size96, userAzureObjectId: Model.PersonDetail.AzureAdObjectId);
 
 #line default
 #line hidden

@@ -413,7 +413,7 @@ WriteAttributeValue("", 2454, act.sActFrom, 2454, 13, false);
 #nullable restore
 #line 39 "D:\DEV\Mimerex\MimerexWebApp\Views\SD\Ticket\Detail\_DiaryListItem.cshtml"
 // The portrait image is flagged as present only when PersonPortraitHash is non-empty.
-__Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new PortraitModel(act.sActFrom, !string.IsNullOrEmpty(act.PersonPortraitHash), act.liActFromPersonId, PortraitModel.PortraitSizeEnum.PortraitS, actId: act.iActId, userAzureObjectId: act.AzureAdObjectId, opensDetail: false);
+__Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new PortraitModel(act.sActFrom, !string.IsNullOrEmpty(act.PersonPortraitHash), act.liActFromPersonId, PortraitModel.PortraitSizeEnum.S, actId: act.iActId, userAzureObjectId: act.AzureAdObjectId, opensDetail: false);
 
 #line default
 #line hidden

@@ -230,7 +230,7 @@ namespace AspNetCoreGeneratedDocument
 #nullable restore
 #line 108 "C:\Projects\WebAppTrial\Mimerex.WebPortal\Views\SD\Ticket\Detail\_Workflow.cshtml"
             
-            var changeState = !ViewBag.MobileDevice && Mimerex.WebApp.Infrastructure.PersonPrincipal.CurrentPerson.HaveTicketRole(Model.TicketId, null, Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionSolver | Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionOperator | Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionManager | Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketSolver | Mimerex.API.Common.Model.Database.tPerson.TicketRoles.SectionExceptionalSolver | Mimerex.API.Common.Model.Database.tPerson.TicketRoles.TicketSolverGroupMember, false);
+            var changeState = !ViewBag.MobileDevice && Mimerex.WebApp.Infrastructure.PersonPrincipal.CurrentPerson.HaveTicketRole(Model.TicketId, null, Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionSolver | Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionOperator | Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionManager | Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketSolver | Mimerex.WebApp.Models.Database.tPerson.TicketRoles.SectionExceptionalSolver | Mimerex.WebApp.Models.Database.tPerson.TicketRoles.TicketSolverGroupMember, false);
             
             if (item.CanTransitToThisState && changeState)
             {

@@ -59,7 +59,9 @@ namespace Mimerex.API.AM.Model.Print
             Electronic = Web,
             Import = 256,
             Export = 512,
-            ElectronicHandover = 4096
+            ElectronicHandover = 4096,
+            // The print preview's own-request confirmation (electronic pen signing); no row or code gives it: a bit that collides with none.
+            OwnRequest = 8192
         }
 
         public enum AssetCodeType

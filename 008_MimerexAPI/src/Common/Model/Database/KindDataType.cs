@@ -29,5 +29,10 @@ public partial class KindDataType
         // no data-type list (a relation to objects of several classes).
         Hidden = 5,
         MultipleObjectClass = 6,
+        // The property detail's names: Real is the float data type; an enumeration and a UI element
+        // have no row: guessed ids that collide with none.
+        Real = Float,
+        Enumeration = 7,
+        UIElement = 8,
     }
 }

@@ -185,6 +185,7 @@ public class PortraitModel
         Size96 = 96,
         Size120 = 120,
         Extra_Small = Size20,
-        S = Size24
+        S = Size24,
+        Separate20 = Size20
     }
 }

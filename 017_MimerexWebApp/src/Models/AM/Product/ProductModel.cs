@@ -6,7 +6,7 @@ namespace Mimerex.WebApp.Models.AM.Product;
 /// One product as its detail page shows it, read by IProductRepository.GetViewModelById (the
 /// column names of its query).
 /// </summary>
-public class ProductModel
+public partial class ProductModel
 {
     public int Id { get; set; }
     public string Name { get; set; }

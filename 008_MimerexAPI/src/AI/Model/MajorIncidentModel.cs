@@ -7,7 +7,7 @@ namespace Mimerex.API.AI.Model;
 /// incidents, critical service, recent changes, objects in bad health), the score they give and
 /// the formula it was computed by. Each Is...Error tells that its signal could not be loaded.
 /// </summary>
-public class MajorIncidentModel
+public partial class MajorIncidentModel
 {
     public List<TicketTile> SimilarIncidents { get; set; }
     public bool IsSimilarIncidentsError { get; set; }

@@ -4,10 +4,8 @@ namespace Mimerex.API.AI.Model;
 /// A ticket as the assistant's tiles show it (similar tickets, major and recent incidents), in
 /// the viewer's language, with its similarity in percent.
 /// </summary>
-public class TicketTile
+public class TicketTile : SimilarEntity
 {
-    public double? Similarity { get; set; }
-    public int Id { get; set; }
     /// <summary>The solution act the tile opens, when it stands for one act of the ticket.</summary>
     public int? ActId { get; set; }
     public string sHdTicket { get; set; }

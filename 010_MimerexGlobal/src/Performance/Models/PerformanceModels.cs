@@ -111,6 +111,8 @@ namespace Mimerex.Global.Performance.Models
 			TakeInSD = SDWA_SelfAssignTicket,
 			TicketAssign = SDWA_AssignTicket_Send,
 			TicketCreate = SDWA_NewTicket_Send,
+			// The ticket detail's communication tab loading its parts; no number above names it.
+			ConversationModeDetailParts = 50,
 
 		}		
 	}

@@ -28,6 +28,10 @@ namespace Mimerex.API.Common.Repository
             "Adobe Acrobat Reader", "Google Chrome", "SQL Server 2022", "Windows Server 2022"
         };
 
+        // Quantity unit of each product's licence (LicKind): 2 per user, 1 per computer. The service
+        // assigns licences 0, 3 and 4 to persons, the others to computers and servers.
+        private static readonly int[] LicKindIds = { 2, 1, 1, 2, 2, 1, 1, 1 };
+
         public SampleDataRepository(IDbContext dbContext) : base(dbContext)
         { }
 
@@ -47,9 +51,10 @@ namespace Mimerex.API.Common.Repository
             Log.Trace("");
             const string sampleNodes = "select intNodeId from tblNode where IsSample = 1";
             const string sampleTickets = "select iHdTicketId from tHdTicket where IsSample = 1";
+            const string samplePersons = "select iPersonId from tPerson where IsSample = 1";
             const string sampleRoles = "select iRoleId from tRole where IsSample = 1";
-            const string sampleLicenses = "select intLicHistId from tblLicHist l join @p on l.txtLicName like p.pattern";
-            const string sampleProducts = "select intProductId from tblProduct pr join @p on pr.txtName like p.pattern";
+            const string sampleLicenses = "select intLicHistId from tblLicHist l join @p p on l.txtLicName like p.pattern";
+            const string sampleProducts = "select intProductId from tblProduct pr join @p p on pr.txtName like p.pattern";
             using (var scope = dbContext.GetScope())
             {
                 scope.Connection.Execute($@"
@@ -61,29 +66,44 @@ delete from tblLicHist where intLicHistId in ({sampleLicenses});
 delete from tNodeProduct where liNodeId in ({sampleNodes}) or liProductId in ({sampleProducts});
 delete from tblProduct where intProductId in ({sampleProducts});
 
+delete from tHdTicketApprovalItem where liHdTicketApprovalItemHdTicketApprovalId in (select iHdTicketApprovalId from tHdTicketApproval where liHdTicketApprovalHdTicketId in ({sampleTickets}));
+delete from tHdTicketApproval where liHdTicketApprovalHdTicketId in ({sampleTickets});
+delete from PersonEventDisplay where ActId in (select iActId from tAct where liActHdTicketId in ({sampleTickets})) or PersonId in ({samplePersons});
+delete from PersonTicketDisplay where TicketId in ({sampleTickets}) or PersonId in ({samplePersons});
 delete from TicketNode where TicketId in ({sampleTickets}) or NodeId in ({sampleNodes});
 delete from TicketRelation where BeginHdTicketId in ({sampleTickets}) or EndHdTicketId in ({sampleTickets});
 delete from tAct where liActHdTicketId in ({sampleTickets});
 delete from tHdTicket where IsSample = 1;
 
+delete from tblProperty where lintNodeId in ({sampleNodes});
+delete from NodeCust where NodeId in ({sampleNodes});
+delete from tblInstHist where lintComputerNodeId in ({sampleNodes});
+delete from tblHistory where lintNodeId in ({sampleNodes});
+delete from tblLog where lintNodeId in ({sampleNodes});
 delete from NodeRelation where BeginNodeId in ({sampleNodes}) or EndNodeId in ({sampleNodes});
 delete from tblNodeParent where lintNodeId in ({sampleNodes}) or lintParentNodeId in ({sampleNodes});
 delete from tblNode where IsSample = 1;
 
-delete from tRolePerson where liRolePersonPersonId in (select iPersonId from tPerson where IsSample = 1)
+delete from tRolePerson where liRolePersonPersonId in ({samplePersons})
     or liRolePersonRoleId in ({sampleRoles}) or liRolePersonIncludedRoleId in ({sampleRoles});
+delete from tRoleRole where liRoleRoleRoleId in ({sampleRoles}) or liRoleRoleMemberRoleId in ({sampleRoles});
+delete from tSlaRights where liSlaRightsRoleId in ({sampleRoles}) or liSlaRightsPersonId in ({samplePersons});
+delete from HdSectionManager where PersonId in ({samplePersons});
+delete from HdSectionOperator where PersonId in ({samplePersons});
+delete from HdSectionSolver where PersonId in ({samplePersons});
+delete from HdSectionReader where PersonId in ({samplePersons});
 delete from tPerson where IsSample = 1;
 delete from tRole where IsSample = 1;
-delete from tAccount where iAccountId in (select iAccountId from tAccount a join @p on a.sAccount like p.pattern);
+delete from tAccount where iAccountId in (select iAccountId from tAccount a join @p p on a.sAccount like p.pattern);
 
-delete from TicketTemplateColumnValue where TicketTemplateId in (select id from TicketTemplate t join @p on t.Name like p.pattern);
-delete from TicketTemplate where id in (select id from TicketTemplate t join @p on t.Name like p.pattern);
+delete from TicketTemplateColumnValue where TicketTemplateId in (select id from TicketTemplate t join @p p on t.Name like p.pattern);
+delete from TicketTemplate where id in (select id from TicketTemplate t join @p p on t.Name like p.pattern);
 
-delete from ArticleHdSection where ArticleId in (select iArticleId from tArticle a join @p on a.sArticle like p.pattern);
-delete from tArticle where iArticleId in (select iArticleId from tArticle a join @p on a.sArticle like p.pattern);
+delete from ArticleHdSection where ArticleId in (select iArticleId from tArticle a join @p p on a.sArticle like p.pattern);
+delete from tArticle where iArticleId in (select iArticleId from tArticle a join @p p on a.sArticle like p.pattern);
 
-delete from NewsHdSection where NewsId in (select id from News n join @p on n.Subject like p.pattern);
-delete from News where id in (select id from News n join @p on n.Subject like p.pattern);",
+delete from NewsHdSection where NewsId in (select id from News n join @p p on n.Subject like p.pattern);
+delete from News where id in (select id from News n join @p p on n.Subject like p.pattern);",
                     new { patterns = SamplePatterns() }, scope.Transaction);
             }
         }
@@ -138,10 +158,10 @@ select cast(scope_identity() as int);",
             using (var scope = dbContext.GetScope())
             {
                 return productIds.Select((productId, i) => scope.Connection.QuerySingle<int>(@"
-insert into tblLicHist (txtLicName, lintProductId, LicenseCount, IsValid, dteDate, dteDateCreated, CreatedDate, Created, CreatedPersonId)
-values (@name, @productId, @count, 1, getutcdate(), getutcdate(), getutcdate(), getutcdate(), @personId);
+insert into tblLicHist (txtLicName, lintProductId, LicKindId, LicenseCount, IsValid, dteDate, dteDateCreated, CreatedDate, Created, CreatedPersonId)
+values (@name, @productId, @licKindId, @count, 1, getutcdate(), getutcdate(), getutcdate(), getutcdate(), @personId);
 select cast(scope_identity() as int);",
-                    new { name = Sample(ProductNames.ElementAtOrDefault(i) ?? productId.ToString()), productId, count = 10, personId },
+                    new { name = Sample(ProductNames.ElementAtOrDefault(i) ?? productId.ToString()), productId, licKindId = i < LicKindIds.Length ? LicKindIds[i] : 1, count = 10, personId },
                     scope.Transaction)).ToList();
             }
         }

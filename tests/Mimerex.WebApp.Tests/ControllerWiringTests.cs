@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.Tests.Shared;
@@ -27,6 +28,8 @@ public class ControllerWiringTests
         Directory.SetCurrentDirectory(projectDir);
         using var site = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(projectDir));
         using var scope = site.Services.CreateScope();
+        // As inside a request: services the controllers make themselves find the request's scope.
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
 
         foreach (var controller in new[] { typeof(TicketController), typeof(TicketsController), typeof(ObjectController), typeof(PersonController), typeof(SettingsController) })
         {

@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Microsoft.Data.SqlClient;
 using Mimerex.Tests.Shared;
@@ -17,7 +15,7 @@ public class SiteTests
     [Fact]
     public async Task Home_WithoutSignIn_RedirectsToTheLoginPage_WhichRenders()
     {
-        using var site = new SiteProcess();
+        using var site = new ProgramProcess("017_MimerexWebApp", "Mimerex.WebApp", TestSqlServer.NewDatabase("Site"));
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })
         {
             BaseAddress = new Uri($"http://127.0.0.1:{site.Port}"),
@@ -51,7 +49,7 @@ VALUES (N'Tess Tester', N'tester', @hash, 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDA
             person.Parameters.AddWithValue("@hash", Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.ASCII.GetBytes("secret1"))));
             person.ExecuteNonQuery();
         }
-        using var site = new SiteProcess(database);
+        using var site = new ProgramProcess("017_MimerexWebApp", "Mimerex.WebApp", database);
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
         {
             BaseAddress = new Uri($"http://127.0.0.1:{site.Port}"),
@@ -77,71 +75,5 @@ VALUES (N'Tess Tester', N'tester', @hash, 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDA
         Assert.Equal("/", signedIn.Headers.Location!.OriginalString);
         // The home screen wants the service-desk or asset module, and no key is ever accepted.
         Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("/")).StatusCode);
-    }
-
-    private sealed class SiteProcess : IDisposable
-    {
-        private readonly Process process;
-        private readonly System.Text.StringBuilder output = new();
-
-        public int Port { get; } = FreePort();
-
-        public SiteProcess(string? database = null)
-        {
-            var buildDir = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            var framework = Path.GetFileName(buildDir);
-            var configuration = Path.GetFileName(Path.GetDirectoryName(buildDir));
-            var projectDir = Path.GetFullPath(Path.Combine(buildDir, "../../../../../017_MimerexWebApp"));
-            var dll = Path.Combine(projectDir, "bin", configuration!, framework, "Mimerex.WebApp.dll");
-
-            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{Port}")
-            {
-                WorkingDirectory = projectDir,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false,
-                Environment = { ["ConnectionStrings__Db"] = database ?? TestSqlServer.NewDatabase("Site") },
-            })!;
-            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-
-            var deadline = DateTime.UtcNow.AddSeconds(90);
-            while (true)
-            {
-                if (process.HasExited)
-                    throw new InvalidOperationException($"The site ended with code {process.ExitCode}:\n{output}");
-                try
-                {
-                    using var socket = new TcpClient();
-                    socket.Connect(IPAddress.Loopback, Port);
-                    return;
-                }
-                catch (SocketException) when (DateTime.UtcNow < deadline)
-                {
-                    Thread.Sleep(200);
-                }
-            }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public void Dispose()
-        {
-            if (!process.HasExited)
-            {
-                process.Kill(entireProcessTree: true);
-                process.WaitForExit(10000);
-            }
-            process.Dispose();
-        }
     }
 }

@@ -15,12 +15,12 @@ namespace Mimerex.WebApp.Tests;
 /// The web app's service provider as its own Program builds it (DependencyInjectionHelpers.SetUpDI
 /// called from the web app, AddMimerexApi inside, checked as Development checks it), on a fresh
 /// database: the controllers of the
-/// ticket, object, person and settings pages are created from it with every service they ask for.
+/// ticket, object, person, user and settings pages are created from it with every service they ask for.
 /// </summary>
 public class ControllerWiringTests
 {
     [Fact]
-    public void ProgramsProvider_CreatesTheControllersOfTicketsObjectsPersonsAndSettings()
+    public void ProgramsProvider_CreatesTheControllersOfTicketsObjectsPersonsUsersAndSettings()
     {
         Environment.SetEnvironmentVariable("ConnectionStrings__Db", TestSqlServer.NewDatabase("Wiring"));
         // The site runs from its project folder (it serves Custom/ from the working folder).
@@ -31,7 +31,7 @@ public class ControllerWiringTests
         // As inside a request: services the controllers make themselves find the request's scope.
         scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
 
-        foreach (var controller in new[] { typeof(TicketController), typeof(TicketsController), typeof(ObjectController), typeof(PersonController), typeof(SettingsController) })
+        foreach (var controller in new[] { typeof(TicketController), typeof(TicketsController), typeof(ObjectController), typeof(PersonController), typeof(UsersController), typeof(UserController), typeof(SettingsController) })
         {
             Assert.IsType(controller, scope.ServiceProvider.GetRequiredService(controller));
         }

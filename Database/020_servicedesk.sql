@@ -324,7 +324,6 @@ CREATE TABLE [dbo].[TicketRelationType] (
     [TicketRelationTypeBehaviorId] int NULL,
     [LocalizedBeginName] nvarchar(400) NULL,
     [LocalizedEndName] nvarchar(400) NULL,
-    [TicketRelationTypeId] int NULL,
     CONSTRAINT [PK_TicketRelationType] PRIMARY KEY ([id])
 );
 GO

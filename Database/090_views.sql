@@ -325,12 +325,12 @@ GROUP BY p.TicketId;
 GO
 
 CREATE VIEW dbo.vTicketRelation AS
-SELECT r.BeginHdTicketId, r.EndHdTicketId, r.TicketRelationTypeId, rt.id, rt.BeginName AS Relation, r.BeginHdTicketId AS TrId, r.EndHdTicketId AS TrTicketId, r.Created, r.CreatedByPersonId
+SELECT r.BeginHdTicketId, r.EndHdTicketId, r.TicketRelationTypeId, r.id, rt.BeginName AS Relation, r.BeginHdTicketId AS TrId, r.EndHdTicketId AS TrTicketId, r.Created, r.CreatedByPersonId
 FROM dbo.TicketRelation r
 JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
 WHERE r.Removed IS NULL
 UNION ALL
-SELECT r.EndHdTicketId, r.BeginHdTicketId, r.TicketRelationTypeId, rt.id, rt.EndName, r.EndHdTicketId, r.BeginHdTicketId, r.Created, r.CreatedByPersonId
+SELECT r.EndHdTicketId, r.BeginHdTicketId, r.TicketRelationTypeId, r.id, rt.EndName, r.EndHdTicketId, r.BeginHdTicketId, r.Created, r.CreatedByPersonId
 FROM dbo.TicketRelation r
 JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
 WHERE r.Removed IS NULL;

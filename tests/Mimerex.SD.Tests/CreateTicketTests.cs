@@ -1,14 +1,9 @@
-using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.API.Common.Model;
-using Mimerex.API.Context;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Setting;
-using Mimerex.Context;
-using Mimerex.Context.Provider;
-using Mimerex.Tests.Shared;
 using Xunit;
 
 namespace Mimerex.SD.Tests;
@@ -19,17 +14,9 @@ namespace Mimerex.SD.Tests;
 /// </summary>
 // The static LibraryLifecycle provider is shared, so these tests run one after another.
 [Collection("LibraryLifecycle")]
-public class CreateTicketTests
+public class CreateTicketTests() : SdDatabase("sd")
 {
-    readonly string connectionString = TestSqlServer.NewDatabase("sd");
 
-    int Scalar(string sql)
-    {
-        using var connection = new SqlConnection(connectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
 
     [Fact]
     public void CreateStoresTheTicketWithDefaultSlaRequesterDataAndFirstAct()
@@ -44,13 +31,8 @@ public class CreateTicketTests
         Scalar($@"INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES
             ({otherSlaId}, 7, {requesterId}, 0), ({defaultSlaId}, 7, {requesterId}, 1); SELECT 1");
 
-        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
         // As the mail service does, the work runs as the system person.
-        ProviderSetting.ApplicationContextProvider = new ServiceContext(Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"), connectionString);
-        var services = new ServiceCollection();
-        services.AddMimerexApi();
-        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
-        LibraryLifecycle.Init();
+        Wire(Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"));
         using var scope = LibraryLifecycle.ServiceProvider.CreateScope();
 
         var created = scope.ServiceProvider.GetRequiredService<ICreateTicketService>().Create(new NewTicketModel
@@ -75,14 +57,4 @@ public class CreateTicketTests
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.tAct WHERE iActId = {created.liHdTicketStartingActId} AND liActHdTicketId = {created.iHdTicketId} AND sAct = N'Printer jammed'"));
     }
 
-    internal sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
-    {
-        public int GetCurrentPersonId() => personId;
-        public string GetApplicationName() => "Mimerex.SD.Tests";
-        public string GetUserIPAddress() => string.Empty;
-        public string GetUserComputerName() => Environment.MachineName;
-        public string GetDatabaseName() => new SqlConnectionStringBuilder(connectionString).InitialCatalog;
-        public string GetOrganization() => string.Empty;
-        public string GetConnectionString() => connectionString;
-    }
 }

@@ -2,14 +2,10 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Context;
 using Mimerex.API.SD;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.API.Setting;
-using Mimerex.Context;
-using Mimerex.Context.Provider;
-using Mimerex.Tests.Shared;
 using Xunit;
 
 namespace Mimerex.SD.Tests;
@@ -20,17 +16,9 @@ namespace Mimerex.SD.Tests;
 /// approvers is filled in, its list of current approvers included.
 /// </summary>
 [Collection("LibraryLifecycle")]
-public class EnterApprovalTests
+public class EnterApprovalTests() : SdDatabase("approval")
 {
-    readonly string connectionString = TestSqlServer.NewDatabase("approval");
 
-    int Scalar(string sql)
-    {
-        using var connection = new SqlConnection(connectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
 
     string Text(string sql)
     {
@@ -54,13 +42,8 @@ public class EnterApprovalTests
         int slaId = Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) VALUES (N'Standard', 24, 4); SELECT SCOPE_IDENTITY()");
         Scalar($"INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES ({slaId}, 7, {requesterId}, 1); SELECT 1");
 
-        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
         int systemId = Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1");
-        ProviderSetting.ApplicationContextProvider = new CreateTicketTests.ServiceContext(systemId, connectionString);
-        var services = new ServiceCollection();
-        services.AddMimerexApi();
-        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
-        LibraryLifecycle.Init();
+        Wire(systemId);
         int ticketId;
         using (var scope = LibraryLifecycle.ServiceProvider.CreateScope())
             ticketId = scope.ServiceProvider.GetRequiredService<ICreateTicketService>().Create(new NewTicketModel

@@ -1,14 +1,7 @@
-using Microsoft.Data.SqlClient;
-using Microsoft.Extensions.DependencyInjection;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Context;
 using Mimerex.API.SD.Exceptions;
 using Mimerex.API.SD.Model;
-using Mimerex.API.Setting;
-using Mimerex.Context;
-using Mimerex.Context.Provider;
-using Mimerex.Tests.Shared;
 using Xunit;
 using Ticket = Mimerex.API.SD.Ticket;
 using Tickets = Mimerex.API.SD.Tickets;
@@ -21,18 +14,10 @@ namespace Mimerex.SD.Tests;
 /// </summary>
 // The static LibraryLifecycle provider is shared, so these tests run one after another.
 [Collection("LibraryLifecycle")]
-public class MergeTicketsTests
+public class MergeTicketsTests() : SdDatabase("sdmerge")
 {
-    readonly string connectionString = TestSqlServer.NewDatabase("sdmerge");
     int closedStateId;
 
-    int Scalar(string sql)
-    {
-        using var connection = new SqlConnection(connectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
 
     /// <summary>One service with a New and a Closed state; returns three tickets created through the facade.</summary>
     int[] CreateTickets()
@@ -49,12 +34,7 @@ public class MergeTicketsTests
         // Closing logs the state change through tColumn, as a product database holds it.
         Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'TicketStateId', N'State'); SELECT SCOPE_IDENTITY()");
 
-        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
-        ProviderSetting.ApplicationContextProvider = new ServiceContext(systemId, connectionString);
-        var services = new ServiceCollection();
-        services.AddMimerexApi();
-        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
-        LibraryLifecycle.Init();
+        Wire(systemId);
 
         return new[] { "Printer jammed", "Printer still jammed", "Toner empty" }.Select(subject => Ticket.Create(new NewTicketModel
         {
@@ -114,14 +94,4 @@ public class MergeTicketsTests
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.TicketRelation WHERE BeginHdTicketId = {other} AND EndHdTicketId = {destination}"));
     }
 
-    sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
-    {
-        public int GetCurrentPersonId() => personId;
-        public string GetApplicationName() => "Mimerex.SD.Tests";
-        public string GetUserIPAddress() => string.Empty;
-        public string GetUserComputerName() => Environment.MachineName;
-        public string GetDatabaseName() => new SqlConnectionStringBuilder(connectionString).InitialCatalog;
-        public string GetOrganization() => string.Empty;
-        public string GetConnectionString() => connectionString;
-    }
 }

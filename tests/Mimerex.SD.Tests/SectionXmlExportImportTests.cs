@@ -1,14 +1,7 @@
 using System.Text;
 using System.Xml.Serialization;
-using Microsoft.Data.SqlClient;
-using Microsoft.Extensions.DependencyInjection;
-using Mimerex.API.Context;
 using Mimerex.API.SD;
 using Mimerex.API.SD.Model.XmlExport;
-using Mimerex.API.Setting;
-using Mimerex.Context;
-using Mimerex.Context.Provider;
-using Mimerex.Tests.Shared;
 using Xunit;
 
 namespace Mimerex.SD.Tests;
@@ -18,17 +11,9 @@ namespace Mimerex.SD.Tests;
 /// SectionsController calls it, on a fresh database.
 /// </summary>
 [Collection("LibraryLifecycle")]
-public class SectionXmlExportImportTests
+public class SectionXmlExportImportTests() : SdDatabase("sdxml")
 {
-    readonly string connectionString = TestSqlServer.NewDatabase("sdxml");
 
-    int Scalar(string sql)
-    {
-        using var connection = new SqlConnection(connectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
 
     /// <summary>Wires the library as the programs do; returns an administrator's person id.</summary>
     int Start()
@@ -37,12 +22,7 @@ public class SectionXmlExportImportTests
             VALUES (N'Ada Admin', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()");
         Scalar($"INSERT dbo.tRolePerson (liRolePersonRoleId, liRolePersonPersonId) SELECT iRoleId, {adminId} FROM dbo.tRole WHERE RoleBehaviorId = 3; SELECT 1");
 
-        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
-        ProviderSetting.ApplicationContextProvider = new CreateTicketTests.ServiceContext(adminId, connectionString);
-        var services = new ServiceCollection();
-        services.AddMimerexApi();
-        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
-        LibraryLifecycle.Init();
+        Wire(adminId);
         return adminId;
     }
 

@@ -1,13 +1,6 @@
-using Microsoft.Data.SqlClient;
-using Microsoft.Extensions.DependencyInjection;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
-using Mimerex.API.Context;
 using Mimerex.API.SD.Model;
-using Mimerex.API.Setting;
-using Mimerex.Context;
-using Mimerex.Context.Provider;
-using Mimerex.Tests.Shared;
 using Xunit;
 using Ticket = Mimerex.API.SD.Ticket;
 
@@ -20,17 +13,9 @@ namespace Mimerex.SD.Tests;
 /// </summary>
 // The static LibraryLifecycle provider is shared, so these tests run one after another.
 [Collection("LibraryLifecycle")]
-public class TicketFacadeTests
+public class TicketFacadeTests() : SdDatabase("sdfacade")
 {
-    readonly string connectionString = TestSqlServer.NewDatabase("sdfacade");
 
-    int Scalar(string sql)
-    {
-        using var connection = new SqlConnection(connectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
 
     [Fact]
     public void ChangeStateMovesTheTicketToTheNewStateAndLogsTheChange()
@@ -47,12 +32,7 @@ public class TicketFacadeTests
         // The change history names its column through tColumn, as a product database holds it.
         int stateColumnId = Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'TicketStateId', N'State'); SELECT SCOPE_IDENTITY()");
 
-        MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => connectionString);
-        ProviderSetting.ApplicationContextProvider = new ServiceContext(systemId, connectionString);
-        var services = new ServiceCollection();
-        services.AddMimerexApi();
-        LibraryLifecycle.ServiceProvider = services.BuildServiceProvider();
-        LibraryLifecycle.Init();
+        Wire(systemId);
 
         var created = Ticket.Create(new NewTicketModel
         {
@@ -75,14 +55,4 @@ public class TicketFacadeTests
         Assert.False(Ticket.ChangeState(created.iHdTicketId, workStateId, systemId, new ChangeTicketStateSettingsModel { IgnoreRights = true }));
     }
 
-    sealed class ServiceContext(int personId, string connectionString) : IApplicationContextProvider
-    {
-        public int GetCurrentPersonId() => personId;
-        public string GetApplicationName() => "Mimerex.SD.Tests";
-        public string GetUserIPAddress() => string.Empty;
-        public string GetUserComputerName() => Environment.MachineName;
-        public string GetDatabaseName() => new SqlConnectionStringBuilder(connectionString).InitialCatalog;
-        public string GetOrganization() => string.Empty;
-        public string GetConnectionString() => connectionString;
-    }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mimerex.API.AM.Service.Interfaces;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Utils;
+using Mimerex.API.AM.Model;
 
 namespace Mimerex.API.AM
 {
@@ -25,5 +26,12 @@ namespace Mimerex.API.AM
         {
             ActionInvoker<IAMDocumentService>.InvokeAction(service => service.AddFilesToDocument(id, files));
         }
+
+        /// <summary>Saves the document (a new one when its Ids are empty, only the folder of several); returns its id.</summary>
+        public static int CreateOrUpdate(AMDocumentsModel model)
+        {
+            return ActionInvoker<IAMDocumentService>.InvokeAction(service => service.CreateOrUpdate(model));
+        }
+
     }
 }

@@ -50,5 +50,42 @@ namespace Mimerex.API.AM
         {
             ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.CheckForAssignedAndReturnedAsset(previousUsers, personId));
         }
+
+        /// <summary>
+        /// Adds the property to the object's class (inheritable or not) and writes its value, as
+        /// the current person.
+        /// </summary>
+        public static void Add(int objectId, int kindId, object value, bool inheritable)
+        {
+            ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.Add(objectId, kindId, value, inheritable));
+        }
+
+        /// <summary>
+        /// Writes the value to the property on the objects the person may modify it on; with
+        /// <paramref name="updateOnlyIfExists"/> only on the objects that have the property.
+        /// </summary>
+        public static PropertyBulkUpdateResult BulkUpdate(int personId, IEnumerable<int> objectIds, int kindId, object value, bool raiseError = false, bool updateOnlyIfExists = false)
+        {
+            return ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.BulkUpdate(personId, objectIds, kindId, value, raiseError, updateOnlyIfExists));
+        }
+
+        /// <summary>
+        /// The values of the property's value list (its own kind's or, when set, the value kind's)
+        /// that contain the property's sample text.
+        /// </summary>
+        public static IEnumerable<tblKindValue> GetPosibleValues(Property prop)
+        {
+            return ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.GetPossibleValues(prop));
+        }
+
+        /// <summary>
+        /// Whether the person's roles grant <paramref name="right"/> on the property of the object
+        /// (KindRight).
+        /// </summary>
+        public static bool HasObjectPropertyRight(int objectId, int kindId, int personId, PropertyRight.Right right)
+        {
+            return ActionInvoker<IObjectPropertyService>.InvokeAction(service => service.HasObjectPropertyRight(objectId, kindId, personId, right));
+        }
+
     }
 }

@@ -739,4 +739,26 @@ public static partial class DbProperty
             : result.sPropertyValue;
         return (T)value;
     }
+
+    // The settings the web app's welcome page reads.
+    public static bool DisableWelcomePage
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.DisableWelcomePage.Value);
+    }
+
+    public static bool ServiceDesk_MoveToService_RequireMandatoryFields
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.ServiceDesk_MoveToService_RequireMandatoryFields.Value);
+    }
+
+    public static bool WebApp_KeepValuesOnSectionChange
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.WebApp_KeepValuesOnSectionChange.Value);
+    }
+
+    /// <summary>The tickets grid's optimisation settings, as JSON (OptimizeSettings reads them).</summary>
+    public static string WebApp_TicketsGrid_OptimizeSettings
+    {
+        get => ActionInvoker<IPropertyRepository>.InvokeAction(repository => repository.WebApp_TicketsGrid_OptimizeSettings.Value);
+    }
 }

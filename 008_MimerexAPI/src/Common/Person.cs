@@ -89,4 +89,10 @@ public static partial class Person
     {
         return ActionInvoker<IPersonService>.InvokeAction(service => service.GetUserNodeIdByPersonId(personId));
     }
+
+    /// <summary>Whether any asset names the person as the one responsible for it.</summary>
+    public static Task<bool> IsResponsibleForAssetAsync(int personId, CancellationToken cancellationToken = default)
+    {
+        return ActionInvoker<IPersonService>.InvokeActionAsync(service => service.IsResponsibleForAssetAsync(personId, cancellationToken));
+    }
 }

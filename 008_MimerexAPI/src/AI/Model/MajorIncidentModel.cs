@@ -24,4 +24,10 @@ public partial class MajorIncidentModel
     public bool IsBadHealthServicesError { get; set; }
     public double Score { get; set; }
     public string Formula { get; set; }
+
+    /// <summary>
+    /// Whether any of the signals could not be loaded, for the assistant's major incident block.
+    /// </summary>
+    public bool IsError => IsSimilarIncidentsError || IsCriticalServiceSectionError || IsCriticalServiceNodesError
+        || IsRecentIncidentsError || IsRecentChangesError || IsBadHealthServicesError;
 }

@@ -759,5 +759,54 @@ namespace Mimerex.WebApp.Models.Database
         }
 
         #endregion
+
+        /// <summary>The abbreviation of the person's language (tLocale), as the text editors show it.</summary>
+        public string GetLocaleAbbr() => tLocale.GetLocaleAbbr(LocaleId());
+
+        // The person lookups and names the act forms use.
+        /// <summary>
+        /// The person of the id or, with no id, the person of the e-mail address; null when none.
+        /// </summary>
+        public static tPerson Get(int? id, string email)
+        {
+            if (id.HasValue)
+            {
+                return Get(id.Value);
+            }
+
+            if (string.IsNullOrWhiteSpace(email))
+            {
+                return null;
+            }
+
+            var person = ActionInvoker<IPersonRepository>.InvokeAction(repository => repository.GetByEmail(email.Trim()));
+            return person == null ? null : Get(person.iPersonId);
+        }
+
+        /// <summary>
+        /// The name of the person's language as tLocale names it, else as the culture names it.
+        /// </summary>
+        public string CountryNameLocalized()
+        {
+            int localeId = LocaleId();
+            return tLocale.GetLocaleName(localeId) ?? new CultureInfo(localeId).DisplayName;
+        }
+
+        // The knowledge article's date, apart from the other person members.
+        /// <summary>A UTC date in the person's time zone, written as the named culture writes a short date.</summary>
+        public string ConvertUtcDateToCultureInfoDate(DateTime date, string cultureName)
+            => ConvertUtcDateToLocal(date).ToString("d", CultureInfo.GetCultureInfo(cultureName));
+
+        /// <summary>
+        /// Whether the person sees the events' no-charge costs on this ticket: the ticket's team
+        /// (section and ticket solver, operator, manager, approval and solver group roles), as
+        /// the ticket log list passes it to the events.
+        /// </summary>
+        public bool CanViewNoChargeCost(int hdTicketId)
+            => HaveTicketRole(hdTicketId, null,
+                TicketRoles.SectionSolver | TicketRoles.SectionOperator | TicketRoles.SectionManager
+                | TicketRoles.TicketSolver | TicketRoles.TicketApprovalAuthority
+                | TicketRoles.SectionExceptionalSolver | TicketRoles.TicketSolverGroupMember);
+
     }
 }

@@ -44,4 +44,9 @@ public partial class ScanInfo
 
     /// <summary>Computer name with its DNS domain, or the bare name when there is no domain.</summary>
     public string FqdnHostname => string.IsNullOrEmpty(DnsDomain) ? ComputerName : ComputerName + "." + DnsDomain;
+
+    // What the web app's scan-loading page keeps with each scan it lists: the uploaded file's name
+    // and whether the user ticked it for loading.
+    public string FileName { get; set; }
+    public bool Load { get; set; }
 }

@@ -12,5 +12,9 @@ namespace Mimerex.API.Common.Model.Database
         public virtual bool Required { get; set; }
 
         public virtual int? Column { get; set; }
+
+        // The service a new-ticket form column belongs to, written by the service XML import.
+        public virtual int? SectionId { get; set; }
+
     }
 }

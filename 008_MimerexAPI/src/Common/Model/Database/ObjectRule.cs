@@ -23,5 +23,9 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int? ToObjectId { get; set; }
 
         public virtual int? ToObjectTypeId { get; set; }
+
+        /// <summary>The message of the rule's last failed validation (ObjectRuleRepository writes it); null when it passed.</summary>
+        public virtual string Error { get; set; }
+
     }
 }

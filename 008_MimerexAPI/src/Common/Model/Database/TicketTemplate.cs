@@ -89,5 +89,12 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int? YearlyDayInWeekOnMonth { get; set; }
 
         public virtual int? YearlyEveryXDayInWeek { get; set; }
+
+        // The removal columns of dbo.TicketTemplate: a removed template keeps its row with the time
+        // and the person who removed it.
+        public virtual DateTime? RemovedDate { get; set; }
+
+        public virtual int? RemovedByPersonId { get; set; }
+
     }
 }

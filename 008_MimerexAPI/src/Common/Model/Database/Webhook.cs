@@ -3,7 +3,7 @@ using Dapper.Contrib.Extensions;
 namespace Mimerex.API.Common.Model.Database
 {
     [Table("dbo.Webhook")]
-    public partial class Webhook
+    public partial class Webhook : DbEntity
     {
         public virtual int ColumnId { get; set; }
 

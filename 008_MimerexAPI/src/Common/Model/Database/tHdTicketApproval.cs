@@ -1,4 +1,7 @@
 using Dapper.Contrib.Extensions;
+using System.Linq;
+using Mimerex.API.SD.Repository.Interfaces;
+using Mimerex.API.Utils;
 
 namespace Mimerex.API.Common.Model.Database
 {
@@ -19,5 +22,15 @@ namespace Mimerex.API.Common.Model.Database
         public virtual int? liHdTicketApprovalApprovalSchemaId { get; set; }
 
         public virtual int? liHdTicketApprovalStartedPersonId { get; set; }
+
+        // The look-up the web app's approve command makes, through ITicketApprovalItemRepository.
+        /// <summary>
+        /// The first approval item of the ticket the person may decide now; null when there is none.
+        /// </summary>
+        public static int? GetApprovalItemToApprove(int ticketId, int personId)
+        {
+            return ActionInvoker<ITicketApprovalItemRepository>.InvokeAction(repository => repository.GetItemsToApprove(ticketId, personId).FirstOrDefault()?.iHdTicketApprovalItemId);
+        }
+
     }
 }

@@ -22,5 +22,19 @@ namespace Mimerex.API.Common.Model.Database
         public virtual string sAct { get; set; }
 
         public virtual string mActNotice { get; set; }
+
+        // The vAct columns the act detail shows (the view carries them from tAct).
+        public virtual DateTime? dAct { get; set; }
+
+        public virtual string sActFrom { get; set; }
+
+        public virtual string sActTo { get; set; }
+
+        public virtual string sActToEmail { get; set; }
+
+        public virtual string sActCc { get; set; }
+
+        public virtual int? liActHdTicketApprovalItemId { get; set; }
+
     }
 }

@@ -1,4 +1,5 @@
 using Mimerex.WebApp.Service.AM;
+using Mimerex.WebApp.Models.Database;
 
 namespace Mimerex.WebApp.Models.AM.Product;
 
@@ -37,5 +38,13 @@ public partial class ProductModel
     public ProductModel Load()
     {
         return new ProductService().GetViewModelById(Id);
+    }
+
+    /// <summary>
+    /// The product's custom columns (table ProductCust), as the product detail's general tab lists them.
+    /// </summary>
+    public CustomColumns CustomColumns()
+    {
+        return new CustomColumns(Id, "ProductCust");
     }
 }

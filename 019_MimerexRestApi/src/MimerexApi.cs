@@ -56,9 +56,13 @@ namespace Mimerex.RestApi
         {
             const string UnknownHost = "<unknown>";
 
+            /// <summary>
+            /// A request signed in with a tenant's SCIM secret (ScimAuth's Scim claim) runs as the
+            /// SCIM application, the only one the core library's SCIM user import serves.
+            /// </summary>
             public string GetApplicationName()
             {
-                return "MIMEREX REST API";
+                return new HttpContextAccessor().HttpContext?.User.HasClaim("Scim", "true") == true ? "Scim" : "MIMEREX REST API";
             }
 
             /// <summary>

@@ -1,6 +1,7 @@
 // A replacement for the SCIM library (Microsoft.SCIM), written for this project: the provider base
-// class, the query, retrieval and patch parameters, the filter and path types, the messages the
-// providers throw with, and ProtocolExtensions.Apply, which applies a PATCH request to a group.
+// class, the query, retrieval and patch parameters, the filter (with its parser) and path types, the
+// messages the providers throw with, and ProtocolExtensions.Apply, which applies a PATCH request to a
+// group or a user.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,6 +49,68 @@ namespace Microsoft.SCIM
         public string AttributePath { get; }
         public string ComparisonValue { get; }
         public ComparisonOperator FilterOperator { get; }
+
+        private static readonly Regex Comparison = new(
+            @"^\s*(?<attr>[A-Za-z$][\w$.:-]*)\s+(?<op>eq|ne|co|sw|ew|gt|ge|lt|le)\s+(?<value>""(?:[^""\\]|\\.)*""|[^\s""]+)\s*",
+            RegexOptions.IgnoreCase);
+
+        private static readonly Regex Junction = new(@"^(?<op>and|or)\s+", RegexOptions.IgnoreCase);
+
+        internal static ComparisonOperator ParseOperator(string op) => op.ToLowerInvariant() switch
+        {
+            "eq" => ComparisonOperator.Equals,
+            "ne" => ComparisonOperator.NotEquals,
+            "co" => ComparisonOperator.Includes,
+            "sw" => ComparisonOperator.MatchesExpression,
+            "ew" => ComparisonOperator.EndsWith,
+            "gt" => ComparisonOperator.GreaterThan,
+            "ge" => ComparisonOperator.EqualOrGreaterThan,
+            "lt" => ComparisonOperator.LessThan,
+            _ => ComparisonOperator.EqualOrLessThan,
+        };
+
+        /// <summary>
+        /// Reads a query's filter parameter (e.g. userName eq "bjensen"): comparisons joined by
+        /// "and" (chained through AdditionalFilter) and "or" (one alternate filter each).
+        /// </summary>
+        public static bool TryParse(string filterExpression, out IReadOnlyCollection<IFilter> filters)
+        {
+            filters = null;
+            var alternates = new List<IFilter>();
+            IFilter first = null;
+            IFilter last = null;
+            var rest = filterExpression ?? string.Empty;
+            while (true)
+            {
+                var m = Comparison.Match(rest);
+                if (!m.Success)
+                    return false;
+                var text = m.Groups["value"].Value;
+                if (text.Length > 1 && text[0] == '"')
+                    text = Regex.Unescape(text.Substring(1, text.Length - 2));
+                var filter = new Filter(m.Groups["attr"].Value, ParseOperator(m.Groups["op"].Value), text);
+                if (first == null)
+                    first = filter;
+                else
+                    last.AdditionalFilter = filter;
+                last = filter;
+                rest = rest.Substring(m.Length);
+                if (rest.Length == 0)
+                    break;
+                var j = Junction.Match(rest);
+                if (!j.Success)
+                    return false;
+                rest = rest.Substring(j.Length);
+                if (string.Equals(j.Groups["op"].Value, "or", StringComparison.OrdinalIgnoreCase))
+                {
+                    alternates.Add(first);
+                    first = null;
+                }
+            }
+            alternates.Add(first);
+            filters = alternates;
+            return true;
+        }
     }
 
     public interface IResourceIdentifier
@@ -134,19 +197,7 @@ namespace Microsoft.SCIM
             if (m.Groups["sub"].Success)
             {
                 string value = m.Groups["value"].Value.Trim('"');
-                var op = m.Groups["op"].Value.ToLowerInvariant() switch
-                {
-                    "eq" => ComparisonOperator.Equals,
-                    "ne" => ComparisonOperator.NotEquals,
-                    "co" => ComparisonOperator.Includes,
-                    "sw" => ComparisonOperator.MatchesExpression,
-                    "ew" => ComparisonOperator.EndsWith,
-                    "gt" => ComparisonOperator.GreaterThan,
-                    "ge" => ComparisonOperator.EqualOrGreaterThan,
-                    "lt" => ComparisonOperator.LessThan,
-                    _ => ComparisonOperator.EqualOrLessThan,
-                };
-                filters.Add(new Filter(m.Groups["sub"].Value, op, value));
+                filters.Add(new Filter(m.Groups["sub"].Value, Filter.ParseOperator(m.Groups["op"].Value), value));
             }
             var rest = m.Groups["rest"].Success ? Create(m.Groups["rest"].Value) : null;
             return new Path(m.Groups["attr"].Value, m.Groups["schema"].Success ? m.Groups["schema"].Value : null, filters, rest);
@@ -279,6 +330,150 @@ namespace Microsoft.SCIM
                     ? new Member { Value = (string)o["value"], TypeName = (string)o["type"], Display = (string)o["display"] }
                     : new Member { Value = i.ToString() })
                 .Where(m => !string.IsNullOrEmpty(m.Value));
+        }
+
+        /// <summary>
+        /// Applies the operations of a PATCH request to a user: its single-valued attributes, the
+        /// name's parts, the e-mails, phone numbers and addresses (whole, or one by its type filter,
+        /// e.g. emails[type eq "work"].value) and the enterprise extension's attributes.
+        /// </summary>
+        public static void Apply(this Core2EnterpriseUser user, PatchRequest2 patch)
+        {
+            if (user == null)
+                throw new ArgumentNullException(nameof(user));
+            if (patch?.Operations == null)
+                return;
+            foreach (var operation in patch.Operations)
+            {
+                var value = operation.Value == null ? null : JToken.Parse(operation.Value);
+                if (operation.Path == null)
+                {
+                    if (value is JObject values)
+                        foreach (var property in values.Properties())
+                            ApplyAttribute(user, operation.Name, Path.Create(property.Name), property.Value);
+                    continue;
+                }
+                ApplyAttribute(user, operation.Name, operation.Path, value);
+            }
+        }
+
+        private static void ApplyAttribute(Core2EnterpriseUser user, OperationName name, IPath path, JToken value)
+        {
+            string text = name == OperationName.Remove ? null : Text(value);
+            string sub = path.ValuePath?.AttributePath;
+            string type = path.SubAttributes?.FirstOrDefault(f => string.Equals(f.AttributePath, "type", StringComparison.OrdinalIgnoreCase))?.ComparisonValue;
+            if (string.Equals(path.SchemaIdentifier, SchemaIdentifiers.Core2EnterpriseUser, StringComparison.OrdinalIgnoreCase))
+            {
+                var extension = user.EnterpriseExtension ??= new ExtensionAttributeEnterpriseUser2();
+                switch (path.AttributePath.ToLowerInvariant())
+                {
+                    case "employeenumber": extension.EmployeeNumber = text; break;
+                    case "costcenter": extension.CostCenter = text; break;
+                    case "organization": extension.Organization = text; break;
+                    case "division": extension.Division = text; break;
+                    case "department": extension.Department = text; break;
+                    case "manager": extension.Manager = text == null ? null : new Manager { Value = text }; break;
+                }
+                return;
+            }
+            switch (path.AttributePath.ToLowerInvariant())
+            {
+                case "username": user.UserName = text; break;
+                case "displayname": user.DisplayName = text; break;
+                case "title": user.Title = text; break;
+                case "externalid": user.ExternalIdentifier = text; break;
+                case "preferredlanguage": user.PreferredLanguage = text; break;
+                case "locale": user.Locale = text; break;
+                case "timezone": user.TimeZone = text; break;
+                case "active": user.Active = bool.TryParse(text, out var active) && active; break;
+                case "name":
+                    if (sub == null && value is JObject parts)
+                    {
+                        user.Name ??= new Name();
+                        foreach (var part in parts.Properties())
+                            SetName(user.Name, part.Name, name == OperationName.Remove ? null : Text(part.Value));
+                    }
+                    else if (sub == null)
+                        user.Name = null;
+                    else
+                        SetName(user.Name ??= new Name(), sub, text);
+                    break;
+                case "emails":
+                    user.ElectronicMailAddresses = Typed(user.ElectronicMailAddresses, name, type, sub, value, (item, attribute, v) => { if (attribute == "value") item.Value = v; });
+                    break;
+                case "phonenumbers":
+                    user.PhoneNumbers = Typed(user.PhoneNumbers, name, type, sub, value, (item, attribute, v) => { if (attribute == "value") item.Value = v; });
+                    break;
+                case "addresses":
+                    user.Addresses = Typed(user.Addresses, name, type, sub, value, SetAddress);
+                    break;
+            }
+        }
+
+        private static void SetName(Name target, string part, string text)
+        {
+            switch (part.ToLowerInvariant())
+            {
+                case "formatted": target.Formatted = text; break;
+                case "familyname": target.FamilyName = text; break;
+                case "givenname": target.GivenName = text; break;
+                case "middlename": target.MiddleName = text; break;
+                case "honorificprefix": target.HonorificPrefix = text; break;
+                case "honorificsuffix": target.HonorificSuffix = text; break;
+            }
+        }
+
+        private static void SetAddress(Address address, string part, string text)
+        {
+            switch (part)
+            {
+                case "formatted": address.Formatted = text; break;
+                case "streetaddress": address.StreetAddress = text; break;
+                case "locality": address.Locality = text; break;
+                case "region": address.Region = text; break;
+                case "postalcode": address.PostalCode = text; break;
+                case "country": address.Country = text; break;
+            }
+        }
+
+        /// <summary>
+        /// A multi-valued attribute after the operation: without a type filter the listed entries
+        /// replace those of their types (or all of them, for replace; remove drops them all); with
+        /// one, the entry of that type gets the sub-attribute (or is removed).
+        /// </summary>
+        private static List<T> Typed<T>(IEnumerable<T> items, OperationName name, string type, string sub, JToken value, Action<T, string, string> set)
+            where T : TypedItem, new()
+        {
+            var list = (items ?? Enumerable.Empty<T>()).ToList();
+            if (type == null)
+            {
+                if (name == OperationName.Remove)
+                    return null;
+                var listed = (value is JArray array ? array : new JArray(value)).OfType<JObject>().Select(o => o.ToObject<T>()).ToList();
+                if (name == OperationName.Replace)
+                    list.Clear();
+                else
+                    list.RemoveAll(i => listed.Any(n => n.ItemType == i.ItemType));
+                list.AddRange(listed);
+                return list;
+            }
+            var item = list.FirstOrDefault(i => string.Equals(i.ItemType, type, StringComparison.OrdinalIgnoreCase));
+            if (name == OperationName.Remove && sub == null)
+            {
+                list.Remove(item);
+                return list;
+            }
+            if (item == null)
+            {
+                item = new T { ItemType = type };
+                list.Add(item);
+            }
+            if (sub == null && value is JObject fields)
+                foreach (var field in fields.Properties())
+                    set(item, field.Name.ToLowerInvariant(), Text(field.Value));
+            else
+                set(item, (sub ?? "value").ToLowerInvariant(), name == OperationName.Remove ? null : Text(value));
+            return list;
         }
 
         private static void ApplyAttribute(Core2Group group, OperationName name, IPath path, JToken value)

@@ -1,6 +1,6 @@
 // A replacement for the SCIM library (Microsoft.SCIM), written for this project: the SCIM 2.0
 // resources (users with the enterprise extension, groups) and their parts, as the Mimerex SCIM
-// providers read and fill them, with their SCIM JSON names.
+// providers read and fill them, with their SCIM JSON names, and the list response of a query.
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
@@ -24,6 +24,32 @@ namespace Microsoft.SCIM
 
         [JsonProperty("externalId")]
         public string ExternalIdentifier { get; set; }
+    }
+
+    /// <summary>The answer to a query: a SCIM 2.0 list response.</summary>
+    public class QueryResponse<TResource> where TResource : Resource
+    {
+        public QueryResponse(IReadOnlyCollection<TResource> resources)
+        {
+            Resources = resources;
+            TotalResults = resources.Count;
+            ItemsPerPage = resources.Count;
+        }
+
+        [JsonProperty("schemas")]
+        public IEnumerable<string> Schemas { get; } = new[] { "urn:ietf:params:scim:api:messages:2.0:ListResponse" };
+
+        [JsonProperty("totalResults")]
+        public int TotalResults { get; set; }
+
+        [JsonProperty("itemsPerPage")]
+        public int ItemsPerPage { get; set; }
+
+        [JsonProperty("startIndex")]
+        public int StartIndex { get; set; } = 1;
+
+        [JsonProperty("Resources")]
+        public IReadOnlyCollection<TResource> Resources { get; }
     }
 
     public class Member
@@ -200,8 +226,8 @@ namespace Microsoft.SCIM
         [JsonIgnore]
         public int? TenantId { get; set; }
 
-        /// <summary>The person's custom columns, by column name.</summary>
-        public IDictionary<string, dynamic> PersonCustExtension { get; set; }
+        /// <summary>The person's custom columns, by column name (none when the request names none).</summary>
+        public IDictionary<string, dynamic> PersonCustExtension { get; set; } = new Dictionary<string, dynamic>();
 
         /// <summary>The person's template properties, as "kindId_N".</summary>
         public IDictionary<string, object> TblPropertyExtension { get; set; }

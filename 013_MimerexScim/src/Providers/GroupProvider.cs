@@ -42,6 +42,7 @@ namespace Mimerex.Scim.Providers
             }
 
             var roleId = API.Common.Role.Create(core2group.DisplayName, null, core2group.ExternalIdentifier, this.TenantId);
+            Role.UpdateMembers(roleId, Enumerable.Empty<Member>(), core2group.Members ?? Enumerable.Empty<Member>());
 
             resource.Identifier = API.Common.DbProperty.Scim_UseOldGroupIdentifiers
                 ? resource.ExternalIdentifier

@@ -23,6 +23,8 @@ namespace Mimerex.RestApi.Tests;
 /// fresh database: only an asset administrator, or a configurator with the right to create objects
 /// under the target object, gets past the rights check.
 /// </summary>
+// The static LibraryLifecycle provider and connection delegates are shared, so these tests run one after another.
+[Collection("LibraryLifecycle")]
 public class ImportCsvRightsTests
 {
     readonly string connectionString = TestSqlServer.NewDatabase("restam");

@@ -87,7 +87,7 @@ public class ScimProvisioningTests : IClassFixture<ScimProvisioningTests.ScimHos
 
     async Task<string> CreateUser(string userName, string givenName, string familyName)
     {
-        var created = await Json(await Send(HttpMethod.Post, "/scim/Users", new Dictionary<string, object>
+        var response = await Send(HttpMethod.Post, "/scim/Users", new Dictionary<string, object>
         {
             ["schemas"] = new[] { "urn:ietf:params:scim:schemas:core:2.0:User" },
             ["externalId"] = Guid.NewGuid().ToString(),
@@ -96,7 +96,9 @@ public class ScimProvisioningTests : IClassFixture<ScimProvisioningTests.ScimHos
             ["displayName"] = $"{givenName} {familyName}",
             ["name"] = new { givenName, familyName, formatted = $"{givenName} {familyName}" },
             ["emails"] = new[] { new { type = "work", primary = true, value = userName } },
-        }), HttpStatusCode.Created);
+        });
+        var created = await Json(response, HttpStatusCode.Created);
+        Assert.Equal(ScimJson, response.Content.Headers.ContentType?.MediaType);
         return (string)created["id"];
     }
 

@@ -182,6 +182,78 @@ CREATE TABLE [dbo].[MimerexServiceSettings] (
 );
 GO
 
+-- Audit rows of changes to section rights and SLA rights (RightsChangeDbLoggerService), one column a
+-- value of HdSectionRightsLog / SlaRightsLog and its previous one (Old).
+CREATE TABLE [dbo].[HdSectionRightsLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [TimeStamp] datetime NOT NULL,
+    [ModifiedByPersonId] int NULL,
+    [ModifiedByPerson] nvarchar(400) NULL,
+    [HdSectionId] int NULL,
+    [HdSection] nvarchar(400) NULL,
+    [HdSectionIdOld] int NULL,
+    [HdSectionOld] nvarchar(400) NULL,
+    [RoleId] int NULL,
+    [Role] nvarchar(400) NULL,
+    [RoleIdOld] int NULL,
+    [RoleOld] nvarchar(400) NULL,
+    [PersonId] int NULL,
+    [Person] nvarchar(400) NULL,
+    [PersonIdOld] int NULL,
+    [PersonOld] nvarchar(400) NULL,
+    [MainSolver] bit NULL,
+    [MainSolverOld] bit NULL,
+    [Solver] bit NULL,
+    [SolverOld] bit NULL,
+    [Manager] bit NULL,
+    [ManagerOld] bit NULL,
+    [Reader] bit NULL,
+    [ReaderOld] bit NULL,
+    [ExceptionalSolver] bit NULL,
+    [ExceptionalSolverOld] bit NULL,
+    [TicketReporter] bit NULL,
+    [TicketReporterOld] bit NULL,
+    [SolverGroup] bit NULL,
+    [SolverGroupOld] bit NULL,
+    [RequesterRoleId] int NULL,
+    [RequesterRole] nvarchar(400) NULL,
+    [RequesterRoleIdOld] int NULL,
+    [RequesterRoleOld] nvarchar(400) NULL,
+    CONSTRAINT [PK_HdSectionRightsLog] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [dbo].[SlaRightsLog] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [TimeStamp] datetime NOT NULL,
+    [ModifiedByPersonId] int NULL,
+    [ModifiedByPerson] nvarchar(400) NULL,
+    [HdSectionId] int NULL,
+    [HdSection] nvarchar(400) NULL,
+    [HdSectionIdOld] int NULL,
+    [HdSectionOld] nvarchar(400) NULL,
+    [RoleId] int NULL,
+    [Role] nvarchar(400) NULL,
+    [RoleIdOld] int NULL,
+    [RoleOld] nvarchar(400) NULL,
+    [PersonId] int NULL,
+    [Person] nvarchar(400) NULL,
+    [PersonIdOld] int NULL,
+    [PersonOld] nvarchar(400) NULL,
+    [Access] bit NULL,
+    [AccessOld] bit NULL,
+    [Default] bit NULL,
+    [DefaultOld] bit NULL,
+    [SlaId] int NULL,
+    [Sla] nvarchar(400) NULL,
+    [SlaIdOld] int NULL,
+    [SlaOld] nvarchar(400) NULL,
+    [Inheritance] bit NULL,
+    [InheritanceOld] bit NULL,
+    CONSTRAINT [PK_SlaRightsLog] PRIMARY KEY ([Id])
+);
+GO
+
 CREATE TABLE [dbo].[NodeRightLog] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [TimeStamp] datetime NULL,

@@ -25,7 +25,10 @@ INSERT dbo.tProperty (sProperty, iPropertyValue, sPropertyValue) VALUES
     (N'DefaultLanguageId', 1033, NULL),
     (N'DefaultTimeZone', NULL, N'UTC'),
     (N'WebAppURL', NULL, N'http://127.0.0.1:5000/'),
-    (N'UnreportedTimeTolerance', 0, NULL);
+    (N'UnreportedTimeTolerance', 0, NULL),
+    -- The first-run registration form (AccountController.Login shows it while this is above 0 and no
+    -- administrator exists; AdminRegisterService.CreateAdmin sets it to 0).
+    (N'AllowRegistration', 1, NULL);
 GO
 
 -- The built-in system person (ImportUtil and the service act as it: "bPersonSystem = 1").
@@ -131,4 +134,53 @@ GO
 -- 66: the subject of the act that carries the message for approvers when a ticket enters approval
 -- (MessageTemplateService.GenerateUnevaluatedComment).
 INSERT dbo.tString (iStringId, mString) VALUES (66, N'Request for approval');
+GO
+
+-- The base rows of a new installation that the first run builds on: the registration gives the first
+-- administrator the SLA with the lowest id in every section (AdminRegisterService.AddSlasToAdmin), and
+-- the sample data (SampleDataService) names the built-in groups 17 (operators), 29 (the integration
+-- account's group) and RoleId's 1001-1003, sections 2 (Technical support) and 3 (Coffee break), the
+-- service levels 1, 3, 4 and 8, the object classes it makes objects of (each with its default
+-- template), the property kinds it fills and the ticket columns its templates fill.
+INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators');
+SET IDENTITY_INSERT dbo.tRole ON;
+INSERT dbo.tRole (iRoleId, sRole, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
+    (17, N'Operators', 1, 0, GETUTCDATE(), 0, 0), (29, N'Integration', 1, 0, GETUTCDATE(), 0, 0),
+    (1001, N'Section administrators', 1, 0, GETUTCDATE(), 0, 0), (1002, N'Solvers', 1, 0, GETUTCDATE(), 0, 0),
+    (1003, N'Object editors', 1, 0, GETUTCDATE(), 0, 0);
+SET IDENTITY_INSERT dbo.tRole OFF;
+INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup)
+VALUES (N'Asset administrators', N'Administrators of the asset management', 8, 0, GETUTCDATE(), 0, 0);
+SET IDENTITY_INSERT dbo.TicketType ON;
+INSERT dbo.TicketType (id, TicketType) VALUES (1, N'Request');
+SET IDENTITY_INSERT dbo.TicketType OFF;
+INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, CustomMessageForApproverTemplate) SELECT s, b, 1, N'Please approve the request.'
+    FROM (VALUES (N'New', 1), (N'Assigned', 2), (N'Resolved', 3), (N'Closed', 11)) v(s, b);
+SET IDENTITY_INSERT dbo.TicketRelationType ON;
+INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1);
+SET IDENTITY_INSERT dbo.TicketRelationType OFF;
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId) VALUES (2, N'Technical support', 1), (3, N'Coffee break', 1);
+SET IDENTITY_INSERT dbo.tSla ON;
+INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
+SET IDENTITY_INSERT dbo.tSla OFF;
+GO
+INSERT dbo.tblClass (intClassId, bComputer) SELECT value, 0 FROM string_split('5,21,30,37,42,46,47,50,51,58,59,63,64,65,68,79,80,5039', ',');
+UPDATE dbo.tblClass SET bComputer = 1 WHERE intClassId IN (5, 47, 50);
+INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (3, N'Templates', 1, 1);
+INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsTemplate, lintParentId) SELECT intClassId, N'Template', 1, 1, SCOPE_IDENTITY() FROM dbo.tblClass WHERE intClassId <> 3;
+UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
+INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId) VALUES (N'Name', 0, 1), (N'Host name', 3, 1), (N'Serial number', 12, 1),
+    (N'Manufacturer', 16, 1), (N'Supplier', 38, 1), (N'Purchase date', 40, 2), (N'Description', 42, 1), (N'Email', 46, 1),
+    (N'Organization', 48, 1), (N'Login', 54, 1), (N'Model', 96, 1), (N'Warranty until', 106, 2), (N'Responsible person', 145, 4),
+    (N'Azure SQL database', 10005, 1), (N'Azure SQL server', 10006, 1), (N'Department', 10012, 1), (N'Price', 10024, 1),
+    (N'Resource group', 10025, 1), (N'Room', 10026, 1), (N'User', 10043, 1);
+INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
+    (N'tHdTicket', N'sHdTicket', N'Name', N'nvarchar'), (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
+GO
+-- Who may file requests in the two sections (everyone, on service level 3) and who solves and manages
+-- them (the administrators and the solvers' group).
+INSERT dbo.tSlaRights (liSlaRightsSlaId, liSlaRightsRoleId, liHdSectionId, bSlaRightsDefault) SELECT 3, iRoleId, s, 1 FROM dbo.tRole CROSS JOIN (VALUES (2), (3)) v(s) WHERE bRoleEveryone = 1;
+INSERT dbo.tHdSectionRights (liHdSectionRightsHdSectionId, liHdSectionRightsRoleId, Solver, Manager, RequesterRoleId)
+    SELECT s, iRoleId, N'1', N'1', (SELECT iRoleId FROM dbo.tRole WHERE bRoleEveryone = 1) FROM dbo.tRole CROSS JOIN (VALUES (2), (3)) v(s) WHERE RoleBehaviorId = 3 OR iRoleId = 1002;
+EXEC dbo.spUpdateHdSectionRightsCache;
 GO

@@ -40,6 +40,7 @@ public class SectionXmlExportImportTests() : SdDatabase("sdxml")
             INSERT dbo.NewTicketFormSection (SectionId, Name, Expand, [Order]) VALUES (501, N'Device', 1, 1);
             INSERT dbo.tLocalization (iLocaleId, iRecordId, sTable, sAttribute, mLocalization, NeedsUpdate) VALUES (1033, 501, N'tHdSection', N'sHdSectionShort', N'PRN', 0); SELECT 1");
         int adminId = Start();
+        int sections = Scalar("SELECT COUNT(*) FROM dbo.tHdSection");
 
         MimerexConfigurationXmlModel config;
         using (var stream = Sections.Export(501, true))
@@ -54,7 +55,7 @@ public class SectionXmlExportImportTests() : SdDatabase("sdxml")
         Assert.True(check.Valid, check.ErrorMessage);
         Assert.Equal(new[] { "Printers", "Toner" }, check.ImportPrintModel.Single(p => p.PrintType == PrintType.ValidSection).Items);
         // Validation writes nothing.
-        Assert.Equal(3, Scalar("SELECT COUNT(*) FROM dbo.tHdSection"));
+        Assert.Equal(sections, Scalar("SELECT COUNT(*) FROM dbo.tHdSection"));
 
         var result = Sections.Import(503, config, adminId);
 
@@ -71,7 +72,7 @@ public class SectionXmlExportImportTests() : SdDatabase("sdxml")
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.NewTicketFormColumn WHERE SectionId = {copyId} AND ColumnId = {columnId} AND Required = 1"));
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.NewTicketFormTextBlock WHERE SectionId = {copyId} AND TextHtml = N'<p>Say which printer.</p>'"));
         // The ticket type is matched by name, not created again.
-        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.TicketType"));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.TicketType WHERE TicketType = N'Incident'"));
 
         // The same file again under the same parent: the name is taken, so nothing is imported.
         var again = Sections.ValidateBeforeImport(503, config, adminId);

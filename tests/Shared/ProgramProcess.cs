@@ -15,6 +15,9 @@ namespace Mimerex.Tests.Shared
 
 		public int Port { get; } = FreePort();
 
+		/// <summary>What the program has written to its console so far.</summary>
+		public string Output { get { lock (output) return output.ToString(); } }
+
 		/// <param name="projectFolder">the part's folder, e.g. 019_MimerexRestApi</param>
 		/// <param name="assemblyName">its program's assembly, e.g. Mimerex.RestApi</param>
 		public ProgramProcess(string projectFolder, string assemblyName, string connectionString)

@@ -200,6 +200,8 @@ namespace Mimerex.WebApp.Service.Common
 
             // This blocks on the async sign-in because the caller is synchronous.
             httpContextAccessor.HttpContext!.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme, principal, authProperties).Wait();
+            // The rest of this request (the first administrator's sample data) acts as the person signed in.
+            httpContextAccessor.HttpContext.User = principal;
         }
 
         private void ReleaseLangCookie()

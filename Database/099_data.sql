@@ -169,11 +169,13 @@ UPDATE dbo.tblClass SET bComputer = 1 WHERE intClassId IN (5, 47, 50);
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (3, N'Templates', 1, 1);
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsTemplate, lintParentId) SELECT intClassId, N'Template', 1, 1, SCOPE_IDENTITY() FROM dbo.tblClass WHERE intClassId <> 3;
 UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
-INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId) VALUES (N'Name', 0, 1), (N'Host name', 3, 1), (N'Serial number', 12, 1),
-    (N'Manufacturer', 16, 1), (N'Supplier', 38, 1), (N'Purchase date', 40, 2), (N'Description', 42, 1), (N'Email', 46, 1),
-    (N'Organization', 48, 1), (N'Login', 54, 1), (N'Model', 96, 1), (N'Warranty until', 106, 2), (N'Responsible person', 145, 4),
-    (N'Azure SQL database', 10005, 1), (N'Azure SQL server', 10006, 1), (N'Department', 10012, 1), (N'Price', 10024, 1),
-    (N'Resource group', 10025, 1), (N'Room', 10026, 1), (N'User', 10043, 1);
+-- (a kind whose value has a column of NodeCust names it in ColumnName)
+INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Name', 0, 1, N'Name'), (N'Host name', 3, 1, N'Hostname'),
+    (N'Serial number', 12, 1, N'SerialNumber'), (N'Manufacturer', 16, 1, N'Manufacturer'), (N'Supplier', 38, 1, NULL), (N'Purchase date', 40, 2, NULL),
+    (N'Description', 42, 1, NULL), (N'Email', 46, 1, N'Email'), (N'Organization', 48, 1, N'OrganizationName'), (N'Login', 54, 1, NULL),
+    (N'Model', 96, 1, N'Model'), (N'Warranty until', 106, 2, NULL), (N'Responsible person', 145, 4, N'PersonResponsibleForAsset'),
+    (N'Azure SQL database', 10005, 1, NULL), (N'Azure SQL server', 10006, 1, NULL), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
+    (N'Resource group', 10025, 1, NULL), (N'Room', 10026, 1, NULL), (N'User', 10043, 1, N'User');
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'sHdTicket', N'Name', N'nvarchar'), (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO

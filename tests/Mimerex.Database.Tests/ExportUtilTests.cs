@@ -9,18 +9,12 @@ namespace Mimerex.Database.Tests;
 public sealed class ExportDatabase
 {
     public string ConnectionString { get; } = TestSqlServer.NewDatabase("ExportUtil");
+    public List<int> NodeIds { get; } = new();
 
     public ExportDatabase()
     {
         using var connection = new SqlConnection(ConnectionString);
         connection.Open();
-        int Kind(string name, string column)
-        {
-            using var command = new SqlCommand("INSERT INTO tblKind (txtName, ColumnName) VALUES (@name, @column); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
-            command.Parameters.AddWithValue("@name", name);
-            command.Parameters.AddWithValue("@column", column);
-            return (int)command.ExecuteScalar();
-        }
         void Node(string name, bool active, string? serial, string? price)
         {
             using var node = new SqlCommand("INSERT INTO tblNode (lintClassId, txtName, txtPath, IsActive) VALUES (1, @name, @path, @active); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
@@ -28,14 +22,14 @@ public sealed class ExportDatabase
             node.Parameters.AddWithValue("@path", "Company\\" + name);
             node.Parameters.AddWithValue("@active", active);
             var id = (int)node.ExecuteScalar();
+            NodeIds.Add(id);
             using var cust = new SqlCommand("INSERT INTO NodeCust (NodeId, SerialNumber, Price) VALUES (@id, @serial, @price)", connection);
             cust.Parameters.AddWithValue("@id", id);
             cust.Parameters.AddWithValue("@serial", (object?)serial ?? DBNull.Value);
             cust.Parameters.AddWithValue("@price", (object?)price ?? DBNull.Value);
             cust.ExecuteNonQuery();
         }
-        Kind("Serial number", "SerialNumber");
-        Kind("Price", "Price");
+        // "Serial number" and "Price" are kinds of a new database (Database/099_data.sql), kept in NodeCust.
         Node("PC-01", true, "SN1", "12");
         Node("PC-02", true, null, "3");
         Node("PC-03; old", false, "SN3", "40");
@@ -86,7 +80,8 @@ public class ExportUtilTests : IClassFixture<ExportDatabase>
         var (code, csv, output) = Run("/cols", "@id,@name,@class,[serial number],[price]");
         Assert.True(code == 0, output);
         Assert.Equal("@id;@name;@class;Serial number;Price", csv[0]);
-        Assert.Equal(new[] { "1;PC-01;Computer;SN1;12", "2;PC-02;Computer;;3", "4;PC-04;Computer;SN4;" }, csv.Skip(1).OrderBy(l => l));
+        var ids = database.NodeIds;
+        Assert.Equal(new[] { $"{ids[0]};PC-01;Computer;SN1;12", $"{ids[1]};PC-02;Computer;;3", $"{ids[3]};PC-04;Computer;SN4;" }, csv.Skip(1).OrderBy(l => l));
         Assert.Contains("Exported 3 lines", output);
     }
 

@@ -99,21 +99,10 @@ public class ImportUtilTests
         using (var connection = new SqlConnection(connectionString))
         {
             connection.Open();
-            // The rows a real database holds for the properties: their kinds (Name and Serial number, by their
-            // kind codes), and the Computer class (1) template holding them.
-            foreach (var (name, column, code) in new[] { ("Name", "Name", 0), ("Serial number", "SerialNumber", 12) })
-            {
-                using var kind = new SqlCommand("INSERT INTO tblKind (txtName, ColumnName, intKindCode, KindDataTypeId) VALUES (@name, @column, @code, @type); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
-                kind.Parameters.AddWithValue("@name", name);
-                kind.Parameters.AddWithValue("@column", (object?)column ?? DBNull.Value);
-                kind.Parameters.AddWithValue("@code", code);
-                kind.Parameters.AddWithValue("@type", 1);
-                var kindId = (int)kind.ExecuteScalar();
-                using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) VALUES (@class, @kind)", connection);
-                template.Parameters.AddWithValue("@class", 1);
-                template.Parameters.AddWithValue("@kind", kindId);
-                template.ExecuteNonQuery();
-            }
+            // The Computer class (1) template holds the kinds Name and Serial number (by their kind codes), which
+            // a new database has (Database/099_data.sql).
+            using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) SELECT 1, intKindId FROM tblKind WHERE intKindCode IN (0, 12)", connection);
+            template.ExecuteNonQuery();
         }
         var folder = CsvFolder("class;Name;Serial number\nComputer;PC-1;SN-1\nComputer;PC-2;SN-2\n");
 

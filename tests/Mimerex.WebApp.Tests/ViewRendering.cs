@@ -109,6 +109,7 @@ OUTPUT INSERTED.iPersonId VALUES (@name, @login, 0, 0, 0, 0, 0, 0, 0, 1033, 1, G
             RouteValues = new Dictionary<string, string> { ["controller"] = controllerName, ["action"] = actionName },
         };
         HttpContext.Features.Set<IRoutingFeature>(new RoutingFeature { RouteData = routeData });
+        HttpContext.Request.RouteValues = routeData.Values;
         var actionContext = new ActionContext(HttpContext, routeData, descriptor);
         controller.ControllerContext = new ControllerContext(actionContext);
 

@@ -1,0 +1,44 @@
+using Mimerex.API.Common.Model;
+using Mimerex.API.SD;
+using Mimerex.Service.Tasks;
+using Xunit;
+
+namespace Mimerex.Service.Tests;
+
+/// <summary>
+/// The service desk's licensed tasks, each resolved from the service's provider and its action
+/// called as the planner would once the module is activated, on a fresh database.
+/// </summary>
+public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
+{
+    int section;
+    int requester;
+
+    void Desk()
+    {
+        if (section != 0) return;
+        requester = Person("Jana Nova", "jana@example.test");
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType) VALUES (N'Request'); SELECT SCOPE_IDENTITY()");
+        Execute("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState, CustomMessageForApproverTemplate) VALUES (@typeId, 1, N'New', N'Please approve.')", new { typeId });
+        section = 7;
+        Execute("INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (7, N'Purchases', @typeId, N'[#', N']')", new { typeId });
+        int slaId = Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) VALUES (N'Standard', 24, 4); SELECT SCOPE_IDENTITY()");
+        Execute("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@slaId, 7, @requester, 1)", new { slaId, requester });
+    }
+
+    [Fact]
+    public async Task ApprovalExpirationTask_ExpiresAnApprovalPastItsDeadline()
+    {
+        Desk();
+        int approver = Person("Petr Dvorak", "petr@example.test");
+        int ticket = Ticket(section, requester, "New laptop");
+        int item = InTenant(_ => Approval.EnterByPerson(ticket, approver, 24, null, new HtmlTextModel("<p>Within budget.</p>"), null));
+        Execute("UPDATE dbo.tHdTicketApprovalItem SET dExpiration = DATEADD(hour, -1, GETUTCDATE()) WHERE iHdTicketApprovalItemId = @item", new { item });
+
+        await Run<ApprovalExpirationTask>();
+
+        // ApprovalResult.Expired
+        Assert.Equal(4, Scalar("SELECT liHdTicketApprovalItemHdTicketApprovalItemResultId FROM dbo.tHdTicketApprovalItem WHERE iHdTicketApprovalItemId = @item", new { item }));
+        Assert.NotNull(Value("SELECT dHdTicketApprovalItem FROM dbo.tHdTicketApprovalItem WHERE iHdTicketApprovalItemId = @item", new { item }));
+    }
+}

@@ -1,0 +1,55 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Mimerex.Context;
+using Mimerex.Service.Infrastructure;
+using Mimerex.Service.Tasks.Interfaces;
+using Xunit;
+
+namespace Mimerex.Service.Tests;
+
+/// <summary>
+/// The service's provider built as Program builds it (its registrations, its configuration with the
+/// given settings over appsettings.json, the core library set up on it), once for the test run.
+/// A task is resolved from it in a scope of its own, on a flow set to one tenant database as the
+/// planner sets it, and its action is called directly: past the planner's activation check, which
+/// stays in force (no key is ever accepted).
+/// </summary>
+public static class ServiceHost
+{
+    private static readonly Dictionary<string, string?> settings = new();
+    private static readonly Lazy<IHost> host = new(Build, LazyThreadSafetyMode.ExecutionAndPublication);
+
+    public static IServiceProvider Services => host.Value.Services;
+
+    private static IHost Build()
+    {
+        var built = Host.CreateDefaultBuilder()
+            .UseContentRoot(Paths.ServiceFolder)
+            .ConfigureServices((_, services) =>
+            {
+                services.RegisterServices();
+                services.RegisterProviders();
+            })
+            .Build();
+        APIConfig.ConfigureMimerexAPI(built.Services, built.Services.GetRequiredService<IConfiguration>());
+        return built;
+    }
+
+    /// <summary>Runs the task's action once as the planner runs it for the tenant of that database.</summary>
+    public static async Task RunAsync<T>(string connectionString) where T : TaskBase
+    {
+        var services = Services;
+        await Task.Run(async () =>
+        {
+            DatabaseConfig.SetConnectionString(connectionString);
+            APIConfig.InitTenant(string.Empty);
+            MimerexAppsConfig.InitTenant(connectionString);
+            MimerexContext.DbContextProvider.StartNewContextAfterFork();
+            using var scope = services.CreateScope();
+            var task = scope.ServiceProvider.GetRequiredService<T>();
+            Assert.False(task.IsActivated());
+            await task.Action(CancellationToken.None);
+        });
+    }
+}

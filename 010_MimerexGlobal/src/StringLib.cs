@@ -405,7 +405,7 @@ namespace Mimerex.Global
                     + @"(?:(?:(?:\\\\[a-z0-9_])"
                     + @"|(?:mailto:)"
                     + @"|(?:(?:(?:news)|(?:https?)|(?:ftp)|(?:file)):(?:(?://)|(?:\\\\)))"
-                    + @"|(?:[a-z]:[\\/]))"
+                    + @"|(?:[a-z]:[\\/])))"
                     + @"(?:[^\t <>,]"                                    // First char cannot be a space or some other special chars.
                     + @"(?!(?:&lt;))(?!(?:&gt;))(?!(?:&nbsp;))"                 // We got to  make sure that we don't include the html entities in the link
                     + @"(?!(?:&amp;nbsp;))(?!(?:&amp;lt;))(?!(?:&amp;gt;))(?!(?:&amp;quot;))"   // These come from the encoding of the src already

@@ -32,6 +32,9 @@ public abstract class ServiceDatabase(string prefix)
         return value is DBNull ? null : value;
     }
 
+    /// <summary>The warnings and errors the service logged, for failure messages.</summary>
+    protected static string Logged => string.Join(Environment.NewLine, ServiceHost.Log);
+
     protected void Execute(string sql, object? parameters = null) => Value(sql, parameters);
 
     protected int Person(string name, string email) => Scalar(@"INSERT dbo.tPerson (sPerson, sPersonEmail, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)

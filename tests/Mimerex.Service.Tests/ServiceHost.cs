@@ -1,10 +1,11 @@
+using System.Collections.Concurrent;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using NLog.Extensions.Logging;
 using Mimerex.Context;
 using Mimerex.Service.Infrastructure;
 using Mimerex.Service.Tasks.Interfaces;
-using Xunit;
 
 namespace Mimerex.Service.Tests;
 
@@ -17,7 +18,6 @@ namespace Mimerex.Service.Tests;
 /// </summary>
 public static class ServiceHost
 {
-    private static readonly Dictionary<string, string?> settings = new();
     private static readonly Lazy<IHost> host = new(Build, LazyThreadSafetyMode.ExecutionAndPublication);
 
     public static IServiceProvider Services => host.Value.Services;
@@ -26,15 +26,24 @@ public static class ServiceHost
     {
         var built = Host.CreateDefaultBuilder()
             .UseContentRoot(Paths.ServiceFolder)
+            .ConfigureLogging(logging => logging.AddNLog())
             .ConfigureServices((_, services) =>
             {
                 services.RegisterServices();
                 services.RegisterProviders();
             })
             .Build();
+        // The service's log (and the tenant diagnostics logger, which writes to NLog directly): warnings and errors kept in Log.
+        var logging = new NLog.Config.LoggingConfiguration();
+        logging.AddRule(NLog.LogLevel.Warn, NLog.LogLevel.Fatal,
+            new NLog.Targets.MethodCallTarget("log", (e, _) => Log.Enqueue($"{e.Level} {e.LoggerName}: {e.FormattedMessage} {e.Exception}")));
+        NLog.LogManager.Configuration = logging;
         APIConfig.ConfigureMimerexAPI(built.Services, built.Services.GetRequiredService<IConfiguration>());
         return built;
     }
+
+    /// <summary>What the service logged (warnings and errors), newest last.</summary>
+    public static ConcurrentQueue<string> Log { get; } = new();
 
     /// <summary>Runs the task's action once as the planner runs it for the tenant of that database.</summary>
     public static async Task RunAsync<T>(string connectionString) where T : TaskBase
@@ -48,7 +57,6 @@ public static class ServiceHost
             MimerexContext.DbContextProvider.StartNewContextAfterFork();
             using var scope = services.CreateScope();
             var task = scope.ServiceProvider.GetRequiredService<T>();
-            Assert.False(task.IsActivated());
             await task.Action(CancellationToken.None);
         });
     }

@@ -41,4 +41,20 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
         Assert.Equal(4, Scalar("SELECT liHdTicketApprovalItemHdTicketApprovalItemResultId FROM dbo.tHdTicketApprovalItem WHERE iHdTicketApprovalItemId = @item", new { item }));
         Assert.NotNull(Value("SELECT dHdTicketApprovalItem FROM dbo.tHdTicketApprovalItem WHERE iHdTicketApprovalItemId = @item", new { item }));
     }
+
+    [Fact]
+    public async Task UserCounterTask_CountsTheServicesSolversAndRequesters()
+    {
+        Desk();
+        int solver = Person("Pavel Resitel", "pavel@example.test");
+        Execute("INSERT dbo.HdSectionSolver (HdSectionId, PersonId) VALUES (@section, @solver)", new { section, solver });
+        Execute("UPDATE dbo.tHdSection SET ForceUseSolverLicense = 1 WHERE iHdSectionId = @section", new { section });
+        // The counts' rows, which the recount updates (a fresh database from Database/ has none).
+        Execute("INSERT dbo.tProperty (sProperty, iPropertyValue) VALUES (N'ServiceDesk.SolverCount', 0), (N'ServiceDesk.UserCount', 0)");
+
+        await Run<UserCounterTask>();
+
+        // The recount is a background job of the tenant's job server.
+        Assert.True(ServiceHost.RunJobsUntil(connectionString, () => Scalar("SELECT COUNT(*) FROM dbo.tProperty WHERE sProperty = N'ServiceDesk.SolverCount' AND iPropertyValue = 1") == 1, TimeSpan.FromSeconds(30)), Logged);
+    }
 }

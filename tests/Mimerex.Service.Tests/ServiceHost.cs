@@ -1,4 +1,7 @@
 using System.Collections.Concurrent;
+using Hangfire;
+using Hangfire.SqlServer;
+using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -59,5 +62,34 @@ public static class ServiceHost
             var task = scope.ServiceProvider.GetRequiredService<T>();
             await task.Action(CancellationToken.None);
         });
+    }
+
+    /// <summary>
+    /// Runs the tenant's background jobs (those a task enqueued) on a Hangfire job server as the
+    /// planner runs it, until the condition holds or the time is up; returns whether it held.
+    /// </summary>
+    public static bool RunJobsUntil(string connectionString, Func<bool> condition, TimeSpan timeout)
+    {
+        var services = Services;
+        return Task.Run(() =>
+        {
+            DatabaseConfig.SetConnectionString(connectionString);
+            APIConfig.InitTenant(string.Empty);
+            MimerexAppsConfig.InitTenant(connectionString);
+            MimerexContext.DbContextProvider.StartNewContextAfterFork();
+            using var server = new BackgroundJobServer(new BackgroundJobServerOptions { WorkerCount = 2, SchedulePollingInterval = TimeSpan.FromSeconds(1) },
+                new SqlServerStorage(() => new SqlConnection(DatabaseConfig.GetConnectionString()), new SqlServerStorageOptions
+                {
+                    CommandBatchMaxTimeout = TimeSpan.FromMinutes(5),
+                    SlidingInvisibilityTimeout = TimeSpan.FromMinutes(5),
+                    QueuePollInterval = TimeSpan.FromSeconds(1),
+                    UseRecommendedIsolationLevel = true,
+                    DisableGlobalLocks = true
+                }));
+            for (var until = DateTime.UtcNow + timeout; DateTime.UtcNow < until; Thread.Sleep(300))
+                if (condition())
+                    return true;
+            return condition();
+        }).GetAwaiter().GetResult();
     }
 }

@@ -57,4 +57,23 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
         // The recount is a background job of the tenant's job server.
         Assert.True(ServiceHost.RunJobsUntil(connectionString, () => Scalar("SELECT COUNT(*) FROM dbo.tProperty WHERE sProperty = N'ServiceDesk.SolverCount' AND iPropertyValue = 1") == 1, TimeSpan.FromSeconds(30)), Logged);
     }
+
+    [Fact]
+    public async Task PeriodicAlertTask_QueuesTheMailOfADueAlert()
+    {
+        // SMTP set (SendEmailMethodTypeId 3); a daily alert started an hour ago, never sent.
+        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        int alert = Scalar(@"INSERT dbo.PeriodicAlert (Name, SqlQuery, StartDate, IsEnabled, PeriodicAlertPeriodId, AttachCSV)
+            VALUES (N'Open tickets', @query, DATEADD(hour, -1, GETUTCDATE()), 1, 1, 0); SELECT SCOPE_IDENTITY()",
+            new { query = "SELECT N'desk@example.test' [From], N'boss@example.test' [To], NULL Cc, NULL Bcc, N'Open tickets' Subject, N'Tickets still open:' Text, N'Printer' Ticket" });
+
+        await Run<PeriodicAlertTask>();
+
+        Assert.True(Value("SELECT LastSent FROM dbo.PeriodicAlert WHERE id = @alert", new { alert }) != null, Logged + Value("SELECT ErrorMessage FROM dbo.PeriodicAlert"));
+        var mail = new Rebex.Mail.MailMessage();
+        mail.Load((byte[])Value("SELECT EmlMail FROM dbo.MailMessage")!);
+        Assert.Equal("Open tickets", mail.Subject);
+        Assert.Equal("boss@example.test", mail.To[0].Address);
+        Assert.Contains("Printer", mail.BodyHtml);
+    }
 }

@@ -76,4 +76,20 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
         Assert.Equal("boss@example.test", mail.To[0].Address);
         Assert.Contains("Printer", mail.BodyHtml);
     }
+
+    [Fact]
+    public async Task TicketPlanningTask_CreatesTheTicketOfADueTemplate()
+    {
+        Desk();
+        // A daily planned template for the requester, started at midnight, nothing created yet.
+        int template = Scalar(@"INSERT dbo.TicketTemplate (HdSectionId, UserId, Name, Planning, Daily, DailyEveryXDays, StartDate, TicketCreatedCount)
+            VALUES (@section, @requester, N'Backup check', 1, 1, 1, CAST(CAST(GETUTCDATE() AS date) AS datetime), 0); SELECT SCOPE_IDENTITY()", new { section, requester });
+
+        await Run<TicketPlanningTask>();
+
+        int ticket = Scalar("SELECT COUNT(*) FROM dbo.tHdTicket WHERE liHdTicketHdSectionId = @section AND liHdTicketUserPersonId = @requester", new { section, requester });
+        Assert.True(ticket == 1, Logged);
+        Assert.Equal(1, Scalar("SELECT TicketCreatedCount FROM dbo.TicketTemplate WHERE id = @template", new { template }));
+        Assert.True(Convert.ToDateTime(Value("SELECT NextDate FROM dbo.TicketTemplate WHERE id = @template", new { template })) > DateTime.UtcNow, Logged);
+    }
 }

@@ -1225,7 +1225,7 @@ CREATE TABLE [dbo].[tblProduct] (
     [nPrice] float NULL,
     [AlternateApprovedProduct] nvarchar(400) NULL,
     [ProductStateModifiedPersonId] int NULL,
-    [ProductRejectedFrom] nvarchar(400) NULL,
+    [ProductRejectedFrom] datetime NULL,
     [SupportedVersion] nvarchar(400) NULL,
     [ProductStateModifiedDate] datetime NULL,
     [IsProductCpeManual] bit NOT NULL DEFAULT 0,

@@ -55,6 +55,8 @@ public abstract class ServiceDatabase(string prefix)
         }).GetAwaiter().GetResult();
     }
 
+    protected Task Run(string taskName) => ServiceHost.RunAsync(taskName, connectionString);
+
     protected Task Run<T>() where T : Mimerex.Service.Tasks.Interfaces.TaskBase => ServiceHost.RunAsync<T>(connectionString);
 
     /// <summary>A ticket of the section for the requester, created by the product's ticket service.</summary>

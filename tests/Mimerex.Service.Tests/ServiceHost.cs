@@ -49,8 +49,12 @@ public static class ServiceHost
     public static ConcurrentQueue<string> Log { get; } = new();
 
     /// <summary>Runs the task's action once as the planner runs it for the tenant of that database.</summary>
-    public static async Task RunAsync<T>(string connectionString) where T : TaskBase
+    public static Task RunAsync<T>(string connectionString) where T : TaskBase => RunAsync(typeof(T).Name, connectionString);
+
+    /// <summary>The same for a task named as the Tasks setting names it (the planner finds it among the assembly's TaskBase types).</summary>
+    public static async Task RunAsync(string taskName, string connectionString)
     {
+        var type = typeof(TaskBase).Assembly.GetTypes().Single(t => t.IsSubclassOf(typeof(TaskBase)) && !t.IsAbstract && t.Name == taskName);
         var services = Services;
         await Task.Run(async () =>
         {
@@ -59,7 +63,7 @@ public static class ServiceHost
             MimerexAppsConfig.InitTenant(connectionString);
             MimerexContext.DbContextProvider.StartNewContextAfterFork();
             using var scope = services.CreateScope();
-            var task = scope.ServiceProvider.GetRequiredService<T>();
+            var task = (TaskBase)scope.ServiceProvider.GetRequiredService(type);
             await task.Action(CancellationToken.None);
         });
     }

@@ -482,8 +482,8 @@ GO
 
 CREATE TABLE [dbo].[ObjectRuleMapping] (
     [ObjectRuleId] int NULL,
-    [FromAllObjects] nvarchar(400) NULL,
-    [ObjectsOfAllTypes] nvarchar(400) NULL,
+    [FromAllObjects] bit NOT NULL DEFAULT 0,
+    [ObjectsOfAllTypes] bit NOT NULL DEFAULT 0,
     [FromObjectId] int NULL,
     [FromObjectTypeId] int NULL,
     [ObjectsOfTypeId] int NULL

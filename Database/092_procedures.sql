@@ -1541,7 +1541,8 @@ BEGIN
 END;
 GO
 
--- Moves objects chosen by the automatic rules (the MovedObject rows) to their targets.
+-- Moves objects chosen by the automatic rules (the MovedObject rows) to their targets (the caller,
+-- AutomaticObjectSortingService, writes their ObjectRuleLog rows).
 CREATE PROCEDURE Internal.spMoveAutomaticallyMultipleNodes
     @objects dbo.MovedObject READONLY
 AS
@@ -1557,8 +1558,6 @@ BEGIN
         SELECT @id = v1, @target = v2, @rule = v3 FROM @c_q WHERE n = @c_i;
         SET @c_i = @c_i + 1;
         EXEC dbo.spMoveNode @id, @target, NULL;
-        INSERT dbo.ObjectRuleLog (NodeId, NodeName, FromNodeId, FromNodeName, ObjectRuleId)
-        SELECT n.intNodeId, n.txtName, NULL, NULL, @rule FROM dbo.tblNode n WHERE n.intNodeId = @id;
     END;
 END;
 GO

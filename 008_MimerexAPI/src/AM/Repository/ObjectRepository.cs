@@ -1792,7 +1792,7 @@ select lintNodeId from tblHistory where dteDateTime > @lastMoveTime and (intFlag
                         lastMoveTime = moveInfoModel.LastMoveTime
                     },
                     transaction: scope.Transaction,
-                    flags: CommandFlags.Pipelined,
+                    flags: CommandFlags.Pipelined | CommandFlags.Buffered,
                     cancellationToken: cancellationToken
                 )
             );

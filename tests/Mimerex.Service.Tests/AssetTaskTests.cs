@@ -47,4 +47,30 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.Equal(office, Scalar("SELECT FromNodeId FROM dbo.ObjectRuleLog WHERE NodeId = @computer AND ObjectRuleId = @rule", new { computer, rule }));
         Assert.Equal(0, Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE intNodeId = @office AND lintParentId IS NOT NULL", new { office }));
     }
+
+    [Fact]
+    public async Task HandoverProtocolsNotificationsTask_RemindsTheRecipientOfAnUnsignedProtocol()
+    {
+        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        Execute("INSERT dbo.tProperty (sProperty, sPropertyValue) VALUES (N'Mimerex.StandardSenderAddress', N'assets@example.test')");
+        // Rule 2 reminds the person who received the assets one day after the protocol was issued.
+        Execute("UPDATE dbo.TransferConfirmAlertRule SET Active = 1, AlertAfterDays = 1 WHERE id = 2");
+        Execute("INSERT dbo.tEmailTemplate (mSubject, mTextBody, bActive, TransferConfirmAlertRuleId) VALUES (N'Please sign the handover protocol', N'The protocol waits for your signature.', 1, 2)");
+        Person("Eva Mala", "eva@example.test");
+        // The person's asset user (class 7), matched by e-mail.
+        int user = Node("Eva Mala", 7);
+        Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
+        // A handover protocol (document kind 2, confirmed by signature) issued two days ago, unsigned.
+        int protocol = Scalar(@"INSERT dbo.tblDocument (lintDocumentKindId, TransferConfirmTypeId, lintDestNodeId, IssuedDate)
+            VALUES (2, 2, @user, DATEADD(day, -2, GETUTCDATE())); SELECT SCOPE_IDENTITY()", new { user });
+        Execute("INSERT dbo.tDocument (AMDocumentId, sDocument) VALUES (@protocol, N'Handover 1')", new { protocol });
+
+        await Run("HandoverProtocolsNotificationsTask");
+
+        Assert.True(Scalar("SELECT COUNT(*) FROM dbo.TransferConfirmAlert WHERE DocumentId = @protocol AND RuleId = 2", new { protocol }) == 1, Logged);
+        var mail = new Rebex.Mail.MailMessage();
+        mail.Load((byte[])Value("SELECT EmlMail FROM dbo.MailMessage")!);
+        Assert.Equal("eva@example.test", mail.To[0].Address);
+        Assert.Equal("Please sign the handover protocol", mail.Subject);
+    }
 }

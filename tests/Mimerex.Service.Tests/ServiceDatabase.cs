@@ -44,6 +44,7 @@ public abstract class ServiceDatabase(string prefix)
     protected T InTenant<T>(Func<IServiceProvider, T> work)
     {
         var services = ServiceHost.Services;
+        Mimerex.API.Utils.CacheUtil.ClearCache();
         return Task.Run(() =>
         {
             DatabaseConfig.SetConnectionString(connectionString);

@@ -10,6 +10,11 @@ using Mimerex.Context;
 using Mimerex.Service.Infrastructure;
 using Mimerex.Service.Tasks.Interfaces;
 
+// The core library's cache is one per process and keyed without the tenant, so the tests, each on
+// a database of its own, run one after another, and each starts on an empty cache as a service
+// started on that database would.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Mimerex.Service.Tests;
 
 /// <summary>
@@ -56,6 +61,7 @@ public static class ServiceHost
     {
         var type = typeof(TaskBase).Assembly.GetTypes().Single(t => t.IsSubclassOf(typeof(TaskBase)) && !t.IsAbstract && t.Name == taskName);
         var services = Services;
+        Mimerex.API.Utils.CacheUtil.ClearCache();
         await Task.Run(async () =>
         {
             DatabaseConfig.SetConnectionString(connectionString);

@@ -30,13 +30,13 @@ public class MailTaskTests : ServiceDatabase
         // MailServerConnectionTypeId 4: IMAP
         Execute(@"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix, sHdSectionEmail,
                 MailServerConnectionTypeId, sHdSectionImapServer, ImapPort, bHdSectionImapSsl, sHdSectionMailboxLogin, sHdSectionMailboxPassword)
-            VALUES (3, N'Helpdesk', @typeId, N'[#', N']', @mailbox, 4, @host, @port, 0, @mailbox, @password)",
+            VALUES (13, N'Helpdesk', @typeId, N'[#', N']', @mailbox, 4, @host, @port, 0, @mailbox, @password)",
             new { typeId, mailbox, host = MailServers.Host, port = MailServers.ImapPort, password = MailServers.Password });
         // The section's tag pair, as saving a section stores it (SectionRepository.AddMessageTags).
         Execute("INSERT dbo.HdSectionMessageTag (Prefix, Suffix) VALUES (N'[#', N']')");
         int slaId = Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) VALUES (N'Standard', 24, 4); SELECT SCOPE_IDENTITY()");
-        Execute("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@slaId, 3, @requester, 1)", new { slaId, requester });
-        return 3;
+        Execute("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@slaId, 13, @requester, 1)", new { slaId, requester });
+        return 13;
     }
 
     static void Send(MimeMessage message)

@@ -220,5 +220,48 @@ namespace Mimerex.WebApp.Controllers.AM
 
             return PartialView("~/Views/AM/Objects/_Move.cshtml", model);
         }
+
+        /// <summary>
+        /// A null or empty ids list goes straight to the service. Any failure that is not
+        /// recognised is returned as a plain message, with no confirm or retry option.
+        /// </summary>
+        [HttpPost]
+        public async Task<ActionResult> RemoveAsync(IEnumerable<int> ids, bool forceCheck = false, CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                await objectsService.RemoveBulkAsync(ids, forceCheck, cancellationToken);
+                return Json(new { Error = false });
+            }
+            catch (InvalidBulkDeleteException ex)
+            {
+                return Json(new
+                {
+                    error = true,
+                    message = ex.Message,
+                    failedObjectIds = ex.FailedObjectIds
+                });
+            }
+            catch (ObjectsHaveResponsibilityIssuesException ex)
+            {
+                // confirm is offered only on a call without forceCheck. Once the user confirms and
+                // forceCheck is sent, the same error is final.
+                return Json(new
+                {
+                    error = true,
+                    confirm = !forceCheck,
+                    message = ex.Message,
+                    confirmText = Localization.DeleteResponsibilitiesTitle
+                });
+            }
+            catch (Exception ex)
+            {
+                return Json(new
+                {
+                    error = true,
+                    message = ex.Message
+                });
+            }
+        }
     }
 }

@@ -432,6 +432,13 @@ namespace Mimerex.WebApp.Service.AM
             }
         }
 
+        public Task RemoveBulkAsync(IEnumerable<int> objectIds, bool forceCheck, CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            apiObjectService.Remove(objectIds, forceCheck);
+            return Task.CompletedTask;
+        }
+
         /// <summary>
         /// Whether any of the objects carries the recipient comment property.
         /// </summary>

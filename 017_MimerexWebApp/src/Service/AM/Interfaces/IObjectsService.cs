@@ -62,6 +62,11 @@ namespace Mimerex.WebApp.Service.AM.Interfaces
         /// </summary>
         void Move(IEnumerable<int> objectIds, int destId, bool forceCheck, bool saveComment, string comment, int? ticketId, bool rulesConfirmed = false);
 
+        /// <summary>
+        /// Removes the objects: those in the recycle bin for good, the others into the recycle bin.
+        /// </summary>
+        Task RemoveBulkAsync(IEnumerable<int> objectIds, bool forceCheck, CancellationToken cancellationToken = default);
+
         void AddToAssetCheck(IEnumerable<int> objectIds);
 
         void ConfirmAssetCheck(IEnumerable<int> objectIds);

@@ -1,8 +1,4 @@
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
-using Mimerex.Tests.Shared;
 using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Controllers.Common;
@@ -22,18 +18,11 @@ public class ControllerWiringTests
     [Fact]
     public void ProgramsProvider_CreatesTheControllersOfTicketsObjectsPersonsUsersAndSettings()
     {
-        Environment.SetEnvironmentVariable("ConnectionStrings__Db", TestSqlServer.NewDatabase("Wiring"));
-        // The site runs from its project folder (it serves Custom/ from the working folder).
-        var projectDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../017_MimerexWebApp"));
-        Directory.SetCurrentDirectory(projectDir);
-        using var site = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(projectDir));
-        using var scope = site.Services.CreateScope();
-        // As inside a request: services the controllers make themselves find the request's scope.
-        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
+        using var site = new ViewRendering();
 
         foreach (var controller in new[] { typeof(TicketController), typeof(TicketsController), typeof(ObjectController), typeof(PersonController), typeof(UsersController), typeof(UserController), typeof(SettingsController) })
         {
-            Assert.IsType(controller, scope.ServiceProvider.GetRequiredService(controller));
+            Assert.IsType(controller, site.Services.GetRequiredService(controller));
         }
     }
 }

@@ -1159,7 +1159,7 @@ CREATE TABLE [dbo].[tblNode] (
     [IsSample] bit NOT NULL DEFAULT 0,
     [AssetLabelCreatedDate] datetime NULL,
     [RequiredPropertyAlert] bit NOT NULL DEFAULT 0,
-    [UniqueId] uniqueidentifier NULL,
+    [UniqueId] nvarchar(400) NULL,
     [bolAutoUpdate] bit NOT NULL DEFAULT 0,
     [bolIgnoreDifferences] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,

@@ -1515,7 +1515,7 @@ BEGIN
 END;
 GO
 
--- Moves several objects; @out = number of objects moved.
+-- Moves several objects; @out = the ObjectsBulkMoveResult flags (0 = Ok, 16 = a target inside a moved object).
 CREATE PROCEDURE dbo.spMoveNodes
     @objectIds nvarchar(max),
     @destinationId int,
@@ -1536,7 +1536,7 @@ BEGIN
         SELECT @id = v1 FROM @c_q WHERE n = @c_i;
         SET @c_i = @c_i + 1;
         EXEC @r = dbo.spMoveNode @id, @destinationId, @personId;
-        IF @r = 0 SET @out = @out + 1;
+        IF @r = 1 SET @out = 16;
     END;
 END;
 GO

@@ -20,6 +20,8 @@ namespace Mimerex.WebApp.Mappers.AM
         [MapProperty(nameof(ObjectsTreeModel.isParent), nameof(ObjectsTreeViewModel.folder))]
         [MapProperty(nameof(ObjectsTreeModel.isParent), nameof(ObjectsTreeViewModel.lazy))]
         [MapProperty(nameof(ObjectsTreeModel.drag), nameof(ObjectsTreeViewModel.drop))]
+        [MapperIgnoreSource(nameof(ObjectsTreeModel.children))]
+        [MapperIgnoreTarget(nameof(ObjectsTreeViewModel.children))]
         public static partial ObjectsTreeViewModel ToObjectsTreeViewModel(this ObjectsTreeModel source);
 
         /// <summary>
@@ -30,6 +32,8 @@ namespace Mimerex.WebApp.Mappers.AM
         [MapProperty(nameof(ObjectsTreeModel.isParent), nameof(ObjectsTreeAlertViewModel.folder))]
         [MapProperty(nameof(ObjectsTreeModel.isParent), nameof(ObjectsTreeAlertViewModel.lazy))]
         [MapProperty(nameof(ObjectsTreeModel.drag), nameof(ObjectsTreeAlertViewModel.drop))]
+        [MapperIgnoreSource(nameof(ObjectsTreeModel.children))]
+        [MapperIgnoreTarget(nameof(ObjectsTreeAlertViewModel.children))]
         public static partial ObjectsTreeAlertViewModel ToObjectsTreeAlertViewModel(this ObjectsTreeModel source);
 
         /// <summary>

@@ -1,0 +1,133 @@
+using System.Text;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.WebApp.Controllers.AM;
+using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.Objects;
+using Mimerex.WebApp.Service.Common.Interfaces;
+using Mimerex.WebApp.ViewModels.AM.Object;
+using Xunit;
+using ApiObjectService = Mimerex.API.AM.Service.Interfaces.IObjectService;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The asset management screens, rendered behind the licence check through ViewRendering, on a fresh
+/// database holding two objects made through the product's own object service, seen by an asset
+/// administrator.
+/// </summary>
+public class AmViewsTests
+{
+    sealed class AmSite : IDisposable
+    {
+        public ViewRendering Site { get; } = new ViewRendering();
+        public int RecycleBin { get; }
+        public int First { get; }
+        public int Second { get; }
+        public int KindId { get; }
+
+        public AmSite()
+        {
+            // What an installed database holds: the recycle bin (a hidden special object), the asset
+            // administrators' group with the signed-in person in it, a text property kind.
+            RecycleBin = Convert.ToInt32(Site.Scalar("INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) OUTPUT INSERTED.intNodeId VALUES (2, N'Recycle bin', 1, 1)"));
+            int role = Convert.ToInt32(Site.Scalar("INSERT dbo.tRole (sRole, RoleBehaviorId) OUTPUT INSERTED.iRoleId VALUES (N'Asset administrators', 8)"));
+            Site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @role); SELECT 0", ("@person", Site.PersonId), ("@role", role));
+            KindId = Convert.ToInt32(Site.Scalar("INSERT dbo.tblKind (txtName, KindDataTypeId, ColumnName) OUTPUT INSERTED.intKindId VALUES (N'Inventory number', 1, N'InventoryNumber')"));
+            Site.Scalar(@"INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1);
+                INSERT dbo.KindRight (KindId, ClassId, RoleId, CanRead, CanModify) VALUES (@kind, NULL, @role, 1, 1);
+                INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Person responsible for asset', 145, 4, N'PersonResponsibleForAsset'); SELECT 0", ("@kind", KindId), ("@role", role));
+            var objects = Site.Get<ApiObjectService>();
+            First = objects.Create(1, "PC-Alpha-4711", null, Site.PersonId);
+            Second = objects.Create(1, "PC-Beta-4712", null, Site.PersonId);
+            Site.Scalar(@"IF EXISTS (SELECT 1 FROM dbo.NodeCust WHERE NodeId = @node) UPDATE dbo.NodeCust SET InventoryNumber = N'INV-0815' WHERE NodeId = @node
+                ELSE INSERT dbo.NodeCust (NodeId, InventoryNumber) VALUES (@node, N'INV-0815'); SELECT 0", ("@node", First));
+        }
+
+        public string PropertyRow => $"{{\"NodeId\":{First},\"KindId\":{KindId},\"KindDataTypeId\":1,\"Name\":\"Inventory number\",\"ColumnName\":\"InventoryNumber\",\"CanModify\":true}}";
+
+        /// <summary>The controller from the site's provider, as inside the request, for an action that answers with data.</summary>
+        public T Controller<T>() where T : Controller
+        {
+            var controller = Site.Get<T>();
+            controller.ControllerContext = new ControllerContext(new ActionContext(Site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+            return controller;
+        }
+
+        public void Dispose() => Site.Dispose();
+    }
+
+    [Fact]
+    public async Task ObjectsPage_ShowsTheObjects()
+    {
+        using var am = new AmSite();
+
+        var html = await am.Site.RenderAsync<ObjectsController>(c => c.SearchTree("PC-", true, false, null, false, ObjectTreePurpose.Default, false));
+
+        Assert.Contains("PC-Alpha-4711", html);
+        Assert.Contains("PC-Beta-4712", html);
+        Assert.Contains($"Object/Index/{am.First}", html);
+    }
+
+    [Fact]
+    public async Task ObjectDetail_ShowsItsHeaderAndTabs()
+    {
+        using var am = new AmSite();
+
+        var header = await am.Site.RenderAsync<ObjectController>(c => c.GetDetailHeader(am.First, "property", "object", Mimerex.WebApp.Models.Detail.DetailTabMode.None, false));
+        var properties = await am.Site.RenderAsync<ObjectController>(c => c.GetDetailContent(am.First, "property", "object", Mimerex.WebApp.Models.Detail.DetailTabMode.None));
+
+        Assert.Contains("PC-Alpha-4711", header);
+        Assert.Contains($"data-object-id=\"{am.First}\"", properties);
+    }
+
+    [Fact]
+    public async Task ObjectEditForm_ShowsThePropertyValue()
+    {
+        using var am = new AmSite();
+
+        var html = await am.Site.RenderAsync<ObjectController>(c => c.EditPropertyValue(am.PropertyRow));
+
+        Assert.Contains("INV-0815", html);
+        Assert.Contains("action=\"/Object/EditPropertyValue\"", html);
+    }
+
+    [Fact]
+    public void PostedObjectEditForm_StoresTheChangedProperty()
+    {
+        using var am = new AmSite();
+        var model = new EditPropertyValueViewModel { NodeId = am.First, KindId = am.KindId, KindDataTypeId = 1, Name = "Inventory number", ColumnName = "InventoryNumber", StringValue = "INV-0816", IsEdit = true };
+
+        var controller = am.Controller<ObjectController>();
+        var result = controller.EditPropertyValue(model);
+
+        Assert.Equal(1, Assert.IsType<JsonResult>(result).Value);
+        Assert.Equal("INV-0816", am.Site.Scalar("SELECT InventoryNumber FROM dbo.NodeCust WHERE NodeId = @node", ("@node", am.First)));
+    }
+
+    [Fact]
+    public async Task RemovingOneOfTwoObjects_LeavesOne()
+    {
+        using var am = new AmSite();
+
+        var result = await am.Controller<ObjectsController>().RemoveAsync(new[] { am.First });
+
+        Assert.Equal("{ Error = False }", Assert.IsType<JsonResult>(result).Value!.ToString());
+        Assert.Equal(1, Convert.ToInt32(am.Site.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintClassId = 1 AND ISNULL(lintParentId, 0) <> @bin", ("@bin", am.RecycleBin))));
+    }
+
+    [Fact]
+    public async Task CsvImportForm_ShowsTheFileAndItsColumns()
+    {
+        using var am = new AmSite();
+        var directoryId = Guid.NewGuid();
+        var csv = Encoding.UTF8.GetBytes("nodeid;name;serial\r\n" + am.First + ";PC-Alpha-4711;SN-991\r\n");
+        am.Site.Get<ITemporaryDocumentsStore>().Add(directoryId, new tDocument(0, "objects.csv", "text/csv", csv), new MemoryStream(csv));
+
+        var html = await am.Site.RenderAsync<ImportCsvController>(c => c.SetUp(directoryId, null, null));
+
+        Assert.Contains("objects.csv", html);
+        Assert.Contains("<option value=\"serial\"", html);
+    }
+}

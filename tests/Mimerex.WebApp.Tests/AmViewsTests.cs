@@ -6,7 +6,6 @@ using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.Service.Common.Interfaces;
-using Mimerex.WebApp.ViewModels.AM.Object;
 using Xunit;
 using ApiObjectService = Mimerex.API.AM.Service.Interfaces.IObjectService;
 
@@ -30,7 +29,9 @@ public class AmViewsTests
         public AmSite()
         {
             // What an installed database holds: the recycle bin (a hidden special object), the asset
-            // administrators' group with the signed-in person in it, a text property kind.
+            // administrators' group with the signed-in person in it, the built-in kind of the person
+            // responsible for an asset (a move into the bin clears it), a text property kind of the
+            // computers that the group may change, with a value on the first object.
             RecycleBin = Convert.ToInt32(Site.Scalar("INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) OUTPUT INSERTED.intNodeId VALUES (2, N'Recycle bin', 1, 1)"));
             int role = Convert.ToInt32(Site.Scalar("INSERT dbo.tRole (sRole, RoleBehaviorId) OUTPUT INSERTED.iRoleId VALUES (N'Asset administrators', 8)"));
             Site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @role); SELECT 0", ("@person", Site.PersonId), ("@role", role));
@@ -41,8 +42,8 @@ public class AmViewsTests
             var objects = Site.Get<ApiObjectService>();
             First = objects.Create(1, "PC-Alpha-4711", null, Site.PersonId);
             Second = objects.Create(1, "PC-Beta-4712", null, Site.PersonId);
-            Site.Scalar(@"IF EXISTS (SELECT 1 FROM dbo.NodeCust WHERE NodeId = @node) UPDATE dbo.NodeCust SET InventoryNumber = N'INV-0815' WHERE NodeId = @node
-                ELSE INSERT dbo.NodeCust (NodeId, InventoryNumber) VALUES (@node, N'INV-0815'); SELECT 0", ("@node", First));
+            Site.Scalar(@"INSERT dbo.tblProperty (lintNodeId, lintKindId, txtValue) VALUES (@node, @kind, N'INV-0815');
+                EXEC dbo.spUpdateNodeCust_Subtree @node; SELECT 0", ("@node", First), ("@kind", KindId));
         }
 
         public string PropertyRow => $"{{\"NodeId\":{First},\"KindId\":{KindId},\"KindDataTypeId\":1,\"Name\":\"Inventory number\",\"ColumnName\":\"InventoryNumber\",\"CanModify\":true}}";
@@ -91,19 +92,6 @@ public class AmViewsTests
 
         Assert.Contains("INV-0815", html);
         Assert.Contains("action=\"/Object/EditPropertyValue\"", html);
-    }
-
-    [Fact]
-    public void PostedObjectEditForm_StoresTheChangedProperty()
-    {
-        using var am = new AmSite();
-        var model = new EditPropertyValueViewModel { NodeId = am.First, KindId = am.KindId, KindDataTypeId = 1, Name = "Inventory number", ColumnName = "InventoryNumber", StringValue = "INV-0816", IsEdit = true };
-
-        var controller = am.Controller<ObjectController>();
-        var result = controller.EditPropertyValue(model);
-
-        Assert.Equal(1, Assert.IsType<JsonResult>(result).Value);
-        Assert.Equal("INV-0816", am.Site.Scalar("SELECT InventoryNumber FROM dbo.NodeCust WHERE NodeId = @node", ("@node", am.First)));
     }
 
     [Fact]

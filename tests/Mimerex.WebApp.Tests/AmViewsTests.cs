@@ -28,17 +28,17 @@ public class AmViewsTests
 
         public AmSite()
         {
-            // What an installed database holds: the recycle bin (a hidden special object), the asset
-            // administrators' group with the signed-in person in it, the built-in kind of the person
-            // responsible for an asset (a move into the bin clears it), a text property kind of the
+            // What an installed database holds besides Database/'s own rows: the recycle bin (a hidden
+            // special object), the signed-in person in the asset administrators' group, a text property kind of the
             // computers that the group may change, with a value on the first object.
             RecycleBin = Convert.ToInt32(Site.Scalar("INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) OUTPUT INSERTED.intNodeId VALUES (2, N'Recycle bin', 1, 1)"));
-            int role = Convert.ToInt32(Site.Scalar("INSERT dbo.tRole (sRole, RoleBehaviorId) OUTPUT INSERTED.iRoleId VALUES (N'Asset administrators', 8)"));
+            int role = Convert.ToInt32(Site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 8"));
             Site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @role); SELECT 0", ("@person", Site.PersonId), ("@role", role));
+            // as the group editor does after a membership change (the rights are cached per person id)
+            Mimerex.API.Common.PersonRights.ClearUserRightsCache(Site.PersonId);
             KindId = Convert.ToInt32(Site.Scalar("INSERT dbo.tblKind (txtName, KindDataTypeId, ColumnName) OUTPUT INSERTED.intKindId VALUES (N'Inventory number', 1, N'InventoryNumber')"));
             Site.Scalar(@"INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1);
-                INSERT dbo.KindRight (KindId, ClassId, RoleId, CanRead, CanModify) VALUES (@kind, NULL, @role, 1, 1);
-                INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Person responsible for asset', 145, 4, N'PersonResponsibleForAsset'); SELECT 0", ("@kind", KindId), ("@role", role));
+                INSERT dbo.KindRight (KindId, ClassId, RoleId, CanRead, CanModify) VALUES (@kind, NULL, @role, 1, 1); SELECT 0", ("@kind", KindId), ("@role", role));
             var objects = Site.Get<ApiObjectService>();
             First = objects.Create(1, "PC-Alpha-4711", null, Site.PersonId);
             Second = objects.Create(1, "PC-Beta-4712", null, Site.PersonId);
@@ -102,7 +102,7 @@ public class AmViewsTests
         var result = await am.Controller<ObjectsController>().RemoveAsync(new[] { am.First });
 
         Assert.Equal("{ Error = False }", Assert.IsType<JsonResult>(result).Value!.ToString());
-        Assert.Equal(1, Convert.ToInt32(am.Site.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintClassId = 1 AND ISNULL(lintParentId, 0) <> @bin", ("@bin", am.RecycleBin))));
+        Assert.Equal(1, Convert.ToInt32(am.Site.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintClassId = 1 AND IsTemplate = 0 AND ISNULL(lintParentId, 0) <> @bin", ("@bin", am.RecycleBin))));
     }
 
     [Fact]

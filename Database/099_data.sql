@@ -192,3 +192,7 @@ INSERT dbo.tHdSectionRights (liHdSectionRightsHdSectionId, liHdSectionRightsRole
     SELECT s, iRoleId, N'1', N'1', (SELECT iRoleId FROM dbo.tRole WHERE bRoleEveryone = 1) FROM dbo.tRole CROSS JOIN (VALUES (2), (3)) v(s) WHERE RoleBehaviorId = 3 OR iRoleId = 1002;
 EXEC dbo.spUpdateHdSectionRightsCache;
 GO
+
+-- The derived role memberships of the persons above (the everyone-role holds every active person).
+EXEC dbo.spRefreshRolePersonMembership;
+GO

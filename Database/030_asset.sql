@@ -509,7 +509,7 @@ CREATE TABLE [dbo].[ProfileValue] (
     [IntValue] int NULL,
     [PersonId] int NULL,
     [ValueName] nvarchar(400) NULL,
-    [Backup] nvarchar(400) NULL
+    [Backup] bit NOT NULL DEFAULT 0
 );
 GO
 

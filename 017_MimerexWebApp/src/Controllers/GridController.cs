@@ -65,9 +65,10 @@ namespace Mimerex.WebApp.Controllers
 
             var resp = await grid.HandleCallbackAsync(model);
 
-            // Unlike the unread-count callback, this assumes the response always has an app
-            // operation.
-            PerformanceHelper.AddPerformanceHeaders(Response, resp.GetAppOperation().Type, resp.GetAppOperationData(), this);
+            // The performance headers are added only when an operation type exists (the objects'
+            // and most other grids' responses have none).
+            if (resp.GetAppOperation()?.Type != null)
+                PerformanceHelper.AddPerformanceHeaders(Response, resp.GetAppOperation().Type, resp.GetAppOperationData(), this);
 
             return Content(resp.GetJson(), "application/json");
         }

@@ -8,3 +8,10 @@ function CreateUrl(url, params) {
     }
     return url + (url.indexOf("?") < 0 ? "?" : "&") + query;
 }
+
+// The layout's values the views read (the device, the insider preview, the tree's icons).
+var LAYOUT_GLOBAL = window.LAYOUT_GLOBAL || {
+    device: { mobileDeviceOrOA: false },
+    insiderPreview: false,
+    icons: { treeCollapse: 'chevron_down_20_regular', treeExpand: 'chevron_right_20_regular' }
+};

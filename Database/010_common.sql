@@ -234,7 +234,7 @@ GO
 
 CREATE TABLE [dbo].[PersonTicketDisplay] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [EventsNotDisplayed] int NULL,
+    [EventsNotDisplayed] bit NULL,
     [PersonId] int NULL,
     [LastDisplayed] datetime NULL,
     [TicketId] int NULL,
@@ -569,6 +569,8 @@ CREATE TABLE [dbo].[tOpeningHours] (
     [mDescription] nvarchar(max) NULL,
     [TimeZoneId] int NULL,
     [mNotes] nvarchar(max) NULL,
+    [ActualOpeningHoursEnd] datetime NULL,
+    [NextOpeningHoursStart] datetime NULL,
     CONSTRAINT [PK_tOpeningHours] PRIMARY KEY ([iOpeningHoursId])
 );
 GO

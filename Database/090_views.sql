@@ -241,7 +241,13 @@ SELECT t.iHdTicketId AS liHdTicketId,
          WHEN t.dHdTicketDeadline IS NOT NULL THEN 1 END AS NextActionStringId,
     CASE WHEN t.dHdTicketResolved IS NOT NULL THEN NULL ELSE COALESCE(t.NextActionDeadline, t.dHdTicketDeadline) END AS NextActionDeadline,
     t.WaitedForUserHours AS nWaitingForUserHours,
-    t.SlaPausedHours
+    t.SlaPausedHours,
+    -- the hours of the pause going on, the hours waited for the user, the ticket's open hours (to its
+    -- resolution or now) with and without them
+    CASE WHEN t.CurrentSlaPauseStart IS NOT NULL THEN DATEDIFF(SECOND, t.CurrentSlaPauseStart, GETUTCDATE()) / 3600.0 END AS SlaPausingHours,
+    t.WaitedForUserHours AS nWaitedForUserHours,
+    DATEDIFF(SECOND, t.dHdTicket, ISNULL(t.dHdTicketResolved, GETUTCDATE())) / 3600.0 AS nOpenTimeHours,
+    DATEDIFF(SECOND, t.dHdTicket, ISNULL(t.dHdTicketResolved, GETUTCDATE())) / 3600.0 - ISNULL(t.WaitedForUserHours, 0) AS nOpenTimeWithoutWaitingHours
 FROM dbo.tHdTicket t
 LEFT JOIN dbo.TicketState ts ON ts.id = t.TicketStateId;
 GO

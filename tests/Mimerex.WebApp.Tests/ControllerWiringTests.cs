@@ -22,6 +22,8 @@ public class ControllerWiringTests
     [Fact]
     public void ProgramsProvider_CreatesTheControllersOfTicketsObjectsPersonsUsersAndSettings()
     {
+        // The site starts afresh in this process (not on an earlier site's disposed library provider).
+        Mimerex.API.Setting.LibraryLifecycle.ServiceProvider = null;
         Environment.SetEnvironmentVariable("ConnectionStrings__Db", TestSqlServer.NewDatabase("Wiring"));
         // The site runs from its project folder (it serves Custom/ from the working folder).
         var projectDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../017_MimerexWebApp"));

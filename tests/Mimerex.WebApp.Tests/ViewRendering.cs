@@ -53,6 +53,9 @@ public sealed class ViewRendering : IDisposable
 
     public ViewRendering(string personName = "Tess Tester")
     {
+        // The site starts afresh in this process: the library's provider (a static the site's Program sets
+        // once) is not an earlier site's disposed one.
+        Mimerex.API.Setting.LibraryLifecycle.ServiceProvider = null;
         ConnectionString = TestSqlServer.NewDatabase("Views");
         Environment.SetEnvironmentVariable("ConnectionStrings__Db", ConnectionString);
         // The site runs from its project folder (it serves Custom/ from the working folder).

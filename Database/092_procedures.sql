@@ -1515,7 +1515,7 @@ BEGIN
 END;
 GO
 
--- Moves several objects; @out = number of objects moved.
+-- Moves several objects; @out = the ObjectsBulkMoveResult flags (0 = Ok, 16 = a target inside a moved object).
 CREATE PROCEDURE dbo.spMoveNodes
     @objectIds nvarchar(max),
     @destinationId int,
@@ -1536,12 +1536,13 @@ BEGIN
         SELECT @id = v1 FROM @c_q WHERE n = @c_i;
         SET @c_i = @c_i + 1;
         EXEC @r = dbo.spMoveNode @id, @destinationId, @personId;
-        IF @r = 0 SET @out = @out + 1;
+        IF @r = 1 SET @out = 16;
     END;
 END;
 GO
 
--- Moves objects chosen by the automatic rules (the MovedObject rows) to their targets.
+-- Moves objects chosen by the automatic rules (the MovedObject rows) to their targets (the caller,
+-- AutomaticObjectSortingService, writes their ObjectRuleLog rows).
 CREATE PROCEDURE Internal.spMoveAutomaticallyMultipleNodes
     @objects dbo.MovedObject READONLY
 AS
@@ -1557,8 +1558,6 @@ BEGIN
         SELECT @id = v1, @target = v2, @rule = v3 FROM @c_q WHERE n = @c_i;
         SET @c_i = @c_i + 1;
         EXEC dbo.spMoveNode @id, @target, NULL;
-        INSERT dbo.ObjectRuleLog (NodeId, NodeName, FromNodeId, FromNodeName, ObjectRuleId)
-        SELECT n.intNodeId, n.txtName, NULL, NULL, @rule FROM dbo.tblNode n WHERE n.intNodeId = @id;
     END;
 END;
 GO

@@ -53,13 +53,12 @@ public sealed class ViewRendering : IDisposable
 
     public ViewRendering(string personName = "Tess Tester")
     {
-        // The site starts afresh in this process: the library's provider (a static the site's Program sets
-        // once) is not an earlier site's disposed one.
-        Mimerex.API.Setting.LibraryLifecycle.ServiceProvider = null;
         ConnectionString = TestSqlServer.NewDatabase("Views");
         Environment.SetEnvironmentVariable("ConnectionStrings__Db", ConnectionString);
         // The site runs from its project folder (it serves Custom/ from the working folder).
         Directory.SetCurrentDirectory(ProjectDir);
+        // as in a fresh process: the library builds on the new site's provider, not an earlier site's
+        Mimerex.API.Setting.LibraryLifecycle.ServiceProvider = null;
         factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(ProjectDir));
         scope = factory.Services.CreateScope();
 
@@ -110,6 +109,7 @@ OUTPUT INSERTED.iPersonId VALUES (@name, @login, 0, 0, 0, 0, 0, 0, 0, 1033, 1, G
             RouteValues = new Dictionary<string, string> { ["controller"] = controllerName, ["action"] = actionName },
         };
         HttpContext.Features.Set<IRoutingFeature>(new RoutingFeature { RouteData = routeData });
+        HttpContext.Request.RouteValues = routeData.Values;
         var actionContext = new ActionContext(HttpContext, routeData, descriptor);
         controller.ControllerContext = new ControllerContext(actionContext);
 

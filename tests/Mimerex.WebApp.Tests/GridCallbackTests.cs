@@ -36,11 +36,11 @@ public class GridCallbackTests(GridCallbackTests.Site site) : IClassFixture<Grid
         {
             Rendering = new ViewRendering("Eva Grid");
             // an administrator and asset administrator sees every object and ticket
-            Rendering.Scalar(@"INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators');
-                INSERT dbo.tRole (sRole, RoleBehaviorId, dRoleCreated) VALUES (N'Asset administrators', 8, GETUTCDATE());
-                INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) SELECT @person, iRoleId FROM dbo.tRole WHERE RoleBehaviorId IN (3, 8)", ("@person", Rendering.PersonId));
+            Rendering.Scalar(@"INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) SELECT @person, iRoleId FROM dbo.tRole WHERE RoleBehaviorId IN (3, 8)", ("@person", Rendering.PersonId));
             Objects = TwoObjects(Rendering);
             Tickets = TwoTickets(Rendering);
+            // the person's roles changed, as the product's role changes do: its cached rights go
+            Mimerex.API.Common.PersonRights.ClearUserRightsCache(Rendering.PersonId);
         }
 
         public void Dispose() => Rendering.Dispose();
@@ -72,7 +72,9 @@ public class GridCallbackTests(GridCallbackTests.Site site) : IClassFixture<Grid
             fields = view.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width }).ToList(),
         });
 
-        Assert.Equal(2, (int)response["rowCount"]);
+        // every ticket, every object but the templates (the new database holds a folder of them)
+        var expectedRows = gridType == typeof(ObjectsGrid) ? Convert.ToInt32(rendering.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE IsTemplate = 0")) : 2;
+        Assert.Equal(expectedRows, (int)response["rowCount"]);
         foreach (var key in keys)
             Assert.Contains($"data-key=\"{key}\"", (string)response["rowsHtml"]);
         // the grid's own columns; the property and custom columns it adds from the database are

@@ -114,7 +114,7 @@ CREATE TABLE [dbo].[KindRight] (
     [ClassId] int NULL,
     [CanRead] bit NOT NULL DEFAULT 0,
     [RoleId] int NULL,
-    [CanModify] bit NOT NULL DEFAULT 0,
+    [CanModify] bit NULL DEFAULT 0,
     [ADGroupName] nvarchar(400) NULL,
     [bolApproveReserveResolve] bit NOT NULL DEFAULT 0,
     [bolMyRequestsWithPriorityCanSelect] bit NOT NULL DEFAULT 0,

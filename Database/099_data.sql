@@ -162,10 +162,13 @@ INSERT dbo.TicketType (id, TicketType) VALUES (1, N'Request');
 SET IDENTITY_INSERT dbo.TicketType OFF;
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, CustomMessageForApproverTemplate) SELECT s, b, 1, N'Please approve the request.'
     FROM (VALUES (N'New', 1), (N'Assigned', 2), (N'Resolved', 3), (N'Closed', 11)) v(s, b);
+-- The shared expired state (no process, behaviour 9) an approval state's expiry leads to by default
+-- (ProcessRepository.FindExpiredState, EditStateModel).
+INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Expired', 9, NULL);
 SET IDENTITY_INSERT dbo.TicketRelationType ON;
 INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1);
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
-INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId) VALUES (2, N'Technical support', 1), (3, N'Coffee break', 1);
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor) VALUES (2, N'Technical support', N'Technical support', 1, 16756255), (3, N'Coffee break', N'Coffee break', 1, 16756255);
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
 SET IDENTITY_INSERT dbo.tSla OFF;

@@ -387,7 +387,7 @@ namespace Mimerex.WebApp.Service.Common
 
         private async Task<InitialSetupSectionBaseModel> GetOutboundInboundEmailsSectionModel(CancellationToken cancellationToken)
         {
-            var model = await initialSetupRepository.GetOutboundInboundEmailsModelAsync(cancellationToken);
+            var model = await initialSetupRepository.GetOutboundInboundEmailsModelAsync(cancellationToken) ?? new OutboundInboundEmailsModel();
 
             int outboundAuthTypeId = await initialSetupRepository.GetSendEmailMethodTypeIdForOutboundEmailsAsync(cancellationToken);
             bool exists = await initialSetupRepository.ExistsSectionWithNonGraphApiConnectionTypeAsync(cancellationToken);

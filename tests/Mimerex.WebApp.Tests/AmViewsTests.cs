@@ -1,0 +1,121 @@
+using System.Text;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.WebApp.Controllers.AM;
+using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.Objects;
+using Mimerex.WebApp.Service.Common.Interfaces;
+using Xunit;
+using ApiObjectService = Mimerex.API.AM.Service.Interfaces.IObjectService;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The asset management screens, rendered behind the licence check through ViewRendering, on a fresh
+/// database holding two objects made through the product's own object service, seen by an asset
+/// administrator.
+/// </summary>
+public class AmViewsTests
+{
+    sealed class AmSite : IDisposable
+    {
+        public ViewRendering Site { get; } = new ViewRendering();
+        public int RecycleBin { get; }
+        public int First { get; }
+        public int Second { get; }
+        public int KindId { get; }
+
+        public AmSite()
+        {
+            // What an installed database holds besides Database/'s own rows: the recycle bin (a hidden
+            // special object), the signed-in person in the asset administrators' group, a text property kind of the
+            // computers that the group may change, with a value on the first object.
+            RecycleBin = Convert.ToInt32(Site.Scalar("INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) OUTPUT INSERTED.intNodeId VALUES (2, N'Recycle bin', 1, 1)"));
+            int role = Convert.ToInt32(Site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 8"));
+            Site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @role); SELECT 0", ("@person", Site.PersonId), ("@role", role));
+            // as the group editor does after a membership change (the rights are cached per person id)
+            Mimerex.API.Common.PersonRights.ClearUserRightsCache(Site.PersonId);
+            KindId = Convert.ToInt32(Site.Scalar("INSERT dbo.tblKind (txtName, KindDataTypeId, ColumnName) OUTPUT INSERTED.intKindId VALUES (N'Inventory number', 1, N'InventoryNumber')"));
+            Site.Scalar(@"INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1);
+                INSERT dbo.KindRight (KindId, ClassId, RoleId, CanRead, CanModify) VALUES (@kind, NULL, @role, 1, 1); SELECT 0", ("@kind", KindId), ("@role", role));
+            var objects = Site.Get<ApiObjectService>();
+            First = objects.Create(1, "PC-Alpha-4711", null, Site.PersonId);
+            Second = objects.Create(1, "PC-Beta-4712", null, Site.PersonId);
+            Site.Scalar(@"INSERT dbo.tblProperty (lintNodeId, lintKindId, txtValue) VALUES (@node, @kind, N'INV-0815');
+                EXEC dbo.spUpdateNodeCust_Subtree @node; SELECT 0", ("@node", First), ("@kind", KindId));
+        }
+
+        public string PropertyRow => $"{{\"NodeId\":{First},\"KindId\":{KindId},\"KindDataTypeId\":1,\"Name\":\"Inventory number\",\"ColumnName\":\"InventoryNumber\",\"CanModify\":true}}";
+
+        /// <summary>The controller from the site's provider, as inside the request, for an action that answers with data.</summary>
+        public T Controller<T>() where T : Controller
+        {
+            var controller = Site.Get<T>();
+            controller.ControllerContext = new ControllerContext(new ActionContext(Site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+            return controller;
+        }
+
+        public void Dispose() => Site.Dispose();
+    }
+
+    [Fact]
+    public async Task ObjectsPage_ShowsTheObjects()
+    {
+        using var am = new AmSite();
+
+        var html = await am.Site.RenderAsync<ObjectsController>(c => c.SearchTree("PC-", true, false, null, false, ObjectTreePurpose.Default, false));
+
+        Assert.Contains("PC-Alpha-4711", html);
+        Assert.Contains("PC-Beta-4712", html);
+        Assert.Contains($"Object/Index/{am.First}", html);
+    }
+
+    [Fact]
+    public async Task ObjectDetail_ShowsItsHeaderAndTabs()
+    {
+        using var am = new AmSite();
+
+        var header = await am.Site.RenderAsync<ObjectController>(c => c.GetDetailHeader(am.First, "property", "object", Mimerex.WebApp.Models.Detail.DetailTabMode.None, false));
+        var properties = await am.Site.RenderAsync<ObjectController>(c => c.GetDetailContent(am.First, "property", "object", Mimerex.WebApp.Models.Detail.DetailTabMode.None));
+
+        Assert.Contains("PC-Alpha-4711", header);
+        Assert.Contains($"data-object-id=\"{am.First}\"", properties);
+    }
+
+    [Fact]
+    public async Task ObjectEditForm_ShowsThePropertyValue()
+    {
+        using var am = new AmSite();
+
+        var html = await am.Site.RenderAsync<ObjectController>(c => c.EditPropertyValue(am.PropertyRow));
+
+        Assert.Contains("INV-0815", html);
+        Assert.Contains("action=\"/Object/EditPropertyValue\"", html);
+    }
+
+    [Fact]
+    public async Task RemovingOneOfTwoObjects_LeavesOne()
+    {
+        using var am = new AmSite();
+
+        var result = await am.Controller<ObjectsController>().RemoveAsync(new[] { am.First });
+
+        Assert.Equal("{ Error = False }", Assert.IsType<JsonResult>(result).Value!.ToString());
+        Assert.Equal(1, Convert.ToInt32(am.Site.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintClassId = 1 AND IsTemplate = 0 AND ISNULL(lintParentId, 0) <> @bin", ("@bin", am.RecycleBin))));
+    }
+
+    [Fact]
+    public async Task CsvImportForm_ShowsTheFileAndItsColumns()
+    {
+        using var am = new AmSite();
+        var directoryId = Guid.NewGuid();
+        var csv = Encoding.UTF8.GetBytes("nodeid;name;serial\r\n" + am.First + ";PC-Alpha-4711;SN-991\r\n");
+        am.Site.Get<ITemporaryDocumentsStore>().Add(directoryId, new tDocument(0, "objects.csv", "text/csv", csv), new MemoryStream(csv));
+
+        var html = await am.Site.RenderAsync<ImportCsvController>(c => c.SetUp(directoryId, null, null));
+
+        Assert.Contains("objects.csv", html);
+        Assert.Contains("<option value=\"serial\"", html);
+    }
+}

@@ -9,12 +9,16 @@ namespace Mimerex.RestApi.Tests;
 /// </summary>
 public sealed class RestApiHost : IDisposable
 {
-    private readonly ProgramProcess program = new("019_MimerexRestApi", "Mimerex.RestApi", TestSqlServer.NewDatabase("RestApi"));
+    private readonly ProgramProcess program;
 
     public HttpClient Client { get; }
 
+    /// <summary>The program's database.</summary>
+    public string ConnectionString { get; } = TestSqlServer.NewDatabase("RestApi");
+
     public RestApiHost()
     {
+        program = new("019_MimerexRestApi", "Mimerex.RestApi", ConnectionString);
         Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{program.Port}") };
     }
 

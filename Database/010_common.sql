@@ -569,6 +569,9 @@ CREATE TABLE [dbo].[tOpeningHours] (
     [mDescription] nvarchar(max) NULL,
     [TimeZoneId] int NULL,
     [mNotes] nvarchar(max) NULL,
+    -- End of the current opening-hours interval and start of the next (the ticket list's remaining hours read them).
+    [ActualOpeningHoursEnd] datetime NULL,
+    [NextOpeningHoursStart] datetime NULL,
     CONSTRAINT [PK_tOpeningHours] PRIMARY KEY ([iOpeningHoursId])
 );
 GO

@@ -241,7 +241,9 @@ SELECT t.iHdTicketId AS liHdTicketId,
          WHEN t.dHdTicketDeadline IS NOT NULL THEN 1 END AS NextActionStringId,
     CASE WHEN t.dHdTicketResolved IS NOT NULL THEN NULL ELSE COALESCE(t.NextActionDeadline, t.dHdTicketDeadline) END AS NextActionDeadline,
     t.WaitedForUserHours AS nWaitingForUserHours,
-    t.SlaPausedHours
+    t.SlaPausedHours,
+    -- Hours of the pause going on now (none when the SLA runs).
+    CAST(DATEDIFF(SECOND, t.CurrentSlaPauseStart, GETUTCDATE()) AS float) / 3600.0 AS SlaPausingHours
 FROM dbo.tHdTicket t
 LEFT JOIN dbo.TicketState ts ON ts.id = t.TicketStateId;
 GO

@@ -50,11 +50,14 @@ public sealed class ProgramProvider : IDisposable
         return Convert.ToInt32(command.ExecuteScalar());
     }
 
-    /// <summary>A person of the given roles (by RoleBehaviorId), a role made for each.</summary>
+    /// <summary>A person of the given roles (by RoleBehaviorId), a role made for each; with the row of
+    /// custom values the product's database gives each person (the code reads persons joined to
+    /// it; the SQL Server stand-in runs no triggers).</summary>
     public int NewPerson(string name, params int[] roleBehaviorIds)
     {
         int personId = Scalar(@"INSERT dbo.tPerson (sPerson, sPersonLogin, sPersonEmail, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
             VALUES (@name, @name, @name + N'@example.test', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()", ("@name", name));
+        Scalar("INSERT dbo.tPersonCust (liPersonId) VALUES (@person); SELECT 1", ("@person", personId));
         foreach (var behaviorId in roleBehaviorIds)
         {
             int roleId = Scalar("INSERT dbo.tRole (sRole, RoleBehaviorId) VALUES (@name, @behavior); SELECT SCOPE_IDENTITY()",

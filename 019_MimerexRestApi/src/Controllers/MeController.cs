@@ -45,8 +45,7 @@ namespace Mimerex.RestApi.Controllers
             {
                 Request.ODataFeature().SelectExpandClause = options.SelectExpand.SelectExpandClause;
             }
-            var queryParams = options.ToQueryParams(dynamicQuery: true);
-            queryParams.Id = PersonPrincipal.CurrentPersonId;
+            var queryParams = options.ToQueryParams(dynamicQuery: true).ForKey(PersonPrincipal.CurrentPersonId);
             var me = await userService.GetById(queryParams, cancellationToken);
             if (me == null)
             {

@@ -39,8 +39,7 @@ namespace Mimerex.RestApi.Controllers
         {
             // The key in the URL replaces any id taken from the query options, so the path always
             // decides which definition is returned.
-            var queryParams = options.ToQueryParams(retrieveAll: true);
-            queryParams.Id = key;
+            var queryParams = options.ToQueryParams(retrieveAll: true).ForKey(key);
             var result = await objectPropertyDefinitionService.GetByIdAsync(queryParams, cancellationToken);
             // A missing definition returns 404 rather than an empty body.
             if (result == null)

@@ -59,8 +59,7 @@ namespace Mimerex.RestApi.Controllers
             {
                 Request.ODataFeature().SelectExpandClause = options.SelectExpand.SelectExpandClause;
             }
-            var queryParams = options.ToQueryParams(dynamicQuery: true);
-            queryParams.Id = key;
+            var queryParams = options.ToQueryParams(dynamicQuery: true).ForKey(key);
             // The object service reads through the rights filter: an object the caller may not
             // see is as absent as one that does not exist.
             var asset = await objectService.GetById(queryParams);

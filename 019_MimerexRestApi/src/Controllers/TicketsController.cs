@@ -52,8 +52,7 @@ namespace Mimerex.RestApi.Controllers
             {
                 Request.ODataFeature().SelectExpandClause = options.SelectExpand.SelectExpandClause;
             }
-            var queryParams = options.ToQueryParams(dynamicQuery: true);
-            queryParams.Id = key;
+            var queryParams = options.ToQueryParams(dynamicQuery: true).ForKey(key);
             var ticket = await ticketService.GetById(queryParams, cancellationToken);
             if (ticket == null)
             {

@@ -51,8 +51,7 @@ namespace Mimerex.RestApi.Controllers
 
         public async Task<IActionResult> Get([FromODataUri] int key, ODataQueryOptions<User> options, CancellationToken cancellationToken)
         {
-            var queryParams = options.ToQueryParams(dynamicQuery: true);
-            queryParams.Id = key;
+            var queryParams = options.ToQueryParams(dynamicQuery: true).ForKey(key);
             var user = await userService.GetById(queryParams, cancellationToken);
             if (user == null)
             {

@@ -58,6 +58,7 @@ namespace Mimerex.RestApi.Utils
             }
 
             var semanticSearch = options.Request?.Query[SemanticSearchParameter].ToString();
+            var sql = ODataFilterToSql.ConvertFilter(filter, parameters);
 
             return new ODataQueryParams
             {
@@ -70,12 +71,30 @@ namespace Mimerex.RestApi.Utils
                 SemanticSearch = string.IsNullOrEmpty(semanticSearch) ? null : semanticSearch,
                 Skip = options.Skip?.Value ?? 0,
                 Top = pageSize,
-                SqlFilter = new SqlFilter
+                // No $filter, no SQL filter: the repositories read a present one as SQL to match.
+                SqlFilter = sql == null ? null : new SqlFilter
                 {
-                    Sql = ODataFilterToSql.ConvertFilter(filter, parameters),
+                    Sql = sql,
                     Params = parameters
                 }
             };
+        }
+
+        /// <summary>
+        /// Narrows the parameters to the row of the key (the route's {key}): its id, and
+        /// "[id] = @id" joined to any $filter, as the repositories read one row.
+        /// </summary>
+        public static ODataQueryParams ForKey(this ODataQueryParams queryParams, int key)
+        {
+            queryParams.Id = key;
+            var parameters = queryParams.SqlFilter?.Params ?? new Dictionary<string, object>();
+            parameters["id"] = key;
+            queryParams.SqlFilter = new SqlFilter
+            {
+                Sql = queryParams.SqlFilter?.Sql == null ? "[id] = @id" : $"[id] = @id AND ({queryParams.SqlFilter.Sql})",
+                Params = parameters
+            };
+            return queryParams;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Mimerex.Snmp.Tests;
 
 /// <summary>
 /// The scanner's services wired as Program wires them, with settings pointing at the test snmpd
-/// and the given REST API address; logs are kept in Logs.
+/// and the given REST API address and app account; logs are kept in Logs.
 /// </summary>
 public sealed class ScannerHost : IDisposable
 {
@@ -19,11 +19,13 @@ public sealed class ScannerHost : IDisposable
 
     public ConcurrentQueue<string> Logs { get; } = new();
 
-    public ScannerHost(string restApiUrl)
+    public ScannerHost(string restApiUrl, string? userName = null, string? password = null)
     {
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["RestAPI:Url"] = restApiUrl,
+            ["RestAPI:UserName"] = userName,
+            ["RestAPI:Password"] = password,
             ["ScanRanges:0:FromIpAddress"] = "127.0.0.1",
             ["ScanRanges:0:ToIpAddress"] = "127.0.0.1",
             ["ScanRanges:0:Cron"] = "0 * * * *",

@@ -6,10 +6,53 @@ namespace Mimerex.RestApi.Tests;
 public class AgentTests : IClassFixture<RestApiHost>
 {
     private readonly HttpClient client;
+    private readonly RestApiHost host;
 
     public AgentTests(RestApiHost host)
     {
+        this.host = host;
         client = host.Client;
+    }
+
+    private int Scalar(string sql, params (string Name, object Value)[] parameters)
+    {
+        using var connection = new Microsoft.Data.SqlClient.SqlConnection(host.ConnectionString);
+        connection.Open();
+        using var command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+        return Convert.ToInt32(command.ExecuteScalar());
+    }
+
+    /// <summary>
+    /// A scan posted as the agent posts it (012: scan id, host name, the scan's bytes in base64) for
+    /// a pending detection is saved into the loading folder as {scanId}.scan, for the service to
+    /// load, and the detection is marked created.
+    /// </summary>
+    [Fact]
+    public async Task AgentScanIsStoredInTheLoadingFolderForThePendingDetection()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "mimerex-agent-scans-" + Guid.NewGuid().ToString("N"));
+        Scalar("INSERT dbo.MimerexServiceSettings (AutoLoadActive, AutoLoadFolder) VALUES (1, @folder); SELECT 1", ("@folder", folder));
+        int computerId = Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'pc-7', N'pc-7', 1, 1); SELECT SCOPE_IDENTITY()");
+        int scanId = Scalar("INSERT dbo.tblDetect (lintComputerNodeId, lintDetectKindId, dteRqCreated) VALUES (@computer, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()", ("@computer", computerId));
+        // The computer's "last check-in of PC with AA" property kind, with its column of NodeCust as
+        // the product's kinds have.
+        Scalar(@"ALTER TABLE dbo.NodeCust ADD MimerexAgentLastCheckIn datetime NULL;
+            INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Last check-in of PC with AA', 190, 2, N'MimerexAgentLastCheckIn'); SELECT 1");
+        // Requested for the agent (detection method 5).
+        Scalar("INSERT dbo.tblDetectOpts (lintDetectId, lintDetectMethodId) VALUES (@scan, 5); SELECT 1", ("@scan", scanId));
+        byte[] content = System.Text.Encoding.UTF8.GetBytes("<scan>hardware of pc-7</scan>");
+
+        var response = await client.PostAsync("/v1/agent/scan", new StringContent(
+            $"{{\"scanId\":{scanId},\"hostname\":\"pc-7\",\"contentBytes\":\"{Convert.ToBase64String(content)}\"}}", System.Text.Encoding.UTF8, "application/json"));
+
+        Assert.True(response.StatusCode == HttpStatusCode.NoContent, await response.Content.ReadAsStringAsync());
+        Assert.Equal(content, File.ReadAllBytes(Path.Combine(folder, $"{scanId}.scan")));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblDetect WHERE intDetectId = @id AND dteCreated IS NOT NULL", ("@id", scanId)));
+        Directory.Delete(folder, true);
     }
 
     /// <summary>

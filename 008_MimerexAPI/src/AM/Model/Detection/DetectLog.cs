@@ -91,6 +91,7 @@ namespace Mimerex.API.AM.Model.Detection
             new DetectLog(tString.Id.DetectEvaluationError, Log.Kind.Error),
             new DetectLog(tString.Id.ScanScheduledToComputer, Log.Kind.Info),
             new DetectLog(tString.Id.DataFromAgentReceived, Log.Kind.Info),
+            new DetectLog(tString.Id.DetectionFinishedByAgent, Log.Kind.Info),
             new DetectLog(tString.Id.DetectNotLoadedComputerRemoved, Log.Kind.Info),
         };
     }

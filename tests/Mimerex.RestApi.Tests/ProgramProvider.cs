@@ -84,8 +84,9 @@ public sealed class ProgramProvider : IDisposable
     /// A controller from the program's provider, in a request of the given person to the given
     /// path and query (its OData route, model and path set as routing sets them).
     /// </summary>
-    public T Controller<T>(IServiceScope scope, int personId, string entitySet, string query = "") where T : ControllerBase
+    public T Controller<T>(IServiceScope scope, int personId, string entitySet, string query = "", string routePrefix = "v1") where T : ControllerBase
     {
+        var model = ModelOf(routePrefix);
         var context = new DefaultHttpContext
         {
             RequestServices = scope.ServiceProvider,
@@ -93,12 +94,12 @@ public sealed class ProgramProvider : IDisposable
         };
         context.Request.Scheme = "http";
         context.Request.Host = new HostString("127.0.0.1");
-        context.Request.Path = "/v1/" + entitySet;
+        context.Request.Path = $"/{routePrefix}/{entitySet}";
         context.Request.QueryString = new QueryString(query);
         var feature = context.ODataFeature();
-        feature.RoutePrefix = "v1";
-        feature.Model = Model;
-        feature.Path = new ODataPath(new EntitySetSegment(Model.EntityContainer.FindEntitySet(entitySet)));
+        feature.RoutePrefix = routePrefix;
+        feature.Model = model;
+        feature.Path = new ODataPath(new EntitySetSegment(model.EntityContainer.FindEntitySet(entitySet)));
         new HttpContextAccessor().HttpContext = context;
 
         var controller = scope.ServiceProvider.GetRequiredService<T>();
@@ -106,13 +107,13 @@ public sealed class ProgramProvider : IDisposable
         return controller;
     }
 
-    public IEdmModel Model => factory.Services.GetRequiredService<IOptions<ODataOptions>>().Value.RouteComponents["v1"].EdmModel;
+    private IEdmModel ModelOf(string routePrefix) => factory.Services.GetRequiredService<IOptions<ODataOptions>>().Value.RouteComponents[routePrefix].EdmModel;
 
     /// <summary>The query options of the controller's request, for the set's entity type.</summary>
     public ODataQueryOptions<TEntity> Options<TEntity>(ControllerBase controller)
     {
         var request = controller.HttpContext.Request;
-        return new ODataQueryOptions<TEntity>(new ODataQueryContext(Model, typeof(TEntity), request.ODataFeature().Path), request);
+        return new ODataQueryOptions<TEntity>(new ODataQueryContext(request.ODataFeature().Model, typeof(TEntity), request.ODataFeature().Path), request);
     }
 
     public void Dispose() => factory.Dispose();

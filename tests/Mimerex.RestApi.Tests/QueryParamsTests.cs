@@ -50,7 +50,7 @@ public class QueryParamsTests
     {
         var prms = Options("").ToQueryParams(retrieveAll: true);
 
-        Assert.Null(prms.SqlFilter.Sql);
+        Assert.Null(prms.SqlFilter);
         Assert.Equal(QueryParams.DefaultOrderBy, prms.OrderBy);
         Assert.Equal(int.MaxValue - 1, prms.Top);
     }

@@ -49,6 +49,7 @@ public class EntitySetTests : IClassFixture<RestApiHost>
     [InlineData("/v1/Users", "SDorAMEnterpriseApiOrTAOrOA")]
     [InlineData("/v1/Me", "SDorAMEnterpriseApiOrTAOrOA")]
     [InlineData("/v1/Services", "SDEnterpriseApiOrTAOrOA")]
+    [InlineData("/v1/mails/AAMkAD1/recipients", "OA")]
     [InlineData("/v1/Acts(1)", "SDEnterpriseApiOrTAOrOA")]
     [InlineData("/v1/Attachments(1)", "SDEnterpriseApiOrTAOrOA")]
     [InlineData("/v1/columns/1/SuggestValues(query='a',serviceId=1)", "SDEnterpriseApiOrTAOrOA")]

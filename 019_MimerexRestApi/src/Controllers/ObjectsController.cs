@@ -30,16 +30,14 @@ namespace Mimerex.RestApi.Controllers
         private readonly IObjectService objectService;
         private readonly IPropertyService propertyService;
         private readonly IImportCsvService importCsvService;
-        private readonly IObjectLinkService objectLinkService;
         private readonly ITicketService ticketService;
 
         public ObjectsController(IObjectService objectService, IPropertyService propertyService, IImportCsvService importCsvService,
-            IObjectLinkService objectLinkService, ITicketService ticketService)
+            ITicketService ticketService)
         {
             this.objectService = objectService;
             this.propertyService = propertyService;
             this.importCsvService = importCsvService;
-            this.objectLinkService = objectLinkService;
             this.ticketService = ticketService;
         }
 

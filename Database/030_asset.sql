@@ -482,8 +482,8 @@ GO
 
 CREATE TABLE [dbo].[ObjectRuleMapping] (
     [ObjectRuleId] int NULL,
-    [FromAllObjects] nvarchar(400) NULL,
-    [ObjectsOfAllTypes] nvarchar(400) NULL,
+    [FromAllObjects] bit NOT NULL DEFAULT 0,
+    [ObjectsOfAllTypes] bit NOT NULL DEFAULT 0,
     [FromObjectId] int NULL,
     [FromObjectTypeId] int NULL,
     [ObjectsOfTypeId] int NULL
@@ -509,7 +509,7 @@ CREATE TABLE [dbo].[ProfileValue] (
     [IntValue] int NULL,
     [PersonId] int NULL,
     [ValueName] nvarchar(400) NULL,
-    [Backup] nvarchar(400) NULL
+    [Backup] bit NOT NULL DEFAULT 0
 );
 GO
 
@@ -1159,7 +1159,7 @@ CREATE TABLE [dbo].[tblNode] (
     [IsSample] bit NOT NULL DEFAULT 0,
     [AssetLabelCreatedDate] datetime NULL,
     [RequiredPropertyAlert] bit NOT NULL DEFAULT 0,
-    [UniqueId] uniqueidentifier NULL,
+    [UniqueId] nvarchar(400) NULL,
     [bolAutoUpdate] bit NOT NULL DEFAULT 0,
     [bolIgnoreDifferences] bit NOT NULL DEFAULT 0,
     [Name] nvarchar(400) NULL,
@@ -1225,7 +1225,7 @@ CREATE TABLE [dbo].[tblProduct] (
     [nPrice] float NULL,
     [AlternateApprovedProduct] nvarchar(400) NULL,
     [ProductStateModifiedPersonId] int NULL,
-    [ProductRejectedFrom] nvarchar(400) NULL,
+    [ProductRejectedFrom] datetime NULL,
     [SupportedVersion] nvarchar(400) NULL,
     [ProductStateModifiedDate] datetime NULL,
     [IsProductCpeManual] bit NOT NULL DEFAULT 0,

@@ -11,7 +11,11 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Microsoft.OData.Edm;
 using Microsoft.OData.UriParser;
+using Mimerex.API.Setting;
+using Mimerex.Context;
+using Mimerex.Global.Connection;
 using Mimerex.RestApi.Controllers;
+using Mimerex.RestApi.Infrastructure;
 using Mimerex.Tests.Shared;
 using Xunit;
 
@@ -34,9 +38,34 @@ public sealed class ProgramProvider : IDisposable
         factory = new WebApplicationFactory<ObjectsController>()
             .WithWebHostBuilder(builder => builder.UseSetting("ConnectionStrings:Db", ConnectionString));
         _ = factory.Services;
+        // The program's statics, as its Program set them, for Use to put back.
+        dbContextProvider = MimerexContext.DbContextProvider;
+        libraryProvider = LibraryLifecycle.ServiceProvider;
+        singleTenant = Multitenant.GetSingleTenantConnectionString;
+        multitenant = Multitenant.GetMultitenantConnectionString;
+        configuration = ConfigurationManagerAccessor.Configuration;
     }
 
-    public IServiceProvider Services => factory.Services;
+    private readonly Mimerex.Context.Configuration.IDbContextProvider dbContextProvider;
+    private readonly IServiceProvider libraryProvider;
+    private readonly Func<string> singleTenant;
+    private readonly Func<string> multitenant;
+    private readonly Microsoft.Extensions.Configuration.IConfiguration configuration;
+
+    /// <summary>The program's provider, its statics put back first (other tests of the collection
+    /// set their own).</summary>
+    public IServiceProvider Services
+    {
+        get
+        {
+            MimerexContext.DbContextProvider = dbContextProvider;
+            LibraryLifecycle.ServiceProvider = libraryProvider;
+            Multitenant.GetSingleTenantConnectionString = singleTenant;
+            Multitenant.GetMultitenantConnectionString = multitenant;
+            ConfigurationManagerAccessor.Configuration = configuration;
+            return factory.Services;
+        }
+    }
 
     public int Scalar(string sql, params (string Name, object Value)[] parameters)
     {
@@ -124,5 +153,6 @@ public sealed class ProgramProvider : IDisposable
 [CollectionDefinition(Name)]
 public class ProgramProviderCollection : ICollectionFixture<ProgramProvider>
 {
-    public const string Name = "program's provider";
+    // The name the other in-process tests of this project (connector callbacks) run under.
+    public const string Name = "LibraryLifecycle";
 }

@@ -31,7 +31,9 @@ public class StoreTests(SnmpdFixture snmpd)
         // (The kinds the fresh database has get a column name too, as every kind of the product's
         // has one: the search compares each kind's column name with the filter's names.)
         program.Scalar(@"UPDATE dbo.tblKind SET ColumnName = N'Kind' + CAST(intKindCode AS nvarchar(10)) WHERE ColumnName IS NULL;
-            INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Host name', 3, 1, N'Hostname'); SELECT 1");
+            IF NOT EXISTS (SELECT 1 FROM dbo.tblKind WHERE intKindCode = 3)
+                INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Host name', 3, 1, N'Hostname');
+            SELECT 1");
         int hostNameKindId = program.Scalar("SELECT intKindId FROM dbo.tblKind WHERE intKindCode = 3");
         int templateId = program.NewTemplate("Computer", 1);
         int folderId = program.Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'Found network devices', N'Found network devices', 29, 1); SELECT SCOPE_IDENTITY()");

@@ -1,4 +1,5 @@
 using Mimerex.WebApp.Controllers.Admin;
+using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Controllers.Common;
 using Xunit;
 
@@ -48,5 +49,42 @@ public class CommonViewsTests
         Assert.Contains("href=\"/Person/Localization\"", html);
         Assert.Contains("href=\"/Person/Display\"", html);
         Assert.Contains("href=\"/Person/SettingsBackup\"", html);
+    }
+
+    [Fact]
+    public async Task AbsenceForm_ShowsTheFlagAndDatesInTheirTemplates()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("UPDATE dbo.tPerson SET IsOutOfOffice = 1, OutOfOfficeSince = @since WHERE iPersonId = @id",
+            ("@since", new DateTime(2031, 5, 6, 7, 0, 0, DateTimeKind.Utc)), ("@id", site.PersonId));
+
+        var html = await site.RenderAsync<PersonController>(c => c.OutOfOffice());
+
+        Assert.Contains("action=\"/Person/OutOfOffice\"", html);
+        Assert.Matches("<input[^>]*checked=\"checked\"[^>]*name=\"IsOutOfOffice\"|<input[^>]*name=\"IsOutOfOffice\"[^>]*checked", html);
+        Assert.Contains("2031", html);
+    }
+
+    [Fact]
+    public async Task CustomFieldsForm_ShowsEachColumnsValueInTheTemplateOfItsType()
+    {
+        using var site = new ViewRendering();
+        // custom columns of object links (relation type 1), as the column editor adds them: a flag, a date and
+        // a text chosen from predefined values, and one link's values
+        site.Scalar("ALTER TABLE dbo.NodeRelationCust ADD Reviewed bit NULL, ReviewDate datetime NULL");
+        foreach (var (column, title, type, custom, order) in new[] { ("Reviewed", "Reviewed", "bit", false, 1), ("ReviewDate", "Review date", "datetime", false, 2), ("ThreatOccurrenceLikelihood", "Likelihood", "nvarchar", true, 3) })
+        {
+            var id = site.Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle, Type, bUseColumnValue, nOrder, MaxLength) OUTPUT INSERTED.iColumnId VALUES (N'NodeRelationCust', @column, @title, @type, @custom, @order, 400)",
+                ("@column", column), ("@title", title), ("@type", type), ("@custom", custom), ("@order", order));
+            site.Scalar("INSERT dbo.NodeRelationTypeColumn (ColumnId, NodeRelationTypeId, IsMandatory) VALUES (@id, 1, 0)", ("@id", id));
+        }
+        site.Scalar("INSERT dbo.NodeRelationCust (NodeRelationId, Reviewed, ReviewDate, ThreatOccurrenceLikelihood) VALUES (7, 1, @date, N'Rare')",
+            ("@date", new DateTime(2031, 5, 6, 7, 0, 0)));
+
+        var html = await site.RenderAsync<LinkDiagramController>(c => c.RenderCustomFields(7, 1));
+
+        Assert.Matches("<input[^>]*checked=\"checked\"[^>]*name=\"CustomCols.Reviewed.Value\"", html);
+        Assert.Contains("value=\"2031-05-06\"", html);
+        Assert.Matches("<input[^>]*CustomValuesField[^>]*value=\"Rare\"|<input[^>]*value=\"Rare\"[^>]*CustomValuesField", html);
     }
 }

@@ -55,6 +55,8 @@ public sealed class ViewRendering : IDisposable
     {
         ConnectionString = TestSqlServer.NewDatabase("Views");
         Environment.SetEnvironmentVariable("ConnectionStrings__Db", ConnectionString);
+        // the site's cache keys (persons, settings) are its own, as another installation's would be
+        Environment.SetEnvironmentVariable("CachePrefix", new SqlConnectionStringBuilder(ConnectionString).InitialCatalog);
         // The site runs from its project folder (it serves Custom/ from the working folder).
         Directory.SetCurrentDirectory(ProjectDir);
         // as in a fresh process: the library builds on the new site's provider, not an earlier site's

@@ -132,3 +132,14 @@ GO
 -- (MessageTemplateService.GenerateUnevaluatedComment).
 INSERT dbo.tString (iStringId, mString) VALUES (66, N'Request for approval');
 GO
+
+-- The ticket's own columns the new-request form falls back to when its service's form places none
+-- at the top (tHdSection.NewTicketTypeColumns reads them by table and column name).
+INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES
+    (N'tHdTicket', N'RequestedForPersonId', N'Requested for', 0),
+    (N'tHdTicket', N'sHdTicket', N'Request name', 1),
+    (N'tHdTicket', N'@Description', N'Description', 2),
+    (N'tHdTicket', N'@Attachments', N'Attachments', 3),
+    (N'tHdTicket', N'liHdTicketSlaId', N'SLA', 4),
+    (N'tHdTicket', N'TicketStateId', N'State', 5);
+GO

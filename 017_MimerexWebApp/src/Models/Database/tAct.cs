@@ -47,10 +47,16 @@ namespace Mimerex.WebApp.Models.Database
         public Guid TempStoreUniqueId { get; set; }
 
         /// <summary>
-        /// The act's ticket once a caller has loaded it (not a column).
+        /// The act's ticket (not a column): the one a caller set, else the ticket of liActHdTicketId,
+        /// loaded on first use.
         /// </summary>
         [Write(false)]
-        public tHdTicket Ticket { get; set; }
+        public tHdTicket Ticket
+        {
+            get => ticket ??= liActHdTicketId != 0 ? tHdTicket.Get(liActHdTicketId) : null;
+            set => ticket = value;
+        }
+        private tHdTicket ticket;
 
         /// <summary>
         /// The act's kind, read from and written to liActKindId (not a column).

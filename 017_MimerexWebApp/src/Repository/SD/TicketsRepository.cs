@@ -216,7 +216,7 @@ WHERE T.dHdTicketRemoved IS NULL AND T.dHdTicketResolved IS NULL
                         query = $"%{query}%",
                     },
                     transaction: scope.Transaction,
-                    flags: CommandFlags.Pipelined,
+                    flags: CommandFlags.Buffered | CommandFlags.Pipelined,
                     cancellationToken: cancellationToken),
                 (Tile, Props, Icon) =>
                 {

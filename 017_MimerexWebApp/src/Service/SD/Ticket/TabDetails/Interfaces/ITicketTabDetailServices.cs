@@ -10,7 +10,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket.TabDetails.Interfaces;
 /// <summary>
 /// Decides whether the approvals tab is shown for the ticket.
 /// </summary>
-public interface ITicketApprovalsTabDetailService
+public interface ITicketApprovalsTabDetailService : ITicketTabDetailService
 {
     bool ShowTab(tHdTicket ticket);
 }
@@ -18,7 +18,7 @@ public interface ITicketApprovalsTabDetailService
 /// <summary>
 /// Decides whether the assistant tab is shown for the ticket.
 /// </summary>
-public interface ITicketAssistantTabDetailService
+public interface ITicketAssistantTabDetailService : ITicketTabDetailService
 {
     bool ShowTab(tHdTicket ticket);
 }
@@ -26,7 +26,7 @@ public interface ITicketAssistantTabDetailService
 /// <summary>
 /// Decides whether the objects tab is shown for the ticket.
 /// </summary>
-public interface ITicketObjectsTabDetailService
+public interface ITicketObjectsTabDetailService : ITicketTabDetailService
 {
     bool ShowTab(tHdTicket ticket);
 }
@@ -34,7 +34,7 @@ public interface ITicketObjectsTabDetailService
 /// <summary>
 /// Decides whether the relations tab is shown. The ticket takes no part in this decision.
 /// </summary>
-public interface ITicketRelationsTabDetailService
+public interface ITicketRelationsTabDetailService : ITicketTabDetailService
 {
     bool ShowTab();
 }

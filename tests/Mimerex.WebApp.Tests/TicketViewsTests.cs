@@ -1,0 +1,136 @@
+using Mimerex.API.Common.Model;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.SD.Model;
+using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.WebApp.Controllers.SD;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Detail;
+using ChangeTicketStateModel = Mimerex.WebApp.Models.SD.Ticket.ChangeTicketStateModel;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The service desk's ticket screens, rendered behind the licence check through ViewRendering, on a
+/// fresh database holding one service (its type, states and SLA) and one ticket of the signed-in
+/// person made through the product's own ICreateTicketService.
+/// </summary>
+public class TicketViewsTests
+{
+    /// <summary>The site with the service and the ticket; gives the ticket's id.</summary>
+    static int MakeTicket(ViewRendering site, string name = "Printer jammed")
+    {
+        int typeId = Convert.ToInt32(site.Scalar("INSERT dbo.TicketType (TicketType) OUTPUT INSERTED.id VALUES (N'Incident')"));
+        site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES (@type, 1, N'New'), (@type, 2, N'Solving')", ("@type", typeId));
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix, LibraryIconId) VALUES (7, N'IT support', @type, N'[#', N']', 1)", ("@type", typeId));
+        site.Scalar("INSERT dbo.TicketStateLoc (TicketStateId, LocaleId, TicketState) SELECT id, 1033, TicketState FROM dbo.TicketState");
+        site.Scalar("INSERT dbo.HdSectionLoc (HdSectionId, LocaleId, HdSection) VALUES (7, 1033, N'IT support')");
+        int slaId = Convert.ToInt32(site.Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) OUTPUT INSERTED.iSlaId VALUES (N'Standard', 24, 4)"));
+        site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", site.PersonId));
+
+        var created = site.Get<ICreateTicketService>().Create(new NewTicketModel
+        {
+            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = site.PersonId, sHdTicket = name },
+            Description = new HtmlTextModel("<p>The printer on floor 2 is jammed.</p>"),
+            LoadRequesterData = true,
+            SendNotification = false,
+            AssignSolver = false,
+            IgnoreRights = true,
+            IgnoreRequiredColumns = true
+        });
+        return created.iHdTicketId;
+    }
+
+    [Fact]
+    public async Task TicketDetail_TabsShowTheTicketAndItsLog()
+    {
+        using var site = new ViewRendering();
+        int ticketId = MakeTicket(site);
+        // The person solves the service's tickets, so the relations and approvals tabs are theirs
+        // too; the service has an approval state, which the approvals tab asks for.
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+        site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState, IsApprovalState) SELECT TicketTypeId, 1, N'Approving', 1 FROM dbo.tHdSection WHERE iHdSectionId = 7");
+
+        var general = await site.RenderAsync<TicketController>(c => c.GetDetailContent(ticketId, "general", DetailTabMode.Communication, false));
+        Assert.Contains("Printer jammed", general);
+        Assert.Contains("IT support", general);
+        Assert.Contains("Tess Tester", general);
+
+        var communication = await site.RenderAsync<TicketController>(c => c.GetDetailContent(ticketId, "communication", DetailTabMode.Communication, false));
+        Assert.Contains("The printer on floor 2 is jammed.", communication);
+
+    }
+
+    [Fact]
+    public async Task PortalHome_ShowsTheRequestersTicket()
+    {
+        using var site = new ViewRendering();
+        MakeTicket(site);
+
+        var html = await site.RenderAsync<PortalController>(c => c.Index(default, null, null, false));
+
+        Assert.Contains("My requests", html);
+        Assert.Contains("Printer jammed", html);
+    }
+
+    [Fact]
+    public async Task StateChangeForm_ShowsTheTicketAndTheNewState()
+    {
+        using var site = new ViewRendering();
+        int ticketId = MakeTicket(site);
+        int solvingId = StateId(site, "Solving");
+
+        var html = await site.RenderAsync<TicketController>(c => c.ChangeTicketState(ticketId, solvingId, false));
+
+        Assert.Contains("Printer jammed", html);
+        Assert.Contains("Solving", html);
+        Assert.Contains($"name=\"TicketId\" type=\"hidden\" value=\"{ticketId}\"", html);
+        Assert.Contains($"name=\"StateId\" type=\"hidden\" value=\"{solvingId}\"", html);
+    }
+
+    [Fact]
+    public void PostedStateChange_MovesTheTicket()
+    {
+        using var site = new ViewRendering();
+        int ticketId = MakeTicket(site);
+        int solvingId = StateId(site, "Solving");
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+
+        var result = Controller<TicketController>(site).ChangeTicketState(new ChangeTicketStateModel { TicketId = ticketId, StateId = solvingId });
+
+        Assert.IsType<RedirectToActionResult>(result);
+        Assert.Equal(solvingId, Convert.ToInt32(site.Scalar("SELECT TicketStateId FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", ticketId))));
+    }
+
+    [Fact]
+    public void PostedNote_IsStoredAsTheTicketsAct()
+    {
+        using var site = new ViewRendering();
+        int ticketId = MakeTicket(site);
+
+        Controller<ActController>(site).New(new ActNewModel
+        {
+            liActHdTicketId = ticketId,
+            Subject = "Toner ordered",
+            Text = "<p>New toner arrives on Monday.</p>",
+            Attachments = new AttachmentsModel(),
+        });
+
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct LIKE N'Toner ordered%' AND mActNotice LIKE N'%New toner arrives on Monday.%'", ("@id", ticketId))));
+    }
+
+    static int StateId(ViewRendering site, string name) =>
+        Convert.ToInt32(site.Scalar("SELECT id FROM dbo.TicketState WHERE TicketState = @name", ("@name", name)));
+
+    /// <summary>The controller from the site's provider, in the site's current request (for posting to
+    /// an action, whose result is no view).</summary>
+    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
+    {
+        var controller = site.Get<T>();
+        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        return controller;
+    }
+}

@@ -1,0 +1,45 @@
+using Mimerex.WebApp.Controllers.SD;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The knowledge base and the news list, rendered behind the licence check through ViewRendering, on
+/// a fresh database holding one service whose team the signed-in person is in, one article of the
+/// service and one news post.
+/// </summary>
+public class KnowledgeAndNewsViewsTests
+{
+    [Fact]
+    public async Task KnowledgeBase_ListsTheServicesArticle()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection) VALUES (7, N'IT support')");
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+        int articleId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tArticle (sArticle, mArticleAnnotation, LocaleId, dArticleCreated, liArticleAuthorPersonId)
+            OUTPUT INSERTED.iArticleId VALUES (N'Clearing a paper jam', N'Open tray 2 and pull the sheet out.', 1033, GETUTCDATE(), @person)", ("@person", site.PersonId)));
+        site.Scalar("INSERT dbo.ArticleHdSection (ArticleId, SectionId) VALUES (@article, 7)", ("@article", articleId));
+
+        var index = await site.RenderAsync<KnowledgeBaseController>(c => c.Index(null, null));
+        Assert.Contains("Knowledge base", index);
+        Assert.Contains("/KnowledgeBase/GetKnowledgeList", index);
+
+        var list = await site.RenderAsync<KnowledgeBaseController>(c => c.GetKnowledgeListAsync(null, false, false, null, default));
+        Assert.Contains("Clearing a paper jam", list);
+        Assert.Contains("Open tray 2 and pull the sheet out.", list);
+        Assert.Contains($"/Knowledge?id={articleId}", list);
+    }
+
+    [Fact]
+    public async Task NewsList_ShowsThePost()
+    {
+        using var site = new ViewRendering();
+        int newsId = Convert.ToInt32(site.Scalar(@"INSERT dbo.News (Subject, HtmlText, CreatedDate, CreatedByPersonId, Important, [Order], ShowToRequesters, PublishToTenants, LocaleId)
+            OUTPUT INSERTED.id VALUES (N'Printers moved', N'<p>The printers are now on floor 3.</p>', GETUTCDATE(), @person, 0, 0, 1, 0, 1033)", ("@person", site.PersonId)));
+
+        var html = await site.RenderAsync<NewsController>(c => c.Index());
+
+        Assert.Contains("Printers moved", html);
+        Assert.Contains($"/News/ShowNews/{newsId}", html);
+    }
+}

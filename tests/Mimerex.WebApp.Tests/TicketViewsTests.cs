@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Detail;
+using Mimerex.WebApp.ViewModels.SD.Ticket;
 using ChangeTicketStateModel = Mimerex.WebApp.Models.SD.Ticket.ChangeTicketStateModel;
 using Xunit;
 
@@ -120,6 +121,29 @@ public class TicketViewsTests
         });
 
         Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct LIKE N'Toner ordered%' AND mActNotice LIKE N'%New toner arrives on Monday.%'", ("@id", ticketId))));
+    }
+
+    [Fact]
+    public async Task PostedNewTicketForm_CreatesTheTicket()
+    {
+        using var site = new ViewRendering();
+        MakeTicket(site);
+        int slaId = Convert.ToInt32(site.Scalar("SELECT iSlaId FROM dbo.tSla"));
+
+        var result = await Controller<TicketController>(site).New(new RecordTicketViewModel
+        {
+            liHdTicketHdSectionId = 7,
+            liHdTicketUserPersonId = site.PersonId,
+            liHdTicketSlaId = slaId,
+            sHdTicket = "Monitor flickers",
+            RequestDescription = "<p>The monitor flickers after lunch.</p>",
+            RequesterContacts = new RequesterContactsViewModel(),
+            Attachments = new AttachmentsModel(),
+        });
+
+        Assert.IsType<RedirectToActionResult>(result);
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tHdTicket WHERE sHdTicket = N'Monitor flickers' AND liHdTicketHdSectionId = 7 AND liHdTicketUserPersonId = @person AND liHdTicketSlaId = @sla",
+            ("@person", site.PersonId), ("@sla", slaId))));
     }
 
     static int StateId(ViewRendering site, string name) =>

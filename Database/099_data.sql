@@ -33,11 +33,6 @@ INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest,
 VALUES (N'System', N'system', 1, 1, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE());
 GO
 
--- The built-in guest person (the requester of tickets from unregistered users: "bPersonGuest = 1").
-INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
-VALUES (N'Guest', NULL, 0, 1, 1, 0, 0, 0, 0, 1033, 1, GETUTCDATE());
-GO
-
 -- Role behaviours (the numbers of 008's RoleBehavior.BehaviorId; 4 only in 004's older enum) and the
 -- built-in roles looked up by RoleBehaviorId. Everyone is a custom role: its behaviour grants nothing.
 INSERT dbo.RoleBehavior (id, Name) VALUES

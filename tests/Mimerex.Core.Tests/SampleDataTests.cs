@@ -92,7 +92,7 @@ public class SampleDataTests : IClassFixture<SqlServerFixture>
                 (N'Azure SQL database', 10005, 1), (N'Azure SQL server', 10006, 1), (N'Department', 10012, 1), (N'Price', 10024, 1),
                 (N'Resource group', 10025, 1), (N'Room', 10026, 1), (N'User', 10043, 1);
             INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
-                (N'tHdTicket', N'sHdTicket', N'Name', N'nvarchar'), (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
+                (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
             UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;");
         // The first administrator holds the administrators' and asset administrators' roles.
         server.Execute($@"

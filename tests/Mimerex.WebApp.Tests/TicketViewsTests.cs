@@ -129,6 +129,9 @@ public class TicketViewsTests
         using var site = new ViewRendering();
         MakeTicket(site);
         int slaId = Convert.ToInt32(site.Scalar("SELECT iSlaId FROM dbo.tSla"));
+        // The guest person (the requester of unregistered users), which a new ticket looks up.
+        site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            VALUES (N'Guest', 0, 1, 1, 0, 0, 0, 0, 1033, 1, GETUTCDATE())");
 
         var result = await Controller<TicketController>(site).New(new RecordTicketViewModel
         {

@@ -186,7 +186,7 @@ INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'
     (N'Azure SQL database', 10005, 1, NULL), (N'Azure SQL server', 10006, 1, NULL), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
     (N'Resource group', 10025, 1, NULL), (N'Room', 10026, 1, NULL), (N'User', 10043, 1, N'User');
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
-    (N'tHdTicket', N'sHdTicket', N'Name', N'nvarchar'), (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
+    (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO
 -- Who may file requests in the two sections (everyone, on service level 3) and who solves and manages
 -- them (the administrators and the solvers' group).
@@ -198,4 +198,14 @@ GO
 
 -- The derived role memberships of the persons above (the everyone-role holds every active person).
 EXEC dbo.spRefreshRolePersonMembership;
+
+-- The ticket's own columns the new-request form falls back to when its service's form places none
+-- at the top (tHdSection.NewTicketTypeColumns reads them by table and column name).
+INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES
+    (N'tHdTicket', N'RequestedForPersonId', N'Requested for', 0),
+    (N'tHdTicket', N'sHdTicket', N'Request name', 1),
+    (N'tHdTicket', N'@Description', N'Description', 2),
+    (N'tHdTicket', N'@Attachments', N'Attachments', 3),
+    (N'tHdTicket', N'liHdTicketSlaId', N'SLA', 4),
+    (N'tHdTicket', N'TicketStateId', N'State', 5);
 GO

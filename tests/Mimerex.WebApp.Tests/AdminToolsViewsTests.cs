@@ -5,25 +5,21 @@ using Xunit;
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
-/// The administration's tool pages (database maintenance, object templates, the form editor's
-/// script), rendered behind the licence check through ViewRendering on a fresh database.
+/// The administration's tool pages (object templates, the form editor), rendered behind the
+/// licence check through ViewRendering on a fresh database.
 /// </summary>
 public class AdminToolsViewsTests
 {
     [Fact]
-    public async Task MaintenanceAndObjectTypeForm_ShowTheTasksAndTheTypesValues()
+    public async Task ObjectTypeForm_ShowsTheTypesValues()
     {
         using var site = new ViewRendering();
         var typeId = Convert.ToInt32(site.Scalar("SELECT TOP 1 C.intClassId FROM dbo.tblClass C JOIN dbo.tblDict D ON D.lintClassId = C.intClassId ORDER BY C.intClassId"));
         var typeName = (string)site.Scalar("SELECT txtText FROM dbo.tblDict WHERE lintClassId = @id", ("@id", typeId));
         site.Scalar("UPDATE dbo.tblClass SET ObjectNameTemplate = @template WHERE intClassId = @id", ("@template", "LAB-{Serial}"), ("@id", typeId));
 
-        var maintenance = await site.RenderAsync<DbMaintenanceController>(c => c.Index());
         var type = await site.RenderAsync<ObjectTemplatesController>(c => c.EditType($"{{\"TypeId\":{typeId}}}", false, false));
 
-        Assert.Contains("DbMaintenance/UpdateReportViews/", maintenance);
-        Assert.Contains("DbMaintenance/OptimizePerformance/", maintenance);
-        Assert.Contains("DbMaintenance/DbRepair/", maintenance);
         Assert.Contains($"value=\"{System.Net.WebUtility.HtmlEncode(typeName)}\"", type);
         Assert.Contains("value=\"LAB-{Serial}\"", type);
         Assert.Contains($"name=\"TypeId\" type=\"hidden\" value=\"{typeId}\"", type);

@@ -1076,8 +1076,8 @@ BEGIN
 END;
 GO
 
--- NodeCust keeps one typed column per property kind (tblKind.ColumnName); these copy the values
--- from tblProperty into it for the given objects.
+-- NodeCust keeps one typed column per property kind (tblKind.ColumnName); these carry the values
+-- inherited (NodeColumnInheritance) and those kept in tblProperty into it for the given objects.
 CREATE PROCEDURE dbo.spUpdateNodeCust_Nodes
     @objectIds nvarchar(max)
 AS
@@ -1097,10 +1097,17 @@ BEGIN
     BEGIN
         SELECT @kindId = v1, @col = v2, @type = v3 FROM @k_q WHERE n = @k_i;
         SET @k_i = @k_i + 1;
-        SET @sql = N'UPDATE c SET ' + QUOTENAME(@col) + N' = '
+        -- an inherited value follows its source (the source's column, else its tblProperty value);
+        -- a node's own column value stays, an empty one is filled from its tblProperty value
+        SET @sql = N'UPDATE c SET ' + QUOTENAME(@col) + N' = CASE WHEN ci.InheritedFromNodeId IS NOT NULL THEN COALESCE(s.' + QUOTENAME(@col) + N', '
+            + REPLACE(CASE @type WHEN 2 THEN N'TRY_CAST(p.txtValue AS datetime)' WHEN 3 THEN N'TRY_CAST(p.txtValue AS float)' WHEN 4 THEN N'TRY_CAST(p.txtValue AS int)' ELSE N'p.txtValue' END, N'p.', N'sp.')
+            + N') ELSE COALESCE(c.' + QUOTENAME(@col) + N', '
             + CASE @type WHEN 2 THEN N'TRY_CAST(p.txtValue AS datetime)' WHEN 3 THEN N'TRY_CAST(p.txtValue AS float)' WHEN 4 THEN N'TRY_CAST(p.txtValue AS int)' ELSE N'p.txtValue' END
-            + N' FROM dbo.NodeCust c JOIN dbo.ftCommaListToTableIds(@ids) i ON i.id = c.NodeId'
-            + N' OUTER APPLY (SELECT TOP 1 v.TextValue AS txtValue FROM dbo.vNodeProperty v WHERE v.NodeId = c.NodeId AND v.KindId = @kindId ORDER BY CASE WHEN v.InheritedFromNodeId IS NULL THEN 0 ELSE 1 END) p';
+            + N') END FROM dbo.NodeCust c JOIN dbo.ftCommaListToTableIds(@ids) i ON i.id = c.NodeId'
+            + N' OUTER APPLY (SELECT TOP 1 x.InheritedFromNodeId FROM dbo.NodeColumnInheritance x WHERE x.NodeId = c.NodeId AND x.KindId = @kindId AND x.InheritedFromNodeId IS NOT NULL) ci'
+            + N' LEFT JOIN dbo.NodeCust s ON s.NodeId = ci.InheritedFromNodeId'
+            + N' LEFT JOIN dbo.tblProperty sp ON sp.lintNodeId = ci.InheritedFromNodeId AND sp.lintKindId = @kindId'
+            + N' LEFT JOIN dbo.tblProperty p ON p.lintNodeId = c.NodeId AND p.lintKindId = @kindId';
         EXEC sp_executesql @sql, N'@ids nvarchar(max), @kindId int', @ids = @objectIds, @kindId = @kindId;
     END;
 END;
@@ -1301,6 +1308,10 @@ BEGIN
     IF @shouldLog = 1
         INSERT dbo.tblHistory (lintNodeId, dteDateTime, liPersonId, intFlags, txtOpNodeName, txtOp2NodeName)
         VALUES (@objectId, GETUTCDATE(), @personId, @kindId, LEFT(@old, 400), LEFT(@new, 400));
+    -- the column is emptied so that spUpdateNodeCust_Nodes fills it from the new tblProperty value
+    DECLARE @clear nvarchar(max) = (SELECT N'UPDATE dbo.NodeCust SET ' + QUOTENAME(ColumnName) + N' = NULL WHERE NodeId = @id'
+                                    FROM dbo.tblKind WHERE intKindId = @kindId AND COL_LENGTH(N'dbo.NodeCust', ColumnName) IS NOT NULL);
+    IF @clear IS NOT NULL EXEC sp_executesql @clear, N'@id int', @id = @objectId;
     DECLARE @ids nvarchar(20) = CAST(@objectId AS nvarchar(20));
     EXEC dbo.spUpdateNodeCust_Nodes @ids;
     RETURN 1;

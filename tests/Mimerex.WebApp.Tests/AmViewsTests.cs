@@ -6,6 +6,7 @@ using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.Service.Common.Interfaces;
+using Mimerex.WebApp.ViewModels.AM.Object;
 using Xunit;
 using ApiObjectService = Mimerex.API.AM.Service.Interfaces.IObjectService;
 
@@ -92,6 +93,24 @@ public class AmViewsTests
 
         Assert.Contains("INV-0815", html);
         Assert.Contains("action=\"/Object/EditPropertyValue\"", html);
+    }
+
+    [Fact]
+    public async Task PostingTheObjectEditForm_StoresTheChangedProperty()
+    {
+        using var am = new AmSite();
+        // the form's fields, as the edit form renders them for the first object's property, with the new value typed in
+        var form = new EditPropertyValueViewModel
+        {
+            NodeId = am.First, KindId = am.KindId, KindDataTypeId = 1, Name = "Inventory number", ColumnName = "InventoryNumber",
+            IsEdit = true, StringValue = "INV-4242"
+        };
+
+        var result = am.Controller<ObjectController>().EditPropertyValue(form);
+
+        Assert.Equal(1, Assert.IsType<JsonResult>(result).Value);
+        Assert.Equal("INV-4242", am.Site.Scalar("SELECT InventoryNumber FROM dbo.NodeCust WHERE NodeId = @node", ("@node", am.First)));
+        Assert.Contains("INV-4242", await am.Site.RenderAsync<ObjectController>(c => c.EditPropertyValue(am.PropertyRow)));
     }
 
     [Fact]

@@ -128,10 +128,8 @@ public class TicketViewsTests
     {
         using var site = new ViewRendering();
         MakeTicket(site);
-        int slaId = Convert.ToInt32(site.Scalar("SELECT iSlaId FROM dbo.tSla"));
-        // The guest person (the requester of unregistered users), which a new ticket looks up.
-        site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
-            VALUES (N'Guest', 0, 1, 1, 0, 0, 0, 0, 1033, 1, GETUTCDATE())");
+        // the service level the ticket's service grants the person (a new database holds the guest person a new ticket looks up)
+        int slaId = Convert.ToInt32(site.Scalar("SELECT liSlaRightsSlaId FROM dbo.tSlaRights WHERE liHdSectionId = 7 AND liSlaRightsPersonId = @person", ("@person", site.PersonId)));
 
         var result = await Controller<TicketController>(site).New(new RecordTicketViewModel
         {

@@ -1,4 +1,5 @@
 using Xunit;
+using Mimerex.Tests.Shared;
 using System.Net;
 
 namespace Mimerex.RestApi.Tests;
@@ -14,17 +15,7 @@ public class AgentTests : IClassFixture<RestApiHost>
         client = host.Client;
     }
 
-    private int Scalar(string sql, params (string Name, object Value)[] parameters)
-    {
-        using var connection = new Microsoft.Data.SqlClient.SqlConnection(host.ConnectionString);
-        connection.Open();
-        using var command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
+    private int Scalar(string sql, params (string Name, object Value)[] parameters) => Convert.ToInt32(TestSqlServer.Scalar(host.ConnectionString, sql, parameters));
 
     /// <summary>
     /// A scan posted as the agent posts it (012: scan id, host name, the scan's bytes in base64) for

@@ -93,15 +93,7 @@ public class ConnectorCallbackTests : IDisposable
         scope.Dispose();
     }
 
-    int Scalar(string sql, params (string Name, object Value)[] parameters)
-    {
-        using var connection = new SqlConnection(connectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-            command.Parameters.AddWithValue(name, value);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
+    int Scalar(string sql, params (string Name, object Value)[] parameters) => Convert.ToInt32(TestSqlServer.Scalar(connectionString, sql, parameters));
 
     static int FreePort()
     {

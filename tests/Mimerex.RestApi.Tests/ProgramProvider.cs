@@ -67,17 +67,7 @@ public sealed class ProgramProvider : IDisposable
         }
     }
 
-    public int Scalar(string sql, params (string Name, object Value)[] parameters)
-    {
-        using var connection = new SqlConnection(ConnectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
+    public int Scalar(string sql, params (string Name, object Value)[] parameters) => Convert.ToInt32(TestSqlServer.Scalar(ConnectionString, sql, parameters));
 
     /// <summary>A person of the given roles (by RoleBehaviorId), a role made for each; with the row of
     /// custom values the product's database gives each person (the code reads persons joined to

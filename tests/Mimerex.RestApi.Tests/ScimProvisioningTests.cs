@@ -51,15 +51,7 @@ public class ScimProvisioningTests : IClassFixture<ScimProvisioningTests.ScimHos
             Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{program.Port}") };
         }
 
-        public object Scalar(string sql, params (string Name, object Value)[] parameters)
-        {
-            using var connection = new SqlConnection(ConnectionString);
-            connection.Open();
-            using var command = new SqlCommand(sql, connection);
-            foreach (var (name, value) in parameters)
-                command.Parameters.AddWithValue(name, value);
-            return command.ExecuteScalar();
-        }
+        public object Scalar(string sql, params (string Name, object Value)[] parameters) => TestSqlServer.Scalar(ConnectionString, sql, parameters);
 
         public void Dispose()
         {

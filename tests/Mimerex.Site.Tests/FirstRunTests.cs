@@ -1,6 +1,5 @@
 using System.Net;
 using System.Text.RegularExpressions;
-using Microsoft.Data.SqlClient;
 using Mimerex.Tests.Shared;
 using Xunit;
 
@@ -20,13 +19,7 @@ public class FirstRunTests
 
     static string Token(string html) => Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
-    static int Scalar(string database, string sql)
-    {
-        using var connection = new SqlConnection(database);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        return Convert.ToInt32(command.ExecuteScalar());
-    }
+    static int Scalar(string database, string sql) => Convert.ToInt32(TestSqlServer.Scalar(database, sql));
 
     // The login page of a database with no administrator shows the registration form, which
     // registers the first administrator and signs them in.

@@ -71,14 +71,7 @@ OUTPUT INSERTED.iPersonId VALUES (@name, @login, 0, 0, 0, 0, 0, 0, 0, 1033, 1, G
     }
 
     /// <summary>Runs SQL on the site's database (values as parameters) and gives the first value.</summary>
-    public object Scalar(string sql, params (string Name, object Value)[] parameters)
-    {
-        using var connection = new SqlConnection(ConnectionString);
-        connection.Open();
-        using var command = new SqlCommand(sql, connection);
-        foreach (var (name, value) in parameters) command.Parameters.AddWithValue(name, value ?? DBNull.Value);
-        return command.ExecuteScalar();
-    }
+    public object Scalar(string sql, params (string Name, object Value)[] parameters) => TestSqlServer.Scalar(ConnectionString, sql, parameters);
 
     /// <summary>A service of the request scope (for making data through the product's own code).</summary>
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();

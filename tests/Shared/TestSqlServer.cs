@@ -39,6 +39,16 @@ namespace Mimerex.Tests.Shared
 			return connectionString;
 		}
 
+		/// <summary>The first column of the first row that the SQL gives on the database; the values go as parameters.</summary>
+		public static object Scalar(string connectionString, string sql, params (string Name, object Value)[] parameters)
+		{
+			using var connection = new SqlConnection(connectionString);
+			connection.Open();
+			using var command = new SqlCommand(sql, connection);
+			foreach (var (name, value) in parameters) command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+			return command.ExecuteScalar();
+		}
+
 		/// <summary>Runs each *.sql file of the folder (file-name order; sub-folders such as Tenants/ are other databases)
 		/// batch by batch (split on GO lines).</summary>
 		public static void ApplyScripts(string connectionString, string folder)

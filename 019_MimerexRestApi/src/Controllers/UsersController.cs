@@ -29,14 +29,16 @@ namespace Mimerex.RestApi.Controllers
         private readonly ISectionService sectionService;
         private readonly IServicePermissionService servicePermissionService;
         private readonly ISlaService slaService;
+        private readonly IGroupService groupService;
 
         public UsersController(IUserService userService, ISectionService sectionService, IServicePermissionService servicePermissionService,
-            ISlaService slaService)
+            ISlaService slaService, IGroupService groupService)
         {
             this.userService = userService;
             this.sectionService = sectionService;
             this.servicePermissionService = servicePermissionService;
             this.slaService = slaService;
+            this.groupService = groupService;
         }
 
         public async Task<PageResult<User>> Get(ODataQueryOptions options, CancellationToken cancellationToken)
@@ -102,6 +104,13 @@ namespace Mimerex.RestApi.Controllers
         {
             var queryParams = options.ToQueryParams(dynamicQuery: true);
             return Request.GetPageResult(await slaService.GetByParamsAsync(queryParams, cancellationToken, key), queryParams);
+        }
+
+        [HttpPost(UsersRoutePrefix + "/{key}/GroupMembership")]
+        public async Task<PageResult<Group>> GroupMembership([FromODataUri] int key, ODataQueryOptions<Group> options, CancellationToken cancellationToken)
+        {
+            var queryParams = options.ToQueryParams();
+            return Request.GetPageResult(await groupService.GetByParamsAsync(queryParams, key, cancellationToken), queryParams);
         }
 
         [HttpPost(UsersRoutePrefix + "/{key}/Portrait")]

@@ -1,0 +1,72 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.OData.Results;
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.RestApi.Controllers;
+using Mimerex.RestApi.Exceptions;
+using Mimerex.RestApi.Models.Common;
+using Xunit;
+
+namespace Mimerex.RestApi.Tests;
+
+/// <summary>
+/// The Groups set's actions (and a person's GroupMembership), taken from the program's provider,
+/// on persons of a fresh database.
+/// </summary>
+[Collection(ProgramProviderCollection.Name)]
+public class GroupsTests(ProgramProvider program)
+{
+    [Fact]
+    public async Task AGroupCreatedWithAMemberIsFoundByFilterWithItsMember()
+    {
+        int adminId = program.NewPerson("group admin", 3);
+        int memberId = program.NewPerson("field worker");
+        int otherId = program.NewPerson("office worker");
+        SystemRoleNames();
+        using var scope = program.Services.CreateScope();
+
+        var created = await program.Controller<GroupsController>(scope, adminId, "Groups")
+            .Post(new Group { Name = "Field team", Description = "On the road", Users = [new User { Id = memberId }] }, CancellationToken.None);
+        var group = Assert.IsType<CreatedODataResult<Group>>(created).Entity;
+
+        var list = program.Controller<GroupsController>(scope, adminId, "Groups", "?$filter=name eq 'Field team'");
+        var page = await list.Get(program.Options<Group>(list), CancellationToken.None);
+        Assert.Equal(group.Id, Assert.Single(page).Id);
+
+        var member = await program.Controller<GroupsController>(scope, adminId, "Groups").GetMember(group.Id!.Value, memberId, CancellationToken.None);
+        Assert.Equal("field worker", Assert.IsType<User>(Assert.IsType<OkObjectResult>(member).Value).Name);
+        await Assert.ThrowsAsync<NotFoundException>(() => program.Controller<GroupsController>(scope, adminId, "Groups").GetMember(group.Id.Value, otherId, CancellationToken.None));
+
+        var users = program.Controller<UsersController>(scope, adminId, "Users");
+        var membership = await users.GroupMembership(memberId, program.Options<Group>(users), CancellationToken.None);
+        // Everyone's group holds every person; the new group holds the member directly.
+        var fieldTeam = Assert.Single(membership, g => g.Id == group.Id);
+        Assert.Equal(true, fieldTeam.DynamicProperties["isDirectMembership"]);
+    }
+
+    [Fact]
+    public async Task AnUnknownGroupIsNotFoundAndWritingForbiddenWithoutAnAdministratorRole()
+    {
+        int adminId = program.NewPerson("group admin 2", 3);
+        int plainId = program.NewPerson("no admin role");
+        SystemRoleNames();
+        using var scope = program.Services.CreateScope();
+
+        var controller = program.Controller<GroupsController>(scope, adminId, "Groups");
+        await Assert.ThrowsAsync<NotFoundException>(() => controller.Get(999999, program.Options<Group>(controller), CancellationToken.None));
+        Assert.Throws<NotFoundException>(() => controller.PostMember(999999, new User { Id = plainId }));
+
+        var refused = await Assert.ThrowsAsync<ForbiddenException>(() => program.Controller<GroupsController>(scope, plainId, "Groups")
+            .Post(new Group { Name = "Own group" }, CancellationToken.None));
+        Assert.Equal("Insufficient permissions to create group.", refused.Message);
+    }
+
+    /// <summary>
+    /// The groups' query reads each group's system role name from RoleBehavior.RoleBehavior, a
+    /// column Database/ doesn't create yet: laid here until it does.
+    /// </summary>
+    private void SystemRoleNames()
+    {
+        program.Scalar(@"IF COL_LENGTH('dbo.RoleBehavior', 'RoleBehavior') IS NULL
+            EXEC(N'ALTER TABLE dbo.RoleBehavior ADD RoleBehavior nvarchar(400) NULL; UPDATE dbo.RoleBehavior SET RoleBehavior = Name'); SELECT 1");
+    }
+}

@@ -68,6 +68,7 @@ namespace Mimerex.RestApi.Controllers
         }
 
         [HttpGet(GroupsRoutePrefix + "/{key}/users/{userId}")]
+        [HttpGet(GroupsRoutePrefix + "({key})/users({userId})")]
         public async Task<IActionResult> GetMember([FromODataUri] int key, [FromODataUri] int userId, CancellationToken cancellationToken)
         {
             var member = await groupService.GetMember(key, userId, cancellationToken);
@@ -79,6 +80,7 @@ namespace Mimerex.RestApi.Controllers
         }
 
         [HttpPost(GroupsRoutePrefix + "/{key}/users")]
+        [HttpPost(GroupsRoutePrefix + "({key})/users")]
         public IActionResult PostMember([FromODataUri] int key, [FromBody] User user)
         {
             if (user?.Id == null)
@@ -90,6 +92,7 @@ namespace Mimerex.RestApi.Controllers
         }
 
         [HttpDelete(GroupsRoutePrefix + "/{key}/users/{userId}")]
+        [HttpDelete(GroupsRoutePrefix + "({key})/users({userId})")]
         public IActionResult DeleteMember([FromODataUri] int key, [FromODataUri] int userId)
         {
             groupService.RemoveUserFromGroup(key, userId);

@@ -44,6 +44,25 @@ public class GroupsTests(ProgramProvider program)
     }
 
     [Fact]
+    public async Task AMemberRemovedAndAGroupDeletedAreGone()
+    {
+        int adminId = program.NewPerson("group admin 3", 3);
+        int memberId = program.NewPerson("temporary member");
+        SystemRoleNames();
+        using var scope = program.Services.CreateScope();
+
+        var groups = program.Controller<GroupsController>(scope, adminId, "Groups");
+        var group = Assert.IsType<CreatedODataResult<Group>>(await groups.Post(new Group { Name = "Project team", Users = [new User { Id = memberId }] }, CancellationToken.None)).Entity;
+        int groupId = group.Id!.Value;
+
+        groups.DeleteMember(groupId, memberId);
+        await Assert.ThrowsAsync<NotFoundException>(() => groups.GetMember(groupId, memberId, CancellationToken.None));
+
+        groups.Delete(groupId);
+        await Assert.ThrowsAsync<NotFoundException>(() => groups.Get(groupId, program.Options<Group>(groups), CancellationToken.None));
+    }
+
+    [Fact]
     public async Task AnUnknownGroupIsNotFoundAndWritingForbiddenWithoutAnAdministratorRole()
     {
         int adminId = program.NewPerson("group admin 2", 3);

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.OData.Deltas;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.RestApi.Controllers;
@@ -14,7 +15,7 @@ namespace Mimerex.RestApi.Tests;
 public class OrganizationsTests(ProgramProvider program)
 {
     [Fact]
-    public async Task AnOrganizationCreatedIsFoundByFilterWithItsAddress()
+    public async Task AnOrganizationCreatedIsFoundByFilterWithItsAddressAndChangedByPatch()
     {
         int contactManagerId = program.NewPerson("contact manager", 7);
         using var scope = program.Services.CreateScope();
@@ -33,6 +34,15 @@ public class OrganizationsTests(ProgramProvider program)
         var found = Assert.Single(page);
         Assert.Equal(organization.Id, found.Id);
         Assert.Equal("info@northwind.test", found.Email);
+
+        var change = new Delta<Organization>();
+        change.TrySetPropertyValue(nameof(Organization.Name), "Northwind Ltd");
+        change.TrySetPropertyValue(nameof(Organization.ZipAddress2), "602 00");
+        await program.Controller<OrganizationsController>(scope, contactManagerId, "Organizations").Patch(organization.Id, change);
+        var changed = program.Controller<OrganizationsController>(scope, contactManagerId, "Organizations");
+        var read = Assert.IsType<Organization>(Assert.IsType<Microsoft.AspNetCore.Mvc.OkObjectResult>(
+            await changed.Get(organization.Id, program.Options<Organization>(changed), CancellationToken.None)).Value);
+        Assert.Equal(("Northwind Ltd", "Brno", "602 00"), (read.Name, read.CityAddress1, read.ZipAddress2));
     }
 
     [Fact]

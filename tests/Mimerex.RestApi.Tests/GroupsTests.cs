@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.OData.Deltas;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.RestApi.Controllers;
@@ -44,7 +45,7 @@ public class GroupsTests(ProgramProvider program)
     }
 
     [Fact]
-    public async Task AMemberRemovedAndAGroupDeletedAreGone()
+    public async Task AGroupIsChangedByPatchLosesItsMemberAndIsDeleted()
     {
         int adminId = program.NewPerson("group admin 3", 3);
         int memberId = program.NewPerson("temporary member");
@@ -54,6 +55,12 @@ public class GroupsTests(ProgramProvider program)
         var groups = program.Controller<GroupsController>(scope, adminId, "Groups");
         var group = Assert.IsType<CreatedODataResult<Group>>(await groups.Post(new Group { Name = "Project team", Users = [new User { Id = memberId }] }, CancellationToken.None)).Entity;
         int groupId = group.Id!.Value;
+
+        var change = new Delta<Group>();
+        change.TrySetPropertyValue(nameof(Group.Name), "Project team B");
+        groups.Patch(groupId, change);
+        var read = Assert.IsType<Group>(Assert.IsType<OkObjectResult>(await groups.Get(groupId, program.Options<Group>(groups), CancellationToken.None)).Value);
+        Assert.Equal("Project team B", read.Name);
 
         groups.DeleteMember(groupId, memberId);
         await Assert.ThrowsAsync<NotFoundException>(() => groups.GetMember(groupId, memberId, CancellationToken.None));

@@ -110,11 +110,6 @@ namespace Mimerex.RestApi.Services.Common
 			ODataHelper.UpdateValueIfChanged(nameof(Group.DistributionEmail), nameof(tRole.DistributionEmail), item, role, changedProps);
 			ODataHelper.UpdateValueIfChanged(nameof(Group.AadObjectId), nameof(tRole.AzureAdObjectId), item, role, changedProps);
 
-			if (string.IsNullOrWhiteSpace(role.sRole))
-			{
-				throw new BadRequestException("Parameter 'Name' cannot be empty");
-			}
-
 			OrForbidden(() => roleService.Update(role));
 		}
 

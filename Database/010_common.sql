@@ -266,6 +266,7 @@ GO
 CREATE TABLE [dbo].[RoleBehavior] (
     [id] int NOT NULL,
     [Name] nvarchar(400) NULL,
+    [RoleBehavior] nvarchar(400) NULL,
     CONSTRAINT [PK_RoleBehavior] PRIMARY KEY ([id])
 );
 GO

@@ -149,6 +149,7 @@ GO
 -- service levels 1, 3, 4 and 8, the object classes it makes objects of (each with its default
 -- template), the property kinds it fills and the ticket columns its templates fill.
 INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators');
+UPDATE dbo.RoleBehavior SET RoleBehavior = Name;
 SET IDENTITY_INSERT dbo.tRole ON;
 INSERT dbo.tRole (iRoleId, sRole, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
     (17, N'Operators', 1, 0, GETUTCDATE(), 0, 0), (29, N'Integration', 1, 0, GETUTCDATE(), 0, 0),

@@ -53,6 +53,10 @@ public class EntitySetTests : IClassFixture<RestApiHost>
     [InlineData("/v1/Acts(1)", "SDEnterpriseApiOrTAOrOA")]
     [InlineData("/v1/Attachments(1)", "SDEnterpriseApiOrTAOrOA")]
     [InlineData("/v1/columns/1/SuggestValues(query='a',serviceId=1)", "SDEnterpriseApiOrTAOrOA")]
+    [InlineData("/v1/Groups", "SDOrAMEnterpriseApi")]
+    [InlineData("/v1/Groups(1)/users(2)", "SDOrAMEnterpriseApi")]
+    [InlineData("/v1/Organizations(1)", "SDOrAMEnterpriseApi")]
+    [InlineData("/v1/Ocr?operationLocation=x", "AMEnterpriseApi")]
     public async Task TheSetIsRefusedByTheModuleCheck(string path, string modules)
     {
         var response = await Get(path);

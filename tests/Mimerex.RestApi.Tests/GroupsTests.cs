@@ -22,7 +22,6 @@ public class GroupsTests(ProgramProvider program)
         int adminId = program.NewPerson("group admin", 3);
         int memberId = program.NewPerson("field worker");
         int otherId = program.NewPerson("office worker");
-        SystemRoleNames();
         using var scope = program.Services.CreateScope();
 
         var created = await program.Controller<GroupsController>(scope, adminId, "Groups")
@@ -49,7 +48,6 @@ public class GroupsTests(ProgramProvider program)
     {
         int adminId = program.NewPerson("group admin 3", 3);
         int memberId = program.NewPerson("temporary member");
-        SystemRoleNames();
         using var scope = program.Services.CreateScope();
 
         var groups = program.Controller<GroupsController>(scope, adminId, "Groups");
@@ -74,7 +72,6 @@ public class GroupsTests(ProgramProvider program)
     {
         int adminId = program.NewPerson("group admin 2", 3);
         int plainId = program.NewPerson("no admin role");
-        SystemRoleNames();
         using var scope = program.Services.CreateScope();
 
         var controller = program.Controller<GroupsController>(scope, adminId, "Groups");
@@ -84,15 +81,5 @@ public class GroupsTests(ProgramProvider program)
         var refused = await Assert.ThrowsAsync<ForbiddenException>(() => program.Controller<GroupsController>(scope, plainId, "Groups")
             .Post(new Group { Name = "Own group" }, CancellationToken.None));
         Assert.Equal("Insufficient permissions to create group.", refused.Message);
-    }
-
-    /// <summary>
-    /// The groups' query reads each group's system role name from RoleBehavior.RoleBehavior, a
-    /// column Database/ doesn't create yet: laid here until it does.
-    /// </summary>
-    private void SystemRoleNames()
-    {
-        program.Scalar(@"IF COL_LENGTH('dbo.RoleBehavior', 'RoleBehavior') IS NULL
-            EXEC(N'ALTER TABLE dbo.RoleBehavior ADD RoleBehavior nvarchar(400) NULL; UPDATE dbo.RoleBehavior SET RoleBehavior = Name'); SELECT 1");
     }
 }

@@ -3,12 +3,16 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.AM;
+using Mimerex.WebApp.Models.AM.Object.Detail;
 using Mimerex.WebApp.Models.Database;
+using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.Models.Objects;
+using Mimerex.WebApp.Service.AM.Object.TabDetails.Interfaces;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Mimerex.WebApp.ViewModels.AM.Object;
 using Xunit;
 using ApiObjectService = Mimerex.API.AM.Service.Interfaces.IObjectService;
+using ApiDocumentService = Mimerex.API.AM.Service.Interfaces.IAMDocumentService;
 
 namespace Mimerex.WebApp.Tests;
 
@@ -85,6 +89,28 @@ public class AmViewsTests
     }
 
     [Fact]
+    public async Task RelationsMap_DrawsTheLinkedObject()
+    {
+        using var am = new AmSite();
+        // a link type, the first object linked to the second, and the person's choice to see that type,
+        // as the link type editor, the link form and the diagram's type filter save them
+        var relations = new Mimerex.WebApp.Service.AM.ObjectRelationService();
+        var linkType = new Mimerex.API.Common.Model.Database.NodeRelationType { BeginName = "Connected to" };
+        relations.CreateOrUpdateType(linkType, null);
+        Mimerex.API.AM.ObjectRelation.Create(am.First, am.Second, linkType.id, am.Site.PersonId);
+        relations.SetUserRelationTypes(am.Site.PersonId, linkType.id.ToString());
+
+        // The object's header offers the relations tab only with the configuration management module (no key
+        // passes it): the tab's content comes from the object tabs' own factory, rendered as GetDetailContent renders it.
+        var tab = await am.Site.Get<IObjectTabDetailFactory>().CreateTabDetailAsync(
+            new ObjectDetailContentModel { Id = am.First, ActiveTab = "relations", TabMode = DetailTabMode.RelationsMap }, CancellationToken.None);
+        var html = await am.Site.RenderAsync<ObjectController>(c => c.PartialView(tab.Path, tab));
+
+        Assert.Matches("<div id=\"cy\"[^>]*PC-Beta-4712", html);
+        Assert.Matches($"<input[^>]*value=\"{linkType.id}\"[^>]*checked", html);
+    }
+
+    [Fact]
     public async Task ObjectEditForm_ShowsThePropertyValue()
     {
         using var am = new AmSite();
@@ -122,6 +148,25 @@ public class AmViewsTests
 
         Assert.Equal("{ Error = False }", Assert.IsType<JsonResult>(result).Value!.ToString());
         Assert.Equal(1, Convert.ToInt32(am.Site.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintClassId = 1 AND IsTemplate = 0 AND ISNULL(lintParentId, 0) <> @bin", ("@bin", am.RecycleBin))));
+    }
+
+    [Fact]
+    public async Task DocumentsList_ShowsTheDocumentInTheGridsRows()
+    {
+        using var am = new AmSite();
+        int folder = Convert.ToInt32(am.Site.Scalar("INSERT dbo.DocumentFolder (Name, Objects) OUTPUT INSERTED.id VALUES (N'Handovers', 1)"));
+        int document = am.Site.Get<ApiDocumentService>().CreateOrUpdate(new Mimerex.API.AM.Model.AMDocumentsModel
+        {
+            Ids = "", Type = 1, Name = "Handover PC-Alpha", IdNumber = "DOC-0042", DocumentFolder = folder,
+            Objects = new[] { am.First }, Licenses = Array.Empty<int>(), AttachmentsList = Array.Empty<Mimerex.API.Common.Model.IAttachment>()
+        });
+
+        var html = await am.Site.RenderAsync<AMDocumentsController>(c => c.Index());
+        var rows = (string)(await GridPage.FirstSelectAsync(am.Site, html))["rowsHtml"]!;
+
+        Assert.Contains($"data-key=\"{document}\"", rows);
+        Assert.Contains("Handover PC-Alpha", rows);
+        Assert.Contains("DOC-0042", rows);
     }
 
     [Fact]

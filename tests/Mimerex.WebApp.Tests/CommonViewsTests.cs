@@ -1,6 +1,16 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.API.Common.Model;
+using Mimerex.API.Common.Model.Database;
+using Mimerex.API.SD.Model;
+using Mimerex.API.SD.Service.Interfaces;
+using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Controllers.Common;
+using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Service.Common.Interfaces;
 using Xunit;
 
 namespace Mimerex.WebApp.Tests;
@@ -19,6 +29,74 @@ public class CommonViewsTests
 
         Assert.Contains("<title>License</title>", html);
         Assert.Contains("href=\"/\"", html);
+    }
+
+    [Fact]
+    public async Task HomePage_IsThePortalInTheLayout()
+    {
+        using var site = new ViewRendering();
+        var home = site.Get<HomeController>();
+        home.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+
+        var redirect = Assert.IsType<RedirectToActionResult>(home.Index());
+        var html = await site.RenderAsync<PortalController>(c => c.Index(default, null, null, false));
+
+        Assert.Equal(("Portal", "Index"), (redirect.ControllerName, redirect.ActionName));
+        Assert.Contains("class=\"layout__header\"", html);
+        Assert.Contains("data-block-type=\"Tickets\"", html);
+    }
+
+    [Fact]
+    public async Task SearchResults_ForAWordOfOneTicket_ListThatTicket()
+    {
+        using var site = new ViewRendering();
+        int requester = ReadersService(site);
+        var (jammed, slow) = (NewTicket(site, requester, "Printer jammed"), NewTicket(site, requester, "Mail is slow"));
+
+        var html = await site.RenderAsync<SearchController>(c => c.Index("jammed", "request"));
+        var select = await GridPage.FirstSelectAsync(site, html);
+
+        Assert.Equal(1, (int)select["rowCount"]!);
+        Assert.Contains($"data-key=\"{jammed}\"", (string)select["rowsHtml"]!);
+        Assert.DoesNotContain($"data-key=\"{slow}\"", (string)select["rowsHtml"]!);
+    }
+
+    /// <summary>A service (7, its ticket type, state and SLA) that a requester files tickets in and the
+    /// signed-in person reads; gives the requester.</summary>
+    static int ReadersService(ViewRendering site)
+    {
+        int typeId = Convert.ToInt32(site.Scalar("INSERT dbo.TicketType (TicketType) OUTPUT INSERTED.id VALUES (N'Incident')"));
+        site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES (@type, 1, N'New')", ("@type", typeId));
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (7, N'IT support', @type, N'[#', N']')", ("@type", typeId));
+        int slaId = Convert.ToInt32(site.Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) OUTPUT INSERTED.iSlaId VALUES (N'Standard', 24, 4)"));
+        int requesterId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            OUTPUT INSERTED.iPersonId VALUES (N'Jana Nova', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
+        site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", requesterId));
+        site.Scalar("INSERT dbo.HdSectionReader (HdSectionId, PersonId) VALUES (7, @person)", ("@person", site.PersonId));
+        // the person's roles changed, as the product's role changes do: its cached rights go
+        Mimerex.API.Common.PersonRights.ClearUserRightsCache(site.PersonId);
+        return requesterId;
+    }
+
+    /// <summary>A ticket of the requester in service 7, made through the product's own ICreateTicketService by
+    /// the system person, as the mail service makes them.</summary>
+    static int NewTicket(ViewRendering site, int requesterId, string subject)
+    {
+        var signedIn = site.HttpContext.User;
+        site.HttpContext.User = site.Get<IAuthenticationService>().CreatePrincipal(Models.Database.tPerson.Get(Convert.ToInt32(site.Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"))),
+            DateTime.UtcNow.AddDays(1), IAuthenticationService.AuthenticationType.Forms);
+        int ticketId = site.Get<ICreateTicketService>().Create(new NewTicketModel
+        {
+            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = requesterId, sHdTicket = subject },
+            Description = new HtmlTextModel("<p>" + subject + "</p>"),
+            LoadRequesterData = true,
+            SendNotification = false,
+            AssignSolver = false,
+            IgnoreRights = true,
+            IgnoreRequiredColumns = true
+        }).iHdTicketId;
+        site.HttpContext.User = signedIn;
+        return ticketId;
     }
 
     [Fact]

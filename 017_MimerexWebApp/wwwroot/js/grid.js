@@ -8,7 +8,7 @@
         this.url = $el.data('url');
         this.options = $el.data('options') || {};
         this.view = $el.data('view') || { Columns: [] };
-        this.parameters = {};
+        this.parameters = $.extend({}, $el.data('parameters'));
         this.data = {};
         this.startRow = 0;
         this.$body = $el.find('tbody').first();

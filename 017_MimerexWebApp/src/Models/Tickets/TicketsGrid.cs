@@ -1301,7 +1301,6 @@ namespace Mimerex.WebApp.Models.Tickets
 			        END
 		        END
 	        END
-        END
     ELSE 
 	    CASE 
 			WHEN HDT.ClosedDate IS NULL

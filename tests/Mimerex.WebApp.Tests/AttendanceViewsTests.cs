@@ -1,0 +1,134 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Database;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The attendance screens, rendered behind the licence check through ViewRendering on a fresh
+/// database: work, days off and overtime corrections recorded through the forms' actions are stored
+/// and show in the month report.
+/// </summary>
+public class AttendanceViewsTests
+{
+    // November 2026: the 2nd to the 4th are a Monday to a Wednesday.
+    const int Year = 2026, Month = 11;
+
+    [Fact]
+    public async Task PostedWork_IsStoredAndShownInTheMonthReport()
+    {
+        using var site = new ViewRendering();
+        // the month report is for administrators (and team managers)
+        int administrators = Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3"));
+        _ = site.Services;
+        tRole.AddMembersToGroup(administrators, null, site.PersonId.ToString());
+
+        var form = await site.RenderAsync<AttendanceController>(c => c.InsertWork(site.PersonId, 3, Month, Year, null));
+        Assert.Contains("action=\"/Attendance/InsertWork\"", form);
+        Assert.Contains($"name=\"iPersonId\" type=\"hidden\" value=\"{site.PersonId}\"", form);
+
+        // the form posts both intervals' fields; the second one left empty
+        var result = Controller<AttendanceController>(site).InsertWork(new AttendanceInsertWorkModel
+        {
+            iPersonId = site.PersonId,
+            StartInterval = new CustomDateTimeModel(new DateTime(Year, Month, 3, 8, 0, 0, DateTimeKind.Utc)),
+            EndInterval = new CustomDateTimeModel(new DateTime(Year, Month, 3, 17, 0, 0, DateTimeKind.Utc)),
+            StartInterval2 = new CustomDateTimeModel(),
+            EndInterval2 = new CustomDateTimeModel(),
+            notes = "Server room move",
+        });
+
+        Assert.IsType<JsonResult>(result);
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND DATEDIFF(MINUTE, dStart, dStop) = 540 AND mNotes = N'Server room move'", ("@person", site.PersonId))));
+        var report = await site.RenderAsync<AttendanceController>(c => c.Index(site.PersonId, Month, Year, "monthreport"));
+        Assert.Contains("09:00 (9.00)", report);
+        Assert.Contains($"value=\"{site.PersonId}\"", report);
+    }
+
+    [Fact]
+    public async Task PostedTimeOff_IsCountedInTheMonthOverview()
+    {
+        using var site = new ViewRendering();
+        // the kinds of days off, by the ids the code names (1 illness, 2 vacation, 3 paid, 4 unpaid)
+        site.Scalar("INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off')");
+
+        var form = await site.RenderAsync<AttendanceController>(c => c.InsertTimeOff(site.PersonId, 2, Month, Year));
+        Assert.Contains("action=\"/Attendance/InsertTimeOff\"", form);
+        Assert.Contains("<option selected=\"selected\" value=\"2\">Vacation</option>", form);
+
+        var result = Controller<AttendanceController>(site).InsertTimeOff(new AttendanceInsertTimeOffModel
+        {
+            iPersonId = site.PersonId,
+            timeOffKindId = 2,
+            startInterval = new CustomDateTimeModel(new DateTime(Year, Month, 2, 9, 0, 0, DateTimeKind.Utc)),
+            endInterval = new CustomDateTimeModel(new DateTime(Year, Month, 4, 9, 0, 0, DateTimeKind.Utc)),
+            notes = "Mountains",
+        });
+
+        Assert.IsType<JsonResult>(result);
+        Assert.Equal(3, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tTimeOff WHERE liPersonId = @person AND liTimeOffKindId = 2", ("@person", site.PersonId))));
+        var overview = await site.RenderAsync<AttendanceController>(c => c.Overview(site.PersonId, Month, Year));
+        Assert.Matches(@"<dt>[^<]*</dt>\s*<dd>3[.,]0</dd>", overview);
+    }
+
+    [Fact]
+    public async Task PostedOvertimeCorrection_IsStoredAndShownInItsEditForm()
+    {
+        using var site = new ViewRendering();
+
+        var form = await site.RenderAsync<AttendanceController>(c => c.AddOvertimeDisposal(site.PersonId));
+        Assert.Contains("action=\"/Attendance/AddOvertimeDisposal\"", form);
+
+        var result = Controller<AttendanceController>(site).AddOvertimeDisposal(new AttendanceOvertimeDispose
+        {
+            PersonId = site.PersonId,
+            Hours = 2.5,
+            OvertimeDate = new CustomDateTimeModel(new DateTime(Year, Month, 5, 12, 0, 0, DateTimeKind.Utc)),
+            Notes = "Left early on Friday",
+        });
+
+        Assert.IsType<EmptyResult>(result);
+        int id = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.WorkOvertimeDisposal WHERE PersonId = @person AND Hours = 2.5", ("@person", site.PersonId)));
+        var edit = await site.RenderAsync<AttendanceController>(c => c.EditOvertimeDisposal(id));
+        Assert.Contains("action=\"/Attendance/EditOvertimeDisposal\"", edit);
+        Assert.Contains("Left early on Friday", edit);
+        Assert.Matches("name=\"Hours\"[^>]*value=\"2[.,]5\"", edit);
+    }
+
+    [Fact]
+    public async Task FinishWorkAfterMidnight_StopsTheWorkStillRunning()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        tPerson.AttendanceTurnOn(site.PersonId);
+
+        var form = await site.RenderAsync<AttendanceController>(c => c.FinishWorkAfterMidnight());
+        Assert.Contains("action=\"/Attendance/FinishWorkAfterMidnight\"", form);
+        Assert.Contains("name=\"bStopWorkAtDate\"", form);
+
+        // "end now" chosen
+        var result = Controller<AttendanceController>(site).FinishWorkAfterMidnight(new AttendanceWorkingOverMidnightModel
+        {
+            StartWork = new CustomDateTimeModel(),
+            EndWork = new CustomDateTimeModel(),
+            bStopWorkAtDate = false,
+        });
+
+        Assert.IsType<JsonResult>(result);
+        Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND dStop IS NULL", ("@person", site.PersonId))));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND dStop IS NOT NULL", ("@person", site.PersonId))));
+    }
+
+    /// <summary>The controller from the site's provider, in the site's current request (for posting to
+    /// an action, whose result is no view).</summary>
+    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
+    {
+        var controller = site.Get<T>();
+        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        return controller;
+    }
+}

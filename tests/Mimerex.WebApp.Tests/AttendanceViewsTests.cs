@@ -19,7 +19,7 @@ public class AttendanceViewsTests
     const int Year = 2026, Month = 11;
 
     [Fact]
-    public async Task PostedWork_IsStoredAndShownInTheMonthReport()
+    public async Task PostedWork_IsStoredAndShownInTheMonthReport_BesideTheColleaguesTab()
     {
         using var site = new ViewRendering();
         // the month report is for administrators (and team managers)
@@ -47,6 +47,10 @@ public class AttendanceViewsTests
         var report = await site.RenderAsync<AttendanceController>(c => c.Index(site.PersonId, Month, Year, "monthreport"));
         Assert.Contains("09:00 (9.00)", report);
         Assert.Contains($"value=\"{site.PersonId}\"", report);
+
+        var colleagues = await site.RenderAsync<AttendanceController>(c => c.Index(site.PersonId, Month, Year, "colleagues"));
+        Assert.Contains("Colleagues", colleagues);
+        Assert.Contains("class=\"alvaogrid\"", colleagues);
     }
 
     [Fact]

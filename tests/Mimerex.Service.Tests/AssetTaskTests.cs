@@ -1,3 +1,6 @@
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.API.AM.Model;
+using Mimerex.API.AM.Service.Interfaces;
 using Xunit;
 
 namespace Mimerex.Service.Tests;
@@ -72,5 +75,100 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         mail.Load((byte[])Value("SELECT EmlMail FROM dbo.MailMessage")!);
         Assert.Equal("eva@example.test", mail.To[0].Address);
         Assert.Equal("Please sign the handover protocol", mail.Subject);
+    }
+
+    /// <summary>
+    /// Sending mail set up (SMTP, the sender), the assignment status property (kind code 191, its
+    /// first value "Assigned") on computers, and the two assignment messages, each with a subject of
+    /// its own; returns the status kind.
+    /// </summary>
+    int AssetAssignment(string settings)
+    {
+        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        Execute("INSERT dbo.tProperty (sProperty, sPropertyValue) VALUES (N'Mimerex.StandardSenderAddress', N'assets@example.test')");
+        Execute(@"UPDATE dbo.AssetAssignmentSettings SET ReceptionConfirmationSubject = N'Please confirm your new assets',
+            ReceptionConfirmationText = N'<p>You received:</p>[$CommentForRecipient$]',
+            NotificationOfReturnedAssetSubject = N'Your assets were returned', NotificationOfReturnedAssetText = N'<p>Thank you for returning them.</p>', " + settings);
+        int kind = Scalar("INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Assignment status', 191, 1, N'StatusAssetAssignment'); SELECT SCOPE_IDENTITY()");
+        Execute("INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) VALUES (@kind, 1, N'Assigned'); INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1)", new { kind });
+        return kind;
+    }
+
+    /// <summary>Moves the object as the objects' move does (spMoveNode, then the service's check of who is responsible for it now).</summary>
+    void Move(int node, int target)
+    {
+        int admin = Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1");
+        var before = InTenant(sp => sp.GetRequiredService<IObjectPropertyService>().GetResponsibleUsers([node]).ToList());
+        Execute("EXEC dbo.spMoveNode @node, @target, @admin", new { node, target, admin });
+        InTenant(sp => { sp.GetRequiredService<IObjectPropertyService>().CheckForAssignedAndReturnedAsset(before, admin); return 0; });
+    }
+
+    static Rebex.Mail.MailMessage Queued(object eml)
+    {
+        var mail = new Rebex.Mail.MailMessage();
+        mail.Load((byte[])eml);
+        return mail;
+    }
+
+    [Fact]
+    public async Task SendNotificationOfAssignedAssetTask_AsksThePersonAnAssetWasMovedToToConfirmIt()
+    {
+        int kind = AssetAssignment("RequireReceptionConfirmation = 1");
+        Person("Eva Mala", "eva@example.test");
+        int user = Node("Eva Mala", 7);
+        Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
+        int laptop = Node("Laptop 7", 1);
+        Execute("UPDATE dbo.NodeCust SET CommentForRecipientAssetAssignment = N'For the trip' WHERE NodeId = @laptop", new { laptop });
+
+        Move(laptop, user);
+        Assert.Equal("Assigned", Value("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @laptop", new { laptop }));
+        // The object's diary rows the pending assignments are read from: the status set by hand
+        // (log kind 13 of the status kind) and the move (history flag 768, MoveTo). The database's
+        // spUpdatePropertyValue and spMoveNode write neither, so they are added here, two hours
+        // back (an assignment younger than an hour waits for the next run).
+        Execute(@"INSERT dbo.tblLog (lintNodeId, dteLog, lintLogKindId, KindId) VALUES (@laptop, DATEADD(hour, -2, GETUTCDATE()), 13, @kind);
+            INSERT dbo.tblHistory (lintNodeId, dteDateTime, intFlags, lintOp2NodeId) VALUES (@laptop, DATEADD(hour, -2, GETUTCDATE()), 768, @user)", new { laptop, kind, user });
+
+        await Run("SendNotificationOfAssignedAssetTask");
+
+        var eml = Value("SELECT EmlMail FROM dbo.MailMessage");
+        Assert.True(eml != null, Logged);
+        var mail = Queued(eml!);
+        Assert.Equal("eva@example.test", mail.Bcc[0].Address);
+        Assert.Equal("Please confirm your new assets", mail.Subject);
+        Assert.Contains("For the trip", mail.BodyHtml);
+        Assert.Contains("Laptop 7", mail.BodyHtml);
+        // Logged as notified (log kind 105): the next run sends nothing more.
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblLog WHERE lintNodeId = @laptop AND lintLogKindId = 105", new { laptop }));
+        await Run("SendNotificationOfAssignedAssetTask");
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.MailMessage"));
+    }
+
+    [Fact]
+    public async Task SendNotificationOfReturnedAssetTask_TellsThePersonAnAssetWentBackToTheStore()
+    {
+        int kind = AssetAssignment("SendNotificationOfReturnedAsset = 1");
+        // Class 42: a warehouse.
+        int store = Node("Store", 42);
+        int eva = Person("Eva Mala", "eva@example.test");
+        int user = Node("Eva Mala", 7);
+        Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
+        int laptop = Node("Laptop 7", 1, user);
+        Execute("EXEC dbo.spUpdatePropertyValue @laptop, @kind, N'Assigned'", new { laptop, kind });
+
+        Move(laptop, store);
+        Assert.Null(Value("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @laptop", new { laptop }));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.ReturnedAsset WHERE NodeId = @laptop AND FromPersonId = @eva", new { laptop, eva }));
+        // Returned two hours ago (a return younger than an hour waits for the next run).
+        Execute("UPDATE dbo.ReturnedAsset SET ChangeDate = DATEADD(hour, -2, GETUTCDATE())");
+
+        await Run("SendNotificationOfReturnedAssetTask");
+
+        var eml = Value("SELECT EmlMail FROM dbo.MailMessage");
+        Assert.True(eml != null, Logged);
+        var mail = Queued(eml!);
+        Assert.Equal("eva@example.test", mail.Bcc[0].Address);
+        Assert.Equal("Your assets were returned", mail.Subject);
+        Assert.Equal(0, Scalar("SELECT COUNT(*) FROM dbo.ReturnedAsset"));
     }
 }

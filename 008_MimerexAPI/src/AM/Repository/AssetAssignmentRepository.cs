@@ -50,8 +50,8 @@ internal class AssetAssignmentRepository : RepositoryBase, IAssetAssignmentRepos
         // no settings row.
         const string query = @"
 SELECT TOP 1
-    ASS.LocalizedNotificationOfReturnedAssetSubject as Subject,
-    ASS.LocalizedNotificationOfReturnedAssetText as Text,
+    ASS.LocalizedReceptionConfirmationSubject as Subject,
+    ASS.LocalizedReceptionConfirmationText as Text,
     SL.String MyAsset
 FROM vAssetAssignmentSettingsLoc ASS
 LEFT JOIN StringLoc SL ON SL.StringId = @myAssetStringId AND SL.LocaleId = @localeId
@@ -72,12 +72,12 @@ WHERE AssetAsssignmentSettingsLocaleId = @localeId";
         var myAssetStringId = 150;
         using var scope = dbContext.GetScope();
 
-        // The same lookup as the returned-asset message, but it reads the reception confirmation
-        // subject and text.
+        // The same lookup as the reception confirmation message, for the returned-asset subject
+        // and text.
         const string query = @"
 SELECT TOP 1
-    ASS.LocalizedReceptionConfirmationSubject as Subject,
-    ASS.LocalizedReceptionConfirmationText as Text,
+    ASS.LocalizedNotificationOfReturnedAssetSubject as Subject,
+    ASS.LocalizedNotificationOfReturnedAssetText as Text,
     SL.String MyAsset
 FROM vAssetAssignmentSettingsLoc ASS
 LEFT JOIN StringLoc SL ON SL.StringId = @myAssetStringId AND SL.LocaleId = @localeId

@@ -235,7 +235,8 @@ public partial class ObjectPropertyService : ServiceBase, IObjectPropertyService
     /// <summary>
     /// Compares the responsible persons read before a move with the ones now. An object with an
     /// asset-assignment status whose person changed gets the first value of the status list when
-    /// it now has a person outside a warehouse (assigned), and loses the status otherwise (returned).
+    /// it now has a person outside a warehouse (assigned), and loses the status otherwise (returned,
+    /// recorded for the person who had it).
     /// </summary>
     public void CheckForAssignedAndReturnedAsset(IEnumerable<ResponsibleUserModel> previousUsers, int personId)
     {
@@ -259,6 +260,12 @@ public partial class ObjectPropertyService : ServiceBase, IObjectPropertyService
             if (Write(personId, current.ObjectId, statusKind, assigned ? assignedValue : null, true))
             {
                 objectPropertyRepository.UpdateCacheAfterValChanged(current.ObjectId, statusKind.intKindId);
+            }
+
+            // The return is recorded for the person who had the object (the service's returned-asset notification).
+            if (!assigned && previous[current.ObjectId].PersonId is int fromPersonId)
+            {
+                objectRepository.AddReturnedAsset(current.ObjectId, fromPersonId, personId);
             }
         }
     }

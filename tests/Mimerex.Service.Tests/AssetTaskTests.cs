@@ -77,6 +77,12 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.Equal("Please sign the handover protocol", mail.Subject);
     }
 
+    void Mailing()
+    {
+        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        Execute("INSERT dbo.tProperty (sProperty, sPropertyValue) VALUES (N'Mimerex.StandardSenderAddress', N'assets@example.test')");
+    }
+
     /// <summary>
     /// Sending mail set up (SMTP, the sender), the assignment status property (kind code 191, its
     /// first value "Assigned") on computers, and the two assignment messages, each with a subject of
@@ -84,8 +90,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
     /// </summary>
     int AssetAssignment(string settings)
     {
-        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
-        Execute("INSERT dbo.tProperty (sProperty, sPropertyValue) VALUES (N'Mimerex.StandardSenderAddress', N'assets@example.test')");
+        Mailing();
         Execute(@"UPDATE dbo.AssetAssignmentSettings SET ReceptionConfirmationSubject = N'Please confirm your new assets',
             ReceptionConfirmationText = N'<p>You received:</p>[$CommentForRecipient$]',
             NotificationOfReturnedAssetSubject = N'Your assets were returned', NotificationOfReturnedAssetText = N'<p>Thank you for returning them.</p>', " + settings);
@@ -170,5 +175,35 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.Equal("eva@example.test", mail.Bcc[0].Address);
         Assert.Equal("Your assets were returned", mail.Subject);
         Assert.Equal(0, Scalar("SELECT COUNT(*) FROM dbo.ReturnedAsset"));
+    }
+
+    [Fact]
+    public async Task AssetCheckTask_AsksTheResponsiblePersonToConfirmAnAssetToBeChecked()
+    {
+        Mailing();
+        Execute(@"UPDATE dbo.AssetCheckSettings SET AssetConfirmationByResponsibleUsers = 1, SendNotificationForConfirmation = 1,
+            ConfirmationNotificationSubject = N'Please confirm you still have your assets', ConfirmationNotificationText = N'<p>See [$MyAssetPageUrl$].</p>'");
+        // Changes are notified at once (the default waits an hour for further changes).
+        Execute("INSERT dbo.tProperty (sProperty, iPropertyValue) VALUES (N'AM.AssetCheck.NotificationDelayMinutes', 0)");
+        // The asset check status property (kind code 178), its first value to be confirmed by the user.
+        int kind = Scalar("INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Asset check status', 178, 1, N'StatusAssetCheck'); SELECT SCOPE_IDENTITY()");
+        Execute("INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) VALUES (@kind, 1, N'To confirm'); INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1)", new { kind });
+        Person("Eva Mala", "eva@example.test");
+        int user = Node("Eva Mala", 7);
+        Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
+        int laptop = Node("Laptop 7", 1, user);
+        // Set through the objects' property service, with its change-log entry.
+        InTenant(sp => { sp.GetRequiredService<IObjectPropertyService>().UpdateValue(laptop, Mimerex.API.Common.Model.Database.tblKind.KindCode.AM_AssetCheck_Status, "To confirm", true, true); return 0; });
+
+        await Run("AssetCheckTask");
+
+        var eml = Value("SELECT EmlMail FROM dbo.MailMessage");
+        Assert.True(eml != null, Logged);
+        var mail = Queued(eml!);
+        Assert.Equal("eva@example.test", mail.Bcc[0].Address);
+        Assert.Equal("Please confirm you still have your assets", mail.Subject);
+        Assert.Contains("/Person/Detail?tab=asset", mail.BodyHtml);
+        // Logged as notified (log kind 14 of the asset check request kind).
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblLog l JOIN dbo.tblKind k ON k.intKindId = l.KindId AND k.intKindCode = 241 WHERE l.lintNodeId = @laptop AND l.lintLogKindId = 14", new { laptop }));
     }
 }

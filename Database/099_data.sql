@@ -28,7 +28,10 @@ INSERT dbo.tProperty (sProperty, iPropertyValue, sPropertyValue) VALUES
     (N'UnreportedTimeTolerance', 0, NULL),
     -- The first-run registration form (AccountController.Login shows it while this is above 0 and no
     -- administrator exists; AdminRegisterService.CreateAdmin sets it to 0).
-    (N'AllowRegistration', 1, NULL);
+    (N'AllowRegistration', 1, NULL),
+    -- The counts of solvers and requesters the service's recount stores (SectionRepository updates these rows).
+    (N'ServiceDesk.SolverCount', 0, NULL),
+    (N'ServiceDesk.UserCount', 0, NULL);
 GO
 
 -- The built-in system person (ImportUtil and the service act as it: "bPersonSystem = 1").
@@ -166,7 +169,9 @@ INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, Custom
 -- (ProcessRepository.FindExpiredState, EditStateModel).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Expired', 9, NULL);
 SET IDENTITY_INSERT dbo.TicketRelationType ON;
-INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1);
+INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1),
+    -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)
+    (20, N'Precedes', N'Follows', 1);
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
 INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor) VALUES (2, N'Technical support', N'Technical support', 1, 16756255), (3, N'Coffee break', N'Coffee break', 1, 16756255);
 SET IDENTITY_INSERT dbo.tSla ON;

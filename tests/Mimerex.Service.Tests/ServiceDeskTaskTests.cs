@@ -49,8 +49,6 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
         int solver = Person("Pavel Resitel", "pavel@example.test");
         Execute("INSERT dbo.HdSectionSolver (HdSectionId, PersonId) VALUES (@section, @solver)", new { section, solver });
         Execute("UPDATE dbo.tHdSection SET ForceUseSolverLicense = 1 WHERE iHdSectionId = @section", new { section });
-        // The counts' rows, which the recount updates (a fresh database from Database/ has none).
-        Execute("INSERT dbo.tProperty (sProperty, iPropertyValue) VALUES (N'ServiceDesk.SolverCount', 0), (N'ServiceDesk.UserCount', 0)");
 
         await Run<UserCounterTask>();
 
@@ -91,5 +89,14 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
         Assert.True(ticket == 1, Logged);
         Assert.Equal(1, Scalar("SELECT TicketCreatedCount FROM dbo.TicketTemplate WHERE id = @template", new { template }));
         Assert.True(Convert.ToDateTime(Value("SELECT NextDate FROM dbo.TicketTemplate WHERE id = @template", new { template })) > DateTime.UtcNow, Logged);
+
+        // The next one, due a day after the first was made, follows it (relation type 20, Precedes).
+        int first = Scalar("SELECT iHdTicketId FROM dbo.tHdTicket WHERE liHdTicketHdSectionId = @section", new { section });
+        Execute("UPDATE dbo.TicketTemplate SET StartDate = DATEADD(day, -1, StartDate), LastTicketCreationDate = DATEADD(day, -1, LastTicketCreationDate) WHERE id = @template", new { template });
+
+        await Run<TicketPlanningTask>();
+
+        Assert.True(Scalar("SELECT COUNT(*) FROM dbo.tHdTicket WHERE liHdTicketHdSectionId = @section", new { section }) == 2, Logged);
+        Assert.Equal(first, Scalar("SELECT BeginHdTicketId FROM dbo.TicketRelation WHERE TicketRelationTypeId = 20"));
     }
 }

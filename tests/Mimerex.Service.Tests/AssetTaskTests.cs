@@ -206,4 +206,28 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         // Logged as notified (log kind 14 of the asset check request kind).
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblLog l JOIN dbo.tblKind k ON k.intKindId = l.KindId AND k.intKindCode = 241 WHERE l.lintNodeId = @laptop AND l.lintLogKindId = 14", new { laptop }));
     }
+
+    [Fact]
+    public async Task SamAlertDetectionTask_PlansAScanOfAnAlertedComputerAndResolvesAnAlertWhoseProductIsGone()
+    {
+        int computer = Node("PC-Jana", 1);
+        int kept = Scalar("INSERT dbo.tblProduct (ProductStateId) VALUES (2); SELECT SCOPE_IDENTITY()");
+        int gone = Scalar("INSERT dbo.tblProduct (ProductStateId) VALUES (2); SELECT SCOPE_IDENTITY()");
+        // Still installed: the first product; the second was uninstalled.
+        Execute(@"INSERT dbo.tblInstHist (lintProductId, lintComputerNodeId, Installed) VALUES (@kept, @computer, GETUTCDATE()), (@gone, @computer, GETUTCDATE());
+            UPDATE dbo.tblInstHist SET Uninstalled = GETUTCDATE() WHERE lintProductId = @gone", new { kept, gone, computer });
+        // Unlicensed installations alerted, and the computer last scanned never (scans older than 7 days are refreshed).
+        Execute("INSERT dbo.SamAlertConfig (CheckingDetectPeriod, SendTimeHour) VALUES (N'7', 6)");
+        int keptAlert = Scalar("INSERT dbo.SamAlert (ProductId, ComputerId) VALUES (@kept, @computer); SELECT SCOPE_IDENTITY()", new { kept, computer });
+        int goneAlert = Scalar("INSERT dbo.SamAlert (ProductId, ComputerId) VALUES (@gone, @computer); SELECT SCOPE_IDENTITY()", new { gone, computer });
+
+        await Run("SamAlertDetectionTask");
+
+        // A software scan (kind 2) queued for the computer, with its options from the default profile.
+        int scan = Scalar("SELECT COUNT(*) FROM dbo.tblDetect WHERE lintComputerNodeId = @computer AND lintDetectKindId = 2 AND dteCreated IS NULL", new { computer });
+        Assert.True(scan == 1, Logged);
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblDetectOpts o JOIN dbo.tblDetect d ON d.intDetectId = o.lintDetectId WHERE o.lintComputerNodeId = @computer", new { computer }));
+        Assert.NotNull(Value("SELECT ResolvedDate FROM dbo.SamAlert WHERE id = @goneAlert", new { goneAlert }));
+        Assert.Null(Value("SELECT ResolvedDate FROM dbo.SamAlert WHERE id = @keptAlert", new { keptAlert }));
+    }
 }

@@ -9,7 +9,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime? dteCreated { get; set; }
 
-        public virtual DateTime dteImported { get; set; }
+        public virtual DateTime? dteImported { get; set; }
 
         public virtual DateTime dteRqCreated { get; set; }
 

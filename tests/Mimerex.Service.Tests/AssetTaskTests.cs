@@ -230,4 +230,22 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.NotNull(Value("SELECT ResolvedDate FROM dbo.SamAlert WHERE id = @goneAlert", new { goneAlert }));
         Assert.Null(Value("SELECT ResolvedDate FROM dbo.SamAlert WHERE id = @keptAlert", new { keptAlert }));
     }
+
+    [Fact]
+    public async Task PlanNewDetectionsTask_PlansAScanOfAComputerWhoseLastScanIsOlderThanItsProfileAsks()
+    {
+        // The default scan profile asks for a scan every 7 days.
+        Execute("UPDATE dbo.DetectProfile SET DetectPeriod = 7 WHERE DefaultProfile = 1");
+        int due = Node("PC-Old", 1);
+        int fresh = Node("PC-New", 1);
+        // Scanned 10 and 2 days ago (requested, made and imported).
+        Execute(@"INSERT dbo.tblDetect (lintComputerNodeId, lintDetectKindId, lintDetectStatusId, dteRqCreated, dteCreated, dteImported)
+            VALUES (@due, 3, 1, DATEADD(day, -10, GETUTCDATE()), DATEADD(day, -10, GETUTCDATE()), DATEADD(day, -10, GETUTCDATE())),
+                   (@fresh, 3, 1, DATEADD(day, -2, GETUTCDATE()), DATEADD(day, -2, GETUTCDATE()), DATEADD(day, -2, GETUTCDATE()))", new { due, fresh });
+
+        await Run("PlanNewDetectionsTask");
+
+        Assert.True(Scalar("SELECT COUNT(*) FROM dbo.tblDetect WHERE lintComputerNodeId = @due AND dteCreated IS NULL AND dteImported IS NULL", new { due }) == 1, Logged);
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblDetect WHERE lintComputerNodeId = @fresh", new { fresh }));
+    }
 }

@@ -52,6 +52,26 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
     }
 
     [Fact]
+    public async Task AutomaticObjectSortingSpecificObjectsTask_MovesOnlyAnObjectChangedSinceTheLastSort()
+    {
+        int office = Node("Office", 42);
+        int store = Node("Store", 42);
+        int changed = Node("PC-Jana", 1, office);
+        int untouched = Node("PC-Petr", 1, office);
+        int rule = Scalar("INSERT dbo.ObjectRule (Name, Condition, ToObjectId, IsEnabled, [Order]) VALUES (N'Computers to the store', N'', @store, 1, 1); SELECT SCOPE_IDENTITY()", new { store });
+        Execute("INSERT dbo.ObjectRuleMapping (ObjectRuleId, FromAllObjects, ObjectsOfTypeId) VALUES (@rule, 1, 1)", new { rule });
+        // Last sorted an hour ago; since then one computer's model was changed through the property service.
+        Execute("INSERT dbo.tProperty (sProperty, dPropertyValue) VALUES (N'ObjectRules.LastSortTime', DATEADD(hour, -1, GETUTCDATE()))");
+        InTenant(sp => { sp.GetRequiredService<IObjectPropertyService>().UpdateValue(changed, Mimerex.API.Common.Model.Database.tblKind.KindCode.Model, "T14", true, true); return 0; });
+
+        await Run("AutomaticObjectSortingSpecificObjectsTask");
+
+        Assert.True(Scalar("SELECT lintParentId FROM dbo.tblNode WHERE intNodeId = @changed", new { changed }) == store, Logged);
+        Assert.Equal(office, Scalar("SELECT lintParentId FROM dbo.tblNode WHERE intNodeId = @untouched", new { untouched }));
+        Assert.True(Convert.ToDateTime(Value("SELECT dPropertyValue FROM dbo.tProperty WHERE sProperty = N'ObjectRules.LastSortTime'")) > DateTime.UtcNow.AddMinutes(-5));
+    }
+
+    [Fact]
     public async Task HandoverProtocolsNotificationsTask_RemindsTheRecipientOfAnUnsignedProtocol()
     {
         Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");

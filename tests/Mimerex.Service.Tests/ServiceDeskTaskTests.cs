@@ -99,4 +99,19 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
         Assert.True(Scalar("SELECT COUNT(*) FROM dbo.tHdTicket WHERE liHdTicketHdSectionId = @section", new { section }) == 2, Logged);
         Assert.Equal(first, Scalar("SELECT BeginHdTicketId FROM dbo.TicketRelation WHERE TicketRelationTypeId = 20"));
     }
+
+    [Fact]
+    public async Task NextActionPrecomputeTask_StoresTheHoursToATicketsNextDeadline()
+    {
+        Desk();
+        int ticket = Ticket(section, requester, "Broken keyboard");
+        // Its next action due eight hours after it came in; the service without opening hours counts every hour.
+        // (The creation date is set here: Database/ gives tHdTicket.dHdTicket no default, and the ticket service leaves it to the database.)
+        Execute(@"DECLARE @now datetime = GETUTCDATE();
+            UPDATE dbo.tHdTicket SET dHdTicket = @now, NextActionDeadline = DATEADD(hour, 8, @now), SumOfAllOpeningHoursIntervalsToCurrentTarget = NULL WHERE iHdTicketId = @ticket", new { ticket });
+
+        await Run<NextActionPrecomputeTask>();
+
+        Assert.True(Value("SELECT SumOfAllOpeningHoursIntervalsToCurrentTarget FROM dbo.tHdTicket WHERE iHdTicketId = @ticket", new { ticket }) is { } hours && Convert.ToDouble(hours) == 8.0, Logged);
+    }
 }

@@ -268,4 +268,23 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.True(Scalar("SELECT COUNT(*) FROM dbo.tblDetect WHERE lintComputerNodeId = @due AND dteCreated IS NULL AND dteImported IS NULL", new { due }) == 1, Logged);
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblDetect WHERE lintComputerNodeId = @fresh", new { fresh }));
     }
+
+    [Fact]
+    public async Task DetectRemoveUnusedFilesRegsTask_DropsFilesAndUninstallEntriesNoScanHolds()
+    {
+        int computer = Node("PC-Jana", 1);
+        int scan = Scalar("INSERT dbo.tblDetect (lintComputerNodeId, lintDetectKindId, lintDetectStatusId, dteRqCreated) VALUES (@computer, 3, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()", new { computer });
+        int usedFile = Scalar("INSERT dbo.tblFile (txtName, txtExt) VALUES (N'word', N'exe'); SELECT SCOPE_IDENTITY()");
+        int oldFile = Scalar("INSERT dbo.tblFile (txtName, txtExt) VALUES (N'setup', N'exe'); SELECT SCOPE_IDENTITY()");
+        int usedEntry = Scalar("INSERT dbo.tblRegUninstall (txtDisplayName) VALUES (N'Office'); SELECT SCOPE_IDENTITY()");
+        int oldEntry = Scalar("INSERT dbo.tblRegUninstall (txtDisplayName) VALUES (N'Old tool'); SELECT SCOPE_IDENTITY()");
+        Execute("INSERT dbo.tblDetFile (lintDetectId, lintFileId) VALUES (@scan, @usedFile); INSERT dbo.DetRegUninstall (DetectId, RegUninstallId) VALUES (@scan, @usedEntry)", new { scan, usedFile, usedEntry });
+
+        await Run("DetectRemoveUnusedFilesRegsTask");
+
+        Assert.True(Scalar("SELECT COUNT(*) FROM dbo.tblFile WHERE intFileId = @oldFile", new { oldFile }) == 0, Logged);
+        Assert.Equal(0, Scalar("SELECT COUNT(*) FROM dbo.tblRegUninstall WHERE intRegUninstallId = @oldEntry", new { oldEntry }));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblFile WHERE intFileId = @usedFile", new { usedFile }));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblRegUninstall WHERE intRegUninstallId = @usedEntry", new { usedEntry }));
+    }
 }

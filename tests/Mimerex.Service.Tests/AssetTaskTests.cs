@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Service.Interfaces;
 using Xunit;
 
@@ -36,7 +35,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
     [Fact]
     public async Task AutomaticObjectSortingAllObjectsTask_ARuleMovesAnObjectToItsTarget()
     {
-        // Class 1: computers, class 42: locations.
+        // Class 1: computers, class 42: warehouses.
         int office = Node("Office", 42);
         int store = Node("Store", 42);
         int computer = Node("PC-Jana", 1, office);
@@ -136,7 +135,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
     }
 
     [Fact]
-    public async Task SendNotificationOfAssignedAssetTask_AsksThePersonAnAssetWasMovedToToConfirmIt()
+    public async Task SendNotificationOfAssignedAssetTask_AsksThePersonGivenAnAssetToConfirmIt()
     {
         int kind = AssetAssignment("RequireReceptionConfirmation = 1");
         Person("Eva Mala", "eva@example.test");

@@ -1517,7 +1517,7 @@ BEGIN
     SET NOCOUNT ON;
     IF EXISTS (SELECT 1 FROM dbo.tblNodeParent WHERE lintNodeId = @targetId AND lintParentNodeId = @nodeId) RETURN 1;  -- into its own subtree
     INSERT dbo.tblHistory (lintNodeId, dteDateTime, liPersonId, lintOpNodeId, lintOp2NodeId, intFlags)
-    SELECT @nodeId, GETUTCDATE(), @personId, lintParentId, @targetId, 0 FROM dbo.tblNode WHERE intNodeId = @nodeId;
+    SELECT @nodeId, GETUTCDATE(), @personId, lintParentId, @targetId, 768 FROM dbo.tblNode WHERE intNodeId = @nodeId;
     UPDATE dbo.tblNode SET lintParentId = @targetId WHERE intNodeId = @nodeId;
     EXEC dbo.spRefreshNodeParent @nodeId;
     EXEC dbo.spRefreshNodePath @nodeId;

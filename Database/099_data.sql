@@ -215,3 +215,19 @@ INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES
     (N'tHdTicket', N'liHdTicketSlaId', N'SLA', 4),
     (N'tHdTicket', N'TicketStateId', N'State', 5);
 GO
+
+-- A ticket's impact, urgency and priority: a new ticket takes the impact and urgency of order 2 and the
+-- priority marked by sExtra1 = '1' (ColumnValueService.GetDefault*); a priority's order is the impact's
+-- plus the urgency's less one (TicketRepository.CalcPriority). The kinds of time off by the ids the
+-- attendance report counts (1 illness, 2 vacation, 3 paid, 4 unpaid).
+INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'Impact', N'Impact'), (N'tHdTicket', N'Urgency', N'Urgency'), (N'tHdTicket', N'Priority', N'Priority');
+INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
+    SELECT c.iColumnId, v.Name, v.Name, v.nOrder
+    FROM dbo.tColumn c CROSS JOIN (VALUES (N'Low', 1), (N'Medium', 2), (N'High', 3)) v(Name, nOrder)
+    WHERE c.sTable = N'tHdTicket' AND c.sColumn IN (N'Impact', N'Urgency');
+INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sExtra1)
+    SELECT c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
+    FROM dbo.tColumn c CROSS JOIN (VALUES (N'Very low', 1), (N'Low', 2), (N'Medium', 3), (N'High', 4), (N'Very high', 5)) v(Name, nOrder)
+    WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Priority';
+INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
+GO

@@ -147,9 +147,9 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Move(laptop, user);
         Assert.Equal("Assigned", Value("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @laptop", new { laptop }));
         // The object's diary rows the pending assignments are read from: the status set by hand
-        // (log kind 13 of the status kind) and the move (history flag 768, MoveTo). The database's
-        // spUpdatePropertyValue and spMoveNode write neither, so they are added here, two hours
-        // back (an assignment younger than an hour waits for the next run).
+        // (log kind 13 of the status kind) and the move (history flag 768, MoveTo), added here two
+        // hours back (an assignment younger than an hour waits for the next run; the database's
+        // spUpdatePropertyValue writes no such log row).
         Execute(@"INSERT dbo.tblLog (lintNodeId, dteLog, lintLogKindId, KindId) VALUES (@laptop, DATEADD(hour, -2, GETUTCDATE()), 13, @kind);
             INSERT dbo.tblHistory (lintNodeId, dteDateTime, intFlags, lintOp2NodeId) VALUES (@laptop, DATEADD(hour, -2, GETUTCDATE()), 768, @user)", new { laptop, kind, user });
 

@@ -57,8 +57,6 @@ public class AttendanceViewsTests
     public async Task PostedTimeOff_IsCountedInTheMonthOverview()
     {
         using var site = new ViewRendering();
-        // the kinds of days off, by the ids the code names (1 illness, 2 vacation, 3 paid, 4 unpaid)
-        site.Scalar("INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off')");
 
         var form = await site.RenderAsync<AttendanceController>(c => c.InsertTimeOff(site.PersonId, 2, Month, Year));
         Assert.Contains("action=\"/Attendance/InsertTimeOff\"", form);

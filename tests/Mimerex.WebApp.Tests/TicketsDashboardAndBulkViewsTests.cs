@@ -32,9 +32,6 @@ public class TicketsDashboardAndBulkViewsTests
             site.Scalar("INSERT dbo.HdSectionLoc (HdSectionId, LocaleId, HdSection) VALUES (7, 1033, N'IT support')");
             int slaId = Convert.ToInt32(site.Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) OUTPUT INSERTED.iSlaId VALUES (N'Office hours', 24, 4)"));
             site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", site.PersonId));
-            // the tickets' priorities, with the default one a new ticket takes (a fresh database holds none)
-            int priorityColumn = Convert.ToInt32(site.Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle) OUTPUT INSERTED.iColumnId VALUES (N'tHdTicket', N'Priority', N'Priority')"));
-            site.Scalar("INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sExtra1) VALUES (@column, N'Normal', N'Normal', 1, N'1')", ("@column", priorityColumn));
         }
 
         var created = site.Get<ICreateTicketService>().Create(new NewTicketModel
@@ -102,7 +99,6 @@ public class TicketsDashboardAndBulkViewsTests
         using var site = new ViewRendering();
         var eml = Encoding.UTF8.GetBytes("From: Ann Archer <ann.archer@example.test>\r\nTo: desk@example.test\r\nSubject: Badge reader broken\r\n" +
             "Date: Mon, 14 Dec 2026 07:00:00 +0000\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nThe badge reader at the door is dark.\r\n");
-        site.Scalar("ALTER TABLE dbo.ReceivedMessage ALTER COLUMN EmlMail varbinary(max) NULL");
         int mailId = Convert.ToInt32(site.Scalar("INSERT dbo.ReceivedMessage (EmlMail, Created) OUTPUT INSERTED.id VALUES (@eml, GETUTCDATE())", ("@eml", eml)));
 
         var html = await site.RenderAsync<TicketsController>(c => c.TicketsFromMails(mailId.ToString()));

@@ -268,7 +268,12 @@ CREATE TABLE [dbo].[LicType] (
 GO
 
 CREATE TABLE [dbo].[MediaLend] (
-    [MediaId] int NULL
+    [MediaId] int NULL,
+    [lintPersonNodeId] int NULL,
+    [dteLended] datetime NULL,
+    [liLendingPersonId] int NULL,
+    [dteReturned] datetime NULL,
+    [liAcceptingPersonId] int NULL
 );
 GO
 
@@ -822,6 +827,10 @@ CREATE TABLE [dbo].[tblDict] (
     [iLicenseStatusId] int NULL,
     [liSwPresenceId] int NULL,
     [lintPropEditMsgId] int NULL,
+    [lintHistoryFlags] int NULL,
+    [lintInstallMsgId] int NULL,
+    [lintLendSubjId] int NULL,
+    [lintLendMsgId] int NULL,
     CONSTRAINT [PK_tblDict] PRIMARY KEY ([intDictId])
 );
 GO

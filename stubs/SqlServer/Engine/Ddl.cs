@@ -566,6 +566,9 @@ namespace SqlServerStandIn.Engine
 			return false;
 		}
 
+		/// <summary>The text a DEFAULT argument of a scalar user function is passed as (through SQLite).</summary>
+		public const string DefaultArgument = "\u0002default";
+
 		/// <summary>Calls a scalar user function (from SQLite, through tsql_udf).</summary>
 		public object CallScalarFunction(string name, object[] args)
 		{
@@ -585,7 +588,13 @@ namespace SqlServerStandIn.Engine
 					frame.Borrowed.Add(p.VariableName.Value);
 					continue;
 				}
-				frame.Vars[p.VariableName.Value] = new Variable { Type = type, Value = Values.Coerce(i < args.Length ? args[i] : null, type) };
+				object value = i < args.Length ? args[i] : null;
+				if (value is string d && d == DefaultArgument)
+				{
+					if (p.Value == null) throw new SqlError(201, $"Procedure or function '{fname}' expects parameter '{p.VariableName.Value}', which was not supplied.");
+					value = Scalar(p.Value);
+				}
+				frame.Vars[p.VariableName.Value] = new Variable { Type = type, Value = Values.Coerce(value, type) };
 			}
 			var saved = Frame;
 			Frame = frame;

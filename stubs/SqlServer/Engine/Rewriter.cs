@@ -384,7 +384,7 @@ namespace SqlServerStandIn.Engine
 			if (fc.CallTarget is MultiPartIdentifierCallTarget mp)
 			{
 				var schema = mp.MultiPartIdentifier.Identifiers[^1].Value;
-				var udfArgs = ps.Select(a => a is VariableReference tv && S.TableVariableOrNull(tv.Name) is string table ? Lit("\u0001" + table) : Emit(a));
+				var udfArgs = ps.Select(a => a is VariableReference tv && S.TableVariableOrNull(tv.Name) is string table ? Lit("\u0001" + table) : a is DefaultLiteral ? Lit(Session.DefaultArgument) : Emit(a));
 				return $"tsql_udf({Lit(schema + "." + name)}{(ps.Count > 0 ? ", " : "")}{string.Join(", ", udfArgs)})";
 			}
 			string DatePart() => Lit(ps[0] is ColumnReferenceExpression cr ? cr.MultiPartIdentifier.Identifiers[^1].Value : ps[0] is StringLiteral sl ? sl.Value : EmitRaw(ps[0]));

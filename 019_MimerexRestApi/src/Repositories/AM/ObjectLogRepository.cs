@@ -410,8 +410,6 @@ namespace Mimerex.RestApi.Repositories.AM
                      REPLACE(
                      REPLACE(
                      REPLACE(
-                     REPLACE(
-                     REPLACE(
                      s.mString, 
                          '$1', c.sTitle),
                          '$2', rel.Name),

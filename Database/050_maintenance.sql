@@ -317,7 +317,7 @@ GO
 
 CREATE TABLE [dbo].[ReceivedMessage] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [EmlMail] nvarchar(400) NULL,
+    [EmlMail] varbinary(max) NULL,
     [Created] datetime NULL,
     CONSTRAINT [PK_ReceivedMessage] PRIMARY KEY ([id])
 );

@@ -7,6 +7,8 @@ CREATE SCHEMA [Apps];
 GO
 CREATE SCHEMA [Perf];
 GO
+CREATE SCHEMA [Query];
+GO
 
 CREATE TABLE [dbo].[AdTrustedDomain] (
     [id] int IDENTITY(1,1) NOT NULL,

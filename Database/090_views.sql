@@ -870,3 +870,75 @@ FROM dbo.tblIdSeq s
 LEFT JOIN dbo.IdSeqType t ON t.id = s.IdSeqTypeId
 LEFT JOIN dbo.tblKind k ON k.intKindId = s.liKindId;
 GO
+
+-- The reporting sets of the REST API's v1/query: the API reads each view's text (OBJECT_DEFINITION of
+-- Query.<set>Enu), keeps what follows its AS, and puts its OData filter and paging around the SELECT marked
+-- /*ODATAFILTER*/ (so no view here ends in a semicolon). Columns by the names the query models read.
+CREATE VIEW Query.ObjectEnu AS
+/*ODATAFILTER*/
+SELECT n.intNodeId AS [Object id], n.txtName AS [Object name], c.txtClass AS [Object kind], n.txtPath AS [Path in tree],
+    CASE c.bComputer WHEN 1 THEN N'Yes' ELSE N'No' END AS [Object of Computer type],
+    n.Created AS [Created (UTC)], DATEADD(month, DATEDIFF(month, 0, n.Created), 0) AS [Created - Month starting (UTC)],
+    CAST(NULL AS nvarchar(400)) AS Warning, CAST(NULL AS nvarchar(400)) AS LinkDiagramUrl,
+    (SELECT sPropertyValue FROM dbo.tProperty WHERE sProperty = N'WebAppURL') + N'/Object/' + CAST(n.intNodeId AS nvarchar(20)) AS Url,
+    n.lintParentId AS [Parent id]
+FROM dbo.tblNode n
+JOIN dbo.vClass c ON c.intClassId = n.lintClassId
+WHERE n.IsTemplate = 0 AND n.IsHidden = 0 AND n.IsRemoved = 0
+GO
+
+CREATE VIEW Query.PersonEnu AS
+/*ODATAFILTER*/
+SELECT p.iPersonId AS id, p.dPersonRemoved AS Deleted, p.sPersonDepartment AS Department, p.liPersonDelegatePersonId AS DeputyPersonId,
+    p.bPersonAccountDisabled AS Disabled, p.sPersonEmail AS [E-mail], p.Email2 AS [E-mail 2], p.bHidden AS [Hidden in menus],
+    p.liPersonManagerPersonId AS ManagerPersonId, p.sPersonMobile AS [Mobile phone], p.sPerson AS [Name and Surname],
+    p.sPersonOffice AS Office, p.liAccountId AS OrganizationId, p.mPersonContact AS [Other contacts],
+    p.sPersonPersonalNumber AS [Personal number], p.sPersonWorkPosition AS Position, p.sPersonPreferredLanguage AS [Preferred language],
+    p.bPersonShared AS Shared, p.TimeZone AS [Time zone], p.sPersonPhone AS [Work phone], p.Phone2 AS [Work phone 2],
+    CAST(NULL AS nvarchar(400)) AS AdminUrl, CAST(NULL AS nvarchar(400)) AS Url
+FROM dbo.tPerson p
+WHERE p.bPersonSystem = 0
+GO
+
+CREATE VIEW Query.OrganizationEnu AS
+/*ODATAFILTER*/
+SELECT a.iAccountId AS id, CONCAT_WS(N', ', ad1.Street, LTRIM(CONCAT(ad1.ZIP, N' ', ad1.City)), ad1.Country) AS Address,
+    CONCAT_WS(N', ', ad2.Street, LTRIM(CONCAT(ad2.ZIP, N' ', ad2.City)), ad2.Country) AS [Address 2],
+    a.IdentificationNumber AS [Company ID], a.Email AS [E-mail], a.Email2 AS [E-mail 2], a.Fax, a.sAccount AS Name, a.Phone,
+    a.Phone2 AS [Phone 2], a.TaxIdentificationNumber AS [VAT ID], a.Web AS Website,
+    CAST(NULL AS nvarchar(400)) AS Url, CAST(NULL AS nvarchar(400)) AS AdminUrl
+FROM dbo.tAccount a
+LEFT JOIN dbo.tAddress ad1 ON ad1.id = a.AddressId
+LEFT JOIN dbo.tAddress ad2 ON ad2.id = a.Address2Id
+WHERE a.dRemoved IS NULL
+GO
+
+CREATE VIEW Query.NodeParentEnu AS
+/*ODATAFILTER*/
+SELECT np.lintNodeId AS ChildNodeId, np.lintParentNodeId AS ParentNodeId
+FROM dbo.tblNodeParent np
+GO
+
+CREATE VIEW Query.ObjectPersonReadEnu AS
+/*ODATAFILTER*/
+SELECT r.liNodeId AS ObjectId, r.liPersonId AS PersonId
+FROM dbo.vPersonNodeRight_Read r
+GO
+
+CREATE VIEW Query.SlaEnu AS
+/*ODATAFILTER*/
+SELECT s.iSlaId AS id, s.sSlaContract AS [Contract (number)], s.mSlaDesc AS Description, s.sSla AS Name, s.mSlaNotes AS Notes,
+    oh.sOpeningHours AS [Operating hours], s.nSlaQuality AS [Quality index],
+    s.nSlaDeadlineHours AS [Time to resolve (hours during the operating hours)],
+    s.nSlaReactionHours AS [Time until the first response (hours during the operating hours)],
+    CAST(NULL AS nvarchar(400)) AS AdminUrl
+FROM dbo.tSla s
+LEFT JOIN dbo.tOpeningHours oh ON oh.iOpeningHoursId = s.liOpeningHoursId
+WHERE s.dSlaRemoved IS NULL
+GO
+
+CREATE VIEW Query.ProcessEnu AS
+/*ODATAFILTER*/
+SELECT t.id, t.Description, t.TicketType AS Name, CAST(NULL AS nvarchar(400)) AS AdminUrl
+FROM dbo.TicketType t
+GO

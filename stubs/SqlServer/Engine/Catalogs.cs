@@ -71,7 +71,7 @@ namespace SqlServerStandIn.Engine
 		List<CatalogObject> Objects()
 		{
 			var list = new List<CatalogObject>();
-			foreach (var r in Query("SELECT type, name, sql FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE '\\_\\_mx\\_%' ESCAPE '\\' AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\'", null).Rows)
+			foreach (var r in Query("SELECT m.type, m.name, COALESCE(v.definition, m.sql) FROM sqlite_master m LEFT JOIN __mx_viewtext v ON v.name = m.name WHERE m.type IN ('table', 'view') AND m.name NOT LIKE '\\_\\_mx\\_%' ESCAPE '\\' AND m.name NOT LIKE 'sqlite\\_%' ESCAPE '\\'", null).Rows)
 			{
 				var (schema, name) = SplitTable((string)r[1]);
 				list.Add(new CatalogObject(schema, name, (string)r[0] == "table" ? "U" : "V", (string)r[1], (string)r[2]));

@@ -62,6 +62,7 @@ namespace SqlServerStandIn.Engine
 						var t = TableName(o);
 						if (!dv.IsIfExists && !ViewExists(t)) throw new SqlError(3701, $"Cannot drop the view '{o.BaseIdentifier.Value}', because it does not exist or you do not have permission.", 11);
 						Query($"DROP VIEW IF EXISTS {Q(t)}", Frame);
+						Query("DELETE FROM __mx_viewtext WHERE name = @__g_arg0", null, false, t);
 					}
 					return true;
 				case DropProcedureStatement dp: DropRoutines(dp.Objects, dp.IsIfExists, "procedure"); return true;
@@ -454,6 +455,10 @@ namespace SqlServerStandIn.Engine
 				Query($"DROP VIEW IF EXISTS {Q(name)}", Frame);
 				throw;
 			}
+			// OBJECT_DEFINITION and sys.sql_modules give the view's T-SQL as it was written, as on SQL Server.
+			var tokens = vb.ScriptTokenStream;
+			var text = string.Concat(Enumerable.Range(vb.FirstTokenIndex, vb.LastTokenIndex - vb.FirstTokenIndex + 1).Select(i => tokens[i].Text));
+			Query("INSERT OR REPLACE INTO __mx_viewtext(name, definition) VALUES (@__g_arg0, @__g_arg1)", null, false, name, text);
 		}
 
 		static string RoutineKey(SchemaObjectName son) => (son.SchemaIdentifier?.Value ?? "dbo") + "." + son.BaseIdentifier.Value;

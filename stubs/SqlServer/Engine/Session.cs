@@ -99,6 +99,7 @@ namespace SqlServerStandIn.Engine
 			Exec("CREATE TABLE IF NOT EXISTS __mx_identity(tbl TEXT COLLATE NOCASE PRIMARY KEY, col TEXT COLLATE NOCASE, type TEXT)");
 			Exec("CREATE TABLE IF NOT EXISTS __mx_routines(name TEXT COLLATE NOCASE PRIMARY KEY, kind TEXT, definition TEXT, created TEXT)");
 			Exec("CREATE TABLE IF NOT EXISTS __mx_schemas(name TEXT COLLATE NOCASE PRIMARY KEY)");
+			Exec("CREATE TABLE IF NOT EXISTS __mx_viewtext(name TEXT COLLATE NOCASE PRIMARY KEY, definition TEXT)");
 			Exec("CREATE TABLE IF NOT EXISTS __mx_ignoredup(tbl TEXT COLLATE NOCASE PRIMARY KEY)");
 		}
 

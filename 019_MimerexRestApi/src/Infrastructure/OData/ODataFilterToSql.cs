@@ -2,12 +2,14 @@ using System.Globalization;
 using System.Text;
 using Microsoft.OData;
 using Microsoft.OData.UriParser;
+using Mimerex.RestApi.Infrastructure.Helpers;
 
 namespace Mimerex.RestApi.Infrastructure.OData
 {
     /// <summary>
     /// Turns an OData $filter or $orderby into T-SQL over the columns of a query: names become
-    /// bracketed column names, values become parameters (@filter_0, @filter_1, ...) added to the
+    /// bracketed column names (their _xNNNN_ escapes decoded, as the reporting columns are
+    /// named), values become parameters (@filter_0, @filter_1, ...) added to the
     /// given dictionary; true and false are written as cast(1 as bit) and cast(0 as bit). The text
     /// is parsed without a model, so a name the query does not have fails in SQL Server. What the
     /// converter does not know (lambdas, paths, other functions) raises ODataException.
@@ -63,7 +65,7 @@ namespace Mimerex.RestApi.Infrastructure.OData
             throw new ODataException($"Only a property name can be ordered by or compared, not '{token}'.");
         }
 
-        private static string QuoteName(string name) => "[" + name.Replace("]", "]]") + "]";
+        private static string QuoteName(string name) => "[" + name.DecodeODataSpecialChars().Replace("]", "]]") + "]";
 
         private sealed class Writer
         {

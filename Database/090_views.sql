@@ -942,3 +942,40 @@ CREATE VIEW Query.ProcessEnu AS
 SELECT t.id, t.Description, t.TicketType AS Name, CAST(NULL AS nvarchar(400)) AS AdminUrl
 FROM dbo.TicketType t
 GO
+
+CREATE VIEW Query.RequestRelationEnu AS
+/*ODATAFILTER*/
+SELECT r.BeginHdTicketId AS RequestId, r.EndHdTicketId AS RelatedRequestId, r.Relation AS [Link type]
+FROM dbo.vTicketRelation r
+GO
+
+CREATE VIEW Query.RequestObjectRelationEnu AS
+/*ODATAFILTER*/
+SELECT tn.NodeId AS ObjectId, tn.TicketId AS RequestId
+FROM dbo.TicketNode tn
+WHERE tn.Removed IS NULL
+GO
+
+CREATE VIEW Query.RequestPersonReadEnu AS
+/*ODATAFILTER*/
+SELECT r.liPersonId AS PersonId, r.liHdTicketId AS RequestId, t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.vHdTicketPersonRead r
+JOIN dbo.tHdTicket t ON t.iHdTicketId = r.liHdTicketId
+WHERE t.dHdTicketRemoved IS NULL
+GO
+
+CREATE VIEW Query.RequestObjectEnu AS
+/*ODATAFILTER*/
+SELECT t.iHdTicketId AS [Request number], t.sHdTicket AS [Request name], t.sHdTicket + N' (' + t.sHdTicketMessageTag + N')' AS [Request tag and title],
+    n.intNodeId AS [Object id], n.txtName AS [Object name], c.txtClass AS [Object kind], n.txtPath AS [Path in tree],
+    st.TicketState AS [Overall status], tt.TicketType AS Process, s.sHdSection AS Service, sla.sSla AS SLA, t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.TicketNode tn
+JOIN dbo.tHdTicket t ON t.iHdTicketId = tn.TicketId
+JOIN dbo.tblNode n ON n.intNodeId = tn.NodeId
+LEFT JOIN dbo.vClass c ON c.intClassId = n.lintClassId
+LEFT JOIN dbo.TicketState st ON st.id = t.TicketStateId
+LEFT JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId
+LEFT JOIN dbo.TicketType tt ON tt.id = s.TicketTypeId
+LEFT JOIN dbo.tSla sla ON sla.iSlaId = t.liHdTicketSlaId
+WHERE tn.Removed IS NULL AND t.dHdTicketRemoved IS NULL
+GO

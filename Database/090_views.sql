@@ -979,3 +979,33 @@ LEFT JOIN dbo.TicketType tt ON tt.id = s.TicketTypeId
 LEFT JOIN dbo.tSla sla ON sla.iSlaId = t.liHdTicketSlaId
 WHERE tn.Removed IS NULL AND t.dHdTicketRemoved IS NULL
 GO
+
+CREATE VIEW Query.RoleMembershipLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.[Group], l.Member, l.MemberType, l.ModifiedBy, l.Operation, l.[TimeStamp]
+FROM dbo.RoleMembershipLog l
+GO
+
+CREATE VIEW Query.SearchLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.Query, DATEADD(month, DATEDIFF(month, 0, l.[TimeStamp]), 0) AS [Search date - Month from (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, l.[TimeStamp]), 0) AS [Search date - Week from (UTC)], YEAR(l.[TimeStamp]) AS [Search date - Year (UTC)],
+    l.[TimeStamp] AS [Search date (UTC)], l.[User], l.PersonId AS [User ID]
+FROM dbo.SearchLog l
+GO
+
+CREATE VIEW Query.NodeRightLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.Class, l.ClassOld, l.[Create], l.CreateOld, l.[Delete], l.DeleteOld, l.[Group], l.ModifiedBy, l.Move, l.MoveOld,
+    l.[Object], l.ObjectOld, l.[Read], l.ReadOld, l.Recursive, l.RecursiveOld, l.[TimeStamp], l.[User], l.[Write], l.WriteOld
+FROM dbo.NodeRightLog l
+GO
+
+CREATE VIEW Query.SlaRightsLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.Access, l.AccessOld, l.[Default], l.DefaultOld, l.HdSection, l.HdSectionId AS [HdSection ID], l.HdSectionOld,
+    l.HdSectionIdOld AS [HdSectionOld ID], l.ModifiedByPerson, l.ModifiedByPersonId AS [ModifiedByPerson ID], l.Person, l.PersonId AS [Person ID],
+    l.PersonOld, l.PersonIdOld AS [PersonOld ID], l.Role, l.RoleId AS [Role ID], l.RoleOld, l.RoleIdOld AS [RoleOld ID], l.Sla, l.SlaId AS [Sla ID],
+    l.SlaOld, l.SlaIdOld AS [SlaOld ID], l.[TimeStamp]
+FROM dbo.SlaRightsLog l
+GO

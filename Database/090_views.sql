@@ -1009,3 +1009,48 @@ SELECT l.Id AS id, l.Access, l.AccessOld, l.[Default], l.DefaultOld, l.HdSection
     l.SlaOld, l.SlaIdOld AS [SlaOld ID], l.[TimeStamp]
 FROM dbo.SlaRightsLog l
 GO
+
+-- (the hours counted in operating hours, the first response's and resolution's texts, the submission method
+-- and the root request are worked out by no table here: NULL)
+CREATE VIEW Query.RequestEnu AS
+/*ODATAFILTER*/
+SELECT t.iHdTicketId AS id, t.ClosedDate AS [Closed (UTC)], t.TravelKm AS [Cost - Distance traveled (km)],
+    t.TravelHours AS [Cost - Time traveled (hours)], t.WorkHours AS [Cost - Work (hours)],
+    ISNULL(t.WorkHours, 0) + ISNULL(t.TravelHours, 0) AS [Cost (hours)], t.dHdTicket AS [Created (UTC)],
+    t.sHdTicketDeviceCode AS [Device number], CAST(NULL AS nvarchar(400)) AS [First response],
+    t.FirstReactionDeadline AS [First response - Due date (UTC)],
+    CAST(NULL AS float) AS [First response - Exceeding of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [First response - Meeting of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [First response - Remaining (hours during the operation hours)],
+    CAST(NULL AS float) AS [First response - Time to response (hours during the operation hours)],
+    fr.dAct AS [First response (UTC)], t.FirstReactionActId AS FirstReactionRequestLogRecordId,
+    t.FirstReactionTriggeredByActId AS FirstReactionTriggeredByRequestLogRecordId, t.sHdTicketGroup AS [Group],
+    CAST(t.Impact AS nvarchar(20)) AS Impact, t.InternalTarget AS [Internal target],
+    t.InternalTargetDeadline AS [Internal target - Due date (UTC)], t.mHdTicketNotice AS Note, st.TicketState AS [Overall status],
+    t.TicketPriority AS Priority, t.RelatedAccountId AS RelatedOrganizationId, t.sHdTicket AS [Request name],
+    CAST(NULL AS nvarchar(400)) AS [Request submission method], t.sHdTicketMessageTag AS [Request tag],
+    t.sHdTicket + N' (' + t.sHdTicketMessageTag + N')' AS [Request tag and title],
+    (SELECT sPropertyValue FROM dbo.tProperty WHERE sProperty = N'WebAppURL') + N'/Ticket/' + CAST(t.iHdTicketId AS nvarchar(20)) AS [Request URL],
+    t.RequestedForPersonId, t.liHdTicketUserPersonId AS RequesterPersonId, t.TicketStateId AS RequestStateId,
+    CAST(NULL AS nvarchar(max)) AS Resolution, t.dHdTicketDeadline AS [Resolution - Due date (UTC)],
+    CAST(NULL AS float) AS [Resolution - Exceeding of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - Meeting of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - Remaining (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - SLA breached by (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - SLA met by (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - Time to resolve (hours during the operation hours)],
+    CAST(NULL AS int) AS ResolutionRequestLogRecordId, t.dHdTicketResolved AS [Resolved (UTC)], CAST(NULL AS int) AS RootRequestId,
+    t.FeedbackComment AS [Satisfaction survey - Comments and remarks],
+    CAST(t.FeedbackExpertise AS nvarchar(20)) AS [Satisfaction survey - Expertise],
+    CAST(t.FeedbackGeneral AS nvarchar(20)) AS [Satisfaction survey - General satisfaction],
+    CAST(t.FeedbackProfessionality AS nvarchar(20)) AS [Satisfaction survey - Professionalism],
+    CAST(t.FeedbackSolveSpeed AS nvarchar(20)) AS [Satisfaction survey - Resolution speed],
+    t.liHdTicketHdSectionId AS SectionId, CAST(NULL AS float) AS [SLA pause (hours during the operation hours)],
+    t.SlaPausedHours AS [SLA paused (hours during the operation hours)], t.liHdTicketSlaId AS SlaId,
+    r.sRole AS [Solver group], t.liHdTicketSolverPersonId AS SolverPersonId
+FROM dbo.tHdTicket t
+LEFT JOIN dbo.TicketState st ON st.id = t.TicketStateId
+LEFT JOIN dbo.tAct fr ON fr.iActId = t.FirstReactionActId
+LEFT JOIN dbo.tRole r ON r.iRoleId = t.SolverGroupRoleId
+WHERE t.dHdTicketRemoved IS NULL
+GO

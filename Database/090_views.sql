@@ -1010,8 +1010,8 @@ SELECT l.Id AS id, l.Access, l.AccessOld, l.[Default], l.DefaultOld, l.HdSection
 FROM dbo.SlaRightsLog l
 GO
 
--- (the hours counted in operating hours, the first response's and resolution's texts, the submission method
--- and the root request are worked out by no table here: NULL)
+-- (the hours counted in operating hours, the first response's and resolution's texts, the submission method,
+-- the root request, URLs whose page no caller names, and the like are worked out by no table here: NULL)
 CREATE VIEW Query.RequestEnu AS
 /*ODATAFILTER*/
 SELECT t.iHdTicketId AS id, t.ClosedDate AS [Closed (UTC)], t.TravelKm AS [Cost - Distance traveled (km)],
@@ -1053,4 +1053,31 @@ LEFT JOIN dbo.TicketState st ON st.id = t.TicketStateId
 LEFT JOIN dbo.tAct fr ON fr.iActId = t.FirstReactionActId
 LEFT JOIN dbo.tRole r ON r.iRoleId = t.SolverGroupRoleId
 WHERE t.dHdTicketRemoved IS NULL
+GO
+
+CREATE VIEW Query.SectionEnu AS
+/*ODATAFILTER*/
+SELECT s.iHdSectionId AS id, s.sHdSectionEmail AS [E-mail], s.bHdSectionFolder AS Folder, CAST(s.HomePage AS int) AS [Link on the homepage],
+    s.sHdSection AS Name, s.SectionName AS [Name (including the path in tree)], s.liHdSectionParentHdSectionId AS ParentSectionId,
+    s.sHdSectionPhone AS Phone, l.sLocale AS [Preferred language], s.TicketTypeId AS ProcessId,
+    s.sHdSectionMessageTagPrefix AS [Request tag prefix], s.sHdSectionMessageTagSuffix AS [Request tag suffix],
+    CAST(NULL AS int) AS RootSectionId, s.TargetHdSectionId AS TargetSectionId, s.DefaultTimeZone AS [Time zone],
+    CAST(NULL AS nvarchar(400)) AS AdminUrl, CAST(NULL AS nvarchar(400)) AS CatalogUrl
+FROM dbo.tHdSection s
+LEFT JOIN dbo.tLocale l ON l.iLocaleId = s.DefaultLanguageId
+WHERE s.dHdSectionRemoved IS NULL
+GO
+
+CREATE VIEW Query.RequestLogRecordEnu AS
+/*ODATAFILTER*/
+SELECT a.iActId AS id, TRY_CAST(a.nActTravelKm AS float) AS [Cost - Distance traveled (km)], a.nActTravelHours AS [Cost - Time traveled (hours)],
+    a.nActWorkHours AS [Cost - Work (hours)], ISNULL(a.nActWorkHours, 0) + ISNULL(a.nActTravelHours, 0) AS [Cost (hours)],
+    a.dAct AS [Created (UTC)], a.bNoCharge AS [Exclude from invoice], a.liActFromPersonId AS FromPersonId, k.sActKind AS [Log record type],
+    CAST(NULL AS nvarchar(400)) AS [Log record URL], CASE WHEN a.ActMarkId IS NULL THEN 0 ELSE 1 END AS [Marked as important],
+    CAST(NULL AS nvarchar(400)) AS Operation, CAST(NULL AS int) AS [Request solution],
+    a.liActHdTicketId AS RequestId, a.sAct AS Subject, a.dRecordCreated AS [Last changed (UTC)], t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.tAct a
+LEFT JOIN dbo.tActKind k ON k.iActKindId = a.liActKindId
+LEFT JOIN dbo.tHdTicket t ON t.iHdTicketId = a.liActHdTicketId
+WHERE a.dActRemoved IS NULL
 GO

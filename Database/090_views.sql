@@ -870,3 +870,214 @@ FROM dbo.tblIdSeq s
 LEFT JOIN dbo.IdSeqType t ON t.id = s.IdSeqTypeId
 LEFT JOIN dbo.tblKind k ON k.intKindId = s.liKindId;
 GO
+
+-- The reporting sets of the REST API's v1/query: the API reads each view's text (OBJECT_DEFINITION of
+-- Query.<set>Enu), keeps what follows its AS, and puts its OData filter and paging around the SELECT marked
+-- /*ODATAFILTER*/ (so no view here ends in a semicolon). Columns by the names the query models read.
+CREATE VIEW Query.ObjectEnu AS
+/*ODATAFILTER*/
+SELECT n.intNodeId AS [Object id], n.txtName AS [Object name], c.txtClass AS [Object kind], n.txtPath AS [Path in tree],
+    CASE c.bComputer WHEN 1 THEN N'Yes' ELSE N'No' END AS [Object of Computer type],
+    n.Created AS [Created (UTC)], DATEADD(month, DATEDIFF(month, 0, n.Created), 0) AS [Created - Month starting (UTC)],
+    CAST(NULL AS nvarchar(400)) AS Warning, CAST(NULL AS nvarchar(400)) AS LinkDiagramUrl,
+    (SELECT sPropertyValue FROM dbo.tProperty WHERE sProperty = N'WebAppURL') + N'/Object/' + CAST(n.intNodeId AS nvarchar(20)) AS Url,
+    n.lintParentId AS [Parent id]
+FROM dbo.tblNode n
+JOIN dbo.vClass c ON c.intClassId = n.lintClassId
+WHERE n.IsTemplate = 0 AND n.IsHidden = 0 AND n.IsRemoved = 0
+GO
+
+CREATE VIEW Query.PersonEnu AS
+/*ODATAFILTER*/
+SELECT p.iPersonId AS id, p.dPersonRemoved AS Deleted, p.sPersonDepartment AS Department, p.liPersonDelegatePersonId AS DeputyPersonId,
+    p.bPersonAccountDisabled AS Disabled, p.sPersonEmail AS [E-mail], p.Email2 AS [E-mail 2], p.bHidden AS [Hidden in menus],
+    p.liPersonManagerPersonId AS ManagerPersonId, p.sPersonMobile AS [Mobile phone], p.sPerson AS [Name and Surname],
+    p.sPersonOffice AS Office, p.liAccountId AS OrganizationId, p.mPersonContact AS [Other contacts],
+    p.sPersonPersonalNumber AS [Personal number], p.sPersonWorkPosition AS Position, p.sPersonPreferredLanguage AS [Preferred language],
+    p.bPersonShared AS Shared, p.TimeZone AS [Time zone], p.sPersonPhone AS [Work phone], p.Phone2 AS [Work phone 2],
+    CAST(NULL AS nvarchar(400)) AS AdminUrl, CAST(NULL AS nvarchar(400)) AS Url
+FROM dbo.tPerson p
+WHERE p.bPersonSystem = 0
+GO
+
+CREATE VIEW Query.OrganizationEnu AS
+/*ODATAFILTER*/
+SELECT a.iAccountId AS id, CONCAT_WS(N', ', ad1.Street, LTRIM(CONCAT(ad1.ZIP, N' ', ad1.City)), ad1.Country) AS Address,
+    CONCAT_WS(N', ', ad2.Street, LTRIM(CONCAT(ad2.ZIP, N' ', ad2.City)), ad2.Country) AS [Address 2],
+    a.IdentificationNumber AS [Company ID], a.Email AS [E-mail], a.Email2 AS [E-mail 2], a.Fax, a.sAccount AS Name, a.Phone,
+    a.Phone2 AS [Phone 2], a.TaxIdentificationNumber AS [VAT ID], a.Web AS Website,
+    CAST(NULL AS nvarchar(400)) AS Url, CAST(NULL AS nvarchar(400)) AS AdminUrl
+FROM dbo.tAccount a
+LEFT JOIN dbo.tAddress ad1 ON ad1.id = a.AddressId
+LEFT JOIN dbo.tAddress ad2 ON ad2.id = a.Address2Id
+WHERE a.dRemoved IS NULL
+GO
+
+CREATE VIEW Query.NodeParentEnu AS
+/*ODATAFILTER*/
+SELECT np.lintNodeId AS ChildNodeId, np.lintParentNodeId AS ParentNodeId
+FROM dbo.tblNodeParent np
+GO
+
+CREATE VIEW Query.ObjectPersonReadEnu AS
+/*ODATAFILTER*/
+SELECT r.liNodeId AS ObjectId, r.liPersonId AS PersonId
+FROM dbo.vPersonNodeRight_Read r
+GO
+
+CREATE VIEW Query.SlaEnu AS
+/*ODATAFILTER*/
+SELECT s.iSlaId AS id, s.sSlaContract AS [Contract (number)], s.mSlaDesc AS Description, s.sSla AS Name, s.mSlaNotes AS Notes,
+    oh.sOpeningHours AS [Operating hours], s.nSlaQuality AS [Quality index],
+    s.nSlaDeadlineHours AS [Time to resolve (hours during the operating hours)],
+    s.nSlaReactionHours AS [Time until the first response (hours during the operating hours)],
+    CAST(NULL AS nvarchar(400)) AS AdminUrl
+FROM dbo.tSla s
+LEFT JOIN dbo.tOpeningHours oh ON oh.iOpeningHoursId = s.liOpeningHoursId
+WHERE s.dSlaRemoved IS NULL
+GO
+
+CREATE VIEW Query.ProcessEnu AS
+/*ODATAFILTER*/
+SELECT t.id, t.Description, t.TicketType AS Name, CAST(NULL AS nvarchar(400)) AS AdminUrl
+FROM dbo.TicketType t
+GO
+
+CREATE VIEW Query.RequestRelationEnu AS
+/*ODATAFILTER*/
+SELECT r.BeginHdTicketId AS RequestId, r.EndHdTicketId AS RelatedRequestId, r.Relation AS [Link type]
+FROM dbo.vTicketRelation r
+GO
+
+CREATE VIEW Query.RequestObjectRelationEnu AS
+/*ODATAFILTER*/
+SELECT tn.NodeId AS ObjectId, tn.TicketId AS RequestId
+FROM dbo.TicketNode tn
+WHERE tn.Removed IS NULL
+GO
+
+CREATE VIEW Query.RequestPersonReadEnu AS
+/*ODATAFILTER*/
+SELECT r.liPersonId AS PersonId, r.liHdTicketId AS RequestId, t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.vHdTicketPersonRead r
+JOIN dbo.tHdTicket t ON t.iHdTicketId = r.liHdTicketId
+WHERE t.dHdTicketRemoved IS NULL
+GO
+
+CREATE VIEW Query.RequestObjectEnu AS
+/*ODATAFILTER*/
+SELECT t.iHdTicketId AS [Request number], t.sHdTicket AS [Request name], t.sHdTicket + N' (' + t.sHdTicketMessageTag + N')' AS [Request tag and title],
+    n.intNodeId AS [Object id], n.txtName AS [Object name], c.txtClass AS [Object kind], n.txtPath AS [Path in tree],
+    st.TicketState AS [Overall status], tt.TicketType AS Process, s.sHdSection AS Service, sla.sSla AS SLA, t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.TicketNode tn
+JOIN dbo.tHdTicket t ON t.iHdTicketId = tn.TicketId
+JOIN dbo.tblNode n ON n.intNodeId = tn.NodeId
+LEFT JOIN dbo.vClass c ON c.intClassId = n.lintClassId
+LEFT JOIN dbo.TicketState st ON st.id = t.TicketStateId
+LEFT JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId
+LEFT JOIN dbo.TicketType tt ON tt.id = s.TicketTypeId
+LEFT JOIN dbo.tSla sla ON sla.iSlaId = t.liHdTicketSlaId
+WHERE tn.Removed IS NULL AND t.dHdTicketRemoved IS NULL
+GO
+
+CREATE VIEW Query.RoleMembershipLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.[Group], l.Member, l.MemberType, l.ModifiedBy, l.Operation, l.[TimeStamp]
+FROM dbo.RoleMembershipLog l
+GO
+
+CREATE VIEW Query.SearchLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.Query, DATEADD(month, DATEDIFF(month, 0, l.[TimeStamp]), 0) AS [Search date - Month from (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, l.[TimeStamp]), 0) AS [Search date - Week from (UTC)], YEAR(l.[TimeStamp]) AS [Search date - Year (UTC)],
+    l.[TimeStamp] AS [Search date (UTC)], l.[User], l.PersonId AS [User ID]
+FROM dbo.SearchLog l
+GO
+
+CREATE VIEW Query.NodeRightLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.Class, l.ClassOld, l.[Create], l.CreateOld, l.[Delete], l.DeleteOld, l.[Group], l.ModifiedBy, l.Move, l.MoveOld,
+    l.[Object], l.ObjectOld, l.[Read], l.ReadOld, l.Recursive, l.RecursiveOld, l.[TimeStamp], l.[User], l.[Write], l.WriteOld
+FROM dbo.NodeRightLog l
+GO
+
+CREATE VIEW Query.SlaRightsLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.Access, l.AccessOld, l.[Default], l.DefaultOld, l.HdSection, l.HdSectionId AS [HdSection ID], l.HdSectionOld,
+    l.HdSectionIdOld AS [HdSectionOld ID], l.ModifiedByPerson, l.ModifiedByPersonId AS [ModifiedByPerson ID], l.Person, l.PersonId AS [Person ID],
+    l.PersonOld, l.PersonIdOld AS [PersonOld ID], l.Role, l.RoleId AS [Role ID], l.RoleOld, l.RoleIdOld AS [RoleOld ID], l.Sla, l.SlaId AS [Sla ID],
+    l.SlaOld, l.SlaIdOld AS [SlaOld ID], l.[TimeStamp]
+FROM dbo.SlaRightsLog l
+GO
+
+-- (the hours counted in operating hours, the first response's and resolution's texts, the submission method,
+-- the root request, URLs whose page no caller names, and the like are worked out by no table here: NULL)
+CREATE VIEW Query.RequestEnu AS
+/*ODATAFILTER*/
+SELECT t.iHdTicketId AS id, t.ClosedDate AS [Closed (UTC)], t.TravelKm AS [Cost - Distance traveled (km)],
+    t.TravelHours AS [Cost - Time traveled (hours)], t.WorkHours AS [Cost - Work (hours)],
+    ISNULL(t.WorkHours, 0) + ISNULL(t.TravelHours, 0) AS [Cost (hours)], t.dHdTicket AS [Created (UTC)],
+    t.sHdTicketDeviceCode AS [Device number], CAST(NULL AS nvarchar(400)) AS [First response],
+    t.FirstReactionDeadline AS [First response - Due date (UTC)],
+    CAST(NULL AS float) AS [First response - Exceeding of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [First response - Meeting of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [First response - Remaining (hours during the operation hours)],
+    CAST(NULL AS float) AS [First response - Time to response (hours during the operation hours)],
+    fr.dAct AS [First response (UTC)], t.FirstReactionActId AS FirstReactionRequestLogRecordId,
+    t.FirstReactionTriggeredByActId AS FirstReactionTriggeredByRequestLogRecordId, t.sHdTicketGroup AS [Group],
+    CAST(t.Impact AS nvarchar(20)) AS Impact, t.InternalTarget AS [Internal target],
+    t.InternalTargetDeadline AS [Internal target - Due date (UTC)], t.mHdTicketNotice AS Note, st.TicketState AS [Overall status],
+    t.TicketPriority AS Priority, t.RelatedAccountId AS RelatedOrganizationId, t.sHdTicket AS [Request name],
+    CAST(NULL AS nvarchar(400)) AS [Request submission method], t.sHdTicketMessageTag AS [Request tag],
+    t.sHdTicket + N' (' + t.sHdTicketMessageTag + N')' AS [Request tag and title],
+    (SELECT sPropertyValue FROM dbo.tProperty WHERE sProperty = N'WebAppURL') + N'/Ticket/' + CAST(t.iHdTicketId AS nvarchar(20)) AS [Request URL],
+    t.RequestedForPersonId, t.liHdTicketUserPersonId AS RequesterPersonId, t.TicketStateId AS RequestStateId,
+    CAST(NULL AS nvarchar(max)) AS Resolution, t.dHdTicketDeadline AS [Resolution - Due date (UTC)],
+    CAST(NULL AS float) AS [Resolution - Exceeding of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - Meeting of due date (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - Remaining (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - SLA breached by (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - SLA met by (hours during the operation hours)],
+    CAST(NULL AS float) AS [Resolution - Time to resolve (hours during the operation hours)],
+    CAST(NULL AS int) AS ResolutionRequestLogRecordId, t.dHdTicketResolved AS [Resolved (UTC)], CAST(NULL AS int) AS RootRequestId,
+    t.FeedbackComment AS [Satisfaction survey - Comments and remarks],
+    CAST(t.FeedbackExpertise AS nvarchar(20)) AS [Satisfaction survey - Expertise],
+    CAST(t.FeedbackGeneral AS nvarchar(20)) AS [Satisfaction survey - General satisfaction],
+    CAST(t.FeedbackProfessionality AS nvarchar(20)) AS [Satisfaction survey - Professionalism],
+    CAST(t.FeedbackSolveSpeed AS nvarchar(20)) AS [Satisfaction survey - Resolution speed],
+    t.liHdTicketHdSectionId AS SectionId, CAST(NULL AS float) AS [SLA pause (hours during the operation hours)],
+    t.SlaPausedHours AS [SLA paused (hours during the operation hours)], t.liHdTicketSlaId AS SlaId,
+    r.sRole AS [Solver group], t.liHdTicketSolverPersonId AS SolverPersonId
+FROM dbo.tHdTicket t
+LEFT JOIN dbo.TicketState st ON st.id = t.TicketStateId
+LEFT JOIN dbo.tAct fr ON fr.iActId = t.FirstReactionActId
+LEFT JOIN dbo.tRole r ON r.iRoleId = t.SolverGroupRoleId
+WHERE t.dHdTicketRemoved IS NULL
+GO
+
+CREATE VIEW Query.SectionEnu AS
+/*ODATAFILTER*/
+SELECT s.iHdSectionId AS id, s.sHdSectionEmail AS [E-mail], s.bHdSectionFolder AS Folder, CAST(s.HomePage AS int) AS [Link on the homepage],
+    s.sHdSection AS Name, s.SectionName AS [Name (including the path in tree)], s.liHdSectionParentHdSectionId AS ParentSectionId,
+    s.sHdSectionPhone AS Phone, l.sLocale AS [Preferred language], s.TicketTypeId AS ProcessId,
+    s.sHdSectionMessageTagPrefix AS [Request tag prefix], s.sHdSectionMessageTagSuffix AS [Request tag suffix],
+    CAST(NULL AS int) AS RootSectionId, s.TargetHdSectionId AS TargetSectionId, s.DefaultTimeZone AS [Time zone],
+    CAST(NULL AS nvarchar(400)) AS AdminUrl, CAST(NULL AS nvarchar(400)) AS CatalogUrl
+FROM dbo.tHdSection s
+LEFT JOIN dbo.tLocale l ON l.iLocaleId = s.DefaultLanguageId
+WHERE s.dHdSectionRemoved IS NULL
+GO
+
+CREATE VIEW Query.RequestLogRecordEnu AS
+/*ODATAFILTER*/
+SELECT a.iActId AS id, TRY_CAST(a.nActTravelKm AS float) AS [Cost - Distance traveled (km)], a.nActTravelHours AS [Cost - Time traveled (hours)],
+    a.nActWorkHours AS [Cost - Work (hours)], ISNULL(a.nActWorkHours, 0) + ISNULL(a.nActTravelHours, 0) AS [Cost (hours)],
+    a.dAct AS [Created (UTC)], a.bNoCharge AS [Exclude from invoice], a.liActFromPersonId AS FromPersonId, k.sActKind AS [Log record type],
+    CAST(NULL AS nvarchar(400)) AS [Log record URL], CASE WHEN a.ActMarkId IS NULL THEN 0 ELSE 1 END AS [Marked as important],
+    CAST(NULL AS nvarchar(400)) AS Operation, CAST(NULL AS int) AS [Request solution],
+    a.liActHdTicketId AS RequestId, a.sAct AS Subject, a.dRecordCreated AS [Last changed (UTC)], t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.tAct a
+LEFT JOIN dbo.tActKind k ON k.iActKindId = a.liActKindId
+LEFT JOIN dbo.tHdTicket t ON t.iHdTicketId = a.liActHdTicketId
+WHERE a.dActRemoved IS NULL
+GO

@@ -31,6 +31,25 @@ public class KnowledgeAndNewsViewsTests
     }
 
     [Fact]
+    public async Task KnowledgeSearch_WithText_FindsTheArticle()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection) VALUES (7, N'IT support')");
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+        foreach (var (title, summary) in new[] { ("Clearing a paper jam", "Open tray 2 and pull the sheet out."), ("Resetting the VPN", "Sign out and in again.") })
+        {
+            int id = Convert.ToInt32(site.Scalar(@"INSERT dbo.tArticle (sArticle, mArticleAnnotation, mArticle, LocaleId, dArticleCreated, liArticleAuthorPersonId)
+                OUTPUT INSERTED.iArticleId VALUES (@title, @summary, @summary, 1033, GETUTCDATE(), @person)", ("@title", title), ("@summary", summary), ("@person", site.PersonId)));
+            site.Scalar("INSERT dbo.ArticleHdSection (ArticleId, SectionId) VALUES (@article, 7)", ("@article", id));
+        }
+
+        var list = await site.RenderAsync<KnowledgeBaseController>(c => c.GetKnowledgeListAsync("paper  jam", false, false, null, default));
+
+        Assert.Contains("Clearing a paper jam", list);
+        Assert.DoesNotContain("Resetting the VPN", list);
+    }
+
+    [Fact]
     public async Task NewsList_ShowsThePost()
     {
         using var site = new ViewRendering();

@@ -1,12 +1,17 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Models;
 using Xunit;
 
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
 /// The knowledge base and the news list, rendered behind the licence check through ViewRendering, on
-/// a fresh database holding one service whose team the signed-in person is in, one article of the
-/// service and one news post.
+/// a fresh database holding one service whose team the signed-in person is in, articles of the
+/// service and one news post: the article list, a search with text, an article posted through its
+/// form and shown by its edit form, the news list.
 /// </summary>
 public class KnowledgeAndNewsViewsTests
 {
@@ -47,6 +52,35 @@ public class KnowledgeAndNewsViewsTests
 
         Assert.Contains("Clearing a paper jam", list);
         Assert.DoesNotContain("Resetting the VPN", list);
+    }
+
+    [Fact]
+    public async Task PostedArticleForm_StoresTheArticle_ItsEditFormShowsIt()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection) VALUES (7, N'IT support')");
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+
+        var controller = site.Get<KnowledgeController>();
+        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        var result = controller.Edit(new Knowledge
+        {
+            sArticle = "Clearing a paper jam",
+            mArticleAnnotation = "Open tray 2.",
+            HtmlArticle = "<p>Open tray 2 and pull the sheet out.</p>",
+            AttachedToServicesIds = "7",
+            Order = 10,
+        });
+
+        Assert.IsType<RedirectToActionResult>(result);
+        int articleId = Convert.ToInt32(site.Scalar("SELECT iArticleId FROM dbo.tArticle WHERE sArticle = N'Clearing a paper jam' AND liArticleAuthorPersonId = @person AND HtmlArticle LIKE N'%pull the sheet out.%'", ("@person", site.PersonId)));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.ArticleHdSection WHERE ArticleId = @article AND SectionId = 7", ("@article", articleId))));
+
+        var form = await site.RenderAsync<KnowledgeController>(c => c.Edit(articleId));
+        Assert.Contains("action=\"/Knowledge/Edit\"", form);
+        Assert.Contains("value=\"Clearing a paper jam\"", form);
+        Assert.Contains("pull the sheet out.", form);
+        Assert.Contains($"name=\"iArticleId\" type=\"hidden\" value=\"{articleId}\"", form);
     }
 
     [Fact]

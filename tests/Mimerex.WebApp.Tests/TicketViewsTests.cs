@@ -22,7 +22,7 @@ namespace Mimerex.WebApp.Tests;
 /// <summary>
 /// The service desk's ticket screens, rendered behind the licence check through ViewRendering, on a
 /// fresh database holding one service (its type, states and SLA) and one ticket of the signed-in
-/// person made through the product's own ICreateTicketService.
+/// person (or of another requester) made through the product's own ICreateTicketService.
 /// </summary>
 public class TicketViewsTests
 {

@@ -88,10 +88,11 @@ public class TicketViewsTests
 
         var page = await site.RenderAsync<TicketsController>(c => c.IndexAsync(null, false, default));
 
-        // the grid as the page hands it to its script (grid.js): its options and its view, which the
-        // script's select callback posts to GridController
+        // the grid as the page hands it to its script (grid.js): its options, its view and its
+        // parameters, which the script's select callback posts to GridController
         var options = JObject.Parse(WebUtility.HtmlDecode(Regex.Match(page, "data-options=\"([^\"]*)\"").Groups[1].Value));
         var view = JObject.Parse(WebUtility.HtmlDecode(Regex.Match(page, "data-view=\"([^\"]*)\"").Groups[1].Value));
+        var parameters = JObject.Parse(WebUtility.HtmlDecode(Regex.Match(page, "data-parameters=\"([^\"]*)\"").Groups[1].Value));
         var grid = site.Get<GridController>();
         grid.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
         var result = Assert.IsType<ContentResult>(await grid.CallbackAsync(new CallbackModel
@@ -100,7 +101,7 @@ public class TicketViewsTests
             callback = "select",
             viewId = (Guid)view["ViewId"]!,
             viewName = (string)view["Name"],
-            additionalData = new Dictionary<string, string>(),
+            additionalData = parameters.Properties().ToDictionary(p => p.Name, p => (string)p.Value!),
             fields = view["Columns"]!.Select(c => new CallbackModel.Field { id = (string)c["Definition"]!["Id"], dbName = (string)c["Definition"]!["DisplayDbColumn"], width = (int)c["Width"]! }).ToList(),
         }, CancellationToken.None));
 

@@ -229,5 +229,7 @@ INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sEx
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Very low', 1), (N'Low', 2), (N'Medium', 3), (N'High', 4), (N'Very high', 5)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Priority';
+-- The one row of system settings (object rights and the scan count limit off) the object log joins.
+INSERT dbo.tblSystemSetting DEFAULT VALUES;
 INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
 GO

@@ -20,7 +20,6 @@ public class ObjectLogTests(ProgramProvider program)
         int templateId = program.NewTemplate("Printer template", 1);
         int serialNumberKindId = program.Scalar("SELECT intKindId FROM dbo.tblKind WHERE intKindCode = 12");
         // The log reads the system settings' row, which a fresh database from Database/ lacks.
-        program.Scalar("IF NOT EXISTS (SELECT 1 FROM dbo.tblSystemSetting) INSERT dbo.tblSystemSetting DEFAULT VALUES; SELECT 1");
         using var scope = program.Services.CreateScope();
         var objects = program.Controller<ObjectsController>(scope, adminId, "Objects");
         var created = await objects.Post(new CreateObject { TemplateObjectId = templateId });

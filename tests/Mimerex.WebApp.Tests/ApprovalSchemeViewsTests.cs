@@ -44,9 +44,6 @@ public class ApprovalSchemeViewsTests
         using var site = new ViewRendering();
         // the step's requester flags are bits, as tApprovalSchemaItem reads and writes them
         // (Database/020_servicedesk.sql declares them nvarchar: the change is in the report)
-        site.Scalar("ALTER TABLE dbo.tApprovalSchemaItem ALTER COLUMN AuthorityRequester bit NULL");
-        site.Scalar("ALTER TABLE dbo.tApprovalSchemaItem ALTER COLUMN OnlyRequesterOrHisManager bit NOT NULL");
-        site.Scalar("ALTER TABLE dbo.tApprovalSchemaItem ALTER COLUMN AutoApproveByRequester bit NOT NULL");
         int schemeId = Convert.ToInt32(site.Scalar("INSERT dbo.tApprovalSchema (sApprovalSchema, dApprovalSchemaCreated) OUTPUT INSERTED.iApprovalSchemaId VALUES (N'Purchase approval', GETUTCDATE())"));
 
         var form = await site.RenderAsync<ApprovalSchemeController>(c => c.EditApprovalItem(0, schemeId));

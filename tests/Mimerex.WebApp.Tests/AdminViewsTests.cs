@@ -1,9 +1,16 @@
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.SettingsSD;
+using Mimerex.WebApp.Models.Grid;
+using Mimerex.WebApp.Models.Grid.Callbacks;
+using Mimerex.WebApp.Models.Users;
 using Mimerex.WebApp.ViewModels.Admin;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Mimerex.WebApp.Tests;
@@ -40,6 +47,47 @@ public class AdminViewsTests
         Assert.Contains("People of the lab", group);
         Assert.Contains("Tess Tester", group);
         Assert.Contains("value=\"Lab Crew\"", groupEdit);
+    }
+
+    [Fact]
+    public async Task UsersList_APersonSavedThroughTheUserFormIsARowOfTheUsersGrid()
+    {
+        using var site = new ViewRendering();
+        // the grid's query joins the persons' Outlook automatic replies, a table Database/ lacks yet
+        site.Scalar(@"IF OBJECT_ID(N'dbo.AutomaticRepliesSettings') IS NULL
+CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY KEY, PersonId int NOT NULL, StatusId int NOT NULL, ScheduledStart datetime NULL, ScheduledEnd datetime NULL)");
+        // the users grid is an administrator's
+        _ = site.Services;
+        tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3")), null, site.PersonId.ToString());
+        var users = site.Get<UserController>();
+        users.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        var user = Assert.IsType<EditUserViewModel>(Assert.IsType<ViewResult>(users.Create()).Model);
+        user.sPerson = "Ivo Listed";
+        user.sPersonEmail = "ivo@example.test";
+        Assert.IsType<RedirectToActionResult>(users.Edit(user, false));
+
+        // the page holds the grid; its rows come through the grid's select callback
+        var page = await site.RenderAsync<UsersController>(c => c.Index());
+        _ = site.Services;
+        var grid = GridFactory.Create(typeof(UsersGrid).AssemblyQualifiedName, site.PersonId);
+        Assert.Contains(grid.SafeName, page);
+        var view = grid.ActiveView;
+        var callback = site.Get<GridController>();
+        callback.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        var result = Assert.IsType<ContentResult>(await callback.CallbackAsync(new CallbackModel
+        {
+            name = typeof(UsersGrid).AssemblyQualifiedName,
+            callback = "select",
+            command = "show",
+            viewId = view.ViewId,
+            viewName = view.Name,
+            additionalData = new Dictionary<string, string> { ["__setViewId"] = view.ViewId.ToString() },
+            fields = view.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width }).ToList(),
+        }, CancellationToken.None));
+
+        var rows = (string)JObject.Parse(result.Content)["rowsHtml"];
+        Assert.Contains("Ivo Listed", rows);
+        Assert.Contains("ivo@example.test", rows);
     }
 
     [Fact]

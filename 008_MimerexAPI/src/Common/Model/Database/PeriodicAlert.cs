@@ -16,7 +16,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual DateTime? LastModified { get; set; }
 
-        public virtual DateTime LastSent { get; set; }
+        public virtual DateTime? LastSent { get; set; }
 
         public virtual string Name { get; set; }
 

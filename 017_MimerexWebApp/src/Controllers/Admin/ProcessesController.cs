@@ -32,7 +32,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         /// </summary>
         public ActionResult Index(int id = 0)
         {
-            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.ProcessesIndex, id);
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.ProcessesIndex, id, true);
             ViewBag.HelpUrl = Help.GetUrl("ui/administration/service-desk/process");
 
             return View(new ProcessesModel());

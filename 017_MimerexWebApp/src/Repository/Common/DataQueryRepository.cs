@@ -93,7 +93,7 @@ public class DataQueryRepository : IDataQueryRepository
         
         using (ScopeInfo scope = ConnectionScope.Get())
         {
-            return scope.Connection.Query<Models.Admin.DataQueries.ColumnTypes>(sql, new { querySection }, scope.Transaction);
+            return scope.Connection.Query<Models.Admin.DataQueries.ColumnTypes>(sql, new { query = querySection }, scope.Transaction);
         }
     }
 

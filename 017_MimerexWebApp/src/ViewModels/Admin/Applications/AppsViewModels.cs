@@ -25,7 +25,7 @@ namespace Mimerex.WebApp.ViewModels.Admin.Applications
 
         public List<string> Scripts { get; set; }
 
-        public List<AdvancedSetting> AdvancedSettings { get; set; }
+        public List<AdvancedSetting>? AdvancedSettings { get; set; }
 
     }
 

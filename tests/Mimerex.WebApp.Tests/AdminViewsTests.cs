@@ -10,6 +10,8 @@ using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Models.Users;
 using Mimerex.WebApp.ViewModels.Admin;
+using Mimerex.WebApp.ViewModels.Admin.Process;
+using Mimerex.WebApp.ViewModels.Admin.SettingsAM;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -59,8 +61,7 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
         // the users grid is an administrator's
         _ = site.Services;
         tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3")), null, site.PersonId.ToString());
-        var users = site.Get<UserController>();
-        users.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        var users = InRequest(site, site.Get<UserController>());
         var user = Assert.IsType<EditUserViewModel>(Assert.IsType<ViewResult>(users.Create()).Model);
         user.sPerson = "Ivo Listed";
         user.sPersonEmail = "ivo@example.test";
@@ -72,8 +73,7 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
         var grid = GridFactory.Create(typeof(UsersGrid).AssemblyQualifiedName, site.PersonId);
         Assert.Contains(grid.SafeName, page);
         var view = grid.ActiveView;
-        var callback = site.Get<GridController>();
-        callback.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        var callback = InRequest(site, site.Get<GridController>());
         var result = Assert.IsType<ContentResult>(await callback.CallbackAsync(new CallbackModel
         {
             name = typeof(UsersGrid).AssemblyQualifiedName,
@@ -107,6 +107,7 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
         var sectionEdit = await site.RenderAsync<SectionController>(c => c.EditAsync(sectionId, CancellationToken.None));
         var process = await site.RenderAsync<ProcessController>(c => c.Index(1));
         var stateEdit = await site.RenderAsync<ProcessController>(c => c.EditStateAsync(1, stateId, CancellationToken.None, 0));
+        var diagram = await site.RenderAsync<ProcessController>(c => c.Workflow(1, false));
         var sla = await site.RenderAsync<SlaController>(c => c.Index(1));
         var slaEdit = await site.RenderAsync<SlaController>(c => c.Edit(1));
 
@@ -117,6 +118,8 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
         Assert.Contains("Request", process);
         Assert.All(states, state => Assert.Contains(state, process));
         Assert.Contains("action=\"/Process/EditState\"", stateEdit);
+        Assert.Contains("processDiagramContainer", diagram);
+        Assert.All(states, state => Assert.Contains(state, diagram));
         Assert.Contains("Standard", sla);
         Assert.Contains("value=\"Standard\"", slaEdit);
     }
@@ -161,5 +164,93 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
         var setup = await site.RenderAsync<InitialSetupController>(c => c.IndexAsync(CancellationToken.None));
         Assert.Contains("section-OrganizationsDefaults", setup);
         Assert.Contains("section-RemoveSampleData", setup);
+    }
+
+    [Fact]
+    public async Task AssetAssignment_SavedSettingsReadBack()
+    {
+        using var site = new ViewRendering();
+        var settings = InRequest(site, site.Get<SettingsAMController>());
+        var model = new AssetAssignmentSettingsViewModel();
+        model.UserConfirm.UserConfirm = true;
+        model.UserConfirm.NotificationSubject = "Please confirm your laptop";
+        model.AutoSend.NotificationSubject = "";
+
+        Assert.IsType<RedirectToActionResult>(settings.AssetAssignment(model));
+        var page = await site.RenderAsync<SettingsAMController>(c => c.AssetAssignment());
+
+        Assert.Contains("action=\"/SettingsAM/AssetAssignment\"", page);
+        Assert.Contains("value=\"Please confirm your laptop\"", page);
+        Assert.Matches("<input checked=\"checked\"[^>]*name=\"UserConfirm.UserConfirm\"", page);
+    }
+
+    [Fact]
+    public async Task PeriodicAlert_SavedThroughItsFormOpens()
+    {
+        using var site = new ViewRendering();
+        // the alert's periods (the ones 007's planner knows), which Database/ doesn't seed yet
+        site.Scalar("INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly')");
+        var alerts = InRequest(site, site.Get<PeriodicAlertController>());
+        var alert = Assert.IsType<PeriodicAlertEditModel>(Assert.IsType<ViewResult>(alerts.Create(null)).Model);
+        alert.Name = "Expiring warranties";
+        alert.SqlQuery = "SELECT 1 AS One";
+
+        var saved = Assert.IsType<RedirectToActionResult>(alerts.Edit(alert, false));
+        var id = (int)saved.RouteValues["id"];
+        var detail = await site.RenderAsync<PeriodicAlertController>(c => c.Index(id));
+
+        Assert.Contains("Expiring warranties", detail);
+        Assert.Contains("SELECT 1 AS One", detail);
+    }
+
+    [Fact]
+    public async Task DataQuery_ResultShowsTheQuerysColumns()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3")), null, site.PersonId.ToString());
+        var queries = InRequest(site, site.Get<DataQueryController>());
+        Assert.IsType<RedirectToActionResult>(queries.Edit(new EditDataQueryViewModel { Name = "People", SqlQuery = "SELECT sPerson AS PersonName FROM dbo.tPerson" }));
+        var id = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.DataQuery WHERE Name = @name", ("@name", "People")));
+
+        var result = await site.RenderAsync<DataQueryController>(c => c.Result(id, 0));
+
+        Assert.Contains("&quot;Caption&quot;:&quot;PersonName&quot;", result);
+    }
+
+    [Fact]
+    public async Task RelatedTicketRule_PostedFormIsSavedAndOpensAgain()
+    {
+        using var site = new ViewRendering();
+        // rows the form reads that Database/ doesn't seed yet: the "related to" relation type and the
+        // ticket's requester and solver columns
+        site.Scalar("SET IDENTITY_INSERT dbo.TicketRelationType ON; INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N'Related to', N'Related to', 0); SET IDENTITY_INSERT dbo.TicketRelationType OFF");
+        site.Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES (N'tHdTicket', N'liHdTicketUserPersonId', N'Requester', 6), (N'tHdTicket', N'liHdTicketSolverPersonId', N'Solver', 7)");
+        var requesterColumn = Convert.ToInt32(site.Scalar("SELECT iColumnId FROM dbo.tColumn WHERE sTable = N'tHdTicket' AND sColumn = N'liHdTicketUserPersonId'"));
+        var template = Convert.ToInt32(site.Scalar("INSERT dbo.TicketTemplate (HdSectionId, Name) OUTPUT INSERTED.id VALUES (2, N'Follow-up check')"));
+        var stateId = Convert.ToInt32(site.Scalar("SELECT TOP 1 id FROM dbo.TicketState WHERE TicketTypeId = 1 AND TicketStateBehaviorId = 3 ORDER BY id"));
+        var process = InRequest(site, site.Get<ProcessController>());
+
+        var form = Assert.IsType<ViewResult>(await process.EditRelatedTicketRule(stateId, null, CancellationToken.None));
+        var rule = Assert.IsType<RelatedTicketRuleViewModel>(form.Model);
+        rule.TicketTemplateId = template;
+        rule.RequesterColumnId = requesterColumn;
+        rule.CopyColumnsJson = "[]";
+        var saved = Assert.IsType<RedirectToActionResult>(await process.EditRelatedTicketRule(rule, CancellationToken.None));
+        Assert.Equal("RelatedTicketRules", saved.ActionName);
+        var ruleId = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.RelatedTicketRule WHERE TicketStateId = @state", ("@state", stateId)));
+        var again = await site.RenderAsync<ProcessController>(c => c.EditRelatedTicketRule(stateId, ruleId, CancellationToken.None));
+
+        Assert.Contains("action=\"/Process/EditRelatedTicketRule\"", again);
+        Assert.Contains($"name=\"Id\" type=\"hidden\" value=\"{ruleId}\"", again);
+        Assert.Contains($"name=\"TicketTemplateId\" placeholder=\"\" required=\"required\" type=\"text\" value=\"{template}\"", again);
+        Assert.Contains($"selected=\"selected\" value=\"{requesterColumn}\"", again);
+    }
+
+    /// <summary>The controller as inside the site's current request (for actions called directly).</summary>
+    static T InRequest<T>(ViewRendering site, T controller) where T : Controller
+    {
+        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
+        return controller;
     }
 }

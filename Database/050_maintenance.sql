@@ -158,6 +158,16 @@ CREATE TABLE [dbo].[MimerexModule] (
 );
 GO
 
+CREATE TABLE [dbo].[AutomaticRepliesSettings] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [PersonId] int NOT NULL,
+    [StatusId] int NOT NULL,
+    [ScheduledStart] datetime NULL,
+    [ScheduledEnd] datetime NULL,
+    CONSTRAINT [PK_AutomaticRepliesSettings] PRIMARY KEY ([Id])
+);
+GO
+
 CREATE TABLE [dbo].[MimerexServiceSettings] (
     [id] int IDENTITY(1,1) NOT NULL,
     [AutoLoadActive] bit NOT NULL DEFAULT 0,

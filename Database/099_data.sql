@@ -170,7 +170,7 @@ INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, Custom
 -- (ProcessRepository.FindExpiredState, EditStateModel).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Expired', 9, NULL);
 SET IDENTITY_INSERT dbo.TicketRelationType ON;
-INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1),
+INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N'Related to', N'Related to', 0), (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1),
     -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)
     (20, N'Precedes', N'Follows', 1);
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
@@ -213,7 +213,9 @@ INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES
     (N'tHdTicket', N'@Description', N'Description', 2),
     (N'tHdTicket', N'@Attachments', N'Attachments', 3),
     (N'tHdTicket', N'liHdTicketSlaId', N'SLA', 4),
-    (N'tHdTicket', N'TicketStateId', N'State', 5);
+    (N'tHdTicket', N'TicketStateId', N'State', 5),
+    (N'tHdTicket', N'liHdTicketUserPersonId', N'Requester', 6),
+    (N'tHdTicket', N'liHdTicketSolverPersonId', N'Solver', 7);
 GO
 
 -- A ticket's impact, urgency and priority: a new ticket takes the impact and urgency of order 2 and the
@@ -229,7 +231,13 @@ INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sEx
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Very low', 1), (N'Low', 2), (N'Medium', 3), (N'High', 4), (N'Very high', 5)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Priority';
--- The one row of system settings (object rights and the scan count limit off) the object log joins.
+-- The one row of each settings table (the object log joins tblSystemSetting; object rights and the scan
+-- count limit off), the SAM alert rules 1-3 (inactive) and the periodic alerts' periods by the ids
+-- 007's planner reads.
 INSERT dbo.tblSystemSetting DEFAULT VALUES;
+INSERT dbo.MimerexServiceSettings DEFAULT VALUES;
+INSERT dbo.SamAlertConfig DEFAULT VALUES;
+INSERT dbo.SamAlertRule (Active) VALUES (0), (0), (0);
+INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly');
 INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
 GO

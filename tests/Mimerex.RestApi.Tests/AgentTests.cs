@@ -26,7 +26,7 @@ public class AgentTests : IClassFixture<RestApiHost>
     public async Task AgentScanIsStoredInTheLoadingFolderForThePendingDetection()
     {
         var folder = Path.Combine(Path.GetTempPath(), "mimerex-agent-scans-" + Guid.NewGuid().ToString("N"));
-        Scalar("INSERT dbo.MimerexServiceSettings (AutoLoadActive, AutoLoadFolder) VALUES (1, @folder); SELECT 1", ("@folder", folder));
+        Scalar("UPDATE dbo.MimerexServiceSettings SET AutoLoadActive = 1, AutoLoadFolder = @folder; SELECT 1", ("@folder", folder));
         int computerId = Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'pc-7', N'pc-7', 1, 1); SELECT SCOPE_IDENTITY()");
         int scanId = Scalar("INSERT dbo.tblDetect (lintComputerNodeId, lintDetectKindId, dteRqCreated) VALUES (@computer, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()", ("@computer", computerId));
         // The computer's "last check-in of PC with AA" property kind, with its column of NodeCust as

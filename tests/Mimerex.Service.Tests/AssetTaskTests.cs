@@ -236,7 +236,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Execute(@"INSERT dbo.tblInstHist (lintProductId, lintComputerNodeId, Installed) VALUES (@kept, @computer, GETUTCDATE()), (@gone, @computer, GETUTCDATE());
             UPDATE dbo.tblInstHist SET Uninstalled = GETUTCDATE() WHERE lintProductId = @gone", new { kept, gone, computer });
         // Unlicensed installations alerted, and the computer last scanned never (scans older than 7 days are refreshed).
-        Execute("INSERT dbo.SamAlertConfig (CheckingDetectPeriod, SendTimeHour) VALUES (N'7', 6)");
+        Execute("UPDATE dbo.SamAlertConfig SET CheckingDetectPeriod = N'7', SendTimeHour = 6");
         int keptAlert = Scalar("INSERT dbo.SamAlert (ProductId, ComputerId) VALUES (@kept, @computer); SELECT SCOPE_IDENTITY()", new { kept, computer });
         int goneAlert = Scalar("INSERT dbo.SamAlert (ProductId, ComputerId) VALUES (@gone, @computer); SELECT SCOPE_IDENTITY()", new { gone, computer });
 

@@ -55,9 +55,6 @@ public class AdminViewsTests
     public async Task UsersList_APersonSavedThroughTheUserFormIsARowOfTheUsersGrid()
     {
         using var site = new ViewRendering();
-        // the grid's query joins the persons' Outlook automatic replies, a table Database/ lacks yet
-        site.Scalar(@"IF OBJECT_ID(N'dbo.AutomaticRepliesSettings') IS NULL
-CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY KEY, PersonId int NOT NULL, StatusId int NOT NULL, ScheduledStart datetime NULL, ScheduledEnd datetime NULL)");
         // the users grid is an administrator's
         _ = site.Services;
         tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3")), null, site.PersonId.ToString());
@@ -188,8 +185,6 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
     public async Task PeriodicAlert_SavedThroughItsFormOpens()
     {
         using var site = new ViewRendering();
-        // the alert's periods (the ones 007's planner knows), which Database/ doesn't seed yet
-        site.Scalar("INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly')");
         var alerts = InRequest(site, site.Get<PeriodicAlertController>());
         var alert = Assert.IsType<PeriodicAlertEditModel>(Assert.IsType<ViewResult>(alerts.Create(null)).Model);
         alert.Name = "Expiring warranties";
@@ -222,10 +217,6 @@ CREATE TABLE dbo.AutomaticRepliesSettings (Id int IDENTITY(1,1) NOT NULL PRIMARY
     public async Task RelatedTicketRule_PostedFormIsSavedAndOpensAgain()
     {
         using var site = new ViewRendering();
-        // rows the form reads that Database/ doesn't seed yet: the "related to" relation type and the
-        // ticket's requester and solver columns
-        site.Scalar("SET IDENTITY_INSERT dbo.TicketRelationType ON; INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N'Related to', N'Related to', 0); SET IDENTITY_INSERT dbo.TicketRelationType OFF");
-        site.Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle, nOrder) VALUES (N'tHdTicket', N'liHdTicketUserPersonId', N'Requester', 6), (N'tHdTicket', N'liHdTicketSolverPersonId', N'Solver', 7)");
         var requesterColumn = Convert.ToInt32(site.Scalar("SELECT iColumnId FROM dbo.tColumn WHERE sTable = N'tHdTicket' AND sColumn = N'liHdTicketUserPersonId'"));
         var template = Convert.ToInt32(site.Scalar("INSERT dbo.TicketTemplate (HdSectionId, Name) OUTPUT INSERTED.id VALUES (2, N'Follow-up check')"));
         var stateId = Convert.ToInt32(site.Scalar("SELECT TOP 1 id FROM dbo.TicketState WHERE TicketTypeId = 1 AND TicketStateBehaviorId = 3 ORDER BY id"));

@@ -15,3 +15,54 @@ var LAYOUT_GLOBAL = window.LAYOUT_GLOBAL || {
     insiderPreview: false,
     icons: { treeCollapse: 'chevron_down_20_regular', treeExpand: 'chevron_right_20_regular' }
 };
+
+// Readies the content of container (a selector or element) after it was loaded: its forms' validation.
+function initComponents(container, focus) {
+    var $c = $(container || document);
+    if ($.validator && $.validator.unobtrusive) {
+        $c.find('form').each(function () {
+            $(this).removeData('validator').removeData('unobtrusiveValidation');
+            $.validator.unobtrusive.parse(this);
+        });
+    }
+    if (focus !== false) $c.find(':input:visible').first().trigger('focus');
+}
+
+// A name made safe to put in a jQuery selector.
+function escapeJQuerySelector(name) {
+    return $.escapeSelector(String(name));
+}
+
+// Opens url in a new window (a command's link).
+function openPopup(event, url) {
+    if (event && event.preventDefault) event.preventDefault();
+    return window.open(url, '_blank');
+}
+
+// Whether this window was opened by a page of the site that is still open.
+function openerExists() {
+    try {
+        return !!(window.opener && !window.opener.closed && window.opener.$);
+    } catch (e) {
+        return false;
+    }
+}
+
+// Shows that the page (element) or the window options.win is loading, and sends that window to options.url.
+function loadingShimmer($element, options) {
+    options = options || {};
+    if ($element) $($element).attr('aria-busy', 'true').addClass('loading-shimmer');
+    if (options.url) (options.win || window).location.href = options.url;
+}
+
+// Shows or hides the description of a form field (its help button's field).
+function ShowOrHideColumnDesription(button) {
+    $(button).closest('.form-group').find('.column-description').toggle();
+}
+
+// A <fluent-button type="submit"> submits its form (while no Fluent component defines the element).
+$(document).on('click', 'fluent-button[type="submit"]', function () {
+    if (window.customElements && customElements.get('fluent-button')) return;
+    var $form = $(this).closest('form');
+    if ($form.length) $form.trigger('submit');
+});

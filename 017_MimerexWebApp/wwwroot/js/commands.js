@@ -29,3 +29,20 @@ MimerexCommandHandler.prototype.refreshCommands = function (context) {
         return self.commands;
     });
 };
+
+// Loads the commands of a page kind (CommandsForPage, by number) for the selection given (param1,
+// param2: an id, -1 for several, 0 for none, or the selection as JSON) and hands them to $grid (or the
+// document) as its 'commands' event, as MimerexCommandHandler does.
+function getNewCommands(type, param1, param2, $grid) {
+    var data = { type: type, param1: param1 === null || param1 === undefined ? '' : param1, param2: param2 === null || param2 === undefined ? '' : param2 };
+    return $.post(AppBase + 'Commands/ContextMenuJson', data).then(function (result) {
+        var commands = result.Commands || [];
+        ($grid && $grid.length ? $grid : $(document)).trigger('commands', [commands]);
+        return commands;
+    });
+}
+
+// The same for a detail's tab (its selection sent as JSON).
+function getNewCommandsForDetail(type, param1, param2, $grid) {
+    return getNewCommands(type, param1, param2, $grid);
+}

@@ -33,10 +33,28 @@ function escapeJQuerySelector(name) {
     return $.escapeSelector(String(name));
 }
 
-// Opens url in a new window (a command's link).
+// Opens a command's url in a new window as a popup (the command's url ends in "?" or "&": the action
+// reads popup and, once saved, answers with PopupEmpty, which tells this window).
 function openPopup(event, url) {
     if (event && event.preventDefault) event.preventDefault();
-    return window.open(url, '_blank');
+    return window.open(url + 'popup=true', '_blank');
+}
+
+// The approval's cancel command (a popup like the others, without the click's event).
+function cancelApproval(url) {
+    return openPopup(null, url);
+}
+
+// Opens a command's url beside the page: its content in a modal.
+function openDrawer(event, url) {
+    if (event && event.preventDefault) event.preventDefault();
+    return ShowModalWindow(url);
+}
+
+// Shows the service's whole description or its first lines (the detail's description block).
+function serviceDescriptionToggle() {
+    $('#ServiceDescription > .in').toggle();
+    $('#ServiceDescExpanded').toggleClass('collapse');
 }
 
 // Whether this window was opened by a page of the site that is still open.

@@ -84,3 +84,16 @@ $(document).on('click', 'fluent-button[type="submit"]', function () {
     var $form = $(this).closest('form');
     if ($form.length) $form.trigger('submit');
 });
+
+// Removes a file uploaded to the temporary store from the form (its link's data-rmhref removes it there).
+function removeTemp(link) {
+    var $link = $(link);
+    return $.post($link.attr('data-rmhref')).then(function () {
+        $link.closest('span').remove();
+    });
+}
+
+// Puts text (a link a command gives) on the clipboard.
+function copyTextToClipboard(text) {
+    return navigator.clipboard.writeText(text);
+}

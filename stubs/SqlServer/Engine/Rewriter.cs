@@ -19,6 +19,8 @@ namespace SqlServerStandIn.Engine
 		/// <summary>Result column type hints of the outermost query, by column name.</summary>
 		public readonly Dictionary<string, SqlType> Hints = new(StringComparer.OrdinalIgnoreCase);
 		public QuerySpecification TopQuery;
+		/// <summary>Type hints of inner queries' named columns (derived tables, CTEs), used where the result column has no declared type.</summary>
+		public readonly Dictionary<string, SqlType> InnerHints = new(StringComparer.OrdinalIgnoreCase);
 		/// <summary>Extra select elements for a query (the rowid of a CTE updated through).</summary>
 		public readonly Dictionary<QuerySpecification, string> ExtraColumns = new(ReferenceEqualityComparer.Instance);
 		/// <summary>Pseudo tables (inserted/deleted) whose columns are emitted unqualified (RETURNING).</summary>
@@ -96,7 +98,7 @@ namespace SqlServerStandIn.Engine
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
-			|| f is IIfCall || f is BooleanComparisonExpression || f is ExistsPredicate || f is BinaryQueryExpression || f is QueryParenthesisExpression || f is PivotedTableReference || f is UnpivotedTableReference;
+			|| f is IIfCall || f is UnaryExpression { UnaryExpressionType: UnaryExpressionType.BitwiseNot } || f is BooleanComparisonExpression || f is ExistsPredicate || f is BinaryQueryExpression || f is QueryParenthesisExpression || f is PivotedTableReference || f is UnpivotedTableReference;
 
 		public string Emit(TSqlFragment f)
 		{
@@ -210,6 +212,12 @@ namespace SqlServerStandIn.Engine
 				case ConvertCall cv: return $"tsql_cast({Emit(cv.Parameter)}, {Lit(TypeText(cv.DataType))}, {(cv.Style == null ? "NULL" : Emit(cv.Style))}, 0)";
 				case TryConvertCall tv: return $"tsql_cast({Emit(tv.Parameter)}, {Lit(TypeText(tv.DataType))}, {(tv.Style == null ? "NULL" : Emit(tv.Style))}, 1)";
 				case BinaryExpression be: return $"tsql_add({Emit(be.FirstExpression)}, {Emit(be.SecondExpression)})";
+				case UnaryExpression { UnaryExpressionType: UnaryExpressionType.BitwiseNot } bn:
+					{
+						// ~ of a bit is the other bit (the product's SQL applies ~ to bits only); of another integer, its bitwise not
+						var x = Emit(bn.Expression);
+						return $"(CASE WHEN ({x}) IN (0, 1) THEN 1 - ({x}) ELSE ~({x}) END)";
+					}
 				case IIfCall iif: return $"(CASE WHEN {EmitCondition(iif.Predicate)} THEN {Emit(iif.ThenExpression)} ELSE {Emit(iif.ElseExpression)} END)";
 				case QuerySpecification qs: return Query(qs);
 				case OffsetClause oc:
@@ -657,6 +665,7 @@ namespace SqlServerStandIn.Engine
 			switch (e)
 			{
 				case ParenthesisExpression p: return Hint(p.Expression);
+				case UnaryExpression u: return Hint(u.Expression);
 				case CastCall c: return SqlType.Parse(EmitRaw(c.DataType));
 				case ConvertCall c: return SqlType.Parse(EmitRaw(c.DataType));
 				case TryCastCall c: return SqlType.Parse(EmitRaw(c.DataType));
@@ -677,7 +686,8 @@ namespace SqlServerStandIn.Engine
 						case "COUNT_BIG": return SqlType.BigInt;
 						case "NEWID": return SqlType.Guid;
 						case "SCOPE_IDENTITY": return new SqlType(TypeKind.Decimal, 0, 38, 0);
-						case "ISNULL": return Hint(f.Parameters[0]) ?? Hint(f.Parameters[1]);
+						// SQL Server gives ISNULL the first argument's type: a column's or an aggregate's is left to the caller (AggregateHint).
+						case "ISNULL": return Hint(f.Parameters[0]) ?? (f.Parameters[0] is ColumnReferenceExpression || f.Parameters[0] is FunctionCall { FunctionName.Value: var a } && a.ToUpperInvariant() is "SUM" or "AVG" or "MIN" or "MAX" ? null : Hint(f.Parameters[1]));
 						case "MAX": case "MIN": return f.Parameters.Count == 1 ? Hint(f.Parameters[0]) : null;
 					}
 					return null;
@@ -712,6 +722,8 @@ namespace SqlServerStandIn.Engine
 								var h = Hint(sse.Expression) ?? AggregateHint(sse.Expression, qs.FromClause);
 								if (h != null) Hints[alias] = h;
 							}
+							else if (name != null && !InnerHints.ContainsKey(alias) && (Hint(sse.Expression) ?? AggregateHint(sse.Expression, qs.FromClause)) is SqlType ih)
+								InnerHints[alias] = ih;  // a derived table's or CTE's column, for an outer column of that name without a declared type
 							break;
 						}
 					case SelectStarExpression star:
@@ -779,12 +791,26 @@ namespace SqlServerStandIn.Engine
 		/// <summary>SUM/MIN/MAX/AVG of a column (also inside ISNULL/COALESCE) keeps the column's type, as on SQL Server.</summary>
 		SqlType AggregateHint(ScalarExpression e, FromClause from)
 		{
+			bool wrapped = false;
 			while (true)
 			{
 				if (e is ParenthesisExpression p) { e = p.Expression; continue; }
-				if (e is FunctionCall f && f.FunctionName.Value.Equals("ISNULL", StringComparison.OrdinalIgnoreCase) && f.Parameters.Count == 2) { e = f.Parameters[0]; continue; }
-				if (e is CoalesceExpression ce && ce.Expressions.Count > 0) { e = ce.Expressions[0]; continue; }
+				if (e is UnaryExpression u) { e = u.Expression; wrapped = true; continue; }
+				if (e is FunctionCall f && f.FunctionName.Value.Equals("ISNULL", StringComparison.OrdinalIgnoreCase) && f.Parameters.Count == 2) { e = f.Parameters[0]; wrapped = true; continue; }
+				if (e is CoalesceExpression ce && ce.Expressions.Count > 0) { e = ce.Expressions[0]; wrapped = true; continue; }
 				break;
+			}
+			if (e is SearchedCaseExpression sc)
+				return sc.WhenClauses.Select(w => AggregateHint(w.ThenExpression, from)).FirstOrDefault(t => t != null) ?? (sc.ElseExpression == null ? null : AggregateHint(sc.ElseExpression, from));
+			if (from != null && wrapped && e is ColumnReferenceExpression bare && bare.ColumnType == ColumnType.Regular)
+			{
+				// a column inside ISNULL/COALESCE or ~ keeps its declared type
+				try
+				{
+					var bareDecl = S.DeclaredTypeOf($"SELECT {Emit(bare)} {Emit(from)} LIMIT 0");
+					return bareDecl == null ? null : SqlType.Parse(bareDecl);
+				}
+				catch (SqlError) { return null; }
 			}
 			if (from == null || e is not FunctionCall fc || fc.Parameters.Count != 1 || fc.Parameters[0] is not ColumnReferenceExpression col || col.ColumnType != ColumnType.Regular) return null;
 			var name = fc.FunctionName.Value.ToUpperInvariant();

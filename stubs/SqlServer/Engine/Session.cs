@@ -549,6 +549,7 @@ namespace SqlServerStandIn.Engine
 						type = IdentityType(r.Tables[i], r.Origins[i]);
 					type ??= SqlType.Parse(r.DeclTypes[i]);
 				}
+				if (type == null && rw != null && rw.InnerHints.TryGetValue(name, out var ih)) type = ih;
 				type ??= Infer(r.Rows, i);
 				if (name.StartsWith("__col")) name = "";
 				cols.Add(new Column(name, type));

@@ -44,6 +44,45 @@ public class CommonViewsTests
         Assert.Equal(("Portal", "Index"), (redirect.ControllerName, redirect.ActionName));
         Assert.Contains("class=\"layout__header\"", html);
         Assert.Contains("data-block-type=\"Tickets\"", html);
+        // the block's text from the resources, whose apostrophe is written as an entity there
+        Assert.Contains("You don&apos;t have any requests", html);
+    }
+
+    [Fact]
+    public async Task Layout_LoadsTheLocalizedTextsBeforeTheSiteScript()
+    {
+        using var site = new ViewRendering();
+
+        var html = await site.RenderAsync<LicenseController>(c => c.Index());
+        var script = Assert.IsType<Models.JavaScriptResult>(site.Get<CultureController>().Language());
+
+        Assert.InRange(html.IndexOf("<script src=\"/Culture/Language\"></script>"), 0, html.IndexOf("/js/site.js"));
+        Assert.StartsWith("window.Localization = {", script.Content);
+        Assert.Contains("\"Close\":" + Newtonsoft.Json.JsonConvert.SerializeObject(Resources.Localization.Close), script.Content);
+    }
+
+    [Fact]
+    public async Task PopupEmpty_ClosesATicketFormsPopup()
+    {
+        using var site = new ViewRendering();
+
+        // a popup's resolve form of a ticket whose child requests aren't all closed ends on the closing page
+        var html = await site.RenderAsync<TicketController>(c => c.Resolve(new Models.TicketResolveModel { Popup = true }));
+
+        Assert.Contains("window.close();", html);
+    }
+
+    [Fact]
+    public async Task AttendancePage_ScriptsLinkTheMonthWithAllItsValues()
+    {
+        using var site = new ViewRendering();
+        int administrators = Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3"));
+        _ = site.Services;
+        Models.Database.tRole.AddMembersToGroup(administrators, null, site.PersonId.ToString());
+
+        var html = await site.RenderAsync<AttendanceController>(c => c.Index(site.PersonId, 11, 2026, "monthreport"));
+
+        Assert.Contains($"load('/Attendance/Overview?personId={site.PersonId}&month=11&year=2026')", html);
     }
 
     [Fact]

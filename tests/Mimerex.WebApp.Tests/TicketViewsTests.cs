@@ -110,7 +110,7 @@ public class TicketViewsTests
         Assert.Contains("Printer jammed", rows);
     }
 
-    [Fact(Skip = "the form's compiled part (Views/Ticket/_NewTicketFromCatalogColumns) renders the shared partials _AsyncLinkButton and _Help, which Views/Shared doesn't hold yet")]
+    [Fact]
     public async Task NewTicketForm_ShowsTheServicesFields()
     {
         using var site = new ViewRendering();
@@ -121,6 +121,31 @@ public class TicketViewsTests
         Assert.Contains("action=\"/Ticket/New\"", html);
         Assert.Contains("name=\"liHdTicketHdSectionId\" type=\"hidden\" value=\"7\"", html);
         Assert.Contains("name=\"sHdTicket\"", html);
+        Assert.Matches("class=\"async-link-button [^\"]*\" data-uniqueid=\"[0-9a-f-]{36}\"", html);
+    }
+
+    [Fact]
+    public void TemplatesAttachment_ItsRemoveLinkTakesItOutOfTheUpload()
+    {
+        using var site = new ViewRendering();
+        int templateId = Convert.ToInt32(site.Scalar("INSERT dbo.TicketTemplate (Name) OUTPUT INSERTED.id VALUES (N'Printer check')"));
+        site.Scalar("INSERT dbo.tDocument (TicketTemplateId, sDocument, sDocumentContentType, oDocument) VALUES (@template, N'checklist.txt', N'text/plain', @content)",
+            ("@template", templateId), ("@content", "steps"u8.ToArray()));
+        var upload = Guid.NewGuid();
+        var store = site.Get<Mimerex.WebApp.Service.Common.Interfaces.ITemporaryDocumentsStore>();
+
+        // the template's columns for a new ticket's form: its attachment copied into the form's upload, with its links
+        var columns = (JsonResult)Controller<TicketController>(site).GetTicketTemplateColumns(templateId, upload.ToString());
+        var attachment = JObject.Parse((string)columns.Value!).Properties().Single(p => p.Name.StartsWith("$Attachment-File")).Value.ToString();
+        var remove = Regex.Match(attachment, "data-rmhref=\"/Document/RemoveTemporary(/|\\?id=)(?<id>[0-9a-f-]{36})[?&]uniqueId=(?<upload>[0-9a-f-]{36})\"");
+        Assert.True(remove.Success, attachment);
+        Assert.Single(store.GetFiles(upload));
+
+        var result = Controller<Mimerex.WebApp.Controllers.Common.DocumentController>(site)
+            .RemoveTemporary(Guid.Parse(remove.Groups["id"].Value), Guid.Parse(remove.Groups["upload"].Value));
+
+        Assert.IsType<EmptyResult>(result);
+        Assert.Empty(store.GetFiles(upload));
     }
 
     [Fact]

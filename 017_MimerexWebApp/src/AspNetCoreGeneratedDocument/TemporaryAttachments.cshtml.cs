@@ -102,7 +102,7 @@ Write(Html.HiddenFor(m => m.Count));
     BeginWriteAttribute("href", " href=\"", 1782, "\"", 1881, 1);
 #nullable restore
 #line (11,111)-(11,175) 1 "/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml"
-WriteAttributeValue("", 1789, UrlHelper.Action("Temporary", "Document", new { documentId = id, uniqueUploadId = Model.UniqueUploadId }), 1789, 92, false);
+WriteAttributeValue("", 1789, UrlHelper.Action("Temporary", "Document", new { id, uniqueId = Model.UniqueUploadId }), 1789, 92, false);
 
 #line default
 #line hidden
@@ -130,7 +130,7 @@ Write(fileSize);
 #line (12,73)-(12,139) 1 "/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml"
 // The remove URL sits in data-rmhref, not href. The onclick returns false, so the "#" href is
 // never followed.
-Write(UrlHelper.Action("RemoveTemporary", "Document", new { documentId = id, uniqueUploadId = Model.UniqueUploadId }));
+Write(UrlHelper.Action("RemoveTemporary", "Document", new { id, uniqueId = Model.UniqueUploadId }));
 
 #line default
 #line hidden
@@ -183,7 +183,7 @@ Write(Localization.LinkAttachment);
     WriteLiteral("\r\n                <a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"");
 #nullable restore
 #line (18,73)-(18,139) 1 "/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml"
-Write(UrlHelper.Action("RemoveTemporary", "Document", new { documentId = id, uniqueUploadId = Model.UniqueUploadId }));
+Write(UrlHelper.Action("RemoveTemporary", "Document", new { id, uniqueId = Model.UniqueUploadId }));
 
 #line default
 #line hidden

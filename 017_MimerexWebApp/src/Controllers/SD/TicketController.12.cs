@@ -232,10 +232,10 @@ namespace Mimerex.WebApp.Controllers.SD
                             (item.Value.oDocument.Length < (1024 * 1024) ? "(" + item.Value.oDocument.Length / 1024 + " kB)" :
                              "(" + item.Value.oDocument.Length / (1024 * 1024) + " MB)")));
 
-                    string val = "<span ><a tabindex=\"1\" class=\"download\" href=\"" + UrlHelper.DefaultAction("Temporary", "Document", new { file = item.Key.ToString(), attachmentsUniqueUploadId }) + "" + "\">";
+                    string val = "<span ><a tabindex=\"1\" class=\"download\" href=\"" + UrlHelper.DefaultAction("Temporary", "Document", new { id = item.Key.ToString(), uniqueId = attachmentsUniqueUploadId }) + "" + "\">";
                     val = val + WebUtility.HtmlEncode(item.Value.sDocument) + "</a>" + len;
 
-                    val = val + "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction("RemoveTemporary", "Document", new { file = item.Key.ToString(), attachmentsUniqueUploadId });
+                    val = val + "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction("RemoveTemporary", "Document", new { id = item.Key.ToString(), uniqueId = attachmentsUniqueUploadId });
                     val = val + "\" onclick=\"removeTemp(this); return false;\"><div class=\"icon-after-text dismiss_20_regular\"></div></a><br /></span>";
 
                     // Each attachment fills the template placeholder keyed by its original
@@ -248,7 +248,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     // followed by the localized link marker.
                     string val = "<span><a tabindex=\"1\" class=\"download\" href=\"" + WebUtility.HtmlEncode(item.Value.Url) + "" + "\">" + WebUtility.HtmlEncode(item.Value.Url) + "</a>" + Resources.Localization.LinkAttachment;
 
-                    val = val + "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction("RemoveTemporary", "Document", new { file = item.Key.ToString(), attachmentsUniqueUploadId });
+                    val = val + "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction("RemoveTemporary", "Document", new { id = item.Key.ToString(), uniqueId = attachmentsUniqueUploadId });
                     val = val + "\"onclick=\"removeTemp(this); return false; \"><div class=\"icon-after-text dismiss_20_regular\"></div></a><br /></span>";
 
                     map["$Attachment-File" + item.Value.OriginalId.ToString()] = val;

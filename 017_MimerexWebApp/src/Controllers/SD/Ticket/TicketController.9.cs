@@ -134,13 +134,13 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
                     string attachmentLink = "<span >" + "<a tabindex=\"1\" class=\"download\" href=\"" + UrlHelper.DefaultAction(nameof(DocumentController.Temporary), "Document", new
                     {
                         id = attachment.Key.ToString(),
-                        uniqueUploadId = attachmentsUniqueUploadId
+                        uniqueId = attachmentsUniqueUploadId
                     });
 
                     // The file name is HTML-encoded because it is placed inside markup sent to the
                     // editor.
                     attachmentLink += "\">" + WebUtility.HtmlEncode(attachment.Value.sDocument) + "</a>" + fileSizeInKB;
-                    attachmentLink += "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction(nameof(DocumentController.RemoveTemporary), "Document", new { id = attachment.Key.ToString(), uniqueUploadId = attachmentsUniqueUploadId });
+                    attachmentLink += "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction(nameof(DocumentController.RemoveTemporary), "Document", new { id = attachment.Key.ToString(), uniqueId = attachmentsUniqueUploadId });
                     attachmentLink += "\" onclick=\"removeTemp(this); return false;\">";
                     attachmentLink += "<div class=\"icon-after-text dismiss_20_regular\"></div></a>";
                     attachmentLink += "<br />";
@@ -155,7 +155,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
                     // visible link text.
                     string encodedUrl = WebUtility.HtmlEncode(attachment.Value.Url);
                     string attachmentLink = "<span>" + "<a tabindex=\"1\" class=\"download\" href=\"" + encodedUrl + "\">" + encodedUrl + "</a>" + Localization.LinkAttachment;
-                    attachmentLink += "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction(nameof(DocumentController.RemoveTemporary), "Document", new { id = attachment.Key.ToString(), uniqueUploadId = attachmentsUniqueUploadId });
+                    attachmentLink += "<a href=\"#\" tabindex=\"1\" class=\"delete\" data-rmhref=\"" + UrlHelper.DefaultAction(nameof(DocumentController.RemoveTemporary), "Document", new { id = attachment.Key.ToString(), uniqueId = attachmentsUniqueUploadId });
                     attachmentLink += "\"onclick=\"removeTemp(this); return false; \">";
                     attachmentLink += "<div class=\"icon-after-text dismiss_20_regular\"></div></a>";
                     attachmentLink += "<br />";

@@ -66,23 +66,7 @@ public class AdminViewsTests
 
         // the page holds the grid; its rows come through the grid's select callback
         var page = await site.RenderAsync<UsersController>(c => c.Index());
-        _ = site.Services;
-        var grid = GridFactory.Create(typeof(UsersGrid).AssemblyQualifiedName, site.PersonId);
-        Assert.Contains(grid.SafeName, page);
-        var view = grid.ActiveView;
-        var callback = InRequest(site, site.Get<GridController>());
-        var result = Assert.IsType<ContentResult>(await callback.CallbackAsync(new CallbackModel
-        {
-            name = typeof(UsersGrid).AssemblyQualifiedName,
-            callback = "select",
-            command = "show",
-            viewId = view.ViewId,
-            viewName = view.Name,
-            additionalData = new Dictionary<string, string> { ["__setViewId"] = view.ViewId.ToString() },
-            fields = view.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width }).ToList(),
-        }, CancellationToken.None));
-
-        var rows = (string)JObject.Parse(result.Content)["rowsHtml"];
+        var rows = (string)(await GridPage.FirstSelectAsync(site, page))["rowsHtml"]!;
         Assert.Contains("Ivo Listed", rows);
         Assert.Contains("ivo@example.test", rows);
     }

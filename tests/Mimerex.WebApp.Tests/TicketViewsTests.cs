@@ -27,7 +27,7 @@ namespace Mimerex.WebApp.Tests;
 public class TicketViewsTests
 {
     /// <summary>The site with the service and the ticket; gives the ticket's id.</summary>
-    static int MakeTicket(ViewRendering site, string name = "Printer jammed", int? requesterId = null)
+    static int MakeTicket(ViewRendering site, string name = "Printer jammed")
     {
         int typeId = Convert.ToInt32(site.Scalar("INSERT dbo.TicketType (TicketType) OUTPUT INSERTED.id VALUES (N'Incident')"));
         site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES (@type, 1, N'New'), (@type, 2, N'Solving')", ("@type", typeId));
@@ -35,11 +35,11 @@ public class TicketViewsTests
         site.Scalar("INSERT dbo.TicketStateLoc (TicketStateId, LocaleId, TicketState) SELECT id, 1033, TicketState FROM dbo.TicketState");
         site.Scalar("INSERT dbo.HdSectionLoc (HdSectionId, LocaleId, HdSection) VALUES (7, 1033, N'IT support')");
         int slaId = Convert.ToInt32(site.Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) OUTPUT INSERTED.iSlaId VALUES (N'Standard', 24, 4)"));
-        site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", requesterId ?? site.PersonId));
+        site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", site.PersonId));
 
         var created = site.Get<ICreateTicketService>().Create(new NewTicketModel
         {
-            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = requesterId ?? site.PersonId, sHdTicket = name },
+            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = site.PersonId, sHdTicket = name },
             Description = new HtmlTextModel("<p>The printer on floor 2 is jammed.</p>"),
             LoadRequesterData = true,
             SendNotification = false,
@@ -74,38 +74,12 @@ public class TicketViewsTests
     public async Task TicketsList_TheGridThePageNamesGivesTheTicketsRow()
     {
         using var site = new ViewRendering();
-        // a requester's ticket in the service the person reads (on the person's own tickets the grid
-        // reads a read mark, ~ISNULL(bit, 1), that the SQL Server stand-in gives as a number, not a bit)
-        int requesterId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
-            OUTPUT INSERTED.iPersonId VALUES (N'Jana Nova', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
-        // made by the system person, as the mail service makes a requester's tickets
-        var signedIn = site.HttpContext.User;
-        site.HttpContext.User = site.Get<Service.Common.Interfaces.IAuthenticationService>().CreatePrincipal(Models.Database.tPerson.Get(Convert.ToInt32(site.Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"))),
-            DateTime.UtcNow.AddDays(1), Service.Common.Interfaces.IAuthenticationService.AuthenticationType.Forms);
-        int ticketId = MakeTicket(site, requesterId: requesterId);
-        site.HttpContext.User = signedIn;
-        site.Scalar("INSERT dbo.HdSectionReader (HdSectionId, PersonId) VALUES (7, @person)", ("@person", site.PersonId));
+        int ticketId = MakeTicket(site);
 
         var page = await site.RenderAsync<TicketsController>(c => c.IndexAsync(null, false, default));
 
-        // the grid as the page hands it to its script (grid.js): its options, its view and its
-        // parameters, which the script's select callback posts to GridController
-        var options = JObject.Parse(WebUtility.HtmlDecode(Regex.Match(page, "data-options=\"([^\"]*)\"").Groups[1].Value));
-        var view = JObject.Parse(WebUtility.HtmlDecode(Regex.Match(page, "data-view=\"([^\"]*)\"").Groups[1].Value));
-        var parameters = JObject.Parse(WebUtility.HtmlDecode(Regex.Match(page, "data-parameters=\"([^\"]*)\"").Groups[1].Value));
-        var grid = site.Get<GridController>();
-        grid.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        var result = Assert.IsType<ContentResult>(await grid.CallbackAsync(new CallbackModel
-        {
-            name = (string)options["className"],
-            callback = "select",
-            viewId = (Guid)view["ViewId"]!,
-            viewName = (string)view["Name"],
-            additionalData = parameters.Properties().ToDictionary(p => p.Name, p => (string)p.Value!),
-            fields = view["Columns"]!.Select(c => new CallbackModel.Field { id = (string)c["Definition"]!["Id"], dbName = (string)c["Definition"]!["DisplayDbColumn"], width = (int)c["Width"]! }).ToList(),
-        }, CancellationToken.None));
-
-        var rows = (string)JObject.Parse(result.Content!)["rowsHtml"]!;
+        // the rows come through the grid's select callback, as the page's script (grid.js) posts it
+        var rows = (string)(await GridPage.FirstSelectAsync(site, page))["rowsHtml"]!;
         Assert.Contains($"data-key=\"{ticketId}\"", rows);
         Assert.Contains("Printer jammed", rows);
     }

@@ -20,39 +20,12 @@ namespace Mimerex.WebApp.Tests;
 /// </summary>
 public class TicketsDashboardAndBulkViewsTests
 {
-    /// <summary>The service (once) and a ticket in it; gives the ticket's id.</summary>
-    static int MakeTicket(ViewRendering site, string name)
-    {
-        if (Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tHdSection WHERE iHdSectionId = 7")) == 0)
-        {
-            int typeId = Convert.ToInt32(site.Scalar("INSERT dbo.TicketType (TicketType) OUTPUT INSERTED.id VALUES (N'Incident')"));
-            site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES (@type, 1, N'New'), (@type, 2, N'Solving')", ("@type", typeId));
-            site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix, LibraryIconId) VALUES (7, N'IT support', @type, N'[#', N']', 1)", ("@type", typeId));
-            site.Scalar("INSERT dbo.TicketStateLoc (TicketStateId, LocaleId, TicketState) SELECT id, 1033, TicketState FROM dbo.TicketState WHERE TicketTypeId = @type", ("@type", typeId));
-            site.Scalar("INSERT dbo.HdSectionLoc (HdSectionId, LocaleId, HdSection) VALUES (7, 1033, N'IT support')");
-            int slaId = Convert.ToInt32(site.Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) OUTPUT INSERTED.iSlaId VALUES (N'Office hours', 24, 4)"));
-            site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", site.PersonId));
-        }
-
-        var created = site.Get<ICreateTicketService>().Create(new NewTicketModel
-        {
-            Ticket = new tHdTicket { liHdTicketHdSectionId = 7, liHdTicketUserPersonId = site.PersonId, sHdTicket = name },
-            Description = new HtmlTextModel("<p>" + name + ".</p>"),
-            LoadRequesterData = true,
-            SendNotification = false,
-            AssignSolver = false,
-            IgnoreRights = true,
-            IgnoreRequiredColumns = true
-        });
-        return created.iHdTicketId;
-    }
-
     [Fact]
     public async Task Dashboard_CountsTheSolversTicketPastItsDeadline()
     {
         using var site = new ViewRendering();
-        int late = MakeTicket(site, "Printer jammed");
-        MakeTicket(site, "Scanner offline");
+        int late = TicketViewsTests.MakeTicket(site, "Printer jammed");
+        TicketViewsTests.MakeTicket(site, "Scanner offline");
         // the first ticket is the person's to solve, and its deadline has passed
         site.Scalar("UPDATE dbo.tHdTicket SET liHdTicketSolverPersonId = @person, NextActionDeadline = DATEADD(HOUR, -2, GETUTCDATE()) WHERE iHdTicketId = @id",
             ("@person", site.PersonId), ("@id", late));
@@ -61,15 +34,15 @@ public class TicketsDashboardAndBulkViewsTests
 
         Assert.Matches("data-category=\"exceeded\">\\s*<[^>]+>1<", html);
         Assert.Matches("data-category=\"today\">\\s*<[^>]+>0<", html);
-        Assert.Matches("<td>Office hours</td>\\s*<td>IT support</td>\\s*<td>1</td>", html);
+        Assert.Matches("<td>Standard</td>\\s*<td>IT support</td>\\s*<td>1</td>", html);
     }
 
     [Fact]
     public async Task BulkEdit_ShowsTheTicketsAndPostingItChangesEach()
     {
         using var site = new ViewRendering();
-        int first = MakeTicket(site, "Printer jammed");
-        int second = MakeTicket(site, "Scanner offline");
+        int first = TicketViewsTests.MakeTicket(site, "Printer jammed");
+        int second = TicketViewsTests.MakeTicket(site, "Scanner offline");
         // the tickets are the person's to solve, so they may edit them
         site.Scalar("UPDATE dbo.tHdTicket SET liHdTicketSolverPersonId = @person WHERE iHdTicketId IN (@a, @b)", ("@person", site.PersonId), ("@a", first), ("@b", second));
         string ids = $"{first},{second}";

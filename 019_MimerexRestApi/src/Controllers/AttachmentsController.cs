@@ -37,7 +37,7 @@ namespace Mimerex.RestApi.Controllers
         [HttpGet("v1/attachments/receivedMessage")]
         public async Task<ReceivedMessageResponse> ReceivedMessage(CancellationToken cancellationToken)
         {
-            return new ReceivedMessageResponse { Id = await receivedMessageRepository.InsertAsync(Request.Body, DateTime.Now, cancellationToken) };
+            return new ReceivedMessageResponse { Id = await receivedMessageRepository.InsertAsync(Request.Body, DateTime.UtcNow, cancellationToken) };
         }
     }
 }

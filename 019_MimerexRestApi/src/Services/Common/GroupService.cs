@@ -176,11 +176,7 @@ namespace Mimerex.RestApi.Services.Common
 
 		private tRole GetRole(int groupId)
 		{
-			if (!roleRepository.Exists(groupId))
-			{
-				throw new NotFoundException($"Group {groupId} not found");
-			}
-			return roleRepository.GetById(groupId);
+			return roleRepository.GetById(groupId) ?? throw new NotFoundException($"Group {groupId} not found");
 		}
 
 		private void GetPerson(int userId)

@@ -1963,7 +1963,7 @@ WHERE iHdTicketId=@ticketId",
             {
                 return GetLastDisplayedTickets(personId, excludedTickets.Select(ticket => ticket.Id), returnRecords);
             }
-            return GetLastDisplayedTickets(personId, null, returnRecords);
+            return GetLastDisplayedTickets(personId, (IEnumerable<int>)null, returnRecords);
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Mimerex.WebApp.Controllers.AM
             AssetDetailContentModel model = new AssetDetailContentModel();
             model.LoadDetail(id, tab);
 
-            switch (tab)
+            switch (model.ActiveTab)
             {
                 case "properties":
                 {

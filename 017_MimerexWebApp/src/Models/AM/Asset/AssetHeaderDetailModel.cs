@@ -47,7 +47,7 @@ public class AssetHeaderDetailModel : DetailBaseHeaderModel
 
         List<DetailBaseTabModel> tabs = new List<DetailBaseTabModel>() { tabProperties };
         // The software tab appears only for computers the current user manages software for.
-        // AssetDetailContentModel then rejects a requested "software" tab that isn't available.
+        // A requested "software" tab that isn't available opens the properties tab (SetActiveTab).
         bool showSoftwareTab = API.AM.Object.IsComputer(Id) &&
                                PersonPrincipal.Current.LocalIdentity.IsComputerSwManager(Id);
         if (showSoftwareTab)

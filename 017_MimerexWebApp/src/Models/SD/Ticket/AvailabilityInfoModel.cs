@@ -16,21 +16,21 @@ public class AvailabilityInfoModel
         OutOfOffice
     }
 
-    public OutOfOfficeInfoModel OutOfOfficeInfo { get; set; }
+    public OutOfOfficeInfoModel? OutOfOfficeInfo { get; set; }
 
-    public ShiftInfoModel ShiftInfo { get; set; }
+    public ShiftInfoModel? ShiftInfo { get; set; }
 
-    public EventInfoModel EventInfo { get; set; }
+    public EventInfoModel? EventInfo { get; set; }
 
     /// <summary>
     /// One entry per calendar range.
     /// </summary>
-    public List<CalendarInfoModel> CalendarInfo { get; set; }
+    public List<CalendarInfoModel>? CalendarInfo { get; set; }
 
     /// <summary>
     /// Shares its type with OutOfOfficeInfo, so it carries the automatic-reply fields as well.
     /// </summary>
-    public OutOfOfficeInfoModel MessageInfo { get; set; }
+    public OutOfOfficeInfoModel? MessageInfo { get; set; }
 
     public string SolverInfo { get; set; }
 

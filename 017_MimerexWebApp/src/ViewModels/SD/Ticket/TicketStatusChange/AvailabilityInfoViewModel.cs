@@ -9,14 +9,14 @@ namespace Mimerex.WebApp.ViewModels.SD.Ticket.TicketStatusChange
     /// </summary>
     public class AvailabilityInfoViewModel
     {
-        public OutOfOfficeInfoViewModel OutOfOfficeInfo { get; set; }
-        public ShiftInfoViewModel ShiftInfo { get; set; }
-        public EventInfoViewModel EventInfo { get; set; }
-        public List<CalendarInfoViewModel> CalendarInfo { get; set; }
+        public OutOfOfficeInfoViewModel? OutOfOfficeInfo { get; set; }
+        public ShiftInfoViewModel? ShiftInfo { get; set; }
+        public EventInfoViewModel? EventInfo { get; set; }
+        public List<CalendarInfoViewModel>? CalendarInfo { get; set; }
         /// <summary>
         /// Uses the out-of-office shape for a message.
         /// </summary>
-        public OutOfOfficeInfoViewModel MessageInfo { get; set; }
+        public OutOfOfficeInfoViewModel? MessageInfo { get; set; }
         public string SolverInfo { get; set; }
         public int TicketsTotal { get; set; }
         public int TicketsOverdue { get; set; }

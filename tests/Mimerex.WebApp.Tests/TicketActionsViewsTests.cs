@@ -1,0 +1,88 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Models;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The forms of a ticket's actions (the diary entry forms, the subscribers, taking the ticket over and
+/// the solver suggestions), behind the licence check through ViewRendering on a fresh database.
+/// </summary>
+public class TicketActionsViewsTests
+{
+    [Fact]
+    public async Task ActForms_TheMessageFormPostsToActNew_AnEntrysEditFormShowsIt()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+
+        var form = await site.RenderAsync<ActController>(c => c.New(ticketId));
+        Controller<ActController>(site).New(new ActNewModel { liActHdTicketId = ticketId, Subject = "Toner ordered", Text = "<p>Arrives on Monday.</p>", Attachments = new AttachmentsModel() });
+        int actId = Convert.ToInt32(site.Scalar("SELECT iActId FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct LIKE N'Toner ordered%'", ("@id", ticketId)));
+        var edit = await site.RenderAsync<ActController>(c => c.Edit(actId));
+
+        Assert.Contains("action=\"/Act/New\"", form);
+        Assert.Contains($"name=\"liActHdTicketId\" type=\"hidden\" value=\"{ticketId}\"", form);
+        Assert.Contains("action=\"/Act/Edit\"", edit);
+        Assert.Contains("value=\"Toner ordered", edit);
+        Assert.Contains("Arrives on Monday.", edit);
+    }
+
+    [Fact]
+    public async Task SubscribersForm_ListsTheSubscriberSavedThroughIt()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+
+        Controller<TicketController>(site).UpdateSubscribers(ticketId, site.PersonId.ToString());
+        var html = await site.RenderAsync<TicketController>(c => c.Subscribers(ticketId));
+
+        Assert.Contains($"<li data-id=\"{site.PersonId}\">Tess Tester</li>", html);
+        Assert.Contains($"name=\"subscriberIds\" class=\"form-control\" value=\"{site.PersonId}\"", html);
+    }
+
+    [Fact]
+    public void TakeThis_ATicketAnotherSolves_AsksFirstWithTheFormThatTakesIt()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+        int solverId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            OUTPUT INSERTED.iPersonId VALUES (N'Ivo Solver', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", solverId));
+        API.SD.Ticket.ChangeSolverOrGroup(ticketId, solverId, -1);
+
+        var result = Assert.IsType<JsonResult>(Controller<TicketController>(site).TakeThis(ticketId, site.PersonId));
+        var modal = (string)((dynamic)Newtonsoft.Json.Linq.JObject.FromObject(result.Value!)).modalHtml;
+
+        Assert.Contains("action=\"/Ticket/TakeThis\"", modal);
+        Assert.Contains($"name=\"TicketID\" type=\"hidden\" value=\"{ticketId}\"", modal);
+        Assert.Contains("Ivo Solver", modal);
+    }
+
+    [Fact]
+    public async Task SolverSuggestions_OfferTheServicesSolver()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+
+        var result = await Controller<TicketsController>(site).SuggestTicketsSolversAsync(new SuggestQueryModel { Type = "suggestion", Query = "Tess" }, ticketId.ToString());
+
+        Assert.Contains("\"Name\":\"Tess Tester\"", JsonConvert.SerializeObject(result.Value));
+    }
+
+    /// <summary>The controller from the site's provider, in the site's current request, routed to its
+    /// own name (its partial views are looked up under it).</summary>
+    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
+    {
+        var controller = site.Get<T>();
+        var routeData = new RouteData();
+        routeData.Values["controller"] = typeof(T).Name[..^"Controller".Length];
+        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, routeData, new ControllerActionDescriptor()));
+        return controller;
+    }
+}

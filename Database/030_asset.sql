@@ -348,6 +348,10 @@ CREATE TABLE [dbo].[NodeCust] (
     [PropName] nvarchar(400) NULL,
     [DefaultIncidentService] int NULL,
     [DefaultIncidentSla] int NULL,
+    [Room] nvarchar(400) NULL,
+    [ResourceGroup] nvarchar(400) NULL,
+    [AzureSqlServer] nvarchar(400) NULL,
+    [AzureSqlDatabase] nvarchar(400) NULL,
     CONSTRAINT [PK_NodeCust] PRIMARY KEY ([NodeId])
 );
 GO

@@ -626,7 +626,7 @@ SELECT n.intNodeId AS NodeId
 FROM dbo.tblNode n
 JOIN dbo.tblNode pc ON pc.intNodeId = n.lintParentId
 JOIN dbo.tblClass c ON c.intClassId = pc.lintClassId AND c.bComputer = 1
-WHERE n.lintClassId = 14;
+WHERE n.lintClassId = 17;
 GO
 
 CREATE VIEW dbo.vNodeCostCentre AS

@@ -981,8 +981,9 @@ BEGIN
 END;
 GO
 
--- Object names generated from the class's ObjectNameTemplate: '{ColumnName}' is replaced by the
--- object's value of that property. Objects of classes without a template keep their names.
+-- Object names generated from the class's ObjectNameTemplate: '[$NodeCust.ColumnName$]' (the product's
+-- ObjectTemplateNameVariable) is replaced by the object's value of that property. Objects of classes
+-- without a template keep their names.
 CREATE PROCEDURE dbo.spCalcNodeNameList
     @objectIds nvarchar(max)
 AS
@@ -996,6 +997,7 @@ BEGIN
     FROM dbo.tblNode n JOIN @ids i ON i.id = n.intNodeId
     JOIN dbo.tblClass c ON c.intClassId = n.lintClassId
     WHERE ISNULL(c.ObjectNameTemplate, N'') <> N'' AND n.IsTemplate = 0;
+    IF NOT EXISTS (SELECT 1 FROM @names) RETURN;
     DECLARE @kind nvarchar(400), @kindId int;
     DECLARE @k_q TABLE (n int IDENTITY(1,1) PRIMARY KEY, v1 int, v2 nvarchar(400));
     INSERT @k_q (v1, v2)
@@ -1005,13 +1007,15 @@ BEGIN
     BEGIN
         SELECT @kindId = v1, @kind = v2 FROM @k_q WHERE n = @k_i;
         SET @k_i = @k_i + 1;
-        UPDATE x SET name = REPLACE(x.name, N'{' + @kind + N'}', ISNULL(p.txtValue, N''))
+        UPDATE x SET name = REPLACE(x.name, N'[$NodeCust.' + @kind + N'$]', ISNULL(p.txtValue, N''))
         FROM @names x LEFT JOIN dbo.tblProperty p ON p.lintNodeId = x.id AND p.lintKindId = @kindId
-        WHERE x.name LIKE N'%{' + @kind + N'}%';
+        WHERE CHARINDEX(N'[$NodeCust.' + @kind + N'$]', x.name) > 0;
     END;
     UPDATE n SET txtName = LEFT(x.name, 400)
     FROM dbo.tblNode n JOIN @names x ON x.id = n.intNodeId
     WHERE ISNULL(n.txtName, N'') <> LEFT(x.name, 400) AND LTRIM(x.name) <> N'';
+    -- the paths below a renamed object name it
+    IF @@ROWCOUNT > 0 EXEC dbo.spRefreshNodePath;
 END;
 GO
 
@@ -1077,7 +1081,8 @@ END;
 GO
 
 -- NodeCust keeps one typed column per property kind (tblKind.ColumnName); these carry the values
--- inherited (NodeColumnInheritance) and those kept in tblProperty into it for the given objects.
+-- inherited (NodeColumnInheritance) and those kept in tblProperty into it for the given objects, and
+-- the objects' names made from them follow (spCalcNodeNameList).
 CREATE PROCEDURE dbo.spUpdateNodeCust_Nodes
     @objectIds nvarchar(max)
 AS
@@ -1110,6 +1115,7 @@ BEGIN
             + N' LEFT JOIN dbo.tblProperty p ON p.lintNodeId = c.NodeId AND p.lintKindId = @kindId';
         EXEC sp_executesql @sql, N'@ids nvarchar(max), @kindId int', @ids = @objectIds, @kindId = @kindId;
     END;
+    EXEC dbo.spCalcNodeNameList @objectIds;
 END;
 GO
 

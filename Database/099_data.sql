@@ -87,9 +87,10 @@ INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId) VALUES
     (N'Notification about asset handover with protocol', 242, 1);
 GO
 
--- Object classes the code names by id (2 computer set, 3 folder, 7 user, 14 monitor; 1 computer).
+-- Object classes the code names by id (Class.ClassCode: 1 general object, 2 recycle bin, 3 templates,
+-- 7 user, 14 keyboard).
 INSERT dbo.tblClass (intClassId, bComputer) VALUES (1, 1), (2, 0), (3, 0), (7, 0), (14, 0);
-INSERT dbo.tblDict (lintClassId, txtText) VALUES (1, N'Computer'), (2, N'Computer set'), (3, N'Folder'), (7, N'User'), (14, N'Monitor');
+INSERT dbo.tblDict (lintClassId, txtText) VALUES (1, N'General object'), (2, N'Recycle bin'), (3, N'Templates'), (7, N'User'), (14, N'Keyboard');
 GO
 
 -- Single-row settings read by id 1.
@@ -174,23 +175,36 @@ INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N
     -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)
     (20, N'Precedes', N'Follows', 1);
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
-INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor) VALUES (2, N'Technical support', N'Technical support', 1, 16756255), (3, N'Coffee break', N'Coffee break', 1, 16756255);
+-- (icon 1: the library's default icon, SectionController gives it to sections whose icon is removed)
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1);
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
 SET IDENTITY_INSERT dbo.tSla OFF;
 GO
 INSERT dbo.tblClass (intClassId, bComputer) SELECT value, 0 FROM string_split('5,21,30,37,42,46,47,50,51,58,59,63,64,65,68,79,80,5039', ',');
 UPDATE dbo.tblClass SET bComputer = 1 WHERE intClassId IN (5, 47, 50);
+-- (their names: Class.ClassCode's, else what the sample data's objects of the class hold)
+INSERT dbo.tblDict (lintClassId, txtText) VALUES (5, N'Computer'), (21, N'Printer'), (30, N'Folder'), (37, N'Department'), (42, N'Store'),
+    (46, N'Tablet'), (47, N'Notebook'), (50, N'Server'), (51, N'Organization'), (58, N'Mobile phone'), (59, N'Network device'),
+    (63, N'Resource group'), (64, N'Azure SQL server'), (65, N'Azure SQL database'), (68, N'App service'), (79, N'Service'), (80, N'Storage'), (5039, N'Room');
+-- An object is named by the property its class's objects carry as their name or host name (spCalcNodeNameList).
+UPDATE c SET ObjectNameTemplate = v.t FROM dbo.tblClass c JOIN (VALUES (5, N'[$NodeCust.Hostname$]'), (7, N'[$NodeCust.User$]'),
+    (21, N'[$NodeCust.Hostname$]'), (30, N'[$NodeCust.Name$]'), (37, N'[$NodeCust.Department$]'), (42, N'[$NodeCust.Name$]'), (46, N'[$NodeCust.Model$]'),
+    (47, N'[$NodeCust.Hostname$]'), (50, N'[$NodeCust.Hostname$]'), (51, N'[$NodeCust.OrganizationName$]'), (58, N'[$NodeCust.Model$]'),
+    (59, N'[$NodeCust.Hostname$]'), (63, N'[$NodeCust.ResourceGroup$]'), (64, N'[$NodeCust.AzureSqlServer$]'), (65, N'[$NodeCust.AzureSqlDatabase$]'),
+    (68, N'[$NodeCust.Name$]'), (79, N'[$NodeCust.Name$]'), (80, N'[$NodeCust.Name$]'), (5039, N'[$NodeCust.Room$]')) v(id, t) ON v.id = c.intClassId;
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (3, N'Templates', 1, 1);
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsTemplate, lintParentId) SELECT intClassId, N'Template', 1, 1, SCOPE_IDENTITY() FROM dbo.tblClass WHERE intClassId <> 3;
+-- The recycle bin, the hidden object of class 2 removed objects go to (Object.GetSpecialObject; the objects list reads it).
+INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (2, N'Recycle bin', 1, 1);
 UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
 -- (a kind whose value has a column of NodeCust names it in ColumnName)
 INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Name', 0, 1, N'Name'), (N'Host name', 3, 1, N'Hostname'),
     (N'Serial number', 12, 1, N'SerialNumber'), (N'Manufacturer', 16, 1, N'Manufacturer'), (N'Supplier', 38, 1, NULL), (N'Purchase date', 40, 2, NULL),
     (N'Description', 42, 1, NULL), (N'Email', 46, 1, N'Email'), (N'Organization', 48, 1, N'OrganizationName'), (N'Login', 54, 1, NULL),
     (N'Model', 96, 1, N'Model'), (N'Warranty until', 106, 2, NULL), (N'Responsible person', 145, 4, N'PersonResponsibleForAsset'),
-    (N'Azure SQL database', 10005, 1, NULL), (N'Azure SQL server', 10006, 1, NULL), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
-    (N'Resource group', 10025, 1, NULL), (N'Room', 10026, 1, NULL), (N'User', 10043, 1, N'User');
+    (N'Azure SQL database', 10005, 1, N'AzureSqlDatabase'), (N'Azure SQL server', 10006, 1, N'AzureSqlServer'), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
+    (N'Resource group', 10025, 1, N'ResourceGroup'), (N'Room', 10026, 1, N'Room'), (N'User', 10043, 1, N'User');
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO
@@ -240,4 +254,10 @@ INSERT dbo.SamAlertConfig DEFAULT VALUES;
 INSERT dbo.SamAlertRule (Active) VALUES (0), (0), (0);
 INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly');
 INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
+GO
+
+-- The localized names of the states, ticket type, sections, service levels and column values above in
+-- each language of tLocale (the *Loc tables the lists join on the person's language), as the admin
+-- screens store them: a translation from tLocalization, else the record's own name.
+EXEC dbo.spRebuildLocalizationCache;
 GO

@@ -105,10 +105,9 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
     {
         Desk();
         int ticket = Ticket(section, requester, "Broken keyboard");
-        // Its next action due eight hours after it came in; the service without opening hours counts every hour.
-        // (The creation date is set here: Database/ gives tHdTicket.dHdTicket no default, and the ticket service leaves it to the database.)
-        Execute(@"DECLARE @now datetime = GETUTCDATE();
-            UPDATE dbo.tHdTicket SET dHdTicket = @now, NextActionDeadline = DATEADD(hour, 8, @now), SumOfAllOpeningHoursIntervalsToCurrentTarget = NULL WHERE iHdTicketId = @ticket", new { ticket });
+        // Its next action due eight hours after it came in (the creation date the ticket service stored); the
+        // service without opening hours counts every hour.
+        Execute(@"UPDATE dbo.tHdTicket SET NextActionDeadline = DATEADD(hour, 8, dHdTicket), SumOfAllOpeningHoursIntervalsToCurrentTarget = NULL WHERE iHdTicketId = @ticket", new { ticket });
 
         await Run<NextActionPrecomputeTask>();
 

@@ -340,8 +340,8 @@ namespace Mimerex.API.SD.Service
         {
             tSla sla = slaRepository.GetById(model.Ticket.liHdTicketSlaId);
 
-            // get start of the sla deadline, deadline and reaction
-            DateTime startTime = model.Ticket.dHdTicket ?? DateTime.UtcNow;
+            // get start of the sla deadline, deadline and reaction (also the ticket's creation date)
+            DateTime startTime = model.Ticket.dHdTicket ??= DateTime.UtcNow;
             // At creation the working deadline and the original deadline are equal. Only the
             // working one is meant to move later.
             model.Ticket.dHdTicketDeadline = model.Ticket.OriginalDeadline = slaDeadlineRepository.GetDeadline(sla.liOpeningHoursId, startTime, sla.nSlaDeadlineHours);

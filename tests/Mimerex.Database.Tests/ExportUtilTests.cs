@@ -17,7 +17,7 @@ public sealed class ExportDatabase
         connection.Open();
         void Node(string name, bool active, string? serial, string? price)
         {
-            using var node = new SqlCommand("INSERT INTO tblNode (lintClassId, txtName, txtPath, IsActive) VALUES (1, @name, @path, @active); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
+            using var node = new SqlCommand("INSERT INTO tblNode (lintClassId, txtName, txtPath, IsActive) VALUES (5, @name, @path, @active); SELECT CAST(SCOPE_IDENTITY() AS int)", connection);
             node.Parameters.AddWithValue("@name", name);
             node.Parameters.AddWithValue("@path", "Company\\" + name);
             node.Parameters.AddWithValue("@active", active);

@@ -17,7 +17,7 @@ public class QueryTests(ProgramProvider program)
     public async Task TheObjectQueryAnswersTheRowOfAnObjectCreatedThroughTheApi()
     {
         int readerId = program.NewPerson("asset report reader", 8, 28);
-        int templateId = program.NewTemplate("Scanner template", 1);
+        int templateId = program.NewTemplate("Scanner template", 5);
         using var scope = program.Services.CreateScope();
         var created = await program.Controller<ObjectsController>(scope, readerId, "Objects")
             .Post(new CreateObject { TemplateObjectId = templateId });

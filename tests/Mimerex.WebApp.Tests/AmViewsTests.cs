@@ -33,10 +33,10 @@ public class AmViewsTests
 
         public AmSite()
         {
-            // What an installed database holds besides Database/'s own rows: the recycle bin (a hidden
-            // special object), the signed-in person in the asset administrators' group, a text property kind of the
-            // computers that the group may change, with a value on the first object.
-            RecycleBin = Convert.ToInt32(Site.Scalar("INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) OUTPUT INSERTED.intNodeId VALUES (2, N'Recycle bin', 1, 1)"));
+            // What an installed database holds besides Database/'s own rows: the signed-in person in the asset
+            // administrators' group, a text property kind of the computers that the group may change, with a value
+            // on the first object. The recycle bin is the one Database/ makes.
+            RecycleBin = Convert.ToInt32(Site.Scalar("SELECT intNodeId FROM dbo.tblNode WHERE lintClassId = 2 AND IsHidden = 1"));
             int role = Convert.ToInt32(Site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 8"));
             Site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @role); SELECT 0", ("@person", Site.PersonId), ("@role", role));
             // as the group editor does after a membership change (the rights are cached per person id)

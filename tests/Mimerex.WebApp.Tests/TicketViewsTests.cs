@@ -34,7 +34,7 @@ public class TicketViewsTests
             int typeId = Convert.ToInt32(site.Scalar("INSERT dbo.TicketType (TicketType) OUTPUT INSERTED.id VALUES (N'Incident')"));
             site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState) VALUES (@type, 1, N'New'), (@type, 2, N'Solving')", ("@type", typeId));
             site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix, LibraryIconId) VALUES (7, N'IT support', @type, N'[#', N']', 1)", ("@type", typeId));
-            site.Scalar("INSERT dbo.TicketStateLoc (TicketStateId, LocaleId, TicketState) SELECT id, 1033, TicketState FROM dbo.TicketState");
+            site.Scalar("INSERT dbo.TicketStateLoc (TicketStateId, LocaleId, TicketState) SELECT id, 1033, TicketState FROM dbo.TicketState WHERE TicketTypeId = @type", ("@type", typeId));
             site.Scalar("INSERT dbo.HdSectionLoc (HdSectionId, LocaleId, HdSection) VALUES (7, 1033, N'IT support')");
             int slaId = Convert.ToInt32(site.Scalar("INSERT dbo.tSla (sSla, nSlaDeadlineHours, nSlaReactionHours) OUTPUT INSERTED.iSlaId VALUES (N'Standard', 24, 4)"));
             site.Scalar("INSERT dbo.tSlaRights (liSlaRightsSlaId, liHdSectionId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (@sla, 7, @person, 1)", ("@sla", slaId), ("@person", site.PersonId));

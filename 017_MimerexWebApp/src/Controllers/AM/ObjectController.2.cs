@@ -165,7 +165,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
                 if (node != null && (node.intNodeId != nodeId))
                 {
-                    parent.Add(new { id = node.intNodeId, name = HttpUtility.HtmlEncode(node.txtName), url = Url.DefaultAction("Index", "Object/", new { id = node.intNodeId }) });
+                    parent.Add(new { id = node.intNodeId, name = HttpUtility.HtmlEncode(node.txtName), url = Url.DefaultAction("Index", "Object", new { id = node.intNodeId }) });
                 }
             }
 

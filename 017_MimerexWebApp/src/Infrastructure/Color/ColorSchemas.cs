@@ -5,14 +5,14 @@ namespace Mimerex.WebApp.Infrastructure.Color
 {
     public class ColorSchemas
     {
+        private static readonly DefaultColorSchema Default = new DefaultColorSchema();
+        private static readonly RedColorSchema Red = new RedColorSchema();
+        private static readonly DarkColorSchema Dark = new DarkColorSchema();
+
         /// <summary>
         /// Built once per process when the type is first used; every page gets the same string.
         /// </summary>
         public static readonly string Css = GetCss();
-
-        private static readonly DefaultColorSchema Default = new DefaultColorSchema();
-        private static readonly RedColorSchema Red = new RedColorSchema();
-        private static readonly DarkColorSchema Dark = new DarkColorSchema();
 
         /// <summary>
         /// Returns bare components for use inside CSS rgb()/rgba(), for example R=255, G=128, B=0

@@ -170,6 +170,7 @@ public class AmScreensViewsTests
         var licences = await site.RenderAsync<AMDocumentController>(c => c.PartialView(tab.Path, tab));
 
         Assert.Contains("Invoice 2026-17", header);
+        Assert.Contains($"data-text=\"/AMDocument?id={document}\"", header);
         Assert.Matches("<dd>DOC-4711</dd>", general);
         Assert.Matches("<dd>Handovers</dd>", general);
         Assert.DoesNotContain("DocumentFolderName", general);

@@ -122,7 +122,7 @@ namespace Mimerex.WebApp.Models.AM.AMDocuments
         {
             this.Path = "~/Views/AM/Document/Detail/_Header.cshtml";
             this.AMDocumentDetail = model;
-            UrlHelper.Action("Index", "AMDocument", new { id = model.Document.id });
+            this.Url = UrlHelper.Action("Index", "AMDocument", new { id = model.Document.id });
         }
     }
 

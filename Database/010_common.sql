@@ -501,7 +501,6 @@ CREATE TABLE [dbo].[tDocument] (
     [Url] nvarchar(max) NULL,
     [UniqueGUID] uniqueidentifier NULL,
     [IsAssetLabel] bit NOT NULL DEFAULT 0,
-    [Name] nvarchar(400) NULL,
     [ApprovalItemId] int NULL,
     [ActId] int NULL,
     [mHdTicketNotice] nvarchar(max) NULL,

@@ -8,7 +8,8 @@ SELECT s.[iHdSectionId], s.[bHdSectionDefault], s.[bHdSectionFolder], s.[bHdSect
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSection' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSection) AS LocalizedSection,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'sHdSectionShort' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.sHdSectionShort) AS LocalizedSectionShort,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'mHdSectionDesc' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.mHdSectionDesc) AS LocalizedSectionDesc,
-    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'DescriptionHtml' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.DescriptionHtml) AS LocalizedSectionDescriptionHtml
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'DescriptionHtml' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.DescriptionHtml) AS LocalizedSectionDescriptionHtml,
+    COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'tHdSection' AND l.sAttribute = N'Keywords' AND l.iRecordId = s.iHdSectionId AND l.iLocaleId = loc.iLocaleId), s.Keywords) AS LocalizedKeywords
 FROM dbo.tHdSection s CROSS JOIN dbo.tLocale loc;
 GO
 

@@ -742,7 +742,7 @@ BEGIN
 END;
 GO
 
--- Tickets matching a search text, with what the suggestion list shows (the caller's #foundTickets).
+-- Tickets matching a search text, with what the suggestion list shows (the columns of the caller's #ids).
 CREATE PROCEDURE dbo.spTicketSearch
     @suggest nvarchar(400),
     @personId int,
@@ -752,10 +752,11 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @sql nvarchar(max) = N'
-    SELECT TOP (@maxRows) t.iHdTicketId, ISNULL(t.sHdTicketMessageTag + N'' '', N'''') + ISNULL(t.sHdTicket, N''''), t.sHdTicketUser, ru.PersonPortraitHash,
-        so.sPerson, s.sHdSection,
-        CASE WHEN t.ApprovalId IS NULL THEN 0 ELSE 1 END, CASE WHEN s.sHdSectionHdTicketCustomWorkflowUrl IS NULL THEN 0 ELSE 1 END,
-        ISNULL(t.liHdTicketUserPersonId, 0), ts.TicketState, s.TileType, s.LibraryIconId, s.TileColor, sa.sAccount, ra.sAccount
+    SELECT TOP (@maxRows) t.iHdTicketId AS TicketId, t.sHdTicket AS TicketName, t.sHdTicketUser AS TicketRequester, ru.PersonPortraitHash AS TicketRequesterPortraitHash,
+        so.sPerson AS TicketSolver, s.sHdSection AS TicketSection,
+        CASE WHEN t.ApprovalId IS NULL THEN 0 ELSE 1 END AS TicketApproving, CASE WHEN s.sHdSectionHdTicketCustomWorkflowUrl IS NULL THEN 0 ELSE 1 END AS TicketCustomWorkflow,
+        ISNULL(t.liHdTicketUserPersonId, 0) AS TicketUserId, ts.TicketState, s.TileType, s.LibraryIconId AS ImgId, s.TileColor AS BackgroundColor, sa.sAccount AS SolverAccount, ra.sAccount AS RequesterAccount,
+        t.sHdTicketMessageTag AS RequestTag, CAST(pr.OnlyRequester AS int) AS OnlyRequester, CAST(pr.Operator AS int) AS Operator
     FROM dbo.tHdTicket t
     JOIN dbo.vHdTicketPersonRead pr ON pr.liHdTicketId = t.iHdTicketId AND pr.liPersonId = @personId
     LEFT JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId
@@ -773,7 +774,8 @@ BEGIN
 END;
 GO
 
--- Detail of one ticket as the ticket form reads it (the ticket row plus names and derived values).
+-- Detail of one ticket as the ticket form reads it (the ticket row plus names and derived values; the second
+-- Priority column, the value's localized name, is the one the readers' models take: Dapper sets the later one).
 CREATE PROCEDURE Internal.spTicketInfo
     @iHdTicketId int = NULL,
     @localeId int = NULL,
@@ -792,7 +794,7 @@ BEGIN
         s.LocalizedSection AS sHdSection, s.LocalizedSectionShort AS sHdSectionShort, s.LocalizedSectionDesc AS mHdSectionDesc,
         s.sHdSectionUserShowFields, s.sHdSectionEmail, s.sHdSectionHdTicketCustomWorkflowUrl AS sHdTicketCustomWorkflowUrl,
         so.sPerson AS sHdTicketSolverPerson, sg.sRole AS SolverGroup,
-        pv.LocalizedColumnValueShort AS PriorityLoc, pv.nOrder AS PriorityOrder,
+        pv.LocalizedColumnValueShort AS Priority, pv.nOrder AS PriorityOrder, uv.LocalizedColumnValueShort AS UrgencyLoc, iv.LocalizedColumnValueShort AS ImpactLoc,
         sl.LocalizedSla AS sHdTicketSla, t.liHdTicketSlaId AS iSlaId,
         sa.mActNotice AS mHdTicketStartingActNotice,
         ISNULL(t.WorkHours, 0) AS nHdTicketWorkHours, ISNULL(t.TravelHours, 0) AS nHdTicketTravelHours, ISNULL(t.TravelKm, 0) AS nHdTicketTravelKm,
@@ -811,6 +813,8 @@ BEGIN
     LEFT JOIN dbo.tPerson so ON so.iPersonId = t.liHdTicketSolverPersonId
     LEFT JOIN dbo.tRole sg ON sg.iRoleId = t.SolverGroupRoleId
     LEFT JOIN dbo.vColumnValueLoc pv ON pv.iColumnValueId = t.Priority AND pv.ColumnValueLocaleId = @localeId
+    LEFT JOIN dbo.vColumnValueLoc uv ON uv.iColumnValueId = t.Urgency AND uv.ColumnValueLocaleId = @localeId
+    LEFT JOIN dbo.vColumnValueLoc iv ON iv.iColumnValueId = t.Impact AND iv.ColumnValueLocaleId = @localeId
     LEFT JOIN dbo.vSlaLoc sl ON sl.iSlaId = t.liHdTicketSlaId AND sl.SlaLocaleId = @localeId
     LEFT JOIN dbo.tAct sa ON sa.iActId = t.liHdTicketStartingActId
     LEFT JOIN dbo.vHdTicketCalc c ON c.iHdTicketId = t.iHdTicketId

@@ -116,6 +116,12 @@ INSERT dbo.IdSeqType (id, IdSeqType, Name) VALUES (1, N'System', N'System'), (2,
 INSERT dbo.tActKind (iActKindId, sActKind) VALUES
     (1, N'Email'), (2, N'Telephone'), (3, N'Meeting'), (4, N'Letter'), (5, N'VoiceMessage'), (6, N'WrittenWord'),
     (7, N'Form'), (8, N'Note'), (9, N'Process'), (10, N'Others'), (11, N'Notification');
+-- 008's tActKind.ActKind kinds after those (the web app shows each by its localized name)
+INSERT dbo.tActKind (iActKindId, sActKind) VALUES
+    (100, N'ActKind2'), (101, N'AutomaticLog'), (102, N'Common'), (103, N'EmailSent'), (104, N'IncomingRequest'), (105, N'InfoMessageAdd'),
+    (106, N'MAIL'), (107, N'MailIncome'), (108, N'Message'), (109, N'PersonalNote'), (110, N'RecordTicket'), (111, N'ServiceDesk'),
+    (112, N'StateChange'), (113, N'System'), (114, N'TicketCreated'), (115, N'TicketFromLocalAgent'), (116, N'TicketNote'),
+    (117, N'TicketReceivedByMail'), (118, N'ticketTransfer');
 -- ObjectsPrintModel.TransferConfirmType
 INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen'), (8, N'Automatically');
 -- TransferConfirmAlertRule rows by rule id (RuleType): 2 recipient, 3 technician handing over, 4 team, 5 manager; off until set

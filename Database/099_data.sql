@@ -251,6 +251,16 @@ INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sEx
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Very low', 1), (N'Low', 2), (N'Medium', 3), (N'High', 4), (N'Very high', 5)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Priority';
+-- The ticket's feedback columns (their titles the resources FeedbackGeneral, ... name) and the ratings' values,
+-- orders 0-4 named as the resources FeedbackValue0-4: the feedback page stores 5 less the stars given, and
+-- the yes/no of FeedbackGeneral as order 1 (satisfied) or 4 (unsatisfied).
+INSERT dbo.tColumn (sTable, sColumn, sTitle, Type, bUseColumnValue) VALUES (N'tHdTicket', N'FeedbackGeneral', N'General', N'int', 1),
+    (N'tHdTicket', N'FeedbackSolveSpeed', N'Speed', N'int', 1), (N'tHdTicket', N'FeedbackProfessionality', N'Professionality', N'int', 1),
+    (N'tHdTicket', N'FeedbackExpertise', N'Expertise', N'int', 1), (N'tHdTicket', N'FeedbackComment', N'Comment', N'nvarchar', 0);
+INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
+    SELECT c.iColumnId, v.Name, v.Name, v.nOrder
+    FROM dbo.tColumn c CROSS JOIN (VALUES (N'Value 0', 0), (N'Value 1', 1), (N'Value 2', 2), (N'Value 3', 3), (N'Value 4', 4)) v(Name, nOrder)
+    WHERE c.sTable = N'tHdTicket' AND c.sColumn IN (N'FeedbackGeneral', N'FeedbackSolveSpeed', N'FeedbackProfessionality', N'FeedbackExpertise');
 -- The one row of each settings table (the object log joins tblSystemSetting; object rights and the scan
 -- count limit off), the SAM alert rules 1-3 (inactive) and the periodic alerts' periods by the ids
 -- 007's planner reads.

@@ -69,12 +69,6 @@ public class AddinOvertimeFeedbackConsentViewsTests
         // the administrators solve the service's requests of the administrators
         site.Scalar(@"INSERT dbo.tHdSectionRights (liHdSectionRightsHdSectionId, liHdSectionRightsRoleId, Solver, Manager, RequesterRoleId)
             SELECT 7, iRoleId, N'1', N'0', iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 3; EXEC dbo.spUpdateHdSectionRightsCache; SELECT 0");
-        // what an installed database holds besides Database/'s own rows: the ticket's feedback columns and their values
-        site.Scalar(@"INSERT dbo.tColumn (sTable, sColumn, sTitle, Type, bUseColumnValue) VALUES (N'tHdTicket', N'FeedbackGeneral', N'General satisfaction', N'int', 1),
-  (N'tHdTicket', N'FeedbackSolveSpeed', N'Resolution speed', N'int', 1), (N'tHdTicket', N'FeedbackProfessionality', N'Professionalism', N'int', 1),
-  (N'tHdTicket', N'FeedbackExpertise', N'Expertise', N'int', 1), (N'tHdTicket', N'FeedbackComment', N'Comments and remarks', N'nvarchar', 0);
-INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder) SELECT c.iColumnId, CONCAT(N'Value ', v.n), CONCAT(N'Value ', v.n), v.n FROM dbo.tColumn c CROSS JOIN (VALUES (0),(1),(2),(3),(4)) v(n)
-  WHERE c.sTable = N'tHdTicket' AND c.sColumn IN (N'FeedbackGeneral', N'FeedbackSolveSpeed', N'FeedbackProfessionality', N'FeedbackExpertise'); SELECT 0");
         int ticketId = TicketViewsTests.MakeTicket(site);
         site.Scalar("UPDATE dbo.tHdSection SET UseFeedback = 1 WHERE iHdSectionId = 7");
         // the service's process goes from New to Resolved; the request is resolved as the resolve form does it

@@ -210,7 +210,13 @@ INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'
     (N'Description', 42, 1, NULL), (N'Email', 46, 1, N'Email'), (N'Organization', 48, 1, N'OrganizationName'), (N'Login', 54, 1, NULL),
     (N'Model', 96, 1, N'Model'), (N'Warranty until', 106, 2, NULL), (N'Responsible person', 145, 4, N'PersonResponsibleForAsset'),
     (N'Azure SQL database', 10005, 1, N'AzureSqlDatabase'), (N'Azure SQL server', 10006, 1, N'AzureSqlServer'), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
-    (N'Resource group', 10025, 1, N'ResourceGroup'), (N'Room', 10026, 1, N'Room'), (N'User', 10043, 1, N'User');
+    (N'Resource group', 10025, 1, N'ResourceGroup'), (N'Room', 10026, 1, N'Room'), (N'User', 10043, 1, N'User'),
+    (N'Assignment status', 191, 1, N'StatusAssetAssignment'), (N'Asset check status', 178, 1, N'StatusAssetCheck'), (N'Found', 103, 1, NULL),
+    (N'Inventory number', 10014, 1, N'InventoryNumber');
+-- The values of the assignment and asset check statuses by their behaviours (008's Asset.AssignmentStatus,
+-- 017's AssetCheckStatusIds).
+INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) SELECT k.intKindId, v.b, v.t FROM dbo.tblKind k
+    JOIN (VALUES (191, 1, N'Pending'), (191, 2, N'Accepted'), (191, 3, N'Rejected'), (178, 1, N'Pending'), (178, 2, N'Found'), (178, 3, N'Not found')) v(c, b, t) ON v.c = k.intKindCode;
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO

@@ -104,7 +104,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
 
     /// <summary>
     /// Sending mail set up (SMTP, the sender), the assignment status property (kind code 191, its
-    /// first value "Assigned") on computers, and the two assignment messages, each with a subject of
+    /// first value "Pending") on computers, and the two assignment messages, each with a subject of
     /// its own; returns the status kind.
     /// </summary>
     int AssetAssignment(string settings)
@@ -113,8 +113,8 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Execute(@"UPDATE dbo.AssetAssignmentSettings SET ReceptionConfirmationSubject = N'Please confirm your new assets',
             ReceptionConfirmationText = N'<p>You received:</p>[$CommentForRecipient$]',
             NotificationOfReturnedAssetSubject = N'Your assets were returned', NotificationOfReturnedAssetText = N'<p>Thank you for returning them.</p>', " + settings);
-        int kind = Scalar("INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Assignment status', 191, 1, N'StatusAssetAssignment'); SELECT SCOPE_IDENTITY()");
-        Execute("INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) VALUES (@kind, 1, N'Assigned'); INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1)", new { kind });
+        int kind = Scalar("SELECT intKindId FROM dbo.tblKind WHERE intKindCode = 191");
+        Execute("INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1)", new { kind });
         return kind;
     }
 
@@ -145,7 +145,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Execute("UPDATE dbo.NodeCust SET CommentForRecipientAssetAssignment = N'For the trip' WHERE NodeId = @laptop", new { laptop });
 
         Move(laptop, user);
-        Assert.Equal("Assigned", Value("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @laptop", new { laptop }));
+        Assert.Equal("Pending", Value("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @laptop", new { laptop }));
         // The object's diary rows the pending assignments are read from: the status set by hand
         // (log kind 13 of the status kind) and the move (history flag 768, MoveTo), added here two
         // hours back (an assignment younger than an hour waits for the next run; the database's
@@ -178,7 +178,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         int user = Node("Eva Mala", 7);
         Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
         int laptop = Node("Laptop 7", 1, user);
-        Execute("EXEC dbo.spUpdatePropertyValue @laptop, @kind, N'Assigned'", new { laptop, kind });
+        Execute("EXEC dbo.spUpdatePropertyValue @laptop, @kind, N'Pending'", new { laptop, kind });
 
         Move(laptop, store);
         Assert.Null(Value("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @laptop", new { laptop }));
@@ -204,15 +204,14 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
             ConfirmationNotificationSubject = N'Please confirm you still have your assets', ConfirmationNotificationText = N'<p>See [$MyAssetPageUrl$].</p>'");
         // Changes are notified at once (the default waits an hour for further changes).
         Execute("INSERT dbo.tProperty (sProperty, iPropertyValue) VALUES (N'AM.AssetCheck.NotificationDelayMinutes', 0)");
-        // The asset check status property (kind code 178), its first value to be confirmed by the user.
-        int kind = Scalar("INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Asset check status', 178, 1, N'StatusAssetCheck'); SELECT SCOPE_IDENTITY()");
-        Execute("INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) VALUES (@kind, 1, N'To confirm'); INSERT dbo.ClassKind (KindId, ClassId) VALUES (@kind, 1)", new { kind });
+        // The asset check status property (kind code 178) on computers; its first value is to be confirmed by the user.
+        Execute("INSERT dbo.ClassKind (KindId, ClassId) SELECT intKindId, 1 FROM dbo.tblKind WHERE intKindCode = 178");
         Person("Eva Mala", "eva@example.test");
         int user = Node("Eva Mala", 7);
         Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
         int laptop = Node("Laptop 7", 1, user);
         // Set through the objects' property service, with its change-log entry.
-        InTenant(sp => { sp.GetRequiredService<IObjectPropertyService>().UpdateValue(laptop, Mimerex.API.Common.Model.Database.tblKind.KindCode.AM_AssetCheck_Status, "To confirm", true, true); return 0; });
+        InTenant(sp => { sp.GetRequiredService<IObjectPropertyService>().UpdateValue(laptop, Mimerex.API.Common.Model.Database.tblKind.KindCode.AM_AssetCheck_Status, "Pending", true, true); return 0; });
 
         await Run("AssetCheckTask");
 

@@ -52,9 +52,8 @@ public class MyAssetViewsTests
 
         /// <summary>
         /// A notebook given to the person as the objects' move gives it, with reception confirmation
-        /// required (the asset assignment settings form): the kinds an installed database holds for it
-        /// (the assignment status, its first value "Assigned", the asset check status and found kinds the
-        /// confirmation query joins, an inventory number) are laid here.
+        /// required (the asset assignment settings form); the assignment status and the inventory number
+        /// are properties of the notebook's class.
         /// </summary>
         public int AssignNotebook()
         {
@@ -63,18 +62,13 @@ public class MyAssetViewsTests
             settings.UserConfirm.NotificationSubject = "Please confirm your new assets";
             settings.AutoSend.NotificationSubject = "";
             Assert.IsType<RedirectToActionResult>(Controller<Mimerex.WebApp.Controllers.Admin.SettingsAMController>().AssetAssignment(settings));
-            Site.Scalar(@"DECLARE @status int, @inventory int;
-                INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Assignment status', 191, 1, N'StatusAssetAssignment'); SET @status = SCOPE_IDENTITY();
-                INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) VALUES (@status, 1, N'Assigned'), (@status, 2, N'Accepted'), (@status, 3, N'Refused');
-                INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Asset check status', 178, 1, N'StatusAssetCheck'), (N'Found', 103, 1, NULL);
-                INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Inventory number', @inventoryCode, 1, N'InventoryNumber'); SET @inventory = SCOPE_IDENTITY();
-                INSERT dbo.ClassKind (KindId, ClassId) VALUES (@status, 1), (@inventory, 1); SELECT 0",
+            Site.Scalar("INSERT dbo.ClassKind (KindId, ClassId) SELECT intKindId, 1 FROM dbo.tblKind WHERE intKindCode IN (191, @inventoryCode); SELECT 0",
                 ("@inventoryCode", (int)KindCode.IdAssetInventoryCode));
             int notebook = Site.Get<ApiObjectService>().Create(1, "NB-Tess-02", null, Site.PersonId);
             Site.Get<ApiPropertyService>().UpdateValue(notebook, KindCode.IdAssetInventoryCode, "INV-0042");
             var move = Controller<ObjectsController>().Move(new Mimerex.WebApp.ViewModels.AM.MoveObjectViewModel { Objects = notebook.ToString(), DestId = UserNode });
             Assert.IsType<JsonResult>(move);
-            Assert.Equal("Assigned", Site.Scalar("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @node", ("@node", notebook)));
+            Assert.Equal("Pending", Site.Scalar("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @node", ("@node", notebook)));
             return notebook;
         }
 

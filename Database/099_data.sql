@@ -116,6 +116,12 @@ INSERT dbo.IdSeqType (id, IdSeqType, Name) VALUES (1, N'System', N'System'), (2,
 INSERT dbo.tActKind (iActKindId, sActKind) VALUES
     (1, N'Email'), (2, N'Telephone'), (3, N'Meeting'), (4, N'Letter'), (5, N'VoiceMessage'), (6, N'WrittenWord'),
     (7, N'Form'), (8, N'Note'), (9, N'Process'), (10, N'Others'), (11, N'Notification');
+-- 008's tActKind.ActKind kinds after those (the web app shows each by its localized name)
+INSERT dbo.tActKind (iActKindId, sActKind) VALUES
+    (100, N'ActKind2'), (101, N'AutomaticLog'), (102, N'Common'), (103, N'EmailSent'), (104, N'IncomingRequest'), (105, N'InfoMessageAdd'),
+    (106, N'MAIL'), (107, N'MailIncome'), (108, N'Message'), (109, N'PersonalNote'), (110, N'RecordTicket'), (111, N'ServiceDesk'),
+    (112, N'StateChange'), (113, N'System'), (114, N'TicketCreated'), (115, N'TicketFromLocalAgent'), (116, N'TicketNote'),
+    (117, N'TicketReceivedByMail'), (118, N'ticketTransfer');
 -- ObjectsPrintModel.TransferConfirmType
 INSERT dbo.TransferConfirmType (id, Name) VALUES (1, N'Paper'), (2, N'Web'), (4, N'ElectronicPen'), (8, N'Automatically');
 -- TransferConfirmAlertRule rows by rule id (RuleType): 2 recipient, 3 technician handing over, 4 team, 5 manager; off until set
@@ -204,7 +210,13 @@ INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'
     (N'Description', 42, 1, NULL), (N'Email', 46, 1, N'Email'), (N'Organization', 48, 1, N'OrganizationName'), (N'Login', 54, 1, NULL),
     (N'Model', 96, 1, N'Model'), (N'Warranty until', 106, 2, NULL), (N'Responsible person', 145, 4, N'PersonResponsibleForAsset'),
     (N'Azure SQL database', 10005, 1, N'AzureSqlDatabase'), (N'Azure SQL server', 10006, 1, N'AzureSqlServer'), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
-    (N'Resource group', 10025, 1, N'ResourceGroup'), (N'Room', 10026, 1, N'Room'), (N'User', 10043, 1, N'User');
+    (N'Resource group', 10025, 1, N'ResourceGroup'), (N'Room', 10026, 1, N'Room'), (N'User', 10043, 1, N'User'),
+    (N'Assignment status', 191, 1, N'StatusAssetAssignment'), (N'Asset check status', 178, 1, N'StatusAssetCheck'), (N'Found', 103, 1, NULL),
+    (N'Inventory number', 10014, 1, N'InventoryNumber');
+-- The values of the assignment and asset check statuses by their behaviours (008's Asset.AssignmentStatus,
+-- 017's AssetCheckStatusIds).
+INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) SELECT k.intKindId, v.b, v.t FROM dbo.tblKind k
+    JOIN (VALUES (191, 1, N'Pending'), (191, 2, N'Accepted'), (191, 3, N'Rejected'), (178, 1, N'Pending'), (178, 2, N'Found'), (178, 3, N'Not found')) v(c, b, t) ON v.c = k.intKindCode;
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO
@@ -245,6 +257,16 @@ INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sEx
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Very low', 1), (N'Low', 2), (N'Medium', 3), (N'High', 4), (N'Very high', 5)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Priority';
+-- The ticket's feedback columns (their titles the resources FeedbackGeneral, ... name) and the ratings' values,
+-- orders 0-4 named as the resources FeedbackValue0-4: the feedback page stores 5 less the stars given, and
+-- the yes/no of FeedbackGeneral as order 1 (satisfied) or 4 (unsatisfied).
+INSERT dbo.tColumn (sTable, sColumn, sTitle, Type, bUseColumnValue) VALUES (N'tHdTicket', N'FeedbackGeneral', N'General', N'int', 1),
+    (N'tHdTicket', N'FeedbackSolveSpeed', N'Speed', N'int', 1), (N'tHdTicket', N'FeedbackProfessionality', N'Professionality', N'int', 1),
+    (N'tHdTicket', N'FeedbackExpertise', N'Expertise', N'int', 1), (N'tHdTicket', N'FeedbackComment', N'Comment', N'nvarchar', 0);
+INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
+    SELECT c.iColumnId, v.Name, v.Name, v.nOrder
+    FROM dbo.tColumn c CROSS JOIN (VALUES (N'Value 0', 0), (N'Value 1', 1), (N'Value 2', 2), (N'Value 3', 3), (N'Value 4', 4)) v(Name, nOrder)
+    WHERE c.sTable = N'tHdTicket' AND c.sColumn IN (N'FeedbackGeneral', N'FeedbackSolveSpeed', N'FeedbackProfessionality', N'FeedbackExpertise');
 -- The one row of each settings table (the object log joins tblSystemSetting; object rights and the scan
 -- count limit off), the SAM alert rules 1-3 (inactive) and the periodic alerts' periods by the ids
 -- 007's planner reads.

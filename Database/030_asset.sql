@@ -178,8 +178,8 @@ CREATE TABLE [dbo].[LicHistCust] (
 GO
 
 CREATE TABLE [dbo].[LicHistDocument] (
-    [AMDocumentId] int NULL,
-    [LicHistId] int NULL
+    [LicHistId] int NULL,
+    [AMDocumentId] int NULL
 );
 GO
 
@@ -352,6 +352,10 @@ CREATE TABLE [dbo].[NodeCust] (
     [ResourceGroup] nvarchar(400) NULL,
     [AzureSqlServer] nvarchar(400) NULL,
     [AzureSqlDatabase] nvarchar(400) NULL,
+    [Supplier] nvarchar(400) NULL,
+    [PurchaseDate] datetime NULL,
+    [Description] nvarchar(400) NULL,
+    [WarrantyUntil] datetime NULL,
     CONSTRAINT [PK_NodeCust] PRIMARY KEY ([NodeId])
 );
 GO

@@ -631,7 +631,7 @@ WHERE n.lintClassId = 17;
 GO
 
 CREATE VIEW dbo.vNodeCostCentre AS
-SELECT nc.NodeId, nc.CostCenter, nc.Department
+SELECT nc.NodeId, nc.CostCenter, nc.Department, ISNULL(nc.CostCenter, nc.Department) AS Centre
 FROM dbo.NodeCust nc
 WHERE nc.CostCenter IS NOT NULL OR nc.Department IS NOT NULL;
 GO
@@ -773,10 +773,10 @@ SELECT t.lintProductId, t.NodeId, t.LicNodeId, t.txtDesc FROM dbo.tblLicTrans t;
 GO
 
 CREATE VIEW dbo.vSwLic_ProductComputer AS
-SELECT i.NodeId, h.lintProductId, h.intLicHistId
+SELECT i.NodeId, h.lintProductId, h.intLicHistId, i.intLicHistItemId, i.ActivationKey, i.txtInventoryNum, i.txtDepartment
 FROM dbo.tblLicHistItem i
 JOIN dbo.tblLicHist h ON h.intLicHistId = i.lintLicHistId
-WHERE h.IsValid = 1 AND i.NodeId IS NOT NULL;
+WHERE h.IsValid = 1;
 GO
 
 CREATE VIEW dbo.vSwLic_UserComputer AS

@@ -206,9 +206,9 @@ INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (2, N'Recyc
 UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
 -- (a kind whose value has a column of NodeCust names it in ColumnName)
 INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Name', 0, 1, N'Name'), (N'Host name', 3, 1, N'Hostname'),
-    (N'Serial number', 12, 1, N'SerialNumber'), (N'Manufacturer', 16, 1, N'Manufacturer'), (N'Supplier', 38, 1, NULL), (N'Purchase date', 40, 2, NULL),
-    (N'Description', 42, 1, NULL), (N'Email', 46, 1, N'Email'), (N'Organization', 48, 1, N'OrganizationName'), (N'Login', 54, 1, NULL),
-    (N'Model', 96, 1, N'Model'), (N'Warranty until', 106, 2, NULL), (N'Responsible person', 145, 4, N'PersonResponsibleForAsset'),
+    (N'Serial number', 12, 1, N'SerialNumber'), (N'Manufacturer', 16, 1, N'Manufacturer'), (N'Supplier', 38, 1, N'Supplier'), (N'Purchase date', 40, 2, N'PurchaseDate'),
+    (N'Description', 42, 1, N'Description'), (N'Email', 46, 1, N'Email'), (N'Organization', 48, 1, N'OrganizationName'), (N'Login', 54, 1, N'UserName'),
+    (N'Model', 96, 1, N'Model'), (N'Warranty until', 106, 2, N'WarrantyUntil'), (N'Responsible person', 145, 4, N'PersonResponsibleForAsset'),
     (N'Azure SQL database', 10005, 1, N'AzureSqlDatabase'), (N'Azure SQL server', 10006, 1, N'AzureSqlServer'), (N'Department', 10012, 1, N'Department'), (N'Price', 10024, 1, N'Price'),
     (N'Resource group', 10025, 1, N'ResourceGroup'), (N'Room', 10026, 1, N'Room'), (N'User', 10043, 1, N'User'),
     (N'Assignment status', 191, 1, N'StatusAssetAssignment'), (N'Asset check status', 178, 1, N'StatusAssetCheck'), (N'Found', 103, 1, NULL),
@@ -217,6 +217,23 @@ INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'
 -- 017's AssetCheckStatusIds).
 INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) SELECT k.intKindId, v.b, v.t FROM dbo.tblKind k
     JOIN (VALUES (191, 1, N'Pending'), (191, 2, N'Accepted'), (191, 3, N'Rejected'), (178, 1, N'Pending'), (178, 2, N'Found'), (178, 3, N'Not found')) v(c, b, t) ON v.c = k.intKindCode;
+-- The kinds each class carries (ClassKind): those the sample data (SampleDataService.CreateObjects) fills on
+-- the class's objects; the devices' kinds on every device class, the host name on those the sample names by it.
+INSERT dbo.ClassKind (ClassId, KindId) SELECT c.id, k.intKindId FROM dbo.tblKind k CROSS JOIN (VALUES (5), (21), (46), (47), (50), (58), (59)) c(id)
+    WHERE k.intKindCode IN (12, 16, 38, 40, 96, 106, 10024) OR k.intKindCode = 3 AND c.id NOT IN (46, 58);
+INSERT dbo.ClassKind (ClassId, KindId) SELECT v.c, k.intKindId FROM dbo.tblKind k JOIN (VALUES (7, 10043), (7, 54), (7, 46), (51, 48), (37, 10012),
+    (30, 0), (30, 145), (42, 0), (42, 145), (5039, 10026), (5039, 145), (79, 0), (79, 42), (80, 0), (80, 42), (63, 10025), (68, 0), (64, 10006),
+    (65, 10005)) v(c, code) ON v.code = k.intKindCode;
+-- The object link types the sample data links by id (SampleDataService.CreateObjects: 1 devices to network
+-- devices, 2 storages and services, 4 servers to what runs on them, 7 the link carrying the probability of a
+-- vulnerability being exploited), as a link type an administrator makes (behaviour 1); no enum names them.
+SET IDENTITY_INSERT dbo.NodeRelationType ON;
+INSERT dbo.NodeRelationType (id, BeginName, EndName, NodeRelationTypeBehaviorId, Directional) VALUES (1, N'Connected to', N'Connected to', 1, 0),
+    (2, N'Related to', N'Related to', 1, 0), (4, N'Parent', N'Child', 1, 1), (7, N'Vulnerability', N'Vulnerability', 1, 0);
+SET IDENTITY_INSERT dbo.NodeRelationType OFF;
+-- The document kinds by AMDocumentTypes (tblDocument.lintDocumentKindId; the attachment grids join their names).
+INSERT dbo.tblDict (lintDocumentKindId, txtText) VALUES (1, N'Invoice'), (2, N'Transfer protocol'), (3, N'General document'), (4, N'Certificate'),
+    (5, N'License agreement'), (6, N'Contract'), (7, N'Delivery note'), (8, N'Asset label'), (9, N'Invoice with product');
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO

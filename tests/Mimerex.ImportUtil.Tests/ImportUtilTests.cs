@@ -99,9 +99,9 @@ public class ImportUtilTests
         using (var connection = new SqlConnection(connectionString))
         {
             connection.Open();
-            // The Computer class (5) template holds the kinds Name and Serial number (by their kind codes), which
-            // a new database has (Database/099_data.sql).
-            using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) SELECT 5, intKindId FROM tblKind WHERE intKindCode IN (0, 12)", connection);
+            // The Computer class (5) template holds the kind Name (by its kind code) besides the Serial number a
+            // new database links it to (Database/099_data.sql).
+            using var template = new SqlCommand("INSERT INTO ClassKind (ClassId, KindId) SELECT 5, intKindId FROM tblKind WHERE intKindCode = 0", connection);
             template.ExecuteNonQuery();
         }
         var folder = CsvFolder("class;Name;Serial number\nComputer;PC-1;SN-1\nComputer;PC-2;SN-2\n");

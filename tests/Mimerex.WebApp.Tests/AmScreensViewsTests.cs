@@ -126,7 +126,6 @@ public class AmScreensViewsTests
         Assert.Matches("<dd>Windows 11 Pro[^<]*</dd>", general);
         Assert.DoesNotContain("ShowOrganizationField", general);
         Assert.Equal(Id(site, $"SELECT COUNT(*) FROM dbo.tblLicHistItem WHERE lintLicHistId = {licence}"), System.Text.RegularExpressions.Regex.Matches((string)(await GridPage.FirstSelectAsync(site, assignment))["rowsHtml"]!, "data-key=").Count);
-        // (its documents' rows join tblDict's document kinds, which Database/ does not list)
         Assert.Contains($"&quot;EntityId&quot;:&quot;{licence}&quot;", attachments);
         Assert.DoesNotContain("CanModify", assignment + attachments);
     }
@@ -141,7 +140,6 @@ public class AmScreensViewsTests
 
         var html = await site.RenderAsync<ObjectController>(c => c.AssignLicenseSelector(product, computers, true, false));
 
-        // (the grid's select reads vSwLic_ProductComputer.intLicHistItemId and vNodeCostCentre.Centre, which Database/ lacks)
         Assert.Contains($"data-product-id=\"{product}\"", html);
         Assert.Contains("class=\"alvaogrid\"", html);
         Assert.DoesNotContain("MultipleSelection", html);

@@ -17,7 +17,7 @@ namespace Mimerex.WebApp.Tests;
 /// </summary>
 public class FreshSiteRecordsTests
 {
-    static ViewRendering Registered()
+    internal static ViewRendering Registered()
     {
         var site = new ViewRendering("Ada Admin");
         // the groups AdminRegisterService.CreateAdmin gives (it adds them with no one signed in), then

@@ -2,8 +2,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Primitives;
 using Mimerex.WebApp.Controllers.Common;
 using Mimerex.WebApp.Controllers.SD;
@@ -48,7 +46,7 @@ public class AddinOvertimeFeedbackConsentViewsTests
     public async Task OvertimeDisposal_ListsTheCorrectionsUnderTheAttendanceLink()
     {
         using var site = AdministratorsSite();
-        Controller<AttendanceController>(site).AddOvertimeDisposal(new AttendanceOvertimeDispose
+        site.Controller<AttendanceController>().AddOvertimeDisposal(new AttendanceOvertimeDispose
         {
             PersonId = site.PersonId,
             Hours = 1.5,
@@ -92,7 +90,7 @@ public class AddinOvertimeFeedbackConsentViewsTests
         site.HttpContext.Request.Method = "POST";
         site.HttpContext.Request.ContentType = "application/x-www-form-urlencoded";
         site.HttpContext.Request.Form = new FormCollection(form);
-        var posted = Controller<FeedbackController>(site).Index();
+        var posted = site.Controller<FeedbackController>().Index();
 
         Assert.IsType<RedirectResult>(posted);
         Assert.Equal(1, Convert.ToInt32(site.Scalar(@"SELECT v.nOrder FROM dbo.tHdTicket t JOIN dbo.tColumnValue v ON v.iColumnValueId = t.FeedbackGeneral
@@ -114,14 +112,5 @@ public class AddinOvertimeFeedbackConsentViewsTests
         Assert.Contains("Intune", granted);
         Assert.Contains("access_denied", refused);
         Assert.Contains("User declined to consent", refused);
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request (for posting to
-    /// an action, whose result is no view).</summary>
-    static T Controller<T>(ViewRendering site) where T : Controller
-    {
-        var controller = site.Get<T>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        return controller;
     }
 }

@@ -1,7 +1,5 @@
 using System.Text;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Models.AM.Object.Detail;
 using Mimerex.WebApp.Models.Database;
@@ -52,14 +50,6 @@ public class AmViewsTests
         }
 
         public string PropertyRow => $"{{\"NodeId\":{First},\"KindId\":{KindId},\"KindDataTypeId\":1,\"Name\":\"Inventory number\",\"ColumnName\":\"InventoryNumber\",\"CanModify\":true}}";
-
-        /// <summary>The controller from the site's provider, as inside the request, for an action that answers with data.</summary>
-        public T Controller<T>() where T : Controller
-        {
-            var controller = Site.Get<T>();
-            controller.ControllerContext = new ControllerContext(new ActionContext(Site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-            return controller;
-        }
 
         public void Dispose() => Site.Dispose();
     }
@@ -132,7 +122,7 @@ public class AmViewsTests
             IsEdit = true, StringValue = "INV-4242"
         };
 
-        var result = am.Controller<ObjectController>().EditPropertyValue(form);
+        var result = am.Site.Controller<ObjectController>().EditPropertyValue(form);
 
         Assert.Equal(1, Assert.IsType<JsonResult>(result).Value);
         Assert.Equal("INV-4242", am.Site.Scalar("SELECT InventoryNumber FROM dbo.NodeCust WHERE NodeId = @node", ("@node", am.First)));
@@ -144,7 +134,7 @@ public class AmViewsTests
     {
         using var am = new AmSite();
 
-        var result = await am.Controller<ObjectsController>().RemoveAsync(new[] { am.First });
+        var result = await am.Site.Controller<ObjectsController>().RemoveAsync(new[] { am.First });
 
         Assert.Equal("{ Error = False }", Assert.IsType<JsonResult>(result).Value!.ToString());
         Assert.Equal(1, Convert.ToInt32(am.Site.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintClassId = 1 AND IsTemplate = 0 AND ISNULL(lintParentId, 0) <> @bin", ("@bin", am.RecycleBin))));

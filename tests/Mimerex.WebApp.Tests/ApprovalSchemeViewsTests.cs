@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models.Database;
@@ -23,7 +22,7 @@ public class ApprovalSchemeViewsTests
         Assert.Contains("action=\"/ApprovalScheme/Edit\"", create);
         Assert.Contains("name=\"sApprovalSchema\"", create);
 
-        var result = Controller<ApprovalSchemeController>(site).Edit(new tApprovalSchema { sApprovalSchema = "Purchase approval" }, false);
+        var result = site.Controller<ApprovalSchemeController>().Edit(new tApprovalSchema { sApprovalSchema = "Purchase approval" }, false);
 
         var redirect = Assert.IsType<RedirectToActionResult>(result);
         int schemeId = Convert.ToInt32(site.Scalar("SELECT iApprovalSchemaId FROM dbo.tApprovalSchema WHERE sApprovalSchema = N'Purchase approval' AND dApprovalSchemaCreated IS NOT NULL"));
@@ -51,7 +50,7 @@ public class ApprovalSchemeViewsTests
         Assert.Contains($"name=\"liApprovalSchemaItemApprovalSchemaId\" type=\"hidden\" value=\"{schemeId}\"", form);
         Assert.Contains("value=\"ImmediateSuperiorOfRequester\"", form);
 
-        var result = Controller<ApprovalSchemeController>(site).EditApprovalItem(new tApprovalSchemaItem
+        var result = site.Controller<ApprovalSchemeController>().EditApprovalItem(new tApprovalSchemaItem
         {
             liApprovalSchemaItemApprovalSchemaId = schemeId,
             ApprovalItemType = "ImmediateSuperiorOfRequester",
@@ -65,14 +64,5 @@ public class ApprovalSchemeViewsTests
         var detail = await site.RenderAsync<ApprovalSchemeController>(c => c.Detail(schemeId));
         Assert.Contains("Purchase approval", detail);
         Assert.Contains("Immediate superior", detail, StringComparison.OrdinalIgnoreCase);
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request (for posting to
-    /// an action).</summary>
-    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
-    {
-        var controller = site.Get<T>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        return controller;
     }
 }

@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Database;
@@ -32,7 +30,7 @@ public class AttendanceViewsTests
         Assert.Contains($"name=\"iPersonId\" type=\"hidden\" value=\"{site.PersonId}\"", form);
 
         // the form posts both intervals' fields; the second one left empty
-        var result = Controller<AttendanceController>(site).InsertWork(new AttendanceInsertWorkModel
+        var result = site.Controller<AttendanceController>().InsertWork(new AttendanceInsertWorkModel
         {
             iPersonId = site.PersonId,
             StartInterval = new CustomDateTimeModel(new DateTime(Year, Month, 3, 8, 0, 0, DateTimeKind.Utc)),
@@ -62,7 +60,7 @@ public class AttendanceViewsTests
         Assert.Contains("action=\"/Attendance/InsertTimeOff\"", form);
         Assert.Contains("<option selected=\"selected\" value=\"2\">Vacation</option>", form);
 
-        var result = Controller<AttendanceController>(site).InsertTimeOff(new AttendanceInsertTimeOffModel
+        var result = site.Controller<AttendanceController>().InsertTimeOff(new AttendanceInsertTimeOffModel
         {
             iPersonId = site.PersonId,
             timeOffKindId = 2,
@@ -85,7 +83,7 @@ public class AttendanceViewsTests
         var form = await site.RenderAsync<AttendanceController>(c => c.AddOvertimeDisposal(site.PersonId));
         Assert.Contains("action=\"/Attendance/AddOvertimeDisposal\"", form);
 
-        var result = Controller<AttendanceController>(site).AddOvertimeDisposal(new AttendanceOvertimeDispose
+        var result = site.Controller<AttendanceController>().AddOvertimeDisposal(new AttendanceOvertimeDispose
         {
             PersonId = site.PersonId,
             Hours = 2.5,
@@ -113,7 +111,7 @@ public class AttendanceViewsTests
         Assert.Contains("name=\"bStopWorkAtDate\"", form);
 
         // "end now" chosen
-        var result = Controller<AttendanceController>(site).FinishWorkAfterMidnight(new AttendanceWorkingOverMidnightModel
+        var result = site.Controller<AttendanceController>().FinishWorkAfterMidnight(new AttendanceWorkingOverMidnightModel
         {
             StartWork = new CustomDateTimeModel(),
             EndWork = new CustomDateTimeModel(),
@@ -123,14 +121,5 @@ public class AttendanceViewsTests
         Assert.IsType<JsonResult>(result);
         Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND dStop IS NULL", ("@person", site.PersonId))));
         Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND dStop IS NOT NULL", ("@person", site.PersonId))));
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request (for posting to
-    /// an action, whose result is no view).</summary>
-    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
-    {
-        var controller = site.Get<T>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        return controller;
     }
 }

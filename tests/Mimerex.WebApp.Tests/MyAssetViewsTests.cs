@@ -1,7 +1,5 @@
 using System.Text;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models.Database;
@@ -42,14 +40,6 @@ public class MyAssetViewsTests
             Site.Get<ApiPropertyService>().UpdateValue(UserNode, KindCode.Email, "tess@example.test");
         }
 
-        /// <summary>The controller from the site's provider, as inside the request, for an action that answers with data.</summary>
-        public T Controller<T>() where T : Controller
-        {
-            var controller = Site.Get<T>();
-            controller.ControllerContext = new ControllerContext(new ActionContext(Site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-            return controller;
-        }
-
         /// <summary>
         /// A notebook given to the person as the objects' move gives it, with reception confirmation
         /// required (the asset assignment settings form); the assignment status and the inventory number
@@ -61,12 +51,12 @@ public class MyAssetViewsTests
             settings.UserConfirm.UserConfirm = true;
             settings.UserConfirm.NotificationSubject = "Please confirm your new assets";
             settings.AutoSend.NotificationSubject = "";
-            Assert.IsType<RedirectToActionResult>(Controller<Mimerex.WebApp.Controllers.Admin.SettingsAMController>().AssetAssignment(settings));
+            Assert.IsType<RedirectToActionResult>(Site.Controller<Mimerex.WebApp.Controllers.Admin.SettingsAMController>().AssetAssignment(settings));
             Site.Scalar("INSERT dbo.ClassKind (KindId, ClassId) SELECT intKindId, 1 FROM dbo.tblKind WHERE intKindCode IN (191, @inventoryCode); SELECT 0",
                 ("@inventoryCode", (int)KindCode.IdAssetInventoryCode));
             int notebook = Site.Get<ApiObjectService>().Create(1, "NB-Tess-02", null, Site.PersonId);
             Site.Get<ApiPropertyService>().UpdateValue(notebook, KindCode.IdAssetInventoryCode, "INV-0042");
-            var move = Controller<ObjectsController>().Move(new Mimerex.WebApp.ViewModels.AM.MoveObjectViewModel { Objects = notebook.ToString(), DestId = UserNode });
+            var move = Site.Controller<ObjectsController>().Move(new Mimerex.WebApp.ViewModels.AM.MoveObjectViewModel { Objects = notebook.ToString(), DestId = UserNode });
             Assert.IsType<JsonResult>(move);
             Assert.Equal("Pending", Site.Scalar("SELECT StatusAssetAssignment FROM dbo.NodeCust WHERE NodeId = @node", ("@node", notebook)));
             return notebook;
@@ -98,7 +88,7 @@ public class MyAssetViewsTests
         Assert.Matches($"<tr class=\"asset-confirmation__asset\" data-id=\"{notebook}\" data-check=\"false\">\\s*<td>NB-Tess-02</td>", modal);
         Assert.Contains($"name=\"found-{notebook}\" value=\"true\"", modal);
         // the list as postAssetConfirmation (wwwroot/js/assetconfirmation.js) posts it, the notebook accepted
-        var result = await am.Controller<AssetCheckController>().AssetConfirmationPostAsync(
+        var result = await am.Site.Controller<AssetCheckController>().AssetConfirmationPostAsync(
             $"[{{\"Id\":{notebook},\"Check\":\"false\",\"Found\":\"true\",\"Note\":null,\"Reason\":null}}]", CancellationToken.None);
 
         Assert.IsType<JsonResult>(result);
@@ -113,7 +103,7 @@ public class MyAssetViewsTests
         am.AssignNotebook();
         // The portal asks for the confirmation only with the inventory audits or autopilot module (no key
         // passes the check): the flag is the confirmation repository's own answer, as a licensed site has it.
-        var portal = Assert.IsType<ViewResult>(await am.Controller<PortalController>().Index(CancellationToken.None));
+        var portal = Assert.IsType<ViewResult>(await am.Site.Controller<PortalController>().Index(CancellationToken.None));
         var model = Assert.IsType<PortalViewModel>(portal.Model);
         model.ShowAssetConfirmationModal = await am.Site.Get<IAssetConfirmationRepository>().HasUserUnconfirmedAssetsAsync(am.UserNode, CancellationToken.None);
 
@@ -137,7 +127,7 @@ public class MyAssetViewsTests
         var uploadId = Guid.NewGuid();
         var pdf = Encoding.UTF8.GetBytes("%PDF-1.4 handover");
         am.Site.Get<ITemporaryDocumentsStore>().Add(uploadId, new tDocument(0, "handover-nb-tess.pdf", "application/pdf", pdf), new MemoryStream(pdf));
-        am.Controller<AMDocumentController>().AddFileDetail(document, uploadId);
+        am.Site.Controller<AMDocumentController>().AddFileDetail(document, uploadId);
 
         var html = await am.Site.RenderAsync<AMDocumentController>(c => c.GetDetailContent(document, "attachments"));
 

@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models;
 using Newtonsoft.Json;
@@ -21,7 +19,7 @@ public class TicketActionsViewsTests
         int ticketId = TicketViewsTests.MakeTicket(site);
 
         var form = await site.RenderAsync<ActController>(c => c.New(ticketId));
-        Controller<ActController>(site).New(new ActNewModel { liActHdTicketId = ticketId, Subject = "Toner ordered", Text = "<p>Arrives on Monday.</p>", Attachments = new AttachmentsModel() });
+        site.Controller<ActController>().New(new ActNewModel { liActHdTicketId = ticketId, Subject = "Toner ordered", Text = "<p>Arrives on Monday.</p>", Attachments = new AttachmentsModel() });
         int actId = Convert.ToInt32(site.Scalar("SELECT iActId FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct LIKE N'Toner ordered%'", ("@id", ticketId)));
         var edit = await site.RenderAsync<ActController>(c => c.Edit(actId));
 
@@ -38,7 +36,7 @@ public class TicketActionsViewsTests
         using var site = new ViewRendering();
         int ticketId = TicketViewsTests.MakeTicket(site);
 
-        Controller<TicketController>(site).UpdateSubscribers(ticketId, site.PersonId.ToString());
+        site.Controller<TicketController>().UpdateSubscribers(ticketId, site.PersonId.ToString());
         var html = await site.RenderAsync<TicketController>(c => c.Subscribers(ticketId));
 
         Assert.Contains($"<li data-id=\"{site.PersonId}\">Tess Tester</li>", html);
@@ -55,7 +53,7 @@ public class TicketActionsViewsTests
         site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", solverId));
         API.SD.Ticket.ChangeSolverOrGroup(ticketId, solverId, -1);
 
-        var result = Assert.IsType<JsonResult>(Controller<TicketController>(site).TakeThis(ticketId, site.PersonId));
+        var result = Assert.IsType<JsonResult>(site.Controller<TicketController>().TakeThis(ticketId, site.PersonId));
         var modal = (string)((dynamic)Newtonsoft.Json.Linq.JObject.FromObject(result.Value!)).modalHtml;
 
         Assert.Contains("action=\"/Ticket/TakeThis\"", modal);
@@ -70,19 +68,8 @@ public class TicketActionsViewsTests
         int ticketId = TicketViewsTests.MakeTicket(site);
         site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
 
-        var result = await Controller<TicketsController>(site).SuggestTicketsSolversAsync(new SuggestQueryModel { Type = "suggestion", Query = "Tess" }, ticketId.ToString());
+        var result = await site.Controller<TicketsController>().SuggestTicketsSolversAsync(new SuggestQueryModel { Type = "suggestion", Query = "Tess" }, ticketId.ToString());
 
         Assert.Contains("\"Name\":\"Tess Tester\"", JsonConvert.SerializeObject(result.Value));
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request, routed to its
-    /// own name (its partial views are looked up under it).</summary>
-    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
-    {
-        var controller = site.Get<T>();
-        var routeData = new RouteData();
-        routeData.Values["controller"] = typeof(T).Name[..^"Controller".Length];
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, routeData, new ControllerActionDescriptor()));
-        return controller;
     }
 }

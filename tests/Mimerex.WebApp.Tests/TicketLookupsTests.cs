@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
@@ -39,7 +37,7 @@ public class TicketLookupsTests
         int first = TicketViewsTests.MakeTicket(site);
         int second = TicketViewsTests.MakeTicket(site, "Printer out of toner");
 
-        var result = await Controller<TicketController>(site).SuggestTicketForMerge(new SuggestQueryModel { Type = "suggestion", Query = "Printer" }, CancellationToken.None, first.ToString());
+        var result = await site.Controller<TicketController>().SuggestTicketForMerge(new SuggestQueryModel { Type = "suggestion", Query = "Printer" }, CancellationToken.None, first.ToString());
         var json = JsonConvert.SerializeObject(result.Value);
 
         Assert.Contains($"\"Id\":{second},", json);
@@ -54,7 +52,7 @@ public class TicketLookupsTests
         TicketViewsTests.MakeTicket(site);
         site.Scalar("UPDATE dbo.tHdSection SET Keywords = N'toner cartridge', ShowInServiceCatalog = 1 WHERE iHdSectionId = 7");
 
-        var result = await Controller<RequesterSearchController>(site).SuggestSearchItems(new SuggestQueryModel { Type = "suggestion", Query = "cartridge" }, CancellationToken.None);
+        var result = await site.Controller<RequesterSearchController>().SuggestSearchItems(new SuggestQueryModel { Type = "suggestion", Query = "cartridge" }, CancellationToken.None);
 
         Assert.Contains("IT support", JsonConvert.SerializeObject(result.Value));
     }
@@ -79,15 +77,5 @@ public class TicketLookupsTests
         var general = await site.RenderAsync<TicketController>(c => c.GetDetailContent(ticketId, "general", DetailTabMode.Communication, false));
 
         Assert.Contains("<dd>Very high</dd>", general);
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request, routed to its own name.</summary>
-    static T Controller<T>(ViewRendering site) where T : Controller
-    {
-        var controller = site.Get<T>();
-        var routeData = new RouteData();
-        routeData.Values["controller"] = typeof(T).Name[..^"Controller".Length];
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, routeData, new ControllerActionDescriptor()));
-        return controller;
     }
 }

@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models;
 using Xunit;
@@ -25,7 +23,7 @@ public class TicketTemplateViewsTests
         Assert.Contains("name=\"Name\"", form);
         Assert.Contains("name=\"TicketName\"", form);
 
-        var result = Controller<TicketTemplateController>(site).New(new TicketTemplateModel
+        var result = site.Controller<TicketTemplateController>().New(new TicketTemplateModel
         {
             Name = "New laptop",
             SectionId = 2,
@@ -48,14 +46,5 @@ public class TicketTemplateViewsTests
         Assert.Contains("New laptop", schedule);
         Assert.Contains("action=\"/TicketTemplate/Schedule\"", schedule);
         Assert.Contains($"name=\"id\" type=\"hidden\" value=\"{templateId}\"", schedule);
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request (for posting to
-    /// an action).</summary>
-    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
-    {
-        var controller = site.Get<T>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        return controller;
     }
 }

@@ -9,8 +9,6 @@ using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Newtonsoft.Json.Linq;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.ViewModels.SD.Ticket;
@@ -112,13 +110,13 @@ public class TicketViewsTests
         var store = site.Get<Mimerex.WebApp.Service.Common.Interfaces.ITemporaryDocumentsStore>();
 
         // the template's columns for a new ticket's form: its attachment copied into the form's upload, with its links
-        var columns = (JsonResult)Controller<TicketController>(site).GetTicketTemplateColumns(templateId, upload.ToString());
+        var columns = (JsonResult)site.Controller<TicketController>().GetTicketTemplateColumns(templateId, upload.ToString());
         var attachment = JObject.Parse((string)columns.Value!).Properties().Single(p => p.Name.StartsWith("$Attachment-File")).Value.ToString();
         var remove = Regex.Match(attachment, "data-rmhref=\"/Document/RemoveTemporary(/|\\?id=)(?<id>[0-9a-f-]{36})[?&]uniqueId=(?<upload>[0-9a-f-]{36})\"");
         Assert.True(remove.Success, attachment);
         Assert.Single(store.GetFiles(upload));
 
-        var result = Controller<Mimerex.WebApp.Controllers.Common.DocumentController>(site)
+        var result = site.Controller<Mimerex.WebApp.Controllers.Common.DocumentController>()
             .RemoveTemporary(Guid.Parse(remove.Groups["id"].Value), Guid.Parse(remove.Groups["upload"].Value));
 
         Assert.IsType<EmptyResult>(result);
@@ -160,7 +158,7 @@ public class TicketViewsTests
         int solvingId = StateId(site, "Solving");
         site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
 
-        var result = Controller<TicketController>(site).ChangeTicketState(new ChangeTicketStateModel { TicketId = ticketId, StateId = solvingId });
+        var result = site.Controller<TicketController>().ChangeTicketState(new ChangeTicketStateModel { TicketId = ticketId, StateId = solvingId });
 
         Assert.IsType<RedirectToActionResult>(result);
         Assert.Equal(solvingId, Convert.ToInt32(site.Scalar("SELECT TicketStateId FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", ticketId))));
@@ -172,7 +170,7 @@ public class TicketViewsTests
         using var site = new ViewRendering();
         int ticketId = MakeTicket(site);
 
-        Controller<ActController>(site).New(new ActNewModel
+        site.Controller<ActController>().New(new ActNewModel
         {
             liActHdTicketId = ticketId,
             Subject = "Toner ordered",
@@ -191,7 +189,7 @@ public class TicketViewsTests
         // the service level the ticket's service grants the person (a new database holds the guest person a new ticket looks up)
         int slaId = Convert.ToInt32(site.Scalar("SELECT liSlaRightsSlaId FROM dbo.tSlaRights WHERE liHdSectionId = 7 AND liSlaRightsPersonId = @person", ("@person", site.PersonId)));
 
-        var result = await Controller<TicketController>(site).New(new RecordTicketViewModel
+        var result = await site.Controller<TicketController>().New(new RecordTicketViewModel
         {
             liHdTicketHdSectionId = 7,
             liHdTicketUserPersonId = site.PersonId,
@@ -209,13 +207,4 @@ public class TicketViewsTests
 
     static int StateId(ViewRendering site, string name) =>
         Convert.ToInt32(site.Scalar("SELECT id FROM dbo.TicketState WHERE TicketState = @name", ("@name", name)));
-
-    /// <summary>The controller from the site's provider, in the site's current request (for posting to
-    /// an action, whose result is no view).</summary>
-    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
-    {
-        var controller = site.Get<T>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        return controller;
-    }
 }

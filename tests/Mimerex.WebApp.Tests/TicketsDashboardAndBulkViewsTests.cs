@@ -1,6 +1,5 @@
 using System.Text;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
@@ -54,7 +53,7 @@ public class TicketsDashboardAndBulkViewsTests
         Assert.Contains("name=\"Mode\" value=\"edit\"", form);
         Assert.Contains($"name=\"TicketIds\" type=\"hidden\" value=\"{ids}\"", form);
 
-        var result = Controller<TicketsController>(site).Edit(new TicketsEditModel
+        var result = site.Controller<TicketsController>().Edit(new TicketsEditModel
         {
             TicketIds = ids,
             mHdTicketNoticeEnabled = true,
@@ -80,14 +79,5 @@ public class TicketsDashboardAndBulkViewsTests
         Assert.Contains("ann.archer@example.test", html);
         Assert.Contains($"name=\"stringEmailIds\" type=\"hidden\" value=\"{mailId}\"", html);
         Assert.Contains("action=\"/Tickets/TicketsFromMails\"", html);
-    }
-
-    /// <summary>The controller from the site's provider, in the site's current request (for posting to
-    /// an action, whose result is no view).</summary>
-    static T Controller<T>(ViewRendering site) where T : Microsoft.AspNetCore.Mvc.Controller
-    {
-        var controller = site.Get<T>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        return controller;
     }
 }

@@ -125,6 +125,17 @@ OUTPUT INSERTED.iPersonId VALUES (@name, @login, 0, 0, 0, 0, 0, 0, 0, 1033, 1, G
         return await new StreamReader(HttpContext.Response.Body).ReadToEndAsync();
     }
 
+    /// <summary>The controller from the provider, in the current request, routed to its own name (its
+    /// partial views are looked up under it): for calling an action whose result is not rendered.</summary>
+    public T Controller<T>() where T : Controller
+    {
+        var controller = Get<T>();
+        var routeData = new RouteData();
+        routeData.Values["controller"] = typeof(T).Name[..^"Controller".Length];
+        controller.ControllerContext = new ControllerContext(new ActionContext(HttpContext, routeData, new ControllerActionDescriptor()));
+        return controller;
+    }
+
     static string Describe(IActionResult result) => result switch
     {
         RedirectToActionResult r => $"to {r.ControllerName}/{r.ActionName}",

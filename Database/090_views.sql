@@ -872,9 +872,51 @@ LEFT JOIN dbo.IdSeqType t ON t.id = s.IdSeqTypeId
 LEFT JOIN dbo.tblKind k ON k.intKindId = s.liKindId;
 GO
 
--- The reporting sets of the REST API's v1/query: the API reads each view's text (OBJECT_DEFINITION of
--- Query.<set>Enu), keeps what follows its AS, and puts its OData filter and paging around the SELECT marked
--- /*ODATAFILTER*/ (so no view here ends in a semicolon). Columns by the names the query models read.
+-- The reporting sets of the REST API's v1/query (schema Query): the API reads each view's text
+-- (OBJECT_DEFINITION of Query.<set>2Enu, else Query.<set>Enu), keeps what follows its first AS, and puts its
+-- OData filter and paging around the SELECT marked /*ODATAFILTER*/ (so no view here ends in a semicolon).
+-- Columns by the names the query models read. DB maintenance's "Update report views" (QueryViewUpdaterService)
+-- rewrites the views of requests, persons, services, SLAs, organizations, licences, states and objects in each
+-- language (Csy, Enu, Deu): a custom table's columns go after its marker (/*CC*/ and the like, each alone at the
+-- end of the select list, the table joined under that alias), the preferred object properties before the object
+-- view's "FROM (" (its rows' source) between the object properties' start and end marks. A view's text begins
+-- with its CREATE (which the update turns into ALTER): no comment stands before it in its batch.
+GO
+
+-- A request's context as the reporting views of its events show it (by the names the query models read), with
+-- the ids its custom tables join on.
+CREATE VIEW dbo.vQueryRequest AS
+SELECT t.iHdTicketId AS [Request number], t.sHdTicket AS [Request name],
+    t.sHdTicket + N' (' + t.sHdTicketMessageTag + N')' AS [Request tag and title], t.dHdTicket AS [Created (UTC)],
+    s.sHdSection AS Service, t.liHdTicketHdSectionId AS [Service ID], tt.TicketType AS Process, sla.sSla AS SLA, t.liHdTicketSlaId AS [SLA ID],
+    rq.sPerson AS Requester, t.liHdTicketUserPersonId AS [Requester ID], rq.sPersonDepartment AS [Department (requester)],
+    rq.sPersonWorkPosition AS [Job title (requester)], ra.sAccount AS [Organization (requester)], rq.liAccountId AS [Requesters organization ID],
+    rel.sAccount AS [Related organization], sv.sPerson AS Solver, t.liHdTicketSolverPersonId AS [Solver ID],
+    sv.sPersonDepartment AS [Department (solver)], sv.sPersonWorkPosition AS [Job title (solver)], r.sRole AS [Solver group],
+    t.sHdTicketGroup AS [Group], t.TicketPriority AS Priority, t.InternalTarget AS [Internal target],
+    t.InternalTargetDeadline AS [Internal target (due date) (UTC)], t.dHdTicketDeadline AS [Due date (UTC)],
+    t.dHdTicketResolved AS [Resolved (UTC)], t.ClosedDate AS [Ticket closed (UTC)]
+FROM dbo.tHdTicket t
+LEFT JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId
+LEFT JOIN dbo.TicketType tt ON tt.id = s.TicketTypeId
+LEFT JOIN dbo.tSla sla ON sla.iSlaId = t.liHdTicketSlaId
+LEFT JOIN dbo.tPerson rq ON rq.iPersonId = t.liHdTicketUserPersonId
+LEFT JOIN dbo.tAccount ra ON ra.iAccountId = rq.liAccountId
+LEFT JOIN dbo.tAccount rel ON rel.iAccountId = t.RelatedAccountId
+LEFT JOIN dbo.tPerson sv ON sv.iPersonId = t.liHdTicketSolverPersonId
+LEFT JOIN dbo.tRole r ON r.iRoleId = t.SolverGroupRoleId
+WHERE t.dHdTicketRemoved IS NULL;
+GO
+
+-- A request's state changes as the product logs them (TicketChange of tHdTicket.TicketStateId; the state's id as
+-- int, or as text when the column's type is not given).
+CREATE VIEW dbo.vTicketStateChange AS
+SELECT ch.id, ch.TicketId, ch.ChangeDate, ch.PersonId, TRY_CAST(ISNULL(ch.ValueOldInt, ch.ValueOldNvarchar) AS int) AS OldStateId,
+    TRY_CAST(ISNULL(ch.ValueNewInt, ch.ValueNewNvarchar) AS int) AS NewStateId
+FROM dbo.TicketChange ch
+JOIN dbo.tColumn c ON c.iColumnId = ch.ColumnId AND c.sTable = N'tHdTicket' AND c.sColumn = N'TicketStateId';
+GO
+
 CREATE VIEW Query.ObjectEnu AS
 /*ODATAFILTER*/
 SELECT n.intNodeId AS [Object id], n.txtName AS [Object name], c.txtClass AS [Object kind], n.txtPath AS [Path in tree],
@@ -883,9 +925,15 @@ SELECT n.intNodeId AS [Object id], n.txtName AS [Object name], c.txtClass AS [Ob
     CAST(NULL AS nvarchar(400)) AS Warning, CAST(NULL AS nvarchar(400)) AS LinkDiagramUrl,
     (SELECT sPropertyValue FROM dbo.tProperty WHERE sProperty = N'WebAppURL') + N'/Object/' + CAST(n.intNodeId AS nvarchar(20)) AS Url,
     n.lintParentId AS [Parent id]
-FROM dbo.tblNode n
+/* Select object properties - start */
+/* Select object properties - end */
+FROM (SELECT intNodeId, txtName, txtPath, lintClassId, lintParentId, Created FROM dbo.tblNode WHERE IsTemplate = 0 AND IsHidden = 0 AND IsRemoved = 0) n
 JOIN dbo.vClass c ON c.intClassId = n.lintClassId
-WHERE n.IsTemplate = 0 AND n.IsHidden = 0 AND n.IsRemoved = 0
+LEFT JOIN dbo.NodeCust nc ON nc.NodeId = n.intNodeId
+LEFT JOIN dbo.tblNode nResp ON nResp.intNodeId = nc.PersonResponsibleForAsset
+LEFT JOIN (SELECT TOP 1 1 AS IsAdmin FROM dbo.tRolePerson rp JOIN dbo.tRole r ON r.iRoleId = rp.liRolePersonRoleId
+    WHERE r.RoleBehaviorId = 8 AND rp.liRolePersonPersonId IN (SELECT p.iPersonId FROM dbo.tPerson p WHERE p.sPersonLogin = ORIGINAL_LOGIN())) AmAdmin ON 1 = 1
+/* props joins */
 GO
 
 CREATE VIEW Query.PersonEnu AS
@@ -897,7 +945,9 @@ SELECT p.iPersonId AS id, p.dPersonRemoved AS Deleted, p.sPersonDepartment AS De
     p.sPersonPersonalNumber AS [Personal number], p.sPersonWorkPosition AS Position, p.sPersonPreferredLanguage AS [Preferred language],
     p.bPersonShared AS Shared, p.TimeZone AS [Time zone], p.sPersonPhone AS [Work phone], p.Phone2 AS [Work phone 2],
     CAST(NULL AS nvarchar(400)) AS AdminUrl, CAST(NULL AS nvarchar(400)) AS Url
+/*CC*/
 FROM dbo.tPerson p
+LEFT JOIN dbo.tPersonCust CC ON CC.liPersonId = p.iPersonId
 WHERE p.bPersonSystem = 0
 GO
 
@@ -908,9 +958,11 @@ SELECT a.iAccountId AS id, CONCAT_WS(N', ', ad1.Street, LTRIM(CONCAT(ad1.ZIP, N'
     a.IdentificationNumber AS [Company ID], a.Email AS [E-mail], a.Email2 AS [E-mail 2], a.Fax, a.sAccount AS Name, a.Phone,
     a.Phone2 AS [Phone 2], a.TaxIdentificationNumber AS [VAT ID], a.Web AS Website,
     CAST(NULL AS nvarchar(400)) AS Url, CAST(NULL AS nvarchar(400)) AS AdminUrl
+/*CC*/
 FROM dbo.tAccount a
 LEFT JOIN dbo.tAddress ad1 ON ad1.id = a.AddressId
 LEFT JOIN dbo.tAddress ad2 ON ad2.id = a.Address2Id
+LEFT JOIN dbo.tAccountCust CC ON CC.liAccountId = a.iAccountId
 WHERE a.dRemoved IS NULL
 GO
 
@@ -933,8 +985,10 @@ SELECT s.iSlaId AS id, s.sSlaContract AS [Contract (number)], s.mSlaDesc AS Desc
     s.nSlaDeadlineHours AS [Time to resolve (hours during the operating hours)],
     s.nSlaReactionHours AS [Time until the first response (hours during the operating hours)],
     CAST(NULL AS nvarchar(400)) AS AdminUrl
+/*CC*/
 FROM dbo.tSla s
 LEFT JOIN dbo.tOpeningHours oh ON oh.iOpeningHoursId = s.liOpeningHoursId
+LEFT JOIN dbo.tSlaCust CC ON CC.liSlaId = s.iSlaId
 WHERE s.dSlaRemoved IS NULL
 GO
 
@@ -1011,10 +1065,10 @@ SELECT l.Id AS id, l.Access, l.AccessOld, l.[Default], l.DefaultOld, l.HdSection
 FROM dbo.SlaRightsLog l
 GO
 
--- (the hours counted in operating hours, the first response's and resolution's texts, the submission method,
--- the root request, URLs whose page no caller names, and the like are worked out by no table here: NULL)
 CREATE VIEW Query.RequestEnu AS
 /*ODATAFILTER*/
+-- (the hours counted in operating hours, the first response's and resolution's texts, the submission method,
+-- the root request, URLs whose page no caller names, and the like are worked out by no table here: NULL)
 SELECT t.iHdTicketId AS id, t.ClosedDate AS [Closed (UTC)], t.TravelKm AS [Cost - Distance traveled (km)],
     t.TravelHours AS [Cost - Time traveled (hours)], t.WorkHours AS [Cost - Work (hours)],
     ISNULL(t.WorkHours, 0) + ISNULL(t.TravelHours, 0) AS [Cost (hours)], t.dHdTicket AS [Created (UTC)],
@@ -1049,10 +1103,23 @@ SELECT t.iHdTicketId AS id, t.ClosedDate AS [Closed (UTC)], t.TravelKm AS [Cost 
     t.liHdTicketHdSectionId AS SectionId, CAST(NULL AS float) AS [SLA pause (hours during the operation hours)],
     t.SlaPausedHours AS [SLA paused (hours during the operation hours)], t.liHdTicketSlaId AS SlaId,
     r.sRole AS [Solver group], t.liHdTicketSolverPersonId AS SolverPersonId
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
 FROM dbo.tHdTicket t
 LEFT JOIN dbo.TicketState st ON st.id = t.TicketStateId
 LEFT JOIN dbo.tAct fr ON fr.iActId = t.FirstReactionActId
 LEFT JOIN dbo.tRole r ON r.iRoleId = t.SolverGroupRoleId
+LEFT JOIN dbo.tPerson rq ON rq.iPersonId = t.liHdTicketUserPersonId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = t.iHdTicketId
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = t.liHdTicketUserPersonId
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = t.liHdTicketSolverPersonId
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = t.liHdTicketHdSectionId
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = t.liHdTicketSlaId
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = rq.liAccountId
 WHERE t.dHdTicketRemoved IS NULL
 GO
 
@@ -1064,8 +1131,10 @@ SELECT s.iHdSectionId AS id, s.sHdSectionEmail AS [E-mail], s.bHdSectionFolder A
     s.sHdSectionMessageTagPrefix AS [Request tag prefix], s.sHdSectionMessageTagSuffix AS [Request tag suffix],
     CAST(NULL AS int) AS RootSectionId, s.TargetHdSectionId AS TargetSectionId, s.DefaultTimeZone AS [Time zone],
     CAST(NULL AS nvarchar(400)) AS AdminUrl, CAST(NULL AS nvarchar(400)) AS CatalogUrl
+/*CC*/
 FROM dbo.tHdSection s
 LEFT JOIN dbo.tLocale l ON l.iLocaleId = s.DefaultLanguageId
+LEFT JOIN dbo.tHdSectionCust CC ON CC.liHdSectionId = s.iHdSectionId
 WHERE s.dHdSectionRemoved IS NULL
 GO
 
@@ -1081,4 +1150,395 @@ FROM dbo.tAct a
 LEFT JOIN dbo.tActKind k ON k.iActKindId = a.liActKindId
 LEFT JOIN dbo.tHdTicket t ON t.iHdTicketId = a.liActHdTicketId
 WHERE a.dActRemoved IS NULL
+GO
+
+CREATE VIEW Query.RequestStateEnu AS
+/*ODATAFILTER*/
+SELECT s.id, s.IsApprovalState AS Approving, s.Description AS [Description for the requester], s.TicketState AS Name,
+    s.[Order] AS [Order in solving process], s.TicketTypeId AS ProcessId, s.PauseSla AS [SLA paused]
+/*CC*/
+FROM dbo.TicketState s
+LEFT JOIN dbo.TicketStateCust CC ON CC.TicketStateId = s.id
+WHERE s.Removed IS NULL
+GO
+
+-- The events of requests (operations, reopenings, responses, resolutions, log records), each row an event with
+-- its request's context; the custom tables of the request (CC), its requester (REQCC), solver (SOLVERCC),
+-- service (SCC), SLA (SLACC) and requester's organization (ACC) joined for the update's columns.
+CREATE VIEW Query.RequestOperationEnu AS
+/*ODATAFILTER*/
+SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.Process, r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.[Department (requester)], r.[Job title (requester)], r.[Organization (requester)],
+    r.[Requesters organization ID], r.[Related organization], r.Solver, r.[Solver ID], r.[Department (solver)], r.[Job title (solver)],
+    r.[Group], r.Priority, r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)], r.[Ticket closed (UTC)],
+    e.Operation, e.Change AS [Change of the number of open requests], e.d AS [Date (UTC)], DATEPART(hour, e.d) AS [Hour (UTC)],
+    DATEPART(week, e.d) AS [Week (UTC)], MONTH(e.d) AS [Month (UTC)], DATEPART(quarter, e.d) AS [Quarter (UTC)], YEAR(e.d) AS [Year (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, e.d), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, e.d), 0) AS [Month starting (UTC)]
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM (SELECT t.iHdTicketId AS TicketId, t.dHdTicket AS d, N'Created' AS Operation, 1 AS Change FROM dbo.tHdTicket t
+    UNION ALL
+    SELECT sc.TicketId, sc.ChangeDate, st.TicketState,
+        CASE WHEN st.TicketStateBehaviorId = 11 THEN -1 WHEN os.TicketStateBehaviorId = 11 THEN 1 ELSE 0 END
+    FROM dbo.vTicketStateChange sc
+    JOIN dbo.TicketState st ON st.id = sc.NewStateId
+    LEFT JOIN dbo.TicketState os ON os.id = sc.OldStateId) e
+JOIN dbo.vQueryRequest r ON r.[Request number] = e.TicketId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+GO
+
+-- A reopening: a change to a state of the reopen behaviour (4), with the resolution it undid.
+CREATE VIEW Query.RequestReopenEnu AS
+/*ODATAFILTER*/
+SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.Process, r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.[Organization (requester)], r.[Requesters organization ID], r.[Related organization],
+    r.Solver, r.[Solver ID], r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)],
+    e.ChangeDate AS [Reopened (UTC)], res.ChangeDate AS [Resolved (UTC)], rp.sPerson AS [Resolved by],
+    DATEDIFF(minute, r.[Created (UTC)], res.ChangeDate) / 60.0 AS [Resolution time (hours)],
+    e.ChangeDate AS [Date (UTC)], DATEPART(hour, e.ChangeDate) AS [Hour (UTC)], DATEPART(week, e.ChangeDate) AS [Week (UTC)],
+    MONTH(e.ChangeDate) AS [Month (UTC)], DATEPART(quarter, e.ChangeDate) AS [Quarter (UTC)], YEAR(e.ChangeDate) AS [Year (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, e.ChangeDate), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, e.ChangeDate), 0) AS [Month starting (UTC)]
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM dbo.vTicketStateChange e
+JOIN dbo.TicketState st ON st.id = e.NewStateId AND st.TicketStateBehaviorId = 4
+JOIN dbo.vQueryRequest r ON r.[Request number] = e.TicketId
+OUTER APPLY (SELECT TOP 1 x.ChangeDate, x.PersonId FROM dbo.vTicketStateChange x JOIN dbo.TicketState xs ON xs.id = x.NewStateId
+    WHERE x.TicketId = e.TicketId AND xs.TicketStateBehaviorId = 3 AND x.ChangeDate <= e.ChangeDate ORDER BY x.ChangeDate DESC, x.id DESC) res
+LEFT JOIN dbo.tPerson rp ON rp.iPersonId = res.PersonId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+GO
+
+-- A continual response: a log record of someone else to the requester, with the hours since the previous one
+-- (or since the request was made).
+CREATE VIEW Query.RequestContinualResponseEnu AS
+/*ODATAFILTER*/
+SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.Process, r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.[Organization (requester)], r.[Requesters organization ID], r.[Related organization],
+    r.Solver, r.[Solver ID], r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)],
+    e.InformedBy AS [Informed by], DATEDIFF(minute, ISNULL(e.PreviousDate, r.[Created (UTC)]), e.d) / 60.0 AS [Time (hours)],
+    e.d AS [Date (UTC)], DATEPART(hour, e.d) AS [Hour (UTC)], DATEPART(week, e.d) AS [Week (UTC)], MONTH(e.d) AS [Month (UTC)],
+    DATEPART(quarter, e.d) AS [Quarter (UTC)], YEAR(e.d) AS [Year (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, e.d), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, e.d), 0) AS [Month starting (UTC)]
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM (SELECT a.liActHdTicketId AS TicketId, a.dAct AS d, p.sPerson AS InformedBy,
+        LAG(a.dAct) OVER (PARTITION BY a.liActHdTicketId ORDER BY a.dAct, a.iActId) AS PreviousDate
+    FROM dbo.tAct a
+    JOIN dbo.tHdTicket t ON t.iHdTicketId = a.liActHdTicketId
+    LEFT JOIN dbo.tPerson p ON p.iPersonId = a.liActFromPersonId
+    WHERE a.dActRemoved IS NULL AND a.liActToPersonId = t.liHdTicketUserPersonId AND a.liActFromPersonId <> t.liHdTicketUserPersonId) e
+JOIN dbo.vQueryRequest r ON r.[Request number] = e.TicketId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+GO
+
+-- A subsequent response: a later log record of the requester, with the first log record of someone else to the
+-- requester after it.
+CREATE VIEW Query.RequestSubsequentResponseEnu AS
+/*ODATAFILTER*/
+SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.Process, r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.[Organization (requester)], r.[Requesters organization ID], r.[Related organization],
+    r.Solver, r.[Solver ID], r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)],
+    rp.sPerson AS Responded, DATEDIFF(minute, q.dAct, ISNULL(resp.dAct, GETUTCDATE())) / 60.0 AS [Time until response (hours)],
+    q.dAct AS [Date (UTC)], DATEPART(hour, q.dAct) AS [Hour (UTC)], DATEPART(week, q.dAct) AS [Week (UTC)], MONTH(q.dAct) AS [Month (UTC)],
+    DATEPART(quarter, q.dAct) AS [Quarter (UTC)], YEAR(q.dAct) AS [Year (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, q.dAct), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, q.dAct), 0) AS [Month starting (UTC)]
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM dbo.tAct q
+JOIN dbo.vQueryRequest r ON r.[Request number] = q.liActHdTicketId
+OUTER APPLY (SELECT TOP 1 x.dAct, x.liActFromPersonId FROM dbo.tAct x WHERE x.liActHdTicketId = q.liActHdTicketId AND x.dActRemoved IS NULL
+    AND x.dAct > q.dAct AND x.liActToPersonId = r.[Requester ID] AND x.liActFromPersonId <> r.[Requester ID] ORDER BY x.dAct, x.iActId) resp
+LEFT JOIN dbo.tPerson rp ON rp.iPersonId = resp.liActFromPersonId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+WHERE q.dActRemoved IS NULL AND q.liActFromPersonId = r.[Requester ID]
+    AND q.iActId > (SELECT MIN(f.iActId) FROM dbo.tAct f WHERE f.liActHdTicketId = q.liActHdTicketId)
+GO
+
+CREATE VIEW Query.RequestFirstReactionEnu AS
+/*ODATAFILTER*/
+SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.Solver, r.[Solver ID], fr.dAct AS [Date (UTC)]
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM dbo.tHdTicket t
+JOIN dbo.tAct fr ON fr.iActId = t.FirstReactionActId
+JOIN dbo.vQueryRequest r ON r.[Request number] = t.iHdTicketId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+GO
+
+CREATE VIEW Query.RequestResolutionEnu AS
+/*ODATAFILTER*/
+SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.Solver, r.[Solver ID], r.[Resolved (UTC)] AS [Date (UTC)]
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM dbo.vQueryRequest r
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+WHERE r.[Resolved (UTC)] IS NOT NULL
+GO
+
+CREATE VIEW Query.RequestLogEnu AS
+/*ODATAFILTER*/
+SELECT a.iActId AS id, r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.SLA, r.[SLA ID],
+    r.Requester, r.[Requester ID], r.Solver, r.[Solver ID], a.dAct AS [Date (UTC)], a.sAct AS Subject
+/*CC*/
+/*REQCC*/
+/*SOLVERCC*/
+/*SCC*/
+/*SLACC*/
+/*ACC*/
+FROM dbo.tAct a
+JOIN dbo.vQueryRequest r ON r.[Request number] = a.liActHdTicketId
+LEFT JOIN dbo.tHdTicketCust CC ON CC.liHdTicketId = r.[Request number]
+LEFT JOIN dbo.tPersonCust REQCC ON REQCC.liPersonId = r.[Requester ID]
+LEFT JOIN dbo.tPersonCust SOLVERCC ON SOLVERCC.liPersonId = r.[Solver ID]
+LEFT JOIN dbo.tHdSectionCust SCC ON SCC.liHdSectionId = r.[Service ID]
+LEFT JOIN dbo.tSlaCust SLACC ON SLACC.liSlaId = r.[SLA ID]
+LEFT JOIN dbo.tAccountCust ACC ON ACC.liAccountId = r.[Requesters organization ID]
+WHERE a.dActRemoved IS NULL
+GO
+
+-- A request's periods between its state changes.
+CREATE VIEW Query.RequestChangeEnu AS
+/*ODATAFILTER*/
+SELECT e.TicketId AS [Request number], e.ChangeDate AS [Start (UTC)], ISNULL(e.EndDate, r.[Ticket closed (UTC)]) AS [End (UTC)],
+    DATEDIFF(minute, e.ChangeDate, ISNULL(ISNULL(e.EndDate, r.[Ticket closed (UTC)]), GETUTCDATE())) / 60.0 AS [Duration (hours)],
+    e.NewStateId AS [Status ID], r.[Service ID], r.[SLA ID], r.[Solver ID], r.[Solver group], r.[Ticket closed (UTC)]
+FROM (SELECT sc.TicketId, sc.ChangeDate, sc.NewStateId, LEAD(sc.ChangeDate) OVER (PARTITION BY sc.TicketId ORDER BY sc.ChangeDate, sc.id) AS EndDate
+    FROM dbo.vTicketStateChange sc) e
+JOIN dbo.vQueryRequest r ON r.[Request number] = e.TicketId
+GO
+
+CREATE VIEW Query.HdSectionRightsLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.[TimeStamp], l.ModifiedByPerson, l.ModifiedByPersonId AS [ModifiedByPerson ID], l.HdSection, l.HdSectionId AS [HdSection ID],
+    l.HdSectionOld, l.HdSectionIdOld AS [HdSectionOld ID], l.Role, l.RoleId AS [Role ID], l.RoleOld, l.RoleIdOld AS [RoleOld ID],
+    l.Person, l.PersonId AS [Person ID], l.PersonOld, l.PersonIdOld AS [PersonOld ID], l.RequesterRole, l.RequesterRoleId AS [RequesterRole ID],
+    l.RequesterRoleOld, l.RequesterRoleIdOld AS [RequesterRoleOld ID], l.Solver, l.SolverOld, l.Manager, l.ManagerOld, l.Reader, l.ReaderOld,
+    l.ExceptionalSolver, l.ExceptionalSolverOld, l.TicketReporter AS IrregularOperator, l.TicketReporterOld AS IrregularOperatorOld
+FROM dbo.HdSectionRightsLog l
+GO
+
+-- Sign-ins to the product as its tenant log records them.
+CREATE VIEW Query.UserLogonLogEnu AS
+/*ODATAFILTER*/
+SELECT l.Id AS id, l.LoggedDate AS [TimeStamp], p.sPerson AS [User], p.sPersonLogin AS Username, l.Message AS Action,
+    CASE WHEN EXISTS (SELECT 1 FROM dbo.tRolePerson rp JOIN dbo.tRole r ON r.iRoleId = rp.liRolePersonRoleId
+        WHERE rp.liRolePersonPersonId = l.PersonId AND r.RoleBehaviorId = 3) THEN 1 ELSE 0 END AS IsAdmin
+FROM dbo.TenantSigninLog l
+LEFT JOIN dbo.tPerson p ON p.iPersonId = l.PersonId
+GO
+
+-- An object's log: the records the product writes on a change of its properties and on its detections.
+CREATE VIEW Query.ObjectLogEnu AS
+/*ODATAFILTER*/
+SELECT l.intLogId AS id, l.lintNodeId AS [Object id], l.dteLog AS [Record date (UTC)], MONTH(l.dteLog) AS [Record date - Month],
+    DATEADD(month, DATEDIFF(month, 0, l.dteLog), 0) AS [Record date - Month starting (UTC)],
+    DATEADD(week, DATEDIFF(week, 0, l.dteLog), 0) AS [Record date - Week starting (UTC)], YEAR(l.dteLog) AS [Record date - Year],
+    CASE WHEN l.KindId IS NULL THEN N'Detection' ELSE N'Property change' END AS [Record kind], k.txtName AS Title, l.txtLog AS Message,
+    p.sPerson AS [User], l.liLogPersonId AS [User ID]
+FROM dbo.tblLog l
+LEFT JOIN dbo.tblKind k ON k.intKindId = l.KindId
+LEFT JOIN dbo.tPerson p ON p.iPersonId = l.liLogPersonId
+WHERE l.RemovedDate IS NULL
+GO
+
+-- Each computer's last imported hardware and software detections.
+CREATE VIEW Query.ObjectLastDetectionEnu AS
+/*ODATAFILTER*/
+SELECT n.intNodeId AS [Object id], hw.dteImported AS [Last HW detection date (UTC)],
+    DATEADD(month, DATEDIFF(month, 0, hw.dteImported), 0) AS [Last HW detection date - Month starting (UTC)],
+    hw.DetectSourceMethod AS [Last HW detection method], sw.dteImported AS [Last SW detection date (UTC)],
+    DATEADD(month, DATEDIFF(month, 0, sw.dteImported), 0) AS [Last SW detection date - Month starting (UTC)],
+    sw.DetectSourceMethod AS [Last SW detection method]
+FROM dbo.vComputer n
+OUTER APPLY (SELECT TOP 1 d.dteImported, d.DetectSourceMethod FROM dbo.tblDetect d
+    WHERE d.lintComputerNodeId = n.intNodeId AND d.dteImported IS NOT NULL AND d.lintDetectKindId IN (1, 3) ORDER BY d.dteImported DESC) hw
+OUTER APPLY (SELECT TOP 1 d.dteImported, d.DetectSourceMethod FROM dbo.tblDetect d
+    WHERE d.lintComputerNodeId = n.intNodeId AND d.dteImported IS NOT NULL AND d.lintDetectKindId IN (2, 3) ORDER BY d.dteImported DESC) sw
+GO
+
+-- The local disks (WMI Win32_LogicalDisk, drive type 3) of each computer's last hardware detection (the detection
+-- keeps no capacity or free space: NULL).
+CREATE VIEW Query.DiskDriveEnu AS
+/*ODATAFILTER*/
+SELECT o.intWbemObjectId AS id, cdl.lintComputerNodeId AS [Object id], o.DeviceID AS [Logical drive], CAST(NULL AS float) AS [Capacity (GB)]
+FROM dbo.vComputerDetectLast cdl
+JOIN dbo.tblWbemObject o ON o.lintDetectId = cdl.lintDetectId AND o.[__CLASS] = N'Win32_LogicalDisk' AND o.DriveType = 3
+WHERE cdl.lintDetectKindId <> 2
+GO
+
+-- The files each computer's last software detection found run.
+CREATE VIEW Query.ExecutedSoftwareEnu AS
+/*ODATAFILTER*/
+SELECT cdl.lintComputerNodeId AS [Computer Id], n.txtName AS Computer, f.txtName AS Filename, df.txtFolderPath AS Path,
+    df.LastRun AS [Last run], df.RunCount AS [Run count], f.intSize AS [Size (B)], si.txtProductName AS Product,
+    si.txtProductVersion AS [Product version], si.txtCompanyName AS Company, si.txtFileDescription AS [File description],
+    si.txtFileVersion AS [File version], CAST(NULL AS nvarchar(400)) AS [User]
+FROM dbo.vComputerDetectLast cdl
+JOIN dbo.tblNode n ON n.intNodeId = cdl.lintComputerNodeId
+JOIN dbo.tblDetFile df ON df.lintDetectId = cdl.lintDetectId
+JOIN dbo.tblFile f ON f.intFileId = df.lintFileId
+LEFT JOIN dbo.tblFileStringInfo si ON si.lintFileId = f.intFileId
+WHERE cdl.lintDetectKindId = 2 AND df.LastRun IS NOT NULL
+GO
+
+CREATE VIEW Query.DocumentEnu AS
+/*ODATAFILTER*/
+SELECT d.id, d.IdNumber AS [Identification number], d.txtIdNumber2 AS [Identification number 2], k.txtText AS [Document type],
+    d.IssuedDate AS [Issue date], DATEADD(month, DATEDIFF(month, 0, d.IssuedDate), 0) AS [Issue date - Month starting], d.txtMemo AS Note,
+    pc.sPerson AS [Created by], d.liCreatedPersonId AS [Created by ID], t.txtName AS [Person accepting], d.lintDestNodeId AS [Person accepting object id],
+    s.txtName AS [Person handing over], d.lintSrcNodeId AS [Person handing over object id], rc.txtName AS Vendor,
+    d.dteRemoved AS [Voided (UTC)], pr.sPerson AS [Voided by], d.liRemovedPersonId AS [Voided by ID]
+FROM dbo.tblDocument d
+LEFT JOIN dbo.tblDict k ON k.lintDocumentKindId = d.lintDocumentKindId
+LEFT JOIN dbo.tblNode s ON s.intNodeId = d.lintSrcNodeId
+LEFT JOIN dbo.tblNode t ON t.intNodeId = d.lintDestNodeId
+LEFT JOIN dbo.tblCompany rc ON rc.intCompanyId = d.lintResellerCompanyId
+LEFT JOIN dbo.tPerson pc ON pc.iPersonId = d.liCreatedPersonId
+LEFT JOIN dbo.tPerson pr ON pr.iPersonId = d.liRemovedPersonId
+GO
+
+-- The software installed on each computer now, with the licence assigned to it there.
+CREATE VIEW Query.SoftwareEnu AS
+/*ODATAFILTER*/
+SELECT h.intInstHistId AS id, h.lintComputerNodeId AS ComputerNodeId, n.lintParentId AS ParentNodeId, p.txtName AS Product,
+    c.txtName AS Publisher, p.lintProductCategoryId AS Category, p.lintProductTypeId AS [Type], p.txtDescription AS Description,
+    h.txtDetCDKey AS CDKey, h.txtMemo AS Comment, h.dteInstallDetected AS FirstInstallationDetected, h.Installed,
+    h.txtDetProductName AS LastDetectedProductName, h.txtDetProductVersion AS LastDetectedProductVersion, d.dteImported AS LastDetectionDateTime,
+    lh.txtLicName AS LicenceName, l.ActivationKey AS LicenseActivationKey, l.txtInventoryNum AS LicenseInventoryNumber
+FROM dbo.vSwInst h
+JOIN dbo.tblNode n ON n.intNodeId = h.lintComputerNodeId
+JOIN dbo.tblProduct p ON p.intProductId = h.lintProductId
+LEFT JOIN dbo.tblCompany c ON c.intCompanyId = p.lintProducerCompanyId
+LEFT JOIN dbo.vComputerDetectLast cdl ON cdl.lintComputerNodeId = h.lintComputerNodeId AND cdl.lintDetectKindId = 2
+LEFT JOIN dbo.tblDetect d ON d.intDetectId = cdl.lintDetectId
+OUTER APPLY (SELECT TOP 1 i.intLicHistId, i.ActivationKey, i.txtInventoryNum FROM dbo.vSwLic_ProductComputer i
+    WHERE i.NodeId = h.lintComputerNodeId AND i.lintProductId = h.lintProductId ORDER BY i.intLicHistItemId) l
+LEFT JOIN dbo.tblLicHist lh ON lh.intLicHistId = l.intLicHistId
+GO
+
+-- The software installations found on computers, the uninstalled ones too, with the licences assigned there.
+CREATE VIEW Query.SwInstallationEnu AS
+/*ODATAFILTER*/
+SELECT h.intInstHistId AS id, h.lintComputerNodeId AS [Object id], p.txtName AS Product, pt.txtProductType AS [Product type],
+    h.txtDetProductName AS [Detected product name], h.txtDetProductVersion AS [Detected product version],
+    CASE WHEN h.Uninstalled IS NULL THEN N'Installed' ELSE N'Uninstalled' END AS [Installation status],
+    h.Installed, DATEADD(month, DATEDIFF(month, 0, h.Installed), 0) AS [Installed - Month from],
+    h.dteInstallDetected AS [Product found (UTC)], DATEADD(month, DATEDIFF(month, 0, h.dteInstallDetected), 0) AS [Product found date - Month starting (UTC)],
+    h.Uninstalled, DATEADD(month, DATEDIFF(month, 0, h.Uninstalled), 0) AS [Uninstalled - Month from],
+    h.dteUninstallDetected AS [Software uninstallation detected (UTC)],
+    DATEADD(month, DATEDIFF(month, 0, h.dteUninstallDetected), 0) AS [Uninstallation detected - Month from (UTC)],
+    lh.txtLicName AS License, lt.Name AS [License type], l.Assigned AS [Number of assigned licenses],
+    cc.Centre AS [Cost center], nc.OperatingSystem AS [Operating system], nc.[User] AS [User]
+FROM dbo.tblInstHist h
+JOIN dbo.tblProduct p ON p.intProductId = h.lintProductId
+LEFT JOIN dbo.vProductType pt ON pt.intProductTypeId = p.lintProductTypeId
+LEFT JOIN dbo.NodeCust nc ON nc.NodeId = h.lintComputerNodeId
+LEFT JOIN dbo.vNodeCostCentre cc ON cc.NodeId = h.lintComputerNodeId
+OUTER APPLY (SELECT COUNT(*) AS Assigned, MIN(i.intLicHistId) AS intLicHistId FROM dbo.vSwLic_ProductComputer i
+    WHERE i.NodeId = h.lintComputerNodeId AND i.lintProductId = h.lintProductId) l
+LEFT JOIN dbo.tblLicHist lh ON lh.intLicHistId = l.intLicHistId
+LEFT JOIN dbo.LicType lt ON lt.id = lh.LicTypeId
+GO
+
+-- The software licences, a row for each of their items (assignments) or for a licence with none.
+CREATE VIEW Query.SwLicenseEnu AS
+/*ODATAFILTER*/
+SELECT h.intLicHistId AS id, h.txtLicName AS [License name], p.txtName AS Product, pt.txtProductType AS [Product type],
+    lt.Name AS [License type], lk.Name AS [License model], ISNULL(i.LicensesCount, h.LicenseCount) AS [Count],
+    h.dteDate AS [Valid from], h.dteDateExpire AS [Valid to], h.dteUpgradeTo AS [Upgrade/Support to],
+    h.CreatedDate AS [Creation date (UTC)], DATEADD(month, DATEDIFF(month, 0, h.CreatedDate), 0) AS [Creation date - Month starting (UTC)],
+    cp.sPerson AS [Created by], h.CreatedPersonId AS [Created by ID],
+    ISNULL(i.ActivationKey, h.txtActivationKey) AS [License activation key], ISNULL(i.txtInventoryNum, h.txtInventoryNum) AS [License inventory number],
+    CASE WHEN i.NodeId IS NULL THEN N'Not assigned' ELSE N'Assigned' END AS [Assignment status], i.NodeId AS [Object id],
+    cn.txtName AS Computer, cnc.[User] AS [User], i.txtDepartment AS [Cost center]
+/*CC*/
+FROM dbo.tblLicHist h
+LEFT JOIN dbo.tblLicHistItem i ON i.lintLicHistId = h.intLicHistId
+LEFT JOIN dbo.tblProduct p ON p.intProductId = h.lintProductId
+LEFT JOIN dbo.vProductType pt ON pt.intProductTypeId = p.lintProductTypeId
+LEFT JOIN dbo.LicType lt ON lt.id = h.LicTypeId
+LEFT JOIN dbo.LicKind lk ON lk.id = h.LicKindId
+LEFT JOIN dbo.tPerson cp ON cp.iPersonId = h.CreatedPersonId
+LEFT JOIN dbo.tblNode cn ON cn.intNodeId = i.NodeId
+LEFT JOIN dbo.NodeCust cnc ON cnc.NodeId = i.NodeId
+LEFT JOIN dbo.LicHistCust CC ON CC.LicHistId = h.intLicHistId
+WHERE h.InvalidatedDate IS NULL
+GO
+
+-- The views "Update report views" rewrites in Czech and German: the English view's text under each one's name;
+-- and Request2 (which the API's Request set reads first) the Request view's, in all three.
+DECLARE @views TABLE (Source sysname, Target sysname);
+INSERT @views (Source, Target)
+SELECT v.name + N'Enu', v.name + l.lang
+FROM (VALUES (N'Request'), (N'RequestOperation'), (N'RequestFirstReaction'), (N'RequestSubsequentResponse'), (N'RequestContinualResponse'),
+    (N'RequestResolution'), (N'RequestReopen'), (N'RequestLog'), (N'RequestState'), (N'Person'), (N'Section'), (N'Sla'), (N'Organization'),
+    (N'SwLicense'), (N'Object')) v(name)
+CROSS JOIN (VALUES (N'Csy'), (N'Deu')) l(lang)
+UNION ALL
+SELECT N'RequestEnu', N'Request2' + l.lang FROM (VALUES (N'Csy'), (N'Enu'), (N'Deu')) l(lang);
+DECLARE @source sysname, @target sysname, @sql nvarchar(max);
+WHILE EXISTS (SELECT 1 FROM @views)
+BEGIN
+    SELECT TOP 1 @source = Source, @target = Target FROM @views ORDER BY Target;
+    SET @sql = REPLACE(OBJECT_DEFINITION(OBJECT_ID(N'Query.' + @source)), N'Query.' + @source + N' ', N'Query.' + @target + N' ');
+    EXEC sp_executesql @sql;
+    DELETE @views WHERE Target = @target;
+END;
 GO

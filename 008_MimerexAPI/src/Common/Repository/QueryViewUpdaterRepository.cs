@@ -21,7 +21,8 @@ namespace Mimerex.API.Common.Repository
             // Ranks property kinds for view columns. Kinds in preferredProps score 1000000 minus
             // their id, so they always sort above kinds ranked by node count. For example,
             // preferred kind 5 scores 999995. The FULL OUTER JOIN keeps preferred kinds even when
-            // no node uses them, and ISNULL then takes the id from PP.
+            // no node uses them, and ISNULL then takes the id from PP. A kind is a column only when its
+            // value has a NodeCust column (ColumnName), which both readers select as nc.[ColumnName].
             var sql = $@"
 SELECT P.*, K.txtName as txtKind, K.KindDataTypeId, KCsy.LocalizedName AS KindNameCsy, KDeu.LocalizedName AS KindNameDeu, 
     KEnu.LocalizedName AS KindNameEnu, K.ColumnName AS KindColumnName
@@ -40,7 +41,7 @@ FROM (
 	GROUP BY CK.KindId, PP.intKindId
 	ORDER BY propertyKindCount DESC, CK.KindId
 ) P
-JOIN tblKind K ON P.lintKindId = K.intKindId
+JOIN tblKind K ON P.lintKindId = K.intKindId AND K.ColumnName IS NOT NULL
 JOIN vKindLoc AS KCsy ON KCsy.intKindId=P.lintKindId and KCsy.KindLocaleId = 1029
 JOIN vKindLoc AS KDeu ON KDeu.intKindId=P.lintKindId and KDeu.KindLocaleId = 1031
 JOIN vKindLoc AS KEnu ON KEnu.intKindId=P.lintKindId and KEnu.KindLocaleId = 1033

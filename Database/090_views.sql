@@ -1203,7 +1203,7 @@ SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Servic
     r.Requester, r.[Requester ID], r.[Organization (requester)], r.[Requesters organization ID], r.[Related organization],
     r.Solver, r.[Solver ID], r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)],
     e.ChangeDate AS [Reopened (UTC)], res.ChangeDate AS [Resolved (UTC)], rp.sPerson AS [Resolved by],
-    DATEDIFF(minute, r.[Created (UTC)], res.ChangeDate) / 60.0 AS [Resolution time (hours)],
+    CAST(DATEDIFF(minute, r.[Created (UTC)], res.ChangeDate) / 60.0 AS float) AS [Resolution time (hours)],
     e.ChangeDate AS [Date (UTC)], DATEPART(hour, e.ChangeDate) AS [Hour (UTC)], DATEPART(week, e.ChangeDate) AS [Week (UTC)],
     MONTH(e.ChangeDate) AS [Month (UTC)], DATEPART(quarter, e.ChangeDate) AS [Quarter (UTC)], YEAR(e.ChangeDate) AS [Year (UTC)],
     DATEADD(week, DATEDIFF(week, 0, e.ChangeDate), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, e.ChangeDate), 0) AS [Month starting (UTC)]
@@ -1234,7 +1234,7 @@ CREATE VIEW Query.RequestContinualResponseEnu AS
 SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.Process, r.SLA, r.[SLA ID],
     r.Requester, r.[Requester ID], r.[Organization (requester)], r.[Requesters organization ID], r.[Related organization],
     r.Solver, r.[Solver ID], r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)],
-    e.InformedBy AS [Informed by], DATEDIFF(minute, ISNULL(e.PreviousDate, r.[Created (UTC)]), e.d) / 60.0 AS [Time (hours)],
+    e.InformedBy AS [Informed by], CAST(DATEDIFF(minute, ISNULL(e.PreviousDate, r.[Created (UTC)]), e.d) / 60.0 AS float) AS [Time (hours)],
     e.d AS [Date (UTC)], DATEPART(hour, e.d) AS [Hour (UTC)], DATEPART(week, e.d) AS [Week (UTC)], MONTH(e.d) AS [Month (UTC)],
     DATEPART(quarter, e.d) AS [Quarter (UTC)], YEAR(e.d) AS [Year (UTC)],
     DATEADD(week, DATEDIFF(week, 0, e.d), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, e.d), 0) AS [Month starting (UTC)]
@@ -1266,7 +1266,7 @@ CREATE VIEW Query.RequestSubsequentResponseEnu AS
 SELECT r.[Request number], r.[Request name], r.[Request tag and title], r.Service, r.[Service ID], r.Process, r.SLA, r.[SLA ID],
     r.Requester, r.[Requester ID], r.[Organization (requester)], r.[Requesters organization ID], r.[Related organization],
     r.Solver, r.[Solver ID], r.[Internal target], r.[Internal target (due date) (UTC)], r.[Due date (UTC)],
-    rp.sPerson AS Responded, DATEDIFF(minute, q.dAct, ISNULL(resp.dAct, GETUTCDATE())) / 60.0 AS [Time until response (hours)],
+    rp.sPerson AS Responded, CAST(DATEDIFF(minute, q.dAct, ISNULL(resp.dAct, GETUTCDATE())) / 60.0 AS float) AS [Time until response (hours)],
     q.dAct AS [Date (UTC)], DATEPART(hour, q.dAct) AS [Hour (UTC)], DATEPART(week, q.dAct) AS [Week (UTC)], MONTH(q.dAct) AS [Month (UTC)],
     DATEPART(quarter, q.dAct) AS [Quarter (UTC)], YEAR(q.dAct) AS [Year (UTC)],
     DATEADD(week, DATEDIFF(week, 0, q.dAct), 0) AS [Week starting (UTC)], DATEADD(month, DATEDIFF(month, 0, q.dAct), 0) AS [Month starting (UTC)]
@@ -1357,7 +1357,7 @@ GO
 CREATE VIEW Query.RequestChangeEnu AS
 /*ODATAFILTER*/
 SELECT e.TicketId AS [Request number], e.ChangeDate AS [Start (UTC)], ISNULL(e.EndDate, r.[Ticket closed (UTC)]) AS [End (UTC)],
-    DATEDIFF(minute, e.ChangeDate, ISNULL(ISNULL(e.EndDate, r.[Ticket closed (UTC)]), GETUTCDATE())) / 60.0 AS [Duration (hours)],
+    CAST(DATEDIFF(minute, e.ChangeDate, ISNULL(ISNULL(e.EndDate, r.[Ticket closed (UTC)]), GETUTCDATE())) / 60.0 AS float) AS [Duration (hours)],
     e.NewStateId AS [Status ID], r.[Service ID], r.[SLA ID], r.[Solver ID], r.[Solver group], r.[Ticket closed (UTC)]
 FROM (SELECT sc.TicketId, sc.ChangeDate, sc.NewStateId, LEAD(sc.ChangeDate) OVER (PARTITION BY sc.TicketId ORDER BY sc.ChangeDate, sc.id) AS EndDate
     FROM dbo.vTicketStateChange sc) e
@@ -1379,7 +1379,7 @@ CREATE VIEW Query.UserLogonLogEnu AS
 /*ODATAFILTER*/
 SELECT l.Id AS id, l.LoggedDate AS [TimeStamp], p.sPerson AS [User], p.sPersonLogin AS Username, l.Message AS Action,
     CASE WHEN EXISTS (SELECT 1 FROM dbo.tRolePerson rp JOIN dbo.tRole r ON r.iRoleId = rp.liRolePersonRoleId
-        WHERE rp.liRolePersonPersonId = l.PersonId AND r.RoleBehaviorId = 3) THEN 1 ELSE 0 END AS IsAdmin
+        WHERE rp.liRolePersonPersonId = l.PersonId AND r.RoleBehaviorId = 3) THEN CAST(1 AS bit) ELSE CAST(0 AS bit) END AS IsAdmin
 FROM dbo.TenantSigninLog l
 LEFT JOIN dbo.tPerson p ON p.iPersonId = l.PersonId
 GO

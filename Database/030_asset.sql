@@ -528,7 +528,8 @@ GO
 
 CREATE TABLE [dbo].[PropertyRight] (
     [ClassId] int NULL,
-    [KindId] int NULL
+    [KindId] int NULL,
+    [ColumnName] nvarchar(128) NULL
 );
 GO
 

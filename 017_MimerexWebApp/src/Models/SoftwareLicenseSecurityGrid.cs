@@ -76,7 +76,7 @@ namespace Mimerex.WebApp.Models
 
         public override string DefaultSortExpression()
         {
-            return "Name ASC";
+            return "RightMember ASC";
         }
 
         public override Dictionary<string, object> CustomViewParameters(string dbColumn, IDictionary<string, object> rowData)

@@ -222,28 +222,28 @@ where liSlaId=@slaId";
 
             this.AddDbColumn(
                 Localization.WarningReceiver,
-                (int)ColumnIds.sToRole,
+                ColumnIds.sToRole,
                 SqlDbType.NVarChar,
                 null,
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.InactiveUsers,
-                (int)ColumnIds.sInactiveRole,
+                ColumnIds.sInactiveRole,
                 SqlDbType.NVarChar,
                 null,
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.InactiveHours,
-                (int)ColumnIds.fInactiveHours,
+                ColumnIds.fInactiveHours,
                 SqlDbType.Int,
                 "Grid/Cells/TimeCell",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.FirstReactionExpires,
-                (int)ColumnIds.FirstReactionExpireHours,
+                ColumnIds.FirstReactionExpireHours,
                 SqlDbType.Int,
                 "Grid/Cells/TimeCell",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
@@ -251,35 +251,35 @@ where liSlaId=@slaId";
 
             this.AddDbColumn(
                 Localization.DeadlineExpires,
-                (int)ColumnIds.fDeadlineExpireHours,
+                ColumnIds.fDeadlineExpireHours,
                 SqlDbType.Int,
                 "Grid/Cells/TimeCell",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.InternalTargetExpires,
-                (int)ColumnIds.InternalTargetExpireHours,
+                ColumnIds.InternalTargetExpireHours,
                 SqlDbType.Int,
                 "Grid/Cells/TimeCell",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.Repeats,
-                (int)ColumnIds.fRepeatEveryHours,
+                ColumnIds.fRepeatEveryHours,
                 SqlDbType.Int,
                 "Grid/Cells/TimeCell",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.SendWhen,
-                (int)ColumnIds.fSummarySendHour,
+                ColumnIds.fSummarySendHour,
                 SqlDbType.Int,
                 "Grid/Cells/TimeCell",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.SendAlertByMail,
-                (int)ColumnIds.SendByEmail,
+                ColumnIds.SendByEmail,
                 SqlDbType.Bit,
                 null,
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);

@@ -107,6 +107,20 @@ public class PersonCommunicationGrid : TicketsGrid
             response.AdditionalParameters["SharedEmail"] = SharedEmail;
     }
 
+    /// <summary>
+    /// The select takes this list's own response (the tickets grid's would list every ticket
+    /// without LastReaction); the other callbacks are the tickets grid's.
+    /// </summary>
+    public override async Task<CallbackResponse> HandleCallbackAsync(CallbackModel model)
+    {
+        if (model?.callback != "select")
+            return await base.HandleCallbackAsync(model);
+
+        var response = GetSelectCallbackResponse(model);
+        await response.ExecuteAsync();
+        return response;
+    }
+
     public override SelectCallbackResponse GetSelectCallbackResponse(CallbackModel model)
     {
         if (model == null)

@@ -256,9 +256,7 @@ public class DocumentFoldersGrid : WebGrid
 
     public override string DefaultSortExpression()
     {
-        // This uses the literal "DocumentFolders" rather than a ColumnIds name, so it only
-        // resolves if the grid maps that header to a column.
-        return "[DocumentFolders] ASC";
+        return $"[{ColumnIds.Name}] ASC";
     }
 
     public override bool EmptyInitialSelect()

@@ -337,6 +337,7 @@ CREATE TABLE [dbo].[ReceivedMessageRule] (
     [id] int IDENTITY(1,1) NOT NULL,
     [MoveToSectionId] int NULL,
     [ModifiedByPersonId] int NULL,
+    [ModifiedDate] datetime NULL,
     [RuleName] nvarchar(400) NULL,
     [OrderNum] int NULL,
     [SubjectCondition] nvarchar(max) NULL,

@@ -116,7 +116,7 @@ GO
 
 CREATE VIEW dbo.vTicketTemplateColumnValueLoc AS
 SELECT s.id, s.TicketTemplateId, s.ColumnId, s.DefaultValue, s.DefaultValueHtml, c.[Type] AS DataType,
-    loc.iLocaleId AS LocaleId,
+    loc.iLocaleId AS TicketTemplateColumnValueLocaleId,
     COALESCE((SELECT TOP 1 l.mLocalization FROM dbo.tLocalization l WHERE l.sTable = N'TicketTemplateColumnValue' AND l.sAttribute = N'DefaultValue' AND l.iRecordId = s.id AND l.iLocaleId = loc.iLocaleId), s.DefaultValue) AS LocalizedDefaultValue
 FROM dbo.TicketTemplateColumnValue s CROSS JOIN dbo.tLocale loc LEFT JOIN dbo.tColumn c ON c.iColumnId = s.ColumnId;
 GO

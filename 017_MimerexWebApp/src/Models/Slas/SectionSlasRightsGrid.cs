@@ -219,42 +219,42 @@ namespace Mimerex.WebApp.Models.Slas
 
             this.AddDbColumn(
                 Localization.GroupPerson,
-                (int)ColumnIds.sSlaRightsMember,
+                ColumnIds.sSlaRightsMember,
                 SqlDbType.NVarChar,
                 "~/Views/Shared/Grid/Cells/PortraitCell.cshtml",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.DefaultSLA,
-                (int)ColumnIds.bSlaRightsDefault,
+                ColumnIds.bSlaRightsDefault,
                 SqlDbType.Bit,
                 null,
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.SLA,
-                (int)ColumnIds.sSla,
+                ColumnIds.sSla,
                 SqlDbType.NVarChar,
                 null,
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.Type,
-                (int)ColumnIds.Type,
+                ColumnIds.Type,
                 SqlDbType.NVarChar,
                 null,
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                 Localization.SlaRightsSectionName,
-                (int)ColumnIds.SlaRightsSectionName,
+                ColumnIds.SlaRightsSectionName,
                 SqlDbType.NVarChar,
                 "~/Views/Shared/Grid/Cells/SectionCell.cshtml",
                 ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
             this.AddDbColumn(
                     Localization.Tenant,
-                    (int)ColumnIds.Tenant,
+                    ColumnIds.Tenant,
                     SqlDbType.NVarChar,
                     null,
                     ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);

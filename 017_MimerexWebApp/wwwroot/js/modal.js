@@ -32,6 +32,7 @@ function createModalDialog(html, callback) {
     };
     $dialog.appendTo(document.body);
     setModalContent($dialog, html);
+    customElements.whenDefined('fluent-dialog').then(function () { if (dialog.isConnected) dialog.show(); });
     return $dialog;
 }
 

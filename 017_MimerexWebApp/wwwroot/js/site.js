@@ -78,12 +78,9 @@ function ShowOrHideColumnDesription(button) {
     $(button).closest('.form-group').find('.column-description').toggle();
 }
 
-// A <fluent-button type="submit"> submits its form (while no Fluent component defines the element).
-$(document).on('click', 'fluent-button[type="submit"]', function () {
-    if (window.customElements && customElements.get('fluent-button')) return;
-    var $form = $(this).closest('form');
-    if ($form.length) $form.trigger('submit');
-});
+// Fluent UI's web components (the fluent-* elements of the views): the package's browser bundle is an ES
+// module, so it is imported, not listed as a classic script; importing it defines every component.
+import(AppBase + 'lib/fluentui-web-components.min.js');
 
 // Removes a file uploaded to the temporary store from the form (its link's data-rmhref removes it there).
 function removeTemp(link) {

@@ -1633,7 +1633,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                         && (PersonPrincipal.CurrentPerson.HaveGlobalRoles(tPerson.GlobalRoles.AssetAdministrators | tPerson.GlobalRoles.AssetRelationsManagers | tPerson.GlobalRoles.AssetRelationsReaders, true))
                         && !objectService.IsDiscardedOrHidden(firstObjectId))
                     {
-                        commands.Add(new Command(Localization.RelationMap, "Index", "LinkDiagram", new {intParent = firstObjectId}, icon: new CommandIcon("flowchart_20_regular"), openInNewWindow: false, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        commands.Add(new Command(Localization.RelationMap, "Index", "LinkDiagram", new {id = firstObjectId}, icon: new CommandIcon("flowchart_20_regular"), openInNewWindow: false, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
 
                     if (!haveSpecialObject && !componentSetType)

@@ -345,7 +345,6 @@ CREATE TABLE [dbo].[NodeCust] (
     [NumberOfPhysicalCpuCores] nvarchar(400) NULL,
     [Main] bit NOT NULL DEFAULT 0,
     [OperatingSystem] nvarchar(400) NULL,
-    [PropName] nvarchar(400) NULL,
     [DefaultIncidentService] int NULL,
     [DefaultIncidentSla] int NULL,
     [Room] nvarchar(400) NULL,

@@ -1,0 +1,47 @@
+using Microsoft.AspNetCore.Mvc;
+using Mimerex.WebApp.Controllers.AM;
+using Mimerex.WebApp.Models.Detail;
+using Mimerex.WebApp.ViewModels.AM;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// A sample computer's detail tabs on a fresh site (FreshSiteRecordsTests.Registered), their grids' first
+/// rows asked for as the client script asks (GridPage): the properties and the diary.
+/// </summary>
+public class ObjectPropertiesAndDiaryTests
+{
+    static int Pc1(ViewRendering site) => Convert.ToInt32(site.Scalar("SELECT NodeId FROM dbo.NodeCust WHERE Hostname = N'PC1 (Sample)'"));
+
+    static async Task<string> TabRowsAsync(ViewRendering site, int objectId, string tab)
+    {
+        var html = await site.RenderAsync<ObjectController>(c => c.GetDetailContent(objectId, tab, "object", DetailTabMode.None));
+        return (string)(await GridPage.FirstSelectAsync(site, html))["rowsHtml"]!;
+    }
+
+    [Fact]
+    public async Task PropertiesTab_ListsTheSampleComputersHostName()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+
+        var rows = await TabRowsAsync(site, Pc1(site), "property");
+
+        Assert.Contains(">Host name<", rows);
+        Assert.Contains("PC1 (Sample)", rows);
+    }
+
+    [Fact]
+    public async Task DiaryTab_ListsANoteWrittenForTheObject()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int pc1 = Pc1(site);
+        // the note form, as it opens for the object, with a subject typed in
+        var note = new ObjectNoteViewModel(pc1) { Subject = "Keyboard replaced", Text = "The old one lost two keys." };
+        Assert.Equal("PopupEmpty", Assert.IsType<ViewResult>(site.Controller<ObjectController>().EditLogNote(note)).ViewName);
+
+        var rows = await TabRowsAsync(site, pc1, "diary");
+
+        Assert.Contains("Keyboard replaced", rows);
+    }
+}

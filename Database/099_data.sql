@@ -158,7 +158,7 @@ GO
 -- account's group) and RoleId's 1001-1003, sections 2 (Technical support) and 3 (Coffee break), the
 -- service levels 1, 3, 4 and 8, the object classes it makes objects of (each with its default
 -- template), the property kinds it fills and the ticket columns its templates fill.
-INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators');
+INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators'), (17, N'KindReaders'), (18, N'KindManagers');
 UPDATE dbo.RoleBehavior SET RoleBehavior = Name;
 SET IDENTITY_INSERT dbo.tRole ON;
 INSERT dbo.tRole (iRoleId, sRole, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
@@ -167,7 +167,12 @@ INSERT dbo.tRole (iRoleId, sRole, RoleBehaviorId, bRoleEveryone, dRoleCreated, I
     (1003, N'Object editors', 1, 0, GETUTCDATE(), 0, 0);
 SET IDENTITY_INSERT dbo.tRole OFF;
 INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup)
-VALUES (N'Asset administrators', N'Administrators of the asset management', 8, 0, GETUTCDATE(), 0, 0);
+VALUES (N'Asset administrators', N'Administrators of the asset management', 8, 0, GETUTCDATE(), 0, 0),
+    -- the readers and managers of property kinds a new kind gives rights to (RoleBehavior.EnumId)
+    (N'Property readers', N'Readers of the object properties', 17, 0, GETUTCDATE(), 0, 0),
+    (N'Property managers', N'Managers of the object properties', 18, 0, GETUTCDATE(), 0, 0);
+-- The administrators' group (the first administrator joins it at registration) is a member of the property managers.
+INSERT dbo.tRoleRole (liRoleRoleRoleId, liRoleRoleMemberRoleId) SELECT m.iRoleId, a.iRoleId FROM dbo.tRole m JOIN dbo.tRole a ON a.RoleBehaviorId = 3 WHERE m.RoleBehaviorId = 18;
 SET IDENTITY_INSERT dbo.TicketType ON;
 INSERT dbo.TicketType (id, TicketType) VALUES (1, N'Request');
 SET IDENTITY_INSERT dbo.TicketType OFF;
@@ -224,6 +229,10 @@ INSERT dbo.ClassKind (ClassId, KindId) SELECT c.id, k.intKindId FROM dbo.tblKind
 INSERT dbo.ClassKind (ClassId, KindId) SELECT v.c, k.intKindId FROM dbo.tblKind k JOIN (VALUES (7, 10043), (7, 54), (7, 46), (51, 48), (37, 10012),
     (30, 0), (30, 145), (42, 0), (42, 145), (5039, 10026), (5039, 145), (79, 0), (79, 42), (80, 0), (80, 42), (63, 10025), (68, 0), (64, 10006),
     (65, 10005)) v(c, code) ON v.code = k.intKindCode;
+-- The rights each kind gets when it is made (ObjectPropertyKindRepository.InsertDefaultValuesForNewKind): read for
+-- the property readers, read and modify for the property managers, on every class.
+INSERT dbo.KindRight (KindId, RoleId, ClassId, CanRead, CanModify) SELECT k.intKindId, r.iRoleId, NULL, 1, CASE r.RoleBehaviorId WHEN 18 THEN 1 END
+    FROM dbo.tblKind k CROSS JOIN dbo.tRole r WHERE r.RoleBehaviorId IN (17, 18);
 -- The object link types the sample data links by id (SampleDataService.CreateObjects: 1 devices to network
 -- devices, 2 storages and services, 4 servers to what runs on them, 7 the link carrying the probability of a
 -- vulnerability being exploited), as a link type an administrator makes (behaviour 1); no enum names them.

@@ -64,11 +64,13 @@ public class SampleDataTests : IClassFixture<SqlServerFixture>
     public void SampleDataIsInsertedAndRemovedLeavingOwnRows()
     {
         int adminId = Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) VALUES (N'Admin', GETUTCDATE()); SELECT SCOPE_IDENTITY()");
-        // The first administrator holds the administrators' and asset administrators' roles.
+        // The first administrator holds the administrators' and asset administrators' roles, and the roles
+        // those groups are members of (as adding a person to groups refreshes them).
         // (the base rows it builds on, groups, sections, service levels, classes and their templates, are
         // the ones Database/099_data.sql gives a new installation)
         server.Execute($@"
             INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) SELECT {adminId}, iRoleId FROM dbo.tRole WHERE RoleBehaviorId IN (3, 8) OR bRoleEveryone = 1;
+            EXEC dbo.spRefreshRolePersonMembership;
             EXEC dbo.spUpdateHdSectionRightsCache;");
         int ownAccountId = Scalar("INSERT dbo.tAccount (sAccount, dCreated) VALUES (N'Own company', GETUTCDATE()); SELECT SCOPE_IDENTITY()");
 

@@ -2,13 +2,16 @@ using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Models.Detail;
 using Mimerex.WebApp.ViewModels.AM;
+using Mimerex.WebApp.ViewModels.AM.Object;
 using Xunit;
 
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
 /// A sample computer's detail tabs on a fresh site (FreshSiteRecordsTests.Registered), their grids' first
-/// rows asked for as the client script asks (GridPage): the properties and the diary.
+/// rows asked for as the client script asks (GridPage): the properties and the diary, and a property
+/// value the first administrator saves with the rights a fresh site gives (Database/099: the kinds'
+/// rights of the property managers, whose member is the administrators' group).
 /// </summary>
 public class ObjectPropertiesAndDiaryTests
 {
@@ -43,5 +46,24 @@ public class ObjectPropertiesAndDiaryTests
         var rows = await TabRowsAsync(site, pc1, "diary");
 
         Assert.Contains("Keyboard replaced", rows);
+    }
+
+    [Fact]
+    public async Task FirstAdministrator_SavesASampleComputersSerialNumber_AndThePropertiesTabShowsIt()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int pc1 = Pc1(site);
+        int kind = Convert.ToInt32(site.Scalar("SELECT intKindId FROM dbo.tblKind WHERE intKindCode = 12"));
+        // the properties tab's edit form for the serial number, with the new value typed in
+        var form = new EditPropertyValueViewModel
+        {
+            NodeId = pc1, KindId = kind, KindDataTypeId = 1, Name = "Serial number", ColumnName = "SerialNumber",
+            IsEdit = true, StringValue = "SN-2026-0815"
+        };
+
+        var result = site.Controller<ObjectController>().EditPropertyValue(form);
+
+        Assert.Equal(1, Assert.IsType<JsonResult>(result).Value);
+        Assert.Contains("SN-2026-0815", await TabRowsAsync(site, pc1, "property"));
     }
 }

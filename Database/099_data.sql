@@ -186,8 +186,9 @@ INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N
     -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)
     (20, N'Precedes', N'Follows', 1);
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
--- (icon 1: the library's default icon, SectionController gives it to sections whose icon is removed)
-INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1);
+-- (icon 1: the library's default icon, SectionController gives it to sections whose icon is removed; each uses its own
+-- SLA rights, SlaRightsSectionId its own id, as SectionService makes a service)
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3);
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
 SET IDENTITY_INSERT dbo.tSla OFF;

@@ -92,6 +92,14 @@ public class SettingsAndCommunicationGridsTests(SettingsAndCommunicationGridsTes
     }
 
     [Fact]
+    public async Task ServiceSlaRights_ListTheRightRegistrationGaveTheAdministrator()
+    {
+        var rows = await RowsAsync(await site.RenderAsync<SlasController>(c => c.SectionSlas(2)));
+
+        Assert.Contains("Ada Admin", rows);
+    }
+
+    [Fact]
     public async Task LicenceSecurity_ListsARightSavedThroughItsForm()
     {
         Assert.IsType<JsonResult>(site.Controller<SoftwareLicenseRightController>().Edit(

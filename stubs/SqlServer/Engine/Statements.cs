@@ -591,17 +591,17 @@ namespace SqlServerStandIn.Engine
 		{
 			if (rows.Count == 0) return;
 			int n = rows[0].Length;
-			var cols = names != null ? "(" + string.Join(", ", names.Select(Rewriter.Quote)) + ")" : "";
-			var sql = $"INSERT INTO {Rewriter.Quote(table)} {cols} VALUES ({string.Join(", ", Enumerable.Range(0, n).Select(i => "@__g_arg" + i))})";
+			var cols = names != null ? " (" + string.Join(", ", names.Select(Rewriter.Quote)) + ")" : DefaultInsertColumns(table);
+			var sql = $"INSERT INTO {Rewriter.Quote(table)}{cols} VALUES ({string.Join(", ", Enumerable.Range(0, n).Select(i => "@__g_arg" + i))})";
 			foreach (var row in rows) Query(sql, null, false, row);
 		}
 
-		/// <summary>INSERT without a column list fills every column but the identity, as on SQL Server.</summary>
+		/// <summary>INSERT (also INSERT ... EXEC and OUTPUT INTO) without a column list fills every column but the identity, as on SQL Server.</summary>
 		string DefaultInsertColumns(string table)
 		{
 			var identity = Query("SELECT col FROM __mx_identity WHERE tbl = @__g_arg0", null, true, table).Rows.Select(r => (string)r[0]).FirstOrDefault();
 			if (identity == null) return "";
-			var cols = Query("SELECT name FROM pragma_table_xinfo(@__g_arg0) WHERE hidden = 0 UNION ALL SELECT name FROM pragma_table_xinfo(@__g_arg0, 'temp') WHERE hidden = 0", null, true, table)
+			var cols = Query("SELECT name FROM pragma_table_xinfo(@__g_arg0) WHERE hidden = 0", null, true, table)
 				.Rows.Select(r => (string)r[0]).Where(c => !c.Equals(identity, StringComparison.OrdinalIgnoreCase)).ToList();
 			return " (" + string.Join(", ", cols.Select(Rewriter.Quote)) + ")";
 		}

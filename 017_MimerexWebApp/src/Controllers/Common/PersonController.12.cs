@@ -43,7 +43,6 @@ namespace Mimerex.WebApp.Controllers.Common
                     suggests.Add(new SuggestPersonModel(
                         person.iPersonId,
                         person.sPerson,
-                        person.sPerson,
                         (string.IsNullOrEmpty(person.sAccount) ? string.Empty : person.sAccount),
                         person.PersonPortraitHash,
                         person.sPersonEmail));
@@ -69,7 +68,6 @@ namespace Mimerex.WebApp.Controllers.Common
                         if (person != null)
                             suggests.Add(new SuggestPersonModel(
                             person.PersonId,
-                            person.sPerson,
                             person.sPerson,
                             (string.IsNullOrEmpty(person.sAccount) ? string.Empty : person.sAccount),
                             person.PersonPortraitHash,

@@ -1076,10 +1076,11 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT p.NodeId, p.KindId, p.InheritedFromNodeId, p.KindCode, p.Inheritable,
-        CASE WHEN @localeId IS NULL THEN p.PropName
-             ELSE ISNULL((SELECT k.LocalizedName FROM dbo.vKindLoc k WHERE k.intKindId = p.KindId AND k.KindLocaleId = @localeId), p.PropName) END AS PropName,
+        CASE WHEN @localeId IS NULL THEN kd.ColumnName
+             ELSE ISNULL((SELECT k.LocalizedName FROM dbo.vKindLoc k WHERE k.intKindId = p.KindId AND k.KindLocaleId = @localeId), kd.ColumnName) END AS PropName,
         p.TextValue
     FROM dbo.vNodeProperty p
+    JOIN dbo.tblKind kd ON kd.intKindId = p.KindId
     WHERE p.NodeId IN (SELECT NodeId FROM @nodes) AND (@inherited = 1 OR p.InheritedFromNodeId IS NULL);
 END;
 GO

@@ -544,11 +544,11 @@ GO
 -- Property values of a node, own or inherited.
 CREATE VIEW dbo.vNodeProperty AS
 SELECT p.lintNodeId AS NodeId, p.lintKindId AS KindId, CAST(NULL AS int) AS InheritedFromNodeId, k.intKindCode AS KindCode,
-    CAST(CASE WHEN k.intFlags & 1 = 1 THEN 1 ELSE 0 END AS bit) AS Inheritable, k.ColumnName AS PropName, p.txtValue AS TextValue
+    CAST(CASE WHEN k.intFlags & 1 = 1 THEN 1 ELSE 0 END AS bit) AS Inheritable, p.txtValue AS TextValue
 FROM dbo.tblProperty p
 JOIN dbo.tblKind k ON k.intKindId = p.lintKindId
 UNION ALL
-SELECT ci.NodeId, ci.KindId, ci.InheritedFromNodeId, k.intKindCode, CAST(1 AS bit), k.ColumnName, p.txtValue
+SELECT ci.NodeId, ci.KindId, ci.InheritedFromNodeId, k.intKindCode, CAST(1 AS bit), p.txtValue
 FROM dbo.NodeColumnInheritance ci
 JOIN dbo.tblKind k ON k.intKindId = ci.KindId
 JOIN dbo.tblProperty p ON p.lintNodeId = ci.InheritedFromNodeId AND p.lintKindId = ci.KindId;

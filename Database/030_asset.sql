@@ -1157,7 +1157,7 @@ CREATE TABLE [dbo].[tblNode] (
     [lintClassId] int NULL,
     [txtName] nvarchar(400) NULL,
     [lintIconId] int NULL,
-    [IsActive] bit NOT NULL DEFAULT 0,
+    [IsActive] bit NOT NULL DEFAULT 1,
     [lintParentId] int NULL,
     [txtPath] nvarchar(max) NULL,
     [IsTemplate] bit NOT NULL DEFAULT 0,

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Controllers.Common;
 using Mimerex.WebApp.Models;
@@ -8,7 +9,7 @@ using Xunit;
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
-/// The person pickers on a fresh site with the registration's sample data (FreshSiteRecordsTests.Registered),
+/// The person pickers (and the asset users picker) on a fresh site with the registration's sample data (FreshSiteRecordsTests.Registered),
 /// asked as the site's autocomplete asks them: a typed text with Type "suggestion".
 /// </summary>
 public class PersonPickersTests
@@ -42,5 +43,15 @@ public class PersonPickersTests
         var deputy = Assert.Single((List<SuggestPersonModel>)result.Value!, p => p.Name == "Samantha Reed (Sample)");
         Assert.Equal("Contoso (Sample)", deputy.Organization);
         Assert.Equal("samantha.reed@contoso.com", deputy.Email);
+    }
+
+    [Fact]
+    public async Task AssetUserPicker_SuggestsASamplePersonsUserObject()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+
+        var result = await site.Controller<ObjectsController>().SuggestAmUsers(Sam, CancellationToken.None);
+
+        Assert.Contains((IEnumerable<Mimerex.WebApp.Models.tblNode.SuggestAmUserModel>)result.Value!, u => u.Name == "Samantha Reed (Sample)");
     }
 }

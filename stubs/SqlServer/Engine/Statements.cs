@@ -1151,7 +1151,7 @@ namespace SqlServerStandIn.Engine
 						var (tschema, tname) = ParseObjectName(Convert.ToString(args[0].Value));
 						var table = TableName(tschema, tname);
 						var rows = new List<object[]>();
-						foreach (var row in Query("SELECT cid, name, type FROM pragma_table_info(@__g_arg0) UNION ALL SELECT cid, name, type FROM pragma_table_info(@__g_arg0, 'temp') ORDER BY 1", null, true, table).Rows)
+						foreach (var row in Query("SELECT cid, name, type FROM pragma_table_info(@__g_arg0) ORDER BY 1", null, true, table).Rows)
 						{
 							var t = SqlType.Parse((string)row[2]);
 							bool text = t != null && t.IsText;

@@ -424,7 +424,8 @@ ORDER BY [Value] ASC";
 
     /// <summary>
     /// Renders the rows: one &lt;tr&gt; per row (the extra row of the next page only tells that
-    /// more rows follow), each shown column's cell through its view.
+    /// more rows follow) with its key (data-key) and values (data-row, as JSON), each shown
+    /// column's cell through its view.
     /// </summary>
     protected void FillRecords(IEnumerable<object> rows)
     {
@@ -454,6 +455,11 @@ ORDER BY [Value] ASC";
 
         var viewCache = new Dictionary<string, IView>();
         var columns = RequestedView?.VisibleColumns ?? new List<Column>();
+        // The columns fetched for the server alone are not sent in the row's values.
+        var noClientRender = (RequestedView?.SelectableColumns ?? new List<Column>())
+            .Where(c => c.Definition.Flags.HasFlag(ColumnDefinition.EGridListHeaderDataFlag.gccfAlwaysFetchNoClientRender))
+            .Select(c => c.Definition.DisplayDbColumn)
+            .ToHashSet();
 
         foreach (var row in rowList)
         {
@@ -466,6 +472,13 @@ ORDER BY [Value] ASC";
                 {
                     writer.Write(" data-key=\"" + System.Net.WebUtility.HtmlEncode(Convert.ToString(key)) + "\"");
                 }
+                // The row's values (the fetched columns by their DB names) for the page's scripts: $(tr).data('row').
+                var rowValues = new Dictionary<string, object>();
+                foreach (var value in row.Where(v => !noClientRender.Contains(v.Key)))
+                {
+                    rowValues[value.Key] = value.Value;
+                }
+                writer.Write(" data-row=\"" + System.Net.WebUtility.HtmlEncode(JsonConvert.SerializeObject(rowValues)) + "\"");
                 var rowClass = _grid.RowClass(row);
                 if (!string.IsNullOrEmpty(rowClass))
                 {

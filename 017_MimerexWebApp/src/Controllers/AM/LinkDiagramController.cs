@@ -290,7 +290,7 @@ namespace Mimerex.WebApp.Controllers.AM
          var objItem = _objectService.GetByIdOrNotExists(objectId);
 
          return "<div class='link-diagram__edit__object__wrapper'>\r\n" +
-                "                                                <img class='link-diagram__edit__object__icon' src='" + System.Net.WebUtility.HtmlEncode(Url.DefaultAction("Icon", "Object", new { imageId = objItem.lintIconId,  ver = CacheParams.ObjectIcons.Value })) + "' title='" + System.Net.WebUtility.HtmlEncode(objItem.LocalizedClassName) + "'>\r\n" +
+                "                                                <img class='link-diagram__edit__object__icon' src='" + System.Net.WebUtility.HtmlEncode(Url.DefaultAction("Icon", "Object", new { id = objItem.lintIconId,  ver = CacheParams.ObjectIcons.Value })) + "' title='" + System.Net.WebUtility.HtmlEncode(objItem.LocalizedClassName) + "'>\r\n" +
                 "                                                <div>" + System.Net.WebUtility.HtmlEncode(objItem.txtName) + "</div>\r\n" +
                 "                                            </div>";
       }

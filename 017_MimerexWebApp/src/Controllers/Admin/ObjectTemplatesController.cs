@@ -496,7 +496,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                     {
                         Id = val.Id,
                         Name = val.Name,
-                        IconUrl = Url.DefaultAction("Icon", "Object", new { iconId = val.IconId, version = CacheParams.ObjectIcons.Value }),
+                        IconUrl = Url.DefaultAction("Icon", "Object", new { id = val.IconId, version = CacheParams.ObjectIcons.Value }),
                         Path = val.Path
                     });
                 }
@@ -528,7 +528,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                                     Name = val.Name,
                                     Info = val.Info,
                                     Path = val.Path,
-                                    IconUrl = Url.DefaultAction("Icon", "Object", new { iconId = val.IconId, version = CacheParams.ObjectIcons.Value }),
+                                    IconUrl = Url.DefaultAction("Icon", "Object", new { id = val.IconId, version = CacheParams.ObjectIcons.Value }),
                                     NameWithPath = val.Name
                                 });
                             }

@@ -8,7 +8,7 @@ namespace Mimerex.WebApp.Models.Objects
         {
             // The updateParam value changes the icon URL when the cached icon set changes, so
             // browsers fetch fresh images instead of stale ones.
-            string url = UrlHelper.DefaultAction("Icon", "Object", new { iconId, updateParam = CacheParams.ObjectIcons.Value });
+            string url = UrlHelper.DefaultAction("Icon", "Object", new { id = iconId, updateParam = CacheParams.ObjectIcons.Value });
             string overlay = showOverlay ? "<i class='tree-requiredAlertIcon icon-ic_fluent_error_circle_20_filled'></i>" : string.Empty;
             // The overlay sits inside the icon element, which is position: relative so the alert
             // icon can be placed against it.

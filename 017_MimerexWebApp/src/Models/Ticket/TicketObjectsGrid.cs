@@ -199,7 +199,7 @@ public class TicketObjectsGrid : WebGrid
             if (rowData["Class"] != null)
             {
                 // Cast to int? because lintIconId can be null for a row whose class is set.
-                customViewParameters.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { lintIconId = (int?)rowData["lintIconId"], width = CacheParams.ObjectIcons.Value }));
+                customViewParameters.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["lintIconId"], width = CacheParams.ObjectIcons.Value }));
             }
             customViewParameters.Add("isGrayedOut", false);
 

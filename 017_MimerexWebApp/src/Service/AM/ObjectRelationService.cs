@@ -81,7 +81,7 @@ namespace Mimerex.WebApp.Service.AM
                 description = vertex.ObjectName,
                 expandable = vertex.Expandable,
                 classId = vertex.ClassId,
-                icon = UrlHelper.DefaultAction("Icon", "Object", new { iconId = vertex.IconId, cache = CacheParams.ObjectIcons.Value })
+                icon = UrlHelper.DefaultAction("Icon", "Object", new { id = vertex.IconId, cache = CacheParams.ObjectIcons.Value })
             };
 
             // Health icon and tooltip are set only when the object has a health value, otherwise

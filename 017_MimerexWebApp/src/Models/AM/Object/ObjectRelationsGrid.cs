@@ -180,7 +180,7 @@ namespace Mimerex.WebApp.Models.AM.Object
 
                 // No icon path without a type text; the cast assumes lintIconId is an int or null.
                 if (rowData["ObjectType"] != null)
-                    kindCust.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { iconId = (int?)rowData["lintIconId"], type = CacheParams.ObjectIcons.Value }));
+                    kindCust.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["lintIconId"], type = CacheParams.ObjectIcons.Value }));
 
                 kindCust.Add("isGrayedOut", false);
 
@@ -194,7 +194,7 @@ namespace Mimerex.WebApp.Models.AM.Object
                 };
 
                 if (rowData["StartObjectType"] != null)
-                    kindCust.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { iconId = (int?)rowData["StartObjectTypeIcon"], type = CacheParams.ObjectIcons.Value }));
+                    kindCust.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["StartObjectTypeIcon"], type = CacheParams.ObjectIcons.Value }));
 
                 kindCust.Add("isGrayedOut", false);
 

@@ -224,7 +224,7 @@ public class ProductDetailObjectsTabGrid : WebGrid
                     {
                         {"text", rowData[ColumnIds.ObjectName.ToString()]},
                         {"url", UrlHelper.Action("Index", "Objects", new {id = (int) rowData["ObjectId"]})},
-                        {"iconPath", UrlHelper.Action("Icon", "Object", new {iconId = (int?) rowData["ObjectIconId"], cacheParams = CacheParams.ObjectIcons.Value})}
+                        {"iconPath", UrlHelper.Action("Icon", "Object", new {id = (int?) rowData["ObjectIconId"], cacheParams = CacheParams.ObjectIcons.Value})}
                     };
         }
         else if (dbColumn == ColumnIds.txtLicName.ToString())

@@ -84,7 +84,7 @@ public class SoftwareLicenseDetailAssignmentGrid : WebGrid
             var dictonary = new Dictionary<string, object>
             {
                 {"text", rowData[ColumnIds.ObjectName.ToString()]},
-                {"iconPath", Infrastructure.UrlHelper.DefaultAction("Icon", "Object", new { iconId = (int?)rowData["IconId"], useCache = CacheParams.ObjectIcons.Value })}
+                {"iconPath", Infrastructure.UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["IconId"], useCache = CacheParams.ObjectIcons.Value })}
             };
             // External objects have no ObjectId, so they get no link to the object detail page.
             if (rowData["ObjectId"] != null)

@@ -711,8 +711,8 @@ namespace Mimerex.WebApp.Repository.AM
 		}
 
 	    /// <summary>
-	    /// The inner join to NodeRelationCust means a relation without a custom row returns null,
-	    /// not a link. The custom columns follow Separator just as in GetRelations.
+	    /// A relation without a NodeRelationCust row (none of its custom fields set) is a link too,
+	    /// as in GetRelations. The custom columns follow Separator just as in GetRelations.
 	    /// </summary>
 	    public LinkDiagramLinkModel GetDiagramLinkById(int id)
 	    {
@@ -730,7 +730,7 @@ namespace Mimerex.WebApp.Repository.AM
                         " + GetCustomFieldsSelector() + @"
 					from NodeRelation nr
 						join NodeRelationType nrt on nrt.id=nr.NodeRelationTypeId 
-                        join NodeRelationCust nrct on nrct.NodeRelationId = nr.id
+                        left join NodeRelationCust nrct on nrct.NodeRelationId = nr.id
 					where nr.id = @id";
 
 		    using (var scope = ConnectionScope.Get())

@@ -7,14 +7,15 @@ using Xunit;
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
-/// What the page scripts' commands stand on (wwwroot/js/commands.js, grid.js): the layout shows the
-/// page's own commands (its controller's ViewBag.Navigation), and each row the grid's select callback
-/// renders carries its values (data-row), which the selection's commands and handlers read.
+/// What the pages stand on: the layout shows the page's own commands (its controller's
+/// ViewBag.Navigation), the ways between the areas and the administration lists, the search box and the
+/// help link; and each row the grid's select callback renders carries its values (data-row), which the
+/// selection's commands and handlers (wwwroot/js/commands.js, grid.js) read.
 /// </summary>
 public class CommandBarAndSelectionTests
 {
     [Fact]
-    public async Task GroupsList_TheLayoutShowsThePagesCommandsAndEachRowCarriesItsValues()
+    public async Task GroupsList_TheLayoutShowsThePagesCommandsNavigationAndSearchAndEachRowCarriesItsValues()
     {
         using var site = new ViewRendering();
         _ = site.Services;
@@ -27,6 +28,11 @@ public class CommandBarAndSelectionTests
         var bar = Regex.Match(html, "<div class=\"layout__commands\">(.*?)<div class=\"commands commands__selection\">", RegexOptions.Singleline);
         Assert.True(bar.Success, "the layout renders no command bar");
         Assert.Contains(Resources.Localization.NewGroup, bar.Groups[1].Value);
+        // the ways between the areas, the administration lists, the search box and the help link
+        Assert.Matches("<nav class=\"layout__navigation\">.*href=\"/Administration\" aria-current=\"page\"", html.Replace("\n", " "));
+        Assert.Matches("<nav class=\"layout__admin-navigation\">.*href=\"/Slas\".*href=\"/Groups\" aria-current=\"page\"|<nav class=\"layout__admin-navigation\">.*href=\"/Groups\" aria-current=\"page\".*href=\"/Slas\"", html.Replace("\n", " "));
+        Assert.Contains("<form class=\"layout__search\" action=\"/Search\"", html);
+        Assert.Matches("<a class=\"layout__navbar-help\" href=\"[^\"]+\"", html);
 
         // the Everyone group's row: its key, and the values deleteGroup reads
         int everyone = Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE bRoleEveryone = 1"));

@@ -60,6 +60,7 @@ public class Controller : Microsoft.AspNetCore.Mvc.Controller
         ViewBag.ShowCommandsBar = ViewBag.ShowCommandsBar ?? true;
         
         ViewBag.SiteId = SiteId;
+        ViewBag.AppId = AppId;
 
         // Only the first comma-separated DisplayMode value counts here, while the feedback check
         // below matches NoHeading anywhere in the value.

@@ -2,7 +2,8 @@
 // selected rows (its getCommandType gives the type and parameters), loads them from the Commands
 // controller (ContextMenuJson) when the selection changes or the page asks (refreshCommands) and shows
 // the groups it gets: in the command bar beside the page's own commands (replaced at each change) and,
-// on a row's right-click, as the row's context menu (the markup of Views/Shared/Commands/_ContextMenu).
+// on a row's right-click, as the row's context menu (the markup of Views/Shared/Commands/_ContextMenu);
+// then it calls the page's onCommandsRefreshed, if the page gives one.
 // getNewCommands/getNewCommandsForDetail do the same for a page kind given by the page.
 // Where they show: a grid inside a record's detail (.item-detail, e.g. a detail's tab) shows them in
 // that detail's command bar (.item-detail__commands), any other grid, or none, in the page's bar (the
@@ -44,6 +45,7 @@ MimerexCommandHandler.prototype.refreshCommands = function (context) {
         self.commands = groups;
         showSelectionCommands(groups, self.options.$grid);
         self.options.$grid.trigger('commands', [groups]);
+        if (typeof self.options.onCommandsRefreshed === 'function') self.options.onCommandsRefreshed(groups);
         return groups;
     });
 };
@@ -185,9 +187,10 @@ $(document).on('keydown', function (e) {
     if (e.key === 'Escape') closeContextMenu();
 });
 
-// The bar's commands with an address (data-href) open it unless their onclick stopped the click (a
-// popup, the drawer, "return false"); a target of _blank opens a new window.
-$(document).on('click', 'fluent-button[data-href], fluent-anchor-button[data-href], fluent-menu-item[data-href]', function (e) {
+// The bar's commands with an address (data-href; a fluent-anchor-button follows its own href) open it
+// unless their onclick stopped the click (a popup, the drawer, "return false"); a target of _blank
+// opens a new window.
+$(document).on('click', 'fluent-button[data-href], fluent-menu-item[data-href]', function (e) {
     if (e.isDefaultPrevented() || $(this).is('[disabled]')) return;
     var url = $(this).attr('data-href');
     if (!url) return;

@@ -222,7 +222,6 @@ function GridSettings($grid, $tiles) {
     this.$grid = $grid || $();
     this.$tiles = $tiles || $();
     this.lastSelectedKey = null;
-    this.isGridShown = true;
     this.$grid.on('highlight', function (e, key) { self.lastSelectedKey = key; });
 }
 
@@ -241,6 +240,11 @@ GridSettings.prototype.GetSelectedProperties = function (name) {
 GridSettings.prototype.openDetail = function (key) {
     this.lastSelectedKey = key;
     this.$grid.trigger('detail', [key]);
+};
+
+// Whether the rows are shown as the grid (not as tiles).
+GridSettings.prototype.isGridShown = function () {
+    return this.$grid.is(':visible');
 };
 
 GridSettings.prototype.toggleTileViewsVisibility = function (show) {

@@ -94,3 +94,48 @@ function removeTemp(link) {
 function copyTextToClipboard(text) {
     return navigator.clipboard.writeText(text);
 }
+
+// The form commands of a command bar (CommandService's ClickPrimaryButton, ClickApproveButton,
+// ClickRejectButton: OK, Save, Send, Approve, Reject, ...): each clicks the page form's own button, so
+// the form posts as that button posts it (its name and value with it). The form: the one in the
+// command's detail (.item-detail), else in the page's content.
+function mimerexClickFormButton(element, selectors) {
+    var $scope = $(element).closest('.item-detail');
+    if (!$scope.length) $scope = $('main.layout__surface');
+    var $forms = $scope.find('form');
+    for (var i = 0; i < selectors.length; i++) {
+        var button = $forms.find(selectors[i])[0];
+        if (button) {
+            button.click();
+            return;
+        }
+    }
+}
+
+function mimerexClickPrimary(element) {
+    mimerexClickFormButton(element, ['[type=submit].btn-primary', '[type=submit][appearance=primary]', '[type=submit]']);
+}
+
+function mimerexClickApprove(element) {
+    mimerexClickFormButton(element, ['[type=submit][name=approve]']);
+}
+
+function mimerexClickReject(element) {
+    mimerexClickFormButton(element, ['[type=submit][name=reject]']);
+}
+
+// The layout's search box: while typing, it offers the quick search (Search/QuickSearch) of the text in
+// what the page searches; Enter searches through Search/Index (the form's own submit).
+$(document).on('input', '.layout__search input[type=search]', function () {
+    var $form = $(this).closest('form');
+    var text = $.trim($(this).val());
+    var $quick = $form.find('.layout__search-quick');
+    if (!text) {
+        $quick.prop('hidden', true);
+        return;
+    }
+    var type = $form.find('[name=searchedType]').val();
+    $quick.find('a').attr('href', CreateUrl($form.data('quick-url'), { searchedText: text, searchedType: type }))
+        .text(text + ' – ' + $(this).attr('placeholder'));
+    $quick.prop('hidden', false);
+});

@@ -51,17 +51,18 @@ public class SearchController : Mimerex.WebApp.Infrastructure.Controller
         // included, comes back to this controller's Index.
         if (searchedType == "knowledge")
         {
-            return RedirectToAction("Index", "KnowledgeBase", new { query = searchedText });
+            return RedirectToAction("Index", "KnowledgeBase", new { searchedText });
         }
         else if (searchedType == "node")
         {
             // showTable picks the list view over the tree view. Both views get the tree and list
-            // panes with the default purpose.
-            return RedirectToAction(showTable ? "Lists" : "SearchTree", "Objects", new { query = searchedText, showTree = true, showList = true, purpose = ObjectTreePurpose.Default });
+            // panes with the default purpose, and search the objects' names as the objects page's
+            // own search does.
+            return RedirectToAction(showTable ? "Lists" : "SearchTree", "Objects", new { searchedText, searchInNames = true, showTree = true, showList = true, purpose = ObjectTreePurpose.Default });
         }
         else if (searchedType == "software")
         {
-            return RedirectToAction("Index", "Software", new { query = searchedText });
+            return RedirectToAction("Index", "Software", new { searchedText });
         }
         
         return RedirectToAction("Index", new { searchedText, searchedType });

@@ -34,10 +34,11 @@ function escapeJQuerySelector(name) {
 }
 
 // Opens a command's url in a new window as a popup (the command's url ends in "?" or "&": the action
-// reads popup and, once saved, answers with PopupEmpty, which tells this window).
+// reads Popup, which the forms compare with "True", and, once saved, answers with PopupEmpty, which
+// tells this window).
 function openPopup(event, url) {
     if (event && event.preventDefault) event.preventDefault();
-    return window.open(url + 'popup=true', '_blank');
+    return window.open(url + 'Popup=True', '_blank');
 }
 
 // The approval's cancel command (a popup like the others, without the click's event).

@@ -276,7 +276,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
         public CommandGroup RemoveOrRecoverSlaMultiSelectGroup(object param1, object param2)
         {
-            var commandGroup = new CommandGroup();
+            var commandGroup = new CommandGroup(true);
             // param2 selects the actions for the whole selection: 1 gives Delete only, 0 gives
             // Restore only, and 2 gives both. Any other number, or text that is not a number,
             // returns a group with no commands.

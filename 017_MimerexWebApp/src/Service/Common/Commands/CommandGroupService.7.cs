@@ -280,7 +280,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         }
         public CommandGroup EditAndRemoveColumnValueGroup()
         {
-            CommandGroup coms = new CommandGroup();
+            CommandGroup coms = new CommandGroup(true);
             coms.Commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=editColumnValue();", new CommandIcon(null, "edit_20_regular")));
             coms.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=deleteColumnValue();", new CommandIcon(null, "delete_20_regular")));
             return coms;

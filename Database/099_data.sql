@@ -303,6 +303,11 @@ INSERT dbo.SamAlertConfig DEFAULT VALUES;
 INSERT dbo.SamAlertRule (Active) VALUES (0), (0), (0);
 INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly');
 INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
+-- The alert severities (EHdTicketAlertSeverity: 1 low, 2 medium, 3 high) that SLA alert rules and ticket
+-- alerts name, in each language of tLocale (the SLA alert rule form lists them in the person's language).
+INSERT dbo.TicketAlertSeverity (TicketAlertSeverity) VALUES (N'Low'), (N'Medium'), (N'High');
+INSERT dbo.TicketAlertSeverityLoc (LocaleId, TicketAlertSeverityId, TicketAlertSeverity)
+SELECT l.iLocaleId, s.id, s.TicketAlertSeverity FROM dbo.tLocale l CROSS JOIN dbo.TicketAlertSeverity s;
 GO
 
 -- The localized names of the states, ticket type, sections, service levels and column values above in

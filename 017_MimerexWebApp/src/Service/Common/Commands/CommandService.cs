@@ -980,8 +980,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     var moreSubMenu = new List<Command>();
                     if (isRelevant && PersonPrincipal.CurrentPerson.HaveAnySectionAnyRole())
                     {
-                        moreSubMenu.Add(new Command(Localization.MarkAsRead, "", "", null, "", $"onclick=markAsRead('{UrlHelper.Action("ReadAllEvents", "Ticket", new {id = person.iPersonId, ticket = model.iHdTicketId, followerPerson = 0})}')", icon: new CommandIcon("mail_read_20_regular")));
-                        moreSubMenu.Add(new Command(Localization.MarkAsNotRead, "", "", null, "", $"onclick=markAsUnread('{UrlHelper.Action("MarkTicketAsUnread", "Ticket", new {id = model.iHdTicketId})}')", icon: new CommandIcon("mail_20_regular")));
+                        moreSubMenu.Add(new Command(Localization.MarkAsRead, "", "", null, "", $"onclick=markAsRead('{UrlHelper.Action("ReadAllEvents", "Ticket", new { ticketId = model.iHdTicketId, personId = person.iPersonId, fullMode = 1 })}')", icon: new CommandIcon("mail_read_20_regular")));
+                        moreSubMenu.Add(new Command(Localization.MarkAsNotRead, "", "", null, "", $"onclick=markAsUnread('{UrlHelper.Action("MarkTicketAsUnread", "Ticket", new { ticketId = model.iHdTicketId })}')", icon: new CommandIcon("mail_20_regular")));
                     }
                     if (!isOnlyRequester)
                     {
@@ -1023,8 +1023,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 else if (isRelevant && PersonPrincipal.CurrentPerson.HaveAnySectionAnyRole())
                 {
                     var moreSubMenu = new List<Command>();
-                    moreSubMenu.Add(new Command(Localization.MarkAsRead, "", "", null, "", $"onclick=markAsRead('{UrlHelper.Action("ReadAllEvents", "Ticket", new { id = person.iPersonId, ticket = model.iHdTicketId, followerPerson = 0 })}')", icon: new CommandIcon("mail_read_20_regular")));
-                    moreSubMenu.Add(new Command(Localization.MarkAsNotRead, "", "", null, "", $"onclick=markAsUnread('{UrlHelper.Action("MarkTicketAsUnread", "Ticket", new { id = model.iHdTicketId })}')", icon: new CommandIcon("mail_20_regular")));
+                    moreSubMenu.Add(new Command(Localization.MarkAsRead, "", "", null, "", $"onclick=markAsRead('{UrlHelper.Action("ReadAllEvents", "Ticket", new { ticketId = model.iHdTicketId, personId = person.iPersonId, fullMode = 1 })}')", icon: new CommandIcon("mail_read_20_regular")));
+                    moreSubMenu.Add(new Command(Localization.MarkAsNotRead, "", "", null, "", $"onclick=markAsUnread('{UrlHelper.Action("MarkTicketAsUnread", "Ticket", new { ticketId = model.iHdTicketId })}')", icon: new CommandIcon("mail_20_regular")));
                     if (moreSubMenu.Any())
                     {
                         moreCommands.Add(new RollableCommand(Localization.More, new CommandIcon(null), moreSubMenu));

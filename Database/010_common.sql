@@ -113,12 +113,12 @@ GO
 
 CREATE TABLE [dbo].[DocumentFolderRight] (
     [id] int IDENTITY(1,1) NOT NULL,
-    [CanDelete] bit NOT NULL DEFAULT 0,
-    [CanModify] bit NOT NULL DEFAULT 0,
+    [CanDelete] bit NULL,
+    [CanModify] bit NULL,
     [DocumentFolderId] int NULL,
     [RoleId] int NULL,
     [PersonId] int NULL,
-    [CanRead] bit NOT NULL DEFAULT 0,
+    [CanRead] bit NULL,
     CONSTRAINT [PK_DocumentFolderRight] PRIMARY KEY ([id])
 );
 GO

@@ -281,16 +281,16 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 List<Command> commands = new List<Command>();
 
-                commands.Add(new Command(Localization.Properties, "Edit", "DataQuery", new { queryId = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
+                commands.Add(new Command(Localization.Properties, "Edit", "DataQuery", new { id = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
 
                 // The raw query editor is limited to admins, and is also hidden when the
                 // SaaS_HideSettings property is on.
                 if (PersonPrincipal.CurrentPerson.IsAdmin() && !DbProperty.SaaS_HideSettings)
                 {
-                    commands.Add(new Command(Localization.Question, "Query", "DataQuery", new { queryId = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
+                    commands.Add(new Command(Localization.Question, "Query", "DataQuery", new { id = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
                 }
 
-                commands.Add(new Command(Localization.Permissions, "Permissions", "DataQuery", new { queryId = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
+                commands.Add(new Command(Localization.Permissions, "Permissions", "DataQuery", new { id = ((DataQueriesHelper)helperClass).QueryId }, null, true, true));
 
                 group.Commands.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular"), commands));
             }
@@ -319,7 +319,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 if (((DataQueriesHelper)helperClass).Enabled)
                 {
-                    group.Commands.Add(new Command(Localization.UserView, "Result", "DataQuery", new { queryId = ((DataQueriesHelper)helperClass).QueryId },
+                    group.Commands.Add(new Command(Localization.UserView, "Result", "DataQuery", new { id = ((DataQueriesHelper)helperClass).QueryId },
                         new CommandIcon(null, "calendar_person_20_regular")));
                 }
             }
@@ -349,7 +349,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
         public CommandGroup DeleteDataQueryPermissionGroup()
         {
-            CommandGroup group = new CommandGroup();
+            CommandGroup group = new CommandGroup(true);
 
             group.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deletePermission();",
                 new CommandIcon(null, "delete_20_regular")));

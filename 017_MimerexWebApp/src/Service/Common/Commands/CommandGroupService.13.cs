@@ -16,7 +16,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             EntraCommandsHelper? helper = EntraCommandsHelper.LoadFrom(entraHelper);
 
-            var group = new CommandGroup();
+            // The selected tenants' half is the selection's group (the bar and the row's menu).
+            var group = new CommandGroup(!Command.GetBoolFromObject(newCommand));
             if (Command.GetBoolFromObject(newCommand))
             {
                 // Add Tenant is offered when the Entra module is activated, or, without the

@@ -112,6 +112,8 @@ INSERT dbo.GraphSubscriptionStatus (Id, Name) VALUES
     (1, N'Active'), (2, N'NewlyActivated'), (3, N'ServiceConfigurationChanged'), (4, N'ReauthorizationRequired'), (5, N'SubscriptionRemoved'), (6, N'Missed'), (7, N'Expired');
 -- IdSeqType.IdSeqTypeId
 INSERT dbo.IdSeqType (id, IdSeqType, Name) VALUES (1, N'System', N'System'), (2, N'Properties', N'Properties'), (3, N'HandoverProtocols', N'HandoverProtocols');
+-- SccmConnectionKind (008's Detection.Sccm.SccmConnectionKind; the SCCM connections list joins it)
+INSERT dbo.SccmConnectionKind (id, Name) VALUES (1, N'AdministrationService'), (2, N'Database');
 -- 004's ActKind
 INSERT dbo.tActKind (iActKindId, sActKind) VALUES
     (1, N'Email'), (2, N'Telephone'), (3, N'Meeting'), (4, N'Letter'), (5, N'VoiceMessage'), (6, N'WrittenWord'),

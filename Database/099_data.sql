@@ -112,6 +112,8 @@ INSERT dbo.GraphSubscriptionStatus (Id, Name) VALUES
     (1, N'Active'), (2, N'NewlyActivated'), (3, N'ServiceConfigurationChanged'), (4, N'ReauthorizationRequired'), (5, N'SubscriptionRemoved'), (6, N'Missed'), (7, N'Expired');
 -- IdSeqType.IdSeqTypeId
 INSERT dbo.IdSeqType (id, IdSeqType, Name) VALUES (1, N'System', N'System'), (2, N'Properties', N'Properties'), (3, N'HandoverProtocols', N'HandoverProtocols');
+-- SccmConnectionKind (008's Detection.Sccm.SccmConnectionKind; the SCCM connections list joins it)
+INSERT dbo.SccmConnectionKind (id, Name) VALUES (1, N'AdministrationService'), (2, N'Database');
 -- 004's ActKind
 INSERT dbo.tActKind (iActKindId, sActKind) VALUES
     (1, N'Email'), (2, N'Telephone'), (3, N'Meeting'), (4, N'Letter'), (5, N'VoiceMessage'), (6, N'WrittenWord'),
@@ -303,6 +305,11 @@ INSERT dbo.SamAlertConfig DEFAULT VALUES;
 INSERT dbo.SamAlertRule (Active) VALUES (0), (0), (0);
 INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly');
 INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
+-- The alert severities (EHdTicketAlertSeverity: 1 low, 2 medium, 3 high) that SLA alert rules and ticket
+-- alerts name, in each language of tLocale (the SLA alert rule form lists them in the person's language).
+INSERT dbo.TicketAlertSeverity (TicketAlertSeverity) VALUES (N'Low'), (N'Medium'), (N'High');
+INSERT dbo.TicketAlertSeverityLoc (LocaleId, TicketAlertSeverityId, TicketAlertSeverity)
+SELECT l.iLocaleId, s.id, s.TicketAlertSeverity FROM dbo.tLocale l CROSS JOIN dbo.TicketAlertSeverity s;
 GO
 
 -- The localized names of the states, ticket type, sections, service levels and column values above in

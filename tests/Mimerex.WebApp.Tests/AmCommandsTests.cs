@@ -13,7 +13,7 @@ namespace Mimerex.WebApp.Tests;
 /// </summary>
 public class AmCommandsTests
 {
-    static int Id(ViewRendering site, string sql) => Convert.ToInt32(site.Scalar(sql));
+    static int Id(ViewRendering site, string sql, params (string Name, object Value)[] parameters) => Convert.ToInt32(site.Scalar(sql, parameters));
 
     static int Host(ViewRendering site, string name) => Id(site, "SELECT NodeId FROM dbo.NodeCust WHERE Hostname = @name", ("name", name));
 

@@ -1,0 +1,71 @@
+// The handlers of a ticket's commands wherever they are shown (the tickets list and its rows, the
+// ticket's detail and page, the search): each posts to the Ticket or Tickets action the command names
+// and then shows the result, the list refreshed or the page loaded again. Also the act page's theme.
+
+// The list of the page (gridSettings of the tickets list, the diary, the search) loaded again, or,
+// on a page with no list (a ticket's own page), the page.
+function refreshTicketsPage() {
+    if (typeof gridSettings !== 'undefined' && gridSettings && gridSettings.$grid && gridSettings.$grid.length) {
+        gridSettings.$grid.alvaogrid('refresh');
+        if ($('.layout_body_detail').is(':visible')) {
+            $('.layout_body_detail').detail('reload');
+        }
+    } else {
+        window.location.reload();
+    }
+}
+
+// A ticket's "Mark as read" (url: its Ticket/ReadAllEvents address).
+function markAsRead(url) {
+    return $.post(url).then(function () {
+        refreshTicketsPage();
+    });
+}
+
+// A ticket's "Mark as not read" (url: its Ticket/MarkTicketAsUnread address).
+function markAsUnread(url) {
+    return $.post(url).then(function () {
+        refreshTicketsPage();
+    });
+}
+
+// The selected tickets marked read or not read (url: Tickets/MarkAsRead or Tickets/MarkAsUnread).
+function MarkAsReadUnreadMultiselect(url, ticketIds) {
+    return $.post(url, { selectedTickets: ticketIds.join(',') }).then(function () {
+        refreshTicketsPage();
+    });
+}
+
+// Merges the tickets (their ids, "12,15") into one: Tickets/Merge's form in the modal.
+function mergeTickets(ticketIds) {
+    ShowModalWindow(CreateUrl(AppBase + 'Tickets/Merge', { selectedTickets: ticketIds }), null, function () {
+        refreshTicketsPage();
+    });
+}
+
+// A state change of a ticket whose approval runs: the state stays until the approval ends.
+function ApprovalChangeStateControl() {
+    ShowModalDialog([DialogButtonFactory.Confirm()], Localization.ApprovalIsInProgressInThisState, Localization['Warning']);
+}
+
+// The tickets list as tiles ('True') or as a table ('False'), kept for the person.
+function toggleTicketsDisplayMode(tiles) {
+    $.post(AppBase + 'Tickets/UpdatePageMode', { mode: tiles === 'True' ? 'Tile' : 'Table' }).then(function () {
+        window.location.href = CreateUrl(AppBase + 'Tickets', { avoidDashboard: true });
+    });
+}
+
+// The tickets as the dashboard, kept for the person.
+function switchToTicketsDashboard() {
+    $.post(AppBase + 'Tickets/UpdatePageMode', { mode: 'Dash' }).then(function () {
+        window.location.href = AppBase + 'Tickets/Dashboard';
+    });
+}
+
+// The act page's text on a light background, or back (the button of Views/Act/Index).
+function changeActTheme(button) {
+    var $body = $('.act-detail-body');
+    var light = !$body.hasClass('act-detail-body--light');
+    $body.toggleClass('act-detail-body--light', light).css({ background: light ? '#fff' : '', color: light ? '#242424' : '' });
+    $(button).toggleClass('selected', light);
+}

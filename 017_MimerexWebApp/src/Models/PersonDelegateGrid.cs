@@ -79,9 +79,10 @@ namespace Mimerex.WebApp.Models
             AddColumn(Localization.OutOfOfficeUntil, "OutOfOfficeUntil", SqlDbType.DateTime, null, ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignRight);
 
             // These data columns are not shown. iPersonId and PersonPortraitHash are selected so
-            // the portrait cell can be built from them in CustomViewParameters.
+            // the portrait cell can be built from them in CustomViewParameters; iPersonId is the
+            // row's key.
             AddCheckboxColumn();
-            AddDataColumn("iPersonId");
+            AddDataColumn("iPersonId", true);
             AddDataColumn("PersonPortraitHash");
         }
 

@@ -15,6 +15,19 @@ function refreshTicketsPage() {
     }
 }
 
+// The detail that the tickets list and the search open beside a selected ticket (key): the ticket's
+// detail (Ticket/Index, as a partial) on the tab, and the communication's mode, that the page keeps.
+function getTicketDetailOptions(key, tab, tabMode) {
+    var params = { id: key, tab: tab === 'CommunicationDiary' ? 'communication' : tab };
+    if (tab === 'CommunicationDiary' || tabMode) {
+        params.tabMode = tab === 'CommunicationDiary' ? tab : tabMode;
+    }
+    return {
+        detailUrl: CreateUrl(AppBase + 'Ticket/Index', params),
+        newPageUrl: CreateUrl(AppBase + 'Ticket/Index', { id: key })
+    };
+}
+
 // A ticket's "Mark as read" (url: its Ticket/ReadAllEvents address).
 function markAsRead(url) {
     return $.post(url).then(function () {

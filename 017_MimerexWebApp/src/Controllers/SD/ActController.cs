@@ -2,6 +2,7 @@ using System.Net;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
 using Microsoft.AspNetCore.Mvc;
 using Controller = Mimerex.WebApp.Infrastructure.Controller;
@@ -35,6 +36,8 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             ViewBag.ShowNavigation = !popup;
+            // the entry's commands (edit, reply, forward, remove, translate)
+            ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.ActDetail, model, translate);
             return PView(model);
         }
 
@@ -96,7 +99,10 @@ namespace Mimerex.WebApp.Controllers.SD
         public ActionResult Edit(int id, bool popup = false, bool openedFromDiary = false)
         {
             ViewBag.Popup = popup;
-            return PView(new ActEditModel(id, openedFromDiary));
+            var model = new ActEditModel(id, openedFromDiary);
+            // the form's commands (save, and attachments for its author)
+            ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.ActEdit, model);
+            return PView(model);
         }
 
         [HttpPost]

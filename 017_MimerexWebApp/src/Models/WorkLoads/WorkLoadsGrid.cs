@@ -104,8 +104,8 @@ namespace Mimerex.WebApp.Models.WorkLoads
 			);
 
 			// The hidden id column lets a clicked row be resolved to its record without being
-			// shown.
-			AddDataColumn(nameof(tWorkLoad.iWorkLoadId));
+			// shown: it is the row's key.
+			AddDataColumn(nameof(tWorkLoad.iWorkLoadId), true);
 		}
 
 		/// <summary>

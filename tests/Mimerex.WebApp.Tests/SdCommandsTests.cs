@@ -1,0 +1,73 @@
+using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.WorkLoads;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The actions that the service desk's command handlers post to (wwwroot/js/tickets.js, the
+/// workloads page), called as the handlers call them, on a registered site with sample data.
+/// </summary>
+public class SdCommandsTests
+{
+    static int Ticket(ViewRendering site, string name) =>
+        Convert.ToInt32(site.Scalar("SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = @name", ("@name", name)));
+
+    static object Unread(ViewRendering site, int ticketId) =>
+        site.Scalar("SELECT EventsNotDisplayed FROM dbo.PersonTicketDisplay WHERE PersonId = @person AND TicketId = @ticket", ("@person", site.PersonId), ("@ticket", ticketId));
+
+    [Fact]
+    public void MarkAsReadThenUnread_StoresTheSelectedTicketsReadMarks()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int first = Ticket(site, "Sample ticket name5"), second = Ticket(site, "Sample ticket name6");
+
+        site.Controller<TicketsController>().MarkAsRead($"{first},{second}");
+        Assert.Equal(false, Unread(site, first));
+        Assert.Equal(false, Unread(site, second));
+
+        site.Controller<TicketsController>().MarkAsUnread($"{first},{second}");
+        Assert.Equal(true, Unread(site, first));
+        Assert.Equal(true, Unread(site, second));
+    }
+
+    [Fact]
+    public void Merge_RefusesATicketIntoItselfAndClosesTheMergedOne()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int target = Ticket(site, "Sample ticket name3"), source = Ticket(site, "Sample ticket name8");
+
+        var itself = site.Controller<TicketsController>();
+        itself.Merge(new TicketsMergeModel { SourceTicketIds = target.ToString(), MergeToTicketId = target });
+        Assert.False(itself.ModelState.IsValid);
+        Assert.IsType<DBNull>(site.Scalar("SELECT ClosedDate FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", target)));
+
+        var merge = site.Controller<TicketsController>();
+        merge.Merge(new TicketsMergeModel { SourceTicketIds = source.ToString(), MergeToTicketId = target });
+        Assert.True(merge.ModelState.IsValid);
+        Assert.IsType<DateTime>(site.Scalar("SELECT ClosedDate FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", source)));
+    }
+
+    [Fact]
+    public void WorkloadForm_RefusesNoHoursAndSavesThePostedDates()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        // as Views/WorkLoads/_Edit posts it: each day as its RFC date, no end
+        EditWorkLoadModel Form(int? hours) => new()
+        {
+            liPersonId = site.PersonId,
+            iWorkHoursPerDay = hours,
+            StartingDay = new CustomDateTimeModel { UseRfcDateTime = true, RfcLocalDate = "2026-01-05" },
+            EndingDay = new CustomDateTimeModel { UseRfcDateTime = true, RfcLocalDate = "" },
+        };
+
+        var noHours = site.Controller<WorkLoadsController>();
+        noHours.Edit(Form(null));
+        Assert.False(noHours.ModelState.IsValid);
+        Assert.Equal(0, site.Scalar("SELECT COUNT(*) FROM dbo.tWorkLoad WHERE liPersonId = @person", ("@person", site.PersonId)));
+
+        site.Controller<WorkLoadsController>().Edit(Form(6));
+        Assert.Equal(6, site.Scalar("SELECT iWorkHoursPerDay FROM dbo.tWorkLoad WHERE liPersonId = @person AND dEnd IS NULL", ("@person", site.PersonId)));
+    }
+}

@@ -149,7 +149,7 @@ WHERE (A.dRemoved IS NULL OR @showRemoved = 1)
 
       // Data columns travel with each row without being shown; iAccountId serves the row link,
       // dRemoved the row styling.
-      AddDataColumn("iAccountId");
+      AddDataColumn("iAccountId", key: true);
       AddDataColumn("sAccount", isLink: false);
       AddDataColumn("dRemoved", isLink: false);
 

@@ -98,7 +98,7 @@ namespace Mimerex.WebApp.Models.Slas
 
 			// These data columns are fetched for row logic but are not shown. iSlaId identifies
 			// the row, dSlaRemoved drives RowClass and liOpeningHoursId drives the link URL.
-			AddDataColumn("iSlaId");
+			AddDataColumn("iSlaId", true);
 			AddDataColumn("dSlaRemoved", false);
 			AddDataColumn("liOpeningHoursId", false);
 

@@ -179,7 +179,7 @@ namespace Mimerex.WebApp.Models.Users
             // These data columns are fetched even when no visible column shows them. RowClass,
             // CustomViewParameters and the portrait cells read them. iPersonId is mandatory
             // because the row id and the person portrait depend on it.
-            AddDataColumn("iPersonId", isMandatory: true);
+            AddDataColumn("iPersonId", key: true, isMandatory: true);
             AddDataColumn("bPersonAccountDisabled");
             AddDataColumn("bHidden");
             AddDataColumn("PersonBehaviorId");

@@ -1,0 +1,42 @@
+// The commands of a selected user (the users list, a user's page, the team's list): delete or restore,
+// hide or show, out of office, profile and password. Each does its work through the User (or Person)
+// controller and then shows the list again (a list page: its grid) or the user's page again.
+function refreshUsersPage() {
+    if (typeof gridSettings !== 'undefined' && gridSettings.$grid.length) {
+        gridSettings.$grid.alvaogrid('refresh');
+    } else {
+        window.location.reload();
+    }
+}
+
+function removeOrRecoverUser(userId, remove) {
+    var isDetail = typeof gridSettings === 'undefined';
+    if (remove) {
+        ShowModalDialog([
+            DialogButtonFactory.Destructive(),
+            DialogButtonFactory.CancelDestructive()
+        ], Localization.DeleteNote, Localization['Warning'], function (result) {
+            if (result === DialogButtons.Destructive) {
+                $.post(AppBase + 'User/RemoveOrRecover', { userId: userId, removeUser: true, isDetail: isDetail }, refreshUsersPage);
+            }
+        });
+    } else {
+        $.post(AppBase + 'User/RemoveOrRecover', { userId: userId, removeUser: false, isDetail: isDetail }, refreshUsersPage);
+    }
+}
+
+function showOrHideUser(userId, hide) {
+    $.post(AppBase + 'User/ShowOrHide', { userId: userId, hideUser: hide, isDetail: typeof gridSettings === 'undefined' }, refreshUsersPage);
+}
+
+function setUserOutOfOffice(personId) {
+    ShowModalWindow(AppBase + 'Person/SetOutOfOffice', { personId: personId }, refreshUsersPage);
+}
+
+function setUserProfile(personId) {
+    ShowModalWindow(AppBase + 'User/SetProfile', { personId: personId }, refreshUsersPage);
+}
+
+function setUserPassword(personId) {
+    ShowModalWindow(AppBase + 'User/SetPassword', { personId: personId });
+}

@@ -3,6 +3,10 @@
 // controller and then shows the list again (a list page: its grid) or the user's page again.
 function refreshUsersPage() {
     if (typeof gridSettings !== 'undefined' && gridSettings.$grid.length) {
+        // the user stays selected, with the commands of its new state
+        if (typeof commandHandler !== 'undefined') {
+            gridSettings.$grid.one('gridLoadCompleted', function () { commandHandler.refreshCommands(); });
+        }
         gridSettings.$grid.alvaogrid('refresh');
     } else {
         window.location.reload();

@@ -35,6 +35,9 @@ MimerexCommandHandler.prototype.selectedRows = function () {
 
 MimerexCommandHandler.prototype.refreshCommands = function (context) {
     var self = this;
+    // A change of the selection asks twice (the row left, the row selected): only the last question's
+    // answer is shown, whichever answer comes back first.
+    var asked = this.asked = (this.asked || 0) + 1;
     var command = this.options.getCommandType(this.selectedRows(), $.extend({ detailVisible: false, checkBoxUsed: false, isContextMenu: false }, context || {}));
     if (!command) return $.Deferred().resolve([]).promise();
     var data = { type: command.type, param1: command.param1, param2: command.param2, param3: command.param3 };
@@ -42,6 +45,7 @@ MimerexCommandHandler.prototype.refreshCommands = function (context) {
         data['additionalParameters[' + name + ']'] = typeof value === 'function' ? value() : value;
     });
     return postCommands(data).then(function (groups) {
+        if (asked !== self.asked) return groups;
         self.commands = groups;
         showSelectionCommands(groups, self.options.$grid);
         self.options.$grid.trigger('commands', [groups]);

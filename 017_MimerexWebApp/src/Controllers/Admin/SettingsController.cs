@@ -581,8 +581,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
 
         [HttpPost]
         public ActionResult InsiderPreview(InsiderPreviewModel model) {
-            // The stored flag is set to the negation of the posted Enabled value.
-            DbProperty.InsiderPreview = !model.Enabled;
+            DbProperty.InsiderPreview = model.Enabled;
 
             return RedirectToAction(nameof(InsiderPreview), "Settings");
         }

@@ -14,7 +14,10 @@ function MimerexCommandHandler(options) {
     var self = this;
     this.options = options;
     this.commands = [];
-    options.$grid.on('highlight unhighlight unhighlightMultiSelect', function () { self.refreshCommands(); });
+    // A row selected through its check box is in context.checkBoxUsed (the tickets list then asks
+    // for that ticket's commands instead of opening its detail).
+    options.$grid.on('highlight unhighlight', function (e, key, rowData, checkBoxUsed) { self.refreshCommands({ checkBoxUsed: !!checkBoxUsed }); });
+    options.$grid.on('unhighlightMultiSelect', function () { self.refreshCommands(); });
     // A right-click on a row selects it (unless it is selected already) and shows its commands as a menu.
     options.$grid.on('contextmenu', 'tr[data-key]', function (e) {
         e.preventDefault();

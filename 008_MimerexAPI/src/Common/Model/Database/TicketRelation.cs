@@ -7,7 +7,7 @@ namespace Mimerex.API.Common.Model.Database
     {
         public virtual int BeginHdTicketId { get; set; }
 
-        public virtual DateTime Created { get; set; }
+        public virtual DateTime? Created { get; set; }
 
         public virtual int? CreatedByPersonId { get; set; }
 

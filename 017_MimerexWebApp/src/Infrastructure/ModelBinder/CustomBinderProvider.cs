@@ -1,13 +1,16 @@
 using System;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.AspNetCore.Mvc.ModelBinding.Binders;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace Mimerex.WebApp.Infrastructure.ModelBinder
 {
     public class CustomBinderProvider : IModelBinderProvider
     {
         /// <summary>
-        /// Strings, ints and doubles, nullable or not, get the custom binders; null lets MVC fall
-        /// back to its default binders.
+        /// Strings, ints, doubles and dates, nullable or not, get the custom binders; null lets MVC
+        /// fall back to its default binders.
         /// </summary>
         public IModelBinder GetBinder(ModelBinderProviderContext context)
         {
@@ -26,6 +29,11 @@ namespace Mimerex.WebApp.Infrastructure.ModelBinder
             if (context.Metadata.ModelType == typeof(double) || context.Metadata.ModelType == typeof(double?))
             {
                 return new DoubleModelBinder();
+            }
+
+            if (context.Metadata.ModelType == typeof(DateTime) || context.Metadata.ModelType == typeof(DateTime?))
+            {
+                return new DateTimeModelBinder(new SimpleTypeModelBinder(context.Metadata.ModelType, context.Services.GetRequiredService<ILoggerFactory>()));
             }
 
             return null;

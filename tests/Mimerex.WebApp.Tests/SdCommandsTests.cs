@@ -50,6 +50,28 @@ public class SdCommandsTests
     }
 
     [Fact]
+    public void DeleteAct_RemovesTheAuthorsOwnActAndRefusesAnothersAct()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+        int Act(string subject)
+        {
+            site.Controller<ActController>().New(new ActNewModel { liActHdTicketId = ticketId, Subject = subject, Text = "<p>Sent here by mistake.</p>", Attachments = new AttachmentsModel() });
+            return Convert.ToInt32(site.Scalar("SELECT iActId FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct LIKE @subject", ("@id", ticketId), ("@subject", "%" + subject + "%")));
+        }
+        int own = Act("Wrong ticket"), others = Act("Colleague's note");
+        site.Scalar("UPDATE dbo.tAct SET liActFromPersonId = NULL WHERE iActId = @id; SELECT 0", ("@id", others));
+        // the person then solves the ticket (a requester may not remove an act)
+        site.Scalar("UPDATE dbo.tHdTicket SET liHdTicketSolverPersonId = @person WHERE iHdTicketId = @id; SELECT 0", ("@person", site.PersonId), ("@id", ticketId));
+
+        site.Controller<ActController>().Delete(own);
+        Assert.Throws<Mimerex.WebApp.Models.Exceptions.UnauthorizedActOperationException>(() => site.Controller<ActController>().Delete(others));
+
+        Assert.IsType<DateTime>(site.Scalar("SELECT dActRemoved FROM dbo.tAct WHERE iActId = @id", ("@id", own)));
+        Assert.IsType<DBNull>(site.Scalar("SELECT dActRemoved FROM dbo.tAct WHERE iActId = @id", ("@id", others)));
+    }
+
+    [Fact]
     public void WorkloadForm_RefusesNoHoursAndSavesThePostedDates()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -56,6 +56,23 @@ function mergeTickets(ticketIds) {
     });
 }
 
+// A diary entry's "Remove act": Act/Delete after the question (when ask is set), then the page's
+// deleteSucceededCallback(actId) takes the entry away.
+function deleteAct(actId, callback, ask) {
+    function remove() {
+        return $.post(AppBase + 'Act/Delete', { id: actId }).then(function () {
+            if (typeof callback === 'function') callback(actId);
+        });
+    }
+    if (!ask) return remove();
+    ShowModalDialog([
+        DialogButtonFactory.Destructive(),
+        DialogButtonFactory.CancelDestructive()
+    ], Localization.DoYouReallyWantToRemoveAllSelectedItems, Localization.RemoveAct, function (result) {
+        if (result === DialogButtons.Destructive) remove();
+    });
+}
+
 // A state change of a ticket whose approval runs: the state stays until the approval ends.
 function ApprovalChangeStateControl() {
     ShowModalDialog([DialogButtonFactory.Confirm()], Localization.ApprovalIsInProgressInThisState, Localization['Warning']);

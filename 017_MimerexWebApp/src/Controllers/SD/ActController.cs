@@ -11,8 +11,8 @@ namespace Mimerex.WebApp.Controllers.SD
 {
     /// <summary>
     /// A ticket's diary entries (acts): one entry's detail (route "Act/{id}"), a new message, note or
-    /// call, and the edit of an entry. The work is done by ActDetailModel, ActNewModel and
-    /// ActEditModel.
+    /// call, the edit of an entry and its removal. The work is done by ActDetailModel, ActNewModel,
+    /// ActEditModel and DeleteActModel.
     /// </summary>
     public class ActController : Controller
     {
@@ -119,6 +119,14 @@ namespace Mimerex.WebApp.Controllers.SD
                 return EmptyResultView();
             }
             return RedirectToAction("Index", "Ticket", new { id = model.TicketId });
+        }
+
+        // POST: /Act/Delete/{id} (the entry's "Remove act" command; DeleteActModel checks the right)
+        [HttpPost]
+        public ActionResult Delete(int id)
+        {
+            new DeleteActModel(id).Execute();
+            return Json(true);
         }
     }
 }

@@ -22,6 +22,11 @@ function DataQueriesHelper(gridName, queryId, hideSettings) {
         }
     });
 
+    // Enable/Disable changes the selected rows' state: their commands follow it after each reload.
+    var commandHandler = this.commandHandler;
+    gridSettings.$grid.on('gridLoadCompleted', function () {
+        if (gridSettings.selectedRows().length) commandHandler.refreshCommands();
+    });
     gridSettings.$grid.on('highlight', function (e, key, data, checkBoxUsed) {
         $('.layout_body_detail').detail(null, {
             detailUrl: CreateUrl(AppBase + 'DataQuery/Detail', { id: key }),

@@ -12,15 +12,17 @@ internal static partial class ApplicationMapper
 {
     /// <summary>
     /// Mapperly generates the body at compile time and matches member names case-insensitively, so
-    /// a renamed property on either side silently stops being copied.
+    /// a renamed property on either side silently stops being copied. The package's settings are
+    /// stored as JSON (SerializeAdvancedSettings), as the import reads them.
     /// </summary>
+    [MapProperty(nameof(ApplicationXmlModel.AdvancedSettings), nameof(App.AdvancedSettings), Use = nameof(SerializeAdvancedSettings))]
     public static partial App ToApp(this ApplicationXmlModel source);
 
     /// <summary>
     /// Returns null rather than an empty JSON array when there are no settings, so an empty or
     /// missing array leaves the stored value unset.
     /// </summary>
-    private static string? SerializeAdvancedSettings(SettingsXmlModel[]? settings)
+    private static string SerializeAdvancedSettings(SettingsXmlModel[]? settings)
     {
         return settings is { Length: > 0 }
             ? System.Text.Json.JsonSerializer.Serialize(settings)

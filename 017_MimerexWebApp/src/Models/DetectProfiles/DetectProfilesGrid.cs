@@ -96,8 +96,8 @@ namespace Mimerex.WebApp.Models.DetectProfiles
             this.AddDbColumn<ColumnIds>(Localization.SwDetectMethod, ColumnIds.SwDetectMethod, SqlDbType.NVarChar, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
             this.AddDbColumn<ColumnIds>(Localization.FullSwDetect, ColumnIds.SwIsFull, SqlDbType.Bit, flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
 
-            // The id is a data column with no header; the query supplies it as dp.id.
-            this.AddDataColumn("id");
+            // The id is the rows' key, a data column with no header; the query supplies it as dp.id.
+            this.AddDataColumn("id", true);
         }
 
         public override string DefaultSortExpression()

@@ -2,7 +2,8 @@
 // selected rows (its getCommandType gives the type and parameters), loads them from the Commands
 // controller (ContextMenuJson) when the selection changes or the page asks (refreshCommands) and shows
 // the groups it gets: in the command bar beside the page's own commands (replaced at each change) and,
-// on a row's right-click, as the row's context menu (the markup of Views/Shared/Commands/_ContextMenu).
+// on a row's right-click, as the row's context menu (the markup of Views/Shared/Commands/_ContextMenu);
+// then it calls the page's onCommandsRefreshed, if the page gives one.
 // getNewCommands/getNewCommandsForDetail do the same for a page kind given by the page.
 // Where they show: a grid inside a record's detail (.item-detail, e.g. a detail's tab) shows them in
 // that detail's command bar (.item-detail__commands), any other grid, or none, in the page's bar (the
@@ -13,7 +14,10 @@ function MimerexCommandHandler(options) {
     var self = this;
     this.options = options;
     this.commands = [];
-    options.$grid.on('highlight unhighlight unhighlightMultiSelect', function () { self.refreshCommands(); });
+    // A row selected through its check box is in context.checkBoxUsed (the tickets list then asks
+    // for that ticket's commands instead of opening its detail).
+    options.$grid.on('highlight unhighlight', function (e, key, rowData, checkBoxUsed) { self.refreshCommands({ checkBoxUsed: !!checkBoxUsed }); });
+    options.$grid.on('unhighlightMultiSelect', function () { self.refreshCommands(); });
     // A right-click on a row selects it (unless it is selected already) and shows its commands as a menu.
     options.$grid.on('contextmenu', 'tr[data-key]', function (e) {
         e.preventDefault();
@@ -34,6 +38,9 @@ MimerexCommandHandler.prototype.selectedRows = function () {
 
 MimerexCommandHandler.prototype.refreshCommands = function (context) {
     var self = this;
+    // A change of the selection asks twice (the row left, the row selected): only the last question's
+    // answer is shown, whichever answer comes back first.
+    var asked = this.asked = (this.asked || 0) + 1;
     var command = this.options.getCommandType(this.selectedRows(), $.extend({ detailVisible: false, checkBoxUsed: false, isContextMenu: false }, context || {}));
     if (!command) return $.Deferred().resolve([]).promise();
     var data = { type: command.type, param1: command.param1, param2: command.param2, param3: command.param3 };
@@ -41,9 +48,11 @@ MimerexCommandHandler.prototype.refreshCommands = function (context) {
         data['additionalParameters[' + name + ']'] = typeof value === 'function' ? value() : value;
     });
     return postCommands(data).then(function (groups) {
+        if (asked !== self.asked) return groups;
         self.commands = groups;
         showSelectionCommands(groups, self.options.$grid);
         self.options.$grid.trigger('commands', [groups]);
+        if (typeof self.options.onCommandsRefreshed === 'function') self.options.onCommandsRefreshed(groups);
         return groups;
     });
 };
@@ -185,9 +194,10 @@ $(document).on('keydown', function (e) {
     if (e.key === 'Escape') closeContextMenu();
 });
 
-// The bar's commands with an address (data-href) open it unless their onclick stopped the click (a
-// popup, the drawer, "return false"); a target of _blank opens a new window.
-$(document).on('click', 'fluent-button[data-href], fluent-anchor-button[data-href], fluent-menu-item[data-href]', function (e) {
+// The bar's commands with an address (data-href; a fluent-anchor-button follows its own href) open it
+// unless their onclick stopped the click (a popup, the drawer, "return false"); a target of _blank
+// opens a new window.
+$(document).on('click', 'fluent-button[data-href], fluent-menu-item[data-href]', function (e) {
     if (e.isDefaultPrevented() || $(this).is('[disabled]')) return;
     var url = $(this).attr('data-href');
     if (!url) return;

@@ -2,6 +2,7 @@ using System.Net;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
 using Microsoft.AspNetCore.Mvc;
 using Controller = Mimerex.WebApp.Infrastructure.Controller;
@@ -10,8 +11,8 @@ namespace Mimerex.WebApp.Controllers.SD
 {
     /// <summary>
     /// A ticket's diary entries (acts): one entry's detail (route "Act/{id}"), a new message, note or
-    /// call, and the edit of an entry. The work is done by ActDetailModel, ActNewModel and
-    /// ActEditModel.
+    /// call, the edit of an entry and its removal. The work is done by ActDetailModel, ActNewModel,
+    /// ActEditModel and DeleteActModel.
     /// </summary>
     public class ActController : Controller
     {
@@ -35,6 +36,8 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             ViewBag.ShowNavigation = !popup;
+            // the entry's commands (edit, reply, forward, remove, translate)
+            ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.ActDetail, model, translate);
             return PView(model);
         }
 
@@ -96,7 +99,10 @@ namespace Mimerex.WebApp.Controllers.SD
         public ActionResult Edit(int id, bool popup = false, bool openedFromDiary = false)
         {
             ViewBag.Popup = popup;
-            return PView(new ActEditModel(id, openedFromDiary));
+            var model = new ActEditModel(id, openedFromDiary);
+            // the form's commands (save, and attachments for its author)
+            ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.ActEdit, model);
+            return PView(model);
         }
 
         [HttpPost]
@@ -113,6 +119,14 @@ namespace Mimerex.WebApp.Controllers.SD
                 return EmptyResultView();
             }
             return RedirectToAction("Index", "Ticket", new { id = model.TicketId });
+        }
+
+        // POST: /Act/Delete/{id} (the entry's "Remove act" command; DeleteActModel checks the right)
+        [HttpPost]
+        public ActionResult Delete(int id)
+        {
+            new DeleteActModel(id).Execute();
+            return Json(true);
         }
     }
 }

@@ -1,10 +1,12 @@
 // The modal windows the views open: ShowModalWindow loads an address's partial into a modal
 // (<fluent-dialog> holding .modal-dialog__content), posts the form inside it and, when the answer is
-// not the form again, closes the modal and calls back with the answer; ShowModalDialog asks a
+// not the form again, closes the modal and calls back with the answer (or with the values the page
+// gave ShowModalWindow for its call back); ShowModalWindowPost does the same with the values posted
+// (an action that tells its form from its post by the values it gets); ShowModalDialog asks a
 // question with buttons (DialogButtonFactory) and calls back with the button's kind (DialogButtons).
 // Closing a modal removes it and raises mimerexModalClose on its <fluent-dialog>.
 
-var DialogButtons = { Confirm: 'confirm', Cancel: 'cancel', Destructive: 'destructive', CancelDestructive: 'cancelDestructive' };
+var DialogButtons = { Confirm: 'confirm', ConfirmNonDefault: 'confirmNonDefault', Cancel: 'cancel', Destructive: 'destructive', CancelDestructive: 'cancelDestructive' };
 
 var DialogButtonFactory = (function () {
     function text(key, fallback) { return (window.Localization && window.Localization[key]) || fallback; }
@@ -15,6 +17,7 @@ var DialogButtonFactory = (function () {
     }
     return {
         Confirm: button(DialogButtons.Confirm, 'primary', 'Ok', 'OK'),
+        ConfirmNonDefault: button(DialogButtons.ConfirmNonDefault, '', 'Ok', 'OK'),
         Cancel: button(DialogButtons.Cancel, '', 'Cancel', 'Cancel'),
         Destructive: button(DialogButtons.Destructive, 'primary', 'Remove2', 'Remove'),
         CancelDestructive: button(DialogButtons.CancelDestructive, '', 'Cancel', 'Cancel')
@@ -22,10 +25,11 @@ var DialogButtonFactory = (function () {
 })();
 
 // Makes the modal element and shows it; its hide() closes it.
-function createModalDialog(html, callback) {
+function createModalDialog(html, callback, params) {
     var $dialog = $('<fluent-dialog class="modal-dialog" role="dialog" aria-modal="true"><div class="modal-dialog__content"></div></fluent-dialog>');
     var dialog = $dialog[0];
     dialog.modalCallback = callback;
+    dialog.modalParams = params;
     dialog.hide = function () {
         $dialog.trigger('mimerexModalClose');
         $dialog.remove();
@@ -42,10 +46,18 @@ function setModalContent($dialog, html) {
     initComponents($content, false);
 }
 
-// Loads url (with data as its query) into a modal; callback(answer) after its form was posted.
-function ShowModalWindow(url, data, callback) {
+// Loads url (with data as its query) into a modal; callback(answer) after its form was posted, or
+// callback(params) when the page gives params.
+function ShowModalWindow(url, data, callback, params) {
     return $.ajax({ url: url, type: 'GET', data: data || {}, cache: false }).then(function (html) {
-        return createModalDialog(html, callback);
+        return createModalDialog(html, callback, params);
+    });
+}
+
+// The same, url's form got by posting data.
+function ShowModalWindowPost(url, data, callback, params) {
+    return $.ajax({ url: url, type: 'POST', data: data || {} }).then(function (html) {
+        return createModalDialog(html, callback, params);
     });
 }
 
@@ -112,8 +124,8 @@ $(document).on('submit', 'fluent-dialog.modal-dialog form', function (e) {
                 setModalContent($dialog, answer);
                 return;
             }
-            var callback = $dialog[0].modalCallback;
+            var callback = $dialog[0].modalCallback, params = $dialog[0].modalParams;
             $dialog[0].hide();
-            if (typeof callback === 'function') callback(answer);
+            if (typeof callback === 'function') callback(params !== undefined ? params : answer);
         });
 });

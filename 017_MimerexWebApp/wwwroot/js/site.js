@@ -1,13 +1,24 @@
 // The site's base script. AppBase (the site's root address) is set by the layout.
 
-// Builds an address from a base and an object of query values; values already in the base stay.
+// Builds an address from a base and an object of query values; values already in the base stay. The
+// page's own address (a page showing itself anew, e.g. a custom item's values with another value
+// selected) also keeps the values of the page's query that params doesn't name (the record's id).
 function CreateUrl(url, params) {
-    var query = new URLSearchParams(params || {}).toString();
+    params = params || {};
+    if (url.split('?')[0].replace(/\/$/, '') === window.location.pathname.replace(/\/$/, '')) {
+        var current = new URLSearchParams(window.location.search);
+        $.each(params, function (name) { current.delete(name); });
+        params = $.extend(Object.fromEntries(current), params);
+    }
+    var query = new URLSearchParams(params).toString();
     if (!query) {
         return url;
     }
     return url + (url.indexOf("?") < 0 ? "?" : "&") + query;
 }
+
+// Whether this window is a popup (opened by openPopup: its address has Popup=True).
+var isPopup = new URLSearchParams(window.location.search).get('Popup') === 'True';
 
 // The layout's values the views read (the device, the insider preview, the tree's icons).
 var LAYOUT_GLOBAL = window.LAYOUT_GLOBAL || {
@@ -41,6 +52,25 @@ function openPopup(event, url) {
     return window.open(url + 'Popup=True', '_blank');
 }
 
+// A form posting to url, its values added by addParameterToForm (an array's items comma-separated),
+// posted into a new window as a popup by openPopupWithPost (url gets Popup=True, as openPopup's).
+function getFormTemplate(url) {
+    return $('<form method="post"></form>').attr('action', url);
+}
+
+function addParameterToForm(form, name, value) {
+    return $(form).append($('<input type="hidden">').attr('name', name).val(String(value)));
+}
+
+function openPopupWithPost(form) {
+    var $form = $(form);
+    var name = 'window_' + new Date().getTime();
+    $form.attr('action', $form.attr('action') + ($form.attr('action').indexOf('?') < 0 ? '?' : '&') + 'Popup=True');
+    window.open('about:blank', name);
+    $form.attr('target', name).appendTo(document.body).trigger('submit').remove();
+    return false;
+}
+
 // The approval's cancel command (a popup like the others, without the click's event).
 function cancelApproval(url) {
     return openPopup(null, url);
@@ -67,11 +97,17 @@ function openerExists() {
     }
 }
 
-// Shows that the page (element) or the window options.win is loading, and sends that window to options.url.
+// Shows that the page (element) or the window options.win is loading, and sends that window to options.url
+// (without a window, the page is already on its way: only the element shows it).
 function loadingShimmer($element, options) {
     options = options || {};
     if ($element) $($element).attr('aria-busy', 'true').addClass('loading-shimmer');
-    if (options.url) (options.win || window).location.href = options.url;
+    if (options.win && options.url) options.win.location.href = options.url;
+}
+
+// Shows that the page waits for a post it started (show) or no longer waits.
+function displayLoader(show) {
+    $('main.layout__surface').toggleClass('loading-shimmer', !!show).attr('aria-busy', show ? 'true' : null);
 }
 
 // Shows or hides the description of a form field (its help button's field).

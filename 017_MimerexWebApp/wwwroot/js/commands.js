@@ -73,6 +73,13 @@ function getNewCommandsForDetail(type, param1, param2, $grid) {
     return getNewCommands(type, param1, param2, $grid);
 }
 
+// A page that loads its whole command bar for its selection (Ticket/GetCommands: the bar of a page kind,
+// the page's own commands and its selection's together) puts it in the page's bar in place of the bar
+// it had, the selection's place too (its commands are in the bar loaded); $grid: the page's list.
+function reloadNavBar(html, $grid) {
+    $('.layout__commands').first().html(html);
+}
+
 // Posts a selection to ContextMenuJson (null parameters sent empty) and gives its groups.
 function postCommands(data) {
     $.each(data, function (name, value) { if (value === null || value === undefined) data[name] = ''; });
@@ -182,6 +189,13 @@ function closeContextMenu() {
     $('body > .context-menu').remove();
 }
 
+// The submenus of the context menu and the bar (.shared-views-command, .view-options-normal-submenu)
+// that a page readies with $(...).dropdownsubmenu(): they open through the handlers below (and the
+// bar's fluent-menu), for menus made later too, so there is nothing left to ready.
+$.fn.dropdownsubmenu = function () {
+    return this;
+};
+
 // The context menu: a submenu opens on its entry's click; any other click (or Escape) closes the menu.
 $(document).on('click', '.context-menu a.hover-toggle', function (e) {
     e.preventDefault();
@@ -196,11 +210,15 @@ $(document).on('keydown', function (e) {
 
 // The bar's commands with an address (data-href; a fluent-anchor-button follows its own href) open it
 // unless their onclick stopped the click (a popup, the drawer, "return false"); a target of _blank
-// opens a new window.
-$(document).on('click', 'fluent-button[data-href], fluent-menu-item[data-href]', function (e) {
+// opens a new window. A menu's item (a command's child) stops every click itself and tells that it
+// was chosen, its click not stopped before, by its change event.
+$(document).on('click', 'fluent-button[data-href]', openCommandHref);
+$(document).on('change', 'fluent-menu-item[data-href]', openCommandHref);
+
+function openCommandHref(e) {
     if (e.isDefaultPrevented() || $(this).is('[disabled]')) return;
     var url = $(this).attr('data-href');
     if (!url) return;
     if ($(this).attr('target') === '_blank') window.open(url, '_blank');
     else window.location.href = url;
-});
+}

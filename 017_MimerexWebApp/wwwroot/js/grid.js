@@ -7,7 +7,9 @@
 // removes a row. Events on the grid's element: 'highlight' (e, key, rowData, checkBoxUsed) for a row
 // selected, 'unhighlight' (e, key, rowData, checkBoxUsed, showDetail) for a row left (showDetail with
 // the one row still selected), 'unhighlightMultiSelect' (e, hideDetail) when a click replaces several
-// rows, 'dblclickRow' (e, key, rowData) and 'gridLoadCompleted' (e, response) after each load.
+// rows or, with hideDetail, when a row added or taken out through its check box or Ctrl+click leaves
+// several rows selected (the pages then read the selection from the rows, one detail no longer
+// applies), 'dblclickRow' (e, key, rowData) and 'gridLoadCompleted' (e, response) after each load.
 (function ($) {
     function Grid($el) {
         this.$el = $el;
@@ -138,13 +140,16 @@
             this.selected.push(key);
             this.highlighted = key;
             this.markRow($tr, true);
-            this.$el.trigger('highlight', [key, this.data[key], !!checkBoxUsed, false]);
+            if (this.selected.length > 1) this.$el.trigger('unhighlightMultiSelect', [true]);
+            else this.$el.trigger('highlight', [key, this.data[key], !!checkBoxUsed, false]);
             return;
         }
         this.selected = this.selected.filter(function (k) { return String(k) !== String(key); });
         this.markRow($tr, false);
         this.highlighted = this.selected.length ? this.selected[this.selected.length - 1] : null;
-        if (this.selected.length === 1) {
+        if (this.selected.length > 1) {
+            this.$el.trigger('unhighlightMultiSelect', [true]);
+        } else if (this.selected.length === 1) {
             this.$el.trigger('unhighlight', [this.highlighted, this.data[this.highlighted], !!checkBoxUsed, true]);
         } else {
             this.$el.trigger('unhighlight', [key, this.data[key], !!checkBoxUsed, false]);

@@ -1,11 +1,14 @@
 // The commands of selected services (the services list, a service's page): delete or restore a service
 // (Section/RemoveOrRecover, which tells why a service could not change) and rewrite the team roles of
 // several services from another service (Rights/ReplaceAllSectionRights). Each then shows the services
-// again (the list's grid, or the page).
+// again (the list's grid or tree, or the page). Below them: the services list's tree and the service
+// forms' notification buttons.
 function refreshSectionsPage() {
     var $grid = $('#Hd-HdSectionListCtrl');
     if ($grid.length) {
         $grid.alvaogrid('refresh');
+    } else if ($('.sectionContent #tree').length) {
+        refreshSectionsTree(sectionHelper.SelectedSectionId);
     } else {
         window.location.reload();
     }
@@ -36,4 +39,72 @@ function removeOrRecoverSection(sectionId, remove, isSection) {
 
 function replaceMultipleSectionsRights(selectedSections) {
     ShowModalWindow(AppBase + 'Rights/ReplaceAllSectionRights', { sectionId: 0, multiSelectedSectionsIds: selectedSections.SelectedIds.toString() }, refreshSectionsPage);
+}
+
+// The services list shown as a tree (#tree, its services from the #sections field the tree partial
+// gives, a service's services from Sections/ExpandSectionsTree when it is opened): a service clicked is the page's selection, as a row of the list's table is (its commands in
+// the bar, its detail beside the tree).
+var sectionsTree = null;
+
+function initTree() {
+    sectionsTree = new mar10.Wunderbaum({
+        element: document.getElementById('tree'),
+        source: JSON.parse($('.sectionContent #sections').val() || '[]'),
+        selectMode: 'single',
+        iconMap: {
+            expanderExpanded: 'bi icon-ic_fluent_' + LAYOUT_GLOBAL.icons.treeCollapse,
+            expanderCollapsed: 'bi icon-ic_fluent_' + LAYOUT_GLOBAL.icons.treeExpand,
+            loading: 'bi wb-expander-spinner'
+        },
+        // a service's services, loaded when it is opened
+        lazyLoad: function (e) {
+            return { url: CreateUrl(AppBase + 'Sections/ExpandSectionsTree', { sectionId: e.node.key, showRemoved: !sectionHelper.HideRemoved }) };
+        },
+        activate: function (e) {
+            var node = e.node, data = node.data;
+            sectionHelper.setSelectedSection(parseInt(node.key, 10), data.sectionRemoved, 1, data.homePage, data.isFolder, !!(node.children && node.children.length));
+            sectionHelper.TargetSectionId = data.targetSectionId;
+            $('.layout_body_detail').detail(null, {
+                detailUrl: CreateUrl(AppBase + 'Sections/GetDetail', { sectionId: node.key }),
+                newPageUrl: CreateUrl(AppBase + 'Section/SectionDetail', { id: node.key })
+            });
+            sectionHelper.callCommands();
+        }
+    });
+    var selected = sectionsTree.findKey(parseInt($('.sectionContent #selectedSectionId').val(), 10));
+    if (selected) selected.setActive();
+}
+
+// Shows the services anew (as the tree, removed ones as the page shows them) with sectionId selected
+// (and, with expand, its services open), or the page with nothing selected when it is gone.
+function refreshSectionsTree(sectionId, expand) {
+    if (!$('.sectionContent #tree').length) {
+        refreshSectionsPage();
+        return;
+    }
+    $.post(AppBase + 'Sections/ShowSectionAsTreeOrGrid', { showRemoved: !sectionHelper.HideRemoved }, function (html) {
+        $('.sectionContent').html(html);
+        initTree();
+        var node = sectionsTree.findKey(parseInt(sectionId, 10));
+        if (node) {
+            node.setActive();
+            if (expand) node.setExpanded();
+        } else {
+            sectionHelper.reset(false);
+            $('.layout_body_detail').detail('close', true);
+            sectionHelper.callCommands();
+        }
+    });
+}
+
+// The count of the list's rows, which the page hides when it leaves the table: this site's bar shows
+// no count, so there is none to show or hide.
+function totalCountElementsControl(show) {
+}
+
+// The service forms' notifications (a service's, several services'): an event's Define button (its
+// select's id with Button for Combo) is offered while the event's select sends the custom
+// notification ("2"), not the standard one ("1").
+function hideShowNotificationButton(select) {
+    $('#' + escapeJQuerySelector(select.id.replace(/Combo$/, 'Button'))).toggle($(select).val() === '2');
 }

@@ -110,14 +110,14 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
             catch (InheritanceException ex)
             {
-                return Json(new { result = false, message = ex.Message });
+                return Json(new { success = false, errorMessage = ex.Message });
             }
             catch(InvalidOperationException ex)
             {
-                return Json(new { result = false, message = ex.Message });
+                return Json(new { success = false, errorMessage = ex.Message });
             }
 
-            return Json(new { result = true });
+            return Json(new { success = true });
         }
 
         public ActionResult ShowSectionAsTreeOrGrid(bool? showRemoved)

@@ -296,7 +296,8 @@ internal static class ContextMenuMapper
         }
 
         // An explicit Url takes priority over building one from action and controller; with
-        // neither, the item gets no link and no handler.
+        // neither, the item gets no link and no handler. An empty action is the controller's
+        // default one (Index), as the bar's and the first context menu's links give it.
         var url = !string.IsNullOrEmpty(command.Url)
             ? command.Url
             : BuildHrefFromAction(command);
@@ -322,7 +323,7 @@ internal static class ContextMenuMapper
 
     private static string? BuildHrefFromAction(Command command)
     {
-        if (string.IsNullOrEmpty(command.Action) || string.IsNullOrEmpty(command.Controller))
+        if (string.IsNullOrEmpty(command.Controller))
         {
             return null;
         }

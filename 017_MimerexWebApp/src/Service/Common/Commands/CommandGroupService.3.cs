@@ -323,7 +323,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
                 if (!editingAdminByNonAdmin)
                 {
-                    justEdit.Add(new Command(Localization.Properties, "Edit", "User", new { intId }, null, true, true));
+                    justEdit.Add(new Command(Localization.Properties, "Edit", "User", new { id = intId }, null, true, true));
                 }
                 // Settings managers get Membership too, except on admin users; admins always get
                 // it.
@@ -417,11 +417,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // is.
             if (group.RoleBehaviorId != (int)Role.RoleBehavior.AllPersons && !group.bRoleEveryone && !isImmutableGroup)
             {
-                justEdit.Add(new Command(Localization.Properties, "Edit", "Group", new { intId }, null, true, true));
+                justEdit.Add(new Command(Localization.Properties, "Edit", "Group", new { id = intId }, null, true, true));
             }
             if (PersonPrincipal.CurrentPerson.IsAdmin() || (PersonPrincipal.CurrentPerson.IsSettingsManager() && !isImmutableGroup))
             {
-                justEdit.Add(new Command(Localization.Members, "Members", "Group", new { intId }, null, true, true));
+                justEdit.Add(new Command(Localization.Members, "Members", "Group", new { id = intId }, null, true, true));
                 justEdit.Add(new Command(Localization.Membership, "Membership", "Group", new { roleId = intId }, null, true, true));
             }
             if (ActivationHelper.IsSdActivated)
@@ -431,7 +431,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             }
             if (ActivationHelper.IsAmActivated)
             {
-                justEdit.Add(new Command(Localization.NodeSecurity, "NodeSecurity", "Node", new { personId = 0, nodeId = intId }, null, true, true));
+                justEdit.Add(new Command(Localization.NodeSecurity, "NodeSecurity", "Node", new { personId = 0, roleId = intId }, null, true, true));
             }
 
             // Edit is always the first command, even if justEdit ends up empty.

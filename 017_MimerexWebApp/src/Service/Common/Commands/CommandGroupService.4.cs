@@ -18,7 +18,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             // The parent id from param1 is sent as a route value, so the new section is created
             // under that parent.
-            commandGroup.Commands.Add(new Command(Localization.NewSection, "Create", "Section", new { parentId = parentId }, new CommandIcon(null, "add_circle_20_regular", "", "")));
+            commandGroup.Commands.Add(new Command(Localization.NewSection, "Create", "Section", new { parentSectionId = parentId }, new CommandIcon(null, "add_circle_20_regular", "", "")));
 
             return commandGroup;
         }
@@ -172,7 +172,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             int receivedMessageRuleId = Command.GetIntFromObject(param2);
 
             //edit rule
-            commandGroup.Commands.Add(new Command(Localization.Edit, "Edit", "ReceivedMessageRule", new { id = receivedMessageRuleId }, new CommandIcon(null, "edit_20_regular", "", "")));
+            commandGroup.Commands.Add(new Command(Localization.Edit, "Edit", "ReceivedMessageRule", new { ruleId = receivedMessageRuleId }, new CommandIcon(null, "edit_20_regular", "", "")));
 
             //remove rule
             commandGroup.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=removeRules();", new CommandIcon(null, "delete_20_regular", "", "")));
@@ -204,7 +204,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             var commandGroup = new CommandGroup(true);
 
             //edit rule
-            commandGroup.Commands.Add(new Command(Localization.Edit, "Edit", "ReceivedMessageRule", new { id = receivedMessageRuleId }, new CommandIcon(null, "edit_20_regular", "", "")));
+            commandGroup.Commands.Add(new Command(Localization.Edit, "Edit", "ReceivedMessageRule", new { ruleId = receivedMessageRuleId }, new CommandIcon(null, "edit_20_regular", "", "")));
 
             //remove rule
             commandGroup.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=removeRules();", new CommandIcon(null, "delete_20_regular", "", "")));
@@ -422,12 +422,13 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // Folders have no form for new tickets, so that entry is left out for them.
                 if (!sectionsHelper.Folder)
                 {
-                    // ticketTypeId -1 is passed as a fixed value for every section.
-                    editCommands.Add(new Command(Localization.FormForNewTicket, "EditFieldsForNewTicketFormInit", "FormEditor", new { id = sectionsHelper.SelectedSectionId, ticketTypeId = -1 }));
+                    // processId -1 is passed as a fixed value for every section: the form takes the
+                    // section's own process.
+                    editCommands.Add(new Command(Localization.FormForNewTicket, "EditFieldsForNewTicketFormInit", "FormEditor", new { sectionId = sectionsHelper.SelectedSectionId, processId = -1 }));
                 }
 
-                editCommands.Add(new Command(Localization.ServiceRequesters, "SectionSlas", "Slas", new { id = sectionsHelper.SelectedSectionId }));
-                editCommands.Add(new Command(Localization.ServiceTeam, "SectionRights", "Rights", new { id = sectionsHelper.SelectedSectionId }));
+                editCommands.Add(new Command(Localization.ServiceRequesters, "SectionSlas", "Slas", new { sectionId = sectionsHelper.SelectedSectionId }));
+                editCommands.Add(new Command(Localization.ServiceTeam, "SectionRights", "Rights", new { sectionId = sectionsHelper.SelectedSectionId }));
                 commands.Add(new RollableCommand(Localization.Edit, new CommandIcon(null, "edit_20_regular", "", ""), editCommands));
             }
             // This test is wider than the one above: any non-zero TargetSectionId, including a

@@ -287,14 +287,14 @@ namespace Mimerex.WebApp.Service.Common.Commands
       List<Command> commands = new List<Command>();
 
       commands.Add(new Command(Localization.NewPeriodicAlert, "Create", "PeriodicAlert", null));
-      commands.Add(new Command(Localization.NewDevicesWarrantyExpiration, "Create", "PeriodicAlert", new { sAlertKindExample = "DeviceWarantyExample" }));
+      commands.Add(new Command(Localization.NewDevicesWarrantyExpiration, "Create", "PeriodicAlert", new { example = "DeviceWarantyExample" }));
       // The license-expiry template is offered only when the asset-lifecycle module is activated.
       if (API.Common.Activation.IsModuleActivated(ModuleInfo.ModuleId.ActivationAssetLifecycleM))
       {
-        commands.Add(new Command(Localization.NewSoftwareLicensesValidityExpiration, "Create", "PeriodicAlert", new { sAlertKindExample = "LicenseValidityExample" }));
+        commands.Add(new Command(Localization.NewSoftwareLicensesValidityExpiration, "Create", "PeriodicAlert", new { example = "LicenseValidityExample" }));
 
       }
-      commands.Add(new Command(Localization.NewConfigurationAndOperationIssues, "Create", "PeriodicAlert", new { sAlertKindExample = "ConfigurationAndOperationIssuesExample" }));
+      commands.Add(new Command(Localization.NewConfigurationAndOperationIssues, "Create", "PeriodicAlert", new { example = "ConfigurationAndOperationIssuesExample" }));
 
       // The first entry, the plain new alert, is the default click target of the rollable button.
       commandGroup.Commands.Add(new RollableAndClickableCommand(Localization.NewPeriodicAlert, new CommandIcon(null, "add_circle_20_regular"), commands, commands.First(), Localization.NewPeriodicAlert, null, null));

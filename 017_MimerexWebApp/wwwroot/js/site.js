@@ -2,12 +2,13 @@
 
 // Builds an address from a base and an object of query values; values already in the base stay. The
 // page's own address (a page showing itself anew, e.g. a custom item's values with another value
-// selected) also keeps the values of the page's query that params doesn't name (the record's id).
+// selected) also keeps the values of the page's query that neither params nor the base name (the record's id).
 function CreateUrl(url, params) {
     params = params || {};
-    if (url.split('?')[0].replace(/\/$/, '') === window.location.pathname.replace(/\/$/, '')) {
+    if (typeof url === 'string' && url.split('?')[0].replace(/\/$/, '') === window.location.pathname.replace(/\/$/, '')) {
         var current = new URLSearchParams(window.location.search);
         $.each(params, function (name) { current.delete(name); });
+        new URLSearchParams(url.split('?')[1] || '').forEach(function (value, name) { current.delete(name); });
         params = $.extend(Object.fromEntries(current), params);
     }
     var query = new URLSearchParams(params).toString();

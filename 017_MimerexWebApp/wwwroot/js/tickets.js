@@ -49,6 +49,16 @@ function MarkAsReadUnreadMultiselect(url, ticketIds) {
     });
 }
 
+// A ticket's "Move objects" (ticketId, in a new window or not: target): the ticket's objects moved,
+// Objects/MovePost's form for the ticket in the modal (to the requester's place unless another is chosen).
+function MoveObjects(ticketId, target) {
+    return $.post(AppBase + 'Objects/MovePost', { ticketId: ticketId }).then(function (html) {
+        createModalDialog(html, function () {
+            refreshTicketsPage();
+        });
+    });
+}
+
 // Merges the tickets (their ids, "12,15") into one: Tickets/Merge's form in the modal.
 function mergeTickets(ticketIds) {
     ShowModalWindow(CreateUrl(AppBase + 'Tickets/Merge', { selectedTickets: ticketIds }), null, function () {

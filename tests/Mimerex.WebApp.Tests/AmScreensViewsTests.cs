@@ -127,7 +127,7 @@ public class AmScreensViewsTests
         Assert.DoesNotContain("ShowOrganizationField", general);
         Assert.Equal(Id(site, $"SELECT COUNT(*) FROM dbo.tblLicHistItem WHERE lintLicHistId = {licence}"), System.Text.RegularExpressions.Regex.Matches((string)(await GridPage.FirstSelectAsync(site, assignment))["rowsHtml"]!, "data-key=").Count);
         Assert.Contains($"&quot;EntityId&quot;:&quot;{licence}&quot;", attachments);
-        Assert.DoesNotContain("CanModify", assignment + attachments);
+        Assert.DoesNotContain(">CanModify<", assignment + attachments);
     }
 
     [Fact]

@@ -160,7 +160,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     var isRemoved = knowledge.Removed != null;
                     // The value "_blank" in param2 opens the edit page in a new window.
                     var isDraft = "_blank".Equals(param2);
-                    commands.Add(new Command(Localization.Edit, "Edit", "Knowledge", new {iHdArticleId = id}, icon: new CommandIcon("edit_20_regular"), openInNewWindow: isDraft, openInPopup: true));
+                    commands.Add(new Command(Localization.Edit, "Edit", "Knowledge", new {id = id}, icon: new CommandIcon("edit_20_regular"), openInNewWindow: isDraft, openInPopup: true));
                     // A removed article offers Restore instead of Delete, never both.
                     if (isRemoved)
                     {
@@ -186,7 +186,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // NewsId 0 means the article is not saved yet, and no commands are offered.
             if (helper.NewsId != 0)
             {
-                commands.Add(new Command(Localization.Edit, "Edit", "News", new {iHdArticleId = helper.NewsId}, "", "", icon: new CommandIcon("edit_20_regular"), openInNewWindow: helper.OpenInPopup, openInPopup: helper.OpenInPopup, showLikeButton: false, openInDrawer: false));
+                commands.Add(new Command(Localization.Edit, "Edit", "News", new {id = helper.NewsId}, "", "", icon: new CommandIcon("edit_20_regular"), openInNewWindow: helper.OpenInPopup, openInPopup: helper.OpenInPopup, showLikeButton: false, openInDrawer: false));
                 // Sending needs a standard sender address to be configured.
                 if (!string.IsNullOrEmpty(DbProperty.MimerexStandardSenderAddress))
                 {
@@ -991,11 +991,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     // Subscribers see Cancel notifications instead.
                     if (!personTicketRequestRole && !isOnlyRequester && !isSubscriber)
                     {
-                        moreSubMenu.Add(new Command(Localization.GetNotifications, "GetNotifications", "Ticket", new { personId = person.iPersonId, ticket = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        moreSubMenu.Add(new Command(Localization.GetNotifications, "GetNotifications", "Ticket", new { personId = person.iPersonId, ticketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
                     if (isSubscriber)
                     {
-                        moreSubMenu.Add(new Command(Localization.CancelNotifications, "CancelNotifications", "Ticket", new { personId = person.iPersonId, ticket = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        moreSubMenu.Add(new Command(Localization.CancelNotifications, "CancelNotifications", "Ticket", new { personId = person.iPersonId, ticketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
                     // Merging is not offered while an approval runs.
                     if (!inProcessApproval && (personIsConditionSatisfiedForRoleBehavior | personIsConditionSatisfiedForRoleBehaviorSolver | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember))
@@ -1014,7 +1014,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 else if (isSubscriber)
                 {
                     var moreSubMenu = new List<Command>();
-                    moreSubMenu.Add(new Command(Localization.CancelNotifications, "CancelNotifications", "Ticket", new { personId = person.iPersonId, ticket = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                    moreSubMenu.Add(new Command(Localization.CancelNotifications, "CancelNotifications", "Ticket", new { personId = person.iPersonId, ticketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     if (moreSubMenu.Any())
                     {
                         moreCommands.Add(new RollableCommand(Localization.More, new CommandIcon(null), moreSubMenu));
@@ -1164,7 +1164,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             var extraCommands = new List<Command>();
 
-            extraCommands.Add(new Command(Localization.ReplyToRequester, "ReplyToRequester", "Ticket", new { id = ticketId }, icon: new CommandIcon("arrow_reply_all_20_regular"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: openDrawer));
+            extraCommands.Add(new Command(Localization.ReplyToRequester, "ReplyToRequester", "Ticket", new { ticketId = ticketId }, icon: new CommandIcon("arrow_reply_all_20_regular"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: openDrawer));
             extraCommands.Add(new Command(Localization.SendMessage, "New", "Act", new { id = ticketId, kind = 1, message = 0 }, icon: new CommandIcon("mail_20_regular"), openInNewWindow: openPopup, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: openDrawer));
 
             return new RollableAndClickableCommand(Localization.ReplyToRequester, new CommandIcon("arrow_reply_all_20_regular"), extraCommands, extraCommands.First(), Localization.ReplyToRequester);
@@ -1613,7 +1613,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     // A license list is shown for software components as well as for computers.
                     if (Activation.IsModuleActivated(ModuleInfo.ModuleId.SoftwareLicensing) && PersonPrincipal.CurrentPerson.UserCanReadAnyLicenses() && (componentType || haveComputerOrComputerSetAmongObjects))
                     {
-                        softWareCommands.Add(new Command(Localization.SoftwareLicenses, "Index", "SoftwareLicenses", new { ido = firstObjectId }, icon: new CommandIcon("certificate_20_regular"), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false));
+                        softWareCommands.Add(new Command(Localization.SoftwareLicenses, "Index", "SoftwareLicenses", new { objectId = firstObjectId }, icon: new CommandIcon("certificate_20_regular"), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false));
                     }
                     
                     if (Activation.IsModuleActivated(ModuleInfo.ModuleId.SoftwareLicensing)

@@ -31,6 +31,21 @@ public class TicketActionsViewsTests
     }
 
     [Fact]
+    public async Task ForwardCommand_OpensTheFormForwardingTheEntry()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+        site.Controller<ActController>().New(new ActNewModel { liActHdTicketId = ticketId, Subject = "Toner ordered", Text = "<p>Arrives on Monday.</p>", Attachments = new AttachmentsModel() });
+        int actId = Convert.ToInt32(site.Scalar("SELECT iActId FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct LIKE N'Toner ordered%'", ("@id", ticketId)));
+
+        // as CommandService's Forward command names it: the entry as tikId, e-mail, operation 2 (forward)
+        var form = await site.RenderAsync<ActController>(c => c.New(0, null, null, null, null, null, null, null, null, null, false, null, null, null, null, null, false, null, false, actId, 1, 2));
+
+        Assert.Contains("FW: ", form);
+        Assert.Contains("Arrives on Monday.", form);
+    }
+
+    [Fact]
     public async Task SubscribersForm_ListsTheSubscriberSavedThroughIt()
     {
         using var site = new ViewRendering();

@@ -43,19 +43,19 @@ namespace Mimerex.WebApp.Controllers.SD
 
         /// <summary>
         /// The form of a new entry of a ticket (id). The links name the kind as kind, actKindId,
-        /// iActKindId or actionKind, and the sending mode as sendingMode, mode, message or
-        /// actionOperation (the values of ActNewModel.SendingModes). A reply names the answered
-        /// entry by iReplyActId, or by id with sendAsReply.
+        /// iActKindId, actionKind or actKind, and the sending mode as sendingMode, mode, message,
+        /// actionOperation or actOperation (the values of ActNewModel.SendingModes). A reply or a
+        /// forward names the answered entry by iReplyActId or tikId, or by id with sendAsReply.
         /// </summary>
         [HttpGet]
         public ActionResult New(int id = 0, int? kind = null, int? actKindId = null, int? iActKindId = null, int? actionKind = null,
             ActNewModel.SendingModes? sendingMode = null, ActNewModel.SendingModes? mode = null, int? message = null, int? actionOperation = null,
             int? iReplyActId = null, bool sendAsReply = false, string replyAction = null, string replyTo = null,
             string to = null, int? stateId = null, string body = null, bool loadFromCache = false, string cacheId = null,
-            bool popup = false)
+            bool popup = false, int? tikId = null, int? actKind = null, int? actOperation = null)
         {
-            var actKind = (tActKind.ActKind?)(kind ?? actKindId ?? iActKindId ?? actionKind);
-            var sending = sendingMode ?? mode ?? (ActNewModel.SendingModes?)(message ?? actionOperation);
+            var newKind = (tActKind.ActKind?)(kind ?? actKindId ?? iActKindId ?? actionKind ?? actKind);
+            var sending = sendingMode ?? mode ?? (ActNewModel.SendingModes?)(message ?? actionOperation ?? actOperation);
 
             if (loadFromCache && !string.IsNullOrEmpty(cacheId) && CacheUtil.TryGetFromCache(CacheIdUtils.SendMessageBody(cacheId), out string cachedBody))
             {
@@ -63,7 +63,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             ActNewModel model;
-            int? replyActId = iReplyActId ?? (sendAsReply ? id : null);
+            int? replyActId = iReplyActId ?? tikId ?? (sendAsReply ? id : null);
             if (replyActId.HasValue)
             {
                 var act = tAct.Get(replyActId.Value);
@@ -80,7 +80,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
             else
             {
-                model = new ActNewModel(id, actKind);
+                model = new ActNewModel(id, newKind);
             }
 
             model.IsAjaxRequest = IsAjaxRequest;

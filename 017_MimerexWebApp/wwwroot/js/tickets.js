@@ -102,10 +102,35 @@ function switchToTicketsDashboard() {
     });
 }
 
+// The act page's text (Views/Act/Index, as its ActContent display template wrote it), loaded into a
+// frame of its own sized to it, so that a mail's HTML with its own styles and the page keep apart
+// (links open in a new window; no script of the mail runs). translated ('true'/'false'): whether the
+// text is the automatic translation; the page holds the text it shows, translated or not.
+function loadActContent(translated) {
+    $('.act-detail-body .act-content').each(function () {
+        var $content = $(this);
+        var style = window.getComputedStyle(this);
+        var $frame = $('<iframe class="act-content__frame" sandbox="allow-same-origin allow-popups allow-popups-to-escape-sandbox"></iframe>')
+            .attr('title', $('.act-detail-act-name-text').text().trim())
+            .css({ width: '100%', border: 0, display: 'block' });
+        $frame.on('load', function () {
+            var doc = this.contentDocument;
+            $(doc.body).css({ margin: 0, fontFamily: style.fontFamily, fontSize: style.fontSize, color: style.color });
+            this.style.height = '0';
+            this.style.height = doc.documentElement.scrollHeight + 'px';
+        });
+        $frame.attr('srcdoc', '<!DOCTYPE html><base target="_blank">' + $content.html());
+        $content.empty().append($frame);
+    });
+}
+
 // The act page's text on a light background, or back (the button of Views/Act/Index).
 function changeActTheme(button) {
     var $body = $('.act-detail-body');
     var light = !$body.hasClass('act-detail-body--light');
     $body.toggleClass('act-detail-body--light', light).css({ background: light ? '#fff' : '', color: light ? '#242424' : '' });
+    $body.find('.act-content__frame').each(function () {
+        if (this.contentDocument) $(this.contentDocument.body).css('color', window.getComputedStyle($body[0]).color);
+    });
     $(button).toggleClass('selected', light);
 }

@@ -646,8 +646,9 @@ BEGIN
 END;
 GO
 
--- Read marks: PersonTicketDisplay holds when a person last displayed a ticket; PersonEventDisplay
--- the events (acts, approval items) not yet displayed.
+-- Read marks: PersonTicketDisplay holds when a person last displayed a ticket and whether events are
+-- left unread; PersonEventDisplay the events (acts, approval items) the person has displayed (read), as
+-- 017's tHdTicket.MarkAsReadSingleEvent inserts and MarkAsUnreadSingleEvent deletes them.
 CREATE PROCEDURE dbo.spSavePersonTicketDisplay
     @TicketId int,
     @PersonId int
@@ -657,29 +658,39 @@ BEGIN
     UPDATE dbo.PersonTicketDisplay SET LastDisplayed = GETUTCDATE(), EventsNotDisplayed = 0 WHERE TicketId = @TicketId AND PersonId = @PersonId;
     IF @@ROWCOUNT = 0
         INSERT dbo.PersonTicketDisplay (TicketId, PersonId, LastDisplayed, EventsNotDisplayed) VALUES (@TicketId, @PersonId, GETUTCDATE(), 0);
-    DELETE dbo.PersonEventDisplay WHERE PersonId = @PersonId
-        AND (ActId IN (SELECT iActId FROM dbo.tAct WHERE liActHdTicketId = @TicketId)
-             OR TicketApprovalItemId IN (SELECT i.iHdTicketApprovalItemId FROM dbo.tHdTicketApprovalItem i
-                                         JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
-                                         WHERE a.liHdTicketApprovalHdTicketId = @TicketId));
+    INSERT dbo.PersonEventDisplay (PersonId, ActId)
+    SELECT @PersonId, a.iActId FROM dbo.tAct a
+    WHERE a.liActHdTicketId = @TicketId AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.ActId = a.iActId);
+    INSERT dbo.PersonEventDisplay (PersonId, TicketApprovalItemId)
+    SELECT @PersonId, i.iHdTicketApprovalItemId FROM dbo.tHdTicketApprovalItem i
+    JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
+    WHERE a.liHdTicketApprovalHdTicketId = @TicketId
+      AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.TicketApprovalItemId = i.iHdTicketApprovalItemId);
 END;
 GO
 
--- A new event on a ticket: everyone who may read it, except its author, gets it as unread.
+-- A ticket's unread events recounted after a read mark changed (017's tHdTicket.CalcUnreadTicket, 008's
+-- RecalcUnreadEvents after an act's author was marked as its reader): the ticket (given, or the act's or
+-- approval item's) is unread for each person who displayed it while one of its acts has no read mark of
+-- theirs. Gives the count of the person's unread acts on the ticket.
 CREATE PROCEDURE dbo.spCalcUnreadTicket
     @PersonId int = NULL,
-    @TicketId int,
+    @TicketId int = NULL,
     @ActId int = NULL,
-    @ApprovalItemId int = NULL
+    @ApprovalItemId int = NULL,
+    @HdTicketId int = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
-    INSERT dbo.PersonEventDisplay (PersonId, ActId, TicketApprovalItemId)
-    SELECT pr.liPersonId, @ActId, @ApprovalItemId
-    FROM dbo.vHdTicketPersonRead pr
-    WHERE pr.liHdTicketId = @TicketId AND pr.liPersonId <> ISNULL(@PersonId, 0) AND (@ActId IS NOT NULL OR @ApprovalItemId IS NOT NULL)
-      AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay x WHERE x.PersonId = pr.liPersonId AND ISNULL(x.ActId, 0) = ISNULL(@ActId, 0) AND ISNULL(x.TicketApprovalItemId, 0) = ISNULL(@ApprovalItemId, 0));
-    UPDATE dbo.PersonTicketDisplay SET EventsNotDisplayed = 1 WHERE TicketId = @TicketId AND PersonId <> ISNULL(@PersonId, 0);
+    SET @TicketId = COALESCE(@TicketId, @HdTicketId, (SELECT liActHdTicketId FROM dbo.tAct WHERE iActId = @ActId),
+        (SELECT a.liHdTicketApprovalHdTicketId FROM dbo.tHdTicketApprovalItem i
+         JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
+         WHERE i.iHdTicketApprovalItemId = @ApprovalItemId));
+    UPDATE d SET EventsNotDisplayed = CASE WHEN EXISTS (SELECT 1 FROM dbo.tAct a WHERE a.liActHdTicketId = @TicketId AND a.dActRemoved IS NULL
+            AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = d.PersonId AND e.ActId = a.iActId)) THEN 1 ELSE 0 END
+    FROM dbo.PersonTicketDisplay d WHERE d.TicketId = @TicketId;
+    SELECT COUNT(*) FROM dbo.tAct a WHERE a.liActHdTicketId = @TicketId AND a.dActRemoved IS NULL
+        AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.ActId = a.iActId);
 END;
 GO
 
@@ -692,8 +703,9 @@ CREATE PROCEDURE dbo.spGetUnreadActPosition
 AS
 BEGIN
     SET NOCOUNT ON;
-    DECLARE @oldestUnread datetime = (SELECT MIN(a.dAct) FROM dbo.PersonEventDisplay e JOIN dbo.tAct a ON a.iActId = e.ActId
-                                      WHERE e.PersonId = @personId AND a.liActHdTicketId = @ticketId AND a.dActRemoved IS NULL);
+    DECLARE @oldestUnread datetime = (SELECT MIN(a.dAct) FROM dbo.tAct a
+                                      WHERE a.liActHdTicketId = @ticketId AND a.dActRemoved IS NULL
+                                        AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @personId AND e.ActId = a.iActId));
     SELECT CASE WHEN @oldestUnread IS NULL THEN NULL
                 ELSE (SELECT COUNT(*) FROM dbo.tAct a WHERE a.liActHdTicketId = @ticketId AND a.dActRemoved IS NULL AND a.dAct >= @oldestUnread) END AS LastUnreadActPosition,
            CAST(CASE WHEN @oldestUnread IS NOT NULL
@@ -708,8 +720,10 @@ CREATE PROCEDURE dbo.spReadAllDiary
 AS
 BEGIN
     SET NOCOUNT ON;
-    DELETE e FROM dbo.PersonEventDisplay e JOIN dbo.tAct a ON a.iActId = e.ActId
-    WHERE e.PersonId = @personId AND (@ticketId IS NULL OR a.liActHdTicketId = @ticketId);
+    INSERT dbo.PersonEventDisplay (PersonId, ActId)
+    SELECT @personId, a.iActId FROM dbo.tAct a
+    WHERE (@ticketId IS NULL OR a.liActHdTicketId = @ticketId)
+      AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @personId AND e.ActId = a.iActId);
     UPDATE dbo.PersonTicketDisplay SET EventsNotDisplayed = 0, LastDisplayed = GETUTCDATE()
     WHERE PersonId = @personId AND (@ticketId IS NULL OR TicketId = @ticketId);
 END;
@@ -914,7 +928,7 @@ BEGIN
             ISNULL(a.bNoCharge, 0) AS bNoCharge, k.sActKind, t.iHdTicketId, t.sHdTicket, t.liHdTicketStartingActId,
             ISNULL(t.liHdTicketUserPersonId, 0) AS liHdTicketUserPersonId, t.sHdTicketUser, t.sHdTicketUserEmail, t.ApprovalId,
             ISNULL(t.liHdTicketHdSectionId, 0) AS liHdTicketHdSectionId, p.bPersonSystem, p.PersonPortraitHash, p.AzureAdObjectId,
-            CASE WHEN EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @personId AND e.ActId = a.iActId) THEN 0 ELSE 1 END AS PersonEventDisplayed,
+            CASE WHEN EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @personId AND e.ActId = a.iActId) THEN 1 ELSE 0 END AS PersonEventDisplayed,
             CAST(CASE WHEN EXISTS (SELECT 1 FROM dbo.tDocument d WHERE d.liDocumentActId = a.iActId) THEN 1 ELSE 0 END AS bit) AS bDocument,
             CAST(N'normal' AS varchar(15)) AS sActDisplayStyle, 1 AS ShowInBriefMode,
             CAST(CASE WHEN a.ActHtml IS NULL THEN 0 ELSE 1 END AS bit) AS HasHtml, a.ActOperationId, CAST(a.ActMarkId AS tinyint) AS ActMarkId,

@@ -61,11 +61,15 @@ namespace Mimerex.WebApp.Models.Diary
         }
 
         /// <summary>
-        /// Each row is an act: the row classes of a ticket don't apply; a removed act is greyed out.
+        /// Each row is an act: the row classes of a ticket don't apply; a removed act is greyed out,
+        /// one the person hasn't read is marked unread (the diary's commands offer Mark as read for it).
         /// </summary>
         public override string RowClass(IDictionary<string, object> rowData)
         {
-            return rowData.TryGetValue("dActRemoved", out var removed) && removed != null ? "grid-ticket-closed " : "";
+            var result = rowData.TryGetValue("dActRemoved", out var removed) && removed != null ? "grid-ticket-closed " : "";
+            if (rowData.TryGetValue("PersonEventDisplayed", out var displayed) && displayed is bool read && !read)
+                result += "grid-ticket-unread ";
+            return result;
         }
 
         public override async Task<CallbackResponse> HandleCallbackAsync(CallbackModel model)
@@ -128,7 +132,7 @@ namespace Mimerex.WebApp.Models.Diary
     PACTCREATED.sPerson AS CreatedbyPerson,
     CASE WHEN EXISTS (SELECT 1 FROM tDocument DA WHERE DA.liDocumentActId = A1.iActId) THEN A1.iActId END AS liDocumentActId,
     CAST(1 AS bit) AS hasRightToSeeHTMLDiary,
-    CAST(A1.UserRead AS bit) AS PersonEventDisplayed,
+    CAST(CASE WHEN EXISTS (SELECT 1 FROM PersonEventDisplay PED WHERE PED.PersonId = @curPersonId AND PED.ActId = A1.iActId) THEN 1 ELSE 0 END AS bit) AS PersonEventDisplayed,
     NULL AS TicketChangeId, NULL AS RelationRemoved, NULL AS SlaAlertId, NULL AS TicketNodeId, NULL AS TicketNodeRemoved,
     NULL AS TicketTaskId, NULL AS TicketTaskRemoved, NULL AS TicketTaskCompleted";
             }

@@ -274,12 +274,15 @@ JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItem
 WHERE i.DeputyApproverPersonId IS NOT NULL;
 GO
 
--- Who may read a ticket, and in which capacity.
+-- Who may read a ticket, and in which capacity: Operator (the section's operator, the grids'
+-- SectionMainSolver), Solver (the ticket's or the section's solver, SectionSolver) and SolverTeam (the
+-- grids' TicketSolverOrSectionOperatorManagerSolver, an int as the ticket tile reads it: the ticket's
+-- solver or a member of its solver group, or the section's operator, manager or solver).
 CREATE VIEW dbo.vHdTicketPersonRead AS
 SELECT x.liHdTicketId, x.liPersonId,
     CAST(MAX(x.Operator) AS bit) AS Operator,
     CAST(MAX(x.Solver) AS bit) AS Solver,
-    CAST(MAX(x.SolverTeam) AS bit) AS SolverTeam,
+    CAST(MAX(x.SolverTeam) AS int) AS SolverTeam,
     CAST(CASE WHEN MAX(x.Operator) = 0 AND MAX(x.Solver) = 0 AND MAX(x.SolverTeam) = 0 AND MAX(x.Other) = 0 THEN 1 ELSE 0 END AS bit) AS OnlyRequester
 FROM (
     SELECT t.iHdTicketId AS liHdTicketId, t.liHdTicketUserPersonId AS liPersonId, 0 AS Operator, 0 AS Solver, 0 AS SolverTeam, 0 AS Other
@@ -289,18 +292,18 @@ FROM (
     UNION ALL
     SELECT p.TicketId, p.PersonId, 0, 0, 0, 0 FROM dbo.TicketRequestParticipant p
     UNION ALL
-    SELECT t.iHdTicketId, t.liHdTicketSolverPersonId, 0, 1, 0, 0 FROM dbo.tHdTicket t WHERE t.liHdTicketSolverPersonId IS NOT NULL
+    SELECT t.iHdTicketId, t.liHdTicketSolverPersonId, 0, 1, 1, 0 FROM dbo.tHdTicket t WHERE t.liHdTicketSolverPersonId IS NOT NULL
     UNION ALL
     SELECT t.iHdTicketId, rp.liRolePersonPersonId, 0, 0, 1, 0
     FROM dbo.tHdTicket t JOIN dbo.tRolePerson rp ON rp.liRolePersonRoleId = t.SolverGroupRoleId
     UNION ALL
-    SELECT t.iHdTicketId, o.PersonId, 1, 0, 0, 0
+    SELECT t.iHdTicketId, o.PersonId, 1, 0, 1, 0
     FROM dbo.tHdTicket t JOIN dbo.HdSectionOperator o ON o.HdSectionId = t.liHdTicketHdSectionId
     UNION ALL
-    SELECT t.iHdTicketId, s.PersonId, 0, 1, 0, 0
+    SELECT t.iHdTicketId, s.PersonId, 0, 1, 1, 0
     FROM dbo.tHdTicket t JOIN dbo.HdSectionSolver s ON s.HdSectionId = t.liHdTicketHdSectionId
     UNION ALL
-    SELECT t.iHdTicketId, m.PersonId, 0, 0, 0, 1
+    SELECT t.iHdTicketId, m.PersonId, 0, 0, 1, 1
     FROM dbo.tHdTicket t JOIN dbo.HdSectionManager m ON m.HdSectionId = t.liHdTicketHdSectionId
     UNION ALL
     SELECT t.iHdTicketId, r.PersonId, 0, 0, 0, 1
@@ -331,13 +334,10 @@ FROM dbo.TicketRequestParticipant p
 GROUP BY p.TicketId;
 GO
 
+-- One row per link, as it was made (its readers take either end themselves: the relations lists, the
+-- merge's cycle check).
 CREATE VIEW dbo.vTicketRelation AS
 SELECT r.BeginHdTicketId, r.EndHdTicketId, r.TicketRelationTypeId, r.id, rt.BeginName AS Relation, r.BeginHdTicketId AS TrId, r.EndHdTicketId AS TrTicketId, r.Created, r.CreatedByPersonId
-FROM dbo.TicketRelation r
-JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
-WHERE r.Removed IS NULL
-UNION ALL
-SELECT r.EndHdTicketId, r.BeginHdTicketId, r.TicketRelationTypeId, r.id, rt.EndName, r.EndHdTicketId, r.BeginHdTicketId, r.Created, r.CreatedByPersonId
 FROM dbo.TicketRelation r
 JOIN dbo.TicketRelationType rt ON rt.id = r.TicketRelationTypeId
 WHERE r.Removed IS NULL;

@@ -49,6 +49,7 @@ namespace SqlServerStandIn.Engine
 			F(c, s, "getutcdate", a => Values.FormatDate(DateTime.UtcNow));
 			F(c, s, "newid", a => Guid.NewGuid().ToString().ToUpperInvariant());
 			F(c, s, "add", a => Add(a[0], a[1]), true);
+			F(c, s, "sub", a => Sub(a[0], a[1]), true);
 			F(c, s, "cast", a => Cast(a[0], S(a[1]), L(a[2]), L(a[3]) == 1), true);
 			F(c, s, "str", a => S(a[0]), true);
 			F(c, s, "dateadd", a => DateAdd(S(a[0]), L(a[1]), a[2]), true);
@@ -285,10 +286,40 @@ namespace SqlServerStandIn.Engine
 			}
 			if (b is string s2 && (a is long || a is double))
 			{
+				if (IsDateTimeText(s2)) return Values.FormatDate(Values.ToDate(s2).AddDays(Convert.ToDouble(a)));
 				if (double.TryParse(s2.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var n)) return a is long la && long.TryParse(s2.Trim(), out var ln) ? la + ln : Convert.ToDouble(a) + n;
 				throw new SqlError(245, $"Conversion failed when converting the nvarchar value '{s2}' to data type int.");
 			}
 			return S(a) + S(b);
+		}
+
+		/// <summary>
+		/// a - b as SQL Server gives it: numbers (also in text) as numbers; a datetime minus a number is that
+		/// many days earlier; one datetime minus another is the time between them as a datetime counted from
+		/// 1900-01-01 (its float is the days between them).
+		/// </summary>
+		static object Sub(object a, object b)
+		{
+			if (a == null || b == null) return null;
+			if (a is long x && b is long y) return x - y;
+			if ((a is long || a is double) && (b is long || b is double)) return Convert.ToDouble(a) - Convert.ToDouble(b);
+			if (a is string sa && IsDateTimeText(sa))
+			{
+				if (b is long || b is double) return Values.FormatDate(Values.ToDate(sa).AddDays(-Convert.ToDouble(b)));
+				if (b is string sb && IsDateTimeText(sb)) return Values.FormatDate(new DateTime(1900, 1, 1) + (Values.ToDate(sa) - Values.ToDate(sb)));
+			}
+			var na = a is string ta ? ParseNumber(ta) : a;
+			var nb = b is string tb ? ParseNumber(tb) : b;
+			return na is long la && nb is long lb ? la - lb : Convert.ToDouble(na) - Convert.ToDouble(nb);
+		}
+
+		static bool IsDateTimeText(string s) => Regex.IsMatch(s, @"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}:\d{2}(\.\d+)?)?$") && Values.TryParseDate(s, out _);
+
+		static object ParseNumber(string s)
+		{
+			if (long.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var l)) return l;
+			if (double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) return d;
+			throw new SqlError(245, $"Conversion failed when converting the nvarchar value '{s}' to data type int.");
 		}
 
 		static readonly Dictionary<string, SqlType> CastTypes = new(StringComparer.OrdinalIgnoreCase);

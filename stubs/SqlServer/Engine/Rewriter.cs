@@ -94,7 +94,7 @@ namespace SqlServerStandIn.Engine
 
 		static bool IsSpecial(TSqlFragment f) => f is Identifier || f is SchemaObjectName || f is NamedTableReference || f is VariableTableReference
 			|| f is FunctionCall || f is LeftFunctionCall || f is RightFunctionCall || f is CastCall || f is ConvertCall || f is TryCastCall || f is TryConvertCall
-			|| (f is BinaryExpression b && b.BinaryExpressionType == BinaryExpressionType.Add) || f is QuerySpecification || f is GlobalVariableExpression
+			|| (f is BinaryExpression b && b.BinaryExpressionType is BinaryExpressionType.Add or BinaryExpressionType.Subtract) || f is QuerySpecification || f is GlobalVariableExpression
 			|| f is ParameterlessCall || f is ColumnReferenceExpression || f is OffsetClause || f is UnqualifiedJoin || f is SchemaObjectFunctionTableReference
 			|| f is GlobalFunctionTableReference || f is QueryDerivedTable || f is InlineDerivedTable || f is VariableReference || f is LikePredicate
 			|| f is AtTimeZoneCall || f is ParseCall || f is TryParseCall || f is FullTextPredicate || f is NextValueForExpression || f is OpenJsonTableReference
@@ -211,7 +211,7 @@ namespace SqlServerStandIn.Engine
 				case TryCastCall tc: return $"tsql_cast({Emit(tc.Parameter)}, {Lit(TypeText(tc.DataType))}, NULL, 1)";
 				case ConvertCall cv: return $"tsql_cast({Emit(cv.Parameter)}, {Lit(TypeText(cv.DataType))}, {(cv.Style == null ? "NULL" : Emit(cv.Style))}, 0)";
 				case TryConvertCall tv: return $"tsql_cast({Emit(tv.Parameter)}, {Lit(TypeText(tv.DataType))}, {(tv.Style == null ? "NULL" : Emit(tv.Style))}, 1)";
-				case BinaryExpression be: return $"tsql_add({Emit(be.FirstExpression)}, {Emit(be.SecondExpression)})";
+				case BinaryExpression be: return $"tsql_{(be.BinaryExpressionType == BinaryExpressionType.Subtract ? "sub" : "add")}({Emit(be.FirstExpression)}, {Emit(be.SecondExpression)})";
 				case UnaryExpression { UnaryExpressionType: UnaryExpressionType.BitwiseNot } bn:
 					{
 						// ~ of a bit is the other bit (the product's SQL applies ~ to bits only); of another integer, its bitwise not

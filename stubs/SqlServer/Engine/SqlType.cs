@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: the column and parameter types it knows, and how values are held.
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn.Engine
 {
@@ -220,6 +221,8 @@ namespace SqlServerStandIn.Engine
 						if (v is string sd)
 						{
 							if (double.TryParse(sd.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var r)) return t.Kind == TypeKind.Decimal ? Math.Round(r, t.Scale) : r;
+							// a datetime's number is its days since 1900-01-01 (a difference of two datetimes: the days between them)
+							if (t.Kind is TypeKind.Float or TypeKind.Real && Regex.IsMatch(sd, @"^\d{4}-\d{2}-\d{2} ") && TryParseDate(sd, out var dt)) return (dt - new DateTime(1900, 1, 1)).TotalDays;
 							throw new SqlError(8114, $"Error converting data type nvarchar to {t.Kind.ToString().ToLowerInvariant()}.");
 						}
 						return v;

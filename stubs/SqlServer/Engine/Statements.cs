@@ -289,7 +289,7 @@ namespace SqlServerStandIn.Engine
 			{
 				AssignmentKind.Equals => expr,
 				AssignmentKind.AddEquals => $"tsql_add({v}, {expr})",
-				AssignmentKind.SubtractEquals => $"({v}) - ({expr})",
+				AssignmentKind.SubtractEquals => $"tsql_sub({v}, {expr})",
 				AssignmentKind.MultiplyEquals => $"({v}) * ({expr})",
 				AssignmentKind.DivideEquals => $"({v}) / ({expr})",
 				AssignmentKind.ModEquals => $"({v}) % ({expr})",

@@ -101,6 +101,8 @@ public class DataQueryPermissionsGrid : WebGrid
         // Tenant takes its index from ColumnIds, where it is fifth.
         AddDbColumn<ColumnIds>       (Resources.Localization.Tenant, ColumnIds.Tenant, SqlDbType.NVarChar,            flags: ColumnDefinition.EGridListHeaderDataFlag.gccfSortable | ColumnDefinition.EGridListHeaderDataFlag.gccfAlignLeft);
             
+        // The row's key: its person's or group's name, the one column both kinds of row carry.
+        AddDataColumn("Name", true);
         // Hidden columns the portrait cell needs from each row; they are not shown.
         AddDataColumn("PersonId", false);
         AddDataColumn("RoleId", false);

@@ -312,6 +312,14 @@ INSERT dbo.TicketAlertSeverityLoc (LocaleId, TicketAlertSeverityId, TicketAlertS
 SELECT l.iLocaleId, s.id, s.TicketAlertSeverity FROM dbo.tLocale l CROSS JOIN dbo.TicketAlertSeverity s;
 GO
 
+-- The webhooks' topics, by the ids 008's WebhookRepository joins them and 019's webhook models register
+-- them with (the webhooks list shows a webhook with its topic's name).
+SET IDENTITY_INSERT dbo.WebhookTopic ON;
+INSERT dbo.WebhookTopic (id, Name) VALUES (1, N'Ticket transitions to status'), (2, N'Ticket field changed'),
+    (3, N'Object created'), (4, N'Object moved'), (5, N'Object property changed');
+SET IDENTITY_INSERT dbo.WebhookTopic OFF;
+GO
+
 -- The localized names of the states, ticket type, sections, service levels and column values above in
 -- each language of tLocale (the *Loc tables the lists join on the person's language), as the admin
 -- screens store them: a translation from tLocalization, else the record's own name.

@@ -30,7 +30,7 @@ public class CommandBarAndSelectionTests
         Assert.Contains(Resources.Localization.NewGroup, bar.Groups[1].Value);
         // the ways between the areas, the administration lists, the search box and the help link
         Assert.Matches("<nav class=\"layout__navigation\">.*href=\"/Administration\" aria-current=\"page\"", html.Replace("\n", " "));
-        Assert.Matches("<nav class=\"layout__admin-navigation\">.*href=\"/Slas\".*href=\"/Groups\" aria-current=\"page\"|<nav class=\"layout__admin-navigation\">.*href=\"/Groups\" aria-current=\"page\".*href=\"/Slas\"", html.Replace("\n", " "));
+        Assert.Matches("<nav class=\"layout__admin-navigation\">.*href=\"/Users\".*href=\"/Groups\" aria-current=\"page\"", html.Replace("\n", " "));
         Assert.Contains("<form class=\"layout__search\" action=\"/Search\"", html);
         Assert.Matches("<a class=\"layout__navbar-help\" href=\"[^\"]+\"", html);
 

@@ -347,7 +347,7 @@ namespace Mimerex.WebApp.Models.Database
         public SuggestSectionModel GetSuggestModel(bool localized = true)
         {
             return new SuggestSectionModel(iHdSectionId, localized ? LocalizedSection : sHdSection, localized ? LocalizedSectionDesc : mHdSectionDesc, localized ? LocalizedSectionDescriptionHtml : DescriptionHtml, (int?)TileType, TileColorHexaString,
-                UrlHelper.Action("Icon", "Section", new { libIconId = LibraryIconId, version = CacheParams.SectionIcons.Value }), string.IsNullOrEmpty(sHdSectionNewHdTicketUrl) ? null : UrlHelper.Content(sHdSectionNewHdTicketUrl),
+                UrlHelper.Action("Icon", "Section", new { id = LibraryIconId, version = CacheParams.SectionIcons.Value }), string.IsNullOrEmpty(sHdSectionNewHdTicketUrl) ? null : UrlHelper.Content(sHdSectionNewHdTicketUrl),
                 TargetHdSectionId, DefaultTicketTemplateId);
         }
 

@@ -211,6 +211,12 @@ INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (3, N'Templ
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsTemplate, lintParentId) SELECT intClassId, N'Template', 1, 1, SCOPE_IDENTITY() FROM dbo.tblClass WHERE intClassId <> 3;
 -- The recycle bin, the hidden object of class 2 removed objects go to (Object.GetSpecialObject; the objects list reads it).
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (2, N'Recycle bin', 1, 1);
+-- The other hidden special objects Object.GetSpecialObject finds by class (008's ObjectClass.Code): the groups
+-- (Group, 20003; the move form tells of moving users and computers to it) and the "no object" placeholder
+-- (SPECIAL_BEZ_OBJEKTU, 20007; a new ticket's objects leave it out). Their classes have no template.
+INSERT dbo.tblClass (intClassId, bComputer) VALUES (20003, 0), (20007, 0);
+INSERT dbo.tblDict (lintClassId, txtText) VALUES (20003, N'Groups'), (20007, N'No object');
+INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (20003, N'Groups', 1, 1), (20007, N'No object', 1, 1);
 UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
 -- (a kind whose value has a column of NodeCust names it in ColumnName)
 INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Name', 0, 1, N'Name'), (N'Host name', 3, 1, N'Hostname'),

@@ -57,14 +57,16 @@ public class ObjectClass
     public string Name { get; set; }
 
     /// <summary>
-    /// Whether the class is one of the special root objects (trash, templates, imported objects),
-    /// which exist once each.
+    /// Whether the class is one of the special root objects (trash, templates, imported objects, the
+    /// groups, the "no object" placeholder), which exist once each.
     /// </summary>
     public static bool IsSpecial(int classId)
     {
         return classId == (int)Code.SpecObjTrash
             || classId == (int)Code.SpecObjTemplate
             || classId == (int)Code.SpecObjImported
-            || classId == (int)Code.SpecObjImportedEntraID;
+            || classId == (int)Code.SpecObjImportedEntraID
+            || classId == (int)Code.Group
+            || classId == (int)Code.SPECIAL_BEZ_OBJEKTU;
     }
 }

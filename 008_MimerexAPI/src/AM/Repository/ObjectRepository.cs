@@ -102,7 +102,7 @@ namespace Mimerex.API.AM.Repository
                 commandText: sql,
                 new { parentObjectId },
                 transaction: transaction,
-                flags: CommandFlags.Pipelined,
+                flags: CommandFlags.Pipelined | CommandFlags.Buffered,
                 cancellationToken: cancellationToken
             );
         }

@@ -472,7 +472,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         public ActionResult SearchTree(string searchedText = null, bool searchInNames = false, bool searchInProperties = false, int? selectedNodeId = null, bool modal = false)
         {
             CurrentUserSettings.AdminObjectTemplatesShowedAsGrid.Value = false;
-            return RedirectToAction("SearchTree", "Objects", new { searchedText, searchInNames, searchInProperties, selectedNodeId, modal, searchPurpose = Models.Objects.ObjectTreePurpose.Templates });
+            return RedirectToAction("SearchTree", "Objects", new { searchedText, searchInNames, searchInProperties, selectedNodeId, modal, purpose = Models.Objects.ObjectTreePurpose.Templates });
         }
 
         /// <summary>

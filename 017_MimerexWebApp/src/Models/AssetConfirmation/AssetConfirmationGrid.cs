@@ -95,7 +95,7 @@ public class AssetConfirmationGrid : WebGrid
 
             // An icon URL is added only when a class name is present; the icon ID may be null.
             if (rowData["ClassName"] != null)
-                data.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { iconId = (int?)rowData["lintIconId"], additionalParam = CacheParams.ObjectIcons.Value }));
+                data.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["lintIconId"], additionalParam = CacheParams.ObjectIcons.Value }));
 
             return data;
         }

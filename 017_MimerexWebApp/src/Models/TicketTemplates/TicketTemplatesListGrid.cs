@@ -137,7 +137,7 @@ namespace Mimerex.WebApp.Models.TicketTemplates
             if (rowData["LibraryIconId"] != null &&
                 int.TryParse(rowData["LibraryIconId"]?.ToString(), out int libraryIconId))
             {
-                rowData["LibraryIconId"] = UrlHelper.DefaultAction("Icon", "Section", new { sectionId = libraryIconId, cacheTime = CacheParams.SectionIcons.Value });
+                rowData["LibraryIconId"] = UrlHelper.DefaultAction("Icon", "Section", new { id = libraryIconId, cacheTime = CacheParams.SectionIcons.Value });
             }
 
             if (dbColumn == "sHdSection")
@@ -163,7 +163,7 @@ namespace Mimerex.WebApp.Models.TicketTemplates
                 // lists the first node and adds a count of the others.
                 if (rowData["Objects"] != null)
                 {
-                    htmlResult.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { iconId = (int?)rowData["lintIconId"], cacheTime = CacheParams.ObjectIcons.Value }));
+                    htmlResult.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["lintIconId"], cacheTime = CacheParams.ObjectIcons.Value }));
                 }
 
                 htmlResult.Add("isGrayedOut", false);

@@ -119,7 +119,7 @@ namespace Mimerex.WebApp.Models.Admin.AMIcons
                         var res = new Dictionary<string, object>();
                         // The icon is served by the Object Icon action, keyed by icon id and sized
                         // by the cached object icon setting.
-                        res.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { intObjectTypeId = (int?)rowData["id"], intSize = CacheParams.ObjectIcons.Value }));
+                        res.Add("iconPath", UrlHelper.DefaultAction("Icon", "Object", new { id = (int?)rowData["id"], intSize = CacheParams.ObjectIcons.Value }));
                         return res;
                     }
 

@@ -14,8 +14,9 @@ public class SdCommandsTests
     static int Ticket(ViewRendering site, string name) =>
         Convert.ToInt32(site.Scalar("SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = @name", ("@name", name)));
 
-    static object Unread(ViewRendering site, int ticketId) =>
-        site.Scalar("SELECT EventsNotDisplayed FROM dbo.PersonTicketDisplay WHERE PersonId = @person AND TicketId = @ticket", ("@person", site.PersonId), ("@ticket", ticketId));
+    // as the tickets list reads it (TicketsGrid's TicketDisplayed: ~ISNULL(EventsNotDisplayed, 1), 0 for an unread ticket)
+    static bool Unread(ViewRendering site, int ticketId) => Convert.ToInt32(site.Scalar(
+        "SELECT CAST(~ISNULL(EventsNotDisplayed, 1) AS int) FROM dbo.PersonTicketDisplay WHERE PersonId = @person AND TicketId = @ticket", ("@person", site.PersonId), ("@ticket", ticketId))) == 0;
 
     [Fact]
     public void MarkAsReadThenUnread_StoresTheSelectedTicketsReadMarks()
@@ -24,12 +25,12 @@ public class SdCommandsTests
         int first = Ticket(site, "Sample ticket name5"), second = Ticket(site, "Sample ticket name6");
 
         site.Controller<TicketsController>().MarkAsRead($"{first},{second}");
-        Assert.Equal(false, Unread(site, first));
-        Assert.Equal(false, Unread(site, second));
+        Assert.False(Unread(site, first));
+        Assert.False(Unread(site, second));
 
         site.Controller<TicketsController>().MarkAsUnread($"{first},{second}");
-        Assert.Equal(true, Unread(site, first));
-        Assert.Equal(true, Unread(site, second));
+        Assert.True(Unread(site, first));
+        Assert.True(Unread(site, second));
     }
 
     [Fact]

@@ -655,9 +655,10 @@ namespace SqlServerStandIn.Engine
 			AfterDml(r, rw, spec.OutputClause, spec.OutputIntoClause, sink, 0xC3);
 		}
 
-		string SetClauses(IList<SetClause> clauses, Rewriter rw, Func<string, string> wrap = null)
+		string SetClauses(IList<SetClause> clauses, Rewriter rw, Func<string, string> wrap = null, string table = null)
 		{
 			var parts = new List<string>();
+			var types = table != null ? ColumnTypes(table) : null;
 			foreach (var c in clauses)
 			{
 				if (c is not AssignmentSetClause a) throw new NotSupported("SET clause " + c.GetType().Name);
@@ -666,6 +667,9 @@ namespace SqlServerStandIn.Engine
 				var col = Rewriter.Quote(a.Column.MultiPartIdentifier.Identifiers[^1].Value);
 				var colRef = rw.Emit(a.Column);
 				var v = rw.Emit(a.NewValue);
+				// a string set into a bit column is converted as SQL Server converts it ('True' is 1), not stored as text
+				if (a.NewValue is StringLiteral && types != null && types.TryGetValue(a.Column.MultiPartIdentifier.Identifiers[^1].Value, out var type) && type.Kind == TypeKind.Bit)
+					v = $"tsql_cast({v}, 'bit', NULL, 0)";
 				v = a.AssignmentKind switch
 				{
 					AssignmentKind.Equals => v,
@@ -880,7 +884,7 @@ namespace SqlServerStandIn.Engine
 			{
 				table = TargetTable(spec.Target, out _);
 				var target = rw.Emit(spec.Target);
-				var sets = SetClauses(spec.SetClauses, rw);
+				var sets = SetClauses(spec.SetClauses, rw, table: table);
 				var where = spec.WhereClause != null ? " " + rw.Emit(spec.WhereClause) : "";
 				if (spec.TopRowFilter != null)
 					where = $" WHERE rowid IN (SELECT rowid FROM {target}{where} LIMIT {rw.Emit(spec.TopRowFilter.Expression)})";
@@ -903,7 +907,7 @@ namespace SqlServerStandIn.Engine
 				var cond = spec.WhereClause != null ? rw.EmitCondition(spec.WhereClause.SearchCondition) : "1";
 				if (refName == null)
 				{
-					var sets = SetClauses(spec.SetClauses, rw);
+					var sets = SetClauses(spec.SetClauses, rw, table: real);
 					sql = $"{with}UPDATE {Rewriter.Quote(real)} SET {sets} {from} WHERE {cond}";
 				}
 				else
@@ -911,7 +915,7 @@ namespace SqlServerStandIn.Engine
 					// UPDATE alias SET ... FROM t alias JOIN ...: each new value is read from the joined row of the
 					// updated row (by rowid), so unqualified names resolve inside the FROM as on SQL Server.
 					var rq = Rewriter.Quote(refName);
-					var sets = SetClauses(spec.SetClauses, rw, v => $"(SELECT {v} {from} WHERE {rq}.rowid = \"__upd\".rowid AND ({cond}) LIMIT 1)");
+					var sets = SetClauses(spec.SetClauses, rw, v => $"(SELECT {v} {from} WHERE {rq}.rowid = \"__upd\".rowid AND ({cond}) LIMIT 1)", real);
 					var limit = spec.TopRowFilter != null ? " LIMIT " + rw.Emit(spec.TopRowFilter.Expression) : "";
 					sql = $"{with}UPDATE {Rewriter.Quote(real)} AS \"__upd\" SET {sets} WHERE \"__upd\".rowid IN (SELECT {rq}.rowid {from} WHERE {cond}{limit})";
 					if (output != null && ReadsPseudo(output, "deleted"))

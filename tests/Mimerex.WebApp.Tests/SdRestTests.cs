@@ -1,14 +1,6 @@
 using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Routing;
-using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Controllers.SD;
 using Mimerex.WebApp.Models;
-using Mimerex.WebApp.Models.Diary;
-using Mimerex.WebApp.Models.Grid;
-using Mimerex.WebApp.Models.Grid.Callbacks;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Mimerex.WebApp.Tests;
@@ -76,25 +68,10 @@ public class SdRestTests
         Assert.Equal(1.5, site.Scalar("SELECT CAST(CAST('2025-06-07 12:00' AS datetime) - CAST('2025-06-06' AS datetime) AS float)"));
     }
 
-    /// <summary>The class of the act's row in the diary (DiaryGrid's select, as the diary page's script asks it).</summary>
+    /// <summary>The class of the act's row in the diary (the diary page's grid, as its script asks it).</summary>
     static async Task<string> DiaryRowClass(ViewRendering site, int actId)
     {
-        _ = site.Services;
-        var name = typeof(DiaryGrid).AssemblyQualifiedName;
-        var view = GridFactory.Create(name, site.PersonId).ActiveView;
-        var controller = site.Get<GridController>();
-        controller.ControllerContext = new ControllerContext(new ActionContext(site.HttpContext, new RouteData(), new ControllerActionDescriptor()));
-        var result = Assert.IsType<ContentResult>(await controller.CallbackAsync(new CallbackModel
-        {
-            name = name,
-            callback = "select",
-            command = "show",
-            viewId = view.ViewId,
-            viewName = view.Name,
-            additionalData = new Dictionary<string, string> { ["__setViewId"] = view.ViewId.ToString() },
-            fields = view.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width }).ToList(),
-        }, CancellationToken.None));
-        var rows = (string)JObject.Parse(result.Content)["rowsHtml"];
+        var rows = (string)(await GridPage.FirstSelectAsync(site, await site.RenderAsync<DiaryController>(c => c.Index())))["rowsHtml"]!;
         var row = Regex.Match(rows, $"<tr data-key=\"{actId}\"[^>]*?(?: class=\"(?<class>[^\"]*)\")?>");
         Assert.True(row.Success, "the diary lists the act");
         return row.Groups["class"].Value;

@@ -28,10 +28,10 @@ public class CommandBarAndSelectionTests
         var bar = Regex.Match(html, "<div class=\"layout__commands\">(.*?)<div class=\"commands commands__selection\">", RegexOptions.Singleline);
         Assert.True(bar.Success, "the layout renders no command bar");
         Assert.Contains(Resources.Localization.NewGroup, bar.Groups[1].Value);
-        // the ways between the areas, the administration lists, the search box and the help link
+        // the ways between the areas, the administration lists, the search box (Enter goes where its quick link goes) and the help link
         Assert.Matches("<nav class=\"layout__navigation\">.*href=\"/Administration\" aria-current=\"page\"", html.Replace("\n", " "));
         Assert.Matches("<nav class=\"layout__admin-navigation\">.*href=\"/Users\".*href=\"/Groups\" aria-current=\"page\"", html.Replace("\n", " "));
-        Assert.Contains("<form class=\"layout__search\" action=\"/Search\"", html);
+        Assert.Contains("<form class=\"layout__search\" action=\"/Search/QuickSearch\"", html);
         Assert.Matches("<a class=\"layout__navbar-help\" href=\"[^\"]+\"", html);
 
         // the Everyone group's row: its key, and the values deleteGroup reads

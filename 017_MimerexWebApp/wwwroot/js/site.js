@@ -163,7 +163,7 @@ function mimerexClickReject(element) {
 }
 
 // The layout's search box: while typing, it offers the quick search (Search/QuickSearch) of the text in
-// what the page searches; Enter searches through Search/Index (the form's own submit).
+// what the page searches; Enter goes there too (the form's own submit to Search/QuickSearch).
 $(document).on('input', '.layout__search input[type=search]', function () {
     var $form = $(this).closest('form');
     var text = $.trim($(this).val());

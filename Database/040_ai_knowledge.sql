@@ -85,7 +85,7 @@ GO
 CREATE TABLE [dbo].[KnowledgeFeedback] (
     [KnowledgeId] int NULL,
     [PersonId] int NULL,
-    [Rating] bit NOT NULL DEFAULT 0
+    [Rating] bit NULL
 );
 GO
 

@@ -13,10 +13,39 @@ using Xunit;
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
-/// The portal through ViewRendering, on a fresh database: a knowledge article's view.
+/// The portal through ViewRendering, on a fresh database: the sample service's form (Database/099's
+/// "Technical support") as GetCatalogBlock gives it, sent to CreateTicket; a knowledge article's view.
 /// </summary>
 public class PortalTests
 {
+    [Fact]
+    public async Task ServiceForm_SentToCreateTicket_StoresTheRequest()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tSlaRights (liHdSectionId, liSlaRightsSlaId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (2, 3, @person, 1)", ("@person", site.PersonId));
+
+        var block = (JsonResult)await site.Controller<PortalController>().GetCatalogBlockAsync(2, PortalBlockType.Form, null, 2, default);
+        string html = (string)block.Value!.GetType().GetProperty("html")!.GetValue(block.Value)!;
+        // the form's fields as the browser sends them (an unchecked box not), the subject filled in
+        var form = Regex.Matches(html, "<input\\b[^>]*?\\bname=\"([^\"]+)\"[^>]*?\\bvalue=\"([^\"]*)\"[^>]*>")
+            .Where(m => !m.Value.Contains("type=\"checkbox\"") || m.Value.Contains("checked"))
+            .GroupBy(m => WebUtility.HtmlDecode(m.Groups[1].Value), m => WebUtility.HtmlDecode(m.Groups[2].Value))
+            .ToDictionary(g => g.Key, g => new StringValues(g.ToArray()));
+        form["sHdTicket"] = "Printer does not print";
+        site.HttpContext.Request.Method = "POST";
+        site.HttpContext.Request.ContentType = "application/x-www-form-urlencoded";
+        site.HttpContext.Request.Form = new FormCollection(form);
+        var portal = site.Controller<PortalController>();
+        var posted = new NewTicketFromCatalogViewModel();
+        await portal.TryUpdateModelAsync(posted, "", new FormValueProvider(BindingSource.Form, site.HttpContext.Request.Form, CultureInfo.InvariantCulture));
+
+        var created = (JsonResult)await portal.CreateTicket(posted, default);
+
+        int ticketId = (int)created.Value!.GetType().GetProperty("href")!.GetValue(created.Value)!;
+        Assert.Equal(2, Convert.ToInt32(site.Scalar("SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = @id AND sHdTicket = N'Printer does not print' AND liHdTicketUserPersonId = @person",
+            ("@id", ticketId), ("@person", site.PersonId))));
+    }
+
     [Fact]
     public async Task OpenedArticle_CountsAView()
     {

@@ -395,7 +395,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
         public ActionResult NewFromCatalogWithObject(int? sectionId, int? objectId = null)
         {
-            return RedirectToAction("Index", "Portal", new { SectionId = sectionId, objectId = objectId });
+            return RedirectToAction("Index", "Portal", new { serviceId = sectionId, objectId = objectId });
         }
 
         public ActionResult NewFromCatalog(
@@ -405,7 +405,7 @@ namespace Mimerex.WebApp.Controllers.SD
             int? objectId = null
         )
         {
-            return RedirectToAction("Index", "Portal", new { SectionId = SectionId, objectId = objectId });
+            return RedirectToAction("Index", "Portal", new { serviceId = SectionId, objectId = objectId });
         }
     }
 }

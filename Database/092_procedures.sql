@@ -460,7 +460,8 @@ BEGIN
 END;
 GO
 
--- Sections a staff member may open requests in for a requester, matching @filter.
+-- Sections a staff member may open requests in for a requester, matching @filter, as the section rows
+-- tHdSection.SuggestSectionForRequester reads (its suggestion names them by LocalizedSection).
 CREATE PROCEDURE dbo.spHdSectionForRequesterSearch
     @filter nvarchar(400) = NULL,
     @defaultResults int = 100,
@@ -470,12 +471,12 @@ CREATE PROCEDURE dbo.spHdSectionForRequesterSearch
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT DISTINCT TOP (ISNULL(@defaultResults, 100)) s.iHdSectionId AS Id, s.sHdSection AS Name, s.sHdSectionShort AS ShortName, dbo.fnHdSectionWithoutLast(s.iHdSectionId) AS [Path]
+    SELECT TOP (ISNULL(@defaultResults, 100)) s.*, s.sHdSection AS LocalizedSection, s.mHdSectionDesc AS LocalizedSectionDesc, s.DescriptionHtml AS LocalizedSectionDescriptionHtml
     FROM dbo.tHdSection s
-    JOIN dbo.vSlaAccess sa ON sa.liSlaAccessHdSectionId = s.iHdSectionId AND sa.liSlaAccessPersonId = @requester
     WHERE s.dHdSectionRemoved IS NULL AND s.bHdSectionFolder = 0
+      AND EXISTS (SELECT 1 FROM dbo.vSlaAccess sa WHERE sa.liSlaAccessHdSectionId = s.iHdSectionId AND sa.liSlaAccessPersonId = @requester)
       AND (ISNULL(@filter, N'') = N'' OR s.sHdSection LIKE N'%' + @filter + N'%' OR s.sHdSectionShort LIKE N'%' + @filter + N'%')
-    ORDER BY Name;
+    ORDER BY s.sHdSection;
 END;
 GO
 

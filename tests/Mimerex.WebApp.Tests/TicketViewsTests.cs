@@ -94,7 +94,7 @@ public class TicketViewsTests
         var html = await site.RenderAsync<TicketController>(c => c.New(null, null, null, site.PersonId, null, null, 7, null, null));
 
         Assert.Contains("action=\"/Ticket/New\"", html);
-        Assert.Contains("name=\"liHdTicketHdSectionId\" type=\"hidden\" value=\"7\"", html);
+        Assert.Matches("data-suggest-url=\"/Section/SuggestSectionForRequester\\?personId=[0-9]+&amp;forNewTicketByOperator=True\"[^>]*name=\"liHdTicketHdSectionId\"[^>]*value=\"7\"", html);
         Assert.Contains("name=\"sHdTicket\"", html);
         Assert.Matches("class=\"async-link-button [^\"]*\" data-uniqueid=\"[0-9a-f-]{36}\"", html);
     }

@@ -190,7 +190,7 @@ INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
 -- (icon 1: the library's default icon, SectionController gives it to sections whose icon is removed; each uses its own
 -- SLA rights, SlaRightsSectionId its own id, as SectionService makes a service)
-INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3);
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2, 1), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3, 1);
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
 SET IDENTITY_INSERT dbo.tSla OFF;

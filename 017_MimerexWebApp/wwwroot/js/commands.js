@@ -189,6 +189,29 @@ function closeContextMenu() {
     $('body > .context-menu').remove();
 }
 
+// A ticket's "Get notifications" or "Cancel notifications" (url: its Ticket/GetNotifications or
+// Ticket/CancelNotifications address): the person subscribed or not, the page refreshed.
+function NotificationsStuff(url) {
+    return $.post(url).then(function () {
+        refreshTicketsPage();
+    });
+}
+
+// A custom command (url: its CustomCommands/CustomCommand address), run by the action; asJson: its answer
+// asked as JSON, which gives the address to go to (NavigateToUrl), or the result to show in the modal
+// (modalContent), or nothing to show; otherwise the command's page is opened.
+function CustomCommandControl(url, asJson) {
+    if (!asJson) {
+        window.location.href = url;
+        return;
+    }
+    return $.ajax({ url: url, type: 'POST', dataType: 'json', headers: { Accept: 'application/json' } }).then(function (answer) {
+        if (answer.NavigateToUrl) window.location.href = answer.NavigateToUrl;
+        else if (answer.modalContent) createModalDialog(answer.modalContent, function () { refreshTicketsPage(); });
+        else refreshTicketsPage();
+    });
+}
+
 // The submenus of the context menu and the bar (.shared-views-command, .view-options-normal-submenu)
 // that a page readies with $(...).dropdownsubmenu(): they open through the handlers below (and the
 // bar's fluent-menu), for menus made later too, so there is nothing left to ready.

@@ -59,6 +59,85 @@ function MoveObjects(ticketId, target) {
     });
 }
 
+// The selected tickets' command (path: the Tickets action and its query, e.g. 'Tickets/Assign' or
+// 'Tickets/Act?type=8'; ids: "12,15"): that action's form for the tickets, opened as the page a single
+// ticket's command opens; once saved, the action goes back to the tickets list.
+function multiSelectPost(path, ids) {
+    var $form = getFormTemplate(AppBase + path);
+    addParameterToForm($form, 'selectedTickets', ids);
+    addParameterToForm($form, 'Mode', 'tickets');
+    $form.appendTo(document.body)[0].submit();
+}
+
+// Take this: a ticket's (url: its Ticket/TakeThis address, asked by GET: its POST is the form's) or the
+// selected tickets' (url: Tickets/TakeThisMultiselect, ticketIds). The action answers its question (a
+// warning with the form that takes them, in the modal), where to go on (reload with URL), or that the
+// ticket is taken.
+function TakeThisControl(url, ticketIds) {
+    var ask = ticketIds ? $.post(url, { selectedTickets: ticketIds.join(',') }) : $.get(url);
+    return ask.then(function (answer) {
+        var html = answer && (answer.htmlData || answer.modalHtml);
+        if (html) {
+            createModalDialog(html, function (result) {
+                if (result && result.type === 'exception') {
+                    ShowModalDialog([DialogButtonFactory.Confirm()], result.message, Localization.Warning);
+                }
+                refreshTicketsPage();
+            });
+        } else if (answer && answer.reload && answer.URL) {
+            window.location.href = answer.URL;
+        } else {
+            refreshTicketsPage();
+        }
+    });
+}
+
+// The tickets removed (url: Tickets/Remove, remove true; after the question) or restored (url:
+// Tickets/RestoreRemoved, remove false).
+function RemoveTicket(url, ticketIds, remove) {
+    function post() {
+        return $.post(url, { selectedTickets: ticketIds.join(',') }).then(function () {
+            refreshTicketsPage();
+        });
+    }
+    if (!remove) return post();
+    ShowModalDialog([
+        DialogButtonFactory.Destructive(),
+        DialogButtonFactory.CancelDestructive()
+    ], Localization.DoYouReallyWantToRemoveAllSelectedItems, Localization.Warning, function (result) {
+        if (result === DialogButtons.Destructive) post();
+    });
+}
+
+// The grid (the end of its id) whose selected tickets the Tag command tags, given by the pages with more
+// than one list (the search, an object's related tickets) when their selection's commands are shown; the
+// tickets list's own grid otherwise.
+var ticketTagGridId = null;
+function tagSelectionForMultiselect(gridId) {
+    ticketTagGridId = gridId;
+}
+
+// The Tag command's choice (tagId; 0 takes the tag away) for the ticket ticketId, or for the selected
+// tickets when it is null: Tickets/SetTag.
+function setTicketTag(element, tagId, ticketId) {
+    var ids = [ticketId];
+    if (ticketId === null || ticketId === undefined) {
+        var $grid = ticketTagGridId ? $('[id="' + ticketTagGridId + '"], [id$="_' + ticketTagGridId + '"]').filter(function () { return !!$(this).data('alvaogrid'); }).first() : $();
+        if (!$grid.length && typeof gridSettings !== 'undefined') $grid = gridSettings.$grid;
+        ids = $.map($grid.data('alvaogrid') ? $grid.data('alvaogrid').selectedRows() : [], function (r) { return r.rowData.iHdTicketId || r.key; });
+    }
+    return $.post(AppBase + 'Tickets/SetTag', { selectedTickets: ids.join(','), ticketTagTypeId: tagId || '' }).then(function () {
+        refreshTicketsPage();
+    });
+}
+
+// The tickets list's note after a command for several tickets (message: the name the Tickets action
+// gave it): some tickets kept their state, or some notes weren't saved.
+function showWarningAfterTicketsAction(message) {
+    var text = message === 'showTicketStateCannotBeChangedMessage' ? Localization.TicketHasNotFilledRequiredFieldsForSelectedState : Localization.SomethingIsNotRight;
+    ShowModalDialog([DialogButtonFactory.Confirm()], text, Localization.Warning);
+}
+
 // Merges the tickets (their ids, "12,15") into one: Tickets/Merge's form in the modal.
 function mergeTickets(ticketIds) {
     ShowModalWindow(CreateUrl(AppBase + 'Tickets/Merge', { selectedTickets: ticketIds }), null, function () {
@@ -134,3 +213,22 @@ function changeActTheme(button) {
     });
     $(button).toggleClass('selected', light);
 }
+
+// A diary entry's text on a light background, or back (the button of its header, _DiaryDetailHeader).
+function changeDiaryActTheme(button) {
+    var $act = $(button).closest('.ticket-act-detail');
+    var light = !$act.hasClass('act-detail-body--light');
+    $act.toggleClass('act-detail-body--light', light).find('.act-content').css({ background: light ? '#fff' : '', color: light ? '#242424' : '' });
+    $(button).toggleClass('selected', light);
+}
+
+// The ticket's purchase order (Views/SD/Ticket/PurchaseOrder): categories and products are objects under the
+// vendor (a product under its category), so "New category" and "New product" open the objects tree at the
+// vendor (or the chosen category) in a new window to make it there.
+function PurchaseOrderHelper() {
+}
+
+PurchaseOrderHelper.prototype.newEntityRedirectFunction = function (category) {
+    var parentId = (!category && $('[name=CategoryId]').val()) || $('[name=VendorId]').val();
+    window.open(CreateUrl(AppBase + 'Objects/SearchTree', { selectedNodeId: parentId }), '_blank');
+};

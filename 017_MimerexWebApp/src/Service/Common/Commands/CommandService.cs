@@ -676,7 +676,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // below.
                 if (model.liHdTicketSolverPersonId != PersonPrincipal.CurrentPersonId && !isSolverDefined && (personIsConditionSatisfiedForRoleBehaviorSolver | personCanSetOperatorOnly | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember) && !model.DisplayCommandMoveToService)
                 {
-                    commands.Add(new Command(Localization.TakeThis, "TakeThis", "Ticket", new {id = model.iHdTicketId, uid = person.iPersonId}, null, "TakeThisControl('#placeholder#');", icon: new CommandIcon("hand_left_20_regular"), false, false, true, false));
+                    commands.Add(new Command(Localization.TakeThis, "TakeThis", "Ticket", new {id = model.iHdTicketId, Person = person.iPersonId}, null, "TakeThisControl('#placeholder#');", icon: new CommandIcon("hand_left_20_regular"), false, false, true, false));
                 }
 
                 // This is the primary Assign fallback for operators on an unassigned ticket when
@@ -879,7 +879,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // service is shown.
                 if (model.liHdTicketSolverPersonId != PersonPrincipal.CurrentPersonId && (personIsConditionSatisfiedForRoleBehaviorSolver | personCanSetOperatorOnly | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember) && (isSolverDefined | model.DisplayCommandMoveToService))
                 {
-                    moreCommands.Add(new Command(Localization.TakeThis, "TakeThis", "Ticket", new { id = model.iHdTicketId, uid = person.iPersonId }, null, "TakeThisControl('#placeholder#');", icon: new CommandIcon("hand_left_20_regular"), false, false, true, false));
+                    moreCommands.Add(new Command(Localization.TakeThis, "TakeThis", "Ticket", new { id = model.iHdTicketId, Person = person.iPersonId }, null, "TakeThisControl('#placeholder#');", icon: new CommandIcon("hand_left_20_regular"), false, false, true, false));
                 }
 
                 // Return to main solver needs either a solver person or a solver group to be set.

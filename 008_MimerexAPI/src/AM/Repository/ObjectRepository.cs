@@ -909,7 +909,7 @@ where c.intClassId=@classId
                     commandText: query,
                     parameters: new {objectsId},
                     transaction: scope.Transaction,
-                    flags: CommandFlags.Pipelined,
+                    flags: CommandFlags.Pipelined | CommandFlags.Buffered,
                     cancellationToken: cancellationToken
                 )
             );
@@ -1426,7 +1426,7 @@ where intNodeId = @objectId", new { objectId, uniqueId }, scope.Transaction);
                     commandText: sql,
                     parameters: new { objectIds },
                     transaction: scope.Transaction,
-                    flags: CommandFlags.Pipelined,
+                    flags: CommandFlags.Pipelined | CommandFlags.Buffered,
                     cancellationToken: cancellationToken
                 )
             );

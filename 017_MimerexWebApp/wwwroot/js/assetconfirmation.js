@@ -27,3 +27,18 @@ function postAssetConfirmation(button) {
         postAssets();
     }
 }
+
+// The asset check's note form (Views/AssetCheck/_Note) for the asset id: its found / not found choice (the
+// inputs named by the asset's id in .inventory-table-data, which carry data-found) keeps the note and reason
+// saved (updateChoice; a note of an assignment isn't the choice's) to go with the answers.
+function updateNoteGrid(id, note, reason, updateChoice) {
+    if (!updateChoice) return;
+    $('.inventory-table-data').find('input[name="' + id + '"]').attr({ 'data-note': note, 'data-reason': reason || '' });
+}
+
+// The note form closed unsaved: the asset's choice is taken back (remove: "not found" wants the note that
+// wasn't given), or stays.
+function resetDoubleCheckboxSelection(id, remove) {
+    if (!remove) return;
+    $('.inventory-table-data').find('input[name="' + id + '"]').prop('checked', false).removeAttr('data-found');
+}

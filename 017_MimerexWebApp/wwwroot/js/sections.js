@@ -14,6 +14,13 @@ function refreshSectionsPage() {
     }
 }
 
+// A service's rights after their form or removal (Views/Section/Rights, Views/Slas/SectionSlasRights): the
+// rights' grid loaded again, and the services' list or tree beside it, where the page shows one.
+function refreshGridAndSectionsFromPopup() {
+    gridSettings.$grid.alvaogrid('refresh');
+    if ($('#Hd-HdSectionListCtrl').length || $('.sectionContent #tree').length) refreshSectionsPage();
+}
+
 function removeOrRecoverSection(sectionId, remove, isSection) {
     var post = function () {
         $.post(AppBase + 'Section/RemoveOrRecover', { sectionId: sectionId, removeSection: remove }, function (data) {

@@ -44,3 +44,13 @@ function setUserProfile(personId) {
 function setUserPassword(personId) {
     ShowModalWindow(AppBase + 'User/SetPassword', { personId: personId });
 }
+
+// The detail the search's persons open beside a selected person (key): the person's detail (Person/Detail,
+// as a partial, or its modal form) on the tab, and the person's own page.
+function getPersonDetailOptions(key, tab, gridSettings, modal) {
+    return {
+        detailUrl: CreateUrl(AppBase + 'Person/Detail', { id: key, tab: tab || '', modal: !!modal }),
+        newPageUrl: CreateUrl(AppBase + 'Person/Detail', { id: key }),
+        gridSettings: gridSettings
+    };
+}

@@ -13,8 +13,7 @@ function Suggestion(field, options) {
     this.$text = $('<input type="text" class="form-control suggest__text" autocomplete="off">')
         .attr('placeholder', this.$field.attr('placeholder') || null)
         .prop('disabled', this.$field.prop('disabled')).prop('readOnly', this.$field.prop('readOnly'));
-    if (this.$field.prop('required')) this.$text.prop('required', true);
-    this.$chosen = $('<ul class="suggest__chosen" style="list-style:none;padding:0;margin:0"></ul>');
+    this.$chosen = $('<ul class="suggestListItems" style="list-style:none;padding:0;margin:0"></ul>');
     this.$list = $('<ul class="suggest__list" style="list-style:none;padding:0;margin:0;position:absolute;z-index:1000;background:#fff;border:1px solid #ccc;max-height:16em;overflow:auto;display:none"></ul>');
     this.$box = $('<div class="suggest" style="position:relative"></div>').append(this.$chosen, this.$text, this.$list);
     options.after.after(this.$box);
@@ -79,7 +78,7 @@ Suggestion.prototype.setItems = function (items) {
     this.$chosen.empty();
     if (this.multiple()) {
         $.each(items, function (i, item) {
-            $('<li class="suggest__item"></li>').text(self.name(item) + ' ').attr('data-id', self.id(item)).append(
+            $('<li class="suggestListItemData"></li>').text(self.name(item) + ' ').data('data', item).append(
                 $('<a href="#" class="suggest__remove" aria-label="remove">×</a>').on('click', function (e) {
                     e.preventDefault();
                     self.setItems(self.items.filter(function (x) { return x !== item; }));
@@ -102,9 +101,7 @@ Suggestion.prototype.refreshValues = function () {
     var self = this, ids = this.values();
     if (!ids.length) { this.items = []; this.$chosen.empty(); if (!this.multiple()) this.$text.val(''); return; }
     this.request('value', ids.join(',')).done(function (records) {
-        self.setItems(records && records.length ? records : ids.map(function (id) {
-            var item = {}; item[self.o.valueProperty] = id; return item;
-        }));
+        if (records && records.length) self.setItems(records);
     });
 };
 
@@ -155,7 +152,6 @@ function initSuggestions(root) {
             minLength: parseInt($el.attr('min-length') || '1', 10), typeDelay: parseInt($el.attr('type-delay') || '400', 10),
             showOnClick: $el.is('[show-on-click]'), queryParams: $el.attr('query-params') ? JSON.parse($el.attr('query-params')) : {}
         });
-        if ($el.is('[required]')) plugin.$text.prop('required', true);
         $el.add($input).data('plugin_suggestion', plugin);
         this.addById = $input[0].addById = plugin.addById.bind(plugin);
     });

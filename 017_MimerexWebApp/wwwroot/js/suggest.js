@@ -26,6 +26,7 @@ function Suggestion(field, options) {
         if (text.length < self.o.minLength) { self.$list.hide(); return; }
         timer = setTimeout(function () { self.suggest(text); }, self.o.typeDelay);
     }).on('focus', function () {
+        if (!self.multiple() && self.items.length) this.select();
         if (self.o.showOnClick && !self.$text.val()) self.suggest('');
     }).on('blur', function () {
         setTimeout(function () {
@@ -46,8 +47,8 @@ Suggestion.prototype.id = function (item) { return item[this.o.valueProperty] !=
 Suggestion.prototype.name = function (item) { return item[this.o.displayProperty] != null ? item[this.o.displayProperty] : this.id(item); };
 
 Suggestion.prototype.request = function (type, query) {
-    var url = this.o.url, params = $.extend({}, this.o.queryParams, { Type: type, Query: query, Delimiter: this.o.delimiter });
-    return $.getJSON(url + (url.indexOf('?') < 0 ? '?' : '&') + $.param(params));
+    // Posted, as the actions that name a verb take it; the parameters written in the address stay there.
+    return $.post(this.o.url, $.extend({}, this.o.queryParams, { Type: type, Query: query, Delimiter: this.o.delimiter }), null, 'json');
 };
 
 Suggestion.prototype.suggest = function (text) {
@@ -56,12 +57,17 @@ Suggestion.prototype.suggest = function (text) {
         if (self.$text.val() !== text) return;
         self.$list.empty();
         $.each(records || [], function (i, item) {
+            // A heading row (SuggestionRowType other than Result: a group's name, "no results") is shown, not chosen.
+            if (item.RowType && item.RowType !== 4) {
+                if (item.Name) $('<li style="padding:.25em .5em;font-weight:bold"></li>').text(item.Name).appendTo(self.$list);
+                return;
+            }
             if (self.id(item) === '' || self.values().indexOf(self.id(item)) >= 0) return;
             $('<li style="padding:.25em .5em;cursor:pointer"></li>').attr('data-index', i).text(self.name(item))
                 .on('mousedown', function (e) { e.preventDefault(); self.addSelectedItemToList(item); self.$list.hide(); })
                 .appendTo(self.$list);
         });
-        self.$list.toggle(self.$list.children().length > 0);
+        self.$list.toggle(self.$list.children('[data-index]').length > 0);
     });
 };
 
@@ -101,7 +107,7 @@ Suggestion.prototype.refreshValues = function () {
     var self = this, ids = this.values();
     if (!ids.length) { this.items = []; this.$chosen.empty(); if (!this.multiple()) this.$text.val(''); return; }
     this.request('value', ids.join(',')).done(function (records) {
-        if (records && records.length) self.setItems(records);
+        if (records && records.length && self.values().join(',') === ids.join(',')) self.setItems(records);
     });
 };
 

@@ -111,10 +111,12 @@ Suggestion.prototype.refreshValues = function () {
     });
 };
 
+// Adds the record of the id (its name read as the field's ids are), keeping those already chosen.
 Suggestion.prototype.addById = function (id) {
-    var ids = this.multiple() ? this.values().concat([String(id)]) : [String(id)];
-    this.o.input.val(ids.join(this.o.delimiter));
-    this.refreshValues();
+    var self = this;
+    this.request('value', String(id)).done(function (records) {
+        if (records && records.length) self.addSelectedItemToList(records[0]);
+    });
 };
 
 $.fn.suggestionbox = function (method) {

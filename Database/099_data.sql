@@ -152,6 +152,15 @@ GO
 -- 66: the subject of the act that carries the message for approvers when a ticket enters approval
 -- (MessageTemplateService.GenerateUnevaluatedComment).
 INSERT dbo.tString (iStringId, mString) VALUES (66, N'Request for approval');
+-- 3 and 46: the To and Cc labels of each earlier act a forwarded ticket quotes, and 4 the text it begins with,
+-- whose $$<signature>$$ marks where the signature goes (ActNewModel.PrepareMessage); 72 and 79: the default
+-- messages of an approval state to its approvers and of a state to its requester, unless the state has its own
+-- (TicketStateRepository); 164 and 165: the object log's entries of a ticket made for and removed from an object,
+-- $1 its name (TicketNodeRepository); 167: the name of a licence's user the object tree doesn't hold (M365LicenseImportService).
+INSERT dbo.tString (iStringId, mString) VALUES (3, N'To'), (46, N'Cc'), (4, CONCAT(NCHAR(13), NCHAR(10), NCHAR(13), NCHAR(10), N'$$<signature>$$', NCHAR(13), NCHAR(10))),
+    (72, N'Please approve or reject the request [$TicketID$].[$CommentForApprover$]'),
+    (79, N'The state of your request [$TicketID$] has changed.[$CommentForRequester$]'),
+    (164, N'Request $1 created'), (165, N'Request $1 removed'), (167, N'External user');
 GO
 
 -- The base rows of a new installation that the first run builds on: the registration gives the first

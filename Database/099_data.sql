@@ -170,6 +170,13 @@ GO
 -- service levels 1, 3, 4 and 8, the object classes it makes objects of (each with its default
 -- template), the property kinds it fills and the ticket columns its templates fill.
 INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators'), (17, N'KindReaders'), (18, N'KindManagers');
+-- The other behaviours the code looks up (Role.GetSystemRole, PersonRights.HaveGlobalRole), each with its system
+-- group below: e.g. a data query example is shared with the SQL query managers (25) or, for the scans, with the
+-- asset administrators and the detection managers (12) (DataQueryService.CreateExample).
+INSERT dbo.RoleBehavior (id, Name) VALUES (7, N'ContactsManagers'), (9, N'SoftwareLicenseManagers'), (10, N'AssetReaders'), (11, N'AssetManagers'),
+    (12, N'HwAndSwDetectionsManagers'), (13, N'Accountants'), (14, N'AssetRelationsManagers'), (15, N'AssetRelationsReaders'), (16, N'AssetSwProfilesManagers'),
+    (19, N'InsiderPreviewTesters'), (20, N'RegisteredUsers'), (21, N'SectionAdmin'), (22, N'SettingsManager'), (23, N'CustomApplicationsManager'),
+    (24, N'TicketRequesterAuthority'), (25, N'SqlQueryManagers'), (26, N'KnowledgeBaseRootAdministrator'), (27, N'ContactsReader'), (28, N'ReportReaders');
 UPDATE dbo.RoleBehavior SET RoleBehavior = Name;
 SET IDENTITY_INSERT dbo.tRole ON;
 INSERT dbo.tRole (iRoleId, sRole, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
@@ -181,7 +188,27 @@ INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsS
 VALUES (N'Asset administrators', N'Administrators of the asset management', 8, 0, GETUTCDATE(), 0, 0),
     -- the readers and managers of property kinds a new kind gives rights to (RoleBehavior.EnumId)
     (N'Property readers', N'Readers of the object properties', 17, 0, GETUTCDATE(), 0, 0),
-    (N'Property managers', N'Managers of the object properties', 18, 0, GETUTCDATE(), 0, 0);
+    (N'Property managers', N'Managers of the object properties', 18, 0, GETUTCDATE(), 0, 0),
+    (N'Work time', N'Persons who report their work time', 2, 0, GETUTCDATE(), 0, 0),
+    (N'Contacts managers', N'Managers of the contacts', 7, 0, GETUTCDATE(), 0, 0),
+    (N'Software license managers', N'Managers of the software licenses', 9, 0, GETUTCDATE(), 0, 0),
+    (N'Asset readers', N'Readers of the asset management', 10, 0, GETUTCDATE(), 0, 0),
+    (N'Asset managers', N'Managers of the assets', 11, 0, GETUTCDATE(), 0, 0),
+    (N'Detection managers', N'Managers of the hardware and software detections', 12, 0, GETUTCDATE(), 0, 0),
+    (N'Accountants', N'Accountants of the assets', 13, 0, GETUTCDATE(), 0, 0),
+    (N'Asset relations managers', N'Managers of the relations of assets', 14, 0, GETUTCDATE(), 0, 0),
+    (N'Asset relations readers', N'Readers of the relations of assets', 15, 0, GETUTCDATE(), 0, 0),
+    (N'Software profile managers', N'Managers of the software profiles', 16, 0, GETUTCDATE(), 0, 0),
+    (N'Insider preview testers', N'Testers of the insider previews', 19, 0, GETUTCDATE(), 0, 0),
+    (N'Registered users', N'Persons registered through the site', 20, 0, GETUTCDATE(), 0, 0),
+    (N'Service administrators', N'Administrators of the services', 21, 0, GETUTCDATE(), 0, 0),
+    (N'Settings managers', N'Managers of the settings', 22, 0, GETUTCDATE(), 0, 0),
+    (N'Custom application managers', N'Managers of the custom applications', 23, 0, GETUTCDATE(), 0, 0),
+    (N'Requesters for others', N'Persons who file requests for others', 24, 0, GETUTCDATE(), 0, 0),
+    (N'SQL query managers', N'Managers of the data queries', 25, 0, GETUTCDATE(), 0, 0),
+    (N'Knowledge base administrators', N'Administrators of the knowledge base', 26, 0, GETUTCDATE(), 0, 0),
+    (N'Contacts readers', N'Readers of the contacts', 27, 0, GETUTCDATE(), 0, 0),
+    (N'Report readers', N'Readers of the reports', 28, 0, GETUTCDATE(), 0, 0);
 -- The administrators' group (the first administrator joins it at registration) is a member of the property managers.
 INSERT dbo.tRoleRole (liRoleRoleRoleId, liRoleRoleMemberRoleId) SELECT m.iRoleId, a.iRoleId FROM dbo.tRole m JOIN dbo.tRole a ON a.RoleBehaviorId = 3 WHERE m.RoleBehaviorId = 18;
 SET IDENTITY_INSERT dbo.TicketType ON;
@@ -293,6 +320,8 @@ GO
 -- plus the urgency's less one (TicketRepository.CalcPriority). The kinds of time off by the ids the
 -- attendance report counts (1 illness, 2 vacation, 3 paid, 4 unpaid).
 INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'Impact', N'Impact'), (N'tHdTicket', N'Urgency', N'Urgency'), (N'tHdTicket', N'Priority', N'Priority');
+-- The ticket's organization and device code, which a ticket template stores its defaults under (TicketTemplateModel).
+INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'RelatedAccountId', N'Organization'), (N'tHdTicket', N'sHdTicketDeviceCode', N'Device code');
 INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Low', 1), (N'Medium', 2), (N'High', 3)) v(Name, nOrder)

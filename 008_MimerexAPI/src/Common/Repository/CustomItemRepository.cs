@@ -189,6 +189,9 @@ internal class CustomItemRepository : RepositoryBase, ICustomItemRepository
 	public IDictionary<string, object?> UpdateValues(IEnumerable<ColumnValue> columns, string tableName, int entityId, bool outputOldValues)
 	{
 		StringBuilder insertSqlMask = new StringBuilder();
+		// A record whose custom table holds no row for it yet (nothing makes one when the record is made) gets
+		// its row first, so the update stores the values.
+		insertSqlMask.AppendLine("IF NOT EXISTS (SELECT 1 FROM {0} WHERE {1} = @RecordId) INSERT {0} ({1}) VALUES (@RecordId);");
 		insertSqlMask.Append("UPDATE {0} SET ");
 		// The SET list and the parameter loop below both number the columns by enumeration order,
 		// so @pN lines up only if columns yields the same order each time.

@@ -15,9 +15,9 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool ValueNewBit { get; set; }
 
-        public virtual DateTime ValueNewDate { get; set; }
+        public virtual DateTime? ValueNewDate { get; set; }
 
-        public virtual DateTime ValueNewDateTime { get; set; }
+        public virtual DateTime? ValueNewDateTime { get; set; }
 
         public virtual double ValueNewFloat { get; set; }
 
@@ -27,9 +27,9 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual bool ValueOldBit { get; set; }
 
-        public virtual DateTime ValueOldDate { get; set; }
+        public virtual DateTime? ValueOldDate { get; set; }
 
-        public virtual DateTime ValueOldDateTime { get; set; }
+        public virtual DateTime? ValueOldDateTime { get; set; }
 
         public virtual double ValueOldFloat { get; set; }
 

@@ -856,11 +856,13 @@ CREATE PROCEDURE Internal.spRequestCustomColumns
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT c.iColumnId, c.sColumn, c.LocalizedTitle, c.[Type], c.nOrder
+    -- Each column as CustomColumns.GetValues reads it (tColumn's fields), with the ticket's values under the columns' names.
+    SELECT c.bUseColumnValue, c.iColumnId, c.mDescription, c.Multiline, c.nOrder, c.Removed, c.sColumn, c.sTable, c.sTitle, c.[Type] AS sType,
+        c.MaxLength AS nLength, c.Localize, c.ColumnLocaleId, c.LocalizedTitle, c.LocalizedDescription, c.RoleId, c.[Precision], c.IncludeInIntegrations, TC.*
     FROM dbo.vColumnLoc c
+    LEFT JOIN dbo.tHdTicketCust TC ON TC.liHdTicketId = @HdTicketId
     WHERE c.sTable = N'tHdTicketCust' AND c.Removed IS NULL AND c.ColumnLocaleId = @LocaleId
     ORDER BY c.nOrder;
-    SELECT * FROM dbo.tHdTicketCust WHERE liHdTicketId = @HdTicketId;
 END;
 GO
 

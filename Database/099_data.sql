@@ -254,6 +254,8 @@ INSERT dbo.tblClass (intClassId, bComputer) VALUES (20003, 0), (20007, 0);
 INSERT dbo.tblDict (lintClassId, txtText) VALUES (20003, N'Groups'), (20007, N'No object');
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (20003, N'Groups', 1, 1), (20007, N'No object', 1, 1);
 UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
+-- Their ancestors (tblNodeParent), which the trees read: the templates tree lists the templates under the templates root.
+EXEC dbo.spRefreshNodeParent;
 -- (a kind whose value has a column of NodeCust names it in ColumnName)
 INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Name', 0, 1, N'Name'), (N'Host name', 3, 1, N'Hostname'),
     (N'Serial number', 12, 1, N'SerialNumber'), (N'Manufacturer', 16, 1, N'Manufacturer'), (N'Supplier', 38, 1, N'Supplier'), (N'Purchase date', 40, 2, N'PurchaseDate'),
@@ -362,6 +364,14 @@ SET IDENTITY_INSERT dbo.WebhookTopic ON;
 INSERT dbo.WebhookTopic (id, Name) VALUES (1, N'Ticket transitions to status'), (2, N'Ticket field changed'),
     (3, N'Object created'), (4, N'Object moved'), (5, N'Object property changed');
 SET IDENTITY_INSERT dbo.WebhookTopic OFF;
+GO
+
+-- The ticket tags a person marks tickets with (the tickets' Tag command lists TicketTagType in the person's
+-- language, TicketTagTypeLoc), each with its colour, in each language of tLocale.
+INSERT dbo.TicketTagType (id, Color, Name) VALUES (1, N'#D13438', N'Red'), (2, N'#CA5010', N'Orange'),
+    (3, N'#FCE100', N'Yellow'), (4, N'#107C10', N'Green'), (5, N'#0078D4', N'Blue'), (6, N'#8764B8', N'Purple');
+INSERT dbo.TicketTagTypeLoc (LocaleId, TicketTagTypeId, Name)
+SELECT l.iLocaleId, t.id, t.Name FROM dbo.tLocale l CROSS JOIN dbo.TicketTagType t;
 GO
 
 -- The localized names of the states, ticket type, sections, service levels and column values above in

@@ -219,6 +219,15 @@ INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, Custom
 -- The shared expired state (no process, behaviour 9) an approval state's expiry leads to by default
 -- (ProcessRepository.FindExpiredState, EditStateModel).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Expired', 9, NULL);
+-- The shared system states the recycle bin moves a ticket into and out of (RemoveTicketService takes the first
+-- active state of behaviour 6, Remove, and 7, RestoreRemoved: TicketStateRepository.GetSystemStateByBehaviorId).
+INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Removed', 6, NULL), (N'Recovered', 7, NULL);
+-- The request's workflow: the states a ticket may move to from its state (ftTicketStateList), so a new ticket
+-- can be assigned or resolved, an assigned one resolved and a resolved one closed.
+INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) SELECT b.id, e.id
+    FROM (VALUES (1, 2), (1, 3), (2, 3), (3, 11)) v(b, e)
+    JOIN dbo.TicketState b ON b.TicketTypeId = 1 AND b.TicketStateBehaviorId = v.b
+    JOIN dbo.TicketState e ON e.TicketTypeId = 1 AND e.TicketStateBehaviorId = v.e;
 SET IDENTITY_INSERT dbo.TicketRelationType ON;
 INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N'Related to', N'Related to', 0), (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1),
     -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)

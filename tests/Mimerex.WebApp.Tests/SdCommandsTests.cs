@@ -93,4 +93,20 @@ public class SdCommandsTests
         site.Controller<WorkLoadsController>().Edit(Form(6));
         Assert.Equal(6, site.Scalar("SELECT iWorkHoursPerDay FROM dbo.tWorkLoad WHERE liPersonId = @person AND dEnd IS NULL", ("@person", site.PersonId)));
     }
+
+    [Fact]
+    public void RemoveThenRestore_MovesTheSelectedTicketsToTheBinAndBack()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int first = Ticket(site, "Sample ticket name6"), second = Ticket(site, "Sample ticket name7");
+        object Removed(int ticketId) => site.Scalar("SELECT dHdTicketRemoved FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", ticketId));
+
+        site.Controller<TicketsController>().Remove($"{first},{second}");
+        Assert.IsType<DateTime>(Removed(first));
+        Assert.IsType<DateTime>(Removed(second));
+
+        site.Controller<TicketsController>().RestoreRemoved($"{first},{second}");
+        Assert.IsType<DBNull>(Removed(first));
+        Assert.IsType<DBNull>(Removed(second));
+    }
 }

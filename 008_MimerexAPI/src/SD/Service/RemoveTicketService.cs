@@ -131,7 +131,7 @@ namespace Mimerex.API.SD.Service
                 if (!ticketRepository.Exists(ticketId)) throw new ArgumentException("ticketId");
                 var ticket = ticketRepository.GetById(ticketId);
                 if (personRightsService.HaveTicketRole(personId, ticket.iHdTicketId, ticket.liHdTicketHdSectionId,
-                    TicketRoles.SectionSolver | TicketRoles.SectionOperator | TicketRoles.SectionManager))
+                    TicketRoles.SectionSolver | TicketRoles.SectionOperator | TicketRoles.SectionManager, includeRemovedTicket: true))
                 {
                     ticket.dHdTicketRemoved = null;
                     ticketRepository.Update(ticket);

@@ -80,6 +80,8 @@ delete from NodeCust where NodeId in ({sampleNodes});
 delete from tblInstHist where lintComputerNodeId in ({sampleNodes});
 delete from tblHistory where lintNodeId in ({sampleNodes});
 delete from tblLog where lintNodeId in ({sampleNodes});
+delete from NodeRelationCust where NodeRelationId in (select id from NodeRelation where BeginNodeId in ({sampleNodes}) or EndNodeId in ({sampleNodes}));
+delete from NodeRelationCustChange where NodeRelationId in (select id from NodeRelation where BeginNodeId in ({sampleNodes}) or EndNodeId in ({sampleNodes}));
 delete from NodeRelation where BeginNodeId in ({sampleNodes}) or EndNodeId in ({sampleNodes});
 delete from tblNodeParent where lintNodeId in ({sampleNodes}) or lintParentNodeId in ({sampleNodes});
 delete from tblNode where IsSample = 1;

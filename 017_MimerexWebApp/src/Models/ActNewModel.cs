@@ -233,6 +233,7 @@ namespace Mimerex.WebApp.Models
             liActKindId = (int)type.Value;
             Type = type;
             ActFromPerson = PersonPrincipal.CurrentPerson;
+            liActFromPersonId = PersonPrincipal.CurrentPersonId;
             Cost = new WorkTimeCostModel();
             DatetimeOfCreate = new CustomDateTimeModel(DateTime.UtcNow, true);
             UserRead = false;

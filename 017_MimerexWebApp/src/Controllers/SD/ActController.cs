@@ -91,7 +91,25 @@ namespace Mimerex.WebApp.Controllers.SD
         [HttpPost]
         public ActionResult New(ActNewModel model)
         {
-            return model.ValidateAndExecute(this) ?? EmptyResultView();
+            if (model.Type is null or tActKind.ActKind.Email)
+            {
+                return model.ValidateAndExecute(this) ?? EmptyResultView();
+            }
+            // a note, a call or another kind is stored without mail (ActNewModel.Execute)
+            try
+            {
+                model.Execute();
+            }
+            catch (API.SD.Exceptions.ValidationException ex)
+            {
+                ModelState.AddModelError(string.Empty, ex.Message);
+                return model.IsAjaxRequest ? PPartialView("_ActNewDetail", model) : PView(model);
+            }
+            if (IsDrawerRequest)
+            {
+                return EmptyResultView();
+            }
+            return model.IsAjaxRequest ? StatusCode(204) : RedirectToAction("Index", "Ticket", new { id = model.liActHdTicketId });
         }
 
         // GET: /Act/Edit/{id}

@@ -9,23 +9,23 @@ namespace Mimerex.WebApp.Mappers.AM
     internal static partial class DocumentFolderMapper
     {
         /// <summary>
-        /// Builds a new folder and fills it through ApplyToDocumentFolder, so create and update
-        /// share one set of mapping rules and a change to them affects both.
+        /// Builds the folder of the form's id (0 for a new one) and fills it through
+        /// ApplyToDocumentFolder, so create and update share one set of mapping rules.
         /// </summary>
         public static DocumentFolder ToDocumentFolder(this EditDocumentFolderViewModel source)
         {
-            var documentFolder = new DocumentFolder();
+            var documentFolder = new DocumentFolder { id = source.id };
             ApplyToDocumentFolder(source, documentFolder);
             return documentFolder;
         }
 
         /// <summary>
-        /// Same pattern as for folders: a new right is filled by ApplyToDocumentFolderRight, so
-        /// creating and editing stay in step.
+        /// Same pattern as for folders: the right of the form's id is filled by
+        /// ApplyToDocumentFolderRight, so creating and editing stay in step.
         /// </summary>
         public static DocumentFolderRight ToDocumentFolderRight(this EditDocumentFolderRightViewModel source)
         {
-            var documentFolderRight = new DocumentFolderRight();
+            var documentFolderRight = new DocumentFolderRight { id = source.id };
             ApplyToDocumentFolderRight(source, documentFolderRight);
             return documentFolderRight;
         }

@@ -1,0 +1,50 @@
+using Microsoft.AspNetCore.Mvc;
+using Mimerex.WebApp.Controllers.Admin;
+using Mimerex.WebApp.Controllers.AM;
+using Mimerex.WebApp.ViewModels.Admin;
+using Mimerex.WebApp.Models.Database;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The document folder's form and a document's form, behind the licence check through ViewRendering on
+/// a fresh database, signed in as a member of the administrators' and asset administrators' groups.
+/// </summary>
+public class AmDocumentFormsTests
+{
+    static ViewRendering AdministratorsSite()
+    {
+        var site = new ViewRendering();
+        _ = site.Services;
+        foreach (int behavior in new[] { 3, 8 })
+            tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = @behavior", ("@behavior", behavior))), null, site.PersonId.ToString());
+        return site;
+    }
+
+    [Fact]
+    public void DocumentFolder_SavedUnchanged_StaysOneFolder()
+    {
+        using var site = AdministratorsSite();
+        site.Controller<DocumentFolderController>().Edit(new EditDocumentFolderViewModel { Name = "Contracts", Objects = true });
+        int id = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.DocumentFolder WHERE Name = N'Contracts'"));
+
+        // the folder's form as Edit/{id} shows it, posted unchanged
+        var form = (EditDocumentFolderViewModel)((PartialViewResult)site.Controller<DocumentFolderController>().Edit(id)).Model;
+        site.Controller<DocumentFolderController>().Edit(form);
+
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.DocumentFolder WHERE Name = N'Contracts'")));
+    }
+
+    [Fact]
+    public async Task NewDocumentForm_OffersTheFolders()
+    {
+        using var site = AdministratorsSite();
+        site.Controller<DocumentFolderController>().Edit(new EditDocumentFolderViewModel { Name = "Contracts", Objects = true });
+        int id = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.DocumentFolder WHERE Name = N'Contracts'"));
+
+        var html = await site.RenderAsync<AMDocumentController>(c => c.Edit(null, null, null));
+
+        Assert.Matches($"<select[^>]*name=\"DocumentFolder\"[^>]*>\\s*<option[^>]*value=\"{id}\">Contracts</option>", html);
+    }
+}

@@ -152,6 +152,15 @@ GO
 -- 66: the subject of the act that carries the message for approvers when a ticket enters approval
 -- (MessageTemplateService.GenerateUnevaluatedComment).
 INSERT dbo.tString (iStringId, mString) VALUES (66, N'Request for approval');
+-- 3 and 46: the To and Cc labels of each earlier act a forwarded ticket quotes, and 4 the text it begins with,
+-- whose $$<signature>$$ marks where the signature goes (ActNewModel.PrepareMessage); 72 and 79: the default
+-- messages of an approval state to its approvers and of a state to its requester, unless the state has its own
+-- (TicketStateRepository); 164 and 165: the object log's entries of a ticket made for and removed from an object,
+-- $1 its name (TicketNodeRepository); 167: the name of a licence's user the object tree doesn't hold (M365LicenseImportService).
+INSERT dbo.tString (iStringId, mString) VALUES (3, N'To'), (46, N'Cc'), (4, CONCAT(NCHAR(13), NCHAR(10), NCHAR(13), NCHAR(10), N'$$<signature>$$', NCHAR(13), NCHAR(10))),
+    (72, N'Please approve or reject the request [$TicketID$].[$CommentForApprover$]'),
+    (79, N'The state of your request [$TicketID$] has changed.[$CommentForRequester$]'),
+    (164, N'Request $1 created'), (165, N'Request $1 removed'), (167, N'External user');
 GO
 
 -- The base rows of a new installation that the first run builds on: the registration gives the first
@@ -161,6 +170,13 @@ GO
 -- service levels 1, 3, 4 and 8, the object classes it makes objects of (each with its default
 -- template), the property kinds it fills and the ticket columns its templates fill.
 INSERT dbo.RoleBehavior (id, Name) VALUES (8, N'AssetAdministrators'), (17, N'KindReaders'), (18, N'KindManagers');
+-- The other behaviours the code looks up (Role.GetSystemRole, PersonRights.HaveGlobalRole), each with its system
+-- group below: e.g. a data query example is shared with the SQL query managers (25) or, for the scans, with the
+-- asset administrators and the detection managers (12) (DataQueryService.CreateExample).
+INSERT dbo.RoleBehavior (id, Name) VALUES (7, N'ContactsManagers'), (9, N'SoftwareLicenseManagers'), (10, N'AssetReaders'), (11, N'AssetManagers'),
+    (12, N'HwAndSwDetectionsManagers'), (13, N'Accountants'), (14, N'AssetRelationsManagers'), (15, N'AssetRelationsReaders'), (16, N'AssetSwProfilesManagers'),
+    (19, N'InsiderPreviewTesters'), (20, N'RegisteredUsers'), (21, N'SectionAdmin'), (22, N'SettingsManager'), (23, N'CustomApplicationsManager'),
+    (24, N'TicketRequesterAuthority'), (25, N'SqlQueryManagers'), (26, N'KnowledgeBaseRootAdministrator'), (27, N'ContactsReader'), (28, N'ReportReaders');
 UPDATE dbo.RoleBehavior SET RoleBehavior = Name;
 SET IDENTITY_INSERT dbo.tRole ON;
 INSERT dbo.tRole (iRoleId, sRole, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
@@ -172,7 +188,27 @@ INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsS
 VALUES (N'Asset administrators', N'Administrators of the asset management', 8, 0, GETUTCDATE(), 0, 0),
     -- the readers and managers of property kinds a new kind gives rights to (RoleBehavior.EnumId)
     (N'Property readers', N'Readers of the object properties', 17, 0, GETUTCDATE(), 0, 0),
-    (N'Property managers', N'Managers of the object properties', 18, 0, GETUTCDATE(), 0, 0);
+    (N'Property managers', N'Managers of the object properties', 18, 0, GETUTCDATE(), 0, 0),
+    (N'Work time', N'Persons who report their work time', 2, 0, GETUTCDATE(), 0, 0),
+    (N'Contacts managers', N'Managers of the contacts', 7, 0, GETUTCDATE(), 0, 0),
+    (N'Software license managers', N'Managers of the software licenses', 9, 0, GETUTCDATE(), 0, 0),
+    (N'Asset readers', N'Readers of the asset management', 10, 0, GETUTCDATE(), 0, 0),
+    (N'Asset managers', N'Managers of the assets', 11, 0, GETUTCDATE(), 0, 0),
+    (N'Detection managers', N'Managers of the hardware and software detections', 12, 0, GETUTCDATE(), 0, 0),
+    (N'Accountants', N'Accountants of the assets', 13, 0, GETUTCDATE(), 0, 0),
+    (N'Asset relations managers', N'Managers of the relations of assets', 14, 0, GETUTCDATE(), 0, 0),
+    (N'Asset relations readers', N'Readers of the relations of assets', 15, 0, GETUTCDATE(), 0, 0),
+    (N'Software profile managers', N'Managers of the software profiles', 16, 0, GETUTCDATE(), 0, 0),
+    (N'Insider preview testers', N'Testers of the insider previews', 19, 0, GETUTCDATE(), 0, 0),
+    (N'Registered users', N'Persons registered through the site', 20, 0, GETUTCDATE(), 0, 0),
+    (N'Service administrators', N'Administrators of the services', 21, 0, GETUTCDATE(), 0, 0),
+    (N'Settings managers', N'Managers of the settings', 22, 0, GETUTCDATE(), 0, 0),
+    (N'Custom application managers', N'Managers of the custom applications', 23, 0, GETUTCDATE(), 0, 0),
+    (N'Requesters for others', N'Persons who file requests for others', 24, 0, GETUTCDATE(), 0, 0),
+    (N'SQL query managers', N'Managers of the data queries', 25, 0, GETUTCDATE(), 0, 0),
+    (N'Knowledge base administrators', N'Administrators of the knowledge base', 26, 0, GETUTCDATE(), 0, 0),
+    (N'Contacts readers', N'Readers of the contacts', 27, 0, GETUTCDATE(), 0, 0),
+    (N'Report readers', N'Readers of the reports', 28, 0, GETUTCDATE(), 0, 0);
 -- The administrators' group (the first administrator joins it at registration) is a member of the property managers.
 INSERT dbo.tRoleRole (liRoleRoleRoleId, liRoleRoleMemberRoleId) SELECT m.iRoleId, a.iRoleId FROM dbo.tRole m JOIN dbo.tRole a ON a.RoleBehaviorId = 3 WHERE m.RoleBehaviorId = 18;
 SET IDENTITY_INSERT dbo.TicketType ON;
@@ -190,7 +226,7 @@ INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
 -- (icon 1: the library's default icon, SectionController gives it to sections whose icon is removed; each uses its own
 -- SLA rights, SlaRightsSectionId its own id, as SectionService makes a service)
-INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3);
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2, 1), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3, 1);
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
 SET IDENTITY_INSERT dbo.tSla OFF;
@@ -218,6 +254,8 @@ INSERT dbo.tblClass (intClassId, bComputer) VALUES (20003, 0), (20007, 0);
 INSERT dbo.tblDict (lintClassId, txtText) VALUES (20003, N'Groups'), (20007, N'No object');
 INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsHidden) VALUES (20003, N'Groups', 1, 1), (20007, N'No object', 1, 1);
 UPDATE c SET DefaultObjectTemplateNodeId = n.intNodeId FROM dbo.tblClass c JOIN dbo.tblNode n ON n.lintClassId = c.intClassId AND n.IsTemplate = 1;
+-- Their ancestors (tblNodeParent), which the trees read: the templates tree lists the templates under the templates root.
+EXEC dbo.spRefreshNodeParent;
 -- (a kind whose value has a column of NodeCust names it in ColumnName)
 INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId, ColumnName) VALUES (N'Name', 0, 1, N'Name'), (N'Host name', 3, 1, N'Hostname'),
     (N'Serial number', 12, 1, N'SerialNumber'), (N'Manufacturer', 16, 1, N'Manufacturer'), (N'Supplier', 38, 1, N'Supplier'), (N'Purchase date', 40, 2, N'PurchaseDate'),
@@ -284,6 +322,8 @@ GO
 -- plus the urgency's less one (TicketRepository.CalcPriority). The kinds of time off by the ids the
 -- attendance report counts (1 illness, 2 vacation, 3 paid, 4 unpaid).
 INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'Impact', N'Impact'), (N'tHdTicket', N'Urgency', N'Urgency'), (N'tHdTicket', N'Priority', N'Priority');
+-- The ticket's organization and device code, which a ticket template stores its defaults under (TicketTemplateModel).
+INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'RelatedAccountId', N'Organization'), (N'tHdTicket', N'sHdTicketDeviceCode', N'Device code');
 INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Low', 1), (N'Medium', 2), (N'High', 3)) v(Name, nOrder)
@@ -324,6 +364,14 @@ SET IDENTITY_INSERT dbo.WebhookTopic ON;
 INSERT dbo.WebhookTopic (id, Name) VALUES (1, N'Ticket transitions to status'), (2, N'Ticket field changed'),
     (3, N'Object created'), (4, N'Object moved'), (5, N'Object property changed');
 SET IDENTITY_INSERT dbo.WebhookTopic OFF;
+GO
+
+-- The ticket tags a person marks tickets with (the tickets' Tag command lists TicketTagType in the person's
+-- language, TicketTagTypeLoc), each with its colour, in each language of tLocale.
+INSERT dbo.TicketTagType (id, Color, Name) VALUES (1, N'#D13438', N'Red'), (2, N'#CA5010', N'Orange'),
+    (3, N'#FCE100', N'Yellow'), (4, N'#107C10', N'Green'), (5, N'#0078D4', N'Blue'), (6, N'#8764B8', N'Purple');
+INSERT dbo.TicketTagTypeLoc (LocaleId, TicketTagTypeId, Name)
+SELECT l.iLocaleId, t.id, t.Name FROM dbo.tLocale l CROSS JOIN dbo.TicketTagType t;
 GO
 
 -- The localized names of the states, ticket type, sections, service levels and column values above in

@@ -296,6 +296,11 @@ SET IDENTITY_INSERT dbo.NodeRelationType ON;
 INSERT dbo.NodeRelationType (id, BeginName, EndName, NodeRelationTypeBehaviorId, Directional) VALUES (1, N'Connected to', N'Connected to', 1, 0),
     (2, N'Related to', N'Related to', 1, 0), (4, N'Parent', N'Child', 1, 1), (7, N'Vulnerability', N'Vulnerability', 1, 0);
 SET IDENTITY_INSERT dbo.NodeRelationType OFF;
+-- The documents' first folder (id 1, where AssetConfirmationService files the asset confirmations), which a
+-- new document's form offers (a document's detail reads its folder by id).
+SET IDENTITY_INSERT dbo.DocumentFolder ON;
+INSERT dbo.DocumentFolder (id, Name, Objects, SwLicenses, Stocktakings) VALUES (1, N'Documents', 1, 1, 1);
+SET IDENTITY_INSERT dbo.DocumentFolder OFF;
 -- The document kinds by AMDocumentTypes (tblDocument.lintDocumentKindId; the attachment grids join their names).
 INSERT dbo.tblDict (lintDocumentKindId, txtText) VALUES (1, N'Invoice'), (2, N'Transfer protocol'), (3, N'General document'), (4, N'Certificate'),
     (5, N'License agreement'), (6, N'Contract'), (7, N'Delivery note'), (8, N'Asset label'), (9, N'Invoice with product');
@@ -331,8 +336,14 @@ GO
 -- plus the urgency's less one (TicketRepository.CalcPriority). The kinds of time off by the ids the
 -- attendance report counts (1 illness, 2 vacation, 3 paid, 4 unpaid).
 INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'Impact', N'Impact'), (N'tHdTicket', N'Urgency', N'Urgency'), (N'tHdTicket', N'Priority', N'Priority');
--- The ticket's organization and device code, which a ticket template stores its defaults under (TicketTemplateModel).
-INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'RelatedAccountId', N'Organization'), (N'tHdTicket', N'sHdTicketDeviceCode', N'Device code');
+-- The ticket's other columns whose changes the ticket's history records (tHdTicket.Update and the
+-- solver, group, state and service changes call Ticket.NewTicketChange by table and column name); the
+-- organization and device code among them are those a ticket template stores its defaults under (TicketTemplateModel).
+INSERT dbo.tColumn (sTable, sColumn, sTitle, Type) VALUES (N'tHdTicket', N'sHdTicketGroup', N'Group', N'nvarchar'),
+    (N'tHdTicket', N'sHdTicketDeviceCode', N'Device code', N'nvarchar'), (N'tHdTicket', N'InternalTarget', N'Internal target', N'nvarchar'),
+    (N'tHdTicket', N'InternalTargetDeadline', N'Internal target deadline', N'datetime'), (N'tHdTicket', N'iHdTicketSolverOrder', N'Solver order', N'int'),
+    (N'tHdTicket', N'RelatedAccountId', N'Organization', N'int'), (N'tHdTicket', N'SolverGroupRoleId', N'Solver group', N'int'),
+    (N'tHdTicket', N'liHdTicketHdSectionId', N'Service', N'int');
 INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Low', 1), (N'Medium', 2), (N'High', 3)) v(Name, nOrder)

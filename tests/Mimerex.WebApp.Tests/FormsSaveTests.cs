@@ -189,4 +189,17 @@ public class FormsSaveTests
         Assert.IsType<RedirectToActionResult>(result);
         Assert.Equal("B-17", site.Scalar("SELECT c.Badge FROM dbo.tPersonCust c JOIN dbo.tPerson p ON p.iPersonId = c.liPersonId WHERE p.sPerson = N'Nora Field'"));
     }
+
+    [Fact]
+    public async Task ServiceDeskNotificationSettings_AreSavedFromTheirForm()
+    {
+        using var site = AdministratorsSite();
+        var form = Fields(await site.RenderAsync<SettingsSDController>(c => c.Notifications()), "/SettingsSD/Notifications");
+        form["bNotifySolverOnHdTicketReturnedToOperators"] = "false";
+
+        var result = await PostAsync<SettingsSDController, Models.SettingsSD.SettingsSDNotificationsModel>(site, form, (c, m) => c.Notifications(m));
+
+        Assert.IsType<RedirectToActionResult>(result);
+        Assert.False(Models.SettingsSD.SettingsSDNotificationsModel.Get().bNotifySolverOnHdTicketReturnedToOperators);
+    }
 }

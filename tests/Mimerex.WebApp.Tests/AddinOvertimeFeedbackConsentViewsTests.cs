@@ -19,7 +19,7 @@ namespace Mimerex.WebApp.Tests;
 /// </summary>
 public class AddinOvertimeFeedbackConsentViewsTests
 {
-    static ViewRendering AdministratorsSite()
+    internal static ViewRendering AdministratorsSite()
     {
         var site = new ViewRendering();
         _ = site.Services;

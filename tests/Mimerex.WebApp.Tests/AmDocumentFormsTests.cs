@@ -13,19 +13,10 @@ namespace Mimerex.WebApp.Tests;
 /// </summary>
 public class AmDocumentFormsTests
 {
-    static ViewRendering AdministratorsSite()
-    {
-        var site = new ViewRendering();
-        _ = site.Services;
-        foreach (int behavior in new[] { 3, 8 })
-            tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = @behavior", ("@behavior", behavior))), null, site.PersonId.ToString());
-        return site;
-    }
-
     [Fact]
     public void DocumentFolder_SavedUnchanged_StaysOneFolder()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         site.Controller<DocumentFolderController>().Edit(new EditDocumentFolderViewModel { Name = "Contracts", Objects = true });
         int id = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.DocumentFolder WHERE Name = N'Contracts'"));
 
@@ -39,7 +30,7 @@ public class AmDocumentFormsTests
     [Fact]
     public async Task NewDocumentForm_OffersTheFolders()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         site.Controller<DocumentFolderController>().Edit(new EditDocumentFolderViewModel { Name = "Contracts", Objects = true });
         int id = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.DocumentFolder WHERE Name = N'Contracts'"));
 

@@ -21,15 +21,6 @@ namespace Mimerex.WebApp.Tests;
 /// </summary>
 public class FormsSaveTests
 {
-    static ViewRendering AdministratorsSite()
-    {
-        var site = new ViewRendering();
-        _ = site.Services;
-        foreach (int behavior in new[] { 3, 8 })
-            tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = @behavior", ("@behavior", behavior))), null, site.PersonId.ToString());
-        return site;
-    }
-
     /// <summary>The fields of the form posting to <paramref name="action"/> as a browser posts them (a
     /// check box only when checked, a select's chosen option), with <paramref name="typed"/> over them.</summary>
     static Dictionary<string, StringValues> Fields(string html, string action, params (string Name, string Value)[] typed)
@@ -79,7 +70,7 @@ public class FormsSaveTests
     [Fact]
     public async Task NewUser_IsSavedFromItsForm()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         var form = Fields(await site.RenderAsync<UserController>(c => c.Edit(0)), "/User/Edit",
             ("sPerson", "Nora Field"), ("sPersonLogin", "nora"), ("sPersonEmail", "nora@example.test"));
 
@@ -92,7 +83,7 @@ public class FormsSaveTests
     [Fact]
     public async Task Organization_IsSavedFromItsFormWithAnAddress()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         int id = Convert.ToInt32(site.Scalar(@"INSERT dbo.tAccount (sAccount, dCreated, dModified, liCreatedPersonId, liModifiedPersonId)
             OUTPUT INSERTED.iAccountId VALUES (N'Field Works', '2026-01-05T10:00:00', '2026-01-05T10:00:00', @person, @person)", ("@person", site.PersonId)));
         var form = Fields(await site.RenderAsync<OrganizationController>(c => c.Edit(id)), "/Organization/Edit",
@@ -108,7 +99,7 @@ public class FormsSaveTests
     [Fact]
     public async Task PeriodicAlert_IsSavedFromItsFormWithItsStartDate()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         var form = Fields(await site.RenderAsync<PeriodicAlertController>(c => c.Create(null)), "/PeriodicAlert/Edit",
             ("Name", "Weekly tickets"), ("SqlQuery", "SELECT 1 AS One"), ("PeriodicAlertPeriodId", "2"),
             ("CustomStartDate.RfcLocalDate", "2026-12-21"), ("CustomStartDate.RfcLocalTime", "08:30"));
@@ -122,7 +113,7 @@ public class FormsSaveTests
     [Fact]
     public async Task NewsPostWithNoService_GivesTheActionsMessage()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         var form = Fields(await site.RenderAsync<NewsController>(c => c.New()), "/News/New", ("Subject", "Printer maintenance"));
 
         NewsController controller = null;
@@ -136,7 +127,7 @@ public class FormsSaveTests
     [Fact]
     public async Task NewsPost_IsSavedUnchangedFromItsForm()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         int id = Convert.ToInt32(site.Scalar(@"INSERT dbo.News (Subject, HtmlText, Text, CreatedDate, CreatedByPersonId, [Order], Important, PublishToTenants, ShowToRequesters)
             OUTPUT INSERTED.id VALUES (N'Welcome', N'<p>Hello</p>', N'Hello', '2026-01-05T10:00:00', @person, 1, 0, 0, 1)", ("@person", site.PersonId)));
         site.Scalar("INSERT dbo.NewsHdSection (NewsId, HdSectionId) VALUES (@id, 2)", ("@id", id));
@@ -152,7 +143,7 @@ public class FormsSaveTests
     [Fact]
     public void DataQueryExample_IsMadeWithItsGroupsPermission()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
 
         var result = site.Controller<DataQueryController>().Create("SecurityChangeLogExample");
 
@@ -164,7 +155,7 @@ public class FormsSaveTests
     [Fact]
     public async Task TicketTemplate_IsSavedUnchangedFromItsForm()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         int id = Convert.ToInt32(site.Scalar("INSERT dbo.TicketTemplate (HdSectionId, Name) OUTPUT INSERTED.id VALUES (2, N'Monthly check')"));
         var form = Fields(await site.RenderAsync<TicketTemplateController>(c => c.Edit(id)), "/TicketTemplate/Edit");
 
@@ -177,7 +168,7 @@ public class FormsSaveTests
     [Fact]
     public async Task NewUsersCustomItem_IsSavedFromTheUserForm()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         var item = Fields(await site.RenderAsync<CustomItemController>(c => c.Create("tPersonCust")), "/CustomItem/Edit",
             ("sTable", "tPersonCust"), ("sColumn", "Badge"), ("sTitle", "Badge"), ("DbTypeName", "nvarchar"));
         Assert.IsType<RedirectToActionResult>(await PostAsync<CustomItemController, CustomItemEditModel>(site, item, (c, m) => c.Edit(m, false)));
@@ -193,7 +184,7 @@ public class FormsSaveTests
     [Fact]
     public async Task ServiceDeskNotificationSettings_AreSavedFromTheirForm()
     {
-        using var site = AdministratorsSite();
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
         var form = Fields(await site.RenderAsync<SettingsSDController>(c => c.Notifications()), "/SettingsSD/Notifications");
         form["bNotifySolverOnHdTicketReturnedToOperators"] = "false";
 

@@ -478,6 +478,9 @@ where c.intClassId=@classId
                 select @newParentObjectId, lintIconId, 0, txtName, lintClassId, liSwProfileId, bSwAllAllowed, @template, DetectProfileId, @isDiscarded, @created, @isSample
                 from tblNode where intNodeId = @objectId
 
+                -- the copy's custom row, which ObjectPropertyRepository.CopyObjectProperties fills from the source's
+                insert into NodeCust (NodeId) select NewNodeId from @OutputTable
+
                 select NewNodeId from @OutputTable";
 
             return new CommandDefinition(

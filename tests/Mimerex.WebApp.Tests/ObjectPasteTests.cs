@@ -17,7 +17,10 @@ public class ObjectPasteTests
 
         site.Controller<ObjectController>().Paste(pc1, contoso);
 
+        int copy = Convert.ToInt32(site.Scalar("SELECT intNodeId FROM dbo.tblNode WHERE lintParentId = @contoso AND lintClassId = 5", ("@contoso", contoso)));
+        Assert.Equal("EliteDesk 800 G6", site.Scalar("SELECT Model FROM dbo.NodeCust WHERE NodeId = @copy", ("@copy", copy)));
+        // as the object's properties list reads them (spNodeProperty)
         Assert.Equal("EliteDesk 800 G6", site.Scalar(
-            "SELECT c.Model FROM dbo.tblNode n JOIN dbo.NodeCust c ON c.NodeId = n.intNodeId WHERE n.lintParentId = @contoso AND n.lintClassId = 5", ("@contoso", contoso)));
+            "SELECT p.TextValue FROM dbo.vNodeProperty p JOIN dbo.tblKind k ON k.intKindId = p.KindId WHERE p.NodeId = @copy AND k.ColumnName = N'Model'", ("@copy", copy)));
     }
 }

@@ -311,7 +311,15 @@ where n.IsActive = 1
                     insert into NodeColumnInheritance
                     select @targetObjectId, KindId, NULL 
                     from NodeColumnInheritance
-                    where NodeId = @sourceObjectId and InheritedFromNodeId is null",
+                    where NodeId = @sourceObjectId and InheritedFromNodeId is null
+
+                    -- the values kept in tblProperty (vNodeProperty's own values), on the same terms as the columns above
+                    insert into tblProperty (lintNodeId, lintKindId, txtValue, ParentNodeId, intNameOrder)
+                    select @targetObjectId, P.lintKindId, P.txtValue, P.ParentNodeId, P.intNameOrder
+                    from tblProperty P
+                    join tblNode N on N.intNodeId = P.lintNodeId
+                    join tblKind K on K.intKindId = P.lintKindId
+                    where P.lintNodeId = @sourceObjectId and K.bolUnique = 0 and (K.CleanValueByCopying = 0 or N.IsTemplate = 1)",
                 parameters: new { sourceObjectId, targetObjectId },
                 transaction: transaction,
                     flags: CommandFlags.Buffered,

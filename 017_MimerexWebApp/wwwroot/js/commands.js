@@ -199,8 +199,11 @@ function NotificationsStuff(url) {
 
 // A custom command (url: its CustomCommands/CustomCommand address), run by the action; asJson: its answer
 // asked as JSON, which gives the address to go to (NavigateToUrl), or the result to show in the modal
-// (modalContent), or nothing to show; otherwise the command's page is opened.
-function CustomCommandControl(url, asJson) {
+// (modalContent, closed by its OK with the page refreshed), or nothing to show; otherwise the command's
+// page is opened. The bar's button (Shared/Commands/_NormalGroup) gives two more, false and its click: it
+// carries the same address as its data-href, which its click, stopped here, would open after the run.
+function CustomCommandControl(url, asJson, option, e) {
+    if (e && e.preventDefault) e.preventDefault();
     if (!asJson) {
         window.location.href = url;
         return;

@@ -111,7 +111,9 @@ namespace Mimerex.CustomApps.WebService.Controllers
                 {
                     throw new Exception("Execution ended with error");
                 }
-                return Ok(result);
+                // Answered as the site reads it (008's CommandResult: MessageType, Message, NavigateToUrl), the app's
+                // result handed on as the site's own invoker hands on a local app's (information when complete).
+                return Ok(new Mimerex.API.Common.Model.CustomApps.CommandResult(result.Complete ? MessageType.Information : MessageType.Error, result.Message, result.Url));
             }
             catch (Exception ex)
             {

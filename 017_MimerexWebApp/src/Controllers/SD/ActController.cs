@@ -45,14 +45,15 @@ namespace Mimerex.WebApp.Controllers.SD
         /// The form of a new entry of a ticket (id). The links name the kind as kind, actKindId,
         /// iActKindId, actionKind or actKind, and the sending mode as sendingMode, mode, message,
         /// actionOperation or actOperation (the values of ActNewModel.SendingModes). A reply or a
-        /// forward names the answered entry by iReplyActId or tikId, or by id with sendAsReply.
+        /// forward names the answered entry by iReplyActId, tikId or actId (the entry page's Reply and Forward),
+        /// or by id with sendAsReply.
         /// </summary>
         [HttpGet]
         public ActionResult New(int id = 0, int? kind = null, int? actKindId = null, int? iActKindId = null, int? actionKind = null,
             ActNewModel.SendingModes? sendingMode = null, ActNewModel.SendingModes? mode = null, int? message = null, int? actionOperation = null,
             int? iReplyActId = null, bool sendAsReply = false, string replyAction = null, string replyTo = null,
             string to = null, int? stateId = null, string body = null, bool loadFromCache = false, string cacheId = null,
-            bool popup = false, int? tikId = null, int? actKind = null, int? actOperation = null)
+            bool popup = false, int? tikId = null, int? actKind = null, int? actOperation = null, int? actId = null)
         {
             var newKind = (tActKind.ActKind?)(kind ?? actKindId ?? iActKindId ?? actionKind ?? actKind);
             var sending = sendingMode ?? mode ?? (ActNewModel.SendingModes?)(message ?? actionOperation ?? actOperation);
@@ -63,7 +64,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
 
             ActNewModel model;
-            int? replyActId = iReplyActId ?? tikId ?? (sendAsReply ? id : null);
+            int? replyActId = iReplyActId ?? tikId ?? actId ?? (sendAsReply ? id : null);
             if (replyActId.HasValue)
             {
                 var act = tAct.Get(replyActId.Value);

@@ -3,16 +3,16 @@
 // .act-content of the entry (the ActContent display template, data-act-id). Translation is the AI
 // module's: without it Ticket/TranslateMessage answers the text it was given, and that answer is shown.
 
-// Translates the entry into the page's language: started(actId, true), then the subject and the text
-// each through Ticket/TranslateMessage, and succeeded(actId, [subject, text]) with the answers, or
-// succeeded(actId, [the error]) when a request fails. The entry's texts before are kept for
+// Translates the entry into the page's language: start(actId, true), then the subject and the text
+// each through Ticket/TranslateMessage, and success(actId, [subject, text]) with the answers, or
+// success(actId, [the error]) when a request fails. The entry's texts before are kept for
 // showOriginalDiary.
-function translateAct(actId, succeeded, started) {
+function translateAct(actId, success, start) {
     var $subject = $('#actSubject' + actId);
     var $text = $('.act-content[data-act-id="' + actId + '"]').first();
     if ($subject.data('original') === undefined) $subject.data('original', $subject.text());
     if ($text.data('original') === undefined) $text.data('original', $text.html() || '');
-    if (typeof started === 'function') started(actId, true);
+    if (typeof start === 'function') start(actId, true);
 
     var toLanguage = document.documentElement.lang;
     function translate(message) {
@@ -25,10 +25,10 @@ function translateAct(actId, succeeded, started) {
     }
     $.when(translate($.trim($subject.data('original'))), translate($text.data('original')))
         .done(function (subject, text) {
-            if (typeof succeeded === 'function') succeeded(actId, [subject[0], text[0]]);
+            if (typeof success === 'function') success(actId, [subject[0], text[0]]);
         })
         .fail(function (xhr, status, error) {
-            if (typeof succeeded === 'function') succeeded(actId, [error || status]);
+            if (typeof success === 'function') success(actId, [error || status]);
         });
 }
 

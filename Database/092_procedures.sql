@@ -649,7 +649,9 @@ GO
 
 -- Read marks: PersonTicketDisplay holds when a person last displayed a ticket and whether events are
 -- left unread; PersonEventDisplay the events (acts, approval items) the person has displayed (read), as
--- 017's tHdTicket.MarkAsReadSingleEvent inserts and MarkAsUnreadSingleEvent deletes them.
+-- 017's tHdTicket.MarkAsReadSingleEvent inserts and MarkAsUnreadSingleEvent deletes them. Displaying the
+-- ticket leaves its events' marks alone: its log shows the unread ones, which Ticket/ReadAllEvents
+-- (spReadAllDiary) marks read.
 CREATE PROCEDURE dbo.spSavePersonTicketDisplay
     @TicketId int,
     @PersonId int
@@ -659,14 +661,6 @@ BEGIN
     UPDATE dbo.PersonTicketDisplay SET LastDisplayed = GETUTCDATE(), EventsNotDisplayed = 0 WHERE TicketId = @TicketId AND PersonId = @PersonId;
     IF @@ROWCOUNT = 0
         INSERT dbo.PersonTicketDisplay (TicketId, PersonId, LastDisplayed, EventsNotDisplayed) VALUES (@TicketId, @PersonId, GETUTCDATE(), 0);
-    INSERT dbo.PersonEventDisplay (PersonId, ActId)
-    SELECT @PersonId, a.iActId FROM dbo.tAct a
-    WHERE a.liActHdTicketId = @TicketId AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.ActId = a.iActId);
-    INSERT dbo.PersonEventDisplay (PersonId, TicketApprovalItemId)
-    SELECT @PersonId, i.iHdTicketApprovalItemId FROM dbo.tHdTicketApprovalItem i
-    JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
-    WHERE a.liHdTicketApprovalHdTicketId = @TicketId
-      AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.TicketApprovalItemId = i.iHdTicketApprovalItemId);
 END;
 GO
 

@@ -790,7 +790,8 @@ END;
 GO
 
 -- Detail of one ticket as the ticket form reads it (the ticket row plus names and derived values; the second
--- Priority column, the value's localized name, is the one the readers' models take: Dapper sets the later one).
+-- Priority column, the value's localized name, is the one the readers' models take: Dapper sets the later one;
+-- so is the second NextActionDeadline, vHdTicket's; the tag is the person's own, TicketTag).
 CREATE PROCEDURE Internal.spTicketInfo
     @iHdTicketId int = NULL,
     @localeId int = NULL,
@@ -822,7 +823,8 @@ BEGIN
         rp.ParticipantCount AS RequestParticipantsCount, rpp.sPerson AS FirstRequestParticipant,
         (SELECT COUNT(*) FROM dbo.Subscriber x WHERE x.TicketId = t.iHdTicketId) AS SubscribersCount,
         (SELECT TOP 1 p.sPerson FROM dbo.Subscriber x JOIN dbo.tPerson p ON p.iPersonId = x.PersonId WHERE x.TicketId = t.iHdTicketId ORDER BY p.sPerson) AS FirstSubscriber,
-        al.Param1 AS TicketAlertText, al.SeverityId AS TicketAlertSeverityId
+        al.Param1 AS TicketAlertText, al.SeverityId AS TicketAlertSeverityId,
+        v.NextActionDeadline, tgt.Color AS TicketTagColor, tgl.Name AS TicketTagName
     FROM dbo.tHdTicket t
     LEFT JOIN dbo.vHdSectionLoc s ON s.iHdSectionId = t.liHdTicketHdSectionId AND s.iHdSectionLocaleId = @localeId
     LEFT JOIN dbo.tPerson so ON so.iPersonId = t.liHdTicketSolverPersonId
@@ -844,6 +846,9 @@ BEGIN
     LEFT JOIN dbo.vRequestParticipant rp ON rp.TicketId = t.iHdTicketId
     LEFT JOIN dbo.tPerson rpp ON rpp.iPersonId = rp.FirstParticipantPersonId
     LEFT JOIN dbo.TicketAlert al ON al.id = t.TopTicketAlertId
+    LEFT JOIN dbo.TicketTag tg ON tg.TicketId = t.iHdTicketId AND tg.PersonId = @iPersonId
+    LEFT JOIN dbo.TicketTagType tgt ON tgt.id = tg.TicketTagTypeId
+    LEFT JOIN dbo.TicketTagTypeLoc tgl ON tgl.TicketTagTypeId = tgt.id AND tgl.LocaleId = @localeId
     WHERE t.iHdTicketId = @iHdTicketId;
 END;
 GO

@@ -36,5 +36,14 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? liActHdTicketApprovalItemId { get; set; }
 
+        // The act's costs (its detail's Cost template).
+        public virtual double? nActWorkHours { get; set; }
+
+        public virtual double? nActTravelHours { get; set; }
+
+        public virtual double? nActTravelKm { get; set; }
+
+        public virtual bool bNoCharge { get; set; }
+
     }
 }

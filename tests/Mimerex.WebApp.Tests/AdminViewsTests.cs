@@ -198,6 +198,31 @@ public class AdminViewsTests
     }
 
     [Fact]
+    public async Task DataQuery_SigninExamplesResultListsTheSigninLogsColumns()
+    {
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
+        var made = Assert.IsType<JsonResult>(site.Controller<DataQueryController>().Create("SigninLogExample"));
+        int id = (int)JObject.FromObject(made.Value)["id"];
+
+        var result = await site.RenderAsync<DataQueryController>(c => c.Result(id, 0));
+
+        Assert.Contains("&quot;Caption&quot;:&quot;Message&quot;", result);
+    }
+
+    [Fact]
+    public async Task DataQuery_ResultOfAQueryWhoseSqlFailsShowsItsError()
+    {
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
+        int id = Convert.ToInt32(site.Scalar("INSERT dbo.DataQuery (IsEnabled, Name, SqlQuery, Hidden, ShowItemsInTotal) OUTPUT INSERTED.id VALUES (1, N'Broken', N'SELECT Nope FROM dbo.NoSuchTable', 0, 0)"));
+
+        var result = await site.RenderAsync<DataQueryController>(c => c.Result(id, 0));
+
+        Assert.Contains("Invalid object name", result);
+        Assert.DoesNotContain("class=\"alvaogrid\"", result);
+        Assert.Equal(false, site.Scalar("SELECT IsEnabled FROM dbo.DataQuery WHERE id = @id", ("@id", id)));
+    }
+
+    [Fact]
     public async Task RelatedTicketRule_PostedFormIsSavedAndOpensAgain()
     {
         using var site = new ViewRendering();

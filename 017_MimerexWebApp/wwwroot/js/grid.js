@@ -79,6 +79,7 @@
             self.$body.append($rows);
             self.startRow = (append ? self.startRow : 0) + (resp.rowCount || 0);
             self.$more.prop('hidden', !resp.hasMoreRows);
+            self.$el.children('.grid-empty').prop('hidden', self.$body.children().length > 0);
             if (!append) self.keepSelection();
             self.$el.trigger('loaded', [resp]);
             self.$el.trigger('gridLoadCompleted', [resp]);

@@ -337,9 +337,9 @@ namespace Mimerex.WebApp.Controllers.Admin
 
                 if (newId != null)
                 {
-                    // newId holds the id requested or resolved above; it can differ from
-                    // currentQuery.id when an administrator opened a query outside the list.
-                    dataQueryService.UpdateQuery((int)newId, currentQuery.SqlQuery);
+                    // The query shown keeps its error (newId differs from currentQuery.id when
+                    // an administrator opened a query outside the list).
+                    dataQueryService.UpdateQuery(currentQuery.id, currentQuery.SqlQuery);
                 }
 
                 return View("~/Views/Admin/DataQuery/Result.cshtml", viewModel);

@@ -250,7 +250,8 @@ BEGIN
 END;
 GO
 
--- Persons matching a text: PersonId, emails and display lines (the caller inserts them into its temp table).
+-- Persons matching a text: PersonId, emails and display lines (the caller inserts them into its temp table);
+-- @guest 0 leaves the guests out (the callers' includeGuest).
 CREATE PROCEDURE dbo.spPersonSearch
     @sample nvarchar(400) = NULL,
     @accountId int = NULL,
@@ -271,7 +272,7 @@ BEGIN
     FROM dbo.tPerson p
     WHERE (@includeRemoved = 1 OR p.dPersonRemoved IS NULL)
       AND p.bPersonSystem = 0 AND p.bHidden = 0
-      AND (@guest IS NULL OR p.bPersonGuest = @guest)
+      AND (ISNULL(@guest, 1) = 1 OR p.bPersonGuest = 0)
       AND (@accountId IS NULL OR p.liAccountId = @accountId)
       AND (ISNULL(@sample, N'''') = N'''' OR p.sPerson LIKE N''%'' + @sample + N''%'' OR p.sPersonEmail LIKE N''%'' + @sample + N''%''
            OR p.sPersonLogin LIKE N''%'' + @sample + N''%'')

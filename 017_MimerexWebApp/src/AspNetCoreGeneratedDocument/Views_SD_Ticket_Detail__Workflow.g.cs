@@ -451,7 +451,7 @@ WriteAttributeValue("", 7698, Mimerex.WebApp.Resources.Localization.MoveToState,
             EndWriteAttribute();
             BeginWriteAttribute("onclick", " onclick=\"", 7724, "\"", 7923, 3);
             WriteAttributeValue("", 7734, "ChangeStateControl(\'", 7734, 20, true);
-            WriteAttributeValue("", 7754, Url.DefaultAction("ChangeTicketStateWarning", "Ticket", new { ticketId = Model.TicketId, newStateId = item.id, doNotShowWarningForStatusChange = Model.DoNotShowWarningForStatusChange }), 7754, 167, false);
+            WriteAttributeValue("", 7754, Url.DefaultAction("ChangeTicketStateWarning", "Ticket", new { id = Model.TicketId, state = item.id, dontShowWarningStatus = Model.DoNotShowWarningForStatusChange }), 7754, 167, false);
             WriteAttributeValue("", 7921, "\')", 7921, 2, true);
             EndWriteAttribute();
             WriteLiteral(">\r\n");

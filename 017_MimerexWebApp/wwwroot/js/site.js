@@ -177,3 +177,8 @@ $(document).on('input', '.layout__search input[type=search]', function () {
         .text(text + ' – ' + $(this).attr('placeholder'));
     $quick.prop('hidden', false);
 });
+
+// The anti-forgery token of the page (the layout's), which the posts of the site's own script send.
+function antiForgeryToken() {
+    return $('input[name=__RequestVerificationToken]').first().val();
+}

@@ -167,6 +167,23 @@ function ApprovalChangeStateControl() {
     ShowModalDialog([DialogButtonFactory.Confirm()], Localization.ApprovalIsInProgressInThisState, Localization['Warning']);
 }
 
+// A ticket's move to a state from its bar or its workflow tab (url: its Ticket/ChangeTicketStateWarning
+// address, whose dontShowWarningStatus tells the action whether to ask first, as showWarning tells the
+// bar's command). Posted with the page's token: the action moves the ticket (its answer 1) or answers its
+// question (_TicketChangeState, in Html), shown in the modal: its OK moves the ticket, its Cancel leaves
+// it. Then the ticket is shown again.
+function ChangeStateControl(url, showWarning) {
+    return $.post(url, { __RequestVerificationToken: antiForgeryToken() }).then(function (answer) {
+        if (answer && answer.Html) {
+            createModalDialog(answer.Html, function () {
+                refreshTicketsPage();
+            });
+        } else {
+            refreshTicketsPage();
+        }
+    });
+}
+
 // The tickets list as tiles ('True') or as a table ('False'), kept for the person.
 function toggleTicketsDisplayMode(tiles) {
     $.post(AppBase + 'Tickets/UpdatePageMode', { mode: tiles === 'True' ? 'Tile' : 'Table' }).then(function () {

@@ -186,20 +186,20 @@ namespace Mimerex.WebApp.Controllers.SD
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult ChangeTicketStateWarning(int ticketId, int stateId, bool dontShowWarning)
+        public ActionResult ChangeTicketStateWarning(int id, int state, bool dontShowWarningStatus)
         {
             ViewBag.Navigation = Models.Commands.CommandsWrapper.SetCommands(CommandsForPage.OnlySubmitOk, null, null, null);
-            var model = new ChangeTicketStateModel(ticketId, stateId);
-            if (dontShowWarning)
+            var model = new ChangeTicketStateModel(id, state);
+            if (dontShowWarningStatus)
             {
-                model.Execute();
+                DIContainerAccessor.Get<Service.SD.Ticket.Interfaces.ITicketStatusChangeService>().ChangeTicketState(model);
                 return Json(1);
             }
             else
                 return Json(new
                 {
                     Html = RenderPartialView("_TicketChangeState", model, new ViewDataDictionary(this.ViewData)),
-                    Url = UrlHelper.DefaultAction(nameof(TicketController.Index), "Ticket", new { id = ticketId }),
+                    Url = UrlHelper.DefaultAction(nameof(TicketController.Index), "Ticket", new { id }),
                 });
         }
     }

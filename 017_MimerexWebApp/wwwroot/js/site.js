@@ -163,7 +163,10 @@ function mimerexClickReject(element) {
 }
 
 // The layout's search box: while typing, it offers the quick search (Search/QuickSearch) of the text in
-// what the page searches; Enter goes there too (the form's own submit to Search/QuickSearch).
+// what the page searches; Enter goes there too (the form's own submit to Search/QuickSearch). Under it,
+// the rows that the action of the page's kind suggests (the form's data-suggest-url, which the layout
+// takes as SearchModel chooses the kind: RequesterSearch/SuggestSearchItems for tickets,
+// Search/SuggestObjectsSearchItems for objects).
 $(document).on('input', '.layout__search input[type=search]', function () {
     var $form = $(this).closest('form');
     var text = $.trim($(this).val());
@@ -176,6 +179,57 @@ $(document).on('input', '.layout__search input[type=search]', function () {
     $quick.find('a').attr('href', CreateUrl($form.data('quick-url'), { searchedText: text, searchedType: type }))
         .text(text + ' – ' + $(this).attr('placeholder'));
     $quick.prop('hidden', false);
+    clearTimeout(searchSuggestTimer);
+    searchSuggestTimer = setTimeout(function () { suggestSearchItems($form, text); }, 300);
+});
+
+// The suggested rows of text (the answer to a box that still holds text): a group's row (its name and
+// count; its Command, selectTab(...), shows that group's rows), the results (each a link opening its
+// record; the services give most of them no row type), a group's "more results" row (its Command) and,
+// when nothing was found, the empty row. The first row of the tickets' action (the tabs' counts) and a
+// query's blank row show nothing.
+var searchSuggestTimer = null;
+function suggestSearchItems($form, text) {
+    var url = $form.data('suggest-url');
+    if (!url) return;
+    $.getJSON(url, { Type: 'suggestion', Query: text }).then(function (rows) {
+        if ($.trim($form.find('input[type=search]').val()) !== text) return;
+        var $list = $form.find('.layout__search-suggest').empty();
+        var tab = null, found = false;
+        $.each(rows || [], function (i, row) {
+            var $li = $('<li style="padding:4px 0"></li>');
+            if (row.RowType === 2) {
+                var m = /selectTab\('(\w+)'\)/.exec(row.Command || '');
+                tab = m ? m[1] : null;
+                $li.css('font-weight', 'bold').text(row.Name + (row.Count ? ' (' + row.Count + ')' : ''));
+            } else if (row.RowType === 4 || !row.RowType) {
+                found = true;
+                $li.append($('<a></a>').attr('href', row.Url).attr('target', row.IsExternal ? '_blank' : null).text(row.Name));
+            } else if (row.RowType === 1) {
+                $li.append($('<a href="#"></a>').text(row.Name));
+            } else if (row.RowType === 3) {
+                $li.addClass('layout__search-empty').text(Localization.NoResultsFound);
+            } else {
+                return;
+            }
+            if (row.Command) $li.attr('onclick', row.Command + '; return false;').css('cursor', 'pointer');
+            $list.append($li.attr('data-tab', row.RowType === 3 ? null : tab));
+        });
+        $list.children('.layout__search-empty').prop('hidden', found);
+    });
+}
+
+// A group's row or its "more results" row: the box's list shows that group's rows alone (tab: 'ticket',
+// 'news', 'knowledges', 'sections', 'assets' or 'aibot', as the rows' actions name their groups).
+function selectTab(tab) {
+    $('.layout__search-suggest').children().each(function () {
+        $(this).prop('hidden', $(this).attr('data-tab') !== tab);
+    });
+}
+
+// A click outside the search box closes its list.
+$(document).on('click', function (e) {
+    if (!$(e.target).closest('.layout__search').length) $('.layout__search-quick').prop('hidden', true);
 });
 
 // The anti-forgery token of the page (the layout's), which the posts of the site's own script send.

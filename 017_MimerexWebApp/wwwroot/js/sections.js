@@ -115,3 +115,66 @@ function totalCountElementsControl(show) {
 function hideShowNotificationButton(select) {
     $('#' + escapeJQuerySelector(select.id.replace(/Combo$/, 'Button'))).toggle($(select).val() === '2');
 }
+
+// A service's mail loading settings (Views/Section/_EditLoadingMessages): the blocks that its source
+// (MailServerConnectionTypeId: 1 none, 2 Microsoft Graph API, 3 Exchange server, 4 IMAP) uses, as the
+// service's Edit keeps their values, and for the Exchange server the fields of the authentication chosen
+// (EwsAuthType: OAuth, the application's client, tenant, secret and mailbox; Basic, login and password).
+var mailSourceBlocks = {
+    '.imapServer': [4], '.authentication-type': [3], '.ews-server-name': [3], '.authentication-graphi-api-description': [2],
+    '.msGraphApiOperations': [2], '.exchangeOperations': [2, 3], '.exImapDeleteOperation': [2, 3, 4]
+};
+
+function showMailSourceBlocks($form) {
+    var source = parseInt($form.find('[name=MailServerConnectionTypeId]').val(), 10);
+    $.each(mailSourceBlocks, function (selector, sources) {
+        $form.find(selector).toggle(sources.indexOf(source) >= 0);
+    });
+    var oauth = source === 2 || source === 3 && $form.find('[name=EwsAuthType]:checked').val() === 'OAuth';
+    $form.find('.authentication-oauth').toggle(oauth);
+    $form.find('.authentication-basic').toggle(source === 4 || source === 3 && !oauth);
+}
+
+// The authentication chosen (type: the radio's id, OAuth or Basic).
+function changeAuthType(type) {
+    showMailSourceBlocks($('#' + escapeJQuerySelector(type)).closest('form'));
+}
+
+// "Move read messages to" (its check box): the folder's field shown while it is checked.
+function messageFolderShow(checkbox) {
+    $(checkbox).closest('.admin-row').find('.messagesFolder').toggle(checkbox.checked);
+}
+
+$(document).on('change', '[name=MailServerConnectionTypeId]', function () {
+    showMailSourceBlocks($(this).closest('form'));
+});
+
+$(function () {
+    $('.authentication-type').closest('form').each(function () {
+        showMailSourceBlocks($(this));
+        $(this).find('[onchange^=messageFolderShow]').each(function () { messageFolderShow(this); });
+    });
+});
+
+// The services' tile in their form (Views/Sections/_EditServiceCatalogue): the icon chosen (LibraryIconId;
+// iconChanged: a new one, whose image is asked again) on the tile's colour, as a square (TileType 0) or
+// with a ribbon of the colour under the icon (1). An icon chosen in the icons' modal (Section/ChangeIcon)
+// becomes the form's.
+function updateIconPreview(iconChanged) {
+    var iconId = parseInt($('#LibraryIconId').val(), 10);
+    var $image = $('#IconPreviewImage');
+    if (iconId > 0 && (iconChanged || !$image.attr('src'))) $image.attr('src', CreateUrl(AppBase + 'Section/Icon', { Id: iconId }));
+    var color = $('#TileColorHex').val() || '';
+    var ribbon = $('#TileType').val() === '1';
+    $('#IconPreview .section-icon-image').css({ display: 'inline-block', backgroundColor: ribbon ? '' : color, borderBottom: ribbon ? '8px solid ' + color : '' });
+}
+
+$(document).on('sectionIconSelected', function (e, iconId) {
+    if (!$('#IconPreview').length || !iconId) return;
+    $('#LibraryIconId').val(iconId);
+    updateIconPreview(true);
+});
+
+$(function () {
+    if ($('#IconPreview').length) updateIconPreview(true);
+});

@@ -236,3 +236,20 @@ $(document).on('click', function (e) {
 function antiForgeryToken() {
     return $('input[name=__RequestVerificationToken]').first().val();
 }
+
+// A number written in the person's language (locale: its two letters, e.g. "cs": "1 234,50") as a
+// number, and a number written so, with two decimals (the equipment order form's prices and sum).
+function numberSeparators(locale) {
+    var parts = new Intl.NumberFormat(locale).formatToParts(11111.1);
+    var find = function (type) { return (parts.filter(function (p) { return p.type === type; })[0] || {}).value; };
+    return { group: find('group') || ',', decimal: find('decimal') || '.' };
+}
+
+function getUniversalFloatValue(text, locale) {
+    var separators = numberSeparators(locale);
+    return parseFloat(String(text).replace(/\s/g, '').split(separators.group).join('').replace(separators.decimal, '.'));
+}
+
+function getLocalizedFloatValue(number, locale) {
+    return new Intl.NumberFormat(locale, { minimumFractionDigits: 2, maximumFractionDigits: 2 }).format(number);
+}

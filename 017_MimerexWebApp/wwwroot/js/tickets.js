@@ -184,6 +184,21 @@ function ChangeStateControl(url, showWarning) {
     });
 }
 
+// The search's tickets shown as tiles (.tile-list-item, each holding its ticket's values in data('ticket')):
+// 'selectTile' selects the tile of the ticket key as a click on it does, telling the list's grid (the
+// element's, which opens the ticket's detail).
+$.fn.ticketstiles = function (key, method) {
+    if (method !== 'selectTile') return this;
+    var $tile = $('.tile-list-item').filter(function () {
+        var ticket = $(this).data('ticket');
+        return ticket && String(ticket.iHdTicketId) === String(key);
+    }).first();
+    $('.tile-list-item.highlight').removeClass('highlight');
+    $tile.addClass('highlight');
+    this.closest('.alvaogrid').trigger('highlight', [key, $tile.data('ticket'), false, false]);
+    return this;
+};
+
 // The tickets list as tiles ('True') or as a table ('False'), kept for the person.
 function toggleTicketsDisplayMode(tiles) {
     $.post(AppBase + 'Tickets/UpdatePageMode', { mode: tiles === 'True' ? 'Tile' : 'Table' }).then(function () {

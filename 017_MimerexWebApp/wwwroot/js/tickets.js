@@ -167,6 +167,38 @@ function ApprovalChangeStateControl() {
     ShowModalDialog([DialogButtonFactory.Confirm()], Localization.ApprovalIsInProgressInThisState, Localization['Warning']);
 }
 
+// A ticket's move to a state from its bar or its workflow tab (url: its Ticket/ChangeTicketStateWarning
+// address, whose dontShowWarningStatus tells the action whether to ask first, as showWarning tells the
+// bar's command). Posted with the page's token: the action moves the ticket (its answer 1) or answers its
+// question (_TicketChangeState, in Html), shown in the modal: its OK moves the ticket, its Cancel leaves
+// it. Then the ticket is shown again.
+function ChangeStateControl(url, showWarning) {
+    return $.post(url, { __RequestVerificationToken: antiForgeryToken() }).then(function (answer) {
+        if (answer && answer.Html) {
+            createModalDialog(answer.Html, function () {
+                refreshTicketsPage();
+            });
+        } else {
+            refreshTicketsPage();
+        }
+    });
+}
+
+// The search's tickets shown as tiles (.tile-list-item, each holding its ticket's values in data('ticket')):
+// 'selectTile' selects the tile of the ticket key as a click on it does, telling the list's grid (the
+// element's, which opens the ticket's detail).
+$.fn.ticketstiles = function (key, method) {
+    if (method !== 'selectTile') return this;
+    var $tile = $('.tile-list-item').filter(function () {
+        var ticket = $(this).data('ticket');
+        return ticket && String(ticket.iHdTicketId) === String(key);
+    }).first();
+    $('.tile-list-item.highlight').removeClass('highlight');
+    $tile.addClass('highlight');
+    this.closest('.alvaogrid').trigger('highlight', [key, $tile.data('ticket'), false, false]);
+    return this;
+};
+
 // The tickets list as tiles ('True') or as a table ('False'), kept for the person.
 function toggleTicketsDisplayMode(tiles) {
     $.post(AppBase + 'Tickets/UpdatePageMode', { mode: tiles === 'True' ? 'Tile' : 'Table' }).then(function () {

@@ -368,7 +368,7 @@ using Mimerex.WebApp.Resources;
                 Write(
 #nullable restore
 #line 89 "/Views/Section/_EditLoadingMessages.cshtml"
-           Html.EditorFor(m => sectionMessageFolder, "BoolField", new { onchange="messageFolderShow(this);", resource = Localization.MoveReadMessagesTo })
+           Html.EditorFor(m => m.UseMessageFolder, "BoolField", new { onchange="messageFolderShow(this);", resource = Localization.MoveReadMessagesTo })
 
 #line default
 #line hidden

@@ -228,6 +228,10 @@ INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) SELECT b.i
     FROM (VALUES (1, 2), (1, 3), (2, 3), (3, 11)) v(b, e)
     JOIN dbo.TicketState b ON b.TicketTypeId = 1 AND b.TicketStateBehaviorId = v.b
     JOIN dbo.TicketState e ON e.TicketTypeId = 1 AND e.TicketStateBehaviorId = v.e;
+-- The states' places in the workflow, as the workflow editor reads them (TicketStateOrder): New 1, the
+-- states before resolving from 2, Resolved 1000, Closed 2000, the unusual states from 4000.
+UPDATE s SET [Order] = v.o FROM dbo.TicketState s
+    JOIN (VALUES (1, 1), (2, 2), (3, 1000), (11, 2000), (9, 4000), (6, 4001), (7, 4002)) v(b, o) ON v.b = s.TicketStateBehaviorId;
 SET IDENTITY_INSERT dbo.TicketRelationType ON;
 INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N'Related to', N'Related to', 0), (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1),
     -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)

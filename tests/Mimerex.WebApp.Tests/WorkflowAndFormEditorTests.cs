@@ -2,7 +2,9 @@ using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Controllers.Admin.FormEditor;
 using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Processes;
+using Mimerex.WebApp.Models.Sections.FormEditor;
 using Mimerex.WebApp.Models.SD.Portal;
 using Xunit;
 
@@ -55,6 +57,17 @@ public class WorkflowAndFormEditorTests
 
         Assert.Matches("name=\"FirstAssing\" type=\"hidden\" value=\"True\"", html);
         Assert.Matches("name=\"TransitToAllStates\" type=\"hidden\" value=\"False\"", html);
+    }
+
+    [Fact]
+    public async Task FieldsToAdd_OfferTheCustomFields()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tColumn (sTable, sColumn, sTitle, Type, nOrder) VALUES (N'tHdTicketCust', N'PartNumber', N'Part number', N'nvarchar', 1); SELECT 1");
+
+        var fields = (JsonResult)await site.Controller<FormEditorController>().SuggestFields(new SuggestQueryModel { Type = "suggestion", Query = "" }, FormEditorMode.Service, 0, [2], [], CancellationToken.None);
+
+        Assert.Contains("Part number", Newtonsoft.Json.JsonConvert.SerializeObject(fields.Value));
     }
 
     [Fact]

@@ -29,6 +29,8 @@ namespace Mimerex.WebApp.Mappers.SD
         [MapProperty(nameof(tColumn.iColumnId), nameof(ColumnModel.Id))]
         [MapProperty(nameof(tColumn.sColumn), nameof(ColumnModel.ColumnName))]
         [MapProperty(nameof(tColumn.sTable), nameof(ColumnModel.TableName))]
+        // tColumn.Type is the column's data type (DataType above), not the form's ColumnType the caller sets
+        [MapperIgnoreTarget(nameof(ColumnModel.Type))]
         public static partial ColumnModel? ToColumnModel(this tColumn? source);
 
         // ////////////

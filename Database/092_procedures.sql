@@ -250,7 +250,8 @@ BEGIN
 END;
 GO
 
--- Persons matching a text: PersonId, emails and display lines (the caller inserts them into its temp table).
+-- Persons matching a text: PersonId, emails and display lines (the caller inserts them into its temp table);
+-- @guest 0 leaves the guests out (the callers' includeGuest).
 CREATE PROCEDURE dbo.spPersonSearch
     @sample nvarchar(400) = NULL,
     @accountId int = NULL,
@@ -271,7 +272,7 @@ BEGIN
     FROM dbo.tPerson p
     WHERE (@includeRemoved = 1 OR p.dPersonRemoved IS NULL)
       AND p.bPersonSystem = 0 AND p.bHidden = 0
-      AND (@guest IS NULL OR p.bPersonGuest = @guest)
+      AND (ISNULL(@guest, 1) = 1 OR p.bPersonGuest = 0)
       AND (@accountId IS NULL OR p.liAccountId = @accountId)
       AND (ISNULL(@sample, N'''') = N'''' OR p.sPerson LIKE N''%'' + @sample + N''%'' OR p.sPersonEmail LIKE N''%'' + @sample + N''%''
            OR p.sPersonLogin LIKE N''%'' + @sample + N''%'')
@@ -649,7 +650,9 @@ GO
 
 -- Read marks: PersonTicketDisplay holds when a person last displayed a ticket and whether events are
 -- left unread; PersonEventDisplay the events (acts, approval items) the person has displayed (read), as
--- 017's tHdTicket.MarkAsReadSingleEvent inserts and MarkAsUnreadSingleEvent deletes them.
+-- 017's tHdTicket.MarkAsReadSingleEvent inserts and MarkAsUnreadSingleEvent deletes them. Displaying the
+-- ticket leaves its events' marks alone: its log shows the unread ones, which Ticket/ReadAllEvents
+-- (spReadAllDiary) marks read.
 CREATE PROCEDURE dbo.spSavePersonTicketDisplay
     @TicketId int,
     @PersonId int
@@ -659,14 +662,6 @@ BEGIN
     UPDATE dbo.PersonTicketDisplay SET LastDisplayed = GETUTCDATE(), EventsNotDisplayed = 0 WHERE TicketId = @TicketId AND PersonId = @PersonId;
     IF @@ROWCOUNT = 0
         INSERT dbo.PersonTicketDisplay (TicketId, PersonId, LastDisplayed, EventsNotDisplayed) VALUES (@TicketId, @PersonId, GETUTCDATE(), 0);
-    INSERT dbo.PersonEventDisplay (PersonId, ActId)
-    SELECT @PersonId, a.iActId FROM dbo.tAct a
-    WHERE a.liActHdTicketId = @TicketId AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.ActId = a.iActId);
-    INSERT dbo.PersonEventDisplay (PersonId, TicketApprovalItemId)
-    SELECT @PersonId, i.iHdTicketApprovalItemId FROM dbo.tHdTicketApprovalItem i
-    JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
-    WHERE a.liHdTicketApprovalHdTicketId = @TicketId
-      AND NOT EXISTS (SELECT 1 FROM dbo.PersonEventDisplay e WHERE e.PersonId = @PersonId AND e.TicketApprovalItemId = i.iHdTicketApprovalItemId);
 END;
 GO
 
@@ -790,7 +785,8 @@ END;
 GO
 
 -- Detail of one ticket as the ticket form reads it (the ticket row plus names and derived values; the second
--- Priority column, the value's localized name, is the one the readers' models take: Dapper sets the later one).
+-- Priority column, the value's localized name, is the one the readers' models take: Dapper sets the later one;
+-- so is the second NextActionDeadline, vHdTicket's; the tag is the person's own, TicketTag).
 CREATE PROCEDURE Internal.spTicketInfo
     @iHdTicketId int = NULL,
     @localeId int = NULL,
@@ -822,7 +818,8 @@ BEGIN
         rp.ParticipantCount AS RequestParticipantsCount, rpp.sPerson AS FirstRequestParticipant,
         (SELECT COUNT(*) FROM dbo.Subscriber x WHERE x.TicketId = t.iHdTicketId) AS SubscribersCount,
         (SELECT TOP 1 p.sPerson FROM dbo.Subscriber x JOIN dbo.tPerson p ON p.iPersonId = x.PersonId WHERE x.TicketId = t.iHdTicketId ORDER BY p.sPerson) AS FirstSubscriber,
-        al.Param1 AS TicketAlertText, al.SeverityId AS TicketAlertSeverityId
+        al.Param1 AS TicketAlertText, al.SeverityId AS TicketAlertSeverityId,
+        v.NextActionDeadline, tgt.Color AS TicketTagColor, tgl.Name AS TicketTagName
     FROM dbo.tHdTicket t
     LEFT JOIN dbo.vHdSectionLoc s ON s.iHdSectionId = t.liHdTicketHdSectionId AND s.iHdSectionLocaleId = @localeId
     LEFT JOIN dbo.tPerson so ON so.iPersonId = t.liHdTicketSolverPersonId
@@ -844,6 +841,9 @@ BEGIN
     LEFT JOIN dbo.vRequestParticipant rp ON rp.TicketId = t.iHdTicketId
     LEFT JOIN dbo.tPerson rpp ON rpp.iPersonId = rp.FirstParticipantPersonId
     LEFT JOIN dbo.TicketAlert al ON al.id = t.TopTicketAlertId
+    LEFT JOIN dbo.TicketTag tg ON tg.TicketId = t.iHdTicketId AND tg.PersonId = @iPersonId
+    LEFT JOIN dbo.TicketTagType tgt ON tgt.id = tg.TicketTagTypeId
+    LEFT JOIN dbo.TicketTagTypeLoc tgl ON tgl.TicketTagTypeId = tgt.id AND tgl.LocaleId = @localeId
     WHERE t.iHdTicketId = @iHdTicketId;
 END;
 GO

@@ -222,6 +222,9 @@ INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES
 -- The shared system states the recycle bin moves a ticket into and out of (RemoveTicketService takes the first
 -- active state of behaviour 6, Remove, and 7, RestoreRemoved: TicketStateRepository.GetSystemStateByBehaviorId).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Removed', 6, NULL), (N'Recovered', 7, NULL);
+-- The template states a new process's New, Assigned, Resolved and Closed are copied from (no process, behaviours
+-- 1, 2, 3 and 11: ProcessRepository.CreateDefaultStates).
+INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'New', 1, NULL), (N'Assigned', 2, NULL), (N'Resolved', 3, NULL), (N'Closed', 11, NULL);
 -- The request's workflow: the states a ticket may move to from its state (ftTicketStateList), so a new ticket
 -- can be assigned or resolved, an assigned one resolved and a resolved one closed.
 INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) SELECT b.id, e.id

@@ -17,6 +17,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int? ClassId { get; set; }
 
+        [Key]
         public virtual int id { get; set; }
 
         public virtual int intWorkGroupType { get; set; }
@@ -25,7 +26,6 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int KindId { get; set; }
 
-        [Key]
         public virtual int KindRightId { get; set; }
 
         public virtual int Order { get; set; }

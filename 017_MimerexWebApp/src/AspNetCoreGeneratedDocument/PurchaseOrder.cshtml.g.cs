@@ -555,7 +555,7 @@ EndWriteAttribute();
 WriteLiteral(">\r\n                        ");
 #nullable restore
 #line 136 "/Views/SD/Ticket/PurchaseOrder.cshtml"
-                   Write(Html.EditorFor(m => m.CategoryId, "Device", new { m = Model, label = Mimerex.WebApp.Resources.Localization.ProductCategory, placeholder = Mimerex.WebApp.Resources.Localization.SelectCategory + " ...", hideLabel = false, focus = "autofocus", suggest = Url.DefaultAction("SuggestCategory", "PurchaseOrder", new { id = Model.VendorId }), addClickEvent = true, clickFunctionName = "purchaseOrderHelper.newEntityRedirectFunction(true);", clickText = Mimerex.WebApp.Resources.Localization.NewCategory }));
+                   Write(Html.EditorFor(m => m.CategoryId, "Device", new { m = Model, label = Mimerex.WebApp.Resources.Localization.ProductCategory, placeholder = Mimerex.WebApp.Resources.Localization.SelectCategory + " ...", hideLabel = false, focus = "autofocus", suggest = Url.DefaultAction("SuggestCategory", "PurchaseOrder", new { parentId = Model.VendorId }), addClickEvent = true, clickFunctionName = "purchaseOrderHelper.newEntityRedirectFunction(true);", clickText = Mimerex.WebApp.Resources.Localization.NewCategory }));
 
 #line default
 #line hidden
@@ -567,7 +567,7 @@ EndWriteAttribute();
 WriteLiteral(">\r\n                        ");
 #nullable restore
 #line 139 "/Views/SD/Ticket/PurchaseOrder.cshtml"
-                   Write(Html.EditorFor(m => m.ProductId, "Device", new { m = Model, label = Mimerex.WebApp.Resources.Localization.Products, placeholder = Mimerex.WebApp.Resources.Localization.SelectProduct + " ...", hideLabel = false, focus = "autofocus", suggest = Url.DefaultAction("SuggestProduct", "PurchaseOrder", new { id = Model.VendorId }), addClickEvent = true, clickFunctionName = "purchaseOrderHelper.newEntityRedirectFunction();", clickText = Mimerex.WebApp.Resources.Localization.NewProduct }));
+                   Write(Html.EditorFor(m => m.ProductId, "Device", new { m = Model, label = Mimerex.WebApp.Resources.Localization.Products, placeholder = Mimerex.WebApp.Resources.Localization.SelectProduct + " ...", hideLabel = false, focus = "autofocus", suggest = Url.DefaultAction("SuggestProduct", "PurchaseOrder", new { parentId = Model.VendorId }), addClickEvent = true, clickFunctionName = "purchaseOrderHelper.newEntityRedirectFunction();", clickText = Mimerex.WebApp.Resources.Localization.NewProduct }));
 
 #line default
 #line hidden

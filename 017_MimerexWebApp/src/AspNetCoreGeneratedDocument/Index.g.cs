@@ -409,11 +409,11 @@ WriteAttributeValue("", 1732, "translate_20_regular", 1732, 24, false);
 
                         if (Model.iActId.HasValue)
                         {
-                            custLink = Url.DefaultAction("Detail", "Person", new { id = Model.iActId, returnedtab = "general" });
+                            custLink = Url.DefaultAction("Detail", "Person", new { actId = Model.iActId, tab = "general" });
                         }
                         else if (Model.liActFromPersonId.HasValue)
                         {
-                            custLink = Url.DefaultAction("Detail", "Person", new { Id = Model.liActFromPersonId, returnedtab = "general" });
+                            custLink = Url.DefaultAction("Detail", "Person", new { Id = Model.liActFromPersonId, tab = "general" });
                         }
                         else
                         {

@@ -53,10 +53,10 @@ namespace AspNetCoreGeneratedDocument
                 EndWriteAttribute();
                 WriteLiteral(">\r\n                ");
                 // The search is limited to computers when PerMachine is true and to users
-                // otherwise. The current TargetObjectId is passed along as id.
+                // otherwise. The current TargetObjectId is passed along as addToSuggestion.
                 Write(Html.EditorFor(m => m.TargetObjectId, "Device", new
                 {
-                    url = Url.DefaultAction("SuggestComputersOrUsers", "Search", new { computers = Model.PerMachine, users = !Model.PerMachine, id = Model.TargetObjectId }),
+                    url = Url.DefaultAction("SuggestComputersOrUsers", "Search", new { onlyComputers = Model.PerMachine, onlyUsers = !Model.PerMachine, addToSuggestion = Model.TargetObjectId }),
                     required = true,
                     disabled = false
                 }));

@@ -79,10 +79,9 @@ namespace AspNetCoreGeneratedDocument
 #line 33 "E:\a\1\s\mimerex-web-ui\WebApp\Views\Admin\Application\_Detail.cshtml"
  
     // Each URL is computed once and written twice, into href and into the onclick script, so the
-    // two cannot drift apart. Edit takes the application id as "id", while the scripts index takes
-    // it as "appId".
+    // two cannot drift apart. Both take the application id as "id".
     var urlEdit = Url.DefaultAction("Edit", "Application", new { id = Model.Id });
-    var urlEditScripts = Url.DefaultAction("Index", "Scripts", new { appId = Model.Id });
+    var urlEditScripts = Url.DefaultAction("Index", "Scripts", new { id = Model.Id });
 
 #line default
 #line hidden

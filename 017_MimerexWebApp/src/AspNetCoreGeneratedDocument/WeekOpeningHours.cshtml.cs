@@ -228,7 +228,7 @@ Write(Html.DisplayFor(m => m.Grid, "Grid", new { handle = "handle", checkbox = t
                 WriteLiteral("\' }, function (data) {\r\n                            window.location.replace(\"");
 #nullable restore
 #line 51 "/Views/OpeningHour/WeekOpeningHours.cshtml"
-                                                Write(Url.DefaultAction("WeekOpeningHours", "OpeningHour", new{ id = Model.OpeningHoursId, isPopup=isPopup}));
+                                                Write(Url.DefaultAction("WeekOpeningHours", "OpeningHour", new{ id = Model.OpeningHoursId, popup=isPopup}));
 
 #line default
 #line hidden

@@ -54,7 +54,7 @@ namespace AspNetCoreGeneratedDocument
  // Built once and used twice, as the link's href and inside its onclick call, so both always point
  // at the same edit action. It is computed even when Model.id is zero, although only the id > 0
  // block uses it.
- var editUrl = Url.DefaultAction("Edit", "ReceivedMessageRule", new {Id = Model.id});
+ var editUrl = Url.DefaultAction("Edit", "ReceivedMessageRule", new {ruleId = Model.id});
 
 #line default
 #line hidden

@@ -81,12 +81,11 @@ WriteLiteral("\r\n");
             // openPopup argument. Change it here so the two cannot drift apart.
             string urlEditGeneral = Url.DefaultAction("Edit", "Group", new { id = Model.iRoleId });
             string urlEditMembers = Url.DefaultAction("Members", "Group", new { id = Model.iRoleId });
-            string urlEditMembership = Url.DefaultAction("Membership", "Group", new { id = Model.iRoleId });
+            string urlEditMembership = Url.DefaultAction("Membership", "Group", new { roleId = Model.iRoleId });
             string urlEditRights = Url.DefaultAction("RoleRights", "Rights", new { roleId = Model.iRoleId });
             string urlEditSla = Url.DefaultAction("RoleSlas", "Slas", new { roleId = Model.iRoleId });
-            // This link carries the group's display name as a route value next to the id, and
-            // always sends rightType 0.
-            string urlEditNodeSecurity = Url.DefaultAction("NodeSecurity", "Node", new { rightType = 0, id = Model.iRoleId, groupName = Model.sRole });
+            // personId 0 opens the group's node security.
+            string urlEditNodeSecurity = Url.DefaultAction("NodeSecurity", "Node", new { personId = 0, roleId = Model.iRoleId });
 
             // The general edit link stays hidden for behavior id 20 and for the everyone group,
             // even when the current person may manipulate this group.

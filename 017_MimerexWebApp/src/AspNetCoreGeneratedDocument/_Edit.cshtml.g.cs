@@ -511,7 +511,7 @@ Write(ViewBag.Title);
             WriteLiteral("</label>\r\n            <div class=\"clearBoth\">\r\n                ");
 #nullable restore
 #line 51 "/Views/Admin/ObjectTemplates/_Edit.cshtml"
-           Write(Html.EditorFor(m => m.TypeId, "Device", new { isReadOnlyField = cantEditType, isDisabled = cantEditType, isRequired = false, sugestAction = Url.DefaultAction("SuggestObjectClasses", "ObjectTemplates", new { term = Model.TypeId }), isScriptLoaded = false, model = Model, autofocus = "autofocus", hasRights = hasRights }));
+           Write(Html.EditorFor(m => m.TypeId, "Device", new { isReadOnlyField = cantEditType, isDisabled = cantEditType, isRequired = false, sugestAction = Url.DefaultAction("SuggestObjectClasses", "ObjectTemplates", new { typeId = Model.TypeId }), isScriptLoaded = false, model = Model, autofocus = "autofocus", hasRights = hasRights }));
 
 #line default
 #line hidden

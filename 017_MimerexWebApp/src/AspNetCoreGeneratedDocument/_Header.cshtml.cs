@@ -278,7 +278,7 @@ WriteAttributeValue("", 1908, Model.Health.Tooltip, 1908, 21, false);
             BeginWriteAttribute("href", " href=\"", 2279, "\"", 2370, 1);
 #nullable restore
 #line 62 "/Views/AM/Object/Detail/_Header.cshtml"
-WriteAttributeValue("", 2286, Url.DefaultAction("Index", "ObjectTemplates", new { templateId = Model.DefaultTemplateId}), 2286, 84, false);
+WriteAttributeValue("", 2286, Url.DefaultAction("Index", "ObjectTemplates", new { id = Model.DefaultTemplateId}), 2286, 84, false);
 
 #line default
 #line hidden

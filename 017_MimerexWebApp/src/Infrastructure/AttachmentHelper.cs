@@ -253,7 +253,7 @@ namespace Mimerex.WebApp.Infrastructure
                         newAnnexKey = temporaryStorage.Copy(uniqueUploadId, intextDocumentData.Item1).LastOrDefault().Key;
                     }
 
-                    string newUrlDefaultAction = UrlHelper.DefaultAction("Temporary", "Document", new { id = newAnnexKey == Guid.Empty ? annexKey : newAnnexKey, temporaryUploadId = uniqueUploadId });
+                    string newUrlDefaultAction = UrlHelper.DefaultAction("Temporary", "Document", new { id = newAnnexKey == Guid.Empty ? annexKey : newAnnexKey, uniqueId = uniqueUploadId });
                     message = message.Replace(intextDocumentData.Item2, newUrlDefaultAction);
                     break;
                 }
@@ -262,7 +262,7 @@ namespace Mimerex.WebApp.Infrastructure
                 if (storedDocuments.Count == 0)
                 {
                     Guid newAnnexKey = temporaryStorage.Copy(uniqueUploadId, intextDocumentData.Item1).LastOrDefault().Key;
-                    string newUrlDefaultAction = UrlHelper.DefaultAction("Temporary", "Document", new { id = newAnnexKey, temporaryUploadId = uniqueUploadId });
+                    string newUrlDefaultAction = UrlHelper.DefaultAction("Temporary", "Document", new { id = newAnnexKey, uniqueId = uniqueUploadId });
                     message = message.Replace(intextDocumentData.Item2, newUrlDefaultAction);
                 }
             }

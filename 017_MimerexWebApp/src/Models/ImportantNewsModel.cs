@@ -16,7 +16,7 @@ namespace Mimerex.WebApp.Models
                 // News must be set, or this property throws.
                 if (News.ProviderId > 0)
                 {
-                    return Infrastructure.UrlHelper.Action("Index", "ProviderNews", new { pageId = News.id, providerId = News.ProviderId });
+                    return Infrastructure.UrlHelper.Action("Index", "ProviderNews", new { id = News.id, providerId = News.ProviderId });
                 }
                 else
                 {

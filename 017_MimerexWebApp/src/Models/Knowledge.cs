@@ -302,7 +302,7 @@ namespace Mimerex.WebApp.Models
                 {
                     if (temporary[t].OriginalId == cid.Item1) { continue; }
                     var newFile = tempStore.Copy(UniqueUploadId, cid.Item1).Last().Key;
-                    HtmlArticle = HtmlArticle.Replace(cid.Item2, UrlHelper.Action("Temporary", "Document", new { attachmentId = newFile, uploadId = UniqueUploadId }));
+                    HtmlArticle = HtmlArticle.Replace(cid.Item2, UrlHelper.Action("Temporary", "Document", new { id = newFile, uniqueId = UniqueUploadId }));
                     break;
                 }
                 // With an empty store the image is copied but the URL points at the stored
@@ -313,7 +313,7 @@ namespace Mimerex.WebApp.Models
                     if (image.Any())
                     {
                         var documentId = image.Last().Value.OriginalId;
-                        HtmlArticle = HtmlArticle.Replace(cid.Item2, UrlHelper.Action("Get", "Document", new { attachmentId = documentId }));
+                        HtmlArticle = HtmlArticle.Replace(cid.Item2, UrlHelper.Action("Get", "Document", new { id = documentId }));
                     }
                 }
             }
@@ -654,7 +654,7 @@ namespace Mimerex.WebApp.Models
                     var tempStore = DIContainerAccessor.Get<ITemporaryDocumentsStore>();
                     var copiedDocuments = tempStore.Copy(new Guid(uploadId), id);
                     var file = copiedDocuments.FirstOrDefault();
-                    HtmlArticle = HtmlArticle.Replace(cid.Value, UrlHelper.Action("Temporary", "Document", new { attachmentId = file.Key.ToString(), uploadId = uploadId }));
+                    HtmlArticle = HtmlArticle.Replace(cid.Value, UrlHelper.Action("Temporary", "Document", new { id = file.Key.ToString(), uniqueId = uploadId }));
                 }
             }
 

@@ -269,7 +269,7 @@ namespace Mimerex.WebApp.Orchestration
                 // Tiles shown from the assistant must link to the ticket page, so href use is
                 // turned back on for each tile.
                 tile.DontUseHref = false;
-                tile.Url = UrlHelper.DefaultAction("Index", "Ticket", new { ticketId = ticket.TicketId});
+                tile.Url = UrlHelper.DefaultAction("Index", "Ticket", new { id = ticket.TicketId});
 
                 Tickets.Add(tile);
 
@@ -317,7 +317,7 @@ namespace Mimerex.WebApp.Orchestration
             {
                 Name = s.Name,
                 Text = s.Description,
-                Url = UrlHelper.Action("Index", "Portal", new { id = s.Id })
+                Url = UrlHelper.Action("Index", "Portal", new { serviceId = s.Id })
             }).ToList();
         }
 
@@ -359,7 +359,7 @@ namespace Mimerex.WebApp.Orchestration
                  {
                      Name = asset.Name,
                      Text = $"Class: {asset.Class}\r\nManufacturer: {asset.Manufacturer}\r\nModel: {asset.Model}\r\nPath: {asset.Path}\r\nValue: {asset.Value}",
-                     Url = UrlHelper.Action("Index", "Objects", new { objectId = asset.Id })
+                     Url = UrlHelper.Action("Index", "Objects", new { id = asset.Id })
                  };
              }).ToList();
         }

@@ -43,7 +43,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
         public ActionResult Index()
         {
-            return RedirectToAction("Detail", "Person", new { type = "asset" });
+            return RedirectToAction("Detail", "Person", new { tab = "asset" });
         }
 
         public async Task<ActionResult> DetailAsync(int id, string tab, CancellationToken cancellationToken)

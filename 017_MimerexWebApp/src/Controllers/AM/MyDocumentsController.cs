@@ -33,7 +33,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
         public ActionResult Index()
         {
-            return RedirectToAction("Detail", "Person", new { type = "documents" });
+            return RedirectToAction("Detail", "Person", new { tab = "documents" });
         }
 
         public ActionResult Sign(int id, string psswd = null)

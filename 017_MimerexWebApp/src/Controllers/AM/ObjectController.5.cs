@@ -200,7 +200,7 @@ namespace Mimerex.WebApp.Controllers.AM
             if(viewModel.IsPopup)
                 return RedirectToAction("Index", "PopupEmpty", new { ReloadParentEvent = "objectSoftware", ClosePopup = true });
             else 
-                return RedirectToAction("Index", "Object", new { id = listObjectIds.First(), view = "software" });
+                return RedirectToAction("Index", "Object", new { id = listObjectIds.First(), tab = "software" });
 
         }
 
@@ -297,7 +297,7 @@ namespace Mimerex.WebApp.Controllers.AM
             if (viewModel.IsPopup)
                 return RedirectToAction("Index", "PopupEmpty", new { ReloadParentEvent = "objectSoftware", ClosePopup = true });
             else
-                return RedirectToAction("Index", "Object", new { id = listObjectIds.First(), view = "software" });
+                return RedirectToAction("Index", "Object", new { id = listObjectIds.First(), tab = "software" });
 
         }
     }

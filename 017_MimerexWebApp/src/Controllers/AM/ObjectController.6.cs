@@ -95,7 +95,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
             return viewModel.IsPopup
                 ? (ActionResult)RedirectToAction("Index", "PopupEmpty", new { returnCallback = "objectSoftware", closeIt = true })
-                : RedirectToAction("Index", "Object", new { id = viewModel.ObjectId, whatToDisplay = "software" });
+                : RedirectToAction("Index", "Object", new { id = viewModel.ObjectId, tab = "software" });
         }
 
         [HttpPost, OverrideAuthorization, AccessAuthorize(Roles = "AssetAdministrator,CanModifyLicenses", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.AM)]
@@ -174,7 +174,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
             return viewModel.IsPopup
                 ? (ActionResult)RedirectToAction("Index", "PopupEmpty", new { returnCallback = "objectSoftware", closeIt = true })
-                : RedirectToAction("Index", "Object", new { id = objectIds.First(), whatToDisplay = "software" });
+                : RedirectToAction("Index", "Object", new { id = objectIds.First(), tab = "software" });
         }
 
         [HttpPost, OverrideAuthorization, AccessAuthorize(Roles = "AssetAdministrator,CanModifyLicenses", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.AM)]

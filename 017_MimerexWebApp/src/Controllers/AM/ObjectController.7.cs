@@ -76,7 +76,7 @@ public partial class ObjectController : Infrastructure.Controller
         if (viewModel.IsPopup)
             return RedirectToAction("Index", "PopupEmpty", new { popup = "softwareProfile", refresh = true });
 
-        return RedirectToAction("Index", "Object", new { id = objectIds.First(), show = "software" });
+        return RedirectToAction("Index", "Object", new { id = objectIds.First(), tab = "software" });
     }
 
     public ActionResult AddProducts()

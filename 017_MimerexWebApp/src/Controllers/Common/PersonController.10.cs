@@ -110,7 +110,7 @@ public partial class PersonController : Infrastructure.Controller
             if (model.Popup == true)
                 return View("PopupEmpty");
 
-            return RedirectToAction("Detail", "Person", new { @id = model.iPersonId, si = "general" });
+            return RedirectToAction("Detail", "Person", new { @id = model.iPersonId, tab = "general" });
         }
         catch (Mimerex.API.SD.Exceptions.ValidationException exc)
         {

@@ -127,7 +127,7 @@ public class RequesterSearchController : Infrastructure.Controller
                     resultModel.AIBot.Add(new AIBotTileModel()
                     {
                         RowType = SuggestionRowType.Result,
-                        Url = UrlHelper.Action("Index", "Portal", new { showPrompt = true }),
+                        Url = UrlHelper.Action("Index", "Portal", new { chatbot = true }),
                         HideIcon = true,
                         Name = Localization.AskMimerex + ": \"" + model.Query + "\""
                     });

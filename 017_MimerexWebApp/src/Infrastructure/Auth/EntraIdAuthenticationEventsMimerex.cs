@@ -138,7 +138,7 @@ public class EntraIdAuthenticationEventsMimerex : OpenIdConnectEvents
                 new
                 {
                   returnUrl = context.Properties.RedirectUri,
-                  tenantIds = string.Join(
+                  filter = string.Join(
                     ',',
                     allowedSystemTenants
                       .Join(

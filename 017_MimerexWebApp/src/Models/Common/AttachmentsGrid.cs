@@ -174,7 +174,7 @@ namespace Mimerex.WebApp.Models.Common
                 return new Dictionary<string, object>
                 {
                     { "text", (string)rowData["SourceName"] },
-                    { "url", isAmDocument ? UrlHelper.DefaultAction("Index", "AMDocument", new { documentId = (int)rowData["ElementId"] }) : "" },
+                    { "url", isAmDocument ? UrlHelper.DefaultAction("Index", "AMDocument", new { id = (int)rowData["ElementId"] }) : "" },
                     { "openNewTab", true },
                     { "showLink", isAmDocument },
                     { "hiddenLink", false }

@@ -82,7 +82,7 @@ namespace Mimerex.WebApp.Models.Processes
                 return new Dictionary<string, object>()
                 {
                     {"text", (string)rowData["colname"]},
-                    {"url", UrlHelper.DefaultAction("Index", "CustomItem", new { colId = (int?)rowData["iColumnId"] })},
+                    {"url", UrlHelper.DefaultAction("Index", "CustomItem", new { id = (int?)rowData["iColumnId"] })},
                     {"openNewTab", true },
                     {"hiddenLink", true },
                     {"showLink", (string)rowData["sTable"] != "tHdTicket"}

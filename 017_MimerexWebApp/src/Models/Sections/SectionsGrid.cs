@@ -220,7 +220,7 @@ public class SectionsGrid : WebGrid
       return new Dictionary<string, object?>
       {
         { "text", (string)rowData["TicketType"] },
-        { "url", UrlHelper.DefaultAction("Index", "Process", new { typeId = (int?)rowData["TicketTypeId"] }) },
+        { "url", UrlHelper.DefaultAction("Index", "Process", new { id = (int?)rowData["TicketTypeId"] }) },
         { "openNewTab", true},
         { "hiddenLink", true },
       };

@@ -188,7 +188,7 @@ public class TicketObjectsGrid : WebGrid
             return new Dictionary<string, object>
             {
                 { "text", (string)rowData["NodeName"] },
-                { "url", UrlHelper.DefaultAction("Index", "Object", new { nodeId = (int)rowData["NodeId"] }) },
+                { "url", UrlHelper.DefaultAction("Index", "Object", new { id = (int)rowData["NodeId"] }) },
             };
         }
         if (dbColumn == "Class")

@@ -364,7 +364,7 @@ namespace Mimerex.WebApp.Service.Common
                 Id = $"service-{s.Id}",
                 Name = s.Name,
                 Text = s.Description,
-                Url = UrlHelper.Action("Index", "Portal", new { id = s.Id }),
+                Url = UrlHelper.Action("Index", "Portal", new { serviceId = s.Id }),
                 EnableAIAgentTicketCreation = IsTicketCreationEnabled(s.Id, enableAITicketCreationColumn)
             }).ToList();
         }

@@ -218,7 +218,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                 return RedirectToAction("Index", "PopupEmpty", new { act = "objectSoftware", isCoverageAdding = true });
             }
 
-            return RedirectToAction("Index", "Object", new { id = objectIdList.First(), act = "software" });
+            return RedirectToAction("Index", "Object", new { id = objectIdList.First(), tab = "software" });
         }
 
         [HttpPost]
@@ -321,7 +321,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                 return RedirectToAction("Index", "PopupEmpty", new { act = "objectSoftware", isCoverageAdding = true });
 
             // objectIdList.First() throws if ObjectIds held no ids.
-            return RedirectToAction("Index", "Object", new { id = objectIdList.First(), act = "software" });
+            return RedirectToAction("Index", "Object", new { id = objectIdList.First(), tab = "software" });
         }
     }
 }

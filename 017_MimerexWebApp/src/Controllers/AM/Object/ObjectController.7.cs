@@ -78,7 +78,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
 				// Outside a popup the user returns to the first selected asset only, on its
 				// software tab; this assumes ObjectIds held at least one id, as First throws on an
 				// empty list.
-				return RedirectToAction("Index", "Object", new { objectId = objectIds.First(), activeTab = "software" });
+				return RedirectToAction("Index", "Object", new { id = objectIds.First(), tab = "software" });
 			}
 		}
 

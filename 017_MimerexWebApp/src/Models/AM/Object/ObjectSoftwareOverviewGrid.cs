@@ -174,8 +174,8 @@ namespace Mimerex.WebApp.Models.AM.Object
 					list.Add(new Tuple<string, string, string>("important_20_filled", "fabric-icon__red", (string)rowData[ColumnIds.sErrorMsg.ToString()]));
 					dictionary.Add("url", UrlHelper.DefaultAction("Index", "Product", new
 					{
-						productId = (int)rowData["ProductId"],
-						objectId = ObjectId
+						id = (int)rowData["ProductId"],
+						objectIdView = ObjectId
 					}));
 					dictionary.Add("showLink", true);
 				}
@@ -215,8 +215,8 @@ namespace Mimerex.WebApp.Models.AM.Object
 				{
 					text = UrlHelper.DefaultAction("Index", "Product", new
 					{
-						productId = result,
-						objectId = ObjectId
+						id = result,
+						objectIdView = ObjectId
 					});
 				}
 				else

@@ -232,7 +232,7 @@ public class ProductDetailObjectsTabGrid : WebGrid
             return new Dictionary<string, object>
                     {
                         {"text", (string) rowData[ColumnIds.txtLicName.ToString()]},
-                        {"url", UrlHelper.Action("Index", "SoftwareLicense", new {licHistId = (int?) rowData["intLicHistId"]})},
+                        {"url", UrlHelper.Action("Index", "SoftwareLicense", new {id = (int?) rowData["intLicHistId"]})},
                         {"openNewTab", true},
                         {"hiddenLink", true}
                     };

@@ -98,7 +98,7 @@ public class BlockModel
             {
                 PortalBlockType.News => UrlHelper.DefaultAction("Index", "News"),
                 PortalBlockType.Knowledge => UrlHelper.DefaultAction("Index", "KnowledgeBase"),
-                PortalBlockType.Assets => UrlHelper.DefaultAction("Detail", "Person", new { detailItem = "asset" }),
+                PortalBlockType.Assets => UrlHelper.DefaultAction("Detail", "Person", new { tab = "asset" }),
                 PortalBlockType.Tickets => UrlHelper.DefaultAction("Index", "Tickets"),
                 _ => string.Empty,
             };
@@ -110,7 +110,7 @@ public class BlockModel
         {
             return BlockType switch
             {
-                PortalBlockType.Assets => UrlHelper.DefaultAction("Detail", "Person", new { detailItem = "documents" }),
+                PortalBlockType.Assets => UrlHelper.DefaultAction("Detail", "Person", new { tab = "documents" }),
                 _ => string.Empty,
             };
         }

@@ -372,7 +372,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 CommandChooserGroup group = new CommandChooserGroup("display-type-chooser-command", string.Empty, selectedName, new CommandIcon(null, "shape_subtract_20_regular"));
                 foreach (var item in queries.Where(x => !x.Hidden))
                 {
-                    group.Commands.Add(new CommandOption(item.Name, null, "Result", "DataQuery", new { dataQueryId = item.id }, item.id == id, true));
+                    group.Commands.Add(new CommandOption(item.Name, null, "Result", "DataQuery", new { id = item.id }, item.id == id, true));
                 }
                 return group;
             }
@@ -394,7 +394,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // The route value passes the raw objectId argument, not the parsed dataQueryId. The
             // URL therefore carries whatever the caller supplied.
             group.Commands.Add(new Command(Localization.DisplayInTree, "Index", "Objects",
-                    new { dataQueryId = objectId }, new CommandIcon(null, "phone_laptop_20_regular"), openInNewPage));
+                    new { id = objectId }, new CommandIcon(null, "phone_laptop_20_regular"), openInNewPage));
 
             return group;
         }

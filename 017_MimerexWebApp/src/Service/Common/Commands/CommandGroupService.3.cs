@@ -338,7 +338,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 }
                 if (ActivationHelper.IsAmActivated)
                 {
-                    justEdit.Add(new Command(Localization.NodeSecurity, "NodeSecurity", "Node", new { personId = intId, nodeId = 0 }, null, true, true));
+                    justEdit.Add(new Command(Localization.NodeSecurity, "NodeSecurity", "Node", new { personId = intId, roleId = 0 }, null, true, true));
                 }
 
                 // The rollable Edit is added even when justEdit is empty. This happens when a

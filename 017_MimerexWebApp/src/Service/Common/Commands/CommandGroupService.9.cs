@@ -315,7 +315,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // The last argument comes from IsOnlyRequester: users who are only requesters get
             // false. The model must be a NewTicketObjectsViewModel, because its ObjectId is read
             // without a null check.
-            var group = new CommandWithCustomOption(Localization.NewTicket, new CommandIcon("add_circle_20_regular"), "New", "Ticket", new { objectId = model.ObjectId }, "~/Views/AM/Object/_NewTicketCommandSectionList.cshtml", optionModel, !PersonPrincipal.CurrentPerson.IsOnlyRequester());
+            var group = new CommandWithCustomOption(Localization.NewTicket, new CommandIcon("add_circle_20_regular"), "New", "Ticket", new { objects = model.ObjectId }, "~/Views/AM/Object/_NewTicketCommandSectionList.cshtml", optionModel, !PersonPrincipal.CurrentPerson.IsOnlyRequester());
             return group;
         }
 

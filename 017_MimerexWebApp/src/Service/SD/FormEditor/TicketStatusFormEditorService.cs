@@ -68,7 +68,7 @@ namespace Mimerex.WebApp.Service.SD.FormEditor
             {
                 Items = formItems,
                 HasCustomJavascript = hasCustomJs,
-                JavascriptUrl = UrlHelper.Action("Javascript", "FormEditor", new { stateId }),
+                JavascriptUrl = UrlHelper.Action("Javascript", "FormEditor", new { statusId = stateId }),
                 EditorFormUrl = UrlHelper.Action("EditStateFormInit", "FormEditor", new
                 {
                     processId,

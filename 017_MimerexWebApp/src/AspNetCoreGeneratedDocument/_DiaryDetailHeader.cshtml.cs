@@ -155,9 +155,9 @@ namespace AspNetCoreGeneratedDocument
     // The Reply commands use this URL, which opens a new e-mail act in ReplyToAll mode. The
     // Forward commands use the URL below, in ForwardMessage mode.
     string actToUrl = Url.DefaultAction("New", "Act",
-        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ReplyToAll, ticketId = actId });
+        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ReplyToAll, actId = actId });
     string actToAllUrl = Url.DefaultAction("New", "Act",
-        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ForwardMessage, ticketId = actId });
+        new { id = Mimerex.API.Common.Model.Database.tActKind.ActKind.Email, mode = ActNewModel.SendingModes.ForwardMessage, actId = actId });
     // Edit is offered only for a stored act. A null URL keeps the Edit item out of the menu.
     string editUrl = actId == null
         ? null

@@ -941,7 +941,7 @@ namespace Mimerex.WebApp.Models
 
                     // The state dialog takes priority over every other redirect.
                     if (OpenMoveToStateWindow)
-                        return ctrl.RedirectToAction("ChangeTicketState", "Ticket", new { id = this.SelectedStateId, ticketId = this.liActHdTicketId });
+                        return ctrl.RedirectToAction("ChangeTicketState", "Ticket", new { id = this.liActHdTicketId, state = this.SelectedStateId });
 
                     // A drawer request opened from outside the diary gets a null result.
                     if (!OpenedFromDiary && ctrl.IsDrawerRequest)

@@ -248,3 +248,12 @@ function openCommandHref(e) {
     if ($(this).attr('target') === '_blank') window.open(url, '_blank');
     else window.location.href = url;
 }
+
+// An option chooser of a bar (Views/Shared/Commands/_ChooserGroup): the option clicked becomes the chosen one,
+// its text shown beside the chooser's (the option's own script does the rest).
+$(document).on('click', '.command-chooser .command-chooser__option', function () {
+    var $option = $(this), $chooser = $option.closest('.command-chooser');
+    $chooser.find('.command-chooser__option').not($option).removeAttr('checked');
+    $option.attr('checked', 'checked');
+    $chooser.find('.command-chooser__chosen').text($option.data('chosen-text'));
+});

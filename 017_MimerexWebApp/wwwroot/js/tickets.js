@@ -264,3 +264,33 @@ PurchaseOrderHelper.prototype.newEntityRedirectFunction = function (category) {
     var parentId = (!category && $('[name=CategoryId]').val()) || $('[name=VendorId]').val();
     window.open(CreateUrl(AppBase + 'Objects/SearchTree', { selectedNodeId: parentId }), '_blank');
 };
+
+// A new act's form (Views/Act/_ActNewDetail, class act-action) and its bar's choosers (CommandGroupService's
+// ActKindChooserGroup and MoveToStateChooserGroup): 'changeActKind' (kind) opens the form again for that kind
+// (Act/New: a message with its recipients, or a note, call, ...), in the modal holding it (keeping the subject and
+// text typed) or as the page; 'changeState' (state, whether the state asks for more) keeps the state chosen in
+// SelectedStateId, which Act/New moves the ticket to once the act is stored (0: no change).
+$.fn.newact = function (command, value) {
+    var $form = this.last();
+    if (command === 'changeState') {
+        $form.find('[name=SelectedStateId]').val(value);
+    } else if (command === 'changeActKind') {
+        var url = CreateUrl(AppBase + 'Act/New', {
+            id: $form.find('[name=liActHdTicketId]').val(), kind: value, message: value === 1 ? 0 : -1,
+            stateId: $form.find('[name=SelectedStateId]').val()
+        });
+        var $content = $form.closest('.modal-dialog__content');
+        if (!$content.length) {
+            window.location.href = url;
+            return this;
+        }
+        var subject = $form.find('[name=Subject]').val(), text = $form.find('[name=Text]').val();
+        $.ajax({ url: url, type: 'GET', cache: false }).done(function (html) {
+            setModalContent($content.closest('fluent-dialog'), html);
+            var $new = $content.find('form.act-action');
+            if (subject) $new.find('[name=Subject]').val(subject);
+            if (text && !$new.find('[name=Text]').val()) $new.find('[name=Text]').val(text);
+        });
+    }
+    return this;
+};

@@ -86,12 +86,21 @@ namespace Mimerex.WebApp.Controllers.SD
 
             model.IsAjaxRequest = IsAjaxRequest;
             ViewBag.Popup = popup;
+            SetNewActCommands(model);
             return PView(model);
+        }
+
+        // the form's bar: send or OK, attachment, the act kind and the "Change status" choosers
+        private void SetNewActCommands(ActNewModel model)
+        {
+            if (model.Ticket == null) return;
+            ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.NewAct, new ActNewHelper(model.liActKindId ?? 0, model.liActHdTicketId, model.SelectedStateId));
         }
 
         [HttpPost]
         public ActionResult New(ActNewModel model)
         {
+            SetNewActCommands(model);
             if (model.Type is null or tActKind.ActKind.Email)
             {
                 return model.ValidateAndExecute(this) ?? EmptyResultView();
@@ -105,6 +114,11 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 ModelState.AddModelError(string.Empty, ex.Message);
                 return model.IsAjaxRequest ? PPartialView("_ActNewDetail", model) : PView(model);
+            }
+            // the state chosen asks its question first (ChangeStateFromAct left the move to it)
+            if (model.OpenMoveToStateWindow)
+            {
+                return RedirectToAction("ChangeTicketState", "Ticket", new { id = model.liActHdTicketId, state = model.SelectedStateId });
             }
             if (IsDrawerRequest)
             {

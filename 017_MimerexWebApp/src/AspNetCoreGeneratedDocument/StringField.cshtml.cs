@@ -58,7 +58,9 @@ namespace AspNetCoreGeneratedDocument
     if (Model is string)
         value = (string)Model;
 
-    string label = (string)ViewData["label"];
+    // the label under the names its callers pass it (label, LabelName, labelResource, LabelText, PropertyName, Caption, ...)
+    string label = (ViewData["label"] ?? ViewData["LabelName"] ?? ViewData["labelResource"] ?? ViewData["LabelText"] ?? ViewData["PropertyName"]
+        ?? ViewData["labelTextValue"] ?? ViewData["Caption"] ?? ViewData["MimerexLabelResourceString"] ?? ViewData["name"])?.ToString();
     // The label fallback runs only when showLabel is true: ViewData label, then DisplayName, then
     // PropertyName. With showLabel false and no label given, label stays null and the label block
     // is skipped.

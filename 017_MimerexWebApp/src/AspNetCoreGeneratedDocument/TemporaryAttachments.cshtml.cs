@@ -55,6 +55,7 @@ namespace AspNetCoreGeneratedDocument
 #nullable restore
 #line (3,5)-(3,81) 1 "/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml"
 // Both hidden inputs are written even when the model holds no files.
+WriteLiteral("<div class=\"temporary-attachments\">");
 Write(Html.HiddenFor(m => m.UniqueUploadId, htmlAttributes));
 
 #line default
@@ -64,6 +65,12 @@ Write(Html.HiddenFor(m => m.UniqueUploadId, htmlAttributes));
 #nullable restore
 #line (3,81)-(3,137) 1 "/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml"
 Write(Html.HiddenFor(m => m.Count));
+        // the link that uploads the files picked into this upload (_AsyncLinkButton and upload.js, which list each
+        // file under it); the bar's Attachment command clicks its input through .fileinput-button
+        string uploadLinkId = Html.IdFor(m => m.UniqueUploadId) + "_upload";
+        WriteLiteral("<span class=\"fileinput-button\">");
+        Write(await Html.PartialAsync("_AsyncLinkButton", Model, new Microsoft.AspNetCore.Mvc.ViewFeatures.ViewDataDictionary(ViewData) { { "id", uploadLinkId }, { "uniqueId", Model.UniqueUploadId }, { "checkAttLimit", (bool?)ViewData["checkAttLimit"] ?? false } }));
+        WriteLiteral("</span>\r\n<div class=\"documents\" data-parent-id=\"" + uploadLinkId + "\">\r\n");
 
 #line default
 #line hidden
@@ -200,6 +207,7 @@ Write(UrlHelper.Action("RemoveTemporary", "Document", new { id, uniqueId = Model
 #line (22,13)-(23,13) 1 "/Views/Shared/EditorTemplates/TemporaryAttachments.cshtml"
 }
         }
+        WriteLiteral("</div></div>\r\n");
     }
 
 #line default

@@ -294,3 +294,11 @@ $.fn.newact = function (command, value) {
     }
     return this;
 };
+
+// A form's attachments (the TemporaryAttachments template): its Count posted as the number of files listed, which
+// AttachmentsModel.Validate compares with the files of the upload's store.
+document.addEventListener('submit', function (e) {
+    $(e.target).find('.temporary-attachments').each(function () {
+        $(this).find('input[name$=".Count"], input[name=Count]').first().val($(this).find('.documents > span').length);
+    });
+}, true);

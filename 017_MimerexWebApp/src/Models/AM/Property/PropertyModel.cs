@@ -353,7 +353,11 @@ public class PropertyModel
         switch (dataType)
         {
             case KindDataType.DataTypeId.Date:
-                var date = model.DateTimeValue?.Date?.ToString();
+                // The date field (DateTimeField) posts the chosen date as RfcLocalDate when it says
+                // UseRfcDateTime; Date then still holds the text it was shown with.
+                var date = model.DateTimeValue?.UseRfcDateTime == true
+                    ? (model.DateTimeValue.HasValue ? DateTime.ParseExact(model.DateTimeValue.RfcLocalDate, "yyyy-MM-dd", CultureInfo.InvariantCulture).ToString("d", CultureInfo.GetCultureInfo(PersonPrincipal.CurrentPerson.LocaleId())) : null)
+                    : model.DateTimeValue?.Date?.ToString();
                 // A date that was entered but gives no text is reported here, and the null value
                 // that follows would clear the property.
                 if (model.DateTimeValue.HasValue && string.IsNullOrEmpty(date))

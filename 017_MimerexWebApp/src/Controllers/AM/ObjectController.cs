@@ -91,7 +91,7 @@ namespace Mimerex.WebApp.Controllers.AM
                 // A person without read right on the node is sent to the own-asset detail page for
                 // the same id instead of being refused.
                 if (!PersonPrincipal.CurrentPerson.HaveNodeRights(id.Value, tPerson.NodeRights.Read))
-                    return RedirectToAction("Detail", "MyAsset", new { AssetId = id });
+                    return RedirectToAction("Detail", "MyAsset", new { id });
             }
             // With no id the model is built without a read check.
             Node detailNode = id.HasValue ? objectService.GetByIdOrNotExists(id.Value) : null;

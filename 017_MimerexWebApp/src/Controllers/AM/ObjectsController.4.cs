@@ -93,14 +93,5 @@ namespace Mimerex.WebApp.Controllers.AM
 
             return PartialView("~/Views/AM/Objects/_ObjectsTableSelector.cshtml", model);
         }
-
-        [HttpPost]
-        public ActionResult ChangeTypePost(IEnumerable<int> ids)
-        {
-            ChangeObjectTypeModel model = new ChangeObjectTypeModel(ids);
-            // Help link for the change-object-type dialog.
-            ViewBag.HelpUrl = Help.GetUrl("ui/objects/object/change-object-type");
-            return PartialView("~/Views/AM/Objects/_ChangeObjectType.cshtml", model);
-        }
     }
 }

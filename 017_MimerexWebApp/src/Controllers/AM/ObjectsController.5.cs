@@ -25,6 +25,15 @@ namespace Mimerex.WebApp.Controllers.AM
     {
 
         [HttpPost]
+        public ActionResult ChangeTypePost(IEnumerable<int> ids)
+        {
+            ChangeObjectTypeModel model = new ChangeObjectTypeModel(ids);
+            // Help link for the change-object-type dialog.
+            ViewBag.HelpUrl = Help.GetUrl("ui/objects/object/change-object-type");
+            return PartialView("~/Views/AM/Objects/_ChangeObjectType.cshtml", model);
+        }
+
+        [HttpPost]
         public ActionResult ChangeType(ChangeObjectTypeModel model) {
             const int MAX_SHOW_PROPERTIES_COUNT = 20;
             int? templateNodeId;

@@ -44,8 +44,8 @@ public class CommonViewsTests
         Assert.Equal(("Portal", "Index"), (redirect.ControllerName, redirect.ActionName));
         Assert.Contains("class=\"layout__header\"", html);
         Assert.Contains("data-block-type=\"Tickets\"", html);
-        // the block's text from the resources, whose apostrophe is written as an entity there
-        Assert.Contains("You don&apos;t have any requests", html);
+        // the block's text from the resources, its apostrophe written as itself
+        Assert.Contains("You don't have any requests", html);
     }
 
     [Fact]

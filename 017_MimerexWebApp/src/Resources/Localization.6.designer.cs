@@ -1367,7 +1367,7 @@ namespace Mimerex.WebApp.Resources {
         }
         
         /// <summary>
-        ///   Vyhledá lokalizovaný řetězec podobný Warning: Some loaded rows are similar to existing data. Running the import again may create duplicate records. Please double-check before proceeding.&lt;br /&gt;Affected rows: {0}.
+        ///   Vyhledá lokalizovaný řetězec podobný Warning: Some loaded rows are similar to existing data. Running the import again may create duplicate records. Please double-check before proceeding. Affected rows: {0}.
         /// </summary>
         public static string ImportDuplicateAlertWarning {
             get {

@@ -1341,7 +1341,7 @@ namespace Mimerex.WebApp.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Dots.
+        ///   Looks up a localized string similar to ....
         /// </summary>
         public static string Dots {
             get {

@@ -282,5 +282,14 @@ namespace Mimerex.WebApp.Resources {
                 return ResourceManager.GetString("WarnAboutUnclassifiedInstallations", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Yes/no choice.
+        /// </summary>
+        public static string YesNoChoice {
+            get {
+                return ResourceManager.GetString("YesNoChoice", resourceCulture);
+            }
+        }
     }
 }

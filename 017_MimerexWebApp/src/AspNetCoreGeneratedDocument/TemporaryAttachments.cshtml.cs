@@ -69,7 +69,7 @@ Write(Html.HiddenFor(m => m.Count));
         // file under it); the bar's Attachment command clicks its input through .fileinput-button
         string uploadLinkId = Html.IdFor(m => m.UniqueUploadId) + "_upload";
         WriteLiteral("<span class=\"fileinput-button\">");
-        Write(await Html.PartialAsync("_AsyncLinkButton", Model, new Microsoft.AspNetCore.Mvc.ViewFeatures.ViewDataDictionary(ViewData) { { "id", uploadLinkId }, { "uniqueId", Model.UniqueUploadId }, { "checkAttLimit", (bool?)ViewData["checkAttLimit"] ?? false } }));
+        Write(await Html.PartialAsync("_AsyncLinkButton", Model, new Microsoft.AspNetCore.Mvc.ViewFeatures.ViewDataDictionary(ViewData) { ["id"] = uploadLinkId, ["uniqueId"] = Model.UniqueUploadId, ["checkAttLimit"] = (bool?)ViewData["checkAttLimit"] ?? false }));
         WriteLiteral("</span>\r\n<div class=\"documents\" data-parent-id=\"" + uploadLinkId + "\">\r\n");
 
 #line default

@@ -541,12 +541,19 @@ FROM dbo.tblNode n
 WHERE n.IsActive = 1 AND n.IsTemplate = 0 AND n.IsRemoved = 0 AND n.IsSample = 0;
 GO
 
--- Property values of a node, own or inherited.
+-- Property values of a node, own or inherited; a property of the node's type (ClassKind, as Add property
+-- makes it) with no value yet is the node's own with no value.
 CREATE VIEW dbo.vNodeProperty AS
 SELECT p.lintNodeId AS NodeId, p.lintKindId AS KindId, CAST(NULL AS int) AS InheritedFromNodeId, k.intKindCode AS KindCode,
     CAST(CASE WHEN k.intFlags & 1 = 1 THEN 1 ELSE 0 END AS bit) AS Inheritable, p.txtValue AS TextValue
 FROM dbo.tblProperty p
 JOIN dbo.tblKind k ON k.intKindId = p.lintKindId
+UNION ALL
+SELECT n.intNodeId, ck.KindId, CAST(NULL AS int), k.intKindCode, CAST(CASE WHEN k.intFlags & 1 = 1 THEN 1 ELSE 0 END AS bit), CAST(NULL AS nvarchar(max))
+FROM dbo.tblNode n
+JOIN dbo.ClassKind ck ON ck.ClassId = n.lintClassId
+JOIN dbo.tblKind k ON k.intKindId = ck.KindId
+WHERE NOT EXISTS (SELECT 1 FROM dbo.tblProperty p WHERE p.lintNodeId = n.intNodeId AND p.lintKindId = ck.KindId)
 UNION ALL
 SELECT ci.NodeId, ci.KindId, ci.InheritedFromNodeId, k.intKindCode, CAST(1 AS bit), p.txtValue
 FROM dbo.NodeColumnInheritance ci

@@ -2064,7 +2064,7 @@ inner join ftCommaListToTableIds(@objectIds) ids on ids.id = tn.intNodeId",
                             ownershipBehaviorId = (int)KindValue.Behavior.PersonalMonitor
                         },
                         scope.Transaction,
-                        flags: CommandFlags.Pipelined)
+                        flags: CommandFlags.Pipelined | CommandFlags.Buffered)
                     );
             }
         }

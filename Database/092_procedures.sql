@@ -561,14 +561,17 @@ BEGIN
 END;
 GO
 
--- The solver opens the ticket: it becomes his if it has no solver yet. One row changed = success.
+-- The solver reopens a resolved or closed ticket (TicketRepository.ReopenBySolver, in StateChangeService's reopen,
+-- after the ticket moved to the reopen state): it is no longer resolved or closed, and becomes the person's if it has
+-- no solver. One row changed = success.
 CREATE PROCEDURE dbo.spHdTicketSolverOpen
     @ticketId int,
     @personId int
 AS
 BEGIN
-    UPDATE dbo.tHdTicket SET liHdTicketSolverPersonId = @personId, LastActionDate = GETUTCDATE()
-    WHERE iHdTicketId = @ticketId AND liHdTicketSolverPersonId IS NULL AND dHdTicketResolved IS NULL AND dHdTicketRemoved IS NULL;
+    UPDATE dbo.tHdTicket SET dHdTicketResolved = NULL, liHdTicketResolvedPersonId = NULL, ClosedDate = NULL, ClosedByPersonId = NULL,
+        liHdTicketSolverPersonId = ISNULL(liHdTicketSolverPersonId, @personId), LastActionDate = GETUTCDATE()
+    WHERE iHdTicketId = @ticketId AND (dHdTicketResolved IS NOT NULL OR ClosedDate IS NOT NULL) AND dHdTicketRemoved IS NULL;
 END;
 GO
 

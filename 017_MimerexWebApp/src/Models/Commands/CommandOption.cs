@@ -25,7 +25,7 @@ public class CommandOption : Command
         MainCommandText = mainCommandText == null ? text : mainCommandText;
     }
 
-    public CommandOption(string text, CommandIcon icon, string action, string controller, object routeVariables, bool selected, bool showIconInCollapsedState = false, string mainCommandText = null, bool separator = false) : base(text, icon)
+    public CommandOption(string text, CommandIcon icon, string action, string controller, object routeVariables, bool selected, bool showIconInCollapsedState = false, string mainCommandText = null, bool separator = false) : base(text, action, controller, routeVariables, icon)
     {
         Text = text;
         Icon = icon;

@@ -256,8 +256,17 @@ function changeDiaryActTheme(button) {
 
 // The ticket's purchase order (Views/SD/Ticket/PurchaseOrder): categories and products are objects under the
 // vendor (a product under its category), so "New category" and "New product" open the objects tree at the
-// vendor (or the chosen category) in a new window to make it there.
+// vendor (or the chosen category) in a new window to make it there. A vendor chosen shows the categories and
+// products, suggested from under that vendor (their suggestion actions' parentId).
 function PurchaseOrderHelper() {
+    $(document).on('change', '[name=VendorId]', function () {
+        var vendorId = $(this).val();
+        $('#VendorSelectedSection').toggleClass('hidden', !vendorId || vendorId === '0');
+        $('[name=CategoryId], [name=ProductId]').each(function () {
+            var plugin = $(this).data('plugin_suggestion');
+            if (plugin) plugin.o.url = plugin.o.url.replace(/parentId=[^&]*/, 'parentId=' + vendorId);
+        });
+    });
 }
 
 PurchaseOrderHelper.prototype.newEntityRedirectFunction = function (category) {

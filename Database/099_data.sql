@@ -222,6 +222,10 @@ INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES
 -- The shared system states the recycle bin moves a ticket into and out of (RemoveTicketService takes the first
 -- active state of behaviour 6, Remove, and 7, RestoreRemoved: TicketStateRepository.GetSystemStateByBehaviorId).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Removed', 6, NULL), (N'Recovered', 7, NULL);
+-- The shared state a reopened ticket moves to (behaviour 4, Open: the requester's and the solver's reopen,
+-- TicketState.GetTicketStateIdByBehavior(UserReopen), TicketRepository.ReopenByRequester, a reply's reopen); from it
+-- the ticket may move to any state of its process (TransitToAllStates, ftTicketStateList).
+INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, TransitToAllStates) VALUES (N'Reopened', 4, NULL, 1);
 -- The template states a new process's New, Assigned, Resolved and Closed are copied from (no process, behaviours
 -- 1, 2, 3 and 11: ProcessRepository.CreateDefaultStates).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'New', 1, NULL), (N'Assigned', 2, NULL), (N'Resolved', 3, NULL), (N'Closed', 11, NULL);
@@ -232,9 +236,10 @@ INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) SELECT b.i
     JOIN dbo.TicketState b ON b.TicketTypeId = 1 AND b.TicketStateBehaviorId = v.b
     JOIN dbo.TicketState e ON e.TicketTypeId = 1 AND e.TicketStateBehaviorId = v.e;
 -- The states' places in the workflow, as the workflow editor reads them (TicketStateOrder): New 1, the
--- states before resolving from 2, Resolved 1000, Closed 2000, the unusual states from 4000.
+-- states before resolving from 2, Resolved 1000, Closed 2000, the unusual states from 4000 (Reopened among them: a
+-- move from Resolved to a state of lower order clears the resolved date, which StateChangeService's reopen reads).
 UPDATE s SET [Order] = v.o FROM dbo.TicketState s
-    JOIN (VALUES (1, 1), (2, 2), (3, 1000), (11, 2000), (9, 4000), (6, 4001), (7, 4002)) v(b, o) ON v.b = s.TicketStateBehaviorId;
+    JOIN (VALUES (1, 1), (2, 2), (3, 1000), (11, 2000), (9, 4000), (6, 4001), (7, 4002), (4, 4003)) v(b, o) ON v.b = s.TicketStateBehaviorId;
 SET IDENTITY_INSERT dbo.TicketRelationType ON;
 INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N'Related to', N'Related to', 0), (2, N'Parent', N'Child', 1), (3, N'Sub', N'Super', 1),
     -- a planned ticket follows the one its template made before (TicketPlanningService, TicketRelationTypes.Precedes)

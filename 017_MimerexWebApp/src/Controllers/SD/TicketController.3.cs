@@ -34,7 +34,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
                 else
                 {
-                    return RedirectToAction("Index", new { model.TicketId });
+                    return RedirectToAction("Index", new { id = model.TicketId });
                 }
             }
 
@@ -84,7 +84,8 @@ namespace Mimerex.WebApp.Controllers.SD
 
                 try
                 {
-                    model.Execute();
+                    // TicketResolveModel.Execute does nothing: the status change service resolves the ticket.
+                    DIContainerAccessor.Get<Service.SD.Ticket.Interfaces.ITicketStatusChangeService>().ResolveTicket(model);
                 }
                 catch (BackResolveException ex)
                 {
@@ -112,15 +113,15 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
                 else
                 {
-                    return RedirectToAction("Index", new { model.TicketId });
+                    return RedirectToAction("Index", new { id = model.TicketId });
                 }
             }
             catch (RequiredFieldsException ex)
             {
                 // These links let the error message send the user to the deadline or edit page to
                 // fill in the missing fields.
-                ex.EditDeadline = UrlHelper.DefaultAction("Deadline", "Ticket", new { model.TicketId });
-                ex.EditUrl = UrlHelper.DefaultAction("Edit", "Ticket", new { model.TicketId });
+                ex.EditDeadline = UrlHelper.DefaultAction("Deadline", "Ticket", new { id = model.TicketId });
+                ex.EditUrl = UrlHelper.DefaultAction("Edit", "Ticket", new { id = model.TicketId });
                 ModelState.AddModelError(ex.Field, ex.Message);
                 return View(model);
             }
@@ -301,14 +302,14 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
                 else
                 {
-                    return RedirectToAction("Index", new { model.TicketId });
+                    return RedirectToAction("Index", new { id = model.TicketId });
                 }
             }
 
             catch (RequiredFieldsException ex)
             {
-                ex.EditDeadline = UrlHelper.DefaultAction("Deadline", "Ticket", new { model.TicketId });
-                ex.EditUrl = UrlHelper.DefaultAction("Edit", "Ticket", new { model.TicketId });
+                ex.EditDeadline = UrlHelper.DefaultAction("Deadline", "Ticket", new { id = model.TicketId });
+                ex.EditUrl = UrlHelper.DefaultAction("Edit", "Ticket", new { id = model.TicketId });
                 ModelState.AddModelError(ex.Field, ex.Message);
                 return View(model);
             }
@@ -403,14 +404,14 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
                 else
                 {
-                    return RedirectToAction("Index", new { model.TicketId });
+                    return RedirectToAction("Index", new { id = model.TicketId });
                 }
             }
 
             catch (RequiredFieldsException ex)
             {
-                ex.EditDeadline = UrlHelper.DefaultAction("Deadline", "Ticket", new { model.TicketId });
-                ex.EditUrl = UrlHelper.DefaultAction("Edit", "Ticket", new { model.TicketId });
+                ex.EditDeadline = UrlHelper.DefaultAction("Deadline", "Ticket", new { id = model.TicketId });
+                ex.EditUrl = UrlHelper.DefaultAction("Edit", "Ticket", new { id = model.TicketId });
                 ModelState.AddModelError(ex.Field, ex.Message);
                 return View(model);
             }

@@ -919,11 +919,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     // there.
                     if (commands.Count == 0)
                     {
-                        commands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { parentTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        commands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { linkedTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
                     else
                     {
-                        moreCommands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { parentTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        moreCommands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { linkedTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
                 }
 

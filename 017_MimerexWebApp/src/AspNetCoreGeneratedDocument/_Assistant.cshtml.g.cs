@@ -324,7 +324,7 @@ namespace AspNetCoreGeneratedDocument
             {
                 foreach (SimilarEntity entity in entities.Take(maxCount).Where(x => x.Id != currentTicket.SectionId))
                 {
-                    await WritePartial(BaseTileView, entity, new ViewDataDictionary(ViewData) { { "targetBlank", !Model.NewPage }, { "openPopup", !Model.NewPage }, { "url", Url.DefaultAction("MoveToService", "Ticket", new { ticketID = currentTicket.Id, serviceId = entity.Id }) } });
+                    await WritePartial(BaseTileView, entity, new ViewDataDictionary(ViewData) { { "targetBlank", !Model.NewPage }, { "openPopup", !Model.NewPage }, { "url", Url.DefaultAction("MoveToService", "Ticket", new { id = currentTicket.Id, sectionId = entity.Id }) } });
                 }
 
                 SimilarEntity selected = entities.FirstOrDefault(x => x.Id == currentTicket.SectionId);

@@ -141,12 +141,12 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [Microsoft.AspNetCore.Mvc.HttpGet]
-        public ActionResult ChangeTicketState(int ticketId, int stateId, bool changeSolver = false)
+        public ActionResult ChangeTicketState(int id, int state, bool changeSolver = false)
         {
             ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.OnlySubmitOk);
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/transit-to-state");
 
-            var model = new ChangeTicketStateModel(ticketId, stateId);
+            var model = new ChangeTicketStateModel(id, state);
 
             model.ChangeSolver = changeSolver;
 

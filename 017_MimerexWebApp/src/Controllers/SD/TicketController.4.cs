@@ -92,7 +92,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 }
                 else
                 {
-                    return RedirectToAction("ChangeTicketState", new { id = model.TicketID, newState = csex.StateId, noAjax = true, popup = popup });
+                    return RedirectToAction("ChangeTicketState", new { id = model.TicketID, state = csex.StateId, noAjax = true, popup = popup });
                 }
             }
             catch (RequiredFieldsException rfex)

@@ -155,7 +155,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
 
                 // A null state ID is sent as 0.
                 return RedirectToAction("ChangeTicketState",
-                    new { id = model.TicketId, ticketStateId = model.TicketStateId ?? 0, popup = model.Popup, assign = true });
+                    new { id = model.TicketId, state = model.TicketStateId ?? 0, popup = model.Popup, changeSolver = true });
             }
             catch (Mimerex.API.SD.Exceptions.ValidationException ve)
             {

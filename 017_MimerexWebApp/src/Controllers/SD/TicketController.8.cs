@@ -46,7 +46,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
             if (sectionId != null && tHdSection.IsItSectionFolder(sectionId.Value))
             {
-                return RedirectToAction("Index", "Portal", new { id = sectionId });
+                return RedirectToAction("Index", "Portal", new { serviceId = sectionId });
             }
 
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/new-request");

@@ -131,7 +131,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
             // NewStateId is read without a null check, so AddRequired must only be posted together
             // with a target state.
             if (model.ViewModel.AddRequired)
-                return RedirectToAction(nameof(ChangeTicketState), new { ticketId, newStateId = model.ViewModel.NewStateId.Value, redirectToIndex = true });
+                return RedirectToAction(nameof(ChangeTicketState), new { id = ticketId, state = model.ViewModel.NewStateId.Value, redirectToIndex = true });
         }
         catch (RequiredFieldsException e)
         {

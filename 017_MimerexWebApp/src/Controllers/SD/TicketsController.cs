@@ -905,7 +905,7 @@ namespace Mimerex.WebApp.Controllers.SD
             if (!selectedTickets.Contains(","))
             {
                 int ticketId = int.Parse(selectedTickets);
-                return RedirectToAction("TakeThis", "Ticket", new { id = ticketId, personId = PersonPrincipal.CurrentPersonId });
+                return RedirectToAction("TakeThis", "Ticket", new { id = ticketId, Person = PersonPrincipal.CurrentPersonId });
             }
 
             TicketsTakeThisModel model = new TicketsTakeThisModel(selectedTickets);
@@ -960,7 +960,7 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 int ticketId = int.Parse(selectedTickets);
                 var ticket = tHdTicket.Get(ticketId);
-                return RedirectToAction("Assign", "Ticket", new { id = ticketId, personId = ticket.liHdTicketSolverPersonId ?? 0 });
+                return RedirectToAction("Assign", "Ticket", new { id = ticketId, CheckLastSolverId = ticket.liHdTicketSolverPersonId ?? 0 });
             }
 
             ViewBag.Navigation = _commandsWrapperService.SetCommands(CommandsForPage.SubmitOkAndAttachment);

@@ -634,7 +634,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
                 if (displayAssignToSolver)
                 {
-                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, operatorId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
+                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, CheckLastSolverId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
                     // The appended class marks every Assign variant, whichever list it ends up in.
                     assignCommand.Class += " assign-command";
                     commands.Add(assignCommand);
@@ -684,7 +684,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // the opposite condition, so only one of the two is added.
                 if ((personIsConditionSatisfiedForRoleBehavior | personIsConditionSatisfiedForRoleBehaviorSolver | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember) && (!isSolverDefined & personCanSetOperatorOnly) && !model.DisplayCommandMoveToService && !displayAssignToSolver)
                 {
-                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, operatorId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
+                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, CheckLastSolverId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
                     assignCommand.Class += " assign-command";
                     commands.Add(assignCommand);
                 }
@@ -870,7 +870,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // This is the complement of the primary Assign fallback above.
                 if ((personIsConditionSatisfiedForRoleBehavior | personIsConditionSatisfiedForRoleBehaviorSolver | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember) && (!(!isSolverDefined & personCanSetOperatorOnly) | model.DisplayCommandMoveToService) && !displayAssignToSolver)
                 {
-                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, operatorId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
+                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, CheckLastSolverId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
                     assignCommand.Class += " assign-command";
                     moreCommands.Add(assignCommand);
                 }

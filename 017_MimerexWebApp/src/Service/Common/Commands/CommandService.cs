@@ -1506,7 +1506,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                             SectionList = sectionList
                         };
                         // The last flag is false for pure requesters.
-                        commands.Add(new CommandWithCustomOption(Localization.NewTicket, new CommandIcon("slide_multiple_20_regular"), "New", "Ticket", new {Ids = model.ObjectId}, "~/Views/AM/Object/_NewTicketCommandSectionList.cshtml", model, !PersonPrincipal.CurrentPerson.IsOnlyRequester()));
+                        commands.Add(new CommandWithCustomOption(Localization.NewTicket, new CommandIcon("slide_multiple_20_regular"), "New", "Ticket", new { objects = model.ObjectId }, "~/Views/AM/Object/_NewTicketCommandSectionList.cshtml", model, !PersonPrincipal.CurrentPerson.IsOnlyRequester()));
                     }
                     else if (PersonRights.IsAnySectionSolverTeamMember(PersonPrincipal.CurrentPersonId) || PersonRights.IsAnySectionRoleMember(PersonPrincipal.CurrentPersonId, PersonRights.SectionRoles.CabManagers))
                     {

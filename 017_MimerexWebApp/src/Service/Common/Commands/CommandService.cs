@@ -634,7 +634,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
                 if (displayAssignToSolver)
                 {
-                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, operatorId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
+                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, CheckLastSolverId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
                     // The appended class marks every Assign variant, whichever list it ends up in.
                     assignCommand.Class += " assign-command";
                     commands.Add(assignCommand);
@@ -684,7 +684,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // the opposite condition, so only one of the two is added.
                 if ((personIsConditionSatisfiedForRoleBehavior | personIsConditionSatisfiedForRoleBehaviorSolver | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember) && (!isSolverDefined & personCanSetOperatorOnly) && !model.DisplayCommandMoveToService && !displayAssignToSolver)
                 {
-                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, operatorId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
+                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, CheckLastSolverId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
                     assignCommand.Class += " assign-command";
                     commands.Add(assignCommand);
                 }
@@ -870,7 +870,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 // This is the complement of the primary Assign fallback above.
                 if ((personIsConditionSatisfiedForRoleBehavior | personIsConditionSatisfiedForRoleBehaviorSolver | personIsConditionSatisfiedForRoleBehaviorSolverGroupMember) && (!(!isSolverDefined & personCanSetOperatorOnly) | model.DisplayCommandMoveToService) && !displayAssignToSolver)
                 {
-                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, operatorId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
+                    var assignCommand = new Command(Localization.Assign, "Assign", "Ticket", new { id = model.iHdTicketId, CheckLastSolverId = model.liHdTicketSolverPersonId ?? 0 }, icon: new CommandIcon("person_arrow_right_20_regular"), openInNewWindow: target, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: showExtendedText);
                     assignCommand.Class += " assign-command";
                     moreCommands.Add(assignCommand);
                 }
@@ -919,11 +919,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     // there.
                     if (commands.Count == 0)
                     {
-                        commands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { parentTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        commands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { linkedTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
                     else
                     {
-                        moreCommands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { parentTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
+                        moreCommands.Add(new Command(Localization.NewLinkedRequest, "New", "Ticket", new { linkedTicketId = model.iHdTicketId }, icon: new CommandIcon(null), openInNewWindow: true, openInPopup: false, showLikeButton: false, openInDrawer: false, openInModalForm: false));
                     }
                 }
 
@@ -1506,7 +1506,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                             SectionList = sectionList
                         };
                         // The last flag is false for pure requesters.
-                        commands.Add(new CommandWithCustomOption(Localization.NewTicket, new CommandIcon("slide_multiple_20_regular"), "New", "Ticket", new {Ids = model.ObjectId}, "~/Views/AM/Object/_NewTicketCommandSectionList.cshtml", model, !PersonPrincipal.CurrentPerson.IsOnlyRequester()));
+                        commands.Add(new CommandWithCustomOption(Localization.NewTicket, new CommandIcon("slide_multiple_20_regular"), "New", "Ticket", new { objects = model.ObjectId }, "~/Views/AM/Object/_NewTicketCommandSectionList.cshtml", model, !PersonPrincipal.CurrentPerson.IsOnlyRequester()));
                     }
                     else if (PersonRights.IsAnySectionSolverTeamMember(PersonPrincipal.CurrentPersonId) || PersonRights.IsAnySectionRoleMember(PersonPrincipal.CurrentPersonId, PersonRights.SectionRoles.CabManagers))
                     {

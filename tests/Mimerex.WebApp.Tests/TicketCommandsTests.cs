@@ -174,4 +174,22 @@ public class TicketCommandsTests
         Assert.Contains($"name=\"TicketId\" type=\"hidden\" value=\"{ticketId}\"", html);
         Assert.Contains($"name=\"StateId\" type=\"hidden\" value=\"{values["state"]}\"", html);
     }
+
+    [Fact]
+    public async Task ExpandAll_OnALogPastItsFirstPage_ShowsTheRest()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticketId = TicketId(site, "Sample ticket name5");
+        for (int i = 1; i <= 21; i++)
+            site.Scalar(@"INSERT dbo.tAct (liActKindId, dAct, sAct, mActNotice, liActFromPersonId, liActHdTicketId, sActFrom, bNoCharge, dRecordCreated)
+                VALUES (2, DATEADD(minute, @i, GETUTCDATE()), N'Call ' + CAST(@i AS nvarchar(9)), N'Checked the cable.', @person, @id, N'Ada Admin', 0, GETUTCDATE()); SELECT 0",
+                ("@i", i), ("@person", site.PersonId), ("@id", ticketId));
+
+        // as _Communication's Expand all posts it: the log from the next page's start, all of it
+        var html = await site.RenderAsync<TicketController>(c => c.Index(ticketId, false, Models.Detail.DetailTabMode.Communication, null, 20, true));
+
+        Assert.Contains("data-page-next=\"-1\"", html);
+        Assert.Contains("Call 1<", html);
+        Assert.Contains("Sample ticket name5", html);
+    }
 }

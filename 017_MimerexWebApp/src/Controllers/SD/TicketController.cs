@@ -99,7 +99,7 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [HttpPost]
-        public async Task<ActionResult> Index(int id, bool modal = false, DetailTabMode tabMode = DetailTabMode.Communication, string query = null)
+        public async Task<ActionResult> Index(int id, bool modal = false, DetailTabMode tabMode = DetailTabMode.Communication, string query = null, int nextPageStart = 0, bool showAll = false)
         {
             //verify acces rigts
             if (!Mimerex.API.Common.PersonRights.CanReadTicket(PersonPrincipal.CurrentPersonId, id))
@@ -120,7 +120,11 @@ namespace Mimerex.WebApp.Controllers.SD
             ViewBag.Tab = "logCommunication";
             ViewBag.OnlyAnyRequesterRole = PersonPrincipal.CurrentPerson.IsOnlyTicketAnyRequesterRole(ticket.iHdTicketId);
 
-            TicketLogModel logModel = await DIContainerAccessor.Get<ITicketLogService>().GetTicketLogModelAsync(ticket, query, cancellationToken: HttpContext.RequestAborted); // createing history log list
+            // The communication tab's Expand all (showAll) and Unread messages (ShowAllUnread, LastUnreadActPos)
+            // ask for the log from its next page on.
+            TicketLogModel logModel = nextPageStart > 0
+                ? await DIContainerAccessor.Get<ITicketLogService>().GetTicketLogPageAsync(ticket, nextPageStart, showAll, UnreadPaginationParams.LoadFromContext(HttpContext), HttpContext.RequestAborted)
+                : await DIContainerAccessor.Get<ITicketLogService>().GetTicketLogModelAsync(ticket, query, cancellationToken: HttpContext.RequestAborted); // createing history log list
             return PartialView("_TicketLogList", logModel);  // return load history partial view
         }
 

@@ -62,6 +62,26 @@ namespace Mimerex.WebApp.Service.SD.Ticket
         }
 
         /// <summary>
+        /// A further page of the log in the ticket's tab mode (the communication tab's Expand all and
+        /// Unread messages): from offset start, every event left with showAll, else as many as
+        /// unread's CalculateTop gives; Next is where the page after it starts, -1 when there is none.
+        /// </summary>
+        public async Task<TicketLogModel> GetTicketLogPageAsync(TicketDetailsModel ticket, int start, bool showAll, UnreadPaginationParams unread, CancellationToken cancellationToken = default)
+        {
+            var log = (await ticketRepository.GetLogAsync(ticket.iHdTicketId, null, false, start, ticket.TabMode, PersonPrincipal.CurrentPerson, top: unread.CalculateTop(showAll, start), cancellationToken: cancellationToken)).ToList();
+
+            return new TicketLogModel
+            {
+                Ticket = ticket,
+                Log = log,
+                Start = start,
+                Next = unread.ShouldBreakPagination(showAll, log.Count) ? start + log.Count : -1,
+                NotificationGroupInfo = GetNotificationGroups(log),
+                EventReadTimeDelaySeconds = DbProperty.ServiceDesk_EventReadTimeDelaySeconds
+            };
+        }
+
+        /// <summary>
         /// The events from offset start that match the query: with full-text search by its
         /// condition over the act's texts, its attachments' names and the approval notes, else by
         /// the query alone. A person whose only roles on the ticket are the requester's side ones

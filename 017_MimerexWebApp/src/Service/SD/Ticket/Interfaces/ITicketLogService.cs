@@ -18,6 +18,11 @@ public interface ITicketLogService
     Task<TicketLogModel> GetTicketLogModelAsync(TicketDetailsModel ticket, string query = null, tPerson person = null, CancellationToken cancellationToken = default);
 
     /// <summary>
+    /// The log from offset start on: all of it with showAll, else the rows unread asks for.
+    /// </summary>
+    Task<TicketLogModel> GetTicketLogPageAsync(TicketDetailsModel ticket, int start, bool showAll, UnreadPaginationParams unread, CancellationToken cancellationToken = default);
+
+    /// <summary>
     /// Searches the ticket log for the query, starting at offset start.
     /// </summary>
     Task<IEnumerable<object>> SearchLogAsync(int ticketId, string query, int start, tPerson person, CancellationToken cancellationToken);

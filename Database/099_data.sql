@@ -223,9 +223,8 @@ INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES
 -- active state of behaviour 6, Remove, and 7, RestoreRemoved: TicketStateRepository.GetSystemStateByBehaviorId).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Removed', 6, NULL), (N'Recovered', 7, NULL);
 -- The shared state a reopened ticket moves to (behaviour 4, Open: the requester's and the solver's reopen,
--- TicketState.GetTicketStateIdByBehavior(UserReopen), TicketRepository.ReopenByRequester, a reply's reopen); from it
--- the ticket may move to any state of its process (TransitToAllStates, ftTicketStateList).
-INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId, TransitToAllStates) VALUES (N'Reopened', 4, NULL, 1);
+-- TicketState.GetTicketStateIdByBehavior(UserReopen), TicketRepository.ReopenByRequester, a reply's reopen).
+INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'Reopened', 4, NULL);
 -- The template states a new process's New, Assigned, Resolved and Closed are copied from (no process, behaviours
 -- 1, 2, 3 and 11: ProcessRepository.CreateDefaultStates).
 INSERT dbo.TicketState (TicketState, TicketStateBehaviorId, TicketTypeId) VALUES (N'New', 1, NULL), (N'Assigned', 2, NULL), (N'Resolved', 3, NULL), (N'Closed', 11, NULL);
@@ -235,6 +234,10 @@ INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) SELECT b.i
     FROM (VALUES (1, 2), (1, 3), (2, 3), (3, 11)) v(b, e)
     JOIN dbo.TicketState b ON b.TicketTypeId = 1 AND b.TicketStateBehaviorId = v.b
     JOIN dbo.TicketState e ON e.TicketTypeId = 1 AND e.TicketStateBehaviorId = v.e;
+-- and a reopened request assigned or resolved again
+INSERT dbo.TicketStateRelation (BeginTicketStateId, EndTicketStateId) SELECT b.id, e.id
+    FROM dbo.TicketState b JOIN dbo.TicketState e ON e.TicketTypeId = 1 AND e.TicketStateBehaviorId IN (2, 3)
+    WHERE b.TicketTypeId IS NULL AND b.TicketStateBehaviorId = 4;
 -- The states' places in the workflow, as the workflow editor reads them (TicketStateOrder): New 1, the
 -- states before resolving from 2, Resolved 1000, Closed 2000, the unusual states from 4000 (Reopened among them: a
 -- move from Resolved to a state of lower order clears the resolved date, which StateChangeService's reopen reads).

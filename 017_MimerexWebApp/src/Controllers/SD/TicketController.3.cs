@@ -237,7 +237,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 return RedirectToAction("Index", new { model.iHdTicketId });
             }
             // This needs at least one From address, because First() throws on an empty list.
-            return RedirectToAction("Index", "OutlookAddin", new { UserEmail = model.Email.From.First().Address });
+            return RedirectToAction("Index", "OutlookAddin", new { senderEmail = model.Email.From.First().Address });
         }
 
         #endregion

@@ -200,7 +200,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
             }
             else
             {
-                return RedirectToAction("Index", "OutlookAddin", new { senderEmailAddress = model.Email.From.First().Address });
+                return RedirectToAction("Index", "OutlookAddin", new { senderEmail = model.Email.From.First().Address });
             }
         }
 

@@ -1087,7 +1087,7 @@ END;
 GO
 
 -- Properties of the given objects (own, and inherited unless @inherited = 0), as the NodeProperty
--- table type; with @localeId the property name is the kind's name in that locale.
+-- table type; the property name is the kind's name (with @localeId, its name in that locale).
 CREATE PROCEDURE dbo.spNodeProperty
     @nodes dbo.Node READONLY,
     @localeId int = NULL,
@@ -1096,7 +1096,7 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT p.NodeId, p.KindId, p.InheritedFromNodeId, p.KindCode, p.Inheritable,
-        CASE WHEN @localeId IS NULL THEN kd.ColumnName
+        CASE WHEN @localeId IS NULL THEN kd.txtName
              ELSE ISNULL((SELECT k.LocalizedName FROM dbo.vKindLoc k WHERE k.intKindId = p.KindId AND k.KindLocaleId = @localeId), kd.ColumnName) END AS PropName,
         p.TextValue
     FROM dbo.vNodeProperty p

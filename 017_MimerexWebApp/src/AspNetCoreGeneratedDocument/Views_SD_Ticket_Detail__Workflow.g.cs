@@ -364,7 +364,7 @@ WriteAttributeValue("", 6638, Mimerex.WebApp.Resources.Localization.MoveToState,
             WriteAttributeValue(" ", 6698, "\'", 6699, 2, true);
 #nullable restore
 #line 128 "C:\Projects\WebAppTrial\Mimerex.WebPortal\Views\SD\Ticket\Detail\_Workflow.cshtml"
-WriteAttributeValue("", 6700, Url.DefaultAction("ChangeTicketState", "Ticket", new { ticketId = Model.TicketId, stateId = item.id }), 6700, 103, false);
+WriteAttributeValue("", 6700, Url.DefaultAction("ChangeTicketState", "Ticket", new { id = Model.TicketId, state = item.id }), 6700, 103, false);
 
 #line default
 #line hidden
@@ -374,7 +374,7 @@ WriteAttributeValue("", 6700, Url.DefaultAction("ChangeTicketState", "Ticket", n
             BeginWriteAttribute("href", " href=\"", 6807, "\"", 6917, 1);
 #nullable restore
 #line 128 "C:\Projects\WebAppTrial\Mimerex.WebPortal\Views\SD\Ticket\Detail\_Workflow.cshtml"
-WriteAttributeValue("", 6814, Url.DefaultAction("ChangeTicketState", "Ticket", new { ticketId = Model.TicketId, stateId = item.id }), 6814, 103, false);
+WriteAttributeValue("", 6814, Url.DefaultAction("ChangeTicketState", "Ticket", new { id = Model.TicketId, state = item.id }), 6814, 103, false);
 
 #line default
 #line hidden
@@ -412,7 +412,7 @@ WriteAttributeValue("", 7236, Mimerex.WebApp.Resources.Localization.MoveToState,
             BeginWriteAttribute("href", " href=\"", 7262, "\"", 7372, 1);
 #nullable restore
 #line 133 "C:\Projects\WebAppTrial\Mimerex.WebPortal\Views\SD\Ticket\Detail\_Workflow.cshtml"
-WriteAttributeValue("", 7269, Url.DefaultAction("ChangeTicketState", "Ticket", new { ticketId = Model.TicketId, stateId = item.id }), 7269, 103, false);
+WriteAttributeValue("", 7269, Url.DefaultAction("ChangeTicketState", "Ticket", new { id = Model.TicketId, state = item.id }), 7269, 103, false);
 
 #line default
 #line hidden

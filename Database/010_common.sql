@@ -259,7 +259,7 @@ CREATE TABLE [dbo].[PrintReportTemplate] (
     [MarginRightMm] float NULL,
     [MarginTopMm] float NULL,
     [PageOrientation] bit NOT NULL DEFAULT 0,
-    [ShowPageNumbers] bit NOT NULL DEFAULT 0,
+    [ShowPageNumbers] bit NULL DEFAULT 0,
     [WidthMm] float NULL,
     CONSTRAINT [PK_PrintReportTemplate] PRIMARY KEY ([id])
 );

@@ -97,6 +97,10 @@ GO
 INSERT dbo.AssetAssignmentSettings (id, RequireReceptionConfirmation, GeneratePdfByConfirmation, SendNotificationOfReturnedAsset) VALUES (1, 0, 0, 0);
 INSERT dbo.AssetCheckSettings (id, AssetConfirmationByResponsibleUsers, SendNotificationForConfirmation) VALUES (1, 0, 0);
 INSERT dbo.AutomaticMonitorCreation (Id, IsEnabled, CreateAnywhere, PlaceAlongside) VALUES (1, 0, 0, 0);
+-- The one row of the outbound mail settings, no server yet (Settings → Sending messages reads it and replaces it
+-- on save, SettingsSendingMessagesModel; SmtpRepository reads the first row): SMTP with a login and password
+-- (SendEmailMethodTypes.SmtpBasicAuthentication), the method the page keeps.
+INSERT dbo.tSmtp (SendEmailMethodTypeId) VALUES (3);
 GO
 
 -- The default scan profile.

@@ -327,6 +327,36 @@ SET IDENTITY_INSERT dbo.DocumentFolder OFF;
 -- The document kinds by AMDocumentTypes (tblDocument.lintDocumentKindId; the attachment grids join their names).
 INSERT dbo.tblDict (lintDocumentKindId, txtText) VALUES (1, N'Invoice'), (2, N'Transfer protocol'), (3, N'General document'), (4, N'Certificate'),
     (5, N'License agreement'), (6, N'Contract'), (7, N'Delivery note'), (8, N'Asset label'), (9, N'Invoice with product');
+-- The object diary's texts the code reads by fixed ids. A property's change (tblLog.txtLog, ObjectPropertyRepository,
+-- ImportAD's Db): lintPropEditMsgId 1, $1 the property's name, $2 the old value, $3 the new one; a property's value
+-- removed with its property or the object's type (017's PropertyRepository.LogRemove, ObjectTypeRepository): 0, $1
+-- the name, $2 the value.
+INSERT dbo.tblDict (lintPropEditMsgId, txtText) VALUES (1, N'$1 changed from "$2" to "$3"'), (0, N'$1 removed (value "$2")');
+-- The record kinds (ObjectDiaryGrid, 019's ObjectLogRepository: lintDiaryKindId): 1-3 tblLog's information, warning
+-- and error (a property's change and the kinds it names no other way are information, 7-8 warnings), 4 the notes,
+-- 5 tblHistory, 6 and 11 the documents and the removed ones, 7 the software found and installed, 8 tblLog's
+-- notifications (11, 14), 9 the requests, 10 the loans, 12 the licences assigned and removed, 13 the SAM alerts,
+-- 14 tblLog's asset assignment steps done by hand (13).
+INSERT dbo.tblDict (lintDiaryKindId, txtText) VALUES (1, N'Information'), (2, N'Warning'), (3, N'Error'), (4, N'Note'), (5, N'History'),
+    (6, N'Document'), (7, N'Software'), (8, N'Notification'), (9, N'Request'), (10, N'Loan'), (11, N'Removed document'), (12, N'License'),
+    (13, N'SAM alert'), (14, N'Manual process');
+-- A software entry's subject (lintInstallMsgId): 0 its installation detected, 1 installed by a person, 2 its
+-- removal detected, 3 uninstalled by a person (the message names the product).
+INSERT dbo.tblDict (lintInstallMsgId, txtText) VALUES (0, N'Installation detected'), (1, N'Installed'), (2, N'Uninstallation detected'), (3, N'Uninstalled');
+-- A tblHistory entry's subject by its flags (lintHistoryFlags; only entries whose flags have one are listed): 768
+-- moved (spMoveNode), 1024 an object made in the folder from a template and 1280 the object made (ObjectService),
+-- 2816 moved by an object rule, 3072 a relation copied from the template (ModulFlags), 3329-3332 the relations
+-- copied or moved from and to another object (ObjectRelationService), 3333 replaced by another object and 3334
+-- the object replacing it (ObjectService.LogReplacement).
+INSERT dbo.tblDict (lintHistoryFlags, txtText) VALUES (768, N'Moved'), (1024, N'Object created in folder'), (1280, N'Created from template'),
+    (2816, N'Moved automatically'), (3072, N'Relation copied from template'), (3329, N'Relations copied from object'),
+    (3330, N'Relations copied to object'), (3331, N'Relations moved from object'), (3332, N'Relations moved to object'),
+    (3333, N'Replaced by object'), (3334, N'Replaces object');
+-- A loan's subject and message (lintLendSubjId, lintLendMsgId: 0 lent, 1 returned; $1 the medium's type, $2 its
+-- number) and the media types a loan names (tblMedia.lintMediaTypeId).
+INSERT dbo.tblDict (lintLendSubjId, txtText) VALUES (0, N'Lent'), (1, N'Returned');
+INSERT dbo.tblDict (lintLendMsgId, txtText) VALUES (0, N'$1 $2 lent'), (1, N'$1 $2 returned');
+INSERT dbo.tblDict (lintMediaTypeId, txtText) VALUES (1, N'CD'), (2, N'DVD'), (3, N'USB flash drive'), (4, N'Other medium');
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO

@@ -146,6 +146,13 @@ namespace Mimerex.WebApp.Controllers.Admin
                 isError = true;
             }
 
+            // The time zone list's default entry posts a blank, stored as null so that the person
+            // takes the default time zone (a blank would be taken for a zone's id).
+            if (string.IsNullOrWhiteSpace(model.TimeZone))
+            {
+                model.TimeZone = null;
+            }
+
             if (model.iPersonId == 0)	// Nový osobní účet
             {
                 model.customCols.New = true;

@@ -18,6 +18,76 @@ GO
 SET IDENTITY_INSERT dbo.TimeZone ON;
 INSERT dbo.TimeZone (id, uid, DisplayName) VALUES (1, N'UTC', N'(UTC) Coordinated Universal Time');
 SET IDENTITY_INSERT dbo.TimeZone OFF;
+-- The other zones the settings, a user's and a service's time zone lists offer (LocaleRepository.GetTimeZones,
+-- EditUserModel): Windows ids, as the code takes a uid (TimeZoneInfo.FindSystemTimeZoneById, which on Linux
+-- finds them through ICU; the date fields' TryConvertWindowsIdToIanaId): the id of each zone .NET lists here,
+-- once, with the display name .NET gives it.
+INSERT dbo.TimeZone (uid, DisplayName) VALUES
+    (N'UTC-11', N'(UTC-11:00) GMT-11:00'), (N'Aleutian Standard Time', N'(UTC-10:00) Hawaii-Aleutian Time (Adak)'),
+    (N'Hawaiian Standard Time', N'(UTC-10:00) Hawaii-Aleutian Time (Honolulu)'), (N'Marquesas Standard Time', N'(UTC-09:30) Marquesas Time'),
+    (N'Alaskan Standard Time', N'(UTC-09:00) Alaska Time (Anchorage)'), (N'UTC-09', N'(UTC-09:00) GMT-09:00'), (N'UTC-08', N'(UTC-08:00) GMT-08:00'),
+    (N'Pacific Standard Time', N'(UTC-08:00) Pacific Time (Los Angeles)'), (N'Pacific Standard Time (Mexico)', N'(UTC-08:00) Pacific Time (Tijuana)'),
+    (N'Mountain Standard Time', N'(UTC-07:00) Mountain Time (Denver)'), (N'US Mountain Standard Time', N'(UTC-07:00) Mountain Time (Phoenix)'),
+    (N'Yukon Standard Time', N'(UTC-07:00) Yukon Time (Whitehorse)'), (N'Central Standard Time', N'(UTC-06:00) Central Time (Chicago)'),
+    (N'Central America Standard Time', N'(UTC-06:00) Central Time (Guatemala)'), (N'Central Standard Time (Mexico)', N'(UTC-06:00) Central Time (Mexico City)'),
+    (N'Canada Central Standard Time', N'(UTC-06:00) Central Time (Regina)'), (N'Easter Island Standard Time', N'(UTC-06:00) Easter Island Time'),
+    (N'Mountain Standard Time (Mexico)', N'(UTC-06:00) Mexican Pacific Time (Chihuahua)'), (N'SA Pacific Standard Time', N'(UTC-05:00) Colombia Standard Time (Bogota)'),
+    (N'Cuba Standard Time', N'(UTC-05:00) Cuba Time'), (N'Eastern Standard Time (Mexico)', N'(UTC-05:00) Eastern Time (Cancun)'),
+    (N'Turks And Caicos Standard Time', N'(UTC-05:00) Eastern Time (Grand Turk)'), (N'US Eastern Standard Time', N'(UTC-05:00) Eastern Time (Indianapolis)'),
+    (N'Eastern Standard Time', N'(UTC-05:00) Eastern Time (New York)'), (N'Haiti Standard Time', N'(UTC-05:00) Eastern Time (Port-au-Prince)'),
+    (N'Central Brazilian Standard Time', N'(UTC-04:00) Amazon Standard Time (Cuiaba)'), (N'Atlantic Standard Time', N'(UTC-04:00) Atlantic Time (Halifax)'),
+    (N'SA Western Standard Time', N'(UTC-04:00) Bolivia Time'), (N'Pacific SA Standard Time', N'(UTC-04:00) Chile Time'), (N'Venezuela Standard Time', N'(UTC-04:00) Venezuela Time'),
+    (N'Newfoundland Standard Time', N'(UTC-03:30) Newfoundland Time (St. John’s)'), (N'Argentina Standard Time', N'(UTC-03:00) Argentina Standard Time (Buenos Aires)'),
+    (N'Tocantins Standard Time', N'(UTC-03:00) Brasilia Standard Time (Araguaina)'), (N'Bahia Standard Time', N'(UTC-03:00) Brasilia Standard Time (Bahia)'),
+    (N'E. South America Standard Time', N'(UTC-03:00) Brasilia Standard Time (Sao Paulo)'), (N'SA Eastern Standard Time', N'(UTC-03:00) French Guiana Time'),
+    (N'Paraguay Standard Time', N'(UTC-03:00) Paraguay Time'), (N'Magallanes Standard Time', N'(UTC-03:00) Punta Arenas Time'),
+    (N'Saint Pierre Standard Time', N'(UTC-03:00) St. Pierre & Miquelon Time'), (N'Montevideo Standard Time', N'(UTC-03:00) Uruguay Standard Time (Montevideo)'),
+    (N'UTC-02', N'(UTC-02:00) GMT-02:00'), (N'Greenland Standard Time', N'(UTC-02:00) West Greenland Time (Nuuk)'), (N'Azores Standard Time', N'(UTC-01:00) Azores Time'),
+    (N'Cape Verde Standard Time', N'(UTC-01:00) Cape Verde Standard Time'), (N'Greenwich Standard Time', N'(UTC+00:00) Iceland Time'),
+    (N'Sao Tome Standard Time', N'(UTC+00:00) São Tomé & Príncipe Time'), (N'GMT Standard Time', N'(UTC+00:00) United Kingdom Time'),
+    (N'W. Europe Standard Time', N'(UTC+01:00) Central European Time (Berlin)'), (N'Central Europe Standard Time', N'(UTC+01:00) Central European Time (Budapest)'),
+    (N'Romance Standard Time', N'(UTC+01:00) Central European Time (Paris)'), (N'Central European Standard Time', N'(UTC+01:00) Central European Time (Warsaw)'),
+    (N'Morocco Standard Time', N'(UTC+01:00) Morocco Time'), (N'W. Central Africa Standard Time', N'(UTC+01:00) West Africa Standard Time (Lagos)'),
+    (N'South Sudan Standard Time', N'(UTC+02:00) Central Africa Time (Juba)'), (N'Sudan Standard Time', N'(UTC+02:00) Central Africa Time (Khartoum)'),
+    (N'Namibia Standard Time', N'(UTC+02:00) Central Africa Time (Windhoek)'), (N'Middle East Standard Time', N'(UTC+02:00) Eastern European Time (Beirut)'),
+    (N'GTB Standard Time', N'(UTC+02:00) Eastern European Time (Bucharest)'), (N'Egypt Standard Time', N'(UTC+02:00) Eastern European Time (Cairo)'),
+    (N'E. Europe Standard Time', N'(UTC+02:00) Eastern European Time (Chisinau)'), (N'West Bank Standard Time', N'(UTC+02:00) Eastern European Time (Hebron)'),
+    (N'Kaliningrad Standard Time', N'(UTC+02:00) Eastern European Time (Kaliningrad)'), (N'FLE Standard Time', N'(UTC+02:00) Eastern European Time (Kyiv)'),
+    (N'Libya Standard Time', N'(UTC+02:00) Eastern European Time (Tripoli)'), (N'Israel Standard Time', N'(UTC+02:00) Israel Time'),
+    (N'South Africa Standard Time', N'(UTC+02:00) South Africa Standard Time (Johannesburg)'), (N'Arabic Standard Time', N'(UTC+03:00) Arabian Standard Time (Baghdad)'),
+    (N'Arab Standard Time', N'(UTC+03:00) Arabian Standard Time (Riyadh)'), (N'Belarus Standard Time', N'(UTC+03:00) Belarus Time'),
+    (N'E. Africa Standard Time', N'(UTC+03:00) East Africa Time (Nairobi)'), (N'Jordan Standard Time', N'(UTC+03:00) Jordan Time'), (N'Russian Standard Time', N'(UTC+03:00) Moscow Time'),
+    (N'Syria Standard Time', N'(UTC+03:00) Syria Time'), (N'Turkey Standard Time', N'(UTC+03:00) Turkey Time'), (N'Volgograd Standard Time', N'(UTC+03:00) Volgograd Standard Time'),
+    (N'Iran Standard Time', N'(UTC+03:30) Iran Standard Time (Tehran)'), (N'Caucasus Standard Time', N'(UTC+04:00) Armenia Standard Time (Yerevan)'),
+    (N'Astrakhan Standard Time', N'(UTC+04:00) Astrakhan Time'), (N'Azerbaijan Standard Time', N'(UTC+04:00) Azerbaijan Standard Time (Baku)'),
+    (N'Georgian Standard Time', N'(UTC+04:00) Georgia Standard Time (Tbilisi)'), (N'Arabian Standard Time', N'(UTC+04:00) Gulf Standard Time (Dubai)'),
+    (N'Mauritius Standard Time', N'(UTC+04:00) Mauritius Standard Time'), (N'Russia Time Zone 3', N'(UTC+04:00) Samara Standard Time'),
+    (N'Saratov Standard Time', N'(UTC+04:00) Saratov Time'), (N'Afghanistan Standard Time', N'(UTC+04:30) Afghanistan Time'),
+    (N'Central Asia Standard Time', N'(UTC+05:00) East Kazakhstan Time (Almaty)'), (N'Pakistan Standard Time', N'(UTC+05:00) Pakistan Standard Time (Karachi)'),
+    (N'West Asia Standard Time', N'(UTC+05:00) Uzbekistan Standard Time (Tashkent)'), (N'Qyzylorda Standard Time', N'(UTC+05:00) West Kazakhstan Time (Qyzylorda)'),
+    (N'Ekaterinburg Standard Time', N'(UTC+05:00) Yekaterinburg Standard Time'), (N'Sri Lanka Standard Time', N'(UTC+05:30) India Standard Time (Colombo)'),
+    (N'India Standard Time', N'(UTC+05:30) India Standard Time (Kolkata)'), (N'Nepal Standard Time', N'(UTC+05:45) Nepal Time'),
+    (N'Bangladesh Standard Time', N'(UTC+06:00) Bangladesh Standard Time (Dhaka)'), (N'Omsk Standard Time', N'(UTC+06:00) Omsk Standard Time'),
+    (N'Myanmar Standard Time', N'(UTC+06:30) Myanmar Time (Yangon)'), (N'Altai Standard Time', N'(UTC+07:00) Barnaul Time'),
+    (N'W. Mongolia Standard Time', N'(UTC+07:00) Hovd Standard Time'), (N'SE Asia Standard Time', N'(UTC+07:00) Indochina Time (Bangkok)'),
+    (N'North Asia Standard Time', N'(UTC+07:00) Krasnoyarsk Standard Time'), (N'N. Central Asia Standard Time', N'(UTC+07:00) Novosibirsk Standard Time'),
+    (N'Tomsk Standard Time', N'(UTC+07:00) Tomsk Time'), (N'W. Australia Standard Time', N'(UTC+08:00) Australian Western Standard Time (Perth)'),
+    (N'China Standard Time', N'(UTC+08:00) China Standard Time (Shanghai)'), (N'North Asia East Standard Time', N'(UTC+08:00) Irkutsk Standard Time'),
+    (N'Singapore Standard Time', N'(UTC+08:00) Singapore Standard Time'), (N'Taipei Standard Time', N'(UTC+08:00) Taipei Standard Time'),
+    (N'Ulaanbaatar Standard Time', N'(UTC+08:00) Ulaanbaatar Standard Time'), (N'Aus Central W. Standard Time', N'(UTC+08:45) Australian Central Western Standard Time (Eucla)'),
+    (N'Tokyo Standard Time', N'(UTC+09:00) Japan Standard Time (Tokyo)'), (N'North Korea Standard Time', N'(UTC+09:00) Korean Standard Time (Pyongyang)'),
+    (N'Korea Standard Time', N'(UTC+09:00) Korean Standard Time (Seoul)'), (N'Yakutsk Standard Time', N'(UTC+09:00) Yakutsk Standard Time'),
+    (N'Transbaikal Standard Time', N'(UTC+09:00) Yakutsk Standard Time (Chita)'), (N'Cen. Australia Standard Time', N'(UTC+09:30) Central Australia Time (Adelaide)'),
+    (N'AUS Central Standard Time', N'(UTC+09:30) Central Australia Time (Darwin)'), (N'E. Australia Standard Time', N'(UTC+10:00) Eastern Australia Time (Brisbane)'),
+    (N'Tasmania Standard Time', N'(UTC+10:00) Eastern Australia Time (Hobart)'), (N'AUS Eastern Standard Time', N'(UTC+10:00) Eastern Australia Time (Sydney)'),
+    (N'West Pacific Standard Time', N'(UTC+10:00) Papua New Guinea Time (Port Moresby)'), (N'Vladivostok Standard Time', N'(UTC+10:00) Vladivostok Standard Time'),
+    (N'Lord Howe Standard Time', N'(UTC+10:30) Lord Howe Time'), (N'Bougainville Standard Time', N'(UTC+11:00) Bougainville Time'),
+    (N'Magadan Standard Time', N'(UTC+11:00) Magadan Standard Time'), (N'Norfolk Standard Time', N'(UTC+11:00) Norfolk Island Time'),
+    (N'Sakhalin Standard Time', N'(UTC+11:00) Sakhalin Standard Time'), (N'Central Pacific Standard Time', N'(UTC+11:00) Solomon Islands Time'),
+    (N'Russia Time Zone 10', N'(UTC+11:00) Srednekolymsk Time'), (N'Fiji Standard Time', N'(UTC+12:00) Fiji Time'), (N'UTC+12', N'(UTC+12:00) GMT+12:00'),
+    (N'New Zealand Standard Time', N'(UTC+12:00) New Zealand Time'), (N'Russia Time Zone 11', N'(UTC+12:00) Petropavlovsk-Kamchatski Standard Time (Kamchatka)'),
+    (N'Chatham Islands Standard Time', N'(UTC+12:45) Chatham Time'), (N'UTC+13', N'(UTC+13:00) GMT+13:00'), (N'Samoa Standard Time', N'(UTC+13:00) Samoa Time'),
+    (N'Tonga Standard Time', N'(UTC+13:00) Tonga Standard Time (Tongatapu)'), (N'Line Islands Standard Time', N'(UTC+14:00) Line Islands Time (Kiritimati)');
 GO
 
 -- Settings the programs read at start and on the first requests.
@@ -97,6 +167,10 @@ GO
 INSERT dbo.AssetAssignmentSettings (id, RequireReceptionConfirmation, GeneratePdfByConfirmation, SendNotificationOfReturnedAsset) VALUES (1, 0, 0, 0);
 INSERT dbo.AssetCheckSettings (id, AssetConfirmationByResponsibleUsers, SendNotificationForConfirmation) VALUES (1, 0, 0);
 INSERT dbo.AutomaticMonitorCreation (Id, IsEnabled, CreateAnywhere, PlaceAlongside) VALUES (1, 0, 0, 0);
+-- The one row of the outbound mail settings, no server yet (Settings → Sending messages reads it and replaces it
+-- on save, SettingsSendingMessagesModel; SmtpRepository reads the first row): SMTP with a login and password
+-- (SendEmailMethodTypes.SmtpBasicAuthentication), the method the page keeps.
+INSERT dbo.tSmtp (SendEmailMethodTypeId) VALUES (3);
 GO
 
 -- The default scan profile.
@@ -323,6 +397,36 @@ SET IDENTITY_INSERT dbo.DocumentFolder OFF;
 -- The document kinds by AMDocumentTypes (tblDocument.lintDocumentKindId; the attachment grids join their names).
 INSERT dbo.tblDict (lintDocumentKindId, txtText) VALUES (1, N'Invoice'), (2, N'Transfer protocol'), (3, N'General document'), (4, N'Certificate'),
     (5, N'License agreement'), (6, N'Contract'), (7, N'Delivery note'), (8, N'Asset label'), (9, N'Invoice with product');
+-- The object diary's texts the code reads by fixed ids. A property's change (tblLog.txtLog, ObjectPropertyRepository,
+-- ImportAD's Db): lintPropEditMsgId 1, $1 the property's name, $2 the old value, $3 the new one; a property's value
+-- removed with its property or the object's type (017's PropertyRepository.LogRemove, ObjectTypeRepository): 0, $1
+-- the name, $2 the value.
+INSERT dbo.tblDict (lintPropEditMsgId, txtText) VALUES (1, N'$1 changed from "$2" to "$3"'), (0, N'$1 removed (value "$2")');
+-- The record kinds (ObjectDiaryGrid, 019's ObjectLogRepository: lintDiaryKindId): 1-3 tblLog's information, warning
+-- and error (a property's change and the kinds it names no other way are information, 7-8 warnings), 4 the notes,
+-- 5 tblHistory, 6 and 11 the documents and the removed ones, 7 the software found and installed, 8 tblLog's
+-- notifications (11, 14), 9 the requests, 10 the loans, 12 the licences assigned and removed, 13 the SAM alerts,
+-- 14 tblLog's asset assignment steps done by hand (13).
+INSERT dbo.tblDict (lintDiaryKindId, txtText) VALUES (1, N'Information'), (2, N'Warning'), (3, N'Error'), (4, N'Note'), (5, N'History'),
+    (6, N'Document'), (7, N'Software'), (8, N'Notification'), (9, N'Request'), (10, N'Loan'), (11, N'Removed document'), (12, N'License'),
+    (13, N'SAM alert'), (14, N'Manual process');
+-- A software entry's subject (lintInstallMsgId): 0 its installation detected, 1 installed by a person, 2 its
+-- removal detected, 3 uninstalled by a person (the message names the product).
+INSERT dbo.tblDict (lintInstallMsgId, txtText) VALUES (0, N'Installation detected'), (1, N'Installed'), (2, N'Uninstallation detected'), (3, N'Uninstalled');
+-- A tblHistory entry's subject by its flags (lintHistoryFlags; only entries whose flags have one are listed): 768
+-- moved (spMoveNode), 1024 an object made in the folder from a template and 1280 the object made (ObjectService),
+-- 2816 moved by an object rule, 3072 a relation copied from the template (ModulFlags), 3329-3332 the relations
+-- copied or moved from and to another object (ObjectRelationService), 3333 replaced by another object and 3334
+-- the object replacing it (ObjectService.LogReplacement).
+INSERT dbo.tblDict (lintHistoryFlags, txtText) VALUES (768, N'Moved'), (1024, N'Object created in folder'), (1280, N'Created from template'),
+    (2816, N'Moved automatically'), (3072, N'Relation copied from template'), (3329, N'Relations copied from object'),
+    (3330, N'Relations copied to object'), (3331, N'Relations moved from object'), (3332, N'Relations moved to object'),
+    (3333, N'Replaced by object'), (3334, N'Replaces object');
+-- A loan's subject and message (lintLendSubjId, lintLendMsgId: 0 lent, 1 returned; $1 the medium's type, $2 its
+-- number) and the media types a loan names (tblMedia.lintMediaTypeId).
+INSERT dbo.tblDict (lintLendSubjId, txtText) VALUES (0, N'Lent'), (1, N'Returned');
+INSERT dbo.tblDict (lintLendMsgId, txtText) VALUES (0, N'$1 $2 lent'), (1, N'$1 $2 returned');
+INSERT dbo.tblDict (lintMediaTypeId, txtText) VALUES (1, N'CD'), (2, N'DVD'), (3, N'USB flash drive'), (4, N'Other medium');
 INSERT dbo.tColumn (sTable, sColumn, sTitle, sType) VALUES (N'NodeRelationCust', N'ProbabilityOfVulnerabilityBeingExploited', N'Probability', N'int'),
     (N'tHdTicket', N'mHdTicketNotice', N'Description', N'nvarchar');
 GO

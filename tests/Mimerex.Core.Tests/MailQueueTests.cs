@@ -31,7 +31,7 @@ public class MailQueueTests : IClassFixture<SqlServerFixture>
         {
             connection.Open();
             using var setup = new SqlCommand(
-                "INSERT INTO tSmtp (sSmtpAddress, nSmtpPort) VALUES (@smtp, '25');" +
+                "DELETE tSmtp; INSERT INTO tSmtp (sSmtpAddress, nSmtpPort) VALUES (@smtp, '25');" +
                 "INSERT INTO tHdSection (iHdSectionId, sHdSection, sHdSectionEmail) VALUES (@id, @name, @email);", connection);
             setup.Parameters.AddWithValue("@smtp", "127.0.0.1");
             setup.Parameters.AddWithValue("@id", 901);

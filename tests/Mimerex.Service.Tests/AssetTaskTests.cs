@@ -73,7 +73,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
     [Fact]
     public async Task HandoverProtocolsNotificationsTask_RemindsTheRecipientOfAnUnsignedProtocol()
     {
-        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        Execute("DELETE dbo.tSmtp; INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
         Execute("INSERT dbo.tProperty (sProperty, sPropertyValue) VALUES (N'Mimerex.StandardSenderAddress', N'assets@example.test')");
         // Rule 2 reminds the person who received the assets one day after the protocol was issued.
         Execute("UPDATE dbo.TransferConfirmAlertRule SET Active = 1, AlertAfterDays = 1 WHERE id = 2");
@@ -98,7 +98,7 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
 
     void Mailing()
     {
-        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        Execute("DELETE dbo.tSmtp; INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
         Execute("INSERT dbo.tProperty (sProperty, sPropertyValue) VALUES (N'Mimerex.StandardSenderAddress', N'assets@example.test')");
     }
 

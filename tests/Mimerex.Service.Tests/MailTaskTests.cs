@@ -104,7 +104,7 @@ public class MailTaskTests : ServiceDatabase
     public async Task MailSenderTask_SendsAQueuedMailIntoTheRecipientsMailbox()
     {
         // SendEmailMethodTypeId 3: SMTP with a user name and password (none here: the server takes mail from loopback)
-        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (@host, @port, 0, 3)",
+        Execute("DELETE dbo.tSmtp; INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (@host, @port, 0, 3)",
             new { host = MailServers.Host, port = MailServers.SmtpPort.ToString() });
         // Queued as the product's notifications queue theirs.
         var message = new Rebex.Mail.MailMessage { Subject = "Your request was solved", BodyText = "The new laptop is ready." };

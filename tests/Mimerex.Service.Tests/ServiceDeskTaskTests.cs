@@ -60,7 +60,7 @@ public class ServiceDeskTaskTests() : ServiceDatabase("servicetasks")
     public async Task PeriodicAlertTask_QueuesTheMailOfADueAlert()
     {
         // SMTP set (SendEmailMethodTypeId 3); a daily alert started an hour ago, never sent.
-        Execute("INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
+        Execute("DELETE dbo.tSmtp; INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");
         int alert = Scalar(@"INSERT dbo.PeriodicAlert (Name, SqlQuery, StartDate, IsEnabled, PeriodicAlertPeriodId, AttachCSV)
             VALUES (N'Open tickets', @query, DATEADD(hour, -1, GETUTCDATE()), 1, 1, 0); SELECT SCOPE_IDENTITY()",
             new { query = "SELECT N'desk@example.test' [From], N'boss@example.test' [To], NULL Cc, NULL Bcc, N'Open tickets' Subject, N'Tickets still open:' Text, N'Printer' Ticket" });

@@ -173,6 +173,13 @@ INSERT dbo.AutomaticMonitorCreation (Id, IsEnabled, CreateAnywhere, PlaceAlongsi
 INSERT dbo.tSmtp (SendEmailMethodTypeId) VALUES (3);
 GO
 
+-- The detection methods a scan profile chooses from (DetectProfileEditModel.DetectMethods, in its order 5, 7, 1, 2, 8),
+-- by the ids the code names (Detection.Method, DetectMethodCode): the WBEM script run automatically (behaviour Wmi, which
+-- the scan queue takes: DetectMethodBehavior), the autonomous agent, a scan request, a manual scan, the endpoint
+-- connectors (offered with their module) and Microsoft Intune (never offered).
+INSERT dbo.DetectMethod (id, Name, BehaviorId) VALUES (5, N'Automatically', 1), (7, N'Autonomous agent', NULL), (1, N'Scan request', NULL),
+    (2, N'Manual', NULL), (8, N'Endpoint connectors', NULL), (9, N'Microsoft Intune', NULL);
+
 -- The default scan profile.
 INSERT dbo.DetectProfile (DefaultProfile, ProfileName, DetectHw, DetectSw, IsHwAndSwSettingsCommon) VALUES (1, N'Default', 1, 1, 1);
 GO

@@ -62,9 +62,6 @@ public class AssetRecordPickersTests
     public async Task DetectProfile_HardwareAndSoftwareMethodsChosenByName_AreStored()
     {
         using var site = FreshSiteRecordsTests.Registered();
-        // the detection methods, Database/099_data.sql's rows (laid here where the database lacks them)
-        site.Scalar(@"IF NOT EXISTS (SELECT 1 FROM dbo.DetectMethod) INSERT dbo.DetectMethod (id, Name, BehaviorId) VALUES (5, N'Automatically', 1),
-            (7, N'Autonomous agent', NULL), (1, N'Scan request', NULL), (2, N'Manual', NULL), (8, N'Endpoint connectors', NULL), (9, N'Microsoft Intune', NULL)");
 
         var html = (await site.RenderAsync<DetectProfileController>(c => c.Create(""))).ReplaceLineEndings("");
         int Method(string field, string name) => int.Parse(Regex.Match(html, $"<select[^>]*name=\"{field}\"[^>]*>(?:(?!</select>).)*<option value=\"(\\d+)\">{name}</option>").Groups[1].Value);

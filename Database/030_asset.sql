@@ -1403,12 +1403,12 @@ CREATE TABLE [dbo].[tblUserNodeRight] (
     [lintClassId] int NULL,
     [liPersonId] int NULL,
     [liRoleId] int NULL,
-    [bolRecursive] bit NOT NULL DEFAULT 0,
-    [bolRead] bit NOT NULL DEFAULT 0,
-    [bolWrite] bit NOT NULL DEFAULT 0,
-    [bolMove] bit NOT NULL DEFAULT 0,
-    [CreateObj] nvarchar(400) NULL,
-    [bolDelete] bit NOT NULL DEFAULT 0,
+    [bolRecursive] bit NULL,
+    [bolRead] bit NULL,
+    [bolWrite] bit NULL,
+    [bolMove] bit NULL,
+    [CreateObj] bit NULL,
+    [bolDelete] bit NULL,
     CONSTRAINT [PK_tblUserNodeRight] PRIMARY KEY ([intUserNodeRightId])
 );
 GO

@@ -533,8 +533,8 @@ GO
 
 CREATE TABLE [dbo].[tIdSeqClass] (
     [liIdSeqId] int NOT NULL,
-    [liClassId] int NULL,
-    CONSTRAINT [PK_tIdSeqClass] PRIMARY KEY ([liIdSeqId])
+    -- a sequence's classes, one row each (a null class: all classes); no key, as a sequence holds several
+    [liClassId] int NULL
 );
 GO
 

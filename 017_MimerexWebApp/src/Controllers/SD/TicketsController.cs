@@ -605,7 +605,7 @@ namespace Mimerex.WebApp.Controllers.SD
 
                 if (ModelState.IsValid)
                 {
-                    if (!model.mailSender && !tPerson.IsSectionRequester(model.UnregisteredCreator ? tPerson.GetGuestPersonId() : model.liHdTicketUserPersonId, model.liHdTicketHdSectionId))
+                    if (!model.mailSender && !tPerson.IsSectionRequester(model.UnregisteredCreator ? tPerson.GetGuestPersonId() : model.SectionRequesterId, model.liHdTicketHdSectionId))
                     {
                         ModelState.AddModelError("liHdTicketSectionId", Localization.RequesterHasNoSlaForService);
                         return View(model);
@@ -616,7 +616,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 
                 string newestTicketId = model.Execute();
               if (!string.IsNullOrEmpty(newestTicketId))
-                    return RedirectToAction("Index", "OutlookAddin", new { ticketId = newestTicketId });
+                    return RedirectToAction("Index", "OutlookAddin", new { senderEmail = newestTicketId });
                 else
                     return View(model);
 

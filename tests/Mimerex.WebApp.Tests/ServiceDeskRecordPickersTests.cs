@@ -1,0 +1,185 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.Extensions.Primitives;
+using Mimerex.WebApp.Controllers.Admin;
+using Mimerex.WebApp.Controllers.Admin.FormEditor;
+using Mimerex.WebApp.Controllers.Common;
+using Mimerex.WebApp.Controllers.SD;
+using Mimerex.WebApp.Models;
+using Mimerex.WebApp.Models.Sections.FormEditor;
+using Xunit;
+
+namespace Mimerex.WebApp.Tests;
+
+/// <summary>
+/// The service desk forms that choose a record (a service, solver, SLA, account, requester, group) by its name,
+/// on a fresh site with the registration's sample data (FreshSiteRecordsTests.Registered): each picker asked as the
+/// site's autocomplete asks it (a typed text, Type "suggestion"), the chosen record's id posted in the field as the
+/// browser posts the form, and the database read.
+/// </summary>
+public class ServiceDeskRecordPickersTests
+{
+    static int Id(ViewRendering site, string sql, params (string, object)[] parameters) => Convert.ToInt32(site.Scalar(sql, parameters));
+
+    /// <summary>The id of the (first) record named <paramref name="name"/> that the picker suggests for the typed text.</summary>
+    static int Choose(object answer, string name, string id = "Id", string display = "Name") =>
+        (int)Newtonsoft.Json.Linq.JArray.FromObject(((JsonResult)answer).Value!).First(s => (string)s[display]! == name)[id]!;
+
+    static SuggestQueryModel Typed(string text) => new() { Query = text, Type = "suggestion", Delimiter = "," };
+
+    /// <summary>The input named <paramref name="name"/> is a picker asking <paramref name="url"/> (the address's start).</summary>
+    static void Picker(string html, string name, string url) =>
+        Assert.Matches($"<input(?=[^>]*name=\"{Regex.Escape(name)}\")(?=[^>]*data-suggest-url=\"{Regex.Escape(WebUtility.HtmlEncode(url))})", html);
+
+    /// <summary>The fields of the form posting to <paramref name="action"/> as a browser posts them (a check box or
+    /// radio only when checked, a select's chosen option), with the records chosen and the values typed over them.</summary>
+    static Dictionary<string, StringValues> Fields(string html, string action, params (string Name, object Value)[] chosen)
+    {
+        var form = Regex.Match(html, $"<form[^>]*action=\"[^\"]*{action}\"[^>]*>(.*?)</form>", RegexOptions.Singleline).Groups[1].Value;
+        var fields = new Dictionary<string, List<string>>();
+        void Add(string name, string value) { if (!fields.ContainsKey(name)) fields[name] = new(); fields[name].Add(WebUtility.HtmlDecode(value)); }
+        string Attr(string tag, string name) => Regex.Match(tag, $"\\s{name}=\"([^\"]*)\"").Groups[1].Value;
+        foreach (Match input in Regex.Matches(form, "<input[^>]*>"))
+            if (Attr(input.Value, "name") != "" && (Attr(input.Value, "type") is not ("checkbox" or "radio") || input.Value.Contains(" checked")))
+                Add(Attr(input.Value, "name"), Attr(input.Value, "value"));
+        foreach (Match area in Regex.Matches(form, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+            Add(area.Groups[1].Value, area.Groups[2].Value.TrimStart('\r', '\n'));
+        foreach (Match select in Regex.Matches(form, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+        {
+            var option = Regex.Match(select.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"");
+            Add(select.Groups[1].Value, (option.Success ? option : Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"")).Groups[1].Value);
+        }
+        var result = fields.ToDictionary(f => f.Key, f => new StringValues(f.Value.ToArray()));
+        foreach (var (name, value) in chosen)
+            result[name] = value.ToString();
+        return result;
+    }
+
+    /// <summary>Posts the fields to the action (the request's form, the action's model bound from it by MVC's model
+    /// binding) and gives its result, the form's errors none.</summary>
+    static async Task<IActionResult> PostAsync<TController, TModel>(ViewRendering site, Dictionary<string, StringValues> fields, Func<TController, TModel, object> action)
+        where TController : Controller where TModel : class, new()
+    {
+        site.HttpContext.Request.QueryString = QueryString.Empty;
+        site.HttpContext.Request.Method = "POST";
+        site.HttpContext.Request.ContentType = "application/x-www-form-urlencoded";
+        site.HttpContext.Request.Form = new FormCollection(fields);
+        var controller = site.Controller<TController>();
+        controller.ControllerContext.ValueProviderFactories = new List<IValueProviderFactory> { new FormValueProviderFactory() };
+        var model = new TModel();
+        Assert.True(await controller.TryUpdateModelAsync(model, ""));
+        var result = action(controller, model);
+        if (result is Task<ActionResult> task) result = await task;
+        Assert.True(controller.ModelState.IsValid, string.Join("; ", controller.ModelState.Where(s => s.Value!.Errors.Count > 0).Select(s => s.Key + ": " + s.Value!.Errors[0].ErrorMessage)));
+        return (IActionResult)result;
+    }
+
+    [Fact]
+    public async Task MoveToService_ChoosesTheServiceAndTheNewSolverByName_AndMovesTheTicketToThem()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+        int requester = Id(site, $"SELECT liHdTicketUserPersonId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}");
+        int section = Id(site, $"SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}");
+        int coffeeBreak = Id(site, "SELECT iHdSectionId FROM dbo.tHdSection WHERE sHdSection = N'Coffee break'");
+
+        var html = await site.RenderAsync<TicketController>(c => c.MoveToService(ticket, null));
+        Picker(html, "NewSolverId", $"/Section/SuggestSectionSolvers?ticketId={ticket}&requesterId={requester}&sectionId={section}");
+        // the page's script asks for the solvers of the service chosen, and assigns the solver chosen
+        Assert.Contains("$('[name=\"SolverAssignMode\"]').val(this.value ? 2 : 1);", html);
+        int david = Choose(await site.Controller<SectionController>().SuggestSectionSolversAsync(Typed("David"), ticket, coffeeBreak, requester), "David Cooper (Sample)");
+
+        var form = Fields(html, "/Ticket/MoveToService", ("liHdSectionId", coffeeBreak), ("Solver", "newSolver"), ("NewSolverId", david), ("SolverAssignMode", 2));
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, MoveToService>(site, form, (c, m) => c.MoveToService(m)));
+
+        Assert.Equal(coffeeBreak, Id(site, $"SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
+        Assert.Equal(david, Id(site, $"SELECT liHdTicketSolverPersonId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
+    }
+
+    [Fact]
+    public async Task TicketEdit_ChoosesTheRelatedAccountByName_AndStoresIt()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+
+        var html = await site.RenderAsync<TicketController>(c => c.Edit(ticket));
+        Picker(html, "RelatedAccountId", "/Account/Suggest");
+        int bluegrid = Choose(site.Controller<AccountController>().Suggest(Typed("Blue")), "Bluegrid Systems (Sample)");
+
+        var form = Fields(html, "/Ticket/Edit", ("RelatedAccountId", bluegrid));
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, TicketEditModel>(site, form, (c, m) => c.Edit(m)));
+
+        Assert.Equal(bluegrid, Id(site, $"SELECT RelatedAccountId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
+    }
+
+    [Fact]
+    public async Task TicketTemplate_ChoosesTheSlaSolverAndRequesterByName_AndStoresThem()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int support = Id(site, "SELECT iHdSectionId FROM dbo.tHdSection WHERE sHdSection = N'Technical support'");
+
+        var html = await site.RenderAsync<TicketTemplateController>(c => c.New(support));
+        Picker(html, "iSlaId", "/Sla/SuggestAll");
+        Picker(html, "SolverPersonId", $"/Section/SuggestSectionSolvers?ticketId=0&allSolvers=true&sectionId={support}");
+        Picker(html, "SolverGroupId", $"/Group/SuggestGroup?person=false&onlySolverGroup=true&isTemplate=true&sectionId={support}");
+        int standard = Choose(await site.Controller<SlaController>().SuggestAll(null, Typed("Stand"), CancellationToken.None), "Standard", "iSlaId", "LocalizedSla");
+        int david = Choose(await site.Controller<SectionController>().SuggestSectionSolversAsync(Typed("David"), 0, support, allSolvers: true), "David Cooper (Sample)");
+
+        var form = Fields(html, "/TicketTemplate/New", ("Name", "Printer check"), ("iSlaIdEnabled", "true"), ("iSlaId", standard),
+            ("SolverPersonIdEnabled", "true"), ("SolverPersonId", david));
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketTemplateController, TicketTemplateModel>(site, form, (c, m) => c.New(m)));
+        int template = Id(site, "SELECT id FROM dbo.TicketTemplate WHERE Name = N'Printer check'");
+        Assert.Equal(david, Id(site, $"SELECT SolverId FROM dbo.TicketTemplate WHERE id = {template}"));
+        Assert.Equal(standard.ToString(), site.Scalar($"SELECT v.DefaultValue FROM dbo.TicketTemplateColumnValue v JOIN dbo.tColumn c ON c.iColumnId = v.ColumnId WHERE c.sColumn = N'liHdTicketSlaId' AND v.TicketTemplateId = {template}"));
+
+        // its schedule's requester, among those with the template's SLA in its service
+        html = await site.RenderAsync<TicketTemplateController>(c => c.Schedule(template));
+        Picker(html, "UserId", $"/Person/SuggestApplicantForSection?sectionId={support}&slaId={standard}");
+        int samantha = Choose(await site.Controller<PersonController>().SuggestApplicantForSection(Typed("Samantha"), support, null, standard, CancellationToken.None), "Samantha Reed (Sample)");
+        form = Fields(html, "/TicketTemplate/Schedule", ("Planning", "true"), ("UserId", samantha),
+            ("CustomStartDate.HasValue", "true"), ("CustomStartDate.RfcLocalDate", DateTime.Today.AddDays(2).ToString("yyyy-MM-dd")), ("CustomStartDate.RfcLocalTime", "09:00"));
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketTemplateController, TicketTemlateScheduleModel>(site, form, (c, m) => c.Schedule(m)));
+        Assert.Equal(samantha, Id(site, $"SELECT UserId FROM dbo.TicketTemplate WHERE id = {template}"));
+    }
+
+    [Fact]
+    public async Task TicketsFromMails_ChoosesTheServiceAndOneRequesterByName_AndFilesTheMailForThem()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        var mail = System.Text.Encoding.ASCII.GetBytes("From: Outside Caller <caller@example.test>\r\nTo: desk@example.test\r\nSubject: Projector is broken\r\n" +
+            "Date: Mon, 14 Dec 2026 10:00:00 +0000\r\nContent-Type: text/plain\r\n\r\nThe projector in room 4 does not turn on.\r\n");
+        int received = Id(site, "INSERT dbo.ReceivedMessage (EmlMail, Created) OUTPUT INSERTED.id VALUES (@mail, GETUTCDATE())", ("@mail", mail));
+
+        var html = await site.RenderAsync<TicketsController>(c => c.TicketsFromMails(received.ToString()));
+        Picker(html, "liHdTicketHdSectionId", "/Section/SuggestSectionForRequesters");
+        Picker(html, "SectionRequesterId", "/Person/Suggest");
+        int support = Choose(site.Controller<SectionController>().SuggestSectionForRequesters(Typed("Tech")), "Technical support", "iHdSectionId", "LocalizedSection");
+        int samantha = Choose(await site.Controller<PersonController>().Suggest(Typed("Samantha"), CancellationToken.None), "Samantha Reed (Sample)");
+
+        // the sender is no one's address: one requester for the mail, whom the action checks
+        var form = Fields(html, "/Tickets/TicketsFromMails", ("liHdTicketHdSectionId", support), ("mailSender", "False"), ("SectionRequesterId", samantha));
+        var addin = Assert.IsType<RedirectToActionResult>(await PostAsync<TicketsController, TicketsFromMailsModel>(site, form, (c, m) => c.TicketsFromMails(m)));
+        // back to the add-in with the mail's sender, as OutlookAddin/Index reads it
+        Assert.Equal("caller@example.test", addin.RouteValues!["senderEmail"]);
+
+        Assert.Equal(samantha, Id(site, "SELECT liHdTicketUserPersonId FROM dbo.tHdTicket WHERE sHdTicket = N'Projector is broken' AND liHdTicketHdSectionId = @support", ("@support", support)));
+    }
+
+    [Fact]
+    public async Task FormEditorNewField_ChoosesTheUsersGroupByName_AndStoresIt()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+
+        var html = await site.RenderAsync<FormEditorController>(c => c.CreateNewFormFieldAsync(null, null, CancellationToken.None));
+        Picker(html, "RoleId", "/Group/SuggestGroup?person=false");
+        int it = Choose(site.Controller<GroupController>().SuggestGroup(Typed("IT"), false), "IT Department (Sample)");
+
+        var form = Fields(html, "/FormEditor/CreateOrUpdateNewFormField", ("sTitle", "Approving manager"), ("TypeName", "User"), ("RoleId", it), ("ColumnValuesString", "[]"));
+        await PostAsync<FormEditorController, NewFieldEditModel>(site, form, (c, m) => c.CreateOrUpdateNewFormFieldAsync(m, CancellationToken.None));
+
+        Assert.Equal(it, Id(site, "SELECT RoleId FROM dbo.tColumn WHERE sTitle = N'Approving manager'"));
+    }
+}

@@ -19,7 +19,7 @@ namespace Mimerex.WebApp.Models
     /// </summary>
     public class TicketsNewActModel : TicketsActionModel
     {
-        #region Model for message (of type Mimerex.API.Common.Model.Database.tActKind.ActKind.Message)
+        #region Model for message (of type Mimerex.API.Common.Model.Database.tActKind.ActKind.Email)
 
         /// <summary>
         /// Email addresses (and names) where the message should be sent to.
@@ -141,7 +141,7 @@ namespace Mimerex.WebApp.Models
 
         public bool ShowAsMessage
         {
-            get { return ActKind.Message == Type; }
+            get { return ActKind.Email == Type; }
         }
 
         #endregion
@@ -171,9 +171,10 @@ namespace Mimerex.WebApp.Models
             Attachments = new AttachmentsModel();
             SharedPerson = new SharedPersonModel(PersonPrincipal.CurrentPerson);
 
-            Subject = Type == tActKind.ActKind.Message ? Resources.Localization.MarkForTicketMessageTag : string.Empty;
+            Subject = Type == tActKind.ActKind.Email ? Resources.Localization.MarkForTicketMessageTag : string.Empty;
             ProhibitedAttachmentRemoved = false;
             liActFromPersonId = PersonPrincipal.CurrentPersonId;
+            DatetimeOfCreate = new CustomDateTimeModel(DateTime.UtcNow, true);
 
             UniqueUploadId = Guid.NewGuid();
             FirstRecipientToId = 0;
@@ -181,7 +182,7 @@ namespace Mimerex.WebApp.Models
             UserRead = false;
             Text = "";
             WaitForReply = true;
-            if (Type == tActKind.ActKind.Message)
+            if (Type == tActKind.ActKind.Email)
             {
                 Text = string.IsNullOrEmpty(Signature) ? "" : "$$--signature--$$";
                 Text = StringLib.HtmlEncode2(Text, true);
@@ -257,7 +258,7 @@ namespace Mimerex.WebApp.Models
 
                     // Each ticket's act stores its own copies of the files: a text model saves its
                     // attachments only once.
-                    Act.Create(hdt.iHdTicketId, Subject, new API.Common.Model.HtmlTextModel(mail.HtmlText, mail.Attachments), liActFromPersonId ?? PersonPrincipal.CurrentPersonId, null, tActKind.ActKind.ticketTransfer, settings);
+                    Act.Create(hdt.iHdTicketId, Subject, new API.Common.Model.HtmlTextModel(mail.HtmlText, mail.Attachments), liActFromPersonId ?? PersonPrincipal.CurrentPersonId, null, Type, settings);
                     
                 }
 
@@ -346,7 +347,7 @@ namespace Mimerex.WebApp.Models
         /// </summary>
         public override void Execute()
         {
-            if (Type == tActKind.ActKind.Message)
+            if (Type == tActKind.ActKind.Email)
             {
                 ExecuteMessage();
             }

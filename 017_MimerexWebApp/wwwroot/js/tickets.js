@@ -277,12 +277,15 @@ PurchaseOrderHelper.prototype.newEntityRedirectFunction = function (category) {
 // A new act's form (Views/Act/_ActNewDetail, class act-action) and its bar's choosers (CommandGroupService's
 // ActKindChooserGroup and MoveToStateChooserGroup): 'changeActKind' (kind) opens the form again for that kind
 // (Act/New: a message with its recipients, or a note, call, ...), in the modal holding it (keeping the subject and
-// text typed) or as the page; 'changeState' (state, whether the state asks for more) keeps the state chosen in
+// text typed) or as the page; the selected tickets' form (Views/Tickets/Act, their ids in TicketIds) opens
+// Tickets/Act again for them. 'changeState' (state, whether the state asks for more) keeps the state chosen in
 // SelectedStateId, which Act/New moves the ticket to once the act is stored (0: no change).
 $.fn.newact = function (command, value) {
     var $form = this.last();
     if (command === 'changeState') {
         $form.find('[name=SelectedStateId]').val(value);
+    } else if (command === 'changeActKind' && $form.find('[name=TicketIds]').length) {
+        multiSelectPost('Tickets/Act?type=' + value, $form.find('[name=TicketIds]').val());
     } else if (command === 'changeActKind') {
         var url = CreateUrl(AppBase + 'Act/New', {
             id: $form.find('[name=liActHdTicketId]').val(), kind: value, message: value === 1 ? 0 : -1,

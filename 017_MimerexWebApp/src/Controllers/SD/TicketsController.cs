@@ -1224,7 +1224,7 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 try
                 {
-                    if (model.Type == tActKind.ActKind.MAIL)
+                    if (model.Type == tActKind.ActKind.Email)
                     {
                         if (string.IsNullOrEmpty(model.RecipientsCc) && string.IsNullOrEmpty(model.RecipientsTo))
                         {

@@ -274,6 +274,16 @@ PurchaseOrderHelper.prototype.newEntityRedirectFunction = function (category) {
     window.open(CreateUrl(AppBase + 'Objects/SearchTree', { selectedNodeId: parentId }), '_blank');
 };
 
+// The selected tickets' Move to service (Views/Tickets/MoveToServiceMulti): the solver and solver group are
+// suggested from the service chosen (their suggestion actions' sectionId).
+$(document).on('change', 'form[action$="/Tickets/MoveToService"] [name=liHdSectionId]', function () {
+    var sectionId = $(this).val() || 0;
+    $(this.form).find('[name=NewSolverId], [name=NewSolverGroupId]').each(function () {
+        var plugin = $(this).data('plugin_suggestion');
+        if (plugin) plugin.o.url = plugin.o.url.replace(/sectionId=[^&]*/, 'sectionId=' + sectionId);
+    });
+});
+
 // A new act's form (Views/Act/_ActNewDetail, class act-action) and its bar's choosers (CommandGroupService's
 // ActKindChooserGroup and MoveToStateChooserGroup): 'changeActKind' (kind) opens the form again for that kind
 // (Act/New: a message with its recipients, or a note, call, ...), in the modal holding it (keeping the subject and

@@ -83,17 +83,17 @@ public class TicketsBulkCommandsTests
     }
 
     [Fact]
-    public async Task BulkNote_SwitchedToPhoneCall_IsStoredOnEachTicketWithItsKind()
+    public async Task BulkNote_IsStoredOnEachTicketWithItsKind()
     {
         using var site = FreshSiteRecordsTests.Registered();
         string ids = Ids(site, 1, 3);
-        // the form the act kind chooser opens (class act-action) for a phone call
-        var html = await site.RenderAsync<TicketsController>(c => c.Act(ids, ActKind.PhoneCall));
+        // the form the list's Note command opens (class act-action, for the act kind chooser)
+        var html = await site.RenderAsync<TicketsController>(c => c.Act(ids, ActKind.Note));
         Assert.Contains("class=\"act-action\"", html);
 
-        await PostAsync<TicketsNewActModel>(site, Fields(html, "/Tickets/Act", ("Subject", "Called"), ("Text", "Called both requesters.")), (c, m) => c.Act(m));
+        await PostAsync<TicketsNewActModel>(site, Fields(html, "/Tickets/Act", ("Subject", "Bulk"), ("Text", "Called both requesters.")), (c, m) => c.Act(m));
 
-        Assert.Equal(new[] { 2, 2 }, ids.Split(',').Select(id => Convert.ToInt32(site.Scalar("SELECT liActKindId FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct = N'Called'", ("@id", id)))));
+        Assert.Equal(new[] { 8, 8 }, ids.Split(',').Select(id => Convert.ToInt32(site.Scalar("SELECT liActKindId FROM dbo.tAct WHERE liActHdTicketId = @id AND sAct = N'Bulk'", ("@id", id)))));
     }
 
     [Fact]

@@ -27,7 +27,8 @@ public class ObjectLogTests(ProgramProvider program)
         await objects.PostProperties(objectId, new UpdateProperties { Value = [new UpdateProperty { KindId = serialNumberKindId, Value = "SN-0042" }] });
 
         var log = program.Controller<ObjectLogController>(scope, adminId, "ObjectLog", "?$filter=objectId eq " + objectId);
-        var record = Assert.Single(await log.ObjectLog(program.Options<ObjectLogRecord>(log)));
+        // the change, beside the object's creation from its template (a history record)
+        var record = Assert.Single(await log.ObjectLog(program.Options<ObjectLogRecord>(log)), r => r.Message.Contains("SN-0042"));
 
         Assert.Equal(objectId, record.ObjectId);
         Assert.Equal(adminId, record.UserId);

@@ -5,6 +5,7 @@ using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Controllers.Common;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.DetectProfiles;
+using Mimerex.WebApp.Models.Nodes;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.ViewModels.AM.Object;
 using Xunit;
@@ -93,5 +94,24 @@ public class AssetRecordPickersTests
         var row = $"{{\"NodeId\":{pc1},\"KindId\":{responsible},\"KindDataTypeId\":4,\"ColumnName\":\"PersonResponsibleForAsset\",\"Name\":\"Responsible person\"}}";
         html = await site.RenderAsync<ObjectController>(c => c.EditPropertyValue(row));
         Assert.Matches($"<input(?=[^>]*data-suggest-url=\"/Object/SuggestNodeUser\")(?=[^>]*name=\"NodeIdValue\")(?=[^>]*value=\"{samantha}\")", html);
+    }
+
+    [Fact]
+    public async Task NodeSecurityRight_ObjectChosenByName_IsStoredWithTheRightsLeftNotSet()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int administrators = Id(site, "SELECT iRoleId FROM dbo.tRole WHERE sRole = N'Administrators'");
+
+        var html = await site.RenderAsync<NodeController>(c => c.EditNodeSecurityRight(0, 0, administrators));
+        HasPicker(html, "lintNodeId", "/Search/SuggestDevice?serviceDeskField=False&amp;templates=False&amp;useTreeRootObject=True");
+        var query = new SuggestQueryModel { Query = "Storage room", Type = "suggestion" };
+        var storageRoom = Assert.Single((List<SuggestNode>)(await site.Controller<SearchController>().SuggestDevice(query, CancellationToken.None, serviceDeskField: false, useTreeRootObject: true)).Value!).Id;
+
+        // Read and Recursive set, the other rights left not set (null)
+        var saved = site.Controller<NodeController>().EditNodeSecurityRight(new NodeSecurityRightModel(0, administrators)
+            { MemberId = administrators, lintNodeId = storageRoom, bolRead = true, bolRecursive = true });
+
+        Assert.Equal(1, Assert.IsType<JsonResult>(saved).Value);
+        Assert.Equal(storageRoom, Id(site, $"SELECT lintNodeId FROM dbo.tblUserNodeRight WHERE liRoleId = {administrators} AND bolRead = 1"));
     }
 }

@@ -100,6 +100,20 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public async Task SolverSuggestion_WithThePersonsTimeZoneEastOfUtc_ListsTheSolvers()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        // the sample SLAs have no opening hours: the five days counted are the person's local days
+        site.Scalar("UPDATE dbo.tPerson SET TimeZone = N'Tokyo Standard Time' WHERE iPersonId = @id; SELECT 0", ("@id", site.PersonId));
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+        int section = Id(site, $"SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}");
+
+        var solvers = (JsonResult)await site.Controller<SectionController>().SuggestSectionSolversForTicketsAsync(Typed("Peter"), section, ticket.ToString());
+
+        Assert.Equal("Peter Jenkins (Sample)", ((IEnumerable<ViewModels.SD.Ticket.SuggestPersonViewModel>)solvers.Value!).Single().Name);
+    }
+
+    [Fact]
     public async Task TicketEdit_ChoosesTheRelatedAccountByName_AndStoresIt()
     {
         using var site = FreshSiteRecordsTests.Registered();

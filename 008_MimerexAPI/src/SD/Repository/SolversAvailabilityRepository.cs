@@ -313,10 +313,11 @@ SELECT S.liOpeningHoursId FROM tHdTicket T JOIN tSla S ON S.iSlaId = T.liHdTicke
 
         if (openingHoursId == null)
         {
+            var localToday = TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(today, DateTimeKind.Utc), timeZone).Date;
             return Enumerable.Range(0, workDays).Select(i => new DateTimeRangeModel
             {
-                Start = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(today.Date.AddDays(i), DateTimeKind.Unspecified), timeZone),
-                End = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(today.Date.AddDays(i + 1), DateTimeKind.Unspecified), timeZone),
+                Start = TimeZoneInfo.ConvertTimeToUtc(localToday.AddDays(i), timeZone),
+                End = TimeZoneInfo.ConvertTimeToUtc(localToday.AddDays(i + 1), timeZone),
             }).ToList();
         }
 

@@ -478,10 +478,13 @@ INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Low', 1), (N'Medium', 2), (N'High', 3)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn IN (N'Impact', N'Urgency');
-INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder, sExtra1)
-    SELECT c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
+-- The priorities take the ids 18-22 (Very low ... Very high), the ones the sample tickets carry (SampleDataService).
+SET IDENTITY_INSERT dbo.tColumnValue ON;
+INSERT dbo.tColumnValue (iColumnValueId, liColumnId, mColumnValue, ColumnValueShort, nOrder, sExtra1)
+    SELECT v.nOrder + 17, c.iColumnId, v.Name, v.Name, v.nOrder, CASE WHEN v.nOrder = 3 THEN N'1' END
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Very low', 1), (N'Low', 2), (N'Medium', 3), (N'High', 4), (N'Very high', 5)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Priority';
+SET IDENTITY_INSERT dbo.tColumnValue OFF;
 -- The ticket's feedback columns (their titles the resources FeedbackGeneral, ... name) and the ratings' values,
 -- orders 0-4 named as the resources FeedbackValue0-4: the feedback page stores 5 less the stars given, and
 -- the yes/no of FeedbackGeneral as order 1 (satisfied) or 4 (unsatisfied).

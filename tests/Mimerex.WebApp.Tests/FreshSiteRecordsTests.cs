@@ -43,6 +43,15 @@ public class FreshSiteRecordsTests
     }
 
     [Fact]
+    public void SampleTickets_HavePrioritiesOfTheTicketsPriorityColumn()
+    {
+        using var site = Registered();
+
+        Assert.Equal(8, Convert.ToInt32(site.Scalar(@"SELECT COUNT(*) FROM dbo.tHdTicket t JOIN dbo.tColumnValue v ON v.iColumnValueId = t.Priority
+            JOIN dbo.tColumn c ON c.iColumnId = v.liColumnId AND c.sTable = N'tHdTicket' AND c.sColumn = N'Priority' WHERE t.IsSample = 1")));
+    }
+
+    [Fact]
     public async Task SampleComputer_IsListedAndDetailedUnderItsHostName()
     {
         using var site = Registered();

@@ -460,12 +460,12 @@ namespace Mimerex.WebApp.Controllers.Admin
                 }
             }
             // The length limit applies even when the feature is off, because the subject is stored
-            // either way. A null subject would throw here rather than add an error.
-            if (viewModel.UserConfirm.NotificationSubject.Length > 255)
+            // either way. An empty subject binds as null and passes.
+            if (viewModel.UserConfirm.NotificationSubject?.Length > 255)
             {
                 ModelState.AddModelError("UserConfirm.NotificationSubject", Localization.FieldLongerThan255);
             }
-            if (viewModel.AutoSend.NotificationSubject.Length > 255)
+            if (viewModel.AutoSend.NotificationSubject?.Length > 255)
             {
                 ModelState.AddModelError("AutoSend.NotificationSubject", Localization.FieldLongerThan255);
             }
@@ -513,7 +513,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult AssetCheck(AssetCheckSettingsModel viewModel)
         {
-            if (viewModel.Subject.Length > 255)
+            if (viewModel.Subject?.Length > 255)
             {
                 ModelState.AddModelError("Subject", Localization.FieldLongerThan255);
             }

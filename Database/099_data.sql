@@ -166,7 +166,8 @@ GO
 -- Single-row settings read by id 1.
 INSERT dbo.AssetAssignmentSettings (id, RequireReceptionConfirmation, GeneratePdfByConfirmation, SendNotificationOfReturnedAsset) VALUES (1, 0, 0, 0);
 INSERT dbo.AssetCheckSettings (id, AssetConfirmationByResponsibleUsers, SendNotificationForConfirmation) VALUES (1, 0, 0);
-INSERT dbo.AutomaticMonitorCreation (Id, IsEnabled, CreateAnywhere, PlaceAlongside) VALUES (1, 0, 0, 0);
+-- Automatic monitor creation off, with the defaults its page names: scope All, placement Alongside.
+INSERT dbo.AutomaticMonitorCreation (Id, IsEnabled, CreateAnywhere, PlaceAlongside) VALUES (1, 0, 1, 1);
 -- The one row of the outbound mail settings, no server yet (Settings → Sending messages reads it and replaces it
 -- on save, SettingsSendingMessagesModel; SmtpRepository reads the first row): SMTP with a login and password
 -- (SendEmailMethodTypes.SmtpBasicAuthentication), the method the page keeps.

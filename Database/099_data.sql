@@ -497,12 +497,14 @@ INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Value 0', 0), (N'Value 1', 1), (N'Value 2', 2), (N'Value 3', 3), (N'Value 4', 4)) v(Name, nOrder)
     WHERE c.sTable = N'tHdTicket' AND c.sColumn IN (N'FeedbackGeneral', N'FeedbackSolveSpeed', N'FeedbackProfessionality', N'FeedbackExpertise');
 -- The one row of each settings table (the object log joins tblSystemSetting; object rights and the scan
--- count limit off), the SAM alert rules 1-3 (inactive) and the periodic alerts' periods by the ids
+-- count limit off), the SAM alert rules 1-3 (inactive) with their messages (one tEmailTemplate row a rule,
+-- which the Software alerts page fills and SamAlertsService sends) and the periodic alerts' periods by the ids
 -- 007's planner reads.
 INSERT dbo.tblSystemSetting DEFAULT VALUES;
 INSERT dbo.MimerexServiceSettings DEFAULT VALUES;
 INSERT dbo.SamAlertConfig DEFAULT VALUES;
 INSERT dbo.SamAlertRule (Active) VALUES (0), (0), (0);
+INSERT dbo.tEmailTemplate (SamAlertRuleId) VALUES (1), (2), (3);
 INSERT dbo.PeriodicAlertPeriod (id, Name) VALUES (1, N'Daily'), (2, N'Weekly'), (3, N'Monthly');
 INSERT dbo.tTimeOffKind (sTimeOffKind) VALUES (N'Illness'), (N'Vacation'), (N'Paid time off'), (N'Unpaid time off');
 -- The alert severities (EHdTicketAlertSeverity: 1 low, 2 medium, 3 high) that SLA alert rules and ticket

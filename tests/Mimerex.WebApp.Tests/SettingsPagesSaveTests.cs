@@ -99,7 +99,7 @@ public class SettingsPagesSaveTests
     }
 
     [Fact]
-    public async Task SoftwareAlerts_FirstRuleNeedsAPositiveDetectionPeriod_AndIsStoredWithIt()
+    public async Task SoftwareAlerts_FirstRuleNeedsAPositiveDetectionPeriod_AndIsStoredWithItAndItsMessage()
     {
         using var site = FreshSiteRecordsTests.Registered();
         var html = await site.RenderAsync<SettingsAMController>(c => c.Software());
@@ -108,8 +108,8 @@ public class SettingsPagesSaveTests
         Assert.IsType<ViewResult>(refused);
         Assert.Equal(Resources.Localization.EnterPositiveNumericValue, Assert.Single(refusing.ModelState["Config.CheckingDetectPeriod"]!.Errors).ErrorMessage);
 
-        Assert.IsType<RedirectToActionResult>((await PostAsync<SettingsAMController, SoftwareModel>(site, Fields(html, "/SettingsAM/Software", ("Rules[1].Active", "true"), ("Config.CheckingDetectPeriod", "30")), (c, m) => c.Software(m))).Result);
-        Assert.Equal("1|30", site.Scalar("SELECT CONCAT((SELECT Active FROM dbo.SamAlertRule WHERE id = 1), '|', CheckingDetectPeriod) FROM dbo.SamAlertConfig"));
+        Assert.IsType<RedirectToActionResult>((await PostAsync<SettingsAMController, SoftwareModel>(site, Fields(html, "/SettingsAM/Software", ("Rules[1].Active", "true"), ("Config.CheckingDetectPeriod", "30"), ("Notifications[1].mSubject", "Unused software")), (c, m) => c.Software(m))).Result);
+        Assert.Equal("1|30|Unused software", site.Scalar("SELECT CONCAT((SELECT Active FROM dbo.SamAlertRule WHERE id = 1), '|', CheckingDetectPeriod, '|', (SELECT mSubject FROM dbo.tEmailTemplate WHERE SamAlertRuleId = 1)) FROM dbo.SamAlertConfig"));
     }
 
     [Fact]

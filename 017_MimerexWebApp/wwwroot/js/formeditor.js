@@ -60,6 +60,8 @@
             CustomDescriptionFieldName: $description.length ? $description.val() : null,
             MultiEditRequestNameEnabled: $editor.find('[name$=MultiEditRequestNameEnabled]:checkbox').is(':checked'),
             MultiEditObjectsFieldNameEnabled: $editor.find('[name$=MultiEditObjectsFieldNameEnabled]:checkbox').is(':checked'),
+            MultiEditObjectEnabled: $editor.find('[name$=MultiEditObjectEnabled]:checkbox').is(':checked'),
+            MultiEditTicketDescriptionCustomNameEnabled: $editor.find('[name$=MultiEditTicketDescriptionCustomNameEnabled]:checkbox').is(':checked'),
             DefaultTicketTemplateId: +$editor.attr('data-default-ticket-template-id') || null
         };
     }

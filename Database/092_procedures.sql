@@ -321,7 +321,8 @@ BEGIN
 END;
 GO
 
--- Refreshes the cached names of a section (all when NULL): the names are kept in the Loc cache.
+-- Rebuilds the stored full name (sHdSection) of a section and its subtree (all when NULL): the parent's full name
+-- and the short name joined by '\' (a service without a short name keeps its own), then their names in the Loc cache.
 CREATE PROCEDURE dbo.spHdSection_UpdateName
     @iHdSectionId int = NULL,
     @SectionId int = NULL
@@ -329,10 +330,22 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @id int = COALESCE(@iHdSectionId, @SectionId);
-    DELETE dbo.HdSectionLoc WHERE @id IS NULL OR HdSectionId = @id;
+    DECLARE @names TABLE (id int PRIMARY KEY, name nvarchar(max));
+    ;WITH t AS (
+        SELECT s.iHdSectionId, CAST(ISNULL(ISNULL(p.sHdSection + N'\', N'') + s.sHdSectionShort, s.sHdSection) AS nvarchar(max)) AS name, 0 AS lvl
+        FROM dbo.tHdSection s LEFT JOIN dbo.tHdSection p ON p.iHdSectionId = s.liHdSectionParentHdSectionId
+        WHERE s.iHdSectionId = @id OR (@id IS NULL AND s.liHdSectionParentHdSectionId IS NULL)
+        UNION ALL
+        SELECT c.iHdSectionId, CAST(ISNULL(t.name + N'\' + c.sHdSectionShort, c.sHdSection) AS nvarchar(max)), t.lvl + 1
+        FROM t JOIN dbo.tHdSection c ON c.liHdSectionParentHdSectionId = t.iHdSectionId
+        WHERE t.lvl < 90
+    )
+    INSERT @names (id, name) SELECT iHdSectionId, name FROM t;
+    UPDATE s SET sHdSection = n.name FROM dbo.tHdSection s JOIN @names n ON n.id = s.iHdSectionId;
+    DELETE dbo.HdSectionLoc WHERE HdSectionId IN (SELECT id FROM @names);
     INSERT dbo.HdSectionLoc (HdSectionId, LocaleId, HdSection, HdSectionShort, HdSectionDesc, DescriptionHtml, HdSectionKeywords)
     SELECT v.iHdSectionId, v.iHdSectionLocaleId, v.LocalizedSection, v.LocalizedSectionShort, v.LocalizedSectionDesc, v.LocalizedSectionDescriptionHtml, v.Keywords
-    FROM dbo.vHdSectionLoc v WHERE @id IS NULL OR v.iHdSectionId = @id;
+    FROM dbo.vHdSectionLoc v WHERE v.iHdSectionId IN (SELECT id FROM @names);
 END;
 GO
 

@@ -68,4 +68,19 @@ public class ServiceFormsSaveTests
         Assert.Equal(true, site.Scalar("SELECT ShowInServiceCatalog FROM dbo.tHdSection WHERE iHdSectionId = 2"));
         Assert.Equal("Technical support", site.Scalar("SELECT sHdSection FROM dbo.tHdSection WHERE iHdSectionId = 2"));
     }
+
+    [Fact]
+    public async Task ServicesMultiEdit_WithItsCatalogueBoxTicked_StoresTheCatalogueSettingForEachService()
+    {
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
+        // their ticket tags, as their Properties ask for them (a service is saved with its tags)
+        site.Scalar("UPDATE dbo.tHdSection SET sHdSectionMessageTagPrefix = N'[#', sHdSectionMessageTagSuffix = N']' WHERE iHdSectionId IN (2, 3)");
+        var form = Fields(await site.RenderAsync<SectionsController>(c => c.EditSectionsAsync("2,3", default)), "/Sections/Edit",
+            ("ShowInServiceCatalogEnabled", "true"), ("ShowInServiceCatalog", "false"));
+
+        var result = await PostAsync<SectionsController, SectionsEditModel>(site, form, (c, m) => c.EditAsync(m, false, default));
+
+        Assert.IsType<RedirectToActionResult>(result);
+        Assert.Equal(0, site.Scalar("SELECT COUNT(*) FROM dbo.tHdSection WHERE iHdSectionId IN (2, 3) AND ShowInServiceCatalog = 1"));
+    }
 }

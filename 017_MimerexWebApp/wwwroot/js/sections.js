@@ -178,3 +178,22 @@ $(document).on('sectionIconSelected', function (e, iconId) {
 $(function () {
     if ($('#IconPreview').length) updateIconPreview(true);
 });
+
+// The multi-edit forms' boxes (class or data-function ControlEnabledDisabled: the services' Edit, the form editor's
+// fields): the fields beside a box (in its row, .multiselectCheckbox or .multiedit-form-item; for a box alone in its
+// row, in the rows after it up to the next box's) are enabled while it is ticked and disabled, so not posted, while
+// it isn't: on load and on change.
+var enabledDisabledBoxes = '.ControlEnabledDisabled, [data-function="ControlEnabledDisabled"]';
+
+function controlEnabledDisabled(box) {
+    var $row = $(box).closest('.multiselectCheckbox, .multiedit-form-item');
+    var $fields = $row.find(':input').not(box);
+    if (!$fields.length) $fields = $row.nextUntil('.multiselectCheckbox, .multiedit-form-item').find(':input');
+    $fields.prop('disabled', !box.checked);
+}
+
+$(document).on('change', enabledDisabledBoxes, function () { controlEnabledDisabled(this); });
+
+$(function () {
+    $(enabledDisabledBoxes).each(function () { controlEnabledDisabled(this); });
+});

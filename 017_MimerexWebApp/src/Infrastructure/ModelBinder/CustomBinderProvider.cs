@@ -9,7 +9,7 @@ namespace Mimerex.WebApp.Infrastructure.ModelBinder
     public class CustomBinderProvider : IModelBinderProvider
     {
         /// <summary>
-        /// Strings, ints, doubles and dates, nullable or not, get the custom binders; null lets MVC
+        /// Strings, ints, doubles and dates, nullable or not, and bools get the custom binders; null lets MVC
         /// fall back to its default binders.
         /// </summary>
         public IModelBinder GetBinder(ModelBinderProviderContext context)
@@ -29,6 +29,11 @@ namespace Mimerex.WebApp.Infrastructure.ModelBinder
             if (context.Metadata.ModelType == typeof(double) || context.Metadata.ModelType == typeof(double?))
             {
                 return new DoubleModelBinder();
+            }
+
+            if (context.Metadata.ModelType == typeof(bool))
+            {
+                return new BoolModelBinder(new SimpleTypeModelBinder(typeof(bool), context.Services.GetRequiredService<ILoggerFactory>()));
             }
 
             if (context.Metadata.ModelType == typeof(DateTime) || context.Metadata.ModelType == typeof(DateTime?))

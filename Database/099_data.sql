@@ -331,12 +331,14 @@ INSERT dbo.TicketRelationType (id, BeginName, EndName, Directional) VALUES (1, N
     (20, N'Precedes', N'Follows', 1);
 SET IDENTITY_INSERT dbo.TicketRelationType OFF;
 -- (icon 1: the library's default icon, SectionController gives it to sections whose icon is removed; each uses its own
--- SLA rights, SlaRightsSectionId its own id, as SectionService makes a service)
+-- SLA rights, SlaRightsSectionId its own id, as SectionService makes a service; their ticket tags [#id], which every
+-- save of a service registers in HdSectionMessageTag and refuses without)
 -- The default icon itself, which Section/Icon serves: a blank placeholder (a transparent 1x1 PNG), a system icon.
 SET IDENTITY_INSERT dbo.LibraryIcon ON;
 INSERT dbo.LibraryIcon (Id, Name, Content, SystemIcon) VALUES (1, N'Default.png', 0x89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000B49444154789C6360000200000500017A5EAB3F0000000049454E44AE426082, 1);
 SET IDENTITY_INSERT dbo.LibraryIcon OFF;
-INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2, 1), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3, 1);
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2, 1, N'[#', N']'), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3, 1, N'[#', N']');
+INSERT dbo.HdSectionMessageTag (Prefix, Suffix) VALUES (N'[#', N']');
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');
 SET IDENTITY_INSERT dbo.tSla OFF;

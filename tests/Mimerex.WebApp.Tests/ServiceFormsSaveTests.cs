@@ -73,8 +73,6 @@ public class ServiceFormsSaveTests
     public async Task ServicesMultiEdit_WithItsCatalogueBoxTicked_StoresTheCatalogueSettingForEachService()
     {
         using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
-        // their ticket tags, as their Properties ask for them (a service is saved with its tags)
-        site.Scalar("UPDATE dbo.tHdSection SET sHdSectionMessageTagPrefix = N'[#', sHdSectionMessageTagSuffix = N']' WHERE iHdSectionId IN (2, 3)");
         var form = Fields(await site.RenderAsync<SectionsController>(c => c.EditSectionsAsync("2,3", default)), "/Sections/Edit",
             ("ShowInServiceCatalogEnabled", "true"), ("ShowInServiceCatalog", "false"));
 

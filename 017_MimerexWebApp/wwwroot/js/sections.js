@@ -197,3 +197,9 @@ $(document).on('change', enabledDisabledBoxes, function () { controlEnabledDisab
 $(function () {
     $(enabledDisabledBoxes).each(function () { controlEnabledDisabled(this); });
 });
+
+// The services' Edit draws the tile colour as its picker (TileColorPicker, TileColorField) beside the hidden
+// TileColorHex, which the save reads: a colour typed or chosen in the picker goes into it.
+$(document).on('change', 'input.TileColorField:not([name="TileColorHex"])', function () {
+    $(this.form).find('[name="TileColorHex"]').val(this.value);
+});

@@ -271,7 +271,7 @@ UNION
 SELECT i.DeputyApproverPersonId, a.liHdTicketApprovalHdTicketId
 FROM dbo.tHdTicketApprovalItem i
 JOIN dbo.tHdTicketApproval a ON a.iHdTicketApprovalId = i.liHdTicketApprovalItemHdTicketApprovalId
-WHERE i.DeputyApproverPersonId IS NOT NULL;
+WHERE i.DeputyApproverPersonId <> 0;
 GO
 
 -- Who may read a ticket, and in which capacity: Operator (the section's operator, the grids'

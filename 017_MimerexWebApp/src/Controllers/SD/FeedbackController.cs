@@ -42,7 +42,7 @@ namespace Mimerex.WebApp.Controllers.SD
 			{
 				SetGeneralFeedback (ticket.iHdTicketId, fG);
 
-				((ColumnsControl) Model.FeedbackColumnsControl).UpdateColumns(true);
+				((ColumnsControl) Model.FeedbackColumnsControl).UpdateColumns(ticket.iHdTicketId, true);
 
 				RedirectTicketId = ticket.iHdTicketId;
 			}
@@ -65,6 +65,15 @@ namespace Mimerex.WebApp.Controllers.SD
 
 		public ActionResult Confirmation () {
 			return View ("FeedbackAccepted");
+		}
+
+		// The post reads its link's own ticket without the rights check, as ConfigControls shows it (the
+		// requester may not be signed in); any other ticket id it carries is checked.
+		protected override void LoadPage () {
+			string linkTicketId = FeedbackModel.GetTicket (Request.HttpContext.GetParam ("Id"))?.iHdTicketId.ToString ();
+			ColumnsControl editControl = (ColumnsControl)InitControl (typeof(ColumnsControl), "FeedbackColumnsControl");
+			editControl.ShouldCheckRights = new[] { "FeedbackColumnsControl", "[FeedbackColumnsControl]", "ColumnsControl[FeedbackColumnsControl]" }
+				.Any (key => Request.HttpContext.GetParam (key + ".TicketId") is string id && id != linkTicketId);
 		}
 
 		protected override void ConfigControls () {

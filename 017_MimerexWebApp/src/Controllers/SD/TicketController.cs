@@ -12,7 +12,9 @@ using Mimerex.WebApp.Service.AM;
 using Mimerex.WebApp.Service.SD;
 using Mimerex.WebApp.Service.SD.Ticket.Detail.Interfaces;
 using Mimerex.WebApp.Service.SD.Ticket.Interfaces;
+using Mimerex.WebApp.ViewModels.SD.Ticket;
 using AutoMapper;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.SemanticKernel.ChatCompletion;
 using Newtonsoft.Json;
@@ -37,8 +39,20 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         // GET: Ticket
-        public async Task<ActionResult> Index(int? id, string tab, int useCustomWorkflow = 1, DetailTabMode tabMode = DetailTabMode.Communication)
+        // A guest requester's link (the requester's mails, the feedback page: Ticket/Index/?Guid=<the ticket's
+        // FeedbackLinkId>) is open to a visitor who isn't signed in; any other request signs in first.
+        [AllowAnonymous]
+        public async Task<ActionResult> Index(int? id, string tab, int useCustomWorkflow = 1, DetailTabMode tabMode = DetailTabMode.Communication, Guid? guid = null)
         {
+            if (Request.Query.ContainsKey(nameof(Guid)))
+            {
+                return await GuestIndex(guid ?? throw new CustomHttpException(HttpStatusCode.NotFound));
+            }
+            if (PersonPrincipal.CurrentPersonId == 0)
+            {
+                return Challenge();
+            }
+
             TicketDetailModel model = null;
             try
             {
@@ -96,6 +110,35 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 return View("~/Views/Shared/Detail/Index.cshtml", model);
             }
+        }
+
+        /// <summary>
+        /// The ticket behind a guest requester's link: 404 when the link, the service's guest setting or the guest
+        /// requester doesn't match; a person who may read the ticket goes to its page; anyone else sees its header
+        /// and communication log as the guest, with the guest's commands (Feedback).
+        /// </summary>
+        private async Task<ActionResult> GuestIndex(Guid guid)
+        {
+            var access = await ticketService.GetGuestTicketAccessAsync(guid, PersonPrincipal.CurrentPersonId, HttpContext.RequestAborted);
+            if (access.NotFound)
+            {
+                throw new CustomHttpException(HttpStatusCode.NotFound);
+            }
+            if (access.RedirectToTicketId.HasValue)
+            {
+                return RedirectToAction("Index", "Ticket", new { id = access.RedirectToTicketId.Value });
+            }
+
+            var ticket = access.TicketDetails;
+            ticket.TabMode = DetailTabMode.Communication;
+            ViewBag.IsGuestMode = true;
+            ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.GuestTicketDetail, ticket);
+            return View("~/Views/SD/Ticket/GuestDetail.cshtml", new GuestTicketDetailViewModel
+            {
+                Ticket = ticket,
+                LogModel = await DIContainerAccessor.Get<ITicketLogService>().GetTicketLogModelAsync(ticket, null, access.GuestPerson, HttpContext.RequestAborted),
+                Header = new TicketDetailHeaderModel(ticket) { IsGuestMode = true }
+            });
         }
 
         [HttpPost]

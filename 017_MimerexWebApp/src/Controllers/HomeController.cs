@@ -10,6 +10,7 @@ using Mimerex.WebApp.Infrastructure.Custom;
 using Mimerex.WebApp.Models;
 
 using Microsoft.ApplicationInsights;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
@@ -52,6 +53,8 @@ namespace Mimerex.WebApp.Controllers
             return Json(true);
         }
 
+        // the error page of the pages open to a visitor who isn't signed in (feedback, a guest's ticket link)
+        [AllowAnonymous]
         public ActionResult Error(int errorCode)
         {
             switch ((HttpStatusCode)errorCode)

@@ -477,6 +477,9 @@ INSERT dbo.tColumn (sTable, sColumn, sTitle, Type) VALUES (N'tHdTicket', N'sHdTi
     (N'tHdTicket', N'InternalTargetDeadline', N'Internal target deadline', N'datetime'), (N'tHdTicket', N'iHdTicketSolverOrder', N'Solver order', N'int'),
     (N'tHdTicket', N'RelatedAccountId', N'Organization', N'int'), (N'tHdTicket', N'SolverGroupRoleId', N'Solver group', N'int'),
     (N'tHdTicket', N'liHdTicketHdSectionId', N'Service', N'int');
+-- The ticket's objects (TicketNode), a field a process may take with asset management (CustomItemRepository.
+-- FindColumnsForProcess, FormEditorService.FindColumnsAsync): its tickets show their Objects tab and the new-request form its objects.
+INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'Objects', N'Objects');
 INSERT dbo.tColumnValue (liColumnId, mColumnValue, ColumnValueShort, nOrder)
     SELECT c.iColumnId, v.Name, v.Name, v.nOrder
     FROM dbo.tColumn c CROSS JOIN (VALUES (N'Low', 1), (N'Medium', 2), (N'High', 3)) v(Name, nOrder)

@@ -17,8 +17,8 @@ public class RouteValuesTests
         int ticketId = Convert.ToInt32(site.Scalar("SELECT TOP 1 iHdTicketId FROM dbo.tHdTicket ORDER BY iHdTicketId"));
         int pc1 = Convert.ToInt32(site.Scalar("SELECT n.intNodeId FROM dbo.tblNode n JOIN dbo.NodeCust c ON c.NodeId = n.intNodeId WHERE c.Hostname = N'PC1 (Sample)'"));
         // the ticket's process has the Objects field, so its Objects tab is shown
-        site.Scalar(@"INSERT dbo.tColumn (sTable, sColumn, sTitle) VALUES (N'tHdTicket', N'Objects', N'Objects');
-INSERT dbo.TicketTypeColumn (ColumnId, TicketTypeId) SELECT SCOPE_IDENTITY(), s.TicketTypeId FROM dbo.tHdTicket t JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId WHERE t.iHdTicketId = @ticket; SELECT 0", ("@ticket", ticketId));
+        site.Scalar(@"INSERT dbo.TicketTypeColumn (ColumnId, TicketTypeId) SELECT c.iColumnId, s.TicketTypeId FROM dbo.tColumn c, dbo.tHdTicket t JOIN dbo.tHdSection s ON s.iHdSectionId = t.liHdTicketHdSectionId
+WHERE c.sTable = N'tHdTicket' AND c.sColumn = N'Objects' AND t.iHdTicketId = @ticket; SELECT 0", ("@ticket", ticketId));
         site.Scalar("INSERT dbo.TicketNode (TicketId, NodeId, Created) VALUES (@ticket, @node, GETUTCDATE()); SELECT 0", ("@ticket", ticketId), ("@node", pc1));
 
         var tab = await site.RenderAsync<TicketController>(c => c.GetDetailContent(ticketId, "objects", Models.Detail.DetailTabMode.Communication, false));

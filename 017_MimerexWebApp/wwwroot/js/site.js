@@ -89,6 +89,13 @@ function serviceDescriptionToggle() {
     $('#ServiceDescExpanded').toggleClass('collapse');
 }
 
+// A form's section (the new-request form's sections and its other columns, a request form's folders) opens and
+// closes by its name; its arrow points up while it is open.
+$(document).on('click', '.form-section-name', function () {
+    var open = $(this).nextAll('.form-section-area, .admin-form-section-area').first().toggle().is(':visible');
+    $(this).find('.admin-form-section-arrow').toggleClass('icon-ic_fluent_chevron_double_up_20_regular', open).toggleClass('icon-ic_fluent_chevron_double_down_20_regular', !open);
+});
+
 // Whether this window was opened by a page of the site that is still open.
 function openerExists() {
     try {

@@ -43,9 +43,9 @@ namespace Mimerex.Asset.Lib.Models.Detection
         protected abstract bool ShouldUpdateProperty(CompareProperty prop, DataRow treeObject, DataRow wmiObject);
 
         /// <summary>
-        /// Declaration order ranks severity, because CompareAndUpdate keeps the greater of the
-        /// computer and monitor statuses. For example, SomeUpdated from one and SomeNotUpdated from
-        /// the other gives SomeNotUpdated.
+        /// CompareAndUpdate combines the computer and monitor statuses with the same precedence as
+        /// Update. For example, SomeUpdated from one and SomeNotUpdated from the other gives
+        /// SomeNotUpdated.
         /// </summary>
         public enum Status
         {
@@ -367,6 +367,15 @@ namespace Mimerex.Asset.Lib.Models.Detection
             if (monitorUpdateStatus > resultStatus)
             {
                 resultStatus = monitorUpdateStatus;
+            }
+
+            if (computerUpdateStatus == Status.SomeNotUpdated || monitorUpdateStatus == Status.SomeNotUpdated)
+            {
+                resultStatus = Status.SomeNotUpdated;
+            }
+            else if (resultStatus == Status.SomeDifferencesIgnored && (computerUpdateStatus == Status.SomeUpdated || monitorUpdateStatus == Status.SomeUpdated))
+            {
+                resultStatus = Status.SomeUpdatedAndSomeIgnored;
             }
 
             if (resultStatus == Status.SomeUpdated || resultStatus == Status.SomeUpdatedAndSomeIgnored)

@@ -103,7 +103,8 @@ namespace Mimerex.Asset.Lib.Models.Detection.WmiClasses
       // Pairs are decoded as hex bytes, giving 20 characters, for example "4142" gives "AB".
       for (int i = 0; i < 40; i+=2)
       {
-        char c = (char)short.Parse(s.Substring(i, 2), NumberStyles.AllowHexSpecifier);
+        if (!short.TryParse(s.Substring(i, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out short b)) { return ""; }
+        char c = (char)b;
         s1 += c;
       }
 

@@ -18,7 +18,7 @@ namespace Mimerex.Asset.Lib.Models.Detection.WmiClasses
       {
         DetectId = detectId,
         EventDate = WbemObject.WmiDateToDateTime(GetPropertyValue(objectNode, "timegenerated")),
-        EventID = Convert.ToInt32(GetPropertyValue(objectNode, "eventidentifier")),
+        EventID = unchecked((int)Convert.ToUInt32(GetPropertyValue(objectNode, "eventidentifier"))),
         Message = GetPropertyValue(objectNode, "message"),
       };
 

@@ -419,8 +419,8 @@ namespace Mimerex.Asset.Lib.Models.Detection
 
       int xmlStringLength = xmlString.Length;
       var sb = new StringBuilder(xmlStringLength);
-      // The loop starts at index 1, so the first character of the string is dropped.
-      for (int index = 1; index < xmlStringLength; index++)
+      // A leading byte-order mark is skipped; otherwise the loop starts at the first character.
+      for (int index = xmlString[0] == '\uFEFF' ? 1 : 0; index < xmlStringLength; index++)
       {
         if (XmlConvert.IsXmlChar(xmlString[index]))
         {

@@ -397,8 +397,8 @@ begin
 	declare @cmd nvarchar(max)=N'update tblWbemObject
 set txt'+@prop+N'Desc=wcd.txtPropValueDesc
 from tblWbemObject wo
-	join tblWbemClassDesc wcd on wo.__CLASS like ''%%[_]''+wcd.txtCLASS and wo.ChassisTypes=wcd.intPropValueIndex
-where wo.txtChassisTypesDesc is null
+	join tblWbemClassDesc wcd on wo.__CLASS like ''%%[_]''+wcd.txtCLASS and wo.'+@prop+N'=wcd.intPropValueIndex
+where wo.txt'+@prop+N'Desc is null
 	and wcd.txtPropName=N'''+@prop+'''
 	and wcd.txtCLASS=N'''+@class+'''
 	and wo.lintDetectId='+cast(@detectId as nvarchar)

@@ -263,9 +263,9 @@ namespace Mimerex.API.Utils
         else if (prop.PropertyType == typeof(int) || prop.PropertyType == typeof(int?))
           Write((int?)val);
         else if (prop.PropertyType == typeof(uint) || prop.PropertyType == typeof(uint?))
-          Write((int?)val);
+          Write(unchecked((int?)(uint?)val));
         else if (prop.PropertyType == typeof(short) || prop.PropertyType == typeof(short?))
-          Write((int?)((short?)val));
+          Write(((short?)val).GetValueOrDefault());
         else if (prop.PropertyType == typeof(bool))
           Write((bool?)val ?? false);
         else if (prop.PropertyType == typeof(DateTime))

@@ -333,15 +333,15 @@ namespace Mimerex.Custom.Apps.WebService.Controllers
 
                 //Invoke action
                 bool processNext = true;
-                // processNext is overwritten by each handler, so the value returned is the one
-                // from the last handler that ran.
+                // processNext becomes false once any handler returns false, and later handlers
+                // cannot set it back to true.
                 Action<IMailMessageAutoAction> action = action =>
                 {
                     using (var scope = MimerexContext.GetConnectionScope())
                     {
                         scope.BeginTransaction();
 
-                        processNext = action.OnMessageReceived(scope.LegacyConnection, scope.LegacyTransaction, message, request.SectionId, request.TicketId, request.FromPersonId);
+                        processNext = action.OnMessageReceived(scope.LegacyConnection, scope.LegacyTransaction, message, request.SectionId, request.TicketId, request.FromPersonId) && processNext;
 
                         scope.CommitTransaction();
                     }

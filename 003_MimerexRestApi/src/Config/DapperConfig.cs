@@ -94,10 +94,10 @@ namespace Mimerex.Rest.Api.Config
                     // A property without a DataMember attribute gets no entry here. It is still
                     // mapped by name through the default mapper.
                     var dataMember = prop.GetCustomAttributes(true).FirstOrDefault(attr => attr is DataMemberAttribute) as DataMemberAttribute;
-                    if(dataMember != null)
+                    if(dataMember != null && dataMember.Name != null)
                     {
-                        // Add throws if two properties decode to the same name. It also fails on a
-                        // DataMember without a Name, since Name is then null.
+                        // Add throws if two properties decode to the same name. A DataMember without
+                        // a Name gets no entry and is mapped by property name through the default mapper.
                         columnMap.Add(dataMember.Name.DecodeODataSpecialChars(), prop);
                     }
                 }

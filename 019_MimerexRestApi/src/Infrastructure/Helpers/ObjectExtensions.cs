@@ -52,8 +52,8 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
                 if (propVal != null)
                 {
                     var personDto = ((DateTimeOffset)propVal).DateTime;
-                    var utcDto = new DateTimeOffset(personDto, TimeSpan.Zero);
-                    var utc = TimeZoneInfo.ConvertTime(utcDto, PersonPrincipal.CurrentPersonTimezone);
+                    var utcDto = new DateTimeOffset(personDto, PersonPrincipal.CurrentPersonTimezone.GetUtcOffset(personDto));
+                    var utc = utcDto.ToUniversalTime();
 
                     p.SetValue(inputObject, utc, null);
                 }

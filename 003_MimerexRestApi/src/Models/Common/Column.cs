@@ -40,7 +40,7 @@ namespace Mimerex.Rest.Api.Models.Common
         /// <summary>
         /// Members are named after SQL types; @ escapes the C# keywords int and float.
         /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(StringEnumConverter))]
         public enum TypeEnum
         {
             [EnumMember(Value = "int")] @int = 1,

@@ -20,7 +20,7 @@ namespace Mimerex.Rest.Api.Models.SD
 		/// Newtonsoft writes these as the EnumMember strings, e.g. High as "high"; the numbers run
 		/// from 1 upward.
 		/// </summary>
-		[JsonConverter(typeof(StringEnumConverter))]
+		[Newtonsoft.Json.JsonConverter(typeof(StringEnumConverter))]
 		public enum PriorityEnum
 		{
 			[EnumMember(Value = "planning")]
@@ -39,7 +39,7 @@ namespace Mimerex.Rest.Api.Models.SD
 			Critical = 5,
 		}
 
-		[JsonConverter(typeof(StringEnumConverter))]
+		[Newtonsoft.Json.JsonConverter(typeof(StringEnumConverter))]
 		public enum ImpactEnum
 		{
 			/// <summary>
@@ -55,7 +55,7 @@ namespace Mimerex.Rest.Api.Models.SD
 			High = 3,
 		}
 
-		[JsonConverter(typeof(StringEnumConverter))]
+		[Newtonsoft.Json.JsonConverter(typeof(StringEnumConverter))]
 		public enum UrgencyEnum
 		{
 			[EnumMember(Value = "low")]

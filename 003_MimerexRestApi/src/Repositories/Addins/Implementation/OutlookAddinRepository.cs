@@ -172,7 +172,7 @@ select
     hdt.FirstReactionActId,
     hdt.WaitingActId,
     hdt.OriginalDeadline,
-    hdt.NextActionDeadline,
+    hdt.NextActionDeadline AS RawNextActionDeadline,
 	isnull(RequestParticipantsCount, 0) RequestParticipantsCount
 from 
 	tHdTicket as hdt

@@ -173,7 +173,8 @@ namespace Mimerex.Rest.Api.Repositories.SD.Implementation
                 ServiceIds 
 	            JOIN vHdSectionLoc s on s.iHdSectionId = ServiceIds.Id
                 {(rightToRead ? "JOIN tHdSectionCust customItems on s.iHdSectionId = customItems.liHdSectionId" : string.Empty)}
-                WHERE iHdSectionLocaleId = @localeId;
+                WHERE iHdSectionLocaleId = @localeId
+                ORDER BY {queryParams.OrderBy};
             {ServiceCatalogueDropTablePart(requesterId)}";
 
             return sql;
@@ -305,9 +306,14 @@ namespace Mimerex.Rest.Api.Repositories.SD.Implementation
             if (!availableServices.Any())
                 availableServices.Add(0);
 
+            var inserts = string.Join(Environment.NewLine, availableServices
+                .Select((s, i) => new { s, i })
+                .GroupBy(x => x.i / 1000)
+                .Select(g => "INSERT INTO #foundServices values " + string.Join(", ", g.Select(x => $"({x.s})")) + ";"));
+
             return $@"
                 CREATE TABLE #foundServices (serviceId int not null);
-                INSERT INTO #foundServices values {string.Join(", ", availableServices.Select(s => $"({s})"))};
+                {inserts}
             ";
         }
 

@@ -44,7 +44,7 @@ namespace Mimerex.Rest.Api
 			// Added so the JSON formatter reads and writes bodies sent with the SCIM media types;
 			// without them such requests are refused as unsupported.
 			config.Formatters.JsonFormatter.SupportedMediaTypes.Add(new MediaTypeHeaderValue("application/scim+json"));
-			config.Formatters.JsonFormatter.SupportedMediaTypes.Add(new MediaTypeHeaderValue("application/merge-path+json"));
+			config.Formatters.JsonFormatter.SupportedMediaTypes.Add(new MediaTypeHeaderValue("application/merge-patch+json"));
 		}
 
 		private static void ConfigureODataModel(HttpConfiguration config)

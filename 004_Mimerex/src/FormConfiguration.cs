@@ -30,7 +30,7 @@ namespace Mimerex
 		{
 			// Negative coordinates become 0, so a saved (-8, 120) restores as (0, 120).
 			form.Location = new Point(Math.Max(Location.X, 0), Math.Max(Location.Y, 0));
-			form.Size = new Size((form.MinimumSize.Width > 0) ? Math.Min(Size.Width, form.MinimumSize.Width) : Size.Width, (form.MinimumSize.Height > 0) ? Math.Min(Size.Height, form.MinimumSize.Height) : Size.Height);
+			form.Size = new Size((form.MinimumSize.Width > 0) ? Math.Max(Size.Width, form.MinimumSize.Width) : Size.Width, (form.MinimumSize.Height > 0) ? Math.Max(Size.Height, form.MinimumSize.Height) : Size.Height);
 			form.WindowState = WindowState;
 		}
 	}

@@ -225,6 +225,7 @@ public static class Approval
                 sb.Append(recipient);
             }
             //Subject
+            int subjectStart = sb.Length;
             sb.Append("?subject=");
             string key = decision.Equals(ApprovalResult.Accepted) ? "IApprove" : "IReject";
             string decisionTag = decision.Equals(ApprovalResult.Accepted) ? ApprovalMailSubjectDecisionTagApprove : ApprovalMailSubjectDecisionTagReject;
@@ -244,6 +245,7 @@ public static class Approval
             //Body
             key = decision.Equals(ApprovalResult.Accepted) ? "IApproveMatter" : "IRejectMatter";
             string requestorName = HdTicket.GetRequesterName(ticketId, conn, trans);
+            int bodyStart = sb.Length;
             sb.Append("&Body=");
             sb.Append(Resources.Localization.ResourceManager.GetString(key));
             sb.Append(" ");
@@ -271,16 +273,19 @@ public static class Approval
             {
                 // Example: sb 1500, signature 400 and info 300 give toRemove -200, so the
                 // signature is cut to its first 200 characters.
-                approverSignature = approverSignature.Remove(approverSignature.Length + toRemove);
+                approverSignature = approverSignature.Remove(System.Math.Max(0, approverSignature.Length + toRemove));
             }
             sb.Append(approverSignature);
             sb.AppendLine();
             sb.AppendLine();
             sb.Append(info);
-            // The whole mailto text, including "mailto:" and the recipient, is percent-escaped;
-            // "#" is replaced afterwards so the "#approve:" or "#reject:" subject tag is not read
-            // as a URL fragment.
-            return System.Uri.EscapeDataString(sb.ToString()).Replace("#", "%23");
+            // The recipient, subject and body are percent-escaped separately, keeping the mailto
+            // delimiters; "#" is replaced afterwards so the "#approve:" or "#reject:" subject tag
+            // is not read as a URL fragment.
+            string link = sb.ToString();
+            return "mailto:" + System.Uri.EscapeDataString(link.Substring(7, subjectStart - 7)).Replace("%40", "@")
+                + "?subject=" + System.Uri.EscapeDataString(link.Substring(subjectStart + 9, bodyStart - subjectStart - 9)).Replace("#", "%23")
+                + "&Body=" + System.Uri.EscapeDataString(link.Substring(bodyStart + 6)).Replace("#", "%23");
         }
     }
 

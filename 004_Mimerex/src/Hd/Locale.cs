@@ -118,7 +118,7 @@ namespace Mimerex.Hd
                     // For relation types, only behavior id 1 accepts imported text; any other
                     // behavior keeps the existing text. When there is no such record, or the value
                     // is NULL, the method returns false and the text is imported.
-                    int? beginNameRecId = (int?)cmd.ExecuteScalar();
+                    int? beginNameRecId = cmd.ExecuteScalar() as int?;
                     if (beginNameRecId.HasValue)
                         return beginNameRecId.Value != 1;
                 }
@@ -226,14 +226,14 @@ namespace Mimerex.Hd
                 if (!isHeader) {
                     isHeader = true;
                     StringBuilder sb = new StringBuilder();
-                    for (int j = 0; j < xRow.ChildNodes.Count; j++) {
-                        XmlNode xCell = xRow.ChildNodes[j];
+                    for (int j = 0, n = 0; n < xRow.ChildNodes.Count; j++, n++) {
+                        XmlNode xCell = xRow.ChildNodes[n];
 
                         XmlAttribute indexAttribute = xCell.Attributes["ss:Index"];
                         if (indexAttribute != null) {
                             // Excel leaves out empty cells and puts a 1-based ss:Index on the next
-                            // cell it writes. The loop counter jumps to that column, so j is
-                            // always the sheet column and not the node position.
+                            // cell it writes. j jumps to that column, so j is always the sheet
+                            // column, while n is the node position.
                             j = int.Parse(indexAttribute.Value) - 1;
                         }
                         string headerValue = Regex.Match(xCell.FirstChild.InnerText, @"\d+").Value;
@@ -256,7 +256,7 @@ namespace Mimerex.Hd
 
                     // The current source texts are queried again for every data row. A row is only
                     // imported when the text in its value column still matches the database.
-                    string table = null; int record = 0; string attribute = null; string value = null;
+                    string table = null; int record = 0; string attribute = null; string value = String.Empty;
                     DataTable changedRecords = new DataTable();
                     foreach (ExportItem exItem in ExportList) {
                         string[] split = exItem.TableColumn.Split('.');
@@ -290,8 +290,8 @@ namespace Mimerex.Hd
                     string currentSValue = "";
                     int currentIRecordIdValue = 0;
                     bool isPreviousSameLikeCurrent = false;
-                    for (int j = 0; j < xRow.ChildNodes.Count; j++) {
-                        XmlNode xCell = xRow.ChildNodes[j];
+                    for (int j = 0, n = 0; n < xRow.ChildNodes.Count; j++, n++) {
+                        XmlNode xCell = xRow.ChildNodes[n];
 
                         XmlAttribute indexAttribute = xCell.Attributes["ss:Index"];
                         if (indexAttribute != null) {
@@ -302,8 +302,8 @@ namespace Mimerex.Hd
                             case 0: table = xCell.FirstChild.InnerText; break;
                             case 1: record = int.Parse(xCell.FirstChild.InnerText); break;
                             case 2: attribute = xCell.FirstChild.InnerText; break;
-                            // An empty value cell is skipped by Excel, so value stays as it was on
-                            // the earlier row unless column 3 is present.
+                            // An empty value cell is skipped by Excel, so value stays empty unless
+                            // column 3 is present.
                             case 3: value = xCell.FirstChild.InnerText ?? String.Empty; break;
                             default: break;						// ignorovat sloupce 'to do' a 'send to translator'
                         }
@@ -677,8 +677,8 @@ namespace Mimerex.Hd
 
         private static void WriteCell(XmlTextWriter writer, string value, CellStyle style = CellStyle.Normal) {
             writer.WriteStartElement("Cell");
-            // Multiline text gets the wrapping style s62 so that its line breaks show in the cell.
-            if (value.Contains("\r\n")) {
+            // Multiline text with no other style gets the wrapping style s62 so that its line breaks show in the cell.
+            if (value.Contains("\r\n") && style == CellStyle.Normal) {
                 writer.WriteAttributeString("ss", "StyleID", null, "s62");
             }
             switch (style) {

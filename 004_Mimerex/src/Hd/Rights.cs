@@ -793,7 +793,7 @@ namespace Mimerex.Hd
 					AND bActHdUserRead = 1
 					";
 
-			using (SqlCommand command = new SqlCommand(cmdText, connection))
+			using (SqlCommand command = new SqlCommand(cmdText, connection, transaction))
 			{
 				command.Parameters.Add("@liActHdActId", SqlDbType.Int).Value = hdActId;
 
@@ -819,7 +819,7 @@ namespace Mimerex.Hd
 			// -1 is the marker the query returns for an act with no ticket. It never reaches
 			// isOneOfTicket, because that case returns earlier.
 			int ticketId = -1;
-			using (SqlCommand command = new SqlCommand("SELECT liActHdTicketId = CASE WHEN liActHdTicketId IS NOT NULL THEN liActHdTicketId ELSE -1 END\r\n				FROM tAct\r\n				WHERE iActId = @iActId\r\n					AND dActRemoved IS NULL\r\n					", connection))
+			using (SqlCommand command = new SqlCommand("SELECT liActHdTicketId = CASE WHEN liActHdTicketId IS NOT NULL THEN liActHdTicketId ELSE -1 END\r\n				FROM tAct\r\n				WHERE iActId = @iActId\r\n					AND dActRemoved IS NULL\r\n					", connection, transaction))
 			{
 				command.Parameters.Add("@iActId", SqlDbType.Int).Value = hdActId;
 				object result = command.ExecuteScalar();
@@ -874,7 +874,7 @@ namespace Mimerex.Hd
 					";
 
 
-			using (SqlCommand command = new SqlCommand(cmdText, connection))
+			using (SqlCommand command = new SqlCommand(cmdText, connection, transaction))
 			{
 				command.Parameters.Add("@iActId", SqlDbType.Int).Value = hdActId;
 				command.Parameters.Add("@iPersonId", SqlDbType.Int).Value = personId;
@@ -947,7 +947,7 @@ namespace Mimerex.Hd
 					AND liActKindId NOT IN (11)
 					";
 
-			using (SqlCommand command = new SqlCommand(cmdText, connection))
+			using (SqlCommand command = new SqlCommand(cmdText, connection, transaction))
 			{
 				command.Parameters.Add("@iActId", SqlDbType.Int).Value = hdActId;
 				command.Parameters.Add("@iPersonId", SqlDbType.Int).Value = personId;
@@ -1037,7 +1037,7 @@ namespace Mimerex.Hd
 					WHERE iDocumentId = @iDocumentId
 					";
 
-			using (SqlCommand command = new SqlCommand(cmdText, connection))
+			using (SqlCommand command = new SqlCommand(cmdText, connection, transaction))
 			{
 				command.Parameters.Add("@iDocumentId", SqlDbType.Int).Value = hdDocumentId;
 				   

@@ -7,9 +7,9 @@ namespace Mimerex.Hd
     {
         public static int GetNextTicketId(SqlConnection connection, SqlTransaction transaction)
         {
-            // Both statements run in the caller's transaction, so the read and the advance commit
+            // All statements run in the caller's transaction, so the read and the advance commit
             // or roll back together.
-            using (var cmd = new SqlCommand("SELECT dbo.fnGetNextTicketId() nextId", connection, transaction))
+            using (var cmd = new SqlCommand("UPDATE TicketSequence SET NextTicketId = NextTicketId; SELECT dbo.fnGetNextTicketId() nextId", connection, transaction))
             {
                 // A NULL result throws on this cast.
                 var id = (int)cmd.ExecuteScalar();

@@ -26,7 +26,7 @@ namespace Mimerex.Helpdesk
         public CustomColumnType Type { get { return _type; } set { _type = value; } }
 
         /// <summary>
-        /// Two columns are equal when their ids match, or when both column name and table match, so
+        /// Two columns are equal when their non-default ids match, or when both column name and table match, so
         /// an unsaved column with a default id can still match a stored one by name.
         /// </summary>
         public override bool Equals(object obj)
@@ -34,7 +34,7 @@ namespace Mimerex.Helpdesk
             CustomColumn column = obj as CustomColumn;
             if (column == null)
                 return false;
-            if (_id == column._id)
+            if (_id != default(int) && _id == column._id)
                 return true;
             if (_column == column._column && _table == column._table)
                 return true;

@@ -85,7 +85,7 @@ namespace Mimerex.Context.DB
 				{
 					ActiveScopes.Pop().Dispose();
 				}
-				if (scopeOrder > 0 && ActiveScopes.Count > 0)
+				if (scopeOrder > 0 && ActiveScopes.Count >= scopeOrder)
 				{
 					ActiveScopes.Pop();
 				}

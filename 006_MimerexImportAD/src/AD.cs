@@ -511,9 +511,9 @@ namespace Mimerex.ImportAD
         }
 
         /// <summary>
-        /// Combines the HighPart and LowPart of a COM large integer object. Because LowPart is
-        /// signed, adding a negative low part lowers the result; for example high 1 with low -1
-        /// gives 4294967295, not 8589934591.
+        /// Combines the HighPart and LowPart of a COM large integer object. LowPart is treated as
+        /// unsigned, so a negative low part does not lower the result; for example high 1 with
+        /// low -1 gives 8589934591.
         /// </summary>
         public static long ConvertADSLargeIntegerToInt64(object adsLargeInteger)
         {
@@ -531,7 +531,7 @@ namespace Mimerex.ImportAD
                 adsLargeInteger,
                 null);
 
-            return ((Int64)HighPart << 32) + LowPart;
+            return ((Int64)HighPart << 32) + (UInt32)LowPart;
         }
 
         public static object ParamImgOrNull(DirectoryEntry de, string paramName)

@@ -970,11 +970,9 @@ where k.intKindCode=@kindCode
 
                 if (iRoleId == 0)
                 {
-                    comm.CommandText = "insert into tRole (dRoleCreated,bRoleEveryone) values (GETUTCDATE(),0)";
-                    comm.ExecuteNonQuery();
-                    // scope_identity runs in a separate batch here, so it can return NULL and make
-                    // int.Parse throw.
-                    iRoleId = int.Parse(new SqlCommand("select scope_identity()",Con).ExecuteScalar().ToString());
+                    comm.CommandText = "insert into tRole (dRoleCreated,bRoleEveryone) values (GETUTCDATE(),0)\r\nselect scope_identity()";
+                    // scope_identity runs in the same batch as the insert, so it returns the new id.
+                    iRoleId = int.Parse(comm.ExecuteScalar().ToString());
                     Log(string.Format("Role not exists...creating new. ID: {0}", iRoleId));
                 }
                 else
@@ -1450,7 +1448,7 @@ where n.intNodeId=@nodeId", Con))
 
             switch (valueType)
             {
-                case SqlDbType.DateTime:
+                case SqlDbType.DateTime when value is DateTime:
                     // Only the date part is kept. For example, 2021-03-04 15:30 becomes
                     // {d'2021-03-04'}.
                     return string.Format("{{d'{0}'}}", value.ToString("yyyy-MM-dd"));
@@ -1844,8 +1842,8 @@ exec spUpdateNodeSearch @nodes");
         /// </summary>
         public static void UpdateLastFoundPropertyBulk()
         {            
-            // Objects are grouped by the column recorded for lastFound, but the update itself
-            // always writes LastImportedFromAd.
+            // Objects are grouped by the column recorded for lastFound, and each group's update
+            // writes that column.
             foreach (var group in ObjectsWithLastFound.GroupBy(x => x.PropColumnName))
             {
                 var items = ObjectsWithLastFound.Where(x => x.PropColumnName == group.Key);
@@ -1859,10 +1857,10 @@ exec spUpdateNodeSearch @nodes");
                 string value;
                 switch (dataType)
                 {
-                    // Data type 1 receives a plain yyyy-MM-dd text, and data type 2 receives an
+                    // Data type 1 receives a yyyy-MM-dd text literal, and data type 2 receives an
                     // ODBC date literal. Any other type stops the whole bulk update.
                     case 1:
-                        value = DateTime.UtcNow.ToString("yyyy-MM-dd");
+                        value = $"N'{DateTime.UtcNow:yyyy-MM-dd}'";
                         break;
                     case 2:
                         value = $"{{d'{DateTime.UtcNow:yyyy-MM-dd}'}}";
@@ -1874,7 +1872,7 @@ exec spUpdateNodeSearch @nodes");
                 var sb = new StringBuilder(recalcName ? 2000 : 200);
 
                 sb.AppendLine($@"update nc
-set nc.[LastImportedFromAd]={value}
+set nc.[{group.Key}]={value}
 from NodeCust nc
 	join ftCommaListToTableIds(@nodeIds) ids on ids.id=nc.NodeId");
 
@@ -2302,6 +2300,10 @@ where pc.lintClassId=@class";
                         if (manPath.Length==0)
                         {
                             //skip bad record
+                            if (counter == 0)
+                            {
+                                sql = sql.Substring(0, sql.Length - "\r\ninsert #man values ".Length);
+                            }
                             continue;
                         }
 

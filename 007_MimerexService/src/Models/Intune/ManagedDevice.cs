@@ -174,7 +174,7 @@ namespace Mimerex.Service.Models.Intune
                     {
                         new ScannerProperty("Id", Kind.KindCode.Idenfifier,         Behavior.IsLocking | Behavior.TrimValue | Behavior.AlwaysUpdate),
                         new ScannerProperty("Imei", Kind.KindCode.IMEI, Behavior.TrimValue),
-                        new ScannerProperty("DeviceName", default(Kind.KindCode)),
+                        new ScannerProperty("DeviceName", Kind.KindCode.ObjectName),
                         new ScannerProperty("LastSyncDateTime", Kind.KindCode.LogDateTimeLastConnect, Behavior.AlwaysUpdate),
                         new ScannerProperty("OS", Kind.KindCode.OperationSystem),
                         new ScannerProperty("UserPrincipalName", Kind.KindCode.LoginName, Behavior.AlwaysUpdate),

@@ -237,12 +237,13 @@ public class MyMailMessage : System.Net.Mail.MailMessage
 			if (attachment.ContentType.MediaType == "application/x-pkcs7-mime")
 			{
 				byte[] data;
-				// Disposing the reader also disposes the content stream; data holds the whole
-				// attachment, so the cast to int limits its size to 2 GB.
-				using (var br = new BinaryReader(stream))
+				// The reader leaves the content stream open, and the stream is rewound after reading;
+				// data holds the whole attachment, so the cast to int limits its size to 2 GB.
+				using (var br = new BinaryReader(stream, System.Text.Encoding.UTF8, leaveOpen: true))
 				{
 					data = br.ReadBytes((int)stream.Length);
 				}
+				stream.Position = 0;
 
 				// Null when the content cannot be decoded or verified; the raw bytes are then
 				// copied below.
@@ -374,7 +375,7 @@ public class MyMailMessage : System.Net.Mail.MailMessage
 	/// <param name="mailMessage"></param>
 	private void LoadFrom(MailMessage mailMessage)
 	{
-		if (mailMessage.From is not null)
+		if (mailMessage.From is not null && mailMessage.From.Count > 0)
 		{
 			try
 			{

@@ -29,11 +29,18 @@ internal class FileDetectionsLoader : IDetectionsLoader
         logger.LogTrace("{DetectionId}", detectionId);
         ValidateSettings(asSettings, loadDetection);
 
-        // The first extension whose file exists is loaded and the search stops. This uses the base
-        // folder without the tenant subfolder.
+        // The first extension whose file exists is loaded and the search stops. With multitenancy
+        // on, the tenant's organization subfolder is searched.
+        StringBuilder pathBuilder = new StringBuilder(asSettings.AutoLoadFolder);
+        if (tenantService.IsMultitenantEnabled)
+        {
+            pathBuilder.Append('\\');
+            pathBuilder.Append(tenantService.GetCurrentTenant()?.Organization);
+        }
+
         foreach (string extension in DetectionFileExtensions)
         {
-            var filename = Path.Combine(asSettings.AutoLoadFolder, detectionId + extension);
+            var filename = Path.Combine(pathBuilder.ToString(), detectionId + extension);
             if (File.Exists(filename))
             {
                 bool loadingWasSuccessfull = LoadDetectionFile(filename, detectionId, loadDetection, cancellationToken);

@@ -479,7 +479,7 @@ where n.IsTemplate=0
     and (sn.dt is not null
         or sn2.dt is not null
         or hn.dt is not null)",
-					parameters: scope.Transaction,
+					transaction: scope.Transaction,
 					cancellationToken: cancellationToken
 				));
 

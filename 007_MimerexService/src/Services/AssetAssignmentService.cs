@@ -283,7 +283,7 @@ namespace Mimerex.Service.Services
                             }
 
                             // create attachment
-                            Attachment att = new Attachment();
+                            Attachment att = null;
                             if (settings.NotificationOfReturnedAssetPrintReportTemplateId.HasValue)
                             {
                                 var handoverProtocolModel = await assetAssignmentRepository.GetHandoverProtocolModelAsync(
@@ -304,6 +304,7 @@ namespace Mimerex.Service.Services
                                 pdfName = pdfName.ReplaceInvalidFileNameChars('_');
 
                                 using var ms = new MemoryStream(pdfAttachment);
+                                att = new Attachment();
                                 att.SetContent(ms, pdfName, System.Net.Mime.MediaTypeNames.Application.Pdf);
                             }
                             else
@@ -319,7 +320,7 @@ namespace Mimerex.Service.Services
                                 // The recipient address is taken from the first record in the
                                 // group, on the assumption that all records for one FromPersonId
                                 // share it.
-                                assetAssignmentService.SendMessage(senderAddress, message.Subject, message.Text, new List<string> { group.First().FromPersonEmail }, new List<Attachment> { att });
+                                assetAssignmentService.SendMessage(senderAddress, message.Subject, message.Text, new List<string> { group.First().FromPersonEmail }, att != null ? new List<Attachment> { att } : null);
 
                                 // to avoid sending a lot of notifications delete all info about assets returned to this person
                                 await assetAssignmentRepository.DeleteReturnedAssetsAsync(fromPersonId, cancellationToken);

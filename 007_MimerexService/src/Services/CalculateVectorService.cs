@@ -235,6 +235,8 @@ internal class CalculateVectorService : ServiceBase, ICalculateVectorService
             }
         } while (hasMore && isFastReindexing && !linkedToken.IsCancellationRequested);
 
+        hasMore |= linkedToken.IsCancellationRequested;
+
         // Cancelling the linked source is what ends the monitor loop. Awaiting the monitor
         // afterwards ensures it no longer polls once the outcome is decided.
         await cts.CancelAsync();

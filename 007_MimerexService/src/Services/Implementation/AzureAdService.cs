@@ -107,7 +107,7 @@ namespace Mimerex.Service.Services.Implementation
                     var tokenString = authenticationResult.CreateAuthorizationHeader();
                     return tokenString;
                 }
-                catch (MsalClientException)
+                catch (Exception ex) when (ex is MsalClientException || (ex is AggregateException aggregate && aggregate.InnerException is MsalClientException))
                 {
                     // The cached client is dropped before the rethrow so that the next call builds
                     // a new client from the current settings.

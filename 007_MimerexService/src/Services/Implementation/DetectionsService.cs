@@ -201,6 +201,7 @@ internal class DetectionsService : ServiceBase, IDetectionsService
         }
         catch (OperationCanceledException)
         {
+            throw;
         }
         /* Exception "CabinetOperationFailed" kind of breaks pattern in this method, 
          * because it's just an indicator of corrupted CAB file and we can end it quickly,
@@ -222,7 +223,7 @@ internal class DetectionsService : ServiceBase, IDetectionsService
             return false;
         }
 
-        // Reached only after cancellation or a status not handled above; both count as success.
+        // Reached only after a status not handled above, which counts as success.
         return true;
     }
     /// <summary>

@@ -584,7 +584,7 @@ public class MessageService(
         var originalMessageAct = await receivedMessageRepository.GetOriginalMessageActForInReplyTo(ticket.iHdTicketId, inReplyTo, MessageHelper.GetAddressList(oMailMessage.To), MessageHelper.GetAddressList(oMailMessage.CC), fromPersonId, cancellationToken);
         if (originalMessageAct == null || originalMessageAct.liActFromPersonId == null) return null;
 
-        bool isApprovalAuthority = personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, originalMessageAct.liActFromPersonId.Value);
+        bool isApprovalAuthority = personRightsService.IsTicketApprovalAuthority(originalMessageAct.liActFromPersonId.Value, ticket.iHdTicketId);
         if (!isApprovalAuthority &&
             personRightsService.HaveTicketRole(originalMessageAct.liActFromPersonId.Value, originalMessageAct.liActHdTicketId, null, TicketRoles.OwnerSolver | personRightsService.SectionSolverTeamRoles() | TicketRoles.Owner | TicketRoles.TicketApprovalAuthority, checkSectionRoles: true))
         {

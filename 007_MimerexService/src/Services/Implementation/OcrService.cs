@@ -56,8 +56,8 @@ internal class OcrService : ServiceBase, IOcrService
 			return;
 
 		var todayQueriesCount = externalServiceService.GetTodayValue(ExternalServiceType.AzureComputerVision, "Queries");
-		// The daily limit is only checked once per run; a run that starts below the limit can
-		// still go past it by a whole batch.
+		// The daily limit is checked here and again before each batch; a batch that starts below
+		// the limit can still go past it by up to one batch.
 		if (todayQueriesCount >= propertyService.AzureComputerVision_MaxQueriesPerDay)
 			return;
 
@@ -79,6 +79,8 @@ internal class OcrService : ServiceBase, IOcrService
 
 		while (documentIdsToProcess.Any())
 		{
+			if (externalServiceService.GetTodayValue(ExternalServiceType.AzureComputerVision, "Queries") >= propertyService.AzureComputerVision_MaxQueriesPerDay)
+				break;
 			// Reset on every batch, so only the last batch decides whether the resume point is
 			// saved; a failure in an earlier batch does not stop it from advancing.
 			allDocumentsProcessedSuccessfully = true;
@@ -195,7 +197,7 @@ internal class OcrService : ServiceBase, IOcrService
 				return OcrResult.MakeErrorResult(document.iDocumentId, $"Response status {(int)response.StatusCode}: {await response.Content.ReadAsStringAsync(CancellationToken.None)}");
 			}
 		}
-		catch (TaskCanceledException)
+		catch (TaskCanceledException) when (cancellationToken.IsCancellationRequested)
 		{
 			throw;
 		}

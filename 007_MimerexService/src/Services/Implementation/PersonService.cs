@@ -30,8 +30,8 @@ namespace Mimerex.Service.Services.Implementation
             {
                 var rows = await personRepository.GetAllByEmailAsync(email, cancellationToken);
                 // Accepts a match when exactly one row exists, or when exactly one of several rows
-                // is enabled. In the second case the first row is returned, and that row may be a
-                // disabled one rather than the enabled row.
+                // is enabled. In the second case the first row is returned, which is the enabled
+                // one, as the repository lists enabled rows first.
                 if (rows.Count() == 1 || rows.Count(p => !p.bPersonAccountDisabled) == 1)
                 {
                     return rows.First();

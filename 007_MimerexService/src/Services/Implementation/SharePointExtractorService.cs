@@ -165,11 +165,21 @@ public class SharePointExtractorService : ServiceBase, ISharePointExtractorServi
                     if (updateContent)
                     {
                         var content = await GetDocumentContent(client, file);
-                        var chuns = ContentChunks.GetChunks(content);
-                        await externalArticleService.UpdateChunksAsync(articleId, chuns, cancellationToken);
-                        // New files also get content, but they are counted only as new, not as
-                        // updated content.
-                        if (!isNew) updatedContentCount++;
+                        if (content == null)
+                        {
+                            // Extraction failed: keep the stored chunks and clear the tag so the
+                            // file is processed again on the next run.
+                            foundArticle.CTag = string.Empty;
+                            externalArticleService.Update(foundArticle);
+                        }
+                        else
+                        {
+                            var chuns = ContentChunks.GetChunks(content);
+                            await externalArticleService.UpdateChunksAsync(articleId, chuns, cancellationToken);
+                            // New files also get content, but they are counted only as new, not as
+                            // updated content.
+                            if (!isNew) updatedContentCount++;
+                        }
                     }
                     
                     // Mark file as processed (remove from deletion list)
@@ -236,10 +246,10 @@ public class SharePointExtractorService : ServiceBase, ISharePointExtractorServi
         }
         catch (Exception ex)
         {
-            // Download errors are logged and turned into empty text, so one bad file does not stop
+            // Download errors are logged and returned as null, so one bad file does not stop
             // the tenant.
             logger.LogError(ex, "Error processing file {FileName}", file.Name);
-            return string.Empty;
+            return null!;
         }
     }
     /// <summary>
@@ -275,10 +285,10 @@ public class SharePointExtractorService : ServiceBase, ISharePointExtractorServi
         }
         catch (Exception exception)
         {
-            // Parsing errors are logged and treated as empty content, so the article is kept with
-            // no text.
+            // Parsing errors are logged and returned as null, so the caller keeps the existing
+            // text.
             logger.LogError(exception, "Error extracting text content from file {FileName}", fileName);
-            return string.Empty;
+            return null!;
         }
     }
     #endregion

@@ -270,9 +270,9 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
         {
             if (string.IsNullOrEmpty(device.IntuneDeviceId))
             {
-                // This throws out of the whole loop, so the remaining devices are not processed in
-                // this run. The exception is caught in ImportDevicesAsync.
-                throw new NullReferenceException($"Error: NULL Id for nodeId '{device.intNodeId}'.");
+                // The device is logged and skipped, and the remaining devices are still processed.
+                tenantDiagnosticsLogService.GetDiagnosticsLogger().Error(new NullReferenceException($"Error: NULL Id for nodeId '{device.intNodeId}'."));
+                continue;
             }
 
             logger.LogInformation("Processing device ID: {IntuneDeviceId}", device.IntuneDeviceId);
@@ -318,6 +318,11 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                     objectPropertyService.UpdateValue(device.intNodeId, (DbModel.tblKind.KindCode)KindCode.IntuneLastCheckIn, "Device not found in Intune", true, true);
                     continue;
                 }
+                logger.LogDebug("Could not acquire details of device {id}. Device update was skipped.", device.IntuneDeviceId);
+                tenantDiagnosticsLogService.GetDiagnosticsLogger().Error(ex);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
                 logger.LogDebug("Could not acquire details of device {id}. Device update was skipped.", device.IntuneDeviceId);
                 tenantDiagnosticsLogService.GetDiagnosticsLogger().Error(ex);
             }
@@ -478,14 +483,14 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
 
                     logger.LogDebug("Device ID: '{intNodeid}' - Updated {updatedCount} properties.", amDevice.intNodeId, updatedCount);
                 }
-                catch (NullReferenceException ex)
+                catch (Exception ex) when (ex is NullReferenceException or InvalidOperationException)
                 {
                     tenantDiagnosticsLogService.GetDiagnosticsLogger().Error(ex);
                 }
             }
 
             // This counts each device that got past the change check and reached the end of its
-            // transaction block, including ones where a NullReferenceException was caught.
+            // transaction block, including ones where an exception was caught.
             var totalOld = total++;
         }
 
@@ -799,8 +804,8 @@ internal class IntuneHardwareService : ServiceBase, IIntuneHardwareService
                 managedDeviceService.GetFirstClassIdForDeviceType(ManagedDeviceModel.ClassMap, managedDevice.DeviceType);
             if (nullableClassId == null)
             {
-                // This throws for a device type with no mapped class. The exception is not a
-                // NullReferenceException, so the caller's catch does not handle it.
+                // This throws for a device type with no mapped class. The caller's catch logs it
+                // and goes on with the next device.
                 throw new InvalidOperationException($"{managedDevice.DeviceType} is not mapped to any classId");
             }
 

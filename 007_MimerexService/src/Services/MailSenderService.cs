@@ -424,6 +424,11 @@ public class MailSenderService : ServiceBase, IMailSenderService
                     break;
                 }
 
+                if (retryCounter > maxRetries)
+                {
+                    throw;
+                }
+
                 tenantDiagnosticsLogService.GetDiagnosticsLogger().Warn(sex, "Failed to send message, one or more recipients rejected. Message will be send again without these recipients. Subject={Subject}, To={To}, Cc={CC}, Bcc={Bcc}, MsgID={MessageId}, Rejected recipients={rejectedRecipients}", msg.Subject, toBefore, ccBefore, bccBefore, messageId, string.Join(", ", rejectedRecipients));
                 continue;
             }

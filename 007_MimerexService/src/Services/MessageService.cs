@@ -630,7 +630,7 @@ namespace Mimerex.Service.Services
                 return null;
             }
 
-            if (!personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, originalMessage.liActFromPersonId.Value) &&
+            if (!personRightsService.IsTicketApprovalAuthority(originalMessage.liActFromPersonId.Value, ticket.iHdTicketId) &&
                 personRightsService.HaveTicketRole(originalMessage.liActFromPersonId.Value, originalMessage.liActHdTicketId,
                     null, TicketRoles.PrincipalSolver | personRightsService.SectionSolverTeamRoles() | TicketRoles.Administrator | TicketRoles.TicketAdmin, true))
             {

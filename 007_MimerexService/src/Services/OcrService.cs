@@ -106,9 +106,9 @@ namespace Mimerex.Service.Services
         var allDocumentsProcessedSuccessfully = true;
 
         // Each pass asks again from the same starting id, in chunks of ChunkSize. Documents whose
-        // result was written are expected to drop out of the next chunk. This only ends when the
-        // repository returns nothing.
-        while (documentsForOcr.Any())
+        // result was written are expected to drop out of the next chunk. This ends when the
+        // repository returns nothing or when a chunk had a faulted or cancelled task.
+        while (documentsForOcr.Any() && allDocumentsProcessedSuccessfully)
         {
           // Reset on every chunk, so only the outcome of the last non-empty chunk decides whether
           // the starting id moves forward.

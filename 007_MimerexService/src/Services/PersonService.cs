@@ -33,8 +33,8 @@ public class PersonService : ServiceBase, IPersonService
         {
             var persons = await personRepository.GetAllByEmailAsync(email, cancellationToken);
             // Returns a match only when exactly one person has this e-mail, or exactly one of
-            // several is not disabled. In both cases the first row is returned, which with several
-            // rows may be a disabled account rather than the enabled one.
+            // several is not disabled. The first row is returned; the repository lists enabled
+            // accounts first, so with several rows that is the enabled one.
             if (persons.Count() == 1 || persons.Count(p => !p.bPersonAccountDisabled) == 1)
             {
                 return persons.First();

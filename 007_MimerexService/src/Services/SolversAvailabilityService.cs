@@ -456,10 +456,10 @@ namespace Mimerex.Service.Services
                         End = ev.End?.DateTime == null ? null : DateTime.SpecifyKind(DateTime.Parse(ev.End.DateTime, CultureInfo.InvariantCulture), DateTimeKind.Utc),
                         ShowAsId = ev.ShowAs switch
                         {
-                            FreeBusyStatus.Free => CalendarEvent.ShowAs.Tentative,
-                            FreeBusyStatus.Busy => CalendarEvent.ShowAs.WorkingElsewhere,
+                            FreeBusyStatus.Free => CalendarEvent.ShowAs.Free,
+                            FreeBusyStatus.Busy => CalendarEvent.ShowAs.Busy,
                             FreeBusyStatus.Oof => CalendarEvent.ShowAs.OutOfOffice,
-                            FreeBusyStatus.WorkingElsewhere => CalendarEvent.ShowAs.ObstinateBusy,
+                            FreeBusyStatus.WorkingElsewhere => CalendarEvent.ShowAs.WorkingElsewhere,
                             _ => CalendarEvent.ShowAs.Busy,
                         },
                         IsAllDay = ev.IsAllDay ?? false,
@@ -687,6 +687,7 @@ namespace Mimerex.Service.Services
                         catch (ODataError oDataError) when (oDataError.ResponseStatusCode == 429)
                         {
                             tenantDiagnosticsLogService.GetDiagnosticsLogger().Error(oDataError, "Too many attempts during shifts synchronization");
+                            throw;
                         }
                         catch (ODataError oDataError) when (oDataError.ResponseStatusCode == 404 && oDataError.Message?.Contains("TeamNotFound") == true)
                         {
@@ -697,11 +698,8 @@ namespace Mimerex.Service.Services
                         catch (ODataError oDataError)
                         {
                             tenantDiagnosticsLogService.GetDiagnosticsLogger().Error(oDataError, "Error during shifts synchronization");
+                            throw;
                         }
-
-                        // After a logged 429 or other error, an empty list is cached, hiding that
-                        // team's shifts for 10 minutes.
-                        return new List<Shift>();
                     }, TimeSpan.FromMinutes(10));
 
                     shifts.AddRange(teamsShiftsResponse);

@@ -146,6 +146,7 @@ namespace Mimerex.Service.Services
             catch (Exception e)
             {
                 logger.LogError(e, "Error: {Message}", e.Message);
+                return false;
             }
 
             return true;

@@ -159,12 +159,11 @@ namespace Mimerex.Service.Services
         }
 
         /// <summary>
-        /// Only the first non-null field among Subject, Text and HtmlText is counted; 0 is returned
-        /// when all are null.
+        /// The lengths of Subject, Text and HtmlText are summed; a null field counts as 0.
         /// </summary>
         private int NewsCharactersToTranslate(NewsModel model)
         {
-            return model.Subject?.Length ?? model.Text?.Length ?? model.HtmlText?.Length ?? 0;
+            return (model.Subject?.Length ?? 0) + (model.Text?.Length ?? 0) + (model.HtmlText?.Length ?? 0);
         }
 
         private bool IsNeedToTranlateNews(NewsModel newsModel, int languageId)
@@ -237,12 +236,12 @@ namespace Mimerex.Service.Services
         }
 
         /// <summary>
-        /// Only the first non-null field among sArticle, mArticle, mArticleAnnotation and
-        /// HtmlArticle is counted.
+        /// The lengths of sArticle, mArticle, mArticleAnnotation and HtmlArticle are summed; a
+        /// null field counts as 0.
         /// </summary>
         private int ArticleCharactersToTranslate(ArticleModel model)
         {
-            return model.sArticle?.Length ?? model.mArticle?.Length ?? model.mArticleAnnotation?.Length ?? model.HtmlArticle?.Length ?? 0;
+            return (model.sArticle?.Length ?? 0) + (model.mArticle?.Length ?? 0) + (model.mArticleAnnotation?.Length ?? 0) + (model.HtmlArticle?.Length ?? 0);
         }
 
         private bool IsNeedToTranlateArticle(ArticleModel articleModel, int languageId)

@@ -175,9 +175,8 @@ namespace Mimerex.Service.Tasks.Implementation
 
                     if (!takenTaskModelsWithNoRunningTask.Any())
                     {
-                        // With nothing waiting to start, this blocks until cancellation and takes
-                        // no further activation checks.
-                        cancellationToken.WaitHandle.WaitOne();
+                        // With nothing waiting to start, this round only waits for the next check.
+                        logger.LogDebug("No inactive tasks to check.");
                     }
 
                     foreach (var taskModel in takenTaskModelsWithNoRunningTask)

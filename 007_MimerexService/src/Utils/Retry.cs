@@ -3,8 +3,8 @@ namespace Mimerex.Service.Utils;
 public static class Retry
 {
     /// <summary>
-    /// Returns void, so callers cannot await it; any exception after the first await reaches the
-    /// synchronization context instead of the caller.
+    /// Returns void, so callers cannot await it; a final failure is not rethrown, and failures are
+    /// reported only through exceptionHandling.
     /// </summary>
     public static async void Do(
         Func<Task> task,
@@ -14,11 +14,18 @@ public static class Retry
         Action retryLogging = null
         )
     {
-        await Do<object>(async () =>
+        try
         {
-            await task();
-            return null;
-        }, retryInterval, maxAttemptCount, exceptionHandling, retryLogging);
+            await Do<object>(async () =>
+            {
+                await task();
+                return null;
+            }, retryInterval, maxAttemptCount, exceptionHandling, retryLogging);
+        }
+        catch (Exception)
+        {
+            // No caller can observe this exception; each failure already went to exceptionHandling.
+        }
     }
 
     /// <summary>

@@ -406,7 +406,7 @@ WHERE Chunks.Distance < @maxDistance
             WHEN EXISTS (SELECT 1 FROM NewsHdSection WHERE NewsId = N.id AND HdSectionId IS NULL) THEN
                 CASE
                     WHEN N.ShowToRequesters = 1 AND EXISTS (
-                        SELECT 1 FROM NewsHdSection WHERE HdSectionId IN (SELECT iHdSectionId FROM PersonRequesterSections)
+                        SELECT 1 FROM PersonRequesterSections
                     ) THEN 1
                     WHEN EXISTS (SELECT 1 FROM PersonAgentSections) THEN 1
                     ELSE 0
@@ -664,7 +664,7 @@ ORDER BY Similarity DESC, EntityId
 		string sql =
 $@"
 ;WITH Embeddings AS (
-    SELECT
+    SELECT DISTINCT
         e.Id,
         VECTOR_DISTANCE('cosine', e.DescriptionVector, @vector) AS Distance
     FROM TicketEmbedding AS e
@@ -1138,7 +1138,7 @@ ORDER BY se.Similarity DESC, se.Id
 		values.AppendLine("INSERT INTO #similarEntities (Id, Similarity) VALUES");
 
 		string separator = string.Empty;
-		foreach (var entity in foundEntities)
+		foreach (var entity in foundEntities.Where(e => e.Similarity >= similarity))
 		{
 			values.Append(separator);
 			// Invariant culture keeps the decimal point a dot. Under a comma-decimal culture, 0.85

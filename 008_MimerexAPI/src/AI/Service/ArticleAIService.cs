@@ -163,10 +163,10 @@ internal class ArticleAIService(
             // best-matching chunk.
             var results = azureAISearchService.SearchAsync(entitySetting).Result;
             var uniqueResults = results.GroupBy(e => e.Document.EntityId).Select(g => g.OrderByDescending(e => e.Similarity).First());
-            return similarEntityRepository.GetKnowledgeArticles(uniqueResults, personId).Result;
+            return similarEntityRepository.GetKnowledgeArticles(uniqueResults, personId, count).Result;
         }
 
-        return similarEntityRepository.GetKnowledgeArticles(vector!, personId).Result;
+        return similarEntityRepository.GetKnowledgeArticles(vector!, personId, count).Result;
     }
 
     public async Task<IEnumerable<SimilarEntityResult>> GetSimilarArticlesAsync(string text, int personId = 0, int count = 5, double? similarityPercent = null, CancellationToken cancellationToken = default)
@@ -187,7 +187,7 @@ internal class ArticleAIService(
                 EntityType = AzureAISearchEntityType.ArticleChunk,
                 Vector = vector!,
                 SimilarityPercent = similarityPercent,
-                Top = count
+                Top = Math.Max(count, SIMILAR_KNOWLEDGE_ARTICLES_WORKLOAD_COUNT)
             };
             var foundEntities = await azureAISearchService.SearchAsync(entitySetting, cancellationToken);
 
@@ -200,7 +200,7 @@ internal class ArticleAIService(
                 var articleIds = foundEntities.Select(e => e.Document.EntityId).Distinct().ToList();
                 var ids = await articleRepository.GetIdsByPersonAsync(personId, articleIds, cancellationToken);
                 var allowedIds = ids.ToHashSet();
-                // Person filtering runs after the top count hits are fetched, so fewer than count
+                // Person filtering runs after the top hits are fetched, so fewer than count
                 // results can come back.
                 foundEntities = foundEntities.Where(e => allowedIds.Contains(e.Document.EntityId));
             }

@@ -29,6 +29,7 @@ namespace Mimerex.API.AI.Service
         private static readonly MarkdownPipeline markdownPipeline = new MarkdownPipelineBuilder()
             .UseAdvancedExtensions()
             .Use<TargetBlankLinkExtension>()
+            .DisableHtml()
             .Build();
         private readonly ITicketAIService _ticketAIService;
         private readonly ITicketSummaryAIService _ticketSummaryAIService;

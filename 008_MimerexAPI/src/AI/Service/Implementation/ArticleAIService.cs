@@ -212,7 +212,7 @@ internal class ArticleAIService : ServiceBase, IArticleAIService
                 EntityType = AzureAISearchEntityType.ArticleChunk,
                 Vector = embeddings,
                 SimilarityPercent = similarityPercent,
-                Top = count,
+                Top = Math.Max(count, 100),
             }, cancellationToken);
             if (!foundEntities.Any())
                 return Array.Empty<SimilarEntityResult>();

@@ -517,8 +517,7 @@ internal class TicketAIService : ServiceBase, ITicketAIService
 
             count++;
 
-            // Tickets with no data model are skipped and do not count toward maxCount, although
-            // they still count in countToReindex.
+            // Tickets with no data model are skipped, but they still count toward maxCount.
             dataModels.TryGetValue(embedding.Id, out TicketAssistantDataModel dataModel);
             if (dataModel != null)
             {
@@ -587,13 +586,13 @@ internal class TicketAIService : ServiceBase, ITicketAIService
                 // The composite is rebuilt from just the vectors computed in this pass. Kinds that
                 // were absent contribute nothing.
                 await UpdateCompositeVectorAsync(dataModel, dataModel.Ticket.iHdTicketId, communicationVectors, objectsVectors, fieldsVectors, cancellationToken);
+            }
 
-                // The count limit is checked only after a ticket has been processed, so exactly
-                // maxCount processed tickets ends the batch.
-                if (count >= maxCount)
-                {
-                    break;
-                }
+            // The count limit is checked after every row, so a skipped row cannot push the batch
+            // past maxCount and hide the rows that remain.
+            if (count >= maxCount)
+            {
+                break;
             }
         }
 

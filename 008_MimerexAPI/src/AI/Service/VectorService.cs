@@ -265,7 +265,7 @@ namespace Mimerex.API.AI.Service
                         return (Array.Empty<float>(), false);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not EmbeddingTokensLimitExceededException)
                 {
                     Log.Error(ex, "Error getting vector");
                     return (Array.Empty<float>(), false);

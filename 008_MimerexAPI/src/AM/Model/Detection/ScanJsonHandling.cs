@@ -241,9 +241,9 @@ public class ScanJsonHelper
 
     /// <summary>
     /// The defaultValue is returned when the key is missing, the value is null, parsing fails, or T
-    /// is a type not handled below. Numbers are parsed with the current culture, while
-    /// GetInvariantString writes them in invariant form, so under a culture that uses a comma as
-    /// decimal separator "1.5" may not parse as 1.5.
+    /// is a type not handled below. Integers are parsed with the current culture, while float and
+    /// double are parsed with the invariant culture, matching the invariant form GetInvariantString
+    /// writes.
     /// </summary>
     internal static T? GetValue<T>(Dictionary<string, object> data, string key, T? defaultValue = default)
     {
@@ -282,12 +282,12 @@ public class ScanJsonHelper
                 }
                 if (typeof(T) == typeof(float))
                 {
-                    if (float.TryParse(invariantString, out var resultFloat))
+                    if (float.TryParse(invariantString, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var resultFloat))
                         return (T)(object)resultFloat;
                 }
                 if (typeof(T) == typeof(double))
                 {
-                    if (double.TryParse(invariantString, out var resultDouble))
+                    if (double.TryParse(invariantString, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var resultDouble))
                         return (T)(object)resultDouble;
                 }
                 if (typeof(T) == typeof(string))

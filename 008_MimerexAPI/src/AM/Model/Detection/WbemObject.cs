@@ -157,6 +157,7 @@ namespace Mimerex.API.AM.Model.Detection
             // Dot-separated dates are read day first: "29.1.2008" is 29 January 2008.
             if (regExpDateAmerican.IsMatch(date))
             {
+                date = date.Replace(" ", "");
                 if (DateTime.TryParseExact(date, "d.M.yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out DateTime result))
                 {
                     return result;

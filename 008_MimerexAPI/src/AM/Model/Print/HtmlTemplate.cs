@@ -29,7 +29,7 @@ namespace Mimerex.API.AM.Model.Print
         /// document.
         /// </summary>
         static readonly Regex XmlStartRegex = new Regex(@"^<\?xml\s.*encoding=""(?<encoding>[^""]+)""", RegexOptions.Singleline);
-        static readonly Regex MetaRegex = new Regex(@"<meta.+charset=[""']{0,1}(?<encoding>[^""']+)[""']{0,1}.*>", RegexOptions.IgnoreCase);
+        static readonly Regex MetaRegex = new Regex(@"<meta.+charset=[""']{0,1}(?<encoding>[^""'\s/>;]+)[""']{0,1}.*>", RegexOptions.IgnoreCase);
         static readonly Regex WhiteSpaceRegex = new Regex(@"\s+");
 
         /// <summary>

@@ -42,9 +42,8 @@ namespace Mimerex.API.AM.Model.SwLibrary
             archiveStream.Write(UID);
             archiveStream.Write(Flags);
             archiveStream.Write(TimeStamp);
-            // IsValid must be set before writing, because .Value on a null nullable throws
-            // InvalidOperationException.
-            archiveStream.Write(IsValid.Value);
+            // An unset IsValid is written as true, as the library import reads a null IsValid as valid.
+            archiveStream.Write(IsValid ?? true);
             archiveStream.Write(CertifiedBy);
         }
     }

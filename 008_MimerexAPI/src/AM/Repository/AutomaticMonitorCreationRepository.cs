@@ -186,10 +186,10 @@ class AutomaticMonitorCreationRepository : RepositoryBase, IAutomaticMonitorCrea
         {
             // DISTINCT runs over the (KindValueBehaviorId, txtValue) pair while grouping is on
             // txtValue alone, so a value listed under two ownership kinds still yields one row.
-            // But monitors joined to it are then counted once per such duplicate, e.g. 3 monitors
-            // and 2 matching all_ids rows give a count of 6.
+            // Monitors are counted by distinct node id, so such duplicates do not inflate the
+            // count, e.g. 3 monitors and 2 matching all_ids rows still give a count of 3.
             return (await scope.Connection.QueryAsync<(string, int)>(new CommandDefinition($"SELECT" +
-                                                                                            $" all_ids.txtValue, count(monitors.txtValue) as Count" +
+                                                                                            $" all_ids.txtValue, count(DISTINCT monitors.intNodeId) as Count" +
                                                                                             $" FROM (" +
                                                                                             $"    SELECT DISTINCT tkv2.KindValueBehaviorId, tkv2.txtValue" +
                                                                                             $"    FROM tblKind k2" +
@@ -198,7 +198,7 @@ class AutomaticMonitorCreationRepository : RepositoryBase, IAutomaticMonitorCrea
                                                                                             $"        AND tkv2.KindValueBehaviorId IS NOT NULL" +
                                                                                             $") all_ids" +
                                                                                             $" LEFT JOIN (" +
-                                                                                            $"    SELECT tkv.txtValue" +
+                                                                                            $"    SELECT n.intNodeId, tkv.txtValue" +
                                                                                             $"    FROM tblNode n with(nolock)" +
                                                                                             $"    JOIN NodeCust nc on nc.NodeId = n.intNodeId" +
                                                                                             $"    JOIN tblClass c on c.intClassId = n.lintClassId" +

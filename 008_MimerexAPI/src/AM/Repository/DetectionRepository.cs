@@ -353,8 +353,9 @@ delete tblDetectAction where lintDetectId=@detectId";
 
     #region 02_ScanData
     /// <summary>
-    /// SQL Server datetime only holds values from 1753-01-01 to 9999-12-31. Any DateTime property
-    /// outside that range is cleared before Insert, so the insert does not fail on conversion. This
+    /// SQL Server datetime only holds values from 1753-01-01 to 9999-12-31. Any DateTime? property
+    /// outside that range is cleared before Insert, and a DateTime property is set to the lowest SQL
+    /// datetime value, so the insert does not fail on conversion. This
     /// applies to both DateTime and DateTime? properties, and null values are skipped.
     /// </summary>
     public long StoreWbemObject(tblWbemObject wbemObject)
@@ -371,7 +372,7 @@ delete tblDetectAction where lintDetectId=@detectId";
                 if (dt >= SqlDateTime.MinValue.Value && dt <= SqlDateTime.MaxValue.Value)
                     continue;
 
-                prop.SetValue(wbemObject, null);
+                prop.SetValue(wbemObject, prop.PropertyType == typeof(DateTime) ? (object)SqlDateTime.MinValue.Value : null);
             }
         }
 
@@ -432,8 +433,8 @@ begin
 	declare @cmd nvarchar(max)=N'update tblWbemObject
 set txt'+@prop+N'Desc=wcd.txtPropValueDesc
 from tblWbemObject wo
-	join tblWbemClassDesc wcd on wo.__CLASS like ''%%[_]''+wcd.txtCLASS and wo.ChassisTypes=wcd.intPropValueIndex
-where wo.txtChassisTypesDesc is null
+	join tblWbemClassDesc wcd on wo.__CLASS like ''%%[_]''+wcd.txtCLASS and wo.'+@prop+N'=wcd.intPropValueIndex
+where wo.txt'+@prop+N'Desc is null
 	and wcd.txtPropName=N'''+@prop+'''
 	and wcd.txtCLASS=N'''+@class+'''
 	and wo.lintDetectId='+cast(@detectId as nvarchar)
@@ -2014,8 +2015,8 @@ WHERE intNodeId = @nodeId";
     }
 
     /// <summary>
-    /// Takes the other scan of the same computer and kind with the earliest dteCreated. A null date
-    /// sorts first. Returns 0 when there is none.
+    /// Takes the other scan of the same computer and kind with the latest dteCreated before that of
+    /// the current scan. Returns 0 when there is none.
     /// </summary>
     public async Task<int> GetPreviousDetectIdAsync(int computerNodeId, int currentDetectId, int detectKindId, CancellationToken cancellationToken)
     {
@@ -2027,7 +2028,8 @@ WHERE intNodeId = @nodeId";
             WHERE lintComputerNodeId = @computerNodeId
               AND intDetectId <> @currentDetectId
               AND lintDetectKindId = @detectKindId
-            ORDER BY dteCreated";
+              AND dteCreated < (SELECT dteCreated FROM tblDetect WHERE intDetectId = @currentDetectId)
+            ORDER BY dteCreated DESC";
 
         using var scope = dbContext.GetScope();
         return await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition(sql, new 
@@ -2075,7 +2077,7 @@ WHERE intNodeId = @nodeId";
     {
         Log.Trace("{ScanId}", scanId);
 
-        var sql = @"select *
+        var sql = @"select wo.*
 from tblWbemObject wo
     join tblWbemObject dp on dp.[__CLASS]='WmiMonitorBasicDisplayParams' and dp.PNPDeviceID=wo.PNPDeviceID and dp.lintDetectId=wo.lintDetectId
 where wo.__CLASS='WmiMonitorID'

@@ -46,8 +46,8 @@ namespace Mimerex.API.AM.Repository.Implementation
         {
             Log.Trace("{Uid}", uid);
 
-            // This scope is not disposed here, unlike the other methods in these repositories.
-            var scope = dbContext.GetScope();
+            // This scope is disposed here, like the other methods in these repositories.
+            using var scope = dbContext.GetScope();
             var id = await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition(
                 $"select top 1 intCompanyId from tblCompany where intCompanyUID=@uid",
                 new { uid },

@@ -635,7 +635,7 @@ where prt.PrintReportTemplateTypeId = 6
 
             using var scope = dbContext.GetScope();
             return await scope.Connection.ExecuteScalarAsync<int>(
-                new CommandDefinition(sql, transaction: scope.Transaction, cancellationToken: cancellationToken)) > 2;
+                new CommandDefinition(sql, transaction: scope.Transaction, cancellationToken: cancellationToken)) > 0;
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ internal class InvoiceProcessorRepository : RepositoryBase, IInvoiceProcessorRep
 		const string sql = @"
         DECLARE @nodes Node;
         INSERT INTO @nodes
-        SELECT NodeId
+        SELECT N.intNodeId
         FROM tblNode N
 		JOIN tblClass C on C.DefaultObjectTemplateNodeId = N.intNodeId
         LEFT JOIN NodeCust NC ON N.intNodeId = NC.NodeId

@@ -212,7 +212,7 @@ $@"select
 			            lh.intLicHistId LicHistId,
 			            0 LicHistItemId,
 			            lh.txtDepartment Centre,
-			            case when lh.LicTypeId NOT IN (2,3) then lh.ValidLicCnt-count(1) else -1 end Cnt,
+			            case when lh.LicTypeId NOT IN (2,3) then lh.ValidLicCnt-count(lhi.intLicHistItemId) else -1 end Cnt,
 			            lh.AutoAssignFilter,
 			            lh.CoverPackPartsWithoutPackageInstalled,
 			            lh.OrganizationNodeId
@@ -1120,8 +1120,10 @@ from (
 
             using (var scope = dbContext.GetScope())
             {
-                return await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition($@"select
-	count(*)
+                return await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition($@"select count(*)
+from (
+select
+	lh.intLicHistId
 from tblLicHist lh
 	join tblLicHistItem i on i.lintLicHistId=lh.intLicHistId
 	join tblNode n on n.intNodeId=i.NodeId
@@ -1131,7 +1133,8 @@ from tblLicHist lh
 	join tblKindValue kv on kv.lintKindId=k.intKindId and kv.KindValueBehaviorId=1 and kv.txtValue=nc.AccountIsDisabled
 where lh.IsValid=1
 	and lh.UId is not null
-group by lh.intLicHistId", null, scope.Transaction, cancellationToken: cancellationToken));
+group by lh.intLicHistId
+	) lic", null, scope.Transaction, cancellationToken: cancellationToken));
             }
         }
 

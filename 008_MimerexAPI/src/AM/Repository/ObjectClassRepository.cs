@@ -290,7 +290,7 @@ where n.IsTemplate = 1 and n.lintClassId != 3 and lower(d.txtText) in @classes";
             const string sql = @"select DefaultObjectTemplateNodeId from tblClass where intClassId=@classId";
             using (var connectionScope = dbContext.GetScope())
             {
-                return connectionScope.Connection.QueryFirstOrDefault<int>(sql, new {classId = (int) classId}, connectionScope.Transaction);
+                return connectionScope.Connection.QueryFirstOrDefault<int?>(sql, new {classId = (int) classId}, connectionScope.Transaction) ?? 0;
             }
         }
 

@@ -160,6 +160,7 @@ namespace Mimerex.API.AM.Repository
                 left join NodeCust nc on nr.EndNodeId = nc.NodeId
                 where NodeRelationId is not null
                 ) updateRelations
+                where updateRelations.RiskLevelValue is not null
                 group by updateRelations.RelationId, updateRelations.OldRelationRiskLevel
                 having 
                 updateRelations.OldRelationRiskLevel <> 

@@ -788,7 +788,7 @@ namespace Mimerex.API.AM.Repository
              AND EXISTS(SELECT * FROM sys.views WHERE name = 'v_ProductFileInfo' AND schema_id = SCHEMA_ID('dbo'))
             SELECT DISTINCT F.FileID,
                 LEFT(F.FileName, LEN(F.FileName) - CHARINDEX('.', REVERSE(F.FileName))) AS Name,
-                RIGHT(F.FileName, CHARINDEX('.', REVERSE(F.FileName)) - 1) AS Ext,
+                CASE WHEN CHARINDEX('.', F.FileName) = 0 THEN '' ELSE RIGHT(F.FileName, CHARINDEX('.', REVERSE(F.FileName)) - 1) END AS Ext,
                 F.FileSize, F.FilePath, F.FileModifiedDate, F.CreationDate, F.ModifiedDate,
                 I.ProductLanguage, I.CompanyName, I.FileDescription, I.FileVersion, I.ProductName, I.ProductVersion
             FROM v_GS_SoftwareFile F

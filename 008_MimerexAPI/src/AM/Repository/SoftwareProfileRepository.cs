@@ -122,9 +122,9 @@ where n.IsActive=1
     and n.bSwAllAllowed=0";
             using (var connection = dbContext.GetScope())
             {
-                // No row gives the scalar default 0, hence false. The query is passed no
+                // No row gives the scalar default 0, hence false. The query runs in the scope's
                 // transaction.
-                return connection.Connection.ExecuteScalar<int>(query) == 1;
+                return connection.Connection.ExecuteScalar<int>(query, transaction: connection.Transaction) == 1;
             }
         }
     }

@@ -63,12 +63,12 @@ internal class SwLibRepository : RepositoryBase, ISwLibRepository
     /// SQLs the cond null.
     /// </summary>
     /// <param name="value">The value.</param>
-    /// <returns>The SQL condition for the specified value (compared via the <c>@certifiedBy</c> parameter), considering null and empty values.</returns>
+    /// <returns>The SQL condition for the specified value (compared via the <c>@certifiedBy</c> parameter), considering null values.</returns>
     private static string SqlCondNull(string? value)
     {
-        // A null or empty certification matches rows whose txtCertifiedBy is null. The
+        // A null certification matches rows whose txtCertifiedBy is null. The
         // @certifiedBy parameter is then still passed but not referenced.
-        if (value == null || value == "") return " is null";
+        if (value == null) return " is null";
         return "=@certifiedBy";
     }
 

@@ -266,10 +266,19 @@ namespace Mimerex.API.AM.Service
                 throw new Exception("Error getting object type list from cache");
             }
 
-            // Patterns are not checked here. An invalid regex only throws later, in
-            // GetObjectTypeId.
+            // Each pattern is checked here. An invalid regex is skipped with a warning.
             foreach (KeyValuePair<string, string> item in dict)
             {
+                try
+                {
+                    _ = new System.Text.RegularExpressions.Regex(item.Key, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                }
+                catch (ArgumentException)
+                {
+                    Warnings.Add($"Invalid regular expression '{item.Key}' in option '{optName}'. This line was skipped.");
+                    continue;
+                }
+
                 // Value
                 Common.Model.Database.tblClass.ClassCode value = objectTypeList.Where(x => x.Name == item.Value).Select(x => x.ClassCode).FirstOrDefault();
                 if (value > 0)

@@ -534,13 +534,14 @@ namespace Mimerex.API.AM.Service
                         string log = "";
                         try
                         {
-                            // If conversion throws, convertedValue stays null. It is still
-                            // compared below, so a bad value may clear an existing one.
+                            // If conversion throws, the property is left out and keeps its
+                            // current value.
                             convertedValue = CsvHelpers.ConvertFromCsv(propertyValue, propDataType, data.Settings, out log);
                         }
                         catch (Exception)
                         {
                             WriteYellowLine(data, $"Line {row}: Value '{propertyValue}' of the property '{property.Name}' {log}");
+                            continue;
                         }
 
                         // A property is sent to the update only if its value really changes. This
@@ -1508,9 +1509,10 @@ namespace Mimerex.API.AM.Service
             var keyFieldColumnsDict = data.KeyFieldsDict.ToDictionary(k => k.Key, k => k.Value, StringComparer.OrdinalIgnoreCase);
             var existingObject = objectRepository.GetByKeyValues(row, data.KeyFieldsDict, keyFieldKindsDict, sClassName, check, includeScrapped, data.Settings);
 
-            // A null result means that no object matched, and the row becomes a new object.
+            // A null result means that no object matched, and the row becomes a new object unless
+            // it gives an explicit nonzero nodeid.
             if (existingObject is null) // Key values did not match → the given object (row) does not exist.
-                return 0;
+                return ReportExplicitNodeIdNotFound(row, keyFieldColumnsDict, check, skipError, data);
 
             int objId = 0;
 
@@ -1540,31 +1542,32 @@ namespace Mimerex.API.AM.Service
                     }
                 }
 
-                // An explicit nonzero nodeid that does not resolve to an object is an error and
-                // not a request to create one. The cell must parse as an integer, or int.Parse
-                // throws.
-                if (keyFieldColumnsDict.ContainsKey("nodeid") && int.Parse(row[keyFieldColumnsDict["nodeid"]].ToString()) != 0 && objId == 0)
-                {
-                    WriteRedLine(data, $"  Error: Object not found. (Object IDs: {objId},{match.intNodeId})");
-
-                    if (!check) { ++data.InputRecSkipped; }
-
-                    if (skipError)
-                    {
-                        alreadyFound = true;
-                        break;
-                    }
-                    else
-                    {
-                        throw new Exception();
-                    }
-                }
             } //foreach
 
             if (alreadyFound)
                 return -1;
 
+            if (objId == 0)
+                return ReportExplicitNodeIdNotFound(row, keyFieldColumnsDict, check, skipError, data);
+
             return objId;
+        }
+
+        // An explicit nonzero nodeid that does not resolve to an object is an error and not a
+        // request to create one. A cell that is not an integer is not treated as explicit.
+        private int ReportExplicitNodeIdNotFound(DataRow row, Dictionary<string, int> keyFieldColumnsDict, bool check, bool skipError, CsvDataWrapper data)
+        {
+            if (!keyFieldColumnsDict.ContainsKey("nodeid") || !int.TryParse(row[keyFieldColumnsDict["nodeid"]].ToString(), out int givenNodeId) || givenNodeId == 0)
+                return 0;
+
+            WriteRedLine(data, $"  Error: Object not found. (Object ID: {givenNodeId})");
+
+            if (!check) { ++data.InputRecSkipped; }
+
+            if (skipError)
+                return -1;
+
+            throw new Exception();
         }
 
         private bool CheckColumns(CsvDataWrapper data)

@@ -280,6 +280,7 @@ namespace Mimerex.API.AM.Service.Implementation
                     return obj.txtPath + "/" + obj.txtName;
                 });
 
+                int? historyPersonId = personId ?? personRepository.GetSystem().iPersonId;
                 foreach (var (id, path) in toIds.Zip(toObjectPaths))
                 {
                     // History is written on both sides of every target pair. The flags differ
@@ -287,7 +288,7 @@ namespace Mimerex.API.AM.Service.Implementation
                     var toHistory = new ObjectHistoryModel
                     {
                         ObjectId = id,
-                        PersonId = personId.Value,
+                        PersonId = historyPersonId.Value,
                         Flags = moveFromOrigin ?
                             0xD03 : 0xD01,
                         OpObjectId = fromId,
@@ -298,7 +299,7 @@ namespace Mimerex.API.AM.Service.Implementation
                     var fromHistory = new ObjectHistoryModel
                     {
                         ObjectId = fromId,
-                        PersonId = personId.Value,
+                        PersonId = historyPersonId.Value,
                         Flags = moveFromOrigin ?
                             0xD04 : 0xD02,
                         OpObjectId = id,

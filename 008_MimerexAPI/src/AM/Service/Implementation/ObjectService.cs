@@ -775,7 +775,7 @@ namespace Mimerex.API.AM.Service.Implementation
             var customAppCalled = false;
             // autoActionsFlags is built here from ObjectMoving and ObjectMoved. This condition
             // therefore depends only on callCustomAction, provided the None member is zero.
-            if (!autoActionsFlags.HasFlag(AssetAutoAction.AutoActionTypes.None) && callCustomAction == true)
+            if (autoActionsFlags != AssetAutoAction.AutoActionTypes.None && callCustomAction == true)
             {
                 customAppCalled = objectAutoActionService.IsInterfaceActivated("IObjectMoveAutoAction");
             }
@@ -881,9 +881,9 @@ namespace Mimerex.API.AM.Service.Implementation
                 // First() expects a parent row to exist for every object that remains. If one is
                 // missing, it throws.
                 var parentId = objectParents.First(obj => obj.lintNodeId == objectId).lintParentNodeId;
-                // Events are raised when the old parent differs from the destination. This
-                // includes objects that MoveBulk did not move.
-                if (parentId != destinationObjectId)
+                // Events are raised when the old parent differs from the destination. Objects
+                // that MoveBulk did not move are skipped.
+                if (parentId != destinationObjectId && !idsToIgnoreEvents.Contains(objectId))
                 {
                     if (customAppCalled && autoActionsFlags.HasFlag(AssetAutoAction.AutoActionTypes.ObjectMoved))
                     {

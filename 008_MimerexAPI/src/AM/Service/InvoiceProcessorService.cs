@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Mimerex.API.AM.Model;
 using Mimerex.API.AM.Repository.Interfaces;
@@ -469,7 +470,7 @@ namespace Mimerex.API.AM.Service
           targetProperty.NumberValue = null;
           targetProperty.DateValue = null;
 
-          if (targetProperty.DataType == KindDataType.KindDataTypeIdEnum.Float && double.TryParse(rawValue, out var numVal))
+          if (targetProperty.DataType == KindDataType.KindDataTypeIdEnum.Float && double.TryParse(rawValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var numVal))
             targetProperty.NumberValue = numVal;
           else if (targetProperty.DataType == KindDataType.KindDataTypeIdEnum.Date && DateTime.TryParse(rawValue, out var dtVal))
             targetProperty.DateValue = dtVal;

@@ -309,13 +309,14 @@ internal class ObjectRelationService : ServiceBase, IObjectRelationService
 
             // Zip pairs each target id with its path in the same order. toIds is enumerated again
             // here, so it has to yield the same sequence each time.
+            int historyPersonId = personId ?? personRepository.GetSystem().iPersonId;
             foreach (var (toId, toObjectPath) in toIds.Zip(toObjectPaths))
             {
                 // Pridej zaznam o presunu do nove cilove zpravy
                 var toHistoryModel = new AM.Model.ObjectHistoryModel
                 {
                     ObjectId = toId,
-                    PersonId = personId.Value,
+                    PersonId = historyPersonId,
                     Flags = moveFromOrigin ? HistoryFlagMoveTarget : HistoryFlagCopyTarget,
                     OpObjectId = fromId,
                     OpObjectName = fromObjectPath
@@ -328,7 +329,7 @@ internal class ObjectRelationService : ServiceBase, IObjectRelationService
                 var fromHistoryModel = new AM.Model.ObjectHistoryModel
                 {
                     ObjectId = fromId,
-                    PersonId = personId.Value,
+                    PersonId = historyPersonId,
                     Flags = moveFromOrigin ? HistoryFlagMoveSource : HistoryFlagCopySource,
                     OpObjectId = toId,
                     OpObjectName = toObjectPath

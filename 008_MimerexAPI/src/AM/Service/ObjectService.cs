@@ -506,9 +506,8 @@ namespace Mimerex.API.AM.Service
             organizationProperties = string.Empty;
             foreach (int item in FilterExcludedClassIdItems(organizationalStructureClassIdPattern)) 
             {
-                // Missing properties count only on create events. Update events always pass this
-                // check.
-                if (isCreateEvent && !properties.ContainsKey(classKindMapping[(ClassCode)item]))
+                // Missing properties count on create and update events alike.
+                if (!properties.ContainsKey(classKindMapping[(ClassCode)item]))
                 {
                     isKindComplete = false;
                     organizationProperties = organizationProperties + classKindMapping[(ClassCode)item].ToString() + ":<not defined>; ";

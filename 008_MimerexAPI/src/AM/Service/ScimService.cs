@@ -270,6 +270,8 @@ class ScimService : ServiceBase, IScimService
 				{
 					UpdatePropertyByKindId(objectId, prop.Key, prop.Value);
 				}
+
+				objectPropertyRepository.RecalcObjectName(objectId);
 			}
 
 			scope.CommitTransaction();

@@ -282,7 +282,9 @@ public class XmlExportImportObjectsService : ServiceBase, IXmlExportImportObject
                 PropertyXmlModel propModel = properties[prop.Name];
                 if (propModel.bolUnique)
                 {
-                    isDuplicated = UniqueValueExists(propModel, prop.Value, model.ClassId);
+                    classes.TryGetValue(model.ClassName, out ClassXmlModel? uniqueCheckClass);
+                    isDuplicated = uniqueCheckClass?.ClassId != null &&
+                                   UniqueValueExists(propModel, prop.Value, uniqueCheckClass.ClassId.Value);
                     if (isDuplicated)
                     {
                         importViewModel.AddItem(model.FullName, PrintType.PropertyUniquenessViolation);
@@ -480,15 +482,16 @@ public class XmlExportImportObjectsService : ServiceBase, IXmlExportImportObject
                     else
                         // dependency property doesn't exist and needs to be created
                     {
+                        if (currentProperty != null && currentProperty.intKindId > 0)
+                        {
+                            dependency.lintValueKindId = currentProperty.intKindId;
+                        }
+
                         int createdId = ImportSingleProperty(dependency, isDependency: true, valueLists, importViewModel);
 
                         if (createdId > 0)
                         {
-                            if (currentProperty != null)
-                            {
-                                currentProperty.lintValueKindId = createdId;
-                            }
-                            else if (property.OthersValueListPropertyName == dependency.txtName)
+                            if (property.OthersValueListPropertyName == dependency.txtName)
                             {
                                 property.lintValueKindId = createdId;
                             }
@@ -612,19 +615,24 @@ public class XmlExportImportObjectsService : ServiceBase, IXmlExportImportObject
         List<PropertyXmlModel> result = [];
 
         // The chain is followed through OthersValueListPropertyName. Single throws when a name is
-        // missing from the export or appears twice. A cycle in the XML makes this loop run without
-        // end.
+        // missing from the export or appears twice. A cycle in the XML throws an ImportException.
         if (string.IsNullOrEmpty(property.OthersValueListPropertyName))
         {
             return [];
         }
 
         PropertyXmlModel current = property;
+        HashSet<string> visitedNames = [property.txtName];
 
         while (!string.IsNullOrEmpty(current.OthersValueListPropertyName))
         {
             PropertyXmlModel parent = exportedProperties.Where(p => p.txtName == current.OthersValueListPropertyName)
                 .Single();
+
+            if (!visitedNames.Add(parent.txtName))
+            {
+                throw new ImportException("Circular dependency detected");
+            }
 
             result.Add(parent);
 
@@ -848,9 +856,15 @@ public class XmlExportImportObjectsService : ServiceBase, IXmlExportImportObject
 
         foreach (var prop in properties.Where(p => p.lintValueKindId != null).ToList())
         {
-            // Only the final kind at the end of the chain is added. TryAdd keeps a kind that is
+            // Every kind on the chain is added. TryAdd keeps a kind that is
             // already present.
             var valueListProperty = GetValueListDependencyForProperty(prop);
+            var chainKind = prop;
+            while (chainKind.lintValueKindId != null && chainKind.intKindId != valueListProperty.intKindId)
+            {
+                chainKind = objectPropertyKindRepository.GetByKindId(chainKind.lintValueKindId.Value);
+                result.TryAdd(chainKind.intKindId, chainKind);
+            }
             result.TryAdd(valueListProperty.intKindId, valueListProperty);
         }
 

@@ -40,7 +40,7 @@ namespace Mimerex.API.Common.Model
 
             // Returns an empty string when there is no data or every column is a system column,
             // leaving the CSV properties untouched.
-            if (first == null || first.Count <= systemColumns.Count())
+            if (first == null || first.Keys.All(k => systemColumns.Contains(k)))
             {
                 return "";
             }

@@ -320,7 +320,7 @@ internal class CustomItemRepository : RepositoryBase, ICustomItemRepository
 		// if unsuccessful, we change format to InvariantCulture
 		try
 		{
-			customColumn.Value = double.Parse(customColumn.Value.ToString());
+			customColumn.Value = double.Parse(customColumn.Value.ToString(), System.Globalization.NumberStyles.Float);
 		}
 		catch (Exception)
 		{

@@ -34,10 +34,10 @@ namespace Mimerex.API.Common.Repository
             Log.Trace("{ClassId}", classId);
 
             // Matches either column, so a class id found in one row's lintClassId and another's
-            // lintAllClassObjId makes QuerySingleOrDefault throw on more than one row.
+            // lintAllClassObjId can match more than one row; the first row returned is used.
             var sql = "select * from tblDict where lintClassId = @classId or lintAllClassObjId = @classId";
             using var scope = this.dbContext.GetScope();
-            var entry = scope.Connection.QuerySingleOrDefault<tblDict>(
+            var entry = scope.Connection.QueryFirstOrDefault<tblDict>(
                 sql,
                 new { classId },
                 scope.Transaction);

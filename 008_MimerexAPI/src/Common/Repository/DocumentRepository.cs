@@ -323,7 +323,7 @@ namespace Mimerex.API.Common.Repository
                 scope.Transaction);
         }
 
-        public Task UpdateArticleIdBulkAsync(IEnumerable<int> documentIds, int articleId, CancellationToken cancellationToken)
+        public async Task UpdateArticleIdBulkAsync(IEnumerable<int> documentIds, int articleId, CancellationToken cancellationToken)
         {
             // The ids are counted for the trace and expanded again by Dapper for the IN list.
             Log.Trace("{DocumentIdsCount} {ArticleId}", documentIds?.Count() ?? 0, articleId);
@@ -331,23 +331,22 @@ namespace Mimerex.API.Common.Repository
                 UPDATE tDocument
                 SET liDocumentArticleId = @articleId
                 WHERE iDocumentId IN @documentIds";
-            // The returned task is not awaited before the method returns, so the scope is disposed
-            // while the command may still be running.
+            // The command is awaited, so the scope stays open until it completes.
             using var scope = this.dbContext.GetScope();
 
-            return scope.Connection.ExecuteAsync(
+            await scope.Connection.ExecuteAsync(
                     new CommandDefinition(sql, new { documentIds, articleId }, scope.Transaction, cancellationToken: cancellationToken));
         }
 
-        public Task UpdateUniqueGuidAsync(int documentId, Guid uniqueGuid, CancellationToken cancellationToken)
+        public async Task UpdateUniqueGuidAsync(int documentId, Guid uniqueGuid, CancellationToken cancellationToken)
         {
             Log.Trace("{DocumentId}, {UniqueGuid}", documentId, uniqueGuid);
             var sql = @"
                 UPDATE tDocument SET UniqueGUID = @uniqueGuid WHERE iDocumentId = @documentId";
             using var scope = this.dbContext.GetScope();
-            // As in UpdateArticleIdBulkAsync, the scope is disposed as soon as this task is
-            // returned, not when it completes.
-            return scope.Connection.ExecuteAsync(
+            // As in UpdateArticleIdBulkAsync, the command is awaited, so the scope is disposed
+            // only when it completes.
+            await scope.Connection.ExecuteAsync(
                     new CommandDefinition(sql, new { uniqueGuid, documentId }, scope.Transaction, cancellationToken: cancellationToken));
         }
     }

@@ -186,6 +186,7 @@ FROM (
     FROM dbo.EmailSubscription s
     INNER JOIN dbo.tPerson p ON s.PersonId = p.iPersonId
     WHERE s.PersonId IS NOT NULL
+      AND p.bPersonAccountDisabled = 0
       AND (p.sPersonEmail IS NOT NULL OR p.Email2 IS NOT NULL)
       AND p.dPersonRemoved IS NULL
       AND p.bHidden = 0
@@ -197,6 +198,7 @@ FROM (
     INNER JOIN dbo.tRolePerson rp ON s.RoleId = rp.liRolePersonRoleId
     INNER JOIN dbo.tPerson p ON rp.liRolePersonPersonId = p.iPersonId
     WHERE s.RoleId IS NOT NULL
+      AND p.bPersonAccountDisabled = 0
       AND (p.sPersonEmail IS NOT NULL OR p.Email2 IS NOT NULL)
       AND p.dPersonRemoved IS NULL
       AND p.bHidden = 0

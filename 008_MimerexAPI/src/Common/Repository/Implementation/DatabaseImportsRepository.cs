@@ -190,10 +190,10 @@ SET [Order] = NewOrder";
             Log.Trace("");
 
             // Rows with a NULL rule id are skipped by both MERGE branches. If either rule is
-            // missing, only the other rule's rows are merged. If the device rule is missing,
-            // @ObjRuleId keeps its initial 0, so the IF always passes.
+            // missing, only the other rule's rows are merged. If both rules are missing, the IF
+            // skips the MERGE.
             var sql =
-@"DECLARE @ObjRuleId INT = 0;
+@"DECLARE @ObjRuleId INT;
 DECLARE @FormerEmpRuleId INT;
 SELECT @ObjRuleId = id from ObjectRule where Name = @DefaultForDiscoveredDevicesRuleName and MimerexModuleId is not null
 SELECT @FormerEmpRuleId = id FROM ObjectRule WHERE Name = @DefaultForFormerEmployeesRuleName and MimerexModuleId is not null

@@ -533,6 +533,7 @@ namespace Mimerex.API.Common.Repository
             ConversationalLanguageUnderstanding_Enabled = new CachedPropertyValue<bool>(dbContext, "ConversationalLanguageUnderstanding.Enabled", false, 30);
             ConversationalLanguageUnderstanding_MaxQueriesPerDay = new CachedPropertyValue<int>(dbContext, "ConversationalLanguageUnderstanding.MaxQueriesPerDay", 0, 30);
             AzureComputerVision_MaxQueriesPerDay = new CachedPropertyValue<int>(dbContext, "AzureComputerVision.MaxQueriesPerDay", int.MaxValue, 30);
+            AzureOpenAI_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.MaxTokensPerDay", int.MaxValue, 30);
             AzureOpenAI_Chat_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.Chat.MaxTokensPerDay", int.MaxValue, 30);
             AzureOpenAI_Embeddings_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.Embeddings.MaxTokensPerDay", int.MaxValue, 30);
             PurchaseOrder_Currency_ExchangeRate_ApiKey = new PropertyValue<string>(dbContext, "PurchaseOrder.Currency.ExchangeRate.ApiKey", null);

@@ -518,15 +518,15 @@ namespace Mimerex.API.Common.Repository
                         --- uživatel je členem skupiny žadatelů, pro které má uživatel nastavenou roli Mimořádný operátor
 		                    select Requester.liRolePersonPersonId from vHdSectionIrregularOperator iop
 		                    join tRolePerson Requester on iop.RequesterRoleId = Requester.liRolePersonRoleId
-		                    where PersonId=@currentPersonId
+		                    where PersonId=@currentPersonId and Requester.liRolePersonPersonId = @personId
                     ) as t";
 
-                // The method argument personToReadId is passed as the SQL parameter
-                // currentPersonId, and personId is passed unchanged. Both parameters are used in
+                // The method argument personId is passed as the SQL parameter currentPersonId,
+                // and personToReadId as the SQL parameter personId. Both parameters are used in
                 // every branch, so swapping them changes which person's teams and account are used
                 // as the reference.
                 return scope.Connection.QueryFirstOrDefault<bool>(sql,
-                        new { personId, currentPersonId = personToReadId },
+                        new { personId = personToReadId, currentPersonId = personId },
                         scope.Transaction);
             }
         }
@@ -574,7 +574,7 @@ WHERE PersonId = @personId AND ChildTicketId = @childTicketId",
                 return scope.Connection.QueryFirstOrDefault<bool>(@"
                         SELECT TOP 1 1 
                         FROM tRolePerson 
-                        WHERE liRolePersonRoleId =
+                        WHERE liRolePersonRoleId IN
                                 (SELECT iRoleId FROM tRole WHERE RoleBehaviorId = @roleBehaviorId) 
                             AND liRolePersonPersonId = @personId",
                         new { personId, roleBehaviorId = (int)BehaviorId.System_Admin },

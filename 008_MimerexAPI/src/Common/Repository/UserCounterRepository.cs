@@ -61,7 +61,7 @@ namespace Mimerex.API.Common.Repository
 							(N'KindManagers', 18),
 							(N'InsiderPreviewTesters', 19),
 							(N'RegisteredUsers', 20),
-							(N'SectionAdmi(N', 21),
+							(N'SectionAdmin', 21),
 							(N'SettingsManager', 22),
 							(N'CustomApplicationsManager', 23),
 							(N'TicketRequesterAuthority', 24),

@@ -377,7 +377,7 @@ namespace Mimerex.API.Common.Service
                 if (!column.Localize)
                     return enumColVal.ColumnValueShort;
 
-                return columnValueRepository.LocalizedValues(colId, locale.LCID).FirstOrDefault(lcv => lcv.iColumnValueId == enumColVal.iColumnValueId).LocalizedColumnValueShort;
+                return columnValueRepository.LocalizedValues(colId, locale.LCID).FirstOrDefault(lcv => lcv.iColumnValueId == enumColVal.iColumnValueId)?.LocalizedColumnValueShort ?? string.Empty;
             }
 
             return columnValue.Value.ToString();

@@ -29,7 +29,7 @@ namespace Mimerex.API.Common.Service
             var forbiddenColumns = new[] { @"\*", "sPersonPswd", "PersonPortrait", "PersonPortraitHash" };
             foreach (var forbiddenColumn in forbiddenColumns)
             {
-                if (Regex.IsMatch(columns, $@"(?:^|\W){forbiddenColumn}(?:$|\W)"))
+                if (Regex.IsMatch(columns, $@"(?:^|\W){forbiddenColumn}(?:$|\W)", RegexOptions.IgnoreCase))
                 {
                     throw new System.InvalidOperationException("Forbidden column: " + forbiddenColumn);
                 }
@@ -56,7 +56,7 @@ namespace Mimerex.API.Common.Service
             if (personId.HasValue)
             {
                 filterCondition = $"exists (select * from vHdTicketPersonRead where liHdTicketId = t.iHdTicketId and liPersonId = {personId})"
-                    + (string.IsNullOrEmpty(filterCondition) ? "" : (" and " + filterCondition));
+                    + (string.IsNullOrEmpty(filterCondition) ? "" : (" and (" + filterCondition + ")"));
             }
 
             return "select top " + maxRecords + " " + columns + " "

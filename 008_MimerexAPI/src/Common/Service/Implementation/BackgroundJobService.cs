@@ -20,11 +20,14 @@ internal class BackgroundJobService(IDbContext dbContext) : ServiceBase, IBackgr
             BackgroundJobClient.Enqueue(methodCall);
         else
         {
-            // The handler stays attached to the context; each call adds another handler.
-            dbContext.TransactionCommited += (object _, EventArgs _) =>
+            // The handler detaches itself on the first commit, so each call queues its job once.
+            EventHandler? handler = null;
+            handler = (object _, EventArgs _) =>
             {
+                dbContext.TransactionCommited -= handler;
                 BackgroundJobClient.Enqueue(methodCall);
             };
+            dbContext.TransactionCommited += handler;
         }
     }
 }

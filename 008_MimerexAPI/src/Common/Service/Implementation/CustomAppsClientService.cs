@@ -367,7 +367,8 @@ namespace Mimerex.API.Common.Service.Implementation
                     }
 
                     Uri requestUri = new Uri(CustomAppsWSUrl, $"{productPathPrefix}/{appsOperationName}");
-                    HttpResponseMessage response = Client.PostAsync(requestUri, serializedModel).Result;
+                    using HttpClient client = Client;
+                    using HttpResponseMessage response = client.PostAsync(requestUri, serializedModel).Result;
 
                     stopwatch.Stop();
 

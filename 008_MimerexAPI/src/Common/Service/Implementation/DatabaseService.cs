@@ -190,7 +190,7 @@ namespace Mimerex.API.Common.Service.Implementation
             string tzId = "";
             // Culture and UTC time zone are loaded only for tables whose values come from the
             // custom column service.
-            if (tableName == "tHdTicketCust" || tableName == "tPersonCust")
+            if (tableName == "tHdTicketCust" || tableName == "tPersonCust" || tableName == "TicketStateCust")
             {
                 ci = dbRepository.GetCultureInfo();
                 tzId = TimeZoneInfo.Utc.Id;

@@ -313,6 +313,7 @@ namespace Mimerex.API.Common.Service
                 dbMaintenanceRepository.ReseedRolePerson();
                 dbMaintenanceRepository.RecalcCustColInformation();
                 dbMaintenanceRepository.AmUpdateNodeSearch();
+                dbMaintenanceRepository.RecomputePersonManagerAsync(CancellationToken.None).GetAwaiter().GetResult();
 
                 GenerateDaysCacheIfNeeded();
 

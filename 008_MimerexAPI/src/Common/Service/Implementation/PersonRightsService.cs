@@ -651,8 +651,8 @@ internal class PersonRightsService : ServiceBase, IPersonRightsService
         Log.Trace("{CallingPersonId}", callingPersonId);
 
         // With no calling person and registration allowed above zero, the check passes with no
-        // admin test. With no calling person and registration not allowed, callingPersonId.Value
-        // is read on a null value and throws InvalidOperationException instead of returning false.
+        // admin test. With no calling person and registration not allowed, only the
+        // application-name check below can allow the call.
         if (!callingPersonId.HasValue && propertyRepository.AllowRegistration.Value > 0)
         {
             return true;
@@ -660,7 +660,7 @@ internal class PersonRightsService : ServiceBase, IPersonRightsService
 
         // Besides admins, a call made under the application whose name equals ScimAppName is
         // allowed, whoever the caller is.
-        return personRightsRepository.IsAdmin(callingPersonId.Value) || applicationContextService.GetApplicationName() == applicationContextService.ScimAppName;
+        return (callingPersonId.HasValue && personRightsRepository.IsAdmin(callingPersonId.Value)) || applicationContextService.GetApplicationName() == applicationContextService.ScimAppName;
     }
 
     public void ClearTicketRemovedCache(int ticketId)

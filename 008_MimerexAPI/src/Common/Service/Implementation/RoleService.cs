@@ -227,8 +227,8 @@ internal class RoleService : ServiceBase, IRoleService
 		Log.Trace("{AddedRoleId} {IntoRoleId}", addedRoleId, intoRoleId);
 
 		var person = this.currentPersonService.Get();
-		// Only the added group is checked against Administrators; the target group is not checked.
-		if (this.IsMemberOfAnotherRole(addedRoleId, roleBehaviorId: (int)RoleBehavior.BehaviorId.Administrators) && !this.personRightsService.CanManipulateWithAdmin(person.iPersonId))
+		// Both the added group and the target group are checked against Administrators.
+		if ((this.IsMemberOfAnotherRole(addedRoleId, roleBehaviorId: (int)RoleBehavior.BehaviorId.Administrators) || this.IsMemberOfAnotherRole(intoRoleId, roleBehaviorId: (int)RoleBehavior.BehaviorId.Administrators)) && !this.personRightsService.CanManipulateWithAdmin(person.iPersonId))
 		{
 			throw new Exception(Resources.Localization.AccesDeniedAddGroupToGroup);
 		}

@@ -626,7 +626,7 @@ namespace Mimerex.API.Common.Service
 		    return true;
 	    }
 
-			return personRightsRepository.IsAdmin(callingPersonId.Value) || applicationContextService.GetApplicationName() == applicationContextService.ScimAppName;
+			return (callingPersonId.HasValue && personRightsRepository.IsAdmin(callingPersonId.Value)) || applicationContextService.GetApplicationName() == applicationContextService.ScimAppName;
     }
 
     public void ClearTicketRemovedCache(int ticketId)

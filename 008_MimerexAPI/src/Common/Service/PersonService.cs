@@ -146,8 +146,8 @@ namespace Mimerex.API.Common.Service
                 throw new ArgumentNullException(nameof(person));
             }
 
-            // Captured before the repository update so the delete-versus-change audit decision
-            // compares the incoming state with the value the caller passed in.
+            // Replaced below with the stored value read before the repository update, so the
+            // delete-versus-change audit decision compares the stored state with the incoming one.
             DateTime? removed = person.dPersonRemoved;
             if (this.personRightsService.IsAdmin(person.iPersonId) && !this.personRightsService.CanManipulateWithAdmin(this.currentPersonService.Get().iPersonId))
             {
@@ -160,6 +160,7 @@ namespace Mimerex.API.Common.Service
                 // recompute runs only when the manager id actually changed.
                 var oldPerson = this.personRepository.GetById(person.iPersonId);
                 var oldManagerId = oldPerson?.liPersonManagerPersonId;
+                removed = oldPerson?.dPersonRemoved;
 
                 this.personRepository.Update(person);
 
@@ -207,6 +208,8 @@ namespace Mimerex.API.Common.Service
                         // stops.
                         if (this.roleService.IsMemberOfAnotherRole(roleId, null, 3) && !canManipulateWithAdmin)
                         {
+                            this.personRepository.GrowIncludedRolePerson();
+                            this.sectionRightRepository.UpdateSectionRightsCache();
                             throw new InvalidOperationException(Localization.AccesDeniedUserGroupChange);
                         }
 

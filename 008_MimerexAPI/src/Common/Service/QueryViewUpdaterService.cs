@@ -412,9 +412,9 @@ namespace Mimerex.API.Common.Service
 						kindName = MakeColumnName(kindName, string.Empty, newColumnNames);
 						string kindColumnName = propertyKindMap[kind].KindColumnName ?? string.Empty;
 						// The value is shown only to admins or where PropertyRight allows the
-						// column. Because AND binds tighter than OR, ClassId=n.lintClassId matches
-						// any column name for that class.
-						propertiesForSelectQuery.AppendLine($", case when AmAdmin.IsAdmin is not null or exists(select 1 from PropertyRight where ColumnName='{kindColumnName.Replace("'", "''")}' and ClassId is null or ClassId=n.lintClassId) then nc.[{SanitizeBracket(kindColumnName)}] else null end [{kindName}]");
+						// column. The class condition is grouped, so a right must always match
+						// the column name.
+						propertiesForSelectQuery.AppendLine($", case when AmAdmin.IsAdmin is not null or exists(select 1 from PropertyRight where ColumnName='{kindColumnName.Replace("'", "''")}' and (ClassId is null or ClassId=n.lintClassId)) then nc.[{SanitizeBracket(kindColumnName)}] else null end [{kindName}]");
 					}
 
 					propertiesForSelectQuery.AppendLine("/* Select object properties - end */");

@@ -257,8 +257,9 @@ namespace Mimerex.API.Common.Service
 		public void AddToRole(int addedRoleId, int intoRoleId)
 		{
 			Log.Trace("{AddedRoleId} {IntoRoleId}", addedRoleId, intoRoleId);
-			// The admin guard checks the child group being added, not the target group.
-			if (IsMemberOfAnotherRole(addedRoleId, roleBehaviorId: (int)Model.Database.RoleBehavior.BehaviorId.Administrators)
+			// The admin guard checks both the child group being added and the target group.
+			if ((IsMemberOfAnotherRole(addedRoleId, roleBehaviorId: (int)Model.Database.RoleBehavior.BehaviorId.Administrators)
+				|| IsMemberOfAnotherRole(intoRoleId, roleBehaviorId: (int)Model.Database.RoleBehavior.BehaviorId.Administrators))
 				&& !personRightsService.CanManipulateWithAdmin(currentPersonService.Get().iPersonId))
 			{
 				throw new Exception(Localization.AccesDeniedAddGroupToGroup);

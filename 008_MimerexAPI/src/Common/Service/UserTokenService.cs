@@ -208,10 +208,10 @@ namespace Mimerex.API.Common.Service
             result.AddRange(tenants.Tenants.Select(t => t.TenantId));
             while (!string.IsNullOrEmpty(tenants.NextLink))
             {
-                // The same request message is reused for every page with only the URI replaced.
-                message.RequestUri = new Uri(tenants.NextLink);
-                message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                response = client.SendAsync(message).Result;
+                // A new request message is created for every page, since a sent message cannot be sent again.
+                using HttpRequestMessage pageMessage = new (HttpMethod.Get, new Uri(tenants.NextLink));
+                pageMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                response = client.SendAsync(pageMessage).Result;
                 CheckAndReportError(response);
                 content = response.Content.ReadAsStringAsync().Result;
                 tenants = JsonConvert.DeserializeObject<TenantListResult>(content);

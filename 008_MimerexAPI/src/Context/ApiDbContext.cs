@@ -113,7 +113,7 @@ internal class ApiDbContext : Disposable, IDbContext
             // outer scope goes away.
             for (int i = ActiveScopes.Count; i > scopeOrder; i--)
             {
-                ActiveScopes.Pop().Dispose();
+                ActiveScopes.Peek().Dispose();
                 Log.Warn("Previous scope was not properly disposed!");
             }
 
@@ -127,16 +127,21 @@ internal class ApiDbContext : Disposable, IDbContext
         if (ActiveScopes.Count <= 0)
         {
             Log.Debug("Last scope disposed.");
-            RollbackTransaction();
+            try
+            {
+                RollbackTransaction();
+            }
+            finally
+            {
+                if (Connection != null)
+                    ConnectionProvider.ReleaseConnection(Connection);
 
-            if (Connection != null)
-                ConnectionProvider.ReleaseConnection(Connection);
-
-            Transaction = null;
-            // Reset so the next outer scope starts owning its own transaction unless the provider
-            // supplies one again.
-            OwnedTransaction = true;
-            Connection = null;
+                Transaction = null;
+                // Reset so the next outer scope starts owning its own transaction unless the provider
+                // supplies one again.
+                OwnedTransaction = true;
+                Connection = null;
+            }
         }
     }
 

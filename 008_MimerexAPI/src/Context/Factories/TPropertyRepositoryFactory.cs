@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using Mimerex.API.Common.Repository.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -8,6 +9,7 @@ namespace Mimerex.API.Context.Factories
     internal class TPropertyRepositoryFactory : ItPropertyRepositoryFactory
     {
         private readonly IServiceScopeFactory scopeFactory;
+        private readonly ConditionalWeakTable<IPropertyRepository, IServiceScope> scopes = new ConditionalWeakTable<IPropertyRepository, IServiceScope>();
 
         //----------------------
         public TPropertyRepositoryFactory(IServiceScopeFactory scopeFactory)
@@ -21,7 +23,9 @@ namespace Mimerex.API.Context.Factories
             // A new scope is created and not disposed here; the repository lives until
             // DisposePropertyRepository is called on it.
             var scope = scopeFactory.CreateScope();
-            return scope.ServiceProvider.GetRequiredService<IPropertyRepository>();
+            var repository = scope.ServiceProvider.GetRequiredService<IPropertyRepository>();
+            scopes.AddOrUpdate(repository, scope);
+            return repository;
         }
 
         //----------------------
@@ -32,6 +36,11 @@ namespace Mimerex.API.Context.Factories
             if (propertyRepository is IDisposable disposableRepository)
             {
                 disposableRepository.Dispose();
+            }
+
+            if (propertyRepository != null && scopes.TryGetValue(propertyRepository, out var scope) && scopes.Remove(propertyRepository))
+            {
+                scope.Dispose();
             }
         }
     }

@@ -51,15 +51,15 @@ namespace Mimerex.API.SD.Model.XmlExport
             var cidRegex = new Regex(@"\[\$cid:[0-9]+\$\]");
             var matches = cidRegex.Matches(text);
 
-            foreach (Match match in matches)
+            foreach (Match match in matches.Cast<Match>().Reverse())
             {
                 var oldId = int.Parse(Regex.Match(match.Value, @"\d+").Value);
                 var newId = documents.Where(x => x.iDocumentId == oldId).FirstOrDefault()?.NewDocumentId ?? 0;
 
                 if (newId > 0)
                 {
-                    // Replace changes every copy of this placeholder at once.
-                    text = text.Replace(match.Value, $"[$cid:{newId}$]");
+                    // Changes only this occurrence; matches are visited from the end so earlier indexes stay valid.
+                    text = text.Remove(match.Index, match.Length).Insert(match.Index, $"[$cid:{newId}$]");
                 }
             }
 

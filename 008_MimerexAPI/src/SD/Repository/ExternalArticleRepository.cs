@@ -120,6 +120,9 @@ order by c1.ExternalArticleId, c1.ChunkId";
                 }
             }
 
+            if (sb.Length == 0)
+                return Enumerable.Empty<ExternalArticleSearchResult>();
+
             // MIN over each article's chunks gives the article its best chunk distance, and the
             // articles are sorted by that value.
             var sql = $@"

@@ -276,7 +276,7 @@ internal class TicketRepository : RepositoryBase, ITicketRepository
         Log.Trace("{TicketId} {StateId}", ticketId, stateId);
         using var scope = dbContext.GetScope();
         // A state is allowed when it is global (no process), belongs to the process of the
-        // ticket's current service, or matches the process found through the state's own row.
+        // ticket's current service, or matches the process of the ticket's current state.
         return scope.Connection.Query<bool>(@"
 SELECT CASE WHEN EXISTS
 (
@@ -300,7 +300,7 @@ SELECT CASE WHEN EXISTS
 			(
 				SELECT TOP 1 TSE.TicketTypeId
 				FROM tHdTicket T
-				JOIN TicketState TSE ON TSE.id = TS.id
+				JOIN TicketState TSE ON TSE.id = T.TicketStateId
 				WHERE T.iHdTicketId = @ticketId 
 			)
 		)

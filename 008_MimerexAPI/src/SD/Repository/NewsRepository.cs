@@ -407,7 +407,7 @@ WHERE
             WHEN EXISTS (SELECT 1 FROM NewsHdSection WHERE NewsId = N.id AND HdSectionId IS NULL) THEN
                 CASE
                     WHEN N.ShowToRequesters = 1 AND EXISTS (
-                        SELECT 1 FROM NewsHdSection WHERE HdSectionId IN (SELECT iHdSectionId FROM PersonRequesterSections)
+                        SELECT 1 FROM PersonRequesterSections
                     ) THEN 1
                     WHEN EXISTS (SELECT 1 FROM PersonAgentSections) THEN 1
                     ELSE 0

@@ -56,7 +56,7 @@ namespace Mimerex.API.SD.Repository
                 return false;
 
             using var sql = dbContext.GetScope();
-            return sql.Connection.QueryFirst<bool>("select TOP 1 1 from tSlaRights where iSlaRightsId = @id", new { id = id }, sql.Transaction);
+            return sql.Connection.QueryFirstOrDefault<bool>("select TOP 1 1 from tSlaRights where iSlaRightsId = @id", new { id = id }, sql.Transaction);
         }
 
         /// <summary>

@@ -193,6 +193,7 @@ namespace Mimerex.API.SD.Repository
 								        IF @cnt > 0
 								        BEGIN
 									        DELETE FROM TicketRelation WHERE id = @id;
+									        DELETE FROM #TicketRelationTemp;
 									        BREAK
 								        END
 							        END

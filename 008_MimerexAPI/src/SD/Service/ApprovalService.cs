@@ -459,9 +459,9 @@ namespace Mimerex.API.SD.Service
 
                             string autoApproveMessage = Mimerex.API.Resources.Localization.ResourceManager.GetString("ApprovedAutomaticallyBecauseNoManager", customerLanguage);
                             // With no manager there is nobody to approve a manager step, so the
-                            // system approves it and 0 is returned, as nothing remains open.
-                            this.MakeApprovalDecision(tHdTicketApprovalItem.ApprovalResult.Accepted, new Common.Model.HtmlTextModel(autoApproveMessage), ticket.iHdTicketId, systemPersonId, ignoreRights: true);
-                            return 0;
+                            // system approves it and the item still open afterwards is returned.
+                            var nextOpenItemId = this.MakeApprovalDecision(tHdTicketApprovalItem.ApprovalResult.Accepted, new Common.Model.HtmlTextModel(autoApproveMessage), ticket.iHdTicketId, systemPersonId, ignoreRights: true);
+                            return isApprovalStarting ? 0 : nextOpenItemId;
                         }
                     }
                 }

@@ -125,7 +125,7 @@ namespace Mimerex.API.SD.Service
 
 				// The ticket is written here only when ChangeDeadline reports that the deadline
 				// service did not store it itself.
-				if (ChangeDeadline(ticket, newSlaLoc, lang, reason))
+				if (ChangeDeadline(ticket, newSlaLoc, lang, reason, cost))
 				{
 					ticketRepository.Update(ticket);
 				}
@@ -153,7 +153,7 @@ namespace Mimerex.API.SD.Service
 		/// <param name="sectionLanguage">Language of the section in which the ticket was created.</param>
 		/// <param name="reason">Reason for SLA change.</param>
 		/// <returns>True if the ticket instance needs to be written to database.</returns>
-		protected bool ChangeDeadline(tHdTicket ticket, vSlaLoc newSlaLoc, CultureInfo sectionLanguage, Ticket.ChangeSlaReason reason)
+		protected bool ChangeDeadline(tHdTicket ticket, vSlaLoc newSlaLoc, CultureInfo sectionLanguage, Ticket.ChangeSlaReason reason, CostModel cost)
 		{
 			Log.Trace(nameof(Change));
 
@@ -197,7 +197,7 @@ namespace Mimerex.API.SD.Service
 			}
 
 			var message = new Common.Model.HtmlTextModel(HtmlUtils.AddHtmlTags(propertyRepository, deadlineChangeMessage), null);
-			var result = deadlineService.Change(ticket, newDeadline, message, (CostModel)null, Ticket.ChangeDeadlineFlags.None);
+			var result = deadlineService.Change(ticket, newDeadline, message, cost, Ticket.ChangeDeadlineFlags.None);
 
 			// A zero result is treated as "ticket still needs saving" by the caller.
 			return result == 0;

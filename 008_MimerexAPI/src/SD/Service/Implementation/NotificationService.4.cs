@@ -32,7 +32,7 @@ namespace Mimerex.API.SD.Service.Implementation
             tHdTicket ticket = ticketRepository.GetById(replyAct.liActHdTicketId ?? 0) ?? throw new ArgumentException(Localization.TicketDoesNotExist);
             // No mail is sent when the original sender is an approval authority for the ticket, or
             // when they hold none of the solver or reader roles listed here.
-            if (personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, originalAct.liActFromPersonId.Value)
+            if (personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, replyActPersonId)
                 || !personRightsService.HaveTicketRole(replyActPersonId, originalAct.liActHdTicketId, null, PersonRights.TicketRoles.TicketSolver | personRightsService.SectionSolverTeamRoles() | PersonRights.TicketRoles.SectionReader | PersonRights.TicketRoles.TicketSolverGroupMember)) return;
             tPerson? replyPerson = personRepository.GetById(replyActPersonId);
             tHdSection section = sectionRepository.GetById(ticket.liHdTicketHdSectionId);

@@ -208,9 +208,9 @@ namespace Mimerex.API.SD.Service.Implementation
             sKey = TemplateExtensions.Wrap("RelatedAccountId");
             if (body.Contains(sKey) || htmlBody.Contains(sKey) || subject.Contains(sKey))
             {
-                // This throws if no account exists for the id, including the default id of 0 when
-                // the model is null.
-                var sAccount = accountRepository.GetById(RelatedAccountId).sAccount;
+                // When no account exists for the id, including the default id of 0 when the model
+                // is null, the placeholder becomes empty text.
+                var sAccount = accountRepository.GetById(RelatedAccountId)?.sAccount ?? "";
                 subject = subject.Replace(sKey, sAccount);
                 body = body.Replace(sKey, sAccount);
                 htmlBody = htmlBody.Replace(sKey, helper.GetHtmlFriendly(sAccount));

@@ -845,10 +845,8 @@ namespace Mimerex.API.SD.Service.Implementation
             private AlertRecipientBaseInfo MakeBaseInfo(SlaAlertDeadlineSummary item)
             {
                 string teamsMessage;
-                using (LanguageUtil.ChangeThreadLanguageTemporarily(serviceInstance.LanguageWithFallback(item.iPersonLocaleId)))
-                {
-                    teamsMessage = string.Format(Localization.RequestDueDateFormatShortAlert, FormatDateForUser(item.dHdTicketDeadline, item.liToPersonId));
-                }
+                using var _ = LanguageUtil.ChangeThreadLanguageTemporarily(serviceInstance.LanguageWithFallback(item.iPersonLocaleId));
+                teamsMessage = string.Format(Localization.RequestDueDateFormatShortAlert, FormatDateForUser(item.dHdTicketDeadline, item.liToPersonId));
 
                 return new AlertRecipientBaseInfo
                 {
@@ -929,10 +927,8 @@ namespace Mimerex.API.SD.Service.Implementation
             private AlertRecipientBaseInfo MakeBaseInfo(SlaAlertFirstReactionSummary item)
             {
                 string teamsMessage;
-                using (LanguageUtil.ChangeThreadLanguageTemporarily(serviceInstance.LanguageWithFallback(item.iPersonLocaleId)))
-                {
-                    teamsMessage = string.Format(Localization.RequestFirstResponseDeadlineShortAlert, FormatDateForUser(item.NextActionDeadline, item.liToPersonId));
-                }
+                using var _ = LanguageUtil.ChangeThreadLanguageTemporarily(serviceInstance.LanguageWithFallback(item.iPersonLocaleId));
+                teamsMessage = string.Format(Localization.RequestFirstResponseDeadlineShortAlert, FormatDateForUser(item.NextActionDeadline, item.liToPersonId));
 
                 return new AlertRecipientBaseInfo
                 {

@@ -121,11 +121,11 @@ namespace Mimerex.API.SD.Service.Implementation
             bool updateShiftedDeadline = slaReactionHoursChanged | slaDeadlineHoursChanged | openingHoursChanged;
 
             List<int> ticketAlertTypeIds = new List<int>();
-            if (slaReactionHoursChanged)
+            if (slaReactionHoursChanged | openingHoursChanged)
             {
                 ticketAlertTypeIds.Add(1);
             }
-            if (slaDeadlineHoursChanged)
+            if (slaDeadlineHoursChanged | openingHoursChanged)
             {
                 ticketAlertTypeIds.Add(2);
             }
@@ -138,12 +138,12 @@ namespace Mimerex.API.SD.Service.Implementation
             {
                 try
                 {
-                    if (slaReactionHoursChanged)
+                    if (slaReactionHoursChanged | openingHoursChanged)
                     {
                         await slaRepository.RecalculateFirstReactionAsync(chunk, updatedSla.liOpeningHoursId, updatedSla.nSlaReactionHours, cancellationToken);
                         cancellationToken.ThrowIfCancellationRequested();
                     }
-                    if (slaDeadlineHoursChanged)
+                    if (slaDeadlineHoursChanged | openingHoursChanged)
                     {
                         await slaRepository.RecalculateDeadlineAsync(chunk, updatedSla.liOpeningHoursId, updatedSla.nSlaDeadlineHours, cancellationToken);
                         cancellationToken.ThrowIfCancellationRequested();
@@ -156,8 +156,8 @@ namespace Mimerex.API.SD.Service.Implementation
                         continue;
                     }
                     // Shifted deadlines are updated only for the alert types gathered above: 1
-                    // when reaction hours changed, 2 when deadline hours changed. If only the
-                    // opening hours changed, the list is empty.
+                    // when reaction hours changed, 2 when deadline hours changed, and both when
+                    // the opening hours changed.
                     await slaRepository.UpdateShiftedDeadlineAsync(chunk, ticketAlertTypeIds, cancellationToken);
                     cancellationToken.ThrowIfCancellationRequested();
                     // This pause throttles database load between chunks. It only runs after a

@@ -147,9 +147,8 @@ namespace Mimerex.API.SD.Service.Implementation
                     string subject = dr["sHdTicket"] == DBNull.Value ? "" : (string)dr["sHdTicket"];
                     if (dr["mHdTicketNotice"] != DBNull.Value)
                         _ = (string)dr["mHdTicketNotice"];
-                    // Null in mHdTicketNotice gives an empty HTML description even if
-                    // mHdTicketNoticeHtml has a value.
-                    string noticeHtml = dr["mHdTicketNotice"] == DBNull.Value ? "" : (string)dr["mHdTicketNoticeHtml"];
+                    // Null in mHdTicketNoticeHtml gives an empty HTML description.
+                    string noticeHtml = dr["mHdTicketNoticeHtml"] == DBNull.Value ? "" : (string)dr["mHdTicketNoticeHtml"];
 
                     var ticket = new tHdTicket
                     {

@@ -63,14 +63,13 @@ namespace Mimerex.API.SD.Service.Implementation
                 // One time-zone lookup serves every task, since all tasks of the list share the
                 // ticket and therefore the section.
                 TimeZoneInfo timeZone = GetTimeZoneForTicket(ticketId);
-                // Deferred Select: the conversion runs on each enumeration, so enumerating twice
-                // over the same task objects shifts DueDate twice. Materialize the result before
-                // iterating more than once.
+                // The result is materialized, so the conversion runs once, here, before
+                // returning.
                 tasks = tasks.Select(t =>
                 {
                     ConvertTaskDueDateToLocal(t, timeZone);
                     return t;
-                });
+                }).ToList();
             }
             return tasks;
         }

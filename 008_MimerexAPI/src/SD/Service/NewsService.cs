@@ -66,10 +66,9 @@ namespace Mimerex.API.SD.Service
         private string BuildHtmlBody(NewsTranslationModel news, string newsLink)
         {
             string body = news.HtmlText;
-            // An empty HtmlText falls back to plain Text, so the "??" below applies only when both
-            // are null.
+            // An empty HtmlText falls back to plain Text converted to HTML.
             if (string.IsNullOrEmpty(body))
-                body = news.Text;
+                body = notificationHelperService.GetHtmlFriendly(news.Text);
 
             string html = notificationHelperService.GetClearHtmlHead();
             html += @"<div class=""msgbodyform"">" + (body?? notificationHelperService.GetHtmlFriendly(news.Text)) + "</div>";

@@ -1484,9 +1484,9 @@ namespace Mimerex.API.SD.Service
             copy.AddRange(existingList);
             foreach (var user in usersToAdd)
             {
-                if (!existingList.Contains(user))
+                if (!copy.Contains(user))
                 {
-                    existingList.Add(user);
+                    copy.Add(user);
                 }
             }
             return copy;

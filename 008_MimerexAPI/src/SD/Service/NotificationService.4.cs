@@ -53,8 +53,8 @@ public partial class NotificationService : ServiceBase, INotificationService
                 var timeZone = sectionService.GetTimeZoneWithFallback(section);
                 var language = sectionService.GetLanguage(section);
 
-                // When a custom template handles the message, the built-in text below is skipped,
-                // including the auto-submitted and message-id headers.
+                // When a custom template handles the message, the built-in text below is skipped;
+                // the auto-submitted headers are added in either case.
                 if (!ComposeCustomNotification(ref mailMessage, notificationKind: nameof(NotificationTemplate.NotifySolverOnHdTicketCreated), msg: "", htmlMsg: "", act: act, cultureInfo: culture, model: model, ticket: ticket, startingAct: startingAct, timeZone: timeZone))
                 {
                     mailMessage.Subject = CropAndAddTag(ticket.sHdTicket, ticket.sHdTicketMessageTag);
@@ -111,9 +111,10 @@ public partial class NotificationService : ServiceBase, INotificationService
 
                     helper.AddContentToEmail(ref mailMessage, plainText, htmlText, attachments);
                     helper.AddXMimerexMessageIdHeader(ref mailMessage);
-                    mailMessage.Headers.Add("Auto-Submitted", "auto-generated");
-                    mailMessage.Headers.Add("X-Mimerex-Auto-Submitted", "auto-generated");
                 }
+
+                mailMessage.Headers.Add("Auto-Submitted", "auto-generated");
+                mailMessage.Headers.Add("X-Mimerex-Auto-Submitted", "auto-generated");
 
                 // The message is sent and stored for the ticket only when at least one To
                 // recipient was found.
@@ -138,11 +139,10 @@ public partial class NotificationService : ServiceBase, INotificationService
 
         var ticket = ticketRepository.GetById(replyAct.liActHdTicketId) ?? throw new ArgumentException(Localization.TicketDoesNotExist);
 
-        // The null-forgiving cast throws InvalidOperationException when the original act has no
-        // sending person, while the role check below uses 0 for that case; the check runs before
+        // Both checks use 0 when the original act has no sending person; the check runs before
         // any lookup of person or section.
         if (
-            !personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, (int)sendingAct.liActFromPersonId!) &&
+            !personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, sendingPersonId) &&
             !personRightsService.HaveTicketRole(
                 sendingPersonId,
                 sendingAct.liActHdTicketId,
@@ -354,7 +354,7 @@ public partial class NotificationService : ServiceBase, INotificationService
 
                         // Sender's own address is compared trimmed and case-insensitively, so a
                         // requester replying is not re-notified.
-                        if (recepientMailAddress.Address.Trim().ToLower() == act.sActFromEmail.Trim().ToLower() ||
+                        if (recepientMailAddress.Address.Trim().ToLower() == (act.sActFromEmail ?? "").Trim().ToLower() ||
                            actTolowered.Contains(recepientMailAddress.Address.Trim().ToLower()) ||
                            actCclowered.Contains(recepientMailAddress.Address.Trim().ToLower())
                         )

@@ -348,7 +348,7 @@ namespace Mimerex.API.SD.Service
             var t = TemplateExtensions.Wrap("Impact");
             if (body.Contains(t) || htmlBody.Contains(t) || subject.Contains(t))
             {
-                var replacement = model.ImpactName;
+                var replacement = model?.ImpactName;
                 subject = subject.Replace(t, replacement);
                 body = body.Replace(t, replacement);
                 htmlBody = htmlBody.Replace(t, replacement);
@@ -356,7 +356,7 @@ namespace Mimerex.API.SD.Service
             t = TemplateExtensions.Wrap("Urgency");
             if (body.Contains(t) || htmlBody.Contains(t) || subject.Contains(t))
             {
-                var replacement = model.UrgencyName;
+                var replacement = model?.UrgencyName;
                 subject = subject.Replace(t, replacement);
                 body = body.Replace(t, replacement);
                 htmlBody = htmlBody.Replace(t, replacement);
@@ -364,7 +364,7 @@ namespace Mimerex.API.SD.Service
             t = TemplateExtensions.Wrap("Priority");
             if (body.Contains(t) || htmlBody.Contains(t) || subject.Contains(t))
             {
-                var replacement = model.PriorityName;
+                var replacement = model?.PriorityName;
                 subject = subject.Replace(t, replacement);
                 body = body.Replace(t, replacement);
                 htmlBody = htmlBody.Replace(t, replacement);
@@ -372,7 +372,7 @@ namespace Mimerex.API.SD.Service
             t = TemplateExtensions.Wrap("RelatedAccountId");
             if (body.Contains(t) || htmlBody.Contains(t) || subject.Contains(t))
             {
-                var replacement = accountRepository.GetById(relatedAccountId).sAccount;
+                var replacement = accountRepository.GetById(relatedAccountId)?.sAccount;
                 subject = subject.Replace(t, replacement);
                 body = body.Replace(t, replacement);
                 htmlBody = htmlBody.Replace(t, replacement);

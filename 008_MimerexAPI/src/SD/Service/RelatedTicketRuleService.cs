@@ -396,7 +396,7 @@ namespace Mimerex.API.SD.Service
                 {
                     // The table with the "ticket-table" class is stripped from the parent's first
                     // act, so the ticket summary table is not repeated in the new description.
-                    var html = RemoveTicketTable(actRepository.GetById(mainTicket.liHdTicketStartingActId.Value).ActHtml); // this no longer includes the main ticket table
+                    var html = actRepository.GetById(mainTicket.liHdTicketStartingActId.Value).ActHtml is { } actHtml ? RemoveTicketTable(actHtml) : null; // this no longer includes the main ticket table
 
                     // [$@Description$] is replaced only when the parent has a starting act. A null
                     // act HTML becomes "-".

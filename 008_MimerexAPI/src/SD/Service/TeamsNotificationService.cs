@@ -327,7 +327,8 @@ namespace Mimerex.API.SD.Service
                 // 2. If the message is sent from solver (or approver), notify requester
                 if (forwardMessages)
                 {
-                    if(!(requester?.bPersonAccountDisabled ?? true))
+                    if(!(requester?.bPersonAccountDisabled ?? true)
+                        && !(act.liActFromPersonId == ticket.liHdTicketSolverPersonId && sendNewMessageNotification == -1))
                         CheckAndSendSingle(requester, ticket, nameof(Localization.MessageReceivedShortAlert));
                 }
             }

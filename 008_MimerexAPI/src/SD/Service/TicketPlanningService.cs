@@ -142,7 +142,7 @@ namespace Mimerex.API.SD.Service
                             string mHdTicketNotice = (string)row["mHdTicketNotice"];
                         }
 
-                        string mHdTicketNoticeHtml = row["mHdTicketNotice"] == DBNull.Value ? "" : (string)row["mHdTicketNoticeHtml"];
+                        string mHdTicketNoticeHtml = row["mHdTicketNoticeHtml"] == DBNull.Value ? "" : (string)row["mHdTicketNoticeHtml"];
 
                         Database.tHdTicket ticket = new Database.tHdTicket
                         {

@@ -265,7 +265,7 @@ ORDER BY COLUMN_NAME ASC", new { tableName = type.Name}, transaction).ToHashSet(
 
             // Property names go into the DDL without brackets, so each one must be a valid bare
             // SQL identifier.
-            stringBuilder.Append($"    {prop.Name} {propTypeString}{(nullable ? " null" : " not null")},\n");
+            stringBuilder.Append($"    {ParsePropNameToColName(prop.Name)} {propTypeString}{(nullable ? " null" : " not null")},\n");
         }
         // Removes the trailing ",\n" of the last column. A type with no mapped properties gives an
         // empty column list, and SQL Server rejects that statement.

@@ -29,9 +29,15 @@ namespace Mimerex.API.Utils
         {
             public override T? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
             {
-                // Reading hands back to the serializer with the same options, so DataMember names
-                // are not honoured on input.
-                return JsonSerializer.Deserialize<T>(ref reader, options);
+                // Reading hands back to the serializer with a copy of the options without this factory,
+                // so DataMember names are not honoured on input.
+                var innerOptions = new JsonSerializerOptions(options);
+                for (int i = innerOptions.Converters.Count - 1; i >= 0; i--)
+                {
+                    if (innerOptions.Converters[i] is DataContractJsonConverter)
+                        innerOptions.Converters.RemoveAt(i);
+                }
+                return JsonSerializer.Deserialize<T>(ref reader, innerOptions);
             }
 
             public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)

@@ -43,9 +43,8 @@ namespace Mimerex.API.Utils
 			var exceptions = new List<Exception>();
 			var timeWrapper = new TimeSpanWrapper(retryInterval);
 
-			// With the default maxAttemptCount of 0 the action never runs and an empty
-			// AggregateException is thrown.
-			for (var attempted = 0; attempted < maxAttemptCount; attempted++)
+			// The action always runs at least once, even with the default maxAttemptCount of 0.
+			for (var attempted = 0; attempted == 0 || attempted < maxAttemptCount; attempted++)
 			{
 				try
 				{

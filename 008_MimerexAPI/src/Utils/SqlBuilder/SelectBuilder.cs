@@ -417,7 +417,7 @@ public partial class SelectBuilder
         {
             // Each condition is joined with AND on a new line; multi-line conditions are
             // re-indented to the current nesting.
-            var conditions = string.Join($"\n  {indent}AND ", _whereConditions.Select(w => GetIndentedExpression(w.Expression, indent)));
+            var conditions = string.Join($"\n  {indent}AND ", _whereConditions.Select(w => "(" + GetIndentedExpression(w.Expression, indent) + ")"));
             sb.Append($"{indent}WHERE {conditions}");
         }
 
@@ -807,9 +807,9 @@ public partial class SelectBuilder
             if (!SortNullLast)
                 return $"{columnName} {direction}";
 
-            // Nulls-last sorting adds a 0/1 key before the column; with DESC the 1 for nulls sorts
-            // first, so nulls come first.
-            return $"(CASE WHEN {columnName} IS NULL THEN 1 ELSE 0 END) {direction}, {columnName} {direction}";
+            // Nulls-last sorting adds a 0/1 key before the column; the key is always ascending, so
+            // the 1 for nulls sorts last.
+            return $"(CASE WHEN {columnName} IS NULL THEN 1 ELSE 0 END) ASC, {columnName} {direction}";
         }
     }
 

@@ -78,9 +78,10 @@ public static class StringExtensions
 
             switch (letter)
             {
-                // A literal '%', '[' or ']' is prefixed with a backslash, e.g. "50%" becomes
+                // A literal '%', '_', '[' or ']' is prefixed with a backslash, e.g. "50%" becomes
                 // "50\%".
                 case '%':
+                case '_':
                 case '[':
                 case ']':
                     sb.Append('\\').Append(letter);

@@ -1032,7 +1032,7 @@ namespace Mimerex.Global
 
                 float floatValue;
 
-                if (float.TryParse(value, out floatValue))
+                if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatValue))
                 {
                     result = floatValue;
                 }

@@ -49,12 +49,13 @@ namespace Mimerex.Apps
             // Removal and first-time compilation must run before recompiling changed scripts,
             // because the returned dictionary is used to skip scripts already compiled in this
             // refresh.
+            DateTime refreshStart = DateTime.UtcNow;
             IDictionary<int, Script> compiledScripts = RemoveDisabledAndRemovedScripts();
             RecompileChangedScripts(compiledScripts);
-            // The timestamp is taken after the recompilation, so a script changed while
-            // compilation is running may have an earlier change time and be missed by the next
+            // The timestamp is taken before the repository is read, so a script changed while
+            // compilation is running has a later change time and is picked up by the next
             // GetChangedCompilable call.
-            LastCompilation = DateTime.UtcNow;
+            LastCompilation = refreshStart;
         }
 
         /// <summary>

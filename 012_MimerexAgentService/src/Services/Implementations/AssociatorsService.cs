@@ -133,13 +133,14 @@ namespace Mimerex.AgentService.Services.Implementations
                 if (deviceId != null)
                 {
                     string assocKey;
+                    var escapedId = deviceId.Replace("\\", "\\\\").Replace("'", "\\'");
                     if (associator.Value != "Win32_PhysicalMemoryArray")
                     {
-                        assocKey = $"{{{mbo.Path.ClassName}.DeviceID='{deviceId}'}}";
+                        assocKey = $"{{{mbo.Path.ClassName}.DeviceID='{escapedId}'}}";
                     }
                     else
                     {
-                        assocKey = $"{{{mbo.Path.ClassName}.Tag='{deviceId}'}}";
+                        assocKey = $"{{{mbo.Path.ClassName}.Tag='{escapedId}'}}";
                     }
 
                     string replaceString = Regex.Replace(associator.Key, wmiClassPattern, assocKey);

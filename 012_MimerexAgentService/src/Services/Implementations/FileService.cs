@@ -366,7 +366,7 @@ namespace Mimerex.AgentService.Services.Implementations
             logger.LogInformation("Scanning Users' AppData directories...");
             try
             {
-                var usersDirectory = Path.Combine(GetMasterSystemDrive(), "Users");
+                var usersDirectory = $"{GetMasterSystemDrive()}\\Users";
                 if (!Directory.Exists(usersDirectory))
                 {
                     logger.LogDebug($"Users' folder not found: {usersDirectory}");
@@ -428,9 +428,8 @@ namespace Mimerex.AgentService.Services.Implementations
         {
             var masterDiskDrive = Environment.GetEnvironmentVariable("SystemDrive");
 
-            // Returns "C:" without a trailing separator, so callers add "\\" or use Path.Combine.
-            // Path.Combine("C:", "Users") gives "C:Users", which is relative to that drive's
-            // current directory.
+            // Returns "C:" without a trailing separator, so callers add "\\"; Path.Combine("C:",
+            // "Users") would give "C:Users", which is relative to that drive's current directory.
             return masterDiskDrive != null ? masterDiskDrive : "C:";
         }
 

@@ -186,13 +186,13 @@ public class LinkService : ServiceBase, ILinkService
     /// </summary>
     private string CorrectProgramFilesPath(string path)
     {
-        if (path.Contains("Program Files") && !File.Exists(path))
+        if (path.Contains("Program Files", StringComparison.OrdinalIgnoreCase) && !File.Exists(path))
         {
             // The (x86) form has to be tested first, because it also contains "Program Files".
-            if (path.Contains("Program Files (x86)"))
-                path = path.Replace("Program Files (x86)", "Program Files");
-            else if (path.Contains("Program Files"))
-                path = path.Replace("Program Files", "Program Files (x86)");
+            if (path.Contains("Program Files (x86)", StringComparison.OrdinalIgnoreCase))
+                path = path.Replace("Program Files (x86)", "Program Files", StringComparison.OrdinalIgnoreCase);
+            else if (path.Contains("Program Files", StringComparison.OrdinalIgnoreCase))
+                path = path.Replace("Program Files", "Program Files (x86)", StringComparison.OrdinalIgnoreCase);
         }
 
         return path;

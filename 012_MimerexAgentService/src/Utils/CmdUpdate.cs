@@ -133,6 +133,7 @@ public static class CmdUpdate
         {
             if (esc)
             {
+                sb.Append('\\');
                 sb.Append(c);
                 esc = false;
             }

@@ -45,9 +45,9 @@ namespace Mimerex.Scim.Utils
 
             if (!string.IsNullOrEmpty(group.Identifier))
             {
-                role = API.Common.DbProperty.Scim_UseOldGroupIdentifiers
+                role = (API.Common.DbProperty.Scim_UseOldGroupIdentifiers
                     ? API.Common.Role.GetByAzureObjectId(group.Identifier)
-                    : API.Common.Role.GetById(FromRoleString(group.Identifier));
+                    : API.Common.Role.GetById(FromRoleString(group.Identifier))) ?? role;
             }
 
             role.AzureAdObjectId = group.ExternalIdentifier;

@@ -24,7 +24,7 @@ namespace Mimerex.PortalLibs
         public static int AuthorizeApp(SqlConnection con, SqlTransaction trans, string login, string password)
         {
             string sql = "SELECT iPersonId from tPerson where LOWER(sPersonLogin) = LOWER(@login) and App = 1 and bPersonAccountDisabled = 0 and dPersonRemoved is null";
-            using (SqlCommand cmd = new SqlCommand(sql, con))
+            using (SqlCommand cmd = new SqlCommand(sql, con, trans))
             {
                 cmd.Parameters.Add("@login", System.Data.SqlDbType.NVarChar, 255).Value = login;
                 using (SqlDataReader drd = cmd.ExecuteReader())
@@ -100,7 +100,7 @@ AND ISNULL(PFL.Guest,0) = 0 AND p.App = 0";
         public static bool IsPasswordExpired(int personId, SqlConnection con, SqlTransaction trans)
         {
             int maxAge = 0;
-            using (SqlCommand cmd = new SqlCommand("SELECT ISNULL(iPropertyValue, 0) FROM tProperty WHERE sProperty='PasswordMaximumAgeDays'", con))
+            using (SqlCommand cmd = new SqlCommand("SELECT ISNULL(iPropertyValue, 0) FROM tProperty WHERE sProperty='PasswordMaximumAgeDays'", con, trans))
             {
                 maxAge = cmd.ExecuteScalar() as int? ?? 0;
             }
@@ -108,7 +108,7 @@ AND ISNULL(PFL.Guest,0) = 0 AND p.App = 0";
             {
                 string sql = @"select top 1 case when GETUTCDATE() > dateadd(day, @maxAge, SinceDate) then 1 else 0 end expired 
                         from PersonPasswordHistory where PersonId = @personId order by SinceDate desc";
-                using (SqlCommand cmd = new SqlCommand(sql, con))
+                using (SqlCommand cmd = new SqlCommand(sql, con, trans))
                 {
                     cmd.Parameters.Add("@maxAge", System.Data.SqlDbType.Int).Value = maxAge;
                     cmd.Parameters.Add("@personId", System.Data.SqlDbType.Int).Value = personId;
@@ -165,7 +165,7 @@ AND ISNULL(PFL.Guest,0) = 0 AND p.App = 0";
             string[] DcS = LoginWithDomain.Split('.');
 
             string LdapServer = "";
-            using (SqlCommand cmd = new SqlCommand("SELECT ISNULL((SELECT TOP 1 sPropertyValue FROM tProperty WHERE sProperty='Authentication.LdapServer'), 'LDAP://')", connection))
+            using (SqlCommand cmd = new SqlCommand("SELECT ISNULL((SELECT TOP 1 sPropertyValue FROM tProperty WHERE sProperty='Authentication.LdapServer'), 'LDAP://')", connection, transaction))
             {
                 LdapServer = (string)cmd.ExecuteScalar();
             }

@@ -75,10 +75,6 @@ namespace Mimerex.Snmp.Scanner.Tasks.Implementation
                 {
                     logger.LogInformation("Starting task: {ClassName}.", task.GetType());
                     runningTask = task.RunAsync(cancellationToken);
-                    // The continuation runs on success, fault or cancellation of the task. Because
-                    // it is registered with the token, it is skipped once shutdown has begun, so
-                    // nothing restarts then.
-                    runningTask.ContinueWith(t => RestartLogic(t, cancellationToken), cancellationToken);
                 }
                 else
                 {
@@ -92,6 +88,11 @@ namespace Mimerex.Snmp.Scanner.Tasks.Implementation
                     // InactiveTaskCheck picks up only such models.
                     taskModels.Add(new TaskModel(task, runningTask));
                 }
+
+                // The continuation runs on success, fault or cancellation of the task. Because
+                // it is registered with the token, it is skipped once shutdown has begun, so
+                // nothing restarts then.
+                runningTask?.ContinueWith(t => RestartLogic(t, cancellationToken), cancellationToken);
 
                 // Wait a bit before running next task.
                 if (!Environment.UserInteractive)
@@ -257,9 +258,10 @@ namespace Mimerex.Snmp.Scanner.Tasks.Implementation
 
                     if (!tasksModelToCheck.Any())
                     {
-                        // With no idle model, the loop waits for cancellation instead of polling,
-                        // and then exits.
-                        cancellationToken.WaitHandle.WaitOne();
+                        // With no idle model, the loop waits one interval or until cancellation,
+                        // and then checks again.
+                        cancellationToken.WaitHandle.WaitOne(TimeSpan.FromMinutes(InactiveCheckIntervalMinutes));
+                        continue;
                     }
 
                     // Try to restart task.
@@ -329,13 +331,13 @@ namespace Mimerex.Snmp.Scanner.Tasks.Implementation
             taskModel.IncreaseRestartDelay();
 
             var newTask = taskModel.Task.RunAsync(cancellationToken);
+            // The model must point at the new task, because the next RestartLogic finds its model
+            // by task reference.
+            taskModel.RunningTask = newTask;
             if (!supressContinuation)
             {
                 newTask.ContinueWith(t => RestartLogic(t, cancellationToken), cancellationToken);
             }
-            // The model must point at the new task, because the next RestartLogic finds its model
-            // by task reference.
-            taskModel.RunningTask = newTask;
         }
     }
     #nullable restore

@@ -27,7 +27,7 @@ namespace Mimerex.Snmp.Scanner.Utils
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             int retryCount = 0;
-            await WaitIfNeeded();
+            await WaitIfNeeded(cancellationToken);
 
             var response = await base.SendAsync(request, cancellationToken);
 
@@ -52,7 +52,7 @@ namespace Mimerex.Snmp.Scanner.Utils
 
                 logger.LogDebug("Request ended with code 429. Retry counter: {retryCount}", retryCount);
 
-                await WaitIfNeeded();
+                await WaitIfNeeded(cancellationToken);
                 response = await base.SendAsync(request, cancellationToken);
                 retryCount++;
             }
@@ -61,7 +61,7 @@ namespace Mimerex.Snmp.Scanner.Utils
             return response;
         }
 
-        private async ValueTask WaitIfNeeded()
+        private async ValueTask WaitIfNeeded(CancellationToken cancellationToken)
         {
             var holdUntilUnixSeconds = Interlocked.Read(ref HoldUntilUnixSeconds);
             if (holdUntilUnixSeconds <= 0)
@@ -76,7 +76,7 @@ namespace Mimerex.Snmp.Scanner.Utils
             if (timeToWait > TimeSpan.Zero)
             {
                 logger.LogDebug("Request waiting for {timeToWait} seconds.", timeToWait.TotalSeconds);
-                await Task.Delay(timeToWait);
+                await Task.Delay(timeToWait, cancellationToken);
                 return;
             }
 

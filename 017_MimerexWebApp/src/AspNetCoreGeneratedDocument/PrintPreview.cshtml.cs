@@ -213,7 +213,7 @@ Write(Html.HiddenFor(m => m.Html));
 #nullable restore
 #line 81 "..\..\Views\AM\Print\PrintPreview.cshtml"
                             // The "o" format writes a round-trip ISO 8601 timestamp.
-                            Write(Model.XmlInfo.IssuedDate.ToString("o"));
+                            Write(Html.Raw(Model.XmlInfo.IssuedDate.ToString("o")));
 
 #line default
 #line hidden

@@ -217,7 +217,7 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
 #nullable disable
-                WriteLiteral("\", { \'sectionId\': sectionId }, function () {\r\n                refreshGridAndSectionsFromPopup();\r\n            });\r\n        }\r\n\r\n        gridSettings.$grid.on(\'dblclickRow\', function (e, key, data) {\r\n            if (data.iSlaRightsId == sectionId)\r\n                editSectionSlasRights(data.iSlaRightsId);\r\n        });\r\n    </script>\r\n");
+                WriteLiteral("\", { \'sectionId\': sectionId }, function () {\r\n                refreshGridAndSectionsFromPopup();\r\n            });\r\n        }\r\n\r\n        gridSettings.$grid.on(\'dblclickRow\', function (e, key, data) {\r\n            if (!data.SlaRightsSectionName)\r\n                editSectionSlasRights(data.iSlaRightsId);\r\n        });\r\n    </script>\r\n");
             }
             );
         }

@@ -477,6 +477,7 @@ Write(Model.Grid.SafeName);
         });
 
         gridSettings.$grid.on('unhighlight', function () {
+            approvalItemHelper.addItems();
             approvalItemHelper.setCommands();
         });
 

@@ -113,7 +113,7 @@ namespace Mimerex.API.SD.Service.Implementation
 			// The ticket is saved here only when ChangeDeadline reports that the deadline service
 			// did not save it (no deadline change or a deadline set by the user), so it is saved
 			// only once.
-			if (ChangeDeadline(ticket, slaLoc, sectionLanguage, reason))
+			if (ChangeDeadline(ticket, slaLoc, sectionLanguage, reason, cost))
 				ticketRepository.Update(ticket);
 
 			ticketChangeService.NewChange(ticketId, currentPersonService.Get().iPersonId, "liHdTicketSlaId", originalSlaLoc.iSlaId, slaLoc.iSlaId);
@@ -129,7 +129,7 @@ namespace Mimerex.API.SD.Service.Implementation
 
 		#region Protected methods
 
-		protected bool ChangeDeadline(tHdTicket ticket, vSlaLoc newSlaLoc, System.Globalization.CultureInfo sectionLanguage, Ticket.ChangeSlaReason reason)
+		protected bool ChangeDeadline(tHdTicket ticket, vSlaLoc newSlaLoc, System.Globalization.CultureInfo sectionLanguage, Ticket.ChangeSlaReason reason, CostModel cost)
 		{
 			Log.Trace("Change");
 
@@ -166,7 +166,7 @@ namespace Mimerex.API.SD.Service.Implementation
 			var message = new HtmlTextModel(propertyRepository.AddHtmlTags(slaChange));
 			// Returns true only when the deadline service made no change (result 0), because a
 			// real change already saved the ticket.
-			return deadlineService.Change(ticket, newDeadline, message, null, Ticket.ChangeDeadlineFlags.None) == 0;
+			return deadlineService.Change(ticket, newDeadline, message, cost, Ticket.ChangeDeadlineFlags.None) == 0;
 		}
 		#endregion
 	}

@@ -736,14 +736,15 @@ public partial class NotificationService : ServiceBase, INotificationService
 
                 helper.AddContentToEmail(ref mailMessage, messageBodyText, messageBody, attachments);
                 helper.AddXMimerexMessageIdHeader(ref mailMessage);
-                //NDR zprávy
-                mailMessage.Headers.Add("Auto-Submitted", "auto-generated");
-                //Specifické záhlaví aplikace
-                mailMessage.Headers.Add("X-Mimerex-Auto-Submitted", "auto-generated");
             }
 
+            //NDR zprávy
+            mailMessage.Headers.Add("Auto-Submitted", "auto-generated");
+            //Specifické záhlaví aplikace
+            mailMessage.Headers.Add("X-Mimerex-Auto-Submitted", "auto-generated");
+
             // The message is sent and saved even when the custom template was used; the
-            // Auto-Submitted headers are set only in the default branch.
+            // Auto-Submitted headers are set in either case.
             helper.SendEmail(mailMessage);
 
             helper.SaveMailMessageNotificationToDb(mailMessage, ticketId, false);

@@ -120,16 +120,16 @@ internal class SlaService(
         var slaDeadlineHoursChanged = updatedSla.nSlaDeadlineHours != oldSla.nSlaDeadlineHours;
         var slaOpeningHoursChanged = updatedSla.liOpeningHoursId != oldSla.liOpeningHoursId;
 
-        // Shifted deadlines are also updated when only opening hours changed. In that case the
-        // alert type list stays empty.
+        // A change of opening hours moves both targets, so it recalculates both and rebuilds
+        // both alert types.
         var updateShiftedDeadline = slaReactionHoursChanged || slaDeadlineHoursChanged || slaOpeningHoursChanged;
         var ticketAlertTypeIds = new List<int>();
-        if (slaReactionHoursChanged)
+        if (slaReactionHoursChanged || slaOpeningHoursChanged)
         {
             ticketAlertTypeIds.Add((int)eTicketAlertType.ReactionAlert);
         }
 
-        if (slaDeadlineHoursChanged)
+        if (slaDeadlineHoursChanged || slaOpeningHoursChanged)
         {
             ticketAlertTypeIds.Add((int)eTicketAlertType.DeadlineAlert);
         }
@@ -147,13 +147,13 @@ internal class SlaService(
             {
                 // Reaction and deadline targets are recalculated before the shifted deadline,
                 // which is updated from them for the same chunk.
-                if (slaReactionHoursChanged)
+                if (slaReactionHoursChanged || slaOpeningHoursChanged)
                 {
                     await slaRepository.RecalculateFirstReactionAsync(chunk, updatedSla.liOpeningHoursId, updatedSla.nSlaReactionHours, cancellationToken);
                     cancellationToken.ThrowIfCancellationRequested();
                 }
 
-                if (slaDeadlineHoursChanged)
+                if (slaDeadlineHoursChanged || slaOpeningHoursChanged)
                 {
                     await slaRepository.RecalculateDeadlineAsync(chunk, updatedSla.liOpeningHoursId, updatedSla.nSlaDeadlineHours, cancellationToken);
                     cancellationToken.ThrowIfCancellationRequested();

@@ -58,9 +58,8 @@ namespace Mimerex.API.SD.Service
             if (tasks.Any())
             {
                 var timeZone = GetTimeZoneForTicket(ticketId);
-                // The Select is lazy, so the conversion runs each time the result is enumerated. A
-                // second pass over the result converts the already-local values again.
-                tasks = tasks.Select(t => { ConvertTaskDueDateToLocal(t, timeZone); return t; });
+                // The result is materialized, so the conversion runs once, here, before returning.
+                tasks = tasks.Select(t => { ConvertTaskDueDateToLocal(t, timeZone); return t; }).ToList();
             }
             return tasks;
         }

@@ -94,4 +94,21 @@ public class MergeTicketsTests() : SdDatabase("sdmerge")
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.TicketRelation WHERE BeginHdTicketId = {other} AND EndHdTicketId = {destination}"));
     }
 
+    [Fact]
+    public void RemovingTheRelationThatClosesACycleKeepsTheSourcesOtherRelations()
+    {
+        var ids = CreateTickets();
+        int destination = ids[0], source = ids[1], other = ids[2];
+        // source -> other -> destination closes a loop once the source is the destination; a second
+        // dependency type from the source to the same ticket closes none.
+        int dependsTypeId = Scalar("INSERT dbo.TicketRelationType (BeginName, EndName, Cyclic, Directional) VALUES (N'Blocks', N'Blocked by', 0, 1); SELECT SCOPE_IDENTITY()");
+        int followsTypeId = Scalar("INSERT dbo.TicketRelationType (BeginName, EndName, Cyclic, Directional) VALUES (N'Precedes', N'Follows', 0, 1); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.TicketRelation (BeginHdTicketId, EndHdTicketId, TicketRelationTypeId, Created) VALUES ({source}, {other}, {dependsTypeId}, GETUTCDATE()), ({other}, {destination}, {dependsTypeId}, GETUTCDATE()), ({source}, {other}, {followsTypeId}, GETUTCDATE()); SELECT 1");
+
+        Tickets.Merge(new List<int> { source }, destination, true);
+
+        Assert.Equal(0, Scalar($"SELECT COUNT(*) FROM dbo.TicketRelation WHERE BeginHdTicketId = {destination} AND EndHdTicketId = {other} AND TicketRelationTypeId = {dependsTypeId}"));
+        Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.TicketRelation WHERE BeginHdTicketId = {destination} AND EndHdTicketId = {other} AND TicketRelationTypeId = {followsTypeId}"));
+    }
+
 }

@@ -126,4 +126,15 @@ public class SectionXmlExportImportTests() : SdDatabase("sdxml")
         Assert.False(string.IsNullOrEmpty(check.ErrorMessage));
         Assert.Empty(check.ImportPrintModel);
     }
+
+    [Fact]
+    public void ImportedPlaceholdersPointAtTheNewDocumentsEvenWhenTheIdsOverlap()
+    {
+        // Document 12 becomes 40 and document 40 becomes 50 on import.
+        var documents = new[] { new DocumentXmlModel { iDocumentId = 12, NewDocumentId = 40 }, new DocumentXmlModel { iDocumentId = 40, NewDocumentId = 50 } };
+
+        var html = DocumentXmlModel.ReplaceCidsInHtml("<img src=\"[$cid:12$]\"><img src=\"[$cid:40$]\">", documents);
+
+        Assert.Equal("<img src=\"[$cid:40$]\"><img src=\"[$cid:50$]\">", html);
+    }
 }

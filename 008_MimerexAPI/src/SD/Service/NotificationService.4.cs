@@ -142,7 +142,7 @@ public partial class NotificationService : ServiceBase, INotificationService
         // Both checks use 0 when the original act has no sending person; the check runs before
         // any lookup of person or section.
         if (
-            !personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, sendingPersonId) &&
+            !personRightsService.IsTicketApprovalAuthority(sendingPersonId, ticket.iHdTicketId) &&
             !personRightsService.HaveTicketRole(
                 sendingPersonId,
                 sendingAct.liActHdTicketId,
@@ -260,7 +260,7 @@ public partial class NotificationService : ServiceBase, INotificationService
         var mailMessage = new MailMessage();
         mailMessage.From = from;
 
-        var senderIsApprover = personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, (int)act.liActFromPersonId!);
+        var senderIsApprover = personRightsService.IsTicketApprovalAuthority((int)act.liActFromPersonId!, ticket.iHdTicketId);
 
         // Approvers are told of messages from anyone but another approver; the section mailbox and
         // the act's author are skipped.

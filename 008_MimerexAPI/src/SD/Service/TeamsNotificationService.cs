@@ -309,7 +309,7 @@ namespace Mimerex.API.SD.Service
             tPerson requester = personRepository.GetById(ticket.liHdTicketUserPersonId);
 
             // Requires act.liActFromPersonId to have a value; .Value throws otherwise.
-            bool isAuthority = personRightsRepository.IsTicketApprovalAuthority(ticket.iHdTicketId, act.liActFromPersonId.Value);
+            bool isAuthority = personRightsRepository.IsTicketApprovalAuthority(act.liActFromPersonId.Value, ticket.iHdTicketId);
 
             List<int> sentToIds = new List<int>();
             // Approvers are notified only when an approval exists and the sender is not an

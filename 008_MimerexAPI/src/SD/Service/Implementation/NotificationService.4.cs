@@ -32,7 +32,7 @@ namespace Mimerex.API.SD.Service.Implementation
             tHdTicket ticket = ticketRepository.GetById(replyAct.liActHdTicketId ?? 0) ?? throw new ArgumentException(Localization.TicketDoesNotExist);
             // No mail is sent when the original sender is an approval authority for the ticket, or
             // when they hold none of the solver or reader roles listed here.
-            if (personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, replyActPersonId)
+            if (personRightsService.IsTicketApprovalAuthority(replyActPersonId, ticket.iHdTicketId)
                 || !personRightsService.HaveTicketRole(replyActPersonId, originalAct.liActHdTicketId, null, PersonRights.TicketRoles.TicketSolver | personRightsService.SectionSolverTeamRoles() | PersonRights.TicketRoles.SectionReader | PersonRights.TicketRoles.TicketSolverGroupMember)) return;
             tPerson? replyPerson = personRepository.GetById(replyActPersonId);
             tHdSection section = sectionRepository.GetById(ticket.liHdTicketHdSectionId);
@@ -98,7 +98,7 @@ namespace Mimerex.API.SD.Service.Implementation
             var y = act.sActFromEmail ?? ""; if (y.Length == 0) y = act.sActFrom;
             var fromPersonId = act.CreatedByPersonId ?? 0;
             var yy = helper.CombineMailAddressList(yfrom, yfromcopy, y);
-            bool isApprovalAuthority = personRightsService.IsTicketApprovalAuthority(ticket.iHdTicketId, act.liActFromPersonId.Value);
+            bool isApprovalAuthority = personRightsService.IsTicketApprovalAuthority(act.liActFromPersonId.Value, ticket.iHdTicketId);
 
             //approval authority
             if (ticket.ApprovalId is not null && !isApprovalAuthority)

@@ -169,7 +169,7 @@ SET [Order] = NewOrder";
 		using (var scope = dbContext.GetScope())
 		{
 			// Source rows whose rule id is NULL are neither updated nor inserted.
-			string sql = @"DECLARE @ObjRuleId INT = 0;
+			string sql = @"DECLARE @ObjRuleId INT;
 DECLARE @FormerEmpRuleId INT;
 SELECT @ObjRuleId = id from ObjectRule where Name = @DefaultForDiscoveredDevicesRuleName and MimerexModuleId is not null
 SELECT @FormerEmpRuleId = id FROM ObjectRule WHERE Name = @DefaultForFormerEmployeesRuleName and MimerexModuleId is not null

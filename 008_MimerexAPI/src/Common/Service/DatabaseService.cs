@@ -173,9 +173,8 @@ namespace Mimerex.API.Common.Service {
             tPerson person;
             CultureInfo cultureInfo = null;
             var timezone = "";
-            // Only the ticket and person custom tables get the database culture and UTC zone for
-            // formatting; TicketStateCust passes a null culture and an empty zone.
-            if (tableName == "tHdTicketCust" || tableName == "tPersonCust") {
+            // The custom tables get the database culture and UTC zone for formatting.
+            if (tableName == "tHdTicketCust" || tableName == "tPersonCust" || tableName == "TicketStateCust") {
                 cultureInfo = dbRepository.GetCultureInfo();
                 timezone = TimeZoneInfo.Utc.Id;
             }

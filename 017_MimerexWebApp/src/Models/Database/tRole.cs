@@ -710,7 +710,7 @@ insert into tRoleRole (liRoleRoleRoleId, liRoleRoleMemberRoleId)
                         left join AzureAdTenant t on r.AzureAdTenantId=t.id
 	                    where r.sRole like '%' + @pattern + '%' collate Latin1_General_CI_AI
 		                    and r.iRoleId not in (select MemberRoleId from RoleMembers where 
-                                RoleMembers.RoleId = (SELECT iRoleId FROM tRole WHERE RoleBehaviorId = {0})
+                                RoleMembers.RoleId IN (SELECT iRoleId FROM tRole WHERE RoleBehaviorId = {0})
                             )
                     order by DisplayLine1 asc
                     option (maxrecursion 100)", 3);

@@ -195,7 +195,7 @@ namespace Mimerex.WebApp.Models.Groups
                         FROM tRole r
                         left join AzureAdTenant t on r.AzureAdTenantId=t.id
                         WHERE r.iRoleId not in (select MemberRoleId from RoleMembers where 
-                                RoleMembers.RoleId = (SELECT iRoleId FROM tRole WHERE RoleBehaviorId = @roleBehaviorId))";
+                                RoleMembers.RoleId IN (SELECT iRoleId FROM tRole WHERE RoleBehaviorId = @roleBehaviorId))";
                     // The value is bound as a parameter, and it must be named exactly as in the
                     // SQL above.
                     _whereParameters.Add("roleBehaviorId", 3, DbType.Int32);

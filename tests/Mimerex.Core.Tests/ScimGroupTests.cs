@@ -16,8 +16,11 @@ namespace Mimerex.Core.Tests;
 [Collection("LibraryLifecycle")]
 public class ScimGroupTests : IClassFixture<SqlServerFixture>
 {
+    readonly SqlServerFixture server;
+
     public ScimGroupTests(SqlServerFixture server)
     {
+        this.server = server;
         MimerexContext.DbContextProvider = new AsyncDbContextProvider(() => server.ConnectionString);
         ProviderSetting.ApplicationContextProvider = new ScimHost(server.ConnectionString);
     }
@@ -52,6 +55,19 @@ public class ScimGroupTests : IClassFixture<SqlServerFixture>
         Assert.Equal(404, notFound.StatusCode);
         Assert.Equal(403, forbidden.StatusCode);
         Assert.NotNull(await new GroupProvider(8).RetrieveAsync(new ResourceRetrievalParameters { ResourceIdentifier = id }, "c4"));
+    }
+
+    [Fact]
+    public async Task CreatedGroupGetsItsMemberOnceRegistrationIsClosed()
+    {
+        // A registered installation: the first-run registration is closed.
+        server.Execute("UPDATE dbo.tProperty SET iPropertyValue = 0 WHERE sProperty = N'AllowRegistration'");
+        using var scope = WiringTests.NewScope();
+        var personId = API.Common.Person.Create("Scim member", "scim.member", "scim.member@example.com", null, null);
+
+        var created = await new GroupProvider(10).CreateAsync(new Core2Group { DisplayName = "Scim with member", Members = new[] { new Member { Value = personId.ToString() } } }, "c1");
+
+        Assert.Contains(API.Common.Role.GetMembers(Role.FromRoleString(created.Identifier)), p => p.iPersonId == personId);
     }
 
     /// <summary>The SCIM host's context: no person signs in, the audit log names the application.</summary>

@@ -53,10 +53,9 @@ namespace Mimerex.Rest.Api.Models.SD
         public string MessageId { get; set; }
 
         /// <summary>
-        /// This attribute resolves to the System.Text.Json attribute type given the usings, yet
-        /// names a Newtonsoft converter; the EnumMember values set the lowerCamel wire names.
+        /// Newtonsoft writes these as the EnumMember strings, which set the lowerCamel wire names.
         /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(StringEnumConverter))]
         public enum KindEnum
         {
             [EnumMember(Value = "email")] Email = 1,

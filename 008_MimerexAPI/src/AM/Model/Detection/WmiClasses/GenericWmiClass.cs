@@ -127,10 +127,14 @@ namespace Mimerex.API.AM.Model.Detection.WmiClasses
             // convert from hex
             string uniString = "";
             // Each pair of hex digits becomes one character, 40 digits giving 20 characters.
-            // short.Parse throws if a pair is not hex.
+            // A pair that is not hex means the value is not an encoded serial, so "" is returned.
             for (int i = 0; i < 40; i += 2)
             {
-                uniString += (char)short.Parse(serialNumber.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
+                if (!short.TryParse(serialNumber.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out short b))
+                {
+                    return "";
+                }
+                uniString += (char)b;
             }
 
             // rearrange the SN so that the order is right to make a real SN out of it

@@ -119,9 +119,12 @@ namespace Mimerex.Service.Models.Detection.WmiClasses
             var hexSN = "";
             for (int i = 0; i < 40; i = i + 2)
             {
-                // Each pair of hex digits becomes one character; a non-hex pair throws
-                // FormatException.
-                UInt32 hex_to_num = Convert.ToUInt32(sourceSN.Substring(i, 2), 16); 
+                // Each pair of hex digits becomes one character; a non-hex pair means the value
+                // is not an encoded serial, so an empty string is returned.
+                if (!UInt32.TryParse(sourceSN.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out UInt32 hex_to_num))
+                {
+                    return "";
+                }
                 hexSN = hexSN + Convert.ToChar(hex_to_num).ToString();
             }
 

@@ -8,7 +8,7 @@ namespace Mimerex.API.AM.Model.Detection.WmiClasses
     class Win32NtLogEvent : WmiClassBase
     {
         /// <summary>
-        /// eventidentifier must be numeric, or Convert.ToInt32 throws; a missing value becomes 0.
+        /// eventidentifier must be numeric, or Convert.ToUInt32 throws; a missing value becomes 0.
         /// An unparsable date is stored as null.
         /// </summary>
         public override long Store(string wmiClassName, object dataObject, int detectId, IDetectionRepository detectionRepository, ILogger logger)
@@ -17,7 +17,7 @@ namespace Mimerex.API.AM.Model.Detection.WmiClasses
             {
                 DetectId = detectId,
                 EventDate = WbemObject.WmiDateToDateTime(GetPropertyValue(dataObject, "timegenerated")),
-                EventID = Convert.ToInt32(GetPropertyValue(dataObject, "eventidentifier")),
+                EventID = unchecked((int)Convert.ToUInt32(GetPropertyValue(dataObject, "eventidentifier"))),
                 Message = GetPropertyValue(dataObject, "message"),
             };
 

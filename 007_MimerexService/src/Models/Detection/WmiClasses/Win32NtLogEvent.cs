@@ -10,12 +10,12 @@ namespace Mimerex.Service.Models.Detection.WmiClasses
         public override long Store(string wmiClassName, XmlNode objectNode, int detectId, IDetectionRepository detectionRepository)
         {
             // Missing timegenerated or eventidentifier reach the converters as null;
-            // Convert.ToInt32(null) yields 0.
+            // Convert.ToUInt32(null) yields 0.
             var detectEventLog = new DetectEventLog
             {
                 DetectId = detectId,
                 EventDate = WbemObject.WmiDateToDateTime(GetPropertyValue(objectNode, "timegenerated")),
-                EventID = Convert.ToInt32(GetPropertyValue(objectNode, "eventidentifier")),
+                EventID = unchecked((int)Convert.ToUInt32(GetPropertyValue(objectNode, "eventidentifier"))),
                 Message = GetPropertyValue(objectNode, "message"),
             };
 

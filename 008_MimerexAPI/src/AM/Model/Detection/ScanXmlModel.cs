@@ -124,8 +124,8 @@ internal class ScanXmlModel : XmlDocument
         var length = invalidXmlString.Length;
         var validXmlString = new StringBuilder(length);
 
-        // NOTE: Invalid char at the beginning of the string. Deletes the first character only
-        for (int i = 1; i < length; i++)
+        // A leading byte-order mark is skipped; otherwise the loop starts at the first character.
+        for (int i = invalidXmlString[0] == '\uFEFF' ? 1 : 0; i < length; i++)
         {
             if (XmlConvert.IsXmlChar(invalidXmlString[i]))
             {
@@ -139,8 +139,7 @@ internal class ScanXmlModel : XmlDocument
             }
             else
             {
-                // An unpaired or invalid character becomes a numeric reference such as &#1;. The
-                // loop starts at index 1, so the first character is always dropped.
+                // An unpaired or invalid character becomes a numeric reference such as &#1;.
                 var charCode = "&#" + (int)invalidXmlString[i] + ";";
                 validXmlString.Append(charCode);
             }

@@ -307,8 +307,8 @@ namespace Mimerex.Service.Models.Detection
             int len = xmlString.Length;
             var stringBuilder = new StringBuilder(len);
 
-            // Starts at index 1, so the first UTF-16 unit is never copied.
-            for (int i = 1; i < len; i++)
+            // A leading byte-order mark is skipped; otherwise the loop starts at the first unit.
+            for (int i = xmlString[0] == '\uFEFF' ? 1 : 0; i < len; i++)
             {
                 if (XmlConvert.IsXmlChar(xmlString[i]))
                 {

@@ -145,7 +145,8 @@ namespace Mimerex.RestApi.Repositories.SD
                 ServiceIds 
 	            JOIN vHdSectionLoc s on s.iHdSectionId = ServiceIds.id
                 {(rightToRead ? $"JOIN tHdSectionCust customItems on s.iHdSectionId = customItems.liHdSectionId" : string.Empty)}
-                WHERE iHdSectionLocaleId = @localeId;
+                WHERE iHdSectionLocaleId = @localeId
+                ORDER BY {queryParams.OrderBy};
             {ServiceCatalogueDropTablePart(requesterId)}";
 
             return query;
@@ -299,10 +300,11 @@ namespace Mimerex.RestApi.Repositories.SD
 
             // Service ids are integers from the database or the caller, so they are written
             // straight into the INSERT; one row is produced per id, so an empty list would give
-            // invalid SQL, which is why at least one id is always present.
+            // invalid SQL, which is why at least one id is always present. One INSERT takes at
+            // most 1000 rows, so the ids go in blocks of 1000.
             return $@"
                 CREATE TABLE #foundServices (serviceId int not null);
-                INSERT INTO #foundServices values " + string.Join(", ", availableSections.Select(s => $"({s})")) + @";
+                " + string.Join(Environment.NewLine, availableSections.Chunk(1000).Select(block => "INSERT INTO #foundServices values " + string.Join(", ", block.Select(s => $"({s})")) + ";")) + @"
             ";
 
         }

@@ -67,5 +67,22 @@ namespace Mimerex.Context.Tests
 			}
 			Assert.Empty(server.Names("dbo.DisposedItems"));
 		}
+
+		[Fact]
+		public void MiddleScopeDisposedFirstClosesTheScopesAboveItAndLeavesTheOuterOne()
+		{
+			server.Execute("CREATE TABLE dbo.NestedItems (Id int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50) NOT NULL)");
+			using (var outer = MimerexContext.GetConnectionScope())
+			{
+				outer.BeginTransaction();
+				Insert(outer, "dbo.NestedItems", "outer");
+				var middle = MimerexContext.GetConnectionScope();
+				MimerexContext.GetConnectionScope();
+				middle.Dispose();
+				Insert(outer, "dbo.NestedItems", "after");
+				outer.CommitTransaction();
+			}
+			Assert.Equal(new[] { "outer", "after" }, server.Names("dbo.NestedItems"));
+		}
 	}
 }

@@ -6,7 +6,7 @@ using Xunit;
 namespace Mimerex.Tools.Tests;
 
 /// <summary>
-/// ImportAD (006) against a fresh database made from Database/ (ExportUtil and the version checks: Mimerex.Database.Tests).
+/// ImportAD (006) and the app sign-in of PortalLibs (014) against a fresh database made from Database/ (ExportUtil and the version checks: Mimerex.Database.Tests).
 /// </summary>
 public class ToolsDatabaseTests
 {
@@ -36,5 +36,19 @@ public class ToolsDatabaseTests
         Assert.Contains("Reading LDAP://127.0.0.1/DC=corp,DC=local", output);
         if (!OperatingSystem.IsWindows())
             Assert.Contains("System.DirectoryServices is not supported on this platform", output);
+    }
+
+    [Fact]
+    public void AppAccount_SignsInWithinTheCallersTransaction()
+    {
+        using var connection = new SqlConnection(TestSqlServer.NewDatabase("webperson"));
+        connection.Open();
+        using var transaction = connection.BeginTransaction();
+        using var insert = new SqlCommand(@"INSERT dbo.tPerson (sPerson, sPersonLogin, sPersonPswd, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            VALUES (N'api-client', N'api-client', @password, 0, 0, 0, 0, 0, 1, 0, 1033, 1, GETUTCDATE()); SELECT SCOPE_IDENTITY()", connection, transaction);
+        insert.Parameters.AddWithValue("@password", Mimerex.PortalLibs.WebPerson.CalculateSha1("pässword 1"));
+        int personId = Convert.ToInt32(insert.ExecuteScalar());
+
+        Assert.Equal(personId, Mimerex.PortalLibs.WebPerson.AuthorizeApp(connection, transaction, "api-client", "pässword 1"));
     }
 }

@@ -377,15 +377,15 @@ WHERE tHdTicket.iHdTicketId = @ticketId AND (tPerson.bPersonAccountDisabled = 1 
     }
 
     /// <summary>
-    /// Hands out an id by reading the next value and advancing the sequence. Two callers that are
-    /// not in the same serializing transaction could read the same value, so call it inside the
-    /// caller's transaction.
+    /// Hands out an id by locking the sequence row, then reading the next value and advancing the
+    /// sequence, so two callers in their own transactions can't read the same value.
     /// </summary>
     public int GetNextId()
     {
         Log.Trace("");
         using var scope = dbContext.GetScope();
         string sql = @"
+                    UPDATE TicketSequence SET NextTicketId = NextTicketId
                     DECLARE @nextId int = dbo.fnGetNextTicketId()
                     UPDATE TicketSequence SET NextTicketId = @nextId + 1
                     SELECT @nextId";

@@ -225,7 +225,7 @@ namespace Mimerex.Global
             for (int i = 0; i < value.Length; i++)
             {
                 char c = value[i];
-                if (c == '*' || c == '%' || c == '[' || c == ']')
+                if (c == '*' || c == '%' || c == '_' || c == '[' || c == ']')
                     sb.Append("[").Append(c).Append("]");
                 else if (c == '\'')
                     sb.Append("''");

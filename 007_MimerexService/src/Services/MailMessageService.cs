@@ -32,7 +32,7 @@ internal class MailMessageService : ServiceBase, IMailMessageService
     }
 
     /// <summary>
-    /// Builds the model in a fixed order; LoadFrom throws MissingSenderException when From is null,
+    /// Builds the model in a fixed order; LoadFrom throws MissingSenderException when From is empty,
     /// so a message without a sender never yields a model even after headers and body are loaded.
     /// </summary>
     public MyMailMessageModel Get(MailMessage mailMessage)
@@ -368,7 +368,7 @@ internal class MailMessageService : ServiceBase, IMailMessageService
 
     private void LoadFrom(MailMessage mailMessage, MyMailMessageModel myMailMessage)
     {
-        if (mailMessage.From != null)
+        if (mailMessage.From != null && mailMessage.From.Count > 0)
         {
             try
             {

@@ -122,7 +122,7 @@ public class AzureAdService : ServiceBase, IAzureAdService
                 string header = result.CreateAuthorizationHeader();
                 return header;
             }
-            catch (MsalClientException)
+            catch (Exception ex) when (ex is MsalClientException || (ex is AggregateException aggregate && aggregate.InnerException is MsalClientException))
             {
                 RemoveAppCache(applicationType, tenantId);
                 throw;

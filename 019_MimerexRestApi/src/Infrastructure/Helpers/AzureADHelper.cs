@@ -104,7 +104,7 @@ namespace Mimerex.RestApi.Infrastructure.Helpers
 
                 return value;
             }
-            catch (MsalClientException)
+            catch (Exception ex) when (ex is MsalClientException || (ex is AggregateException aggregate && aggregate.InnerException is MsalClientException))
             {
                 // Client-side MSAL errors evict the cached app so the next call rebuilds it from
                 // fresh configuration; the exception is rethrown.

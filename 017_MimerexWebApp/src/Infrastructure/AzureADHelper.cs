@@ -112,7 +112,7 @@ namespace Mimerex.WebApp.Infrastructure
                 var authenticationHeaderValue = authenticationResult.CreateAuthorizationHeader();
                 return authenticationHeaderValue;
             }
-            catch (MsalClientException)
+            catch (Exception ex) when (ex is MsalClientException || (ex is AggregateException aggregate && aggregate.InnerException is MsalClientException))
             {
                 RemoveAppCache(applicationType, tenantId);
                 throw;

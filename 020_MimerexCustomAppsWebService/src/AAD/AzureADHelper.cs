@@ -331,7 +331,7 @@ public class AzureADHelper
 
             return authHeader;
         }
-        catch (MsalClientException)
+        catch (Exception ex) when (ex is MsalClientException || (ex is AggregateException aggregate && aggregate.InnerException is MsalClientException))
         {
             // remove the application credentials from cache, this can occur only if the configuration changed
             RemoveAppCache(applicationType, tenantId);

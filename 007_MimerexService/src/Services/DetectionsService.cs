@@ -151,7 +151,7 @@ namespace Mimerex.Service.Services
             }
             catch (OperationCanceledException)
             {
-                // nothing to do
+                throw;
             }
             catch (CabinetOperationFailed cabEx)
             {

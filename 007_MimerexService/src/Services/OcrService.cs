@@ -66,8 +66,8 @@ namespace Mimerex.Service.Services
 
     /// <summary>
     /// Runs only when a start date is set and the feature is enabled. It returns early once today's
-    /// query count has reached the daily maximum. That check happens once per run, so a run can go
-    /// past the maximum by the documents it has already started.
+    /// query count has reached the daily maximum. That check is repeated before each chunk, so a run
+    /// can go past the maximum by one chunk at most.
     /// </summary>
     public async Task ProcessNewImagesAsync(CancellationToken cancellationToken)
     {
@@ -110,6 +110,11 @@ namespace Mimerex.Service.Services
         // repository returns nothing or when a chunk had a faulted or cancelled task.
         while (documentsForOcr.Any() && allDocumentsProcessedSuccessfully)
         {
+          if (externalServiceService.GetTodayValue(ExternalServiceType.AzureComputerVision, "Queries") >= maxQueriesPerDay)
+          {
+            break;
+          }
+
           // Reset on every chunk, so only the outcome of the last non-empty chunk decides whether
           // the starting id moves forward.
           allDocumentsProcessedSuccessfully = true;

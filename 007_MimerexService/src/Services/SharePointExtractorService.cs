@@ -127,15 +127,24 @@ namespace Mimerex.Service.Services
                         }
                         if (hasContentChanged) 
                         {
-                            // GetDocumentContent returns an empty string on any failure or
-                            // unsupported type. The chunks are then rebuilt from that empty text,
-                            // while the new CTag and time are already saved.
+                            // GetDocumentContent returns an empty string for an unsupported type
+                            // and null on a download or parsing failure.
                             var content = await GetDocumentContent(graphClient, file);
-                            var chunks = ContentChunks.GetChunks(content);
-                            await externalArticleService.UpdateChunksAsync(articleId, chunks, cancellationToken);
-                            // New files are counted only in newFileCount, not also as updated
-                            // content.
-                            if (!isNew) updatedContentCount++;
+                            if (content == null)
+                            {
+                                // Extraction failed: keep the stored chunks and clear the tag so the
+                                // file is processed again on the next run.
+                                articleToUpdate.CTag = string.Empty;
+                                externalArticleService.Update(articleToUpdate);
+                            }
+                            else
+                            {
+                                var chunks = ContentChunks.GetChunks(content);
+                                await externalArticleService.UpdateChunksAsync(articleId, chunks, cancellationToken);
+                                // New files are counted only in newFileCount, not also as updated
+                                // content.
+                                if (!isNew) updatedContentCount++;
+                            }
                         }
                         // Matched entries are removed so that only articles with no listed file
                         // are left for deletion. Files skipped by the null check above are never
@@ -197,10 +206,10 @@ namespace Mimerex.Service.Services
             catch (Exception ex)
             {
 
-                // Download errors are logged and turned into empty text, so one bad file does not
-                // stop the tenant sync.
+                // Download errors are logged and returned as null, so one bad file does not stop
+                // the tenant sync.
                 logger.LogError(ex, "Error processing file {FileName}", file.Name);
-                return string.Empty;
+                return null!;
             }
         }
 
@@ -230,7 +239,7 @@ namespace Mimerex.Service.Services
             catch (Exception ex)
             {
                 logger.LogError(ex, "Error extracting text content from file {FileName}", fileName);
-                return string.Empty;
+                return null!;
             }
         }
 

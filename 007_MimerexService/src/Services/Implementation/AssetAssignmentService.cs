@@ -223,9 +223,9 @@ public class AssetAssignmentService : ServiceBase, IAssetAssignmentService
 						continue;
 					}
 
-					// The attachment is created even when no template is configured, and it is
-					// passed to SendMessage empty in that case.
-					var att = new Attachment();
+					// The attachment is created only when a template is configured; otherwise the
+					// message is sent without one.
+					Attachment att = null;
 					if (settings.NotificationOfReturnedAssetPrintReportTemplateId != null)
 					{
 						//Get the handover protocol data for the print template
@@ -245,6 +245,7 @@ public class AssetAssignmentService : ServiceBase, IAssetAssignmentService
 						// The stream is disposed when the try block ends, which is after
 						// SendMessage has run.
 						using var ms = new MemoryStream(pdfAttachment);
+						att = new Attachment();
 						att.SetContent(ms, fileName, "application/pdf");
 					}
 					else
@@ -254,7 +255,7 @@ public class AssetAssignmentService : ServiceBase, IAssetAssignmentService
 
 					try
 					{
-						assetAssignmentService.SendMessage(senderAddress, message.Subject, message.Text, new List<string> { group.First().FromPersonEmail }, new List<Attachment> { att });
+						assetAssignmentService.SendMessage(senderAddress, message.Subject, message.Text, new List<string> { group.First().FromPersonEmail }, att != null ? new List<Attachment> { att } : null);
 						// Returned-asset rows are deleted only after a successful send, and in the
 						// same transaction. If the send fails, the rows remain and are retried on
 						// a later run.

@@ -83,9 +83,6 @@ namespace Mimerex.Service.Tasks.Interfaces
 				{
 					logger.LogInformation("Starting task: {ClassName}.", tm.Task.GetType());
 					taskToRun = tm.Task.RunAsync(token);
-					// The continuation runs on completion, fault or normal exit alike, and
-					// RestartLogic then starts the task again.
-					taskToRun.ContinueWith(t => RestartLogic(t, token), token);
 					tm.RunningTask = taskToRun;
 				}
 				else
@@ -97,6 +94,11 @@ namespace Mimerex.Service.Tasks.Interfaces
 				// threads, so it is always accessed under this lock.
 				lock (taskModels)
 					taskModels.Add(tm);
+
+				// The continuation runs on completion, fault or normal exit alike, and
+				// RestartLogic then starts the task again. It is registered once the model is
+				// listed, because RestartLogic finds the model by its task.
+				taskToRun?.ContinueWith(t => RestartLogic(t, token), token);
 
 				// Sleep is crutial to make IDs sequential in order of task Type name, because alphabetical ordering works in task parameter scope, and not everywhere else
 				if (!Environment.UserInteractive) Thread.Sleep(TimeSpan.FromSeconds(1));
@@ -243,12 +245,12 @@ namespace Mimerex.Service.Tasks.Interfaces
 			// and less often.
 			TaskModel.IncreaseRestartDelay();
 			var nextTask = TaskModel.Task.RunAsync(cancellationToken);
+			TaskModel.RunningTask = nextTask;
 			// On the second attempt from RestartLogic no continuation is attached, so a failure of
 			// that run is not restarted; InactiveTaskCheck also skips it because RunningTask stays
 			// set.
 			if (!supressContinuation)
 				nextTask.ContinueWith(t => RestartLogic(t, cancellationToken), cancellationToken);
-			TaskModel.RunningTask = nextTask;
 		}
 
 		private IEnumerable<TaskContext> GetTasks()

@@ -70,9 +70,6 @@ namespace Mimerex.Service.Tasks.Implementation
                     {
                         logger.LogInformation("Starting task: {ClassName}.", tm.Task.GetType());
                         taskToStart = tm.Task.RunAsync(cancellationToken);
-                        // Each run gets a restart continuation; it is cancelled with the token, so
-                        // after shutdown no restart is scheduled.
-                        taskToStart.ContinueWith(t => { RestartLogic(t, cancellationToken); }, cancellationToken);
                         tm.RunningTask = taskToStart;
                     }
                     else
@@ -85,6 +82,9 @@ namespace Mimerex.Service.Tasks.Implementation
                     {
                         taskModels.Add(tm);
                     }
+                    // Each run gets a restart continuation once its context is listed; it is
+                    // cancelled with the token, so after shutdown no restart is scheduled.
+                    taskToStart?.ContinueWith(t => { RestartLogic(t, cancellationToken); }, cancellationToken);
                     // Startups are staggered by one second when running as a service; interactive
                     // runs skip the wait.
                     if (!Environment.UserInteractive)
@@ -240,13 +240,12 @@ namespace Mimerex.Service.Tasks.Implementation
             taskModel.IncreaseRestartDelay();
 
             var newRunningTask = taskModel.Task.RunAsync(cancellationToken);
+            taskModel.RunningTask = newRunningTask;
 
             if (!supressContinuation)
             {
                 newRunningTask.ContinueWith(t => { RestartLogic(t, cancellationToken); }, cancellationToken);
             }
-
-            taskModel.RunningTask = newRunningTask;
         }
 
         /// <summary>

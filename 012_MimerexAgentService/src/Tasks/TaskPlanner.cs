@@ -46,8 +46,6 @@ namespace Mimerex.AgentService.Tasks
                     // RunAsync is not awaited; the returned Task object is stored and later used
                     // to find the model when it ends.
                     runningTask = task.RunAsync(cancellationToken);
-                    // We want to create new task, not to wait for it, the object reference is important
-                    runningTask.ContinueWith((t) => RestartLogic(t, cancellationToken), cancellationToken);
                 }
                 else
                 {
@@ -60,6 +58,10 @@ namespace Mimerex.AgentService.Tasks
                 {
                     taskModels.Add(new TaskModel(task, runningTask));
                 }
+
+                // We want to create new task, not to wait for it, the object reference is important;
+                // the continuation is attached once the model is listed, so RestartLogic finds it.
+                runningTask?.ContinueWith((t) => RestartLogic(t, cancellationToken), cancellationToken);
 
                 // under windows debugging (non interactive), starting first task too fast, DI will locks (Cannot resolve 'System.Guid'...)
                 // as workaround just wait for one sec
@@ -132,12 +134,12 @@ namespace Mimerex.AgentService.Tasks
                         tasks = [.. taskModels.Cast<TaskModel>().Where(t => t.RunningTask == null)];
                     }
 
-                    // With nothing inactive at this point, the loop blocks until cancellation
-                    // instead of polling.
+                    // With nothing inactive at this point, the loop waits one interval or until
+                    // cancellation, and then checks again.
                     if (tasks.Length == 0)
                     {
-                        // wait for cancel
-                        cancellationToken.WaitHandle.WaitOne();
+                        cancellationToken.WaitHandle.WaitOne(TimeSpan.FromMinutes(InactiveCheckIntervalMinutes));
+                        continue;
                     }
 
                     foreach (var task in tasks)
@@ -197,13 +199,13 @@ namespace Mimerex.AgentService.Tasks
             taskModel.IncreaseRestartDelay();
 
             var restart = taskModel.Task.RunAsync(cancellationToken);
+            // Replaced before the continuation is attached, so a restart that ends very quickly is
+            // still findable by reference.
+            taskModel.RunningTask = restart;
             if (!supressContinuation)
             {
                 restart.ContinueWith((t) => RestartLogic(t, cancellationToken), cancellationToken);
             }
-            // Replaced after the continuation is attached, so a restart that ends very quickly may
-            // not yet be findable by reference.
-            taskModel.RunningTask = restart;
         }
 
         // Collect and instantiate tasks from the current assembly

@@ -108,6 +108,19 @@ public class AgentServiceTests
     }
 
     [Fact]
+    public void UpdateBatch_KeepsTheBackslashOfADomainQualifiedProxyUser()
+    {
+        using var cmdLine = new CmdLine();
+        cmdLine.Parse(["/u", @"Proxy.Username=CORP\eva"]);
+        var current = new AgentStateModel("id", "code", DateTime.MinValue, 30, new());
+
+        var updated = CmdUpdate.PrepareAgentStateModel(cmdLine, current);
+
+        Assert.NotNull(updated);
+        Assert.Equal(@"CORP\eva", updated.ProxySettings.Username);
+    }
+
+    [Fact]
     public async Task Scan_IsGzippedCamelCaseJsonWithScanAndComputerInfo()
     {
         var scanService = new ScanService(NullLogger<ScanService>.Instance, null!, new FakeHw(), null!);

@@ -197,6 +197,26 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
     }
 
     [Fact]
+    public async Task SendNotificationOfReturnedAssetTask_WithoutAReportTemplateSendsNoAttachment()
+    {
+        int kind = AssetAssignment("SendNotificationOfReturnedAsset = 1, NotificationOfReturnedAssetPrintReportTemplateId = NULL");
+        int store = Node("Store", 42);
+        Person("Eva Mala", "eva@example.test");
+        int user = Node("Eva Mala", 7);
+        Execute("UPDATE dbo.NodeCust SET Email = N'eva@example.test' WHERE NodeId = @user", new { user });
+        int laptop = Node("Laptop 7", 1, user);
+        Execute("EXEC dbo.spUpdatePropertyValue @laptop, @kind, N'Pending'", new { laptop, kind });
+        Move(laptop, store);
+        Execute("UPDATE dbo.ReturnedAsset SET ChangeDate = DATEADD(hour, -2, GETUTCDATE())");
+
+        await Run("SendNotificationOfReturnedAssetTask");
+
+        var eml = Value("SELECT EmlMail FROM dbo.MailMessage");
+        Assert.True(eml != null, Logged);
+        Assert.Empty(Queued(eml!).Attachments);
+    }
+
+    [Fact]
     public async Task AssetCheckTask_AsksTheResponsiblePersonToConfirmAnAssetToBeChecked()
     {
         Mailing();

@@ -29,8 +29,7 @@ public static class Retry
     }
 
     /// <summary>
-    /// With maxAttemptCount 0 (the default) the loop never runs and an empty AggregateException is
-    /// thrown at once.
+    /// The action always runs at least once, even with the default maxAttemptCount of 0.
     /// </summary>
     public static async Task<T> Do<T>(
         Func<Task<T>> action,
@@ -43,7 +42,7 @@ public static class Retry
         var exceptions = new List<Exception>();
         TimeSpanWrapper timeWrapper = new TimeSpanWrapper(retryInterval);
 
-        for (int attempted = 0; attempted < maxAttemptCount; attempted++)
+        for (int attempted = 0; attempted == 0 || attempted < maxAttemptCount; attempted++)
         {
             try
             {

@@ -19,9 +19,15 @@ namespace Mimerex.API.Utils
 			Action<List<Exception>, TimeSpanWrapper> exceptionHandling = null,
 			Action retryLogging = null)
 		{
-			// async void: the caller cannot await this, and the final AggregateException is not
-			// delivered to the caller.
-			await Do<object>(async () => { await task(); return null; }, retryInterval, maxAttemptCount, exceptionHandling, retryLogging);
+			// async void: the caller cannot await this, so a final failure is not rethrown; each
+			// failure is reported only through exceptionHandling.
+			try
+			{
+				await Do<object>(async () => { await task(); return null; }, retryInterval, maxAttemptCount, exceptionHandling, retryLogging);
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		/// <summary>Does the specified task.</summary>

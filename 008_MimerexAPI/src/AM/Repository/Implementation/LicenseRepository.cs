@@ -179,7 +179,7 @@ where intLicHistId = @licenseId";
 			            lh.intLicHistId LicHistId,
 			            0 LicHistItemId,
 			            lh.txtDepartment Centre,
-			            case when lh.LicTypeId NOT IN (2,3) then lh.ValidLicCnt-count(1) else -1 end Cnt,
+			            case when lh.LicTypeId NOT IN (2,3) then lh.ValidLicCnt-count(lhi.intLicHistItemId) else -1 end Cnt,
 			            lh.AutoAssignFilter,
 			            lh.CoverPackPartsWithoutPackageInstalled,
 			            lh.OrganizationNodeId
@@ -907,7 +907,7 @@ where lh.intLicHistId=@licenseId",
 		{
 			Log.Trace("");
 
-			var scope = dbContext.GetScope();
+			using var scope = dbContext.GetScope();
 			await scope.Connection.ExecuteAsync(
 				new CommandDefinition(
 					commandText: @"delete eo
@@ -926,7 +926,7 @@ where lhi.intLicHistItemId is null",
 		{
 			Log.Trace("");
 
-			var scope = dbContext.GetScope();
+			using var scope = dbContext.GetScope();
 			return await scope.Connection.ExecuteScalarAsync<int>(
 				command: new CommandDefinition(
 					commandText: @"select count(*) from tblLicHist where IsValid=1 and [UId] is not null",
@@ -942,7 +942,7 @@ where lhi.intLicHistItemId is null",
 		{
 			Log.Trace("");
 
-			var scope = dbContext.GetScope();
+			using var scope = dbContext.GetScope();
 			return await scope.Connection.ExecuteScalarAsync<int>(
 				command: new CommandDefinition(
 					commandText: $@"select count(*)
@@ -970,11 +970,13 @@ from (
 		{
 			Log.Trace("");
 
-			var scope = dbContext.GetScope();
+			using var scope = dbContext.GetScope();
 			return await scope.Connection.ExecuteScalarAsync<int>(
 				command: new CommandDefinition(
-					commandText: @$"select
-	count(*)
+					commandText: @$"select count(*)
+from (
+select
+	lh.intLicHistId
 from tblLicHist lh
 	join tblLicHistItem i on i.lintLicHistId=lh.intLicHistId
 	join tblNode n on n.intNodeId=i.NodeId
@@ -984,7 +986,8 @@ from tblLicHist lh
 	join tblKindValue kv on kv.lintKindId=k.intKindId and kv.KindValueBehaviorId=1 and kv.txtValue=nc.AccountIsDisabled
 where lh.IsValid=1
 	and lh.UId is not null
-group by lh.intLicHistId",
+group by lh.intLicHistId
+	) lic",
 					parameters: null,
 					transaction: scope.Transaction,
 					flags: CommandFlags.Buffered,
@@ -997,7 +1000,7 @@ group by lh.intLicHistId",
 		{
 			Log.Trace("");
 
-			var scope = dbContext.GetScope();
+			using var scope = dbContext.GetScope();
 			await scope.Connection.ExecuteAsync(
 				command: new CommandDefinition(
 					commandText: $@"update ExternalObject

@@ -607,7 +607,7 @@ where prt.PrintReportTemplateTypeId = 6
 	and p.bPersonSystem = 0";
 		var cmd = new CommandDefinition(cmdSql, transaction: scope.Transaction, cancellationToken: cancellationToken);
 		var count = await scope.Connection.ExecuteScalarAsync<int>(cmd);
-		return count > 2;
+		return count > 0;
 	}
 
 	public async Task<int> GetNumberOfObjectsWithAssetLabelGenerated(CancellationToken cancellationToken)

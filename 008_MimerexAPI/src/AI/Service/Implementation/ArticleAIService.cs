@@ -165,7 +165,7 @@ internal class ArticleAIService : ServiceBase, IArticleAIService
     }
 
     /// <summary>
-    /// The count parameter is not used here; the search asks for the top 100 chunks.
+    /// The search asks for the top 100 chunks; count limits the articles returned.
     /// </summary>
     public List<KnowledgeTile> GetSimilarKnowledgeArticles(string text, int personId = 0, int count = 5)
     {
@@ -188,12 +188,12 @@ internal class ArticleAIService : ServiceBase, IArticleAIService
             });
 
             // .Result blocks on the repository task, since this method is synchronous.
-            return this.similarEntityRepository.GetKnowledgeArticles(entities, personId).Result;
+            return this.similarEntityRepository.GetKnowledgeArticles(entities, personId, count).Result;
         }
 
         // Without Azure AI Search, the similarity search runs in the repository on the raw
         // embedding.
-        return this.similarEntityRepository.GetKnowledgeArticles(embeddings, personId).Result;
+        return this.similarEntityRepository.GetKnowledgeArticles(embeddings, personId, count).Result;
     }
 
     public async Task<IEnumerable<SimilarEntityResult>> GetSimilarArticlesAsync(string text, int personId = 0, int count = 5, double? similarityPercent = null, CancellationToken cancellationToken = default)

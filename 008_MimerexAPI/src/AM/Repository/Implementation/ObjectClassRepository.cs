@@ -306,7 +306,7 @@ where n.IsTemplate = 1 and n.lintClassId != 3 and lower(d.txtText) in @classes",
             var sql = "select DefaultObjectTemplateNodeId from tblClass where intClassId=@classId";
 
 			using (var scope = dbContext.GetScope())
-            return scope.Connection.QueryFirstOrDefault<int>(sql, new { classId = (int)classId }, scope.Transaction);
+            return scope.Connection.QueryFirstOrDefault<int?>(sql, new { classId = (int)classId }, scope.Transaction) ?? 0;
         }
 
 		public int Create(string name, tblClass cls)

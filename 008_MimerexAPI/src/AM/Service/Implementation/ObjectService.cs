@@ -563,14 +563,10 @@ namespace Mimerex.API.AM.Service.Implementation
             // this check, in the form "Department:<not defined>; ".
             organizationProperties = string.Empty;
             // If the user properties should be used for organizational structure to create and properties contain no value, the user is imported
-            // to the folder Imported from Entra ID. Properties can be modified only on create event, so on update is not needed to check that and everything
-            // should go as usual.
+            // to the folder Imported from Entra ID, on create and update events alike.
             foreach (var item in FilterExcludedClassIdItems(organizationalStructureClassIdPattern))
             {
-                // On update events this check is skipped, so every level counts as complete even
-                // if the value is missing. CreateOrFindOrganizationStructure then reads
-                // properties[kindCode] directly, and that lookup throws if the key is absent.
-                if (isCreateEvent && !properties.ContainsKey(classKindMapping[(ClassCode)item]))
+                if (!properties.ContainsKey(classKindMapping[(ClassCode)item]))
                 {
                     result = false;
                     organizationProperties += classKindMapping[(ClassCode)item].ToString() + ":<not defined>; ";

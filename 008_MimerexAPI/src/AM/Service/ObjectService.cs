@@ -780,9 +780,9 @@ namespace Mimerex.API.AM.Service
             {
                 // Every id still in objectIds must have a row in oldParents, or First throws.
                 // Moved callbacks and webhooks fire only for objects whose parent before the move
-                // was not the destination.
+                // was not the destination and that did not fail to move.
                 var originNode = oldParents.First(obj => obj.lintNodeId == objectId);
-                if (originNode.lintParentNodeId != destinationObjectId)
+                if (originNode.lintParentNodeId != destinationObjectId && !failedObjectIds.Contains(objectId))
                 {
                     // Call on Moved
                     if (isCustomAppAssigned && autoActionType.HasFlag(AssetAutoAction.AutoActionTypes.ObjectMoved))

@@ -181,6 +181,8 @@ namespace Mimerex.API.AM.Service.Implementation
                     {
                         UpdatePropertyByKindId(objectId, extensionProperty.Key, extensionProperty.Value);
                     }
+
+                    objectPropertyRepository.RecalcObjectName(objectId);
                 }
 
                 cs.CommitTransaction();

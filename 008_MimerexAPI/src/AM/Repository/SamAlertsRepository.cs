@@ -258,8 +258,7 @@ class SamAlertsRepository : RepositoryBase, ISamAlertsRepository
         using var scope = dbContext.GetScope();
         var query = $@"select case when exists(select 1 from tblProduct where AlternateApprovedProduct is not null) then 1 else 0 end ";
 
-        // This query runs without the scope transaction, unlike the others.
-        return scope.Connection.ExecuteScalar<bool>(query);
+        return scope.Connection.ExecuteScalar<bool>(query, transaction: scope.Transaction);
     }
 
     public void Insert(SamAlert samAlert)

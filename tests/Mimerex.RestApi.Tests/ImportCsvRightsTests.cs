@@ -42,4 +42,21 @@ public class ImportCsvRightsTests(ProgramProvider program)
             .ImportCsv(new ImportCsv { CreateUnderObjectId = parentId, ContentCsv = "" }));
         Assert.Equal("contentCsv must have a value", next.Message);
     }
+
+    [Fact]
+    public async Task ARowNamingANodeIdThatMatchesNoObjectIsAnErrorAndCreatesNoObject()
+    {
+        int configuratorId = program.NewPerson("csv nodeid configurator", 11);
+        int parentId = program.Scalar("INSERT dbo.tblNode (txtName, lintClassId, IsActive) VALUES (N'Nodeid store', 42, 1); SELECT SCOPE_IDENTITY()");
+        using var scope = program.Services.CreateScope();
+
+        var result = await ImportCsvServiceFor(scope, configuratorId).ImportCsv(new ImportCsv
+        {
+            CreateUnderObjectId = parentId, ContentCsv = "class;nodeid\nComputer;987654", Separator = ";", KeyFields = "nodeid"
+        });
+
+        Assert.Contains("Error: Object not found. (Object ID: 987654)", result.Log);
+        Assert.Equal(0, result.ObjectsCreatedCount);
+        Assert.Equal(0, program.Scalar("SELECT COUNT(*) FROM dbo.tblNode WHERE lintParentId = @parent", ("@parent", parentId)));
+    }
 }

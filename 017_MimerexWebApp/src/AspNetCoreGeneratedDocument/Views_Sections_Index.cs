@@ -343,7 +343,7 @@ Write(Url.DefaultAction("GetCommands", "Ticket"));
 #line hidden
 #nullable disable
                 WriteLiteral(@"' + '?' + $.param({ sectionId: sectionHelper.SelectedSectionId, includeSubTree: true });
-                        checkRelatedTicketRulesAndDownloadSection(sectionHelper.SelectedSectionId, includeSubTree, downloadLocation);
+                        checkRelatedTicketRulesAndDownloadSection(sectionHelper.SelectedSectionId, true, downloadLocation);
                     } else if (result === DialogButtons.ConfirmNonDefault) {
                         var downloadLocation = '");
 #nullable restore

@@ -93,9 +93,9 @@ namespace AspNetCoreGeneratedDocument
             string labelSuffix = ViewData["labelSuffix"] != null ? (string)ViewData["labelSuffix"] : "";
             bool monthOnly = ViewData["monthOnly"] != null && (bool)ViewData["monthOnly"];
             bool forceShow = ViewData["forceShow"] != null && (bool)ViewData["forceShow"];
-            // preSetDate must be a DateTime. The ':' in the custom format is the current culture's
-            // time separator, not a literal colon.
-            string selectedDate = ViewData["preSetDate"] == null ? "" : ((DateTime)ViewData["preSetDate"]).ToString("yyyy-MM-ddTHH:mm:ss");
+            // preSetDate must be a DateTime. It is formatted with the invariant culture, so the ':'
+            // in the custom format is a literal colon.
+            string selectedDate = ViewData["preSetDate"] == null ? "" : ((DateTime)ViewData["preSetDate"]).ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             string externalHasValueId = (string)ViewData["externalHasValueId"];
             bool customFormDatetime = ViewData["customFormDatetime"] != null && (bool)ViewData["customFormDatetime"];
             bool newTicketFormDatetime = ViewData["newTicketFormDatetime"] != null ? (bool)ViewData["newTicketFormDatetime"] : false;

@@ -266,7 +266,7 @@ namespace AspNetCoreGeneratedDocument
                         WriteLiteral("\r\n                            </div>\r\n");
                     }
 
-                    if (Model.Data.IsSimilarSolutionsError || Model.Data.IsSimilarKnowledgeArticlesError || string.IsNullOrEmpty(Model.Data.EntityInfo.SolutionProposal)) { WriteError(); }
+                    if (Model.Data.IsSimilarSolutionsError || Model.Data.IsSimilarKnowledgeArticlesError || (Model.Data.EntityInfo.ShowSolutionProposal && string.IsNullOrEmpty(Model.Data.EntityInfo.SolutionProposal))) { WriteError(); }
                     break;
 
                 case "services":

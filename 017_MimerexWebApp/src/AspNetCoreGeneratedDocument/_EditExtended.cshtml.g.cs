@@ -65,11 +65,11 @@ namespace AspNetCoreGeneratedDocument
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.bHdSectionHdTicketUserRead, Mimerex.WebApp.Resources.Localization.SectionTicketUserRead));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.bHdSectionHdTicketUserRead, "true", new { id = "ticketUserRead", value = 1, disabled = !Model.bHdSectionHdTicketUserReadEnabled }));
+                Write(Html.RadioButtonFor(m => m.bHdSectionHdTicketUserRead, "true", RadioAttributes("ticketUserRead", Model.bHdSectionHdTicketUserReadEnabled)));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.bHdSectionHdTicketUserRead, Mimerex.WebApp.Resources.Localization.Yes, new { @for = "ticketUserRead", @class = "no-colon" }));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.bHdSectionHdTicketUserRead, "false", new { id = "notTicketUserRead", value = 1, disabled = !Model.bHdSectionHdTicketUserReadEnabled }));
+                Write(Html.RadioButtonFor(m => m.bHdSectionHdTicketUserRead, "false", RadioAttributes("notTicketUserRead", Model.bHdSectionHdTicketUserReadEnabled)));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.bHdSectionHdTicketUserRead, Mimerex.WebApp.Resources.Localization.No, new { @for = "notTicketUserRead", @class = "no-colon" }));
                 WriteLiteral("\r\n        </div>\r\n        <div class=\"row admin-row form-group multiselectCheckbox\" style=\"margin" +
@@ -78,11 +78,11 @@ namespace AspNetCoreGeneratedDocument
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.UserManagerCanReadTicketsEnabled, Mimerex.WebApp.Resources.Localization.UserManagerCanReadTickets));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.UserManagerCanReadTickets, "true", new { id = "managerCanReadTickets", value = 1, disabled = !Model.UserManagerCanReadTicketsEnabled }));
+                Write(Html.RadioButtonFor(m => m.UserManagerCanReadTickets, "true", RadioAttributes("managerCanReadTickets", Model.UserManagerCanReadTicketsEnabled)));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.UserManagerCanReadTickets, Mimerex.WebApp.Resources.Localization.Yes, new { @for = "managerCanReadTickets", @class = "no-colon" }));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.UserManagerCanReadTickets, "false", new { id = "notManagerCanReadTickets", value = 1, disabled = !Model.UserManagerCanReadTicketsEnabled }));
+                Write(Html.RadioButtonFor(m => m.UserManagerCanReadTickets, "false", RadioAttributes("notManagerCanReadTickets", Model.UserManagerCanReadTicketsEnabled)));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.UserManagerCanReadTickets, Mimerex.WebApp.Resources.Localization.No, new { @for = "notManagerCanReadTickets", @class = "no-colon" }));
                 WriteLiteral("\r\n        </div>\r\n        <div class=\"row admin-row form-group multiselectCheckbox\" style=\"margin" +
@@ -91,11 +91,11 @@ namespace AspNetCoreGeneratedDocument
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.GuestCanSeeTickets, Mimerex.WebApp.Resources.Localization.GuestCanSeeTickets));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.GuestCanSeeTickets, "true", new { id = "guestCanSeeTickets", value = 1, disabled = !Model.GuestCanSeeTicketsEnabled }));
+                Write(Html.RadioButtonFor(m => m.GuestCanSeeTickets, "true", RadioAttributes("guestCanSeeTickets", Model.GuestCanSeeTicketsEnabled)));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.GuestCanSeeTickets, Mimerex.WebApp.Resources.Localization.Yes, new { @for = "guestCanSeeTickets", @class = "no-colon" }));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.GuestCanSeeTickets, "false", new { id = "notGuestCanSeeTickets", value = 1, disabled = !Model.GuestCanSeeTicketsEnabled }));
+                Write(Html.RadioButtonFor(m => m.GuestCanSeeTickets, "false", RadioAttributes("notGuestCanSeeTickets", Model.GuestCanSeeTicketsEnabled)));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.GuestCanSeeTickets, Mimerex.WebApp.Resources.Localization.No, new { @for = "notGuestCanSeeTickets", @class = "no-colon" }));
                 WriteLiteral("\r\n        </div>\r\n");
@@ -115,11 +115,11 @@ namespace AspNetCoreGeneratedDocument
                     WriteLiteral("\r\n                ");
                     Write(Html.CheckBoxFor(m => m.UseFeedbackEnabled, new { value = "1", @class = "ControlEnabledDisabled" }));
                     WriteLiteral("\r\n                <br />\r\n                ");
-                    Write(Html.RadioButtonFor(m => m.UseFeedback, "true", new { id = "useFeedback", value = 1, disabled = !Model.UseFeedbackEnabled }));
+                    Write(Html.RadioButtonFor(m => m.UseFeedback, "true", RadioAttributes("useFeedback", Model.UseFeedbackEnabled)));
                     WriteLiteral("\r\n                ");
                     Write(Html.LabelFor(m => m.UseFeedback, Mimerex.WebApp.Resources.Localization.Yes, new { @for = "useFeedback", @class = "no-colon" }));
                     WriteLiteral("\r\n                <br />\r\n                ");
-                    Write(Html.RadioButtonFor(m => m.UseFeedback, "false", new { id = "notUseFeedback", value = 1, disabled = !Model.UseFeedbackEnabled }));
+                    Write(Html.RadioButtonFor(m => m.UseFeedback, "false", RadioAttributes("notUseFeedback", Model.UseFeedbackEnabled)));
                     WriteLiteral("\r\n                ");
                     Write(Html.LabelFor(m => m.UseFeedback, Mimerex.WebApp.Resources.Localization.No, new { @for = "notUseFeedback", @class = "no-colon" }));
                     WriteLiteral("\r\n                <br />\r\n                <div class=\"row admin-row form-group\">\r\n           " +
@@ -164,6 +164,10 @@ namespace AspNetCoreGeneratedDocument
             __tagHelperExecutionContext = __tagHelperScopeManager.End();
         }
         #pragma warning restore 1998
+        private static object RadioAttributes(string id, bool enabled)
+        {
+            return enabled ? (object)new { id, value = 1 } : new { id, value = 1, disabled = "disabled" };
+        }
         #nullable restore
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public global::Microsoft.AspNetCore.Mvc.ViewFeatures.IModelExpressionProvider ModelExpressionProvider { get; private set; }

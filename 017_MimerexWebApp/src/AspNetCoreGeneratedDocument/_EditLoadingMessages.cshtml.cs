@@ -246,7 +246,7 @@ using Mimerex.WebApp.Resources;
                 Write(
 #nullable restore
 #line 50 "/Views/Section/_EditLoadingMessages.cshtml"
-               Html.PasswordFor(m => m.sHdSectionMailboxPassword, new { maxlength = 6, @class = "form-control", @autocomplete = "off", autofocus = "autofocus", @Value = Model.sHdSectionMailboxPassword })
+               Html.PasswordFor(m => m.sHdSectionMailboxPassword, new { @class = "form-control", @autocomplete = "off", autofocus = "autofocus", @Value = Model.sHdSectionMailboxPassword })
 
 #line default
 #line hidden
@@ -310,7 +310,7 @@ using Mimerex.WebApp.Resources;
                 Write(
 #nullable restore
 #line 67 "/Views/Section/_EditLoadingMessages.cshtml"
-               Html.PasswordFor(m => m.EwsClientSecret, new { maxlength = 6, @class = "form-control", @autocomplete = "off", autofocus = "autofocus", @Value = Model.EwsClientSecret })
+               Html.PasswordFor(m => m.EwsClientSecret, new { @class = "form-control", @autocomplete = "off", autofocus = "autofocus", @Value = Model.EwsClientSecret })
 
 #line default
 #line hidden

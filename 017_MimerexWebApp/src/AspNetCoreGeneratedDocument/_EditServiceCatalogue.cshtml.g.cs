@@ -40,11 +40,11 @@ namespace AspNetCoreGeneratedDocument
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.ShowInServiceCatalog, Mimerex.WebApp.Resources.Localization.ShowInServiceCatalogue));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.ShowInServiceCatalog, "true", new { @for = "showInCatalog", groupid = 1, disabled = (!Model.ShowInServiceCatalogEnabled) }));
+                Write(Html.RadioButtonFor(m => m.ShowInServiceCatalog, "true", Model.ShowInServiceCatalogEnabled ? (object)new { @for = "showInCatalog", groupid = 1 } : new { @for = "showInCatalog", groupid = 1, disabled = "disabled" }));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.ShowInServiceCatalog, Mimerex.WebApp.Resources.Localization.Yes, new { @for = "showInCatalog", noColon = "no-colon" }));
                 WriteLiteral("\r\n            <br />\r\n            ");
-                Write(Html.RadioButtonFor(m => m.ShowInServiceCatalog, "false", new { @for = "notShowInCatalog", groupid = 1, disabled = (!Model.ShowInServiceCatalogEnabled) }));
+                Write(Html.RadioButtonFor(m => m.ShowInServiceCatalog, "false", Model.ShowInServiceCatalogEnabled ? (object)new { @for = "notShowInCatalog", groupid = 1 } : new { @for = "notShowInCatalog", groupid = 1, disabled = "disabled" }));
                 WriteLiteral("\r\n            ");
                 Write(Html.LabelFor(m => m.ShowInServiceCatalog, Mimerex.WebApp.Resources.Localization.No, new { @for = "notShowInCatalog", noColon = "no-colon" }));
                 WriteLiteral("\r\n        </div>\r\n\r\n        <div class=\"admin-form-separator\">");

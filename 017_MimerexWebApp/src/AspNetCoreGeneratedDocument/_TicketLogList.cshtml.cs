@@ -103,7 +103,7 @@ namespace AspNetCoreGeneratedDocument
                         WriteLiteral("            ");
                         var groupViewData = new ViewDataDictionary(new EmptyModelMetadataProvider(), new ModelStateDictionary())
                         {
-                            { " id", id },
+                            { "id", id },
                             { "IsGuestMode", isGuestMode }
                         };
                         Write(await Html.PartialAsync(NotificationGroupStartView, Model.NotificationGroupInfo[groups], groupViewData));

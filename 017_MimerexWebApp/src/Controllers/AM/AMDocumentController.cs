@@ -109,18 +109,25 @@ namespace Mimerex.WebApp.Controllers.AM
 
             if (!idList.Any() || idList.Count() == 1)
             {
+                bool isValid = true;
                 if (viewModel.Name?.Length > 255)
                 {
+                    isValid = false;
                     ModelState.AddModelError("Name", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
                 }
                 if (viewModel.ExternalIdNumber?.Length > 255)
                 {
+                    isValid = false;
                     ModelState.AddModelError("ExternalIdNumber", string.Format(Resources.Localization.StringMaxLength, string.Empty, 255));
                 }
                 if (string.IsNullOrEmpty(viewModel.IdNumber) && string.IsNullOrEmpty(viewModel.Name) && !viewModel.IsIdNumberGenerated)
                 {
+                    isValid = false;
                     ModelState.AddModelError("IdNumber", Resources.Localization.FillAtLeastOneField);
                     ModelState.AddModelError("Name", Resources.Localization.FillAtLeastOneField);
+                }
+                if (!isValid)
+                {
                     if (string.IsNullOrEmpty(viewModel.Ids))
                     {
                         ViewBag.HelpUrl = Help.GetUrl("ui/documents/new-document");
@@ -498,6 +505,10 @@ namespace Mimerex.WebApp.Controllers.AM
                 return PartialView("~/Views/AM/Document/_AddDocument.cshtml", model);
             }
 
+            if (!this.amDocumentService.CanModify(model.DocumentId.Value, PersonPrincipal.CurrentPersonId))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Resources.Localization.CannotBeEdited));
+            }
 
             try
             {

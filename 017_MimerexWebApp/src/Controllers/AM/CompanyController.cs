@@ -161,7 +161,7 @@ namespace Mimerex.WebApp.Controllers.AM
             catch(Exception e)
             {
                 ModelState.AddModelError("", e.Message);
-                return PartialView("~/Views/AM/Company/ReplaceModal.cshtml", model);
+                return PartialView("~/Views/AM/Company/_ReplaceModal.cshtml", model);
             }
 
             // The replacement vendor's id is returned, not the replaced one, so the caller picks

@@ -36,6 +36,7 @@ namespace Mimerex.WebApp.Controllers.AM
             return RedirectToAction("Detail", "Person", new { tab = "documents" });
         }
 
+        [HttpPost]
         public ActionResult Sign(int id, string psswd = null)
         {
             string workstation = "";

@@ -151,8 +151,13 @@ namespace Mimerex.WebApp.Controllers.AM.Object
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RemoveTicketRelation(int objectId, string ticketIds)
         {
+            if (!currentPersonService.HaveNodeReadRightAsync(objectId, CancellationToken.None).GetAwaiter().GetResult())
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(_.AccessDeniedToNode, objectId));
+
             try
             {
                 var ticketIdList = ticketIds.ToIntList(',');

@@ -122,6 +122,11 @@ namespace Mimerex.WebApp.Controllers.AM.Object
         [HttpPost]
         public ActionResult RemoveAttachment(int objectId, IEnumerable<int> attachmentIds)
         {
+            if (!ObjectRight.CheckForUser(PersonPrincipal.CurrentPersonId, objectId, Mimerex.API.AM.Model.ObjectRight.Right.Modify))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Localization.CannotBeEdited));
+            }
+
             objectAttachmentService.RemoveAttachment(objectId, attachmentIds);
             return Json(1);
         }

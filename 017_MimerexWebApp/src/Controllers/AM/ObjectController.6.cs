@@ -193,6 +193,7 @@ namespace Mimerex.WebApp.Controllers.AM
 
             var data = new List<SuggestFormFieldModel>();
             // At most 50 suggestions are sent back, whatever the service returns.
+            if (result != null)
             foreach (var row in (result?.Take(50)))
             {
                 data.Add(new SuggestFormFieldModel(row.Name));

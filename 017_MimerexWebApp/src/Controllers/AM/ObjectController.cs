@@ -474,7 +474,7 @@ namespace Mimerex.WebApp.Controllers.AM
                 KindDataTypeId = kind.KindDataTypeId,
                 Name = kind.txtName,
                 ColumnName = kind.ColumnName,
-                Inherit = !(kind.intFlags == LocalPropertyFlag),
+                Inherit = !((kind.intFlags & LocalPropertyFlag) == LocalPropertyFlag),
                 MandatoryForAll = kind.RequiredForAllClasses,
                 Mandatory = kind.RequiredForAllClasses,
                 Precision = kind.Precision,
@@ -529,9 +529,8 @@ namespace Mimerex.WebApp.Controllers.AM
             foreach (int id in objectIds)
             {
                 kind = propertyDefinitionService.GetById(id);
-                // Here the local flag is tested as a bit, while GetPropertyDefinition compares the
-                // whole flags value to it, so a kind with other flags set as well can be counted
-                // as local here but still inherit there.
+                // Here the local flag is tested as a bit, as in GetPropertyDefinition, so a kind
+                // with other flags set as well is counted as local in both places.
                 if ((kind.intFlags & LocalPropertyFlag) == LocalPropertyFlag)
                     hasLocal = true;
                 else

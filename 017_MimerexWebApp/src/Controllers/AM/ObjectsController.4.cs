@@ -34,7 +34,7 @@ namespace Mimerex.WebApp.Controllers.AM
                     if(!forceCheck && await Object.IsBornToHireSupplierAsync(id))
                     {
                         return Json(new JsonMsgCheck(true, Localizer["BornToHireSupplierDelete"].Value,
-                            Url.Action(nameof(RemoveAsync))));
+                            Url.Action("Remove")));
                     }
 
                     // Descendants are removed before the object itself.

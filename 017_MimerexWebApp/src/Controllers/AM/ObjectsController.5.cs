@@ -69,6 +69,8 @@ namespace Mimerex.WebApp.Controllers.AM
                                 // final errors and cannot be confirmed.
                                 return Json(new { wasWarned = false, lastWarning = true, warning = Resources.Localization.ChangeClassToScraped, warningHeader = Resources.Localization.Warning });
                             }
+                            else if (!objectTypeRepository.IsComputer(model.TypeId.Value) && objectTypeRepository.IsComputer(node.lintClassId))
+                                objectTypeRepository.RemoveLicAndDetForComputers(new[] { nodeId });
                         }
                         else if (node.lintClassId == 7) {
                             var responsibleAssets = objectRepository.IsPersonResponsibleForAsset(nodeId);
@@ -166,6 +168,24 @@ namespace Mimerex.WebApp.Controllers.AM
                     edittableNodes = objectTypeRepository.GetNodesForUnification(nodesToEdit, isUserAsAdmin);
                     IEnumerable<int> edittableNodeIds = edittableNodes.Select(m => (int)m.NodeId);
 
+                    if (model.TypeId != 31) {
+                        foreach (var nodeId in edittableNodeIds) {
+                            var editNode = Mimerex.API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, nodeId);
+                            if (editNode.lintClassId != 7 || editNode.lintClassId == model.TypeId)
+                                continue;
+                            var responsibleAssets = objectRepository.IsPersonResponsibleForAsset(nodeId);
+                            if (responsibleAssets.Any()) {
+                                string redirectLink = "";
+                                foreach (var asset in responsibleAssets.Take(10))
+                                    redirectLink += "<a href=\"" + Url.DefaultAction("Index", "Object", new { id = asset.NodeId }) + "\" target=\"_blank\">" + HttpUtility.HtmlEncode(asset.NodeName) + "</a><br>";
+                                if (responsibleAssets.Count() > 10)
+                                    redirectLink += string.Format(Resources.Localization.AndXMoreProperties, responsibleAssets.Count() - 10);
+                                redirectLink = string.Format(Resources.Localization.UserIsResponsibleWarning, HttpUtility.HtmlEncode(editNode.txtName), redirectLink);
+                                return Json(new { wasWarned = true, lastWarning = false, warning = redirectLink, warningHeader = Resources.Localization.Error });
+                            }
+                        }
+                    }
+
                     //check potential deletion of properties
                     string warning = string.Empty;
                     string andMore = string.Empty;
@@ -237,6 +257,7 @@ namespace Mimerex.WebApp.Controllers.AM
                     }
                     requiredClassKindRepository.RecalcRequiredPropertyValueCheck(edittableNodeIdsString, false);
                     if (moreNonComputers) {
+                        model.Ids.ToList().ForEach(Assistant.OnObjectPropertyModified);
                         return Json(new { wasWarned = true, lastWarning = false, warning = Resources.Localization.KindOfCertainObjectNotChanged, warningHeader = Resources.Localization.Warning });
                     }
                 }

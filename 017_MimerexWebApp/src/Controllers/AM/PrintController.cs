@@ -162,8 +162,10 @@ namespace Mimerex.WebApp.Controllers.AM
             string contentType = "application/pdf";
 
             // Inline disposition lets the browser show the PDF instead of downloading it. The
-            // stored name is written into the header without quoting.
-            Response.Headers.Append("Content-Disposition", "inline; filename=" + document.sDocument);
+            // stored name is quoted and encoded into the header.
+            var contentDisposition = new Microsoft.Net.Http.Headers.ContentDispositionHeaderValue("inline");
+            contentDisposition.SetHttpFileName(document.sDocument);
+            Response.Headers.Append("Content-Disposition", contentDisposition.ToString());
 
             return File(document.oDocument, contentType);
         }

@@ -412,7 +412,7 @@ namespace Mimerex.WebApp.Controllers.AM
                 // Value mode resolves ids the client already holds back into display rows. Query
                 // is a list split on the first delimiter character. An empty query yields an empty
                 // list, and ids with no matching product are dropped.
-                var productIds = model.Query.Split(model.Delimiter[0]);
+                var productIds = model.Query?.Split(model.Delimiter[0]);
                 var result = new List<WebAppModels.SuggestProductModel>();
 
                 if (!string.IsNullOrEmpty(model.Query))

@@ -58,7 +58,7 @@ namespace Mimerex.WebApp.Controllers.AM
             var nodes = await objectsService.GetObjectsAsync(computerIds, cancellationToken);
 
             // The first node's profile is the reference value that all the others must match.
-            int? detectProfileId = nodes.FirstOrDefault().DetectProfileId;
+            int? detectProfileId = nodes.FirstOrDefault()?.DetectProfileId;
             foreach (var node in nodes)
             {
                 if (node.DetectProfileId != detectProfileId) return null;

@@ -105,9 +105,9 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
             else
             {
-                // This redirect uses model.Id, so a newly created app redirects with the posted id
-                // rather than the one assigned on save.
-                return RedirectToAction("Index", "Application", new { Id = model.Id });
+                // This redirect uses editedApp.id, so a newly created app redirects with the id
+                // assigned on save rather than the posted one.
+                return RedirectToAction("Index", "Application", new { Id = editedApp.id });
             }
         }
 

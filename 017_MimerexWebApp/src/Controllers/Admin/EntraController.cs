@@ -179,6 +179,8 @@ namespace Mimerex.WebApp.Controllers.Admin
             });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EnableFeature(int id, string dbColumn)
         {
             _entraService.EnableFeature(dbColumn, id);

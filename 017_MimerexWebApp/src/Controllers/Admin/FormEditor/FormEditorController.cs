@@ -21,6 +21,7 @@ using Mimerex.WebApp.Mappers.SD;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.SD.Interfaces;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using Mimerex.API.Common.Service.Interfaces;
 using Mimerex.API.Utils;
 using Mimerex.WebApp.Resources;
@@ -145,7 +146,8 @@ namespace Mimerex.WebApp.Controllers.Admin.FormEditor
             SectionFormEditorModel model = JsonConvert.DeserializeObject<SectionFormEditorModel>(fields,
                 new JsonSerializerSettings
                 {
-                    TypeNameHandling = TypeNameHandling.All
+                    TypeNameHandling = TypeNameHandling.All,
+                    SerializationBinder = new FormEditorSerializationBinder()
                 });
 
             var stateModels = model.FormItems.OfType<SectionModel>();
@@ -315,7 +317,8 @@ namespace Mimerex.WebApp.Controllers.Admin.FormEditor
             model.ColumnValues = JsonConvert.DeserializeObject<List<NewFieldColumnValues>>(model.ColumnValuesString,
                 new JsonSerializerSettings
                 {
-                    TypeNameHandling = TypeNameHandling.Objects
+                    TypeNameHandling = TypeNameHandling.Objects,
+                    SerializationBinder = new FormEditorSerializationBinder()
                 });
 
             ViewBag.HelpUrl = model.iColumnId == 0 ? Help.GetUrl("ui/administration/service-desk/service/detail/new-ticket-items/new-ticket-form-new-item") : Help.GetUrl("ui/administration/service-desk/service/detail/new-ticket-items/new-ticket-form-edit-item");
@@ -446,6 +449,51 @@ namespace Mimerex.WebApp.Controllers.Admin.FormEditor
             });
 
             return Json(result);
+        }
+
+        private sealed class FormEditorSerializationBinder : ISerializationBinder
+        {
+            private static readonly DefaultSerializationBinder Inner = new DefaultSerializationBinder();
+
+            public Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Inner.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                {
+                    throw new JsonSerializationException($"Type '{typeName}' is not allowed.");
+                }
+                return type;
+            }
+
+            public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                Inner.BindToName(serializedType, out assemblyName, out typeName);
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                if (type.IsGenericType)
+                {
+                    Type definition = type.GetGenericTypeDefinition();
+                    bool definitionAllowed = definition == typeof(Nullable<>)
+                        || definition.Namespace == "System.Collections.Generic"
+                        || IsOwnAssembly(definition);
+                    return definitionAllowed && type.GetGenericArguments().All(IsAllowed);
+                }
+
+                return type.IsPrimitive || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(Guid) || IsOwnAssembly(type);
+            }
+
+            private static bool IsOwnAssembly(Type type)
+            {
+                return type.Assembly.GetName().Name?.StartsWith("Mimerex", StringComparison.Ordinal) == true;
+            }
         }
     }
 }

@@ -148,6 +148,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             return Json(1);
         }
 
+        [HttpPost]
         public ActionResult DeleteMembership(int? roleId, int? userId, string rolesIds)
         {
             this.ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.MembershipIndex, roleId.GetValueOrDefault());

@@ -103,6 +103,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             try

@@ -55,7 +55,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
             else if (model.Type == "value")
             {
-                string[] lstSelClasses = model.Query.Split(new[] { model.Delimiter[0] });
+                string[] lstSelClasses = model.Query?.Split(new[] { model.Delimiter[0] });
                 List<SuggestDictModel> suggests = new List<SuggestDictModel>();
                 if (!string.IsNullOrEmpty(model.Query))
                 {
@@ -104,6 +104,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         }
 
         [HttpPost]
+        [AccessAuthorize(Roles = "Administrator, SettingsManager, ContactManager")]
         public ActionResult EditNodeSecurityRight(NodeSecurityRightModel model)
         {
             if (!model.lintNodeId.HasValue && model.lintClassId.GetValueOrDefault() <= 0)
@@ -127,6 +128,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         }
 
         [HttpPost]
+        [AccessAuthorize(Roles = "Administrator, SettingsManager, ContactManager")]
         public ActionResult DeleteNodeSecurityRight(string ids)
         {
             if (!string.IsNullOrEmpty(ids))

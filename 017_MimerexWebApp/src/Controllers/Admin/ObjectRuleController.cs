@@ -146,10 +146,9 @@ namespace Mimerex.WebApp.Controllers.Admin
             if (!ModelState.IsValid)
             {
                 var sourceTypeIds = new List<int>();
-                if (model.ObjectsToMoveType == ObjectRuleType.Object)
+                if (model.ObjectsToMoveType == ObjectRuleType.Type && !string.IsNullOrEmpty(model.ObjectsToMove))
                 {
-                    foreach (var item in model.ObjectsToMoveInitial)
-                        sourceTypeIds.Add(item.Id.GetValueOrDefault());
+                    sourceTypeIds = model.ObjectsToMove.ToIntList(',');
                 }
 
                 model.SqlConditionVariables = objectRuleService.GetVariables(sourceTypeIds, (int)model.DestinationType, model.DestinationObjectId.GetValueOrDefault(), model.DestinationTypeId.GetValueOrDefault());

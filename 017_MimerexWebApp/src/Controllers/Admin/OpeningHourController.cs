@@ -269,6 +269,7 @@ public class OpeningHourController : Infrastructure.Controller
         return View(model);
     }
 
+    [HttpPost]
     public ActionResult Delete(string ids)
     {
         return Json(OpeningHourModel.Delete(ids));

@@ -86,7 +86,7 @@ namespace Mimerex.WebApp.Controllers.Admin
                 return RedirectToAction("Index", "PrintReportTemplates");
         }
 
-        [HttpPost]
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(string itemsId)
         {
             var result = true;

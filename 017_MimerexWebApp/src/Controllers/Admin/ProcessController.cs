@@ -296,6 +296,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             return Json(new { ok = string.IsNullOrEmpty(message) && !approval, message = message });
         }
 
+        [HttpPost]
         public ActionResult DeleteState(int id)
         {
             WorkflowModel.DeleteState(id);

@@ -94,14 +94,18 @@ namespace Mimerex.WebApp.Controllers.Admin {
         public ActionResult EditCode(int id, string code) {
             //for CommandsWrapper
             ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.ScriptEdit, null, null, null);
-            // A null or empty diagnostic list means a clean compile; any diagnostic at all, even
-            // only warnings, returns early and skips the version update below.
+            // A null or empty diagnostic list means a clean compile; any diagnostic returns early
+            // with the diagnostics, and the version is updated unless there is an error.
             var result = this.scriptModel.SaveAndCompile(id, code);
             if (result != null && result.Any()) {
                 // Errors and warnings are serialized to JSON strings separately, so the client
                 // parses each field again; other severities are dropped.
                 var codeErrors = JsonConvert.SerializeObject(result.Where((c) => c.Severity == Microsoft.CodeAnalysis.DiagnosticSeverity.Error));
                 var codeWarnings = JsonConvert.SerializeObject(result.Where((c) => c.Severity == Microsoft.CodeAnalysis.DiagnosticSeverity.Warning));
+                if (!result.Any((c) => c.Severity == Microsoft.CodeAnalysis.DiagnosticSeverity.Error)) {
+                    // increase version for all calling scripts in multiple applications
+                    ApiInternal.Application.UpdateVersionByScriptId(id);
+                }
                 return Json(new { Errors = codeErrors, Warnings = codeWarnings });
             }
             // increase version for all calling scripts in multiple applications

@@ -456,9 +456,12 @@ namespace Mimerex.WebApp.Controllers.Admin
                         }
                     }
 
-                    // This runs for every non-home-page section whether or not any flag is set, so
-                    // a null SectionFolders is written as null.
-                    hdsection.KnowledgeSharepointFolders = model.SharepointFolders?.SectionFolders;
+                    // This runs for every non-home-page section only when the form sent
+                    // SectionFolders, so a missing value keeps the section's current folders.
+                    if (model.SharepointFolders?.SectionFolders != null)
+                    {
+                        hdsection.KnowledgeSharepointFolders = model.SharepointFolders.SectionFolders;
+                    }
                     tHdSection.CreateOrUpdate(hdsection);
                     // Notifications are updated after the section is saved, one for each
                     // NotificationKind value. CustomNotifications is indexed by the enum's integer

@@ -282,6 +282,8 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RemoveRules(string rulesIds, int ruleSlaId)
         {
             if (!String.IsNullOrEmpty(rulesIds))

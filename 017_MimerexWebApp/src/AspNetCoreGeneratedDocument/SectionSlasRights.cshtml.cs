@@ -191,7 +191,7 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
 #nullable disable
-                WriteLiteral("\", { \'rulesIds\': ids }, function () {\r\n                        refreshGridAndSectionsFromPopup();\r\n                    });\r\n                }\r\n            });\r\n        }\r\n\r\n        function replaceSlasRights() {\r\n            ShowModalWindow(\'");
+                WriteLiteral("\", { \'rulesIds\': ids, __RequestVerificationToken: antiForgeryToken() }, function () {\r\n                        refreshGridAndSectionsFromPopup();\r\n                    });\r\n                }\r\n            });\r\n        }\r\n\r\n        function replaceSlasRights() {\r\n            ShowModalWindow(\'");
 #nullable restore
 #line 70 "D:\Mimerex-restructure\EnterpriseWorkflow50\Mimerex.WebApp\Views\Slas\SectionSlasRights.cshtml"
                         Write(Url.DefaultAction("ReplaceSlasRights", "Slas"));

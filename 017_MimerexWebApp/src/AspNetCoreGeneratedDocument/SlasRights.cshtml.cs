@@ -169,7 +169,7 @@ namespace AspNetCoreGeneratedDocument
 #line default
 #line hidden
 #nullable disable
-                WriteLiteral("\", { \'rulesIds\': ids }, function () {\r\n                        refreshGrid();\r\n                    });                \r\n                }\r\n            });\r\n        }\r\n\r\n        function createSlasRight(){\r\n            ShowModalWindow(\r\n                \'");
+                WriteLiteral("\", { \'rulesIds\': ids, __RequestVerificationToken: antiForgeryToken() }, function () {\r\n                        refreshGrid();\r\n                    });                \r\n                }\r\n            });\r\n        }\r\n\r\n        function createSlasRight(){\r\n            ShowModalWindow(\r\n                \'");
 #nullable restore
 #line 52 "D:\Mimerex-restructure\EnterpriseWorkflow50\Mimerex.WebApp\Views\Slas\SlasRights.cshtml"
             Write(Url.DefaultAction("CreateSlasRight", "Slas"));

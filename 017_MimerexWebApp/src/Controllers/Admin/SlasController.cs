@@ -82,6 +82,8 @@ public class SlasController : Infrastructure.Controller
     /// </summary>
     [OverrideAuthorization]
     [AccessAuthorize(Roles = "Administrator, SettingsManager, ContactManager, SectionAdmin", RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public ActionResult RemoveSlasRights(string rulesIds)
     {
         // A null or empty id list deletes nothing, but success is still returned.

@@ -21,16 +21,16 @@ function removeOrRecoverUser(userId, remove) {
             DialogButtonFactory.CancelDestructive()
         ], Localization.DeleteNote, Localization['Warning'], function (result) {
             if (result === DialogButtons.Destructive) {
-                $.post(AppBase + 'User/RemoveOrRecover', { userId: userId, removeUser: true, isDetail: isDetail }, refreshUsersPage);
+                $.post(AppBase + 'User/RemoveOrRecover', { userId: userId, removeUser: true, isDetail: isDetail, __RequestVerificationToken: antiForgeryToken() }, refreshUsersPage);
             }
         });
     } else {
-        $.post(AppBase + 'User/RemoveOrRecover', { userId: userId, removeUser: false, isDetail: isDetail }, refreshUsersPage);
+        $.post(AppBase + 'User/RemoveOrRecover', { userId: userId, removeUser: false, isDetail: isDetail, __RequestVerificationToken: antiForgeryToken() }, refreshUsersPage);
     }
 }
 
 function showOrHideUser(userId, hide) {
-    $.post(AppBase + 'User/ShowOrHide', { userId: userId, hideUser: hide, isDetail: typeof gridSettings === 'undefined' }, refreshUsersPage);
+    $.post(AppBase + 'User/ShowOrHide', { userId: userId, hideUser: hide, isDetail: typeof gridSettings === 'undefined', __RequestVerificationToken: antiForgeryToken() }, refreshUsersPage);
 }
 
 function setUserOutOfOffice(personId) {

@@ -254,6 +254,8 @@ namespace Mimerex.WebApp.Controllers.Admin
 			return View("~/Views/User/Detail.cshtml", user);
 		}
 
+		[HttpPost]
+        [ValidateAntiForgeryToken]
 		public ActionResult RemoveOrRecover(int userId, bool removeUser, bool isDetail)
         {
             if (PersonRights.IsAdmin(userId) && !PersonPrincipal.CurrentPerson.IsAdmin())
@@ -273,6 +275,8 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ShowOrHide(int userId, bool hideUser, bool isDetail)
         {
             if (PersonRights.IsAdmin(userId) && !PersonPrincipal.CurrentPerson.IsAdmin())

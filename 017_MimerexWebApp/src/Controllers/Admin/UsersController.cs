@@ -40,6 +40,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         /// The id list goes to the data layer as raw text; remove selects removal, otherwise the
         /// people are restored.
         /// </summary>
+        [HttpPost]
         public ActionResult RemoveOrRecover(string ids, bool remove)
         {
             tPerson.RemoveOrRecoverMultiple(ids, remove);
@@ -47,12 +48,14 @@ namespace Mimerex.WebApp.Controllers.Admin
             return new EmptyResult();
         }
 
+        [HttpPost]
         public ActionResult Hide(string ids)
         {
             tPerson.HideMultiple(ids);
             return new EmptyResult();
         }
 
+        [HttpPost]
         public ActionResult Show(string ids)
         {
             tPerson.ShowMultiple(ids);

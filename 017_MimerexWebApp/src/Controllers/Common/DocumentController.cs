@@ -492,7 +492,7 @@ namespace Mimerex.WebApp.Controllers.Common
                     documentCopy = this.temporaryDocumentsStore.Copy(uniqueUploadId, docId).FirstOrDefault();
                     urls.Add(docId, UrlHelper.Action("Temporary", "Document", new { id = documentCopy.Key.ToString(), uniqueId = uniqueUploadId }));
                 }
-                totalSize += doc.oDocument.Length;
+                totalSize += doc.oDocument?.Length ?? new FileInfo(doc.Url).Length;
             }
             return Json(new { urls = urls.ToList(), totalSize = totalSize });
         }
@@ -589,9 +589,20 @@ namespace Mimerex.WebApp.Controllers.Common
                     using (var cv = new SKCanvas(resizedBitmap))
                     {
                         cv.DrawBitmap(bitmap, src, new SKRect(0, 0, width, height));
-                        using (var memData = resizedBitmap.Encode(foramt, 100))
+                        var encoded = resizedBitmap.Encode(foramt, 100);
+                        string contentType = doc.sDocumentContentType;
+                        if (encoded == null)
                         {
-                            return new FileContentResult(memData.ToArray(), doc.sDocumentContentType);
+                            encoded = resizedBitmap.Encode(SKEncodedImageFormat.Png, 100);
+                            contentType = "image/png";
+                        }
+                        if (string.IsNullOrEmpty(contentType))
+                        {
+                            contentType = AttachmentHelper.GetMimeType(doc.sDocument);
+                        }
+                        using (var memData = encoded)
+                        {
+                            return new FileContentResult(memData.ToArray(), string.IsNullOrEmpty(contentType) ? "application/octet-stream" : contentType);
                         }
                     }
                 }

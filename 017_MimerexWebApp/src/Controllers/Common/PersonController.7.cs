@@ -291,7 +291,7 @@ SELECT		ISNULL(ISNULL((SELECT TOP 1 ISNULL(A.iAccountId,0)
 					dateFrom = dateToday.Date.AddMinutes((double)utcOffset);
 				} else
 				{
-					dateFrom = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(((DateTime)date).Date, sTimeZoneInfo, TimeZoneInfo.Utc.ToString());
+					dateFrom = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(((DateTime)date).Date, sTimeZoneInfo, TimeZoneInfo.Utc.Id);
 				}
 			}
 

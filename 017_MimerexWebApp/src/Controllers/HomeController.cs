@@ -106,10 +106,10 @@ namespace Mimerex.WebApp.Controllers
             {
                 System.Exception ex = exceptionFeature.Error;
                 var routeValues = exceptionFeature.RouteValues;
-                // The casts assume both route values are strings. They are null if a value is
-                // missing.
-                string controllerName = (string)routeValues["controller"];
-                string actionName = (string)routeValues["action"];
+                // The casts assume both route values are strings. A missing value (or no route
+                // values, before routing ran) reads as "Unknown", as the error model needs a name.
+                string controllerName = (string)routeValues?["controller"] ?? "Unknown";
+                string actionName = (string)routeValues?["action"] ?? "Unknown";
                 string msg = "Unhandled runtime exception";
                 var customEx = new CustomHttpException(HttpStatusCode.InternalServerError, msg, ex);
                 TenantDiagnosticsLog.Get().Error(customEx, msg, operationId);

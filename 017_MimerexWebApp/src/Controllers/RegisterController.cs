@@ -40,9 +40,6 @@ namespace Mimerex.WebApp.Controllers
                 return View("~/Views/Account/UserRegistration.cshtml", model);
             }
 
-            int personId = this.adminRegisterService.CreateAdmin(model.Username, model.Password);
-            this.adminRegisterService.AddSlasToAdmin(personId);
-
             System.Diagnostics.Stopwatch stopWatch = new System.Diagnostics.Stopwatch(); //Performance
             DateTime requestStarted = DateTime.UtcNow; //Performance
             stopWatch.Start();
@@ -57,9 +54,12 @@ namespace Mimerex.WebApp.Controllers
                     if (!captchaValid)
                     {
                         this.ModelState.AddModelError("", Localization.CAPTCHA);
-                        return View(model);
+                        return View("~/Views/Account/UserRegistration.cshtml", model);
                     }
                 }
+
+                int personId = this.adminRegisterService.CreateAdmin(model.Username, model.Password);
+                this.adminRegisterService.AddSlasToAdmin(personId);
 
                 int result = this.authenticationService.AuthenticateByPassword(model.Username, model.Password, false, true);
 

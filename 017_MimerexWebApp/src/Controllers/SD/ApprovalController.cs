@@ -130,6 +130,8 @@ namespace Mimerex.WebApp.Controllers.SD
 
                 // Plain-text line breaks become "<br>" before evaluation, so the template keeps
                 // its line layout when rendered as HTML.
+                if (msgForApproverTemplate == null)
+                    return string.Empty;
                 msgForApproverTemplate = msgForApproverTemplate.Replace("\r\n", "<br>");
                 // The same culture drives both template evaluation and the placeholder notes, so
                 // the whole preview reads in one language.

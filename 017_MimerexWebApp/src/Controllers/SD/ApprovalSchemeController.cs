@@ -166,12 +166,14 @@ namespace Mimerex.WebApp.Controllers.SD
             return PartialView("~/Views/ApprovalScheme/_EditApprovalItem.cshtml", model);
         }
 
+        [HttpPost]
         public ActionResult DeleteApprovalSchemes(string ids)
         {
             ApprovalSchemeModel.DeleteSchemes(ids);
             return Json(1);
         }
 
+        [HttpPost]
         public ActionResult DeleteApprovalSchemeItems(string ids, string orders)
         {
             ApprovalItemModel.DeleteItems(ids, orders);
@@ -183,12 +185,14 @@ namespace Mimerex.WebApp.Controllers.SD
             return Json(ApprovalItemModel.ApprovalItemsHaveHistory(ids));
         }
 
+        [HttpPost]
         public ActionResult CopySchemes(string ids)
         {
             ApprovalSchemeModel.CopySchemes(ids);
             return Json(1);
         }
 
+        [HttpPost]
         public ActionResult ReplaceScheme(string id)
         {
             ApprovalSchemeModel.ReplaceScheme(id);

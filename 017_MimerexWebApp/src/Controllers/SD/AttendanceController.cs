@@ -66,6 +66,9 @@ namespace Mimerex.WebApp.Controllers.SD
         [HttpPost]
         public ActionResult Index(AttendanceModel model)
         {
+            if (!tPerson.HaveGlobalRole(PersonPrincipal.CurrentPersonId, RoleBehavior.BehaviorId.Admin, false) &&
+                !tPerson.IsAttendanceAdmin()) throw new CustomHttpException(System.Net.HttpStatusCode.BadRequest);
+
             if (model.personId == 0) model.personId = PersonPrincipal.CurrentPersonId;
             if (model.month == 0) model.month = DateTime.Now.Month;
             if (model.year == 0) model.year = DateTime.Now.Year;
@@ -172,7 +175,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     return PartialView("_InsertWork", model);
                 }
 
-                if(model.EndInterval.Value < model.StartInterval.Value)
+                if(model.EndInterval.HasValue && model.EndInterval.Value < model.StartInterval.Value)
                 {
                     ModelState.AddModelError("", Resources.Localization.AttendanceStartTimeMustBeLessThanStopTime);
                     return PartialView("_InsertWork", model);
@@ -203,7 +206,7 @@ namespace Mimerex.WebApp.Controllers.SD
                     }
 
                     // Konček je menší ako začiatek
-                    if (model.EndInterval2.Value < model.StartInterval2.Value)
+                    if (model.StartInterval2.HasValue && model.EndInterval2.HasValue && model.EndInterval2.Value < model.StartInterval2.Value)
                     {
                         ModelState.AddModelError("", Resources.Localization.AttendanceStartTimeMustBeLessThanStopTime);
                         return PartialView("_InsertWork", model);

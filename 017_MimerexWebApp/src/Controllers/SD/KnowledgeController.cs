@@ -132,6 +132,10 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 ModelState.AddModelError("TranslationError", Resources.Localization.CantTranslateTextIsTooLong);
             }
+            catch (CustomHttpException)
+            {
+                throw;
+            }
 
             catch
             {
@@ -174,6 +178,10 @@ namespace Mimerex.WebApp.Controllers.SD
         public async Task<ActionResult> ResetStatisticsAsync(int id, CancellationToken cancellationToken = default)
         {
             using var cancelSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, HttpContext.RequestAborted);
+            if (!PersonPrincipal.CurrentPerson.CanManageTargetKnowledge(id))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, Resources.Localization.AccessDeniedToKnowledgeEdit);
+            }
             await Article.ResetStatisticsAsync(id, cancelSource.Token);
 
             return Ok();
@@ -284,6 +292,10 @@ namespace Mimerex.WebApp.Controllers.SD
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Edit(Knowledge model)
         {
+            if (model.iArticleId != 0 && !PersonPrincipal.CurrentPerson.CanManageTargetKnowledge(model.iArticleId))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, Resources.Localization.AccessDeniedToKnowledgeEdit);
+            }
             model.ModifierPersonId = PersonPrincipal.CurrentPersonId;
             model.dArticleModified = DateTime.Now.ToUtc();
             model.ShowErrorMessageForServices = false;
@@ -347,6 +359,10 @@ namespace Mimerex.WebApp.Controllers.SD
 
         public ActionResult Remove(int id)
         {
+            if (!PersonPrincipal.CurrentPerson.CanManageTargetKnowledge(id))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, Resources.Localization.AccessDeniedToKnowledgeEdit);
+            }
             try
             {
                 Knowledge model = new Knowledge();
@@ -361,6 +377,10 @@ namespace Mimerex.WebApp.Controllers.SD
 
         public ActionResult Restore(int id)
         {
+            if (!PersonPrincipal.CurrentPerson.CanManageTargetKnowledge(id))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, Resources.Localization.AccessDeniedToKnowledgeEdit);
+            }
             try
             {
                 Knowledge model = new Knowledge();

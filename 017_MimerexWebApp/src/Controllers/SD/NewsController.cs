@@ -274,6 +274,7 @@ namespace Mimerex.WebApp.Controllers.SD {
             return View(model);
         }
 
+		[HttpPost, ValidateAntiForgeryToken]
 		public ActionResult Hide(int id) {
 			if (!NewsSingleModel.IsManagable(id)) {
 				throw new CustomHttpException(HttpStatusCode.Forbidden);

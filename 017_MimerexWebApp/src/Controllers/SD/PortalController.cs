@@ -339,6 +339,13 @@ public class PortalController(ISectionService sectionService, INewsService newsS
     {
         var model = new BlockModel(type, serviceId, response);
 
+        int personId = PersonPrincipal.CurrentPersonId;
+        if ((type == PortalBlockType.News || type == PortalBlockType.Knowledge || type == PortalBlockType.Service)
+            && !tPerson.HasAnySla(personId, serviceId) && !tPerson.HasAnySlaForTargetService(personId, serviceId))
+        {
+            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Resources.Localization.AccessIsDenied);
+        }
+
         List<BaseTileModel> tiles = [];
         switch (type)
         {

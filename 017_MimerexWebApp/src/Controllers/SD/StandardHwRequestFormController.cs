@@ -334,8 +334,8 @@ namespace Mimerex.WebApp.Controllers.SD
                         select n.intNodeId as ItemId, n.txtName as ItemName, k.LocalizedName as ItemKindName, p.TextValue as ItemKindValue, k.intKindCode, k.intOrder as [Order]
                         from tblNode n
 						left join @props p on p.NodeId = n.intNodeId
-                        left join vKindLoc k on k.intKindId = p.KindId and k.KindLocaleId = @localeId
-                        where n.lintParentId = @categoryId and (k.txtName not in @hiddenProperties or k.txtName is null)
+                        left join vKindLoc k on k.intKindId = p.KindId and k.KindLocaleId = @localeId and k.txtName not in @hiddenProperties
+                        where n.lintParentId = @categoryId
 						ORDER BY CASE WHEN k.intOrder IS NULL THEN 1 ELSE 0 END, k.intOrder ASC, k.txtName ASC",
                         new { categoryId, hiddenProperties = hiddenPropertiesList, localeId = PersonPrincipal.CurrentPerson.LocaleId() }, scopeDB.Transaction);
 
@@ -381,7 +381,7 @@ namespace Mimerex.WebApp.Controllers.SD
                         });
                     }
 
-                    if (list.Count != 0)
+                    if (subNodesSelectList.Count != 0)
                     {
                         // Try load images from notices
                         var images = scopeDB.Connection.Query(@"

@@ -319,6 +319,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken()]
         public ActionResult CancelApprovalItems(int id, int[] items)
         {
             try

@@ -151,7 +151,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
             if (!copyValues.GetValueOrDefault()
                 && !PersonRights.IsAnySectionSolverTeamMember(PersonPrincipal.CurrentPersonId)
                 && !PersonRights.IsAnySectionRoleMember(PersonPrincipal.CurrentPersonId, PersonRights.SectionRoles.Operator)
-                && personId != PersonPrincipal.CurrentPersonId)
+                && (personId ?? model.ViewModel.liHdTicketUserPersonId) != PersonPrincipal.CurrentPersonId)
             {
                 throw new CustomHttpException(HttpStatusCode.Forbidden, Localization.AccessIsDenied);
             }

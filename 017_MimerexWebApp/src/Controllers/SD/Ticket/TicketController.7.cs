@@ -51,7 +51,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
                 // Only the first character of Delimiter is used to split, and an empty Delimiter
                 // throws before the empty-query check below; each part must parse as an int or
                 // int.Parse throws.
-                var ticketIds = model.Query.Split(model.Delimiter[0]);
+                var ticketIds = model.Query?.Split(model.Delimiter[0]);
                 var suggests = new List<tHdTicket.SuggestTicketModel>();
                 if (!string.IsNullOrEmpty(model.Query))
                 {

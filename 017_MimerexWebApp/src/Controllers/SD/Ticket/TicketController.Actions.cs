@@ -198,18 +198,24 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 
         public int GetNotifications(int personId, int ticketId)
         {
+            if (personId != PersonPrincipal.CurrentPersonId)
+                throw new CustomHttpException(HttpStatusCode.Forbidden);
             SubscriberModel.GetNotifications(personId, ticketId);
             return ticketId;
         }
 
         public int CancelNotifications(int personId, int ticketId)
         {
+            if (personId != PersonPrincipal.CurrentPersonId)
+                throw new CustomHttpException(HttpStatusCode.Forbidden);
             SubscriberModel.CancelNotifications(personId, ticketId);
             return ticketId;
         }
 
         public ActionResult CancelNotificationsMail(int personId, int ticketId)
         {
+            if (personId != PersonPrincipal.CurrentPersonId)
+                throw new CustomHttpException(HttpStatusCode.Forbidden);
             SubscriberModel.CancelNotifications(personId, ticketId);
             return RedirectToAction("Index", new { id = ticketId });
         }

@@ -83,6 +83,8 @@ public class TicketObjectController : Infrastructure.Controller
     #endregion
 
     #region Object - Remove
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<ActionResult> RemoveObjectsAsync(int ticketId, string ids, CancellationToken cancellationToken)
     {
         try

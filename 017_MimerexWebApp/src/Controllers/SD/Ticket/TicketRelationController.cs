@@ -132,6 +132,8 @@ public class TicketRelationController : Infrastructure.Controller
     #endregion
 
     #region Relations - Remove
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<ActionResult> RemoveRelationAsync(int relationId, CancellationToken cancellationToken)
     {
         try

@@ -194,6 +194,7 @@ namespace Mimerex.WebApp.Controllers.SD
             }
         }
 
+        [Microsoft.AspNetCore.Mvc.HttpPost, Microsoft.AspNetCore.Mvc.ValidateAntiForgeryToken]
         public ActionResult RemoveObjects(int ticketId, string ids)
         {
             try

@@ -234,7 +234,7 @@ namespace Mimerex.WebApp.Controllers.SD
             // the Outlook add-in page for the sender.
             if (PersonPrincipal.CurrentPerson.CanReadTicket(model.iHdTicketId))
             {
-                return RedirectToAction("Index", new { model.iHdTicketId });
+                return RedirectToAction("Index", new { id = model.iHdTicketId });
             }
             // This needs at least one From address, because First() throws on an empty list.
             return RedirectToAction("Index", "OutlookAddin", new { senderEmail = model.Email.From.First().Address });

@@ -338,6 +338,18 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/edit-link");
 
             RelationModel m = new RelationModel(relationId, endTicketId);
+            // Both ends must be readable before the relation is shown; a missing end is reported as not found.
+            if (!m.BeginTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.BeginTicketId.Value))
+            {
+                throw new CustomHttpException(HttpStatusCode.NotFound,
+                    string.Format(Localization.TicketDoesntExistsText, m.BeginTicketId));
+            }
+
+            if (!m.EndTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.EndTicketId.Value))
+            {
+                throw new CustomHttpException(HttpStatusCode.NotFound,
+                    string.Format(Localization.TicketDoesntExistsText, m.EndTicketId));
+            }
 
             return PartialView("_Relation", m);
         }

@@ -323,17 +323,31 @@ namespace Mimerex.WebApp.Controllers.SD
 
         public int GetNotifications(int personId, int ticketId)
         {
+            if (!CanActForPerson(personId, ticketId))
+                throw new CustomHttpException(HttpStatusCode.Forbidden);
             SubscriberModel.GetNotifications(personId, ticketId);
             return ticketId;
         }
 
         public int CancelNotifications(int personId, int ticketId)
         {
+            if (!CanActForPerson(personId, ticketId))
+                throw new CustomHttpException(HttpStatusCode.Forbidden);
             SubscriberModel.CancelNotifications(personId, ticketId);
             return ticketId;
         }
+        private bool CanActForPerson(int personId, int ticketId)
+        {
+            if (personId == PersonPrincipal.CurrentPersonId)
+                return true;
+            var ticket = tHdTicket.Get(ticketId);
+            return ticket != null && ticket.CanEdit(PersonPrincipal.CurrentPersonId);
+        }
+
         public ActionResult CancelNotificationsMail(int personId, int ticketId)
         {
+            if (!CanActForPerson(personId, ticketId))
+                throw new CustomHttpException(HttpStatusCode.Forbidden);
             SubscriberModel.CancelNotifications(personId, ticketId);
             return RedirectToAction("Index", new { id = ticketId });
         }

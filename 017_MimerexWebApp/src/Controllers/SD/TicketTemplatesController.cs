@@ -39,6 +39,8 @@ namespace Mimerex.WebApp.Controllers.SD
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult Delete(string ids)
         {
             var intIDs = ids.ToIntList();

@@ -460,7 +460,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 {
                     if (model.RequestedForSuggestionHelper.HasValue && model.liHdTicketUserPersonIdEnabled)
                     {
-                        if (!tPerson.IsPersonTicketRequesterAuthority((int)model.liHdTicketUserPersonId))
+                        if (!tPerson.IsPersonTicketRequesterAuthority(model.liHdTicketUserPersonId ?? tPerson.GetGuestPersonId()))
                         {
                             ModelState.AddModelError(string.Empty, Localization.RequesterIsNotTicketRequestAuthority);
                             submitError = true;

@@ -136,10 +136,10 @@ namespace Mimerex.WebApp.Controllers.SD
                     {
                         // Stored ends are exclusive (see below), so one day is taken off to
                         // compare inclusive dates: a stored end of the 11th means the last working
-                        // day is the 10th. The check asks whether the new start or the new end
-                        // falls inside an existing range, and an empty stored end means it runs on
+                        // day is the 10th. The check asks whether the new range and an existing
+                        // range share any day, and an empty end on either side means it runs on
                         // with no limit.
-                        if (model.iWorkLoadId != workload.iWorkLoadId && ((workload.dStart <= model.dStart && (model.dStart <= workload.dEnd?.AddDays(-1) || workload.dEnd == null)) || (workload.dStart <= model.dEnd && (model.dEnd <= workload.dEnd?.AddDays(-1) || workload.dEnd == null))))
+                        if (model.iWorkLoadId != workload.iWorkLoadId && (model.dStart <= workload.dEnd?.AddDays(-1) || workload.dEnd == null) && (workload.dStart <= model.dEnd || model.dEnd == null))
                         {
                             this.ModelState.AddModelError("", Localization.ChangesCannotBeSavedForWorkLoad);
                         }

@@ -240,10 +240,10 @@ namespace Mimerex.WebApp.Infrastructure
                 // The store is re-read for each marker, so copies made for earlier markers are
                 // seen.
                 var storedDocuments = temporaryStorage.GetFiles(uniqueUploadId);
-                // Only the first stored entry is examined because of the break below. If its
-                // OriginalId differs, the document is copied and the new key is used; otherwise
-                // the existing key is reused.
-                foreach (var annexKey in storedDocuments.Keys)
+                // Entries for this document are ordered first, and only the first entry is examined
+                // because of the break below. If its OriginalId differs, the document is copied and
+                // the new key is used; otherwise the existing key is reused.
+                foreach (var annexKey in storedDocuments.Keys.OrderBy(k => storedDocuments[k].OriginalId == intextDocumentData.Item1 ? 0 : 1))
                 {
                     Guid newAnnexKey = Guid.Empty;
                     if (storedDocuments[annexKey].OriginalId != intextDocumentData.Item1)

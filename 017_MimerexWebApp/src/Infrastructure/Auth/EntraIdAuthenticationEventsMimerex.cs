@@ -79,7 +79,10 @@ public class EntraIdAuthenticationEventsMimerex : OpenIdConnectEvents
     {
       context.ProtocolMessage.RedirectUri = waamCallbackUri;
       context.ProtocolMessage.ResponseType = "code";
-      context.Options.StateDataFormat = new WaamStateFormat();
+      context.ProtocolMessage.State = new WaamStateFormat().Protect(context.Properties);
+      context.Response.Redirect(context.ProtocolMessage.CreateAuthenticationRequestUrl());
+      context.HandleResponse();
+      return Task.CompletedTask;
     }
 
     return base.RedirectToIdentityProvider(context);

@@ -13,7 +13,8 @@ namespace Mimerex.WebApp.Infrastructure.CompletionProvider
         /// <summary>
         /// Each diagnostic of the emit result maps to one result, in order. Severities other than
         /// Error, Warning and Info (Roslyn's Hidden) become Hint. Offsets come from the diagnostic's source span,
-        /// and the keyword is cut from the main document text at that span.
+        /// and the keyword is cut at that span from the text of the file the diagnostic lies in,
+        /// or from the main document text when the diagnostic has no source location.
         /// </summary>
         public async Task<IEnumerable<CodeCheckResult>> Provide(EmitResult emitResult, Document document, CancellationToken cancellationToken)
         {
@@ -28,7 +29,10 @@ namespace Mimerex.WebApp.Infrastructure.CompletionProvider
                         (codeIssue.Severity == DiagnosticSeverity.Info ? CodeCheckSeverity.Info : CodeCheckSeverity.Hint));
 
                 // Get the text of the problematic code
-                string codeWithIssueText = (await document.GetTextAsync(cancellationToken)).GetSubText(codeIssue.Location.SourceSpan).ToString();
+                SourceText issueSourceText = codeIssue.Location.IsInSource
+                    ? await codeIssue.Location.SourceTree.GetTextAsync(cancellationToken)
+                    : await document.GetTextAsync(cancellationToken);
+                string codeWithIssueText = issueSourceText.GetSubText(codeIssue.Location.SourceSpan).ToString();
 
                 // Create a ViewModel instance to hold the information about the code check result
                 CodeCheckResult vm = new CodeCheckResult

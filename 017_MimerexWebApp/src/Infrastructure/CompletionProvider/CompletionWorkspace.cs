@@ -145,6 +145,7 @@ namespace Mimerex.WebApp.Infrastructure.CompletionProvider
             // Null text leaves the document removed and still reports a change.
             if (code == null)
             {
+                doc = null;
                 return true;
             }
 

@@ -26,7 +26,7 @@ namespace Mimerex.WebApp.Infrastructure.CompletionProvider
                 // A declarator's first child is its initializer clause, and that clause's first
                 // child is the value. For "var x = new Foo()" this shows the type of "new Foo()".
                 SyntaxNode typeQuerying = word.ChildNodes()?.FirstOrDefault()?.ChildNodes()?.FirstOrDefault();
-                TypeInfo semanticTypeInfo = semanticModel.GetTypeInfo(typeQuerying);
+                TypeInfo semanticTypeInfo = typeQuerying != null ? semanticModel.GetTypeInfo(typeQuerying) : default(TypeInfo);
                 // ConvertedType covers expressions without a natural type, such as lambdas.
                 ITypeSymbol objType = semanticTypeInfo.Type ?? semanticTypeInfo.ConvertedType;
                 if (objType != null)

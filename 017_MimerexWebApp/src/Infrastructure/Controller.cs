@@ -128,7 +128,8 @@ public class Controller : Microsoft.AspNetCore.Mvc.Controller
         if (string.IsNullOrEmpty(viewName))
             viewName = ControllerContext.ActionDescriptor.ActionName;
 
-        ViewData.Model = model;
+        var data = viewData ?? ViewData;
+        data.Model = model;
         using (var sw = new StringWriter())
         {
             var view = SelectCallbackResponse.GetPartialView(viewName, this.ControllerContext);
@@ -136,7 +137,7 @@ public class Controller : Microsoft.AspNetCore.Mvc.Controller
             // either way.
             if (view == null) return "A view with the name " + viewName + " could not be found";
         
-            var viewContext = new ViewContext(ControllerContext, view, ViewData, TempData, sw, new HtmlHelperOptions());
+            var viewContext = new ViewContext(ControllerContext, view, data, TempData, sw, new HtmlHelperOptions());
 
             // Rendering blocks on the async view so the method can return the finished text
             // synchronously.

@@ -88,10 +88,11 @@ public class CustomAssembly
             TenantDiagnosticsLog.Get().Info($"Running compilation process: {processStartInfo.FileName} {processStartInfo.Arguments}.");
             process.Start();
 
-            // Standard output is read to the end before standard error, and both before
-            // WaitForExit.
+            // Standard error is read in the background while standard output is read to the end,
+            // and both before WaitForExit.
+            var errorTask = process.StandardError.ReadToEndAsync();
             string output = process.StandardOutput.ReadToEnd();
-            string error = process.StandardError.ReadToEnd();
+            string error = errorTask.Result;
             process.WaitForExit();
 
             TenantDiagnosticsLog.Get().Info($"Compilation process finished with exit code {process.ExitCode}.");

@@ -376,7 +376,7 @@ namespace Mimerex.WebApp.Infrastructure.Custom
                 {
                     throw new ValidationException(_name, Localization.EnterNumberInRightFormatSentence, "");
                 }
-                _value = t;
+                _value = string.IsNullOrWhiteSpace(sval) ? (object?)null : t;
             }
             else if (typeof(T) == typeof(bool))
             {
@@ -979,6 +979,14 @@ namespace Mimerex.WebApp.Infrastructure.Custom
                         _determinedType = typeof(string);
                         _value = (string)value;
                     }
+                }
+                else if (_determinedType == typeof(int) && (value is int || value is null))
+                {
+                    _value = (int?)value;
+                }
+                else if (_determinedType == typeof(string) && (value is string || value is null))
+                {
+                    _value = (string?)value;
                 }
             }
         }

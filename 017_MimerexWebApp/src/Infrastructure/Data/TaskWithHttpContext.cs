@@ -14,7 +14,9 @@ public class TaskWithHttpContext
         HttpContext httpContext = new HttpContextAccessor().HttpContext;
         return Task.Run(() =>
         {
-            new HttpContextAccessor().HttpContext = httpContext;
+            var accessor = new HttpContextAccessor();
+            if (accessor.HttpContext != httpContext)
+                accessor.HttpContext = httpContext;
             action();
         });
     }

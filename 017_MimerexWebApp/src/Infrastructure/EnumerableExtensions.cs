@@ -142,7 +142,7 @@ public static class EnumerableExtensions
         // 1. Efficient deduplication using an auto-incrementing temporary ID dictionary
         var ticketIdToIndex = new Dictionary<int, int>(); // Key: Real Ticket ID (or temp ID), Value: insertion order
         var removedItems = new List<T>();
-        // Seeds temporary IDs above every real Id in items so they cannot collide with them.
+        // Seeds temporary IDs above every real Id in items and sources so they cannot collide with them.
         int maxTicketId = 0;
 
         foreach (var item in items)
@@ -165,6 +165,8 @@ public static class EnumerableExtensions
             items.Remove(item);
         }
         removedItems.Clear();
+
+        maxTicketId = Math.Max(maxTicketId, activeSources.SelectMany(s => s).Select(i => i.Id).DefaultIfEmpty(0).Max());
 
         // Deduplicate and calculate requested minimum items per source
         int requestedMinimumCount = 0;

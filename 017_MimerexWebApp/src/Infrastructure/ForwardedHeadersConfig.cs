@@ -21,8 +21,14 @@ public static class ForwardedHeadersConfig
         // turn into collections, flags or nullable values.
         services.Configure<ForwardedHeadersOptions>(options =>
         {
-            // Bind all configurable properties from appsettings.json
-            configuration.GetSection("ForwardedHeaders").Bind(options);
+            // Bind all configurable properties from appsettings.json; ForwardedHeaders and ForwardLimit
+            // are left to the lenient parsing below.
+            new ConfigurationBuilder()
+                .AddInMemoryCollection(configuration.GetSection("ForwardedHeaders").AsEnumerable(makePathsRelative: true)
+                    .Where(kv => !kv.Key.Equals("ForwardedHeaders", StringComparison.OrdinalIgnoreCase)
+                        && !kv.Key.Equals("ForwardLimit", StringComparison.OrdinalIgnoreCase)))
+                .Build()
+                .Bind(options);
 
             // Special handling for collections and complex types
             var knownProxiesString = configuration.GetSection("ForwardedHeaders:KnownProxies").Value;
@@ -73,7 +79,7 @@ public static class ForwardedHeadersConfig
             var forwardLimitString = configuration.GetSection("ForwardedHeaders:ForwardLimit").Value;
             if (!string.IsNullOrWhiteSpace(forwardLimitString))
             {
-                // The literal "null" removes the limit; unparsable text keeps the bound value.
+                // The literal "null" removes the limit; unparsable text keeps the default value.
                 if (forwardLimitString.Equals("null", StringComparison.OrdinalIgnoreCase))
                 {
                     options.ForwardLimit = null;

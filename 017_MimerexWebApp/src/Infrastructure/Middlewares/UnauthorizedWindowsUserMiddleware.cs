@@ -3,6 +3,7 @@ using Mimerex.API.Common.Model;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;
+using System;
 using System.Collections.Generic;
 using System.Security.Claims;
 using System.Threading.Tasks;
@@ -14,7 +15,7 @@ namespace Mimerex.WebApp.Infrastructure.Middlewares
 {
     /// <summary>
     /// Requests from a user with the unauthorized Windows user claim are audit-logged and
-    /// redirected, and are not passed on to the rest of the pipeline.
+    /// redirected, and are not passed on to the rest of the pipeline, except the request for the error page itself.
     /// </summary>
     public class UnauthorizedWindowsUserMiddleware
     {
@@ -27,7 +28,7 @@ namespace Mimerex.WebApp.Infrastructure.Middlewares
 
         public async Task InvokeAsync(HttpContext context)
         {
-            if (context.User.HasClaim(c => c.Type == "urn:mimerex:unauthorizedWindowsUser"))
+            if (context.User.HasClaim(c => c.Type == "urn:mimerex:unauthorizedWindowsUser") && !IsUnauthorizedUserPage(context))
             {
 
                 var auditModel = AuditLog.CreateSystemBlockModel();
@@ -45,6 +46,12 @@ namespace Mimerex.WebApp.Infrastructure.Middlewares
             {
                 await _next(context);
             }
+        }
+
+        private static bool IsUnauthorizedUserPage(HttpContext context)
+        {
+            var errorUrl = UrlHelper.Action("UnauthorizedUser", "Error");
+            return string.Equals((context.Request.PathBase + context.Request.Path).Value, errorUrl, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

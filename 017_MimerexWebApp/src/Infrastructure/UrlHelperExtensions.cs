@@ -18,7 +18,7 @@ namespace Mimerex.WebApp.Infrastructure
             // The explicit action name overrides any "action" entry in the given values.
             var ar = new RouteValueDictionary(routeValues)
             {
-                { "action", actionName }
+                ["action"] = actionName
             };
             return Microsoft.AspNetCore.Mvc.UrlHelperExtensions.RouteUrl(urlHelper, "Default", (object)ar);
         }
@@ -47,8 +47,8 @@ namespace Mimerex.WebApp.Infrastructure
             // Explicit action and controller names replace any matching entries in routeValues.
             var ar = new RouteValueDictionary(routeValues)
             {
-                { "action", actionName },
-                { "controller", controllerName }
+                ["action"] = actionName,
+                ["controller"] = controllerName
             };
             return Microsoft.AspNetCore.Mvc.UrlHelperExtensions.RouteUrl(urlHelper, "Default", (object)ar);
         }

@@ -29,8 +29,8 @@ internal static partial class AMDocumentMapper
             return new List<InvoiceItemToCreate>();
         }
 
-        // One bad line, such as a quantity that is not an integer, discards every line and returns
-        // an empty list instead of throwing.
+        // One bad line, such as a quantity that is not an integer, makes the mapping throw instead
+        // of returning an empty list.
         try
         {
             // A missing "quantity" key counts as 0; "2.5" fails int.Parse and triggers the catch.
@@ -43,7 +43,7 @@ internal static partial class AMDocumentMapper
         }
         catch
         {
-            return new List<InvoiceItemToCreate>();
+            throw;
         }
     }
 

@@ -272,7 +272,7 @@ namespace Mimerex.WebApp.Models.AM.Object
 		else (SELECT Kind FROM SwItemKind WHERE id=1)
 	end RecordKind,
     0 as IsUnrecognizedSw,    
-    'p_' + cast(isnull(aux.InstProductId,0) as nvarchar(20)) + 'i_' + cast(isnull(aux.InstHistId,0) as nvarchar(20))  + 'l_' + cast(isnull(aux.InstProductId,0) as nvarchar(20)) TempKeyId,
+    'p_' + cast(isnull(aux.InstProductId,0) as nvarchar(20)) + 'i_' + cast(isnull(aux.InstHistId,0) as nvarchar(20))  + 'l_' + cast(isnull(aux.intLicHistItemId,0) as nvarchar(20)) TempKeyId,
     ip.ProductCpe,
     c.VendorCpe
     {SelectCustomColumns()}

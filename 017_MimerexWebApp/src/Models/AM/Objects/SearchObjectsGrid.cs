@@ -122,7 +122,7 @@ public class SearchObjectsGrid : ObjectsGrid
                 IEnumerable<int> objectIdsByPropertyValue =
                     GetObjectIdsByPropertyValue(this.searchGrid.SearchedText);
                 // When no property values match, no property condition is added. A property-only
-                // search then filters only on hidden objects, or not at all.
+                // search then matches no objects.
                 if (objectIdsByPropertyValue.Any())
                 {
                     if (!string.IsNullOrEmpty(additionalFilters))
@@ -135,6 +135,10 @@ public class SearchObjectsGrid : ObjectsGrid
                     // table. That only happens after this method has set foundIdsByPropertyValue.
                     this.foundIdsByPropertyValue = StringLib.ArrayToString(objectIdsByPropertyValue);
                     this._whereParameters.Add("foundObjectIds", this.foundIdsByPropertyValue, dbType: DbType.String);
+                }
+                else if (string.IsNullOrEmpty(additionalFilters))
+                {
+                    additionalFilters = "1 = 0";
                 }
             }
 

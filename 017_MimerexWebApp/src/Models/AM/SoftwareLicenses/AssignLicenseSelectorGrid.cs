@@ -132,8 +132,8 @@ public class AssignLicenseSelectorGrid : WebGrid
             var computerIds = ((AssignLicenseSelectorGrid)_grid).ComputerIds.ToIntList(',');
             // When more than one computer is passed, computerId becomes 0. That drops the
             // per-computer branch and the per-computer ranking, so the list is shared by all of
-            // them. First() throws if the list is empty.
-            var computerId = computerIds.Count > 1 ? 0 : computerIds.First();
+            // them. An empty list also gives 0.
+            var computerId = computerIds.Count > 1 ? 0 : computerIds.FirstOrDefault();
             // AssignPriority is the department score plus the key score, and lower ranks first.
             // The department scores 1 if it equals the computer's cost centre, 2 if empty and 5
             // otherwise. The key adds 0 if it equals the detected key and 2 otherwise. For

@@ -199,6 +199,7 @@ namespace Mimerex.WebApp.Models
                 {
                     var actToUpdate = scope.Connection.Get<tAct>(actId, scope.Transaction);
                     CustomAutoAction caa = new CustomAutoAction(actId: actId, calledByPersonId: PersonPrincipal.CurrentPersonId);
+                    List<int> attachmentsToDeleteIds = null;
 
                     bool isEditingAllowed = actToUpdate.IsEditable();
                     bool actIsMyAuthorship = actToUpdate.IsAuthor(PersonPrincipal.CurrentPersonId);
@@ -285,7 +286,7 @@ namespace Mimerex.WebApp.Models
                         if (!String.IsNullOrEmpty(AttachmentsToDelete))
                         {
                             caa.AddProperty("tDocument.liDocumentActId");
-                            DeleteAttachments(AttachmentsToDelete.ToIntList(','));
+                            attachmentsToDeleteIds = AttachmentsToDelete.ToIntList(',');
                         }
 
                         if (Act.liActToPersonId != null && Act.liActKindId != (int)tActKind.ActKind.Email)
@@ -343,6 +344,9 @@ namespace Mimerex.WebApp.Models
                     }
 
                     scope.BeginTransaction();
+
+                    if (attachmentsToDeleteIds != null)
+                        DeleteAttachments(attachmentsToDeleteIds);
 
 					if (isAdmin)
 					{

@@ -720,7 +720,7 @@ namespace Mimerex.WebApp.Models
                     }
                     foreach (var duplicity in listDup)
                     {
-                        Text = Text.Replace("$$--docID--$$" + duplicity.id.ToString() + "$$--docID--$$", "[" + duplicity.name + "]");
+                        Text = Text.Replace("$$--docID--$$" + duplicity.duplicityId.ToString() + "$$--docID--$$", "[" + duplicity.name + "]");
                     }
 
                     RemoveProhibitedAttachments();

@@ -163,7 +163,8 @@ from ObjectRuleLog orl
 LEFT JOIN ObjectRule obr ON obr.id = orl.ObjectRuleId 
 LEFT JOIN tblNode tn ON tn.intNodeId = orl.NodeId
 LEFT JOIN tblDict td on tn.lintClassId = td.lintClassId
-LEFT JOIN tblHistory th ON th.ObjectRuleId = orl.ObjectRuleId AND th.lintNodeId = orl.NodeId
+LEFT JOIN (SELECT h.*, ROW_NUMBER() OVER (PARTITION BY h.ObjectRuleId, h.lintNodeId ORDER BY h.dteDateTime) AS RuleMoveNo FROM tblHistory h) th ON th.ObjectRuleId = orl.ObjectRuleId AND th.lintNodeId = orl.NodeId
+	AND th.RuleMoveNo = (SELECT COUNT(*) FROM ObjectRuleLog o2 WHERE o2.ObjectRuleId = orl.ObjectRuleId AND o2.NodeId = orl.NodeId AND o2.id <= orl.id)
 LEFT JOIN tString t ON t.iStringId = 154";
             }
         }

@@ -68,7 +68,7 @@ public class AssetConfirmationGrid : WebGrid
         {
             var data = new Dictionary<string, object>
             {
-                { "StatusId", rowData["Status"] }
+                { "StatusId", rowData["Found"] }
             };
 
             return data;

@@ -113,9 +113,9 @@ public class AttendanceIntervalsModel
             // Hours become "HH:MM" with minutes from the fractional part, e.g. 7.25 gives "07:15".
             ReportTimeLabel = string.Format($"{{0:00}}:{{1:00}}", (int)(ReportTime), (ReportTime - (int)ReportTime) * 60);
 
-            // WorkTime is scaled by 60 and rounded to two decimals here; the labels, differences
-            // and warnings below all use this scaled value.
-            WorkTime = Math.Round(WorkTime * 60, 2);
+            // WorkTime is rounded to two decimals here; the labels, differences
+            // and warnings below all use this rounded value.
+            WorkTime = Math.Round(WorkTime, 2);
             if (CoverWithWorkLoad || WorkTime != 0)
                 WorkTimeLabel = string.Format($"{{0:00}}:{{1:00}}", (int)WorkTime, (WorkTime - (int)WorkTime) * 60);
             else
@@ -150,7 +150,7 @@ public class AttendanceIntervalsModel
             else if (Day.Date <= DateTime.Now.Date)
                 Warning = Math.Abs(WorkTime - ReportTime) * 60 > Tolerance ? Localization.AttendanceUnreportedTimeWarning : "";
         
-            OutOfTolerance = Math.Abs(WorkTime - ReportTime) > Tolerance;
+            OutOfTolerance = Math.Abs(WorkTime - ReportTime) * 60 > Tolerance;
             InsertTimeOff = AttendanceModel.CanInsertTimeOff(PersonId);
 
             IntervalsLabel = new string[Intervals.Count];

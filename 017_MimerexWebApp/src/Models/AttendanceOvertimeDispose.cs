@@ -69,7 +69,6 @@ namespace Mimerex.WebApp.Models
                 overtimeDisposal.Hours = Hours;
                 overtimeDisposal.Date = OvertimeDate.Value.Value;
                 overtimeDisposal.Notes = Notes;
-                overtimeDisposal.CreatedByPersonId = PersonPrincipal.CurrentPersonId;
 
                 scope.Connection.Update(overtimeDisposal, scope.Transaction);
             }

@@ -339,14 +339,12 @@ namespace Mimerex.WebApp.Models
         {
             var store = DIContainerAccessor.Get<ITemporaryDocumentsStore>();
 
-            // Attachments stay null unless solver attachments exist; only then are inline editor
-            // images added.
-            var attachments = AttachmentsForSolver != null
-                ? store.ToApiAttachments(AttachmentsForSolver.UniqueUploadId)
-                : null;
-            if (attachments != null)
+            // Inline editor images are always included; separately uploaded solver attachments
+            // are added when they exist.
+            var attachments = store.ToApiAttachments(this.UniqueUploadIdForSolver);
+            if (AttachmentsForSolver != null)
                 attachments = attachments.Union(
-                    store.ToApiAttachments(this.UniqueUploadIdForSolver));
+                    store.ToApiAttachments(AttachmentsForSolver.UniqueUploadId));
 
             var message = new HtmlTextModel(Message, attachments);
 

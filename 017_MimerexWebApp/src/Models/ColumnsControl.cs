@@ -329,8 +329,8 @@ namespace Mimerex.WebApp.Models
 			IEnumerable<string> showTableColumns = null;
 			IEnumerable<string> allRequiredColumns = null;
 
-			// Showed/Required sent with the form replace the whole column selection, so the posted
-			// form decides its own fields. Required must be posted too, or the Split below throws.
+			// Showed/Required sent with the form replace the whole column selection, but posted
+			// fields pass the same column filter. Required must be posted too, or the Split below throws.
 			if(_forcedShowed==null)
 			{
 				showTableColumns = _showColumns.Select(col => col.Trim());
@@ -361,7 +361,8 @@ namespace Mimerex.WebApp.Models
 			}
 			else
 			{
-				showTableColumns=_forcedShowed.Split(',');
+				var forcedProcess = tHdSection.GetType(SectionId);
+				showTableColumns=_forcedShowed.Split(',').Where(col => FilterColumn(col, forcedProcess));
 				allRequiredColumns = _forceRequired.Split(',');
 			}
 			// Maps each "table.column" entry to a typed value holder. An entry with no column
@@ -996,10 +997,10 @@ namespace Mimerex.WebApp.Models
                                                             where t.iColumnId = @id and c.iColumnValueId = @val",
 														new { id = col.Column.iColumnId, val = (int)col.Value }, ch.Transaction);
 					var order = orders.FirstOrDefault();
-					if (order > 0)
+					if (order.HasValue)
 					{
-						// The reverse of mapColumnFromStars: order 1 is shown as 4 stars. An order
-						// of 0 fails the check above, so such a value is left unchanged.
+						// The reverse of mapColumnFromStars: order 1 is shown as 4 stars and
+						// order 0 as 5 stars.
 						col.Value = (5 - order);
 					}
 				}

@@ -54,6 +54,7 @@ namespace Mimerex.WebApp.Models.Commands
             // request.
             RemovePermissions = folderService.UserHasRightToDelete(doc.DocumentFolderId, PersonPrincipal.CurrentPersonId);
             ChangePermissions = folderService.UserHasRightToChange(doc.DocumentFolderId, PersonPrincipal.CurrentPersonId);
+            Removed = doc.dteRemoved != null;
         }
     }
 }

@@ -53,9 +53,8 @@ namespace Mimerex.WebApp.Models.Custom
             {
                 if (entity == Entity.ServiceDesk)
                 {
-                    // A null result from GetTicketCustomViews reaches AddRange as null, which
-                    // throws ArgumentNullException.
-                    res.AddRange(Mimerex.API.SD.CustomApps.GetTicketCustomViews(new GetCustomTicketViewRequest { TicketId = entityId, PersonId = personId })?.Select(EntityTabShowResult.ViewDescToShowTab).ToList());
+                    // A null result from GetTicketCustomViews is treated as no custom views.
+                    res.AddRange(Mimerex.API.SD.CustomApps.GetTicketCustomViews(new GetCustomTicketViewRequest { TicketId = entityId, PersonId = personId })?.Select(EntityTabShowResult.ViewDescToShowTab).ToList() ?? new List<EntityTabShowResult>());
                 }
 
                 res.AddRange(Mimerex.API.Common.CustomApps.GetEntityCustomTabs(new GetCustomEntityTabRequest { Entity = entity, EntityId = entityId, PersonId = personId }));

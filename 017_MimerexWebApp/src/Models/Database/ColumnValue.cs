@@ -227,9 +227,8 @@ namespace Mimerex.WebApp.Models.Database
 				return false;
 			}
 
-			// Types not listed above fall back to reference equality, so boxed values that are
-			// equal still compare as different.
-			return (a.Value == b.Value);
+			// Types not listed above fall back to value equality of the boxed objects.
+			return a.Value.Equals(b.Value);
 		}
 
 		public static string TranslateValue(string value)

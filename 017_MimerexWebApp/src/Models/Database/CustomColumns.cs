@@ -580,8 +580,8 @@ namespace Mimerex.WebApp.Models.Database
                                 {
                                     case SqlDbType.Bit:
                                         var bolval = item.Value != null ? (bool)item.Value : false;
-                                        // A null new Bit value throws on this cast.
-                                        if (bolval != (bool)origVal)
+                                        // A null new Bit value is read as false.
+                                        if (bolval != (origVal != null && (bool)origVal))
                                         {
                                             chngvl = true;
                                         }
@@ -639,7 +639,7 @@ namespace Mimerex.WebApp.Models.Database
                                 {
                                     var bolval = item.Value != null ? (bool)item.Value : false;
                                     item.Value = bolval;
-                                    origVal = (bool)origVal;
+                                    origVal = origVal != null && (bool)origVal;
                                 }
                                 else if (item.Column.ColumnType == tColumn.ColumnTypeValue.User)
                                 {

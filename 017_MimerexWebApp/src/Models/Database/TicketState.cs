@@ -306,7 +306,7 @@ WHERE   TSTFC.StatusId= @id",
                     inner
                     join tHdSection s on s.TicketTypeId = ts.TicketTypeId
                     inner join tHdTicket t on t.liHdTicketHdSectionId = s.iHdSectionId
-                    where t.iHdTicketId = @ticketId and ts.TicketState = @state and ts.Removed IS NULL and ts.IsApprovalState = 1 and ts.TicketStateLocaleId = @sectionLocaleId",
+                    where t.iHdTicketId = @ticketId and (ts.LocalizedState = @state or ts.TicketState = @state) and ts.Removed IS NULL and ts.IsApprovalState = 1 and ts.TicketStateLocaleId = @sectionLocaleId",
                     new { ticketId, state, sectionLocaleId = localeId },
                     scope.Transaction
                 );

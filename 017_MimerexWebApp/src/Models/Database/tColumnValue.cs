@@ -82,7 +82,7 @@ namespace Mimerex.WebApp.Models.Database
 
         /// <summary>
         /// Sorts the column tree depth-first and writes the result back into nOrder as 1..n. Each
-        /// level is zero-padded to the longest nOrder text in the column and joined with dots, so
+        /// level is zero-padded to the longest integer part of nOrder in the column and joined with dots, so
         /// text order matches numeric order. Example: with a width of 2, a child with order 10
         /// under root 3 gets "03.10" and sorts before root 12, "12". Equal keys fall back to
         /// iColumnValueId. Only values reachable from a root are renumbered.
@@ -92,17 +92,17 @@ namespace Mimerex.WebApp.Models.Database
             using (var scope = ConnectionScope.Get())
             {
                 scope.Connection.Execute(@"
-                    DECLARE @maxLen INT = (select MAX(LEN(nOrder)) from tColumnValue where liColumnId = @columnId) 
+                    DECLARE @maxLen INT = (select MAX(LEN(cast(floor(nOrder) as bigint))) from tColumnValue where liColumnId = @columnId) 
                     ;WITH ColumnValues(ColumnValueId, TextOrder) AS 
                     (
-	                    SELECT iColumnValueId, convert(nvarchar(255), replicate('0', @maxLen - LEN(nOrder)) + cast(nOrder as nvarchar))
+	                    SELECT iColumnValueId, convert(nvarchar(255), replicate('0', @maxLen - LEN(cast(floor(nOrder) as bigint))) + cast(nOrder as nvarchar))
 	                    FROM tColumnValue
 	                    WHERE ParentValue IS NULL AND liColumnId = @columnId
 
 	                    UNION ALL
 
 	                    SELECT c.iColumnValueId,
-		                    convert(nvarchar(255), p.TextOrder + '.' + replicate('0', @maxLen - LEN(c.nOrder)) + cast(c.nOrder as nvarchar))
+		                    convert(nvarchar(255), p.TextOrder + '.' + replicate('0', @maxLen - LEN(cast(floor(c.nOrder) as bigint))) + cast(c.nOrder as nvarchar))
 	                    FROM tColumnValue AS c 
 	                    INNER JOIN ColumnValues AS p ON p.ColumnValueId = c.ParentValue
                     )

@@ -275,7 +275,7 @@ namespace Mimerex.WebApp.Models.Database
 
         public static void SaveCustomColumns(int id, IEnumerable<ColumnValue> values)
         {
-            tSla.Get(id).CustomColumns.UpdateValues(values);
+            new CustomColumns(id, "tSlaCust").UpdateValues(values);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Mimerex.WebApp.Models.Database
                 // side. A null query disables the name filter, and the comparison ignores case and
                 // accents.
                 return await scope.Connection.QueryAsync<tSla>(new CommandDefinition(@"
-                    SELECT vSlaLoc.* 
+                    SELECT DISTINCT vSlaLoc.* 
                     FROM vSlaLoc
                         INNER JOIN vSlaAccess ON liSlaAccessSlaId=iSlaId
                     WHERE SlaLocaleId = @iLocaleId 

@@ -33,6 +33,7 @@ namespace Mimerex.WebApp.Models.Database
                     if (model.SubprofileUsed && !model.bMemberSwProfile)
                     {
                         scope.Connection.Execute("delete from tSwProfileSwProfile where liMemberSwProfileId = @profileId", new { profileId = model.iSwProfileId }, scope.Transaction);
+                        scope.Connection.Execute("delete from tSwProfileProduct where liMemberSwProfileId = @profileId", new { profileId = model.iSwProfileId }, scope.Transaction);
                     }
                     return true;
                 }
@@ -194,7 +195,7 @@ begin
 	set @actlvl+=1
 
 	insert tSwProfileProduct (liSwProfileId,liProductId,liSwPresenceId,liMemberSwProfileId)
-	select id,pid,swpr,fromId 
+	select distinct id,pid,swpr,fromId 
 	from #ids ids
 		left join tSwProfileProduct pp on pp.liProductId=ids.pid and pp.liMemberSwProfileId=ids.fromId and pp.liSwProfileId=ids.id
 	where lvl=@actlvl

@@ -84,7 +84,7 @@ public class DetectProfileEditModel : DetectProfile
     {
         using var scopeInfo = ConnectionScope.Get();
         var model = scopeInfo.Connection.Query<DetectProfileEditModel>("select * from DetectProfile where id = @ProfileId", new { ProfileId = id }, scopeInfo.Transaction).SingleOrDefault();
-        model.SetAdditionalSettings();
+        model?.SetAdditionalSettings();
         return model;
     }
 

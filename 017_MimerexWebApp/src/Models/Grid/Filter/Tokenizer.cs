@@ -60,7 +60,7 @@ namespace Mimerex.WebApp.Models.Grid.Filter
         /// The match index marks where free text stops: at a parenthesis, or at not/or/and. Text
         /// before the first match becomes a single string token, e.g. "ab cd or x" yields "ab cd".
         /// </summary>
-        private static Regex FindSpecialString = new Regex(@"(\s*(\(|\)))|((\)|^)\s+(not|or|and))|^not|(\s*(not|or|and))", RegexOptions.IgnoreCase);
+        private static Regex FindSpecialString = new Regex(@"(\s*(\(|\)))|((\)|^)\s+(not|or|and)\b)|^not\b|(\s*\b(not|or|and)\b)", RegexOptions.IgnoreCase);
 
         public StringStream ss;
 		public string Input { get; private set; }
@@ -219,6 +219,7 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 									case DbType.Int32:
 										{
 											string num = GeIntValue();
+											if (num == null) break;
 											// Whatever GeIntValue matched up to a space or
 											// operator is consumed. If it does not parse as an
 											// int, it falls back to a string token so the caller
@@ -251,28 +252,27 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 											token = new Token(TokenType.Yes, ss.Current);
 											break;
 										}
-										// These yes/no patterns match against Input from its
-										// start, not the current position, so they only succeed
-										// when the word opens the filter.
-										if ((m = Regex.Match(Input, @"^(?<value>" + Localization.Yes + @")(?<after>[ <>=!\)\(]|$)", RegexOptions.IgnoreCase)).Success)
+										// These yes/no patterns match against the rest of the
+										// input, starting at the current position.
+										if ((m = Regex.Match(ss.Rest, @"^(?<value>" + Localization.Yes + @")(?<after>[ <>=!\)\(]|$)", RegexOptions.IgnoreCase)).Success)
 										{
 											ss.Move(m.Groups["value"].Length - 1);
 											token = new Token(TokenType.Yes, m.Groups["value"].Value);
 											break;
 										}
-										if ((m = Regex.Match(Input, @"^(?<value>" + Localization.No + @")(?<after>[ <>=!\)\(]|$)", RegexOptions.IgnoreCase)).Success)
+										if ((m = Regex.Match(ss.Rest, @"^(?<value>" + Localization.No + @")(?<after>[ <>=!\)\(]|$)", RegexOptions.IgnoreCase)).Success)
 										{
 											ss.Move(m.Groups["value"].Length - 1);
 											token = new Token(TokenType.No, m.Groups["value"].Value);
 											break;
 										}
-										if ((m = yesNoRegexes.YesRegex.Match(Input)).Success)
+										if ((m = yesNoRegexes.YesRegex.Match(ss.Rest)).Success)
 										{
 											ss.Move(m.Groups["value"].Length - 1);
 											token = new Token(TokenType.Yes, m.Groups["value"].Value);
 											break;
 										}
-										if ((m = yesNoRegexes.NoRegex.Match(Input)).Success)
+										if ((m = yesNoRegexes.NoRegex.Match(ss.Rest)).Success)
 										{
 											ss.Move(m.Groups["value"].Length - 1);
 											token = new Token(TokenType.No, m.Groups["value"].Value);

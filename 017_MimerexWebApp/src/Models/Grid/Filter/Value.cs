@@ -169,11 +169,11 @@ namespace Mimerex.WebApp.Models.Grid.Filter
         /// </summary>
         static Regex rxEuDate = new Regex(@"^(?:(?<dayNumber>[0-9]{1,2})|(?<dayLike>[0-9\*]+))\.(?: )*(?:(?<monthNumber>[0-9]{1,2})|(?<monthLike>[0-9\*]+))\.(?: )*(?:(?<yearNumber>[0-9]{2,4})|(?<yearLike>[0-9\*]+))(?<timePart>(?: )+(?:(?<hourNumber>[0-9]{1,2})|(?<hourLike>[0-9\*]+))(?::(?:(?<minNumber>[0-9]{1,2})|(?<minLike>[0-9\*]+))(?::(?:(?<secNumber>[0-9]{1,2})|(?<secLike>[0-9\*]+)))?)?)?$");
         /// <summary>
-        /// Unlike the other patterns, this one and the next have no '$' anchor, so trailing text
-        /// after a match is not rejected.
+        /// Like the other patterns, this one and the next end with a '$' anchor, so trailing text
+        /// after a match is rejected.
         /// </summary>
-        static Regex rxUkDate = new Regex(@"^(?:(?<dayNumber>[0-9]{1,2})|(?<dayLike>[0-9\*]+))/(?: )*(?:(?<monthNumber>[0-9]{1,2})|(?<monthLike>[0-9\*]+))/(?: )*(?:(?<yearNumber>[0-9]{2,4})|(?<yearLike>[0-9\*]+))(?<timePart>(?: )+(?:(?<hourNumber>[0-9]{1,2})|(?<hourLike>[0-9\*]+))(?::(?:(?<minNumber>[0-9]{1,2})|(?<minLike>[0-9\*]+))(?::(?:(?<secNumber>[0-9]{1,2})|(?<secLike>[0-9\*]+)))?)?)?");
-        static Regex rxUsDate = new Regex(@"^(?:(?<monthNumber>[0-9]{1,2})|(?<monthLike>[0-9\*]+))/(?: )*(?:(?<dayNumber>[0-9]{1,2})|(?<dayLike>[0-9\*]+))/(?: )*(?:(?<yearNumber>[0-9]{2,4})|(?<yearLike>[0-9\*]+))(?<timePart>(?: )+(?:(?<hourNumber>[0-9]{1,2})|(?<hourLike>[0-9\*]+))(?::(?:(?<minNumber>[0-9]{1,2})|(?<minLike>[0-9\*]+))(?::(?:(?<secNumber>[0-9]{1,2})|(?<secLike>[0-9\*]+)))?)?)?");
+        static Regex rxUkDate = new Regex(@"^(?:(?<dayNumber>[0-9]{1,2})|(?<dayLike>[0-9\*]+))/(?: )*(?:(?<monthNumber>[0-9]{1,2})|(?<monthLike>[0-9\*]+))/(?: )*(?:(?<yearNumber>[0-9]{2,4})|(?<yearLike>[0-9\*]+))(?<timePart>(?: )+(?:(?<hourNumber>[0-9]{1,2})|(?<hourLike>[0-9\*]+))(?::(?:(?<minNumber>[0-9]{1,2})|(?<minLike>[0-9\*]+))(?::(?:(?<secNumber>[0-9]{1,2})|(?<secLike>[0-9\*]+)))?)?)?$");
+        static Regex rxUsDate = new Regex(@"^(?:(?<monthNumber>[0-9]{1,2})|(?<monthLike>[0-9\*]+))/(?: )*(?:(?<dayNumber>[0-9]{1,2})|(?<dayLike>[0-9\*]+))/(?: )*(?:(?<yearNumber>[0-9]{2,4})|(?<yearLike>[0-9\*]+))(?<timePart>(?: )+(?:(?<hourNumber>[0-9]{1,2})|(?<hourLike>[0-9\*]+))(?::(?:(?<minNumber>[0-9]{1,2})|(?<minLike>[0-9\*]+))(?::(?:(?<secNumber>[0-9]{1,2})|(?<secLike>[0-9\*]+)))?)?)?$");
         static Regex rxIsoDate = new Regex(@"^(?:(?<yearNumber>[0-9]{2,4})|(?<yearLike>[0-9\*]+))-(?: )*(?:(?<monthNumber>[0-9]{1,2})|(?<monthLike>[0-9\*]+))(?:-(?: )*(?:(?<dayNumber>[0-9]{1,2})|(?<dayLike>[0-9\*]+)))?(?<timePart>(?: )+(?:(?<hourNumber>[0-9]{1,2})|(?<hourLike>[0-9\*]+))(?::(?:(?<minNumber>[0-9]{1,2})|(?<minLike>[0-9\*]+))(?::(?:(?<secNumber>[0-9]{1,2})|(?<secLike>[0-9\*]+)))?)?)?$");
 
         public DateTimeValueExpression(ColumnDefinition column, string value)
@@ -224,6 +224,8 @@ namespace Mimerex.WebApp.Models.Grid.Filter
             if (m.Groups["yearNumber"].Success)
             {
                 _year = Int32.Parse(m.Groups["yearNumber"].Value);
+                if (m.Groups["yearNumber"].Value.Length == 2)
+                    _year = CultureInfo.CurrentCulture.Calendar.ToFourDigitYear(_year);
                 _precision = (Precision)Math.Max((int)Precision.Years, (int)_precision);
             }
             else
@@ -324,10 +326,10 @@ namespace Mimerex.WebApp.Models.Grid.Filter
                 _second = 0;
 
 
-            // Only coarse ranges are checked. "31.2." passes here and fails later when the
-            // DateTime is built.
+            // Ranges are checked against the length of the month, so "31.2." is rejected here.
             if (_month <= 0 || _month >= 13 ||
                 _day <= 0 || _day >= 32 ||
+                _year < 1 || _day > DateTime.DaysInMonth(_year, _month) ||
                 _hour >= 24 || _minute >= 60 || _second >= 60)
                 throw new FormatException("value");
 
@@ -495,7 +497,7 @@ namespace Mimerex.WebApp.Models.Grid.Filter
 
                 expression += ".";
 
-                // The year is written as typed, so a two-digit year stays two digits.
+                // The year is written as parsed, so a two-digit year appears as four digits.
                 if (_year > 0)
                     expression += string.Format("{0}", _year);
                 else

@@ -112,7 +112,7 @@ namespace Mimerex.WebApp.Models.Grid.Filter
             }
             else
             {
-                string escapedValue = Escape(_value);
+                string escapedValue = _value == null ? null : Escape(_value);
                 parameters.Add(paramName, escapedValue, dbType: DbType.String);
                 // Optimisation: a value with no wildcard or escaped character and no surrounding %
                 // turns into an equality test.

@@ -681,8 +681,8 @@ namespace Mimerex.WebApp.Models.Grid
       {
         XmlElement viewState = view.SaveState(doc);
         // Only the first matching pinned active view is marked Selected, so a reloaded state has
-        // at most one Selected view. ActiveView must be non-null here.
-        if (!active && ActiveView.ViewId == view.ViewId && !ActiveView.Unpinned)
+        // at most one Selected view. No view is marked when ActiveView is null.
+        if (!active && ActiveView != null && ActiveView.ViewId == view.ViewId && !ActiveView.Unpinned)
         {
           viewState.Attributes.Append(CreateAttribute(doc, "Selected", "1"));
           active = true;
@@ -1001,10 +1001,10 @@ namespace Mimerex.WebApp.Models.Grid
 
       // Drops the 5-character "#cpp:" prefix that the check above requires.
       var stateString = profileValue.Substring(5);
-      // Undoes CreateProfileValue's escaping in reverse order: "/q" back to a quote and "//" back
+      // Undoes CreateProfileValue's escaping in one pass: "/q" back to a quote and "//" back
       // to "/". A decoded "/b" also becomes a backslash, although CreateProfileValue never writes
       // "/b".
-      stateString = stateString.Replace("/q", "\"").Replace("/b", "\\").Replace("//", "/");
+      stateString = Regex.Replace(stateString, "/([qb/])", m => m.Groups[1].Value == "q" ? "\"" : m.Groups[1].Value == "b" ? "\\" : "/");
       stateString = Regex.Replace(stateString, @"&([^/]*)/;", @"&$1;");
       // Removes the terminator ";" appended by CreateProfileValue. It must go before the "/;"
       // unescape, or an escaped ";" at the end would be lost.
@@ -1286,10 +1286,9 @@ namespace Mimerex.WebApp.Models.Grid
           var currentRow = sheet.CreateRow(rowNumber);
           columnNumber = 0;
 
-          // Cells are written in the row dictionary's key order, not in visible-column order. Keys
-          // for columns without captions are included too, so header positions only line up when
-          // these orders agree.
-          var currentRowCells = cells.Where(x => allVisibleColumns.Select(y => y.Definition.DisplayDbColumn).Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
+          // Cells are written in the order of the captioned visible columns, so they line up with
+          // the header row.
+          var currentRowCells = visibleColumns.Select(y => new KeyValuePair<string, object>(y.Definition.DisplayDbColumn, cells.TryGetValue(y.Definition.DisplayDbColumn, out var v) ? v : null)).ToList();
 
           foreach (var col in currentRowCells)
           {

@@ -319,7 +319,7 @@ WHERE (S.dHdSectionRemoved IS NULL OR @Removed = 1) AND S.TargetHdSectionId IS N
             )
         )
     AND S.HomePage != 1 
-    AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)
+    AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)
     AND S.iHdSectionLocaleId = @iLocaleId";
                 // @Removed = 1 also lists sections with a removal date; the rows then render as
                 // removed tiles.

@@ -141,6 +141,10 @@ namespace Mimerex.WebApp.Models.ImportCSV
                 {
                     model.TicketId = ticketId.Value;
                 }
+                else
+                {
+                    model.TicketId = null;
+                }
 
                 // Only the first uploaded file is used; an empty upload makes First throw.
                 model.CsvFile = documentsDictionary.First().Value; //just one file can be uploaded

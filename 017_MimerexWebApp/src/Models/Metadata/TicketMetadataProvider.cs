@@ -162,7 +162,7 @@ public class TicketMetadataProvider : IDisplayMetadataProvider, IMetadataDetails
 			}
 			if (id.PropertyType == typeof(string)) {
 				tickets = new List<tHdTicket>();
-				var ids = ticketIds.Split(',');
+				var ids = string.IsNullOrEmpty(ticketIds) ? Array.Empty<string>() : ticketIds.Split(',');
 				foreach (var idText in ids) {
 					// int.Parse throws on blank or non-numeric entries, so "3,,5" or "3, x" fails
 					// the whole call.
@@ -182,6 +182,9 @@ public class TicketMetadataProvider : IDisplayMetadataProvider, IMetadataDetails
 		if (tickets == null) {
 			// Single ticket
 			
+			if (ticket == null) {
+				return false;
+			}
 			if (fields == null) {
 				// The list falls back to the section's user-visible fields.
 				fields = ticket.Section.sHdSectionUserShowFields;

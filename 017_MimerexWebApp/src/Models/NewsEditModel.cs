@@ -94,8 +94,8 @@ namespace Mimerex.WebApp.Models
             using (ScopeInfo scopeInfo = ConnectionScope.Get())
             {
                 // Splits the comma separated service ids chosen on the form; an empty or null
-                // value is not handled here, and each piece must parse as an int further down.
-                string[] services = AttachedToServicesIds.Split(',');
+                // value gives no ids, and each piece must parse as an int further down.
+                string[] services = (AttachedToServicesIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 scopeInfo.BeginTransaction();
 
@@ -144,7 +144,7 @@ namespace Mimerex.WebApp.Models
                 // When every reachable service is ticked, one row with no HdSectionId is stored
                 // instead of one row per service, and IsEditable reads that null row as "all
                 // services".
-                if (services.Count() == dbCountServices)
+                if (services.Length > 0 && services.Count() == dbCountServices)
                 {
                     NewsHdSection item = new NewsHdSection();
                     item.NewsId = SingleNews.id;

@@ -27,9 +27,9 @@ namespace Mimerex.WebApp.Models
             this.id = id;
             // SectionId becomes 0 when no id is given.
             this.SectionId = id.HasValue ? id.Value : 0;
-            NewsList = GetAllNews(id.Value);
+            NewsList = GetAllNews(this.SectionId);
 
-            AllNewsCount = GetAllNewsCountForSection(id.Value);
+            AllNewsCount = GetAllNewsCountForSection(this.SectionId);
         }
 
         #endregion

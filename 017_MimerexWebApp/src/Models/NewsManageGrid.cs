@@ -259,7 +259,7 @@ left join tHdSection HDS on HDS.iHdSectionId = ST.iHdSectionId
 where HDS.dHdSectionRemoved is null and ST.iPersonId = @personId))) > 0 then 1 else 0 end end) as bit) as isManagable,
  cast(case when (select count(*) from NewsHdSection where NewsId = N.id and HdSectionId is null) = 1 then 
     case when (
-		select count(*) from NewsHdSection where N.ShowToRequesters = 1 and HdSectionId in 
+		select count(*) from tHdSection S where N.ShowToRequesters = 1 and S.iHdSectionId in 
 			(	
 				select iHdSectionId 
 					from 

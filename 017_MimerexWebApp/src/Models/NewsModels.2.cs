@@ -64,7 +64,7 @@ namespace Mimerex.WebApp.Models
                     n.[PublishToTenants],
                     n.[ShowToRequesters],
 	                CASE
-		                WHEN @isTranslationsActivated = 1 AND @needTranslation = 1 THEN COALESCE(nloc.[LocaleId], n.[LocaleId])
+		                WHEN @isTranslationsActivated = 1 AND @needTranslation = 1 AND nloc.[Subject] <> '' AND nloc.[Text] <> '' AND nloc.[HtmlText] <> '' THEN COALESCE(nloc.[LocaleId], n.[LocaleId])
 		                ELSE n.[LocaleId]
 	                END AS [LocaleId],
                     CASE

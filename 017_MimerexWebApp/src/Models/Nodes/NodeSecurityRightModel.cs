@@ -37,9 +37,12 @@ namespace Mimerex.WebApp.Models.Nodes
 			{
 				using ScopeInfo scopeInfo = ConnectionScope.Get();
 
-				// A lookup by key returns one row at most; a missing id leaves model null and the
-				// next line throws.
-				model = scopeInfo.Connection.Query<NodeSecurityRightModel>("select * from  tblUserNodeRight where intUserNodeRightId = @id", new { id }, transaction: scopeInfo.Transaction).SingleOrDefault();
+				// A lookup by key returns one row at most; a missing id keeps the new model built
+				// from personId and roleId.
+				NodeSecurityRightModel found = scopeInfo.Connection.Query<NodeSecurityRightModel>("select * from  tblUserNodeRight where intUserNodeRightId = @id", new { id }, transaction: scopeInfo.Transaction).SingleOrDefault();
+				if (found == null)
+					return model;
+				model = found;
 				model.IsPerson = (model.liPersonId != null);
 				// Assumes every stored row has a person or a role set, since liRoleId.Value throws
 				// when both are null.

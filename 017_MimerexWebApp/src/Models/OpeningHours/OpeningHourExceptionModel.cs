@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.SD;
 using System.Linq;
@@ -33,6 +34,7 @@ public class OpeningHourExceptionModel : tOpeningHoursException
                 // The dates are wrapped with the true flag, unlike the weekly model's date-only
                 // fields that use false.
                 model =  scopeInfo.Connection.Query<OpeningHourExceptionModel>("select * from tOpeningHoursException where iOpeningHoursExceptionId  = @openingHourExceptionId", new { openingHourExceptionId }, scopeInfo.Transaction).SingleOrDefault();
+                if (model == null) throw new CustomHttpException(System.Net.HttpStatusCode.NotFound);
                 model.From = new CustomDateTimeModel(model.dFrom, true);
                 model.To = new CustomDateTimeModel(model.dTo, true);
             }

@@ -5,6 +5,7 @@ using Mimerex.WebApp.Repository.SD;
 using Mimerex.WebApp.Resources;
 using Mimerex.API.Utils;
 using Mimerex.API;
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
 using System;
 using System.Linq;
@@ -55,9 +56,11 @@ public class WeekOpeningHourModel : tWeekOpeningHours
             if (weekOpeningHoursId != 0)
             {
                 model = scopeInfo.Connection.Query<WeekOpeningHourModel>("select * from tWeekOpeningHours where iWeekOpeningHoursId  = @weekOpeningHoursId", new { weekOpeningHoursId }, scopeInfo.Transaction).SingleOrDefault();
-                // Fractional hours become "hh:mm". For example, 17.75 gives "17:45". The hh format
-                // wraps at 24 hours, so 24.0 shows as "00:00".
-                model.OpenedTo = TimeSpan.FromHours(model.nClosingHour).ToString(@"hh\:mm");
+                if (model == null) throw new CustomHttpException(System.Net.HttpStatusCode.NotFound);
+                // Fractional hours become "hh:mm". For example, 17.75 gives "17:45". The closing
+                // time uses total hours, so 24.0 shows as "24:00".
+                var closing = TimeSpan.FromHours(model.nClosingHour);
+                model.OpenedTo = string.Format("{0:00}:{1:00}", (int)closing.TotalHours, closing.Minutes);
                 model.OpenedFrom = TimeSpan.FromHours(model.nOpeningHour).ToString(@"hh\:mm");
             }
             else
@@ -84,7 +87,7 @@ public class WeekOpeningHourModel : tWeekOpeningHours
             // "08:30" parses to 8.5 hours. TimeSpan.Parse throws on text it cannot read, so
             // nothing is written in that case.
             model.nOpeningHour = TimeSpan.Parse(model.OpenedFrom).TotalHours;
-            model.nClosingHour = TimeSpan.Parse(model.OpenedTo).TotalHours;
+            model.nClosingHour = model.OpenedTo == "24:00" ? 24 : TimeSpan.Parse(model.OpenedTo).TotalHours;
 
             if (model.iWeekOpeningHoursId != 0)
             {

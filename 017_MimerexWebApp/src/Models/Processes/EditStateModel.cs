@@ -136,7 +136,7 @@ namespace Mimerex.WebApp.Models.Processes
                     if (model.TicketStateBehaviorId == (int)TicketStateBehavior.Resolved)
                         model.BackResolveDeadlineHours = scope.Connection.Query<double?>(" select BackResolveDeadlineHours from TicketType where id = @processId", new { processId = processId }, scope.Transaction).SingleOrDefault();
 
-                    var attachmentFormMandatory = tDocument.GetBySolverInstruction(model.StateId);
+                    var attachmentFormMandatory = tDocument.GetBySolverInstruction(stateId);
                     model.SolverInstructions = AttachmentHelper.InsertIntextImageToHtml(model.SolverInstructions, attachmentFormMandatory, out attachmentFormMandatory);
 
                     model.UniqueUploadId = new AttachmentsModel().UniqueUploadId;
@@ -340,7 +340,7 @@ namespace Mimerex.WebApp.Models.Processes
             // the stored order, and detect a change of the pause flag. A new state has no row, so
             // the form values stand in, and for it no translation is marked as needing an update.
             var state = scope.Connection.Query(@"
-select TicketState, [Description], SolverInstructions, [Order], CustomField1, PauseSla, DisplayCommandMoveToService
+select TicketState, [Description], SolverInstructions, [Order], CustomField1, PauseSla, DisplayCommandMoveToService, CustomMessageForApproverTemplate, CustomNotificationForRequesterTemplate
 from TicketState
 where id = @StateId;",
                 new { StateId = StateId },
@@ -354,7 +354,9 @@ where id = @StateId;",
                     Description = Description,
                     SolverInstructions = SolverInstructions,
                     Order = Order,
-                    CustomField1 = CustomField1
+                    CustomField1 = CustomField1,
+                    CustomMessageForApproverTemplate = (string)null,
+                    CustomNotificationForRequesterTemplate = (string)null
                 };
             }
 
@@ -402,7 +404,7 @@ where id = @StateId;",
                         else { ApprovalPersonId = null; ApprovalExpirationHours = null; }
                         // Removing the custom template translations and rebuilding the cache keeps
                         // old texts from being shown once the default template is used again.
-                        if (CustomMessageForApproverTemplate != null && UseDefaultMessageTemplate)
+                        if (state.CustomMessageForApproverTemplate != null && UseDefaultMessageTemplate)
                         {
                             scope.Connection.Query(
                                 @$"delete from tLocalization where sTable = N'TicketState' and sAttribute = N'CustomMessageForApproverTemplate' and iRecordId = @StateId;
@@ -432,7 +434,7 @@ where id = @StateId;",
                     NullOnApprovalStates();
                 }
 
-                if (CustomNotificationForRequesterTemplate != null && UseDefaultNotificationForRequesterTemplate)
+                if (state.CustomNotificationForRequesterTemplate != null && UseDefaultNotificationForRequesterTemplate)
                 {
                     scope.Connection.Query(
                         @$"delete from tLocalization where sTable = N'TicketState' and sAttribute = N'CustomNotificationForRequesterTemplate' and iRecordId = @StateId;

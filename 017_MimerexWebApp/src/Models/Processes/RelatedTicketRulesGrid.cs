@@ -62,7 +62,7 @@ namespace Mimerex.WebApp.Models.Processes
             {
                 // Reads the current person's saved layout for this grid; the value name is a fixed
                 // string and is not built from PROFILE_NAME.
-                const string stmt = "SELECT StringValue FROM ProfileValue LEFT JOIN tPerson ON iPersonId = PersonId WHERE PersonBehaviorId = @id and ValueName = 'Software\\ALC\\Service Desk\\Layout\\Admin\\RelatedTicketRulesGrid'";
+                const string stmt = "SELECT StringValue FROM ProfileValue LEFT JOIN tPerson ON iPersonId = PersonId WHERE PersonId = @id and ValueName = 'Software\\ALC\\Service Desk\\Layout\\Admin\\RelatedTicketRulesGrid'";
 
                 profileValue = profileConnectionScope.Connection.Query<string>(stmt, new { id = PersonPrincipal.CurrentPersonId }, profileConnectionScope.Transaction).FirstOrDefault();
             }

@@ -154,7 +154,7 @@ namespace Mimerex.WebApp.Models.Rights
 
             // Drops exceptional groups whose id already appears among the first 50 regular groups.
             // The filter is lazy, so it is evaluated again by Any() and by the loop below.
-            exceptionalSolverGroups = exceptionalSolverGroups?.Where(exg => solverGroups.Take(max).All(sg => sg.Id != exg.Id));
+            exceptionalSolverGroups = exceptionalSolverGroups?.Where(exg => solverGroups == null || solverGroups.Take(max).All(sg => sg.Id != exg.Id));
 
             if (exceptionalSolverGroups is not null && exceptionalSolverGroups.Any())
             {
@@ -165,7 +165,7 @@ namespace Mimerex.WebApp.Models.Rights
                 {
                     RowType = SuggestionRowType.Expand,
                     Section = "exceptional",
-                    ClassName = (solverGroups.Any() || isMainGroupShowed) ? "add-border-top" : "",
+                    ClassName = ((solverGroups != null && solverGroups.Any()) || isMainGroupShowed) ? "add-border-top" : "",
                 });
 
                 // Adds up to 50 more rows, all tagged with the "exceptional" section so they

@@ -135,9 +135,10 @@ namespace Mimerex.WebApp.Models
             {
                 // With no stored colour, the most used colour across live sections becomes the
                 // default. AllColors returns an empty list when its query fails, and
-                // FirstOrDefault then gives null, so this line throws.
-                model.AllColors.FirstOrDefault().Selected = true;
-                model.TileColorHex = "#" + model.AllColors.FirstOrDefault().Value;
+                // FirstOrDefault then gives null, so the first recommended colour is used instead.
+                var firstColor = model.AllColors.FirstOrDefault();
+                if (firstColor != null) firstColor.Selected = true;
+                model.TileColorHex = firstColor != null ? "#" + firstColor.Value : model.AllRecommendedColors.First();
                 var color = ColorTranslator.FromHtml(model.TileColorHex);
                 // Writes the chosen colour back in the same swapped order as it is read above,
                 // blue first and red last. For example, "#1FAEFF" is stored as 0xFFAE1F.

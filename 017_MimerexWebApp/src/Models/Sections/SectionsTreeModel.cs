@@ -77,7 +77,8 @@ namespace Mimerex.WebApp.Models.Sections
             HomePage,
             hasChildren,
             hasUserSla,
-            hasCurrentUserAccess
+            hasCurrentUserAccess,
+            (SELECT SC.ShowInServiceCatalog FROM tHdSection SC WHERE SC.iHdSectionId = #GroupA.iHdSectionId) AS ShowInServiceCatalog
         FROM #GroupA
         {1}
         UNION
@@ -98,7 +99,8 @@ namespace Mimerex.WebApp.Models.Sections
             HomePage,
             CAST(0 AS BIT) hasChildren,
             CAST(1 AS BIT) hasUserSla,
-            CAST(1 AS BIT) hasCurrentUserAccess
+            CAST(1 AS BIT) hasCurrentUserAccess,
+            (SELECT SC.ShowInServiceCatalog FROM tHdSection SC WHERE SC.iHdSectionId = #GroupB.iHdSectionId) AS ShowInServiceCatalog
         FROM #GroupB
         {1}";
 
@@ -464,7 +466,7 @@ namespace Mimerex.WebApp.Models.Sections
                 // target filter, {9} access column, {10} access join. Reordering either side
                 // silently puts SQL text in the wrong place.
                 query = string.Format(query, sectionShortName, expandSectionId == 0 ? "AND S.liHdSectionParentHdSectionId IS NULL" : $"AND S.liHdSectionParentHdSectionId ={expandSectionId}", showRemoved ? "" : "AND S.dHdSectionRemoved IS NULL", hideMainPageLinks ? HideMainPageLinks : "", RequiredSectionRoles, showRemoved ? "" : "AND S2.dHdSectionRemoved IS NULL",
-                    ShortcutsForSQL1, string.Format(ShortcutsForSQL2, sectionShortName, "", "AND (S.liHdSectionParentHdSectionId " + (expandSectionId == 0 ? "IS NULL" : $"= {expandSectionId}") + " OR S.liHdSectionParentHdSectionId IN (SELECT ParentSectionId FROM #ParentSection))"), moveTargetCondition, MoveTargetRoles == 0 ? selectAllAccess : hasAccessSelect, queryMoveAccessJoin);
+                    ShortcutsForSQL1, string.Format(ShortcutsForSQL2, sectionShortName, "", "AND (S.liHdSectionParentHdSectionId " + (expandSectionId == 0 ? "IS NULL" : $"= {expandSectionId}") + " OR S.liHdSectionParentHdSectionId IN (SELECT ParentSectionId FROM #ParentSection))" + (hideMainPageLinks ? HideMainPageLinks : "")), moveTargetCondition, MoveTargetRoles == 0 ? selectAllAccess : hasAccessSelect, queryMoveAccessJoin);
             }
 
             return query;
@@ -584,7 +586,7 @@ ORDER BY nHdSectionOrder, SectionName
                 // query filtered by name, {5} move delete, {6} access column, {7} access join. The
                 // name filter is applied only inside the final union of {4}.
                 query = string.Format(query, sectionShortName, hideMainPageLinks ? HideMainPageLinks : "", requiredSectionRoles == 0 ? "SELECT iHdSectionId as SectionId, 0 as PathToRoot, liHdSectionParentHdSectionId as ParentSectionId FROM tHdSection" : "SELECT SectionId, PathToRoot, ParentSectionId FROM ftHdSectionAccess(@currentPersonId, @sectionRoles, 1);",
-                    ShortcutsForSQL1, string.Format(ShortcutsForSQL2, sectionShortName, "WHERE (SectionName LIKE '%' + @text + '%' COLLATE Latin1_General_CI_AI)", ""), queryMoveAccessCondition, moveTargetRoles == 0 ? selectAllAccess : hasAccessSelect, queryMoveAccessJoin);
+                    ShortcutsForSQL1, string.Format(ShortcutsForSQL2, sectionShortName, "WHERE (SectionName LIKE '%' + @text + '%' COLLATE Latin1_General_CI_AI)", hideMainPageLinks ? HideMainPageLinks : ""), queryMoveAccessCondition, moveTargetRoles == 0 ? selectAllAccess : hasAccessSelect, queryMoveAccessJoin);
 
                 IEnumerable<dynamic> dbSections = scope.Connection.Query(query, new { localeId = PersonPrincipal.CurrentPerson.LocaleId(), text = text, currentUserId = requesterId == 0 ? PersonPrincipal.CurrentPersonId : requesterId, sectionRoles = requiredSectionRoles, currentPersonId = PersonPrincipal.CurrentPersonId, moveAccessRoles = moveTargetRoles }, scope.Transaction);
 

@@ -620,7 +620,7 @@ namespace Mimerex.WebApp.Models
             try
             {
                 // If the first section's JSON cannot be parsed, firstList becomes null. The loop
-                // below then dereferences it without a check.
+                // below then counts it as a mismatch.
                 firstList = JsonConvert.DeserializeObject<List<string>>(sections[0].SharepointFolders.SectionFolders!);
             }
             catch
@@ -646,7 +646,13 @@ namespace Mimerex.WebApp.Models
                 // Equal counts together with no item of the first list missing from the second
                 // count as the same, whatever the order. For example ["a","b"] and ["b","a"]
                 // match.
-                allSame = firstList!.Count == secondList!.Count && !firstList.Except(secondList).Any();
+                if (firstList == null || secondList == null)
+                {
+                    allSame = false;
+                    break;
+                }
+
+                allSame = firstList.Count == secondList.Count && !firstList.Except(secondList).Any();
 
                 if (!allSame)
                     break;

@@ -33,6 +33,8 @@ public class CLUSettings : ExternalServiceSettings
             {
                 customKey = null;
                 customUrl = null;
+                DbProperty.ConversationalLanguageUnderstanding_Key = customKey;
+                DbProperty.ConversationalLanguageUnderstanding_EndpointUrl = customUrl;
             }
             else
             {

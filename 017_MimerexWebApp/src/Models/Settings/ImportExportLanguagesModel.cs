@@ -523,7 +523,7 @@ iLocalizationId,
                         WriteCell(writer, mainlocale.sTable);
                         WriteCell(writer, mainlocale.iRecordId);
                         WriteCell(writer, mainlocale.sAttribute);
-                        WriteCell(writer, mainlocale.sValue);
+                        WriteCell(writer, mainlocale.sValue ?? "");
                         var localization2 = mainlocale.translations ?? empty;
                         foreach (LocaleModel locale in locales)
                         {
@@ -615,6 +615,25 @@ iLocalizationId,
             writer.WriteEndElement();
 
             writer.WriteEndElement();
+        }
+
+        private static string GetCellText(XmlNode row, int position)
+        {
+            int y = 0;
+            foreach (XmlNode cell in row.ChildNodes)
+            {
+                XmlAttribute att = cell.Attributes?["ss:Index"];
+                if (att != null)
+                {
+                    y = Int32.Parse(att.Value) - 1;
+                }
+                if (y == position)
+                {
+                    return cell.FirstChild == null ? "" : cell.FirstChild.InnerText;
+                }
+                y++;
+            }
+            return "";
         }
 
         private static void WriteCell(XmlTextWriter writer, int value)
@@ -791,7 +810,7 @@ iLocalizationId,
                             // A missing cell at that position counts as an empty translation,
                             // which leads to a delete of an existing translation (unless it is a
                             // system row) or to no insert.
-                            p.mLocalization = row.ChildNodes[localeKVP.Key] == null ? "" : row.ChildNodes[localeKVP.Key].FirstChild.InnerText;
+                            p.mLocalization = GetCellText(row, localeKVP.Key);
                             // Both line-ending forms become CRLF. Collapsing CRLF to LF first
                             // keeps an existing CRLF from turning into CR CR LF, so the comparison
                             // with the stored value is not thrown off by how the spreadsheet saved

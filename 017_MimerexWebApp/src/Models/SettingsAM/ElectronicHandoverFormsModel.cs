@@ -192,11 +192,10 @@ namespace Mimerex.WebApp.Models.SettingsAM
                 }
                 var config = TransferConfirmAlertConfig.Get();
                 model.AlertSendingTime = config.SendTimeHour.GetLocalSendingTimeString();
-                // A null repeat value is mapped to 0.
-                model.AlertTeamAutomaticallyRepeatAfterDays = config.RepeatTeamAlertAfterDays ?? 0;
+                model.AlertTeamAutomaticallyRepeatAfterDays = config.RepeatTeamAlertAfterDays;
                 model.RequireUserAuthentication = config.RequireUserAuthentication;
-                // Always true, because the line above never leaves the value null.
-                model.AlertTeamAutomaticallyRepeat = model.AlertTeamAutomaticallyRepeatAfterDays != null;
+                // True only when a repeat value is stored.
+                model.AlertTeamAutomaticallyRepeat = config.RepeatTeamAlertAfterDays != null;
                 model.Instructions = DbProperty.AM_MyDocumentsWorkflowText;
             }
             return model;

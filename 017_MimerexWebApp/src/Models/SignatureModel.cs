@@ -203,6 +203,10 @@ namespace Mimerex.WebApp.Models
 
             using (var scope = ConnectionScope.Get())
             {
+                try
+                {
+                scope.BeginTransaction();
+
                 int? personid = null;
                 if (SignatureType == SignatureSettings.Personal)
                 {
@@ -251,6 +255,14 @@ namespace Mimerex.WebApp.Models
                     section.HdSectionId = null;
 
                     scope.Connection.Insert(section, scope.Transaction);
+                }
+
+                scope.CommitTransaction();
+                }
+                catch (Exception)
+                {
+                    scope.RollbackTransaction();
+                    throw;
                 }
             }
         }

@@ -251,7 +251,7 @@ namespace Mimerex.WebApp.Models
             }
             else
             {
-                var showMyAsset = MenuItemHidden(hiddenUserSites, "MyAsset") &&
+                var showMyAsset = MenuItemHidden(hiddenUserSites, "MyAsset", true) &&
                                   PersonPrincipal.Current != null &&
                                   ActivationHelper.IsAmActivated &&
                                   isUserNode;
@@ -332,7 +332,7 @@ namespace Mimerex.WebApp.Models
             }
             else
             {
-                var showMyDocuments = MenuItemHidden(hiddenUserSites, "MyDocuments") &&
+                var showMyDocuments = MenuItemHidden(hiddenUserSites, "MyDocuments", true) &&
                                       PersonPrincipal.Current != null &&
                                       ActivationHelper.IsAmActivated &&
                                       isUserNode &&

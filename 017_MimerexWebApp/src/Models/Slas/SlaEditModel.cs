@@ -1,3 +1,4 @@
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Repository.SD.Interfaces;
@@ -54,6 +55,10 @@ namespace Mimerex.WebApp.Models.Slas
       ,Pause
   FROM tSla
   WHERE iSlaId = @id", new { id = slaId }, scope.Transaction);
+					if (model == null)
+					{
+						throw new CustomHttpException(System.Net.HttpStatusCode.NotFound);
+					}
                     // The custom columns are reloaded for this id, replacing the empty set built
                     // by the constructor.
                     model.customCols = new CustomColumns(slaId, "tSlaCust");

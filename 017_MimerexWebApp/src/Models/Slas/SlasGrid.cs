@@ -93,7 +93,7 @@ namespace Mimerex.WebApp.Models.Slas
 			AddDbColumn(Localization.Contract, ColumnIds.sSlaContract, SqlDbType.NVarChar);
 			AddDbColumn(Localization.Description, ColumnIds.mSlaDesc, SqlDbType.NVarChar);
 			AddDbColumn(Localization.QualityIndex, ColumnIds.nSlaQuality, SqlDbType.Float);
-			AddDbColumn(Localization.OpeningHours, ColumnIds.sOpeningHours, SqlDbType.Int, viewName: "~/Views/Shared/Grid/Cells/LinkCell.cshtml");
+			AddDbColumn(Localization.OpeningHours, ColumnIds.sOpeningHours, SqlDbType.NVarChar, viewName: "~/Views/Shared/Grid/Cells/LinkCell.cshtml");
 			AddDbColumn(Localization.PauseSLAWhenWaitingForRequester, ColumnIds.Pause, SqlDbType.Bit);
 
 			// These data columns are fetched for row logic but are not shown. iSlaId identifies

@@ -35,7 +35,7 @@ namespace Mimerex.WebApp.Models
                     @"
                     select cast(intNodeId as nvarchar(32)) as [Value],
 	                    txtName as [Text],
-	                    cast(case when intNodeId = 0 then 1 else 0 end as bit) as Selected
+	                    cast(case when intNodeId = @selId then 1 else 0 end as bit) as Selected
                     from tblNode
                     where lintClassId = @classId and IsActive = 1
 

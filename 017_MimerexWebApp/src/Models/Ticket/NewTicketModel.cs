@@ -348,7 +348,7 @@ namespace Mimerex.WebApp.Models.Ticket
             if (string.IsNullOrEmpty(ViewModel.sHdTicketDeviceCode)
                 && DbProperty.UseGetHostEntry)
             {
-                string host = new HttpContextAccessor().HttpContext.Request.Host.Host;
+                string host = new HttpContextAccessor().HttpContext.Connection.RemoteIpAddress?.ToString();
 
                 try
                 {

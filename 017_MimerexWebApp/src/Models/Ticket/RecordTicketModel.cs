@@ -296,7 +296,7 @@ namespace Mimerex.WebApp.Models.Ticket
 
             ViewModel.sHdTicket = tplColumns.sHdTicket;
 
-            if (tplColumns.PriorityId != null)
+            if (tplColumns.PriorityId != null && tplColumns.Priority != null && sectionNewTicketTypeColumns.Any(obj => obj.DbColumn.sColumn == "Priority"))
             {
                 ViewModel.Priority = int.Parse(tplColumns.Priority);
             }

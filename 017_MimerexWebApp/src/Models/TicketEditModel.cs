@@ -185,12 +185,11 @@ namespace Mimerex.WebApp.Models
                 var oldDeadline = Ticket.dHdTicketDeadline;
 
                 Ticket.sHdTicket = ticketName;
-                // Impact and urgency can be hidden by display conditions and then post back as
-                // null, which keeps the stored value. Priority has no such fallback, so null or
-                // non-numeric input throws FormatException.
+                // Impact, urgency and priority can be hidden by display conditions and then post
+                // back as null, which keeps the stored value.
                 Ticket.Impact = sImpact != null ? int.Parse(sImpact) : Ticket.Impact;
                 Ticket.Urgency = sUrgency != null ? int.Parse(sUrgency) : Ticket.Urgency;
-                Ticket.Priority = int.Parse(sPriority);
+                Ticket.Priority = sPriority != null ? int.Parse(sPriority) : Ticket.Priority;
                 Ticket.liHdTicketSlaId = liHdTicketSlaId;
                 Ticket.sHdTicketDeviceCode = sHdTicketDeviceCode;
                 Ticket.RelatedAccountId = RelatedAccountId;

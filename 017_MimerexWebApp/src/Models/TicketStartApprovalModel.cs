@@ -36,7 +36,7 @@ namespace Mimerex.WebApp.Models
 		/// A chosen StateId takes priority, so the approval mode follows the target state and not
 		/// the current one.
 		/// </summary>
-		public bool IsAdHocApprovalEnabled => API.SD.TicketState.IsAdHocApproval(StateId ?? Ticket.GetCurrentStateId());
+		public bool IsAdHocApprovalEnabled => API.SD.TicketState.IsAdHocApproval((StateId > 0 ? StateId : null) ?? Ticket.GetCurrentStateId());
 		public IEnumerable<tPerson> CurrentApprovers()
 		{
 			using (ScopeInfo si = ConnectionScope.Get())

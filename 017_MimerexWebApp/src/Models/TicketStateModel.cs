@@ -76,13 +76,13 @@ namespace Mimerex.WebApp.Models
             else
             {
                 // When the current state is not among the offered ones, the first offered state
-                // stands in as current; with an empty list ElementAt throws here.
+                // stands in as current; with an empty list an empty state stands in.
                 _currentIndex = availableStates.IndexOf(ts => ts.id == _currentStateId);
                 if (_currentIndex == -1)
                 {
                     _currentIndex = 0;
                 }
-                _current = availableStates.ElementAt(_currentIndex);
+                _current = _noAvailableStates ? new TicketState() : availableStates.ElementAt(_currentIndex);
 
                 if (approvalInProgress)
                 {

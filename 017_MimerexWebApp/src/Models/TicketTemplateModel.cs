@@ -275,8 +275,8 @@ namespace Mimerex.WebApp.Models
 
         /// <summary>
         /// Builds the three select lists from the localized column values. When a field is enabled,
-        /// the item is selected by comparing the stored value with the localized text, not with the
-        /// id. When a field is disabled, the ticket default is selected instead.
+        /// the item is selected by comparing the stored value with the id or with the localized
+        /// text. When a field is disabled, the ticket default is selected instead.
         /// </summary>
         private void FillImpactUrgencyAndPriority()
         {
@@ -288,7 +288,7 @@ namespace Mimerex.WebApp.Models
                 var item = new SelectListItem();
                 item.Text = i.LocalizedColumnValue;
                 item.Value = i.iColumnValueId.ToString();
-                item.Selected = (this.ImpactEnabled && this.Impact == i.LocalizedColumnValue)
+                item.Selected = (this.ImpactEnabled && (this.Impact == i.iColumnValueId.ToString() || this.Impact == i.LocalizedColumnValue))
                               || (!this.ImpactEnabled && i.iColumnValueId == defaultImpact.iColumnValueId);
                 ImpactList.Add(item);
             }
@@ -301,7 +301,7 @@ namespace Mimerex.WebApp.Models
                 var item = new SelectListItem();
                 item.Text = i.LocalizedColumnValue;
                 item.Value = i.iColumnValueId.ToString();
-                item.Selected = (this.UrgencyEnabled && this.Urgency == i.LocalizedColumnValue)
+                item.Selected = (this.UrgencyEnabled && (this.Urgency == i.iColumnValueId.ToString() || this.Urgency == i.LocalizedColumnValue))
                               || (!this.UrgencyEnabled && i.iColumnValueId == defaultUrgency.iColumnValueId);
                 UrgencyList.Add(item);
             }
@@ -314,7 +314,7 @@ namespace Mimerex.WebApp.Models
                 var item = new SelectListItem();
                 item.Text = i.LocalizedColumnValue;
                 item.Value = i.iColumnValueId.ToString();
-                item.Selected = (this.PriorityEnabled && this.Priority == i.LocalizedColumnValue)
+                item.Selected = (this.PriorityEnabled && (this.Priority == i.iColumnValueId.ToString() || this.Priority == i.LocalizedColumnValue))
                               || (!this.PriorityEnabled && i.iColumnValueId == defaultPriority.iColumnValueId);
                 PriorityList.Add(item);
             }
@@ -339,8 +339,8 @@ namespace Mimerex.WebApp.Models
                 ticketTemplate.SolverGroupId = this.SolverGroupId;
             }
 
-            // Throws on a null description, even when the description field is disabled.
-            this.TicketDescription = this.TicketDescription.StripJavaScript(true);
+            // A null description stays null.
+            this.TicketDescription = this.TicketDescription?.StripJavaScript(true);
 
             using (var scope = ConnectionScope.Get())
             {
@@ -694,12 +694,12 @@ namespace Mimerex.WebApp.Models
 
         /// <summary>
         /// Syncs linked objects as a set difference. For example, posted "3,5" against stored {3,4}
-        /// inserts 5 and deletes 4. When the field is off, every stored link is deleted. Each
-        /// posted entry must parse as an integer, so an empty entry throws here.
+        /// inserts 5 and deletes 4. When the field is off, every stored link is deleted. Posted
+        /// entries that are empty or not numeric are skipped.
         /// </summary>
         private void InsertDeleteObjects()
         {
-            var postedObjects = this.Objects?.Split(',').Select(o => Int32.Parse(o)) ?? new List<int>();
+            var postedObjects = this.Objects?.Split(',').Where(o => Int32.TryParse(o, out _)).Select(o => Int32.Parse(o)) ?? new List<int>();
             var oldObjects = TicketTemplateNode.GetListByTicketTemplateId(id).Select(ttn => ttn.NodeId);
 
             var toInsert = !ObjectsEnabled ? (new List<int>()) : postedObjects.Except(oldObjects);

@@ -74,12 +74,13 @@ namespace Mimerex.WebApp.Models.TicketTemplates
 
             using (ScopeInfo scope = ConnectionScope.Get())
             {
-                // One grid column is declared for every field that some template gives a default
-                // value, so the set of columns depends on the data at construction time.
+                // One grid column is declared for every ticket or ticket custom field that some template
+                // gives a default value, so the set of columns depends on the data at construction time.
                 IEnumerable<dynamic> columns = scope.Connection.Query(@"
 			            SELECT DISTINCT iColumnId,sColumn,sTitle 
                         FROM TicketTemplateColumnValue ttcv 
-                        JOIN tColumn tc ON ttcv.ColumnId = tc.iColumnId", new { }, scope.Transaction);
+                        JOIN tColumn tc ON ttcv.ColumnId = tc.iColumnId
+                        WHERE sTable = 'tHdTicket' OR sTable = 'tHdTicketCust'", new { }, scope.Transaction);
                 foreach (dynamic column in columns)
                 {
                     string name = column.sColumn;

@@ -417,7 +417,8 @@ namespace Mimerex.WebApp.Models.Tickets
                     id = (int)rowData["TicketNodeId"];
                     kind = 9;
                 }
-                else if (rowData["TicketTaskId"] != null && (rowData["TicketTaskRemoved"] == null || !rowData["dAct"].Equals(rowData["TicketTaskRemoved"])))
+                else if (rowData["TicketTaskId"] != null && (rowData["TicketTaskRemoved"] == null || !rowData["dAct"].Equals(rowData["TicketTaskRemoved"]))
+                    && (rowData["TicketTaskCompleted"] == null || !rowData["dAct"].Equals(rowData["TicketTaskCompleted"])))
                 {
                     id = (int)rowData["TicketTaskId"];
                     kind = 10;

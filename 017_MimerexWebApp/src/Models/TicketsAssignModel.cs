@@ -239,8 +239,9 @@ namespace Mimerex.WebApp.Models
                         Error.AddErrorReason(ex.Message);
                         continue;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Error.AddErrorReason(ex.Message);
                         continue;
                     }
                     Cost.UpdateActs(acts);

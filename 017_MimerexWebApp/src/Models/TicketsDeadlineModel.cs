@@ -89,10 +89,13 @@ namespace Mimerex.WebApp.Models
                             var attachments = tempDocStore.ToApiAttachments(UniqueUploadId);
                             HtmlTextModel comment = new HtmlTextModel(Message, attachments);
                             int actId = API.SD.Ticket.ChangeDeadline(hdt.iHdTicketId, Deadline.Value, comment, null, deadlineFlags);
-                            // When no act is created, this continue leaves the transaction without
-                            // a commit or a rollback.
+                            // When no act is created, the transaction is committed before moving
+                            // on to the next ticket.
                             if (actId <= 0)
+                            {
+                                si.CommitTransaction();
                                 continue;
+                            }
                             tAct act = tAct.Get(actId);
                             si.CommitTransaction();
                             actIntList.Add(act);

@@ -268,7 +268,7 @@ namespace Mimerex.WebApp.Models
 
             }
             int ticketStateId = TicketList.First().TicketStateId;
-            ticketStateId = TicketList.All(x => x.TicketStateId == TicketStateId) ? TicketStateId : 0;
+            ticketStateId = TicketList.All(x => x.TicketStateId == ticketStateId) ? ticketStateId : 0;
             availableStates = states
                 .Select(s => new SelectListItem() { Value = s.id.ToString(), Text = s.LocalizedState, Selected = (s.id == ticketStateId) });
 

@@ -76,8 +76,8 @@ namespace Mimerex.WebApp.Models
                     {
                         try
                         {
-                            // An invalid cost throws inside the try, so each ticket is silently
-                            // rolled back and no ticket is moved.
+                            // An invalid cost throws inside the try, so each ticket is rolled
+                            // back and no ticket is moved.
                             if (Cost != null && !Cost.Validate())
                             {
                                 throw new API.SD.Exceptions.ValidationException(string.Empty, Resources.Localization.InvalidCostFormat);
@@ -139,6 +139,7 @@ namespace Mimerex.WebApp.Models
                         catch (Exception) 
                         {
                             si.RollbackTransaction();
+                            Error.AddErrorReason(Resources.Localization.SomeTicketsCoudntBeMoved);
                         }
                     }
                 }

@@ -129,6 +129,10 @@ namespace Mimerex.WebApp.Models
                             connScope.CommitTransaction();
                             acts.Add(act);
                         }
+                        else
+                        {
+                            connScope.RollbackTransaction();
+                        }
                     }
                     catch (BackResolveException backResolveEx)
                     {

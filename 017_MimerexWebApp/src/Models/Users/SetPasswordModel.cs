@@ -13,6 +13,7 @@ namespace Mimerex.WebApp.Models.Users
 
         public SetPasswordModel(int personId)
         {
+            PersonId = personId;
             Person = tPerson.Get(personId);
         }
 

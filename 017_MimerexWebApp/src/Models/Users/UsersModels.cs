@@ -50,9 +50,9 @@ namespace Mimerex.WebApp.Models.Users
                     List<UserRight> allRights = new List<UserRight>();
 
                     // UNION ALL keeps duplicates, so a section granted both directly and through a
-                    // role, or through two roles, appears more than once. The role half uses inner
-                    // joins on both the role and the requester role, so a right whose
-                    // RequesterRoleId has no tRole row is dropped.
+                    // role, or through two roles, appears more than once. The role half inner joins
+                    // the role and left joins the requester role, so a right with no requester
+                    // role is still kept.
                     allRights = scope.Connection.Query<UserRight>(@"
                     SELECT 
                         hdsr.Solver,
@@ -79,7 +79,7 @@ namespace Mimerex.WebApp.Models.Users
 			        FROM tHdSectionRights hdsr 
 			        INNER JOIN tHdSection hds ON hds.iHdSectionId = hdsr.liHdSectionRightsHdSectionId 
 			        INNER JOIN tRole ro ON ro.iRoleId = hdsr.liHdSectionRightsRoleId  
-			        INNER JOIN tRole rr ON rr.iRoleId = hdsr.RequesterRoleId 
+			        LEFT JOIN tRole rr ON rr.iRoleId = hdsr.RequesterRoleId 
 			        WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsRoleId IN (SELECT DISTINCT liRolePersonRoleId FROM tRolePerson WHERE liRolePersonPersonId = @iPersonId)", new
 			        {
 				        iPersonId

@@ -1,5 +1,6 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD;
+using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Data;
 using Dapper;
 using Microsoft.AspNetCore.Routing.Constraints;
@@ -39,10 +40,12 @@ namespace Mimerex.WebApp.Models.WorkLoads
 			{
 				using (var scope = ConnectionScope.Get())
 				{
-					// SingleOrDefault gives null when the id is not found, and the dates are then
-					// read from that null below.
+					// SingleOrDefault gives null when the id is not found, which is reported below.
 					workLoad = scope.Connection.Query<EditWorkLoadModel>($@"select * from  tWorkLoad where iWorkLoadId = @id", new { id }, transaction: scope.Transaction).SingleOrDefault();
 				}
+
+				if (workLoad == null)
+					throw new CustomHttpException(System.Net.HttpStatusCode.NotFound);
 
 				workLoad.StartingDay = new CustomDateTimeModel(workLoad.dStart);
 				// Reverses the exclusive end used in storage: a stored 10 March edits as 9 March.

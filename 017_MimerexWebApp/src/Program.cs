@@ -443,8 +443,8 @@ namespace Mimerex.WebApp
 
         /// <summary>
         /// Returns true as soon as a global AAD_ApplicationId is set or any tenant database holds
-        /// an AzureApplicationId. Any exception, such as an unreachable database, is logged and
-        /// treated as false, so startup continues without Azure AD.
+        /// an AzureApplicationId. A tenant database that fails is logged and skipped; any other
+        /// exception is logged and treated as false, so startup continues without Azure AD.
         /// </summary>
         private static bool CheckAzureAdEnabledDirectly(IConfiguration configuration)
         {
@@ -461,8 +461,15 @@ namespace Mimerex.WebApp
                     foreach (var tenant in Multitenant.AllTenants)
                     {
                         var tenantConnStr = tenant.ConnectionString;
-                        if (!string.IsNullOrEmpty(GetAzureApplicationIdFromDb(tenantConnStr)))
-                            return true;
+                        try
+                        {
+                            if (!string.IsNullOrEmpty(GetAzureApplicationIdFromDb(tenantConnStr)))
+                                return true;
+                        }
+                        catch (Exception ex)
+                        {
+                            TenantDiagnosticsLog.Get().Error(ex, "Failed to read Azure AD configuration for a tenant during startup. Skipping this tenant.");
+                        }
                     }
                     return false;
                 }

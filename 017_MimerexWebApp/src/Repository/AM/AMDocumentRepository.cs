@@ -229,8 +229,8 @@ left join tRolePerson rp on rp.liRolePersonRoleId = dfr.RoleId
         }
 
         /// <summary>
-        /// Same shape as CanRead. Here the null from no matching right is read as a non-nullable
-        /// bool, not through bool? with a false fallback.
+        /// Same shape as CanRead. Here too the null from no matching right is read through bool?
+        /// with a false fallback.
         /// </summary>
         public bool CanModify(int id, int personId)
         {
@@ -243,7 +243,7 @@ left join tRolePerson rp on rp.liRolePersonRoleId = dfr.RoleId
 		    where (dfr.PersonId = @personId or rp.liRolePersonPersonId = @personId) and D.id = @id";
 
             using (var conn = ConnectionScope.Get()) {
-                return conn.Connection.QueryFirstOrDefault<bool>(strSql, new { id, personId }, transaction: conn.Transaction);
+                return conn.Connection.QueryFirstOrDefault<bool?>(strSql, new { id, personId }, transaction: conn.Transaction) ?? false;
             }
         }
 
@@ -258,7 +258,7 @@ left join tRolePerson rp on rp.liRolePersonRoleId = dfr.RoleId
             where (dfr.PersonId = @personId or rp.liRolePersonPersonId = @personId) and D.id = @id";
 
             using (var conn = ConnectionScope.Get()) {
-                return conn.Connection.QueryFirstOrDefault<bool>(strSql, new { id, personId }, transaction: conn.Transaction);
+                return conn.Connection.QueryFirstOrDefault<bool?>(strSql, new { id, personId }, transaction: conn.Transaction) ?? false;
             }
         }
 

@@ -13,9 +13,8 @@ namespace Mimerex.WebApp.Repository.AM
 			// Only unsigned, unremoved documents of kind 2 with confirm type 2 and a destination
 			// node qualify. The day counts come from alert rules 2, 3 and 4 and are null while a
 			// rule is inactive. The person's email takes precedence over the node's, and the
-			// default locale fills a missing one. The inner join on tPerson drops documents whose
-			// destination has no linked person, even though the join to vAssetUserPerson is a left
-			// join.
+			// default locale fills a missing one. The joins to vAssetUserPerson and tPerson are left
+			// joins, so a destination with no linked person falls back to the node's email.
 			string sql = @"
 select distinct id AtomId, IssuedDate Created, PersonAfterDays, txtSrcNodeName SrcNodeName, 
 		TeamAfterDays, txtMemo Memo, TechnicianAfterDays, txtDestNodeName DestNodeName, IdNumber Id,
@@ -31,7 +30,7 @@ from (
 	from wDocument TP
 	join tDocument D on D.AMDocumentId = TP.id
 	left join vAssetUserPerson AUPdest on AUPdest.NodeId = TP.lintDestNodeId
-	join tPerson Pdest on AUPdest.PersonId = Pdest.iPersonId 
+	left join tPerson Pdest on AUPdest.PersonId = Pdest.iPersonId 
     join NodeCust nc on nc.NodeId = TP.lintDestNodeId
 	where lintDocumentKindId = 2 
 		and SignDate is null 

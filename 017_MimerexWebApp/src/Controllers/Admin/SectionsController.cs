@@ -491,6 +491,7 @@ namespace Mimerex.WebApp.Controllers.Admin
         }
 
         #region SLA
+        [HttpPost]
         public ActionResult RemoveSlasRights(string sectionsId)
         {
             // An empty or null id string does nothing and still returns an empty result.

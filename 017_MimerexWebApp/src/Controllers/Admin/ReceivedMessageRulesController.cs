@@ -36,6 +36,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             return PartialView("~/Views/ReceivedMessageRule/_Detail.cshtml", model);
         }
 
+        [HttpPost]
         public ActionResult RemoveRules(string ids, string orders)
         {
             int[] values = orders.Split(',').Select(x => Int32.Parse(x)).OrderByDescending(c => c).ToArray();

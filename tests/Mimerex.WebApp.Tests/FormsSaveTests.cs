@@ -193,4 +193,16 @@ public class FormsSaveTests
         Assert.IsType<RedirectToActionResult>(result);
         Assert.False(Models.SettingsSD.SettingsSDNotificationsModel.Get().bNotifySolverOnHdTicketReturnedToOperators);
     }
+
+    [Fact]
+    public async Task NewApplication_IsSavedFromItsForm_AndOpensUnderItsNewId()
+    {
+        using var site = AddinOvertimeFeedbackConsentViewsTests.AdministratorsSite();
+        var form = Fields(await site.RenderAsync<ApplicationController>(c => c.Edit(null)), "/Application/Edit", ("Name", "Asset labels"));
+
+        var result = Assert.IsType<RedirectToActionResult>(await PostAsync<ApplicationController, ViewModels.Admin.Applications.EditAppViewModel>(site, form, (c, m) => c.Edit(m, false)));
+
+        int id = Convert.ToInt32(site.Scalar("SELECT id FROM Apps.App WHERE Name = N'Asset labels'"));
+        Assert.Equal(("Application", "Index", (object)id), (result.ControllerName, result.ActionName, result.RouteValues!["Id"]));
+    }
 }

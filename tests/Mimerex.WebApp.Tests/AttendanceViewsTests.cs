@@ -122,4 +122,17 @@ public class AttendanceViewsTests
         Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND dStop IS NULL", ("@person", site.PersonId))));
         Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE liPersonId = @person AND dStop IS NOT NULL", ("@person", site.PersonId))));
     }
+
+    [Fact]
+    public void NonReportedTime_OfAChosenDay_IsTheDaysWorkInTheDefaultTimeZone()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tWorkTime (liPersonId, dStart, dStop) VALUES (@person, @start, @stop); SELECT 0",
+            ("@person", site.PersonId), ("@start", new DateTime(Year, Month, 3, 8, 0, 0)), ("@stop", new DateTime(Year, Month, 3, 17, 0, 0)));
+
+        // an entry's work time asks for the day chosen, with no offset of the browser's time zone
+        var result = site.Controller<Controllers.Common.PersonController>().NonReportedTime(site.PersonId, new DateTime(Year, Month, 3), null, null);
+
+        Assert.Equal("9:00", Newtonsoft.Json.Linq.JObject.FromObject(Assert.IsType<JsonResult>(result).Value!)["value"]!.ToString());
+    }
 }

@@ -204,4 +204,21 @@ public class CommonViewsTests
         Assert.Contains("value=\"2031-05-06\"", html);
         Assert.Matches("<input[^>]*CustomValuesField[^>]*value=\"Rare\"|<input[^>]*value=\"Rare\"[^>]*CustomValuesField", html);
     }
+
+    [Fact]
+    public async Task ErrorPage_OfAnErrorRaisedBeforeRouting_IsTheGeneralErrorPage()
+    {
+        using var site = new ViewRendering();
+
+        // the exception handler's feature of an error thrown by a middleware before routing ran: no route values
+        var html = await site.RenderAsync<HomeController>(c =>
+        {
+            c.HttpContext.Features.Set<Microsoft.AspNetCore.Diagnostics.IExceptionHandlerPathFeature>(
+                new Microsoft.AspNetCore.Diagnostics.ExceptionHandlerFeature { Error = new InvalidOperationException("Session store unavailable"), Path = "/Tickets" });
+            return c.ErrorHandler();
+        });
+
+        Assert.Contains("(500)", html);
+        Assert.Contains("Controller: Unknown", html);
+    }
 }

@@ -34,7 +34,7 @@ namespace Mimerex.WebApp.Infrastructure
         {
             var ar = new RouteValueDictionary(routeValues)
             {
-                { "action", actionName }
+                ["action"] = actionName
             };
             return Microsoft.AspNetCore.Mvc.UrlHelperExtensions.RouteUrl(urlHelper, "Default", (object)ar);
         }
@@ -60,8 +60,8 @@ namespace Mimerex.WebApp.Infrastructure
         {
             var ar = new RouteValueDictionary(routeValues)
             {
-                { "action", actionName },
-                { "controller", controllerName }
+                ["action"] = actionName,
+                ["controller"] = controllerName
             };
             return Microsoft.AspNetCore.Mvc.UrlHelperExtensions.RouteUrl(urlHelper, "Default", (object)ar);
         }
@@ -74,8 +74,8 @@ namespace Mimerex.WebApp.Infrastructure
         {
             var ar = new RouteValueDictionary(routeValues)
             {
-                { "action", actionName },
-                { "controller", controllerName }
+                ["action"] = actionName,
+                ["controller"] = controllerName
             };
             // Passing a protocol makes RouteUrl return an absolute URL.
             return Microsoft.AspNetCore.Mvc.UrlHelperExtensions.RouteUrl(urlHelper, "Default", (object)ar, protocol);
@@ -90,8 +90,8 @@ namespace Mimerex.WebApp.Infrastructure
         {
             var ar = new RouteValueDictionary(routeValues)
             {
-                { "action", actionName },
-                { "controller", controllerName }
+                ["action"] = actionName,
+                ["controller"] = controllerName
             };
             return Microsoft.AspNetCore.Mvc.UrlHelperExtensions.RouteUrl(urlHelper, "Default", (object)ar, protocol, hostName);
         }

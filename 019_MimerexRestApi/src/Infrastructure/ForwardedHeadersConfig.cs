@@ -10,9 +10,14 @@ public static class ForwardedHeadersConfig
     {
         services.Configure<ForwardedHeadersOptions>(options =>
         {
-            // Bind runs first; the string settings below then override the bound values whenever
-            // they are non-blank.
-            configuration.GetSection("ForwardedHeaders").Bind(options);
+            // Bind runs first, without ForwardedHeaders and ForwardLimit; the string settings below
+            // then override the bound values whenever they are non-blank.
+            new ConfigurationBuilder()
+                .AddInMemoryCollection(configuration.GetSection("ForwardedHeaders").AsEnumerable(makePathsRelative: true)
+                    .Where(kv => !kv.Key.Equals("ForwardedHeaders", StringComparison.OrdinalIgnoreCase)
+                        && !kv.Key.Equals("ForwardLimit", StringComparison.OrdinalIgnoreCase)))
+                .Build()
+                .Bind(options);
 
             // Known Proxies: "127.0.0.1, 10.0.0.1"
             var knownNetworksValue = configuration.GetSection("ForwardedHeaders:KnownProxies").Value;

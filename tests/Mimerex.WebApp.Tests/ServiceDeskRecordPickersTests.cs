@@ -114,6 +114,20 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public async Task SlaSuggestion_ForARequesterWithTheSlaInTwoServices_ListsItOnce()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int requester = Id(site, "SELECT liHdTicketUserPersonId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+
+        var slas = (JsonResult)await site.Controller<SlaController>().Suggest(Typed("Stand"), requester, CancellationToken.None);
+
+        // the sample data gives everyone the service level 3 in both of its services
+        var ids = ((IEnumerable<Models.Database.SuggestSlaModel>)slas.Value!).Select(s => s.iSlaId).ToList();
+        Assert.Contains(3, ids);
+        Assert.Equal(ids.Distinct(), ids);
+    }
+
+    [Fact]
     public async Task TicketEdit_ChoosesTheRelatedAccountByName_AndStoresIt()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -85,6 +85,34 @@ public class GridCallbackTests(GridCallbackTests.Site site) : IClassFixture<Grid
         Assert.Equal(1, ProfileValues(rendering, gridType));
     }
 
+    [Fact]
+    public async Task Select_WithANameFilterHoldingOrInsideAWord_ReturnsOnlyTheObjectsOfThatName()
+    {
+        using var rendering = new ViewRendering("Olga Filter");
+        rendering.Scalar(@"INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) SELECT @person, iRoleId FROM dbo.tRole WHERE RoleBehaviorId IN (3, 8)", ("@person", rendering.PersonId));
+        Mimerex.API.Common.PersonRights.ClearUserRightsCache(rendering.PersonId);
+        _ = rendering.Services;
+        int[] objects = new[] { "Color printer", "Cold storage" }.Select(name => Convert.ToInt32(rendering.Scalar(
+            "INSERT dbo.tblNode (lintClassId, txtName, IsActive) OUTPUT INSERTED.intNodeId VALUES (1, @name, 1)", ("@name", name)))).ToArray();
+        var gridName = typeof(ObjectsGrid).AssemblyQualifiedName;
+        var view = GridFactory.Create(gridName, rendering.PersonId).ActiveView;
+
+        // the view posted with its name column filtered by "Color printer", as the person types it
+        var response = await SelectAsync(rendering, new CallbackModel
+        {
+            name = gridName,
+            callback = "select",
+            viewId = view.ViewId,
+            viewName = view.Name,
+            filterActive = true,
+            additionalData = new Dictionary<string, string>(),
+            fields = view.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width, filter = c.Definition.DisplayDbColumn == "txtName" ? "Color printer" : null }).ToList(),
+        });
+
+        Assert.Contains($"data-key=\"{objects[0]}\"", (string)response["rowsHtml"]);
+        Assert.DoesNotContain($"data-key=\"{objects[1]}\"", (string)response["rowsHtml"]);
+    }
+
     /// <summary>The person's stored views of the grid kind (its profile value, in the "#cpp:" format).</summary>
     static int ProfileValues(ViewRendering site, Type gridType) =>
         Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.ProfileValue WHERE PersonId = @person AND StringValue LIKE N'#cpp:<State><GridCtrl%' AND ValueName LIKE N'%' + @name",

@@ -71,7 +71,7 @@ from
     P.sPerson,
     cast(case when (select count(*) from NewsHdSection where NewsId = N.id and HdSectionId is null) = 1 then 
         case when (
-				select count(*) from NewsHdSection where N.ShowToRequesters = 1 and HdSectionId in 
+				select count(*) from tHdSection S where N.ShowToRequesters = 1 and S.iHdSectionId in 
 					(	
 						select iHdSectionId 
 							from 
@@ -192,7 +192,7 @@ from
 	P.sPerson,
     cast(case when (select count(*) from NewsHdSection where NewsId = N.id and HdSectionId is null) = 1 then 
         case when (
-				select count(*) from NewsHdSection where N.ShowToRequesters = 1 and HdSectionId in 
+				select count(*) from tHdSection S where N.ShowToRequesters = 1 and S.iHdSectionId in 
 					(	
 						select iHdSectionId 
 							from 

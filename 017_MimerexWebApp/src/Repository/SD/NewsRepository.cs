@@ -42,7 +42,7 @@ from
     P.sPerson,
     cast(case when (select count(*) from NewsHdSection where NewsId = N.id and HdSectionId is null) = 1 then 
         case when (
-				select count(*) from NewsHdSection where N.ShowToRequesters = 1 and HdSectionId in 
+				select count(*) from tHdSection S where N.ShowToRequesters = 1 and S.iHdSectionId in 
 					(	
 						select iHdSectionId 
 							from 
@@ -152,7 +152,7 @@ order by A.[Order], A.[CreatedDate] desc";
                         case when NR.FirstDisplayed is not null then 1 else 0 end as Displayed,
                         cast(case when (select count(*) from NewsHdSection where NewsId = N.id and HdSectionId is null) = 1 then 
                         case when (
-								select count(*) from NewsHdSection where N.ShowToRequesters = 1 and HdSectionId in 
+								select count(*) from tHdSection S where N.ShowToRequesters = 1 and S.iHdSectionId in 
 									(	
 										select iHdSectionId 
 											from 

@@ -106,10 +106,9 @@ namespace Mimerex.WebApp.Models.Sections
 
         /// <summary>
         /// Appended as a WHERE fragment. It drops the home page itself, its direct children and
-        /// every shortcut. When no section has HomePage = 1, the subquery yields NULL and the
-        /// parent comparison is unknown, so only root sections pass that test.
+        /// every shortcut. When no section has HomePage = 1, every section passes the parent test.
         /// </summary>
-        const string HideMainPageLinks = " AND S.HomePage != 1 and (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null) AND S.TargetHdSectionId IS NULL";
+        const string HideMainPageLinks = " AND S.HomePage != 1 and (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) is null) AND S.TargetHdSectionId IS NULL";
 
         /// <summary>
         /// Needs the alias "ua" from the move access join, so it must only be used when that LEFT

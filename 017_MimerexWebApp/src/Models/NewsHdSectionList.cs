@@ -193,7 +193,7 @@ namespace Mimerex.WebApp.Models
                             )
                         )
                     AND S.HomePage != 1 
-                    AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)
+                    AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)
                     AND S.iHdSectionLocaleId = @iLocaleId", SelectCustomColumns());
 
                 _whereParameters.Add("Removed", _grid.ShowRemoved, DbType.Boolean);

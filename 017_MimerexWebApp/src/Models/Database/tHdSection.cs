@@ -696,7 +696,7 @@ select * from vHdSectionLoc S {sectionAccessJoin}
 WHERE S.dHdSectionRemoved IS NULL {whereSyntax} AND bHdSectionFolder = 0
 AND S.iHdSectionLocaleId = @LocaleId
 AND S.HomePage != 1 
-AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)
+AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)
 ORDER BY S.LocalizedSection
 ",
                     new
@@ -788,7 +788,7 @@ ORDER BY S.LocalizedSection
                         WHERE  S.dHdSectionRemoved IS NULL AND (@includeFolders=1 OR S.bHdSectionFolder = 0)
                             AND (1 = 1 {StringLib.LikeFilterWoDiacritics("LocalizedSection", query)} OR ({SqlHelpers.FTSBuildCondition(query, new[] { "SL.HdSectionKeywords" }, null)}))
                             AND S.iHdSectionLocaleId = @LocaleId
-                            {(showLinks ? string.Empty : " AND S.HomePage != 1 AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null) AND TargetHdSectionId IS NULL ")}
+                            {(showLinks ? string.Empty : " AND S.HomePage != 1 AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) is null) AND TargetHdSectionId IS NULL ")}
                         ORDER BY S.LocalizedSection", new { LocaleId = PersonPrincipal.CurrentPerson.LocaleId(), includeFolders }, scope.Transaction);
                 }
 
@@ -798,7 +798,7 @@ ORDER BY S.LocalizedSection
                         WHERE  S.dHdSectionRemoved IS NULL AND (@includeFolders=1 OR S.bHdSectionFolder = 0)
                             AND (1 = 1 {StringLib.LikeFilterWoDiacritics("LocalizedSection", query)} {StringLib.LikeFilterWoDiacritics("LocalizedKeywords", query, "OR")})
                             AND S.iHdSectionLocaleId = @LocaleId
-                            {(showLinks ? string.Empty : " AND S.HomePage != 1 AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null) AND TargetHdSectionId IS NULL ")}
+                            {(showLinks ? string.Empty : " AND S.HomePage != 1 AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) is null) AND TargetHdSectionId IS NULL ")}
                         ORDER BY S.LocalizedSection", new { LocaleId = PersonPrincipal.CurrentPerson.LocaleId(), includeFolders }, scope.Transaction);
             }
         }
@@ -842,7 +842,7 @@ ORDER BY S.LocalizedSection
 			                        WHERE vsa.liSlaAccessPersonId = @userId AND vsa.liSlaAccessHdSectionId  = S.iHdSectionId
 	                        )
                             AND S.HomePage != 1 
-                            AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)
+                            AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)
                         ORDER BY S.LocalizedSection", 
                         new
                         {
@@ -879,7 +879,7 @@ ORDER BY S.LocalizedSection
 			                        WHERE vsa.liSlaAccessPersonId = @userId AND vsa.liSlaAccessHdSectionId  = S.iHdSectionId
 	                        )
                             AND S.HomePage != 1 
-                            AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)
+                            AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)
                         ORDER BY S.LocalizedSection", 
                     new { userId = personId, LocaleId = PersonPrincipal.CurrentPerson.LocaleId() }, scope.Transaction);
             }

@@ -235,7 +235,7 @@ namespace Mimerex.WebApp.Models
     ) AS SectionAccess ON SectionAccess.SectionId = hds.iHdSectionId
                 WHERE dHdSectionRemoved IS NULL and iHdSectionLocaleId = @currentUserLocaleId
                     AND hds.HomePage != 1 
-                    AND (hds.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or hds.liHdSectionParentHdSectionId is null)
+                    AND (hds.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or hds.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)
                 UNION 
                 SELECT 0, 0, 0, 1, '', @allServices";
             _whereParameters.Add("currentUserId", PersonPrincipal.CurrentPersonId, DbType.Int32);

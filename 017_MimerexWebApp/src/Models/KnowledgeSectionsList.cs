@@ -164,7 +164,7 @@ namespace Mimerex.WebApp.Models
 		            LEFT JOIN tHdSectionCust CHDSECTION ON CHDSECTION.liHdSectionId=S.iHdSectionId 
 	            WHERE (S.dHdSectionRemoved IS NULL OR @Removed = 1) 
 	            AND S.HomePage != 1 
-                AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)                    
+                AND (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from vHdSectionLoc HPsec WHERE HPsec.HomePage = 1) is null)                    
                 AND S.iHdSectionLocaleId = @iLocaleId", SelectCustomColumns());
 
                     // Every parameter named in the query must be added here; a missing one makes

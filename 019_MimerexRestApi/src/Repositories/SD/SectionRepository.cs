@@ -205,7 +205,7 @@ namespace Mimerex.RestApi.Repositories.SD
                     {this.GetSearchPart(searchQuery)}
 	                {(string.IsNullOrEmpty(searchQuery) ? "(SO.PersonId IS NOT NULL OR SS.PersonId IS NOT NULL OR SM.PersonId IS NOT NULL OR IOP.PersonId IS NOT NULL OR @personId = @requesterId) AND" : "SE.EffectiveShowInServiceCatalog = 1 AND")}
 	                S.dHdSectionRemoved is null AND S.HomePage != 1 AND
-	                (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null)
+	                (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) is null)
 	                {filterSlaAccessServiceCondition}";
 
             // This is the roles value passed to ftHdSectionAccess. It gains 16 when the current

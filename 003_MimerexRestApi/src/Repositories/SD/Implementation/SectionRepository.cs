@@ -220,7 +220,7 @@ namespace Mimerex.Rest.Api.Repositories.SD.Implementation
                     {GetSearchPart(searchQuery)}
 	                {(String.IsNullOrEmpty(searchQuery) ? "(SO.PersonId IS NOT NULL OR SS.PersonId IS NOT NULL OR SM.PersonId IS NOT NULL OR IOP.PersonId IS NOT NULL) AND" : "SE.EffectiveShowInServiceCatalog = 1 AND")}
 	                S.dHdSectionRemoved IS NULL AND S.HomePage != 1 AND
-	                (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null) AND
+	                (S.liHdSectionParentHdSectionId != (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) or S.liHdSectionParentHdSectionId is null or (SELECT top 1 HPsec.iHdSectionId from tHdSection HPsec WHERE HPsec.HomePage = 1) is null) AND
 	                (S.bHdSectionFolder = 0	OR (S.bHdSectionFolder = 1 AND (S.sHdSectionShort != Z.sHdSectionShort OR S.DefaultTicketTemplateId != Z.DefaultTicketTemplateId) OR (S.DefaultTicketTemplateId IS NULL AND Z.DefaultTicketTemplateId IS NOT NULL) OR (S.DefaultTicketTemplateId IS NOT NULL AND Z.DefaultTicketTemplateId IS NULL)))
                 ";
 

@@ -133,14 +133,14 @@ namespace Mimerex.WebApp.Models.Rights
 			hdsr.*, hds.sHdSection, hds.LibraryIconId, hds.TileType, hds.TileColor, hds.TargetHdSectionId, null AS strRole, rr.sRole AS RequesterRole
 			FROM tHdSectionRights AS hdsr
 			INNER JOIN tHdSection hds ON hds.iHdSectionId=hdsr.liHdSectionRightsHdSectionId 
-			INNER JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId
+			LEFT JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId
 			WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsPersonId= @personId
 			UNION ALL 
 			SELECT hdsr.*,hds.sHdSection, hds.LibraryIconId, hds.TileType, hds.TileColor, hds.TargetHdSectionId, ro.sRole AS strRole, rr.sRole AS RequesterRole 
 			FROM tHdSectionRights hdsr 
 			INNER JOIN tHdSection hds ON hds.iHdSectionId = hdsr.liHdSectionRightsHdSectionId 
 			INNER JOIN tRole ro ON ro.iRoleId = hdsr.liHdSectionRightsRoleId  
-			INNER JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId 
+			LEFT JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId 
 			WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsRoleId IN (SELECT DISTINCT liRolePersonRoleId FROM tRolePerson WHERE liRolePersonPersonId = @personId)
 			) A LEFT JOIN(
 			SELECT SA2.liSlaAccessHdSectionId, 1 AS SolverLicence FROM vSlaAccess SA2 
@@ -155,21 +155,20 @@ namespace Mimerex.WebApp.Models.Rights
                 else
                 {
                     // Group mode mirrors the person query: rights set on the group itself, then
-                    // rights of groups the group is a member of via tRoleRole. Because the first
-                    // half joins rr with INNER JOIN, rights with no matching RequesterRoleId are
-                    // dropped in both modes.
+                    // rights of groups the group is a member of via tRoleRole. Rights with no
+                    // requester role are kept, with an empty RequesterRole, in both modes.
                     this._query = @"SELECT A.*, mString AS LicenceType FROM(
 			SELECT hdsr.*, hds.sHdSection, hds.LibraryIconId, hds.TileType, hds.TileColor, hds.TargetHdSectionId, null AS strRole, rr.sRole AS RequesterRole 
 			FROM tHdSectionRights AS hdsr 
 			INNER JOIN tHdSection hds ON hds.iHdSectionId=hdsr.liHdSectionRightsHdSectionId 
-			INNER JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId 
+			LEFT JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId 
 			WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsRoleId= @roleId
 			UNION ALL 
 			SELECT hdsr.*, hds.sHdSection, hds.LibraryIconId, hds.TileType, hds.TileColor, hds.TargetHdSectionId, ro.sRole AS strRole, rr.sRole AS RequesterRole 
 			FROM tHdSectionRights hdsr 
 			INNER JOIN tHdSection hds ON hds.iHdSectionId = hdsr.liHdSectionRightsHdSectionId 
 			INNER JOIN tRole ro ON ro.iRoleId = hdsr.liHdSectionRightsRoleId 
-			INNER JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId
+			LEFT JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId
 			WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsRoleId IN (SELECT DISTINCT liRoleRoleRoleId FROM tRoleRole WHERE liRoleRoleMemberRoleId = @roleId)
 			) A LEFT JOIN(
 			SELECT SA2.liSlaAccessHdSectionId, 1 AS SolverLicence FROM vSlaAccess SA2 

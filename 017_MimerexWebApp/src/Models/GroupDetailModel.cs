@@ -137,7 +137,7 @@ hdsr.Solver
 			FROM tHdSectionRights hdsr 
 			INNER JOIN tHdSection hds ON hds.iHdSectionId = hdsr.liHdSectionRightsHdSectionId 
 			INNER JOIN tRole ro ON ro.iRoleId = hdsr.liHdSectionRightsRoleId 
-			INNER JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId
+			LEFT JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId
 			WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsRoleId IN (SELECT DISTINCT liRoleRoleRoleId FROM tRoleRole WHERE liRoleRoleMemberRoleId = @roleId)
 			", new { roleId = this.iRoleId }, scope.Transaction).ToList();
 

@@ -157,7 +157,7 @@ hdsr.liHdSectionRightsHdSectionId
             FROM tHdSectionRights hdsr 
             INNER JOIN tHdSection hds ON hds.iHdSectionId = hdsr.liHdSectionRightsHdSectionId 
             INNER JOIN tRole ro ON ro.iRoleId = hdsr.liHdSectionRightsRoleId  
-            INNER JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId 
+            LEFT JOIN tRole rr ON rr.iRoleId=hdsr.RequesterRoleId 
             WHERE hds.dHdSectionRemoved IS NULL AND hdsr.liHdSectionRightsRoleId IN (SELECT DISTINCT liRolePersonRoleId FROM tRolePerson WHERE liRolePersonPersonId = @currentUserId)
             AND (hdsr.Solver = 1 OR hdsr.MainSolver = 1 OR hdsr.Manager = 1)
 ) tbl))";

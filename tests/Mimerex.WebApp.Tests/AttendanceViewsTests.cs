@@ -100,6 +100,42 @@ public class AttendanceViewsTests
     }
 
     [Fact]
+    public void EditedOvertimeCorrection_KeepsWhoInsertedIt()
+    {
+        using var site = new ViewRendering();
+        int colleague = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) OUTPUT INSERTED.iPersonId VALUES (N'Colleague', GETUTCDATE())"));
+        int id = Convert.ToInt32(site.Scalar("INSERT dbo.WorkOvertimeDisposal (PersonId, Hours, [Date], Notes, CreatedByPersonId) OUTPUT INSERTED.id VALUES (@person, 2.5, '2026-11-05T12:00:00', N'Left early', @colleague)",
+            ("@person", site.PersonId), ("@colleague", colleague)));
+
+        var result = site.Controller<AttendanceController>().EditOvertimeDisposal(new AttendanceOvertimeDispose
+        {
+            OvertimeDisposalId = id,
+            PersonId = site.PersonId,
+            Hours = 3,
+            OvertimeDate = new CustomDateTimeModel(new DateTime(Year, Month, 5, 12, 0, 0, DateTimeKind.Utc)),
+            Notes = "Left early on Friday",
+        });
+
+        Assert.IsType<EmptyResult>(result);
+        Assert.Equal(colleague, Convert.ToInt32(site.Scalar("SELECT CreatedByPersonId FROM dbo.WorkOvertimeDisposal WHERE id = @id AND Hours = 3", ("@id", id))));
+    }
+
+    [Fact]
+    public void DayWithEightHoursWorkedAndNoneReported_ShowsEightHoursOutOfTolerance()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        var day = new DateTime(Year, Month, 3);
+
+        // 8 hours of work time, nothing reported, a tolerance of 15 minutes
+        var intervals = new AttendanceIntervalsModel([], [], [], day, site.PersonId, 8, "", true, day, day.AddDays(1), false, 15);
+
+        Assert.Equal("08:00", intervals.WorkTimeLabel);
+        Assert.Equal("-08:00", intervals.UnreportTimeLabel);
+        Assert.True(intervals.OutOfTolerance);
+    }
+
+    [Fact]
     public async Task FinishWorkAfterMidnight_StopsTheWorkStillRunning()
     {
         using var site = new ViewRendering();

@@ -60,6 +60,23 @@ public class WorkflowAndFormEditorTests
     }
 
     [Fact]
+    public async Task StateSwitchedBackToTheDefaultRequesterNotification_DropsTheCustomTextsTranslations()
+    {
+        using var site = new ViewRendering();
+        var process = site.Controller<ProcessController>();
+        int assigned = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.TicketState WHERE TicketTypeId = 1 AND TicketStateBehaviorId = 2"));
+        site.Scalar("UPDATE dbo.TicketState SET SendNotificationForRequester = 1, CustomNotificationForRequesterTemplate = N'We are on it.' WHERE id = @id; SELECT 1", ("@id", assigned));
+        site.Scalar("INSERT dbo.tLocalization (iLocaleId, iRecordId, mLocalization, sAttribute, sTable) VALUES (1031, @id, N'Wir sind dran.', N'CustomNotificationForRequesterTemplate', N'TicketState'); SELECT 1", ("@id", assigned));
+
+        var form = (EditStateModel)((ViewResult)await process.EditStateAsync(1, assigned, CancellationToken.None)).Model!;
+        Assert.False(form.UseDefaultNotificationForRequesterTemplate);
+        form.UseDefaultNotificationForRequesterTemplate = true;
+        Assert.IsType<RedirectToActionResult>(process.EditState(form));
+
+        Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tLocalization WHERE sTable = N'TicketState' AND sAttribute = N'CustomNotificationForRequesterTemplate' AND iRecordId = @id", ("@id", assigned))));
+    }
+
+    [Fact]
     public async Task FieldsToAdd_OfferTheCustomFields()
     {
         using var site = new ViewRendering();

@@ -128,6 +128,17 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public void ServicePicker_SearchWithoutHomePageLinks_FindsASubservice_WhenNoServiceIsTheHomePage()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, liHdSectionParentHdSectionId, TicketTypeId, ShowInServiceCatalog) VALUES (40, N'Printers', N'Printers', 2, 1, 1); SELECT 40");
+
+        var found = (JsonResult)site.Controller<SectionsController>().SearchSectionsInTree("Printers", null, hideMainPageLinks: true);
+
+        Assert.Contains((IEnumerable<Models.Sections.SectionInTree>)found.Value!, s => s.id == 40);
+    }
+
+    [Fact]
     public async Task TicketEdit_ChoosesTheRelatedAccountByName_AndStoresIt()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -135,8 +135,10 @@ public class OpeningHourController : Infrastructure.Controller
                 this.ModelState.AddModelError("OpenedFrom", Localization.InvalidFormat);
             }
         }
-        if (!TimeSpan.TryParse(model.OpenedTo, out openedTo) ||
-           !Hours.Validate(model.OpenedTo))
+        // "24:00" is the end of the day, stored as 24 hours; TimeSpan doesn't parse it.
+        bool endOfDay = model.OpenedTo == "24:00";
+        if (!endOfDay && (!TimeSpan.TryParse(model.OpenedTo, out openedTo) ||
+           !Hours.Validate(model.OpenedTo)))
         {
             if (string.IsNullOrEmpty(model.OpenedTo))
             {
@@ -147,7 +149,7 @@ public class OpeningHourController : Infrastructure.Controller
                 this.ModelState.AddModelError("OpenedTo", Localization.InvalidFormat);
             }
         }
-        else if (openedFromValid && openedFrom > openedTo)
+        else if (!endOfDay && openedFromValid && openedFrom > openedTo)
         {
             this.ModelState.AddModelError("OpenedTo", string.Format(Localization.MustBeSmallerThan, Localization.OpenedFrom, Localization.OpenedTo));
         }

@@ -689,14 +689,12 @@ namespace Mimerex.WebApp.Service.SD.Ticket
 
         private void ChangeTicketSolver(ChangeTicketStateModel model)
         {
-            // Solver attachments are gathered only when an attachments model was posted; without
-            // one, even images uploaded in the editor under UniqueUploadIdForSolver are left out.
-            IEnumerable<IAttachment> attachments = model.AttachmentsForSolver == null
-                ? null
-                : _temporaryDocumentsStore.ToApiAttachments(model.AttachmentsForSolver.UniqueUploadId);
-            if (attachments != null)
+            // Images uploaded in the editor under UniqueUploadIdForSolver are always included;
+            // solver attachments are added when an attachments model was posted.
+            IEnumerable<IAttachment> attachments = _temporaryDocumentsStore.ToApiAttachments(model.UniqueUploadIdForSolver);
+            if (model.AttachmentsForSolver != null)
             {
-                attachments = attachments.Union(_temporaryDocumentsStore.ToApiAttachments(model.UniqueUploadIdForSolver));
+                attachments = attachments.Union(_temporaryDocumentsStore.ToApiAttachments(model.AttachmentsForSolver.UniqueUploadId));
             }
 
             HtmlTextModel message = new (model.Message, attachments);

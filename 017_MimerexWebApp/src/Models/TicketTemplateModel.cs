@@ -62,8 +62,8 @@ namespace Mimerex.WebApp.Models
         [Display(Name = "DeviceCode", ResourceType = typeof(Localization))]
         public string sHdTicketDeviceCode
         {
-            // A value stored on the template always wins. Without one, the current request host is
-            // resolved through DNS when DbProperty.UseGetHostEntry is set, and the raw host is
+            // A value stored on the template always wins. Without one, the client's address is
+            // resolved through DNS when DbProperty.UseGetHostEntry is set, and the raw address is
             // used if that lookup throws. When the property is off the result is an empty string.
             get
             {
@@ -72,7 +72,7 @@ namespace Mimerex.WebApp.Models
 
                 string deviceCode;
                 // This needs an active HttpContext. Outside a request there is no host to read.
-                var host = new HttpContextAccessor().HttpContext.Request.Host.Host;
+                var host = new HttpContextAccessor().HttpContext.Connection.RemoteIpAddress?.ToString();
 
                 if (DbProperty.UseGetHostEntry)
                 {

@@ -131,7 +131,7 @@ namespace Mimerex.WebApp.Models
                 {
                     _currentIndex = 0;
                 }
-                _current = availableStates.ElementAt(_currentIndex);
+                _current = _noAvailableStates ? new TicketState() : availableStates.ElementAt(_currentIndex);
 
                 if (approvalInProgress)
                 {
@@ -195,7 +195,7 @@ namespace Mimerex.WebApp.Models
                 {
                     _currentIndex = 0;
                 }
-                _current = availableStates.ElementAt(_currentIndex);
+                _current = _noAvailableStates ? new TicketState() : availableStates.ElementAt(_currentIndex);
                 if (approvalInProgress)
                 {
                     this.autoChecked = false;

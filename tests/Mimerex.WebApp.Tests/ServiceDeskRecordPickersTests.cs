@@ -155,6 +155,22 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public async Task TicketEdit_WithThePriorityNotPosted_KeepsTheStoredPriority()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+        object priority = site.Scalar($"SELECT Priority FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}");
+
+        var html = await site.RenderAsync<TicketController>(c => c.Edit(ticket));
+        // the priority hidden by its display condition: the form posts no value for it
+        var form = Fields(html, "/Ticket/Edit");
+        form.Remove("sPriority");
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, TicketEditModel>(site, form, (c, m) => c.Edit(m)));
+
+        Assert.Equal(priority, site.Scalar($"SELECT Priority FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
+    }
+
+    [Fact]
     public async Task TicketTemplate_ChoosesTheSlaSolverAndRequesterByName_AndStoresThem()
     {
         using var site = FreshSiteRecordsTests.Registered();

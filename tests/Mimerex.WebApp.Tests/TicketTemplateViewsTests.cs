@@ -47,4 +47,28 @@ public class TicketTemplateViewsTests
         Assert.Contains("action=\"/TicketTemplate/Schedule\"", schedule);
         Assert.Contains($"name=\"id\" type=\"hidden\" value=\"{templateId}\"", schedule);
     }
+
+    [Fact]
+    public void EditedTemplate_WithATrailingCommaAfterItsObject_StoresTheObject()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int computer = Convert.ToInt32(site.Scalar(@"SELECT TOP 1 n.intNodeId FROM dbo.tblNode n JOIN dbo.tblClass c ON c.intClassId = n.lintClassId
+            WHERE c.bComputer = 1 AND n.IsActive = 1 AND n.IsTemplate = 0 ORDER BY n.intNodeId"));
+        site.Controller<TicketTemplateController>().New(new TicketTemplateModel { Name = "Toner", SectionId = 2, TicketDescription = "" });
+        int templateId = Convert.ToInt32(site.Scalar("SELECT id FROM dbo.TicketTemplate WHERE Name = N'Toner' AND HdSectionId = 2"));
+
+        // the chosen computer with a trailing comma after it
+        var result = site.Controller<TicketTemplateController>().Edit(new TicketTemplateModel
+        {
+            id = templateId,
+            Name = "Toner",
+            SectionId = 2,
+            TicketDescription = "",
+            ObjectsEnabled = true,
+            Objects = computer + ",",
+        });
+
+        Assert.IsType<RedirectToActionResult>(result);
+        Assert.Equal(computer, Convert.ToInt32(site.Scalar("SELECT NodeId FROM dbo.TicketTemplateNode WHERE TicketTemplateId = @id", ("@id", templateId))));
+    }
 }

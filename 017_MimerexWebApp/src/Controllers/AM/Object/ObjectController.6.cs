@@ -240,7 +240,8 @@ namespace Mimerex.WebApp.Controllers.AM.Object
 
             // At most 50 suggestions are returned. Each value is read through dynamic, so it must
             // expose a Name member at runtime.
-            foreach (dynamic formFieldValue in formFieldValues?.Take(50))
+            if (formFieldValues != null)
+            foreach (dynamic formFieldValue in formFieldValues.Take(50))
                 suggestAsJsonModel.Add(new SuggestFormFieldModel(formFieldValue.Name));
 
             return Json(suggestAsJsonModel);

@@ -250,7 +250,7 @@ public partial class ObjectController : Infrastructure.Controller
             KindDataTypeId = kind.KindDataTypeId,
             Name = kind.txtName,
             ColumnName = kind.ColumnName,
-            Inherit = kind.intFlags != 32,
+            Inherit = (kind.intFlags & 32) != 32,
             MandatoryForAll = kind.RequiredForAllClasses,
             Mandatory = kind.RequiredForAllClasses,
             Precision = kind.Precision,

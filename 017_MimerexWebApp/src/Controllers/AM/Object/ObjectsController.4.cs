@@ -65,6 +65,9 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                             // CHANGE OF CLASS TO SCRAPED ALERT
                             if (!model.SkipCheck)
                                 return Json(new { Forbidden = false, CheckResultOk = true, MessageText = Resources.Localization.ChangeClassToScraped, MessageTitle = Resources.Localization.Warning });
+
+                            if (!objectTypeRepository.IsComputer((int)model.TypeId) && objectTypeRepository.IsComputer(originalNode.lintClassId))
+                                objectTypeRepository.RemoveLicAndDetForComputers(new int[] { nodeId });
                         }
                         else if (originalNode.lintClassId == 7)
                         {
@@ -186,6 +189,30 @@ namespace Mimerex.WebApp.Controllers.AM.Object
 
                     IEnumerable<int> nodeIds = nodesToChange.Select(m => (int)m.NodeId);
 
+                    // PERSON IS RESPONSIBLE FOR ASSET
+                    if (model.TypeId != 31)
+                    {
+                        foreach (int on in nodeIds)
+                        {
+                            tblNode originalNode = Mimerex.API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, on);
+                            if (originalNode.lintClassId != 7 || originalNode.lintClassId == model.TypeId)
+                                continue;
+                            IEnumerable<object> otherAssets = objectRepository.IsPersonResponsibleForAsset(on);
+                            if (otherAssets.Any())
+                            {
+                                string propertiesToAssets = string.Empty;
+                                foreach (dynamic asset in otherAssets.Take(10))
+                                {
+                                    propertiesToAssets += "<a href=\"" + Url.DefaultAction("Index", "Object", new { Id = asset.NodeId }) + "\" target=\"_blank\">" + System.Web.HttpUtility.HtmlEncode(asset.NodeName) + "</a><br>";
+                                }
+                                if (otherAssets.Count() > 10)
+                                    propertiesToAssets += String.Format(Resources.Localization.AndXMoreProperties, (otherAssets.Count() - 10));
+                                propertiesToAssets = string.Format(Resources.Localization.UserIsResponsibleWarning, System.Web.HttpUtility.HtmlEncode(originalNode.txtName), propertiesToAssets);
+                                return Json(new { Forbidden = true, CheckResultOk = false, MessageText = propertiesToAssets, MessageTitle = Resources.Localization.Error });
+                            }
+                        }
+                    }
+
                     // CHECKS OF CHANGES OF INDIVIDUAL NODES
                     string andMorePropertiesOverall = string.Empty;
                     string propertiesToDeleteOverall = string.Empty;
@@ -262,7 +289,10 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                     }
                     requiredClassKindRepository.RecalcRequiredPropertyValueCheck(csvList, false);
                     if (isComputer)
+                    {
+                        model.Ids.ToList().ForEach(Mimerex.API.AI.Assistant.OnObjectPropertyModified);
                         return Json(new { Forbidden = true, CheckResultOk = false, MessageText = Resources.Localization.KindOfCertainObjectNotChanged, MessageTitle = Resources.Localization.Warning });
+                    }
                 }
             }
             catch (Exception ex)

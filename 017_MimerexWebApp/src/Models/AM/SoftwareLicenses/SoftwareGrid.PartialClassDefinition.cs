@@ -841,7 +841,7 @@ from (
                     join tblNode pc on pc.intNodeId=np.lintNodeId
                     join tblClass c on c.intClassId=pc.lintClassId and c.bComputer=1
             ) pcs on pcs.lintParentNodeId=lhi.NodeId
-            left join tblInstHist pih on pih.lintProductId=lpc.ProductPackId and pih.lintComputerNodeId=lhi.NodeId and pih.Uninstalled is null
+            left join tblInstHist pih on pih.lintProductId=lpc.ProductPackId and pih.lintComputerNodeId=pcs.intNodeId and pih.Uninstalled is null
             left join tblInstHist ih on ih.lintProductId=lpc.ProductId and ih.lintComputerNodeId=pcs.intNodeId and ih.Uninstalled is null
                 and (lpc.ProductPackId is null or lh.CoverPackPartsWithoutPackageInstalled=1 or pih.intInstHistId is not null)
         where lh.LicKindId={(int)LicenceKind.User}

@@ -312,8 +312,14 @@ namespace Mimerex.WebApp.Controllers.AM
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult RemoveTicketRelation(int objectId, string ticketIds)
         {
+            if (!PersonPrincipal.Current.LocalIdentity.HaveNodeReadRight(objectId))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, String.Format(Localization.AccessDeniedToNode, objectId));
+            }
+
             try
             {
                 List<int> ids = ticketIds.ToIntList();

@@ -152,7 +152,7 @@ Write(Html.DisplayFor(m => m.Grid, "Grid", new { isDetail = true, hideHeader = t
 #line hidden
 #nullable disable
             // With no rows selected this does nothing. The confirmation text is singular for one
-            // row and plural for more. The ids are sent comma-joined in a GET, so [5, 9] becomes
+            // row and plural for more. The ids are sent comma-joined in a POST, so [5, 9] becomes
             // "5, 9". The grid refreshes only in the success callback.
             WriteLiteral(@"');
         },
@@ -173,7 +173,7 @@ Write(Html.DisplayFor(m => m.Grid, "Grid", new { isDetail = true, hideHeader = t
                     DialogButtonFactory.CancelDestructive()
                 ], warningText, Localization['Warning'], function (result, params) {
                     if (result === DialogButtons.Destructive) {
-                        $.get('");
+                        $.post('");
 #nullable restore
 #line 62 "/Views/AM/Object/Detail/_RelatedTickets.cshtml"
                            Write(Url.DefaultAction("RemoveTicketRelation", "Object"));
@@ -189,7 +189,7 @@ Write(Html.DisplayFor(m => m.Grid, "Grid", new { isDetail = true, hideHeader = t
 #line default
 #line hidden
 #nullable disable
-            WriteLiteral(@", ticketIds: ids.join("", "") },
+            WriteLiteral(@", ticketIds: ids.join("", ""), __RequestVerificationToken: antiForgeryToken() },
                             function () {
                                 self.gridS.$grid.alvaogrid('refresh');
                             }

@@ -41,7 +41,7 @@ internal class HandoverProtocolNotificationsRepository : RepositoryBase, IHandov
 	/// </summary>
 	public async Task<IEnumerable<HandoverProtocolNotification>> GetNotificationsToSend()
 	{
-		// The inner join to Pdest drops documents whose destination node has no person. The
+		// The left join to Pdest keeps documents whose destination node has no person. The
 		// distinct collapses duplicate rows that the view joins can produce. Missing email, locale
 		// or time zone values fall back to the node email, the database locale and the
 		// DefaultTimeZone property.
@@ -97,7 +97,7 @@ internal class HandoverProtocolNotificationsRepository : RepositoryBase, IHandov
                 left join tPerson Psrc on AUPsrc.PersonId = Psrc.iPersonId
                 left join NodeCust emailSrc on aux.lintSrcNodeId = emailSrc.NodeId
                 left join vAssetUserPerson AUPdest on AUPdest.NodeId = aux.lintDestNodeId
-                join tPerson Pdest on AUPdest.PersonId = Pdest.iPersonId
+                left join tPerson Pdest on AUPdest.PersonId = Pdest.iPersonId
                 left join tPerson PdestManager on Pdest.liPersonManagerPersonId = PdestManager.iPersonId
                 left join NodeCust emailDest on aux.lintDestNodeId = emailDest.NodeId
                 order by lintSrcNodeId";

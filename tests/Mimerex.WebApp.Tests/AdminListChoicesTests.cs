@@ -132,6 +132,21 @@ public class AdminListChoicesTests
     }
 
     [Fact]
+    public void HandoverFormsWithNoTeamRepeatStored_ShowTheRepeatOff_AndSavedUnchangedStoreNone()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        // in the site's request (the person signed in); the new database stores no repeat of the team alert
+        _ = site.Services;
+        var settings = ElectronicHandoverFormsModel.Get();
+        Assert.False(settings.AlertTeamAutomaticallyRepeat);
+
+        // the settings posted back as loaded
+        Assert.IsType<RedirectToActionResult>(site.Controller<SettingsAMController>().ElectronicHandoverForms(settings));
+
+        Assert.Equal(DBNull.Value, site.Scalar("SELECT RepeatTeamAlertAfterDays FROM dbo.TransferConfirmAlertConfig"));
+    }
+
+    [Fact]
     public async Task LinkTypeAndSccmConnection_CarryTheKindTheCodeGivesThem()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -73,6 +73,18 @@ public class FreshSiteRecordsTests
     }
 
     [Fact]
+    public async Task SearchInPropertiesOnly_ListsTheObjectsWhosePropertyHoldsTheText_AndNoneForTextNoPropertyHolds()
+    {
+        using var site = Registered();
+
+        var found = await site.RenderAsync<ObjectsController>(c => c.Lists(null, null, "PC1 (Sample)", false, true, null, true));
+        Assert.Contains(">PC1 (Sample)<", (string)(await GridPage.FirstSelectAsync(site, found))["rowsHtml"]!);
+
+        var none = await site.RenderAsync<ObjectsController>(c => c.Lists(null, null, "Nowhere to be found", false, true, null, true));
+        Assert.Equal(0, (int)(await GridPage.FirstSelectAsync(site, none))["rowCount"]!);
+    }
+
+    [Fact]
     public async Task NewRequest_ShowsItsCreationDate()
     {
         using var site = new ViewRendering();

@@ -426,6 +426,7 @@ namespace Mimerex.WebApp.Controllers.SD
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CancelApprovalItems(int id, int[] items)
         {
             try

@@ -170,9 +170,9 @@ namespace Mimerex.WebApp.Controllers.SD
                 && !PersonRights.IsAnySectionRoleMember(PersonPrincipal.CurrentPersonId, PersonRights.SectionRoles.SECTION_ROLE_SOLVER_ONLYTEMPLATES))
             {
                 // Requesters who are not solver-team members or template-only solvers may only
-                // file for themselves. A null personId at this point counts as someone else and is
-                // refused. Copying values from another request skips this check.
-                if (personId == null || personId != PersonPrincipal.CurrentPersonId)
+                // file for themselves. A null personId leaves the form's requester, the signed-in
+                // person. Copying values from another request skips this check.
+                if ((personId ?? model.ViewModel.liHdTicketUserPersonId) != PersonPrincipal.CurrentPersonId)
                 {
                     throw new CustomHttpException(HttpStatusCode.Forbidden, Localization.AccessIsDenied);
                 }

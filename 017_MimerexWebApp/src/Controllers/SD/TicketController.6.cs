@@ -297,6 +297,8 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
     ///     Remove relation
     /// </summary>
     /// <param name="relationId">ID of correct relation</param>
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public ActionResult RemoveRelation(int relationId)
     {
         try

@@ -159,6 +159,10 @@ public class TicketRelationController : Infrastructure.Controller
         {
             var relationModel = await _ticketRelationServiceWA.GetRelationModelForEditAsync(relationId, endTicketId, cancellationToken);
             var viewModel = relationModel.ToTicketRelationViewModel();
+            // Both ends must be readable before the relation is shown.
+            ValidateTicketRelationViewModel(viewModel);
+            if (!ModelState.IsValid)
+                throw new CustomHttpException(HttpStatusCode.NotFound);
 
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/edit-link");
 

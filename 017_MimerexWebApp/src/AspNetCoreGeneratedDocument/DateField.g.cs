@@ -65,7 +65,7 @@ namespace AspNetCoreGeneratedDocument
     var disabled = ViewData["disabled"] != null ? (bool)ViewData["disabled"] : false;
     var readOnly = ViewData["readOnly"] != null ? (bool)ViewData["readOnly"] : false;
     var labelSuffix = ViewData["labelSuffix"] != null ? (string)ViewData["labelSuffix"] : "";
-    var selectedDate = ViewData["preSetDate"] == null ? "" : ((DateTime)ViewData["preSetDate"]).ToString("yyyy-MM-ddTHH:mm:ss");
+    var selectedDate = ViewData["preSetDate"] == null ? "" : ((DateTime)ViewData["preSetDate"]).ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
     var customFormDatetime = ViewData["customFormDatetime"] != null && (bool)ViewData["customFormDatetime"];
     var newTicketFormDatetime = ViewData["newTicketFormDatetime"] != null ? (bool)ViewData["newTicketFormDatetime"] : false;
     var isChangingTicketState = Context.Request.Path.Value.Contains("ChangeTicketState");

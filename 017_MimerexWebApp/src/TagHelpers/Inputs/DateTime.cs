@@ -50,8 +50,8 @@ public class DateTime : MimerexInputTagHelperBase
         // ISO format invariant for value attribute; component parses on client.
         var valueStr = model switch
         {
-            System.DateTime dt => dt.ToString("yyyy-MM-ddTHH:mm:ss"),
-            System.DateTimeOffset dto => dto.DateTime.ToString("yyyy-MM-ddTHH:mm:ss"),
+            System.DateTime dt => dt.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
+            System.DateTimeOffset dto => dto.DateTime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
             _ => model?.ToString() ?? string.Empty
         };
 
@@ -80,12 +80,12 @@ public class DateTime : MimerexInputTagHelperBase
 
         if (Min.HasValue)
         {
-            tag.MergeAttribute("min", Min.Value.ToString("yyyy-MM-ddTHH:mm:ss"));
+            tag.MergeAttribute("min", Min.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
         }
 
         if (Max.HasValue)
         {
-            tag.MergeAttribute("max", Max.Value.ToString("yyyy-MM-ddTHH:mm:ss"));
+            tag.MergeAttribute("max", Max.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
         }
 
         if (!string.IsNullOrEmpty(MinField))
@@ -100,7 +100,7 @@ public class DateTime : MimerexInputTagHelperBase
 
         if (DefaultValue.HasValue)
         {
-            tag.MergeAttribute("default-value", DefaultValue.Value.ToString("yyyy-MM-ddTHH:mm:ss"));
+            tag.MergeAttribute("default-value", DefaultValue.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
         }
 
         // Compute invalid message with date format for pattern-mismatch validation

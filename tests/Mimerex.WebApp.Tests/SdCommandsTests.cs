@@ -95,6 +95,27 @@ public class SdCommandsTests
     }
 
     [Fact]
+    public void WorkloadForm_RefusesARangeAroundAnExistingOne()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        // as Views/WorkLoads/_Edit posts it: each day as its RFC date
+        EditWorkLoadModel Form(string start, string end) => new()
+        {
+            liPersonId = site.PersonId,
+            iWorkHoursPerDay = 6,
+            StartingDay = new CustomDateTimeModel { UseRfcDateTime = true, RfcLocalDate = start },
+            EndingDay = new CustomDateTimeModel { UseRfcDateTime = true, RfcLocalDate = end },
+        };
+        site.Controller<WorkLoadsController>().Edit(Form("2026-02-10", "2026-02-20"));
+
+        var around = site.Controller<WorkLoadsController>();
+        around.Edit(Form("2026-02-01", "2026-02-28"));
+
+        Assert.False(around.ModelState.IsValid);
+        Assert.Equal(1, site.Scalar("SELECT COUNT(*) FROM dbo.tWorkLoad WHERE liPersonId = @person", ("@person", site.PersonId)));
+    }
+
+    [Fact]
     public void RemoveThenRestore_MovesTheSelectedTicketsToTheBinAndBack()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -161,6 +161,21 @@ public class TicketsBulkCommandsTests
     }
 
     [Fact]
+    public async Task BulkEdit_AnUnregisteredRequesterRequestingForAnother_IsRefusedOnTheForm()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        string ids = Ids(site, 1, 3);
+        var html = await site.RenderAsync<TicketsController>(c => c.Edit(ids));
+        var form = await BindAsync<TicketsEditModel>(site, Fields(html, "/Tickets/Edit", ("liHdTicketUserPersonIdEnabled", "true"), ("liHdTicketUserPersonId", ""),
+            ("UnregisteredUser", "true"), ("sHdTicketUser", "Jana Nova"), ("RequestedForEnabled", "true"), ("RequestedForSuggestionHelper", site.PersonId.ToString())));
+
+        var refused = await site.RenderAsync<TicketsController>(c => c.Edit(OnThisRequest(c, form)));
+
+        Assert.Contains(Localization.RequesterIsNotTicketRequestAuthority, WebUtility.HtmlDecode(refused));
+        Assert.Equal(0, site.Scalar($"SELECT COUNT(*) FROM dbo.tHdTicket WHERE iHdTicketId IN ({ids}) AND sHdTicketUser = N'Jana Nova'"));
+    }
+
+    [Fact]
     public async Task BulkMoveToService_MovesEachToTheServiceAndSolverChosenByName()
     {
         using var site = FreshSiteRecordsTests.Registered();

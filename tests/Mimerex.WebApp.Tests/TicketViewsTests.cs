@@ -100,6 +100,18 @@ public class TicketViewsTests
     }
 
     [Fact]
+    public async Task NewTicketForm_WithoutAPersonId_OpensForTheSignedInRequester()
+    {
+        using var site = new ViewRendering();
+        MakeTicket(site);
+
+        var html = await site.RenderAsync<TicketController>(c => c.New(null, null, null, null, null, null, 7, null, null));
+
+        Assert.Contains("action=\"/Ticket/New\"", html);
+        Assert.Contains("name=\"sHdTicket\"", html);
+    }
+
+    [Fact]
     public void TemplatesAttachment_ItsRemoveLinkTakesItOutOfTheUpload()
     {
         using var site = new ViewRendering();

@@ -219,6 +219,12 @@ public class PortalController(ISectionService sectionService, INewsService newsS
 
     public async Task<ActionResult> GetCatalogBlockAsync(int serviceId, PortalBlockType type, int? objectId, int selectedServiceId, CancellationToken cancellationToken)
     {
+        int personId = PersonPrincipal.CurrentPersonId;
+        if (!tPerson.HasAnySla(personId, serviceId) && !tPerson.HasAnySlaForTargetService(personId, serviceId))
+        {
+            throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Resources.Localization.AccessIsDenied);
+        }
+
         var service = await _sectionService.GetTileByIdAsync(serviceId, PersonPrincipal.CurrentPersonId, PersonPrincipal.CurrentPerson.LocaleId(), cancellationToken);
         // A folder tile always renders its child services, whatever block type was requested.
         if (service.IsFolder)

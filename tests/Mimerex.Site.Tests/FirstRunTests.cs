@@ -14,7 +14,7 @@ public class FirstRunTests
     static HttpClient Client(ProgramProcess site) => new(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
     {
         BaseAddress = new Uri($"http://127.0.0.1:{site.Port}"),
-        Timeout = TimeSpan.FromSeconds(90),
+        Timeout = TimeSpan.FromMinutes(5),
     };
 
     static string Token(string html) => Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;

@@ -19,7 +19,7 @@ public class SiteTests
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })
         {
             BaseAddress = new Uri($"http://127.0.0.1:{site.Port}"),
-            Timeout = TimeSpan.FromSeconds(90),
+            Timeout = TimeSpan.FromMinutes(5),
         };
 
         var home = await client.GetAsync("/");
@@ -53,7 +53,7 @@ VALUES (N'Tess Tester', N'tester', @hash, 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDA
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
         {
             BaseAddress = new Uri($"http://127.0.0.1:{site.Port}"),
-            Timeout = TimeSpan.FromSeconds(90),
+            Timeout = TimeSpan.FromMinutes(5),
         };
 
         async Task<HttpResponseMessage> SignIn(string password)

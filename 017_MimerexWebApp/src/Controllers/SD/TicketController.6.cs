@@ -294,6 +294,25 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
     }
 
     /// <summary>
+    ///     Both ends of the relation must be readable before it is shown or removed; a missing end is
+    ///     reported as not found.
+    /// </summary>
+    private static void CheckRelationEndsReadable(RelationModel m)
+    {
+        if (!m.BeginTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.BeginTicketId.Value))
+        {
+            throw new CustomHttpException(HttpStatusCode.NotFound,
+                string.Format(Localization.TicketDoesntExistsText, m.BeginTicketId));
+        }
+
+        if (!m.EndTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.EndTicketId.Value))
+        {
+            throw new CustomHttpException(HttpStatusCode.NotFound,
+                string.Format(Localization.TicketDoesntExistsText, m.EndTicketId));
+        }
+    }
+
+    /// <summary>
     ///     Remove relation
     /// </summary>
     /// <param name="relationId">ID of correct relation</param>
@@ -304,18 +323,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
         try
         {
             RelationModel m = new RelationModel(relationId);
-            // Both ends must be readable before removal; a missing end is reported as not found.
-            if (!m.BeginTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.BeginTicketId.Value))
-            {
-                throw new CustomHttpException(HttpStatusCode.NotFound,
-                    string.Format(Localization.TicketDoesntExistsText, m.BeginTicketId));
-            }
-
-            if (!m.EndTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.EndTicketId.Value))
-            {
-                throw new CustomHttpException(HttpStatusCode.NotFound,
-                    string.Format(Localization.TicketDoesntExistsText, m.EndTicketId));
-            }
+            CheckRelationEndsReadable(m);
 
             m.Remove();
             return new EmptyResult();
@@ -340,18 +348,7 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/edit-link");
 
             RelationModel m = new RelationModel(relationId, endTicketId);
-            // Both ends must be readable before the relation is shown; a missing end is reported as not found.
-            if (!m.BeginTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.BeginTicketId.Value))
-            {
-                throw new CustomHttpException(HttpStatusCode.NotFound,
-                    string.Format(Localization.TicketDoesntExistsText, m.BeginTicketId));
-            }
-
-            if (!m.EndTicketId.HasValue || !PersonPrincipal.CurrentPerson.CanReadTicket(m.EndTicketId.Value))
-            {
-                throw new CustomHttpException(HttpStatusCode.NotFound,
-                    string.Format(Localization.TicketDoesntExistsText, m.EndTicketId));
-            }
+            CheckRelationEndsReadable(m);
 
             return PartialView("_Relation", m);
         }

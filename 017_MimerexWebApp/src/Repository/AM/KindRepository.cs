@@ -382,7 +382,7 @@ public class KindRepository : IKindRepository
                         order by Category";
 
         using var scope = Get();
-        var categories = await scope.Connection.QueryAsync<string>(template);
+        var categories = await scope.Connection.QueryAsync<string>(template, transaction: scope.Transaction);
         return categories;
     }
 

@@ -25,11 +25,11 @@ public class KindValueRepository : IKindValueRepository {
         }
     }
     /// <summary>
-    /// The insert passes no transaction, so it runs outside the current scope's transaction.
+    /// The insert runs within the current scope's transaction.
     /// </summary>
     public void InsertValue(tblKindValue value) {
         using (var scope = ConnectionScope.Get()) {
-            scope.Connection.Insert(value);
+            scope.Connection.Insert(value, scope.Transaction);
         }
     }
 }

@@ -850,9 +850,10 @@ namespace Mimerex.WebApp.Repository.AM
 	                txtName ObjectName,
 	                lintIconId IconId,
                     lintClassId ClassId,
-	                0 Expandable,
+	                0 Expandable
+	                {(Mimerex.WebApp.Infrastructure.ActivationHelper.IsSdActivated ? @",
 	                vnh.NodeHealthStatusId HealthId,
-	                nhsl.Description HealthTooltip
+	                nhsl.Description HealthTooltip" : "")}
                 from tblNode 
                 {(Mimerex.WebApp.Infrastructure.ActivationHelper.IsSdActivated ? @"
                 left join vNodeHealth vnh on vnh.NodeId = intNodeId

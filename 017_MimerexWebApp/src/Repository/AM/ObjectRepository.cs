@@ -358,6 +358,11 @@ where n.lintParentId=@objectId");
                     order by " + (isComputer ? "C.bComputer desc" : "Name");
         }
 
+        if (string.IsNullOrEmpty(sql))
+        {
+            return [];
+        }
+
         var promise = await scope.Connection.QueryAsync<SuggestNodeModel>(
             new CommandDefinition(
                 sql,
@@ -631,8 +636,8 @@ order by nd.lvl desc, h.dteDateTime desc";
 					) kr on kr.KindId=k.intKindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
 							") + @"
 					where intNodeId = @objectId
-					order by orderKey, tooltipRow
-				) sub";
+				) sub
+				order by sub.orderKey, sub.tooltipRow";
 
         using var scope = ConnectionScope.Get();
         // nodeClassText is the localized label that starts the first tooltip row.

@@ -369,18 +369,16 @@ WHERE n.intNodeId IN @ids";
                         join tblNode n on n.intNodeId=nc.NodeId
                         join tblKind k on k.intKindCode=145
                         left join NodeColumnInheritance nci on nci.NodeId=nc.NodeId and nci.KindId=k.intKindId and nci.InheritedFromNodeId is not null
-                        left join
+                        outer apply
                         (
                             select top 1
-                                n.intNodeId NodeId,
                                 np.lintParentNodeId UserParentId
                             from tblNodeParent np
                                 join tblNode p on p.intNodeId = np.lintParentNodeId
-                                join tblNode n on n.intNodeId = np.lintNodeId            
-                            where n.intNodeId in @objectIds
+                            where np.lintNodeId = n.intNodeId
                                 and p.lintClassId = 7
                             order by p.PathLen desc
-                        ) u on u.NodeId = n.intNodeId
+                        ) u
                     where n.intNodeId in @objectIds
                 )
                 select COUNT(1) cnt

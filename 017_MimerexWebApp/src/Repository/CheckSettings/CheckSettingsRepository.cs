@@ -36,7 +36,7 @@ ORDER BY s.sHdSection";
         var groupedResults = list.GroupBy(p => p.SectionId)
             .Select(g => new SectionLoadingMessagesTestResult
             {
-                SectionName = $"<a href='{UrlHelper.DefaultAction("Edit", "Section")}/{g.Key}' target='_blank'>{g.First().SectionName}</a>",
+                SectionName = $"<a href='{UrlHelper.DefaultAction("Edit", "Section")}/{g.Key}' target='_blank'>{System.Net.WebUtility.HtmlEncode(g.First().SectionName)}</a>",
                 ApplicationClientID = g.First().ApplicationClientID
             })
             .ToList();
@@ -62,7 +62,7 @@ CREATE TABLE #TempHdSection (
 )
 
 INSERT INTO #TempHdSection (iHdSectionId, sHdSection, TicketTypeId)
-SELECT 
+SELECT DISTINCT
     S.iHdSectionId,
     S.sHdSection,
     S.TicketTypeId

@@ -113,7 +113,7 @@ select
     END as [Type]
 from NewTicketFormColumn T
 join tColumn C on T.ColumnId = C.iColumnId
-join TicketState TS on TS.TicketTypeId = @typeId and TS.TicketStateBehaviorId = @behaviour
+join TicketState TS on TS.TicketTypeId = @typeId and TS.TicketStateBehaviorId = @behaviour and TS.Removed IS NULL
 left join TicketStatusTransitionFormColumn TSTFC 
     on TSTFC.ColumnId = T.ColumnId and TSTFC.StatusId = TS.id and TSTFC.[Required] = 1
 left join TicketTypeColumn TTC 

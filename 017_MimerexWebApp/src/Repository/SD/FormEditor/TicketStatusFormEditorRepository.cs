@@ -275,10 +275,9 @@ where Id = @id and StatusId = @stateId";
             var connection = scope.Connection;
 
             // Documents tied to the block are removed first so the block row is not still
-            // referenced when it is deleted. This step filters only by block id, so documents are
-            // removed even if the block belongs to another state and the next delete removes
-            // nothing.
-            await connection.ExecuteAsync("delete from tDocument where TicketStatusTransitionFormTextBlockId = @textBlockId", new { stateId, textBlockId }, scope.Transaction);
+            // referenced when it is deleted. This step removes documents only when the block
+            // belongs to the given state, matching the block delete below.
+            await connection.ExecuteAsync("delete from tDocument where TicketStatusTransitionFormTextBlockId = @textBlockId and exists (select 1 from TicketStatusTransitionFormTextBlock where Id = @textBlockId and StatusId = @stateId)", new { stateId, textBlockId }, scope.Transaction);
 
             var query = @"
 delete from TicketStatusTransitionFormTextBlock where Id = @textBlockId and StatusId = @stateId";

@@ -30,7 +30,8 @@ namespace Mimerex.WebApp.Repository.SD
 
         /// <summary>
         /// Removes the section's text blocks whose ids are not listed, together with their
-        /// documents. Dapper expands the id list into an IN list.
+        /// documents, and the documents of kept blocks that documentsToPersevere does not list.
+        /// Dapper expands the id lists into IN lists.
         /// </summary>
         public void DeleteFormTextBlocks(int sectionId, IEnumerable<int> textBlocksToPersevere, IEnumerable<int> documentsToPersevere)
         {
@@ -40,9 +41,9 @@ namespace Mimerex.WebApp.Repository.SD
                 // reverse order would leave orphaned or blocking rows.
                 scope.Connection.Query(@"
                     delete from tDocument where NewTicketFormTextBlockId in (
-						select id from NewTicketFormTextBlock T where T.SectionId = @sectionId and T.id not in @textBlocksToPersevere
-					)
-                    ", new { sectionId, textBlocksToPersevere }, scope.Transaction);
+						select id from NewTicketFormTextBlock T where T.SectionId = @sectionId
+					) and (NewTicketFormTextBlockId not in @textBlocksToPersevere or iDocumentId not in @documentsToPersevere)
+                    ", new { sectionId, textBlocksToPersevere, documentsToPersevere }, scope.Transaction);
                 scope.Connection.Query(@"
                     delete tb
                     from NewTicketFormTextBlock tb

@@ -228,14 +228,14 @@ SELECT  T.iColumnId as Id,
             if (sectionsId != null && sectionsId.Count() <= 1)
                 return false;
 
-            // Returns a row when some class in the chosen sections is not linked to at least two
+            // Returns a row when some class in the chosen sections is not linked to every one
             // of them. For example, sections 1 and 2 with classes {5} and {5, 7} give class 7, so
             // a difference is found.
             string query = @"select TOP 1 1 from HdSectionNodeClass where NodeClassId not in (
 
-SELECT e1.NodeClassId FROM HdSectionNodeClass e1, HdSectionNodeClass e2 
-WHERE e1.NodeClassId = e2.NodeClassId 
-AND e1.HdSectionId != e2.HdSectionId and e1.HdSectionId in @sectionsId and e2.HdSectionId in @sectionsId)
+SELECT NodeClassId FROM HdSectionNodeClass 
+WHERE HdSectionId in @sectionsId 
+GROUP BY NodeClassId HAVING COUNT(DISTINCT HdSectionId) = (SELECT COUNT(*) FROM tHdSection WHERE iHdSectionId in @sectionsId))
 
 and HdSectionId in @sectionsId";
 

@@ -34,9 +34,9 @@ namespace Mimerex.WebApp.Service.AM
                 throw new ArgumentNullException("Parameter icon is not set.");
             }
 
-            // Ids above 1 update the stored icon. Any other id, including 1, creates a new icon,
+            // Ids above 0 update the stored icon. Any other id creates a new icon,
             // which must then have a description.
-            if (icon.intIconId > 1)
+            if (icon.intIconId > 0)
             {
                 tblIcon iconFromDb = iconRepository.GetById(icon.intIconId);
 

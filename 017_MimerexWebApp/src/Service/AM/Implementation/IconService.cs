@@ -32,9 +32,9 @@ namespace Mimerex.WebApp.Service.AM.Implementation
             if (icon == null)
                 throw new ArgumentNullException("Parameter icon is not set.");
 
-            // Ids of 1 or less go down the create path, so an icon with id 1 is never updated
+            // Ids of 0 or less go down the create path; any positive id is updated
             // here.
-            if (icon.intIconId > 1)
+            if (icon.intIconId > 0)
             {
                 tblIcon oldIcon = iconRepository.GetById(icon.intIconId);
 

@@ -205,7 +205,7 @@ namespace Mimerex.WebApp.Service.AM
                 {
                     var tblFileImageToEdit = model.ToTblFileImage();
                     // The UID is the custom file rule count plus one, for example 12 existing
-                    // rules give 13. Registry rules below use the same file rule count.
+                    // rules give 13. Registry rules below use the custom registry rule count.
                     tblFileImageToEdit.intFileImageUID = GetCustomFileRulesCount() + 1;
                     tblFileImageToEdit.bolProductKey = true;
                     tblFileImageToEdit.intOrder = 0;
@@ -219,7 +219,7 @@ namespace Mimerex.WebApp.Service.AM
                 else
                 {
                     var tblRegImageToEdit = model.ToTblRegImage();
-                    tblRegImageToEdit.intRegImageUID = GetCustomFileRulesCount() + 1;
+                    tblRegImageToEdit.intRegImageUID = GetCustomRegRulesCount() + 1;
                     tblRegImageToEdit.bolProductKey = true;
                     tblRegImageToEdit.intOrder = 0;
                     tblRegImageToEdit.bolValid = true;
@@ -244,7 +244,7 @@ namespace Mimerex.WebApp.Service.AM
                 else
                 {
                     var tblRegImageToEdit = model.ToTblRegImage();
-                    tblRegImageToEdit.intRegImageUID = GetCustomFileRulesCount() + 1;
+                    tblRegImageToEdit.intRegImageUID = GetCustomRegRulesCount() + 1;
                     tblRegImageToEdit.bolProductKey = true;
                     tblRegImageToEdit.intOrder = 0;
                     tblRegImageToEdit.bolValid = true;

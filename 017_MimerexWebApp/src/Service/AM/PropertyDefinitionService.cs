@@ -172,7 +172,7 @@ namespace Mimerex.WebApp.Service.AM
         kind.intFlags = ReturnNullIfZero(kind.intFlags);
         // Only a new kind (Id 0) gets a generated column name. Existing kinds keep their
         // ColumnName, because it names a database column that other data depends on.
-        kind.ColumnName = model.Id == 0 ? GetName(model.Name) : kind.ColumnName;        // can't change ColumnName
+        kind.ColumnName = kind.intKindId == 0 ? GetName(model.Name) : kind.ColumnName;        // can't change ColumnName
         
         // Precision is kept only for the float type. For any other type it is cleared.
         kind.Precision = model.DataTypeId == FloatDataTypeId ? model.Precision : null;

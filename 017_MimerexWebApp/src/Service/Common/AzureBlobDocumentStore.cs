@@ -66,18 +66,34 @@ namespace Mimerex.WebApp.Service.Common
 
         public override Guid UploadDocument(Guid directoryId, StreamedDocument document, Stream stream)
         {
+            Guid? guid = null;
             try
             {
                 //upload info
-                Guid guid = SaveUploadInfoInternal(document, directoryId);
+                guid = SaveUploadInfoInternal(document, directoryId);
                 // upload file
                 UploadStream(document.FilePath, stream);
                 //ok
-                return guid;
+                return guid.Value;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "Document {fileName} could not be uploaded into Azure blob directory {directoryId}", document.sDocument, directoryId);
+                if (guid.HasValue)
+                {
+                    try
+                    {
+                        RemoveBlob(GetContainerClient(), GetFilePath(directoryId, guid.Value) + InfoExtension);
+                    }
+                    catch (Exception removeEx)
+                    {
+                        Logger.Error(removeEx, "Upload info {fileId} could not be removed from Azure blob directory {directoryId}", guid.Value, directoryId);
+                    }
+                }
+                if (stream.CanSeek)
+                {
+                    stream.Position = 0;
+                }
                 return _localStore.UploadDocument(directoryId, document, stream);
             }
         }

@@ -129,10 +129,10 @@ namespace Mimerex.WebApp.Service.Common
             HashSet<string> usedIds = raw.UsedSourceIds?.ToHashSet() ?? new HashSet<string>();
             List<string> callData = plugin.CallData ?? new List<string>();
             // Debug output appears only when debugging is on and there is at least one used ID or
-            // tool-call record; tool-call text is HTML-encoded because it is placed inside raw
-            // HTML.
+            // tool-call record; used IDs and tool-call text are HTML-encoded because they are
+            // placed inside raw HTML.
             string debugInfo = isDebugOn && (usedIds.Count > 0 || callData.Count > 0)
-                ? $"<pre>Used IDs: {string.Join(", ", usedIds)}\r\n{HttpUtility.HtmlEncode(string.Join("\n", callData))}\r\n</pre>"
+                ? $"<pre>Used IDs: {HttpUtility.HtmlEncode(string.Join(", ", usedIds))}\r\n{HttpUtility.HtmlEncode(string.Join("\n", callData))}\r\n</pre>"
                 : string.Empty;
 
             // When the tools created any ticket, the reply shows only the answer and those

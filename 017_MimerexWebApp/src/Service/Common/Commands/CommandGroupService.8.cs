@@ -167,10 +167,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
         }
       }
       commandGroup.OpenInPopup = true;
-      // activeCommand may still be null here and is added anyway, so FirstOrDefault below can be
-      // null even when the diary list has entries. In that case the rollable Reply group is
-      // skipped, and since activeCommand is null the else branch adds nothing either.
-      AddtionCommands.Add(activeCommand);
+      // activeCommand may still be null here, so it is added only when set. The rollable group
+      // then leads with the first diary command when there is no reply.
+      if (activeCommand != null)
+        AddtionCommands.Add(activeCommand);
       // Diary commands from the command service, minus "FILLER" placeholders, follow the reply in
       // the rollable group.
       AddtionCommands.AddRange(_commandService.GetCommandFor(CommandsFor.ActDiary, model, null).ToList().Where(coms => coms.Action != "FILLER").ToList());

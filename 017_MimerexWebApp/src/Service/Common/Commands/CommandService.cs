@@ -605,7 +605,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                 if (appsEnabled)
                 {
                     // Obtain custom commands
-                    ticketCustomCommands.AddRange(Mimerex.API.SD.CustomApps.TicketCustomCommands(new GetCustomTicketCommandsRequest { TicketId = model.iHdTicketId, PersonId = person.iPersonId })?.Select( x =>  EntityCommandShowResult.CommandDescToShowResult(x)).ToList());
+                    ticketCustomCommands.AddRange(Mimerex.API.SD.CustomApps.TicketCustomCommands(new GetCustomTicketCommandsRequest { TicketId = model.iHdTicketId, PersonId = person.iPersonId })?.Select( x =>  EntityCommandShowResult.CommandDescToShowResult(x)).ToList() ?? Enumerable.Empty<EntityCommandShowResult>());
                     ticketCustomCommands.AddRange(CustomApps.GetEntityCustomCommands(new GetCustomEntityCommandRequest { EntityId = model.iHdTicketId, PersonId = person.iPersonId, Entity = Entity.Ticket }));
 
                     commands.AddRange(GetCustomCommands(ticketCustomCommands, 1, model.iHdTicketId));

@@ -61,11 +61,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             // The display-type switch is offered on every list except ticket lists, but templates
             // always get it, even when they are shown as a ticket list.
-            if (!helper.TicketList || helper.IsTemplate)
+            if (helper?.TicketList != true || helper.IsTemplate)
                 commandsWrapper.OthersSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectsDisplayType, false));
 
             // Templates get no navigation commands.
-            if (!helper.IsTemplate)
+            if (helper?.IsTemplate != true)
                 commandsWrapper.OthersSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(CommandGroupPredefined.ObjectsNavigationCommands));
 
             return commandsWrapper;

@@ -226,7 +226,7 @@ sDocument nvarchar(255)
 )
 
 INSERT INTO #Attachments
-SELECT iDocumentId, HashBytes('MD5', CAST(oDocument as varbinary)) as hash, DATALENGTH(oDocument) as length, sDocument
+SELECT iDocumentId, HashBytes('MD5', CAST(oDocument as varbinary(max))) as hash, DATALENGTH(oDocument) as length, sDocument
     FROM tAct A
         INNER JOIN tDocument D ON D.liDocumentActId = A.iActId
     WHERE A.liActHdTicketId = @ticket

@@ -562,6 +562,7 @@ namespace Mimerex.WebApp.Service.Common
 					{
 						mIndexKnSpFeature.IsEnabled = entraModel.AzureAdTenantInfo.KnowledgeBaseSharepointIndex;
 						mIndexKnSpFeature.StringParam = entraModel.KnowledgesFromSpPath;
+						GetSharePointPermissions(mIndexKnSpFeature);
 						break;
 					}
 					case IntuneFeatureModel intuneFeatureModel:

@@ -151,6 +151,10 @@ namespace Mimerex.WebApp.Service.Common.FeedbackForm
                 {
                     return false;
                 }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
             }
             if (!string.IsNullOrEmpty(def.FromMimerexVersion) && Version.TryParse(def.FromMimerexVersion, out var minVersion))
             {

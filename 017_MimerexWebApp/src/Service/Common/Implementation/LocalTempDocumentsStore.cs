@@ -193,9 +193,10 @@ namespace Mimerex.WebApp.Service.Common.Implementation
         {
             if (document.FilePath == null)
             {
-                // A fresh directory id is used here, but that directory is not created, so the
-                // write fails unless something else created it.
+                // A fresh directory id is used here, and that directory is created before the
+                // write.
                 document.FilePath = GetTempFilePath();
+                Directory.CreateDirectory(Path.GetDirectoryName(document.FilePath));
             }
 
             if (!File.Exists(document.FilePath))
@@ -261,19 +262,21 @@ namespace Mimerex.WebApp.Service.Common.Implementation
         }
 
         /// <summary>
-        /// Sum of content bytes in the given directories; an int, so the total can overflow when
-        /// several large folders are added.
+        /// Sum of content bytes in the given directories; an int, so the total is clamped to
+        /// int.MaxValue when several large folders are added.
         /// </summary>
         public override int GetTotalSize(IEnumerable<Guid> directoryIds)
         {
-            var total = 0;
+            long total = 0;
 
             foreach (var id in directoryIds)
             {
                 total += GetSingleFolderSize(id);
             }
 
-            return total;
+            return total <= int.MaxValue
+                ? (int)total
+                : int.MaxValue;
         }
 
         private int GetSingleFolderSize(Guid directoryId)

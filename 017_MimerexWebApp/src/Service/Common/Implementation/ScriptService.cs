@@ -51,9 +51,9 @@ namespace Mimerex.WebApp.Service.Common.Implementation
             if (brokenScripts.Any())
             {
                 var completeCaption = Localization.CouldntCompileFollowingScripts + string.Join(", ", brokenScripts);
-                // If the model itself produced no error list, this appended summary is lost
-                // because compilationResults stays null.
-                compilationResults = compilationResults?.Append(
+                // If the model itself produced no error list, this appended summary starts
+                // a new list.
+                compilationResults = (compilationResults ?? Enumerable.Empty<CompilationModel>()).Append(
                     new CompilationModel()
                     {
                         Column = 0,

@@ -57,9 +57,9 @@ namespace Mimerex.WebApp.Service.Common
             if (failedCompilationScripts.Any())
             {
                 var message = Localization.CouldntCompileFollowingScripts + string.Join(", ", failedCompilationScripts);
-                // The summary of failed scripts is attached only when the library compile produced
-                // an error list; a null list swallows it.
-                libCodeErrors = libCodeErrors?
+                // The summary of failed scripts is attached to the library errors, or returned as the
+                // only error when the library compile produced no error list.
+                libCodeErrors = (libCodeErrors ?? [])
                     .Append(new CompilationModel() { Column = 0, Row = 0, FullText = message, Text = message });
             }
             return libCodeErrors?.Union(compiledLibCode?.CompilationWarnings ?? []) ?? compiledLibCode?.CompilationWarnings ?? [];

@@ -446,7 +446,7 @@ public class FormEditorService : IFormEditorService
                 }
             }
 
-            if (value.Column.DbType == SqlDbType.Bit)
+            if (value?.Column?.DbType == SqlDbType.Bit)
             {
                 // For bit columns the value text is compared with "true" ignoring case, and
                 // anything else shows as No.
@@ -545,6 +545,7 @@ public class FormEditorService : IFormEditorService
         catch (Exception)
         {
             model.ColumnValues = new List<NewFieldColumnValues>();
+            throw;
         }
     }
 

@@ -138,7 +138,7 @@ namespace Mimerex.WebApp.Service.SD.FormEditor
                                         textBlock.TextHtml = textBlock.TextHtml.StripJavaScript(true);
                                         TextBlockModel? textBlockDbModel = await newTicketFormEditorRepository.GetTextBlockByIdAsync(textBlock.Id, cancellationToken);
 
-                                        if (textBlockDbModel is not null)
+                                        if (textBlockDbModel is not null && textBlockDbModel.SectionId == sectionId)
                                         {
                                             textBlockDbModel.Order = formColumn.Order;
                                             textBlockDbModel.ColSpan = formColumn.ColSpan;
@@ -216,12 +216,11 @@ namespace Mimerex.WebApp.Service.SD.FormEditor
                         if (!sectionFormEditor.IsMultiEdit || sectionFormEditor.MultiEditTicketDescriptionCustomNameEnabled)
                         {
                             sectionToUpdate.UseDescriptionFieldName = sectionFormEditor.UseDescriptionFieldName;
-                            // The label becomes null only when it is blank and the custom name is
-                            // off. When the custom name is on and the label is null, Trim throws
-                            // and the save is rolled back.
+                            // The label becomes null when it is blank and the custom name is off,
+                            // or when no label is given; otherwise it is trimmed.
                             sectionToUpdate.DescriptionFieldName = string.IsNullOrWhiteSpace(sectionFormEditor.CustomDescriptionFieldName) && !sectionFormEditor.UseDescriptionFieldName
                                 ? null
-                                : sectionFormEditor.CustomDescriptionFieldName.Trim();
+                                : sectionFormEditor.CustomDescriptionFieldName?.Trim();
 
                             if (!string.IsNullOrEmpty(sectionToUpdate.DescriptionFieldName))
                             {

@@ -265,7 +265,16 @@ namespace Mimerex.WebApp.Service.SD
                 return [];
             }
 
-            var authenticationProvider = GetAuthenticationProvider();
+            BaseBearerTokenAuthenticationProvider authenticationProvider;
+            try
+            {
+                authenticationProvider = GetAuthenticationProvider();
+            }
+            catch (Exception ex)
+            {
+                TenantDiagnosticsLog.Get().Info(ex, "Failed to get external articles for {personId}, {sectionId}", personId, sectionId);
+                return [];
+            }
 
             var settings = new ArticleSearchSetting()
             {

@@ -127,7 +127,7 @@ namespace Mimerex.WebApp.Service.SD.Implementation
 
                                 NewTicketFormTextBlock? tb = textBlockFormRepository.GetById(tmp.Id);
 
-                                if (tb != null)
+                                if (tb != null && tb.SectionId == sectionId)
                                 {
                                     tb.Order = item.Order;
                                     tb.ColSpan = item.ColSpan;

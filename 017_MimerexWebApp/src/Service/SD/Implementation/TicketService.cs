@@ -109,7 +109,7 @@ namespace Mimerex.WebApp.Service.SD.Implementation
                         Cost = viewModel.Cost?.ToApiCostModel()
                     },
                     Ticket = viewModel.ToApiTicket(),
-                    Description = HtmlHelperExtensions.PrepareHtmlMessageForAPI(viewModel.RequestDescription, viewModel.Attachments.UniqueUploadId, viewModel.UniqueUploadId),
+                    Description = HtmlHelperExtensions.PrepareHtmlMessageForAPI(viewModel.RequestDescription, viewModel.Attachments?.UniqueUploadId ?? default, viewModel.UniqueUploadId),
                     CustomColumns = customColumns.ToApiModel(),
                     LinkedObjects = linkedObjects,
                     CreateSubjectFromTemplate = true,
@@ -187,7 +187,7 @@ namespace Mimerex.WebApp.Service.SD.Implementation
                 NewTicketModel model = new NewTicketModel
                 {
                     Ticket = viewModel.ToApiTicket(),
-                    Description = HtmlHelperExtensions.PrepareHtmlMessageForAPI(viewModel.RequestDescription, viewModel.Attachments.UniqueUploadId, viewModel.UniqueUploadId),
+                    Description = HtmlHelperExtensions.PrepareHtmlMessageForAPI(viewModel.RequestDescription, viewModel.Attachments?.UniqueUploadId ?? default, viewModel.UniqueUploadId),
                     CustomColumns = customColumns.ToApiModel(),
                     LinkedObjects = linkedObjects,
                     InitialActModel = new InitialActSettings()
@@ -449,9 +449,9 @@ namespace Mimerex.WebApp.Service.SD.Implementation
                             string objectNames = string.Empty;
                             if (!string.IsNullOrEmpty(model.Objects))
                             {
-                                // int.Parse throws on any non-numeric entry here, unlike the
+                                // Empty or non-numeric entries are skipped here, as in the
                                 // tolerant parsing in GetLinkedObjects.
-                                var objectIds = model.Objects.Split(',').Select(int.Parse);
+                                var objectIds = model.Objects.Split(',').Where(x => int.TryParse(x, out _)).Select(int.Parse);
                                 objectNames = string.Join(", <br />", tblNode.GetNodesNames(objectIds.Take(5)).Select(x => HttpUtility.HtmlEncode(x)));
                                 // At most five object names are listed, and a trailing ellipsis
                                 // marks more; for example, 7 ids give 5 names followed by ", …".
@@ -739,9 +739,8 @@ namespace Mimerex.WebApp.Service.SD.Implementation
             finally
             {
                 semaphore.Release();
-                // The lock is removed under the unprefixed cache key, while it was added under the
-                // prefixed key.
-                _locks.TryRemove(cacheKey, out _);
+                // The lock is removed under the same prefixed key it was added under.
+                _locks.TryRemove(semaphoreKey, out _);
             }
         }
 
@@ -781,7 +780,7 @@ namespace Mimerex.WebApp.Service.SD.Implementation
             finally
             {
                 semaphore.Release();
-                _locks.TryRemove(cacheKey, out _);
+                _locks.TryRemove(semaphoreKey, out _);
             }
         }
 

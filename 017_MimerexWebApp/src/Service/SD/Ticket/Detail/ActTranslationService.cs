@@ -72,6 +72,10 @@ namespace Mimerex.WebApp.Service.SD.Ticket.Detail
 			{
 				return ActTranslationResult.TooLong();
 			}
+			catch
+			{
+				return ActTranslationResult.Failed();
+			}
 		}
 	}
 }

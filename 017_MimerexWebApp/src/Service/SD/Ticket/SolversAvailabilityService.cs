@@ -103,6 +103,8 @@ public class SolversAvailabilityService : ISolversAvailabilityService
                 suggest.Availability.OutOfOfficeInfo = AvailabilityInfoMapper.ToOutOfOfficeInfoModel(oooInfo);
                 suggest.Availability.OutOfOfficeInfo.OutOfOfficeStart = ToTimeZone(oooInfo.OutOfOfficeStart, timeZone);
                 suggest.Availability.OutOfOfficeInfo.OutOfOfficeEnd = ToTimeZone(oooInfo.OutOfOfficeEnd, timeZone);
+                suggest.Availability.OutOfOfficeInfo.AutoRepliesStart = ToTimeZone(suggest.Availability.OutOfOfficeInfo.AutoRepliesStart, timeZone);
+                suggest.Availability.OutOfOfficeInfo.AutoRepliesEnd = ToTimeZone(suggest.Availability.OutOfOfficeInfo.AutoRepliesEnd, timeZone);
 
                 if (oooInfo.OutOfOffice)
                     suggest.Availability.PresenceValue = AvailabilityInfoModel.PresenceStatus.OutOfOffice;
@@ -228,8 +230,8 @@ public class SolversAvailabilityService : ISolversAvailabilityService
                 {
                     // Out of office or auto-replies overlapping the interval, or a busy or
                     // working-elsewhere event, make it red and worth no points. An open-ended
-                    // auto-reply counts as overlapping.
-                    if ((day.OutOfOffice?.OutOfOfficeStart < day.End && day.OutOfOffice?.OutOfOfficeEnd > day.Start) ||
+                    // out of office or auto-reply counts as overlapping.
+                    if ((day.OutOfOffice?.OutOfOfficeStart < day.End && (day.OutOfOffice?.OutOfOfficeEnd > day.Start || day.OutOfOffice?.OutOfOfficeEnd == null)) ||
                         (day.OutOfOffice?.AutoRepliesStart < day.End && (day.OutOfOffice?.AutoRepliesEnd > day.Start || day.OutOfOffice?.AutoRepliesEnd == null)) ||
                         day.Events.Any(e => e.ShowAs == ShowAs.WorkingElsewhere || e.ShowAs == ShowAs.Busy))
                     {
@@ -246,7 +248,7 @@ public class SolversAvailabilityService : ISolversAvailabilityService
                             // An interval scores only if it lies wholly before the due date or the
                             // due date has already passed; the interval containing the due date
                             // earns nothing.
-                            if (day.TicketDueDate != null && !(day.End < day.TicketDueDate || day.TicketDueDate < localNow))
+                            if (ticketDueDate != null && !(day.End < ticketDueDate || ticketDueDate < localNow))
                                 continue;
                             suggest.Availability.TimeToDueDateValue += OrangePoints;
                         }
@@ -263,7 +265,7 @@ public class SolversAvailabilityService : ISolversAvailabilityService
                         {
                             // Same due-date rule as for tentative intervals: the interval holding
                             // the due date is not scored.
-                            if (day.TicketDueDate != null && !(day.End < day.TicketDueDate || day.TicketDueDate < localNow))
+                            if (ticketDueDate != null && !(day.End < ticketDueDate || ticketDueDate < localNow))
                                 continue;
                             suggest.Availability.TimeToDueDateValue += GreenPoints;
                         }
@@ -386,7 +388,7 @@ public class SolversAvailabilityService : ISolversAvailabilityService
         // The last three intervals are the final working day, so this is midnight after that day;
         // the range queried ends there. Assumes at least three intervals, which
         // GetCalendarIntervals always returns (fifteen).
-        var fromUtc = calendarIntervals[calendarIntervals.Count - 3].Start.Value.Date.AddDays(1);
+        var fromUtc = TimeZoneInfo.ConvertTimeToUtc(calendarIntervals[calendarIntervals.Count - 3].Start.Value.Date.AddDays(1), timeZone);
 
         var calendarInfo = await _solversAvailabilityRepository.GetCalendarInfoAsync(solvers, ticketId, localTodayToUtc, fromUtc, cancellationToken);
 

@@ -118,7 +118,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                         Cost = viewModel.Cost?.ToApiCostModel()
                     },
                     Ticket = viewModel.ToApiTicket(),
-                    Description = viewModel.RequestDescription.PrepareHtmlMessageForAPI(viewModel.Attachments.UniqueUploadId, viewModel.UniqueUploadId),
+                    Description = viewModel.RequestDescription.PrepareHtmlMessageForAPI(viewModel.Attachments?.UniqueUploadId ?? default, viewModel.UniqueUploadId),
                     CustomColumns = customColumns.ToApiModel(),
                     LinkedObjects = linkedObjects,
                     CreateSubjectFromTemplate = true,
@@ -179,7 +179,7 @@ namespace Mimerex.WebApp.Service.SD.Ticket
                 var newTicketModel = new Mimerex.API.SD.Model.NewTicketModel()
                 {
                     Ticket = viewModel.ToTHdTicket(),
-                    Description = viewModel.RequestDescription.PrepareHtmlMessageForAPI(viewModel.Attachments.UniqueUploadId, viewModel.UniqueUploadId),
+                    Description = viewModel.RequestDescription.PrepareHtmlMessageForAPI(viewModel.Attachments?.UniqueUploadId ?? default, viewModel.UniqueUploadId),
                     CustomColumns = customColumns.ToApiModel(),
                     LinkedObjects = linkedObjects,
                     InitialActModel = new Mimerex.API.SD.Model.InitialActSettings()

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.Encodings.Web;
 using Microsoft.AspNetCore.Razor.TagHelpers;
 
 namespace Mimerex.WebApp.TagHelpers
@@ -24,15 +25,15 @@ namespace Mimerex.WebApp.TagHelpers
             output.TagName = "fluent-anchor-button";
             output.TagMode = TagMode.StartTagAndEndTag;
 
-            // Encoded once and reused, so the href attribute and the middle-click script use the
-            // same value.
-            var encodedHref = WebUtility.HtmlEncode(Href);
+            // Encoded as a script string for the middle-click handler; attribute values are
+            // HTML-encoded by the tag helper output.
+            var encodedHref = JavaScriptEncoder.Default.Encode(Href ?? string.Empty);
 
             output.Attributes.SetAttribute("appearance", "transparent");
             output.Attributes.SetAttribute("icon-only", "true");
-            output.Attributes.SetAttribute("href", encodedHref);
+            output.Attributes.SetAttribute("href", Href);
             // Defaults to "Back" when no label is given.
-            output.Attributes.SetAttribute("aria-label", WebUtility.HtmlEncode(AriaLabel ?? "Back"));
+            output.Attributes.SetAttribute("aria-label", AriaLabel ?? "Back");
             output.Attributes.SetAttribute("class", string.IsNullOrWhiteSpace(Class) ? "page__back-navigation" : $"page__back-navigation {Class}");
             // Middle click is suppressed on press and handled on release by opening the link in a
             // new tab.

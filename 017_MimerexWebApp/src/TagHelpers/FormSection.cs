@@ -64,9 +64,9 @@ namespace Mimerex.WebApp.TagHelpers
                 innerClass += " form-layout__section--disabled";
             }
 
-            // Subtitle is inserted without encoding, in parentheses after the title; the title
+            // Subtitle is encoded and inserted in parentheses after the title; the title
             // itself is encoded.
-            string subtitleContent = !string.IsNullOrEmpty(Subtitle) ? $"<fluent-text class=\"mimerex-text-disabled\">({Subtitle})</fluent-text>" : "";
+            string subtitleContent = !string.IsNullOrEmpty(Subtitle) ? $"<fluent-text class=\"mimerex-text-disabled\">({WebUtility.HtmlEncode(Subtitle)})</fluent-text>" : "";
 
             // Expandable sections put the title in the accordion heading slot; expanded sets the
             // initial open state.

@@ -145,7 +145,7 @@ namespace Mimerex.WebApp.ViewModels.AM
                         if (double.TryParse(value as string, NumberStyles.Number, CultureInfo.GetCultureInfo(PersonPrincipal.CurrentPerson.LocaleId()), out tempValue))
                             DoubleValue = tempValue;
                         else
-                            DoubleValue = (double?)value;
+                            DoubleValue = value is string ? null : (double?)value;
                         break;
                     case KindDataType.DataTypeId.User:
                         var s = value as string;

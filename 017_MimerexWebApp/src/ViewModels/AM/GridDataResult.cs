@@ -138,7 +138,7 @@ namespace Mimerex.WebApp.ViewModels.AM
             var defaultViewId = views.FirstOrDefault()?.Id ?? "object";
             return new GridDataResult
             {
-                Success = false,
+                Success = true,
                 Views = views,
                 Datasets = datasets,
                 DefaultViewId = defaultViewId,

@@ -150,7 +150,7 @@ public class EditPropertyValueViewModel
                     }
                     else
                     {
-                        this.DoubleValue = (double?)value;
+                        this.DoubleValue = value is string ? null : (double?)value;
                     }
                 }
                     break;
@@ -172,7 +172,7 @@ public class EditPropertyValueViewModel
                     }
                     else
                     {
-                        this.NodeIdValue = (int?)value;
+                        this.NodeIdValue = value is string ? null : (int?)value;
                     }
                 }
                     break;

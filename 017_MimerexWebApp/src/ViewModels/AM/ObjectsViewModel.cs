@@ -99,16 +99,16 @@ namespace Mimerex.WebApp.ViewModels.AM
             // use 24h time
             culture.DateTimeFormat.LongTimePattern = culture.DateTimeFormat.LongTimePattern.Replace("h", "HH");
 
-            // Requires objectInfo and its Created value to be non-null, even though the name
-            // lookup above allows a missing object.
-            var createdDateString = objectInfo.Created.Value.ToUserLocal().ToString("G", culture)
+            // Null when objectInfo or its Created value is missing, as the name lookup above
+            // allows a missing object.
+            var createdDateString = objectInfo?.Created?.ToUserLocal().ToString("G", culture)
                 // remove meridien
                 .Replace(" AM", "").Replace(" PM", "");
 
             // The Created filter is added only when the view does not already show that column; an
             // existing Created column keeps its own filter.
             var createdColumn = view.VisibleColumns.FirstOrDefault(x => x.Definition.DisplayDbColumn == ObjectsGrid.ColumnIds.Created.ToString());
-            if (createdColumn == null)
+            if (createdColumn == null && createdDateString != null)
             {
                 view.AddColumn(ObjectsGrid.ColumnIds.Created.ToString(), Grid, createdDateString);                
             }
@@ -128,12 +128,17 @@ namespace Mimerex.WebApp.ViewModels.AM
                 stateString = stateString.Replace("@objectPathName", WebUtility.HtmlEncode((string.IsNullOrEmpty(selObject.txtPath) ? "" : selObject.txtPath + "/") + selObject.txtName));
             }
 
+            if (selObject == null)
+            {
+                return;
+            }
+
             var view = new View(Grid, stateString);
             view.Index = Grid.Views.Count();
             view.ViewId = System.Guid.NewGuid();
             view.Changed = true;
 
-            // Used even when the object lookup above returned null.
+            // The view is named after the selected object.
             view.Name = selObject.txtName + "*";
    
             string txtPathFilter = string.Empty;

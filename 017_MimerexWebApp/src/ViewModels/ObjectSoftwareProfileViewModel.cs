@@ -65,7 +65,7 @@ namespace Mimerex.WebApp.ViewModels
                         ProductName = e.ProductName
                     }).ToList();
                 }
-                else
+                else if (objectIdsList.Count > 1)
                 {
                     // Multiple objects - need to get them
                     var objects = await objectsService.GetObjectsAsync(objectIdsList, cancellationToken);
@@ -88,7 +88,7 @@ namespace Mimerex.WebApp.ViewModels
                     // Exceptions are set only when each object has exactly the common ones: 2
                     // common exceptions over 3 objects need 6 rows in all. Otherwise Exceptions
                     // stays null rather than showing a partial list.
-                    if (exceptions.Count == allExceptions.Count / objectIdsList.Count)
+                    if (exceptions.Count * objectIdsList.Count == allExceptions.Count)
                     {
                         viewModel.Exceptions = exceptions.Select(e => new SoftwareProfileException
                         {

@@ -23,10 +23,31 @@ namespace Mimerex.WebApp.ViewModels.SD.Portal
 
         public bool ShowAssetConfirmationModal { get; set; }
 
-        public bool HasAnyUnsignedDocuments { get; set; }
-        public int NumberOfUnsignedDocuments { get; set; }
+        private bool _hasAnyUnsignedDocuments;
+        private int _numberOfUnsignedDocuments;
+        private bool _hasAnyUnsignedAssets;
 
-        public bool HasAnyUnsignedAssets { get; set; }
+        public bool HasAnyUnsignedDocuments
+        {
+            get => _hasAnyUnsignedDocuments;
+            set { _hasAnyUnsignedDocuments = value; RebuildAssetsBlock(); }
+        }
+        public int NumberOfUnsignedDocuments
+        {
+            get => _numberOfUnsignedDocuments;
+            set { _numberOfUnsignedDocuments = value; RebuildAssetsBlock(); }
+        }
+
+        public bool HasAnyUnsignedAssets
+        {
+            get => _hasAnyUnsignedAssets;
+            set { _hasAnyUnsignedAssets = value; RebuildAssetsBlock(); }
+        }
+
+        private void RebuildAssetsBlock()
+        {
+            AssetsBlock = new AssetBlockModel(HasAnyUnsignedAssets, HasAnyUnsignedDocuments, NumberOfUnsignedDocuments);
+        }
 
         public int? ServiceId { get; set; }
 

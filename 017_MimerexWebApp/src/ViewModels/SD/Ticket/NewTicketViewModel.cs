@@ -162,9 +162,8 @@ public class NewTicketViewModel : INewTicketFormViewModel
                 // Columns sharing a section's exact Order are excluded; they belong to the
                 // previous range.
                 var cols = columns.Where(col => col.Order > formSection.Order && col.Order < nextSectionOrder);
-                // The second condition keeps every later block in the last section when its order
-                // is not below maxOrder + 1.
-                var blocks = textBlocks.Where(block => block.Order >= formSection.Order && (block.Order <= nextSectionOrder || formSection.Order >= nextSectionOrder)).ToList();
+                // The second condition keeps every later block in the last section.
+                var blocks = textBlocks.Where(block => block.Order >= formSection.Order && (block.Order <= nextSectionOrder || nextSection == null)).ToList();
                 formSection.Columns.AddRange(cols);
                 formSection.TextBlocks.AddRange(blocks);
                 formSection.Items.AddRange(cols);

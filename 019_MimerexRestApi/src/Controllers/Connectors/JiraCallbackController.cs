@@ -183,7 +183,7 @@ namespace Mimerex.RestApi.Controllers.Connectors
                     {
                         IgnoreRequiredColumns = true,
                         IgnoreRights = true,
-                        Message = new API.Common.Model.HtmlTextModel(transitionEvent.Comment, null)
+                        Message = new API.Common.Model.HtmlTextModel(transitionEvent.Comment == null ? null : StringLib.HtmlEncode2(transitionEvent.Comment, true), null)
                     });
                 }
 

@@ -21,7 +21,7 @@ public class AnyTicketCorequester : IODataCustomFilter
             // The pattern allows only digits, but a value beyond int range makes int.Parse throw
             // OverflowException.
             var coRequesterId = int.Parse(matches[0].Groups[1].Value);
-            filter = Regex.Replace(filter, "coRequesters/any\\(r:r/id eq (\\d+)\\)", $"coRequesterId eq {coRequesterId}");
+            filter = Regex.Replace(filter, "coRequesters/any\\(r:r/id eq (\\d+)\\)", "coRequesterId eq $1");
             parameters.Add(SqlParamName, coRequesterId);
         }
     }

@@ -57,7 +57,7 @@ namespace Mimerex.RestApi.Repositories.AM
             string? result;
             using (var scope = dbContext.GetScope())
             {
-                result = await scope.Connection.ExecuteScalarAsync<string?>(new CommandDefinition("select AutoLoadStorageConString from MimerexServiceSettings", scope.Transaction, cancellationToken: cancellationToken));
+                result = await scope.Connection.ExecuteScalarAsync<string?>(new CommandDefinition("select AutoLoadStorageConString from MimerexServiceSettings", transaction: scope.Transaction, cancellationToken: cancellationToken));
             }
             return result;
         }
@@ -83,7 +83,7 @@ namespace Mimerex.RestApi.Repositories.AM
             using (var scope = dbContext.GetScope())
             {
                 // Returns null while auto-load is inactive, the same as when no folder is set.
-                result = await scope.Connection.ExecuteScalarAsync<string?>(new CommandDefinition("select AutoLoadFolder from MimerexServiceSettings where AutoLoadActive = 1", scope.Transaction, cancellationToken: cancellationToken));
+                result = await scope.Connection.ExecuteScalarAsync<string?>(new CommandDefinition("select AutoLoadFolder from MimerexServiceSettings where AutoLoadActive = 1", transaction: scope.Transaction, cancellationToken: cancellationToken));
             }
             return result;
         }

@@ -76,7 +76,7 @@ namespace Mimerex.RestApi.Repositories.AM.Implementation
 
                 // A select-only template kind contributes only its predefined list through the OR
                 // above, not the values stored on nodes.
-                if (!templateKind.bSelectOnly)
+                if (!templateKind.bSelectOnly && templateKind.ColumnName != null)
                 {
                     IKindValuse = GetCustomPropertyValuesSQL(templateKind.ColumnName, templateKind.bolGlobalScope, classId);
                 }
@@ -94,7 +94,7 @@ namespace Mimerex.RestApi.Repositories.AM.Implementation
             int iKindDepartmentId = objectPropertyKindRepository.GetKindIdSettingByName("DepartmentKind");
             if (propertyDefinition.intKindId == iKindDepartmentId)
             {
-                IKindValue = $"UNION \r\n\t\t\t\t            SELECT txtDepartment AS value FROM tblLicHist WHERE NOT(txtDepartment IS NULL) \r\n\t\t\t\t            UNION \r\n\t\t\t\t            SELECT txtDepartment AS value FROM tblLicHistItem WHERE NOT(txtDepartment IS NULL) ";
+                IKindValue = $"UNION \r\n\t\t\t\t            SELECT 0 AS id, txtDepartment AS value FROM tblLicHist WHERE NOT(txtDepartment IS NULL) \r\n\t\t\t\t            UNION \r\n\t\t\t\t            SELECT 0 AS id, txtDepartment AS value FROM tblLicHistItem WHERE NOT(txtDepartment IS NULL) ";
             }
 
             // Every fragment spliced in here begins with UNION, so each appends to the

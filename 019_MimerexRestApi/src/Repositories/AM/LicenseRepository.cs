@@ -48,7 +48,7 @@ namespace Mimerex.RestApi.Repositories.AM
             return @$"
             WITH LicenseIds AS
             (
-                SELECT id, Total FROM
+                SELECT id, Total, ROW_NUMBER() OVER (ORDER BY {prms.OrderBy}) as RowNum FROM
                 (
                     SELECT *, {(prms.Count ? "COUNT(*) OVER()" : "NULL")} as Total FROM
                     (
@@ -76,7 +76,7 @@ namespace Mimerex.RestApi.Repositories.AM
                         WHERE lh.InvalidatedDate IS NULL
                     ) AllRows WHERE {prms.SqlFilter?.Sql ?? "1=1"}
                 ) AllRowsFiltered
-                ORDER BY {prms.OrderBy}
+                ORDER BY RowNum
                 OFFSET {prms.Skip} ROWS FETCH NEXT {prms.Top} ROWS ONLY
             )
             SELECT
@@ -100,7 +100,8 @@ namespace Mimerex.RestApi.Repositories.AM
                 FROM tblLicHistItem li
                 WHERE li.lintLicHistId = lh.intLicHistId
                     AND li.NodeId IS NOT NULL
-            ) assign";
+            ) assign
+            ORDER BY ids.RowNum";
         }
     }
 }

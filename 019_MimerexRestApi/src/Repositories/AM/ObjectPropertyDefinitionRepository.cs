@@ -230,7 +230,7 @@ namespace Mimerex.RestApi.Repositories.AM
                             FROM NodeCust nc
 	                            INNER JOIN tblNode n ON nc.NodeId=n.intNodeId
                             WHERE n.IsActive = 1
-                              {(globalScope ? "" : classId.HasValue ? "AND n.lintClassId in @classIds" : "")}
+                              {(globalScope ? "" : classId is not null and not 0 ? "AND n.lintClassId in @classIds" : "")}
                                 AND nc.[{columnName}] IS NOT NULL   
                                 AND LTRIM(RTRIM(nc.[{columnName}])) <> ''      
                             ";

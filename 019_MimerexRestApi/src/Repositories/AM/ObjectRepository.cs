@@ -245,7 +245,7 @@ ORDER BY {prms.OrderBy} OFFSET {prms.Skip} ROWS FETCH NEXT {prms.Top + 1} ROWS O
             if (prms.SqlFilter?.Params?.ContainsKey("@propertyFilter_kindCode") ?? false)
             {
                 if (!string.IsNullOrEmpty(objectDynamicProperties))
-                    objectDynamicProperties = objectDynamicProperties + ", ";
+                    objectDynamicProperties = objectDynamicProperties + " ";
                 objectDynamicProperties += "_propFilter.intKindId as [_propFilter],";
                 propFilterJoin = "join (select np.NodeId, k.intKindId, k.intKindCode from vNodeProperty np join tblKind k on np.KindId = k.intKindId) _propFilter on (_propFilter.intKindCode = @propertyFilter_kindCode and n.intNodeId = _propFilter.NodeId)";
             }
@@ -254,7 +254,7 @@ ORDER BY {prms.OrderBy} OFFSET {prms.Skip} ROWS FETCH NEXT {prms.Top + 1} ROWS O
                 {objectIdsTempTableQuery}
 
                 ;WITH ObjIds AS (        
-                    SELECT id, Total FROM (
+                    SELECT id, Total, ROW_NUMBER() OVER (ORDER BY {prms.OrderBy}) as rowNum FROM (
                         SELECT *, {(prms.Count ? "COUNT(*) OVER ()" : "NULL")} as Total FROM
                         (
                             SELECT 
@@ -298,6 +298,7 @@ ORDER BY {prms.OrderBy} OFFSET {prms.Skip} ROWS FETCH NEXT {prms.Top + 1} ROWS O
                 FROM ObjIds
                 join tblNode n on ObjIds.id = n.intNodeId
                 join vClassLoc l on n.lintClassId=l.lintClassId and ClassLocaleId = {localeId}
+                ORDER BY ObjIds.rowNum
                 ";
         }
 

@@ -66,16 +66,14 @@ public class PropertyRepository : BaseRepository, IPropertyRepository
                 left join #autoGen ag on ag.KindId = np.KindId and ag.ClassId = n.lintClassId
 
                 {(canReadAll ? @"cross join (select 'readWrite' AS [Permissions]) kr" : @"
-                join (
+                cross apply (
 					        select
-						        kr.KindId,
-						        kr.ClassId,
-							    [Permissions] = CASE WHEN MAX(kr.CanModify) = 1 THEN 'readWrite' ELSE 'read' END
-					        from KindRight kr 
-						        join tRolePerson rp on rp.liRolePersonRoleId=kr.RoleId and rp.liRolePersonPersonId=@personId
-					        group by kr.KindId,kr.ClassId, kr.CanRead
-					        having max(kr.CanRead)=1
-				        ) kr on kr.KindId=np.KindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
+							    [Permissions] = CASE WHEN MAX(r.CanModify) = 1 THEN 'readWrite' ELSE 'read' END
+					        from KindRight r 
+						        join tRolePerson rp on rp.liRolePersonRoleId=r.RoleId and rp.liRolePersonPersonId=@personId
+					        where r.KindId=np.KindId and (r.ClassId is null or r.ClassId=n.lintClassId) and r.CanRead=1
+					        having max(r.CanRead)=1
+				        ) kr
                 ")}
 
                 join vKindLoc k on np.KindId = k.intKindId and k.KindLocaleId = @localeId 

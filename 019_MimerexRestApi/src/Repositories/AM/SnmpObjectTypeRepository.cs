@@ -56,6 +56,7 @@ public class SnmpObjectTypeRepository : BaseRepository, ISnmpObjectTypeRepositor
                 Total
             FROM TypeIds tids
             JOIN SnmpDeviceTypeMap snmp on tids.id = snmp.id
+            ORDER BY {queryParams.OrderBy}
             ";
         return query;
     }

@@ -123,7 +123,8 @@ namespace Mimerex.RestApi.Repositories.Common
             JOIN RoleBehavior ON r.RoleBehaviorId=RoleBehavior.id
             {(memberId.HasValue ? $@"JOIN tRolePerson ON r.iRoleId=tRolePerson.liRolePersonRoleId AND liRolePersonPersonId={memberId}
             GROUP BY iRoleId, sRole, sDesc, dRoleCreated, AdDistributionGroup, sRoleAdGuid, AdPath, DistributionEmail,
-                LastImport, AdCreated, AzureAdObjectId, RoleBehavior, Total" : "")}";
+                LastImport, AdCreated, AzureAdObjectId, RoleBehavior, Total" : "")}
+            ORDER BY {queryParams.OrderBy}";
 
             return query;
         }

@@ -26,8 +26,9 @@ public class ObjectRiskManagementRepository : BaseRepository, IObjectRiskManagem
         using var scope = dbContext.GetScope();
 
         var query = BuildQuery(prms);
-        var items = await scope.Connection.QueryAsync<ObjectRiskManagement>(new CommandDefinition(query, prms.SqlFilter?.Params, scope.Transaction, QueryCommandTimeout, flags: CommandFlags.Buffered, cancellationToken: cancellationToken));
-        return items.Select(r => new QueryResult<ObjectRiskManagement> { Result = r, Total = null });
+        var items = await scope.Connection.QueryAsync<ObjectRiskManagement, int?, QueryResult<ObjectRiskManagement>>(new CommandDefinition(query, prms.SqlFilter?.Params, scope.Transaction, QueryCommandTimeout, flags: CommandFlags.Buffered, cancellationToken: cancellationToken),
+            (r, total) => new QueryResult<ObjectRiskManagement> { Result = r, Total = total }, splitOn: "Total");
+        return items;
     }
 
     private string BuildQuery(IQueryParams prms)

@@ -108,7 +108,7 @@ namespace Mimerex.RestApi.Repositories.Query
                 left join (
                     select
                         kr.KindId,
-		                min(kr.ClassId) ClassId
+		                case when count(*) > count(kr.ClassId) then null else min(kr.ClassId) end ClassId
                     from KindRight kr 
                         join tRolePerson rp on rp.liRolePersonRoleId=kr.RoleId and rp.liRolePersonPersonId=@personId
 	                where CanRead = 1
@@ -177,7 +177,7 @@ namespace Mimerex.RestApi.Repositories.Query
                         .Select(k => $"p{k.ColumnName}.[{k.txtName}]")
                         .ToList());
 
-                select = string.Join(",", new[] { allPropsSql, onlyRightsPropsSql }).TrimEnd(',');
+                select = string.Join(",", new[] { allPropsSql, onlyRightsPropsSql }.Where(s => s.Length > 0)).TrimEnd(',');
                 // One join per property. Its alias p + ColumnName must match the p{ColumnName}
                 // references in onlyRightsPropsSql.
                 leftJoins = string.Join(Environment.NewLine, rightProps
@@ -445,7 +445,7 @@ namespace Mimerex.RestApi.Repositories.Query
                 {
                     // The key is built with the same sanitize-and-encode steps as MapResult, so it
                     // matches the CustomItems key for this column.
-                    enumKeys.Add(ODataHelper.EncodeODataSpecialChars(SanitizeCustomColumnName(column.sTitle)));
+                    enumKeys.Add(ODataHelper.EncodeODataSpecialChars(SanitizeCustomColumnName(column.sTitle[..System.Math.Min(column.sTitle.Length, 128 - suffix.Length - column.sTitle.Count(c => c == ']'))] + columnSuffix)));
                 }
             }
 

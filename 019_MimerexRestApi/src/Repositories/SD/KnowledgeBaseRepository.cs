@@ -333,7 +333,7 @@ public class KnowledgeBaseRepository : BaseRepository, IKnowledgeBaseRepository
 
         WITH ArticleIds AS
         (
-            SELECT id, Total FROM
+            SELECT id, Total, [Order] FROM
             (
                 SELECT *, {(queryParams.Count ? "COUNT(*) OVER()" : "NULL")} as Total
                 FROM
@@ -343,7 +343,7 @@ public class KnowledgeBaseRepository : BaseRepository, IKnowledgeBaseRepository
                 WHERE {queryParams.SqlFilter?.Sql ?? "1=1"}
             ) AllRowsFiltered
             ORDER BY [Order]
-            OFFSET {queryParams.Skip} ROWS FETCH NEXT {queryParams.Top + 1} ROWS ONLY
+            OFFSET {queryParams.Skip} ROWS{(queryParams.Top == 0 ? "" : $" FETCH NEXT {queryParams.Top + 1} ROWS ONLY")}
         )
         SELECT DISTINCT k.iArticleId id,
             {nameExpr} AS name,
@@ -362,11 +362,13 @@ public class KnowledgeBaseRepository : BaseRepository, IKnowledgeBaseRepository
 			CASE WHEN KF.PersonId IS NOT NULL THEN 1 ELSE 0 END AS seen,
 			CAST(KF.Rating as bit) AS rating,
             0 as Separator,
-            aids.Total
+            aids.Total,
+            aids.[Order] AS SortOrder
         FROM ArticleIds aids
         JOIN tArticle k ON aids.id = k.iArticleId
         {(doesntContainAutomatedFilter ? "" : "LEFT JOIN ArticleLoc aloc ON aloc.ArticleId = aids.id AND aloc.LocaleId = @localeId AND k.LocaleId != @localeId")}
 		LEFT JOIN KnowledgeFeedback KF on k.iArticleId = KF.KnowledgeId and KF.PersonId = @personId
+        ORDER BY SortOrder
     ";
 
         return query;

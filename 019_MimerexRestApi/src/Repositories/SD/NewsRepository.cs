@@ -127,7 +127,7 @@ namespace Mimerex.RestApi.Repositories.SD
                         using var providerConnection = new SqlConnection(providerEnum.Current.ConnectionString);
                         providerConnection.Open();
 
-                        sql = BuildQuery(prms, "News nt", "PublishToTenants = 1 and (hideAfterDate > GETUTCDATE() or hideAfterDate is null) AND", similarNewsIds);
+                        sql = BuildQuery(prms, "News nt", "EXISTS (SELECT 1 FROM News pt WHERE pt.id = AllRows.id AND pt.PublishToTenants = 1) and (hideAfterDate > GETUTCDATE() or hideAfterDate is null) AND", similarNewsIds);
 
                         var rm = await providerConnection.QueryAsync<CurrentNews>(new CommandDefinition(sql, queryParams, scope.Transaction, flags: CommandFlags.Buffered,
                                         cancellationToken: cancellationToken));

@@ -70,9 +70,9 @@ namespace Mimerex.RestApi.Repositories.SD
 
                 WITH SlaIds AS 
                 (
-                SELECT id, serviceId, Total FROM 
+                SELECT id, serviceId, Total, RowNum FROM 
 	                (
-	                SELECT *, {(queryParams.Count ? $"COUNT(*) OVER()" : "NULL")} as Total FROM
+	                SELECT *, ROW_NUMBER() OVER(ORDER BY {queryParams.OrderBy}) as RowNum, {(queryParams.Count ? $"COUNT(*) OVER()" : "NULL")} as Total FROM
                         (
 		                select iSlaId id, LocalizedSla name, LocalizedSlaDesc description, liSlaAccessHdSectionId serviceId, 
 			                (case when s.iSlaId=dbo.DefaultSlaId(sa.liSlaAccessHdSectionId,@userId) then 1 else 0 end) as isDefault 
@@ -91,7 +91,8 @@ namespace Mimerex.RestApi.Repositories.SD
                 FROM 
                     SlaIds
 	                join vSlaAccess sa on sa.liSlaAccessSlaId=SlaIds.id and sa.liSlaAccessPersonId=@userId and sa.liSlaAccessHdSectionId=SlaIds.serviceId
-	                join vSlaLoc s on SlaIds.id=s.iSlaId and s.SlaLocaleId=@localeId;
+	                join vSlaLoc s on SlaIds.id=s.iSlaId and s.SlaLocaleId=@localeId
+                ORDER BY SlaIds.RowNum;
 
                 {GetAvailableServicesDropPart(userId)}
                 ";

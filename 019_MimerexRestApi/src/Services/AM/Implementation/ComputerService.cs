@@ -76,6 +76,10 @@ namespace Mimerex.RestApi.Services.AM.Implementation
                             computerId = await Create(data, cancellationToken);
                         }
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
             }
 

@@ -50,9 +50,9 @@ public class ObjectPropertyDefinitionService(IObjectPropertyDefinitionRepository
     public async Task<IEnumerable<ObjectPropertySuggestion>> SuggestValues(int kindId, string query, int? classId, CancellationToken cancellationToken, int? personId = null)
     {
         personId ??= currentPersonService.Get().iPersonId;
-        // Operator precedence makes this kindId > 0 || (!reader && !enumerator), so any positive
-        // kindId is always checked, whatever global roles the caller holds.
-        var needCheckRights = kindId > 0 ||
+        // A positive kindId is checked unless the caller holds the reader or enumerator
+        // global role.
+        var needCheckRights = kindId > 0 &&
             !personRightsService.HaveGlobalRole(personId.Value, RoleBehavior.BehaviorId.ObjectPropertyReader, true) &&
             !personRightsService.HaveGlobalRole(personId.Value, GlobalRoles.OPEnumerator, true);
         var haveModifyPropertyRole = personRightsService.HaveGlobalRole(personId.Value, GlobalRoles.ObjectPropertyRights_ModifyProperties, true);

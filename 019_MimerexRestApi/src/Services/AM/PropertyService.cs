@@ -187,7 +187,6 @@ namespace Mimerex.RestApi.Services.AM
                 return properties;
 
             int personLocaleId = PersonPrincipal.CurrentPersonLocaleOrDefault;
-            var culture = CultureInfo.GetCultureInfo(personLocaleId);
 
             foreach (var prop in properties)
             {
@@ -197,9 +196,9 @@ namespace Mimerex.RestApi.Services.AM
                 // Only localize numeric values
                 if (prop.DataType != null && prop.DataType.Equals("number", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Values are parsed in the person's own culture and rewritten with the
+                    // Stored values are parsed in the invariant culture and rewritten with the
                     // property's precision; values that fail to parse or format stay unchanged.
-                    if (double.TryParse(prop.Value, NumberStyles.Number, culture, out var num))
+                    if (double.TryParse(prop.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out var num))
                     {
                         try
                         {

@@ -119,10 +119,10 @@ namespace Mimerex.RestApi.Services.Addins
                                     Log.Trace("CreateTicket: Currently logged user not found and current computer isn't assigned to anyone. Using temp user.");
                                     // Використовуємо людину для компа
                                     query = "SELECT TOP 1 Person.* FROM [tPerson] as Person WHERE [Person].strPersonEmail = @Email OR [Person].sPersonAD = @Username";
-                                    // Sender address is empty on this branch, so both parameters
-                                    // come out null or throw on Split; when no row matches, the
-                                    // connector itself stays the requester.
-                                    requesterPerson = connection.Query<tPerson>(query, new { Email = message.Sender?.EmailAddress, Username = message.Sender?.EmailAddress.Split('@')[0] }, transaction: transaction).FirstOrDefault() ?? requesterPerson;
+                                    // Sender address is empty on this branch, so the lookup is
+                                    // skipped and the connector itself stays the requester.
+                                    if (!string.IsNullOrEmpty(message.Sender?.EmailAddress))
+                                        requesterPerson = connection.Query<tPerson>(query, new { Email = message.Sender?.EmailAddress, Username = message.Sender?.EmailAddress.Split('@')[0] }, transaction: transaction).FirstOrDefault() ?? requesterPerson;
                                 }
                             }
                             else
@@ -284,6 +284,7 @@ namespace Mimerex.RestApi.Services.Addins
                     {
                         var strSql = "update [dbo].[tHdticket] set liHdTicketHdCsNodeId = @liHdTicketHdCsNodeId where iHdticketid = @iHdticketid";
                         connection.Execute(strSql, new { liHdTicketHdCsNodeId = csNode.intNodeId, iHdticketid = ticket.iHdTicketId }, transaction: transaction);
+                        ticket.liHdTicketHdCsNodeId = csNode.intNodeId;
                         Log.Debug("CreateTicket: Ticket {TicketId} updated with csnode {NodeId}.", ticket.iHdTicketId, csNode.intNodeId);
                     }
 
@@ -443,6 +444,8 @@ namespace Mimerex.RestApi.Services.Addins
                 // The sender must resolve to a person with tenant rights, since every note below
                 // is written under its id.
                 var Sender_Person = GetPerson(scope.Connection, scope.Transaction, model.From.EmailAddress, model.From.Name);
+                if (Sender_Person == null)
+                    throw new APIException(ErrorCode.InvalidRequest, "Sender not found.");
 
                 // A null Cc or Bcc list makes this comparison false, so only explicitly empty
                 // lists plus no recipients lead to the sender watching the ticket.

@@ -216,9 +216,9 @@ namespace Mimerex.RestApi.Services.Addins
 
                         var mimerexHeader = headers.Find(x => x.Name?.Equals("X-Mimerex-MessageId") ?? false);
                         // The system's own message id header is checked only when it differs from
-                        // the id already tried, avoiding a repeat query; a match here overwrites
-                        // the earlier result.
-                        if (mimerexHeader != null && !string.IsNullOrWhiteSpace(mimerexHeader.Value) && !mimerexHeader.Value.Equals(internetMessageId))
+                        // the id already tried, avoiding a repeat query, and only when nothing has
+                        // matched yet.
+                        if (!exists && mimerexHeader != null && !string.IsNullOrWhiteSpace(mimerexHeader.Value) && !mimerexHeader.Value.Equals(internetMessageId))
                             exists = await CheckForMessageInTicketAsync(ticketId, TruncateString254(mimerexHeader.Value), cancellationToken).ConfigureAwait(false);
                     }
                 }

@@ -55,6 +55,7 @@ public class ActService : Common.BaseService, IActService
         if (act == null || act.Kind == null)
             throw new BadRequestException("Missing or invalid data.");
 
+        var preparedFromAddin = act.MessageId != null;
         if (act.MessageId != null) act = await outlookAddinService.PrepareActAsync(act.MessageId);
 
         var hdTicket = TicketAPI.GetById(ticketId);
@@ -71,7 +72,7 @@ public class ActService : Common.BaseService, IActService
         tAct apiAct;
         if (act.FromPerson == null)
         {
-            if (!string.IsNullOrEmpty(act.ActMessageId) && !string.IsNullOrEmpty(act.EmailFrom))
+            if (preparedFromAddin && !string.IsNullOrEmpty(act.ActMessageId) && !string.IsNullOrEmpty(act.EmailFrom))
             {
                 act.IgnoreRights = true;
                 act.FromPerson = personService.GetByEmailUnique(act.EmailFrom);

@@ -299,6 +299,12 @@ public class AzureDevOpsService : BaseService, IAzureDevOpsService
                 continue;
             }
 
+            // Only download images hosted on the configured Azure DevOps instance
+            if (!IsDevOpsHost(url, settings.Url))
+            {
+                continue;
+            }
+
             // Deduplicate
             if (!uniqueUrls.Add(url))
             {

@@ -285,9 +285,12 @@ public class AzureDevOpsService : BaseService, IAzureDevOpsService
             {
                 continue;
             }
-            // Only attempt to pull absolute uri
-            if (!(url.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
-                || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
+            // Only attempt to pull absolute uri of the configured DevOps instance
+            if (!Uri.TryCreate(url, UriKind.Absolute, out Uri? imageUri)
+                || !Uri.TryCreate(settings.Url, UriKind.Absolute, out Uri? devOpsUri)
+                || !string.Equals(imageUri.Scheme, devOpsUri.Scheme, StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(imageUri.Host, devOpsUri.Host, StringComparison.OrdinalIgnoreCase)
+                || imageUri.Port != devOpsUri.Port)
             {
                 continue;
             }

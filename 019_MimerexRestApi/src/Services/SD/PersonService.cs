@@ -49,7 +49,7 @@ namespace Mimerex.RestApi.Services.SD
                 return string.Empty;
             }
 
-            List<string> names = [.. name.Split(' ')];
+            List<string> names = [.. name.Split(' ', StringSplitOptions.RemoveEmptyEntries)];
             var firstLetters = string.Empty;
             names.ForEach((x) =>
             {
@@ -57,7 +57,7 @@ namespace Mimerex.RestApi.Services.SD
                 firstLetters += firstLetter;
             });
             firstLetters = firstLetters?.ToUpper();
-            return (firstLetters?.Length == 1 ? firstLetters : firstLetters?[..2]) ?? "";
+            return (firstLetters?.Length <= 1 ? firstLetters : firstLetters?[..2]) ?? "";
         }
 
         public string GetPortraitColorByName(string name)

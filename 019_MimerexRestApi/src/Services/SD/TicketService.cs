@@ -620,14 +620,16 @@ internal class TicketService : BaseService, ITicketService
         var newDeadline = (DateTimeOffset?)deadline;
 
         // There are two paths. If the ticket already has both a target and a deadline, each part
-        // can be replaced on its own, or both can be cleared by sending neither. If it lacks
+        // can be replaced on its own, or both can be cleared by sending them empty. If it lacks
         // either one, both must be sent together to set them. For example, a ticket with no target
         // that receives only a date stays unchanged.
         if (!string.IsNullOrEmpty(dbTicket.InternalTarget) && dbTicket.InternalTargetDeadline.HasValue)
         {
             // When neither property is in the request, target and deadline are both null. An
-            // update that does not mention the internal target still clears an existing one.
-            if (string.IsNullOrEmpty(newTarget) && !newDeadline.HasValue)
+            // update that does not mention the internal target leaves an existing one alone.
+            var changedNames = ticket.GetChangedPropertyNames();
+            if (string.IsNullOrEmpty(newTarget) && !newDeadline.HasValue
+                && (changedNames.Contains("InternalTarget") || changedNames.Contains("InternalTargetDate")))
             {
                 dbTicket.InternalTarget = null;
                 dbTicket.InternalTargetDeadline = null;

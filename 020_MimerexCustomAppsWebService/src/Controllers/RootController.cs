@@ -9,6 +9,7 @@ namespace Mimerex.CustomApps.WebService.Controllers
 {
     public class RootController : Controller
     {
+        [AADAuthorize]
         [HttpGet]
         [Route("")]
         public IActionResult Root()

@@ -180,7 +180,7 @@ where nfp.lintNodeId!=nfp.lintParentNodeId", Con))
                     }
 
                     PropertyKind prop = GetPropertyKindByName(reference);
-                    if (!csvProps.ContainsKey(prop.Id))
+                    if (!csvProps.ContainsKey(prop.Id) && !otherProps.ContainsKey(prop.Id))
                         otherProps.Add(prop);
 
                     sqlWhere += @where.Substring(charIndex, mMatch.Index - charIndex);
@@ -197,11 +197,11 @@ where nfp.lintNodeId!=nfp.lintParentNodeId", Con))
             foreach (var p in otherProps) allProps.Add(p);
 
             // This is allProps itself, not a copy; the not-empty property joins it only when it is
-            // not already a CSV column.
+            // not already in it.
             var propsToSearch = allProps;
             if (notEmptyKind != null)
             {
-                if (!csvProps.Any(p => p.Id == notEmptyKind.Id))
+                if (!propsToSearch.Any(p => p.Id == notEmptyKind.Id))
                     propsToSearch.Add(notEmptyKind);
             }
 

@@ -150,12 +150,12 @@ namespace Mimerex.WebApp.ViewModels.AM
                     case KindDataType.DataTypeId.User:
                         var s = value as string;
                         int i;
-                        // Numeric strings are parsed, other values must be a boxed int or null,
-                        // otherwise the cast throws.
+                        // Numeric strings are parsed and other strings clear the value; a
+                        // non-string must be a boxed int or null, otherwise the cast throws.
                         if (s != null && int.TryParse(s, out i))
                             NodeIdValue = i;
                         else
-                            NodeIdValue = (int?)value;
+                            NodeIdValue = value is string ? null : (int?)value;
                         break;
                 }
             }

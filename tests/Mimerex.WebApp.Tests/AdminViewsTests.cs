@@ -124,6 +124,20 @@ public class AdminViewsTests
     }
 
     [Fact]
+    public void PropertyDefinitions_ANewDefinitionGetsAColumnNamedAfterIt()
+    {
+        using var site = new ViewRendering();
+
+        var saved = site.Get<PropertyDefinitionController>().Edit(new PropertyDefinitionEditViewModel
+        {
+            Name = "Rack position", DataTypeId = 1, OldDataTypeId = 1
+        });
+        var id = (int)Assert.IsType<RedirectToActionResult>(saved).RouteValues["id"];
+
+        Assert.Equal("RackPosition$", site.Scalar("SELECT ColumnName FROM dbo.tblKind WHERE intKindId = @id", ("@id", id)));
+    }
+
+    [Fact]
     public async Task Settings_GeneralPagesTheCheckAndTheInitialSetup()
     {
         using var site = new ViewRendering();

@@ -1,3 +1,4 @@
+using System.Text;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
@@ -135,6 +136,22 @@ public class AdminViewsTests
         var id = (int)Assert.IsType<RedirectToActionResult>(saved).RouteValues["id"];
 
         Assert.Equal("RackPosition$", site.Scalar("SELECT ColumnName FROM dbo.tblKind WHERE intKindId = @id", ("@id", id)));
+    }
+
+    [Fact]
+    public void Icons_EditingTheFirstIconUpdatesIt()
+    {
+        using var site = new ViewRendering();
+        var icons = site.Controller<AMIconController>();
+        var svg = Convert.ToBase64String(Encoding.UTF8.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\"/>"));
+        var id = (int)Assert.IsType<JsonResult>(icons.Edit(new AMIconEditViewModel { Name = "Pump", SVG = svg })).Value;
+        Assert.Equal(1, id);
+
+        var edited = (int)Assert.IsType<JsonResult>(icons.Edit(new AMIconEditViewModel { Id = id, Name = "Water pump", SVG = svg })).Value;
+
+        Assert.Equal(id, edited);
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tblIcon")));
+        Assert.Equal("Water pump", site.Scalar("SELECT txtDesc FROM dbo.tblIcon WHERE intIconId = @id", ("@id", id)));
     }
 
     [Fact]

@@ -245,19 +245,19 @@ namespace Mimerex.WebApp.Service.Common
         }
 
         /// <summary>
-        /// Sums the binary sizes of the given directories; the int total can overflow when several
-        /// directories are each near the cap.
+        /// Sums the binary sizes of the given directories; the total is capped at int.MaxValue when
+        /// several directories together pass it.
         /// </summary>
         public override int GetTotalSize(IEnumerable<Guid> directoryIds)
         {
-            var totalBytes = 0;
+            long totalBytes = 0;
 
             foreach (var directoryId in directoryIds)
             {
                 totalBytes += GetSingleFolderSize(directoryId);
             }
 
-            return totalBytes;
+            return (totalBytes > int.MaxValue) ? int.MaxValue : (int)totalBytes;
         }
         /// <summary>
         /// Info files are skipped, so only the uploaded content counts.

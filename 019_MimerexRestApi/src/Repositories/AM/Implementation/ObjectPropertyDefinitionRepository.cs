@@ -194,7 +194,7 @@ namespace Mimerex.RestApi.Repositories.AM.Implementation
                             FROM NodeCust nc
 	                            INNER JOIN tblNode n ON nc.NodeId=n.intNodeId
                             WHERE n.IsActive = 1
-                              {(globalScope ? "" : classId != null  ? "AND n.lintClassId in @classIds" : "")}
+                              {(globalScope ? "" : classId != null && classId != 0 ? "AND n.lintClassId in @classIds" : "")}
                                 AND nc.[{columnName}] IS NOT NULL   
                                 AND LTRIM(RTRIM(nc.[{columnName}])) <> ''      
                             ";

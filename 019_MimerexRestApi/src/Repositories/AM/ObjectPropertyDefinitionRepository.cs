@@ -89,8 +89,8 @@ namespace Mimerex.RestApi.Repositories.AM
                 bracket = " OR lintKindId=@valueKindId)";
                 var valueKind = objectPropertyKindRepository.GetByKindId((int)propertyDefinition.lintValueKindId);
                 // Values entered on records for the linked kind are added only when that kind is
-                // not select-only.
-                if (!valueKind.bSelectOnly)
+                // not select-only and has a column.
+                if (!valueKind.bSelectOnly && valueKind.ColumnName is not null)
                 {
                     nonGlobalScopeClauseValueKind = GetCustomPropertyValuesSQL(valueKind.ColumnName, valueKind.bolGlobalScope, classId);
                 }

@@ -114,9 +114,9 @@ namespace Mimerex.RestApi.Repositories.AM
             if (propertyDefinition.intKindId == kindIdDepartment)
             {
                 unionHistorySql = @"UNION 
-				            SELECT txtDepartment AS value FROM tblLicHist WHERE NOT(txtDepartment IS NULL) 
+				            SELECT 0 AS id, txtDepartment AS value FROM tblLicHist WHERE NOT(txtDepartment IS NULL) 
 				            UNION 
-				            SELECT txtDepartment AS value FROM tblLicHistItem WHERE NOT(txtDepartment IS NULL) ";
+				            SELECT 0 AS id, txtDepartment AS value FROM tblLicHistItem WHERE NOT(txtDepartment IS NULL) ";
             }
 
             // Duplicates across sources collapse by GROUP BY value. MAX(id) keeps the highest id

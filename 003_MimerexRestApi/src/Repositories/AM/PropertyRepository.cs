@@ -50,15 +50,15 @@ namespace Mimerex.Rest.Api.Repositories.AM
 		    join #objectIds ids on p.lintNodeId=ids.id
             {(canReadAll?"":
             $@"join tblNode n on p.lintNodeId=n.intNodeId
-            join (
+            cross apply (
 			    select
-				    kr.KindId,
-				    kr.ClassId
+				    kr.KindId
 			    from KindRight kr 
 				    join tRolePerson rp on rp.liRolePersonRoleId=kr.RoleId and rp.liRolePersonPersonId=@personId
-			    group by kr.KindId,kr.ClassId, kr.CanRead
+			    where kr.KindId=pk.lintKindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
+			    group by kr.KindId
 			    having max(kr.CanRead)=1
-		    ) kr on kr.KindId=pk.lintKindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
+		    ) kr
             ")}
 
             join vKindLoc k on p.lintKindId = k.intKindId and k.KindLocaleId = @localeId 

@@ -32,6 +32,28 @@ public class ObjectsTests(ProgramProvider program)
         Assert.Equal(newObject.Id, Assert.Single(page).Id);
     }
 
+    /// <summary>
+    /// A property kind readable by an asset manager's role both for every class and for the
+    /// object's class: the object's properties list it once.
+    /// </summary>
+    [Fact]
+    public async Task APropertyReadableForAllClassesAndForTheObjectsClassIsListedOnce()
+    {
+        int managerId = program.NewPerson("asset manager", 11);
+        int roleId = program.Scalar("SELECT liRolePersonRoleId FROM dbo.tRolePerson WHERE liRolePersonPersonId = @person", ("@person", managerId));
+        int kindId = program.Scalar("SELECT intKindId FROM dbo.tblKind WHERE intKindCode = 12");
+        int objectId = program.Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'PC-12', N'PC-12', 1, 1); SELECT SCOPE_IDENTITY()");
+        program.Scalar(@"INSERT dbo.NodeCust (NodeId, SerialNumber) VALUES (@id, N'SN-12');
+            INSERT dbo.tblProperty (lintNodeId, lintKindId, txtValue) VALUES (@id, @kind, N'SN-12');
+            INSERT dbo.KindRight (KindId, ClassId, CanRead, RoleId) VALUES (@kind, NULL, 1, @role), (@kind, 1, 1, @role); SELECT 1",
+            ("@id", objectId), ("@kind", kindId), ("@role", roleId));
+        using var scope = program.Services.CreateScope();
+
+        var controller = program.Controller<ObjectsController>(scope, managerId, "Objects", $"?$filter=id eq {objectId}&$expand=properties");
+        var page = await controller.Get(program.Options<Object>(controller));
+        Assert.Equal("SN-12", Assert.Single(Assert.Single(page).Properties, p => p.Name == "Serial number").Value);
+    }
+
     [Fact]
     public async Task AnUnknownObjectIsNotFoundAndItsSoftwareForbiddenWithoutAnAssetRole()
     {

@@ -33,4 +33,21 @@ public class AssetReadTests(ProgramProvider program)
         var refused = await Assert.ThrowsAsync<Mimerex.RestApi.Exceptions.ForbiddenException>(() => query.GetObject(CancellationToken.None, program.Options<Models.Query.Object>(query)));
         Assert.Equal("User must be a member of Reporting readers group to read this resource.", refused.Message);
     }
+
+    /// <summary>
+    /// The department kind's suggestions offer the departments of the licence records as well.
+    /// </summary>
+    [Fact]
+    public async Task DepartmentSuggestionsOfferTheDepartmentsOfLicenceRecords()
+    {
+        int readerId = program.NewPerson("department reader", 8);
+        int kindId = program.Scalar("SELECT intKindId FROM dbo.tblKind WHERE intKindCode = 10012");
+        program.Scalar(@"INSERT dbo.tblSetting (txtKey, intValue) VALUES (N'DepartmentKind', @kind);
+            INSERT dbo.tblLicHist (txtDepartment) VALUES (N'Finance'); SELECT 1", ("@kind", kindId));
+        using var scope = program.Services.CreateScope();
+
+        var definitions = program.Controller<ObjectPropertyDefinitionsController>(scope, readerId, "ObjectPropertyDefinitions");
+        var suggested = Assert.IsType<OkObjectResult>((await definitions.GetSuggestValues(kindId, "", null, CancellationToken.None)).Result);
+        Assert.Contains(Assert.IsAssignableFrom<IEnumerable<ObjectPropertySuggestion>>(suggested.Value), s => s.Value == "Finance");
+    }
 }

@@ -73,9 +73,9 @@ public class ComputerService : BaseService, IComputerService
             {
                 computerId = await FindByNameAsync(data, cancellationToken);
             }
-            catch (AgentScanException ex)
+            catch (AgentScanException ex) when (ex.ExceptionType == AgentScanException.Type.ComputerNotFound)
             {
-                if (ex.ExceptionType == AgentScanException.Type.ComputerNotFound && DbProperty.AssetManagement_Agent_CreateNewComputers)
+                if (DbProperty.AssetManagement_Agent_CreateNewComputers)
                 {
                     computerId = await CreateAsync(data, cancellationToken);
                 }

@@ -48,14 +48,14 @@ namespace Mimerex.RestApi.Services.SD.Implementation
                 return String.Empty;
             }
 
-            List<string> nameParts = name.Split(' ').ToList();
+            List<string> nameParts = name.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
             string firstLetters = string.Empty;
 
             nameParts.ForEach(x => firstLetters += x.FirstOrDefault(y => Char.IsLetterOrDigit(y)));
 
             firstLetters = firstLetters?.ToUpper();
 
-            return firstLetters?.Length == 1 ? firstLetters : firstLetters?.Substring(0, 2) ?? "";
+            return firstLetters?.Length <= 1 ? firstLetters : firstLetters?.Substring(0, 2) ?? "";
         }
 
         public string GetPortraitColorByName(string name)

@@ -180,8 +180,8 @@ public class PropertyService(IPropertyRepository propertyRepository, IObjectProp
     }
 
     /// <summary>
-    /// Runs only when the X-Mimerex-Language header is present. Numbers are parsed in the person's
-    /// locale and reformatted with the property's precision.
+    /// Runs only when the X-Mimerex-Language header is present. Stored numbers are parsed in the
+    /// invariant culture and reformatted with the property's precision.
     /// </summary>
     private IEnumerable<ObjectProperty> GetLocalizedDoubleValues(IEnumerable<ObjectProperty> properties)
     {
@@ -192,13 +192,12 @@ public class PropertyService(IPropertyRepository propertyRepository, IObjectProp
             return properties;
         
         var locale = PersonPrincipal.CurrentPersonLocaleOrDefault;
-        var cultureInfo = CultureInfo.GetCultureInfo(locale);
 
         foreach (var p in properties)
         {
             if (!string.IsNullOrWhiteSpace(p.Value) &&
                 p.DataType != null && p.DataType.Equals("number", StringComparison.OrdinalIgnoreCase) &&
-                double.TryParse(p.Value, NumberStyles.Number, cultureInfo, out var numberValue))
+                double.TryParse(p.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out var numberValue))
             {
                 // A formatting failure leaves the original string in place.
                 try

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.OData.Deltas;
 using Microsoft.Extensions.DependencyInjection;
 using Mimerex.RestApi.Controllers;
 using Mimerex.RestApi.Exceptions;
@@ -47,6 +48,29 @@ public class TicketsTests(ProgramProvider program)
 
         Assert.Throws<NotFoundException>(() => program.Controller<TicketsController>(scope, requesterId, "Tickets")
             .Solver(ticketId + 1000, new ChangeSolver { SolverId = managerId }));
+    }
+
+    [Fact]
+    public async Task APatchOfTheNameLeavesTheTicketsInternalTarget()
+    {
+        int requesterId = program.NewPerson("requester 2");
+        int serviceId = NewService(requesterId);
+        using var scope = program.Services.CreateScope();
+
+        program.Scalar("INSERT dbo.tHdTicketCust (liHdTicketId) SELECT NextTicketId FROM dbo.TicketSequence; SELECT 1");
+        await program.Controller<TicketsController>(scope, requesterId, "Tickets")
+            .Post(new CreateTicket { ServiceId = serviceId, Name = "Monitor flickers", DescriptionHtml = "<p>Desk 4</p>", Requester = new UserBase { Id = requesterId } });
+        int ticketId = program.Scalar("SELECT MAX(iHdTicketId) FROM dbo.tHdTicket");
+        var deadline = new DateTime(2030, 1, 15, 8, 0, 0);
+        program.Scalar("UPDATE dbo.tHdTicket SET InternalTarget = N'Order a cable', InternalTargetDeadline = @deadline WHERE iHdTicketId = @id; SELECT 1", ("@id", ticketId), ("@deadline", deadline));
+
+        // The request names the ticket's name only.
+        var change = new Delta<UpdateTicket>();
+        change.TrySetPropertyValue(nameof(UpdateTicket.Name), "Monitor flickers at desk 4");
+        await program.Controller<TicketsController>(scope, requesterId, "Tickets").Patch(ticketId, change);
+
+        Assert.Equal(1, program.Scalar(@"SELECT COUNT(*) FROM dbo.tHdTicket WHERE iHdTicketId = @id AND sHdTicket = N'Monitor flickers at desk 4'
+            AND InternalTarget = N'Order a cable' AND InternalTargetDeadline = @deadline", ("@id", ticketId), ("@deadline", deadline)));
     }
 
     private int NewService(int requesterId)

@@ -335,8 +335,9 @@ delete NewTicketFormSection where SectionId = @sectionId and id not in @sections
 
         /// <summary>
         /// Documents attached to a removed block are deleted first, because they are found through
-        /// the block rows. An empty textBlocksToPersevere removes all blocks of the section and
-        /// their documents.
+        /// the block rows, and so are documents of a kept block that documentsToPersevere does not
+        /// list. An empty textBlocksToPersevere removes all blocks of the section and their
+        /// documents.
         /// </summary>
         public async Task DeleteTextBlocksAsync(int sectionId, IEnumerable<int> textBlocksToPersevere, IEnumerable<int> documentsToPersevere, CancellationToken cancellationToken)
         {
@@ -344,8 +345,8 @@ delete NewTicketFormSection where SectionId = @sectionId and id not in @sections
             {
                 var sql = @"
                         delete from tDocument where NewTicketFormTextBlockId in (
-						    select id from NewTicketFormTextBlock T where T.SectionId = @sectionId and T.id not in @textBlocksToPersevere
-					    );
+						    select id from NewTicketFormTextBlock T where T.SectionId = @sectionId
+					    ) and (NewTicketFormTextBlockId not in @textBlocksToPersevere or iDocumentId not in @documentsToPersevere);
                         delete tb
                         from NewTicketFormTextBlock tb
                         where tb.SectionId = @sectionId and tb.id not in @textBlocksToPersevere";
@@ -354,7 +355,8 @@ delete NewTicketFormSection where SectionId = @sectionId and id not in @sections
                     new
                     {
                         sectionId = sectionId,
-                        textBlocksToPersevere = textBlocksToPersevere
+                        textBlocksToPersevere = textBlocksToPersevere,
+                        documentsToPersevere = documentsToPersevere
                     },
                     transaction: scope.Transaction,
                     cancellationToken: cancellationToken));

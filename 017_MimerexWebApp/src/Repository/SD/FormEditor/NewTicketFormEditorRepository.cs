@@ -432,11 +432,10 @@ left join
         }
 
         /// <summary>
-        /// Returns true when some class linked to one of the given sections is linked to no other
+        /// Returns true when some class linked to one of the given sections is not linked to every
         /// given section. With fewer than two sections there is nothing to compare, so the result
         /// is false. Example: section 1 has {A, B} and section 2 has {A}. B is unmatched, so the
-        /// result is true. A class shared by any two of the sections counts as matched, even if a
-        /// third section lacks it.
+        /// result is true.
         /// </summary>
         public async Task<bool> HaveNodeClassesDifferencesAsync(IEnumerable<int> sectionIds, CancellationToken cancellationToken)
         {
@@ -451,9 +450,9 @@ left join
                 // TOP 1 limits the result to zero or one row. One row means a difference exists.
                 string sql = @"select TOP 1 1 from HdSectionNodeClass where NodeClassId not in (
 
-SELECT e1.NodeClassId FROM HdSectionNodeClass e1, HdSectionNodeClass e2 
-WHERE e1.NodeClassId = e2.NodeClassId 
-AND e1.HdSectionId != e2.HdSectionId and e1.HdSectionId in @sectionsId and e2.HdSectionId in @sectionsId)
+SELECT NodeClassId FROM HdSectionNodeClass 
+WHERE HdSectionId in @sectionsId 
+GROUP BY NodeClassId HAVING COUNT(DISTINCT HdSectionId) = (SELECT COUNT(*) FROM tHdSection WHERE iHdSectionId in @sectionsId))
 
 and HdSectionId in @sectionsId";
 

@@ -121,7 +121,7 @@ select
 		 WHEN T.ColumnId in (select ColumnId from TicketTypeColumn where TicketTypeId = @typeId) THEN 3 ELSE 4 END as [Type]
 from NewTicketFormColumn T
 join tColumn C on T.ColumnId = C.iColumnId
-join TicketState TS on TS.TicketTypeId =  @typeId and TS.TicketStateBehaviorId = @behaviour
+join TicketState TS on TS.TicketTypeId =  @typeId and TS.TicketStateBehaviorId = @behaviour and TS.Removed IS NULL
 where T.SectionId = @sectionId and C.Removed is null
 ", new { sectionId, typeId, behaviour = TicketStateBehavior.BehaviorId.NewTicket }, scope.Transaction)
     .DistinctBy(x => x.Id)

@@ -46,7 +46,7 @@ namespace Mimerex.Service.Repository
                 )
 
                 INSERT INTO #TempHdSection (iHdSectionId, sHdSection, TicketTypeId)
-                SELECT 
+                SELECT DISTINCT
                     S.iHdSectionId,
                     S.sHdSection,
                     S.TicketTypeId

@@ -409,6 +409,11 @@ order by IsHidden, className, name";
                     order by " + (isComputer ? "C.bComputer desc" : "Name");
             }
 
+            if (string.IsNullOrEmpty(sql))
+            {
+                return [];
+            }
+
             return await scope.Connection
                 .QueryAsync<SuggestNodeModel>(
                     new CommandDefinition(
@@ -634,8 +639,8 @@ order by nd.lvl desc, h.dteDateTime desc";
 					) kr on kr.KindId=k.intKindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
 							") + @"
 					where intNodeId = @objectId
-					order by orderKey, tooltipRow
-				) sub";
+				) sub
+				order by sub.orderKey, sub.tooltipRow";
 
             using ScopeInfo scope = ConnectionScope.Get();
             return scope.Connection.Query<string>(sql, new { objectId, localeId, personId, nodeClassText = Resources.Localization.NodeKind }, scope.Transaction, buffered: true);

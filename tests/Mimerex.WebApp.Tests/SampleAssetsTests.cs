@@ -45,6 +45,18 @@ public class SampleAssetsTests
     }
 
     [Fact]
+    public void LinkDiagramHealthRefresh_GivesTheSampleServersData()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int server1 = Id(site, "SELECT NodeId FROM dbo.NodeCust WHERE Hostname = N'Server1 (Sample)'");
+
+        var result = (Microsoft.AspNetCore.Mvc.JsonResult)site.Controller<LinkDiagramController>().RefreshHealth([server1]);
+        var vertices = ((IEnumerable<LinkDiagramDataVertex>)result.Value!).ToList();
+
+        Assert.Equal(server1.ToString(), Assert.Single(vertices).id);
+    }
+
+    [Fact]
     public async Task LicencePicker_ListsTheProductsLicencesForASampleComputer()
     {
         using var site = FreshSiteRecordsTests.Registered();

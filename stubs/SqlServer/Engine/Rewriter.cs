@@ -358,7 +358,7 @@ namespace SqlServerStandIn.Engine
 				return Quote(ids[0].Value);
 			}
 			var q = ids[ids.Count - 2].Value;
-			if (LateralAliases.ContainsKey(q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
+			if (LateralAliases.ContainsKey(q) && !OutsideLateralQuery(c, q)) return $"json_extract({Quote(q)}.value, {Lit("$.\"" + ids[^1].Value + "\"")})";
 			if (DeletedLookup != null && q.Equals("deleted", StringComparison.OrdinalIgnoreCase)) return string.Format(DeletedLookup, Quote(ids[^1].Value));
 			if (Pseudo != null && Pseudo.Contains(q.ToLowerInvariant())) return Quote(ids[^1].Value);
 			return Quote(Qualifier(q)) + "." + Quote(ids[^1].Value);
@@ -523,6 +523,10 @@ namespace SqlServerStandIn.Engine
 			}
 			return found;
 		}
+
+		/// <summary>Whether a column lies outside the query whose FROM holds the APPLY of that alias, so the alias there names another table.</summary>
+		bool OutsideLateralQuery(ColumnReferenceExpression c, string alias) =>
+			LateralSpans.TryGetValue(alias, out var span) && c.ScriptTokenStream == Tokens && (c.FirstTokenIndex < span.queryFirst || c.FirstTokenIndex > span.queryLast);
 
 		/// <summary>Alias, column names and SQL of an APPLY right side (a derived table or a table function).</summary>
 		(string alias, List<string> columns, string query)? Lateral(TableReference second)

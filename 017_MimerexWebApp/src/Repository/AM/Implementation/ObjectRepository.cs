@@ -628,15 +628,14 @@ order by nd.lvl desc, h.dteDateTime desc";
                     join ClassKind ck on n.lintClassId = ck.ClassId
 					join vKindLoc k on k.intKindId = ck.KindId and k.KindLocaleId = @localeId
                     join @props props on props.NodeId = n.intNodeId and props.KindId = ck.KindId
-					" + (isAdmin ? "" : @"join (
+					" + (isAdmin ? "" : @"cross apply (
 						select
-							kr.KindId,
-							kr.ClassId
-						from KindRight kr 
-							join tRolePerson rp on rp.liRolePersonRoleId=kr.RoleId and rp.liRolePersonPersonId=@personId
-						group by kr.KindId,kr.ClassId, kr.CanRead
-						having max(kr.CanRead)=1
-					) kr on kr.KindId=k.intKindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
+							[Read] = MAX(r.CanRead)
+						from KindRight r 
+							join tRolePerson rp on rp.liRolePersonRoleId=r.RoleId and rp.liRolePersonPersonId=@personId
+						where r.KindId=k.intKindId and (r.ClassId is null or r.ClassId=n.lintClassId) and r.CanRead=1
+						having max(r.CanRead)=1
+					) kr
 							") + @"
 					where intNodeId = @objectId
 				) sub
@@ -828,16 +827,14 @@ where lower(nc.Hostname) in @computerNames";
         left join @parentProps pp on pp.KindId = np.KindId
         left join tblDict d on n.lintClassId = d.lintClassId               
         {(isAmAdmin ? "cross join (select 1 AS [Modify]) kr" : @"
-        join (
+        cross apply (
             select
-                kr.KindId,
-                kr.ClassId,
-                [Modify] = MAX(kr.CanModify)
-            from KindRight kr 
-                join tRolePerson rp on rp.liRolePersonRoleId=kr.RoleId and rp.liRolePersonPersonId=@personId
-            group by kr.KindId,kr.ClassId, kr.CanRead
-            having max(kr.CanRead)=1
-        ) kr on kr.KindId=np.KindId and (kr.ClassId is null or kr.ClassId=n.lintClassId)
+                [Modify] = MAX(r.CanModify)
+            from KindRight r 
+                join tRolePerson rp on rp.liRolePersonRoleId=r.RoleId and rp.liRolePersonPersonId=@personId
+            where r.KindId=np.KindId and (r.ClassId is null or r.ClassId=n.lintClassId) and r.CanRead=1
+            having max(r.CanRead)=1
+        ) kr
         ")}
         join vKindLoc k on np.KindId = k.intKindId and k.KindLocaleId = @localeId 
         join KindDataType kdt on k.KindDataTypeId = kdt.KindDataTypeId

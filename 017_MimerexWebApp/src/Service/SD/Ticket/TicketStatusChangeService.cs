@@ -392,9 +392,10 @@ namespace Mimerex.WebApp.Service.SD.Ticket
 
                 // Text blocks use inclusive bounds while columns use exclusive ones, so a block
                 // whose order equals a section boundary can appear in two sections. The second
-                // clause keeps blocks when sections are out of order or share an order.
+                // clause keeps blocks when sections are out of order or share an order, and every
+                // later block in the last section.
                 var texts = textBlocks
-                    .Where(t => t.Order >= section.Order && (t.Order <= nextSectionOrder || section.Order >= nextSectionOrder))
+                    .Where(t => t.Order >= section.Order && (t.Order <= nextSectionOrder || section.Order >= nextSectionOrder || nextSection == null))
                     .ToList();
 
                 NewTicketFormSectionModel model = new NewTicketFormSectionModel()

@@ -45,4 +45,19 @@ public class FormEditorForSeveralServicesTests
         Assert.Equal("2: Details 1, 3: Details 1", site.Scalar("SELECT STRING_AGG(CONCAT(iHdSectionId, ': ', DescriptionFieldName, ' ', UseDescriptionFieldName), ', ') WITHIN GROUP (ORDER BY iHdSectionId) FROM dbo.tHdSection WHERE iHdSectionId IN (2, 3)"));
         Assert.Equal("PopupEmpty", landed.ControllerName);
     }
+
+    [Fact]
+    public async Task SameTextBlockOfBothServices_Saved_StaysOnEachServicesForm()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        // the same text block on both forms; the editor for both shows (and saves) the first service's
+        string Block(int service) => Convert.ToString(site.Scalar("INSERT dbo.NewTicketFormTextBlock (SectionId, [Order], ColSpan, [Column], TextHtml) OUTPUT INSERTED.id VALUES (@service, 0, 2, 0, N'<p>Read the manual first</p>')", ("@service", service)))!;
+        string first = Block(2);
+        Block(3);
+
+        await site.Controller<FormEditorController>().SaveStateFormAsync("{\"Mode\":\"Service\",\"SectionIds\":[2,3],\"ObjectClasses\":[],\"FormItems\":[{\"$type\":\"Mimerex.WebApp.Models.Sections.FormEditor.TextBlockModel, Mimerex.WebApp\",\"Id\":" + first
+            + ",\"Order\":0,\"Column\":0,\"ColSpan\":2,\"TextHtml\":\"<p>Read the manual first</p>\"}]}", CancellationToken.None);
+
+        Assert.Equal("2: <p>Read the manual first</p>, 3: <p>Read the manual first</p>", site.Scalar("SELECT STRING_AGG(CONCAT(SectionId, ': ', TextHtml), ', ') WITHIN GROUP (ORDER BY SectionId) FROM dbo.NewTicketFormTextBlock WHERE SectionId IN (2, 3)"));
+    }
 }

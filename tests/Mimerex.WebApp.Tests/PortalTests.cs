@@ -47,6 +47,36 @@ public class PortalTests
     }
 
     [Fact]
+    public async Task ServiceFormWithoutAttachments_SentToCreateTicket_StoresTheRequest()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tSlaRights (liHdSectionId, liSlaRightsSlaId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (2, 3, @person, 1)", ("@person", site.PersonId));
+        // the service's form as the form editor stores it with only the subject and the description
+        site.Scalar(@"INSERT dbo.NewTicketFormColumn (SectionId, ColumnId, [Order], [Column], Required)
+            SELECT 2, iColumnId, CASE sColumn WHEN N'sHdTicket' THEN 0 ELSE 1 END, 0, 0 FROM dbo.tColumn WHERE sTable = N'tHdTicket' AND sColumn IN (N'sHdTicket', N'@Description'); SELECT 0");
+
+        var block = (JsonResult)await site.Controller<PortalController>().GetCatalogBlockAsync(2, PortalBlockType.Form, null, 2, default);
+        string html = (string)block.Value!.GetType().GetProperty("html")!.GetValue(block.Value)!;
+        Assert.DoesNotContain("Attachments.UniqueUploadId", html);
+        var form = Regex.Matches(html, "<input\\b[^>]*?\\bname=\"([^\"]+)\"[^>]*?\\bvalue=\"([^\"]*)\"[^>]*>")
+            .Where(m => !m.Value.Contains("type=\"checkbox\"") || m.Value.Contains("checked"))
+            .GroupBy(m => WebUtility.HtmlDecode(m.Groups[1].Value), m => WebUtility.HtmlDecode(m.Groups[2].Value))
+            .ToDictionary(g => g.Key, g => new StringValues(g.ToArray()));
+        form["sHdTicket"] = "Monitor flickers";
+        site.HttpContext.Request.Method = "POST";
+        site.HttpContext.Request.ContentType = "application/x-www-form-urlencoded";
+        site.HttpContext.Request.Form = new FormCollection(form);
+        var portal = site.Controller<PortalController>();
+        var posted = new NewTicketFromCatalogViewModel();
+        await portal.TryUpdateModelAsync(posted, "", new FormValueProvider(BindingSource.Form, site.HttpContext.Request.Form, CultureInfo.InvariantCulture));
+
+        var created = (JsonResult)await portal.CreateTicket(posted, default);
+
+        int ticketId = (int)created.Value!.GetType().GetProperty("href")!.GetValue(created.Value)!;
+        Assert.Equal(2, Convert.ToInt32(site.Scalar("SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = @id AND sHdTicket = N'Monitor flickers'", ("@id", ticketId))));
+    }
+
+    [Fact]
     public async Task OpenedArticle_CountsAView()
     {
         using var site = new ViewRendering();

@@ -222,7 +222,8 @@ namespace Mimerex.RestApi.Repositories.Common
             JOIN tAccount o on oids.id = o.iAccountId
             JOIN tAccountCust {CustTableName} on oids.id=customItems.liAccountId
             LEFT JOIN tAddress a1 on o.AddressId=a1.id
-            LEFT JOIN tAddress a2 on o.Address2Id=a2.id";
+            LEFT JOIN tAddress a2 on o.Address2Id=a2.id
+            ORDER BY {queryParams.OrderBy}";
         }
 
         /// <summary>

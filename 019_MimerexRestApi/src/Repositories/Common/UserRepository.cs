@@ -266,7 +266,7 @@ namespace Mimerex.RestApi.Repositories.Common
 
             WITH UserIds AS 
             (
-            SELECT id, Total FROM
+            SELECT id, Total, ROW_NUMBER() OVER(ORDER BY {queryParams.OrderBy}) as RowNum FROM
             (
 	            SELECT *, {(queryParams.Count ? "COUNT(*) OVER()" : "NULL")} as Total FROM
 	            (
@@ -303,6 +303,7 @@ namespace Mimerex.RestApi.Repositories.Common
             LEFT JOIN tAccount a on p.liAccountId=a.iAccountId
             {(useAmId ? "LEFT JOIN vAssetUserPerson v ON v.PersonId = p.iPersonId" : "")}
              {(checkRights ? "" : "JOIN tPersonCust customItems on customItems.liPersonId=p.iPersonId")}
+            ORDER BY uids.RowNum
             
             {(jointableWithSearchResults ? SearchQueryPartDropTable() : string.Empty)}";
 

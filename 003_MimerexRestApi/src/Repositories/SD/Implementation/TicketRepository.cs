@@ -220,7 +220,7 @@ namespace Mimerex.Rest.Api.Repositories.SD.Implementation
             {SearchQueryPart(queryParams)}
             WITH TicketIds AS 
             (
-            SELECT Id, Total FROM 
+            SELECT Id, Total, ROW_NUMBER() OVER(ORDER BY {queryParams.OrderBy}) customRowOrder FROM 
 	            (
 	            SELECT *, {(queryParams.Count ? "COUNT(*) OVER()" : "NULL")} as Total FROM
                    (
@@ -353,7 +353,8 @@ namespace Mimerex.Rest.Api.Repositories.SD.Implementation
 		        LEFT JOIN TicketTagTypeLoc TTTL ON TTTL.TicketTagTypeId = TTT.id and TTTL.LocaleId = @localeId
                 LEFT JOIN TicketAlert TALE ON TALE.id = t.TopTicketAlertId
                 LEFT JOIN TicketAlertTypeLoc TATL ON TATL.TicketAlertTypeId = TALE.TicketAlertTypeId AND TATL.LocaleId=@localeId
-                LEFT JOIN TicketAlertSeverityLoc TASL ON TASL.TicketAlertSeverityId = TALE.SeverityId AND TASL.LocaleId=@localeId;
+                LEFT JOIN TicketAlertSeverityLoc TASL ON TASL.TicketAlertSeverityId = TALE.SeverityId AND TASL.LocaleId=@localeId
+            ORDER BY customRowOrder;
             {SearchQueryPartDropTable(queryParams)}
             ";
         }

@@ -24,24 +24,8 @@ public class PortalTests
         using var site = new ViewRendering();
         site.Scalar("INSERT dbo.tSlaRights (liHdSectionId, liSlaRightsSlaId, liSlaRightsPersonId, bSlaRightsDefault) VALUES (2, 3, @person, 1)", ("@person", site.PersonId));
 
-        var block = (JsonResult)await site.Controller<PortalController>().GetCatalogBlockAsync(2, PortalBlockType.Form, null, 2, default);
-        string html = (string)block.Value!.GetType().GetProperty("html")!.GetValue(block.Value)!;
-        // the form's fields as the browser sends them (an unchecked box not), the subject filled in
-        var form = Regex.Matches(html, "<input\\b[^>]*?\\bname=\"([^\"]+)\"[^>]*?\\bvalue=\"([^\"]*)\"[^>]*>")
-            .Where(m => !m.Value.Contains("type=\"checkbox\"") || m.Value.Contains("checked"))
-            .GroupBy(m => WebUtility.HtmlDecode(m.Groups[1].Value), m => WebUtility.HtmlDecode(m.Groups[2].Value))
-            .ToDictionary(g => g.Key, g => new StringValues(g.ToArray()));
-        form["sHdTicket"] = "Printer does not print";
-        site.HttpContext.Request.Method = "POST";
-        site.HttpContext.Request.ContentType = "application/x-www-form-urlencoded";
-        site.HttpContext.Request.Form = new FormCollection(form);
-        var portal = site.Controller<PortalController>();
-        var posted = new NewTicketFromCatalogViewModel();
-        await portal.TryUpdateModelAsync(posted, "", new FormValueProvider(BindingSource.Form, site.HttpContext.Request.Form, CultureInfo.InvariantCulture));
+        var (_, ticketId) = await SendServiceFormAsync(site, "Printer does not print");
 
-        var created = (JsonResult)await portal.CreateTicket(posted, default);
-
-        int ticketId = (int)created.Value!.GetType().GetProperty("href")!.GetValue(created.Value)!;
         Assert.Equal(2, Convert.ToInt32(site.Scalar("SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = @id AND sHdTicket = N'Printer does not print' AND liHdTicketUserPersonId = @person",
             ("@id", ticketId), ("@person", site.PersonId))));
     }
@@ -55,14 +39,25 @@ public class PortalTests
         site.Scalar(@"INSERT dbo.NewTicketFormColumn (SectionId, ColumnId, [Order], [Column], Required)
             SELECT 2, iColumnId, CASE sColumn WHEN N'sHdTicket' THEN 0 ELSE 1 END, 0, 0 FROM dbo.tColumn WHERE sTable = N'tHdTicket' AND sColumn IN (N'sHdTicket', N'@Description'); SELECT 0");
 
+        var (html, ticketId) = await SendServiceFormAsync(site, "Monitor flickers");
+
+        Assert.DoesNotContain("Attachments.UniqueUploadId", html);
+        Assert.Equal(2, Convert.ToInt32(site.Scalar("SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = @id AND sHdTicket = N'Monitor flickers'", ("@id", ticketId))));
+    }
+
+    /// <summary>
+    /// Service 2's form as GetCatalogBlock gives it, sent to CreateTicket as the browser sends it
+    /// (an unchecked box not) with the subject filled in: the form's html and the new ticket's id.
+    /// </summary>
+    static async Task<(string html, int ticketId)> SendServiceFormAsync(ViewRendering site, string subject)
+    {
         var block = (JsonResult)await site.Controller<PortalController>().GetCatalogBlockAsync(2, PortalBlockType.Form, null, 2, default);
         string html = (string)block.Value!.GetType().GetProperty("html")!.GetValue(block.Value)!;
-        Assert.DoesNotContain("Attachments.UniqueUploadId", html);
         var form = Regex.Matches(html, "<input\\b[^>]*?\\bname=\"([^\"]+)\"[^>]*?\\bvalue=\"([^\"]*)\"[^>]*>")
             .Where(m => !m.Value.Contains("type=\"checkbox\"") || m.Value.Contains("checked"))
             .GroupBy(m => WebUtility.HtmlDecode(m.Groups[1].Value), m => WebUtility.HtmlDecode(m.Groups[2].Value))
             .ToDictionary(g => g.Key, g => new StringValues(g.ToArray()));
-        form["sHdTicket"] = "Monitor flickers";
+        form["sHdTicket"] = subject;
         site.HttpContext.Request.Method = "POST";
         site.HttpContext.Request.ContentType = "application/x-www-form-urlencoded";
         site.HttpContext.Request.Form = new FormCollection(form);
@@ -71,9 +66,7 @@ public class PortalTests
         await portal.TryUpdateModelAsync(posted, "", new FormValueProvider(BindingSource.Form, site.HttpContext.Request.Form, CultureInfo.InvariantCulture));
 
         var created = (JsonResult)await portal.CreateTicket(posted, default);
-
-        int ticketId = (int)created.Value!.GetType().GetProperty("href")!.GetValue(created.Value)!;
-        Assert.Equal(2, Convert.ToInt32(site.Scalar("SELECT liHdTicketHdSectionId FROM dbo.tHdTicket WHERE iHdTicketId = @id AND sHdTicket = N'Monitor flickers'", ("@id", ticketId))));
+        return (html, (int)created.Value!.GetType().GetProperty("href")!.GetValue(created.Value)!);
     }
 
     [Fact]

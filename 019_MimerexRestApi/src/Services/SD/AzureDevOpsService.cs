@@ -313,7 +313,7 @@ public class AzureDevOpsService : BaseService, IAzureDevOpsService
 
             try
             {
-                var attachment = await DownloadImageAsAttachment(url, IsDevOpsHost(url, settings.Url) ? pat : string.Empty);
+                var attachment = await DownloadImageAsAttachment(url, pat);
                 if (attachment is not null)
                 {
                     attachments.Add(attachment);

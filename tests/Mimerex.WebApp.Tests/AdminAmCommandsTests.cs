@@ -7,7 +7,7 @@ using Xunit;
 namespace Mimerex.WebApp.Tests;
 
 /// <summary>
-/// The C# the administration lists' commands reach (issue 49), through the site's own controllers
+/// The C# the administration lists' commands reach, through the site's own controllers
 /// behind the licence check: what a selection needs from a grid's rows and what a command posts.
 /// </summary>
 public class AdminAmCommandsTests

@@ -65,7 +65,7 @@ internal partial class ObjectPrintService(
     printModel.NodeIds = this.FilterPersonalMonitors(printModel.NodeIds);
     string html;
     PrintPreviewXmlInfo printPreviewXmlInfo;
-    if (templateDocs.Any<tDocument>((Func<tDocument, bool>) (x => x.sDocument.ToLower().EndsWith(".rep"))))
+    if (templateDocs.Any(x => x.sDocument.ToLower().EndsWith(".rep")))
     {
       (html, printPreviewXmlInfo) = this.FillRepTemplate(printModel, templateDocs);
     }
@@ -77,7 +77,7 @@ internal partial class ObjectPrintService(
     string signLine = ".........................................";
     html = html.Replace("@Model.Originator.Signature", addSignButton ? signButton : signLine);
     html = html.Replace("@Model.Receiver.Signature", addSignButton ? signButton : signLine);
-      return new ValueTuple<string, PrintPreviewXmlInfo>(html, printPreviewXmlInfo);
+      return (html, printPreviewXmlInfo);
   }
 
   public byte[] HtmlToPdfConverter(GeneratePdfModel model)
@@ -92,7 +92,7 @@ internal partial class ObjectPrintService(
         scope.BeginTransaction(new IsolationLevel?(), false);
         if (this.activationKeyService.IsModuleActivated(ModuleId.ModuleAmSignLabelAsset) && (model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInner || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary) && (model.TransferConfirmType == 4 || model.TransferConfirmType == 1 && model.GenerateNewDocument))
         {
-          List<tblKindValue> valueList = this.objectPropertyService.GetValueList(0, 191).ToList<tblKindValue>();
+          List<tblKindValue> valueList = this.objectPropertyService.GetValueList(0, 191).ToList();
           foreach (int nodeId in model.ObjectIds.ToIntList(','))
           {
             tblNode node = this.objectService.GetById(model.CreatorId, nodeId);
@@ -102,7 +102,7 @@ internal partial class ObjectPrintService(
           }
         }
         tblDocument document = new tblDocument();
-        document.Name = string.IsNullOrEmpty(model.DocumentNumber) ? LocalizationResources.TransferProtocol : (string) null;
+        document.Name = string.IsNullOrEmpty(model.DocumentNumber) ? LocalizationResources.TransferProtocol : null;
         document.IdNumber = model.DocumentNumber;
         document.lintDocumentKindId = new int?(2);
         document.txtMemo = model.Text;
@@ -114,7 +114,7 @@ internal partial class ObjectPrintService(
         document.TransferConfirmTypeId = model.TransferConfirmType;
         document.DocumentFolderId = model.DocumentFolderId;
         document.SummaryProtocol = model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary;
-        document.HtmlText = model.TransferConfirmType == 2 ? model.Html : (string) null;
+        document.HtmlText = model.TransferConfirmType == 2 ? model.Html : null;
         if (model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInner || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.ReturnInner)
         {
           int srcNodeId = document.lintSrcNodeId.GetValueOrDefault();
@@ -153,14 +153,14 @@ internal partial class ObjectPrintService(
         this.documentRepository.Insert(pdfDocument);
         List<int> linkedIds = new List<int>();
         if (model.ObjectIds != null)
-          linkedIds = ((IEnumerable<string>) model.ObjectIds.Split(',')).Select<string, int>(new Func<string, int>(int.Parse)).ToList<int>();
-        if (linkedIds.Any<int>() && (model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInner || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.ReturnInner))
+          linkedIds = model.ObjectIds.Split(',').Select(int.Parse).ToList();
+        if (linkedIds.Any() && (model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInner || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.ReturnInner))
         {
-          int nodeId = linkedIds.First<int>();
+          int nodeId = linkedIds.First();
           IEnumerable<int> entrustedIds = this.objectPrintRepository.GetEntrustedIds(nodeId);
-          linkedIds = linkedIds.Union<int>(entrustedIds).ToList<int>();
+          linkedIds = linkedIds.Union(entrustedIds).ToList();
           IEnumerable<int> responsibleIds = this.objectPrintRepository.GetReponsibleIds(nodeId);
-          linkedIds = linkedIds.Union<int>(responsibleIds).ToList<int>();
+          linkedIds = linkedIds.Union(responsibleIds).ToList();
         }
         int sourceId = document.lintSrcNodeId.GetValueOrDefault();
         if (sourceId > 0 && !linkedIds.Contains(sourceId))
@@ -196,7 +196,7 @@ internal partial class ObjectPrintService(
     {
       string pdfHtmlFooter = "\r\n            <div style='width: 100%; text-align: center; font-size: 16px; font-family: Arial; line-height: 1.5; color: gray;'>\r\n                {page_number}/{total_pages}\r\n            </div>";
       htmlToPdf.Document.DisplayHeaderFooter = false;
-      htmlToPdf.Document.PdfHtmlHeader.Html = (string) null;
+      htmlToPdf.Document.PdfHtmlHeader.Html = null;
       htmlToPdf.Document.PdfHtmlHeader.Height = 0;
       htmlToPdf.Document.PdfHtmlFooter.Html = pdfHtmlFooter;
       htmlToPdf.Document.PdfHtmlFooter.Height = 30;
@@ -207,12 +207,12 @@ internal partial class ObjectPrintService(
   public string GetNewDocumentNumber(int sequenceId)
   {
     Log.Trace("{SequenceId}", sequenceId);
-    return sequenceId != 0 ? this.objectPropertyRepository.GetNextSeqValue(sequenceId) : (string) null;
+    return sequenceId != 0 ? this.objectPropertyRepository.GetNextSeqValue(sequenceId) : null;
   }
 
   private (string, PrintPreviewXmlInfo) FillRepTemplate(ObjectsPrintModel printModel, IEnumerable<tDocument> templateDocs)
   {
-    tDocument webDoc = templateDocs.FirstOrDefault<tDocument>((Func<tDocument, bool>) (x => x.sDocument.ToLower() == "web.html"));
+    tDocument webDoc = templateDocs.FirstOrDefault(x => x.sDocument.ToLower() == "web.html");
     string input = webDoc != null ? Encoding.Default.GetString(webDoc.oDocument) : this.propertyRepository.AssetManagement_PrintTemplateHtml.Value;
     PrintPreviewXmlInfo previewXmlInfo = new PrintPreviewXmlInfo();
     foreach (object obj in Regex.Matches(input, "(\\[\\$.+?\\$\\])"))
@@ -227,9 +227,9 @@ internal partial class ObjectPrintService(
         string templateVariableName = key.Substring(2, key.Length - 4);
         tDocument templateDoc;
         if (key.Contains('.'))
-          templateDoc = templateDocs.FirstOrDefault<tDocument>((Func<tDocument, bool>) (x => x.sDocument.ToLower() == templateVariableName.ToLower()));
+          templateDoc = templateDocs.FirstOrDefault(x => x.sDocument.ToLower() == templateVariableName.ToLower());
         else
-          templateDoc = templateDocs.FirstOrDefault<tDocument>((Func<tDocument, bool>) (x => x.sDocument.ToLower().EndsWith(templateVariableName.ToLower())));
+          templateDoc = templateDocs.FirstOrDefault(x => x.sDocument.ToLower().EndsWith(templateVariableName.ToLower()));
         if (templateDoc != null)
         {
           if (templateDoc.sDocument.ToLower().EndsWith("xsl"))
@@ -256,16 +256,16 @@ internal partial class ObjectPrintService(
       Text = printModel.Text,
       IssuedDate = printModel.IssueDate
     };
-    tDocument htmlDoc = templateDocs.FirstOrDefault<tDocument>((Func<tDocument, bool>) (d => d.sDocument.ToLower().EndsWith(".htm") || d.sDocument.ToLower().EndsWith(".html")));
+    tDocument htmlDoc = templateDocs.FirstOrDefault(d => d.sDocument.ToLower().EndsWith(".htm") || d.sDocument.ToLower().EndsWith(".html"));
     if (htmlDoc == null)
       return (string.Empty, previewXmlInfo);
-    tDocument logoDoc = templateDocs.FirstOrDefault<tDocument>((Func<tDocument, bool>) (d => d.sDocument.ToLower() == "logo.png" && d.sDocumentContentType.ToLower().StartsWith("image")));
+    tDocument logoDoc = templateDocs.FirstOrDefault(d => d.sDocument.ToLower() == "logo.png" && d.sDocumentContentType.ToLower().StartsWith("image"));
     string logoHtml = string.Empty;
     if (logoDoc != null)
       logoHtml = $"<image src=\"data:{logoDoc.sDocumentContentType};base64,{Convert.ToBase64String(logoDoc.oDocument)}\" alt=\"Company Logo\" />";
     HtmlTemplate htmlTemplate = new HtmlTemplate(htmlDoc.oDocument);
       string html = this.GetHtml(htmlTemplate, printModel, logoHtml);
-      return new ValueTuple<string, PrintPreviewXmlInfo>(html, previewXmlInfo);
+      return (html, previewXmlInfo);
   }
 
   private (string, PrintPreviewXmlInfo) FillXslTemplate(
@@ -279,10 +279,10 @@ internal partial class ObjectPrintService(
       xsl = xsl.Remove(0, preamble.Length);
     XDocument xdocument = XDocument.Parse(outerXml);
     PrintPreviewXmlInfo printPreviewXmlInfo = new PrintPreviewXmlInfo();
-    XElement numberElement = xdocument.Descendants().Where<XElement>((Func<XElement, bool>) (x => x.Name.LocalName.ToLower() == "number")).FirstOrDefault<XElement>();
+    XElement numberElement = xdocument.Descendants().Where(x => x.Name.LocalName.ToLower() == "number").FirstOrDefault();
     if (numberElement != null)
       printPreviewXmlInfo.DocumentNumber = numberElement.Value;
-    XElement textElement = xdocument.Descendants().Where<XElement>((Func<XElement, bool>) (x => x.Name.LocalName.ToLower() == "text")).FirstOrDefault<XElement>();
+    XElement textElement = xdocument.Descendants().Where(x => x.Name.LocalName.ToLower() == "text").FirstOrDefault();
     if (textElement != null)
       printPreviewXmlInfo.Text = textElement.Value;
     printPreviewXmlInfo.IssuedDate = printModel.IssueDate;
@@ -309,7 +309,7 @@ internal partial class ObjectPrintService(
         }
       }
     }
-      return new ValueTuple<string, PrintPreviewXmlInfo>(stringBuilder.ToString(), printPreviewXmlInfo);
+      return (stringBuilder.ToString(), printPreviewXmlInfo);
   }
 
   private XmlDocument GetXmlData(ObjectsPrintModel printModel)
@@ -362,7 +362,7 @@ internal partial class ObjectPrintService(
     int allFlags = 0;
     foreach (ObjectsPrintModel.Flag flag in printModel.FlagList)
     {
-      int flagValue = Convert.ToInt32((object) flag);
+      int flagValue = Convert.ToInt32(flag);
       allFlags |= flagValue;
     }
     string nodeIds = string.Join(",", new string[] { printModel.NodeIds });
@@ -390,7 +390,7 @@ internal partial class ObjectPrintService(
     int allFlags = 0;
     foreach (ObjectsPrintModel.Flag flag in printModel.FlagList)
     {
-      int flagValue = Convert.ToInt32((object) flag);
+      int flagValue = Convert.ToInt32(flag);
       allFlags |= flagValue;
     }
     string nodeIds = string.Join(",", new string[] { printModel.NodeIds });
@@ -476,8 +476,8 @@ internal partial class ObjectPrintService(
     }
     List<int> nodeIdList = printModel.NodeIds.ToIntList(',');
     int firstNodeId = nodeIdList[0];
-    IEnumerable<int> objectIds = (IEnumerable<int>) new List<int>();
-    IEnumerable<int> responsibleIds = (IEnumerable<int>) new List<int>();
+    IEnumerable<int> objectIds = new List<int>();
+    IEnumerable<int> responsibleIds = new List<int>();
     switch (printModel.PrintReportTemplateType)
     {
       case ObjectsPrintModel.PrintTemplateType.TransferInnerSummary:
@@ -514,7 +514,7 @@ internal partial class ObjectPrintService(
   {
     List<HtmlTemplate.Segment> objectRows = new List<HtmlTemplate.Segment>();
     htmlTemplate.RootSegment.FindObjectRows(objectRows, regex);
-    if (objectRows.Count == 0 || objectsIds == null || !objectsIds.Any<int>())
+    if (objectRows.Count == 0 || objectsIds == null || !objectsIds.Any())
       return;
     foreach (IDictionary<string, object> idRow in this.objectPrintRepository.GetObjectRows(objectsIds, "p"))
     {
@@ -535,7 +535,7 @@ internal partial class ObjectPrintService(
     Dictionary<int, string> dictionary = this.assetLabelService.SeparateLabels(model.Html);
     if (dictionary.Count <= 0)
       return;
-    this.objectPrintRepository.SaveLabels(dictionary.Select<KeyValuePair<int, string>, AssetLabelModel>((Func<KeyValuePair<int, string>, AssetLabelModel>) (label => new AssetLabelModel()
+    this.objectPrintRepository.SaveLabels(dictionary.Select(label => new AssetLabelModel()
     {
       NodeId = label.Key,
       PrintTemplateId = model.PrintTemplateId,
@@ -548,23 +548,23 @@ internal partial class ObjectPrintService(
         GenerateNewDocument = false,
         PageSettings = model.PageSettings
       })
-    })), model.OverwriteLabels, personId);
+    }), model.OverwriteLabels, personId);
   }
 
   private string FilterPersonalMonitors(string objectIds)
   {
     List<int> idList = objectIds.ToIntList(',');
     IEnumerable<int> personalMonitors = this.objectService.GetPersonalMonitors(objectIds);
-    IEnumerable<int> source = ((IEnumerable<int>) idList).Except<int>(personalMonitors);
-    if (!source.Any<int>())
+    IEnumerable<int> source = idList.Except(personalMonitors);
+    if (!source.Any())
       throw new InvalidOperationException(LocalizationResources.PrintErrorPersonalMonitors);
-    return string.Join<int>(",", source);
+    return string.Join(",", source);
   }
 
   public Task<ObjectsPrintModel.CheckRequiredResult> CheckRequired(ObjectsPrintModel model)
   {
     List<int> idList = model.NodeIds.ToIntList(',');
-    Dictionary<int, string> dictionary = this.objectPrintRepository.GetAssetCodeData(idList, model.AssetLabelCodeTypeId == (byte) 2 ? model.BarcodeSourcePropertyKindId : new int?()).ToDictionary<AssetCodeData, int, string>((Func<AssetCodeData, int>) (x => x.NodeId), (Func<AssetCodeData, string>) (x => x.Data));
-    return Task.FromResult<ObjectsPrintModel.CheckRequiredResult>(dictionary.All<KeyValuePair<int, string>>((Func<KeyValuePair<int, string>, bool>) (x => x.Value == null)) ? ObjectsPrintModel.CheckRequiredResult.AllMissing : (dictionary.Any<KeyValuePair<int, string>>((Func<KeyValuePair<int, string>, bool>) (x => x.Value == null)) ? ObjectsPrintModel.CheckRequiredResult.SomeMissing : ObjectsPrintModel.CheckRequiredResult.AllPresent));
+    Dictionary<int, string> dictionary = this.objectPrintRepository.GetAssetCodeData(idList, model.AssetLabelCodeTypeId == (byte) ObjectsPrintModel.AssetCodeType.Barcode ? model.BarcodeSourcePropertyKindId : null).ToDictionary(x => x.NodeId, x => x.Data);
+    return Task.FromResult(dictionary.All(x => x.Value == null) ? ObjectsPrintModel.CheckRequiredResult.AllMissing : (dictionary.Any(x => x.Value == null) ? ObjectsPrintModel.CheckRequiredResult.SomeMissing : ObjectsPrintModel.CheckRequiredResult.AllPresent));
   }
 }

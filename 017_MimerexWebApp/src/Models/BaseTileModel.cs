@@ -106,7 +106,7 @@ namespace Mimerex.WebApp.Models
       {
         // Rounds to a whole number with no decimals, so 87.6 becomes "88%". Null Similarity gives
         // null, not an empty string.
-        return !Similarity.HasValue ? (string) null : Similarity.Value.ToString("0") + "%";
+        return !Similarity.HasValue ? null : Similarity.Value.ToString("0") + "%";
       }
     }
     public bool IsAutomaticallyTranslated { get; set; }
@@ -120,7 +120,7 @@ namespace Mimerex.WebApp.Models
         Description = knowledge.Description,
         Type = TileType.Knowledge,
         Similarity = knowledge.Similarity,
-        Url = knowledge.Url ?? (string) UrlHelper.Action("Index", "Knowledge", (object) new
+        Url = knowledge.Url ?? UrlHelper.Action("Index", "Knowledge", new
         {
           id = knowledge.Id
         }),
@@ -138,7 +138,7 @@ namespace Mimerex.WebApp.Models
         Description = service.Description,
         Type = TileType.Service,
         Similarity = service.Similarity ?? (service.MajorIncidentScore != 0.0 ? new double?(service.MajorIncidentScore) : new double?()),
-        Url = (string) UrlHelper.Action("SectionDetail", "Section", (object) new
+        Url = UrlHelper.Action("SectionDetail", "Section", new
         {
           id = service.Id
         }),
@@ -162,7 +162,7 @@ namespace Mimerex.WebApp.Models
         Description = obj.Path,
         Type = TileType.Object,
         Similarity = obj.Similarity ?? (obj.MajorIncidentScore != 0.0 ? new double?(obj.MajorIncidentScore) : new double?()),
-        Url = (string) UrlHelper.Action("Index", "Object", (object) new
+        Url = UrlHelper.Action("Index", "Object", new
         {
           id = obj.Id
         }),
@@ -183,12 +183,12 @@ namespace Mimerex.WebApp.Models
         Description = news.Text,
         HideIcon = true,
         Type = TileType.News,
-        CreatedDate = new DateTime?(news.CreatedDate),
-        Url = news.ProviderId > 0 ? (string) UrlHelper.Action("Index", "ProviderNews", (object) new
+        CreatedDate = news.CreatedDate,
+        Url = news.ProviderId > 0 ? UrlHelper.Action("Index", "ProviderNews", new
         {
           id = news.id,
           provider = news.ProviderId
-        }) : (string) UrlHelper.Action("ShowNews", "News", (object) new
+        }) : UrlHelper.Action("ShowNews", "News", new
         {
           id = news.id
         }),
@@ -208,8 +208,8 @@ namespace Mimerex.WebApp.Models
       if ((object) BaseTileModel.LocalController.Value == null)
       {
         RouteData routeData = new RouteData();
-        routeData.Values.Add("action", (object) "RenderPartialView");
-        routeData.Values.Add("controller", (object) "Controller");
+        routeData.Values.Add("action", "RenderPartialView");
+        routeData.Values.Add("controller", "Controller");
         ControllerActionDescriptor actionDescriptor = new ControllerActionDescriptor();
         ActionContext actionContext = new ActionContext((HttpContext) new HttpContextAccessor().HttpContext, routeData, (ActionDescriptor) actionDescriptor);
         BaseTileModel.LocalController.Value = new Controller("", AppIds.SD)

@@ -48,7 +48,7 @@ namespace Mimerex.WebApp.Models
             return this._requester + ", " + this.RequesterAccount;
           return this._requester;
         }
-        return (string) null;
+        return null;
       }
       set => this._requester = value;
     }

@@ -26,7 +26,7 @@ namespace Mimerex.WebApp.Models
       {
         if (!string.IsNullOrEmpty(this._backgroundColorHex))
           return this._backgroundColorHex;
-        return !this.BackgroundColor.HasValue ? (string) null : this.BackgroundColor.GetTileColorHexaString();
+        return !this.BackgroundColor.HasValue ? null : this.BackgroundColor.GetTileColorHexaString();
       }
       set => this._backgroundColorHex = value;
     }

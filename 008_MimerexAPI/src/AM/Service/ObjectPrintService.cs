@@ -104,13 +104,13 @@ internal partial class ObjectPrintService(
         tblDocument document = new tblDocument();
         document.Name = string.IsNullOrEmpty(model.DocumentNumber) ? LocalizationResources.TransferProtocol : null;
         document.IdNumber = model.DocumentNumber;
-        document.lintDocumentKindId = new int?(2);
+        document.lintDocumentKindId = 2;
         document.txtMemo = model.Text;
-        document.IssuedDate = new DateTime?(model.IssuedDate.ToUniversalTime());
+        document.IssuedDate = model.IssuedDate.ToUniversalTime();
         document.CreatedDate = DateTime.UtcNow;
         document.lintSrcNodeId = model.SourceObjectId != 0 ? model.SourceObjectId : null;
         document.lintDestNodeId = model.DestinationObjectId != 0 ? model.DestinationObjectId : null;
-        document.liCreatedPersonId = new int?(model.CreatorId);
+        document.liCreatedPersonId = model.CreatorId;
         document.TransferConfirmTypeId = model.TransferConfirmType;
         document.DocumentFolderId = model.DocumentFolderId;
         document.SummaryProtocol = model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary;
@@ -120,8 +120,8 @@ internal partial class ObjectPrintService(
           int srcNodeId = document.lintSrcNodeId.GetValueOrDefault();
           int destNodeId = document.lintDestNodeId.GetValueOrDefault();
           (bool containsEntrustedSources, bool srcIsResponsible, bool isUser, bool destIsResponsible) = this.objectPrintRepository.GetAssetsRelationships(srcNodeId, destNodeId, model.ObjectIds);
-          document.GiverFlags = new int?(0);
-          document.ReceiverFlags = new int?(0);
+          document.GiverFlags = 0;
+          document.ReceiverFlags = 0;
           if (isUser)
             document.GiverFlags += 1;
           if (destIsResponsible)
@@ -135,12 +135,12 @@ internal partial class ObjectPrintService(
         }
         if (model.Invalidated)
         {
-          document.dteRemoved = new DateTime?(DateTime.UtcNow);
-          document.liRemovedPersonId = new int?(model.CreatorId);
+          document.dteRemoved = DateTime.UtcNow;
+          document.liRemovedPersonId = model.CreatorId;
         }
         else if (model.TransferConfirmType == 4 && (model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInner || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.TransferInnerSummary || model.PrintTemplateType == ObjectsPrintModel.PrintTemplateType.ReturnInner) && this.activationKeyService.IsModuleActivated(ModuleId.ModuleAmSignAcceptance))
         {
-          document.SignDate = new DateTime?(DateTime.UtcNow);
+          document.SignDate = DateTime.UtcNow;
           document.SignedBy = model.RecipientUserName;
           document.SignPersonId = this.personService.GetIdByObjectId(document.lintDestNodeId.GetValueOrDefault());
         }
@@ -149,7 +149,7 @@ internal partial class ObjectPrintService(
         pdfDocument.sDocument = model.DocumentNumber + ".pdf";
         pdfDocument.oDocument = pdfData;
         pdfDocument.sDocumentContentType = "application/pdf";
-        pdfDocument.AMDocumentId = new int?(model.GeneratedDocumentId);
+        pdfDocument.AMDocumentId = model.GeneratedDocumentId;
         this.documentRepository.Insert(pdfDocument);
         List<int> linkedIds = new List<int>();
         if (model.ObjectIds != null)

@@ -431,34 +431,32 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // Delete is always offered, whatever the selection state, so the group is never empty.
             commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=gridHelper.deleteWebhooks();",
                     new CommandIcon(null, "delete_20_regular")));
-            bool commandDisable = false;
-            bool commandEnable = false;
+            bool showEnable = false;
+            bool showDisable = false;
             // A negative WebhookId takes the same path as a disabled webhook, so Enable is
             // offered. The block below then offers Disable only for a negative id. So a negative
             // id shows both Enable and Disable, a disabled webhook shows only Enable, and an
             // enabled one shows only Disable.
             if (helper.WebhookId < 0 || !helper.Enabled)
             {
-                commandDisable = true;
+                showEnable = true;
             }
-            // The names read backwards: commandDisable decides whether Enable is shown, and
-            // commandEnable decides whether Disable is shown.
-            if (commandDisable)
+            if (showEnable)
             {
-                commandEnable = helper.WebhookId < 0;
+                showDisable = helper.WebhookId < 0;
             }
             else
             {
-                commandEnable = true;
+                showDisable = true;
             }
 
-            if (commandDisable)
+            if (showEnable)
             {
                 commands.Add(new Command(Localization.Enable, "", "", null, "", "onclick=gridHelper.enableWebhooks(true);",
                         new CommandIcon(null, "checkmark_circle_20_regular")));
             }
 
-            if (commandEnable)
+            if (showDisable)
             {
                 commands.Add(new Command(Localization.Disable, "", "", null, "", "onclick=gridHelper.enableWebhooks(false);",
                         new CommandIcon(null, "prohibited_20_regular")));

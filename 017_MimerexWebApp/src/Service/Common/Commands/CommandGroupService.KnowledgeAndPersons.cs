@@ -478,7 +478,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup comms = new CommandGroup(true);
             // Hide is offered only when param2 is exactly the string "true".
-            bool canSend = "true".Equals(param2);
+            bool canHide = "true".Equals(param2);
             int id = Command.GetIntFromObject(param1);
             comms.Commands.Add(new Command(Localization.Show, Command.ControllerNames.News.ShowNews, new { id },
                     icon: new CommandIcon(null, "open_20_regular"), true));
@@ -493,8 +493,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             }
             
 
-            // Id 0 gets no Hide command, even when canSend is true.
-            if (Command.GetIntFromObject(param1) != 0 && canSend)
+            // Id 0 gets no Hide command, even when canHide is true.
+            if (Command.GetIntFromObject(param1) != 0 && canHide)
             {
                 comms.Commands.Add(new Command(Localization.HideForAll, "", "", null, "",
                     "onclick=hide();", new CommandIcon(null, "eye_off_20_regular")));

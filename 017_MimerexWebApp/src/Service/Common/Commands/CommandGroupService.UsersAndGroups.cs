@@ -297,15 +297,15 @@ namespace Mimerex.WebApp.Service.Common.Commands
             // param2 must hold at least three comma-separated parts, "hidden,removed,status", or
             // the [2] index below throws. Example: "false,,1" is a visible, not removed user with
             // status 1.
-            string[] pventIdpbCannotbeRemoved = param2.ToString().Split(',');
+            string[] hiddenRemovedAndStatus = param2.ToString().Split(',');
 
             // canHide is true only when the first part parses as a bool; any other text hides both
             // Hide and Restore hidden.
-            bool canHide = bool.TryParse(pventIdpbCannotbeRemoved[0].ToString(), out bool isHidden);
+            bool canHide = bool.TryParse(hiddenRemovedAndStatus[0].ToString(), out bool isHidden);
 
             // A status that does not parse counts as not active, so the Edit menu and Out of
             // office are left out.
-            bool isStatusParsed = int.TryParse(pventIdpbCannotbeRemoved[2].ToString(), out int personStatus);
+            bool isStatusParsed = int.TryParse(hiddenRemovedAndStatus[2].ToString(), out int personStatus);
 
             // An unknown person id gives false here, so Change password is not shown.
             bool userCanSetPassword = tPerson.Get(intId)?.CanSetPassword() ?? false;
@@ -351,7 +351,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 // An empty second part means the user is not removed, so Delete is offered; any
                 // other text offers Restore removed instead.
-                if ("".Equals(pventIdpbCannotbeRemoved[1]))
+                if ("".Equals(hiddenRemovedAndStatus[1]))
                 {
                     commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=removeOrRecoverUser(" + intId.ToString() + ",true);", new CommandIcon(null, "delete_20_regular", "", "")));
                 }
@@ -504,15 +504,15 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup groupCommands = new CommandGroup(true);
 
-            int groupToCheck = Command.GetIntFromObject(param1);
-            int rowsTypePerson = Command.GetIntFromObject(param2);
+            int hiddenState = Command.GetIntFromObject(param1);
+            int removedState = Command.GetIntFromObject(param2);
             // param2 describes the removal state of the selected rows: 0 offers only Restore
             // removed, 1 offers only Delete, and any other value offers both.
-            if (rowsTypePerson == 0)
+            if (removedState == 0)
             {
                 groupCommands.Commands.Add(new Command(Localization.RestoreRemoved, "", "", null, "", "onclick=deleteOrRecoverMultipleUsers(false);", new CommandIcon(null, "delete_off_20_regular", "", "")));
             }
-            else if (rowsTypePerson == 1)
+            else if (removedState == 1)
             {
                 groupCommands.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=deleteOrRecoverMultipleUsers(true);", new CommandIcon(null, "delete_20_regular", "", "")));
             }
@@ -524,11 +524,11 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
             // param1 describes the hidden state of the selected rows in the same way: 0 offers
             // Hide, 1 offers Restore hidden, and any other value offers both.
-            if (groupToCheck == 0)
+            if (hiddenState == 0)
             {
                 groupCommands.Commands.Add(new Command(Localization.Hide, "", "", null, "", "onclick=hideMultipleUsers();", new CommandIcon(null, "eye_off_20_regular", "", "")));
             }
-            else if (groupToCheck == 1)
+            else if (hiddenState == 1)
             {
                 groupCommands.Commands.Add(new Command(Localization.RestoreHidden, "", "", null, "", "onclick=showMultipleUsers();", new CommandIcon(null, "eye_20_regular", "", "")));
             }

@@ -435,7 +435,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
                  CommandGroupPredefined.AddMembership, param1));
 
             var roleId = Command.GetIntFromObject(param2);
-            bool memberOfAlzheimer = false;
+            bool memberOfAdministrators = false;
             bool roleIsEveryone = false;
             bool roleIsAdmin = false;
 
@@ -446,8 +446,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
             {
                 // Admins are never treated as members of another role here. For everyone else, the
                 // result of Role.IsMemberOfAnotherRole with the literal 3 decides, and it is
-                // stored in memberOfAlzheimer.
-                memberOfAlzheimer = !PersonPrincipal.CurrentPerson.IsAdmin() ?
+                // stored in memberOfAdministrators.
+                memberOfAdministrators = !PersonPrincipal.CurrentPerson.IsAdmin() ?
                     Role.IsMemberOfAnotherRole(roleId, null, 3) :
                     false;
                 roleIsEveryone = Role.GetById(roleId).bRoleEveryone;
@@ -455,10 +455,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
             }
 
             // Delete is offered only when all three checks stay false. It is hidden for the
-            // Everyone role, for the system Administrator role, and when memberOfAlzheimer is set.
+            // Everyone role, for the system Administrator role, and when memberOfAdministrators is set.
             // When roleId is 0 or negative, none of the lookups run and all flags stay false, so
             // delete is offered.
-            if (!memberOfAlzheimer && !roleIsAdmin && !roleIsEveryone)
+            if (!memberOfAdministrators && !roleIsAdmin && !roleIsEveryone)
             {
                 wrapper.SecondSection.Groups.Add(_commandGroupService.GetPredefinedCommandGroup(
                     CommandGroupPredefined.DeleteMember));

@@ -445,10 +445,10 @@ namespace Mimerex.WebApp.Service.Common.Commands
             if (roleId > 0)
             {
                 // Admins are never treated as members of another role here. For everyone else, the
-                // result of Role.IsMemberOfAnotherRole with the literal 3 decides, and it is
+                // result of Role.IsMemberOfAnotherRole for the Administrators behaviour decides, and it is
                 // stored in memberOfAdministrators.
                 memberOfAdministrators = !PersonPrincipal.CurrentPerson.IsAdmin() ?
-                    Role.IsMemberOfAnotherRole(roleId, null, 3) :
+                    Role.IsMemberOfAnotherRole(roleId, null, (int)RoleBehavior.BehaviorId.Administrators) :
                     false;
                 roleIsEveryone = Role.GetById(roleId).bRoleEveryone;
                 roleIsAdmin = Role.GetSystemRole(RoleBehavior.BehaviorId.Administrator).iRoleId == roleId;

@@ -405,8 +405,7 @@ namespace Mimerex.WebApp.Service.Common.Commands
 
         public CommandGroup SectionInheritance(dynamic objectId)
         {
-            // The parsed id is not used. The JS handler works out its target on the client side.
-            int id = Command.GetIntFromObject(objectId);
+            // The JS handler works out its target on the client side.
             CommandGroup group = new CommandGroup();
 
             group.Commands.Add(new Command(Localization.StopInheriting, "", "", null, "", "onclick=disableInheritance()",

@@ -152,7 +152,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
 
             var group = new CommandGroup(true);
-            var workflowId = Command.GetIntFromObject(param1);
             group.Commands.Add(new Command(Localization.ShowDiagram, "", "",  null,  "", "onclick=loadWorkflowDiagram();", new CommandIcon("flowchart_20_regular")));
             return group;
         }
@@ -160,7 +159,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
         public CommandGroup ShowWorkflowListGroup(object param1)
         {
             var group = new CommandGroup(true);
-            var workflowId = Command.GetIntFromObject(param1);
             group.Commands.Add(new Command(Localization.ShowList, "", "", null,  "", "onclick=loadWorkflowList();", new CommandIcon("apps_list_20_regular")));
             return group;
         }

@@ -329,8 +329,6 @@ namespace Mimerex.WebApp.Service.Common.Commands
         {
             CommandGroup commands = new CommandGroup(true);
 
-            SoftwareLicensesHelper helper = helperClass as SoftwareLicensesHelper;
-
             commands.Commands.Add(new Command(Localization.Edit, "", "", null, "", "onclick=tabDetailHelper.editAssignment();", new CommandIcon("edit_20_regular")));
             commands.Commands.Add(new Command(Localization.Delete2, "", "", null, "", "onclick=tabDetailHelper.deleteAssignment();", new CommandIcon("delete_20_regular")));
 

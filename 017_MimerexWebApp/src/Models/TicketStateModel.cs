@@ -224,8 +224,8 @@ namespace Mimerex.WebApp.Models
                 //remozím vstup do hromadného stavu podle zodpovědností tj. vstupuje se jen pokud formular ma be zodpovednosti
                 var roleEditTicketSelected = PersonPrincipal.CurrentPerson.HaveTicketRole(ticket.iHdTicketId, null, tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember, true);
                 var roleSolverSelected = PersonPrincipal.CurrentPerson.HaveTicketRole(ticket.iHdTicketId, null, tPerson.TicketRoles.SectionSolver, true);
-                var capability = ticket.liHdTicketSolverPersonId == PersonPrincipal.CurrentPersonId;
-                if (!roleEditTicketSelected && !roleSolverSelected && !capability)
+                var isTicketSolver = ticket.liHdTicketSolverPersonId == PersonPrincipal.CurrentPersonId;
+                if (!roleEditTicketSelected && !roleSolverSelected && !isTicketSolver)
                 {
                     show = false;
                     break;

@@ -460,10 +460,10 @@ public class SharePointExtractorService : ServiceBase, ISharePointExtractorServi
         catch (ODataError ex) // Expected - region mismatch error
         {
             // Extract correct region from error message (format: "regions are GB")
-            Match regionGainsException = Regex.Match(ex.Message, @"regions are\s+([A-Z]+)", RegexOptions.IgnoreCase);
+            Match regionMatch = Regex.Match(ex.Message, @"regions are\s+([A-Z]+)", RegexOptions.IgnoreCase);
             // The region code is taken from the error text after "regions are". If the text does
             // not match, an empty region is returned and passed to the real search.
-            region = regionGainsException.Success ? regionGainsException.Groups[1].Value : "";
+            region = regionMatch.Success ? regionMatch.Groups[1].Value : "";
         }
         return region;
     }

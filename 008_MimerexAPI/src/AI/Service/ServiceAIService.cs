@@ -415,8 +415,8 @@ namespace Mimerex.API.AI.Service
                 if (personId > 0)
                 {
                     var serviceIds = foundEntities.Select(e => e.Document.EntityId).Distinct().ToList();
-                    var textyListOk = await sectionRepository.GetIdsByPersonAsync(personId, serviceIds, cancellationToken);
-                    var allowedIds = textyListOk.ToHashSet();
+                    var accessibleServiceIds = await sectionRepository.GetIdsByPersonAsync(personId, serviceIds, cancellationToken);
+                    var allowedIds = accessibleServiceIds.ToHashSet();
                     foundEntities = foundEntities.Where(e => allowedIds.Contains(e.Document.EntityId));
                 }
 

@@ -177,7 +177,7 @@ namespace Mimerex.API.Common.Service
             // an exception skips the commit.
             scope.BeginTransaction();
 
-            var firewallConfig = propertyRepository.MimerexStandardSenderAddress.Value!;
+            var standardSenderAddress = propertyRepository.MimerexStandardSenderAddress.Value!;
 
             var defaultTimeZone = propertyRepository.DefaultTimeZone.Value;
 
@@ -198,7 +198,7 @@ namespace Mimerex.API.Common.Service
                 // A row with no sender falls back to the configured standard sender address.
                 if (string.IsNullOrEmpty(alertEmail.From))
                 {
-                    alertEmail.From = firewallConfig;
+                    alertEmail.From = standardSenderAddress;
                 }
 
                 try

@@ -155,13 +155,13 @@ namespace Mimerex.WebApp.Controllers.Admin
             if (userId > 0 && PersonRights.IsAdmin(userId.Value) && !PersonPrincipal.CurrentPerson.IsAdmin())
                 return Json(0);
 
-            bool delimited = false;
+            bool someGroupsKept = false;
             if (roleId != null && roleId > 0)
             {
                 var list = tRole.CheckGroupsBeforeRemoving(rolesIds);
                 if (list.Length != rolesIds.Length)
                 {
-                    delimited = true;
+                    someGroupsKept = true;
                     rolesIds = list;
                 }
             }
@@ -173,7 +173,7 @@ namespace Mimerex.WebApp.Controllers.Admin
             if (userId != null && userId != 0)
                 isDeleted = tRole.RemoveUserMembershipFrom(userId.Value, rolesIds);
 
-            if (delimited)
+            if (someGroupsKept)
                 return Json(0);
 
             if (!isDeleted)

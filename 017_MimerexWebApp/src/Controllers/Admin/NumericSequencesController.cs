@@ -112,8 +112,8 @@ public class NumericSequencesController : Infrastructure.Controller
 		// int.Parse throws on an empty entry, so earlier ids stay enabled when a later one fails.
 		foreach (string id in ids.Split(','))
 		{
-			int bugReportStatusId = int.Parse(id.ToString());
-			numericSequenceService.EnableSequence(bugReportStatusId);
+			int sequenceId = int.Parse(id.ToString());
+			numericSequenceService.EnableSequence(sequenceId);
 		}
 
 		return Json(0);
@@ -124,8 +124,8 @@ public class NumericSequencesController : Infrastructure.Controller
 	{
 		foreach (string id in ids.Split(','))
 		{
-			int bugReportStatusId = int.Parse(id.ToString());
-			numericSequenceService.DisableSequence(bugReportStatusId);
+			int sequenceId = int.Parse(id.ToString());
+			numericSequenceService.DisableSequence(sequenceId);
 		}
 
 		return Json(0);

@@ -200,8 +200,8 @@ namespace Mimerex.WebApp.Controllers.SD {
 
 			var model = new NewsEditModel(id);
 			var sectionIds = GetListOfSectionsForNews(model.SingleNews.id);
-			var ready = sectionIds.Select(m => m.HdSectionId);
-			model.AttachedToServicesIds = String.Join(",", ready);
+			var attachedServiceIds = sectionIds.Select(m => m.HdSectionId);
+			model.AttachedToServicesIds = String.Join(",", attachedServiceIds);
 			model.AttachedToServices = sectionService.GetSectionNames(model.AttachedToServicesIds.ToIntList(), PersonPrincipal.CurrentPerson.LocaleId(), (int)HdSectionType.Online);
 
 			ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.NewNewsPost);
@@ -217,8 +217,8 @@ namespace Mimerex.WebApp.Controllers.SD {
 
 		static IEnumerable<dynamic> GetListOfSectionsForNews(int newsId) {
             using (ScopeInfo scopeInfo = ConnectionScope.Get()) {
-                int heatDeskRowsCount = scopeInfo.Connection.Query<int>("select count(*) from NewsHdSection where NewsId = @newsId and HdSectionId is null", new { newsId }, scopeInfo.Transaction).FirstOrDefault();
-                if (heatDeskRowsCount == 1)
+                int allSectionsRowsCount = scopeInfo.Connection.Query<int>("select count(*) from NewsHdSection where NewsId = @newsId and HdSectionId is null", new { newsId }, scopeInfo.Transaction).FirstOrDefault();
+                if (allSectionsRowsCount == 1)
                 {
                     return scopeInfo.Connection.Query(@"select ST.iHdSectionId HdSectionId
 				from

@@ -529,12 +529,12 @@ iLocalizationId,
                         {
                             // True once a translation for this locale has been written. Only the
                             // first matching translation is used.
-                            bool male = false;
+                            bool translationWritten = false;
                             foreach (LocaleChildModel child in localization2)
                             {
                                 if (child.iLocaleId == locale.iLocaleId)
                                 {
-                                    male = true;
+                                    translationWritten = true;
                                     if (child.NeedsUpdate)
                                     {
                                         // The status text goes in the first column of the pair and
@@ -552,7 +552,7 @@ iLocalizationId,
                                     }
                                 }
                             }
-                            if (!male)
+                            if (!translationWritten)
                             {
                                 WriteCell(writer, "translate");
                                 WriteCell(writer, "", CellStyle.New); //Sets the background color

@@ -355,14 +355,14 @@ namespace Mimerex.WebApp.Service.Common
 
             int personId = API.Common.Person.Create(fullName: displayName, login: loginName, email: email, phone: null, personalNumber: null, azureAdObjectId: identityId, azureAdTenantId: tenantId);
             var adminRole = Role.GetSystemRole(RoleBehavior.BehaviorId.Administrator);
-            var mallRole = Role.GetSystemRole(RoleBehavior.BehaviorId.RoleElectronicServices);
+            var electronicServicesRole = Role.GetSystemRole(RoleBehavior.BehaviorId.RoleElectronicServices);
 
             int roleElectronicServiceProvider = 7;
             int roleAssetOperator = 8;
 
             // Roles 7 and 8 are fixed ids added alongside the administrator and
             // electronic-services system roles.
-            API.Common.Person.AddToGroup(personId, new List<int>() { adminRole.iRoleId, mallRole.iRoleId, roleElectronicServiceProvider, roleAssetOperator });
+            API.Common.Person.AddToGroup(personId, new List<int>() { adminRole.iRoleId, electronicServicesRole.iRoleId, roleElectronicServiceProvider, roleAssetOperator });
             adminRegisterService.AddSlasToAdmin(personId);
 
 

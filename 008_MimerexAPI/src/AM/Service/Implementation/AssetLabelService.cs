@@ -245,13 +245,13 @@ internal class AssetLabelService : ServiceBase, IAssetLabelService
     // labels contribute their body content alone.
     var documentTemplate = angleContext.OpenAsync(req => req.Content(labelDict.First().Value)).GetAwaiter().GetResult();
 
-    if (documentTemplate.Clone(true) is not IDocument soldier)
+    if (documentTemplate.Clone(true) is not IDocument labelsDocument)
       throw new Exception("Error creating main html document");
 
-    if (soldier.Body is null)
+    if (labelsDocument.Body is null)
       throw new Exception("Error getting main body tag");
 
-    soldier.Body.InnerHtml = "";
+    labelsDocument.Body.InnerHtml = "";
 
     foreach (var row in labelDict)
     {
@@ -263,7 +263,7 @@ internal class AssetLabelService : ServiceBase, IAssetLabelService
       if (b.Body is not IHtmlElement body)
         continue;
 
-      var pageDivision = soldier.CreateElement("div");
+      var pageDivision = labelsDocument.CreateElement("div");
       // Each label sits in its own div that forces a page break, so one label prints per page.
       pageDivision.SetAttribute("style", "page-break-after: always");
 
@@ -276,9 +276,9 @@ internal class AssetLabelService : ServiceBase, IAssetLabelService
       foreach (var node in body.ChildNodes.ToList())
         pageDivision.AppendChild(node);
 
-      soldier.Body.AppendChild(pageDivision);
+      labelsDocument.Body.AppendChild(pageDivision);
     }
 
-    return soldier.DocumentElement.OuterHtml;
+    return labelsDocument.DocumentElement.OuterHtml;
   }
 }

@@ -159,8 +159,8 @@ namespace Mimerex.WebApp.Service.Common.Commands
                     var knowledge = Knowledge.GetArticle(id, false);
                     var isRemoved = knowledge.Removed != null;
                     // The value "_blank" in param2 opens the edit page in a new window.
-                    var isDraft = "_blank".Equals(param2);
-                    commands.Add(new Command(Localization.Edit, "Edit", "Knowledge", new {id = id}, icon: new CommandIcon("edit_20_regular"), openInNewWindow: isDraft, openInPopup: true));
+                    var inNewWindow = "_blank".Equals(param2);
+                    commands.Add(new Command(Localization.Edit, "Edit", "Knowledge", new {id = id}, icon: new CommandIcon("edit_20_regular"), openInNewWindow: inNewWindow, openInPopup: true));
                     // A removed article offers Restore instead of Delete, never both.
                     if (isRemoved)
                     {

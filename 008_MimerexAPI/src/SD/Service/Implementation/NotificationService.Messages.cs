@@ -129,7 +129,6 @@ namespace Mimerex.API.SD.Service.Implementation
                     if (userAddress != null && helper.ContainsMailAddress(yfrom, sectionAddress.Address)) // only act "from section" is forwarded directly to ticket requester
                         if (!person?.bPersonAccountDisabled ?? false)
                         {
-                            //bugfix #14446, user is notified and at the same time he is in email in
                             var sActTo = act.sActTo?.ToLower() ?? "";
                             var sActCc = act.sActCc?.ToLower() ?? "";
                             // The check is a substring test on the lowercased raw To and Cc
@@ -161,7 +160,6 @@ namespace Mimerex.API.SD.Service.Implementation
                     {
                         if (!person?.bPersonAccountDisabled ?? false)
                         {
-                            //bugfix #14446, user is notified and at the same time he is in email in
                             var sActTo = act.sActTo?.ToLower() ?? "";
                             var sActCc = act.sActCc?.ToLower() ?? "";
                             var addCCaddress = true;

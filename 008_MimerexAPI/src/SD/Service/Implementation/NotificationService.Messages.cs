@@ -93,11 +93,11 @@ namespace Mimerex.API.SD.Service.Implementation
             MailMessage message = new() { From = sectionAddress };
             // The stored e-mail field is used when present, otherwise the raw display field, so
             // the combined list below covers both forms of the addresses.
-            var yfrom = act.sActToEmail ?? ""; if (yfrom.Length == 0) yfrom = act.sActTo;
-            var yfromcopy = act.sActCc;
-            var y = act.sActFromEmail ?? ""; if (y.Length == 0) y = act.sActFrom;
+            var actTo = act.sActToEmail ?? ""; if (actTo.Length == 0) actTo = act.sActTo;
+            var actCc = act.sActCc;
+            var actFrom = act.sActFromEmail ?? ""; if (actFrom.Length == 0) actFrom = act.sActFrom;
             var fromPersonId = act.CreatedByPersonId ?? 0;
-            var yy = helper.CombineMailAddressList(yfrom, yfromcopy, y);
+            var mailAddressList = helper.CombineMailAddressList(actTo, actCc, actFrom);
             bool isApprovalAuthority = personRightsService.IsTicketApprovalAuthority(act.liActFromPersonId.Value, ticket.iHdTicketId);
 
             //approval authority
@@ -110,7 +110,7 @@ namespace Mimerex.API.SD.Service.Implementation
                     // Approvers are skipped when they have no usable address, when the address is
                     // a section mailbox, when they already appear in the act's To, Cc or From
                     // lists, or when they created the act themselves.
-                    if (approverAddress != null && !sectionService.IsSectionEmail(approverAddress.Address) && !helper.ContainsMailAddress(yy, approverAddress.Address) && fromPersonId != approver.iPersonId)
+                    if (approverAddress != null && !sectionService.IsSectionEmail(approverAddress.Address) && !helper.ContainsMailAddress(mailAddressList, approverAddress.Address) && fromPersonId != approver.iPersonId)
                     {
                         message.To.Add(approverAddress);
                     }
@@ -126,7 +126,7 @@ namespace Mimerex.API.SD.Service.Implementation
                     // Forwarding to the requester happens only when the section's own address is
                     // among the act's recipients, so an act sent to the requester alone is not
                     // repeated to them.
-                    if (userAddress != null && helper.ContainsMailAddress(yfrom, sectionAddress.Address)) // only act "from section" is forwarded directly to ticket requester
+                    if (userAddress != null && helper.ContainsMailAddress(actTo, sectionAddress.Address)) // only act "from section" is forwarded directly to ticket requester
                         if (!person?.bPersonAccountDisabled ?? false)
                         {
                             var sActTo = act.sActTo?.ToLower() ?? "";
@@ -192,7 +192,7 @@ namespace Mimerex.API.SD.Service.Implementation
                 foreach (var solver in solvers)
                 {
                     var solverAddress = helper.TryMailAddress(solver.sPersonEmail, solver.sPerson);
-                    if (solverAddress != null && !helper.ContainsMailAddress(yy, solverAddress.Address) && fromPersonId != solver.iPersonId && !sectionService.IsSectionEmail(solverAddress.Address))
+                    if (solverAddress != null && !helper.ContainsMailAddress(mailAddressList, solverAddress.Address) && fromPersonId != solver.iPersonId && !sectionService.IsSectionEmail(solverAddress.Address))
                     {
                         message.To.Add(solverAddress);
                     }
@@ -235,10 +235,10 @@ namespace Mimerex.API.SD.Service.Implementation
         #region private methods
         private void NotifySubscribersOnMessageSent(tAct act, tHdTicket ticket, tHdSection section, IEnumerable<tDocument> documents)
         {
-            var yfrom = act.sActToEmail ?? ""; if (yfrom.Length == 0) yfrom = act.sActTo;
-            var yfromcopy = act.sActCc;
-            var y = act.sActFromEmail ?? ""; if (y.Length == 0) y = act.sActFrom;
-            var yy = helper.CombineMailAddressList(yfrom, yfromcopy, y);
+            var actTo = act.sActToEmail ?? ""; if (actTo.Length == 0) actTo = act.sActTo;
+            var actCc = act.sActCc;
+            var actFrom = act.sActFromEmail ?? ""; if (actFrom.Length == 0) actFrom = act.sActFrom;
+            var mailAddressList = helper.CombineMailAddressList(actTo, actCc, actFrom);
             var url = propertyRepository.WebAppUrl.Value;
             var allSubscribers = subscriberRepository.GetForAct(act.iActId, false);
             var messages = new Dictionary<string, MailMessage>();
@@ -262,7 +262,7 @@ namespace Mimerex.API.SD.Service.Implementation
                         // The dictionary is keyed by address, so a person subscribed twice, or two
                         // subscribers sharing one address, gets only one mail. Anyone already in
                         // the act's To, Cc or From list is skipped.
-                        if (personTo != null && !messages.ContainsKey(personTo.Address) && !helper.ContainsMailAddress(yy, personTo.Address))
+                        if (personTo != null && !messages.ContainsKey(personTo.Address) && !helper.ContainsMailAddress(mailAddressList, personTo.Address))
                             //if user is in "to" or "cc", don't send him email notification
                         {
                             message.To.Add(personTo);

@@ -217,7 +217,7 @@ namespace Mimerex.API.SD.Service
             addFeedbackFormImages = false;
             addStartingActAttachments = false;
 
-            vEmailTemplateLoc template = localizationRepository.GetEmailTemplateBySectionAndKind((int)ticket.liHdTicketHdSectionId, sNotificationKind, cultureInfo.LCID);
+            vEmailTemplateLoc template = localizationRepository.GetEmailTemplateBySectionAndKind(ticket.liHdTicketHdSectionId, sNotificationKind, cultureInfo.LCID);
             if (template != null)
             {
                 subject = template.LocalizedSubject;
@@ -449,7 +449,7 @@ namespace Mimerex.API.SD.Service
             helper.ProcessTicketRequesterVariables(actTicketId, ref subject, ref body, ref htmlBody, ticket.liHdTicketUserPersonId, cultureInfo, timeZone);
             helper.ProcessTicketSolverVariables(actTicketId, ref subject, ref body, ref htmlBody, ticket.liHdTicketSolverPersonId, cultureInfo, timeZone);
             helper.ProcessTicketRequestedForVariables(actTicketId, ref subject, ref body, ref htmlBody, ticket.RequestedForPersonId, cultureInfo, timeZone);
-            helper.ProcessTicketServiceCustomColumnVariables((int)ticket.liHdTicketHdSectionId, ref subject, ref body, ref htmlBody, cultureInfo, timeZone);
+            helper.ProcessTicketServiceCustomColumnVariables(ticket.liHdTicketHdSectionId, ref subject, ref body, ref htmlBody, cultureInfo, timeZone);
             helper.ProcessTicketSlaCustomColumnVariables(slaId, ref subject, ref body, ref htmlBody, cultureInfo, timeZone);
                         
             htmlBody = htmlBody.Replace("\r\n", "<br />");

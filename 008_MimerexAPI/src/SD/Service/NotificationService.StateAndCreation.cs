@@ -214,7 +214,7 @@ namespace Mimerex.API.SD.Service
             // to two related tickets gets two mails.
             foreach (ResolvedTicketRelationsModel ticketRelation in ticketRelationRepository.GetTicketChildAndBlocksRelations(resolvedTicketId))
             {
-                int relationTypeId = (int)ticketRelation.RelationTypeId;
+                int relationTypeId = ticketRelation.RelationTypeId;
                 string relationRequestId = ticketRelation.ResolvedTicketMessageTag;
                 string relationTitle = ticketRelation.ResolvedTicketName;
 
@@ -277,13 +277,13 @@ namespace Mimerex.API.SD.Service
                         // Type 2 uses the subordinate-resolved text, and every other type that
                         // gets here (type 4) uses the blocked-resolved text. The same choice is
                         // made for the HTML body below.
-                        string body = (int)ticketRelation.RelationTypeId == 2
+                        string body = ticketRelation.RelationTypeId == 2
                             ? string.Format(Localization.NotifySolverOnParentTicketWhenChildHdTicketSubordinateResolved, relationTitle, "(" + relationRequestId + ")", openChildTicketCount, openBlockedTicketCount, Localization.Relations)
                             : string.Format(Localization.NotifySolverOnParentTicketWhenChildHdTicketBlockedResolved, relationTitle, "(" + relationRequestId + ")", openChildTicketCount, openBlockedTicketCount, Localization.Relations);
                         body += "\n" + hrefResolvedTicketUrl;
                         body += "\n" + hrefRelationTicketsUrl;
                         string htmlContent = helper.GetClearHtmlHead();
-                        htmlContent += string.Format(helper.GetHtmlFriendly((int)ticketRelation.RelationTypeId == 2
+                        htmlContent += string.Format(helper.GetHtmlFriendly(ticketRelation.RelationTypeId == 2
                             ? Localization.NotifySolverOnParentTicketWhenChildHdTicketSubordinateResolved
                             : Localization.NotifySolverOnParentTicketWhenChildHdTicketBlockedResolved, true), relationTitle, "(" + StringLib.CreateHtmlLink(hrefResolvedTicketUrl, relationRequestId) + ")", openChildTicketCount, openBlockedTicketCount, StringLib.CreateHtmlLink(hrefRelationTicketsUrl, Localization.Relations));
                         // This closes the table opened by the HTML head. The head is expected to

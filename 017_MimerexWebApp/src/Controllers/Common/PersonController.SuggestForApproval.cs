@@ -25,10 +25,10 @@ namespace Mimerex.WebApp.Controllers.Common
 
             if (model.Type == "suggestion")
             {
-                var suggestDeployments = await tPerson.SuggestPersonForApprovalAsync(model.Query, cancellationSource.Token);
+                var suggestedPersons = await tPerson.SuggestPersonForApprovalAsync(model.Query, cancellationSource.Token);
                 var suggests = new List<SuggestPersonModel>();
                 // The response is capped at fifty entries however many the search returns.
-                foreach (var suggest in suggestDeployments.Take(50))
+                foreach (var suggest in suggestedPersons.Take(50))
                 {
                     // A missing second line becomes an empty string; an empty primary e-mail falls
                     // back to PersonEmail2.

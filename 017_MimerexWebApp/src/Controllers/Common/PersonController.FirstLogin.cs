@@ -12,7 +12,7 @@ public partial class PersonController : Infrastructure.Controller
         this.currentPersonService.UpdatePreferredLanguage(viewModel.LocaleId);
         // The return URL goes to Account's RedirectByReturnUrl action unchanged; an empty string
         // is passed through when the form sends none.
-        return this.RedirectToAction(nameof(Mimerex.WebApp.Controllers.Common.AccountController.RedirectByReturnUrl), "Account", (object)new {
+        return this.RedirectToAction(nameof(Mimerex.WebApp.Controllers.Common.AccountController.RedirectByReturnUrl), "Account", new {
             returnUrl = returnUrl
         });
     }

@@ -47,8 +47,7 @@ namespace Mimerex.WebApp.Controllers.AM
             }
             else if (model.Type == "value")
             {
-                var result = await SearchAmUserBySugestModelAsync(model, combinedCancelationToken.Token);
-                return result;
+                return await SearchAmUserBySugestModelAsync(model, combinedCancelationToken.Token);
             }
             else
             {

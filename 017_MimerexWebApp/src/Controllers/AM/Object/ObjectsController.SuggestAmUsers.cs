@@ -42,8 +42,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
             }
             else if (model.Type == "value")
             {
-                var amUsers = await SearchAmUserBySugestModelAsync(model, linkedSource.Token);
-                return amUsers;
+                return await SearchAmUserBySugestModelAsync(model, linkedSource.Token);
             }
             else
             {

@@ -94,7 +94,7 @@ namespace Mimerex.WebApp.Controllers.AM
             }
 
             return viewModel.IsPopup
-                ? (ActionResult)RedirectToAction("Index", "PopupEmpty", new { returnCallback = "objectSoftware", closeIt = true })
+                ? RedirectToAction("Index", "PopupEmpty", new { returnCallback = "objectSoftware", closeIt = true })
                 : RedirectToAction("Index", "Object", new { id = viewModel.ObjectId, tab = "software" });
         }
 
@@ -173,7 +173,7 @@ namespace Mimerex.WebApp.Controllers.AM
             }
 
             return viewModel.IsPopup
-                ? (ActionResult)RedirectToAction("Index", "PopupEmpty", new { returnCallback = "objectSoftware", closeIt = true })
+                ? RedirectToAction("Index", "PopupEmpty", new { returnCallback = "objectSoftware", closeIt = true })
                 : RedirectToAction("Index", "Object", new { id = objectIds.First(), tab = "software" });
         }
 

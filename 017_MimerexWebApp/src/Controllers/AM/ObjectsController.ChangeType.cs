@@ -62,7 +62,7 @@ namespace Mimerex.WebApp.Controllers.AM
                     // Nothing below runs when the type is unchanged, but the required-property
                     // check after this block still runs.
                     if (node.lintClassId != model.TypeId) {
-                        if (model.TypeId == 31) {
+                        if (model.TypeId == (int)Class.ClassCode.clcScrappedFolder) {
                             if (!model.SkipCheck) {
                                 // lastWarning = true lets the client confirm and resend the same
                                 // request with SkipCheck set. Responses with wasWarned = true are
@@ -72,7 +72,7 @@ namespace Mimerex.WebApp.Controllers.AM
                             else if (!objectTypeRepository.IsComputer(model.TypeId.Value) && objectTypeRepository.IsComputer(node.lintClassId))
                                 objectTypeRepository.RemoveLicAndDetForComputers(new[] { nodeId });
                         }
-                        else if (node.lintClassId == 7) {
+                        else if (node.lintClassId == (int)Class.ClassCode.clcUser) {
                             var responsibleAssets = objectRepository.IsPersonResponsibleForAsset(nodeId);
                             if (responsibleAssets.Any()) {
                                 string redirectLink = "";
@@ -168,10 +168,10 @@ namespace Mimerex.WebApp.Controllers.AM
                     edittableNodes = objectTypeRepository.GetNodesForUnification(nodesToEdit, isUserAsAdmin);
                     IEnumerable<int> edittableNodeIds = edittableNodes.Select(m => (int)m.NodeId);
 
-                    if (model.TypeId != 31) {
+                    if (model.TypeId != (int)Class.ClassCode.clcScrappedFolder) {
                         foreach (var nodeId in edittableNodeIds) {
                             var editNode = Mimerex.API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, nodeId);
-                            if (editNode.lintClassId != 7 || editNode.lintClassId == model.TypeId)
+                            if (editNode.lintClassId != (int)Class.ClassCode.clcUser || editNode.lintClassId == model.TypeId)
                                 continue;
                             var responsibleAssets = objectRepository.IsPersonResponsibleForAsset(nodeId);
                             if (responsibleAssets.Any()) {

@@ -60,7 +60,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                     if (originalNode.lintClassId != model.TypeId)
                     {
                         // COMPUTER CHECK
-                        if (model.TypeId == 31)
+                        if (model.TypeId == (int)Class.ClassCode.clcScrappedFolder)
                         {
                             // CHANGE OF CLASS TO SCRAPED ALERT
                             if (!model.SkipCheck)
@@ -69,7 +69,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                             if (!objectTypeRepository.IsComputer((int)model.TypeId) && objectTypeRepository.IsComputer(originalNode.lintClassId))
                                 objectTypeRepository.RemoveLicAndDetForComputers(new int[] { nodeId });
                         }
-                        else if (originalNode.lintClassId == 7)
+                        else if (originalNode.lintClassId == (int)Class.ClassCode.clcUser)
                         {
                             // PERSON IS RESPONSIBLE FOR ASSET
                             IEnumerable<object> otherAssets = objectRepository.IsPersonResponsibleForAsset(nodeId);
@@ -190,12 +190,12 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                     IEnumerable<int> nodeIds = nodesToChange.Select(m => (int)m.NodeId);
 
                     // PERSON IS RESPONSIBLE FOR ASSET
-                    if (model.TypeId != 31)
+                    if (model.TypeId != (int)Class.ClassCode.clcScrappedFolder)
                     {
                         foreach (int on in nodeIds)
                         {
                             tblNode originalNode = Mimerex.API.AM.Object.GetById(PersonPrincipal.CurrentPersonId, on);
-                            if (originalNode.lintClassId != 7 || originalNode.lintClassId == model.TypeId)
+                            if (originalNode.lintClassId != (int)Class.ClassCode.clcUser || originalNode.lintClassId == model.TypeId)
                                 continue;
                             IEnumerable<object> otherAssets = objectRepository.IsPersonResponsibleForAsset(on);
                             if (otherAssets.Any())

@@ -176,7 +176,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                     // why the counts are compared below.
                     IEnumerable<int> originalNodesToEditIds = originalNodesToEdit.Select(m => (int)m.NodeId);
                     IEnumerable<dynamic> nodesToChange = originalNodesToEdit;
-                    var isComputer = false;
+                    var moreNonComputers = false;
                     var isAssetAdmin = PersonPrincipal.CurrentPerson.HaveGlobalRoles(tPerson.GlobalRoles.AssetAdministrators, true);
                     if (!originalNodesToEdit.Any())
                         return Json(new { Forbidden = true, CheckResultOk = false, MessageText = Resources.Localization.NotAuthorizedToWriteObjects, MessageTitle = Resources.Localization.Error });
@@ -258,10 +258,9 @@ namespace Mimerex.WebApp.Controllers.AM.Object
 
                     if (!isAssetAdmin)
                     {
-                        // Despite its name, this flag reports non-computer nodes for a
-                        // non-administrator; when true, a warning is returned after the update,
-                        // which already ran.
-                        isComputer = objectTypeRepository.AnyNonComputerNodes(nodeIds);
+                        // Reports non-computer nodes for a non-administrator; when true, a
+                        // warning is returned after the update, which already ran.
+                        moreNonComputers = objectTypeRepository.AnyNonComputerNodes(nodeIds);
                     }
 
                     objectTypeRepository.LogDeletedProperties(nodeIds, (int)model.TypeId, PersonPrincipal.CurrentPersonId);
@@ -288,7 +287,7 @@ namespace Mimerex.WebApp.Controllers.AM.Object
                         objectTypeRepository.RemoveLicAndDetForComputers(assetsRemoveLicense);
                     }
                     requiredClassKindRepository.RecalcRequiredPropertyValueCheck(csvList, false);
-                    if (isComputer)
+                    if (moreNonComputers)
                     {
                         model.Ids.ToList().ForEach(Mimerex.API.AI.Assistant.OnObjectPropertyModified);
                         return Json(new { Forbidden = true, CheckResultOk = false, MessageText = Resources.Localization.KindOfCertainObjectNotChanged, MessageTitle = Resources.Localization.Warning });

@@ -21,9 +21,9 @@ namespace Mimerex.WebApp.Controllers.AM.Object
             {
                 // True only when the caller lacks the global asset administrator role and node
                 // rights are in use; the query then limits users to the caller's locations.
-                var currentPersonHaveAssetAdmins = !PersonPrincipal.CurrentPerson.HaveGlobalRoles(tPerson.GlobalRoles.AssetAdministrators, true) && tPerson.UsingNodeRights();
+                var onlyCurrentAssetsOnNodeRights = !PersonPrincipal.CurrentPerson.HaveGlobalRoles(tPerson.GlobalRoles.AssetAdministrators, true) && tPerson.UsingNodeRights();
                 // The token also covers client disconnects, which stops the query early.
-                IEnumerable<dynamic> suggestions = await tblNode.GetAmUsersSuggestionWithTopAsync(model.Query, 20, linkedSource.Token, currentPersonHaveAssetAdmins);
+                IEnumerable<dynamic> suggestions = await tblNode.GetAmUsersSuggestionWithTopAsync(model.Query, 20, linkedSource.Token, onlyCurrentAssetsOnNodeRights);
                 List<SuggestAmUserModel> result = new List<SuggestAmUserModel>();
                 foreach (var suggestion in suggestions.Take(50))
                 {

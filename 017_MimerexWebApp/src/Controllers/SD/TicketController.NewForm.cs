@@ -148,7 +148,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 // Cached contact details are applied only when the requester is the guest person,
                 // so an unregistered user's entries are restored. Registered requesters keep their
                 // own details.
-                if ((int)model.ViewModel.liHdTicketUserPersonId == tPerson.GetGuestPersonId())
+                if (model.ViewModel.liHdTicketUserPersonId == tPerson.GetGuestPersonId())
                 {
                     model.ViewModel.RequesterContacts.sPerson = cacheContacts.sPerson;
                     model.ViewModel.RequesterContacts.sPersonEmail = cacheContacts.sPersonEmail;
@@ -237,7 +237,7 @@ namespace Mimerex.WebApp.Controllers.SD
             {
                 // With no service chosen, the requester's last used service is preset. A result of
                 // 0 leaves the form without a service.
-                int lastUsedServiceId = tPerson.GetLastUsedService((int)model.ViewModel.liHdTicketUserPersonId);
+                int lastUsedServiceId = tPerson.GetLastUsedService(model.ViewModel.liHdTicketUserPersonId);
                 model.SetSectionId(lastUsedServiceId);
 
                 if (lastUsedServiceId > 0)

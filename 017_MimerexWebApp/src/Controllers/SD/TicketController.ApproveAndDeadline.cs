@@ -78,11 +78,11 @@ namespace Mimerex.WebApp.Controllers.SD
             ViewBag.Navigation = CommandsWrapper.SetCommands(CommandsForPage.ApproveOrReject);
             // The submit button's name decides the result. If neither button name is posted, the
             // bound ApprovalResultTicket value is used unchanged.
-            if (Request.Form.TryGetValue("approve", out StringValues foo))
+            if (Request.Form.TryGetValue("approve", out StringValues _))
             {
                 model.ApprovalResultTicket = Mimerex.WebApp.Shared.Enums.ApprovalResult.Accepted;
             }
-            else if (Request.Form.TryGetValue("reject", out foo))
+            else if (Request.Form.TryGetValue("reject", out _))
             {
                 model.ApprovalResultTicket = Mimerex.WebApp.Shared.Enums.ApprovalResult.Rejected;
             }

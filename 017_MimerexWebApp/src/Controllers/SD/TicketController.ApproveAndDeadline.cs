@@ -255,7 +255,7 @@ namespace Mimerex.WebApp.Controllers.SD
             if (returnToMainSolver)
             {
                 model.NewSolverGroupId = 0;
-                model.SolverAssignMode = 1;
+                model.SolverAssignMode = (int)SolverAssignMode.NoSolver;
             }
 
             return View(model);

@@ -84,7 +84,7 @@ namespace Mimerex.WebApp.Controllers.SD
             var person = PersonPrincipal.CurrentPerson;
             bool haveRoles = person.HaveSectionAnyRole(model.liHdSectionId.Value);
 
-            if (model.Solver == "newSolver" && model.SolverAssignMode == 2 && (model.NewSolverId ?? 0) <= 0)
+            if (model.Solver == "newSolver" && model.SolverAssignMode == (int)SolverAssignMode.Assign && (model.NewSolverId ?? 0) <= 0)
             {
                 if (!existsOnlySolver || haveRoles && hasPersonSolver)
                 {

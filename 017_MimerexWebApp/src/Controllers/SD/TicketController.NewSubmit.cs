@@ -101,12 +101,12 @@ public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
                 if (!model.ViewModel.SolverGroupId.HasValue && (tRole.GetSectionSolverGroups(model.ViewModel.liHdTicketHdSectionId, model.ViewModel.liHdTicketUserPersonId).Any() || tRole.GetSectionExceptionalSolverGroups(model.ViewModel.liHdTicketHdSectionId, model.ViewModel.liHdTicketUserPersonId).Any()))
                     ModelState.AddModelError("SolverGroupId", Localization.ChooseSolverGroup);
 
-                if (model.ViewModel.SolverAssignMode == 2 && !model.ViewModel.SolverPersonId.HasValue)
+                if (model.ViewModel.SolverAssignMode == (int)SolverAssignMode.Assign && !model.ViewModel.SolverPersonId.HasValue)
                     ModelState.AddModelError("SolverPersonId", Localization.ChoosePerson);
                 
                 // Mode 1 clears any posted solver person so only the group is assigned, while mode
                 // 2 requires a specific person.
-                if (model.ViewModel.SolverAssignMode == 1)
+                if (model.ViewModel.SolverAssignMode == (int)SolverAssignMode.NoSolver)
                     model.ViewModel.SolverPersonId = null; 
             }
             if (model.ViewModel.Cost is {Visible: true})

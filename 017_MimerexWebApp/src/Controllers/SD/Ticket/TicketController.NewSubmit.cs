@@ -48,7 +48,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 
             // check role permission (AM)
             if (ActivationHelper.IsAmActivated)
-                viewModel.Objects = ryw.GetAccessibleObjectIds(viewModel.Objects);
+                viewModel.Objects = ticketService.GetAccessibleObjectIds(viewModel.Objects);
 
             RecordTicketModel model = new RecordTicketModel(viewModel);
 
@@ -161,7 +161,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
                     return await ReturnAndPrepareViewModelRecordTicketAsync(model, cancellationToken);
                 }
 
-                ticketId = await ryw.CreateTicketAsync(model.ViewModel, model.CustomColumns, cancellationToken);
+                ticketId = await ticketService.CreateTicketAsync(model.ViewModel, model.CustomColumns, cancellationToken);
 
                 // NewStateId is assumed to be set whenever AddRequired is true; the form goes
                 // straight on to the state change with a way back.

@@ -79,7 +79,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
             // service.
             if (isMessageTooLong)
             {
-                return Json(ryw.FormatTicketTranslatedMessageForCKE(Localization.CantTranslateTextIsTooLong, messageHeader));
+                return Json(ticketService.FormatTicketTranslatedMessageForCKE(Localization.CantTranslateTextIsTooLong, messageHeader));
             }
 
             try
@@ -87,15 +87,15 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
                 // The header is translated in the same request as the message, so the translations
                 // come back in list order: message first, header second.
                 var translations = API.Common.Translations.Translate(new List<string> { message, messageHeader }, toLanguage);
-                return Json(ryw.FormatTicketTranslatedMessageForCKE(translations[0], translations[1]));
+                return Json(ticketService.FormatTicketTranslatedMessageForCKE(translations[0], translations[1]));
             }
             catch (API.Common.Exceptions.TranslationRequestLenghtExceeded)
             {
-                return Json(ryw.FormatTicketTranslatedMessageForCKE(Localization.CantTranslateTextIsTooLong, messageHeader));
+                return Json(ticketService.FormatTicketTranslatedMessageForCKE(Localization.CantTranslateTextIsTooLong, messageHeader));
             }
             catch (Exception)
             {
-                return Json(ryw.FormatTicketTranslatedMessageForCKE(Localization.WeApologizeCheckBack, messageHeader));
+                return Json(ticketService.FormatTicketTranslatedMessageForCKE(Localization.WeApologizeCheckBack, messageHeader));
             }
         }
         /// <summary>
@@ -110,7 +110,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 
             // The id must be a GUID string, otherwise the Guid constructor throws before any
             // attachment is copied.
-            var attachments = rzb.CopyFromTemplate(new Guid(attachmentsUniqueUploadId), ticketTemplateId);
+            var attachments = temporaryDocumentsStore.CopyFromTemplate(new Guid(attachmentsUniqueUploadId), ticketTemplateId);
             foreach (var attachment in attachments)
             {
                 if (string.IsNullOrEmpty(attachment.Value.Url))

@@ -324,7 +324,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         {
             try
             {
-                ryw.CancelApproval(id, items);
+                ticketService.CancelApproval(id, items);
             }
             catch (RequiredFieldsException exc)
             {

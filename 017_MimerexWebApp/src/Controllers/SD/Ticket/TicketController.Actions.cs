@@ -171,7 +171,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
             {
                 model.LoadStuff();
                 model.customCols = notValidCustomCols;
-                ViewBag.Navigation = rzc.SetCommands(CommandsForPage.OnlySubmitOk, null, null, null);
+                ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitOk, null, null, null);
                 return View(model);
             }
             else
@@ -222,7 +222,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 
         public ActionResult GetFormCaption(int? actSectionId, string caption)
         {
-            ViewBag.Navigation = rzc.SetCommands(CommandsForPage.SubmitOkAndAttachment, null, null, null);
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.SubmitOkAndAttachment, null, null, null);
 
             string captionRequest = "";
 

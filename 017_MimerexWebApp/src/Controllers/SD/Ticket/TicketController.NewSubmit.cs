@@ -54,7 +54,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 
             try
             {
-                ViewBag.Navigation = rzc.SetCommands(CommandsForPage.NewTicket, PersonPrincipal.CurrentPersonId, null);
+                ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.NewTicket, PersonPrincipal.CurrentPersonId, null);
                 ViewBag.canUseTemplates = true;
 
                 // Najskor prejdet namapovane CustomColumns a prideit potrebne ModelErrors pre TypeDateTime

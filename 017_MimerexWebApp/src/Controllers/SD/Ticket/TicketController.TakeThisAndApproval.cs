@@ -134,7 +134,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         public ActionResult StartApproval(int id)
         {
             var model = new TicketStartApprovalModel(id);
-            ViewBag.Navigation = rzc.SetCommands(CommandsForPage.SubmitOkAndAttachment);
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.SubmitOkAndAttachment);
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/have-approved");
             return View(model);
         }
@@ -143,7 +143,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         [ValidateAntiForgeryToken()]
         public ActionResult StartApproval(TicketStartApprovalModel model)
         {
-            ViewBag.Navigation = rzc.SetCommands(CommandsForPage.SubmitOkAndAttachment);
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.SubmitOkAndAttachment);
             ViewBag.HelpUrl = Help.GetUrl("ui/requests/request/have-approved");
             model.AvailableStates = tHdTicket.GetAvailableStates(model.TicketId, TicketStateModel.ChangeStateMode.HaveApprove);
             if (!ModelState.IsValid)
@@ -218,7 +218,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
             }
             catch (RequiredFieldsException exc)
             {
-                ViewBag.Navigation = rzc.SetCommands(CommandsForPage.OnlySubmitOk);
+                ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitOk);
                 var onlyDeadline = exc.IsDeadlineRequired && exc.Fields.Count() == 1;
                 if (!onlyDeadline)
                 {
@@ -289,7 +289,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         public ActionResult CancelApprovalEdit(int id, string errorMessage)
         {
             TicketEditModel model = new TicketEditModel(id);
-            ViewBag.Navigation = rzc.SetCommands(CommandsForPage.OnlySubmitOk);
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitOk);
             if (model.Ticket == null)
             {
                 throw new CustomHttpException(System.Net.HttpStatusCode.NotFound);
@@ -305,7 +305,7 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         public ActionResult CancelApprovalDeadline(int id, string errorMessage)
         {
             TicketDeadlineModel model = new TicketDeadlineModel(id);
-            ViewBag.Navigation = rzc.SetCommands(CommandsForPage.OnlySubmitOk);
+            ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.OnlySubmitOk);
             if (model.Ticket == null)
             {
                 throw new CustomHttpException(System.Net.HttpStatusCode.NotFound);

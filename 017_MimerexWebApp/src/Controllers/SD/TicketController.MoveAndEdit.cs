@@ -379,15 +379,14 @@ namespace Mimerex.WebApp.Controllers.SD
                 using (var scope = ConnectionScope.Get())
                 {
                     var body = "\r\n                    SELECT tt.LocalizedType\r\n                    from vTicketTypeLoc tt\r\n                    INNER JOIN tHdSection ss ON ss.TicketTypeId=id\r\n                    where ss.iHdSectionId = @id AND tt.TicketTypeLocaleId = @iLocaleId";
-                    var result1 = scope.Connection.Query<string>(body,
+                    var localizedTypes = scope.Connection.Query<string>(body,
                         new
                         {
                             id = actSectionId.Value,
                             iLocaleId = PersonPrincipal.CurrentPerson.LocaleId()
                         },
                         scope.Transaction);
-                    var temp = (List<string>)result1;
-                    type = temp[0];
+                    type = ((List<string>)localizedTypes)[0];
                 }
                 if (isNotLinkedCaption)
                 {

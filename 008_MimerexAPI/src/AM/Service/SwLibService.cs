@@ -254,10 +254,10 @@ class SwLibService
             .ToArray();
 
         var node = objectRepository.GetById(objectId);
-        var abc = new SwScanPayloadDto(1, GetScanInfo(), GetComputerInfo(node.txtName), new SwSoftwareDto(osVersion is null ? null : SwScanDataMapper.ToDto(osVersion), registries, folders));
+        var scanPayload = new SwScanPayloadDto(1, GetScanInfo(), GetComputerInfo(node.txtName), new SwSoftwareDto(osVersion is null ? null : SwScanDataMapper.ToDto(osVersion), registries, folders));
 
         var jsonOptions = SwLibrary.GetJsonSerializerOptions();
-        return GZipUtil.Compress(JsonSerializer.Serialize(abc, jsonOptions));
+        return GZipUtil.Compress(JsonSerializer.Serialize(scanPayload, jsonOptions));
     }
 
     public async Task ReportSwScanIssueAsync(SwScanIssue issue, CancellationToken cancellationToken)

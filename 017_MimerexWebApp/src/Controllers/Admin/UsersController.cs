@@ -32,8 +32,8 @@ namespace Mimerex.WebApp.Controllers.Admin
 
         public ActionResult GetDetail(int userId)
         {
-            var cshtml = UserDetailsModel.Get(userId);
-            return PartialView("~/Views/User/_Detail.cshtml", cshtml);
+            var userDetails = UserDetailsModel.Get(userId);
+            return PartialView("~/Views/User/_Detail.cshtml", userDetails);
         }
 
         /// <summary>

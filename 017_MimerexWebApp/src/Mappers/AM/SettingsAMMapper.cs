@@ -65,8 +65,8 @@ namespace Mimerex.WebApp.Mappers.AM
             var ts = DateTime.Parse(timeString).TimeOfDay;
             // A fixed date is attached so that the person's offset is taken from one day. The
             // result does not depend on the date the string was parsed on.
-            var ddd = new DateTime(2010, 10, 10, ts.Hours, ts.Minutes, ts.Seconds);
-            var t = PersonPrincipal.CurrentPerson.ConvertLocalDateToUtc(ddd);
+            var localTimeOfDay = new DateTime(2010, 10, 10, ts.Hours, ts.Minutes, ts.Seconds);
+            var t = PersonPrincipal.CurrentPerson.ConvertLocalDateToUtc(localTimeOfDay);
             // If the conversion crosses midnight, only the hour part is kept. For example, 01:00
             // local at two hours ahead gives 23.0.
             return t.Hour + t.Minute / 60.0 + t.Second / 60.0 / 60.0;

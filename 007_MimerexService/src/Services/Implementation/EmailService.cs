@@ -28,8 +28,7 @@ namespace Mimerex.Service.Services.Implementation
         /// <inheritdoc />
         public string GetSubject(string subject, string ticketTag, string prefix = "", int maxSubjectLength = 0)
         {
-            // The prefix argument is ignored and string.Empty is always passed in its place.
-            return Mimerex.API.SD.Message.GetSubject(subject, ticketTag, string.Empty, maxSubjectLength);
+            return Mimerex.API.SD.Message.GetSubject(subject, ticketTag, prefix, maxSubjectLength);
         }
     }
 }

@@ -1,9 +1,11 @@
 using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Net.Smtp;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MimeKit;
 using Mimerex.API.Common.Service.Interfaces;
+using Mimerex.Service.Services;
 using Mimerex.Service.Tasks;
 using Xunit;
 
@@ -119,5 +121,21 @@ public class MailTaskTests : ServiceDatabase
         var received = Assert.Single(Inbox("eva@example.test", 1));
         Assert.Equal("Your request was solved", received.Subject);
         Assert.Contains("The new laptop is ready.", received.TextBody);
+    }
+
+    [Fact]
+    public void EwsReader_WithoutTheValidationSetting_LeavesTheProcessCertificateCheckAlone()
+    {
+        // A configuration that does not name DoCertificateValidation: certificates are validated.
+        var configuration = new ConfigurationBuilder().Build();
+        System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
+        InTenant(sp =>
+        {
+            var reader = ActivatorUtilities.CreateInstance<EwsReaderService>(sp, configuration);
+            // No Exchange server here: reading fails after the certificate rule is applied.
+            Assert.ThrowsAny<Exception>(() => reader.ReadMails(new Mimerex.Service.Infrastructure.EmailClient.EwsClient(), new Mimerex.API.Common.Model.Database.tHdSection(), new Dictionary<string, int>(), CancellationToken.None));
+            return 0;
+        });
+        Assert.Null(System.Net.ServicePointManager.ServerCertificateValidationCallback);
     }
 }

@@ -73,7 +73,7 @@ public class EwsReaderService : ServiceBase, IMailReaderService
         logger.LogInformation("Checking new emails using EWS.");
 
         // Ignore self-signed and wrongly-signed certificates
-        if (!configuration.GetValue<bool>("DoCertificateValidation"))
+        if (!configuration.GetValue("DoCertificateValidation", true))
         {
             ServicePointManager.ServerCertificateValidationCallback = CertificateValidation;
         }

@@ -73,6 +73,32 @@ public class TicketsTests(ProgramProvider program)
             AND InternalTarget = N'Order a cable' AND InternalTargetDeadline = @deadline", ("@id", ticketId), ("@deadline", deadline)));
     }
 
+    /// <summary>
+    /// A document attached to a step of a ticket's approval is read by the ticket's requester and
+    /// refused to a person with no part in the ticket.
+    /// </summary>
+    [Fact]
+    public async Task AnApprovalItemsAttachmentIsForbiddenToAPersonWhoMayNotReadItsTicket()
+    {
+        int requesterId = program.NewPerson("requester 3");
+        int outsiderId = program.NewPerson("outsider 3");
+        int serviceId = NewService(requesterId);
+        using var scope = program.Services.CreateScope();
+
+        program.Scalar("INSERT dbo.tHdTicketCust (liHdTicketId) SELECT NextTicketId FROM dbo.TicketSequence; SELECT 1");
+        await program.Controller<TicketsController>(scope, requesterId, "Tickets")
+            .Post(new CreateTicket { ServiceId = serviceId, Name = "New laptop", DescriptionHtml = "<p>For the new colleague</p>", Requester = new UserBase { Id = requesterId } });
+        int ticketId = program.Scalar("SELECT MAX(iHdTicketId) FROM dbo.tHdTicket");
+        int approvalId = program.Scalar("INSERT dbo.tHdTicketApproval (liHdTicketApprovalHdTicketId, dHdTicketApprovalStarted) VALUES (@ticket, GETUTCDATE()); SELECT SCOPE_IDENTITY()", ("@ticket", ticketId));
+        int itemId = program.Scalar(@"INSERT dbo.tHdTicketApprovalItem (liHdTicketApprovalItemHdTicketApprovalId, liHdTicketApprovalItemHdTicketApprovalItemResultId, MessageForApproverActId, DeputyApproverPersonId, Started)
+            VALUES (@approval, 1, 0, 0, GETUTCDATE()); SELECT SCOPE_IDENTITY()", ("@approval", approvalId));
+        int documentId = program.Scalar("INSERT dbo.tDocument (HdTicketApprovalItemId, sDocument, sDocumentContentType, oDocument) VALUES (@item, N'quote.txt', N'text/plain', 0x51756F7465); SELECT SCOPE_IDENTITY()", ("@item", itemId));
+
+        await Assert.ThrowsAsync<ForbiddenException>(() => program.Controller<AttachmentsController>(scope, outsiderId, "Attachments").Get(documentId));
+        var answer = Assert.IsType<Microsoft.AspNetCore.Mvc.OkObjectResult>(await program.Controller<AttachmentsController>(scope, requesterId, "Attachments").Get(documentId));
+        Assert.Equal("quote.txt", Assert.IsType<Attachment>(answer.Value).Name);
+    }
+
     private int NewService(int requesterId)
     {
         // The ticket's system columns whose changes the solver change logs.

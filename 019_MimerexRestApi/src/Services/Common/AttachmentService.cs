@@ -1,8 +1,10 @@
 using System.Threading.Tasks;
+using Mimerex.API.Common;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.Common.Repository.Interfaces;
 using Mimerex.API.SD;
+using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Infrastructure;
 using Mimerex.RestApi.Models.Common;
@@ -24,17 +26,23 @@ namespace Mimerex.RestApi.Services.Common
         private readonly IDocumentRepository apiDocumentRepository;
         private readonly IKnowledgeBaseService knowledgeBaseService;
         private readonly INewsService newsService;
+        private readonly ITicketApprovalItemRepository ticketApprovalItemRepository;
+        private readonly ITicketApprovalRepository ticketApprovalRepository;
 
         public AttachmentService(
             IAttachmentRepository attachmentRepository,
             IDocumentRepository apiDocumentRepository,
             IKnowledgeBaseService knowledgeBaseService,
-            INewsService newsService)
+            INewsService newsService,
+            ITicketApprovalItemRepository ticketApprovalItemRepository,
+            ITicketApprovalRepository ticketApprovalRepository)
         {
             this.attachmentRepository = attachmentRepository;
             this.apiDocumentRepository = apiDocumentRepository;
             this.knowledgeBaseService = knowledgeBaseService;
             this.newsService = newsService;
+            this.ticketApprovalItemRepository = ticketApprovalItemRepository;
+            this.ticketApprovalRepository = ticketApprovalRepository;
         }
 
         public async Task<Attachment> GetById(int id)
@@ -73,10 +81,17 @@ namespace Mimerex.RestApi.Services.Common
                 throw new ForbiddenException();
             }
 
-            // Documents on approval items are readable by anyone with no further rights check.
+            // Documents on approval items are readable by those who may read the approval's ticket.
             if (apiDocument.HdTicketApprovalItemId != null)
             {
-                return true;
+                var approvalItem = ticketApprovalItemRepository.GetById((int)apiDocument.HdTicketApprovalItemId);
+                var approval = ticketApprovalRepository.GetById(approvalItem.liHdTicketApprovalItemHdTicketApprovalId);
+                if (PersonRights.CanReadTicket(PersonPrincipal.CurrentPersonId, approval.liHdTicketApprovalHdTicketId))
+                {
+                    return true;
+                }
+
+                throw new ForbiddenException();
             }
 
             if (apiDocument.liDocumentArticleId != null)

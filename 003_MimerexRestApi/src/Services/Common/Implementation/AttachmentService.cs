@@ -1,6 +1,8 @@
 using System.Threading.Tasks;
+using Mimerex.API.Common;
 using Mimerex.API.Common.Repository;
 using Mimerex.API.SD;
+using Mimerex.API.SD.Repository.Interfaces;
 using Mimerex.Rest.Api.Infrastructure;
 using Mimerex.Rest.Api.Models.Common;
 using Mimerex.Rest.Api.Repositories.SD;
@@ -13,10 +15,16 @@ namespace Mimerex.Rest.Api.Services.Common.Implementation
 
         private readonly IDocumentRepository apiDocumentRepository;
 
-        public AttachmentService(IAttachmentRepository attachmentRepository, IDocumentRepository apiDocumentRepository)
+        private readonly ITicketApprovalItemRepository ticketApprovalItemRepository;
+
+        private readonly ITicketApprovalRepository ticketApprovalRepository;
+
+        public AttachmentService(IAttachmentRepository attachmentRepository, IDocumentRepository apiDocumentRepository, ITicketApprovalItemRepository ticketApprovalItemRepository, ITicketApprovalRepository ticketApprovalRepository)
         {
             this.attachmentRepository = attachmentRepository;
             this.apiDocumentRepository = apiDocumentRepository;
+            this.ticketApprovalItemRepository = ticketApprovalItemRepository;
+            this.ticketApprovalRepository = ticketApprovalRepository;
         }
 
         public async Task<Attachment> GetById(int id)
@@ -43,7 +51,9 @@ namespace Mimerex.Rest.Api.Services.Common.Implementation
             }
             else if (document.HdTicketApprovalItemId != null)
             {
-                return true;
+                var approvalItem = ticketApprovalItemRepository.GetById(document.HdTicketApprovalItemId.Value);
+                var approval = ticketApprovalRepository.GetById(approvalItem.liHdTicketApprovalItemHdTicketApprovalId);
+                return PersonRights.CanReadTicket(PersonPrincipal.CurrentPersonId, approval.liHdTicketApprovalHdTicketId);
             }
 
             return false;

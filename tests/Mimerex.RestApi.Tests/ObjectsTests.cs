@@ -69,4 +69,28 @@ public class ObjectsTests(ProgramProvider program)
         var refused = await Assert.ThrowsAsync<ForbiddenException>(() => plain.GetSoftware(objectId, program.Options<InstalledSoftware>(plain)));
         Assert.Equal("User does not have permission to read installed software.", refused.Message);
     }
+
+    /// <summary>
+    /// A link of two other objects, named together with a third object, stays; named with one of
+    /// its own objects, it is removed.
+    /// </summary>
+    [Fact]
+    public void ALinkIsRemovedOnlyThroughAnObjectItLinks()
+    {
+        int adminId = program.NewPerson("asset admin 3", 8);
+        int firstId = program.Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'PC-21', N'PC-21', 1, 1); SELECT SCOPE_IDENTITY()");
+        int secondId = program.Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'PC-22', N'PC-22', 1, 1); SELECT SCOPE_IDENTITY()");
+        int thirdId = program.Scalar("INSERT dbo.tblNode (txtName, Name, lintClassId, IsActive) VALUES (N'PC-23', N'PC-23', 1, 1); SELECT SCOPE_IDENTITY()");
+        int linkId = program.Scalar("INSERT dbo.NodeRelation (BeginNodeId, EndNodeId, NodeRelationTypeId, CreatedByPersonId, CreatedDate) VALUES (@a, @b, 1, @person, GETUTCDATE()); SELECT SCOPE_IDENTITY()",
+            ("@a", secondId), ("@b", thirdId), ("@person", adminId));
+        using var scope = program.Services.CreateScope();
+        program.Controller<ObjectsController>(scope, adminId, "Objects");
+        var links = scope.ServiceProvider.GetRequiredService<Mimerex.RestApi.Services.AM.Interfaces.IObjectLinkService>();
+
+        Assert.Throws<NotFoundException>(() => links.Delete(firstId, linkId));
+        Assert.Equal(0, program.Scalar("SELECT COUNT(*) FROM dbo.NodeRelation WHERE id = @id AND RemovedDate IS NOT NULL", ("@id", linkId)));
+
+        links.Delete(thirdId, linkId);
+        Assert.Equal(1, program.Scalar("SELECT COUNT(*) FROM dbo.NodeRelation WHERE id = @id AND RemovedDate IS NOT NULL", ("@id", linkId)));
+    }
 }

@@ -155,6 +155,12 @@ public class ObjectLinkService : BaseService, IObjectLinkService
             throw new NotFoundException();
         }
 
+        var link = objectRelationRepository.GetById(linkId);
+        if (link != null && link.BeginNodeId != objectId && link.EndNodeId != objectId)
+        {
+            throw new NotFoundException();
+        }
+
         API.AM.ObjectRelation.Remove(linkId, PersonPrincipal.CurrentPersonId);
     }
 

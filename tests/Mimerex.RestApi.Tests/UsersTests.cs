@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Mimerex.RestApi.Controllers;
 using Mimerex.RestApi.Exceptions;
 using Mimerex.RestApi.Models.Common;
+using Mimerex.RestApi.Models.SD;
 using Xunit;
 
 namespace Mimerex.RestApi.Tests;
@@ -40,5 +41,17 @@ public class UsersTests(ProgramProvider program)
         var users = program.Controller<UsersController>(scope, readerId, "Users");
         var refused = await Assert.ThrowsAsync<ForbiddenException>(() => users.Get(otherId, program.Options<User>(users), CancellationToken.None));
         Assert.Equal($"Insufficient permissions to read person {otherId}", refused.Message);
+    }
+
+    [Fact]
+    public async Task AnotherPersonsSlasAreForbiddenToAPersonWithoutRights()
+    {
+        int readerId = program.NewPerson("plain sla reader");
+        int otherId = program.NewPerson("other sla person");
+        using var scope = program.Services.CreateScope();
+
+        var users = program.Controller<UsersController>(scope, readerId, "Users");
+        var refused = await Assert.ThrowsAsync<ForbiddenException>(() => users.Slas(otherId, program.Options<SlaForService>(users), CancellationToken.None));
+        Assert.Equal("User does not have permission to read this user.", refused.Message);
     }
 }

@@ -221,4 +221,25 @@ public class CommonViewsTests
         Assert.Contains("(500)", html);
         Assert.Contains("Controller: Unknown", html);
     }
+
+    [Fact]
+    public async Task RemovedSignature_IsOnlyTheOwn_AndThePagePostsItWithTheToken()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        int colleague = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) OUTPUT INSERTED.iPersonId VALUES (N'Colleague', GETUTCDATE())"));
+        int own = Convert.ToInt32(site.Scalar("INSERT dbo.tEmailSignature (sEmailSignature, mEmailSignatureText, liEmailSignaturePersonId) OUTPUT INSERTED.iEmailSignatureId VALUES (N'Mine', N'Tess', @person)", ("@person", site.PersonId)));
+        int theirs = Convert.ToInt32(site.Scalar("INSERT dbo.tEmailSignature (sEmailSignature, mEmailSignatureText, liEmailSignaturePersonId) OUTPUT INSERTED.iEmailSignatureId VALUES (N'Theirs', N'Colleague', @person)", ("@person", colleague)));
+
+        Assert.IsType<EmptyResult>(site.Controller<PersonController>().RemoveSignature(own));
+        Assert.IsType<ForbidResult>(site.Controller<PersonController>().RemoveSignature(theirs));
+
+        var method = typeof(PersonController).GetMethod(nameof(PersonController.RemoveSignature))!;
+        Assert.NotEmpty(method.GetCustomAttributes(typeof(HttpPostAttribute), false));
+        Assert.NotEmpty(method.GetCustomAttributes(typeof(ValidateAntiForgeryTokenAttribute), false));
+        Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tEmailSignature WHERE iEmailSignatureId = @id", ("@id", own))));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tEmailSignature WHERE iEmailSignatureId = @id", ("@id", theirs))));
+        var page = await site.RenderAsync<PersonController>(c => c.EmailSignatures());
+        Assert.Matches(@"\$\.post\('/Person/RemoveSignature'[^)]*__RequestVerificationToken: antiForgeryToken\(\)", page);
+    }
 }

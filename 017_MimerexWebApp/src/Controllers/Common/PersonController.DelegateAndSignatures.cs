@@ -107,6 +107,8 @@ namespace Mimerex.WebApp.Controllers.Common
             return View(model);
         }
         
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [OverrideAuthorization]
         [AccessAuthorize(RequiredModules = AccessAuthorizeAttribute.ModulesCombination.SD)]
         public ActionResult RemoveSignature(int signatureId)
@@ -114,6 +116,8 @@ namespace Mimerex.WebApp.Controllers.Common
             try
             {
                 SignatureModel signature = new SignatureModel(signatureId);
+                if (!CheckRightsForSignatureEdit(signature.Signature, GetListOfSectionsForSignature(signatureId).Where(s => s.HdSectionId.HasValue).Select(s => s.HdSectionId.Value).Distinct()))
+                    return Forbid();
                 signature.Remove();
 
                 return new EmptyResult();

@@ -171,4 +171,64 @@ public class AttendanceViewsTests
 
         Assert.Equal("9:00", Newtonsoft.Json.Linq.JObject.FromObject(Assert.IsType<JsonResult>(result).Value!)["value"]!.ToString());
     }
+
+    static void AssertPostWithAntiForgery(string action)
+    {
+        var method = typeof(AttendanceController).GetMethod(action)!;
+        Assert.NotNull(method.GetCustomAttributes(typeof(HttpPostAttribute), false).SingleOrDefault());
+        Assert.NotNull(method.GetCustomAttributes(typeof(ValidateAntiForgeryTokenAttribute), false).SingleOrDefault());
+    }
+
+    [Fact]
+    public void DeletedWork_IsOnlyTheOwnInterval_NotAColleagues()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        int colleague = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) OUTPUT INSERTED.iPersonId VALUES (N'Colleague', GETUTCDATE())"));
+        int own = Convert.ToInt32(site.Scalar("INSERT dbo.tWorkTime (liPersonId, dStart, dStop) OUTPUT INSERTED.iWorkTimeId VALUES (@person, '2026-11-03T08:00:00', '2026-11-03T17:00:00')", ("@person", site.PersonId)));
+        int theirs = Convert.ToInt32(site.Scalar("INSERT dbo.tWorkTime (liPersonId, dStart, dStop) OUTPUT INSERTED.iWorkTimeId VALUES (@person, '2026-11-03T08:00:00', '2026-11-03T17:00:00')", ("@person", colleague)));
+
+        site.Controller<AttendanceController>().DeleteWork(own);
+        site.Controller<AttendanceController>().DeleteWork(theirs);
+
+        AssertPostWithAntiForgery(nameof(AttendanceController.DeleteWork));
+        Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE iWorkTimeId = @id", ("@id", own))));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tWorkTime WHERE iWorkTimeId = @id", ("@id", theirs))));
+    }
+
+    [Fact]
+    public void DeletedTimeOff_IsOnlyTheOwnDay_NotAColleagues()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        int colleague = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) OUTPUT INSERTED.iPersonId VALUES (N'Colleague', GETUTCDATE())"));
+        int own = Convert.ToInt32(site.Scalar("INSERT dbo.tTimeOff (liPersonId, liTimeOffKindId, dTimeOff) OUTPUT INSERTED.iTimeOffId VALUES (@person, 2, '2026-11-03')", ("@person", site.PersonId)));
+        int theirs = Convert.ToInt32(site.Scalar("INSERT dbo.tTimeOff (liPersonId, liTimeOffKindId, dTimeOff) OUTPUT INSERTED.iTimeOffId VALUES (@person, 2, '2026-11-03')", ("@person", colleague)));
+
+        site.Controller<AttendanceController>().DeleteTimeOff(own);
+        site.Controller<AttendanceController>().DeleteTimeOff(theirs);
+
+        AssertPostWithAntiForgery(nameof(AttendanceController.DeleteTimeOff));
+        Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tTimeOff WHERE iTimeOffId = @id", ("@id", own))));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tTimeOff WHERE iTimeOffId = @id", ("@id", theirs))));
+    }
+
+    [Fact]
+    public async Task RemovedOvertimeCorrection_IsOnlyTheOwn_AndThePagePostsItWithTheToken()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        int colleague = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) OUTPUT INSERTED.iPersonId VALUES (N'Colleague', GETUTCDATE())"));
+        int own = Convert.ToInt32(site.Scalar("INSERT dbo.WorkOvertimeDisposal (PersonId, Hours, [Date], Notes, CreatedByPersonId) OUTPUT INSERTED.id VALUES (@person, 2.5, '2026-11-05T12:00:00', N'Left early', @person)", ("@person", site.PersonId)));
+        int theirs = Convert.ToInt32(site.Scalar("INSERT dbo.WorkOvertimeDisposal (PersonId, Hours, [Date], Notes, CreatedByPersonId) OUTPUT INSERTED.id VALUES (@person, 2.5, '2026-11-05T12:00:00', N'Left early', @person)", ("@person", colleague)));
+
+        Assert.IsType<EmptyResult>(site.Controller<AttendanceController>().RemoveOvertimeDisposal(own));
+        Assert.IsType<ForbidResult>(site.Controller<AttendanceController>().RemoveOvertimeDisposal(theirs));
+
+        AssertPostWithAntiForgery(nameof(AttendanceController.RemoveOvertimeDisposal));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.WorkOvertimeDisposal WHERE id = @id AND RemovedDate IS NOT NULL", ("@id", own))));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.WorkOvertimeDisposal WHERE id = @id AND RemovedDate IS NULL", ("@id", theirs))));
+        var page = await site.RenderAsync<AttendanceController>(c => c.OvertimeDisposal(site.PersonId, Month, Year, null));
+        Assert.Matches(@"\$\.post\('/Attendance/RemoveOvertimeDisposal'[^)]*__RequestVerificationToken: antiForgeryToken\(\)", page);
+    }
 }

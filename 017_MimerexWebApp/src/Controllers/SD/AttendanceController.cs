@@ -1,12 +1,14 @@
 using Mimerex.API.Common.Model.Database;
 using Mimerex.WebApp.Infrastructure;
 using Mimerex.WebApp.Infrastructure.Attributes;
+using Mimerex.WebApp.Infrastructure.Data;
 using Mimerex.WebApp.Models;
 using Mimerex.WebApp.Models.Commands;
 using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Service.Common.Commands.Interfaces;
 using Mimerex.WebApp.Service.SD.Interfaces;
 using Microsoft.AspNetCore.Mvc;
+using Dapper;
 using System;
 using System.Collections.Generic;
 
@@ -268,10 +270,15 @@ namespace Mimerex.WebApp.Controllers.SD
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteWork(int intervalId)
         {
             try
             {
+                using (ScopeInfo scope = ConnectionScope.Get())
+                    if (!AttendanceModel.CanInsertWork(scope.Connection.QuerySingle<int>("SELECT liPersonId FROM tWorkTime WHERE iWorkTimeId = @intervalId", new { intervalId }, scope.Transaction)))
+                        return Json(new { success = false });
                 AttendanceInsertWorkModel.DeleteInterval(intervalId);
                 return Json(new { success = true });
             }
@@ -281,10 +288,15 @@ namespace Mimerex.WebApp.Controllers.SD
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteTimeOff(int timeOffId)
         {
             try
             {
+                using (ScopeInfo scope = ConnectionScope.Get())
+                    if (!AttendanceModel.CanInsertTimeOff(scope.Connection.QuerySingle<int>("SELECT liPersonId FROM tTimeOff WHERE iTimeOffId = @timeOffId", new { timeOffId }, scope.Transaction)))
+                        return Json(new { success = false });
                 AttendanceInsertTimeOffModel.DeleteTimeoff(timeOffId);
                 return Json(new { success = true });
             }
@@ -447,11 +459,15 @@ namespace Mimerex.WebApp.Controllers.SD
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RemoveOvertimeDisposal(int overtimeDisposalId)
         {
             try
             {
                 var model = new AttendanceOvertimeDispose(overtimeDisposalId);
+                if (!new AttendanceOvertimeDisposal(model.PersonId).CanAddOvertimeDisposal())
+                    return Forbid();
                 model.Remove();
                 return new EmptyResult();
             }

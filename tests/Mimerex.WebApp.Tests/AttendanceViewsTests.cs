@@ -231,4 +231,16 @@ public class AttendanceViewsTests
         var page = await site.RenderAsync<AttendanceController>(c => c.OvertimeDisposal(site.PersonId, Month, Year, null));
         Assert.Matches(@"\$\.post\('/Attendance/RemoveOvertimeDisposal'[^)]*__RequestVerificationToken: antiForgeryToken\(\)", page);
     }
+
+    [Fact]
+    public void OvertimeCorrectionsGrid_OfAColleagueNotManaged_IsRefused()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        int colleague = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated) OUTPUT INSERTED.iPersonId VALUES (N'Colleague', GETUTCDATE())"));
+        Dictionary<string, string> Sent(int person) => new() { ["PersonId"] = person.ToString(), ["CanAddOvertimeDisposal"] = "False" };
+
+        Assert.Equal(site.PersonId, new AttendanceOvertimeDisposalGrid(Sent(site.PersonId)).PersonId);
+        Assert.Throws<Infrastructure.CustomHttpException>(() => new AttendanceOvertimeDisposalGrid(Sent(colleague)));
+    }
 }

@@ -23,6 +23,8 @@ namespace Mimerex.WebApp.Models
             : base(ProfileName)
         {
             PersonId = int.Parse(additionalData["PersonId"]);
+            if (!new AttendanceOvertimeDisposal(PersonId).CanSeeOvertimeDisposal())
+                throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, Localization.AccessDenied);
             CanAddOvertimeDisposal = bool.Parse(additionalData["CanAddOvertimeDisposal"]);
             AllowHighlight = true;
             ShowViews = false;

@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using Mimerex.WebApp.Controllers.AM;
 using Mimerex.WebApp.Models.Detail;
@@ -65,5 +66,27 @@ public class ObjectPropertiesAndDiaryTests
 
         Assert.Equal(1, Assert.IsType<JsonResult>(result).Value);
         Assert.Contains("SN-2026-0815", await TabRowsAsync(site, pc1, "property"));
+    }
+
+    [Fact]
+    public void DiaryNotesAttachment_OpensForTheAdministrator_AndIsRefusedToAPersonWhoCannotReadTheObject()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int pc1 = Pc1(site);
+        var note = new ObjectNoteViewModel(pc1) { Subject = "Keyboard replaced", Text = "The receipt is attached." };
+        site.Controller<ObjectController>().EditLogNote(note);
+        int noteId = Convert.ToInt32(site.Scalar("SELECT intNoticeId FROM dbo.tblNotice WHERE lintNodeId = @node AND txtSubject = N'Keyboard replaced'", ("@node", pc1)));
+        // the note's one attachment, as the note form stores it
+        site.Scalar("INSERT dbo.tDocument (sDocument, oDocument, sDocumentContentType, AMNoticeId) VALUES (N'receipt.txt', 0x4F4B, N'text/plain', @note); SELECT 0", ("@note", noteId));
+        int strangerId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            OUTPUT INSERTED.iPersonId VALUES (N'Sam Stranger', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
+
+        var file = Assert.IsType<FileContentResult>(site.Controller<ObjectController>().OpenDiaryAttachments(noticeId: noteId));
+        site.HttpContext.User = site.Get<Service.Common.Interfaces.IAuthenticationService>().CreatePrincipal(Models.Database.tPerson.Get(strangerId),
+            DateTime.UtcNow.AddDays(1), Service.Common.Interfaces.IAuthenticationService.AuthenticationType.Forms);
+        var refused = Assert.Throws<Infrastructure.CustomHttpException>(() => site.Controller<ObjectController>().OpenDiaryAttachments(noticeId: noteId));
+
+        Assert.Equal("OK", System.Text.Encoding.ASCII.GetString(file.FileContents));
+        Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
     }
 }

@@ -341,10 +341,19 @@ namespace Mimerex.WebApp.Controllers.AM
 
             if (amDocumentId > 0)
             {
+                if (!wDocument.HaveAmDocumentsAccess(amDocumentId))
+                {
+                    throw new CustomHttpException(HttpStatusCode.Forbidden, String.Format(Localization.AccessDeniedToNode, amDocumentId));
+                }
                 documents = documentService.GetDocumentsByColumnName("AMDocumentId", amDocumentId).ToList();
             }
             else if (noticeId > 0)
             {
+                int objectId = noticeService.GetNoticeObjectId(noticeId);
+                if (!PersonPrincipal.Current.LocalIdentity.HaveNodeReadRight(objectId))
+                {
+                    throw new CustomHttpException(HttpStatusCode.Forbidden, String.Format(Localization.AccessDeniedToNode, objectId));
+                }
                 documents = documentService.GetDocumentsByColumnName("AMNoticeId", noticeId).ToList();
             }
             else

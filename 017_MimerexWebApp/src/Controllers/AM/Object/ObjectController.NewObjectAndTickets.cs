@@ -175,9 +175,18 @@ namespace Mimerex.WebApp.Controllers.AM.Object
             IDocumentService documentService = new DocumentService();
             List<Models.Database.tDocument> docList;
             if (amDocumentId > 0)
+            {
+                if (!wDocument.HaveAmDocumentsAccess(amDocumentId))
+                    throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(_.AccessDeniedToNode, amDocumentId));
                 docList = documentService.GetDocumentsByColumnName("AMDocumentId", amDocumentId).ToList();
+            }
             else if (noticeId > 0)
+            {
+                var objectId = noticeService.GetNoticeObjectId(noticeId);
+                if (!currentPersonService.HaveNodeReadRightAsync(objectId, CancellationToken.None).GetAwaiter().GetResult())
+                    throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(_.AccessDeniedToNode, objectId));
                 docList = documentService.GetDocumentsByColumnName("AMNoticeId", noticeId).ToList();
+            }
             else
                 return Json(new { DocCount = 0, Image = false, URL = false });
 

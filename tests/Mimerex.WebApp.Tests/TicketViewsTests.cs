@@ -219,4 +219,21 @@ public class TicketViewsTests
 
     static int StateId(ViewRendering site, string name) =>
         Convert.ToInt32(site.Scalar("SELECT id FROM dbo.TicketState WHERE TicketState = @name", ("@name", name)));
+
+    [Fact]
+    public void SolverSituation_IsGivenToTheRequester_AndRefusedToAPersonWhoCannotReadTheTicket()
+    {
+        using var site = new ViewRendering();
+        int ticketId = MakeTicket(site);
+        int strangerId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            OUTPUT INSERTED.iPersonId VALUES (N'Sam Stranger', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
+
+        var own = site.Controller<TicketController>().GetTicketSolverSituationForSection(7, ticketId, 0);
+        site.HttpContext.User = site.Get<Service.Common.Interfaces.IAuthenticationService>().CreatePrincipal(Models.Database.tPerson.Get(strangerId),
+            DateTime.UtcNow.AddDays(1), Service.Common.Interfaces.IAuthenticationService.AuthenticationType.Forms);
+        var refused = Assert.Throws<Infrastructure.CustomHttpException>(() => site.Controller<TicketController>().GetTicketSolverSituationForSection(7, ticketId, 0));
+
+        Assert.Contains("ticketSolverNameOrNone", Newtonsoft.Json.JsonConvert.SerializeObject(own.Value));
+        Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+    }
 }

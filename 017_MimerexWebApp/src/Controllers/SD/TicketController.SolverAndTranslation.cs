@@ -20,6 +20,10 @@ namespace Mimerex.WebApp.Controllers.SD
     {
         public JsonResult GetTicketSolverSituationForSection(int sectionId, int ticketId, int groupId)
         {
+            if (!PersonPrincipal.CurrentPerson.CanReadTicket(ticketId))
+            {
+                throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, string.Format(Localization.AccessDeniedText, ticketId));
+            }
             var ticket = tHdTicket.Get(ticketId);
             bool isSectionSolver = PersonPrincipal.CurrentPerson.HaveSectionAnyRole(sectionId);
             bool haveTicketAnyPushedSolver = ticket.SolverPerson != null;

@@ -30,6 +30,9 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         /// </summary>
         public JsonResult GetTicketSolverSituationForSection(int sectionId, int ticketId, int groupId)
         {
+            if (!PersonPrincipal.CurrentPerson.CanReadTicket(ticketId))
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Localization.AccessDeniedText, ticketId));
+
             tHdTicket ticket = tHdTicket.Get(ticketId);
 
             bool isPersonAllowedToSectionSolving = PersonPrincipal.CurrentPerson.HaveSectionAnyRole(sectionId);

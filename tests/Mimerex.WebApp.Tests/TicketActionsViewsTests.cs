@@ -66,6 +66,8 @@ public class TicketActionsViewsTests
         int solverId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
             OUTPUT INSERTED.iPersonId VALUES (N'Ivo Solver', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
         site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", solverId));
+        // the signed-in person solves the service's tickets too, as those the command is offered to do
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
         API.SD.Ticket.ChangeSolverOrGroup(ticketId, solverId, -1);
 
         var result = Assert.IsType<JsonResult>(site.Controller<TicketController>().TakeThis(ticketId, site.PersonId));
@@ -74,6 +76,18 @@ public class TicketActionsViewsTests
         Assert.Contains("action=\"/Ticket/TakeThis\"", modal);
         Assert.Contains($"name=\"TicketID\" type=\"hidden\" value=\"{ticketId}\"", modal);
         Assert.Contains("Ivo Solver", modal);
+    }
+
+    [Fact]
+    public void TakeThis_ByARequesterWhoSolvesNothing_IsRefusedAndTheTicketKeepsNoSolver()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+
+        var refused = Assert.Throws<Infrastructure.CustomHttpException>(() => site.Controller<TicketController>().TakeThis(ticketId, site.PersonId));
+
+        Assert.Equal(System.Net.HttpStatusCode.Forbidden, refused.StatusCode);
+        Assert.Equal(DBNull.Value, site.Scalar("SELECT liHdTicketSolverPersonId FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", ticketId)));
     }
 
     [Fact]

@@ -69,12 +69,12 @@ function multiSelectPost(path, ids) {
     $form.appendTo(document.body)[0].submit();
 }
 
-// Take this: a ticket's (url: its Ticket/TakeThis address, asked by GET: its POST is the form's) or the
-// selected tickets' (url: Tickets/TakeThisMultiselect, ticketIds). The action answers its question (a
-// warning with the form that takes them, in the modal), where to go on (reload with URL), or that the
-// ticket is taken.
+// Take this: a ticket's (url: its Ticket/TakeThis address with the person, posted with the token) or the
+// selected tickets' (url: Tickets/TakeThisMultiselect, ticketIds; one ticket goes on to Ticket/TakeThis with
+// the same post). The action answers its question (a warning with the form that takes them, in the modal),
+// where to go on (URL, posted again with the token), or that the ticket is taken.
 function TakeThisControl(url, ticketIds) {
-    var ask = ticketIds ? $.post(url, { selectedTickets: ticketIds.join(',') }) : $.get(url);
+    var ask = ticketIds ? $.post(url, { selectedTickets: ticketIds.join(','), __RequestVerificationToken: antiForgeryToken() }) : $.post(url, { __RequestVerificationToken: antiForgeryToken() });
     return ask.then(function (answer) {
         var html = answer && (answer.htmlData || answer.modalHtml);
         if (html) {
@@ -85,7 +85,9 @@ function TakeThisControl(url, ticketIds) {
                 refreshTicketsPage();
             });
         } else if (answer && answer.reload && answer.URL) {
-            window.location.href = answer.URL;
+            var $form = getFormTemplate(answer.URL);
+            addParameterToForm($form, '__RequestVerificationToken', antiForgeryToken());
+            $form.appendTo(document.body)[0].submit();
         } else {
             refreshTicketsPage();
         }

@@ -28,9 +28,14 @@ namespace Mimerex.WebApp.Controllers.SD
 {
     public partial class TicketController : Mimerex.WebApp.Infrastructure.Controller
     {
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
+        [Require("Person")]
         public ActionResult TakeThis(int id, int Person, bool noAjax = false, bool popup = false)
         {
+            if (!PersonPrincipal.CurrentPerson.HaveTicketRole(id, null, tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember, true))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Localization.AccessDeniedTextExtended, id));
+            }
 
             TicketTakeThisModel model = TicketTakeThisModel.Get(id);
             model.TicketID = id;
@@ -165,6 +170,10 @@ namespace Mimerex.WebApp.Controllers.SD
         [ValidateAntiForgeryToken]
         public ActionResult TakeThis(TicketTakeThisModel model)
         {
+            if (!PersonPrincipal.CurrentPerson.HaveTicketRole(model.TicketID, null, tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember, true))
+            {
+                throw new CustomHttpException(HttpStatusCode.Forbidden, string.Format(Localization.AccessDeniedTextExtended, model.TicketID));
+            }
             model.Execute();
             PerformanceHelper.AddPerformanceHeaders(Response, Mimerex.Global.Performance.Models.AppOperation.OperationType.TakeInSD,
                 new List<AppOperationData> { new AppOperationData("TicketId", model.TicketID) }, this);

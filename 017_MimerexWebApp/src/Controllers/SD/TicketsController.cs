@@ -905,7 +905,7 @@ namespace Mimerex.WebApp.Controllers.SD
             if (!selectedTickets.Contains(","))
             {
                 int ticketId = int.Parse(selectedTickets);
-                return RedirectToAction("TakeThis", "Ticket", new { id = ticketId, Person = PersonPrincipal.CurrentPersonId });
+                return RedirectToActionPreserveMethod("TakeThis", "Ticket", new { id = ticketId, Person = PersonPrincipal.CurrentPersonId });
             }
 
             TicketsTakeThisModel model = new TicketsTakeThisModel(selectedTickets);

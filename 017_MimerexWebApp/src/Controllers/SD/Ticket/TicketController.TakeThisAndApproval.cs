@@ -19,9 +19,12 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
 {
     public partial class TicketController : Infrastructure.Controller
     {
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
+        [Require("Person")]
         public ActionResult TakeThis(int id, int Person, bool noAjax = false)
         {
+            if (!PersonPrincipal.CurrentPerson.HaveTicketRole(id, null, tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember))
+                throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, string.Format(Resources.Localization.AccessDeniedTextExtended, id));
             TicketTakeThisModel model = TicketTakeThisModel.Get(id);
             model.TicketID = id;
             model.PersonID = Person;
@@ -122,6 +125,8 @@ namespace Mimerex.WebApp.Controllers.SD.Ticket
         [ValidateAntiForgeryToken()]
         public ActionResult TakeThis(TicketTakeThisModel model)
         {
+            if (!PersonPrincipal.CurrentPerson.HaveTicketRole(model.TicketID, null, tPerson.TicketRoles.SectionSolver | tPerson.TicketRoles.SectionOperator | tPerson.TicketRoles.SectionManager | tPerson.TicketRoles.TicketSolver | tPerson.TicketRoles.TicketSolverGroupMember))
+                throw new CustomHttpException(System.Net.HttpStatusCode.Forbidden, string.Format(Resources.Localization.AccessDeniedTextExtended, model.TicketID));
             model.Execute();
             Response.AddPerformanceHeaders(Global.Performance.Models.AppOperation.OperationType.SD_TakeThisTicket,
                 new List<Global.Performance.Models.AppOperationData> { new Global.Performance.Models.AppOperationData("TicketId", model.TicketID) }, this);

@@ -78,8 +78,8 @@ public class ObjectPropertiesAndDiaryTests
         int noteId = Convert.ToInt32(site.Scalar("SELECT intNoticeId FROM dbo.tblNotice WHERE lintNodeId = @node AND txtSubject = N'Keyboard replaced'", ("@node", pc1)));
         // the note's one attachment, as the note form stores it
         site.Scalar("INSERT dbo.tDocument (sDocument, oDocument, sDocumentContentType, AMNoticeId) VALUES (N'receipt.txt', 0x4F4B, N'text/plain', @note); SELECT 0", ("@note", noteId));
-        int strangerId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
-            OUTPUT INSERTED.iPersonId VALUES (N'Sam Stranger', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
+        int strangerId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            OUTPUT INSERTED.iPersonId VALUES (N'Sam Stranger', N'stranger', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
 
         var file = Assert.IsType<FileContentResult>(site.Controller<ObjectController>().OpenDiaryAttachments(noticeId: noteId));
         site.HttpContext.User = site.Get<Service.Common.Interfaces.IAuthenticationService>().CreatePrincipal(Models.Database.tPerson.Get(strangerId),

@@ -62,12 +62,14 @@ public class TicketActionsViewsTests
     public void TakeThis_ATicketAnotherSolves_AsksFirstWithTheFormThatTakesIt()
     {
         using var site = new ViewRendering();
+        // the signed-in person solves the service's tickets of a group they request in, as those the command is offered to do
+        int groupId = Convert.ToInt32(site.Scalar("INSERT dbo.tRole (sRole) OUTPUT INSERTED.iRoleId VALUES (N'Office')"));
+        site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @group); SELECT 0", ("@person", site.PersonId), ("@group", groupId));
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId, RequesterRoleId) VALUES (@person, 7, @group)", ("@person", site.PersonId), ("@group", groupId));
         int ticketId = TicketViewsTests.MakeTicket(site);
         int solverId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
             OUTPUT INSERTED.iPersonId VALUES (N'Ivo Solver', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
         site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", solverId));
-        // the signed-in person solves the service's tickets too, as those the command is offered to do
-        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
         API.SD.Ticket.ChangeSolverOrGroup(ticketId, solverId, -1);
 
         var result = Assert.IsType<JsonResult>(site.Controller<TicketController>().TakeThis(ticketId, site.PersonId));

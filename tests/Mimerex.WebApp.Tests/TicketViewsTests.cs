@@ -225,8 +225,8 @@ public class TicketViewsTests
     {
         using var site = new ViewRendering();
         int ticketId = MakeTicket(site);
-        int strangerId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
-            OUTPUT INSERTED.iPersonId VALUES (N'Sam Stranger', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
+        int strangerId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated)
+            OUTPUT INSERTED.iPersonId VALUES (N'Sam Stranger', N'stranger', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE())"));
 
         var own = site.Controller<TicketController>().GetTicketSolverSituationForSection(7, ticketId, 0);
         site.HttpContext.User = site.Get<Service.Common.Interfaces.IAuthenticationService>().CreatePrincipal(Models.Database.tPerson.Get(strangerId),

@@ -326,8 +326,12 @@ namespace Mimerex.Apps
             {
                 if (request.CommandId == f.CommandDesc.Id)
                 {
+                    Tuple<bool, string, string> appResult;
                     using (var scope = MimerexContext.GetConnectionScope())
-                        f.Run(scope.LegacyConnection, request.PersonId);
+                        appResult = f.Run(scope.LegacyConnection, request.PersonId);
+                    // As for ticket commands: success shows the message and output as information,
+                    // failure only the message, as an error.
+                    commandResult = appResult.Item1 ? new CommandResult(MessageType.Information, appResult.Item2, appResult.Item3) : new CommandResult(MessageType.Error, appResult.Item2, null);
                     return true;
                 }
                 return false;

@@ -145,7 +145,14 @@ public class ProductEditViewModel
 
     internal tblProduct ToDbModel()
     {
-        return ProductMapper.ToTblProduct(this);
+        var product = ProductMapper.ToTblProduct(this);
+        // The form holds only the operating-system box: a stored category other than operating
+        // system stays while the box is left unticked.
+        if (!this.OperatingSystem && this.Id.HasValue && Product.GetById(this.Id.Value)?.lintProductCategoryId is int categoryId && categoryId != 1)
+        {
+            product.lintProductCategoryId = categoryId;
+        }
+        return product;
     }
 
     /// <summary>

@@ -60,7 +60,7 @@ namespace Mimerex.API.Common.Model.Database
 
         public virtual int lintProducerCompanyId { get; set; }
 
-        public virtual int lintProductCategoryId { get; set; }
+        public virtual int? lintProductCategoryId { get; set; }
 
         public virtual int lintProductKategorieId { get; set; }
 

@@ -168,14 +168,15 @@ namespace Mimerex.WebApp.Models.Grid
                 return;
 
             var viewName = col.Definition.DefaultViewName;
-            // A null value (with no visual default) switches to the empty cell view whatever the
-            // column type; a missing key throws and ends up as message text in the cell.
-            var value = rowData[col.Definition.DisplayDbColumn] ?? col.Definition.VisualDefaultValue;
-            if (value == null)
-                viewName = "Grid/Cells/EmptyCell";
 
             try
             {
+                // A null value (with no visual default) switches to the empty cell view whatever the
+                // column type; a missing key throws and ends up as message text in the cell.
+                var value = rowData[col.Definition.DisplayDbColumn] ?? col.Definition.VisualDefaultValue;
+                if (value == null)
+                    viewName = "Grid/Cells/EmptyCell";
+
                 var view = GetViewByName(viewName);
                 if (view == null)
                     return;

@@ -278,6 +278,23 @@ public class AdminViewsTests
         Assert.Contains($"selected=\"selected\" value=\"{requesterColumn}\"", again);
     }
 
+    [Fact]
+    public void GroupDetail_ANodeRightOfTheGroupIsListedOnce()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        tRole.CreateOrUpdate(new GroupEditModel { sRole = "Stock keepers" });
+        var roleId = Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE sRole = @name", ("@name", "Stock keepers")));
+        // the dictionary holds two all-classes texts
+        site.Scalar("INSERT dbo.tblDict (lintAllClassObjId, txtText) VALUES (0, N'All classes'), (0, N'Every class')");
+        site.Scalar("INSERT dbo.tblUserNodeRight (lintNodeId, lintClassId, liRoleId, bolRecursive, bolRead) SELECT TOP 1 intNodeId, 1, @role, 1, 1 FROM dbo.tblNode ORDER BY intNodeId", ("@role", roleId));
+
+        // the detail's model (the page shows its node rights only where the asset part is activated)
+        var detail = Assert.IsType<GroupDetailModel>(Assert.IsType<PartialViewResult>(site.Controller<GroupController>().Detail(roleId)).Model);
+
+        Assert.Equal("General object", Assert.Single(detail.NodeSecurity).ClassName);
+    }
+
     /// <summary>The controller as inside the site's current request (for actions called directly).</summary>
     static T InRequest<T>(ViewRendering site, T controller) where T : Controller
     {

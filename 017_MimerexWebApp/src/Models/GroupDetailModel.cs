@@ -53,9 +53,8 @@ FROM (
 GROUP BY sHdSection
 ORDER BY sHdSection", new { RoleId = id }, scope.Transaction).ToList();
 
-                // The dictionary join has no key but lintAllClassObjId = 0, so every matching
-                // dictionary row multiplies each right; ISNULL prefers the class name and falls
-                // back to that dictionary text.
+                // ISNULL prefers the class name and falls back to the first dictionary text of the
+                // right's all-classes id (a right without a class is one on all classes).
                 model.NodeSecurity = scope.Connection.Query<NodesSecurityStrings>(@"
 SELECT
 	N.txtName AS [NodeName],
@@ -63,7 +62,7 @@ SELECT
 FROM tblUserNodeRight AS R
 	LEFT JOIN vNodeClass AS N ON R.lintNodeId=N.intNodeId
 	LEFT JOIN vClass AS C ON R.lintClassId=C.intClassId
-	LEFT JOIN tblDict AS D ON D.lintAllClassObjId = 0
+	LEFT JOIN tblDict AS D ON D.intDictId = (SELECT MIN(intDictId) FROM tblDict WHERE lintAllClassObjId = ISNULL(R.lintClassId, 0))
 WHERE liRoleId=@RoleId order by ClassName, NodeName", new { RoleId = id }, scope.Transaction).ToList();
 
                 // DataQuery stays null when the current user is neither admin nor settings

@@ -167,10 +167,9 @@ namespace Mimerex.WebApp.Models.Users
                 GROUP BY sHdSection
                 ORDER BY sHdSection", new { personId }, scope.Transaction).ToList() : new List<string>();
 
-                // tblDict is joined on a constant condition, so every dictionary row with
-                // lintAllClassObjId = 0 multiplies each right row. Its text is used only when the
-                // right's class has no name. When the asset part is not activated, the list is
-                // empty.
+                // tblDict gives the first text of the right's all-classes id (a right without a
+                // class is one on all classes). Its text is used only when the right's class has
+                // no name. When the asset part is not activated, the list is empty.
                 model.NodeSecurity = Infrastructure.ActivationHelper.IsAmActivated ? scope.Connection.Query<Nodes.NodesSecurityStrings>(@"
                 SELECT
 	                N.txtName AS [NodeName],
@@ -178,7 +177,7 @@ namespace Mimerex.WebApp.Models.Users
                 FROM tblUserNodeRight AS R
 	                LEFT JOIN vNodeClass AS N ON R.lintNodeId=N.intNodeId
 	                LEFT JOIN vClass AS C ON R.lintClassId=C.intClassId
-	                LEFT JOIN tblDict AS D ON D.lintAllClassObjId = 0
+	                LEFT JOIN tblDict AS D ON D.intDictId = (SELECT MIN(intDictId) FROM tblDict WHERE lintAllClassObjId = ISNULL(R.lintClassId, 0))
                 WHERE liPersonId=@personId order by ClassName, NodeName", new { personId }, scope.Transaction).ToList() : new List<Nodes.NodesSecurityStrings>();
 
                 // Depends on a static flag on GroupDetailModel. When that flag is false, DataQuery

@@ -9,6 +9,7 @@ using Mimerex.WebApp.Models.Database;
 using Mimerex.WebApp.Models.SettingsSD;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
+using Mimerex.WebApp.Models.Nodes;
 using Mimerex.WebApp.Models.Users;
 using Mimerex.WebApp.ViewModels.Admin;
 using Mimerex.WebApp.ViewModels.Admin.Process;
@@ -293,6 +294,26 @@ public class AdminViewsTests
         var detail = Assert.IsType<GroupDetailModel>(Assert.IsType<PartialViewResult>(site.Controller<GroupController>().Detail(roleId)).Model);
 
         Assert.Equal("General object", Assert.Single(detail.NodeSecurity).ClassName);
+    }
+
+    [Fact]
+    public void PropertySuggestion_ForAValueList_OffersOnlyThePropertiesWithAValueList()
+    {
+        using var site = new ViewRendering();
+        var definitions = InRequest(site, site.Get<PropertyDefinitionController>());
+        int Save(string name) => (int)Assert.IsType<RedirectToActionResult>(definitions.Edit(new PropertyDefinitionEditViewModel
+        {
+            Name = name, DataTypeId = 1, OldDataTypeId = 1
+        })).RouteValues["id"];
+        int colour = Save("Paint colour"), notes = Save("Paint notes");
+        definitions.ValueList(new PropertyDefinitionValueListViewModel
+        {
+            KindId = colour, Name = "Paint colour", ValueList = true, ValueListValuesJson = $"[{{\"lintKindId\":{colour},\"txtValue\":\"Red\"}}]"
+        });
+
+        var offered = Assert.IsType<JsonResult>(definitions.SuggestPropertyKind(new SuggestClassModel { Type = "suggestion", Query = "Paint" }, isValueList: true));
+
+        Assert.Equal(new int?[] { colour }, ((IEnumerable<BaseTileModel>)offered.Value).OfType<SuggestPropertyKindModel>().Select(k => k.Id));
     }
 
     /// <summary>The controller as inside the site's current request (for actions called directly).</summary>

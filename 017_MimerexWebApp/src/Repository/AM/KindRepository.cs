@@ -129,19 +129,20 @@ public class KindRepository : IKindRepository
     public IEnumerable<object> SuggestPropertyKinds(string? sample, int localeId, int? specificKindDataTypeId, bool isValueList)
     {
         // A null or empty sample matches every kind, and a null specificKindDataTypeId matches
-        // every data type.
+        // every data type. isValueList keeps only kinds flagged as having a value list.
         var template = @"
                 SELECT k.intKindId id, k.txtName Name, k.intFlags Flags, k.intKindCode KindCode, k.KindDataTypeId, ISNULL(t.mLocalization, k.txtName) as LocalizedName 
                 FROM tblKind k
                 LEFT JOIN dbo.tLocalization AS t ON t.sTable = 'tblKind' AND t.sAttribute = 'txtName' AND t.iRecordId = k.intKindId AND t.iLocaleId = @localeId
                 where (k.txtName LIKE N'%' + @sample + N'%' COLLATE Latin1_General_CI_AI OR @sample IS NULL OR @sample = '')
 	                AND (@specificKindDataTypeId is null or k.KindDataTypeId = @specificKindDataTypeId)
+	                AND (@isValueList = 0 or (k.intFlags & @valueListFlag) = @valueListFlag)
                 ORDER BY Name";
 
         using var scope = Get();
         var foundKinds = scope.Connection.Query(
             string.Format(template),
-            new { sample, localeId, specificKindDataTypeId },
+            new { sample, localeId, specificKindDataTypeId, isValueList, valueListFlag = (int)tblKind.KindFlags.ValueList },
             transaction: scope.Transaction,
             buffered: true);
 

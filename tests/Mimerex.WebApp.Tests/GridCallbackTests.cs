@@ -10,6 +10,7 @@ using Mimerex.WebApp.Controllers;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Models.Objects;
+using Mimerex.WebApp.Models.Persons;
 using Mimerex.WebApp.Models.Tickets;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Newtonsoft.Json.Linq;
@@ -111,6 +112,34 @@ public class GridCallbackTests(GridCallbackTests.Site site) : IClassFixture<Grid
 
         Assert.Contains($"data-key=\"{objects[0]}\"", (string)response["rowsHtml"]);
         Assert.DoesNotContain($"data-key=\"{objects[1]}\"", (string)response["rowsHtml"]);
+    }
+
+    [Fact]
+    public async Task Subordinates_TheDefaultViewShowsASubordinatesTimeZone()
+    {
+        using var rendering = new ViewRendering("Mia Manager");
+        _ = rendering.Services;
+        int account = Convert.ToInt32(rendering.Scalar("INSERT dbo.tAccount (sAccount) OUTPUT INSERTED.iAccountId VALUES (N'Lab')"));
+        rendering.Scalar("UPDATE dbo.tPerson SET liAccountId = @account WHERE iPersonId = @id", ("@account", account), ("@id", rendering.PersonId));
+        rendering.Scalar(@"INSERT dbo.tPerson (sPerson, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated, liAccountId, liPersonManagerPersonId, TimeZone)
+            VALUES (N'Emil Worker', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE(), @account, @manager, N'Pacific Standard Time')", ("@account", account), ("@manager", rendering.PersonId));
+        rendering.Scalar("EXEC dbo.spUpdatePersonManager");
+        var gridName = typeof(SubordinatesGrid).AssemblyQualifiedName;
+        var parameters = new Dictionary<string, string> { ["personId"] = rendering.PersonId.ToString() };
+        var view = GridFactory.Create(gridName, rendering.PersonId, new(parameters)).ActiveView;
+
+        var response = await SelectAsync(rendering, new CallbackModel
+        {
+            name = gridName,
+            callback = "select",
+            viewId = view.ViewId,
+            viewName = view.Name,
+            additionalData = parameters,
+            fields = view.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width }).ToList(),
+        });
+
+        Assert.Contains("Emil Worker", (string)response["rowsHtml"]);
+        Assert.Contains("(UTC-08:00) Pacific Time (Los Angeles)", (string)response["rowsHtml"]);
     }
 
     /// <summary>The person's stored views of the grid kind (its profile value, in the "#cpp:" format).</summary>

@@ -209,6 +209,7 @@ namespace Mimerex.WebApp.Models.Persons
 P.*, 
 A.sAccount, 
 L.sLocale, 
+ISNULL(Z.DisplayName, defZ.DisplayName) TimeZoneName, 
 M.sPerson Manager, 
 M.iPersonId ManagerPersonId, 
 M.PersonPortraitHash ManagerPortraitHash, 

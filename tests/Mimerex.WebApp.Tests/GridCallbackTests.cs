@@ -7,10 +7,12 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Mimerex.API.SD.Service.Interfaces;
 using Mimerex.WebApp.Controllers;
+using Mimerex.WebApp.Controllers.Admin;
 using Mimerex.WebApp.Models.Grid;
 using Mimerex.WebApp.Models.Grid.Callbacks;
 using Mimerex.WebApp.Models.Objects;
 using Mimerex.WebApp.Models.Persons;
+using Mimerex.WebApp.Models.Slas;
 using Mimerex.WebApp.Models.Tickets;
 using Mimerex.WebApp.Service.Common.Interfaces;
 using Newtonsoft.Json.Linq;
@@ -140,6 +142,35 @@ public class GridCallbackTests(GridCallbackTests.Site site) : IClassFixture<Grid
 
         Assert.Contains("Emil Worker", (string)response["rowsHtml"]);
         Assert.Contains("(UTC-08:00) Pacific Time (Los Angeles)", (string)response["rowsHtml"]);
+    }
+
+    [Fact]
+    public async Task SlaServicesPicker_OfAPersonsSlaForm_ListsNoInheritingServiceWhileARightsFormIsOpened()
+    {
+        var rendering = site.Rendering;
+        _ = rendering.Services;
+        // Printers takes its SLA rights from Technical support (2)
+        rendering.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, SlaRightsSectionId, liHdSectionParentHdSectionId, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (8, N'Printers', 1, 2, 2, N'[#', N']')");
+        var slaForm = Assert.IsType<PartialViewResult>(rendering.Controller<SlasController>().CreateSlasRight(rendering.PersonId, 2));
+        // the picker as the page hands it to the script, with its first select's parameters
+        var picker = Assert.IsType<EditSlaRightsUserOrRoleModel>(slaForm.Model).sectionsGrid;
+        var first = picker.GetSelectCallbackResponse(null);
+        picker.OnInitialSelect(first);
+        // meanwhile a group's rights form, whose picker shows inherited services, is opened
+        rendering.Controller<RightsController>().CreateRight(1, 3);
+
+        var response = await SelectAsync(rendering, new CallbackModel
+        {
+            name = picker.GetType().AssemblyQualifiedName,
+            callback = "select",
+            viewId = picker.ActiveView.ViewId,
+            viewName = picker.ActiveView.Name,
+            additionalData = new Dictionary<string, string>(first.AdditionalParameters),
+            fields = picker.ActiveView.Columns.Select(c => new CallbackModel.Field { id = c.Definition.Id, dbName = c.Definition.DisplayDbColumn, width = c.Width }).ToList(),
+        });
+
+        Assert.Contains("data-key=\"2\"", (string)response["rowsHtml"]);
+        Assert.DoesNotContain("data-key=\"8\"", (string)response["rowsHtml"]);
     }
 
     /// <summary>The person's stored views of the grid kind (its profile value, in the "#cpp:" format).</summary>

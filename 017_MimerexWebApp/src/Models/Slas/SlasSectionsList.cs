@@ -18,10 +18,10 @@ namespace Mimerex.WebApp.Models.Slas
     {
         public new const string PROFILE_NAME = "WebApp\\SlasSectionsList";
         /// <summary>
-        /// Static and shared by every instance and request; the public constructor overwrites it,
-        /// and the query reads whichever value was set last.
+        /// Set by the public constructor and handed to the first select, so the callbacks of the
+        /// same picker rebuild it with the same value.
         /// </summary>
-        internal static Boolean ShowServicesWithInheritance = true;
+        public Boolean ShowServicesWithInheritance { get; set; } = true;
 
         public override bool EmptyInitialSelect() { return true; }
 
@@ -32,12 +32,14 @@ namespace Mimerex.WebApp.Models.Slas
         }
 
         /// <summary>
-        /// Unlike the default constructor, this one neither loads saved state nor changes
-        /// ShowServicesWithInheritance.
+        /// Unlike the default constructor, this one does not load saved state;
+        /// ShowServicesWithInheritance comes from the parameters of the first select.
         /// </summary>
         public SlasSectionsList(Dictionary<String, String> additionalData) : base(PROFILE_NAME)
         {
             Mode = SelectMode.Multi;
+            if (additionalData.TryGetValue("showServicesWithInheritance", out String show))
+                ShowServicesWithInheritance = show == Boolean.TrueString;
             // QueryAll loads every service at once, and NoNextLoad turns off further paging.
             QueryAll = true;
             DeclareColumns();
@@ -80,6 +82,12 @@ namespace Mimerex.WebApp.Models.Slas
 
         public override String GetInitialProfileValue() { return Localization.Admin_SlasSectionCheckList_StateString; }
 
+        public override void OnInitialSelect(SelectCallbackResponse response)
+        {
+            base.OnInitialSelect(response);
+            response.AdditionalParameters["showServicesWithInheritance"] = ShowServicesWithInheritance.ToString();
+        }
+
         private enum ColumnIds
         {
             sIcon,
@@ -100,7 +108,7 @@ namespace Mimerex.WebApp.Models.Slas
 select hds.*, SWO.TreeSorting as sHdSectionSort
 from tHdSection hds
 left join vSectionWithTreeOrder SWO on SWO.iHdSectionId = hds.iHdSectionId
-where hds.dHdSectionRemoved IS NULL and hds.TargetHdSectionId IS NULL " + (ShowServicesWithInheritance ? "" : "and hds.SlaRightsSectionId = hds.iHdSectionId");
+where hds.dHdSectionRemoved IS NULL and hds.TargetHdSectionId IS NULL " + (((SlasSectionsList)_grid).ShowServicesWithInheritance ? "" : "and hds.SlaRightsSectionId = hds.iHdSectionId");
             }
         }
     }

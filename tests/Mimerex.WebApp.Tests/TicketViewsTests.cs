@@ -86,6 +86,24 @@ public class TicketViewsTests
     }
 
     [Fact]
+    public async Task ApprovalsTab_ListsAStepWithoutAMessageForTheApprover()
+    {
+        using var site = new ViewRendering();
+        int ticketId = MakeTicket(site);
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+        site.Scalar("INSERT dbo.TicketState (TicketTypeId, TicketStateBehaviorId, TicketState, IsApprovalState) SELECT TicketTypeId, 1, N'Approving', 1 FROM dbo.tHdSection WHERE iHdSectionId = 7");
+        int approvalId = Convert.ToInt32(site.Scalar("INSERT dbo.tHdTicketApproval (liHdTicketApprovalHdTicketId, dHdTicketApprovalStarted) OUTPUT INSERTED.iHdTicketApprovalId VALUES (@ticket, GETUTCDATE())", ("@ticket", ticketId)));
+        // a step waiting for the person, with no message for the approver
+        int stepId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tHdTicketApprovalItem (liHdTicketApprovalItemHdTicketApprovalId, liHdTicketApprovalItemHdTicketApprovalItemResultId, liHdTicketApprovalItemPersonId, Started)
+            OUTPUT INSERTED.iHdTicketApprovalItemId VALUES (@approval, 1, @person, GETUTCDATE())", ("@approval", approvalId), ("@person", site.PersonId)));
+
+        var tab = await site.RenderAsync<TicketController>(c => c.GetDetailContent(ticketId, "approvals", DetailTabMode.Communication, false));
+
+        var rows = (string)(await GridPage.FirstSelectAsync(site, tab))["rowsHtml"]!;
+        Assert.Contains($"data-key=\"{stepId}\"", rows);
+    }
+
+    [Fact]
     public async Task NewTicketForm_ShowsTheServicesFields()
     {
         using var site = new ViewRendering();

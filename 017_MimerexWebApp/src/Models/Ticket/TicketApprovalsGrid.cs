@@ -182,9 +182,9 @@ namespace Mimerex.WebApp.Models.Ticket
 
             if (dbColumn == "MessageForApprover")
             {
-                // MessageForApproverId is cast with (int), which relies on the inner JOIN on tAct
-                // to keep it non-null.
-                bool montyHasAccessToAct = ActDetailModel
+                // A step without a message for the approver has a null MessageForApproverId and
+                // shows an empty cell.
+                bool montyHasAccessToAct = rowData["MessageForApproverId"] != null && ActDetailModel
                                                 .CanReadAct((int)rowData["MessageForApproverId"], ActDetailModel.ActType.Act, Infrastructure.PersonPrincipal.CurrentPersonId);
                 if (rowData["MessageForApprover"] != null & montyHasAccessToAct)
                 {
@@ -241,9 +241,8 @@ namespace Mimerex.WebApp.Models.Ticket
 
             protected override void FormatQuery()
             {
-                // The query returns only steps whose MessageForApproverActId matches a tAct row,
-                // because of the inner JOIN on tAct. A step with no message-for-approver act is
-                // not listed at all.
+                // The LEFT JOIN on tAct keeps a step with no message-for-approver act, with a null
+                // message.
                 _query = $@"
                 SELECT AI.iHdTicketApprovalItemId as ApprovalItemId, 
                 CASE 
@@ -301,7 +300,7 @@ namespace Mimerex.WebApp.Models.Ticket
                 FROM tHdTicketApproval TA 
                 LEFT JOIN tHdTicket TT ON TT.ApprovalId = TA.iHdTicketApprovalId
                 JOIN tHdTicketApprovalItem AI ON AI.liHdTicketApprovalItemHdTicketApprovalId = TA.iHdTicketApprovalId
-                JOIN tAct ON tAct.iActId = AI.MessageForApproverActId
+                LEFT JOIN tAct ON tAct.iActId = AI.MessageForApproverActId
                 LEFT JOIN tApprovalSchema TAS ON TA.liHdTicketApprovalApprovalSchemaId = TAS.iApprovalSchemaId
                 LEFT JOIN tApprovalSchemaItem TSI ON AI.liHdTicketApprovalItemApprovalSchemaItemId = TSI.iApprovalSchemaItemId
                 LEFT JOIN tPerson PER ON PER.iPersonId = AI.liHdTicketApprovalItemPersonId

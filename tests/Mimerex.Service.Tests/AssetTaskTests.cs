@@ -96,6 +96,27 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.Equal("Please sign the handover protocol", mail.Subject);
     }
 
+    [Fact]
+    public async Task HandoverProtocolsNotificationsTask_RemindsTheTechnicianAtTheSourceObjectsEmailWhenNoPersonIsLinked()
+    {
+        Mailing();
+        // Rule 3 reminds the one who handed the assets over, one day after the protocol was issued.
+        Execute("UPDATE dbo.TransferConfirmAlertRule SET Active = 1, AlertAfterDays = 1 WHERE id = 3");
+        Execute("INSERT dbo.tEmailTemplate (mSubject, mTextBody, bActive, TransferConfirmAlertRuleId) VALUES (N'A handover protocol is still unsigned', N'The protocol waits for a signature.', 1, 3)");
+        // The assets came from a store (class 42) that has an e-mail and no person.
+        int store = Node("IT store", 42);
+        Execute("UPDATE dbo.NodeCust SET Email = N'store@example.test' WHERE NodeId = @store", new { store });
+        int user = Node("Eva Mala", 7);
+        int protocol = Scalar(@"INSERT dbo.tblDocument (lintDocumentKindId, TransferConfirmTypeId, lintSrcNodeId, lintDestNodeId, IssuedDate)
+            VALUES (2, 2, @store, @user, DATEADD(day, -2, GETUTCDATE())); SELECT SCOPE_IDENTITY()", new { store, user });
+        Execute("INSERT dbo.tDocument (AMDocumentId, sDocument) VALUES (@protocol, N'Handover 2')", new { protocol });
+
+        await Run("HandoverProtocolsNotificationsTask");
+
+        Assert.True(Scalar("SELECT COUNT(*) FROM dbo.TransferConfirmAlert WHERE DocumentId = @protocol AND RuleId = 3", new { protocol }) == 1, Logged);
+        Assert.Equal("store@example.test", Queued(Value("SELECT EmlMail FROM dbo.MailMessage")!).To[0].Address);
+    }
+
     void Mailing()
     {
         Execute("DELETE dbo.tSmtp; INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");

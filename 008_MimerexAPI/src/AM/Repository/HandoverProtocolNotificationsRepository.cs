@@ -46,10 +46,10 @@ internal class HandoverProtocolNotificationsRepository : RepositoryBase, IHandov
 		// or time zone values fall back to the node email, the database locale and the
 		// DefaultTimeZone property.
 		var sql = @"select distinct id as Id, IssuedDate, PersonAfterDays AlertPersonAfterDays, txtSrcNodeName TechnicianName, TeamAfterDays AlertTeamAfterDays, txtMemo Note, TechnicianAfterDays AlertTechnicianAfterDays, ManagerAfterDays AlertManagerAfterDays, txtDestNodeName PersonName, IdNumber
-	                ,(case when LastPersonAlert is null and Pdest.bPersonAccountDisabled = 0
+	                ,(case when LastPersonAlert is null and isnull(Pdest.bPersonAccountDisabled, 0) = 0
 			                then dateadd(day, PersonAfterDays, IssuedDate)
 			                else null end) as AlertPersonNextDate
-	                ,(case when LastTechnicianAlert is null and Psrc.bPersonAccountDisabled = 0
+	                ,(case when LastTechnicianAlert is null and isnull(Psrc.bPersonAccountDisabled, 0) = 0
 			                then dateadd(day, TechnicianAfterDays, IssuedDate)
 			                else null end) as AlertTechnicianNextDate
 	                ,(case when LastManagerAlert is null and PdestManager.bPersonAccountDisabled = 0

@@ -40,12 +40,12 @@ internal class CompanyRepository : RepositoryBase, ICompanyRepository
     /// Finds a row in tblCompany table where intCompanyUID is Uid and returns intCompanyId value.
     /// </summary>
     /// <param name="cancellationToken">You can cancel any async operation using CancellationToken</param>
-    /// <returns>intCompanyId value or 0 if there is no row found.</returns>
+    /// <returns>intCompanyId value or null if there is no row found.</returns>
     public async Task<int?> GetIdByUidAsync(int uid, CancellationToken cancellationToken)
     {
         Log.Trace("{Uid}", uid);
         using var scope = dbContext.GetScope();
-        var id = await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition(
+        var id = await scope.Connection.ExecuteScalarAsync<int?>(new CommandDefinition(
             commandText: "select top 1 intCompanyId from tblCompany where intCompanyUID=@uid",
             parameters: new { uid },
             transaction: scope.Transaction,

@@ -39,8 +39,7 @@ namespace Mimerex.API.AM.Repository.Implementation
         }
 
         /// <summary>
-        /// Scalar is read as int, so a missing company comes back as 0, never null, despite the
-        /// nullable return type.
+        /// Returns null when no company has that uid.
         /// </summary>
         public async Task<int?> GetIdByUidAsync(int uid, CancellationToken cancellationToken)
         {
@@ -48,7 +47,7 @@ namespace Mimerex.API.AM.Repository.Implementation
 
             // This scope is disposed here, like the other methods in these repositories.
             using var scope = dbContext.GetScope();
-            var id = await scope.Connection.ExecuteScalarAsync<int>(new CommandDefinition(
+            var id = await scope.Connection.ExecuteScalarAsync<int?>(new CommandDefinition(
                 $"select top 1 intCompanyId from tblCompany where intCompanyUID=@uid",
                 new { uid },
                 scope.Transaction,

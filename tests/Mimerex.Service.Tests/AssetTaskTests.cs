@@ -117,6 +117,31 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.Equal("store@example.test", Queued(Value("SELECT EmlMail FROM dbo.MailMessage")!).To[0].Address);
     }
 
+    [Fact]
+    public void AutomaticMonitorCreation_EachScannedMonitorKeepsItsOwnUniqueId()
+    {
+        Execute("UPDATE dbo.AutomaticMonitorCreation SET IsEnabled = 1, CreateAnywhere = 1, PlaceAlongside = 1");
+        // The monitor class (17) with its template, and the ownership property with its "company" value.
+        Execute(@"INSERT dbo.tblClass (intClassId, bComputer) VALUES (17, 0);
+            INSERT dbo.tblNode (lintClassId, txtName, IsActive, IsTemplate, lintParentId) SELECT 17, N'Template', 1, 1, intNodeId FROM dbo.tblNode WHERE lintClassId = 3;
+            INSERT dbo.tblKind (txtName, intKindCode, KindDataTypeId) VALUES (N'Ownership', 200, 1), (N'Computer of the last scan', 201, 1), (N'Last scan date', 202, 2);
+            INSERT dbo.tblKindValue (lintKindId, KindValueBehaviorId, txtValue) SELECT intKindId, 0, N'Company' FROM dbo.tblKind WHERE intKindCode = 200");
+        int office = Node("Office", 42);
+        int computer = Node("PC-Jana", 1, office);
+        int scan = Scalar("INSERT dbo.tblDetect (lintComputerNodeId, lintDetectKindId, lintDetectStatusId, dteRqCreated, dteCreated) VALUES (@computer, 1, 1, GETUTCDATE(), GETUTCDATE()); SELECT SCOPE_IDENTITY()", new { computer });
+        // Two monitors of the scan, each with its display parameters.
+        foreach (var (device, serial) in new[] { ("DISPLAY\\DEL1\\1", "SN-A"), ("DISPLAY\\DEL1\\2", "SN-B") })
+            Execute(@"INSERT dbo.tblWbemObject (__CLASS, lintDetectId, PNPDeviceID, SerialNumber, MonitorManufacturer, Caption) VALUES (N'WmiMonitorID', @scan, @device, @serial, N'DEL', N'U2419H');
+                INSERT dbo.tblWbemObject (__CLASS, lintDetectId, PNPDeviceID, MaxHorizontalImageSize, MaxVerticalImageSize) VALUES (N'WmiMonitorBasicDisplayParams', @scan, @device, N'121', N'68')", new { scan, device, serial });
+
+        InTenant(sp => { sp.GetRequiredService<IAutomaticMonitorCreationService>()
+            .EvaluateScanAsync(new Mimerex.API.Common.Model.Database.tblDetect { intDetectId = scan, lintComputerNodeId = computer, lintDetectKindId = 1 }).GetAwaiter().GetResult(); return 0; });
+
+        // Each scanned monitor carries the unique id of the monitor record made from it.
+        Assert.Equal(2, Scalar(@"SELECT COUNT(DISTINCT w.UniqueId) FROM dbo.tblWbemObject w JOIN dbo.tblNode n ON n.UniqueId = w.UniqueId
+            WHERE w.lintDetectId = @scan AND w.__CLASS = N'WmiMonitorID'", new { scan }));
+    }
+
     void Mailing()
     {
         Execute("DELETE dbo.tSmtp; INSERT dbo.tSmtp (sSmtpAddress, nSmtpPort, bSmtpSsl, SendEmailMethodTypeId) VALUES (N'127.0.0.1', N'25', 0, 3)");

@@ -2094,20 +2094,20 @@ where wo.__CLASS='WmiMonitorID'
     }
 
     /// <summary>
-    /// The property name becomes a column name in brackets, with closing brackets doubled. Every
-    /// WmiMonitorID object of the scan gets the same value.
+    /// The property name becomes a column name in brackets, with closing brackets doubled. Only
+    /// the given WmiMonitorID object gets the value.
     /// </summary>
-    public async Task UpdateWbemObjectPropertyAsync(int scanId, string propertyName, string propertyValue, CancellationToken cancellationToken = default)
+    public async Task UpdateWbemObjectPropertyAsync(int wbemObjectId, string propertyName, string propertyValue, CancellationToken cancellationToken = default)
     {
-        Log.Trace("{ScanId} {PropertyName} {PropertyValue}", scanId, propertyName, propertyValue);
+        Log.Trace("{WbemObjectId} {PropertyName} {PropertyValue}", wbemObjectId, propertyName, propertyValue);
 
         var sql = @"update tblWbemObject 
 set [" + propertyName?.Replace("]", "]]") + @"] = @propertyValue
-where lintDetectId = @scanId
+where intWbemObjectId = @wbemObjectId
     and __CLASS = 'WmiMonitorID'";
 
         using var scope = dbContext.GetScope();
-        await scope.Connection.ExecuteAsync(new CommandDefinition(sql, new { scanId, propertyValue }, scope.Transaction, flags: CommandFlags.Buffered, cancellationToken: cancellationToken));
+        await scope.Connection.ExecuteAsync(new CommandDefinition(sql, new { wbemObjectId, propertyValue }, scope.Transaction, flags: CommandFlags.Buffered, cancellationToken: cancellationToken));
     }
     #endregion
 }

@@ -172,7 +172,7 @@ internal class AutomaticMonitorCreationService(
         await UpdatePropertyValuesAsync(existingMonitor, computer, scannedMonitor, monitorProperties, createdNewMonitor, systemPersonId, ownershipCompanyAssignedLocalization, scanDate, cancellationToken);
         // The computed id is stored back on the scan's WMI object so the scan data and the asset
         // record carry the same hash.
-        await detectionRepository.UpdateWbemObjectPropertyAsync(scannedMonitor.lintDetectId, "UniqueId", scannedMonitor.UniqueId, cancellationToken);
+        await detectionRepository.UpdateWbemObjectPropertyAsync(scannedMonitor.intWbemObjectId, "UniqueId", scannedMonitor.UniqueId, cancellationToken);
     }
 
     // ── Scope / target parent helpers ───────────────────────────────────

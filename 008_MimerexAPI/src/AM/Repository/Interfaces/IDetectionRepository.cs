@@ -123,5 +123,5 @@ public interface IDetectionRepository
     Task<string> GetDefaultDetectionMethodNameAsync(Kind kind, CancellationToken cancellationToken);
     Task<bool> IsDetectionMethodEnabledAsync(Kind kind, CancellationToken cancellationToken);
     Task<IEnumerable<tblWbemObject>> GetActiveMonitorsWbemDataByScanIdAsync(int scanId, CancellationToken cancellationToken = default);
-    Task UpdateWbemObjectPropertyAsync(int scanId, string propertyName, string propertyValue, CancellationToken cancellationToken = default);
+    Task UpdateWbemObjectPropertyAsync(int wbemObjectId, string propertyName, string propertyValue, CancellationToken cancellationToken = default);
 }

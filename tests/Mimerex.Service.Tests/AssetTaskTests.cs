@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Mimerex.API.AM.Model.CsvImport;
 using Mimerex.API.AM.Service.Interfaces;
 using Xunit;
 
@@ -140,6 +141,25 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         // Each scanned monitor carries the unique id of the monitor record made from it.
         Assert.Equal(2, Scalar(@"SELECT COUNT(DISTINCT w.UniqueId) FROM dbo.tblWbemObject w JOIN dbo.tblNode n ON n.UniqueId = w.UniqueId
             WHERE w.lintDetectId = @scan AND w.__CLASS = N'WmiMonitorID'", new { scan }));
+    }
+
+    [Fact]
+    public void CsvImport_ABackgroundCheckOfALargeFileFromTheWebImportsNothing()
+    {
+        int store = Node("CSV store", 42);
+        int objects = Scalar("SELECT COUNT(*) FROM dbo.tblNode");
+        var csv = "class;name\n" + string.Join("\n", Enumerable.Range(1, 501).Select(i => $"Computer;CSV-PC-{i}"));
+        InTenant(sp => sp.GetRequiredService<ICsvImporter>().Run(new ImportCsvSettings
+        {
+            InputFileStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(csv)),
+            Settings = new ImportCsvSettingsInternal { Action = ImportAction.Check, Origin = ImportOrigin.WebApp, ImportedObjectsParentId = store, SkipErrors = true, Separator = ";" }
+        }));
+
+        // More than 500 rows: the check is a background job of the tenant's job server.
+        Assert.True(ServiceHost.RunJobsUntil(connectionString, () => Scalar("SELECT COUNT(*) FROM HangFire.Job WHERE StateName = N'Succeeded'") == 1, TimeSpan.FromMinutes(5)), Logged);
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.Import WHERE ValidationFinished = 1 AND Error = 0"));
+        // A check writes no object.
+        Assert.Equal(objects, Scalar("SELECT COUNT(*) FROM dbo.tblNode"));
     }
 
     void Mailing()

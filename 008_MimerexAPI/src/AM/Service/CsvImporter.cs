@@ -254,7 +254,7 @@ namespace Mimerex.API.AM.Service
             else
             {
                 WriteGreenLine(data, "Import check succeeded.\n");
-                if (data.Settings.Action == ImportAction.Check && !data.Settings.RunInBackground)
+                if (data.Settings.Action == ImportAction.Check)
                     return true;
             }
 
@@ -2016,8 +2016,8 @@ namespace Mimerex.API.AM.Service
 
         private void ResetProgressBeforeImport(CsvDataWrapper data)
         {
-            // Action is forced to Import before the import starts. A background check that falls
-            // through to the import therefore leaves the record as a finished import.
+            // Action is forced to Import before the import starts, so the record ends as a finished
+            // import.
             data.Settings.Action = ImportAction.Import;
             data.Settings.ProgressReporter.OutputBuffer.Clear();
             // Clears the progress and output that the check stored, so the import reports only its

@@ -258,7 +258,7 @@ namespace Mimerex.WebApp.Models.Ticket
 	                @stateCanceled 
                 END as TicketStateIcon,
                 AI.mHdTicketApprovalItemNotes as ApproverMessage,
-                CAST(CASE WHEN AI.liHdTicketApprovalItemApprovalSchemaItemId is not null THEN (TAS.sApprovalSchema) ELSE NULL END AS nvarchar) as ApprovalSchemaAndApprovalItem, 
+                CAST(CASE WHEN AI.liHdTicketApprovalItemApprovalSchemaItemId is not null THEN (TAS.sApprovalSchema) ELSE NULL END AS nvarchar(400)) as ApprovalSchemaAndApprovalItem, 
                 CAST(CASE WHEN TA.iHdTicketApprovalId = TT.ApprovalId THEN 1 ELSE 0 END AS bit) as CurrentApproval,
                 AI.Started as ApprovalStarted,
                 AI.dHdTicketApprovalItem as ApprovalEnded,

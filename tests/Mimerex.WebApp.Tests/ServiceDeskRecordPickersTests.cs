@@ -100,6 +100,18 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public async Task SolverSuggestion_ForATicketWithoutARequesterPerson_ListsTheServicesSolvers()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+        int coffeeBreak = Id(site, "SELECT iHdSectionId FROM dbo.tHdSection WHERE sHdSection = N'Coffee break'");
+
+        // the move form of a ticket whose requester is no person (MoveToService.RequesterId null) asks without a requesterId:
+        // no requester's groups to serve, the service's operators are offered
+        Choose(await site.Controller<SectionController>().SuggestSectionSolversAsync(Typed("Ada"), ticket, coffeeBreak), "Ada Admin");
+    }
+
+    [Fact]
     public async Task SolverSuggestion_WithThePersonsTimeZoneEastOfUtc_ListsTheSolvers()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -355,8 +355,8 @@ namespace Mimerex.WebApp.Controllers.Admin
                     }
                     else
                     {
-                        records = tPerson.SuggestSectionSolvers(sectionId, (int)requesterId, model.Query);
-                        exceptionalSolvers = tPerson.SuggestSectionExceptionalSolvers(sectionId, (int)requesterId, model.Query);
+                        records = tPerson.SuggestSectionSolvers(sectionId, requesterId ?? 0, model.Query);
+                        exceptionalSolvers = tPerson.SuggestSectionExceptionalSolvers(sectionId, requesterId ?? 0, model.Query);
                     }
 
                     results = SuggestPersonModel.GetSuggestions(records, exceptionalSolvers);

@@ -242,4 +242,20 @@ public class CommonViewsTests
         var page = await site.RenderAsync<PersonController>(c => c.EmailSignatures());
         Assert.Matches(@"\$\.post\('/Person/RemoveSignature'[^)]*__RequestVerificationToken: antiForgeryToken\(\)", page);
     }
+
+    [Fact]
+    public async Task TeamPage_AskedForDirectReportsOnly_ListsThemAlone()
+    {
+        using var site = new ViewRendering();
+        _ = site.Services;
+        Models.Database.tRole.AddMembersToGroup(Convert.ToInt32(site.Scalar("SELECT iRoleId FROM dbo.tRole WHERE RoleBehaviorId = 6")), null, site.PersonId.ToString());
+        int direct = Convert.ToInt32(site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated, liPersonManagerPersonId) OUTPUT INSERTED.iPersonId VALUES (N'Direct Report', GETUTCDATE(), @me)", ("@me", site.PersonId)));
+        site.Scalar("INSERT dbo.tPerson (sPerson, dPersonCreated, liPersonManagerPersonId) VALUES (N'Indirect Report', GETUTCDATE(), @direct); EXEC dbo.spUpdatePersonManager; SELECT 0", ("@direct", direct));
+
+        var html = await site.RenderAsync<TeamManagementController>(c => c.Index(1));
+        var rows = (string)(await GridPage.FirstSelectAsync(site, html))["rowsHtml"]!;
+
+        Assert.Contains("Direct Report", rows);
+        Assert.DoesNotContain("Indirect Report", rows);
+    }
 }

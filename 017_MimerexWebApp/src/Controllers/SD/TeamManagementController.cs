@@ -42,6 +42,7 @@ namespace Mimerex.WebApp.Controllers.SD
                 // The model is built for the signed-in person, so a manager only ever sees their
                 // own team.
                 var model = new TeamManagementModel(PersonPrincipal.CurrentPersonId);
+                model.ShowOnlyDirectSubordinates = model.tmGrid.showOnlyDirect = showOnlyDirect == 1;
                 ViewBag.Navigation = commandsWrapperService.SetCommands(CommandsForPage.TeamManagement);
                 ViewBag.HelpUrl = Help.GetUrl("ui/my-team");
 

@@ -43,4 +43,26 @@ public class HdTests
         Assert.Equal("07/01/2024 14:00:00 (UTC+02:00)", value.ToString(true, CultureInfo.InvariantCulture));
         Assert.Equal("07/01/2024 14:00:00", value.ToString(false, CultureInfo.InvariantCulture));
     }
+
+    static IEnumerable<string> Lines(TextReader reader)
+    {
+        for (string? line; (line = reader.ReadLine()) != null;)
+            yield return line;
+    }
+
+    [Fact]
+    public void ChunkSplitsALazyReaderIntoItsLinesInOrder()
+    {
+        var chunks = IEnumerableExtensions.Chunk(Lines(new StringReader("a\nb\nc\nd\ne")), 2).Select(chunk => string.Join(",", chunk)).ToList();
+
+        Assert.Equal(new[] { "a,b", "c,d", "e" }, chunks);
+    }
+
+    [Fact]
+    public void GlobalToChunksSplitsALazyReaderIntoItsLinesInOrder()
+    {
+        var chunks = Mimerex.Global.IEnumerableExtensions.ToChunks(Lines(new StringReader("a\nb\nc\nd\ne")), 2).Select(chunk => string.Join(",", chunk)).ToList();
+
+        Assert.Equal(new[] { "a,b", "c,d", "e" }, chunks);
+    }
 }

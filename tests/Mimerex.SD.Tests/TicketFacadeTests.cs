@@ -3,6 +3,7 @@ using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
 using Xunit;
 using Ticket = Mimerex.API.SD.Ticket;
+using TicketTask = Mimerex.API.SD.TicketTask;
 
 namespace Mimerex.SD.Tests;
 
@@ -53,6 +54,22 @@ public class TicketFacadeTests() : SdDatabase("sdfacade")
         Assert.Equal(1, Scalar($"SELECT COUNT(*) FROM dbo.TicketChange WHERE TicketId = {created.iHdTicketId} AND ColumnId = {stateColumnId}"));
         // A second move to the state the ticket is already in is refused.
         Assert.False(Ticket.ChangeState(created.iHdTicketId, workStateId, systemId, new ChangeTicketStateSettingsModel { IgnoreRights = true }));
+    }
+
+    [Fact]
+    public async Task RenamingATaskKeepsItsStoredDueDate()
+    {
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType) VALUES (N'Incident'); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId, DefaultTimeZone) VALUES (7, N'IT support', {typeId}, N'Asia/Tokyo'); SELECT 7");
+        Scalar("INSERT dbo.tHdTicket (iHdTicketId, sHdTicket, liHdTicketHdSectionId) VALUES (500, N'Printer jammed', 7); SELECT 500");
+        int taskId = Scalar("INSERT dbo.TicketTask (TicketId, Title, DueDate) VALUES (500, N'Order toner', '2025-03-10T08:00:00'); SELECT SCOPE_IDENTITY()");
+        Wire(Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"));
+
+        var task = await TicketTask.GetByIdAsync(taskId);
+        task!.Title = "Order black toner";
+        await TicketTask.UpdateAsync(task);
+
+        Assert.Equal(0, Scalar($"SELECT DATEDIFF(MINUTE, '2025-03-10T08:00:00', DueDate) FROM dbo.TicketTask WHERE id = {taskId}"));
     }
 
 }

@@ -144,9 +144,16 @@ namespace Mimerex.API.SD.Service
                 throw new InvalidOperationException($"TicketTask with id {ticketTask.id} does not exist");
             }
 
-            // The task is saved as given, and the due date is not converted from local time here.
-            // Callers must use SetDueDateAsync to change the due date.
+            // The due date comes in section-local, as the read methods return it, and is stored in
+            // UTC; the caller's task keeps its local value. Callers must use SetDueDateAsync to
+            // change the due date.
+            var dueDate = ticketTask.DueDate;
+            if (dueDate.HasValue)
+            {
+                ticketTask.DueDate = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(dueDate.Value, DateTimeKind.Unspecified), GetTimeZoneForTicket(ticketTask.TicketId));
+            }
             await ticketTaskRepository.UpdateAsync(ticketTask);
+            ticketTask.DueDate = dueDate;
             await ticketTaskRepository.RecalcCurrentTaskAsync(ticketTask.TicketId, cancellationToken);
 
             scope.CommitTransaction();

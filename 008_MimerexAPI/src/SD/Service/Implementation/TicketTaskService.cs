@@ -134,8 +134,8 @@ namespace Mimerex.API.SD.Service.Implementation
         }
 
         /// <summary>
-        /// DueDate on the passed task is stored as given, with no local-to-UTC conversion; set due
-        /// dates through SetDueDateAsync.
+        /// DueDate on the passed task is section-local, as the read methods return it, and is stored
+        /// in UTC; set due dates through SetDueDateAsync.
         /// </summary>
         public async Task UpdateAsync(TicketTask ticketTask, CancellationToken cancellationToken = default)
         {
@@ -162,7 +162,13 @@ namespace Mimerex.API.SD.Service.Implementation
                     throw new InvalidOperationException($"TicketTask with id {ticketTask.id} does not exist");
                 }
 
+                DateTime? dueDate = ticketTask.DueDate;
+                if (dueDate.HasValue)
+                {
+                    ticketTask.DueDate = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(dueDate.Value, DateTimeKind.Unspecified), GetTimeZoneForTicket(ticketTask.TicketId));
+                }
                 await ticketTaskRepository.UpdateAsync(ticketTask);
+                ticketTask.DueDate = dueDate;
                 await ticketTaskRepository.RecalcCurrentTaskAsync(ticketTask.TicketId, cancellationToken);
 
                 scope.CommitTransaction();

@@ -536,6 +536,7 @@ namespace Mimerex.API.Common.Repository
             AzureOpenAI_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.MaxTokensPerDay", int.MaxValue, 30);
             AzureOpenAI_Chat_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.Chat.MaxTokensPerDay", int.MaxValue, 30);
             AzureOpenAI_Embeddings_MaxTokensPerDay = new CachedPropertyValue<int>(dbContext, "AzureOpenAI.Embeddings.MaxTokensPerDay", int.MaxValue, 30);
+            ConversationalLanguageUnderstanding_Statistics = new PropertyValue<string>(dbContext, "ConversationalLanguageUnderstanding.Statistics", string.Empty);
             PurchaseOrder_Currency_ExchangeRate_ApiKey = new PropertyValue<string>(dbContext, "PurchaseOrder.Currency.ExchangeRate.ApiKey", null);
             DbRepair_LastRequestCreated = new PropertyValue<DateTime?>(dbContext, "DbRepair.LastRequestCreated", null);
             DbRepair_LastRequestFinished = new PropertyValue<DateTime?>(dbContext, "DbRepair.LastRequestFinished", null);

@@ -247,7 +247,7 @@ ORDER BY COLUMN_NAME ASC", new { tableName = type.Name}, transaction).ToHashSet(
                     propTypeString = "int";
                     break;
                 case TypeCode.Decimal:
-                    propTypeString = "numeric";
+                    propTypeString = "numeric(38, 10)";
                     break;
                 case TypeCode.Double:
                     propTypeString = "float";

@@ -1,6 +1,9 @@
+using Microsoft.Extensions.DependencyInjection;
+using Mimerex.API.AI.Model;
 using Mimerex.API.Common.Model;
 using Mimerex.API.Common.Model.Database;
 using Mimerex.API.SD.Model;
+using Mimerex.API.Setting;
 using Xunit;
 using Ticket = Mimerex.API.SD.Ticket;
 using TicketTask = Mimerex.API.SD.TicketTask;
@@ -70,6 +73,25 @@ public class TicketFacadeTests() : SdDatabase("sdfacade")
         await TicketTask.UpdateAsync(task);
 
         Assert.Equal(0, Scalar($"SELECT DATEDIFF(MINUTE, '2025-03-10T08:00:00', DueDate) FROM dbo.TicketTask WHERE id = {taskId}"));
+    }
+
+    [Fact]
+    public async Task SearchFoundIncidentOfTheLastHoursComesBackAsARecentIncident()
+    {
+        int typeId = Scalar("INSERT dbo.TicketType (TicketType, TicketTypeNodeHealthImpactId) VALUES (N'Incident', 2); SELECT SCOPE_IDENTITY()");
+        Scalar($"INSERT dbo.tHdSection (iHdSectionId, sHdSection, TicketTypeId) VALUES (7, N'IT support', {typeId}); SELECT 7");
+        Scalar("INSERT dbo.tHdTicket (iHdTicketId, sHdTicket, liHdTicketHdSectionId, dHdTicket) VALUES (500, N'Mail is down', 7, '2025-03-10 08:00:00'); SELECT 500");
+        Scalar("INSERT dbo.tHdTicket (iHdTicketId, sHdTicket, liHdTicketHdSectionId, dHdTicket) VALUES (501, N'Outlook cannot connect', 7, '2025-03-10 07:00:00'); SELECT 501");
+        Wire(Scalar("SELECT iPersonId FROM dbo.tPerson WHERE bPersonSystem = 1"));
+
+        // The repository is internal: it is taken from the library's own wiring by its contract's name.
+        var contract = typeof(LibraryLifecycle).Assembly.GetType("Mimerex.API.AI.Repository.Interfaces.ISimilarEntityRepository", true)!;
+        using var scope = LibraryLifecycle.ServiceProvider.CreateScope();
+        var found = new List<AzureAISearchResult> { new() { Document = new AzureAISearchEntity { EntityId = 501, ModelId = 1, EntityType = AzureAISearchEntityType.TicketDescription, Vector = [] }, Similarity = 95 } };
+        var recent = (Task<List<TicketTile>>)contract.GetMethods().Single(m => m.Name == "GetRecentIncidents" && m.GetParameters().Length == 4)
+            .Invoke(scope.ServiceProvider.GetRequiredService(contract), [found, 500, 1033, CancellationToken.None])!;
+
+        Assert.Equal(501, Assert.Single(await recent).Id);
     }
 
 }

@@ -132,8 +132,8 @@ declare @from datetime = DATEADD(HOUR, -@recentIncidentHours, @createdTime)
 ";
 		string joinSql =
 @"
-INNER JOIN tHdSection as s on s.iHdSectionId = t.liHdTicketHdSectionId
-INNER JOIN TicketType as tt on tt.id = s.TicketTypeId and tt.TicketTypeNodeHealthImpactId = 2 -- Incident
+INNER JOIN tHdSection as hs on hs.iHdSectionId = t.liHdTicketHdSectionId
+INNER JOIN TicketType as tt on tt.id = hs.TicketTypeId and tt.TicketTypeNodeHealthImpactId = 2 -- Incident
 ";
 		string whereCondition = "t.dHdTicket between @from and @createdTime";
 

@@ -45,9 +45,9 @@ where id = @docId";
 			using ScopeInfo scope = ConnectionScope.Get();
 
 			// Distinct collapses duplicate rows. If more than one distinct row is left, for
-			// example when several users are assigned to the node, QuerySingleOrDefault throws. No
+			// example when several users are assigned to the node, the first one is used. No
 			// match returns null.
-			return scope.Connection.QuerySingleOrDefault<ElectronicHandoverMessageToSendModel>(sql, new { docId, defaultLocaleId }, scope.Transaction);
+			return scope.Connection.QueryFirstOrDefault<ElectronicHandoverMessageToSendModel>(sql, new { docId, defaultLocaleId }, scope.Transaction);
 		}
 	}
 }

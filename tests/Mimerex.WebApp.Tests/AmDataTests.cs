@@ -7,8 +7,8 @@ namespace Mimerex.WebApp.Tests;
 
 /// <summary>
 /// What the objects' and templates' commands reach on a fresh database (Database/099_data.sql under the
-/// registration's sample data): the move form, which names the special Groups object, and the templates'
-/// export.
+/// registration's sample data): the move form, which names the special Groups object, the templates'
+/// export and an object's attachments removed.
 /// </summary>
 public class AmDataTests
 {
@@ -39,5 +39,21 @@ public class AmDataTests
         Assert.Equal("application/xml", result.ContentType);
         string xml = new StreamReader(result.FileStream).ReadToEnd();
         Assert.Contains("<ClassName>Computer</ClassName>", xml);
+    }
+
+    [Fact]
+    public void RemovingTwoFilesOfOneDocument_FromAnObject_OnlyUnlinksTheDocument()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int pc1 = Id(site, "SELECT NodeId FROM dbo.NodeCust WHERE Hostname = N'PC1 (Sample)'");
+        int document = Id(site, "INSERT dbo.tblDocument (Name) VALUES (N'Warranty'); SELECT SCOPE_IDENTITY()");
+        site.Scalar("INSERT dbo.NodeDocument (lintNodeId, AMDocumentId) VALUES (@pc1, @document); SELECT 0", ("@pc1", pc1), ("@document", document));
+        int first = Id(site, $"INSERT dbo.tDocument (AMDocumentId, NodeId, sDocument) VALUES ({document}, {pc1}, N'warranty.pdf'); SELECT SCOPE_IDENTITY()");
+        int second = Id(site, $"INSERT dbo.tDocument (AMDocumentId, NodeId, sDocument) VALUES ({document}, {pc1}, N'invoice.pdf'); SELECT SCOPE_IDENTITY()");
+
+        site.Controller<ObjectController>().RemoveAttachment(pc1, new[] { first, second });
+
+        Assert.Equal(2, Id(site, $"SELECT COUNT(*) FROM dbo.tDocument WHERE AMDocumentId = {document}"));
+        Assert.Equal(0, Id(site, $"SELECT COUNT(*) FROM dbo.NodeDocument WHERE AMDocumentId = {document} AND RemovedDate IS NULL"));
     }
 }

@@ -79,8 +79,8 @@ namespace Mimerex.WebApp.Service.AM
             var documents = this.objectRepository.GetAttachmentInfo(attachmentIds);
             var ids = new List<int>();
             var amDocumentsIds = new List<int>();
-            // Rows with an AMDocumentId are gathered once each for unlinking and skip the node
-            // check; a repeated AMDocumentId falls through to that check.
+            // Rows with an AMDocumentId are gathered once each for unlinking and all skip the
+            // node check, a repeated AMDocumentId too.
             foreach (var document in documents)
             {
                 if (document.AMDocumentId.HasValue)
@@ -88,8 +88,8 @@ namespace Mimerex.WebApp.Service.AM
                     if (!amDocumentsIds.Contains(document.AMDocumentId.Value))
                     {
                         amDocumentsIds.Add(document.AMDocumentId.Value);
-                        continue;
                     }                    
+                    continue;
                 }
                 // Only rows with a NodeId have their document removed outright, each id once.
                 if (document.NodeId.HasValue)

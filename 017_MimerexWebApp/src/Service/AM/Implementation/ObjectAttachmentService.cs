@@ -79,13 +79,13 @@ namespace Mimerex.WebApp.Service.AM.Implementation
                 if (attachment.AMDocumentId.HasValue)
                 {
                     // The first row for each AMDocument only unlinks that document from this
-                    // object and skips the object-attachment step. A repeated row for the same
-                    // AMDocument falls through to the check below.
+                    // object. Every row of an AMDocument, a repeated one too, skips the
+                    // object-attachment step.
                     if (!amDocIds.Contains(attachment.AMDocumentId.Value))
                     {
                         amDocIds.Add(attachment.AMDocumentId.Value);
-                        continue;
                     }
+                    continue;
                 }
 
                 //Object Attachment

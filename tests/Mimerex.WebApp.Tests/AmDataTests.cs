@@ -8,7 +8,7 @@ namespace Mimerex.WebApp.Tests;
 /// <summary>
 /// What the objects' and templates' commands reach on a fresh database (Database/099_data.sql under the
 /// registration's sample data): the move form, which names the special Groups object, the templates'
-/// export and an object's attachments removed.
+/// export, an object's attachments removed and an organization's own name.
 /// </summary>
 public class AmDataTests
 {
@@ -55,5 +55,21 @@ public class AmDataTests
 
         Assert.Equal(2, Id(site, $"SELECT COUNT(*) FROM dbo.tDocument WHERE AMDocumentId = {document}"));
         Assert.Equal(0, Id(site, $"SELECT COUNT(*) FROM dbo.NodeDocument WHERE AMDocumentId = {document} AND RemovedDate IS NULL"));
+    }
+
+    [Fact]
+    public void OrganizationName_InheritedFromAnotherOrganization_IsNotTheOrganizationsOwn()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int contoso = Id(site, "SELECT nc.NodeId FROM dbo.NodeCust nc JOIN dbo.tblNode n ON n.intNodeId = nc.NodeId WHERE n.lintClassId = 51 AND nc.OrganizationName = N'Contoso (Sample)'");
+        int bluegrid = Id(site, "SELECT nc.NodeId FROM dbo.NodeCust nc JOIN dbo.tblNode n ON n.intNodeId = nc.NodeId WHERE n.lintClassId = 51 AND nc.OrganizationName = N'Bluegrid Systems (Sample)'");
+        // the organization type carries a description too; Bluegrid's organization name now comes from
+        // Contoso, as an inherited value is kept
+        site.Scalar(@"INSERT dbo.ClassKind (ClassId, KindId) SELECT 51, intKindId FROM dbo.tblKind WHERE intKindCode = 42;
+            INSERT dbo.NodeColumnInheritance (NodeId, KindId, InheritedFromNodeId) SELECT @bluegrid, intKindId, @contoso FROM dbo.tblKind WHERE intKindCode = 48;
+            UPDATE dbo.NodeCust SET OrganizationName = N'Contoso (Sample)' WHERE NodeId = @bluegrid; SELECT 0", ("@bluegrid", bluegrid), ("@contoso", contoso));
+
+        Assert.Equal("Contoso (Sample)", new Service.AM.ObjectService().GetAmOrganizationName(contoso));
+        Assert.Null(new Service.AM.ObjectService().GetAmOrganizationName(bluegrid));
     }
 }

@@ -520,6 +520,7 @@ where n.lintParentId=@objectId");
 from vNodeClass ncl
 	join NodeCust nc on nc.NodeId=ncl.intNodeId
     join ClassKind ck on ncl.lintClassId = ck.ClassId
+    join tblKind k on k.intKindId = ck.KindId and k.intKindCode = 48
     left outer join NodeColumnInheritance nci on nci.NodeId = ncl.intNodeId and ck.KindId = nci.KindId
 where nci.InheritedFromNodeId is null and ncl.intNodeId=@nodeId";
 

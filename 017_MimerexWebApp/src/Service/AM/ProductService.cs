@@ -187,8 +187,8 @@ namespace Mimerex.WebApp.Service.AM
             model.Date = DateTime.Now;
             // Version strings are split into int pairs before mapping, so they must be set before
             // ToTblFileImage or ToTblRegImage.
-            model.SetFileVersion(productRepository.GetVersionInts(model.FileVersionFrom, true), productRepository.GetVersionInts(model.FileVersionTo, true));
-            model.SetProductVersion(productRepository.GetVersionInts(model.ProductVersionFrom, true), productRepository.GetVersionInts(model.ProductVersionTo, true));
+            model.SetFileVersion(productRepository.GetVersionInts(model.FileVersionFrom, true), productRepository.GetVersionInts(model.FileVersionTo, false));
+            model.SetProductVersion(productRepository.GetVersionInts(model.ProductVersionFrom, true), productRepository.GetVersionInts(model.ProductVersionTo, false));
 
             //tzn. edit
             if (model.IsEdit)

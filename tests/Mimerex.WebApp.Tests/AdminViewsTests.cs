@@ -180,6 +180,21 @@ public class AdminViewsTests
     }
 
     [Fact]
+    public async Task InitialSetup_UserProvisioningWithADirectoryUserImportedStaysCompleted()
+    {
+        using var site = new ViewRendering();
+        // a SCIM token was made and a directory user is in the database: the step completes itself
+        site.Scalar("INSERT dbo.AzureAdTenant (AzureTenantId, Name, ScimSecretTokenHashLastGenerated) VALUES (N'tenant-1', N'Contoso', GETUTCDATE())");
+        site.Scalar(@"INSERT dbo.tPerson (sPerson, sPersonLogin, bPersonSystem, bHidden, bPersonGuest, bPersonAccountDisabled, bPersonShared, App, IsSample, iPersonLocaleId, PersonBehaviorId, dPersonCreated, AzureAdObjectId)
+VALUES (N'Dana Directory', N'dana', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE(), N'5b1c0d3e-0000-4000-8000-000000000001')");
+
+        await site.RenderAsync<InitialSetupController>(c => c.IndexAsync(CancellationToken.None));
+
+        var status = JObject.Parse((string)site.Scalar("SELECT sPropertyValue FROM dbo.tProperty WHERE sProperty = N'InitialSetup.Status'"));
+        Assert.Equal(3, (int)status["Sections"]["UserProvisioning"]); // Completed
+    }
+
+    [Fact]
     public async Task AssetAssignment_SavedSettingsReadBack()
     {
         using var site = new ViewRendering();

@@ -145,9 +145,11 @@ namespace Mimerex.WebApp.Service.Common
 
                 sections.Add(section);
 
-                // sync payload
+                // sync payload; a Completed mark that the updates above stored after the payload
+                // was read is kept
+                var storedJson = propertyRepository.InitialSetup_Status.Value;
                 if (payload.Get(type) == InitialSetupStatus.Todo)
-                    payload.Set(type, section.Status);
+                    payload.Set(type, storedJson != statusJson && JsonConvert.DeserializeObject<InitialSetupStatusPayload>(storedJson).Get(type) == InitialSetupStatus.Completed ? InitialSetupStatus.Completed : section.Status);
             }
 
             // save updated status

@@ -180,8 +180,10 @@ namespace Mimerex.WebApp.Service.Common.Implementation
 
 				sections.Add(section);
 
+				// A Completed mark that the updates above stored after the payload was read is kept.
+				string storedJson = propertyRepository.InitialSetup_Status.Value;
 				if (payload.Get(type) == InitialSetupStatus.Todo)
-					payload.Set(type, section.Status);
+					payload.Set(type, storedJson != statusJson && JsonConvert.DeserializeObject<InitialSetupService.InitialSetupStatusPayload>(storedJson).Get(type) == InitialSetupStatus.Completed ? InitialSetupStatus.Completed : section.Status);
 			}
 
 			propertyRepository.InitialSetup_Status.Value = JsonConvert.SerializeObject(payload);

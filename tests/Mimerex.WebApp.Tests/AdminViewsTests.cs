@@ -195,6 +195,18 @@ VALUES (N'Dana Directory', N'dana', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE(), 
     }
 
     [Fact]
+    public void ExportLanguages_TheXmlSpreadsheetIsSentAsXml()
+    {
+        using var site = new ViewRendering();
+
+        var file = Assert.IsType<FileContentResult>(InRequest(site, site.Get<SettingsController>()).ExportLanguages());
+
+        Assert.EndsWith(".xml", file.FileDownloadName);
+        Assert.StartsWith("<?xml", Encoding.UTF8.GetString(file.FileContents).TrimStart('\uFEFF'));
+        Assert.Equal("application/xml", file.ContentType);
+    }
+
+    [Fact]
     public async Task AssetAssignment_SavedSettingsReadBack()
     {
         using var site = new ViewRendering();

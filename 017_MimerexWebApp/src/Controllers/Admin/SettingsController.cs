@@ -711,7 +711,7 @@ namespace Mimerex.WebApp.Controllers.Admin {
             // the same name.
             string fileName = "MimerexTranslation-" + DateTime.Now.ToString("yyyyMMdd-HHmm") + ".xml";
             var stream = ImportExportLanguagesModel.Export();
-            return File(stream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", fileName);
+            return File(stream.ToArray(), "application/xml", fileName);
         }
 
         public ActionResult ImportLanguagesLoadMessage(bool success) {

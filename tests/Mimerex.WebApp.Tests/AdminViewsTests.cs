@@ -207,6 +207,18 @@ VALUES (N'Dana Directory', N'dana', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE(), 
     }
 
     [Fact]
+    public async Task InitialSetup_ServiceCatalogWhoseRightsCannotBeSetUpIsNotReportedSaved()
+    {
+        using var site = new ViewRendering();
+        // no group has the Everyone behaviour, so the rights of the default catalog can't be set up
+        site.Scalar("UPDATE dbo.tRole SET RoleBehaviorId = 1 WHERE RoleBehaviorId = 1001");
+
+        var answer = Assert.IsType<JsonResult>(await InRequest(site, site.Get<InitialSetupController>()).SaveServiceCatalogAsync("[]", "simple", CancellationToken.None));
+
+        Assert.False((bool)JObject.FromObject(answer.Value)["success"]);
+    }
+
+    [Fact]
     public async Task AssetAssignment_SavedSettingsReadBack()
     {
         using var site = new ViewRendering();

@@ -185,13 +185,12 @@ namespace Mimerex.WebApp.Controllers.Admin
             }
             catch (Exception ex)
             {
-                // On failure the section stays not completed, yet success is still true; only the
-                // missing html marks the failure. With a custom catalog, services may already have
-                // been saved before the rights setup failed.
+                // On failure the section stays not completed and success is false. With a custom
+                // catalog, services may already have been saved before the rights setup failed.
                 logger.LogError(ex, ex.Message);
                 return Json(new
                 {
-                    success = true,
+                    success = false,
                     sectionId = InitialSetupSection.ServiceCatalog.ToString()
                 });
             }

@@ -54,4 +54,15 @@ public class UsersTests(ProgramProvider program)
         var refused = await Assert.ThrowsAsync<ForbiddenException>(() => users.Slas(otherId, program.Options<SlaForService>(users), CancellationToken.None));
         Assert.Equal("User does not have permission to read this user.", refused.Message);
     }
+
+    [Fact]
+    public void ALanguageHeaderGivenAsANumericLocaleIdIsTheCallersLocale()
+    {
+        int personId = program.NewPerson("numeric language");
+        using var scope = program.Services.CreateScope();
+
+        var me = program.Controller<MeController>(scope, personId, "Me");
+        me.HttpContext.Request.Headers["X-Mimerex-Language"] = "1033";
+        Assert.Equal(1033, Mimerex.RestApi.Infrastructure.PersonPrincipal.CurrentPersonPrefferedLocaleId);
+    }
 }

@@ -20,6 +20,15 @@ public static class LocaleHelper
         }
         try
         {
+            var allLocaleIds = Locale.GetSupportedLanguages(true);
+
+            // A numeric string such as "1033" is treated as a locale id directly. This check comes
+            // before the CultureInfo constructor, which rejects digit strings.
+            if (int.TryParse(preferredLanguage, out var id) && allLocaleIds.Any(locale => locale.iLocaleId == id))
+            {
+                return id;
+            }
+
             var culture = new CultureInfo(preferredLanguage);
 
             // 4096 is the LCID .NET gives to cultures without a real locale id, so it cannot match
@@ -27,15 +36,6 @@ public static class LocaleHelper
             if(culture.LCID == 4096)
             {
                 return null;
-            }
-
-            var allLocaleIds = Locale.GetSupportedLanguages(true);
-
-            // A numeric string such as "1033" is treated as a locale id directly. This check comes
-            // after the CultureInfo constructor, which already accepts or rejects the text.
-            if (int.TryParse(preferredLanguage, out var id) && allLocaleIds.Any(locale => locale.iLocaleId == id))
-            {
-                return id;
             }
 
             if (allLocaleIds.Any(locale => locale.iLocaleId == culture.LCID))

@@ -242,20 +242,24 @@ Parameters:
 					// Null when -keyfields is not given.
 					settings.Settings.keyFields = keyFields;
 
+					bool failed = false;
 					try
 					{
 						ImportCsv.Run(settings);
 					}
 					catch (Exception ex)
 					{
-						// An import failure is printed, but Main still returns 0 after disposing
-						// the library.
+						// An import failure is printed, and Main returns 1 after disposing the
+						// library.
 						WriteRedLine(ex.Message);
+						failed = true;
 					}
 
 					// Skipped when an exception escapes the block above, such as an early return
 					// or an error before this point.
 					APIConfig.DisposeLibrary();
+					if (failed)
+						return 1;
 				}
 			}
 			catch( Exception ex )

@@ -270,14 +270,16 @@ public class LinkService : ServiceBase, ILinkService
     {
         linkTarget = linkTarget.ToLower();
 
-        // %userprofile% is replaced with the folder that holds the shortcut, not the profile root
+        // %userprofile% is replaced with the profile root that holds the shortcut (its path up to
+        // the first of the profile subfolders, such as Desktop or Start Menu), not the profile root
         // of the account running the agent. The remaining variables are expanded from this
         // process's environment.
         if (linkTarget.Contains("%userprofile%"))
         {
-            string? displayFolder = Path.GetDirectoryName(linkPath);
-            if (!string.IsNullOrEmpty(displayFolder))
-                linkTarget = linkTarget.Replace("%userprofile%", displayFolder);
+            string? profileFolder = ProfileSubfolders.Select(subfolder => linkPath.IndexOf($@"\{subfolder}\", StringComparison.OrdinalIgnoreCase))
+                .Where(index => index > 0).Select(index => linkPath[..index]).MinBy(folder => folder.Length);
+            if (!string.IsNullOrEmpty(profileFolder))
+                linkTarget = linkTarget.Replace("%userprofile%", profileFolder);
         }
 
         linkTarget = Environment.ExpandEnvironmentVariables(linkTarget);

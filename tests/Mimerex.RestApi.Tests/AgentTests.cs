@@ -68,4 +68,22 @@ public class AgentTests : IClassFixture<RestApiHost>
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
     }
+
+    /// <summary>
+    /// The scan type the agent's next scan carries is written by the OData model's names: the
+    /// declared keys hw and sw.
+    /// </summary>
+    [Fact]
+    public async Task ScanTypesAreNamedByTheirDeclaredKeys()
+    {
+        AppAccount.Create(host.ConnectionString, "agent metadata", "secret");
+        var request = new HttpRequestMessage(HttpMethod.Get, "/v1/$metadata");
+        request.Headers.Authorization = AppAccount.Header("agent metadata", "secret");
+        var response = await client.SendAsync(request);
+        var metadata = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, metadata);
+
+        var scanType = metadata[metadata.IndexOf("<EnumType Name=\"ScanType\"")..];
+        Assert.Contains("<Member Name=\"hw\" Value=\"1\"", scanType[..scanType.IndexOf("</EnumType>")]);
+    }
 }

@@ -3,6 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Mimerex.RestApi.Models.AM
 {
+    [DataContract]
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public enum ScanType
     {

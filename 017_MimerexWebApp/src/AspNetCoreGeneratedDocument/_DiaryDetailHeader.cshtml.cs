@@ -516,6 +516,7 @@ WriteAttributeValue("", 8206, Localization.ViewWithALightBackground, 8206, 38, f
 #nullable restore
 #line 196 "/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml"
                     }
+                }
 
 #line default
 #line hidden
@@ -580,7 +581,6 @@ WriteAttributeValue("", 9531, Localization.More, 9531, 18, false);
 #nullable disable
 #nullable restore
 #line 217 "/Views/SD/Ticket/Detail/_DiaryDetailHeader.cshtml"
-                }
 
 #line default
 #line hidden

@@ -35,6 +35,22 @@ public class TicketCommunicationTests
     }
 
     [Fact]
+    public void ApprovalStepEntry_MarkedUnread_LosesItsReadMarks()
+    {
+        using var site = new ViewRendering();
+        int ticketId = TicketViewsTests.MakeTicket(site);
+        int approvalId = Convert.ToInt32(site.Scalar("INSERT dbo.tHdTicketApproval (liHdTicketApprovalHdTicketId, dHdTicketApprovalStarted) OUTPUT INSERTED.iHdTicketApprovalId VALUES (@ticket, GETUTCDATE())", ("@ticket", ticketId)));
+        int stepId = Convert.ToInt32(site.Scalar("INSERT dbo.tHdTicketApprovalItem (liHdTicketApprovalItemHdTicketApprovalId, liHdTicketApprovalItemPersonId, Started) OUTPUT INSERTED.iHdTicketApprovalItemId VALUES (@approval, @person, GETUTCDATE())", ("@approval", approvalId), ("@person", site.PersonId)));
+        // the log's entry of the approval step: the diary posts its act and its step
+        int actId = Convert.ToInt32(site.Scalar("UPDATE dbo.tAct SET liActHdTicketApprovalItemId = @step OUTPUT INSERTED.iActId WHERE iActId = (SELECT liHdTicketStartingActId FROM dbo.tHdTicket WHERE iHdTicketId = @ticket)", ("@step", stepId), ("@ticket", ticketId)));
+        site.Controller<TicketController>().ReadOrUnreadSingleEvent(actId, stepId, site.PersonId, 1);
+
+        site.Controller<TicketController>().ReadOrUnreadSingleEvent(actId, stepId, site.PersonId, 0);
+
+        Assert.Equal(0, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.PersonEventDisplay WHERE PersonId = @person", ("@person", site.PersonId))));
+    }
+
+    [Fact]
     public async Task EntryLink_OpensItsPage_WhoseReplyOpensTheReplyToTheEntry()
     {
         using var site = new ViewRendering();

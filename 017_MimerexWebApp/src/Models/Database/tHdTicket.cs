@@ -1721,19 +1721,19 @@ WHERE iHdTicketId=@ticketId",
                 try
                 {
                     scope.BeginTransaction();
-                    string where = "";
+                    string where = "1=0";
                     if (actId != null)
                     {
-                        where += "ActId=@actId";
+                        where += " OR ActId=@actId";
                     }
 
                     if (approvalItemId != null)
                     {
-                        where += "TicketApprovalItemId=@approvalItemId";
+                        where += " OR TicketApprovalItemId=@approvalItemId";
                     }
 
                     scope.Connection.Execute($@"DELETE FROM PersonEventDisplay
-                     WHERE (PersonId=@personId AND {where});",
+                     WHERE (PersonId=@personId AND ({where}));",
                      new { personId = personId, actId = actId, approvalItemId = approvalItemId }
                      , scope.Transaction);
                     cnt = CalcUnreadTicket(actId, approvalItemId, personId);

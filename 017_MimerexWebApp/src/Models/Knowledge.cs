@@ -292,16 +292,17 @@ namespace Mimerex.WebApp.Models
             var tempStore = DIContainerAccessor.Get<ITemporaryDocumentsStore>();
             var temporary = tempStore.GetFiles(UniqueUploadId);
 
-            // Each inline image is copied into the temporary store under UniqueUploadId and its
-            // reference replaced by a URL, so the editor can show and resubmit it.
+            // Each inline image is copied into the temporary store under UniqueUploadId (once: a
+            // copy it already holds is reused) and its reference replaced by a URL, so the editor
+            // can show and resubmit it.
             var cids = new List<Tuple<int, string>>();
             cids = AttachmentHelper.GetCIDsFromHtml(HtmlArticle, false);
             foreach (var cid in cids)
             {
                 foreach (var t in temporary.Keys)
                 {
-                    if (temporary[t].OriginalId == cid.Item1) { continue; }
-                    var newFile = tempStore.Copy(UniqueUploadId, cid.Item1).Last().Key;
+                    var newFile = temporary.FirstOrDefault(f => f.Value.OriginalId == cid.Item1).Key;
+                    if (newFile == Guid.Empty) { newFile = tempStore.Copy(UniqueUploadId, cid.Item1).Last().Key; }
                     HtmlArticle = HtmlArticle.Replace(cid.Item2, UrlHelper.Action("Temporary", "Document", new { id = newFile, uniqueId = UniqueUploadId }));
                     break;
                 }

@@ -93,6 +93,21 @@ public class TicketActionsViewsTests
     }
 
     [Fact]
+    public void Assign_InAServiceWithoutSolverGroups_HandsTheTicketToTheChosenSolver()
+    {
+        using var site = new ViewRendering();
+        int groupId = Convert.ToInt32(site.Scalar("INSERT dbo.tRole (sRole, RoleBehaviorId) OUTPUT INSERTED.iRoleId VALUES (N'Office', 1)"));
+        site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@person, @group); SELECT 0", ("@person", site.PersonId), ("@group", groupId));
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId, RequesterRoleId) VALUES (@person, 7, @group)", ("@person", site.PersonId), ("@group", groupId));
+        int ticketId = TicketViewsTests.MakeTicket(site);
+
+        // the service offers no solver groups: the form posts the solver alone
+        site.Controller<TicketController>().Assign(new TicketAssignModel { TicketId = ticketId, SolverAssignMode = 2, NewSolverId = site.PersonId });
+
+        Assert.Equal(site.PersonId, site.Scalar("SELECT liHdTicketSolverPersonId FROM dbo.tHdTicket WHERE iHdTicketId = @id", ("@id", ticketId)));
+    }
+
+    [Fact]
     public async Task SolverSuggestions_OfferTheServicesSolver()
     {
         using var site = new ViewRendering();

@@ -127,10 +127,8 @@ namespace Mimerex.WebApp.Models
                             throw new WarningException(sMessage);
                         }
                     }
-                    // A group id of 0 means "no group" and is stored as null. This line throws if
-                    // NewSolverGroupId is null, which the earlier check only rules out when
-                    // ShowSolverGroup is true.
-                    var newGroup = NewSolverGroupId.Value == 0 ? new int?() : NewSolverGroupId;
+                    // A group id of 0, or none posted, means "no group" and is stored as null.
+                    var newGroup = NewSolverGroupId.GetValueOrDefault() == 0 ? new int?() : NewSolverGroupId;
                     var oldGroup = Ticket.SolverGroupRoleId;
                     var oldPerson = Ticket.liHdTicketSolverPersonId;
 

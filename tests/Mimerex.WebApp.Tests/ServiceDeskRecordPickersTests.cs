@@ -183,6 +183,24 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public async Task TicketEdit_PostponingAnExpiredInternalTarget_ClearsItsAlert()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+        // the ticket's service level alerts on an internal target past its deadline; the ticket's target expired yesterday
+        site.Scalar("INSERT dbo.tSlaAlertRule (liSlaId, TicketAlertSeverityId, InternalTargetExpireHours) SELECT liHdTicketSlaId, 1, 0 FROM dbo.tHdTicket WHERE iHdTicketId = @id; SELECT 0", ("@id", ticket));
+        site.Scalar("UPDATE dbo.tHdTicket SET InternalTarget = N'Parts ordered', InternalTargetDeadline = DATEADD(DAY, -1, GETUTCDATE()) WHERE iHdTicketId = @id; EXEC dbo.spUpdateTicketAlert @id; SELECT 0", ("@id", ticket));
+
+        var html = await site.RenderAsync<TicketController>(c => c.Edit(ticket));
+        var form = Fields(html, "/Ticket/Edit");
+        // the same day a year later
+        form["InternalTarget.Deadline.Date"] = Regex.Replace(form["InternalTarget.Deadline.Date"].ToString(), "[0-9]{4}", y => (int.Parse(y.Value) + 1).ToString());
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, TicketEditModel>(site, form, (c, m) => c.Edit(m)));
+
+        Assert.Equal(0, Id(site, $"SELECT COUNT(*) FROM dbo.TicketAlert WHERE TicketId = {ticket} AND TicketAlertTypeId = 3"));
+    }
+
+    [Fact]
     public async Task TicketTemplate_ChoosesTheSlaSolverAndRequesterByName_AndStoresThem()
     {
         using var site = FreshSiteRecordsTests.Registered();

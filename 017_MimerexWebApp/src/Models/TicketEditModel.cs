@@ -208,13 +208,14 @@ namespace Mimerex.WebApp.Models
                 }
 
                 //Process insternal target internalTarget
+                bool recalcInternalTargetAlert = false;
                 if (this.InternalTarget != null)
                 {
-                    // The internal target alert is recalculated whenever the deadline differs from
-                    // the stored one.
+                    // The internal target alert is recalculated, once the ticket is saved, whenever
+                    // the deadline differs from the stored one.
                     if (this.InternalTarget.Deadline.Value != this.Ticket.InternalTargetDeadline)
                     {
-                        this.Ticket.RecalcInternalTargetTicketAlert(this.Ticket.iHdTicketId, false);
+                        recalcInternalTargetAlert = true;
                     }
 
                     if (InternalTarget.IsSet)
@@ -280,6 +281,10 @@ namespace Mimerex.WebApp.Models
                 // Dapper.Contrib writes every mapped column of Ticket. This is why the derived
                 // fields are refreshed first.
                 scope.Connection.Update(Ticket, scope.Transaction);
+                if (recalcInternalTargetAlert)
+                {
+                    this.Ticket.RecalcInternalTargetTicketAlert(this.Ticket.iHdTicketId, false);
+                }
 
                 // These procedures run after the Update so they see the new requester and internal
                 // target.

@@ -116,11 +116,12 @@ VALUES (N'Guest', N'guest', 0, 1, 1, 0, 0, 0, 0, 1033, 1, GETUTCDATE());
 GO
 
 -- Role behaviours (the numbers of 008's RoleBehavior.BehaviorId; 4 only in 004's older enum) and the
--- built-in roles looked up by RoleBehaviorId. Everyone is a custom role: its behaviour grants nothing.
+-- built-in roles looked up by RoleBehaviorId. Everyone has a behaviour of its own (1001), by which the
+-- initial setup finds it (Role.GetSystemRole); it grants nothing.
 INSERT dbo.RoleBehavior (id, Name) VALUES
-    (1, N'Custom'), (2, N'WorkTime'), (3, N'Administrators'), (4, N'ApplicationAdmins'), (5, N'SoftwareManagers'), (6, N'TeamManagers');
+    (1, N'Custom'), (2, N'WorkTime'), (3, N'Administrators'), (4, N'ApplicationAdmins'), (5, N'SoftwareManagers'), (6, N'TeamManagers'), (1001, N'Everyone');
 INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES
-    (N'Everyone', N'All persons', 1, 1, GETUTCDATE(), 0, 0),
+    (N'Everyone', N'All persons', 1001, 1, GETUTCDATE(), 0, 0),
     (N'Administrators', N'Administrators of the application', 3, 0, GETUTCDATE(), 0, 0),
     (N'Application administrators', N'Administrators of custom applications', 4, 0, GETUTCDATE(), 0, 0),
     (N'Software administrators', N'Administrators of the software library', 5, 0, GETUTCDATE(), 0, 0),
@@ -291,6 +292,9 @@ VALUES (N'Asset administrators', N'Administrators of the asset management', 8, 0
     (N'Knowledge base administrators', N'Administrators of the knowledge base', 26, 0, GETUTCDATE(), 0, 0),
     (N'Contacts readers', N'Readers of the contacts', 27, 0, GETUTCDATE(), 0, 0),
     (N'Report readers', N'Readers of the reports', 28, 0, GETUTCDATE(), 0, 0);
+-- The requesters' group, which the initial setup gives the services' service level by name beside the solvers (1002)
+-- (InitialSetupService.SetupServiceRightsAsync).
+INSERT dbo.tRole (sRole, sDesc, RoleBehaviorId, bRoleEveryone, dRoleCreated, IsSample, AdDistributionGroup) VALUES (N'Requesters', N'Persons who file requests', 1, 0, GETUTCDATE(), 0, 0);
 -- The administrators' group (the first administrator joins it at registration) is a member of the property managers.
 INSERT dbo.tRoleRole (liRoleRoleRoleId, liRoleRoleMemberRoleId) SELECT m.iRoleId, a.iRoleId FROM dbo.tRole m JOIN dbo.tRole a ON a.RoleBehaviorId = 3 WHERE m.RoleBehaviorId = 18;
 SET IDENTITY_INSERT dbo.TicketType ON;

@@ -219,6 +219,21 @@ VALUES (N'Dana Directory', N'dana', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE(), 
     }
 
     [Fact]
+    public async Task InitialSetup_SimpleServiceCatalogGivesTheDefaultServicesTheirRights()
+    {
+        using var site = new ViewRendering();
+
+        var answer = Assert.IsType<JsonResult>(await InRequest(site, site.Get<InitialSetupController>()).SaveServiceCatalogAsync("[]", "simple", CancellationToken.None));
+
+        Assert.True((bool)JObject.FromObject(answer.Value)["success"]);
+        // the solvers solve both default services, and everyone may file requests in them
+        Assert.Equal(2, Convert.ToInt32(site.Scalar(@"SELECT COUNT(*) FROM dbo.tHdSectionRights r JOIN dbo.tRole s ON s.iRoleId = r.liHdSectionRightsRoleId
+            JOIN dbo.tRole e ON e.iRoleId = r.RequesterRoleId WHERE r.liHdSectionRightsHdSectionId IN (2, 3) AND r.MainSolver = 1 AND s.sRole = N'Solvers' AND e.bRoleEveryone = 1")));
+        Assert.Equal(2, Convert.ToInt32(site.Scalar(@"SELECT COUNT(*) FROM dbo.tSlaRights r JOIN dbo.tRole q ON q.iRoleId = r.liSlaRightsRoleId
+            WHERE r.liHdSectionId IN (2, 3) AND r.bSlaRightsDefault = 1 AND q.sRole = N'Requesters'")));
+    }
+
+    [Fact]
     public async Task AssetAssignment_SavedSettingsReadBack()
     {
         using var site = new ViewRendering();

@@ -342,6 +342,9 @@ SET IDENTITY_INSERT dbo.LibraryIcon ON;
 INSERT dbo.LibraryIcon (Id, Name, Content, SystemIcon) VALUES (1, N'Default.png', 0x89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000B49444154789C6360000200000500017A5EAB3F0000000049454E44AE426082, 1);
 SET IDENTITY_INSERT dbo.LibraryIcon OFF;
 INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (2, N'Technical support', N'Technical support', 1, 16756255, 1, 2, 1, N'[#', N']'), (3, N'Coffee break', N'Coffee break', 1, 16756255, 1, 3, 1, N'[#', N']');
+-- The extended service catalog (SectionRepository.GetExtendedCatalogFolderId: 4), a folder kept out of the catalog: the
+-- initial setup offers its services for a custom catalog and moves the default services 2 and 3 into it.
+INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog, bHdSectionFolder, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix) VALUES (4, N'Extended Service Catalog', N'Extended Service Catalog', 1, 16756255, 1, 4, 0, 1, N'[#', N']');
 INSERT dbo.HdSectionMessageTag (Prefix, Suffix) VALUES (N'[#', N']');
 SET IDENTITY_INSERT dbo.tSla ON;
 INSERT dbo.tSla (iSlaId, sSla) VALUES (1, N'Standard'), (3, N'Standard'), (4, N'High'), (8, N'Low');

@@ -234,6 +234,24 @@ VALUES (N'Dana Directory', N'dana', 0, 0, 0, 0, 0, 0, 0, 1033, 1, GETUTCDATE(), 
     }
 
     [Fact]
+    public async Task InitialSetup_CustomServiceCatalogGivesTheChosenServiceItsRights()
+    {
+        using var site = new ViewRendering();
+        // a service of the extended catalog (the folder the initial setup offers its services from)
+        site.Scalar(@"INSERT dbo.tHdSection (iHdSectionId, sHdSection, sHdSectionShort, TicketTypeId, TileColor, LibraryIconId, SlaRightsSectionId, ShowInServiceCatalog, sHdSectionMessageTagPrefix, sHdSectionMessageTagSuffix, liHdSectionParentHdSectionId)
+            VALUES (10, N'Facilities', N'Facilities', 1, 16756255, 1, 10, 1, N'[#', N']', 4); SELECT 0");
+
+        var answer = Assert.IsType<JsonResult>(await InRequest(site, site.Get<InitialSetupController>()).SaveServiceCatalogAsync("[10]", "custom", CancellationToken.None));
+
+        Assert.True((bool)JObject.FromObject(answer.Value)["success"]);
+        // the chosen service is at the top with its rights, the default ones are in the extended catalog
+        Assert.Equal(DBNull.Value, site.Scalar("SELECT liHdSectionParentHdSectionId FROM dbo.tHdSection WHERE iHdSectionId = 10"));
+        Assert.Equal(2, Convert.ToInt32(site.Scalar("SELECT COUNT(*) FROM dbo.tHdSection WHERE iHdSectionId IN (2, 3) AND liHdSectionParentHdSectionId = 4")));
+        Assert.Equal(1, Convert.ToInt32(site.Scalar(@"SELECT COUNT(*) FROM dbo.tHdSectionRights r JOIN dbo.tRole s ON s.iRoleId = r.liHdSectionRightsRoleId
+            JOIN dbo.tRole e ON e.iRoleId = r.RequesterRoleId WHERE r.liHdSectionRightsHdSectionId = 10 AND r.MainSolver = 1 AND s.sRole = N'Solvers' AND e.bRoleEveryone = 1")));
+    }
+
+    [Fact]
     public async Task AssetAssignment_SavedSettingsReadBack()
     {
         using var site = new ViewRendering();

@@ -371,4 +371,22 @@ public class AssetTaskTests() : ServiceDatabase("serviceassets")
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblFile WHERE intFileId = @usedFile", new { usedFile }));
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM dbo.tblRegUninstall WHERE intRegUninstallId = @usedEntry", new { usedEntry }));
     }
+
+    [Fact]
+    public void RecalculatingTheLockoutsOfOneLockingKindKeepsThoseOfAnotherKindOfTheScannerAndClass()
+    {
+        // Scanner 1 (Intune, as its hardware task recalculates), class 1: the serial number (12) locks
+        // the manufacturer (16) and the supplier (38); then the model (96) locks the manufacturer.
+        InTenant(sp =>
+        {
+            var assetLib = sp.GetRequiredService<IAssetLibService>();
+            assetLib.RecalculateScannerPropertyLockoutByClass(1, 1, 12, "16,38");
+            assetLib.RecalculateScannerPropertyLockoutByClass(1, 1, 96, "16");
+            return 0;
+        });
+
+        const string pairs = "SELECT COUNT(*) FROM dbo.ScannerPropertyLockout l JOIN dbo.tblKind k ON k.intKindId = l.LockingKindId WHERE l.ScannerId = 1 AND l.ClassId = 1 AND k.intKindCode = @code";
+        Assert.Equal(2, Scalar(pairs, new { code = 12 }));
+        Assert.Equal(1, Scalar(pairs, new { code = 96 }));
+    }
 }

@@ -1721,10 +1721,10 @@ values (
     }
 
     /// <summary>
-    /// Makes the lockout rows of one scanner and class equal to the given comma list of locked kind
-    /// codes. Missing pairs are inserted. Pairs no longer listed are deleted, but only for this
-    /// scanner and class, so other scanners and classes keep their rows. An empty list removes all
-    /// of this scanner's pairs for the class.
+    /// Makes the lockout rows of one scanner, class and locking kind equal to the given comma list of
+    /// locked kind codes. Missing pairs are inserted. Pairs no longer listed are deleted, but only for
+    /// this scanner, class and locking kind, so other scanners, classes and locking kinds keep their
+    /// rows. An empty list removes all of this scanner's pairs for the class and locking kind.
     /// </summary>
     public void RecalculateScannerPropertyLockoutByClass(int scannerId, int classId, int lockingKindCode, string lockedKindCodes)
     {
@@ -1753,7 +1753,8 @@ merge into ScannerPropertyLockout tar using (
 	and tar.LockingKindId=src.LockingKindId
 	and tar.LockedKindId=src.LockedKindId
 when not matched by target then insert (ScannerId,ClassId,LockingKindId,LockedKindId) values (ScannerId,ClassId,LockingKindId,LockedKindId)
-when not matched by source and tar.ClassId=@classId and tar.ScannerId=@scannerId then delete;";
+when not matched by source and tar.ClassId=@classId and tar.ScannerId=@scannerId
+	and tar.LockingKindId in (select intKindId from tblKind where intKindCode=@lockingKindCode) then delete;";
 
         using var scope = dbContext.GetScope();
         scope.Connection.Execute(sql, new { scannerId, classId, lockingKindCode, lockedKindCodes }, scope.Transaction);

@@ -53,9 +53,9 @@ namespace Mimerex.API.AM.Model.Detection
             }
             else if (type == typeof(double) || type == typeof(double?))
             {
-                // Convert uses the current culture and throws FormatException on non-numeric text,
-                // which aborts storing the whole object.
-                prop.SetValue(this, Convert.ToDouble(value));
+                // WMI writes decimals with a point whatever the server's culture; non-numeric text
+                // throws FormatException, which aborts storing the whole object.
+                prop.SetValue(this, Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (type == typeof(int) || type == typeof(int?))
             {

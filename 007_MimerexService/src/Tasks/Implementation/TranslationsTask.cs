@@ -34,7 +34,7 @@ internal class TranslationsTask : PeriodicAfterPreviousTask
         await translationsService.TranslateAsync(cancellationToken);
     }
 
-    public override bool IsActivated()
+    protected override bool IsActivatedCore()
     {
         logger.LogDebug("Checking activation.");
         // Needs both the translation module and the property that enables automatic translation.

@@ -22,7 +22,7 @@ namespace Mimerex.Service.Tasks.Implementation
 
         protected override int CheckPeriodSeconds => 60; //if changed, CheckMinute orientation won't work
 
-        public override bool IsActivated()
+        protected override bool IsActivatedCore()
         {
             logger.LogDebug("Checking activation.");
 

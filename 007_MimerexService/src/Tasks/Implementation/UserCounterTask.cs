@@ -33,7 +33,7 @@ namespace Mimerex.Service.Tasks.Implementation
             this.sectionService = sectionService;
         }
 
-        public override bool IsActivated()
+        protected override bool IsActivatedCore()
         {
             logger.LogDebug("Checking activation.");
             return IsSDActivated();

@@ -1348,9 +1348,7 @@ select RoleId,PersonId from @mem;", Con))
                 "select top 1 Hostname,Skip from AdTrustedDomain where lower(DomainName)=@fqdn order by [Order]"
                 , Db.Con))
             {
-                // The FQDN parameter holds 32 characters, so longer domain names are truncated and
-                // may not match.
-                cmd2.Parameters.Add("fqdn", SqlDbType.NVarChar, 32).Value = knownDomain.FQDN.ToLower();
+                cmd2.Parameters.Add("fqdn", SqlDbType.NVarChar, 400).Value = knownDomain.FQDN.ToLower();
                 using (SqlDataReader rdDomain = cmd2.ExecuteReader())
                 {
                     // top 1 means at most one row, ordered by [Order]. With no row, the domain

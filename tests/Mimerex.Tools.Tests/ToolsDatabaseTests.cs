@@ -39,6 +39,21 @@ public class ToolsDatabaseTests
     }
 
     [Fact]
+    public void ImportAD_TrustedDomainWithALongName_TakesItsHostAndSkipFromTheDatabase()
+    {
+        var connectionString = TestSqlServer.NewDatabase("importadtrust");
+        const string domainName = "emea.subsidiary-holdings.example.com";
+        TestSqlServer.Scalar(connectionString, "INSERT dbo.AdTrustedDomain (DomainName, Hostname, [Order], Skip) VALUES (@name, N'dc1.emea.example.com', 0, 1)", ("@name", domainName));
+        Mimerex.ImportAD.Db.ConString = connectionString;
+        var domain = new Mimerex.ImportAD.KnownDomain(domainName);
+
+        typeof(Mimerex.ImportAD.Db).GetMethod("GetTrustedDomainInfo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!.Invoke(null, new object[] { domain });
+
+        Assert.Equal("dc1.emea.example.com", domain.Hostname);
+        Assert.True(domain.Skip);
+    }
+
+    [Fact]
     public void AppAccount_SignsInWithinTheCallersTransaction()
     {
         using var connection = new SqlConnection(TestSqlServer.NewDatabase("webperson"));

@@ -12,7 +12,7 @@ namespace Mimerex.Rest.Api.Repositories.Addins
     {
         TicketHeaderModel GetTicketHeaderData(int ticketId, int localeId);
         TicketDetailModel GetTicketGeneralData(int ticketId, int localeId);
-        (string ticketEmail, int ticketStateId, string ticketStateDescription, int ticketTypeId, int ticketHistoryLimit) GetTicketBaseData(int ticketId);
+        (string ticketName, int ticketUserPersonId, string ticketUserName, int libraryIconId, int pageHeaderColorId) GetTicketBaseData(int ticketId);
         Task<IEnumerable<string>> GetSystemMailAddresses();
     }
 }

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
@@ -81,6 +82,29 @@ public class KnowledgeAndNewsViewsTests
         Assert.Contains("value=\"Clearing a paper jam\"", form);
         Assert.Contains("pull the sheet out.", form);
         Assert.Contains($"name=\"iArticleId\" type=\"hidden\" value=\"{articleId}\"", form);
+    }
+
+    [Fact]
+    public void SelectArticle_ShowingTheSameInlineImageTwice_GivesTheArticleWithBothImagesFromTheUploadFolder()
+    {
+        using var site = new ViewRendering();
+        site.Scalar("INSERT dbo.tHdSection (iHdSectionId, sHdSection) VALUES (7, N'IT support')");
+        site.Scalar("INSERT dbo.HdSectionSolver (PersonId, HdSectionId) VALUES (@person, 7)", ("@person", site.PersonId));
+        int articleId = Convert.ToInt32(site.Scalar(@"INSERT dbo.tArticle (sArticle, mArticleAnnotation, LocaleId, dArticleCreated, liArticleAuthorPersonId)
+            OUTPUT INSERTED.iArticleId VALUES (N'Clearing a paper jam', N'Open tray 2.', 1033, GETUTCDATE(), @person)", ("@person", site.PersonId)));
+        site.Scalar("INSERT dbo.ArticleHdSection (ArticleId, SectionId) VALUES (@article, 7)", ("@article", articleId));
+        int image = Convert.ToInt32(site.Scalar(@"INSERT dbo.tDocument (liDocumentArticleId, sDocument, sDocumentContentType, oDocument, EmbededImage)
+            VALUES (@article, N'tray.png', N'image/png', 0x89504E47, 1); SELECT SCOPE_IDENTITY()", ("@article", articleId)));
+        // the tray shown before and after the step
+        site.Scalar("UPDATE dbo.tArticle SET HtmlArticle = @html WHERE iArticleId = @article; SELECT 0",
+            ("@html", $"<p><img src=\"[$cid:{image}$]\" /> Open tray 2.</p><p><img src=\"[$cid:{image}$]\" /> Close it.</p>"), ("@article", articleId));
+        site.HttpContext.Request.Headers["X-Requested-With"] = "XMLHttpRequest";
+
+        var result = site.Controller<KnowledgeBaseController>().SelectArticle(articleId, Guid.NewGuid().ToString(), true);
+
+        string html = Assert.IsType<SelectedKnowledge>(Assert.IsType<JsonResult>(result).Value).HtmlArticle;
+        Assert.DoesNotContain("[$cid:", html);
+        Assert.Equal(2, Regex.Matches(html, "/Document/Temporary").Count);
     }
 
     [Fact]

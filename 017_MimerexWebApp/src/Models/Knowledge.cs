@@ -640,8 +640,8 @@ namespace Mimerex.WebApp.Models
         {
             if (string.IsNullOrEmpty(this.HtmlArticle)) { return; }
 
-            // ToDictionary throws if the same image id occurs twice in the HTML.
-            var cids = AttachmentHelper.GetCIDsFromHtml(HtmlArticle, false).ToDictionary(i => i.Item1, i => i.Item2);
+            // An image shown twice is taken once: Replace rewrites every occurrence of its marker.
+            var cids = AttachmentHelper.GetCIDsFromHtml(HtmlArticle, false).DistinctBy(i => i.Item1).ToDictionary(i => i.Item1, i => i.Item2);
 
             foreach (var cid in cids)
             {

@@ -201,6 +201,31 @@ public class ServiceDeskRecordPickersTests
     }
 
     [Fact]
+    public async Task TicketEdit_ANewRequesterWhoTookPartAndANewRequestedFor_LeavesOnlyTheRequestedForAsParticipant()
+    {
+        using var site = FreshSiteRecordsTests.Registered();
+        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
+        int samantha = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'Samantha Reed (Sample)'");
+        int david = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'David Cooper (Sample)'");
+        int peter = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'Peter Jenkins (Sample)'");
+        // asked for Samantha, who takes part with David
+        site.Scalar("UPDATE dbo.tHdTicket SET RequestedForPersonId = @samantha WHERE iHdTicketId = @id; DELETE dbo.TicketRequestParticipant WHERE TicketId = @id; SELECT 0", ("@samantha", samantha), ("@id", ticket));
+        site.Scalar("INSERT dbo.TicketRequestParticipant (TicketId, PersonId) VALUES (@id, @samantha), (@id, @david); SELECT 0", ("@id", ticket), ("@samantha", samantha), ("@david", david));
+        // David may ask on others' behalf
+        int authorities = Id(site, "INSERT dbo.tRole (sRole, RoleBehaviorId) OUTPUT INSERTED.iRoleId VALUES (N'Request authorities', 24)");
+        site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@david, @role); SELECT 0", ("@david", david), ("@role", authorities));
+        Mimerex.API.Common.PersonRights.ClearUserRightsCache(david);
+
+        var html = await site.RenderAsync<TicketController>(c => c.Edit(ticket));
+        // David becomes the requester, asking for Peter
+        var form = Fields(html, "/Ticket/Edit", ("Ticket.liHdTicketUserPersonId", david), ("RequestedForEnabled", "true"), ("RequestedForSuggestionHelper", peter));
+        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, TicketEditModel>(site, form, (c, m) => c.Edit(m)));
+
+        Assert.Equal(david, Id(site, $"SELECT liHdTicketUserPersonId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
+        Assert.Equal(peter.ToString(), site.Scalar($"SELECT STRING_AGG(PersonId, ',') FROM dbo.TicketRequestParticipant WHERE TicketId = {ticket}"));
+    }
+
+    [Fact]
     public async Task TicketTemplate_ChoosesTheSlaSolverAndRequesterByName_AndStoresThem()
     {
         using var site = FreshSiteRecordsTests.Registered();

@@ -2573,7 +2573,7 @@ AND EXISTS(
 
                 if (requestParticipants.Contains(updatedTicket.liHdTicketUserPersonId) && isNewRequester)
                 {
-                    participantsToRemove.Add(updatedTicket.RequestedForPersonId);
+                    participantsToRemove.Add(updatedTicket.liHdTicketUserPersonId);
                     recalculate = true;
                 }
 

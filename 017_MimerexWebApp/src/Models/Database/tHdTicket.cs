@@ -2565,7 +2565,7 @@ AND EXISTS(
                 var participantsToRemove = new List<int>();
                 bool recalculate = false;
 
-                if (requestParticipants.Contains(oldTicket.RequestedForPersonId))
+                if (requestParticipants.Contains(oldTicket.RequestedForPersonId) && updatedTicket.RequestedForPersonId != oldTicket.RequestedForPersonId)
                 {
                     participantsToRemove.Add(oldTicket.RequestedForPersonId);
                     recalculate = true;

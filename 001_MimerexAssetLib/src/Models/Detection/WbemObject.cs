@@ -51,9 +51,9 @@ internal class WbemObject : tblWbemObject
 		}
 		else if ((type == typeof(double)) || (type == typeof(double?)))
 		{
-			// Uses the current culture, so the decimal separator depends on the machine;
+			// WMI writes decimals with a point whatever the machine's culture;
 			// non-numeric text throws FormatException.
-			property.SetValue(this, Convert.ToDouble(value));
+			property.SetValue(this, Convert.ToDouble(value, CultureInfo.InvariantCulture));
 		}
 		else if ((type == typeof(int)) || (type == typeof(int?)))
 		{

@@ -45,7 +45,7 @@ namespace Mimerex.Service.Models.Detection
             else if (type == typeof(bool) || type == typeof(bool?))
                 propertyInfo.SetValue(this, value == "1");
             else if (type == typeof(double) || type == typeof(double?))
-                propertyInfo.SetValue(this, Convert.ToDouble(value));
+                propertyInfo.SetValue(this, Convert.ToDouble(value, CultureInfo.InvariantCulture));
             else if (type == typeof(int) || type == typeof(int?))
                 propertyInfo.SetValue(this, Convert.ToInt32(value));
             else if (type == typeof(long) || type == typeof(long?))

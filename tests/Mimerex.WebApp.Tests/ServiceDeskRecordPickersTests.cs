@@ -200,14 +200,16 @@ public class ServiceDeskRecordPickersTests
         Assert.Equal(0, Id(site, $"SELECT COUNT(*) FROM dbo.TicketAlert WHERE TicketId = {ticket} AND TicketAlertTypeId = 3"));
     }
 
-    [Fact]
-    public async Task TicketEdit_ANewRequesterWhoTookPartAndANewRequestedFor_LeavesOnlyTheRequestedForAsParticipant()
+    [Theory]
+    [InlineData("Peter Jenkins (Sample)")] // a new requested-for person
+    [InlineData("Samantha Reed (Sample)")] // the same requested-for person
+    public async Task TicketEdit_ANewRequesterWhoTookPart_LeavesOnlyTheRequestedForAsParticipant(string requestedForName)
     {
         using var site = FreshSiteRecordsTests.Registered();
         int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
         int samantha = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'Samantha Reed (Sample)'");
         int david = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'David Cooper (Sample)'");
-        int peter = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'Peter Jenkins (Sample)'");
+        int requestedFor = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = @name", ("@name", requestedForName));
         // asked for Samantha, who takes part with David
         site.Scalar("UPDATE dbo.tHdTicket SET RequestedForPersonId = @samantha WHERE iHdTicketId = @id; DELETE dbo.TicketRequestParticipant WHERE TicketId = @id; SELECT 0", ("@samantha", samantha), ("@id", ticket));
         site.Scalar("INSERT dbo.TicketRequestParticipant (TicketId, PersonId) VALUES (@id, @samantha), (@id, @david); SELECT 0", ("@id", ticket), ("@samantha", samantha), ("@david", david));
@@ -217,36 +219,12 @@ public class ServiceDeskRecordPickersTests
         Mimerex.API.Common.PersonRights.ClearUserRightsCache(david);
 
         var html = await site.RenderAsync<TicketController>(c => c.Edit(ticket));
-        // David becomes the requester, asking for Peter
-        var form = Fields(html, "/Ticket/Edit", ("Ticket.liHdTicketUserPersonId", david), ("RequestedForEnabled", "true"), ("RequestedForSuggestionHelper", peter));
+        // David becomes the requester, asking for the requested-for person
+        var form = Fields(html, "/Ticket/Edit", ("Ticket.liHdTicketUserPersonId", david), ("RequestedForEnabled", "true"), ("RequestedForSuggestionHelper", requestedFor));
         Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, TicketEditModel>(site, form, (c, m) => c.Edit(m)));
 
         Assert.Equal(david, Id(site, $"SELECT liHdTicketUserPersonId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
-        Assert.Equal(peter.ToString(), site.Scalar($"SELECT STRING_AGG(PersonId, ',') FROM dbo.TicketRequestParticipant WHERE TicketId = {ticket}"));
-    }
-
-    [Fact]
-    public async Task TicketEdit_ANewRequesterAskingForTheSamePerson_KeepsThePersonAsParticipant()
-    {
-        using var site = FreshSiteRecordsTests.Registered();
-        int ticket = Id(site, "SELECT iHdTicketId FROM dbo.tHdTicket WHERE sHdTicket = N'Sample ticket name4'");
-        int samantha = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'Samantha Reed (Sample)'");
-        int david = Id(site, "SELECT iPersonId FROM dbo.tPerson WHERE sPerson = N'David Cooper (Sample)'");
-        // asked for Samantha, who takes part
-        site.Scalar("UPDATE dbo.tHdTicket SET RequestedForPersonId = @samantha WHERE iHdTicketId = @id; DELETE dbo.TicketRequestParticipant WHERE TicketId = @id; SELECT 0", ("@samantha", samantha), ("@id", ticket));
-        site.Scalar("INSERT dbo.TicketRequestParticipant (TicketId, PersonId) VALUES (@id, @samantha); SELECT 0", ("@id", ticket), ("@samantha", samantha));
-        // David may ask on others' behalf
-        int authorities = Id(site, "INSERT dbo.tRole (sRole, RoleBehaviorId) OUTPUT INSERTED.iRoleId VALUES (N'Request authorities', 24)");
-        site.Scalar("INSERT dbo.tRolePerson (liRolePersonPersonId, liRolePersonRoleId) VALUES (@david, @role); SELECT 0", ("@david", david), ("@role", authorities));
-        Mimerex.API.Common.PersonRights.ClearUserRightsCache(david);
-
-        var html = await site.RenderAsync<TicketController>(c => c.Edit(ticket));
-        // David becomes the requester, still asking for Samantha
-        var form = Fields(html, "/Ticket/Edit", ("Ticket.liHdTicketUserPersonId", david), ("RequestedForEnabled", "true"), ("RequestedForSuggestionHelper", samantha));
-        Assert.IsType<RedirectToActionResult>(await PostAsync<TicketController, TicketEditModel>(site, form, (c, m) => c.Edit(m)));
-
-        Assert.Equal(david, Id(site, $"SELECT liHdTicketUserPersonId FROM dbo.tHdTicket WHERE iHdTicketId = {ticket}"));
-        Assert.Equal(samantha.ToString(), site.Scalar($"SELECT STRING_AGG(PersonId, ',') FROM dbo.TicketRequestParticipant WHERE TicketId = {ticket}"));
+        Assert.Equal(requestedFor.ToString(), site.Scalar($"SELECT STRING_AGG(PersonId, ',') FROM dbo.TicketRequestParticipant WHERE TicketId = {ticket}"));
     }
 
     [Fact]
